@@ -1,0 +1,11 @@
+using System;
+
+namespace Ralmetra.Kindle.Update
+{
+    public class UpdateResult
+    {
+        public bool IsCancelled { get; set; }
+        public Version LoadedVersion { get; set; }
+
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+
+namespace Daltevan.Storage.Zip
+{
+    public sealed class ZippedDirectory : ZipContainer, IStorageDirectory
+    {
+        internal ZippedDirectory(ZipArchiveEntry dir, bool readOnly, DateTimeOffset lastUpdate) : base(dir?.Archive, dir, readOnly, lastUpdate)
+        {
+            Dir = dir;
+        }
+
+        internal ZippedDirectory(ZipArchive zip, string dirName, bool readOnly, DateTimeOffset lastUpdate) : base(zip, dirName, readOnly, lastUpdate)
+        {
+            Dir = null;
+        }
+
+        internal ZipArchiveEntry Dir { get; }
+        internal string Path => currentFileName;
+
+        string IStorageItem.Path => Path;
+
+        /// <summary>
+        /// The name is the last segment of the folder path, without the trailing slash.
+        /// </summary>
+        internal string Name => Path == null ? null : System.IO.Path.GetFileName(Path);
+        string IStorageItem.Name => Name;
+
+        DateTimeOffset IStorageItem.LastUpdated => lastUpdate;
+
+        /// <summary>
+        /// The size is the sum of the sizes of all entries whose names start with this folder path.
+        /// </summary>
+        long IStorageItem.Size => GetDirectorySize(zip, currentFileName);
+
+        IStorageDirectory IStorageDirectory.Parent
+        {
+           
+            get
+            {
+               // This creates a folder object for the current path itself, sharing the same
+               // sizeMap.
+               if (currentFileName != null) return new ZippedDirectory(zip, currentFileName, readOnly, lastUpdate) { sizeMap = sizeMap };
+               return null;
+            }
+        }
+
+        private long GetDirectorySize(ZipArchive file, string currentDir)
+        {
+            return file.Entries.Where(e => e.FullName.StartsWith(currentDir)).Sum(e => GetSize(e)); 
+        }
+
+        public override string ToString()
+        {
+            return "zipped dir: " + currentFileName;
+        }
+    }
+}

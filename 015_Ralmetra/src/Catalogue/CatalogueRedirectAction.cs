@@ -1,0 +1,11 @@
+namespace Ralmetra.Catalogue;
+
+/// <summary>
+/// Tells the catalogue page where to go after a redirect.
+/// </summary>
+public enum CatalogueRedirectAction
+{
+    BookPage,
+    MainPage,
+    UrlAddress
+}

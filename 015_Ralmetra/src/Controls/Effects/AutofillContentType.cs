@@ -1,0 +1,11 @@
+namespace Ralmetra.Controls.Effects;
+
+/// <summary>
+/// Autofill hint for text entries.
+/// </summary>
+public enum AutofillContentType
+{
+    None,
+    Username,
+    Password
+}

@@ -1,0 +1,11 @@
+namespace Ralmetra.Controls;
+
+/// <summary>
+/// Screens with parallax react to appearing and disappearing.
+/// </summary>
+public interface IParallaxScreen
+{
+    void OnAppear();
+
+    void OnDisappear();
+}

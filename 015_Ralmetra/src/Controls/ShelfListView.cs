@@ -1,0 +1,25 @@
+using Android.Content;
+using Android.Util;
+using Ralmetra.Api.Auth.Client.Requests;
+using Ralmetra.Core.Comm.Data.Responses;
+using Ralmetra.Droid.Controls;
+using Ralmetra.Droid.ViewModels;
+using Ralmetra.Entities.Books;
+using Ralmetra.Mobile.UI.ReactiveCatalogue.ViewModels;
+using Ralmetra.UI;
+
+namespace Ralmetra.Controls
+{
+    /// <summary>
+    /// Adds no behaviour of its own; every feature comes from CatalogueListView.
+    /// </summary>
+    public class ShelfListView : CatalogueListView
+    {
+        /// <summary>
+        /// The Android layout inflater requires this constructor to create the view from XML.
+        /// </summary>
+        public ShelfListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public ShelfListView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ralmetra.Controls;
+
+/// <summary>
+/// Axis a transition runs along.
+/// </summary>
+public enum TransitionDirection
+{
+    Horizontal, Vertical, AlwaysRight
+}

@@ -1,0 +1,14 @@
+using System.Windows.Input;
+using Optional;
+using Ralmetra.Mobile.Common.Data;
+
+namespace Ralmetra.Dialogs.ChooseCountry;
+
+/// <summary>
+/// Offers two fixed countries; the result is None when nothing is chosen.
+/// </summary>
+public interface IChooseCountryContentViewModel : IDialogModel<Option<Country>>
+{
+    ICommand ChoosePolandCommand { get; }
+    ICommand ChooseGermanyCommand { get; }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Reactive;
+using Ralmetra.Dialogs.Results;
+
+namespace Ralmetra.Dialogs;
+
+/// <summary>
+/// Basic dialogs; results come back as streams.
+/// </summary>
+public interface IDialogService
+{
+    IObservable<DialogResult> ShowMessage(IMessageDialogModel model);
+    void ShowToast(string message);
+    IObservable<Unit> ShowPublicationRatingView(Guid publicationId, string fromView);
+}

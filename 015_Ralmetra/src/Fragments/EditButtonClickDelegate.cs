@@ -1,0 +1,4 @@
+namespace Ralmetra.Fragments
+{
+    public delegate void EditButtonClickDelegate();
+}

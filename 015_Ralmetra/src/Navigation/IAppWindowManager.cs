@@ -1,0 +1,14 @@
+using Microsoft.Maui.Controls;
+
+namespace Ralmetra.Navigation
+{
+    public interface IAppWindowManager
+    {
+        IReadOnlyList<Window> Windows { get; }
+        
+        /// <summary>
+        /// Adds a window that then appears in Windows.
+        /// </summary>
+        void OpenWindow(Window window);
+    }
+}

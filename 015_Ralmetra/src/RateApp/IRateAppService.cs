@@ -1,0 +1,10 @@
+namespace Ralmetra.RateApp
+{
+    /// <summary>
+    /// Opens the store rating flow.
+    /// </summary>
+    public interface IRateAppService
+    {
+        void RateApp();
+    }
+}

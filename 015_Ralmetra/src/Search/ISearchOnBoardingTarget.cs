@@ -1,0 +1,13 @@
+using Ralmetra.Controls;
+using Optional;
+
+namespace Ralmetra.Search
+{
+    public interface ISearchOnBoardingTarget
+    {
+        Option<IViewWrapper> SearchBarView
+        {
+            get;
+        }
+    }
+}

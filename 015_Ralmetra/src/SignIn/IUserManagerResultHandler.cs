@@ -1,0 +1,10 @@
+namespace Ralmetra.SignIn
+{
+    /// <summary>
+    /// Reacts to user manager results once Init has run.
+    /// </summary>
+    public interface IUserManagerResultHandler
+    {
+        void Init();
+    }
+}

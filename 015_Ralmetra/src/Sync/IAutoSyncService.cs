@@ -1,0 +1,10 @@
+namespace Ralmetra.Sync
+{
+    /// <summary>
+    /// Starts automatic sync once Init has run.
+    /// </summary>
+    public interface IAutoSyncService
+    {
+        void Init();
+    }
+}

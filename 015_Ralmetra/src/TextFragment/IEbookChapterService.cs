@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Ralmetra.TextFragment
+{
+    /// <summary>
+    /// Chapters of the ebook identified by its local id.
+    /// </summary>
+    public interface IEbookChapterService
+    {
+        IEnumerable<ChapterBookmark> GetChapters(Guid publicationId);
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using Android.Content.Res;
+using Android.Content.PM;
+using Ralmetra.Reader.Db.Configuration;
+
+namespace Ralmetra.Utils
+{
+	public static class OrientationUtils
+	{
+		/// <summary>
+		/// AutoRotation maps to Unspecified so the system decides; any other value throws.
+		/// </summary>
+		public static ScreenOrientation ToAndroidOrientation(this ViewerOrientation or)
+		{
+			switch (or)
+			{
+				case ViewerOrientation.AutoRotation:
+					return ScreenOrientation.Unspecified;
+				case ViewerOrientation.Landscape:
+					return ScreenOrientation.Landscape;
+				case ViewerOrientation.Portrait:
+					return ScreenOrientation.Portrait;
+			}
+			throw new NotSupportedException(or.ToString());
+		}
+
+		/// <summary>
+		/// Same mapping for resource orientation; AutoRotation becomes Undefined.
+		/// </summary>
+		public static Orientation ToAndroidResOrientation(this ViewerOrientation or)
+		{
+			switch (or)
+			{
+				case ViewerOrientation.AutoRotation:
+					return Orientation.Undefined;
+				case ViewerOrientation.Landscape:
+					return Orientation.Landscape;
+				case ViewerOrientation.Portrait:
+					return Orientation.Portrait;
+			}
+			throw new NotSupportedException(or.ToString());
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace Ralmetra.Viewer
+{
+    /// <summary>
+    /// Reasons the reader cannot switch to the matching audiobook.
+    /// </summary>
+    public enum SwitchToPlayerError
+    {
+        BookLicenseExpired,
+        BookLicenseNotAvailableForDownload,
+        CannotAccessInCurrentSubscription,
+        UnlimitedAccessError,
+        AudiobookInTrash
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Globalization;
+using Microsoft.Maui.Controls;
+
+namespace Ralmetra.Viewer.Toc;
+
+public partial class ViewerTocView : ContentView, IDisposable
+{
+    private void InitializeBindings()
+    {
+        BackButton.SetBinding(Button.CommandProperty, new Binding(nameof(IViewerTocViewModel.GoBackCommand)));
+        // The button is hidden whenever GoBackCommand is null, so the view model sets the command
+        // to null when going back is impossible.
+        BackButton.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(IViewerTocViewModel.GoBackCommand), converter: new IsNotNullConverter()));
+        TitleLabel.SetBinding(Label.TextProperty, new Binding(nameof(IViewerTocViewModel.Title)));
+
+        TocTabsCollectionView.SetBinding(CarouselView.PositionChangedCommandProperty, new Binding(nameof(IViewerTocViewModel.SwitchTabCommand)));
+        TocTabsCollectionView.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(IViewerTocViewModel.TocTabs)));
+        // Both carousels bind Position to the same view-model value, so scrolling the header row
+        // and the page set keeps them on one index; the view model must expose Position as a
+        // two-way settable value for this to hold.
+        TocTabsCollectionView.SetBinding(CarouselView.PositionProperty, new Binding(nameof(IViewerTocViewModel.Position)));
+
+        Tabs.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(IViewerTocViewModel.Tabs)));
+        Tabs.SetBinding(CarouselView.PositionProperty, new Binding(nameof(IViewerTocViewModel.Position)));
+    }
+
+    private sealed class IsNotNullConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value != null;
+        }
+
+        /// <summary>
+        /// Visibility only flows to the view, so nothing is ever written back.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Ralmetra.Viewer
+{
+    /// <summary>
+    /// Fallbacks used before the real page size is known.
+    /// </summary>
+    public static class ViewerConsts
+    {
+        public const int DefaultPageWidth = 320;
+        public const int DefaultPageHeight = 480;
+        /// <summary>
+        /// The font scale is a percent, so 100 is unscaled text.
+        /// </summary>
+        public const double DefaultFontScale = 100d;
+    }
+}

@@ -1,0 +1,148 @@
+#nullable disable
+using System.Collections.Generic;
+using Ralmetra.Controls;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Internals;
+
+namespace Ralmetra.Views;
+
+public partial class WelcomeView : ContentPage
+{
+    private sealed partial class OnBoardingScreenTemplate
+    {
+        /// <summary>
+        /// Builds the visual tree for one onboarding page. Every call creates a fresh grid and name
+        /// scope, so pages never share elements. The result is returned as object for use as a data
+        /// template factory.
+        /// </summary>
+        internal object LoadDataTemplate()
+        {
+            var nameScope = new NameScope();
+            var grid = new Grid();
+            {
+                // Attaching the scope to the root means named elements resolve within this page
+                // instance only.
+                NameScope.SetNameScope(grid, nameScope);
+
+                // Zero spacing keeps the fixed 196 image row and the star text row adjacent, with
+                // no extra gap between them.
+                grid.SetValue(Grid.RowSpacingProperty, (object)0d);
+                grid.SetValue(Grid.ColumnSpacingProperty, (object)0d);
+                grid.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(16d, 0d));
+                grid.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Fill);
+                grid.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.Fill);
+                var rowDefinition0 = new RowDefinition();
+                rowDefinition0.SetValue(RowDefinition.HeightProperty, (object)new GridLength(196d));
+                grid.RowDefinitions.Add(rowDefinition0);
+                var rowDefinition1 = new RowDefinition();
+                // The text row takes all remaining height. Its stack aligns to End, so the title
+                // and text sit near the bottom.
+                rowDefinition1.SetValue(RowDefinition.HeightProperty, (object)GridLength.Star);
+                grid.RowDefinitions.Add(rowDefinition1);
+                var tintedImage = new TintedImage();
+                {
+                    tintedImage.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.Start);
+                    tintedImage.SetValue(Grid.RowProperty, (object)0);
+                    tintedImage.SetBinding(Microsoft.Maui.Controls.Image.SourceProperty, new Binding("ImageSource"));
+                    tintedImage.SetValue(Microsoft.Maui.Controls.Image.AspectProperty, (object)Aspect.AspectFit);
+                    tintedImage.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(0d, 32d, 0d, 0d));
+                    tintedImage.SetValue(VisualElement.HeightRequestProperty, (object)185d);
+                    tintedImage.SetValue(VisualElement.WidthRequestProperty, (object)180d);
+
+                    // Values set directly on the image above take precedence over any setters in
+                    // this style.
+                    tintedImage.Style = FindStyle("WhiteTintedImage");
+
+                    grid.Children.Add(tintedImage);
+                }
+                {
+                    var stackLayout = new StackLayout();
+                    stackLayout.SetValue(Grid.RowProperty, (object)1);
+                    stackLayout.SetValue(StackLayout.OrientationProperty, (object)StackOrientation.Vertical);
+                    stackLayout.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Fill);
+                    stackLayout.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.End);
+                    // With zero spacing, the 16 top margins on each label are the only vertical
+                    // gaps.
+                    stackLayout.SetValue(StackBase.SpacingProperty, (object)0d);
+                    {
+                        var label0 = new Label();
+                        {
+                            label0.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Center);
+                            label0.SetValue(Label.HorizontalTextAlignmentProperty, (object)TextAlignment.Center);
+                            label0.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.End);
+
+                            label0.Style = FindStyle("WhiteLabel");
+                            // This font is set directly, so it wins over any font family the
+                            // WhiteLabel style sets.
+                            label0.SetValue(Label.FontFamilyProperty, (object)Constants.Fonts.MontserratSemiBold);
+                            label0.SetValue(Label.LineBreakModeProperty, (object)LineBreakMode.WordWrap);
+                            label0.SetBinding(Label.TextProperty, new Binding("Title"));
+                            label0.SetValue(Label.FontSizeProperty, (object)16d);
+                            label0.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(0d, 16d, 0d, 0d));
+                            // Only Android and iOS are listed. Any other platform falls back to
+                            // default(TextType), which is plain Text. On Android, a Title
+                            // containing markup characters such as "<" or "&" is parsed as HTML.
+                            label0.SetValue(Label.TextTypeProperty, (object)(TextType)new OnPlatform<TextType>
+                            {
+                                Platforms =
+                                {
+                                    new On{
+                                        Platform = new List<string>{"Android"},
+                                        Value = TextType.Html,
+                                    },
+                                    new On{
+                                        Platform = new List<string>{"iOS"},
+                                        Value = TextType.Text,
+                                    },
+                                },
+                            });
+
+                            stackLayout.Children.Add(label0);
+                        }
+                        {
+                            var simpleLabel = new SimpleLabel();
+                            {
+                                simpleLabel.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Center);
+                                simpleLabel.SetValue(Label.HorizontalTextAlignmentProperty, (object)TextAlignment.Center);
+                                simpleLabel.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(0d, 16d, 0d, 0d));
+
+                                simpleLabel.Style = FindStyle("WhiteLabel");
+                                simpleLabel.SetValue(Label.LineBreakModeProperty, (object)LineBreakMode.WordWrap);
+                                simpleLabel.SetBinding(Label.TextProperty, new Binding("Information"));
+                                simpleLabel.SetValue(Label.FontSizeProperty, (object)12d);
+                                // Information follows the same per-platform rule as Title.
+                                simpleLabel.SetValue(Label.TextTypeProperty, (object)(TextType)new OnPlatform<TextType>
+                                {
+                                    Platforms =
+                                    {
+                                        new On{
+                                            Platform = new List<string>{"Android"},
+                                            Value = TextType.Html,
+                                        },
+                                        new On{
+                                            Platform = new List<string>{"iOS"},
+                                            Value = TextType.Text,
+                                        },
+                                    },
+                                });
+
+                                stackLayout.Children.Add(simpleLabel);
+                            }
+                        }
+                    }
+                    grid.Children.Add(stackLayout);
+                }
+            }
+            return grid;
+        }
+
+        private static Style FindStyle(string key)
+        {
+            // This searches only the application-level resources. A missing key throws, and a
+            // resource that is not a Style fails the cast. Application.Current must already exist
+            // when a page is built.
+            return (Style)Application.Current.Resources[key];
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using Android.Content;
+using Android.Database;
+using Android.Net;
+using Android.OS;
+using Java.IO;
+using Ralmetra.Mobile.Common;
+using Optional;
+using Optional.Unsafe;
+
+namespace Ralmetra.Droid.AudioBrowser
+{
+    [ContentProvider(new[] { "ralmetra.android.main.AlbumArtContentProvider" }, Exported = true)]
+    public class AlbumArtContentProvider : ContentProvider
+    {
+        public override ParcelFileDescriptor OpenFile(Android.Net.Uri uri, string mode)
+        {
+            var file = uri.Path
+                .SomeNotNull()
+                .Filter(path => path != Consts.PlaceholderSource)
+                .Map(path => new Java.IO.File(path))
+                .Filter(file => file.Exists())
+                .ValueOr(() => throw new FileNotFoundException($"Cannot open file {uri}"));
+
+            return ParcelFileDescriptor.Open(file, ParcelFileMode.ReadOnly);
+        }
+
+        public override int Delete(Android.Net.Uri uri, string selection, string[] selectionArgs)
+        {
+            return 0;
+        }
+
+        public override string GetType(Android.Net.Uri uri)
+        {
+            return null;
+        }
+
+        public override Android.Net.Uri Insert(Android.Net.Uri uri, ContentValues values)
+        {
+            return null;
+        }
+
+        public override bool OnCreate()
+        {
+            return true;
+        }
+
+        public override ICursor Query(Android.Net.Uri uri,
+                                      string[] projection,
+                                      string selection,
+                                      string[] selectionArgs,
+                                      string sortOrder)
+        {
+            return null;
+        }
+
+        public override int Update(Android.Net.Uri uri,
+                                   ContentValues values,
+                                   string selection,
+                                   string[] selectionArgs)
+        {
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Net.Http;
+using Ralmetra.Mobile.Common;
+using Xamarin.Android.Net;
+
+namespace Ralmetra.Droid.Native
+{
+  public class DroidHttpHandlerFactory : HttpHandlerFactory
+  {
+    public override HttpMessageHandler ProvideHandler(HttpHandlerKind kind)
+    {
+      // Every supported kind gets the same native Android handler; dev and production kinds differ
+      // only upstream.
+      switch (kind)
+      {
+        case HttpHandlerKind.CommDev:
+        case HttpHandlerKind.Comm:
+        case HttpHandlerKind.ApiDev:
+        case HttpHandlerKind.Api:
+          return new AndroidClientHandler();
+        default:
+          // A new HttpHandlerKind value throws here until it is added to the list above.
+          throw new ArgumentOutOfRangeException("kind", kind, "Unsupported handler kind");
+      }
+    }
+
+    public override HttpMessageHandler ProvideHandler()
+    {
+      return new AndroidClientHandler();
+    }
+  }
+}

@@ -1,0 +1,49 @@
+using System.ComponentModel;
+using Android.Content;
+using Ralmetra.Controls.Effects;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace Ralmetra.Droid.Renderers.Effects
+{
+    /// <summary>
+    /// Replaces the view's background with a rounded GradientDrawable filled with the element's
+    /// BackgroundColor.
+    /// </summary>
+    public class RoundedCornersPlatformEffect : PlatformEffect
+    {
+        protected override void OnAttached()
+        {
+            UpdateCorners();
+        }
+
+        private void UpdateCorners()
+        {
+            var backgroundColor = (Xamarin.Forms.Color) Element.GetValue(VisualElement.BackgroundColorProperty);
+            var cornerRadius = Controls.Effects.RoundedCornersEffect.GetCornerRadius(Element);
+            var view = Control ?? Container;
+
+            DroidRoundedCornersEffect.Attach(view, backgroundColor, cornerRadius);
+        }
+
+        protected override void OnDetached()
+        {
+        }
+
+        /// <summary>
+        /// Both the radius and the colour are baked into the drawable, so a change to either one
+        /// rebuilds it from scratch.
+        /// </summary>
+        protected override void OnElementPropertyChanged(PropertyChangedEventArgs args)
+        {
+            if (args.PropertyName == Controls.Effects.RoundedCornersEffect.CornerRadiusProperty.PropertyName)
+            {
+                UpdateCorners();
+            }
+            else if (args.PropertyName == VisualElement.BackgroundColorProperty.PropertyName)
+            {
+                UpdateCorners();
+            }
+        }
+    }
+}

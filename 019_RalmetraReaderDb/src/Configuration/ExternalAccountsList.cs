@@ -1,0 +1,6 @@
+using System.Xml.Serialization;
+using Ralmetra.Core.Comm;
+
+namespace Ralmetra.Reader.Db.Configuration
+{
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Ralmetra.Reader.Db.Documents
+{
+    /// <summary>
+    /// Flags, so one item can carry several formats. For example, EPUB | AUDIO = 5.
+    /// </summary>
+    [Flags]
+    public enum ContentType
+    {
+        NONE    = 0,
+        EPUB    = 1 << 0,
+        PDF     = 1 << 1,
+        AUDIO   = 1 << 2,
+        MOBI    = 1 << 3
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ralmetra.Reader.Db.Documents
+{
+    internal interface ISynchronizationMapping
+    {
+        SynchronizationInfo getLastSyncInfo();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ralmetra.Reader.Sync.Events
+{
+    /// <summary>
+    /// Raised when a sync process starts.
+    /// </summary>
+    public delegate void SyncStarted();
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Ralmetra.Reader.Sync
+{
+    /// <summary>
+    /// Receives an exception raised during sync.
+    /// </summary>
+    public delegate void ExceptionHandler(Exception e);
+}

@@ -1,0 +1,17 @@
+namespace Ralmetra.Core.Audio
+{
+	using System;
+
+	public static class MathExt
+	{
+		public static double RoundAwayFromZero(double value)
+		{
+			var mod = value % 1;
+
+			if (mod != 0.5)
+				return (double)Math.Floor(value);
+
+			return (double)Math.Ceiling(value);
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Ralmetra.Core.Comm.Enums
+{
+    /// <summary>
+    /// Powers of two, so several formats can be combined in one value. This is a different
+    /// numbering from DrmFileType.
+    /// </summary>
+    [Flags]
+    public enum FileFormat
+    {
+        EPUB = 0x01,
+        PDF = 0x02,
+        AUDIO = 0x04,
+        MOBI = 0x08
+    }
+}

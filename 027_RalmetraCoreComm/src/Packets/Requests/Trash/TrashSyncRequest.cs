@@ -1,0 +1,64 @@
+using Ralmetra.Core.Comm.Packets.Requests;
+using System;
+using System.IO;
+namespace Ralmetra.Core.Comm.Packets.Requests.Trash
+{
+	public sealed class TrashSyncRequest : AbstractDictionaryPacket, ISessionRequest
+	{
+		/// <summary>
+		/// Keys 0 to 2 match the literals used by the properties below.
+		/// </summary>
+		private enum TrashSyncFields : ushort
+		{
+			SessionId,
+			NewTrashedItems,
+			NewRestoredItems
+		}
+		/// <summary>
+		/// Stored under key 1 as a packed array of longs.
+		/// </summary>
+		public long[] TrashedItemIds
+		{
+			get
+			{
+				return Utils.UnpackArray(base.GetItem(1));
+			}
+			set
+			{
+				base.PutItem(1, Utils.PackArray(value));
+			}
+		}
+		/// <summary>
+		/// Stored under key 2 as a packed array of longs.
+		/// </summary>
+		public long[] RestoredItemIds
+		{
+			get
+			{
+				return Utils.UnpackArray(base.GetItem(2));
+			}
+			set
+			{
+				base.PutItem(2, Utils.PackArray(value));
+			}
+		}
+		public string SessionId
+		{
+			get
+			{
+				return base.GetString(0);
+			}
+			set
+			{
+				base.PutString(0, value);
+			}
+		}
+		public TrashSyncRequest()
+		{
+			this.Type = 16584;
+		}
+		internal TrashSyncRequest(BinaryReader reader) : base(reader)
+		{
+		}
+	}
+}

@@ -1,0 +1,43 @@
+using Ralmetra.Core.Comm.Data;
+
+namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
+	/// <summary>
+	/// Subscription state of the unlimited reading plan, backed by int with every value set
+	/// explicitly. Server responses carry these states, so renumbering or reordering members would
+	/// change which state each number maps to.
+	/// </summary>
+	public enum UnlimitedState : int {
+		/// <summary>user did not try ULS yet</summary>
+		NEW_USER = 0,
+
+		/// <summary>user is currently using trial plan</summary>
+		TRIAL = 1,
+
+		/// <summary>user is currently using periodical plan of concrete length</summary>
+		PERIOD = 2,
+
+		/// <summary>user is currently using recurring plan</summary>
+		RECURRING = 3,
+
+		/// <summary>last payment was rejected by the providing institution</summary>
+		REJECTED = 4,
+
+		/// <summary>user has terminated a recurring payment</summary>
+		TERMINATED = 5,
+
+		/// <summary>user's recurring payment has expired</summary>
+		EXPIRED = 6,
+
+		/// <summary>
+		/// the state is caused by user choice or re-enabling recurring payments
+		/// after it was terminated
+		/// </summary>
+		ACTIVATING = 7,
+
+		/// <summary>
+		/// if a <see cref="TRIAL" /> plan limited to a maximum number of words
+		/// has reached its limit
+		/// </summary>
+		WORD_LIMIT_REACHED = 8
+	}
+}

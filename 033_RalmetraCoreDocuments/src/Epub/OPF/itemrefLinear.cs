@@ -1,0 +1,13 @@
+using System;
+using System.Xml.Serialization;
+using System.CodeDom.Compiler;
+namespace Ralmetra.Core.Documents.Epub.OPF {
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.idpf.org/2007/opf")]
+    public enum itemrefLinear {
+        yes,
+        no,
+    }
+}

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using Ionic.Zip;
+using Ralmetra.Core.Epub.Reader.Container;
+
+namespace Ralmetra.Core.Epub.Reader {
+    public class SimpleReaderBook : IBookData
+	{
+		String		path;
+        Stream      stream;
+
+        public SimpleReaderBook(String file)
+		{
+			if( file == null )
+				throw new ArgumentNullException("file");
+
+			if( !File.Exists( file ) )
+                throw new System.IO.FileNotFoundException(file);
+
+			path = file;
+		}
+
+        public SimpleReaderBook(Stream s)
+		{
+			if( s == null )
+				throw new ArgumentNullException("s");
+
+			stream = s;
+		}
+
+        public ZipFile OpenZip()
+		{
+            if( stream != null )
+                return ZipFile.Read(stream, false);
+
+            return ZipFile.Read( path );
+		}
+
+		#region IBookData Members
+
+		/// <summary>
+		/// Despite the name, this returns a directory: the book file's folder, or the current
+		/// directory for stream-backed books.
+		/// </summary>
+		public String FileName
+		{
+			get
+			{
+                if (stream == null)
+                    return Path.GetDirectoryName(path);
+
+                return Directory.GetCurrentDirectory();
+			}
+		}
+
+		
+		public long Version {
+			get { return 1; }
+		}
+
+		#endregion
+
+		public Stream OpenReadStream( String path ) {
+			return File.OpenRead( path );
+		}
+
+        public Stream OpenWriteStream( String path ) {
+			return File.OpenWrite( path );
+		}
+
+        /// <summary>
+        /// Returns the name unchanged, so it resolves against the process's current directory, not
+        /// the book's folder.
+        /// </summary>
+        public String GetPathToFileInSameDir(String fileName)
+        {
+             return fileName;
+        }
+
+		public long GetCacheSize( string suffix ) {
+			return 0;
+		}
+
+		public void ClearCache( string suffix ) {
+		}
+        
+    }
+}

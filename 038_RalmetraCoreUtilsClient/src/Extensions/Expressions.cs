@@ -1,0 +1,35 @@
+using System;
+using System.Linq.Expressions;
+
+namespace Ralmetra.Core.Utils.Client.Extensions
+{
+    public static class Expressions
+    {
+        /// <summary>
+        /// Accepts x =&gt; x.Prop, and also a body wrapped in a unary conversion, which a
+        /// value-type property produces when the selector returns object.
+        /// </summary>
+        public static string GetPropertyName<TType, TProperty>(Expression<Func<TType, TProperty>> propertySelector)
+        {
+            var memberExpression = propertySelector.Body as MemberExpression;
+            if (memberExpression == null)
+            {
+                var convert = propertySelector.Body as UnaryExpression;
+                if (convert == null)
+                {
+                    // Thrown when the body is neither a member access nor a conversion of one, for
+                    // example a method call.
+                    throw new ArgumentException(nameof(propertySelector));
+                }
+                
+                memberExpression = convert.Operand as MemberExpression;
+                if (memberExpression == null)
+                {
+                    throw new ArgumentException(nameof(propertySelector));
+                }
+            }
+
+            return memberExpression.Member.Name;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using JetBrains.Annotations;
+using Realms;
+
+namespace Ralmetra.Kindle.Db.DataAccess;
+
+public static class KindleRealmObjectExtensions
+{
+    /// <summary>
+    /// Runs the action in a write transaction on the realm that owns the object, so it must be
+    /// managed and not detached.
+    /// </summary>
+    public static void Write([NotNull] this RealmObject realmObject, [NotNull] Action action)
+    {
+        if (realmObject == null)
+        {
+            throw new ArgumentNullException(nameof(realmObject));
+        }
+
+        if (action == null)
+        {
+            throw new ArgumentNullException(nameof(action));
+        }
+
+        realmObject.Realm.RunInTransaction(action);
+    }
+}

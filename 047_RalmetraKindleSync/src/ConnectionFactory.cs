@@ -1,0 +1,61 @@
+using System;
+using Ralmetra.Api.Auth.Client;
+using Ralmetra.Api.Auth.Interfaces;
+using Ralmetra.Core.Comm.Client;
+using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Core.Comm.Client.Http.Security;
+using Ralmetra.Kindle.Common.Sync;
+
+namespace Ralmetra.Kindle.Sync
+{
+    /// <summary>
+    /// Builds catalogue, core sync and resolver connections from the current settings.
+    /// </summary>
+    public class ConnectionFactory : IConnectionFactory
+    {
+        private const int DefaultCataloguePort = 443;
+        private const int DefaultSyncPort = 80;
+        private const int SslSyncPortOffset = 363;
+        private const string DefaultCoreUrl = "/svc/sync/core.aspx";
+
+        private readonly IConnectionSettings _connectionSettings;
+
+        /// <summary>
+        /// The constructor also sets static connection options, so creating any factory changes
+        /// every SslCoreWrapper, CoreWrapper and CatalogueConnection in the process.
+        /// </summary>
+        public ConnectionFactory(IConnectionSettings connectionSettings)
+        {
+            _connectionSettings = connectionSettings ?? throw new ArgumentNullException(nameof(connectionSettings));
+
+            // The SSL offset is added to the sync port given to the wrapper, so 80 plus 363 gives
+            // 443.
+            SslCoreWrapper.SSL_PORT_OFFSET = SslSyncPortOffset;
+            CoreWrapper.CoreUrl = DefaultCoreUrl;
+            CatalogueConnection.UseSsl = true;
+        }
+
+        public ICatalogueConnection CreateCatalogue()
+        {
+            var catalogue = new CatalogueConnectionNew(_connectionSettings.CatalogueServiceUrl, DefaultCataloguePort);
+            return catalogue;
+        }
+
+        public ICoreConnection CreateCore()
+        {
+            // Reads ServerAddress on each call, so a changed address in the database applies to
+            // the next connection.
+            var connection = new SslCoreWrapper(_connectionSettings.ServerAddress, DefaultSyncPort);
+            return connection;
+        }
+
+        public IResolverApi CreateResolver()
+        {
+            // Each call builds a new client using basic authentication with the two resolver
+            // parameters.
+            var resolver = new Api.Auth.Client.ResolverClient(_connectionSettings.ResolverClientUrl)
+                .WithBasicAuthentication(_connectionSettings.ResolverClientAParam, _connectionSettings.ResolverClientBParam);
+            return resolver;
+        }
+    }
+}

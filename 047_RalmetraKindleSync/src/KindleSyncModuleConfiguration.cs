@@ -1,0 +1,44 @@
+using System;
+using Daltevan.DownloadManager;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Kindle.Sync.Connection;
+using Ralmetra.Kindle.Sync.Download.Publication;
+using Ralmetra.Kindle.Sync.Mobi;
+using Ralmetra.Kindle.Sync.Transfer;
+using Ralmetra.Mobile.IoC;
+
+namespace Ralmetra.Kindle.Sync
+{
+    /// <summary>
+    /// Registers the sync module's services in the container.
+    /// </summary>
+    public static class KindleSyncModuleConfiguration
+    {
+        public static void ConfigureContainer(IContainer container)
+        {
+            if (container == null)
+            {
+                throw new ArgumentNullException(nameof(container));
+            }
+
+            // These three are created once, lazily, from the global container, not the one passed
+            // in, so their dependencies must be registered there before first use.
+            SingletonFactory.FactoryMethod(() => new KindleConnectionLoginHandler(IoCContainer.Instance));
+            SingletonFactory.FactoryMethod(() => new KindlePublicationDownloadService(IoCContainer.Instance));
+            SingletonFactory.FactoryMethod(() => new KindlePublicationDownloadManager(IoCContainer.Instance));
+
+            // Interface lookups return the shared singletons registered above rather than new
+            // instances.
+            container.RegisterType<IKindleConnectionLoginHandler>(SingletonFactory.Instance<KindleConnectionLoginHandler>);
+            container.RegisterType<IKindlePublicationDownloadService>(SingletonFactory.Instance<KindlePublicationDownloadService>);
+            container.RegisterType<IKindlePublicationDownloadManager>(SingletonFactory.Instance<KindlePublicationDownloadManager>);
+
+            // These are registered by type, so each resolve may yield a new instance.
+            container.RegisterType<IKindleSyncContentFilterService, KindleSyncContentFilterService>();
+            container.RegisterType<IDownloadStreamReceiver<KindlePublicationDownloadItem>, KindlePublicationStreamReceiver>();
+
+            container.RegisterType<IKindlePublicationTransferService, KindlePublicationTransferService>();
+            container.RegisterType<IMobiHeaderReader, MobiHeaderReader>();
+        }
+    }
+}

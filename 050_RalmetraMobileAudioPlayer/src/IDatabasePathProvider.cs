@@ -1,0 +1,10 @@
+namespace Ralmetra.Mobile.AudioPlayer
+{
+    public interface IDatabasePathProvider
+    {
+        /// <summary>
+        /// Path of the SQLite database file the repositories use.
+        /// </summary>
+        string GetDatabasePath();
+    }
+}

@@ -1,0 +1,13 @@
+using Ralmetra.Mobile.UI.View;
+
+namespace Ralmetra.Mobile.AudioPlayer.Playback
+{
+    public interface IPlayerView : IView
+    {
+        void ShowJumpBackButton();
+
+        void HideJumpBack();
+
+        void NavigateToParent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
+{
+    public enum AudioTocTab
+    {
+        Toc,
+        Bookmarks,
+        UpdateToLector
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ralmetra.Mobile.Common.Dialogs
+{
+    public enum AppUpdateRequiredDialogResult
+    {
+        None,
+        OpenAppStore,
+        OpenRalmetraWebsite
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ralmetra.Mobile.Domain.Samples
+{
+    /// <summary>
+    /// Removes every stored sample.
+    /// </summary>
+    public interface ISampleRemoveWorkflow
+    {
+        void RemoveAllSamples();
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Ralmetra.Mobile.I18n
+{
+    public static class CountryConvert
+    {
+        public static IEnumerable<Country> AvailableCountries { get; }
+
+        private const string CountryISOAustria = "AT";
+        private const string CountryISOGermany = "DE";
+        private const string CountryISOPoland = "PL";
+        private const string CountryISOSwitzerland = "CH";
+
+        private static readonly Dictionary<string, Country> _isoCountryMap;
+
+        public static Country FromISOCode(string isoCode)
+        {
+            if (string.IsNullOrEmpty(isoCode))
+            {
+                return Country.Unknown;
+            }
+
+            // Input is upper-cased before lookup, so "pl" matches "PL". ToUpper uses the current
+            // culture.
+            string iso = isoCode.ToUpper();
+
+            if (_isoCountryMap.Keys.Contains(iso))
+            {
+                return _isoCountryMap[iso];
+            }
+            return Country.Unknown;
+        }
+
+        public static string ToISOCode(Country country)
+        {
+            // First throws InvalidOperationException for a country with no ISO entry, including
+            // Country.Unknown.
+            return _isoCountryMap.Keys.First(k => _isoCountryMap[k] == country);
+        }
+
+        static CountryConvert()
+        {
+            // Only Poland and Germany are offered and mapped. The Austria and Switzerland ISO
+            // constants take part in neither list.
+            AvailableCountries = new List<Country>
+            {
+                Country.Poland,
+                Country.Germany
+            };
+
+            _isoCountryMap = new Dictionary<string, Country>
+            {
+                { CountryISOGermany, Country.Germany },
+                { CountryISOPoland, Country.Poland },
+            };
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ralmetra.Mobile.Kindle.Sync
+{
+	/// <summary>
+	/// Starts automatic syncing with the reader.
+	/// </summary>
+	public interface IKindleAutoSyncService
+	{
+		void Init();
+	}
+}

@@ -1,0 +1,10 @@
+namespace Ralmetra.Mobile.Platform
+{
+    public interface IExternalEmailService
+    {
+        /// <summary>
+        /// Starts a message to support.
+        /// </summary>
+        void WriteToSupport();
+    }
+}

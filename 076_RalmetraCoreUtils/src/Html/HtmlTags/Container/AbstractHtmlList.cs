@@ -1,0 +1,16 @@
+using System.Text;
+using Format = System.String;
+
+namespace Ralmetra.Core.Utils.Html.HtmlTags.Container {
+	public abstract class AbstractHtmlList : AbstractHtmlContainer {
+		private static HtmlListItem emptyListItem = new HtmlListItem { CssClass = "empty" };
+
+		protected override bool fillTag(System.Text.StringBuilder sb) {
+			if (innerTags.Count == 0) {
+				innerTags.Add(emptyListItem);
+			}
+
+			return base.fillTag(sb);
+		}
+	}
+}
