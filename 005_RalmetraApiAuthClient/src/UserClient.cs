@@ -1,4 +1,3 @@
-using Ralmetra.Api.Auth.Contract;
 using Ralmetra.Api.Auth.Model.Models;
 using Newtonsoft.Json;
 using System;

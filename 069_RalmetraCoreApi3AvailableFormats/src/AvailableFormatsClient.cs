@@ -1,13 +1,10 @@
-using Ralmetra.Core.Api3.AvailableFormats.Client.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using Ralmetra.Core.Api3.AvailableFormats.Client.Models;
 using Newtonsoft.Json;
-using Ralmetra.Core.Api3.AvailableFormats.Client.Enums;
 
 namespace Ralmetra.Core.Api3.AvailableFormats.Client
 {

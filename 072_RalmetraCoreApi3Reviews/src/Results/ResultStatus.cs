@@ -9,6 +9,6 @@ namespace Ralmetra.Core.Api3.Reviews.Results
         Error,
         NotFound,
         InternalError,
-        Maintenance
+        ServerMaintenance
     }
 }

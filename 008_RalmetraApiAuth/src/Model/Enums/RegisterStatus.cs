@@ -8,6 +8,6 @@ namespace Ralmetra.Api.Auth.Model.Enums
         Success,
         EmailAlreadyExists,
         LoginAlreadyExists,
-        Error
+        UnknownError
     }
 }

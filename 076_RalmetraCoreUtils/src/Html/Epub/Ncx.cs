@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.IO;
-using Ralmetra.Core.Comm;
 using Ralmetra.Core.Utils.Html.HtmlTags.Container;
 using Ralmetra.Core.Utils.Html.HtmlTags;
 using Ralmetra.Core.Utils.Html.Serializers.Ncx;
@@ -316,7 +315,7 @@ namespace Ralmetra.Core.Utils.Html.Epub {
 						return _src;
 					}
 					set {
-						_src = UrlUtils.decodeUrl(value);
+						_src = System.Web.HttpUtility.UrlDecode(value);
 					}
 				}
 
