@@ -1,0 +1,52 @@
+using System.IO.Compression;
+using System.Text;
+using Daltevan.Storage;
+using Daltevan.Storage.Zip;
+
+namespace Ralmetra.Tests.Parts.Storage
+{
+    [TestFixture]
+    public class ZipStorageTests
+    {
+        private static ZipArchive Epub()
+        {
+            var bytes = new MemoryStream();
+            using (var zip = new ZipArchive(bytes, ZipArchiveMode.Create, true))
+            {
+                foreach (var (name, text) in new[] { ("mimetype", "application/epub+zip"), ("OEBPS/ch1.html", "<p>Lalka</p>") })
+                {
+                    using var w = new StreamWriter(zip.CreateEntry(name).Open());
+                    w.Write(text);
+                }
+            }
+            bytes.Position = 0;
+            return new ZipArchive(bytes, ZipArchiveMode.Read);
+        }
+
+        [Test]
+        public void ReadOnlyStorage_ReadsFileOutOfTheZip()
+        {
+            using IStorageProvider storage = new ZipStorage(Epub(), true, true);
+
+            IStorageFile file = storage.GetFile("OEBPS/ch1.html");
+            using var reader = new StreamReader(file.OpenRead());
+
+            Assert.That(reader.ReadToEnd(), Is.EqualTo("<p>Lalka</p>"));
+            Assert.That(file.Size, Is.EqualTo(12));
+            Assert.That(file.Extension, Is.EqualTo("html"));
+            Assert.That(storage.FileExists("OEBPS/ch2.html"), Is.False);
+            Assert.That(storage.ListFiles("").Select(f => f.Path), Is.EqualTo(new[] { "mimetype" }));
+        }
+
+        [Test]
+        public void Directory_KnownOnlyFromFilePaths_ResolvesPathsBelowIt()
+        {
+            using IStorageProvider storage = new ZipStorage(Epub(), true, true);
+
+            IStorageDirectory dir = storage.GetDirectory("OEBPS");
+
+            Assert.That(dir.Name, Is.EqualTo("OEBPS"));
+            Assert.That(dir.GetFile("ch1.html").Path, Is.EqualTo("OEBPS/ch1.html"));
+        }
+    }
+}
