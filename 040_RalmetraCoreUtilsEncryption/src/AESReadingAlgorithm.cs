@@ -79,6 +79,7 @@ namespace Ralmetra.Core.Utils.Encryption
                 }
 
                 inCache += read;
+                restToSkip = 0;
                 if (inCache >= requested) {
                     break;
                 }

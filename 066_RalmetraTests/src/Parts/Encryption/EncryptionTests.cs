@@ -1,4 +1,7 @@
+using System.IO.Compression;
 using System.Text;
+using Daltevan.Storage;
+using Daltevan.Storage.Zip;
 using Ralmetra.Core.Utils.Encryption;
 
 namespace Ralmetra.Tests.Parts.Encryption
@@ -31,18 +34,26 @@ namespace Ralmetra.Tests.Parts.Encryption
         }
 
         [Test]
-        public void DecryptingStream_SeeksIntoTheMiddle()
+        public void EncryptedEpub_OpensAsZipThroughDecryptingStream()
         {
             var key = EncryptionKey.GenerateRandomEncryptionKey();
-            var text = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Range(0, 1000).Select(i => (char)('a' + i % 26))));
+            var epub = new MemoryStream();
+            using (var zip = new ZipArchive(epub, ZipArchiveMode.Create, true))
+            using (var w = new StreamWriter(zip.CreateEntry("OEBPS/ch1.html").Open()))
+                w.Write("<p>Lalka</p>");
 
-            using var stream = new DecryptingStream(key, 64);
-            stream.open(new MemoryStream(new EncryptionFacade(key).ProcessEncryption(text)));
-            stream.Seek(500, SeekOrigin.Begin);
-            var buffer = new byte[40];
-            int read = stream.Read(buffer, 0, buffer.Length);
+            var stream = new DecryptingStream(key, false);
+            stream.open(new MemoryStream(new EncryptionFacade(key).ProcessEncryption(epub.ToArray())));
+            var end = new byte[22];
+            stream.Seek(-end.Length, SeekOrigin.End);
+            Assert.That(stream.Read(end, 0, end.Length), Is.EqualTo(end.Length));
+            Assert.That(end, Is.EqualTo(epub.ToArray().TakeLast(end.Length)));
+            stream.Seek(0, SeekOrigin.Begin);
+            using IStorageProvider storage = new ZipStorage(new ZipArchive(stream), true, true);
+            using var reader = new StreamReader(storage.GetFile("OEBPS/ch1.html").OpenRead());
 
-            Assert.That(buffer.Take(read), Is.EqualTo(text.Skip(500).Take(40)));
+            Assert.That(stream.Length, Is.EqualTo(epub.Length));
+            Assert.That(reader.ReadToEnd(), Is.EqualTo("<p>Lalka</p>"));
         }
 
         [Test]
