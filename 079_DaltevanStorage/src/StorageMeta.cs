@@ -46,16 +46,5 @@ namespace Daltevan.Storage
                 Registered[storage.Name] = storage;
             }
         }
-
-        /// <summary>
-        /// The registered storage of that name, or null.
-        /// </summary>
-        public static StorageMeta Get(string name)
-        {
-            lock (Registered)
-            {
-                return name != null && Registered.TryGetValue(name, out var storage) ? storage : null;
-            }
-        }
     }
 }
