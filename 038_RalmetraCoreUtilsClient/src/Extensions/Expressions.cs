@@ -9,7 +9,7 @@ namespace Ralmetra.Core.Utils.Client.Extensions
         /// Accepts x =&gt; x.Prop, and also a body wrapped in a unary conversion, which a
         /// value-type property produces when the selector returns object.
         /// </summary>
-        public static string GetPropertyName<TType, TProperty>(Expression<Func<TType, TProperty>> propertySelector)
+        public static string GetPropertyName<TType, TProperty>(this Expression<Func<TType, TProperty>> propertySelector)
         {
             var memberExpression = propertySelector.Body as MemberExpression;
             if (memberExpression == null)

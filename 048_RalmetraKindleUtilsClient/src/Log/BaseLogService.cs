@@ -135,6 +135,14 @@ namespace Ralmetra.Kindle.Utils.Client.Log
 			{
 				Log(LogLevel.Trace, fullMessage, Option.None<Exception>());
 			}
+			LogTraceEvent(fullMessage);
+		}
+
+		/// <summary>
+		/// Records one entry in the rolling trace, whatever its level.
+		/// </summary>
+		public static void LogTraceEvent(string fullMessage)
+		{
 			lock (TraceLock)
 			{
 				// Inserting at the front keeps newest-first order; with 300 entries a new one
@@ -164,14 +172,7 @@ namespace Ralmetra.Kindle.Utils.Client.Log
 			// without being printed or printed without being recorded.
 			if (level >= TraceLogLevel)
 			{
-				lock (TraceLock)
-				{
-					Events.Insert(0, fullMessage);
-					if (Events.Count > EventsSize)
-					{
-						Events.RemoveAt(EventsSize);
-					}
-				}
+				LogTraceEvent(fullMessage);
 			}
 
 			if (level < PrintLogLevel)
