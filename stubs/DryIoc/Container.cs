@@ -148,7 +148,31 @@ namespace DryIoc
             Rules.ResolvesConcreteTypes && type.IsClass && !type.IsAbstract && !type.IsPrimitive && type != typeof(string)
             && !type.ContainsGenericParameters && !typeof(Delegate).IsAssignableFrom(type);
 
-        private bool CanResolve(Type type) => Find(type, null) != null || IsAutoConcrete(type);
+        /// <summary>
+        /// Registered, or a class one of whose constructors can be satisfied from the container.
+        /// </summary>
+        private bool CanResolve(Type type, HashSet<Type> visiting = null)
+        {
+            if (Find(type, null) != null)
+            {
+                return true;
+            }
+
+            visiting ??= new HashSet<Type>();
+            if (!IsAutoConcrete(type) || !visiting.Add(type))
+            {
+                return false;
+            }
+
+            try
+            {
+                return type.GetConstructors().Any(c => c.GetParameters().All(p => p.HasDefaultValue || CanResolve(p.ParameterType, visiting)));
+            }
+            finally
+            {
+                visiting.Remove(type);
+            }
+        }
 
         internal object Track(object created)
         {
