@@ -14,6 +14,14 @@ namespace Ralmetra.Mobile.IoC.DryIoc
         private readonly Container _container = new Container(Rules.Default.WithConcreteTypeDynamicRegistrations());
 
         /// <summary>
+        /// The adapter answers for IContainer itself, so constructors that take the container get it.
+        /// </summary>
+        public DryIocAdapter()
+        {
+            _container.RegisterInstance(this, typeof(IContainer));
+        }
+
+        /// <summary>
         /// The DryIoc container behind the adapter, for tests that change registrations directly.
         /// </summary>
         public Container GetTestContainer() => _container;

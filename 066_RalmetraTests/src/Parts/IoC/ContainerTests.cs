@@ -26,6 +26,13 @@ public class ContainerTests
         public int Count { get; }
     }
 
+    public class Holder
+    {
+        public Holder(IContainer container) => Container = container;
+
+        public IContainer Container { get; }
+    }
+
     private DryIocAdapter _container;
 
     [SetUp]
@@ -69,6 +76,7 @@ public class ContainerTests
         Assert.AreSame(dependency, consumer.Dependency);
         Assert.AreEqual("label", consumer.Label);
         Assert.AreEqual("named", _container.Resolve<Consumer>(new Parameter("label", "named")).Label);
+        Assert.AreSame(_container, _container.Resolve<Holder>().Container);
     }
 
     [Test]
