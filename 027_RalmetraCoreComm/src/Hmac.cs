@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-using PCLCrypto;
+using System.Security.Cryptography;
 
 namespace Ralmetra.Core.Comm
 {
@@ -14,12 +14,12 @@ namespace Ralmetra.Core.Comm
 
         internal static byte[] ComputeHMac(byte[] msg, byte[] secret)
         {
-            IHashAlgorithmProvider hasher = WinRTCrypto.HashAlgorithmProvider.OpenAlgorithm(HashAlgorithm.Sha1);
+            var hasher = SHA1.Create();
 
             //  step 1: if the key is longer than the block size, replace it with the SHA1 hash of the message
             if (secret.Length > BLOCK_SIZE)
             {
-                secret = hasher.HashData(msg);
+                secret = hasher.ComputeHash(msg);
             }
 
             //  step 2: if the key is shorter than the block size, pad it with zeros up to the block size
@@ -59,10 +59,10 @@ namespace Ralmetra.Core.Comm
             // step 6: hash the result of step 5 and write it over the start of the outer padding buffer
             byte[] step7 = new byte[BLOCK_SIZE + msg.Length];
             outerPad.CopyTo(step7, 0);
-            hasher.HashData(step5).CopyTo(step7, 0);
+            hasher.ComputeHash(step5).CopyTo(step7, 0);
 
             // step 8: hash it and return
-            return hasher.HashData(step7);
+            return hasher.ComputeHash(step7);
         }
 
         public static string ComputeHmacHex(String msg, byte[] secret)

@@ -204,7 +204,7 @@ namespace Ralmetra.Core.Comm.Data
             PutItem(id, new[] { val ? (byte)0xff : (byte)0 });
         }
 
-        public bool GetBool(ushort id, bool defaultVal)
+        public bool GetBool(ushort id, bool defaultVal = false)
         {
             var bytes = GetItem(id);
             if (bytes == null || bytes.Length < 1)
@@ -221,7 +221,7 @@ namespace Ralmetra.Core.Comm.Data
             PutItem(id, BitConverter.GetBytes(val));
         }
 
-        public int GetInt(ushort id, int defaultVal)
+        public int GetInt(ushort id, int defaultVal = 0)
         {
             var bytes = GetItem(id);
             if (bytes == null || bytes.Length < 4)
@@ -238,7 +238,7 @@ namespace Ralmetra.Core.Comm.Data
             PutItem(id, BitConverter.GetBytes(val));
         }
 
-        public long GetLong(ushort id, long defaultVal)
+        public long GetLong(ushort id, long defaultVal = 0)
         {
             var bytes = GetItem(id);
             if (bytes == null || bytes.Length < 8)

@@ -230,13 +230,13 @@ namespace Ralmetra.Core.Comm.Drm
                 else if (temp[0] == DOWNLOAD_LIMIT)
                     Limit = int.Parse(temp[1]);
                 else if (temp[0] == DOWNLOAD_PLATFORM)
-                    PlatformVersion = Ralmetra.Core.Comm.Drm.UrlUtils.encodeUrl(temp[1]);
+                    PlatformVersion = Ralmetra.Core.Comm.UrlUtils.encodeUrl(temp[1]);
                 else if (temp[0] == DOWNLOAD_PREV_VERSION)
                     PreviousVersion = long.Parse(temp[1]);
                 else if (temp[0] == DOWNLOAD_PROTOCOL)
                     ProtocolVersion = (Versions)int.Parse(temp[1]);
                 else if (temp[0] == DOWNLOAD_SYN_ID)
-                    SynIndex = Ralmetra.Core.Comm.Drm.UrlUtils.encodeUrl(temp[1]);
+                    SynIndex = Ralmetra.Core.Comm.UrlUtils.encodeUrl(temp[1]);
                 else if (temp[0] == DOWNLOAD_SYN_VERSION)
                     Version = long.Parse(temp[1]);
                 else if (temp[0] == DOWNLOAD_TIMESTAMP)
@@ -300,7 +300,7 @@ namespace Ralmetra.Core.Comm.Drm
             str.Append(CreatedDate.Ticks.ToString());
             str.Append(Limit.ToString());
 
-            return Ralmetra.Core.Comm.Drm.Hmac.ComputeHmacHex(str.ToString(), secret);
+            return Ralmetra.Core.Comm.Hmac.ComputeHmacHex(str.ToString(), secret);
         }
 
         public bool UseWatermark { get; set; }
@@ -323,7 +323,7 @@ namespace Ralmetra.Core.Comm.Drm
             // segment.
             str.AppendFormat("/{0}", UseWatermark ? DOWNLOAD_WATERMARKED_ROOT : DOWNLOAD_ROOT);
             str.AppendFormat("/{0}?", FileName);
-            str.AppendFormat("{0}={1}&", DOWNLOAD_SYN_ID, Ralmetra.Core.Comm.Drm.UrlUtils.encodeUrl(SynIndex));
+            str.AppendFormat("{0}={1}&", DOWNLOAD_SYN_ID, Ralmetra.Core.Comm.UrlUtils.encodeUrl(SynIndex));
             str.AppendFormat("{0}={1}&", DOWNLOAD_SYN_VERSION, Version);
             str.AppendFormat("{0}={1}&", DOWNLOAD_VALIDITY, ValidTimeMillis);
             // Ticks of the UTC creation time. The parser reads them back with DateTimeKind

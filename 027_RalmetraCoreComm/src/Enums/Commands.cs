@@ -125,6 +125,10 @@ namespace Ralmetra.Core.Comm.Enums
         RETRIEVE_REFERRAL_URL_OK = 16410,
         DELETE_ACCOUNT_OK = 16412,
         GET_BOOKS_TO_DELETE = 16414,
-        GET_BOOKS_TO_DELETE_OK = 16416
+        GET_BOOKS_TO_DELETE_OK = 16416,
+
+        AUTH = AUTH_REQ,
+        ACTIVATE = ACTIVATE_REQ,
+        CORE_UPD = CORE_UPD_REQ
     }
 }

@@ -2,7 +2,6 @@ using System.Net.Sockets;
 using Ralmetra.Core.Comm.Packets;
 using Ralmetra.Core.Comm.Packets.Responses;
 using Ralmetra.Core.Comm.Events;
-using Ralmetra.Core.Comm.Security;
 using System;
 
 namespace Ralmetra.Core.Comm.Enums

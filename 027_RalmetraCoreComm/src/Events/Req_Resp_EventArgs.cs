@@ -2,7 +2,6 @@ using System.Data.Common;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using Ralmetra.Core.Comm;
-using Ralmetra.Core.Comm.Transactions;
 using Ralmetra.Core.Comm.Packets.Responses;
 using Ralmetra.Core.Comm.Packets.Requests;
 using Ralmetra.Core.Comm.Packets;
@@ -62,7 +61,7 @@ public RequestEventArgs(Ralmetra.Core.Comm.Packets.Packet r, AbstractConnection 
 		/// <param name="ac">połączenie - źródło odpowiedzi</param>
 		/// <param name="resp">pakiet - nadesłana odpowiedź</param>
 		/// <param name="reader">BinaryReader - żródło dodatkowych danych + odpowiedź</param>
-		public ResponseEventArgs(AbstractConnection ac,Ralmetra.Core.Comm.Packets.Packet resp,BinaryReader reader)
+		public ResponseEventArgs(AbstractConnection ac,Ralmetra.Core.Comm.Packets.Packet resp,BinaryReader reader = null)
 		{
 			src = ac;
 			this.resp = resp;

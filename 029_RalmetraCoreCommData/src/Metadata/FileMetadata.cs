@@ -1,6 +1,5 @@
 using Ralmetra.Core;
 using System;
-using Ralmetra.Core.Comm.Data.Listeners_Objects.Filters;
 using Ralmetra.Core.Comm.Data.Deprecated.Version_5.Metadata;
 using Ralmetra.Core.Comm.Data.ListItems;
 

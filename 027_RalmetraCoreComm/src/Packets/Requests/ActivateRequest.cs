@@ -28,19 +28,19 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		public override uint Length {
 			get {
 				var ret = base.Length + (uint)(deviceCode != null ? deviceCode.Length + 2 : 2);
-				if (PacketVersion < 16) return ret;
+				if (PacketVersion < Versions.V16) return ret;
 				return ret + 2 + (uint)(locale?.Length ?? 0);
 			}
 		}
 		
 		public ActivateRequest ()
 		{
-			Type = (ushort) Enums.Commands.ACTIVATE;
+			Type = (short) Enums.Commands.ACTIVATE;
 		}
 		
 		public ActivateRequest (int version) : base (version)
 		{
-			Type = (ushort) Enums.Commands.ACTIVATE;
+			Type = (short) Enums.Commands.ACTIVATE;
 		}
 		
 		public ActivateRequest (BinaryReader reader, Versions ver) : base (reader)
@@ -50,7 +50,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 			short devCodeLen = reader.ReadInt16();
 			if (devCodeLen > 0) deviceCode = reader.ReadBytes(devCodeLen);
 
-			if (Version >= 16)
+			if (Version >= Versions.V16)
 			{
 				short localeLen = reader.ReadInt16();
 				if (localeLen > 0) locale = reader.ReadBytes(localeLen);

@@ -41,12 +41,12 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		}
 		public AuthRequest ()
 		{
-			Type = (ushort)Enums.Commands.AUTH;
+			Type = (short)Enums.Commands.AUTH;
 		}
 
 		public AuthRequest (int version) : base (version)
 		{
-			Type = (ushort)Enums.Commands.AUTH;
+			Type = (short)Enums.Commands.AUTH;
 		}
 
 		protected internal AuthRequest (BinaryReader reader)

@@ -17,7 +17,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 
 		public BlockDeviceRequest()
 		{
-			Type = (ushort)Enums.Commands.BLOCK_DEVICE;
+			Type = (short)Enums.Commands.BLOCK_DEVICE;
 		}
 
 		internal BlockDeviceRequest(BinaryReader reader)

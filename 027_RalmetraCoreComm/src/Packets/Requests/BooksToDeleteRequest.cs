@@ -17,7 +17,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 
 		public BooksToDeleteRequest()
 		{
-			Type = (ushort)Enums.Commands.GET_BOOKS_TO_DELETE;
+			Type = (short)Enums.Commands.GET_BOOKS_TO_DELETE;
 		}
 
 		internal BooksToDeleteRequest(BinaryReader reader) : base(reader)

@@ -47,7 +47,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 
 		public ChangeDeviceCodeRequest()
 		{
-			Type = (ushort)Enums.Commands.CHANGE_DEVICE_CODE;
+			Type = (short)Enums.Commands.CHANGE_DEVICE_CODE;
 		}
 
 		internal ChangeDeviceCodeRequest(BinaryReader reader) : base(reader)

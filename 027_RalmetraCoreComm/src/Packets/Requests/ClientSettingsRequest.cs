@@ -1,5 +1,4 @@
 using System;
-using Ralmetra.Core.Comm.Serialization;
 
 namespace Ralmetra.Core.Comm.Packets.Requests
 {

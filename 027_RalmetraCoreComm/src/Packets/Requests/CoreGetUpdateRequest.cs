@@ -43,7 +43,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		public CoreGetUpdateRequest()
 		{
 			Length = 24;
-			Type = (ushort)Enums.Commands.GET_CORE_UPD;
+			Type = (short)Enums.Commands.GET_CORE_UPD;
 		}
 
 		internal CoreGetUpdateRequest(BinaryReader reader)

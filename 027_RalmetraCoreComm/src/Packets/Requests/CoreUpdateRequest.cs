@@ -43,7 +43,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		public CoreUpdateRequest()
 		{
 			Length = 24;
-			Type = (ushort)Enums.Commands.CORE_UPD;
+			Type = (short)Enums.Commands.CORE_UPD;
 		}
 
 		internal CoreUpdateRequest(BinaryReader reader)

@@ -43,7 +43,9 @@ namespace Ralmetra.Core.Comm.Packets.Requests
     {
         BackgroundAuthentication,
         InteractiveAuthentication,
-        Purchase
+        Purchase,
+
+        Pdf = BackgroundAuthentication
     }
 
     /// <summary>

@@ -50,6 +50,9 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
         USER_REFERRAL_URL = 39,
         BRAND_COLLECTION_ID = 40,
         NEED_TO_FETCH_BOOKS_TO_DELETE = 41,
+
+        MAX_DOWNLOAD_COUNT = MAX_DOWNLOADS,
+        WORDS_REFILL_LIMIT = WORDS_INIT_LIMIT,
     }
     public enum UnlimitedError : int {
         OK = 0,

@@ -74,9 +74,9 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue.New
             base.PutLong((ushort)id, val);
         }
 
-        protected long GetLong(CatalogueData id)
+        protected long GetLong(CatalogueData id, long defaultVal = 0)
         {
-            return GetLong((ushort)id, 0);
+            return GetLong((ushort)id, defaultVal);
         }
 
         /// <summary>

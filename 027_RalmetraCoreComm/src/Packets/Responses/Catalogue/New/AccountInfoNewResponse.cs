@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Ralmetra.Core.Comm.Packets;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
-using Ralmetra.Core.Comm.Utility;
 
 namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue.New
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Ralmetra.Core.Comm.Packets.Responses.Base;
 using System;
 using Ralmetra.Core.Comm.Enums;
 

@@ -8,6 +8,12 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
     /// state as a nested packet under key 1044.
     /// </summary>
     public class ManagementTransactionResponse : ACatalogueNewResponse {
+        private enum TransactionFields : ushort {
+            TransactionGuid = ManagementData.TRAN_GUID,
+            TransactionResult = ManagementData.TRAN_STATUS,
+            RedirectUrl = ManagementData.REDIRECT_URL,
+        }
+
         public ManagementTransactionResponse() {
             Type = 4100;
         }

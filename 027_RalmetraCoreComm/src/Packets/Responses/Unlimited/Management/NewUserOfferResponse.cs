@@ -8,6 +8,14 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
     /// kept as map fields.
     /// </summary>
     public class NewUserOfferResponse : ACatalogueNewResponse {
+        private enum PacketFields : ushort {
+            PromoImageUrl = ManagementData.PROMO_IMAGE,
+            MainBoldText = ManagementData.PROMO_TEXT_BOLD,
+            MainText = ManagementData.PROMO_TEXT,
+            AdditionalPromoText = ManagementData.ADDITIONAL_TEXT,
+            TrialDays = ManagementData.TRIAL_DAYS,
+        }
+
         public NewUserOfferResponse() {
             Type = 4096;
         }

@@ -9,6 +9,14 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
     /// Promo image with its size and a link target, given either as a URL or as a book id.
     /// </summary>
     public sealed class PromoImageResponse : ACatalogueNewResponse {
+        private enum PacketFields : ushort {
+            PromoImageUrl = ManagementData.PROMO_IMAGE_URL,
+            PromoImageWidth = ManagementData.PROMO_IMAGE_WIDTH,
+            PromoImageHeight = ManagementData.PROMO_IMAGE_HEIGHT,
+            TargetBookId = ManagementData.PROMO_IMAGE_TARGET_SYN_ID,
+            TargetUrl = ManagementData.PROMO_IMAGE_TARGET_URL,
+        }
+
         public PromoImageResponse() {
             Type = 4104;
         }

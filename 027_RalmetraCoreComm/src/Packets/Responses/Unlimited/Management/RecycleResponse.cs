@@ -7,6 +7,11 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
     /// Result of a recycle request: the outcome status and how many recycles remain.
     /// </summary>
     public sealed class RecycleResponse : ACatalogueNewResponse {
+        private enum PacketFields : ushort {
+            RecyclesLeft = ManagementData.RECYCLES_LEFT,
+            RecyclesStatus = ManagementData.RECYCLE_STATUS,
+        }
+
         public RecycleResponse() {
             Type = 4102;
         }
