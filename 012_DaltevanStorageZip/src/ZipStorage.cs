@@ -10,7 +10,7 @@ namespace Daltevan.Storage.Zip
         private readonly bool disposeZip;
 
         public ZipStorage(ZipArchive zip, bool disposeZip = false, bool readOnly = false)
-            : base(zip, null, readOnly, zip.Entries.Any() ? zip.Entries.Max(e => e.LastWriteTime) : DateTimeOffset.Now)
+            : base(zip, (ZipArchiveEntry)null, readOnly, zip.Entries.Any() ? zip.Entries.Max(e => e.LastWriteTime) : DateTimeOffset.Now)
         {
             this.disposeZip = disposeZip;
             if (!readOnly)

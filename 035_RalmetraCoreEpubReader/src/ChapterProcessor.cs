@@ -1212,7 +1212,7 @@ namespace Ralmetra.Core.Epub.Reader
                                 if (string.IsNullOrEmpty(result.InlinedHeadContent))
                                 {
                                     throw new InvalidEpubException(
-                                        "no head tag in " + result.OriginalChapter.ZipPath);
+                                        "no head tag in " + result.OriginalChapter.ZipPath, null);
                                 }
                                 continueCollectingTags = true;
                                 appendHtml = false;

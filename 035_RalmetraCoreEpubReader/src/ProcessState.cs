@@ -66,7 +66,7 @@ namespace Ralmetra.Core.Epub.Reader
         /// </summary>
         public bool RawCopyCurrentChunk { get; set; }
 
-        public List<(string tag, string attr)> TagsOpenedInBody { get; set; }
+        public List<(string tag, string attributes)> TagsOpenedInBody { get; set; }
 
         public int TotalFilePositionCount { get; set; }
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
-using Ionic.Zip;
+using System.IO.Compression;
+using Daltevan.Storage;
+using Daltevan.Storage.Zip;
 using Ralmetra.Core.Epub.Reader.Container;
 
 namespace Ralmetra.Core.Epub.Reader {
@@ -28,12 +30,12 @@ namespace Ralmetra.Core.Epub.Reader {
 			stream = s;
 		}
 
-        public ZipFile OpenZip()
+        public IStorageProvider OpenZip()
 		{
             if( stream != null )
-                return ZipFile.Read(stream, false);
+                return new ZipStorage(new ZipArchive(stream, ZipArchiveMode.Read, true), true, true);
 
-            return ZipFile.Read( path );
+            return new ZipStorage(ZipFile.OpenRead( path ), true, true);
 		}
 
 		#region IBookData Members

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Daltevan.Storage;
-using Ralmetra.Core.References;
 
 namespace Ralmetra.Core.Epub.Reader.Container
 {

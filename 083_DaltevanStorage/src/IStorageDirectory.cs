@@ -1,0 +1,7 @@
+namespace Daltevan.Storage
+{
+    public interface IStorageDirectory : IStorageItem, IStorageContainer
+    {
+        IStorageDirectory Parent { get; }
+    }
+}
