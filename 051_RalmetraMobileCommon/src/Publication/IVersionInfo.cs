@@ -1,5 +1,6 @@
 using Ralmetra.Core.Audio;
 using Ralmetra.Core.Epub;
+using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.IoC;
 using System;
 using System.Collections.Generic;
@@ -353,11 +354,5 @@ namespace Ralmetra.Mobile.Common.Publication
         IEnumerable<IVersionInfo> GetAllFragments();
 
         IEnumerable<IVersionInfo> GetByIds(List<long> ids);
-    }
-
-    public enum PresentationMode
-    {
-        Epub,
-        Audio,
     }
 }

@@ -1,0 +1,9 @@
+namespace Ralmetra.Mobile.Common.Data
+{
+    public enum OsType
+    {
+        Android,
+        iOS,
+        Droid = Android,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ralmetra.Mobile.Common.Data
+{
+    public enum PreferredPlayerView
+    {
+        Full,
+    }
+}

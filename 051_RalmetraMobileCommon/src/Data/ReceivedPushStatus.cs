@@ -1,0 +1,10 @@
+namespace Ralmetra.Mobile.Common.Data
+{
+    public enum ReceivedPushStatus
+    {
+        Shown,
+        SyncRequested,
+        Invalid,
+        InvalidJson,
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Ralmetra.Mobile.Common.Data
+{
+    /// <summary>
+    /// Shelf filters; several can be active at once, stored together as one int.
+    /// </summary>
+    [Flags]
+    public enum ShelfFilterKind
+    {
+        Recent = 1 << 0,
+        ReadyForOffline = 1 << 1,
+        Kindle = 1 << 2,
+    }
+}

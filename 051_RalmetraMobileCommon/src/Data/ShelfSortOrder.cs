@@ -1,0 +1,8 @@
+namespace Ralmetra.Mobile.Common.Data
+{
+    public enum ShelfSortOrder
+    {
+        LastUpdate,
+        ByLastReadDateDsc,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ralmetra.Mobile.Common.Data
+{
+    public enum ViewerOrientation
+    {
+        System,
+        Portrait,
+    }
+}
