@@ -58,7 +58,7 @@ namespace Ralmetra.Mobile.Localization
 		/// </summary>
 		/// <returns>The exception message.</returns>
 		/// <param name="e">Exception.</param>
-		public string GetExceptionMessage(Exception e)
+		public string GetExceptionMessage(Exception e, bool sendReportWhenUnknown = true)
 		{
 			if (e == null)
 			{

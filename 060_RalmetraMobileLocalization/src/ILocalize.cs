@@ -20,7 +20,7 @@ namespace Ralmetra.Mobile.Localization
 
 		IObservable<Unit> ObserveLocaleChange();
 
-		string GetExceptionMessage(Exception e);
+		string GetExceptionMessage(Exception e, bool sendReportWhenUnknown = true);
 
 		string GetProtocolExceptionMessage(string msg);
 

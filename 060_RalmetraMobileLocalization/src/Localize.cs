@@ -2,6 +2,7 @@ namespace Ralmetra.Mobile.Localization;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using Core.Comm;
 using Core.Comm.Exceptions;
@@ -13,7 +14,7 @@ using Optional;
 using Common.Exceptions;
 using HttpException = Core.Comm.Exceptions.HttpException;
 
-public class Localize : ILocalize
+public class Localize : BaseLocalize, ILocalize
 {
     private const string MessageNetwork = "no such host is known";
     private const string MessageNetwork2 = "nameresolutionfailure";
@@ -67,6 +68,23 @@ public class Localize : ILocalize
     }
 
     public string ErrorHashFailed => "hash_failed";
+
+    private CultureInfo _lastLocale;
+
+    public override CultureInfo GetCurrentCultureInfo() => CultureInfo.CurrentUICulture;
+
+    /// <summary>
+    /// Listeners are notified only when the UI culture differs from the one seen at the last call.
+    /// </summary>
+    public override void SetLocale()
+    {
+        var culture = GetCurrentCultureInfo();
+        if (!culture.Equals(_lastLocale))
+        {
+            _lastLocale = culture;
+            NotifyLocaleChange();
+        }
+    }
 
     public string GetExceptionMessage(Exception e, bool sendReportWhenUnknown = true)
     {
