@@ -48,7 +48,7 @@ namespace Mono.Data.Sqlite
             };
             foreach (Microsoft.Data.Sqlite.SqliteParameter p in Parameters)
             {
-                clone.Parameters.Add(new SqliteParameter(p.ParameterName, p.Value) { Direction = p.Direction, Size = p.Size });
+                clone.Parameters.Add(new SqliteParameter(p.ParameterName, p.Value) { Direction = p.Direction });
             }
             return clone;
         }
