@@ -26,6 +26,7 @@ namespace Ralmetra.Core.MobiSlim
         private const int Utf8CodePage = 65001;
 
         // EXTH record types.
+        internal const uint AuthorType = 100;
         internal const uint AsinType = 113;
         internal const uint Kf8BoundaryType = 121;
         internal const uint WatermarkType = 208;
@@ -111,6 +112,12 @@ namespace Ralmetra.Core.MobiSlim
             }
 
             return TextEncoding().GetString(_record, offset, length);
+        }
+
+        /// <summary>The first author (EXTH 100), or null.</summary>
+        public string ReadAuthor()
+        {
+            return ReadExthString(AuthorType);
         }
 
         /// <summary>

@@ -1,0 +1,136 @@
+// Stand-in for the product's book service (stubs/Server): an HTTP server on 127.0.0.1 that answers
+// the programs' own client calls from a folder of books and a JSON state file.
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace StubServer
+{
+    public sealed partial class BookServer : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly string _account;
+        private readonly string _password;
+        private DateTime? _paidUntil;
+
+        public BookServer(int port, string booksFolder, string account, string password)
+        {
+            Port = port;
+            _account = account ?? throw new ArgumentNullException(nameof(account));
+            _password = password ?? throw new ArgumentNullException(nameof(password));
+            State = ServerState.Load(booksFolder);
+            Library = new Library(booksFolder, State);
+            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        }
+
+        public int Port { get; }
+
+        /// <summary>The address the resolver hands out, so the programs come back here.</summary>
+        public string Address => $"127.0.0.1:{Port}";
+
+        public Library Library { get; }
+
+        public ServerState State { get; }
+
+        /// <summary>
+        /// Subscription and purchase answer unpaid. Only an in-process caller (a test) may set a paid
+        /// period; no command-line option, setting or file reaches this.
+        /// </summary>
+        public void SetPaidUntil(DateTime? utc) => _paidUntil = utc;
+
+        private bool IsPaid => _paidUntil.HasValue && _paidUntil.Value > DateTime.UtcNow;
+
+        private bool IsAccount(string login, string password) => login == _account && password == _password;
+
+        public void Start()
+        {
+            Library.Scan();
+            _listener.Start();
+            Task.Run(AcceptLoop);
+        }
+
+        public void Dispose()
+        {
+            if (_listener.IsListening)
+            {
+                _listener.Stop();
+            }
+
+            _listener.Close();
+        }
+
+        private async Task AcceptLoop()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await _listener.GetContextAsync();
+                }
+                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
+                {
+                    return;
+                }
+
+                _ = Task.Run(() => Handle(context));
+            }
+        }
+
+        private void Handle(HttpListenerContext context)
+        {
+            var request = context.Request;
+            var response = context.Response;
+            try
+            {
+                string path = request.Url.AbsolutePath.TrimEnd('/');
+                if (!Route(request, response, path))
+                {
+                    WriteText(response, 404, "no such call: " + request.HttpMethod + " " + path);
+                }
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine($"{request.HttpMethod} {request.Url}: {e}");
+                WriteText(response, 500, e.Message);
+            }
+            finally
+            {
+                response.Close();
+            }
+        }
+
+        private bool Route(HttpListenerRequest request, HttpListenerResponse response, string path)
+        {
+            if (path.StartsWith("/v2/", StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleAuthApi(request, response, path);
+            }
+
+            return false;
+        }
+
+        private static void WriteText(HttpListenerResponse response, int status, string text)
+        {
+            response.StatusCode = status;
+            response.ContentType = "text/plain; charset=utf-8";
+            byte[] body = Encoding.UTF8.GetBytes(text);
+            response.OutputStream.Write(body, 0, body.Length);
+        }
+
+        private static void WriteJson(HttpListenerResponse response, object value)
+        {
+            response.ContentType = "application/json; charset=utf-8";
+            byte[] body = Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(value));
+            response.OutputStream.Write(body, 0, body.Length);
+        }
+
+        private static string ReadBody(HttpListenerRequest request)
+        {
+            using var reader = new StreamReader(request.InputStream, Encoding.UTF8);
+            return reader.ReadToEnd();
+        }
+    }
+}

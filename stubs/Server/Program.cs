@@ -1,0 +1,34 @@
+// Stand-in for the product's book service (stubs/Server): command line.
+using System;
+using System.IO;
+using System.Threading;
+
+namespace StubServer
+{
+    public static class Program
+    {
+        private const string Usage = "usage: Server <port> <books folder> <account login> <account password>";
+
+        public static int Main(string[] args)
+        {
+            if (args.Length != 4 || !int.TryParse(args[0], out int port) || !Directory.Exists(args[1]))
+            {
+                Console.Error.WriteLine(Usage);
+                return 2;
+            }
+
+            using var server = new BookServer(port, args[1], args[2], args[3]);
+            server.Start();
+            Console.WriteLine($"Serving {server.Library.Books.Count} books from {args[1]} on http://{server.Address}/ (Ctrl+C stops)");
+
+            var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (_, e) =>
+            {
+                e.Cancel = true;
+                stop.Set();
+            };
+            stop.Wait();
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,59 @@
+// Stand-in for the product's book service (stubs/Server): the service's state (books, devices,
+// the user's synced items), kept as a JSON file beside the books.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+
+namespace StubServer
+{
+    public sealed class Device
+    {
+        public long Id { get; set; }
+        public string Code { get; set; }
+    }
+
+    /// <summary>One synced item of the user (position, bookmark, quote, note, shelf...), stored as the client sent it.</summary>
+    public sealed class SyncRecord
+    {
+        public string Kind { get; set; }
+        public string Key { get; set; }
+        public long BookId { get; set; }
+        public DateTime Modified { get; set; }
+        public byte[] Data { get; set; }
+    }
+
+    public sealed class ServerState
+    {
+        public const string FileName = "server-state.json";
+
+        [JsonIgnore]
+        public string Path { get; private set; }
+
+        public long NextBookId { get; set; } = 1;
+        public long NextDeviceId { get; set; } = 1;
+        public List<Book> Books { get; set; } = new List<Book>();
+        public List<Device> Devices { get; set; } = new List<Device>();
+        public List<SyncRecord> SyncItems { get; set; } = new List<SyncRecord>();
+        public List<long> Trash { get; set; } = new List<long>();
+        public long SyncSequence { get; set; }
+
+        public static ServerState Load(string booksFolder)
+        {
+            string path = System.IO.Path.Combine(booksFolder, FileName);
+            var state = File.Exists(path)
+                ? JsonConvert.DeserializeObject<ServerState>(File.ReadAllText(path)) ?? new ServerState()
+                : new ServerState();
+            state.Path = path;
+            return state;
+        }
+
+        /// <summary>Writes the whole state; callers hold the lock on this object.</summary>
+        public void Save()
+        {
+            string temp = Path + ".tmp";
+            File.WriteAllText(temp, JsonConvert.SerializeObject(this, Formatting.Indented));
+            File.Move(temp, Path, true);
+        }
+    }
+}
