@@ -51,7 +51,7 @@ namespace StubServer
                     WriteJson(response, new UserApiResponse { Status = StatusCode.GeneralError, ErrorMessage = "the account cannot be changed" });
                     return true;
                 case "/v2/auth" when method == "POST":
-                    WriteJson(response, new RegisterResponse(RegisterStatus.Error, "registration is closed"));
+                    WriteJson(response, new RegisterResponse(RegisterStatus.UnknownError, "registration is closed"));
                     return true;
                 case "/v2/auth" when method == "PUT":
                     response.StatusCode = (int)HttpStatusCode.Forbidden;
