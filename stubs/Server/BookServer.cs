@@ -109,6 +109,11 @@ namespace StubServer
                 return HandleAuthApi(request, response, path);
             }
 
+            if (path.StartsWith("/v1/", StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleApi3(request, response, path);
+            }
+
             return false;
         }
 
