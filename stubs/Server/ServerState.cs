@@ -13,13 +13,16 @@ namespace StubServer
         public string Code { get; set; }
     }
 
-    /// <summary>One synced item of the user (position, bookmark, quote, note, shelf...), stored as the client sent it.</summary>
+    /// <summary>
+    /// One synced item of the user (position, bookmark, quote, note, shelf, rating...): its kind, its
+    /// sync id, its modification stamp and its bytes as the client sent them.
+    /// </summary>
     public sealed class SyncRecord
     {
         public string Kind { get; set; }
         public string Key { get; set; }
-        public long BookId { get; set; }
-        public DateTime Modified { get; set; }
+        public long Modified { get; set; }
+        public bool WithDictionary { get; set; }
         public byte[] Data { get; set; }
     }
 
@@ -36,7 +39,6 @@ namespace StubServer
         public List<Device> Devices { get; set; } = new List<Device>();
         public List<SyncRecord> SyncItems { get; set; } = new List<SyncRecord>();
         public List<long> Trash { get; set; } = new List<long>();
-        public long SyncSequence { get; set; }
 
         public static ServerState Load(string booksFolder)
         {

@@ -1,0 +1,348 @@
+// Stand-in for the product's book service (stubs/Server): the binary core protocol at
+// /svc/sync/core.aspx, packets read and written with 027's own packet classes.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Ralmetra.Core.Comm.Data.ListItems;
+using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
+using Ralmetra.Core.Comm.Enums;
+using Ralmetra.Core.Comm.Packets;
+using Ralmetra.Core.Comm.Packets.Requests;
+using Ralmetra.Core.Comm.Packets.Requests.Trash;
+using Ralmetra.Core.Comm.Packets.Responses;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+
+namespace StubServer
+{
+    public sealed partial class BookServer
+    {
+        private const long UserId = 1;
+
+        /// <summary>Session id (32 characters) -> device id; sessions last while the server runs.</summary>
+        private readonly ConcurrentDictionary<string, long> _sessions = new ConcurrentDictionary<string, long>();
+
+        private void HandleCore(HttpListenerRequest request, HttpListenerResponse response)
+        {
+            Packet packet = ReadRequest(request);
+            Packet answer;
+            try
+            {
+                answer = Answer(packet);
+            }
+            catch (CoreError e)
+            {
+                answer = new ErrorResponse(e.Error);
+            }
+
+            answer.ProtocolVersion = packet.ProtocolVersion;
+            using var body = new MemoryStream();
+            using (var writer = new BinaryWriter(body, Encoding.UTF8, true))
+            {
+                answer.ToStream(writer);
+            }
+
+            response.ContentType = "application/octet-stream";
+            response.ContentLength64 = body.Length;
+            body.Position = 0;
+            body.CopyTo(response.OutputStream);
+        }
+
+        /// <summary>
+        /// RequestFactory reads a login (AUTH_REQ_NEW) as the old AuthRequestV4 from protocol 4 on, so
+        /// a login is read here as the LoginRequest the client sent; every other packet goes through
+        /// RequestFactory.
+        /// </summary>
+        private static Packet ReadRequest(HttpListenerRequest request)
+        {
+            var body = new MemoryStream();
+            request.InputStream.CopyTo(body);
+            body.Position = 0;
+            var reader = new BinaryReader(body);
+            var header = new Packet(reader);
+            if (header.Type != (short)Commands.AUTH_REQ_NEW)
+            {
+                body.Position = 0;
+                return RequestFactory.ReadHttpRequest(reader, request.Headers);
+            }
+
+            var login = new ReadLoginRequest(reader);
+            Packet.CopyBaseInfo(header, login);
+            return login;
+        }
+
+        private sealed class ReadLoginRequest : LoginRequest
+        {
+            public ReadLoginRequest(BinaryReader reader)
+            {
+                DeserializeDictionary(reader);
+            }
+        }
+
+        private Packet Answer(Packet packet)
+        {
+            switch (packet)
+            {
+                case ActivateRequest activate:
+                    return Activate(activate);
+                case LoginRequest login:
+                    return Login(login);
+                case LogoutRequestNew logout:
+                    _sessions.TryRemove(logout.SessionId ?? string.Empty, out _);
+                    return new Packet { Type = (short)Commands.LOGOUT_OK };
+                case DocListRequest list:
+                    CheckSession(list.SessionId);
+                    return ListDocuments();
+                case DocRequest doc:
+                    CheckSession(doc.SessionId);
+                    return Download(doc.DocumentId, doc.RequestedVersion, new[] { new KeyValuePair<long, long>(0, -1) });
+                case DocPartsRequest parts:
+                    CheckSession(parts.SessionId);
+                    return Download(parts.DocumentId, parts.RequestedVersion, parts.Parts);
+                case SyncCustomListReq syncList:
+                    CheckSession(syncList.SessionId);
+                    return CompareSyncList(syncList);
+                case ExportRequest export:
+                    CheckSession(export.SessionId);
+                    return StoreSyncItems(export, ProtocolVersions.HandlesDictForSyncItems(export.PacketVersion));
+                case ImportRequest import:
+                    CheckSession(import.SessionId);
+                    return LoadSyncItems(import);
+                case TrashSyncRequest trash:
+                    CheckSession(trash.SessionId);
+                    return SyncTrash(trash);
+                default:
+                    throw new CoreError(Errors.ERR_UNIMPLEMENTED);
+            }
+        }
+
+        /// <summary>Activation registers the device code under a device id; only the account may activate.</summary>
+        private Packet Activate(ActivateRequest request)
+        {
+            CheckAccount(request.User, request.Password);
+            string code = Convert.ToBase64String(request.DeviceCode ?? Array.Empty<byte>());
+            Device device;
+            lock (State)
+            {
+                device = State.Devices.FirstOrDefault(d => d.Code == code);
+                if (device == null)
+                {
+                    device = new Device { Id = State.NextDeviceId++, Code = code };
+                    State.Devices.Add(device);
+                    State.Save();
+                }
+            }
+
+            var response = new ActivationUnlimitedResponse { DeviceId = device.Id, UserId = UserId, UserLogin = _account };
+            SetSubscription(response);
+            return response;
+        }
+
+        private Packet Login(LoginRequest request)
+        {
+            CheckAccount(request.User, request.Password);
+            lock (State)
+            {
+                if (State.Devices.All(d => d.Id != request.DeviceId))
+                {
+                    throw new CoreError(Errors.ERR_DEVICE_NOT_ACTIVATED);
+                }
+            }
+
+            string sessionId = Guid.NewGuid().ToString("N");
+            _sessions[sessionId] = request.DeviceId;
+            var response = new LoginUnlimitedResponse { SessionId = sessionId, RalmetraUserName = _account };
+            SetSubscription(response);
+            return response;
+        }
+
+        /// <summary>No subscription unless an in-process caller set a paid period (see SetPaidUntil).</summary>
+        private void SetSubscription(AbstractUnlimitedResponse response)
+        {
+            response.ServerTimestampUtc = DateTime.UtcNow;
+            response.State = IsPaid ? UnlimitedState.PERIOD : UnlimitedState.NEW_USER;
+            response.StateExpiresUtc = IsPaid ? _paidUntil.Value : DateTime.UtcNow;
+            response.DownloadsLeft = IsPaid ? (int?)null : 0;
+        }
+
+        private void CheckAccount(byte[] user, byte[] password)
+        {
+            if (!IsAccount(Encoding.UTF8.GetString(user ?? Array.Empty<byte>()), Encoding.UTF8.GetString(password ?? Array.Empty<byte>())))
+            {
+                throw new CoreError(Errors.ERR_WRONG_PASS);
+            }
+        }
+
+        private void CheckSession(string sessionId)
+        {
+            if (sessionId == null || !_sessions.ContainsKey(sessionId))
+            {
+                throw new CoreError(Errors.ERR_AUTH_EXPIRED);
+            }
+        }
+
+        private Packet ListDocuments()
+        {
+            var books = Library.Books;
+            using var raw = new MemoryStream();
+            foreach (var book in books)
+            {
+                var item = new DocumentListItem { Id = book.Id, Name = book.Title, Description = book.Author, Size = (int)book.Length, Version = book.Version };
+                item.encodeCategoryAndFileType(0, false, !book.IsMobi, false, book.IsMobi);
+                byte[] bytes = item.toByteArray();
+                raw.Write(bytes, 0, bytes.Length);
+            }
+
+            return new DocListResp { DocumentCount = books.Count, RawData = raw.ToArray() };
+        }
+
+        /// <summary>The file's bytes, or the parts asked for (offset, length; -1 = to the end).</summary>
+        private Packet Download(long documentId, long version, IEnumerable<KeyValuePair<long, long>> parts)
+        {
+            var book = Library.Find(documentId) ?? throw new CoreError(Errors.ERR_UNKNOWN_DOC);
+            if (version != 0 && version != book.Version)
+            {
+                throw new CoreError(Errors.ERR_INVALID_DOC_VERSION);
+            }
+
+            byte[] file = File.ReadAllBytes(Library.PathOf(book));
+            var data = new MemoryStream();
+            foreach (var (offset, length) in parts)
+            {
+                if (offset < 0 || offset > file.Length)
+                {
+                    throw new CoreError(Errors.ERR_UNKNOWN_FILE_PART);
+                }
+
+                data.Write(file, (int)offset, (int)(length < 0 ? file.Length - offset : Math.Min(length, file.Length - offset)));
+            }
+
+            data.Position = 0;
+            return new DocResp { CompressionMode = (byte)Compression.NO_COMPRESSION, DataStream = data };
+        }
+
+        /// <summary>
+        /// Compares the client's items of one kind with the stored ones: the client imports what the
+        /// server holds newer or only, and exports what it holds newer or only.
+        /// </summary>
+        private Packet CompareSyncList(SyncCustomListReq request)
+        {
+            string kind = request.ItemType.ToString();
+            var response = new SyncCustomListResp();
+            lock (State)
+            {
+                var stored = State.SyncItems.Where(r => r.Kind == kind).ToDictionary(r => r.Key);
+                foreach (var item in request.Items)
+                {
+                    string key = Convert.ToBase64String(item.Id);
+                    if (!stored.Remove(key, out var record) || record.Modified < item.TimeStamp)
+                    {
+                        response.addExportItem(item);
+                    }
+                    else if (record.Modified > item.TimeStamp)
+                    {
+                        response.addImportItem(new SyncItemId(item.Id, record.Modified));
+                    }
+                    else
+                    {
+                        response.addUnchangedItem(item);
+                    }
+                }
+
+                foreach (var record in stored.Values)
+                {
+                    response.addImportItem(new SyncItemId(Convert.FromBase64String(record.Key), record.Modified));
+                }
+            }
+
+            return response;
+        }
+
+        private Packet StoreSyncItems(ExportRequest request, bool withDictionary)
+        {
+            var response = new ExportResponse();
+            lock (State)
+            {
+                foreach (var item in request.Items)
+                {
+                    var id = item.SynchronizationId;
+                    string kind = item.Type.ToString(), key = Convert.ToBase64String(id.Id);
+                    var record = State.SyncItems.FirstOrDefault(r => r.Kind == kind && r.Key == key);
+                    if (record == null)
+                    {
+                        record = new SyncRecord { Kind = kind, Key = key };
+                        State.SyncItems.Add(record);
+                    }
+
+                    if (record.Modified <= item.ModificationTimestamp)
+                    {
+                        using var bytes = new MemoryStream();
+                        using (var writer = new BinaryWriter(bytes, Encoding.UTF8, true))
+                        {
+                            item.toStream(writer);
+                        }
+
+                        record.Modified = item.ModificationTimestamp;
+                        record.WithDictionary = withDictionary;
+                        record.Data = bytes.ToArray();
+                    }
+
+                    if (item is AbstractBookSyncItem bookItem)
+                    {
+                        response.add(bookItem);
+                    }
+                }
+
+                State.Save();
+            }
+
+            return response;
+        }
+
+        private Packet LoadSyncItems(ImportRequest request)
+        {
+            var response = new ImportResp();
+            lock (State)
+            {
+                foreach (var (type, id) in request.Items)
+                {
+                    string kind = type.ToString(), key = Convert.ToBase64String(id.Id);
+                    var record = State.SyncItems.FirstOrDefault(r => r.Kind == kind && r.Key == key)
+                        ?? throw new CoreError(Errors.ERR_NO_SUCH_USER_ITEM);
+                    response.add(AbstractSyncItem.read(new BinaryReader(new MemoryStream(record.Data)), record.WithDictionary));
+                }
+            }
+
+            return response;
+        }
+
+        private Packet SyncTrash(TrashSyncRequest request)
+        {
+            lock (State)
+            {
+                State.Trash = State.Trash.Union(request.TrashedItemIds ?? Array.Empty<long>())
+                    .Except(request.RestoredItemIds ?? Array.Empty<long>()).ToList();
+                State.Save();
+                var trashed = State.Trash.ToArray();
+                return new TrashSyncResponse
+                {
+                    TrashedItemIds = trashed,
+                    RestoredItemIds = Library.Books.Select(b => b.Id).Except(trashed).ToArray(),
+                };
+            }
+        }
+
+        private sealed class CoreError : Exception
+        {
+            public CoreError(Errors error) : base(error.ToString())
+            {
+                Error = error;
+            }
+
+            public Errors Error { get; }
+        }
+    }
+}
