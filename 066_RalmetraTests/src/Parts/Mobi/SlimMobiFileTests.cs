@@ -67,7 +67,7 @@ namespace Ralmetra.Tests.Parts.Mobi
             Assert.Throws<SlimMobiException>(() => SlimMobiFile.Load(new MemoryStream(bytes)));
         }
 
-        private static byte[] RalmetraBook()
+        internal static byte[] RalmetraBook()
         {
             var license = new byte[8];
             BE(license, 0, (uint)((long)(LicenseEnd - DateTime.UnixEpoch).TotalSeconds >> 32));
