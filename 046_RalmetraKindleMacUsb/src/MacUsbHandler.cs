@@ -168,6 +168,15 @@ namespace Ralmetra.Kindle.MacUsb
 
         private IntPtr connectFsEventStream = IntPtr.Zero;
 
+        private System.IO.FileSystemWatcher _folderWatcher;
+
+        /// <summary>
+        /// Setting: a folder that stands for the mounted Kindle volume. When set, the folder is
+        /// watched instead of /Volumes and the device is found there instead of through
+        /// system_profiler and diskutil.
+        /// </summary>
+        public string MountedKindleFolder { get; set; }
+
         public MacUsbHandler(IUIDispatcher dispatcher)
             : base(dispatcher)
         {
@@ -191,8 +200,15 @@ namespace Ralmetra.Kindle.MacUsb
                 // code can call it; a delegate held only by a local could be collected while the
                 // stream still uses it.
                 callback = Callback;
+                if (MountedKindleFolder != null)
+                {
+                    _folderWatcher = WatchFolder(MountedKindleFolder);
+                }
+                else
+                {
                 // Start and stop methods are called from same thread. Mac FSEventStream doesn't work properly without a dedicated run loop thread.
                 connectFsEventStream = StartLoop(out connectRunLoop, "/Volumes", "FSEventStreamConnect");
+                }
                 _usbContext.RegisterHotPlug();
 
                 // SerialDisposable disposes any earlier subscription when a new one is assigned,
@@ -219,8 +235,13 @@ namespace Ralmetra.Kindle.MacUsb
                 AttachingKindle = Option.None<IMountedDevice>();
                 CurrentKindle = Option.None<IMountedDevice>();
                 // Unschedule and release the FSEventStream
+                _folderWatcher?.Dispose();
+                _folderWatcher = null;
+                if (MountedKindleFolder == null)
+                {
                 // Start and stop methods are called from same thread. Mac FSEventStream doesn't work properly without a dedicated run loop thread.
                 connectFsEventStream = StopLoop(connectRunLoop, connectFsEventStream);
+                }
                 _usbContext.UnregisterHotPlug();
 
                 // Assigning Disposable.Empty disposes the current subscription but keeps the
@@ -234,6 +255,36 @@ namespace Ralmetra.Kindle.MacUsb
                 this.LogReport(e, "StopWatch exception");
                 throw;
             }
+        }
+
+        /// <summary>
+        /// Watches the parent of the Kindle folder: the folder appearing or vanishing is a volume
+        /// mounted or removed.
+        /// </summary>
+        private System.IO.FileSystemWatcher WatchFolder(string folder)
+        {
+            var full = System.IO.Path.GetFullPath(folder).TrimEnd(System.IO.Path.DirectorySeparatorChar);
+            var watcher = new System.IO.FileSystemWatcher(System.IO.Path.GetDirectoryName(full), System.IO.Path.GetFileName(full))
+            {
+                NotifyFilter = System.IO.NotifyFilters.DirectoryName
+            };
+            watcher.Created += (s, e) => TryDetectKindle(false, false);
+            watcher.Deleted += (s, e) => TryDetectKindle(false, true);
+            watcher.EnableRaisingEvents = true;
+            return watcher;
+        }
+
+        private Option<IMountedDevice, KindleDetectStatus> FindMountedFolder()
+        {
+            if (!System.IO.Directory.Exists(MountedKindleFolder))
+            {
+                return Option.None<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotDetected);
+            }
+
+            // The device that is already connected is kept, as for a volume found by its serial.
+            return CurrentKindle.Else(() => new MountedDevice(new GenericUsbDevice(MountedKindleFolder)).Some<IMountedDevice>())
+                .Map(Option.Some<IMountedDevice, KindleDetectStatus>)
+                .ValueOrFailure();
         }
 
         private IntPtr StartLoop(out Thread loop, string folder, string name)
@@ -392,6 +443,11 @@ namespace Ralmetra.Kindle.MacUsb
 
         private Option<IMountedDevice, KindleDetectStatus> DoFindPath()
         {
+            if (MountedKindleFolder != null)
+            {
+                return FindMountedFolder();
+            }
+
             try
             {
                 var p = new Process
@@ -471,7 +527,7 @@ namespace Ralmetra.Kindle.MacUsb
                     {
                         // The device that is already connected is returned as it is, so an
                         // existing connection object is kept and not replaced by a new one.
-                        return CurrentKindle.Match(Option.Some<IMountedDevice, KindleDetectStatus>, () => Option.None<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotFound));
+                        return CurrentKindle.Match(Option.Some<IMountedDevice, KindleDetectStatus>, () => Option.None<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotDetected));
                     }
                     // A Kindle entry that has no mount point is treated as an MTP device.
                     if (string.IsNullOrWhiteSpace(mountPoint))
@@ -533,7 +589,7 @@ namespace Ralmetra.Kindle.MacUsb
                                                         mounted = new MountedDevice(serialNum.Map(s => new GenericUsbDevice(s, mountPoint)).ValueOr(new GenericUsbDevice(mountPoint)));
                                                         // The first usable mount point wins; this result
                                                         // replaces any device found in the earlier pass.
-                                                        return mounted.SomeNotNull<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotFound);
+                                                        return mounted.SomeNotNull<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotDetected);
                                                     }
                                                 }
                                             }
@@ -545,11 +601,11 @@ namespace Ralmetra.Kindle.MacUsb
                 }
 
                 // mounted is null when no pass found a device, which becomes NotFound.
-                return mounted.SomeNotNull<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotFound);
+                return mounted.SomeNotNull<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotDetected);
             }
             catch (OpenDeviceException)
             {
-                return Option.None<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.ConnectionError);
+                return Option.None<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.AnotherAppIsReadingUsb);
             }
             catch (Exception e)
             {
@@ -557,7 +613,7 @@ namespace Ralmetra.Kindle.MacUsb
 
                 // Any other failure is logged and reported as NotFound, so a failed attempt can be
                 // retried by RetryAsync.
-                return Option.None<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotFound);
+                return Option.None<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotDetected);
             }
         }
 
@@ -587,7 +643,7 @@ namespace Ralmetra.Kindle.MacUsb
                     () =>
                     {
                         this.LogError("TryToFindMtpDevice Mtp device not found");
-                        return Option.None<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotFound);
+                        return Option.None<IMountedDevice, KindleDetectStatus>(KindleDetectStatus.NotDetected);
                     });
             }
         }
