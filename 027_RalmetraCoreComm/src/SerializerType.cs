@@ -12,6 +12,9 @@ namespace Ralmetra.Core.Comm
         BINARY_COMPATIBLE = 2,
         PLAIN = 3,
         WCF = 4,
-        JSON = 5
+        JSON = 5,
+
+        NetDataContractJson = JSON,
+        OPTIMIZED = BINARY
     }    
 }

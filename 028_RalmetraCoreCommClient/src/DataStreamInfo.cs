@@ -1,7 +1,6 @@
 using System.IO;
 using Ralmetra.Core.Comm.Drm;
 using Ralmetra.Core.Comm.Http;
-using Ralmetra.Core.Comm.Http.Protocols;
 using Ralmetra.Core.Comm.Packets.Responses;
 
 namespace Ralmetra.Core.Comm.Client

@@ -418,6 +418,12 @@ namespace Ralmetra.Core.Comm.Drm
         EPUB = 0,
         MOBI = 1,
         PDF = 2,
-        AUDIO = 3
+        AUDIO = 3,
+        /// <summary>Sample of a publication served as HTML.</summary>
+        Html = 4,
+
+        Text = EPUB,
+        Mobi = MOBI,
+        Pdf = PDF
     }
 }

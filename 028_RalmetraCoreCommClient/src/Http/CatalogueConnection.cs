@@ -3,6 +3,7 @@ using Ralmetra.Core.Comm.Drm;
 using Ralmetra.Core.Comm.Exceptions;
 using Ralmetra.Core.Comm.Events;
 using Ralmetra.Core.Comm.Packets;
+using Ralmetra.Core.Comm.Packets.Basic;
 using System;
 using System.IO;
 using System.Net;

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Ralmetra.Core.Comm.Data;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Newtonsoft.Json;
 
 namespace Ralmetra.Core.Comm.Push.Content

@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using Ralmetra.Core.Comm.Client.Http;
-using Ralmetra.Core.Comm.Client.Properties;
 using Ralmetra.Core.Comm.Data;
 using Ralmetra.Core.Comm.Data.Filters;
 using Ralmetra.Core.Comm.Data.ListItems;
