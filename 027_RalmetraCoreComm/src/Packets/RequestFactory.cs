@@ -177,9 +177,9 @@ namespace Ralmetra.Core.Comm.Packets
 
         private static Packet HandleVersion4(BinaryReader reader, Packet generic)
         {
-            // From V4 on, only AUTH_REQ_NEW reads a different layout; all other commands use the
-            // V1 table.
-            if (generic.Type != (int)Enums.Commands.AUTH_REQ_NEW) return HandleVersion1(reader, generic);
+            // From V4 on, only the old AUTH command (which AuthRequestV4 sends) reads a different
+            // layout; all other commands, LoginRequest's AUTH_REQ_NEW among them, use the V1 table.
+            if (generic.Type != (int)Enums.Commands.AUTH) return HandleVersion1(reader, generic);
 
             return new Ralmetra.Core.Comm.Version_4.Packets.Requests.AuthRequestV4(reader);
         }

@@ -1,0 +1,117 @@
+using System.Net;
+using System.Net.Sockets;
+using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Core.Comm.Data.Enums;
+using Ralmetra.Core.Comm.Data.Filters;
+using Ralmetra.Core.Comm.Data.ListItems;
+using Ralmetra.Core.Comm.Enums;
+using Ralmetra.Core.Comm.Exceptions;
+using Ralmetra.Core.Comm.Packets;
+using Ralmetra.Core.Comm.Packets.Requests;
+using Ralmetra.Core.Comm.Packets.Responses;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+
+namespace Ralmetra.Tests.Parts.Comm
+{
+    /// <summary>
+    /// CoreConnection (through CoreWrapper) against a core service on 127.0.0.1 that reads the
+    /// requests with RequestFactory and answers with the project's own response packets.
+    /// </summary>
+    public class CoreConnectionTests
+    {
+        private const string Session = "0123456789abcdef0123456789abcdef";
+        private const string CorePath = "/svc/sync/core.aspx";
+
+        private HttpListener listener;
+        private int port;
+        private Func<Packet, Packet> answer;
+        private List<Packet> received;
+
+        [SetUp]
+        public void StartServer()
+        {
+            received = new List<Packet>();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            Task.Run(Serve);
+        }
+
+        [TearDown]
+        public void StopServer()
+        {
+            listener.Close();
+        }
+
+        private async Task Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await listener.GetContextAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                var request = RequestFactory.ReadBinaryRequest(new BinaryReader(context.Request.InputStream));
+                received.Add(request);
+                var body = new MemoryStream();
+                answer(request).ToStream(new BinaryWriter(body));
+                context.Response.ContentLength64 = body.Length;
+                context.Response.OutputStream.Write(body.ToArray(), 0, (int)body.Length);
+                context.Response.Close();
+            }
+        }
+
+        private CoreWrapper Connect()
+        {
+            return new CoreWrapper("127.0.0.1", port, CorePath);
+        }
+
+        private static LoginUnlimitedResponse Login(CoreWrapper connection)
+        {
+            return connection.Login(new byte[] { 1 }, new byte[] { 2 }, 42, "5.0", 0, 1);
+        }
+
+        [Test]
+        public void LoginThenListDocuments()
+        {
+            var book = new DocumentListItem { Id = 5, Name = "Book", Version = 2, Size = 100 };
+            answer = request => request is LoginRequest
+                ? new LoginUnlimitedResponse { SessionId = Session }
+                : new DocListResp { DocumentCount = 1, RawData = book.toByteArray() };
+            var connection = Connect();
+
+            Assert.That(Login(connection).SessionId, Is.EqualTo(Session));
+            var documents = connection.ListDocuments(new List<AbstractQueryFilter>
+            {
+                new DocumentListFilter { Type = (short)FilterTypes.DOCUMENT_CONTENT_TYPE, Argument = DocumentContentType.Epub }
+            });
+
+            var listed = documents.Single();
+            Assert.That(listed.Id, Is.EqualTo(5));
+            Assert.That(listed.Name, Is.EqualTo("Book"));
+            Assert.That(listed.Version, Is.EqualTo(2));
+            var listRequest = (DocListRequest)received[1];
+            Assert.That(listRequest.SessionId, Is.EqualTo(Session));
+            Assert.That(AbstractQueryFilter.readFilter(listRequest.FilterData).Argument, Is.EqualTo(DocumentContentType.Epub));
+        }
+
+        [Test]
+        public void ErrorReplyBecomesItsException()
+        {
+            answer = request => new ErrorResponse(Errors.ERR_WRONG_PASS);
+
+            var error = Assert.Throws<SecurityException>(() => Login(Connect()));
+
+            Assert.That(error.Error, Is.EqualTo(Errors.ERR_WRONG_PASS));
+        }
+    }
+}

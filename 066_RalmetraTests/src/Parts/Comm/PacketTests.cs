@@ -1,0 +1,44 @@
+using System.Text;
+using Ralmetra.Core.Comm.Packets;
+using Ralmetra.Core.Comm.Packets.Requests;
+using Ralmetra.Core.Comm.Packets.Requests.Stats;
+
+namespace Ralmetra.Tests.Parts.Comm
+{
+    public class PacketTests
+    {
+        [Test]
+        public void LoginRequestIsReadBackAsWritten()
+        {
+            var book = new BookReadSessions { BookId = 7 };
+            book.AddReadSession(new SingleReadSession { ReadTimeSeconds = 90, WordCount = 300, WasListening = true });
+            var request = new LoginRequest
+            {
+                User = Encoding.UTF8.GetBytes("anna"),
+                Password = Encoding.UTF8.GetBytes("secret"),
+                DeviceId = 42,
+                AppVersion = "5.0",
+                ClientSequenceNumber = 3
+            };
+            request.AddReadStats(book);
+            request.SaveSessions();
+
+            var stream = new MemoryStream();
+            request.ToStream(new BinaryWriter(stream));
+            stream.Position = 0;
+            var read = (LoginRequest)RequestFactory.ReadBinaryRequest(new BinaryReader(stream));
+
+            Assert.That(Encoding.UTF8.GetString(read.User), Is.EqualTo("anna"));
+            Assert.That(Encoding.UTF8.GetString(read.Password), Is.EqualTo("secret"));
+            Assert.That(read.DeviceId, Is.EqualTo(42));
+            Assert.That(read.AppVersion, Is.EqualTo("5.0"));
+            Assert.That(read.ClientSequenceNumber, Is.EqualTo(3));
+            var readBook = read.GetSessions().Single();
+            Assert.That(readBook.BookId, Is.EqualTo(7));
+            var session = readBook.GetSessions().Single();
+            Assert.That(session.ReadTimeSeconds, Is.EqualTo(90));
+            Assert.That(session.WordCount, Is.EqualTo(300));
+            Assert.That(session.WasListening, Is.True);
+        }
+    }
+}
