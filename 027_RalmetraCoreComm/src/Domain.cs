@@ -14,6 +14,13 @@ namespace Ralmetra.Core.Comm
         PLUS = 6,
         MOBILEBOX = 7,
         GOOGLE_PLAY = 8,
-        LAST_DUMMY = 9
+        LAST_DUMMY = 9,
+
+        Ralmetra = DEFAULT,
+        Play = PLAY,
+        Samsung = SAMSUNG,
+        TalvozoDe = TALVOZO,
+        TalvoZo = TALVOZO,
+        UnlimitedGPlay = GOOGLE_PLAY
     }
 }

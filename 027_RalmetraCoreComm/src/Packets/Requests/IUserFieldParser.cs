@@ -54,7 +54,9 @@ namespace Ralmetra.Core.Comm.Packets.Requests
     public enum UserDomain
     {
         Ralmetra = 100,
-        Pelrito = 101
+        Pelrito = 101,
+
+        Play = Ralmetra
     }
 
     /// <summary>
