@@ -11,6 +11,11 @@ namespace Ralmetra.Core.Comm.Data.Filters
     {
         protected override FilterClass ClassID => FilterClass.DOCUMENT;
 
+        /// <summary>
+        /// Filter type that selects documents by their content type.
+        /// </summary>
+        public const short Identifier = (short)FilterTypes.DOCUMENT_CONTENT_TYPE;
+
         public DocumentListFilter() { }
 
         internal DocumentListFilter(System.IO.BinaryReader raw) : base(raw) { }

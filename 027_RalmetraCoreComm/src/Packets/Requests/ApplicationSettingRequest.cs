@@ -1,4 +1,5 @@
 using System;
+using Ralmetra.Core.Comm.Serialization;
 
 namespace Ralmetra.Core.Comm.Packets.Requests
 {
