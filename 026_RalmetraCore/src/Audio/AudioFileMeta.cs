@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Ralmetra.Core.Audio.Converter;
 using Ralmetra.Core.Epub;
 
 namespace Ralmetra.Core.Audio

@@ -11,6 +11,11 @@ namespace Ralmetra.Core.Audio
         LastLessThan,
 
         /// <summary>
+        /// The same search as LastLessThan: the last position at or before the one asked for
+        /// </summary>
+        Precise = LastLessThan,
+
+        /// <summary>
         /// Closest position (nearest point)
         /// </summary>
         Closest

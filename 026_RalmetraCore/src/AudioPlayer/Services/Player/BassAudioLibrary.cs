@@ -1,5 +1,7 @@
+#if ANDROID
 using Android.Content;
 using Android.Media;
+#endif
 using Ralmetra.Core.Audio;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Un4seen.Bass;
@@ -55,25 +57,27 @@ public class BassAudioLibrary : IAudioLibrary
     {
         try
         {
+#if ANDROID
             AudioManager audioManager = (AudioManager)Android.App.Application.Context.GetSystemService(Context.AudioService);
             int sessionId = audioManager.GenerateAudioSessionId();
             // The audio session id is applied before BASS_Init so the device that init opens picks
             // it up.
             Bass.BASS_SetConfig((BASSConfig)BassConfigOption, sessionId);
+#endif
 
             if (!Bass.BASS_Init(-1, Frequency, (BASSInit)BassDeviceSoftware, IntPtr.Zero))
             {
                 var err = Bass.BASS_ErrorGetCode();
                 this.LogDebug($"Audio not initialized with error {err}");
+                return false;
             }
+            return true;
         }
         catch (Exception ex)
         {
             this.LogReport(ex, "Unable to init bass lib");
         }
 
-        // Returns false on every path, including when BASS_Init succeeds, so callers cannot use
-        // the result to tell success from failure.
         return false;
     }
 
