@@ -1,7 +1,0 @@
-namespace Daltevan.Storage
-{
-    public interface IStorageDirectory : IStorageItem, IStorageContainer
-    {
-        IStorageDirectory Parent { get; }
-    }
-}
