@@ -6,7 +6,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Ralmetra.Core.AudioPlayer.Model;
-using Ralmetra.Mobile.UI;
+using Ralmetra.Core.Utils.Client;
 using ReactiveUI;
 using Splat;
 
