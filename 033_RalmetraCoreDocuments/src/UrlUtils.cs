@@ -1,6 +1,7 @@
+#if ANDROID
 using Android.Text;
-using Java.Lang;
-using Java.Net;
+#endif
+using System.Net;
 
 namespace Ralmetra.Core.Documents
 {
@@ -9,14 +10,15 @@ namespace Ralmetra.Core.Documents
 		public static string encodeUrl (string s)
 		{
 			// Form encoding is used, so spaces become '+', not "%20".
-			return URLEncoder.Encode (s, "UTF-8");
+			return WebUtility.UrlEncode (s);
 		}
 
 		public static string decodeUrl (string s)
 		{
-			return URLDecoder.Decode (s, "UTF-8");
+			return WebUtility.UrlDecode (s);
 		}
 
+#if ANDROID
 		/// <summary>
 		/// Wraps plain text in a spannable so Html.ToHtml escapes it. The output may include
 		/// paragraph markup.
@@ -32,5 +34,6 @@ namespace Ralmetra.Core.Documents
 		{
 			return Android.Text.Html.FromHtml (s) .ToString ();
 		}
+#endif
 	}
 }

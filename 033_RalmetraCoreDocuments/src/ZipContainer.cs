@@ -1,5 +1,4 @@
 using System.IO;
-using System.IO.Compression;
 using Ionic.Zip;
 
 namespace Ralmetra.Core.Documents
@@ -21,8 +20,8 @@ namespace Ralmetra.Core.Documents
 		}
 
 		public ZipContainer(Stream s) {
-			// false keeps the entry order of the archive as read.
-			this.ZipFile = ZipFile.Read (s, false);
+			// The entries keep the order of the archive as read.
+			this.ZipFile = ZipFile.Read (s);
 		}
 
 		public Stream OpenInnerFile (string path)
@@ -31,7 +30,7 @@ namespace Ralmetra.Core.Documents
 			var entry = this.ZipFile [path];
 			if (entry == null)
 				return null;
-			return new SynchronizedStreamWrapper (() => entry.OpenSeekableReader (), this, path);
+			return new SynchronizedStreamWrapper (() => entry.OpenReader (), this, path);
 		}
 	}
 }

@@ -4,7 +4,9 @@ namespace Ralmetra.Core.Documents.Epub {
 	using System.Xml;
     using System.IO;
     using System.Xml.Serialization;
+#if ANDROID
     using Android.Runtime;
+#endif
     using Ralmetra.Core.Utils.Diag;
     using Ralmetra.Core.Documents.Serializers.Ncx;
 
@@ -14,12 +16,16 @@ namespace Ralmetra.Core.Documents.Epub {
     */
     [Serializable]
     [XmlRoot("ncx", Namespace = "http://www.daisy.org/z3986/2005/ncx/")]
+#if ANDROID
     [Preserve(AllMembers=true)]
+#endif
     public class Ncx {
         // Note that these don't match the documentation for the NCX format
         [Serializable]
         public class Head {
+#if ANDROID
             [Preserve]
+#endif
             public Head() { }
             
             
@@ -36,7 +42,9 @@ namespace Ralmetra.Core.Documents.Epub {
 
         [Serializable]
         public class DocTitle {
+#if ANDROID
             [Preserve]
+#endif
             public DocTitle() { }
 
             [XmlElement("text")]
@@ -56,7 +64,9 @@ namespace Ralmetra.Core.Documents.Epub {
 
         [Serializable]
         public class NavPoint {
+#if ANDROID
             [Preserve]
+#endif
             public NavPoint() { }
             
             [XmlAttribute]
@@ -106,7 +116,9 @@ namespace Ralmetra.Core.Documents.Epub {
 
             [Serializable]
             public class NavLabel {
+#if ANDROID
                 [Preserve]
+#endif
                 public NavLabel() { }
                 [XmlElement("text")]
                 public string label;
@@ -124,7 +136,9 @@ namespace Ralmetra.Core.Documents.Epub {
             [Serializable]
             public class Content {
                 string _src;
+#if ANDROID
                 [Preserve]
+#endif
                 public Content() { }
                 /// <summary>
                 /// Source document + anchor (relative to OPF file).
@@ -156,7 +170,9 @@ namespace Ralmetra.Core.Documents.Epub {
             }
         }
 
+#if ANDROID
         [Preserve]
+#endif
         public Ncx() { }
         [XmlElement]
         public Head head ;
