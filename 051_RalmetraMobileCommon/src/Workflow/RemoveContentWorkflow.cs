@@ -1,3 +1,4 @@
+using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Mobile.Common.Publication;
 using System;
