@@ -19,6 +19,7 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Db.Shelves;
 using Ralmetra.Mobile.Db.TextFragments.Models;
 using Ralmetra.Mobile.Db.Unlimited.Models;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.IoC;
 using Optional;
 using Optional.Collections;

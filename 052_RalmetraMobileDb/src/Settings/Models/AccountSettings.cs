@@ -1,5 +1,6 @@
 using Optional.Unsafe;
 using PropertyChanged;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Events;
 using Ralmetra.Mobile.Db.Models;

@@ -1,4 +1,5 @@
 using Optional.Unsafe;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Mobile.Db.DataAccess;
