@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
 using Core.Comm;
+using Core.Comm.Enums;
 using Core.Comm.Exceptions;
 using Core.Comm.Packets.Responses.Unlimited.Management;
 using Core.Utils.Client.Extensions;
@@ -164,7 +165,7 @@ public class Localize : BaseLocalize, ILocalize
             return Option.Some(StringResources.err_network);
         }
 
-        if (e is ProtocolException pe && pe.Error == ErrorType.TrialMerge)
+        if (e is ProtocolException pe && pe.Error == Errors.ERR_MERGE_NOT_ALLOWED_IN_TRIAL)
         {
             return Option.Some(StringResources.protocol_cannot_merge_accounts_when_one_of_them_is_in_trial_state);
         }
@@ -539,17 +540,17 @@ public class Localize : BaseLocalize, ILocalize
             {
                 switch (o)
                 {
-                    case RecycleRequestOutcome.DeviceRecycleAttemptsLimitExceeded:
+                    case RecycleRequestOutcome.NoRecycleAttemptsLeft:
                         return StringResources.KindleRecycleError_NoRecycleAttemptsLeft;
-                    case RecycleRequestOutcome.DeviceNotFoundInDatabase:
+                    case RecycleRequestOutcome.DeviceNotFound:
                         return StringResources.KindleRecycleError_DeviceNotFound;
-                    case RecycleRequestOutcome.TargetDeviceIsRegisteredByAnotherAccount:
+                    case RecycleRequestOutcome.DeviceRegisteredWithOtherUser:
                         return StringResources.KindleRecycleError_DeviceRegisteredWithOtherUser;
-                    case RecycleRequestOutcome.UserAccountDoesNotHaveUnlimitedPlan:
+                    case RecycleRequestOutcome.UserHasNoUnlimited:
                         return StringResources.KindleRecycleError_UserHasNoUnlimited;
-                    case RecycleRequestOutcome.CannotRecycleDeviceInInvalidState:
+                    case RecycleRequestOutcome.InvalidUnlimitedState:
                         return StringResources.KindleRecycleError_InvalidUnlimitedState;
-                    case RecycleRequestOutcome.CannotRecycleDeviceInTrialState:
+                    case RecycleRequestOutcome.RecycleNotAllowedInTrial:
                         return StringResources.KindleRecycleError_RecycleNotAllowedInTrial;
                     case RecycleRequestOutcome.NoVictimFound:
                         return StringResources.KindleRecycleError_NoVictimFound;
