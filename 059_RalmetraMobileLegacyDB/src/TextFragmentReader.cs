@@ -36,7 +36,7 @@ namespace Ralmetra.Mobile.LegacyDB
                         TextStart = reader.GetValueIfColumnExists<long>(columns, "text_start"),
                         TextLength = reader.GetValueIfColumnExists<long>(columns, "text_length"),
                         Content = reader.GetValueIfColumnExists<string>(columns, "content"),
-                        IsBookmark = reader.GetValueIfColumnExists<bool>(columns, "is_bookmark", isColumnOptional: true),
+                        IsBookmark = reader.GetValueIfColumnExists<bool>(columns, "is_bookmark"),
                         IsRemoved = reader.GetValueIfColumnExists<bool>(columns, "removed"),
                         CreatedDate = reader.GetValueIfColumnExists<System.DateTime>(columns, "date_created"),
                     };

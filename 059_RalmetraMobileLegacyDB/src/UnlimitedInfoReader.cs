@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Ralmetra.Core.Comm.Data;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Ralmetra.Mobile.LegacyDB.Models;
 using Mono.Data.Sqlite;
 

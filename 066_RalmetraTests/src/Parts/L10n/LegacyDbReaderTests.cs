@@ -1,0 +1,41 @@
+using Mono.Data.Sqlite;
+using Ralmetra.Mobile.LegacyDB;
+
+namespace Ralmetra.Tests.Parts.L10n
+{
+    public class LegacyDbReaderTests
+    {
+        [Test]
+        public void ReadsBookmarksAndShelfItemsOfAnOlderDocDb()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3");
+            var guid = Guid.NewGuid();
+            var created = new DateTime(2019, 5, 4, 10, 30, 0);
+            using (var conn = new SqliteConnection($"Data Source={path};"))
+            {
+                conn.Open();
+                // Schema as the older version's SqlDocDb creates it.
+                new SqliteCommand(@"CREATE TABLE Text_Fragment(id bigint PRIMARY KEY, id_version bigint NOT NULL, name nvarchar(128) DEFAULT NULL,
+                    guid varchar(40) NOT NULL UNIQUE, description ntext DEFAULT NULL, version bigint NOT NULL, last_sync_version bigint DEFAULT NULL,
+                    text_start bigint NOT NULL, text_length bigint NOT NULL DEFAULT 0, content ntext DEFAULT NULL, is_bookmark bit NOT NULL DEFAULT 1,
+                    date_created datetime NOT NULL, sync_to_face bit NOT NULL DEFAULT 1, removed bit NOT NULL DEFAULT 0);
+                    CREATE TABLE BookShelf_Version(id_shelf bigint NOT NULL, id_version bigint NOT NULL, assingment_date datetime NULL, PRIMARY KEY(id_shelf, id_version));
+                    INSERT INTO BookShelf_Version VALUES (3, 7, NULL);", conn).ExecuteNonQuery();
+                var insert = new SqliteCommand("INSERT INTO Text_Fragment(id, id_version, name, guid, version, text_start, date_created) VALUES (1, 7, 'ch 2', @g, 5, 1200, @d)", conn);
+                insert.Parameters.Add(new SqliteParameter("@g", guid.ToString()));
+                insert.Parameters.Add(new SqliteParameter("@d", created));
+                insert.ExecuteNonQuery();
+            }
+
+            var db = SqliteService.Instance.OpenDatabase(path);
+            var fragment = new TextFragmentReader().Read(db).Single();
+            var shelfItem = new BookShelfItemReader().Read(db).Single();
+            SqliteService.Instance.CloseDatabase(db);
+            File.Delete(path);
+
+            Assert.That((fragment.VersionId, fragment.RemoteId, fragment.TextStart, fragment.IsBookmark, fragment.IsRemoved, fragment.CreatedDate),
+                Is.EqualTo((7L, guid, 1200L, true, false, created)));
+            Assert.That((shelfItem.ShelfId, shelfItem.VersionId), Is.EqualTo((3L, 7L)));
+        }
+    }
+}
