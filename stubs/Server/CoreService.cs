@@ -165,7 +165,6 @@ namespace StubServer
             response.ServerTimestampUtc = DateTime.UtcNow;
             response.State = IsPaid ? UnlimitedState.PERIOD : UnlimitedState.NEW_USER;
             response.StateExpiresUtc = IsPaid ? _paidUntil.Value : DateTime.UtcNow;
-            response.DownloadsLeft = IsPaid ? (int?)null : 0;
         }
 
         private void CheckAccount(byte[] user, byte[] password)
