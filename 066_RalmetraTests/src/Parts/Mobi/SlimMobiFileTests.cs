@@ -10,12 +10,13 @@ namespace Ralmetra.Tests.Parts.Mobi
         private static readonly DateTime LicenseEnd = new DateTime(2027, 3, 1, 12, 0, 0, DateTimeKind.Utc);
 
         [Test]
-        public void Load_JointFile_ReadsTitleIdsWatermarkLicenseAndKf8Header()
+        public void Load_JointFile_ReadsTitleAuthorIdsWatermarkLicenseAndKf8Header()
         {
             var file = SlimMobiFile.Load(new MemoryStream(RalmetraBook()));
 
             Assert.That(file.Title, Is.EqualTo("Lalka"));
             Assert.That(file.PrimaryHeader.ReadTitle(), Is.EqualTo("Lalka – tom I"));
+            Assert.That(file.PrimaryHeader.ReadAuthor(), Is.EqualTo("Bolesław Prus"));
             Assert.That(file.PrimaryHeader.RalmetraBookId, Is.EqualTo(12345));
             Assert.That(file.PrimaryHeader.HasRalmetraWmTag, Is.True);
             Assert.That(file.PrimaryHeader.EndLicenseDate, Is.EqualTo(LicenseEnd));
@@ -75,7 +76,7 @@ namespace Ralmetra.Tests.Parts.Mobi
             var kf8Boundary = new byte[4];
             BE(kf8Boundary, 0, 2);
             return Pdb("Lalka",
-                Record0(6, 1000, "Lalka – tom I", (113, Ascii("12345")), (208, Ascii("wm")), (406, license), (121, kf8Boundary)),
+                Record0(6, 1000, "Lalka – tom I", (100, Encoding.UTF8.GetBytes("Bolesław Prus")), (113, Ascii("12345")), (208, Ascii("wm")), (406, license), (121, kf8Boundary)),
                 Ascii("BOUNDARY"),
                 Record0(8, 2000, "Lalka – tom I", (406, license)));
         }
