@@ -3,7 +3,7 @@ namespace Ralmetra.Kindle.Common.Views
     using System;
     using Helpers;
     using Reporting.Model.Data;
-    using Resources;
+    using Ralmetra.Kindle.Resources;
     using Widgets;
     using Xwt;
     using Xwt.Drawing;

@@ -2,7 +2,7 @@ namespace Ralmetra.Kindle.Common.Views
 {
     using System;
     using Reporting.Model.Data;
-    using Resources;
+    using Ralmetra.Kindle.Resources;
     using Xwt;
     using Xwt.Drawing;
 

@@ -7,7 +7,7 @@ namespace Ralmetra.Kindle.Common.Views
     using Exceptions;
     using Helpers;
     using Reporting.Model.Data;
-    using Resources;
+    using Ralmetra.Kindle.Resources;
     using Sync;
     using Widgets;
     using Xwt;

@@ -100,7 +100,7 @@ namespace Ralmetra.Kindle.Common.Views
                 HorizontalPlacement = WidgetPlacement.Center
             };
 
-            var okButton = new CustomButton(isConfigured: true)
+            var okButton = new CustomButton(showLabel: true)
             {
                 Margin = new WidgetSpacing(0, 0, 0, 27),
                 Height = 48,

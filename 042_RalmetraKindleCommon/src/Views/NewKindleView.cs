@@ -64,7 +64,7 @@ namespace Ralmetra.Kindle.Common.Views
                 VerticalPlacement = WidgetPlacement.Center,
             };
 
-            var addButton = new CustomButton(isConfigured: true)
+            var addButton = new CustomButton(showLabel: true)
             {
                 Margin = new WidgetSpacing(0, 0, 32, 27),
                 Height = 48,
@@ -84,7 +84,7 @@ namespace Ralmetra.Kindle.Common.Views
             // to its left.
             buttonBox.PackEnd(addButton.Content);
 
-            var ignoreButton = new CustomButton(isConfigured: true)
+            var ignoreButton = new CustomButton(showLabel: true)
             {
                 Margin = new WidgetSpacing(28, 0, 10, 27),
                 Height = 48,

@@ -2,7 +2,6 @@ using System;
 using Ralmetra.Kindle.Common.Db;
 using Ralmetra.Kindle.Common.Widgets;
 using Ralmetra.Kindle.Resources;
-using Ralmetra.Kindle.Utils.Client.Environment;
 using Ralmetra.Kindle.Utils.Client.Extensions;
 using Optional;
 using Xwt;
@@ -176,7 +175,7 @@ namespace Ralmetra.Kindle.Common.Views
             _loginLabel.MarginLeft = 5;
             loginHBox.PackStart(_loginLabel);
 
-            var logoutButton = new CustomButton(isConfigured: true)
+            var logoutButton = new CustomButton(showLabel: true)
             {
                 Margin = new WidgetSpacing(0, 0, 42, 0),
                 Height = 48,

@@ -95,7 +95,7 @@ namespace Ralmetra.Kindle.Common.Views
                 Margin = new WidgetSpacing(60, 0, 60, 0),
             };
 
-            var okButton = new CustomButton(isConfigured: true)
+            var okButton = new CustomButton(showLabel: true)
             {
                 Text = TextResources.Save,
                 Font = Resources.FontMontserrat16,
@@ -107,7 +107,7 @@ namespace Ralmetra.Kindle.Common.Views
             okButton.Click += SaveBtn_Click;
             butBox.PackStart(okButton.Content);
 
-            var cancelButton = new CustomButton(isConfigured: true)
+            var cancelButton = new CustomButton(showLabel: true)
             {
                 Text = TextResources.Cancel,
                 Font = Resources.FontMontserrat16,
