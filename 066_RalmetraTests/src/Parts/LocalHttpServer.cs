@@ -47,6 +47,7 @@ namespace Ralmetra.Tests.Parts
                 var (status, body) = answer(request);
                 var bytes = System.Text.Encoding.UTF8.GetBytes(body ?? "");
                 context.Response.StatusCode = status;
+                context.Response.ContentLength64 = bytes.Length;
                 await context.Response.OutputStream.WriteAsync(bytes);
                 context.Response.Close();
             }

@@ -1,0 +1,10 @@
+namespace Daltevan.DownloadManager
+{
+    /// <summary>
+    /// An item whose bytes end up in a file.
+    /// </summary>
+    public interface IFileDownloadItem : IDownloadItem
+    {
+        string DestinationFileName { get; }
+    }
+}
