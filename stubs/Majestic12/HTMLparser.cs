@@ -38,6 +38,10 @@ namespace Majestic12
         {
         }
 
+        /// <summary>
+        /// A parser told which tags (and which of their attributes) the caller looks for; every
+        /// tag and attribute is still returned, as callers read attributes beyond the listed ones.
+        /// </summary>
         public HTMLparser(List<ParserTagData> tags)
         {
             tagData = tags;
