@@ -108,6 +108,14 @@ namespace Un4seen.Bass
 
         public static int BASS_StreamCreateFileUser(BASSStreamSystem system, BASSFlag flags, BASS_FILEPROCS procs, IntPtr user)
         {
+            lock (Sync)
+            {
+                if (!_initialized)
+                {
+                    Fail(BASSError.BASS_ERROR_INIT);
+                    return 0;
+                }
+            }
             long size = procs.length(user);
             var head = new byte[(int)Math.Min(size, 64 * 1024)];
             var buffer = Marshal.AllocHGlobal(Math.Max(head.Length, 1));
