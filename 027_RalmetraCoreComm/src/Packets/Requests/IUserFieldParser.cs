@@ -45,6 +45,9 @@ namespace Ralmetra.Core.Comm.Packets.Requests
         InteractiveAuthentication,
         Purchase,
 
+        Background = BackgroundAuthentication,
+        Interactive = InteractiveAuthentication,
+        Pay = Purchase,
         Pdf = BackgroundAuthentication
     }
 
