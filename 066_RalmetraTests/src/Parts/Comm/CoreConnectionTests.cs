@@ -6,10 +6,12 @@ using Ralmetra.Core.Comm.Data.Filters;
 using Ralmetra.Core.Comm.Data.ListItems;
 using Ralmetra.Core.Comm.Enums;
 using Ralmetra.Core.Comm.Exceptions;
+using Ralmetra.Core.Comm.Http.Unlimited;
 using Ralmetra.Core.Comm.Packets;
 using Ralmetra.Core.Comm.Packets.Requests;
 using Ralmetra.Core.Comm.Packets.Responses;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management;
 
 namespace Ralmetra.Tests.Parts.Comm
 {
@@ -25,6 +27,7 @@ namespace Ralmetra.Tests.Parts.Comm
         private HttpListener listener;
         private int port;
         private Func<Packet, Packet> answer;
+        private string restCall;
         private List<Packet> received;
 
         [SetUp]
@@ -60,10 +63,18 @@ namespace Ralmetra.Tests.Parts.Comm
                 {
                     return;
                 }
-                var request = RequestFactory.ReadBinaryRequest(new BinaryReader(context.Request.InputStream));
-                received.Add(request);
                 var body = new MemoryStream();
-                answer(request).ToStream(new BinaryWriter(body));
+                if (context.Request.Url.AbsolutePath.StartsWith("/svc/catalogue/"))
+                {
+                    restCall = context.Request.Url.AbsolutePath + "?" + new StreamReader(context.Request.InputStream).ReadToEnd();
+                    new RecycleResponse { RecyclesLeft = 2 }.ToStream(new BinaryWriter(body));
+                }
+                else
+                {
+                    var request = RequestFactory.ReadBinaryRequest(new BinaryReader(context.Request.InputStream));
+                    received.Add(request);
+                    answer(request).ToStream(new BinaryWriter(body));
+                }
                 context.Response.ContentLength64 = body.Length;
                 context.Response.OutputStream.Write(body.ToArray(), 0, (int)body.Length);
                 context.Response.Close();
@@ -102,6 +113,17 @@ namespace Ralmetra.Tests.Parts.Comm
             var listRequest = (DocListRequest)received[1];
             Assert.That(listRequest.SessionId, Is.EqualTo(Session));
             Assert.That(AbstractQueryFilter.readFilter(listRequest.FilterData).Argument, Is.EqualTo(DocumentContentType.Epub));
+        }
+
+        [Test]
+        public void CatalogueCallPostsItsArgumentsAndReadsTheAnswer()
+        {
+            var request = new RecycleDeviceReq("127.0.0.1/svc/catalogue") { UserName = "anna", Password = "secret", DeviceId = 42 };
+
+            var response = new CatalogueConnectionNew("127.0.0.1", port).SendNew<RecycleResponse>(request, false);
+
+            Assert.That(response.RecyclesLeft, Is.EqualTo(2));
+            Assert.That(restCall, Is.EqualTo("/svc/catalogue/unlimited/recycle/?dev=42&pass=secret&user=anna"));
         }
 
         [Test]
