@@ -47,7 +47,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 			}
 		}
 
-		public void add(SyncItemId id, CustomSyncType type)
+		private void add(SyncItemId id, CustomSyncType type)
 		{
 			items.Add(new KeyValuePair<CustomSyncType, SyncItemId>(type, id));
 		}
