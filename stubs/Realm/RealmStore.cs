@@ -466,7 +466,14 @@ namespace Realms
                 var query = typeof(RealmStore).GetMethod(nameof(Backlinks), BindingFlags.NonPublic | BindingFlags.Instance)
                     .MakeGenericMethod(source)
                     .Invoke(this, new object[] { obj, name });
-                property.SetValue(obj, query);
+                if (property.GetSetMethod(true) != null)
+                {
+                    property.SetValue(obj, query);
+                }
+                else
+                {
+                    property.DeclaringType.GetField($"<{property.Name}>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(obj, query);
+                }
             }
         }
 
