@@ -1,5 +1,5 @@
 // Stand-in for the product's book service (stubs/Server): the Api3 JSON calls (search, available
-// formats, personalization) that 069/071/075 make, answered from the books folder.
+// formats, personalization, reviews) that 069/071/073/075 make, answered from the books folder.
 using System;
 using System.Linq;
 using System.Net;
@@ -17,6 +17,11 @@ namespace StubServer
         private bool HandleApi3(HttpListenerRequest request, HttpListenerResponse response, string path)
         {
             var query = request.QueryString;
+            if (path.StartsWith(ReviewsPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleReviews(request, response, path);
+            }
+
             switch (path.ToLowerInvariant())
             {
                 case "/v1/search":

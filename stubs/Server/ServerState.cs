@@ -1,5 +1,5 @@
 // Stand-in for the product's book service (stubs/Server): the service's state (books, devices,
-// the user's synced items), kept as a JSON file beside the books.
+// the user's synced items and reviews), kept as a JSON file beside the books.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,6 +39,7 @@ namespace StubServer
         public List<Device> Devices { get; set; } = new List<Device>();
         public List<SyncRecord> SyncItems { get; set; } = new List<SyncRecord>();
         public List<long> Trash { get; set; } = new List<long>();
+        public List<StoredReview> Reviews { get; set; } = new List<StoredReview>();
 
         public static ServerState Load(string booksFolder)
         {
