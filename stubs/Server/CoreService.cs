@@ -27,7 +27,7 @@ namespace StubServer
 
         private void HandleCore(HttpListenerRequest request, HttpListenerResponse response)
         {
-            Packet packet = ReadRequest(request);
+            Packet packet = RequestFactory.ReadHttpRequest(new BinaryReader(request.InputStream), request.Headers);
             Packet answer;
             try
             {
@@ -49,37 +49,6 @@ namespace StubServer
             response.ContentLength64 = body.Length;
             body.Position = 0;
             body.CopyTo(response.OutputStream);
-        }
-
-        /// <summary>
-        /// RequestFactory reads a login (AUTH_REQ_NEW) as the old AuthRequestV4 from protocol 4 on, so
-        /// a login is read here as the LoginRequest the client sent; every other packet goes through
-        /// RequestFactory.
-        /// </summary>
-        private static Packet ReadRequest(HttpListenerRequest request)
-        {
-            var body = new MemoryStream();
-            request.InputStream.CopyTo(body);
-            body.Position = 0;
-            var reader = new BinaryReader(body);
-            var header = new Packet(reader);
-            if (header.Type != (short)Commands.AUTH_REQ_NEW)
-            {
-                body.Position = 0;
-                return RequestFactory.ReadHttpRequest(reader, request.Headers);
-            }
-
-            var login = new ReadLoginRequest(reader);
-            Packet.CopyBaseInfo(header, login);
-            return login;
-        }
-
-        private sealed class ReadLoginRequest : LoginRequest
-        {
-            public ReadLoginRequest(BinaryReader reader)
-            {
-                DeserializeDictionary(reader);
-            }
         }
 
         private Packet Answer(Packet packet)

@@ -1,0 +1,109 @@
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Core.Comm.Data.Enums;
+using Ralmetra.Core.Comm.Data.Filters;
+using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
+using Ralmetra.Core.Comm.Exceptions;
+using Ralmetra.Core.Comm.Packets.Requests;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+using StubServer;
+
+namespace Ralmetra.Tests.Parts.Server
+{
+    [TestFixture]
+    public class BookServerTests
+    {
+        private string _folder;
+        private BookServer _server;
+        private CoreWrapper _core;
+
+        [SetUp]
+        public void SetUp()
+        {
+            _folder = Directory.CreateTempSubdirectory().FullName;
+            using (var zip = ZipFile.Open(Path.Combine(_folder, "lalka.epub"), ZipArchiveMode.Create))
+            {
+                Write(zip, "META-INF/container.xml", "<container><rootfiles><rootfile full-path=\"c.opf\"/></rootfiles></container>");
+                Write(zip, "c.opf", "<package xmlns:dc=\"http://purl.org/dc/elements/1.1/\"><metadata><dc:title>Lalka</dc:title><dc:creator>B. Prus</dc:creator></metadata></package>");
+            }
+
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _server = new BookServer(port, _folder, "jan", "secret");
+            _server.Start();
+            _core = new CoreWrapper("127.0.0.1", port, "/svc/sync/core.aspx");
+        }
+
+        [TearDown]
+        public void TearDown()
+        {
+            _server.Dispose();
+            Directory.Delete(_folder, true);
+        }
+
+        [Test]
+        public void Login_WithTheAccount_SucceedsWithoutSubscription()
+        {
+            LoginUnlimitedResponse login = LogIn();
+
+            Assert.That(_core.IsAuthenticated, Is.True);
+            Assert.That(login.State, Is.EqualTo(UnlimitedState.NEW_USER));
+        }
+
+        [Test]
+        public void Login_WithWrongPassword_IsRefused()
+        {
+            long deviceId = Activate();
+
+            Assert.Throws<SecurityException>(() => _core.Login(Bytes("jan"), Bytes("wrong"), deviceId, "1", 0, 0));
+            Assert.That(_core.IsAuthenticated, Is.False);
+        }
+
+        [Test]
+        public void DocumentList_HoldsTheFolderBooks_AndDownloadReturnsTheFile()
+        {
+            LogIn();
+
+            var document = _core.ListDocuments(new List<AbstractQueryFilter>()).Single();
+            var download = _core.GetDocument(document.Id, document.Version);
+
+            Assert.That(document.Name, Is.EqualTo("Lalka"));
+            var bytes = new MemoryStream();
+            download.DataStream.CopyTo(bytes);
+            Assert.That(bytes.ToArray(), Is.EqualTo(File.ReadAllBytes(Path.Combine(_folder, "lalka.epub"))));
+        }
+
+        [Test]
+        public void Sync_PositionSentComesBackInTheNextSync()
+        {
+            LogIn();
+            var position = new SimpleBookSync(1, CustomSyncType.BOOK_LAST_POS) { Value = 4242, ModificationTimestamp = 1000 };
+            Assert.That(_core.GetSyncList(new[] { position.SynchronizationId }, CustomSyncType.BOOK_LAST_POS).ExportItemCount, Is.EqualTo(1));
+            _core.Export(new List<AbstractSyncItem> { position });
+
+            var changed = _core.GetSyncList(new SyncItemId[0], CustomSyncType.BOOK_LAST_POS).ImportItems;
+            var import = new ImportRequest();
+            import.add(changed.Single(), CustomSyncType.BOOK_LAST_POS);
+            var imported = (SimpleBookSync)_core.Import(import).Single();
+
+            Assert.That(imported.Value, Is.EqualTo(4242));
+        }
+
+        private LoginUnlimitedResponse LogIn() => _core.Login(Bytes("jan"), Bytes("secret"), Activate(), "1", 0, 0);
+
+        private long Activate() => _core.ActivateDevice(Bytes("jan"), Bytes("secret"), Bytes("device-1")).DeviceId;
+
+        private static byte[] Bytes(string text) => Encoding.UTF8.GetBytes(text);
+
+        private static void Write(ZipArchive zip, string name, string text)
+        {
+            using var writer = new StreamWriter(zip.CreateEntry(name).Open());
+            writer.Write(text);
+        }
+    }
+}
