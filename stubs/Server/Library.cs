@@ -5,7 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Xml;
+using Daltevan.Storage.Zip;
+using Ralmetra.Core.Epub;
 using Ralmetra.Core.MobiSlim;
 
 namespace StubServer
@@ -95,7 +96,7 @@ namespace StubServer
             {
                 return isMobi ? ReadMobi(path) : ReadEpub(path);
             }
-            catch (Exception e) when (e is IOException || e is InvalidDataException || e is XmlException || e is Ralmetra.Core.MobiSlim.Exceptions.SlimMobiException)
+            catch (Exception e) when (e is IOException || e is InvalidDataException || e is EpubStructureException || e is Ralmetra.Core.MobiSlim.Exceptions.SlimMobiException)
             {
                 Console.Error.WriteLine($"{path}: no metadata ({e.Message})");
                 return (System.IO.Path.GetFileNameWithoutExtension(path), null);
@@ -109,25 +110,13 @@ namespace StubServer
             return (header.ReadTitle(), header.ReadAuthor());
         }
 
-        /// <summary>The OPF named by META-INF/container.xml gives dc:title and dc:creator.</summary>
+        /// <summary>Title and authors from the book's OPF, read by 034's EpubStructure.</summary>
         private static (string, string) ReadEpub(string path)
         {
             using var zip = ZipFile.OpenRead(path);
-            var container = LoadXml(zip, "META-INF/container.xml");
-            string opfPath = container.GetElementsByTagName("rootfile").OfType<XmlElement>().First().GetAttribute("full-path");
-            var opf = LoadXml(zip, opfPath);
-            const string dc = "http://purl.org/dc/elements/1.1/";
-            return (opf.GetElementsByTagName("title", dc).Item(0)?.InnerText.Trim(),
-                opf.GetElementsByTagName("creator", dc).Item(0)?.InnerText.Trim());
-        }
-
-        private static XmlDocument LoadXml(ZipArchive zip, string entryName)
-        {
-            var entry = zip.GetEntry(entryName) ?? throw new InvalidDataException(entryName + " is missing");
-            var doc = new XmlDocument { XmlResolver = null };
-            using var stream = entry.Open();
-            doc.Load(stream);
-            return doc;
+            using var storage = new ZipStorage(zip);
+            using var epub = new EpubStructure(storage);
+            return (epub.Meta.Title, epub.Meta.Author);
         }
     }
 }

@@ -27,7 +27,10 @@ namespace Ralmetra.Tests.Parts.Server
             using (var zip = ZipFile.Open(Path.Combine(_folder, "lalka.epub"), ZipArchiveMode.Create))
             {
                 Write(zip, "META-INF/container.xml", "<container><rootfiles><rootfile full-path=\"c.opf\"/></rootfiles></container>");
-                Write(zip, "c.opf", "<package xmlns:dc=\"http://purl.org/dc/elements/1.1/\"><metadata><dc:title>Lalka</dc:title><dc:creator>B. Prus</dc:creator></metadata></package>");
+                Write(zip, "c.opf", "<package xmlns:dc=\"http://purl.org/dc/elements/1.1/\" xmlns:opf=\"http://www.idpf.org/2007/opf\"><metadata><dc:title>Lalka</dc:title>"
+                    + "<dc:creator opf:role=\"aut\">B. Prus</dc:creator></metadata><manifest><item id=\"t\" href=\"t.html\" media-type=\"application/xhtml+xml\"/></manifest>"
+                    + "<spine><itemref idref=\"t\"/></spine></package>");
+                Write(zip, "t.html", "<html/>");
             }
 
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -72,7 +75,7 @@ namespace Ralmetra.Tests.Parts.Server
             var document = _core.ListDocuments(new List<AbstractQueryFilter>()).Single();
             var download = _core.GetDocument(document.Id, document.Version);
 
-            Assert.That(document.Name, Is.EqualTo("Lalka"));
+            Assert.That((document.Name, document.Description), Is.EqualTo(("Lalka", "B. Prus")));
             var bytes = new MemoryStream();
             download.DataStream.CopyTo(bytes);
             Assert.That(bytes.ToArray(), Is.EqualTo(File.ReadAllBytes(Path.Combine(_folder, "lalka.epub"))));
