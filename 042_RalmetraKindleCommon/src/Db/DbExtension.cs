@@ -4,6 +4,7 @@ using Ralmetra.Api.Auth.Model;
 using Ralmetra.Core.Comm;
 using Ralmetra.Core.Comm.Data;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Common.Helpers;
 using Ralmetra.Kindle.Utils.Client.Extensions;
 using Newtonsoft.Json;
@@ -96,12 +97,12 @@ namespace Ralmetra.Kindle.Common.Db
 
             await db.SaveAsync();
         }
-        public static UnlimitedAccess GetUnlimitedAccess(this IKindleDatabase db, IDbSecurity security)
+        public static KindleUnlimitedAccess GetUnlimitedAccess(this IKindleDatabase db, IDbSecurity security)
         {
             if (db == null) throw new ArgumentNullException(nameof(db));
             if (security == null) throw new ArgumentNullException(nameof(security));
 
-            var access = UnlimitedAccess.NONE;
+            var access = KindleUnlimitedAccess.None;
             var key = security.GetUnlimitedHmacKey();
             lock (db)
             {
@@ -114,17 +115,17 @@ namespace Ralmetra.Kindle.Common.Db
                     case UnlimitedState.NONE:
                     case UnlimitedState.MISSING_PHONE:
                     case UnlimitedState.PLAN_EXPIRED:
-                        access = UnlimitedAccess.NONE;
+                        access = KindleUnlimitedAccess.None;
                         break;
                     case UnlimitedState.ACTIVE_DOWNLOAD:
-                        access = UnlimitedAccess.DOWNLOAD_ONLY;
+                        access = KindleUnlimitedAccess.DownloadOnly;
                         break;
                     default:
                         var now = DateTime.Now;
                         if (!u.IsValid(key))
                         {
                             Tag.LogWarning("hash check failed for last unlimited record");
-                            access = UnlimitedAccess.NEED_SYNC;
+                            access = KindleUnlimitedAccess.NeedSync;
                         }
                         else
                         {
@@ -135,38 +136,38 @@ namespace Ralmetra.Kindle.Common.Db
                                 Tag.LogWarning($"local expiration expired: {expirationDate} < {nowUtc}, state={u.State}");
                                 if (u.State != UnlimitedState.ACTIVE_GRACE)
                                 {
-                                    access = u.State == UnlimitedState.ACTIVE_READ ? UnlimitedAccess.READ_ONLY : UnlimitedAccess.NONE;
+                                    access = u.State == UnlimitedState.ACTIVE_READ ? KindleUnlimitedAccess.ReadOnly : KindleUnlimitedAccess.None;
                                 }
                                 else
                                 {
                                     access = nowUtc.Ticks < expirationDate.Add(MAX_TIME_WITHOUT_SYNC).Ticks
-                                          ? UnlimitedAccess.READ_ONLY
-                                          : UnlimitedAccess.NEED_SYNC;
+                                          ? KindleUnlimitedAccess.ReadOnly
+                                          : KindleUnlimitedAccess.NeedSync;
                                 }
                             }
                             else if (u.LocalTimestampUtc.Ticks > nowUtc.Ticks)
                             {
                                 Tag.LogWarning($"last saved unlimited update is from {u.LocalTimestampUtc}, " +
                                                        $"current local time is {nowUtc}");
-                                access = UnlimitedAccess.NEED_SYNC;
+                                access = KindleUnlimitedAccess.NeedSync;
                             }
                             else if (db.App?.LastRunDate is DateTime lastRunDate && lastRunDate.Ticks >= nowUtc.Ticks)
                             {
                                 Tag.LogWarning($"app was previously run on {lastRunDate}, current local time is {nowUtc}");
-                                access = UnlimitedAccess.NEED_SYNC;
+                                access = KindleUnlimitedAccess.NeedSync;
                             }
                             else if (u.MaxKindleCount == 0)
                             {
-                                return UnlimitedAccess.NONE;
+                                return KindleUnlimitedAccess.None;
                             }
                             else if (u.State == UnlimitedState.HIBERNATED)
                             {
-                                return UnlimitedAccess.READ_ONLY;
+                                return KindleUnlimitedAccess.ReadOnly;
                             }
 
                             else
                             {
-                                access = UnlimitedAccess.FULL;
+                                access = KindleUnlimitedAccess.Full;
                             }
                         }
 
@@ -175,9 +176,9 @@ namespace Ralmetra.Kindle.Common.Db
 
                 if (u.TransferMethod == "apple")
                 {
-                    if (access == UnlimitedAccess.READ_ONLY || access == UnlimitedAccess.NEED_SYNC)
+                    if (access == KindleUnlimitedAccess.ReadOnly || access == KindleUnlimitedAccess.NeedSync)
                     {
-                        access = UnlimitedAccess.NONE;
+                        access = KindleUnlimitedAccess.None;
                     }
                 }
             }
@@ -206,8 +207,8 @@ namespace Ralmetra.Kindle.Common.Db
             return result;
         }
 
-        public static bool CanDownloadUnlimited(this UnlimitedAccess a) => a == UnlimitedAccess.FULL || a == UnlimitedAccess.DOWNLOAD_ONLY;
-        public static bool CanReadUnlimited(this UnlimitedAccess a) => a == UnlimitedAccess.READ_ONLY || a == UnlimitedAccess.FULL;
+        public static bool CanDownloadUnlimited(this KindleUnlimitedAccess a) => a == KindleUnlimitedAccess.Full || a == KindleUnlimitedAccess.DownloadOnly;
+        public static bool CanReadUnlimited(this KindleUnlimitedAccess a) => a == KindleUnlimitedAccess.ReadOnly || a == KindleUnlimitedAccess.Full;
 
         public static string GetUserLoginOrAnonymous(this IKindleDatabase database) => GetUserLogin(database).ValueOr(AppConstants.AnonymousLogin);
 
