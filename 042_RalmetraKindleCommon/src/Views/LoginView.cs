@@ -254,7 +254,7 @@ namespace Ralmetra.Kindle.Common.Views
             {
                 // Only the explicit incorrect-credentials code maps to the wrong login message;
                 // any other protocol error is reported as unknown.
-                if (protocolException.Error == Core.Comm.Enums.Errors.LoginOrPasswordIncorrect)
+                if (protocolException.Error == Core.Comm.Enums.Errors.ERR_WRONG_PASS)
                 {
                     errorLabel.Text = TextResources.WrongLoginOrPass;
                 }
