@@ -16,7 +16,7 @@ namespace Ralmetra.Reader.Db
         /// </summary>
         private static readonly IDbSearch searchEngine = new CachedSearch();
 
-        public static int TotalMatchingItems( SearchArgument arg, ItemType? type )
+        public static int TotalMatchingItems( SearchArgument arg, ItemType? type = null )
         {
             return searchEngine.TotalMatchingItems( arg, type );
         }

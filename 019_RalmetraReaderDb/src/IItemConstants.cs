@@ -39,6 +39,7 @@ namespace Ralmetra.Reader.Db
         /// No sorting, let database choose.
         /// </summary>
         NONE = 0,
+        NO_SORT = NONE,
 
         /// <summary>
         /// Sorting by name, descending.

@@ -10,7 +10,12 @@ namespace Ralmetra.Reader.Native
 		SCANNING,
 		SCANNED,
 		CONNECTING,
-		CONNECTED
+		CONNECTED,
+		// Spellings the callers use (018, 022).
+		Disabled = INTERFACE_DOWN,
+		Started = SCANNING,
+		Disconnected = NOT_CONNECTED,
+		Connected = CONNECTED
 	 }
 
 	public delegate void WifiStatusChangedHandler(WifiStatusEventArgs args);

@@ -21,6 +21,8 @@ namespace Ralmetra.Core.Comm
         Samsung = SAMSUNG,
         TalvozoDe = TALVOZO,
         TalvoZo = TALVOZO,
-        UnlimitedGPlay = GOOGLE_PLAY
+        UnlimitedGPlay = GOOGLE_PLAY,
+        Apple = APPLE,
+        Plus = PLUS
     }
 }

@@ -9,7 +9,7 @@ namespace Mono.Data.Sqlite
         {
         }
 
-        public SqliteParameter(string name, object value) : base(name, value)
+        public SqliteParameter(string name, object value) : base(name, value ?? System.DBNull.Value)
         {
         }
 

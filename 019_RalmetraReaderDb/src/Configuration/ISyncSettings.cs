@@ -41,5 +41,6 @@ namespace Ralmetra.Reader.Db.Configuration
         Always,
         Ask,
         Never,
+        ASK_USER = Ask,
     }
 }

@@ -12,6 +12,7 @@ namespace Ralmetra.Reader.Db.Documents
         EPUB    = 1 << 0,
         PDF     = 1 << 1,
         AUDIO   = 1 << 2,
-        MOBI    = 1 << 3
+        MOBI    = 1 << 3,
+        NA      = NONE
     }
 }

@@ -3,7 +3,6 @@ using Ralmetra.Core.Comm.Packets.Responses.Catalogue;
 using Ralmetra.Core.Utils.Encryption;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Db.Sql.Documents;
-using Ralmetra.Core.Util;
 using System;
 using Ralmetra.Core.Utils.Diag;
 using Ralmetra.Reader.Db.Cache;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Ralmetra.Core.Comm.Unlimited;
 using Ralmetra.Reader.Db.Sql.Documents;
-using TimeStatsCache = Ralmetra.Reader.Db.Cache.TimeStatsCache;
+using TimeStatsCache = Ralmetra.Reader.Db.Documents.TimeStatsCache;
 
 namespace Ralmetra.Reader.Db.Documents
 {

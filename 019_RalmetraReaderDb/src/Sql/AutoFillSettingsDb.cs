@@ -47,7 +47,7 @@ namespace Ralmetra.Reader.Db.Sql
       return result;
     }
 
-    protected internal virtual int updateProperty<T>( string name, T val, bool nullAllowed )
+    protected internal virtual int updateProperty<T>( string name, T val, bool nullAllowed = false )
     {
       if ( !nullAllowed )
       {

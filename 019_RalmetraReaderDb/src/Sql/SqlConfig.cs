@@ -764,11 +764,10 @@ namespace Ralmetra.Reader.Db.Sql
 					return null;
 				}
 
-				return DecryptingStream.DecryptString(
+				return Encoding.UTF8.GetString(DecryptingStream.Decrypt(
 					passBuf,
 					Encrypted.PassProvider.InitPassOne,
-					Encrypted.PassProvider.InitPassTwo,
-					Encoding.UTF8);
+					Encrypted.PassProvider.InitPassTwo));
 			}
 			private set
 			{
@@ -1388,11 +1387,11 @@ namespace Ralmetra.Reader.Db.Sql
 
 		public Db.Configuration.IGuiConfigInfo GuiSettings { get { return guiConf; } }
 
-		public Documents.DocumentInfo NotepadDocument { get { return Documents.VersionInfo.Notepad.Document; } }
+		public Db.Documents.DocumentInfo NotepadDocument { get { return Db.Documents.VersionInfo.Notepad.Document; } }
 
-		private readonly UserItems.IUserItemSettings notesCfg = new SqlUserItemSettings();
+		private readonly Db.UserItems.IUserItemSettings notesCfg = new SqlUserItemSettings();
 
-		public UserItems.IUserItemSettings NotesSettings { get { return notesCfg; } }
+		public Db.UserItems.IUserItemSettings NotesSettings { get { return notesCfg; } }
 
 		private readonly Db.Configuration.AbstractWallConfigInfo wallConf;
 
@@ -1991,7 +1990,7 @@ namespace Ralmetra.Reader.Db.Sql
 
 		private Configuration.SqlUnlimitedInfo CreateDefault()
 		{
-			return new Configuration.SqlUnlimitedInfo(GetUnlimitedHmacKey()) { IsDummyInstance = true, State = Core.Comm.Data.UnlimitedState.NONE };
+			return new Configuration.SqlUnlimitedInfo(GetUnlimitedHmacKey()) { IsDummyInstance = true, State = Core.Comm.Packets.Responses.Unlimited.UnlimitedState.NONE };
 		}
 
 		public void UpdateUnlimitedState(Core.Comm.Packets.Responses.Unlimited.AbstractUnlimitedResponse resp)
@@ -2060,7 +2059,7 @@ namespace Ralmetra.Reader.Db.Sql
 
 				// Brand is written through Config.Instance rather than this object. Both lead to
 				// the same static database path.
-				Ralmetra.Reader.Db.Sql.Config.Instance.UserBrand = resp.Brand;
+				Ralmetra.Reader.Db.Config.Instance.UserBrand = resp.Brand;
 			}
 
 			// Trimming happens outside the lock and only after a new row was started, because only
@@ -2156,12 +2155,12 @@ namespace Ralmetra.Reader.Db.Sql
 
 				switch (state.State)
 				{
-					case Core.Comm.Data.UnlimitedState.NONE:
-					case Core.Comm.Data.UnlimitedState.EXPIRED:
-					case Core.Comm.Data.UnlimitedState.OVERLIMIT:
+					case Core.Comm.Packets.Responses.Unlimited.UnlimitedState.NONE:
+					case Core.Comm.Packets.Responses.Unlimited.UnlimitedState.EXPIRED:
+					case Core.Comm.Packets.Responses.Unlimited.UnlimitedState.OVERLIMIT:
 						access = UnlimitedAccess.NONE;
 						break;
-					case Core.Comm.Data.UnlimitedState.CONDRO:
+					case Core.Comm.Packets.Responses.Unlimited.UnlimitedState.CONDRO:
 						access = UnlimitedAccess.DOWNLOAD_ONLY;
 						break;
 					default:
@@ -2187,9 +2186,9 @@ namespace Ralmetra.Reader.Db.Sql
 							{
 								Core.Utils.Diag.Log.Warning(this, "local expiration expired: {0} < {1}, state={2}", localExp, currUtc, state.State);
 
-								if (state.State != Core.Comm.Data.UnlimitedState.ACTIVE)
+								if (state.State != Core.Comm.Packets.Responses.Unlimited.UnlimitedState.ACTIVE)
 								{
-									access = state.State == Core.Comm.Data.UnlimitedState.LIMITED ? UnlimitedAccess.DOWNLOAD_ONLY : UnlimitedAccess.NONE;
+									access = state.State == Core.Comm.Packets.Responses.Unlimited.UnlimitedState.LIMITED ? UnlimitedAccess.DOWNLOAD_ONLY : UnlimitedAccess.NONE;
 								}
 								else if (currUtc.Ticks < localExp.Add(MAX_TIME_WITHOUT_SYNC).Ticks)
 								{
@@ -2214,7 +2213,7 @@ namespace Ralmetra.Reader.Db.Sql
 							{
 								// Only FULL allows downloads. Any other valid, unexpired state
 								// that reaches here, ACTIVE included, gives READ_ONLY.
-								access = state.State == Core.Comm.Data.UnlimitedState.FULL ? UnlimitedAccess.FULL : UnlimitedAccess.READ_ONLY;
+								access = state.State == Core.Comm.Packets.Responses.Unlimited.UnlimitedState.FULL ? UnlimitedAccess.FULL : UnlimitedAccess.READ_ONLY;
 							}
 						}
 						break;
@@ -2243,7 +2242,7 @@ namespace Ralmetra.Reader.Db.Sql
 
 				// Zero is returned unless the state is ACTIVE and its local expiry has already
 				// passed. Before expiry there is no conditional period to report.
-				if (state.State != Core.Comm.Data.UnlimitedState.ACTIVE || state.LocalExpirationTime >= DateTime.UtcNow)
+				if (state.State != Core.Comm.Packets.Responses.Unlimited.UnlimitedState.ACTIVE || state.LocalExpirationTime >= DateTime.UtcNow)
 				{
 					return TimeSpan.FromSeconds(0);
 				}

@@ -7,7 +7,9 @@ using Ralmetra.Reader.Db.Cache;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Db.Sql.Documents;
 using Ralmetra.Reader.Db.UserItems;
+#if ANDROID
 using Ralmetra.Reader.Native.Platforms.Monodroid;
+#endif
 
 namespace Ralmetra.Reader.Db.Sql
 {
@@ -498,7 +500,12 @@ namespace Ralmetra.Reader.Db.Sql
 		private void insertManuals()
 		{
             Log.Verbose(this, "insert manuals");
+#if ANDROID
 			if (DeviceHardwareUtils.IsInkBook)
+#else
+			// Only Android inkBOOK devices carry the manual.
+			if (false)
+#endif
 			{
 				long? id = null;
 				using (IDbCommand cmd = getCommand())

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using Ralmetra.Core.Utils.Concurrent;
+using Ralmetra.Core.Comm;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Db.Sql.Documents;
 using Ralmetra.Reader.Db.Sql.SearchExtension;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Ralmetra.Reader.Db.Configuration;
-using Ralmetra.Reader.Db.Util;
 
 
 namespace Ralmetra.Reader.Db.Sql.Configuration

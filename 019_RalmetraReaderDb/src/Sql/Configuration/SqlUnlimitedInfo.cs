@@ -7,7 +7,6 @@ using Ralmetra.Core.Comm.Data;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Ralmetra.Core.Utils.Diag;
 using Ralmetra.Reader.Db.Configuration;
-using Ralmetra.Reader.Db.Sql.Book;
 
 #endregion
 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using Ralmetra.Core.Comm.Data;
-using Ralmetra.Mobile.Common.Utils;
 using Ralmetra.Core.Comm.Packets.Responses.Catalogue;
 using Ralmetra.Core.Utils.Encryption;
 using Ralmetra.Reader.Db.Documents;

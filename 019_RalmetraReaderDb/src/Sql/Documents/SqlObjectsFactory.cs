@@ -1,7 +1,6 @@
 using System;
 using Ralmetra.Core.Comm.Packets.Responses.Catalogue;
 using Ralmetra.Reader.Db.Documents;
-using Ralmetra.Reader.Db.Documents.Statistics;
 
 namespace Ralmetra.Reader.Db.Sql.Documents
 {

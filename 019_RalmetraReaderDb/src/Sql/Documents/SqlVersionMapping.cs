@@ -181,6 +181,30 @@ namespace Ralmetra.Reader.Db.Sql.Documents
             return getList(comm, retrieval);
         }
 
+        /// <summary>
+        /// Versions with no Content row, leaving out samples, manuals and platform extensions.
+        /// </summary>
+        public List<VersionInfo> getNoContentVersions()
+        {
+            IDbCommand comm = SqlDocDb.Instance.getCommand();
+            StringBuilder builder = new StringBuilder("SELECT ");
+            SqlSearch.getSelectedFields(builder, Retrieval.DEFAULT);
+            builder.Append(" FROM Version v WHERE NOT EXISTS (SELECT 1 FROM Content c WHERE c.id_version = v.id);");
+            comm.CommandText = builder.ToString();
+            return getList(comm, Retrieval.DEFAULT).FindAll(ver => !(ver.IsSample || ver.IsManual || ver.IsPlatformExtension));
+        }
+
+        /// <summary>
+        /// Deletes every unlimited version (and a document left without versions).
+        /// </summary>
+        public void RemoveAllUnlimited()
+        {
+            SearchArgument sa = new SearchArgument();
+            sa.OnlyUnlimited = true;
+            foreach (var item in ItemSearch.FindAll(sa))
+                delete(item);
+        }
+
         public int getNonIndexedCount()
         {
             IDbCommand comm = SqlDocDb.Instance.getCommand();

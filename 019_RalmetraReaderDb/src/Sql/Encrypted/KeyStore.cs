@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Data;
-using Ralmetra.Reader.Native.Platform.Utils;
+using Ralmetra.Reader.Native.Platforms.Utils;
 using Ralmetra.Core.Utils.Encryption;
 
 namespace Ralmetra.Reader.Db.Sql.Encrypted

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Ralmetra.Reader.Db.Sql.Encrypted;
 using System.Data;
-using Wintellect.PowerCollections;
+using System.Linq;
 
 namespace Ralmetra.Reader.Db.Sql.Encrypted
 {
@@ -63,7 +62,7 @@ namespace Ralmetra.Reader.Db.Sql.Encrypted
 
             // Keyed by offset, so two names that start at the same offset keep only the last one
             // written.
-            OrderedDictionary<int, string> positions = new OrderedDictionary<int, string>();
+            SortedDictionary<int, string> positions = new SortedDictionary<int, string>();
 
             // order cols/tables by index of start in command text
             foreach (KeyValuePair<string, int> e in _tables)
@@ -75,7 +74,7 @@ namespace Ralmetra.Reader.Db.Sql.Encrypted
             }
 
             // go from the back to avoid inserting shifts and insert encrypted names in place of the unencrypted ones
-            foreach (KeyValuePair<int, string> kvp in positions.Reversed())
+            foreach (KeyValuePair<int, string> kvp in positions.Reverse())
             {
                 // Rewriting from the end keeps the earlier offsets valid even though hashed names
                 // differ in length from plain ones.

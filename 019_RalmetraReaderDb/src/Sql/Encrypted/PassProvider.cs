@@ -1,8 +1,8 @@
 using System;
 using System.Text;
 using System.Security.Cryptography;
-using Ralmetra.Reader.Native.Platform;
-using Ralmetra.Reader.Native.Platform.Utils;
+using Ralmetra.Reader.Native;
+using Ralmetra.Reader.Native.Platforms.Utils;
 using Ralmetra.Core.Utils.Encryption;
 namespace Ralmetra.Reader.Db.Sql.Encrypted
 {
@@ -146,7 +146,7 @@ namespace Ralmetra.Reader.Db.Sql.Encrypted
             return getValue(md5.ComputeHash(str));
         }
 
-        public static byte[] ef0cf8d9f4d8eeddb82e4b89d7c2_12(byte[] c)
+        public static byte[] DeriveComponentTwo(byte[] c)
         {
             byte[] str = c;
             if (Platform.Instance.NativeLib.IsTablet)

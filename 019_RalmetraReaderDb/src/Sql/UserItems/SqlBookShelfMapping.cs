@@ -8,7 +8,6 @@ using Ralmetra.Core.Utils.Diag;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Db.Sql.UserItems.DefaultShelves;
 using Ralmetra.Reader.Db.UserItems;
-using Ralmetra.Reader.Settings;
 
 namespace Ralmetra.Reader.Db.Sql.UserItems
 {

@@ -12,6 +12,11 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
 	///</summary>
 	internal class SqlBookmarkMapping : ASqlDocumentLinkedItemMapping, IBookmarkMapping
 	{
+        private string sqlSelect
+        {
+            get { return "SELECT " + FieldNames + " FROM " + TableName; }
+        }
+
         #region IBookmarkMapping Members
 
         /// <summary>

@@ -5,7 +5,6 @@ using Ralmetra.Core.Utils.Diag;
 
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Db.UserItems;
-using Ralmetra.Reader.Settings;
 
 namespace Ralmetra.Reader.Db.Sql.UserItems
 {

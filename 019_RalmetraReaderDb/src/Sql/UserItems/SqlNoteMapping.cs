@@ -5,9 +5,7 @@ using System.Data;
 using Ralmetra.Core.Utils.Diag;
 
 using Ralmetra.Reader.Db.Documents;
-using Ralmetra.Reader.Db.Search;
 using Ralmetra.Reader.Db.UserItems;
-using Ralmetra.Reader.Settings;
 
 namespace Ralmetra.Reader.Db.Sql.UserItems
 {

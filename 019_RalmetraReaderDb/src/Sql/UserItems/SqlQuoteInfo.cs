@@ -3,11 +3,7 @@ using System.Data;
 
 using Ralmetra.Core.Utils.Diag;
 
-using Ralmetra.Reader.Db.Search;
-using Ralmetra.Reader.Db.Search.Result;
 using Ralmetra.Reader.Db.UserItems;
-using Ralmetra.Reader.Social;
-using Ralmetra.Reader.Settings;
 
 namespace Ralmetra.Reader.Db.Sql.UserItems
 {
@@ -19,7 +15,7 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
 
 		private SqlQuoteInfo() : base() {}
 
-		public SqlQuoteInfo(Documents.VersionInfo docVer, string guid) : base(docVer, guid) 
+		public SqlQuoteInfo(Db.Documents.VersionInfo docVer, string guid) : base(docVer, guid) 
 		{
 			// A new quote takes the current social-sync setting; rows read from the database keep
 			// their stored value.

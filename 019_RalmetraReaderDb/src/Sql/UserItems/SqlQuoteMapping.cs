@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 
 using Ralmetra.Reader.Db.Documents;
-using Ralmetra.Reader.Db.Search;
-using Ralmetra.Reader.Db.Search.Result;
 using Ralmetra.Reader.Db.UserItems;
 
 namespace Ralmetra.Reader.Db.Sql.UserItems

@@ -66,5 +66,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
         /// as written.
         /// </summary>
         AwaitingPayment = 6,
+        // Spelling the reader DB (019) uses.
+        None = OK,
     }
 }

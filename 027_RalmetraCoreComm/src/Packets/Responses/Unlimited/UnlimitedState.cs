@@ -38,6 +38,17 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		/// if a <see cref="TRIAL" /> plan limited to a maximum number of words
 		/// has reached its limit
 		/// </summary>
-		WORD_LIMIT_REACHED = 8
+		WORD_LIMIT_REACHED = 8,
+
+		// Spellings the older reader engine (019 SqlConfig) uses for the same states.
+		NONE = NEW_USER,
+		OVERLIMIT = WORD_LIMIT_REACHED,
+
+		// Older access states the reader engine checks; the current server sends none of them,
+		// so its access check never grants more than read-only for the states above.
+		ACTIVE = 9,
+		LIMITED = 10,
+		FULL = 11,
+		CONDRO = 12
 	}
 }

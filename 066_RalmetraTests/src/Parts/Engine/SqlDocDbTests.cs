@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using NUnit.Framework;
+using Ralmetra.Reader.Db.Documents;
+using Ralmetra.Reader.Db.Sql;
+using Ralmetra.Reader.Db.UserItems;
+
+namespace Ralmetra.Tests.Parts.Engine
+{
+    [TestFixture]
+    public class SqlDocDbTests
+    {
+        [Test]
+        public void CreatesItsTablesAndStoresADocumentWithItsBookmark()
+        {
+            string dir = EngineHost.Start();
+            Assert.That(SqlDocDb.Instance, Is.Not.Null);
+            Assert.That(File.Exists(Path.Combine(dir, SqlDocDb.DOC_PATH)), Is.True);
+
+            DocumentInfo doc = DocObjectsFactory.CreateDocumentInfo(4242);
+            doc.Name = "Pan Tadeusz";
+            doc.Author = "A. Mickiewicz";
+            doc.Category = CategoryInfo.Book;
+            VersionInfo ver = DocObjectsFactory.CreateVersionInfo();
+            ver.Version = 3;
+            ver.FileName = "pan-tadeusz.epub";
+            ver.DownloadDate = ver.PublishDate = new DateTime(2020, 1, 2);
+            doc.addVersion(ver);
+            doc.save();
+
+            string guid = Guid.NewGuid().ToString();
+            IBookmark bookmark = UserItemFactory.CreateBookmark(ver, guid);
+            bookmark.Name = "Inwokacja";
+            bookmark.TextStart = 120;
+            bookmark.save();
+
+            DocumentInfo read = DocumentInfo.getById(4242);
+            Assert.That(read.Name, Is.EqualTo("Pan Tadeusz"));
+            Assert.That(read.LatestVersion.FileName, Is.EqualTo("pan-tadeusz.epub"));
+            IBookmark stored = UserItemFactory.Bookmarks.getByGuid(guid);
+            Assert.That(stored.Name, Is.EqualTo("Inwokacja"));
+            Assert.That(stored.TextStart, Is.EqualTo(120));
+            Assert.That(stored.DocVersionId, Is.EqualTo(ver.Id));
+        }
+    }
+}
