@@ -104,6 +104,12 @@ namespace StubServer
 
         private bool Route(HttpListenerRequest request, HttpListenerResponse response, string path)
         {
+            if (path.Equals("/svc/sync/core.aspx", StringComparison.OrdinalIgnoreCase) && request.HttpMethod == "POST")
+            {
+                HandleCore(request, response);
+                return true;
+            }
+
             if (path.StartsWith("/v2/", StringComparison.OrdinalIgnoreCase))
             {
                 return HandleAuthApi(request, response, path);
