@@ -7,6 +7,7 @@ using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Common.Exceptions;
 using Ralmetra.Mobile.IoC;
 using Optional;
+using Optional.Linq;
 
 namespace Ralmetra.Kindle.Common.Stats
 {

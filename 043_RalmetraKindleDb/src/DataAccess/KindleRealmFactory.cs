@@ -1,7 +1,6 @@
 using System;
 using JetBrains.Annotations;
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Kindle.Db.Exceptions;
 using Ralmetra.Kindle.Db.Models;
 using Ralmetra.Mobile.IoC;
 using Optional;

@@ -24,4 +24,19 @@ public static class KindleRealmObjectExtensions
 
         realmObject.Realm.RunInTransaction(action);
     }
+
+    /// <summary>
+    /// A stored object is changed in a write transaction; one not yet added is changed in place.
+    /// </summary>
+    public static void WriteIfManaged([NotNull] this RealmObject realmObject, [NotNull] Action action)
+    {
+        if (realmObject.IsManaged)
+        {
+            realmObject.Write(action);
+        }
+        else
+        {
+            action();
+        }
+    }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ralmetra.Core.Comm.Data.ListItems;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Kindle.Db.DataAccess;
 using Ralmetra.Kindle.Db.Publications.Model;
 using Ralmetra.Mobile.IoC;

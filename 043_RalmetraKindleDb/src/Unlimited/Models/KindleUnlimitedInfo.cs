@@ -200,35 +200,35 @@ namespace Ralmetra.Kindle.Db.Unlimited.Models
 
             switch (propertyName)
             {
-                case nameof(IKindleUnlimitedInfo.ErrorCodeValue):
+                case nameof(ErrorCodeValue):
                     RaisePropertyChanged(nameof(IKindleUnlimitedInfo.ErrorCode));
                     break;
 
-                case nameof(IKindleUnlimitedInfo.PacketNameValue):
+                case nameof(PacketNameValue):
                     RaisePropertyChanged(nameof(IKindleUnlimitedInfo.PacketName));
                     break;
 
-                case nameof(IKindleUnlimitedInfo.ServerErrorMessageValue):
-                    RaisePropertyChanged(nameof(IKindleUnlimitedInfo.ServerErrorMessage));
+                case nameof(ServerErrorMessageValue):
+                    RaisePropertyChanged(nameof(ServerErrorMessage));
                     break;
 
-                case nameof(IKindleUnlimitedInfo.SequenceNumberValue):
+                case nameof(SequenceNumberValue):
                     RaisePropertyChanged(nameof(IKindleUnlimitedInfo.SequenceNumber));
                     break;
 
-                case nameof(IKindleUnlimitedInfo.StateValue):
+                case nameof(StateValue):
                     RaisePropertyChanged(nameof(IKindleUnlimitedInfo.State));
                     break;
 
-                case nameof(IKindleUnlimitedInfo.TransferMethodValue):
+                case nameof(TransferMethodValue):
                     RaisePropertyChanged(nameof(IKindleUnlimitedInfo.TransferMethod));
                     break;
 
-                case nameof(IKindleUnlimitedInfo.MaxAllowedDownloadsValue):
-                    RaisePropertyChanged(nameof(IKindleUnlimitedInfo.MaxAllowedDownloads));
+                case nameof(MaxAllowedDownloadsValue):
+                    RaisePropertyChanged(nameof(MaxAllowedDownloads));
                     break;
 
-                case nameof(IKindleUnlimitedInfo.DownloadsLeftValue):
+                case nameof(DownloadsLeftValue):
                     RaisePropertyChanged(nameof(IKindleUnlimitedInfo.DownloadsLeft));
                     break;
             }
