@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Ralmetra.Core.Utils.Client;
-using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Mobile.Common.Bookshelves.Models;
 using Ralmetra.Mobile.Common.Comm;

@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
-using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Mobile.Common.Comm;
 using Ralmetra.Mobile.Common.Publication;

@@ -11,7 +11,6 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using Ralmetra.Core.Utils.Client;
-using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Core.AudioPlayer.ViewModels;
 using Ralmetra.Mobile.Common.Bookshelves;

@@ -1,4 +1,3 @@
-using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Mobile.Common.Publication;
 using System;
