@@ -110,6 +110,11 @@ namespace StubServer
                 return true;
             }
 
+            if (path.StartsWith(CataloguePath, StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleCatalogue(response, path);
+            }
+
             if (path.StartsWith("/v2/", StringComparison.OrdinalIgnoreCase))
             {
                 return HandleAuthApi(request, response, path);
