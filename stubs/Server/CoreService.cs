@@ -59,6 +59,11 @@ namespace StubServer
                     return Activate(activate);
                 case LoginRequest login:
                     return Login(login);
+                case LoginWithoutDeviceRequest check:
+                    CheckAccount(Encoding.UTF8.GetBytes(check.User ?? string.Empty), Encoding.UTF8.GetBytes(check.Password ?? string.Empty));
+                    var checkedLogin = new LoginUnlimitedResponse { RalmetraUserName = _account };
+                    SetSubscription(checkedLogin);
+                    return checkedLogin;
                 case LogoutRequestNew logout:
                     _sessions.TryRemove(logout.SessionId ?? string.Empty, out _);
                     return new Packet { Type = (short)Commands.LOGOUT_OK };
