@@ -71,6 +71,8 @@ namespace Xwt
 
         internal static void Handle(string line)
         {
+            // The numbers refer to the screen as it stands now, so it is printed first if it changed.
+            PrintIfChanged();
             var parts = line.Trim().Split(' ', 2);
             var command = parts[0];
             var argument = parts.Length > 1 ? parts[1] : null;
@@ -152,8 +154,11 @@ namespace Xwt
             if (widget.HasButtonPressedHandlers)
             {
                 var caption = string.Join(" ", Texts(widget).Where(x => x.Length > 0));
-                Item(text, $"<{(caption.Length > 0 ? caption : widget.GetType().Name)}>", _ => widget.RaiseButtonPressed(new ButtonEventArgs()));
-                foreach (var inner in widget.Descendants().Skip(1).Where(x => x.HasButtonPressedHandlers || x is Button || x is TextEntry || x is PasswordEntry))
+                var inners = widget.Descendants().Skip(1).Where(x => x.HasButtonPressedHandlers || x is Button || x is TextEntry || x is PasswordEntry).ToList();
+                // A panel without text of its own that only holds clickable widgets is shown through them.
+                if (caption.Length > 0 || inners.Count == 0)
+                    Item(text, $"<{(caption.Length > 0 ? caption : widget.GetType().Name)}>", _ => widget.RaiseButtonPressed(new ButtonEventArgs()));
+                foreach (var inner in inners.Where(x => !inners.Any(o => o != x && o.Descendants().Contains(x))))
                     Write(inner, text);
                 return;
             }
