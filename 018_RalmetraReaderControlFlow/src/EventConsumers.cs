@@ -64,7 +64,7 @@ namespace Ralmetra.Reader.ControlFlow
         /// </summary>
         /// <param name="type"></param>
         /// <returns></returns>
-        public override bool handlesType(Ralmetra.Reader.ControlFlow.Events.EventType type)
+        public override bool handlesType(Ralmetra.Reader.ControlFlow.EventType type)
         {
             // Filtering is by the sample instance's Type, so events sharing a type (such as
             // activation and deactivation) reach the same handler.
@@ -72,7 +72,7 @@ namespace Ralmetra.Reader.ControlFlow
         }
 
 
-        public override bool handlesScope(Ralmetra.Reader.ControlFlow.Events.EventScope scope)
+        public override bool handlesScope(Ralmetra.Reader.ControlFlow.EventScope scope)
         {
             return evnt.Scope.Equals(scope);
         }

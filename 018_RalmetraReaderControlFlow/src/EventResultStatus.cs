@@ -24,6 +24,11 @@ namespace Ralmetra.Reader.ControlFlow {
 		/// <summary>
 		/// Indicates that event was not handled at all.
 		/// </summary>
-		Unhandled
+		Unhandled,
+
+		/// <summary>
+		/// Handling goes on elsewhere; the loop tries the next handler.
+		/// </summary>
+		Processing
 	}
 }

@@ -24,14 +24,15 @@ namespace Ralmetra.Reader.ControlFlow {
 	/// <summary>
 	/// Kept apart from IApplicationEvent so a result listener can require only a result.
 	/// </summary>
-	public interface IApplicationEventWithResult {
+	public interface IApplicationEventWithResult : IApplicationEvent {
 		/// <summary>
 		/// Gets or sets the result of event handling for this event.
 		/// </summary>
 		AEventResult Result { get; set; }
 	}
 
-	public interface IApplicationEvent<A> : IApplicationEvent {
+	public interface IApplicationEvent<A> : IApplicationEvent
+		where A : EventArgs {
 		/// <summary>
 		/// Hides the base EventArgs property with the typed argument.
 		/// </summary>
@@ -42,6 +43,7 @@ namespace Ralmetra.Reader.ControlFlow {
 	/// Repeats IApplicationEvent so the hidden members of both levels stay reachable.
 	/// </summary>
 	public interface IApplicationEvent<A, R> : IApplicationEvent<A>, IApplicationEvent, IApplicationEventWithResult
+		where A : EventArgs
 		where R : AEventResult {
 		/// <summary>
 		/// Hides the base Result with a typed result; both views refer to the same event.

@@ -40,6 +40,7 @@ namespace Ralmetra.Reader.Db
         /// </summary>
         NONE = 0,
         NO_SORT = NONE,
+        LastUse = DATE_READ_DESC,
 
         /// <summary>
         /// Sorting by name, descending.

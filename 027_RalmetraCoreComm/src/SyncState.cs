@@ -35,6 +35,11 @@ namespace Ralmetra.Core.Comm
         FILE_DOWNLOAD_PROGRESS				,
         FILE_DOWNLOAD_CANCELLED				,
         FILE_DOWNLOAD_FAILED				,
-        FILE_DOWNLOADED
+        FILE_DOWNLOADED,
+        // States the reader engine's sync handler (018) follows.
+        Client_Begin,
+        Client_SendingDocuments_Delete,
+        Client_SendingDocuments_Error,
+        Solved
     }
 }

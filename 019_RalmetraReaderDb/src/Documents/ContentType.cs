@@ -13,6 +13,7 @@ namespace Ralmetra.Reader.Db.Documents
         PDF     = 1 << 1,
         AUDIO   = 1 << 2,
         MOBI    = 1 << 3,
-        NA      = NONE
+        NA      = NONE,
+        ePub    = EPUB
     }
 }
