@@ -10,5 +10,10 @@ namespace Ralmetra.Navigation
         /// Adds a window that then appears in Windows.
         /// </summary>
         void OpenWindow(Window window);
+
+        /// <summary>
+        /// The window that shows the application's pages.
+        /// </summary>
+        Window GetWindow(Application application);
     }
 }

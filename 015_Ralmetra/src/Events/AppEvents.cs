@@ -1,0 +1,32 @@
+using Ralmetra.Core.Utils.Client;
+
+namespace Ralmetra.Events
+{
+    /// <summary>
+    /// App-wide lifecycle messages; each is a dataless signal published through the EventsHub.
+    /// </summary>
+    public static class AppEvents
+    {
+        public class AppEntersForeground
+        {
+            private static readonly AppEntersForeground Instance = new();
+
+            private AppEntersForeground()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
+
+        public class AppEntersBackground
+        {
+            private static readonly AppEntersBackground Instance = new();
+
+            private AppEntersBackground()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
+    }
+}
