@@ -1,4 +1,3 @@
-using Ralmetra.Kindle.Common.Ext;
 using Ralmetra.Kindle.Db;
 using Ralmetra.Kindle.Db.DataAccess;
 using Ralmetra.Kindle.Db.Publications;

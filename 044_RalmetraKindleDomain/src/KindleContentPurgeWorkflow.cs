@@ -1,5 +1,4 @@
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Kindle.Common.Ext;
 using Ralmetra.Kindle.Db.DataAccess;
 using Ralmetra.Kindle.Db.Publications;
 using Ralmetra.Kindle.Db.Publications.Model;

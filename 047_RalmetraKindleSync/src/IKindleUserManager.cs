@@ -24,7 +24,7 @@ public interface IKindleUserManager
     /// <summary>
     /// Check account login
     /// </summary>
-    Option<LoginUnlimitedResponse, KindleCheckLoginError> CheckLogin(string login, string password);
+    Option<LoginUnlimitedResponse, KindleCheckLoginErrorCode> CheckLogin(string login, string password);
 
     /// <summary>
     /// Is device activated

@@ -114,7 +114,7 @@ namespace Ralmetra.Kindle.Sync
             return Encoding.UTF8.GetBytes($"Kindle||Kindle||{serialNumber}||Kindle");
         }
 
-        public Option<LoginUnlimitedResponse, KindleCheckLoginError> CheckLogin(string login, string password)
+        public Option<LoginUnlimitedResponse, KindleCheckLoginErrorCode> CheckLogin(string login, string password)
         {
             if (string.IsNullOrEmpty(login))
             {
@@ -129,13 +129,13 @@ namespace Ralmetra.Kindle.Sync
             return KindleRequestHandler
                 .HandleProtocolError(
                     () => _connectivity.IsConnected
-                        ? InternalCheckLogin(login, password).Some<LoginUnlimitedResponse, KindleCheckLoginError>()
-                        : Option.None<LoginUnlimitedResponse, KindleCheckLoginError>(
-                            KindleCheckLoginError.NoNetworkAvailable),
+                        ? InternalCheckLogin(login, password).Some<LoginUnlimitedResponse, KindleCheckLoginErrorCode>()
+                        : Option.None<LoginUnlimitedResponse, KindleCheckLoginErrorCode>(
+                            KindleCheckLoginErrorCode.NoNetworkAvailable),
                     e => e.IsWrongPasswordError()
-                        ? KindleCheckLoginError.WrongPassword
-                        : KindleCheckLoginError.ProtocolError,
-                    _ => KindleCheckLoginError.GeneralError);
+                        ? KindleCheckLoginErrorCode.WrongPassword
+                        : KindleCheckLoginErrorCode.ProtocolError,
+                    _ => KindleCheckLoginErrorCode.GeneralError);
         }
 
         /// <summary>

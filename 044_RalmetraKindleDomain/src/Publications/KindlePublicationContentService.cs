@@ -1,7 +1,6 @@
 using Ralmetra.Core.Comm.Data.Metadata;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Kindle.Common.Data;
-using Ralmetra.Kindle.Common.Ext;
 using Ralmetra.Kindle.Db.Publications;
 using Ralmetra.Kindle.Db.Publications.Model;
 using Ralmetra.Mobile.IoC;

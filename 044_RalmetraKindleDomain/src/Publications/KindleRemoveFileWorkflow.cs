@@ -1,5 +1,6 @@
 using System.Reactive;
 using Ralmetra.Core.Comm.Data.Metadata;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Optional;
 using Ralmetra.Kindle.Common;
 using Ralmetra.Kindle.Db.DataAccess;

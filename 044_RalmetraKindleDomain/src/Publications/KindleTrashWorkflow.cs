@@ -55,7 +55,7 @@ public class KindleTrashWorkflow : IKindleTrashWorkflow
         {
             // Restore does not touch device content; each remote id is restored in turn within one
             // repository use.
-            publicationIds.ForEach(remotePublicationId => repository.RestoreFromTrashByRemoteId(remotePublicationId));
+            publicationIds.ForEach(remotePublicationId => repository.GetPublicationByRemoteId(remotePublicationId).MatchSome(repository.RestoreFromTrash));
         });
     }
 }
