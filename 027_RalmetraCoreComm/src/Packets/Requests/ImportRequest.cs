@@ -47,7 +47,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 			}
 		}
 
-		private void add(SyncItemId id, CustomSyncType type)
+		public void add(SyncItemId id, CustomSyncType type)
 		{
 			items.Add(new KeyValuePair<CustomSyncType, SyncItemId>(type, id));
 		}
