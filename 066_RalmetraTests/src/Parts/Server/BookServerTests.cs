@@ -91,7 +91,7 @@ namespace Ralmetra.Tests.Parts.Server
 
             var changed = _core.GetSyncList(new SyncItemId[0], CustomSyncType.BOOK_LAST_POS).ImportItems;
             var import = new ImportRequest();
-            import.add(changed.Single(), CustomSyncType.BOOK_LAST_POS);
+            import.add(AbstractBookSyncItem.InterpretId(changed.Single().Id), CustomSyncType.BOOK_LAST_POS);
             var imported = (SimpleBookSync)_core.Import(import).Single();
 
             Assert.That(imported.Value, Is.EqualTo(4242));
