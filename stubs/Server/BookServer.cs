@@ -27,8 +27,11 @@ namespace StubServer
 
         public int Port { get; }
 
-        /// <summary>The address the resolver hands out, so the programs come back here.</summary>
-        public string Address => $"127.0.0.1:{Port}";
+        /// <summary>
+        /// The address the resolver hands out, so the programs come back here; on port 80, the port
+        /// the programs' core connections use by default, the host alone.
+        /// </summary>
+        public string Address => Port == 80 ? "127.0.0.1" : $"127.0.0.1:{Port}";
 
         public Library Library { get; }
 
