@@ -91,6 +91,8 @@ namespace Realms
         {
         }
 
+        internal void NotifyChanged(string propertyName) => RaisePropertyChanged(propertyName);
+
         /// <summary>Two managed objects are equal when they stand for the same stored row.</summary>
         public override bool Equals(object obj)
         {

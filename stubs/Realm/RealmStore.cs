@@ -147,13 +147,16 @@ namespace Realms
         public void Commit()
         {
             EnsureWriter();
+            var changed = new List<(RealmObjectBase Obj, string Property)>();
             try
             {
                 lock (_data)
                 {
                     AddUnmanagedRelations();
+                    var before = _committed;
                     _committed = Serialize();
                     Persist();
+                    changed = ChangedPlainProperties((JObject)before["tables"], (JObject)_committed["tables"]);
                 }
             }
             finally
@@ -161,7 +164,38 @@ namespace Realms
                 EndWrite();
             }
 
+            foreach (var (obj, property) in changed)
+            {
+                obj.NotifyChanged(property);
+            }
+
             Notify();
+        }
+
+        /// <summary>
+        /// Plain models keep their values in auto-properties, which raise nothing when set; their
+        /// changes are announced when the write commits, as a realm announces changes.
+        /// </summary>
+        private List<(RealmObjectBase, string)> ChangedPlainProperties(JObject before, JObject after)
+        {
+            var changed = new List<(RealmObjectBase, string)>();
+            foreach (var table in _tables.Where(t => !ModelInfo.Get(t.Key).IsWoven))
+            {
+                var old = ((before[table.Key.Name] as JArray) ?? new JArray()).OfType<JObject>().ToDictionary(r => (long)r["$id"]);
+                var now = ((after[table.Key.Name] as JArray) ?? new JArray()).OfType<JObject>().ToDictionary(r => (long)r["$id"]);
+                foreach (var obj in table.Value.Where(o => old.ContainsKey(o.RowId)))
+                {
+                    foreach (var property in ModelInfo.Get(table.Key).Properties)
+                    {
+                        if (!JToken.DeepEquals(old[obj.RowId][property.Name], now[obj.RowId][property.Name]))
+                        {
+                            changed.Add((obj, property.Name));
+                        }
+                    }
+                }
+            }
+
+            return changed;
         }
 
         /// <summary>Puts every object back to its state at the last commit.</summary>
