@@ -39,6 +39,8 @@ namespace Ralmetra.Reader.Db
         /// No sorting, let database choose.
         /// </summary>
         NONE = 0,
+        NO_SORT = NONE,
+        LastUse = DATE_READ_DESC,
 
         /// <summary>
         /// Sorting by name, descending.
