@@ -45,6 +45,9 @@ namespace Ralmetra.Core.Comm.Packets.Requests
         InteractiveAuthentication,
         Purchase,
 
+        Background = BackgroundAuthentication,
+        Interactive = InteractiveAuthentication,
+        Pay = Purchase,
         Pdf = BackgroundAuthentication
     }
 
@@ -54,7 +57,9 @@ namespace Ralmetra.Core.Comm.Packets.Requests
     public enum UserDomain
     {
         Ralmetra = 100,
-        Pelrito = 101
+        Pelrito = 101,
+
+        Play = Ralmetra
     }
 
     /// <summary>
