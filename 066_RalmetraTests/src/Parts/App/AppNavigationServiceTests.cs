@@ -90,6 +90,17 @@ public class AppNavigationServiceTests
     }
 
     [Test]
+    public void ContainerIniter_RegistersTheAppsOneNavigationServiceOverMopups()
+    {
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+
+        Assert.IsInstanceOf<AppNavigationService>(IoCContainer.Instance.Resolve<IAppNavigationService>());
+        Assert.AreSame(IoCContainer.Instance.Resolve<IAppNavigationService>(), IoCContainer.Instance.Resolve<IAppNavigationService>());
+        Assert.AreSame(MopupService.Instance, IoCContainer.Instance.Resolve<IPopupNavigation>());
+    }
+
+    [Test]
     public async Task NavigateTo_ByName_ShowsThePageOverTheRootAndGoBackReturns()
     {
         await _sut.ResetNavigationStack("Root");

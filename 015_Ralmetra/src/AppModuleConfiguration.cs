@@ -1,0 +1,22 @@
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Navigation;
+using Mopups.Interfaces;
+using Mopups.Services;
+
+namespace Ralmetra
+{
+    /// <summary>
+    /// The app's own registrations, called by ContainerIniter.RegisterCommonDependencies: one
+    /// navigation service over the Mopups popup stack. Pages are registered as Page under their
+    /// name in Constants.Views.
+    /// </summary>
+    public static class AppModuleConfiguration
+    {
+        public static void ConfigureContainer(IContainer container)
+        {
+            container.RegisterConstant(MopupService.Instance);
+            var navigation = new System.Lazy<AppNavigationService>(() => new AppNavigationService(container));
+            container.RegisterType<IAppNavigationService>(() => navigation.Value);
+        }
+    }
+}
