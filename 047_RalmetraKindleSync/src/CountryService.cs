@@ -9,7 +9,7 @@ using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Common.Db;
 using Ralmetra.Kindle.Common.Db.Events;
 using Ralmetra.Kindle.Common.Events;
-using Ralmetra.Kindle.Common.Events.DomainEvents;
+using static Ralmetra.Kindle.Common.Events.DomainEvents;
 using Ralmetra.Kindle.Common.Extensions;
 using Ralmetra.Kindle.Common.Handlers;
 using Ralmetra.Kindle.Common.Helpers;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Optional;
 
 namespace Ralmetra.Kindle.Common.Data
@@ -34,5 +35,8 @@ namespace Ralmetra.Kindle.Common.Data
                     throw new ArgumentOutOfRangeException(nameof(country));
             }
         }
+
+        /// <summary>The culture of the country's language: pl-PL or de-DE.</summary>
+        public static CultureInfo ToCultureInfo(this Country country) => new CultureInfo($"{country.ToIsoCode().ToLowerInvariant()}-{country.ToIsoCode()}");
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Reactive.Disposables;
-using Ralmetra.Kindle.Common.Events.MainViewEvents;
+using static Ralmetra.Kindle.Common.Events.MainViewEvents;
 using Ralmetra.Kindle.Common.Extensions;
 using Ralmetra.Kindle.Common.Sync.Errors;
 using Ralmetra.Kindle.Sync;
