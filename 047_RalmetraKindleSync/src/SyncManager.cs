@@ -26,6 +26,7 @@ using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Common.Db;
 using Ralmetra.Kindle.Common.Download;
 using Ralmetra.Kindle.Common.Exceptions;
+using Ralmetra.Kindle.Common.Models;
 using Ralmetra.Kindle.Common.Storage;
 using Ralmetra.Kindle.Common.Sync;
 using Ralmetra.Kindle.Resources;

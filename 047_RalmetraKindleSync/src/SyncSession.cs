@@ -3,7 +3,6 @@ using Ralmetra.Core.Comm.Data.Filters;
 using Ralmetra.Core.Comm.Data.ListItems;
 using Ralmetra.Core.Comm.Data.Metadata;
 using Ralmetra.Core.Comm.Packets.Requests;
-using Ralmetra.Core.Comm.Packets.ResponseStatuses;
 using Ralmetra.Kindle.Common.Download;
 using Ralmetra.Kindle.Common.Models;
 using Ralmetra.Kindle.Common.Storage;

@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using Ralmetra.Kindle.Common.Models;
 using Ralmetra.Kindle.Common.Storage;
 using Ralmetra.Kindle.Common.Sync;
 using Ralmetra.Kindle.Utils.Client.Extensions;
