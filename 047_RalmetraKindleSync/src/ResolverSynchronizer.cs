@@ -136,7 +136,7 @@ namespace Ralmetra.Kindle.Sync
                 return;
             }
 
-            SyncInternal().RunInTask().Subscribe();
+            SyncInternal().RunInTask().Subscribe(_syncResultStream.OnNext);
         }
 
         /// <summary>
