@@ -9,7 +9,8 @@ using Ralmetra.Api.Auth.Model.Enums;
 using Ralmetra.Api.Auth.Model.Models;
 using Ralmetra.Kindle.Common;
 using Ralmetra.Kindle.Common.Db;
-using Ralmetra.Kindle.Common.Db.Events.AppConfigEvents;
+using static Ralmetra.Kindle.Common.Db.Events.AppConfigEvents;
+using Ralmetra.Kindle.Common.Sync;
 using Ralmetra.Kindle.Common.Sync.Errors;
 using Ralmetra.Kindle.Sync.Extensions;
 using Ralmetra.Kindle.Utils.Client;
@@ -135,7 +136,7 @@ namespace Ralmetra.Kindle.Sync
                 return;
             }
 
-            SyncInternal().RunInTask().Subscribe();
+            SyncInternal().RunInTask().Subscribe(_syncResultStream.OnNext);
         }
 
         /// <summary>
