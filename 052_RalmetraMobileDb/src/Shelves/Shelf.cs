@@ -1,6 +1,5 @@
 using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
 using Ralmetra.Mobile.Db.DataAccess;
-using Ralmetra.Mobile.Db.Models.Generic;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Optional;
 using Optional.Linq;

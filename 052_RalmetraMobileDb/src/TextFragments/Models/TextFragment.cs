@@ -1,5 +1,4 @@
 using Ralmetra.Mobile.Db.DataAccess;
-using Ralmetra.Mobile.Db.Models.Generic;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Shelves;
 using Ralmetra.Mobile.Db.TextFragments.Extensions;
