@@ -1,0 +1,11 @@
+using Ralmetra.Mobile.Db.DataAccess;
+
+namespace Ralmetra.Mobile.Db.Shelves
+{
+    /// <summary>
+    /// The shelf repository as the legacy database migration resolves it.
+    /// </summary>
+    public interface IMigrationShelvesRepository : IRealmRepository
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Linq;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.TextFragments.Models;
+
+namespace Ralmetra.Mobile.Db.TextFragments
+{
+    public interface IBookmarkRepository : ITextFragmentWriteRepository
+    {
+        IQueryable<IBookmark> GetAllBookmarks();
+    }
+}
