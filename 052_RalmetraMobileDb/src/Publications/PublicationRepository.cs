@@ -13,7 +13,6 @@ using Ralmetra.Mobile.Db.Shelves;
 using Optional;
 using Optional.Collections;
 using Optional.Linq;
-using Optional.Null;
 using Optional.Unsafe;
 using Realms;
 using System;

@@ -1,4 +1,3 @@
-using Ralmetra.Core.Utils.Client.Logging;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.DataAccess;
 using Optional;
