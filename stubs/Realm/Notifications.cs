@@ -56,6 +56,9 @@ namespace Realms
             return new RealmCollection<T>(query, finder.Store);
         }
 
+        public static IDisposable SubscribeForNotifications<T>(this IQueryable<T> results, NotificationCallbackDelegate<T> callback)
+            => results.AsRealmCollection().SubscribeForNotifications(callback);
+
         private sealed class RootFinder : ExpressionVisitor
         {
             public RealmStore Store;
