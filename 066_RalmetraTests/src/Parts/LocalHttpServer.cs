@@ -21,14 +21,20 @@ namespace Ralmetra.Tests.Parts
         public LocalHttpServer(Func<Request, (int Status, string Body)> answer)
         {
             this.answer = answer;
+            BaseUrl = $"http://127.0.0.1:{FreePort()}/";
+            listener.Prefixes.Add(BaseUrl);
+            listener.Start();
+            Task.Run(ServeAsync);
+        }
+
+        /// <summary>A loopback port that nothing listens on at the moment of the call.</summary>
+        public static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}/";
-            listener.Prefixes.Add(BaseUrl);
-            listener.Start();
-            Task.Run(ServeAsync);
+            return port;
         }
 
         private async Task ServeAsync()

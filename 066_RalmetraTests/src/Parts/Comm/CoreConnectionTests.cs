@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Comm.Data.Enums;
 using Ralmetra.Core.Comm.Data.Filters;
@@ -34,10 +33,7 @@ namespace Ralmetra.Tests.Parts.Comm
         public void StartServer()
         {
             received = new List<Packet>();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            port = LocalHttpServer.FreePort();
             listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Moq;
@@ -26,10 +25,7 @@ namespace Ralmetra.Tests.Parts.Kindle
         public void SetUp()
         {
             _folder = Directory.CreateTempSubdirectory().FullName;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = LocalHttpServer.FreePort();
             _server = new BookServer(port, _folder, "jan", "secret");
             _server.Start();
 

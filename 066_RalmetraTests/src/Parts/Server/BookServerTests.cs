@@ -1,6 +1,5 @@
 using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Comm.Data.Enums;
@@ -33,10 +32,7 @@ namespace Ralmetra.Tests.Parts.Server
                 Write(zip, "t.html", "<html/>");
             }
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = LocalHttpServer.FreePort();
             _server = new BookServer(port, _folder, "jan", "secret");
             _server.Start();
             _core = new CoreWrapper("127.0.0.1", port, "/svc/sync/core.aspx");
