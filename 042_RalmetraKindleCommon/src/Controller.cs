@@ -4,7 +4,7 @@ using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management;
 using Ralmetra.Kindle.Common.Db;
 using Ralmetra.Kindle.Common.Download;
-using Ralmetra.Kindle.Common.Events.DomainEvents;
+using static Ralmetra.Kindle.Common.Events.DomainEvents;
 using Ralmetra.Kindle.Common.Exceptions;
 using Ralmetra.Kindle.Common.Extensions;
 using Ralmetra.Kindle.Common.Models;
@@ -684,10 +684,10 @@ namespace Ralmetra.Kindle.Common
                         ShowMainWindow();
                     }
 
-                    var kindleResult = await handler.TryDetectKindle(throwException:true, askForConfirmation:false);
+                    var kindleResult = await handler.TryDetectKindle();
 
                     kindleResult
-                        .Filter(k => k.Status == KindleDetectStatus.Success)
+                        .Filter(k => k.Status == KindleDetectStatus.Detected)
                         .MatchSome(k => SetupSyncContext(k.Device));
 
                     if (sync != null)
@@ -932,9 +932,9 @@ namespace Ralmetra.Kindle.Common
                         this._mainView.MatchSome(v => { v.UpdateInfo(); });
                     }
                 }
-                catch (ProtocolException e) when (e.Error == Ralmetra.Core.Comm.Enums.Errors.UserDeviceInvalid)
+                catch (ProtocolException e) when (e.Error == Ralmetra.Core.Comm.Enums.Errors.ERR_DEVICE_NOT_ACTIVATED)
                 {
-                    errorCode = (int)Ralmetra.Core.Comm.Enums.Errors.UserDeviceInvalid;
+                    errorCode = (int)Ralmetra.Core.Comm.Enums.Errors.ERR_DEVICE_NOT_ACTIVATED;
                 }
                 catch (Exception ex)
                 {
@@ -942,7 +942,7 @@ namespace Ralmetra.Kindle.Common
                     ShowMainViewError(msg);
                 }
 
-                if (errorCode == (int)Ralmetra.Core.Comm.Enums.Errors.UserDeviceInvalid)
+                if (errorCode == (int)Ralmetra.Core.Comm.Enums.Errors.ERR_DEVICE_NOT_ACTIVATED)
                 {
                     // The device is no longer valid for this account, so the user is logged out
                     // and sent straight to login.
@@ -1060,22 +1060,22 @@ namespace Ralmetra.Kindle.Common
             this.CloseErrorMessageView();
 
             handler.SetIsAskForId(true);
-            var detectResult = await handler.TryDetectKindle(throwException:true, askForConfirmation:false);
+            var detectResult = await handler.TryDetectKindle();
             handler.SetIsAskForId(false);
 
             await detectResult.MatchSomeAsync(async info =>
             {
                 switch (info.Status)
                 {
-                    case KindleDetectStatus.Failure:
+                    case KindleDetectStatus.NotDetected:
                         ShowMessageOnUserViews(TextResources.NoKindleDetected);
                         return;
 
-                    case KindleDetectStatus.PermissionError:
+                    case KindleDetectStatus.NoPermissionOrServiceNotAvailable:
                         ShowMessageOnUserViews(TextResources.DetectKindlePermissionErrorMessage);
                         return;
 
-                    case KindleDetectStatus.Success:
+                    case KindleDetectStatus.Detected:
                         handler.SetIsAskForId(true);
                         SetupSyncContext(info.Device);
 
@@ -1087,7 +1087,7 @@ namespace Ralmetra.Kindle.Common
                         await RunSynchronizationAsync(true);
                         break;
 
-                    case KindleDetectStatus.Interrupted:
+                    case KindleDetectStatus.AnotherAppIsReadingUsb:
                         this._attachView.MatchSome(v => { v.Close(); });
                         this._attachView = Option.None<Views.AttachKindleView>();
 
@@ -1234,7 +1234,7 @@ namespace Ralmetra.Kindle.Common
                 return;
             }
 
-            KindleDetectStatus status = KindleDetectStatus.Failure;
+            KindleDetectStatus status = KindleDetectStatus.NotDetected;
 
             // detect device, if not attatched
             if (!_syncContext.Map(c => c.IsAttached).ValueOr(false))
@@ -1248,7 +1248,7 @@ namespace Ralmetra.Kindle.Common
                 // it at Failure, and it is used later only when the device is still not attached
                 // after a manual sync.
                 kindleDetectResult
-                    .Filter(d => d.Status != KindleDetectStatus.Success && d.Status != KindleDetectStatus.Cancelled)
+                    .Filter(d => d.Status != KindleDetectStatus.Detected && d.Status != KindleDetectStatus.ManualIdNotProvided)
                     .MatchSome(d => status = d.Status);
                 // A context with no device is still created so that SyncAsync can refresh account
                 // data without a Kindle.
@@ -1313,12 +1313,12 @@ namespace Ralmetra.Kindle.Common
                     case SyncFlowState.UserDataUpdated:
                         if (isStartedManualy && (db.User.Unlimited.MaxKindleCount > 0))
                         {
-                            if (!c.IsAttached && status == KindleDetectStatus.Failure)
+                            if (!c.IsAttached && status == KindleDetectStatus.NotDetected)
                             {
                                 this.ShowMessageOnUserViews(TextResources.PleaseAttatchKindle);
                             }
 
-                            if (!c.IsAttached && status == KindleDetectStatus.PermissionError)
+                            if (!c.IsAttached && status == KindleDetectStatus.NoPermissionOrServiceNotAvailable)
                             {
                                 this.ShowMessageOnUserViews(TextResources.DetectKindlePermissionErrorMessage);
                             }
@@ -1811,9 +1811,8 @@ namespace Ralmetra.Kindle.Common
                         {
                             // On success or an already added device the sync runs again so books
                             // can be transferred to the freed slot.
-                            case RecycleRequestOutcome.Success:
-                            case RecycleRequestOutcome.Successful:
-                            case RecycleRequestOutcome.DeviceAlreadyAdded:
+                            case RecycleRequestOutcome.OK:
+                            case RecycleRequestOutcome.DeviceIsAlreadyUnlimited:
                                 await this.RunSynchronizationAsync();
                                 break;
 
@@ -1907,19 +1906,19 @@ namespace Ralmetra.Kindle.Common
                     message = Ralmetra.Kindle.Resources.Errors.ResourceManager.GetString(pe.Error.ToString(), Ralmetra.Kindle.Resources.Errors.Culture);
                     switch (pe.Error)
                     {
-                        case Ralmetra.Core.Comm.Enums.Errors.TooLowClientVersion:
+                        case Ralmetra.Core.Comm.Enums.Errors.ERR_CORE_TOO_OLD:
                             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
                             var appVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(assembly.Location).ProductVersion;
                             message = string.Format(message, appVersion);
                             break;
-                        case Ralmetra.Core.Comm.Enums.Errors.AbonnementNotPrepared:
+                        case Ralmetra.Core.Comm.Enums.Errors.ERR_PURCHASED_ITEM_PREPARING:
                             message = Ralmetra.Kindle.Resources.Errors.ERR_PURCHASED_ITEM_PREPARING;
                             break;
                     }
 
                     if (string.IsNullOrWhiteSpace(message))
                     {
-                        message = Ralmetra.Kindle.Resources.Errors.ResourceManager.GetString(Ralmetra.Core.Comm.Enums.Errors.InternalError.ToString(), Ralmetra.Kindle.Resources.Errors.Culture);
+                        message = Ralmetra.Kindle.Resources.Errors.ResourceManager.GetString(Ralmetra.Core.Comm.Enums.Errors.ERR_GENERAL_ERROR.ToString(), Ralmetra.Kindle.Resources.Errors.Culture);
                     }
                 }
             }

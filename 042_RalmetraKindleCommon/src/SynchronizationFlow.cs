@@ -654,6 +654,10 @@ namespace Ralmetra.Kindle.Common
 				return await RenewableBookDownloadAsync(booksDownloadSession, book,
 					e, currentRetry + 1);
 			}
+			catch (ProtocolException e) when (ShouldTryLater(e))
+			{
+				throw new TryDownloadLaterException(e);
+			}
 			catch (ProtocolException)
 			{
 				throw;
@@ -684,7 +688,7 @@ namespace Ralmetra.Kindle.Common
 				return false;
 			}
 
-			return protocolException.Error == Packet.Error.BadEncryption;
+			return protocolException.Error == Ralmetra.Core.Comm.Enums.Errors.ERR_INVALID_REQ_SIGNATURE;
 		}
 
 		private bool ShouldTryLater(Exception ex)
@@ -694,7 +698,7 @@ namespace Ralmetra.Kindle.Common
 				return false;
 			}
 
-			return protocolException.Error == Packet.Error.NotReadyToSend;
+			return protocolException.Error == Ralmetra.Core.Comm.Enums.Errors.ERR_PURCHASED_ITEM_PREPARING;
 		}
 
 		private async Task<bool> TryDownloadBookAsync(ISyncSession booksDownloadSession, BookMeta book)
@@ -730,7 +734,7 @@ namespace Ralmetra.Kindle.Common
 
 				return await EnsureTextLengthIsKnown(book, booksDownloadSession.Session.Device);
 			}
-			catch (ProtocolException e) when (e.Error == Packet.Error.NotReadyToSend)
+			catch (ProtocolException e) when (e.Error == Ralmetra.Core.Comm.Enums.Errors.ERR_PURCHASED_ITEM_PREPARING)
 			{
 				//to remember, that we had a try to download the book, but it has not been prepared yet
 				book.WasDownloaded = true;

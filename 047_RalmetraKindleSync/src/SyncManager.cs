@@ -72,7 +72,7 @@ namespace Ralmetra.Kindle.Sync
 		{
 			var devCode = DeviceCode(connectedDevice.Pid);
 			this.LogDebug($"activation code: {devCode}");
-			var resp = await PerformConnectionAction(() => connection.Async(c => c.activateDevice(Encoding.UTF8.GetBytes(login.Login), Encoding.UTF8.GetBytes(login.Password), Encoding.UTF8.GetBytes(devCode))));
+			var resp = await PerformConnectionAction(() => connection.Async(c => c.ActivateDevice(Encoding.UTF8.GetBytes(login.Login), Encoding.UTF8.GetBytes(login.Password), Encoding.UTF8.GetBytes(devCode))));
 			// A new device takes its id from the server response and its serial from the mounted
 			// device; the sequence number starts at zero because the device is new.
 			var kindle = new RegisteredKindle(connectedDevice.Pid, resp.DeviceId, login);
@@ -100,7 +100,7 @@ namespace Ralmetra.Kindle.Sync
 		{
 			var devCode = DeviceCode(connectedDevice.Pid);
 			this.LogDebug($"Reactivation code: {devCode}");
-			var resp = await PerformConnectionAction(() => connection.Async(c => c.activateDevice(Encoding.UTF8.GetBytes(login.Login), Encoding.UTF8.GetBytes(login.Password), Encoding.UTF8.GetBytes(devCode))));
+			var resp = await PerformConnectionAction(() => connection.Async(c => c.ActivateDevice(Encoding.UTF8.GetBytes(login.Login), Encoding.UTF8.GetBytes(login.Password), Encoding.UTF8.GetBytes(devCode))));
 			var device = new KindleDevice
 			{
 				DeviceId = resp.DeviceId,
@@ -327,7 +327,7 @@ namespace Ralmetra.Kindle.Sync
 					SetupReadSessionData(req, readBooks, device);
 				}
 
-				var response = await PerformConnectionAction(() => connection.Async(c => c.login(req)));
+				var response = await PerformConnectionAction(() => connection.Async(c => c.Login(req)));
 				// The server's sequence number is stored right away so the next login sends the
 				// value the server expects.
 				device.SequenceNumber = response.SequenceNumber;

@@ -90,7 +90,7 @@ namespace Ralmetra.Kindle.Sync
             }
 
             var docs = await _manager.PerformConnectionAction(
-                async () => await _connection.Async(c => c.ListDocuments()));
+                async () => await _connection.Async(c => c.ListDocuments(new List<AbstractQueryFilter>())));
 
             var models = new List<BookMeta>(docs.Count);
 
@@ -143,7 +143,7 @@ namespace Ralmetra.Kindle.Sync
             {
                 // Sends a copy of the downloaded list, so later additions do not change what this
                 // call sent.
-                await _connection.Async(c => c.logoutConfirmed(_downloaded.ToList(), _removedIds));
+                await _connection.Async(c => c.LogoutConfirmed(_downloaded.ToList(), _removedIds));
             });
 
             // Disconnects only after the confirmation call has completed.
@@ -179,7 +179,7 @@ namespace Ralmetra.Kindle.Sync
             partsReq.AddWholePart();
 
             var conn = await _manager.PerformConnectionAction(
-                async () => await _connection.Async(c => c.getDocumentPart(partsReq)));
+                async () => await _connection.Async(c => c.GetDocumentPart(partsReq)));
 
             using var reader = new BinaryReader(conn.DataStream);
 #pragma warning disable S3246 // Generic type parameter variance should be used when possible

@@ -113,6 +113,11 @@ namespace StubServer
                 return true;
             }
 
+            if (path.StartsWith(KindleContentPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleKindleContent(request, response, path);
+            }
+
             if (path.StartsWith(CataloguePath, StringComparison.OrdinalIgnoreCase))
             {
                 return HandleCatalogue(response, path);

@@ -69,12 +69,17 @@ namespace StubServer
                     return new Packet { Type = (short)Commands.LOGOUT_OK };
                 case DocListRequest list:
                     CheckSession(list.SessionId);
-                    return ListDocuments();
+                    return IsKindleSession(list.SessionId) ? ListKindleDocuments() : ListDocuments();
                 case DocRequest doc:
                     CheckSession(doc.SessionId);
                     return Download(doc.DocumentId, doc.RequestedVersion, new[] { new KeyValuePair<long, long>(0, -1) });
                 case DocPartsRequest parts:
                     CheckSession(parts.SessionId);
+                    if (IsKindleSession(parts.SessionId) && !parts.MetadataOnly)
+                    {
+                        return KindleContentLink(parts.DocumentId, parts.RequestedVersion);
+                    }
+
                     return Download(parts.DocumentId, parts.RequestedVersion, parts.Parts);
                 case SyncCustomListReq syncList:
                     CheckSession(syncList.SessionId);
@@ -126,6 +131,7 @@ namespace StubServer
                 }
             }
 
+            StoreReadingStats(request);
             string sessionId = Guid.NewGuid().ToString("N");
             _sessions[sessionId] = request.DeviceId;
             var response = new LoginUnlimitedResponse { SessionId = sessionId, RalmetraUserName = _account };

@@ -41,6 +41,9 @@ namespace StubServer
         public List<long> Trash { get; set; } = new List<long>();
         public List<StoredReview> Reviews { get; set; } = new List<StoredReview>();
 
+        /// <summary>Book id -> the furthest word a Kindle's reading stats reported.</summary>
+        public Dictionary<long, long> WordsRead { get; set; } = new Dictionary<long, long>();
+
         public static ServerState Load(string booksFolder)
         {
             string path = System.IO.Path.Combine(booksFolder, FileName);

@@ -347,6 +347,9 @@ namespace Xwt
             Terminal.WindowHidden(this);
         }
 
+        /// <summary>Shows the window and brings it to the front.</summary>
+        public void Present() => Show();
+
         public bool Close()
         {
             _visible = false;

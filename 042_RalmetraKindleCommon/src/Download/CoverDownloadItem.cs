@@ -8,24 +8,24 @@ namespace Ralmetra.Kindle.Common.Download
     {
         public CoverDownloadItem(long bookId, Uri sourceUri, string destinationFileName, int priority = 0)
         {
-            BookId = bookId;
+            PublicationId = bookId;
             SourceUri = sourceUri;
             DestinationFileName = destinationFileName;
             Priority = priority;
         }
 
-        public long BookId { get; }
+        public long PublicationId { get; }
         public Uri SourceUri { get; }
         public string DestinationFileName { get; }
         public string TempDestinationFileName => DestinationFileName + ".part";
         public int Priority { get; }
 
-        public object Clone() => new CoverDownloadItem(BookId, SourceUri, DestinationFileName, Priority);
+        public object Clone() => new CoverDownloadItem(PublicationId, SourceUri, DestinationFileName, Priority);
 
         public override bool Equals(object obj) =>
-            obj is CoverDownloadItem other && BookId == other.BookId && Equals(SourceUri, other.SourceUri) && Priority == other.Priority;
+            obj is CoverDownloadItem other && PublicationId == other.PublicationId && Equals(SourceUri, other.SourceUri) && Priority == other.Priority;
 
-        public override int GetHashCode() => HashCode.Combine(BookId, SourceUri, Priority);
+        public override int GetHashCode() => HashCode.Combine(PublicationId, SourceUri, Priority);
 
         public override string ToString() => $"{nameof(DestinationFileName)}: {DestinationFileName}, {nameof(SourceUri)}: {SourceUri}";
     }

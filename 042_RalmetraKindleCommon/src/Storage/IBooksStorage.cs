@@ -11,7 +11,7 @@ namespace Ralmetra.Kindle.Common.Storage
     /// </summary>
     public interface IBooksStorage
     {
-        Task StoreBookContentAsync(long bookId, KindleDevice device, Stream book, bool force);
+        Task StoreBookContentAsync(long bookId, KindleDevice device, Stream book, bool force = false);
 
         /// <summary>Path of the stored cover, null when none is stored.</summary>
         Task<string> GetBookCoverPathAsync(long bookId);

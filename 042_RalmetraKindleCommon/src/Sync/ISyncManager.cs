@@ -21,7 +21,7 @@ namespace Ralmetra.Kindle.Common.Sync
         Task<Unlimited> TryUpdateUnlimitedInfo();
 
         /// <summary>Opens a session for the attached Kindle (registering it when new) and sends the reading stats.</summary>
-        Task<ISyncSession> LoginAsync(LoginData login, IMountedDevice connectedDevice, ReadBookData[] readBooks);
+        Task<ISyncSession> LoginAsync(LoginData login, IMountedDevice connectedDevice, ReadBookData[] readBooks = null);
 
         /// <summary>Frees a place for a new Kindle by recycling the given one.</summary>
         Task<RecycleRequestOutcome> RecycleDeviceAsync(KindleDevice device);

@@ -23,6 +23,7 @@ using Optional.Collections;
 using Xwt;
 using Xwt.Drawing;
 using Image = Xwt.Drawing.Image;
+using Application = Xwt.Application;
 #pragma warning disable 4014
 
 namespace Ralmetra.Kindle.Common.Views

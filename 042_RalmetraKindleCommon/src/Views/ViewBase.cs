@@ -31,14 +31,24 @@ namespace Ralmetra.Kindle.Common.Views
             Reporter.TrackScreenView(GetType().Name, ReportAction.Shown, label);
         }
 
+        /// <summary>When the user last acted in any window (updates wait for the user to be idle).</summary>
+        public static DateTime LastInteraction { get; private set; } = DateTime.Now;
+
         protected void MarkInteraction()
         {
+            LastInteraction = DateTime.Now;
             Reporter.TrackEvent(GetType().Name, ReportAction.Interaction, Window?.Title);
         }
 
         protected void Error(Exception exception)
         {
             OnError?.Invoke(this, exception);
+        }
+
+        /// <summary>Shows the window in front of the others.</summary>
+        public void Present()
+        {
+            Window?.Present();
         }
 
         public virtual void Close()

@@ -68,5 +68,11 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
         AwaitingPayment = 6,
         // Spelling the reader DB (019) uses.
         None = OK,
+        // Spellings the Kindle desktop program (042, 047) uses.
+        Ok = OK,
+        NoError = OK,
+        DailyActionLimit = DEVICE_COUNT,
+        // An error the current server does not name.
+        Unknown = -1,
     }
 }

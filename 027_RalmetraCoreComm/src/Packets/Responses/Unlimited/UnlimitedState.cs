@@ -49,6 +49,28 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		ACTIVE = 9,
 		LIMITED = 10,
 		FULL = 11,
-		CONDRO = 12
+		CONDRO = 12,
+
+		// Spellings the Kindle desktop program (042) uses for the states above.
+		None = NEW_USER,
+		New = NEW_USER,
+		PLAN_EXPIRED = EXPIRED,
+		Demo = TRIAL,
+		Single = PERIOD,
+		Currentlyfor30Days = PERIOD,
+		Ok = RECURRING,
+		Active = RECURRING,
+		Canceled = TERMINATED,
+		InactiveOrDeactivated = TERMINATED,
+		Rejected = REJECTED,
+
+		// States the Kindle desktop program (042) checks that the current server sends none of.
+		Error = 13,
+		BanToTime = 14,
+		MISSING_PHONE = 15,
+		ACTIVE_DOWNLOAD = 16,
+		ACTIVE_READ = 17,
+		ACTIVE_GRACE = 18,
+		HIBERNATED = 19
 	}
 }
