@@ -170,7 +170,7 @@ public class Localize : BaseLocalize, ILocalize
             return Option.Some(StringResources.protocol_cannot_merge_accounts_when_one_of_them_is_in_trial_state);
         }
 
-        if (e is ProtocolException pe1 && pe1.Error == ErrorType.CheckLicense)
+        if (e is ProtocolException pe1 && pe1.Error == Errors.ERR_CONTENT_DELETED_PERMANENTLY)
         {
             return Option.Some(StringResources.BookLicenseExpiredDownloadImpossible);
         }

@@ -12,6 +12,7 @@ namespace Ralmetra.Mobile.Common.Data
         Raw = Ebook,
         Text = Ebook,
         ReflowText = Ebook,
+        FollowAlongText = Ebook,
         Info = Audio,
     }
 }
