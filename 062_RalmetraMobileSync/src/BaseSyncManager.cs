@@ -8,7 +8,6 @@ using Ralmetra.Core.Comm.Client;
 using Ralmetra.Core.Comm.Exceptions;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Core.Utils.Client.Log;
-using Ralmetra.Core.Utils.Client.Threads;
 using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Domain;
@@ -86,17 +85,17 @@ public abstract class BaseSyncManager : IBaseSyncManager
     {
         switch (syncRequest.SyncType)
         {
-            case SyncType.FullSync:
+            case SyncType.All:
                 return Option.Some<Func<IExtendedCoreConnection, SyncResult>, Exception>(SynchronizeAll);
-            case SyncType.ShelvesTrashSync:
+            case SyncType.ShelvesAndTrash:
                 // Partial syncs return an empty SyncResult, so logout sends no books to remove and
                 // no confirmed downloads.
                 return Option.Some<Func<IExtendedCoreConnection, SyncResult>, Exception>(connection => OnlySyncAction(() => SynchronizeShelvesAndTrash(connection)));
-            case SyncType.RatingsSync:
+            case SyncType.Ratings:
                 return Option.Some<Func<IExtendedCoreConnection, SyncResult>, Exception>(connection => OnlySyncAction(() => SynchronizeRatings(connection)));
-            case SyncType.PublicationMetaSync:
+            case SyncType.PublicationsMeta:
                 return Option.Some<Func<IExtendedCoreConnection, SyncResult>, Exception>(connection => OnlySyncAction(() => SynchronizePublicationMeta(connection)));
-            case SyncType.TextFragmentsSync:
+            case SyncType.TextFragments:
                 // Text fragment sync needs LocalId; ValueOrFailure throws when it is absent, and
                 // that exception surfaces inside the sync as a general error.
                 return Option.Some<Func<IExtendedCoreConnection, SyncResult>, Exception>(connection => OnlySyncAction(() => SynchronizeTextFragments(connection, syncRequest.LocalId.ValueOrFailure())));

@@ -1,4 +1,5 @@
 using Microsoft.Maui.Networking;
+using JetBrains.Annotations;
 
 namespace Ralmetra.Mobile.Sync;
 

@@ -128,6 +128,17 @@ namespace Ralmetra.Core.Comm.Enums
         ERR_UNLIMITED_SUBSCRIPTION_PURCHASE_NOT_ALLOWED = 0x141F,
 		ERR_TTS_LIMIT_REACHED                  = 0x1473,
         ERR_UNL_PAYMENT_IN_RETAIL_NOT_ALLOWED  = 0x1475,
-		ERR_BETATESTER 						   = 0x270F
+		ERR_BETATESTER 						   = 0x270F,
+        // The names the mobile code (055's ExceptionExtensions) tests errors by; each stands for the
+        // code above that tells the same.
+        InvalidLoginUsernameOrPassword = ERR_WRONG_PASS,
+        ContentNotPrepared = ERR_PURCHASED_ITEM_PREPARING,
+        ForbiddenActionOnTrashedDocument = ERR_CONTENT_DELETED_PERMANENTLY,
+        InvalidSecurityToken = ERR_INVALID_TOKEN,
+        MappingNotFound = ERR_AUDIO_MAPPING_NOT_FOUND,
+        ContentNotFound = ERR_AUDIO_FILE_NOT_FOUND,
+        ServerInternalError = ERR_GENERAL_ERROR,
+        UnlimitedStateRefreshRequired = ERR_UNLIMITED_REFRESH_REQUIRED,
+        ContentBoughtBuyAttributeTimeOut = ERR_DUPLICATE_SUBSCRIPTION
     }
 }

@@ -150,7 +150,7 @@ namespace Ralmetra.Mobile.Domain.Extensions
                 throw new ArgumentNullException(nameof(exception));
             }
 
-            Option<string> innerError = OptionExtensions.SomeNotNull(exception.InnerException)
+            Option<string> innerError = Optional.OptionExtensions.SomeNotNull(exception.InnerException)
                 .FlatMap(e => e.TryCastExceptionToLoginMessage());
 
             Option<string> messageFromException = exception.TryCastExceptionToLoginMessage()

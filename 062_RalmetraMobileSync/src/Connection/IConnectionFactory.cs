@@ -1,6 +1,5 @@
 using Ralmetra.Core.Comm.Client;
 using Ralmetra.Core.Comm.Client.Http;
-using Ralmetra.Core.Comm.Connection;
 using Ralmetra.Api.Auth.Interfaces;
 using System;
 

@@ -1,5 +1,4 @@
 using Ralmetra.Core.Comm.Client;
-using Ralmetra.Core.Comm.Connection;
 using Ralmetra.Core.Comm.Data.Metadata;
 using Ralmetra.Mobile.Db.Publications.Models;
 using System;

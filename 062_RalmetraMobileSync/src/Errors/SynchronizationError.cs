@@ -33,7 +33,7 @@ namespace Ralmetra.Mobile.Sync.Errors
 
         public bool IsNoNetworkError => ErrorCode == SynchronizationErrorCode.NoNetwork;
 
-        public bool IsLicenseExpiredError => ProtocolException.Map(e => e.Error == Errors.ERR_SUBSCRIPTION_EXPIRED).ValueOr(false);
+        public bool IsLicenseExpiredError => ProtocolException.Map(e => e.Error == Core.Comm.Enums.Errors.ERR_SUBSCRIPTION_EXPIRED).ValueOr(false);
 
         public bool IsWrongPasswordError => Exception.Map(e => e.IsWrongPasswordError()).ValueOr(false);
 

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using Daltevan.DownloadManager;
-using Daltevan.DownloadManager.Reactive;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Db;
 using Ralmetra.Mobile.Domain.Extensions;
