@@ -12,7 +12,7 @@ namespace Ralmetra.Mobile.LegacyDB
     /// </summary>
     public class TimeStatsReader : BaseLegacyDbReader<IEnumerable<TimeStatsDto>>
     {
-        public override string TableName => "Time_stats";
+        public override string TableName => "TimeStats";
 
         protected override IEnumerable<TimeStatsDto> Read(SqliteConnection connection)
         {

@@ -12,7 +12,7 @@ namespace Ralmetra.Mobile.LegacyDB
     /// </summary>
     public class VersionInfoReader : BaseLegacyDbReader<IEnumerable<VersionInfoDto>>
     {
-        public override string TableName => "Version_Info";
+        public override string TableName => "Version";
 
         protected override IEnumerable<VersionInfoDto> Read(SqliteConnection connection)
         {
@@ -45,7 +45,7 @@ namespace Ralmetra.Mobile.LegacyDB
                         IsTrashed = reader.GetValueIfColumnExists<bool>(columns, "is_trashed"),
                         LastTrashedChanged = reader.GetValueOrNullIfColumnExists<System.DateTime>(columns, "last_trash_change"),
                         Progress = reader.GetValueIfColumnExists<int>(columns, "progress"),
-                        TimeSpentSeconds = reader.GetValueIfColumnExists<int>(columns, "timeSpent"),
+                        TimeSpentSeconds = reader.GetValueIfColumnExists<int>(columns, "time_spent"),
                         TotalTimeSpentSeconds = reader.GetValueIfColumnExists<long>(columns, "total_time_spent"),
                         TotalAccessCount = reader.GetValueIfColumnExists<int>(columns, "total_access_count"),
                         StartDate = reader.GetValueOrNullIfColumnExists<System.DateTime>(columns, "start_date"),

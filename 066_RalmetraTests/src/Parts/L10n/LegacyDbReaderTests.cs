@@ -37,5 +37,28 @@ namespace Ralmetra.Tests.Parts.L10n
                 Is.EqualTo((7L, guid, 1200L, true, false, created)));
             Assert.That((shelfItem.ShelfId, shelfItem.VersionId), Is.EqualTo((3L, 7L)));
         }
+
+        [Test]
+        public void ReadsABookVersionOfADocDbOlderThanPresentationModes()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3");
+            using (var conn = new SqliteConnection($"Data Source={path};"))
+            {
+                conn.Open();
+                // Version as the older SqlDocDb created it before presentation_mode was added.
+                new SqliteCommand(@"CREATE TABLE Version(id INTEGER PRIMARY KEY, size bigint NOT NULL DEFAULT 0, id_document bigint NOT NULL,
+                    version_number bigint NOT NULL, file_name varchar(128) UNIQUE NOT NULL, time_spent bigint DEFAULT 0);
+                    INSERT INTO Version VALUES (4, 900, 77, 2, 'book.epub', 360);
+                    INSERT INTO Version VALUES (5, 0, 0, 1, 'local.epub', 0);", conn).ExecuteNonQuery();
+            }
+
+            var db = SqliteService.Instance.OpenDatabase(path);
+            var version = new VersionInfoReader().Read(db).Single();
+            SqliteService.Instance.CloseDatabase(db);
+            File.Delete(path);
+
+            Assert.That((version.Id, version.RemoteId, version.FileName, version.TimeSpentSeconds, version.PresentationMode),
+                Is.EqualTo((4L, 77L, "book.epub", 360, (Ralmetra.Mobile.Common.Data.PresentationMode?)Ralmetra.Mobile.Common.Data.PresentationMode.FollowAlongText)));
+        }
     }
 }
