@@ -7,11 +7,11 @@ using Mono.Data.Sqlite;
 namespace Ralmetra.Mobile.LegacyDB
 {
     /// <summary>
-    /// Loads plain book records from the unencrypted "Store" table.
+    /// Loads plain book records from the doc database's Document table.
     /// </summary>
     public class DocumentReader : BaseLegacyDbReader<IEnumerable<DocumentDto>>
     {
-        public override string TableName { get; } = "Store";
+        public override string TableName { get; } = "Document";
 
         protected override IEnumerable<DocumentDto> Read(SqliteConnection connection)
         {

@@ -9,7 +9,7 @@ namespace Ralmetra.Mobile.LegacyDB
     /// </summary>
     public class SyncDatesReader : BaseLegacyDbReader<SyncDatesDto>
     {
-        public override string TableName => "LastSyncDate";
+        public override string TableName => "Sync_Dates";
 
         /// <summary>
         /// Each key is read separately, so a missing key leaves only its own date null instead of

@@ -7,7 +7,7 @@ namespace Ralmetra.Mobile.LegacyDB
     /// </summary>
     public class SyncSettingsReader : BaseLegacyDbReader<SyncSettingsDto>
     {
-        public override string TableName => "SyncConfig";
+        public override string TableName => "Sync_Settings";
 
         protected override SyncSettingsDto Read(Mono.Data.Sqlite.SqliteConnection connection)
         {

@@ -13,7 +13,7 @@ namespace Ralmetra.Mobile.LegacyDB
     /// </summary>
     public class UnlimitedInfoReader : BaseLegacyDbReader<IEnumerable<UnlimitedInfoDto>>
     {
-        public override string TableName => "sp_config";
+        public override string TableName => "UnlimitedLog";
 
         protected override IEnumerable<UnlimitedInfoDto> Read(SqliteConnection connection)
         {

@@ -39,14 +39,18 @@ namespace Ralmetra.Tests.Parts.L10n
         }
 
         [Test]
-        public void ReadsABookVersionOfADocDbOlderThanPresentationModes()
+        public void ReadsBooksAndSyncDatesOfADocDbOlderThanPresentationModes()
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3");
             using (var conn = new SqliteConnection($"Data Source={path};"))
             {
                 conn.Open();
-                // Version as the older SqlDocDb created it before presentation_mode was added.
-                new SqliteCommand(@"CREATE TABLE Version(id INTEGER PRIMARY KEY, size bigint NOT NULL DEFAULT 0, id_document bigint NOT NULL,
+                // Tables as the older SqlDocDb created them, Version before presentation_mode was added.
+                new SqliteCommand(@"CREATE TABLE Document(id bigint PRIMARY KEY, name varchar(128) NOT NULL, author nvarchar(100) NULL, is_imported bit NOT NULL DEFAULT 0);
+                    CREATE TABLE Sync_Dates(key varchar(10) NOT NULL PRIMARY KEY, value datetime DEFAULT NULL);
+                    INSERT INTO Document VALUES (77, 'Lalka', 'B. Prus', 0);
+                    INSERT INTO Sync_Dates VALUES ('shelves', '2019-05-04 10:30:00');
+                    CREATE TABLE Version(id INTEGER PRIMARY KEY, size bigint NOT NULL DEFAULT 0, id_document bigint NOT NULL,
                     version_number bigint NOT NULL, file_name varchar(128) UNIQUE NOT NULL, time_spent bigint DEFAULT 0);
                     INSERT INTO Version VALUES (4, 900, 77, 2, 'book.epub', 360);
                     INSERT INTO Version VALUES (5, 0, 0, 1, 'local.epub', 0);", conn).ExecuteNonQuery();
@@ -54,11 +58,15 @@ namespace Ralmetra.Tests.Parts.L10n
 
             var db = SqliteService.Instance.OpenDatabase(path);
             var version = new VersionInfoReader().Read(db).Single();
+            var document = new DocumentReader().Read(db).Single();
+            var syncDates = new SyncDatesReader().Read(db);
             SqliteService.Instance.CloseDatabase(db);
             File.Delete(path);
 
             Assert.That((version.Id, version.RemoteId, version.FileName, version.TimeSpentSeconds, version.PresentationMode),
                 Is.EqualTo((4L, 77L, "book.epub", 360, (Ralmetra.Mobile.Common.Data.PresentationMode?)Ralmetra.Mobile.Common.Data.PresentationMode.FollowAlongText)));
+            Assert.That((document.RemoteId, document.Name, document.Author), Is.EqualTo((77L, "Lalka", "B. Prus")));
+            Assert.That((syncDates.LastShelvesSync, syncDates.LastTrashSync), Is.EqualTo(((DateTime?)new DateTime(2019, 5, 4, 10, 30, 0), (DateTime?)null)));
         }
     }
 }
