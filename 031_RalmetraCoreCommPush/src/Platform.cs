@@ -2,10 +2,11 @@ namespace Ralmetra.Core.Comm.Push
 {
     public enum DeviceKind
     {
-        Smartphone = 0,
+        Phone = 0,
         Tablet = 1,
-        Eink = 2,
+        EInk = 2,
         Pc = 3,
+        HybridPhoneTablet = 4,
     }
 
     /// <summary>

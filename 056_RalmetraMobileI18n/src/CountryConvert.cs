@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Optional;
 
 namespace Ralmetra.Mobile.I18n
 {
@@ -39,6 +40,13 @@ namespace Ralmetra.Mobile.I18n
             // Country.Unknown.
             return _isoCountryMap.Keys.First(k => _isoCountryMap[k] == country);
         }
+
+        /// <summary>
+        /// None for an empty or unmapped code.
+        /// </summary>
+        public static Option<Country> FromIsoCode(string isoCode) => FromISOCode(isoCode).SomeWhen(c => c != Country.Unknown);
+
+        public static string ToIsoCode(this Country country) => ToISOCode(country);
 
         static CountryConvert()
         {

@@ -21,12 +21,16 @@ namespace Realms
         public PropertyKind Kind;
         public Type ItemType;
 
+        /// <summary>A plain class's property woven by hand: its accessors call GetValue/SetValue once managed.</summary>
+        public bool HandWoven;
+
         public string Name => Info.Name;
     }
 
     /// <summary>
     /// Stored properties: for a woven class those marked [WovenProperty]; for a plain class its
-    /// auto-properties (the ones the weaver would take), less [Ignored] and [Backlink] ones.
+    /// auto-properties (the ones the weaver would take) and the properties whose getter already
+    /// reads GetValue (woven by hand), less [Ignored] and [Backlink] ones.
     /// </summary>
     internal sealed class ModelInfo
     {
@@ -84,6 +88,7 @@ namespace Realms
                     continue;
                 }
 
+                stored.HandWoven = !IsWoven && !IsAutoProperty(property);
                 Properties.Add(stored);
                 if (property.IsDefined(typeof(PrimaryKeyAttribute)))
                 {
@@ -99,7 +104,45 @@ namespace Realms
                 return property.IsDefined(typeof(WovenPropertyAttribute));
             }
 
-            return property.DeclaringType.GetField($"<{property.Name}>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance) != null;
+            return IsAutoProperty(property) || ReadsGetValue(property);
+        }
+
+        private static bool IsAutoProperty(PropertyInfo property) =>
+            property.DeclaringType.GetField($"<{property.Name}>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance) != null;
+
+        /// <summary>Whether the getter's IL calls RealmObjectBase.GetValue or GetListValue.</summary>
+        private static bool ReadsGetValue(PropertyInfo property)
+        {
+            var getter = property.GetGetMethod(true);
+            var il = getter?.GetMethodBody()?.GetILAsByteArray();
+            if (il == null || property.GetSetMethod(true) == null && !property.PropertyType.IsGenericType)
+            {
+                return false;
+            }
+
+            for (var i = 0; i + 4 < il.Length; i++)
+            {
+                // call and callvirt, followed by a method token
+                if (il[i] != 0x28 && il[i] != 0x6F)
+                {
+                    continue;
+                }
+
+                try
+                {
+                    var method = getter.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1));
+                    if (method.DeclaringType == typeof(RealmObjectBase) && method.Name is "GetValue" or "GetListValue")
+                    {
+                        return true;
+                    }
+                }
+                catch (ArgumentException)
+                {
+                    // not a method token at this offset
+                }
+            }
+
+            return false;
         }
 
         private static StoredProperty Describe(PropertyInfo property)
@@ -162,7 +205,7 @@ namespace Realms
         /// <summary>Reads a stored value of a managed object.</summary>
         public object Read(RealmObjectBase obj, StoredProperty property)
         {
-            if (IsWoven)
+            if (IsWoven || property.HandWoven)
             {
                 if (property.Kind == PropertyKind.List)
                 {
@@ -178,7 +221,7 @@ namespace Realms
         /// <summary>Writes a stored value of a managed object without running the model's setter logic.</summary>
         public void Write(RealmObjectBase obj, StoredProperty property, object value)
         {
-            if (IsWoven)
+            if (IsWoven || property.HandWoven && property.Kind != PropertyKind.List)
             {
                 obj.Values[property.Name] = value;
             }

@@ -30,14 +30,14 @@ namespace Realms
 
         public delegate bool ShouldCompactDelegate(ulong totalBytes, ulong bytesUsed);
 
-        private static RealmConfiguration _defaultConfiguration;
+        private static RealmConfigurationBase _defaultConfiguration;
 
         public RealmConfiguration(string optionalPath = null)
             : base(optionalPath ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "default.realm"))
         {
         }
 
-        public static RealmConfiguration DefaultConfiguration
+        public static RealmConfigurationBase DefaultConfiguration
         {
             get => _defaultConfiguration ??= new RealmConfiguration();
             set => _defaultConfiguration = value;

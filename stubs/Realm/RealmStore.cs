@@ -185,7 +185,7 @@ namespace Realms
                 var now = ((after[table.Key.Name] as JArray) ?? new JArray()).OfType<JObject>().ToDictionary(r => (long)r["$id"]);
                 foreach (var obj in table.Value.Where(o => old.ContainsKey(o.RowId)))
                 {
-                    foreach (var property in ModelInfo.Get(table.Key).Properties)
+                    foreach (var property in ModelInfo.Get(table.Key).Properties.Where(p => !p.HandWoven))
                     {
                         if (!JToken.DeepEquals(old[obj.RowId][property.Name], now[obj.RowId][property.Name]))
                         {
@@ -319,6 +319,10 @@ namespace Realms
                     throw new InvalidOperationException($"A {obj.GetType().Name} with primary key {key} already exists.");
                 }
 
+                // A plain class's hand-woven properties read their own fields until the object is managed.
+                var handWoven = info.Properties.Where(p => p.HandWoven && p.Kind != PropertyKind.List)
+                    .Select(p => (p.Name, Value: p.Info.GetValue(obj))).ToList();
+
                 obj.Store = this;
                 obj.Realm = realm;
                 obj.Removed = false;
@@ -341,6 +345,12 @@ namespace Realms
                     SetBacklinks(obj, info);
                     info.Helper.CopyToRealm(obj, update, false);
                     return;
+                }
+
+                obj.Values ??= new Dictionary<string, object>();
+                foreach (var (name, value) in handWoven)
+                {
+                    obj.Values[name] = value;
                 }
 
                 if (existing != null)
@@ -653,10 +663,7 @@ namespace Realms
                     obj.Realm ??= _owner;
                     obj.RowId = id;
                     obj.Removed = false;
-                    if (info.IsWoven)
-                    {
-                        obj.Values ??= new Dictionary<string, object>();
-                    }
+                    obj.Values ??= new Dictionary<string, object>();
 
                     byId[id] = obj;
                     Table(type).Add(obj);

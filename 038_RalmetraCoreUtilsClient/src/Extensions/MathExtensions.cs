@@ -10,7 +10,7 @@ namespace Ralmetra.Core.Utils.Client.Extensions
         /// Returns 0 instead of dividing when the divisor is within 0.01 of zero; for example, 5 /
         /// 0.005 gives 0.
         /// </summary>
-        public static double SafeDivide(double dividend, double divisor)
+        public static double SafeDivide(this double dividend, double divisor)
         {
             return Math.Abs(divisor) < Tolerance 
                 ? 0 

@@ -3,5 +3,6 @@ namespace Ralmetra.Mobile.Common.Data
     public enum PreferredPlayerView
     {
         Full,
+        Car,
     }
 }

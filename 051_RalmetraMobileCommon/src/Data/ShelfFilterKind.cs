@@ -8,6 +8,10 @@ namespace Ralmetra.Mobile.Common.Data
     [Flags]
     public enum ShelfFilterKind
     {
+        /// <summary>
+        /// No filter set: the shelf shows every publication.
+        /// </summary>
+        AllFiction = 0,
         Recent = 1 << 0,
         ReadyForOffline = 1 << 1,
         Kindle = 1 << 2,

@@ -1,7 +1,6 @@
 using Ralmetra.Core.Api3.Common;
 using Ralmetra.Core.Comm.Push.Content;
 using Ralmetra.Core.Utils.Client;
-using Ralmetra.Kindle.Common.Domain.Notifications;
 using Ralmetra.Mobile.Common.Data;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
-using Ralmetra.Mobile.Common.Extensions;
 using Ralmetra.Mobile.Common.Helpers;
 using Ralmetra.Mobile.Common.Platform;
 using Ralmetra.Mobile.Common.Properties;
@@ -254,7 +253,7 @@ namespace Ralmetra.Mobile.Db.DataAccess
     /// </summary>
     private static void UpdateTotalSecondsContent(Migration migration)
     {
-      var publications = migration.NewRealm.All<Publication>().Where(p => p.ContentTypeValue == (int)PublicationContentType.Audiobook);
+      var publications = migration.NewRealm.All<Publication>().Where(p => p.ContentTypeValue == (int)ContentType.Audiobook);
       foreach (var publication in publications)
       {
         var offset = 0;
@@ -476,16 +475,16 @@ namespace Ralmetra.Mobile.Db.DataAccess
               settings =>
               {
                 bool mode = settings.IsInCarMode;
-                appConfig.PreferredViewValue = mode ? (int)PlayerView.Car : (int)PlayerView.Full;
+                appConfig.PreferredViewValue = mode ? (int)PreferredPlayerView.Car : (int)PreferredPlayerView.Full;
               },
               () =>
               {
-                appConfig.PreferredViewValue = (int)PlayerView.Full;
+                appConfig.PreferredViewValue = (int)PreferredPlayerView.Full;
               });
         }
         else
         {
-          appConfig.PreferredViewValue = (int)PlayerView.Full;
+          appConfig.PreferredViewValue = (int)PreferredPlayerView.Full;
         }
       }
     }
@@ -565,7 +564,7 @@ namespace Ralmetra.Mobile.Db.DataAccess
     {
       foreach (var accountSettings in migration.NewRealm.All<AccountSettings>())
       {
-        accountSettings.ActiveShelfFiltersValue = (int)ShelfFilter.AllFiction;
+        accountSettings.ActiveShelfFiltersValue = (int)ShelfFilterKind.AllFiction;
         accountSettings.ActiveShelfSortOrderValue = (int)ShelfSortOrder.ByLastReadDateDsc;
       }
     }

@@ -5,6 +5,7 @@ using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Font.Models;
 using Optional.Collections;
 using Realms;
+using static Ralmetra.Core.Utils.Client.Extensions.EnumerableExtensions;
 
 namespace Ralmetra.Mobile.Db.Font
 {

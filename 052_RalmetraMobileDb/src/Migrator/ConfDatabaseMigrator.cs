@@ -12,6 +12,7 @@ using Ralmetra.Mobile.LegacyDB;
 using Ralmetra.Mobile.LegacyDB.Migrator;
 using Ralmetra.Mobile.LegacyDB.Models;
 using Ralmetra.Mobile.LegacyDB.Models.Settings;
+using static Ralmetra.Core.Utils.Client.Extensions.EnumerableExtensions;
 
 namespace Ralmetra.Mobile.Db.Migrator
 {

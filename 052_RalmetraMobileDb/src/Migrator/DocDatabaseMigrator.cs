@@ -13,6 +13,7 @@ using Ralmetra.Mobile.LegacyDB.Models;
 using Ralmetra.Mobile.LegacyDB.Models.Publications;
 using Ralmetra.Mobile.LegacyDB.Models.Settings;
 using Ralmetra.Mobile.LegacyDB.Models.Shelves;
+using static Ralmetra.Core.Utils.Client.Extensions.EnumerableExtensions;
 
 namespace Ralmetra.Mobile.Db.Migrator
 {

@@ -9,6 +9,7 @@ using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.LegacyDB;
 using Ralmetra.Mobile.LegacyDB.Migrator;
 using Ralmetra.Mobile.LegacyDB.Models.Publications;
+using static Ralmetra.Core.Utils.Client.Extensions.EnumerableExtensions;
 
 namespace Ralmetra.Mobile.Db.Migrator
 {

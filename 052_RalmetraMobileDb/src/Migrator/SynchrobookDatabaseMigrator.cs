@@ -8,6 +8,7 @@ using Ralmetra.Mobile.LegacyDB.Models.Audio;
 using Ralmetra.Mobile.Common;
 using Realms;
 using Path = System.IO.Path;
+using static Ralmetra.Core.Utils.Client.Extensions.EnumerableExtensions;
 
 namespace Ralmetra.Mobile.Db.Migrator
 {

@@ -10,7 +10,6 @@ using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Mobile.Db.Audio.Models;
-using Ralmetra.Mobile.Db.Audio.Services;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;

@@ -257,7 +257,7 @@ namespace Ralmetra.Mobile.Db.Publications
         /// by the ebook's LocalId.
         /// </summary>
         public Option<IAudiobook> FindLectorForEbook(Guid localId) => Realm.All<Publication>()
-                                                                  .Where(x => x.ContentTypeValue == (int)ContentType.TTS
+                                                                  .Where(x => x.ContentTypeValue == (int)Common.Data.ContentType.TTS
                                                                   && !x.IsTts
                                                                   && x.LinkedEbookValue != null)
                                                                   .FirstOrNone(x => x.LinkedEbookValue.LocalId == localId)
@@ -488,7 +488,7 @@ namespace Ralmetra.Mobile.Db.Publications
                                                  x.TotalAccessCount >= 1 &&
                                                  x.IsLocalOnly == false &&
                                                  x.IsSample == false)
-                                     .AsEnumerable()
+                                     .AsEnumerable<Publication>()
                                      .Where(x => !x.LastMetaDataSyncValue.HasValue ||
                                                  (x.LastMetaDataSyncValue.HasValue &&
                                                   (x.LastMetaDataSyncValue < x.LastAccessValue))));
@@ -504,7 +504,7 @@ namespace Ralmetra.Mobile.Db.Publications
                                     .ToEnumerable(),
                          () => Realm.All<Publication>()
                                     .Where(x => x.RatingTimeSinceEditValue != null && x.RatingTimeSinceEditValue > 0 && x.IsSample == false)
-                                    .AsEnumerable());
+                                    .AsEnumerable<Publication>());
 
 
         public void UpdateLocalMeta(IEnumerable<BookSyncResp> metaToUpdate)
@@ -537,7 +537,7 @@ namespace Ralmetra.Mobile.Db.Publications
                         .MatchSome(publication =>
                         {
                             result.Add(publication.LocalId);
-                            foreach (var bookSyncItem in metaToUpdate.AsEnumerable())
+                            foreach (var bookSyncItem in metaToUpdate.AsEnumerable<AbstractSyncItem>())
                             {
                                 // Sync types other than these two are ignored.
                                 switch (bookSyncItem.Type)
@@ -580,7 +580,7 @@ namespace Ralmetra.Mobile.Db.Publications
                         .MatchSome(publication =>
                         {
                             result.Add(publication.LocalId);
-                            foreach (var bookSyncItem in rating.AsEnumerable())
+                            foreach (var bookSyncItem in rating.AsEnumerable<AbstractSyncItem>())
                             {
                                 var item = (SimpleBookSync)bookSyncItem;
                                 // A rating without a value leaves the local rating and its sync
@@ -658,7 +658,7 @@ namespace Ralmetra.Mobile.Db.Publications
             static bool ChangeSetIndicesDidChange(ChangeSet change) => change.InsertedIndices.Any() || change.DeletedIndices.Any();
 
             return Realm.All<Publication>()
-                        .Where(x => x.ContentTypeValue == (int)ContentType.TTS)
+                        .Where(x => x.ContentTypeValue == (int)Common.Data.ContentType.TTS)
                         .OrderByDescending(x => x.LastAccessValue)
                         .AsRealmCollection()
                         .SubscribeForNotifications((sender, changes, error) =>

@@ -8,6 +8,7 @@ using Ralmetra.Mobile.LegacyDB.Models;
 using Optional;
 using Optional.Unsafe;
 using Realms;
+using static Ralmetra.Core.Utils.Client.Extensions.EnumerableExtensions;
 
 namespace Ralmetra.Mobile.Db.Unlimited
 {

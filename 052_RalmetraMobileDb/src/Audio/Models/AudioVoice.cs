@@ -1,5 +1,4 @@
 using Ralmetra.Core.Comm.Packets.Responses.Catalogue.New;
-using Ralmetra.Mobile.Common.Audio.Models;
 using Ralmetra.Mobile.Db.DataAccess;
 using Optional;
 using Optional.Collections;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Events;

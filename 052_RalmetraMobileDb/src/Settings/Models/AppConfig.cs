@@ -33,6 +33,8 @@ namespace Ralmetra.Mobile.Db.Settings.Models
 
         public string DocumentFolder { get; set; }
 
+        public string TempFolder { get; set; }
+
         public string VendorId { get; set; }
 
         public DateTimeOffset? LastSyncValue { get; set; }
@@ -147,6 +149,7 @@ namespace Ralmetra.Mobile.Db.Settings.Models
             return new AppConfig
             {
                 DocumentFolder = platformInfo.DocumentsDir,
+                TempFolder = platformInfo.TempDir,
                 VendorId = platformInfo.VendorId.ValueOr((string) null)
             };
         }

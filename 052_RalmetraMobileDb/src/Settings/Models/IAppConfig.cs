@@ -18,6 +18,8 @@ namespace Ralmetra.Mobile.Db.Settings.Models
     {
         string DocumentFolder { get; }
 
+        string TempFolder { get; }
+
         Option<DateTimeOffset> LastSync { get; }
 
         Option<DateTimeOffset> LastRunUtc { get; }

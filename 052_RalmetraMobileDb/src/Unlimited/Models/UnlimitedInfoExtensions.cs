@@ -41,7 +41,7 @@ namespace Ralmetra.Mobile.Db.Unlimited.Models
 
         public static bool HasError(this IUnlimitedInfo unlimitedInfo)
         {
-            return unlimitedInfo.ErrorCode != Core.Comm.Data.UnlimitedError.None;
+            return unlimitedInfo.ErrorCode != Core.Comm.Packets.Responses.Unlimited.UnlimitedError.None;
         }
 
         public static bool IsSubscriptionValid(this IUnlimitedInfo unlimitedInfo)
@@ -126,7 +126,7 @@ namespace Ralmetra.Mobile.Db.Unlimited.Models
         {
             // A user who was never activated is always eligible; an activated one only while the
             // state is Disabled.
-            return !isActivated || unlimitedInfo.State == Core.Comm.Data.UnlimitedState.Disabled;
+            return !isActivated || unlimitedInfo.State == Core.Comm.Packets.Responses.Unlimited.UnlimitedState.Disabled;
         }
         
         public static bool CanReadLibraryUnlimited(this IUnlimitedInfo unlimitedInfo)

@@ -49,6 +49,18 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		ACTIVE = 9,
 		LIMITED = 10,
 		FULL = 11,
-		CONDRO = 12
+		CONDRO = 12,
+
+		// Spellings the mobile database (052 UnlimitedInfo) uses for the same states.
+		None = NEW_USER,
+		Expired = EXPIRED,
+		Active = ACTIVE,
+
+		// States the mobile database checks that the older protocol has no number for.
+		Cancelled = 13,
+		Suspended = 14,
+		IsSyncNecessary = 15,
+		OfflineActive = 16,
+		Disabled = 17
 	}
 }

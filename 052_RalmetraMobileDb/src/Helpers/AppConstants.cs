@@ -1,0 +1,23 @@
+using System;
+using Ralmetra.Mobile.I18n;
+
+namespace Ralmetra.Mobile.Common.Helpers
+{
+    /// <summary>
+    /// Addresses of the mobile app. The book service's address is a setting: the environment
+    /// variable RALMETRA_MOBILE_SERVER, else http://localhost:5000/. It stands here, beside the
+    /// database that stores the addresses, because it takes 056's Country, which 051 cannot see.
+    /// </summary>
+    public static class AppConstants
+    {
+        public const string ServerSetting = "RALMETRA_MOBILE_SERVER";
+
+        private static Uri Server => new Uri(Environment.GetEnvironmentVariable(ServerSetting) ?? "http://localhost:5000/");
+
+        /// <summary>
+        /// Catalogue address used until the resolver names one for the country. The configured
+        /// service answers for every country, so each country falls back to its address.
+        /// </summary>
+        public static string FallbackCatalogueUrl(Country country) => Server.GetLeftPart(UriPartial.Authority) + "/";
+    }
+}
