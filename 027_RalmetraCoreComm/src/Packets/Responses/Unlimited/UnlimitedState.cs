@@ -71,6 +71,16 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		ACTIVE_DOWNLOAD = 16,
 		ACTIVE_READ = 17,
 		ACTIVE_GRACE = 18,
-		HIBERNATED = 19
+		HIBERNATED = 19,
+
+		// Spellings the mobile database (052 UnlimitedInfo) uses for the same states.
+		Expired = EXPIRED,
+		Cancelled = TERMINATED,
+
+		// States the mobile database checks that the older protocol has no number for.
+		Suspended = 20,
+		IsSyncNecessary = 21,
+		OfflineActive = 22,
+		Disabled = 23
 	}
 }
