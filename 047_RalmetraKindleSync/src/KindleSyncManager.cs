@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using Ralmetra.Core.Comm.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Kindle.Db.DataAccess;
 using Ralmetra.Kindle.Db.Extensions;
@@ -83,7 +84,7 @@ namespace Ralmetra.Kindle.Sync
         }
 
         private IObservable<Option<Guid, KindleSynchronizationError>> RunInSync(
-            Func<IKindleCoreConnection, KindleSyncResult> syncAction,
+            Func<ICoreConnection, KindleSyncResult> syncAction,
             Guid requestId)
         {
             return KindleRequestHandler
@@ -102,7 +103,7 @@ namespace Ralmetra.Kindle.Sync
         }
 
         private Option<Guid, KindleSynchronizationError> InvokeSync(
-            Func<IKindleCoreConnection, KindleSyncResult> syncAction,
+            Func<ICoreConnection, KindleSyncResult> syncAction,
             Guid requestId)
         {
             return KindleRequestHandler
@@ -144,7 +145,7 @@ namespace Ralmetra.Kindle.Sync
                     e => KindleSynchronizationError.GeneralError(e, requestId));
         }
 
-        private void Login(IKindleCoreConnection connection)
+        private void Login(ICoreConnection connection)
         {
             this.LogDebug("Login started");
 
@@ -158,7 +159,7 @@ namespace Ralmetra.Kindle.Sync
             }
         }
 
-        private KindleSyncResult SynchronizeAll(IKindleCoreConnection connection)
+        private KindleSyncResult SynchronizeAll(ICoreConnection connection)
         {
             this.LogDebug("SynchronizeAll started");
 
@@ -175,7 +176,7 @@ namespace Ralmetra.Kindle.Sync
         /// The confirmed items are sent with the logout, so only items whose sync finished are
         /// confirmed to the server.
         /// </summary>
-        private void Logout(IKindleCoreConnection connection, System.Collections.Generic.IEnumerable<Core.Comm.Packets.Requests.PublicationId> confirmedItems)
+        private void Logout(ICoreConnection connection, System.Collections.Generic.IEnumerable<Core.Comm.Packets.Requests.PublicationId> confirmedItems)
         {
             this.LogDebug("Logout started");
 
@@ -189,7 +190,7 @@ namespace Ralmetra.Kindle.Sync
             }
         }
 
-        private KindleSyncResult SyncPublicationContent(IKindleCoreConnection connection, Guid localId)
+        private KindleSyncResult SyncPublicationContent(ICoreConnection connection, Guid localId)
         {
             // Resolves a sync service bound to this realm instead of the injected one, so the work
             // uses the realm opened here.

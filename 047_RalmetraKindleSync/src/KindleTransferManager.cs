@@ -168,7 +168,7 @@ namespace Ralmetra.Kindle.Sync
         private IReadOnlyCollection<long> FilterPublicationsToDownload(IReadOnlyCollection<long> publicationRemoteIds)
         {
             return _kindleRealmFactory.UseRepository<IKindlePublicationRepository, IReadOnlyCollection<long>>(repository =>
-                publicationRemoteIds.Where(id => repository.GetByRemoteId(id).All(p => !p.Exists()))
+                publicationRemoteIds.Where(id => repository.GetPublicationByRemoteId(id).ToEnumerable().All(p => !p.Exists()))
                     .ToArray());
         }
 

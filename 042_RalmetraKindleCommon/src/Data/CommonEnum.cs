@@ -33,6 +33,9 @@ namespace Ralmetra.Kindle.Common.Data
 		RemovedFromDevice,
 		LoadedOnDevice,
 		InPreparing,
+		PublicationAtDevice,
+		NotReadyToSync,
+		WasAlreadyDownloadedInUnlimited,
 	}
 
 	public enum KindleUnlimitedAccess

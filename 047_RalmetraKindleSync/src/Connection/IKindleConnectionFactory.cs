@@ -1,3 +1,6 @@
+using Ralmetra.Core.Comm.Client;
+using Ralmetra.Core.Comm.Client.Http;
+
 namespace Ralmetra.Kindle.Sync.Connection;
 
 /// <summary>
@@ -8,12 +11,12 @@ public interface IKindleConnectionFactory
     /// <summary>
     /// Create and return core connection instance.
     /// </summary>
-    IKindleCoreConnection CreateCore();
+    ICoreConnection CreateCore();
 
     /// <summary>
     /// Create and return catalogue connection instance.
     /// </summary>
-    IKindleCatalogueConnection CreateCatalogue();
+    ICatalogueConnection CreateCatalogue();
 
     /// <summary>
     /// Method is opening new connections and call logged user
@@ -21,5 +24,5 @@ public interface IKindleConnectionFactory
     /// <param name="doAction">Action method that have to be performed after opening connection</param>
     /// <typeparam name="T">Type of returned object</typeparam>
     /// <returns>Result of type T given on entry</returns>
-    T AsLoggedUser<T>(Func<IKindleCoreConnection, T> doAction);
+    T AsLoggedUser<T>(Func<ICoreConnection, T> doAction);
 }

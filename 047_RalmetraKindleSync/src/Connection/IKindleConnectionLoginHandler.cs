@@ -1,3 +1,5 @@
+using Ralmetra.Core.Comm.Client;
+
 namespace Ralmetra.Kindle.Sync.Connection;
 
 /// <summary>
@@ -8,10 +10,10 @@ public interface IKindleConnectionLoginHandler
     /// <summary>
     /// Login with reporting device state without any reading stats on server connection
     /// </summary>
-    void LoginWithoutStats(IKindleCoreConnection connection);
+    void LoginWithoutStats(ICoreConnection connection);
 
     /// <summary>
     /// Login with reporting device state and reading stats on server connection
     /// </summary>
-    void LoginWithStats(IKindleCoreConnection connection);
+    void LoginWithStats(ICoreConnection connection);
 }

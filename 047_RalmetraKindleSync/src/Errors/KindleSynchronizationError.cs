@@ -39,7 +39,7 @@ namespace Ralmetra.Kindle.Sync.Errors
         /// <summary>
         /// Both this and IsWrongPasswordError are false when no protocol exception is attached.
         /// </summary>
-        public bool IsLicenseExpiredError => ProtocolException.Map(e => e.Error == ProtocolErrorCode.LicenseEnded).ValueOr(false);
+        public bool IsLicenseExpiredError => ProtocolException.Map(e => e.Error == Core.Comm.Enums.Errors.ERR_SUBSCRIPTION_EXPIRED).ValueOr(false);
 
         /// <summary>
         /// Checks any attached exception, not only protocol ones. It is false when there is no
@@ -49,7 +49,7 @@ namespace Ralmetra.Kindle.Sync.Errors
 
         public bool IsNoNetworkError => ErrorCode is KindleSynchronizationErrorCode.NoNetwork;
 
-        public bool IsWrongPasswordError => ProtocolException.Map(e => e.Error == ProtocolErrorCode.WrongAccountData).ValueOr(false);
+        public bool IsWrongPasswordError => ProtocolException.Map(e => e.Error == Core.Comm.Enums.Errors.ERR_WRONG_PASS).ValueOr(false);
 
         #region Object
         public override bool Equals(object obj)

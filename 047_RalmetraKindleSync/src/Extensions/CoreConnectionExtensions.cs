@@ -35,7 +35,7 @@ namespace Ralmetra.Kindle.Sync.Extensions
 
             while (true)
             {
-                var res = connection.listDocuments(filters);
+                var res = connection.ListDocuments(filters);
                 if (res.Count == 0)
                 {
                     break;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Ralmetra.Core.Comm.Data;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Common.Platform;
 using Ralmetra.Kindle.Db.DataAccess;
@@ -76,7 +78,7 @@ namespace Ralmetra.Kindle.Sync.License
 
                 // A cancelled subscription gets 5 extra days past its local expiration time; an
                 // active one does not.
-                return unlimitedInfo.State != UnlimitedState.Cancelled
+                return unlimitedInfo.State != UnlimitedState.TERMINATED
                     ? unlimitedInfo.LocalExpirationTime
                     : unlimitedInfo.LocalExpirationTime.Add(additionalPeriod);
             });

@@ -20,5 +20,5 @@ public interface IKindlePublicationSyncService
     /// </summary>
     /// <param name="connection">Current connection</param>
     /// <param name="localId">Publication local id</param>
-    void SynchronizePublication(IKindleCoreConnection connection, Guid localId);
+    void SynchronizePublication(ICoreConnection connection, Guid localId);
 }

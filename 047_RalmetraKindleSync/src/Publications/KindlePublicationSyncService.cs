@@ -257,7 +257,7 @@ namespace Ralmetra.Kindle.Sync.Publications
             return itemsToConfirm;
         }
 
-        public void SynchronizePublication(IKindleCoreConnection connection, Guid localId)
+        public void SynchronizePublication(ICoreConnection connection, Guid localId)
         {
             if (connection == null)
             {

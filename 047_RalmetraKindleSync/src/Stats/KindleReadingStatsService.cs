@@ -10,7 +10,6 @@ using Ralmetra.Kindle.Db.Publications;
 using Ralmetra.Kindle.Db.Publications.Model;
 using Ralmetra.Mobile.IoC;
 using Optional;
-using Optional.Fluent;
 
 namespace Ralmetra.Kindle.Sync.Stats;
 

@@ -3,7 +3,6 @@ using Ralmetra.Core.Comm.Packets.Requests.Stats;
 using Ralmetra.Core.Comm.Unlimited;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Optional;
-using Optional.Fluent;
 using Optional.Linq;
 
 namespace Ralmetra.Kindle.Sync.Stats;
