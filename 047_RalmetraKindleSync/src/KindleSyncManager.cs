@@ -4,6 +4,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Ralmetra.Core.Comm.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
+using Ralmetra.Kindle.Db;
 using Ralmetra.Kindle.Db.DataAccess;
 using Ralmetra.Kindle.Db.Extensions;
 using Ralmetra.Kindle.Domain;
@@ -196,7 +197,7 @@ namespace Ralmetra.Kindle.Sync
             // uses the realm opened here.
             _kindleRealmFactory.WithRealm(realm =>
             {
-                var publicationSync = IoCContainer.Instance.ResolveWithRealm<IKindlePublicationSyncService>(realm);
+                var publicationSync = IoCContainer.Instance.ResolveWithKindleRealm<IKindlePublicationSyncService>(realm);
                 publicationSync.SynchronizePublication(connection, localId);
             });
 

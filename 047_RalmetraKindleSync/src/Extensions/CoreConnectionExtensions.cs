@@ -1,6 +1,7 @@
 using Ralmetra.Core.Comm.Client;
 using Ralmetra.Core.Comm.Data.Filters;
 using Ralmetra.Core.Comm.Data.ListItems;
+using Ralmetra.Core.Comm.Packets.Requests;
 using Optional;
 using Optional.Collections;
 using Optional.Unsafe;
@@ -50,6 +51,20 @@ namespace Ralmetra.Kindle.Sync.Extensions
             }
 
             return items;
+        }
+
+        /// <summary>
+        /// Ends the Kindle session, confirming to the server the publications whose sync finished;
+        /// the Kindle reports no removed books here.
+        /// </summary>
+        public static void LogoutKindle(this ICoreConnection connection, IEnumerable<PublicationId> confirmedItems)
+        {
+            if (connection == null)
+            {
+                throw new ArgumentNullException(nameof(connection));
+            }
+
+            connection.LogoutConfirmed(confirmedItems.ToList(), Array.Empty<long>());
         }
 
         private static OptionsFilter CreateOptionsFilter() => new OptionsFilter
