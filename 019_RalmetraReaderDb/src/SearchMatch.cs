@@ -21,6 +21,11 @@ namespace Ralmetra.Reader.Db
         /// <summary>
         /// Finds match starting with a string.
         /// </summary>
-        PREFIX = 1 << 3
+        PREFIX = 1 << 3,
+
+        /// <summary>
+        /// Finds match containing a string.
+        /// </summary>
+        Contains = PREFIX | SUFFIX
     }
 }

@@ -39,5 +39,83 @@ namespace Ralmetra.Reader.IO
 				throw new MultipleEpubsException(names);
 			return names[0];
 		}
+
+		/// <summary>
+		/// Creates a new version folder in the document folder; returns its name (a VersionInfo's FileName).
+		/// </summary>
+		public static string createDirectory()
+		{
+			return Path.GetFileName(FileWorker.createDirectory(Config.Instance.DocumentFolder));
+		}
+
+		/// <summary>
+		/// Full path of fileName in the version folder dir.
+		/// </summary>
+		public static string GetContentAbsolutePath(string dir, string fileName)
+		{
+			return FileWorker.GetAbsolutePath(FileWorker.combinePaths(Config.Instance.DocumentFolder, dir), fileName);
+		}
+
+		/// <summary>
+		/// Whether name exists in the version folder dir; with no dir, name is a full path.
+		/// </summary>
+		public static bool fileExists(string dir, string name)
+		{
+			return dir == null ? FileWorker.Exists(name) : FileWorker.fileExists(FileWorker.combinePaths(Config.Instance.DocumentFolder, dir), name);
+		}
+
+		/// <summary>
+		/// Removes the version folder dir with its files.
+		/// </summary>
+		public static void remove(string dir)
+		{
+			FileWorker.remove(dir, Config.Instance.DocumentFolder);
+		}
+
+		/// <summary>
+		/// Deletes the content's file from its version folder.
+		/// </summary>
+		public static void Delete(ContentInfo content)
+		{
+			FileWorker.Delete(GetContentAbsolutePath(content.Version.FileName, content.Filename));
+		}
+
+		/// <summary>
+		/// Writes length bytes of input to dest (appended when append is set), telling progress of each
+		/// chunk; a true answer of progress stops the write. With commit the file is flushed to the disk.
+		/// </summary>
+		public static void saveDocument(string dest, Stream input, uint length, StreamSaveProgress progress, bool append, bool commit)
+		{
+			using (var output = new FileStream(dest, append ? FileMode.Append : FileMode.Create, FileAccess.Write))
+			{
+				try
+				{
+					if (progress.OnWriteStarted((int)output.Length))
+						return;
+					byte[] buf = new byte[81920];
+					long left = length;
+					while (left > 0)
+					{
+						int read = input.Read(buf, 0, (int)Math.Min(buf.Length, left));
+						if (read <= 0) throw new EndOfStreamException();
+						output.Write(buf, 0, read);
+						left -= read;
+						if (progress.OnBytesWritten(read))
+							return;
+					}
+					progress.OnWriteEnded();
+					if (commit)
+					{
+						output.Flush(true);
+						progress.OnSaveCommited();
+					}
+				}
+				catch (Exception e)
+				{
+					progress.OnWriteFailure(e);
+					throw;
+				}
+			}
+		}
 	}
 }

@@ -113,7 +113,7 @@ namespace Ralmetra.Reader.Sync
 				ver.DownloadDate = DateTime.Now;
 				ver.Version = doc.Version;
 				ver.AvailableVersion = 0;
-				ver.ContentType = doc.ContentType;
+				ver.ContentType = (ContentType)doc.ContentType;
 				ver.IssueName = doc.IssueName;
 				ver.PublishDate = doc.PublishDate;
 
@@ -178,7 +178,7 @@ namespace Ralmetra.Reader.Sync
 
 			di.Name = doc.Name;
 			di.Author = doc.Publisher;
-			di.UpdatePolicy = cat.IsPaper ? UpdatePolicy.Always : UpdatePolicy.Defer;
+			di.UpdatePolicy = (int)(cat.IsPaper ? UpdatePolicy.Always : UpdatePolicy.Defer);
 			var ver = DocObjectsFactory.CreateVersionInfo();
 			ver.Version = doc.Version;
 			ver.AvailableVersion = doc.Version;
@@ -190,7 +190,7 @@ namespace Ralmetra.Reader.Sync
 			ver.Description = doc.Description;
 			ver.IssueName = doc.IssueName;
 			ver.IsSample = isSample;
-			ver.ContentType = doc.ContentType;
+			ver.ContentType = (ContentType)doc.ContentType;
 			ver.IsUnlimited = doc.IsUnlimited;
 			ver.TotalRalmetraPages = doc.RalmetraPageCount;
 			var unlimited = doc as UnlimitedDocumentListItem;

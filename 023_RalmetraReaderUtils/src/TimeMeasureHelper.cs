@@ -4,7 +4,6 @@ using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Core.Utils.Diag;
 using Ralmetra.Core.Comm.Unlimited;
 using Ralmetra.Reader.Utils.Book;
-using Ralmetra.Reader.Common;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.IoC;
 

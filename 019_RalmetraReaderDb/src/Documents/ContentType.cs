@@ -14,6 +14,12 @@ namespace Ralmetra.Reader.Db.Documents
         AUDIO   = 1 << 2,
         MOBI    = 1 << 3,
         NA      = NONE,
-        ePub    = EPUB
+        ePub    = EPUB,
+        Undefined = NONE,
+        Epub    = EPUB,
+        Pdf     = PDF,
+        Audio   = AUDIO,
+        Audiobook = AUDIO,
+        Mobi    = MOBI
     }
 }

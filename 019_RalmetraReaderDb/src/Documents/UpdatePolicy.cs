@@ -4,6 +4,8 @@ namespace Ralmetra.Reader.Db.Documents {
 	/// </summary>
 	public enum UpdatePolicy {
 		REMOVE_OLD,
-		STORE_OLD
+		STORE_OLD,
+		Always = REMOVE_OLD,
+		Defer = STORE_OLD
 	}
 }

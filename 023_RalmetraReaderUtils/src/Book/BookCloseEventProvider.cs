@@ -1,7 +1,6 @@
 using Ralmetra.Reader.ControlFlow;
 using Ralmetra.Reader.ControlFlow.Events.Internal;
-using Ralmetra.Reader.ControlFlow.MainEventLoop;
-using Ralmetra.Reader.ControlFlow.MainEventLoop.Events;
+using static Ralmetra.Reader.ControlFlow.MainEventLoop;
 using System;
 
 namespace Ralmetra.Reader.Utils.Book

@@ -5,7 +5,6 @@ using Ralmetra.Reader.IO;
 using Ralmetra.Reader.Db.UserItems;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Reader.Db;
-using Ralmetra.Reader.Db.Categories;
 using Ralmetra.Mobile.IoC;
 
 namespace Ralmetra.Reader.Utils.Db

@@ -1,3 +1,5 @@
+using System.IO.Compression;
+using Daltevan.Storage.Zip;
 using Ralmetra.Core.Epub;
 
 namespace Ralmetra.Reader.Utils.Import
@@ -5,6 +7,18 @@ namespace Ralmetra.Reader.Utils.Import
     class EpubMetadataRetriever : IMetadataRetriever
     {
         private readonly Metadata meta;
+
+        /// <summary>
+        /// Reads the metadata of the EPUB file at path.
+        /// </summary>
+        public EpubMetadataRetriever(string path)
+        {
+            using (var zip = new ZipStorage(ZipFile.OpenRead(path), true, true))
+            using (var epub = new EpubStructure(zip))
+            {
+                meta = epub.Meta;
+            }
+        }
         
         /// <summary>
         /// Title and Author read from meta directly, so callers check HasMetadata before using

@@ -1,25 +1,13 @@
 using Ralmetra.Core.Epub;
-using Ralmetra.Reader.Db.SearchExtension.Documents;
 using Ralmetra.Reader.IO;
 using System;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Core.Comm.Client;
-using Ralmetra.Mobile.I18n.I18nExtension;
 using Ralmetra.Mobile.Localization;
-using Ralmetra.Reader.Base;
 using Ralmetra.Core.Comm;
-using Ralmetra.Mobile.Common.Client.ProtocolExtension.Gateways;
-using Ralmetra.Core.Comm.Client.CommunicationExtension.Params;
-using Ralmetra.Core.Comm.Client.CommunicationExtension.Requests;
 using Ralmetra.Core.Comm.Http;
 using Ralmetra.Core.Utils.Diag;
-using Ralmetra.Core.Comm.ServiceExtension.Remote;
-using Ralmetra.Mobile.Common.NotificationExtension.Files;
-using Ralmetra.Mobile.Common.NotificationExtension;
-using Ralmetra.Core.Epub.I18n;
-using Ralmetra.Mobile.Common.Database.ProjectionExtension;
 using Ralmetra.Reader.Db.UserItems;
-using Ralmetra.Mobile.Common.NotificationExtension.Db;
 
 namespace Ralmetra.Reader.Utils.Import
 {

@@ -1,4 +1,3 @@
-using Ralmetra.Reader.Native.Exceptions;
 using System;
 using Ralmetra.Reader.Db.Documents;
 

@@ -1,9 +1,7 @@
 using Ralmetra.Reader.Db.Documents;
-using Ralmetra.Reader.Db.IO.Files;
 using System;
 using System.IO;
 using Ralmetra.Core.Epub;
-using Ralmetra.Reader.Native.Regionalization;
 
 using IOFile = System.IO.File;
 

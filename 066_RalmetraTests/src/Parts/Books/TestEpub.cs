@@ -3,7 +3,7 @@ using System.Text;
 
 namespace Ralmetra.Tests.Parts.Books
 {
-    /// <summary>Writes a small EPUB 2 (three chapters, an NCX table of contents) into memory.</summary>
+    /// <summary>Writes a small EPUB 2 (three chapters, an NCX table of contents, optionally a cover image) into memory.</summary>
     internal static class TestEpub
     {
         public static readonly string[] ChapterTexts =
@@ -17,7 +17,7 @@ namespace Ralmetra.Tests.Parts.Books
             "<?xml version=\"1.0\" encoding=\"utf-8\"?><html xmlns=\"http://www.w3.org/1999/xhtml\"><head><title>c" + i +
             "</title></head><body><p>" + ChapterTexts[i] + "</p></body></html>";
 
-        public static MemoryStream Create()
+        public static MemoryStream Create(byte[] cover = null)
         {
             var ms = new MemoryStream();
             using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
@@ -25,6 +25,11 @@ namespace Ralmetra.Tests.Parts.Books
                 Add(zip, "mimetype", "application/epub+zip");
                 Add(zip, "META-INF/container.xml", "<?xml version=\"1.0\"?><container version=\"1.0\" xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\"><rootfiles><rootfile full-path=\"OEBPS/content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>");
                 var manifest = new StringBuilder("<item id=\"ncx\" href=\"toc.ncx\" media-type=\"application/x-dtbncx+xml\"/>");
+                if (cover != null)
+                {
+                    manifest.Append("<item id=\"cover\" href=\"cover.jpg\" media-type=\"image/jpeg\"/>");
+                    using (var s = zip.CreateEntry("OEBPS/cover.jpg").Open()) s.Write(cover, 0, cover.Length);
+                }
                 var spine = new StringBuilder();
                 var nav = new StringBuilder();
                 for (int i = 0; i < ChapterTexts.Length; i++)

@@ -1,13 +1,14 @@
 using System;
 using System.IO;
 using Moq;
+using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Native;
 
 namespace Ralmetra.Tests.Parts.Engine
 {
     /// <summary>
     /// The reader engine keeps its databases process-wide; all engine tests share one platform
-    /// whose database and file directories are one temporary folder.
+    /// whose database and file directories are one temporary folder (documents in its docs folder).
     /// </summary>
     internal static class EngineHost
     {
@@ -28,6 +29,7 @@ namespace Ralmetra.Tests.Parts.Engine
                 var platform = new Mock<IPlatform>();
                 platform.SetupGet(p => p.NativeLib).Returns(native.Object);
                 Platform.Instance = platform.Object;
+                Config.Instance.DocumentFolder = Directory.CreateDirectory(Path.Combine(dir, "docs")).FullName;
                 return dir;
             }
         }
