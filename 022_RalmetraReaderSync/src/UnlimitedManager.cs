@@ -1,9 +1,7 @@
 using System;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Ralmetra.Core.Utils.Diag;
-using Ralmetra.Reader.Action;
 using Ralmetra.Reader.Db;
-using Ralmetra.Reader.Sync.TaskObject;
 
 namespace Ralmetra.Reader.Sync
 {
