@@ -31,6 +31,7 @@ namespace Ralmetra.Reader.ControlFlow {
 		PAPER,
 		LOGIN,
 		ACTIVATION,
-		NOTEPAD
+		NOTEPAD,
+		LIBRARY = HOME
 	}
 }

@@ -29,6 +29,10 @@ namespace Ralmetra.Reader.ControlFlow {
 		/// <summary>
 		/// Handling goes on elsewhere; the loop tries the next handler.
 		/// </summary>
-		Processing
+		Processing,
+		/// <summary>
+		/// Handling failed with an exception (the result's Exception).
+		/// </summary>
+		STATUS_EXCEPTION = Failed
 	}
 }

@@ -11,7 +11,7 @@ namespace Ralmetra.Reader.Utils.Book
     {
         public void fireEpubOpeningEvent(VersionInfo issue)
         {
-            DocumentOpenedEvent ev = new DocumentOpenedEvent(this, issue);
+            DocumentOpenedEvent ev = new DocumentOpenedEvent(this, issue, null);
             // Blocks the caller until a handler sets eventHandled and pulses eventLock; the loop
             // covers wakeups that come before the flag is set.
             lock (eventLock)
