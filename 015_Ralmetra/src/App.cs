@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using Ralmetra.Constants;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Navigation;
 using Microsoft.Maui;
@@ -22,8 +24,18 @@ namespace Ralmetra
 
         public App(IPlatformInitializer platformInitializer)
         {
+            InitializeComponent();
             platformInitializer.RegisterTypes(new ContainerRegistry());
             IoCContainer.Instance.RegisterConstant<IAppWindowManager>(this);
+        }
+
+        /// <summary>
+        /// Shows the welcome screen as the only page of the window: it runs the app's start and
+        /// leads to sign-in, or to the main screen when a user is stored.
+        /// </summary>
+        public void NavigateToInitialPage()
+        {
+            IoCContainer.Instance.Resolve<IAppNavigationService>().ResetNavigationStack(Views.WelcomeView).Subscribe();
         }
 
         /// <summary>

@@ -1,0 +1,23 @@
+using System;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+using Ralmetra.Mobile.Localization;
+
+namespace Ralmetra.I18n
+{
+    /// <summary>
+    /// XAML text in the current UI language: {i18N:LocalizedText Key} or {i18N:LocalizedText Text=Key}
+    /// gives the StringResources entry of that key; a key with no entry shows as itself.
+    /// </summary>
+    [ContentProperty(nameof(Text))]
+    [AcceptEmptyServiceProvider]
+    public class LocalizedText : IMarkupExtension<string>
+    {
+        public string Text { get; set; }
+
+        public string ProvideValue(IServiceProvider serviceProvider) =>
+            string.IsNullOrEmpty(Text) ? string.Empty : StringResources.ResourceManager.GetString(Text, StringResources.Culture) ?? Text;
+
+        object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);
+    }
+}
