@@ -25,6 +25,7 @@ using Ralmetra.Mobile.Domain.Extensions;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Sync.Connection;
+using Ralmetra.Mobile.Sync.Exceptions;
 using Newtonsoft.Json;
 using Optional;
 using Realms;
@@ -288,7 +289,7 @@ namespace Ralmetra.Mobile.Sync.Extensions
             {
                 var response = conn.SendNew<DeleteAccountResponse>(req, CatalogueConnection.UseSsl);
                 // Only Success maps to None. Any other status is logged and reported as a message.
-                if (response.Status == DeleteAccountResponse.DeleteStatus.Success)
+                if (response.Status == DeleteAccountResponse.DeleteStatus.Ok)
                 {
                     return Option.None<string>();
                 }

@@ -38,7 +38,7 @@ namespace Ralmetra.Mobile.Sync.Extensions
                 // A wrong password publishes an app-wide event before rethrowing, so listeners can
                 // react while the caller still sees the exception. Other protocol errors are
                 // rethrown with no event.
-                if (ex.Error == ErrorCode.ErrorWrongPassword)
+                if (ex.Error == Core.Comm.Enums.Errors.ERR_WRONG_PASS)
                 {
                     SynchronizeEvents.WrongPasswordError.Publish();
                 }
@@ -73,7 +73,7 @@ namespace Ralmetra.Mobile.Sync.Extensions
             }
             catch (ProtocolException ex)
             {
-                if (ex.Error == ErrorCode.ErrorWrongPassword)
+                if (ex.Error == Core.Comm.Enums.Errors.ERR_WRONG_PASS)
                 {
                     SynchronizeEvents.WrongPasswordError.Publish();
                 }

@@ -16,13 +16,13 @@ public static class PlatformInfoExtensions
         switch (platformInfo.Os)
         {
             case OsType.iOS:
-                return MobileOperatingSystem.IOS;
+                return MobileOperatingSystem.Ios;
             case OsType.Android:
                 // The e-ink check comes first, so an e-ink device gets that value whatever its
                 // distribution channel.
                 if (platformInfo.IsSupportedEink)
                 {
-                    return MobileOperatingSystem.AndroidBooker;
+                    return MobileOperatingSystem.AndroidEink;
                 }
 
                 return platformInfo.IsGooglePlayDistribution

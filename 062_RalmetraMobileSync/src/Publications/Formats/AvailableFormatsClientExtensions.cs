@@ -76,7 +76,7 @@ namespace Ralmetra.Mobile.Sync.Publications.Formats
 
             switch (salesChannel)
             {
-                case SaleChannels.UNLIMITED:
+                case SaleChannels.Unlimited:
                 {
                     if (resp.BookFormats[0].UnlimitedIds.IsEmpty())
                         return Option.None<long, string>("ExtractRemoteId - unable to get remote id, no unlimited ebook is available");

@@ -55,7 +55,7 @@ namespace Ralmetra.Mobile.Sync.Publications.Formats
             if (audioIds.Any())
             {
                 var (audios, hasAudioErrors) = SyncAvailableFormats(audioIds,
-                    (client, ids) => client.GetAudiosAvailableFormats(ids, "epub", SaleChannels.Ralmetra | SaleChannels.Store));
+                    (client, ids) => client.GetAudiosAvailableFormats(ids, "epub", SaleChannels.Unlimited | SaleChannels.Retail));
                 results.AddRange(audios);
                 hasErrors = hasAudioErrors;
             }
@@ -67,7 +67,7 @@ namespace Ralmetra.Mobile.Sync.Publications.Formats
             if (ebookIds.Any())
             {
                 var (ebooks, hasEbookErrors) = SyncAvailableFormats(ebookIds,
-                    (client, ids) => client.GetEbooksAvailableFormats(ids, SaleChannels.Ralmetra | SaleChannels.Store));
+                    (client, ids) => client.GetEbooksAvailableFormats(ids, SaleChannels.Unlimited | SaleChannels.Retail));
                 results.AddRange(ebooks);
                 // OR-ed rather than assigned, so an error in the audio batch is not cleared by a
                 // successful ebook batch.

@@ -7,6 +7,7 @@ using Ralmetra.Core.Comm.Data.Enums;
 using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
 using Ralmetra.Core.Comm.Packets.Requests;
 using Ralmetra.Core.Comm.Packets.Responses;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Mobile.Db.DataAccess;

@@ -135,7 +135,7 @@ namespace Ralmetra.Mobile.Sync.Publications.Meta
         private BookmarkSyncItem CreateBookmarkSyncItem(IBookmark bookmark)
         {
             var bookmarkSyncItem =
-                new BookmarkSyncItem(bookmark.RemoteId.ToString(), exportable: true)
+                new BookmarkSyncItem(bookmark.RemoteId.ToString(), supportDictionaryInSyncItems: true)
                 {
                     ModificationTimestamp = bookmark.EditTime,
                     Removed = bookmark.IsRemoved
@@ -158,7 +158,7 @@ namespace Ralmetra.Mobile.Sync.Publications.Meta
         private QuoteSyncItem CreateQuoteSyncItem(IQuote quote)
         {
             var bookmarkSyncItem =
-                new QuoteSyncItem(quote.RemoteId.ToString(), exportable: true)
+                new QuoteSyncItem(quote.RemoteId.ToString(), supportDictionaryInSyncItems: true)
                 {
                     ModificationTimestamp = quote.EditTime,
                     Removed = quote.IsRemoved
@@ -186,10 +186,10 @@ namespace Ralmetra.Mobile.Sync.Publications.Meta
             var importRequest = new ImportRequest();
 
             foreach(var b in syncItemsId.GetEncodedImportBookmarks())
-                importRequest.add(new BookmarkSyncItem(b, exportable: true).UniqueName, CustomSyncType.Bookmark);
+                importRequest.add(new BookmarkSyncItem(b, supportDictionaryInSyncItems: true).UniqueName, CustomSyncType.Bookmark);
 
             foreach(var q in syncItemsId.GetEncodedImportQuotes())
-                importRequest.add(new QuoteSyncItem(q, exportable: true).UniqueName, CustomSyncType.Quote);
+                importRequest.add(new QuoteSyncItem(q, supportDictionaryInSyncItems: true).UniqueName, CustomSyncType.Quote);
 
             return importRequest;
         }
