@@ -15,7 +15,7 @@ namespace Ralmetra.Tests.Parts.Kindle
             var root = Directory.CreateTempSubdirectory("cache").FullName;
             IBooksStorage storage = new BookStorage(root);
             var kindle = new KindleDevice { Serial = "B00E-1234 567890AB" };
-            await storage.StoreBookContentAsync(12345, kindle, new MemoryStream(SlimMobiFileTests.RalmetraBook()), false);
+            await storage.StoreBookContentAsync(12345, kindle, new MemoryStream(MobiBooks.RalmetraBook()), false);
             var end = new DateTime(2031, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
             await storage.UpdateBookLicensesAsync(kindle, new long[] { 1 }, end);

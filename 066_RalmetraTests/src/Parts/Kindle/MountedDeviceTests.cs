@@ -19,7 +19,7 @@ namespace Ralmetra.Tests.Parts.Kindle
         public async Task CopyToKindle_ThenStatsFromMbpAndSdrMbs_ThenDelete()
         {
             var device = new MountedDevice(new GenericUsbDevice("B00E1234567890AB", _kindle));
-            device.CopyToKindle(new MemoryStream(SlimMobiFileTests.RalmetraBook()), 12345);
+            device.CopyToKindle(new MemoryStream(MobiBooks.RalmetraBook()), 12345);
             string docs = Path.Combine(_kindle, "documents");
             Assert.That(File.Exists(Path.Combine(docs, "12345.azw")));
 
