@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using Daltevan.Storage;
+using Daltevan.Storage.Zip;
+using Ralmetra.Core.Utils.Encryption;
 using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Db.Documents;
 
@@ -38,6 +42,34 @@ namespace Ralmetra.Reader.IO
 			if (names.Length > 1)
 				throw new MultipleEpubsException(names);
 			return names[0];
+		}
+
+		/// <summary>
+		/// Full path of the version's file with the extension ext (the first by name when there are several).
+		/// </summary>
+		public static string getContentPath(VersionInfo ver, string ext)
+		{
+			string dir = FileWorker.combinePaths(Config.Instance.DocumentFolder, ver.FileName);
+			string[] paths = Directory.GetFiles(dir, "*." + ext).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+			if (paths.Length == 0)
+				throw new FileNotFoundException("no " + ext + " file in " + dir);
+			return paths[0];
+		}
+
+		/// <summary>
+		/// Opens the zip file at path (the version's content) for reading, decrypted with key when
+		/// the version has a DRM key.
+		/// </summary>
+		public static IStorageProvider openZip(string path, EncryptionKey key, VersionInfo ver)
+		{
+			Stream stream = FileWorker.OpenRead(path);
+			if (key != null && key.iv != null && key.key != null)
+			{
+				var decrypting = new DecryptingStream(key);
+				decrypting.open(stream);
+				stream = decrypting;
+			}
+			return new ZipStorage(new ZipArchive(stream), true, true);
 		}
 
 		/// <summary>

@@ -1,3 +1,4 @@
+using Daltevan.Storage;
 using Ionic.Zip;
 using Ralmetra.Core.Epub.Reader.Container;
 using Ralmetra.Core.Utils.Encryption;
@@ -24,7 +25,7 @@ namespace Ralmetra.Reader.Utils.Book
             this.issue = issue;
         }
 
-        public ZipFile OpenZip()
+        public IStorageProvider OpenZip()
         {
             return Docs.openZip(Docs.getContentPath(issue, "epub"),
                 issue.DrmKey, issue);
