@@ -24,8 +24,8 @@ namespace Ralmetra
 
         public App(IPlatformInitializer platformInitializer)
         {
-            InitializeComponent();
             platformInitializer.RegisterTypes(new ContainerRegistry());
+            InitializeComponent();
             IoCContainer.Instance.RegisterConstant<IAppWindowManager>(this);
         }
 

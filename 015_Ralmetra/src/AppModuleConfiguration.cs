@@ -1,3 +1,4 @@
+using Ralmetra.Handlers;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Navigation;
 using Mopups.Interfaces;
@@ -7,8 +8,8 @@ namespace Ralmetra
 {
     /// <summary>
     /// The app's own registrations, called by ContainerIniter.RegisterCommonDependencies: one
-    /// navigation service over the Mopups popup stack. Pages are registered as Page under their
-    /// name in Constants.Views.
+    /// navigation service over the Mopups popup stack, and the app's event handlers (started by
+    /// EventHandlers.Init). Pages are registered as Page under their name in Constants.Views.
     /// </summary>
     public static class AppModuleConfiguration
     {
@@ -17,6 +18,7 @@ namespace Ralmetra
             container.RegisterConstant(MopupService.Instance);
             var navigation = new System.Lazy<AppNavigationService>(() => new AppNavigationService(container));
             container.RegisterType<IAppNavigationService>(() => navigation.Value);
+            container.RegisterType<IHandleEvent>(() => UnableToDecryptStreamHandler.Instance, nameof(UnableToDecryptStreamHandler));
         }
     }
 }

@@ -4,10 +4,10 @@ using Microsoft.Maui.Graphics;
 namespace Ralmetra.Controls;
 
 /// <summary>
-/// An image drawn in one color (TintColor) while IsTintEnabled; the platform handler applies the
-/// tint.
+/// A FastImage drawn in one color (TintColor) while IsTintEnabled; the platform handler applies
+/// the tint.
 /// </summary>
-public class TintedImage : Image
+public class TintedImage : FastImage
 {
     public static readonly BindableProperty TintColorProperty =
         BindableProperty.Create(nameof(TintColor), typeof(Color), typeof(TintedImage), null);
@@ -26,4 +26,11 @@ public class TintedImage : Image
         get => (bool)GetValue(IsTintEnabledProperty);
         set => SetValue(IsTintEnabledProperty, value);
     }
+}
+
+/// <summary>
+/// The tinted image of the XAML pages (TintedImage under the name they use).
+/// </summary>
+public class TintedFastImage : TintedImage
+{
 }

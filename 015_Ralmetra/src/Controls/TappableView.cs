@@ -1,0 +1,36 @@
+using System.Windows.Input;
+using Microsoft.Maui.Controls;
+
+namespace Ralmetra.Controls;
+
+/// <summary>
+/// A view whose content runs Command (with CommandParameter) when tapped.
+/// </summary>
+public class TappableView : ContentView
+{
+    public static readonly BindableProperty CommandProperty =
+        BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TappableView), null);
+
+    public static readonly BindableProperty CommandParameterProperty =
+        BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TappableView), null);
+
+    public TappableView()
+    {
+        var tap = new TapGestureRecognizer();
+        tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(Command), source: this));
+        tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding(nameof(CommandParameter), source: this));
+        GestureRecognizers.Add(tap);
+    }
+
+    public ICommand Command
+    {
+        get => (ICommand)GetValue(CommandProperty);
+        set => SetValue(CommandProperty, value);
+    }
+
+    public object CommandParameter
+    {
+        get => GetValue(CommandParameterProperty);
+        set => SetValue(CommandParameterProperty, value);
+    }
+}

@@ -1,0 +1,34 @@
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Handlers;
+using Ralmetra.Mobile.IoC;
+
+namespace Ralmetra.Tests.Parts.App;
+
+public class EventHandlersTests
+{
+    private sealed class Recorder : EventsHubHandler<EventHandlersTests>
+    {
+        public readonly List<EventHandlersTests> Seen = new();
+
+        public Recorder() : base(SchedulerKind.Immediate)
+        {
+        }
+
+        protected override void Handle(EventHandlersTests @event) => Seen.Add(@event);
+    }
+
+    [Test]
+    public void Init_StartsTheRegisteredHandlersOnTheirHubEvents()
+    {
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+        var recorder = new Lazy<Recorder>();
+        IoCContainer.Instance.RegisterType<IHandleEvent>(() => recorder.Value, nameof(Recorder));
+
+        EventHandlers.Init();
+        this.Publish();
+
+        CollectionAssert.AreEqual(new[] { this }, recorder.Value.Seen);
+        recorder.Value.Dispose();
+    }
+}
