@@ -96,7 +96,7 @@ internal class UnlimitedManager : IUnlimitedManager
         // Falls back to the saved name for logging only; the save below receives the response
         // value, which may be null.
         var ralmetraUserName = unlimitedResponse.RalmetraUserName ?? appConfig.RalmetraUserName.ValueOrDefault();
-        var newExternalDomains = new List<Domain>();
+        var newExternalDomains = new List<Core.Comm.Domain>();
         // Only domains not yet linked are passed on, e.g. existing [A] and response [A, B] gives
         // [B]; a null list gives none.
         unlimitedResponse.ExternalAccounts.SomeNotNull().MatchSome(externalAccounts =>

@@ -82,7 +82,7 @@ public class AddToShelfHandler : IAddToShelfHandler
                 {
                     // Any status other than Ok, including a null response, counts as a failed
                     // purchase.
-                    if (response is not {Status: Core.Comm.Packets.Responses.Catalogue.BuyStatus.Ok})
+                    if (response is not {Status: Core.Comm.Packets.Responses.Catalogue.BuyStatus.OK})
                     {
                         this.LogWarning($"{nameof(BuyPublication)} - unable to buy publication - {nameof(response)}-{response}");
                         return Option.None<Unit, AddToShelfError>(AddToShelfError.UnableToBuyPublication);
