@@ -39,6 +39,8 @@ namespace Ralmetra.Mobile.Common
         Option<int> OsVersion { get; }
         string DocumentsDir { get; }
         string TempDir { get; }
+        string LegacyDbPath { get; }
+        string LegacySynchrobookDbPath { get; }
         IEnumerable<string> UserFontDirs { get; }
         string Mac(string vendorId);
         bool IsGooglePlayDistribution { get; }

@@ -177,7 +177,7 @@ namespace Ralmetra.Mobile.Db.Migrator
         {
             using (var db = SqliteService.OpenDatabase(DatabasePath))
             {
-                return SqliteService.HasValue(db, "Config", "username", s => !string.IsNullOrEmpty(s));
+                return SqliteService.HasValue<string>(db, "Config", "username", s => !string.IsNullOrEmpty(s));
             }
         }
     }

@@ -15,5 +15,9 @@ namespace Ralmetra.Mobile.Db.Settings.Models
         void ImportLegacyKeyValueData(KeyValueStoreDto dto);
 
         void RestoreDefault();
+
+        bool WasDbMigrated { get; }
+
+        void MigrationFinished();
     }
 }
