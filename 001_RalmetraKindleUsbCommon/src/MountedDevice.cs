@@ -433,9 +433,11 @@ namespace Ralmetra.Kindle.UsbCommon
 
 			this.LogDebug($"{nameof(SaveKindleIdToFile)} id={kindleId} to the device={Pid}.");
 
+			// The model (Type) is not known yet while the id is being asked for, so the folder that
+			// DoesBooksDirectoryExists checks is created by name.
 			if (!DoesBooksDirectoryExists())
 			{
-				_usbDevice.CreateDirectory(Type.BooksDirectory);
+				_usbDevice.CreateDirectory("documents");
 			}
 
 			string path = GetIdFilePath();

@@ -28,6 +28,12 @@ namespace Ralmetra.Kindle.Reporting
         private const string Tag = "Reporter";
 
         public const string GoogleApiId = "UA-00000000-0";
+
+        /// <summary>
+        /// Setting: the address hits are posted to (environment variable RALMETRA_KINDLE_ANALYTICS),
+        /// else the analytics service's collect address.
+        /// </summary>
+        private static string CollectUrl => Environment.GetEnvironmentVariable("RALMETRA_KINDLE_ANALYTICS") ?? "http://www.google-analytics.com/collect";
         public static string ClientId { get; set; }
 
         public static Task TrackEvent(string category, string action, string label, int? value = null)
@@ -93,7 +99,7 @@ namespace Ralmetra.Kindle.Reporting
                 // protocol names.
                 string queryParams = data.Aggregate("", (data_, next) => string.Format("{0}&{1}={2}", data_, next.Key, Uri.EscapeDataString(next.Value))).Trim('&');
                 var content = new StringContent("");
-                using (var result = await AnalyticsClient.PostAsync("http://www.google-analytics.com/collect?" + queryParams, content))
+                using (var result = await AnalyticsClient.PostAsync(CollectUrl + "?" + queryParams, content))
                 {
                     if (result.StatusCode != HttpStatusCode.OK)
                     {

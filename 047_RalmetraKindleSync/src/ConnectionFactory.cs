@@ -4,6 +4,7 @@ using Ralmetra.Api.Auth.Interfaces;
 using Ralmetra.Core.Comm.Client;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Comm.Client.Http.Security;
+using Ralmetra.Kindle.Common.Helpers;
 using Ralmetra.Kindle.Common.Sync;
 
 namespace Ralmetra.Kindle.Sync
@@ -32,12 +33,12 @@ namespace Ralmetra.Kindle.Sync
             // 443.
             SslCoreWrapper.SSL_PORT_OFFSET = SslSyncPortOffset;
             CoreWrapper.CoreUrl = DefaultCoreUrl;
-            CatalogueConnection.UseSsl = true;
+            CatalogueConnection.UseSsl = AppConstants.UseSsl;
         }
 
         public ICatalogueConnection CreateCatalogue()
         {
-            var catalogue = new CatalogueConnectionNew(_connectionSettings.CatalogueServiceUrl, DefaultCataloguePort);
+            var catalogue = new CatalogueConnectionNew(_connectionSettings.CatalogueServiceUrl, SplitAddress(_connectionSettings.ServerAddress, DefaultCataloguePort).Port);
             return catalogue;
         }
 
@@ -45,8 +46,21 @@ namespace Ralmetra.Kindle.Sync
         {
             // Reads ServerAddress on each call, so a changed address in the database applies to
             // the next connection.
-            var connection = new SslCoreWrapper(_connectionSettings.ServerAddress, DefaultSyncPort);
+            var (host, port) = SplitAddress(_connectionSettings.ServerAddress, DefaultSyncPort);
+            var connection = AppConstants.UseSsl ? new SslCoreWrapper(host, port) : new CoreWrapper(host, port);
             return connection;
+        }
+
+        /// <summary>
+        /// A server address may name its port ("host:port", as a local service's resolver answers);
+        /// without one the default port is used.
+        /// </summary>
+        private static (string Host, int Port) SplitAddress(string address, int defaultPort)
+        {
+            var colon = address.LastIndexOf(':');
+            return colon > 0 && int.TryParse(address.Substring(colon + 1), out var port)
+                ? (address.Substring(0, colon), port)
+                : (address, defaultPort);
         }
 
         public IResolverApi CreateResolver()

@@ -24,7 +24,7 @@ namespace StubServer
                     var form = HttpUtility.ParseQueryString(ReadBody(request));
                     if (!IsAccount(form["loginOrEmail"], form["password"]))
                     {
-                        WriteText(response, (int)HttpStatusCode.Unauthorized, "unknown login or password");
+                        WriteText(response, (int)HttpStatusCode.Forbidden, "unknown login or password");
                         return true;
                     }
 

@@ -24,6 +24,8 @@ namespace Xwt.Drawing
         public double Blue { get; set; }
         public double Alpha { get; set; }
 
+        public Color WithAlpha(double alpha) => new Color(Red, Green, Blue, alpha);
+
         /// <summary>Reads #RGB, #RRGGBB or #RRGGBBAA (the # is optional).</summary>
         public static bool TryParse(string colorString, out Color color)
         {

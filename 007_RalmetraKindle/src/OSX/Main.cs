@@ -3,7 +3,7 @@ using Foundation;
 using Ralmetra.Kindle.Common;
 using Ralmetra.Kindle.Common.Db;
 using Ralmetra.Kindle.Common.Download;
-using Ralmetra.Kindle.Common.Events.DomainEvents;
+using static Ralmetra.Kindle.Common.Events.DomainEvents;
 using Ralmetra.Kindle.Common.Handlers;
 using Ralmetra.Kindle.Common.Storage;
 using Ralmetra.Kindle.Common.Sync;
@@ -53,8 +53,10 @@ namespace Ralmetra.Kindle.OSX
 
             XmlConfigurator.Configure();
             var isSilent = args != null && args.Any(arg => arg == "--silent");
+            // A folder named on the command line stands for the mounted Kindle volume.
+            var kindleFolder = args?.FirstOrDefault(arg => !arg.StartsWith("--", StringComparison.Ordinal));
 
-            Xwt.Mac.MacEngine.DelegateRequested = isGuest => new AppDelegate(true, isSilent);
+            Xwt.Mac.MacEngine.DelegateRequested = isGuest => new AppDelegate(true, isSilent, kindleFolder);
 
             Xwt.Application.Initialize(Xwt.ToolkitType.XamMac);
 
@@ -137,14 +139,16 @@ namespace Ralmetra.Kindle.OSX
         private ICoverDownloadService _coverDownloadService;
 
         readonly bool isSilentLaunch;
+        readonly string mountedKindleFolder;
 
         public AppDelegate() : base(true)
         {
         }
 
-        public AppDelegate(bool launched, bool isSilent = false) : base(launched)
+        public AppDelegate(bool launched, bool isSilent = false, string kindleFolder = null) : base(launched)
         {
             isSilentLaunch = isSilent;
+            mountedKindleFolder = kindleFolder;
         }
 
         (nint major, nint minor, nint patch) GetOSVersion()
@@ -193,10 +197,11 @@ namespace Ralmetra.Kindle.OSX
 
                 dispatcher = new XwtDispatcher();
 
-                IUsbHandler usbHandler = new MacUsbHandler(dispatcher);
+                IUsbHandler usbHandler = new MacUsbHandler(dispatcher) { MountedKindleFolder = mountedKindleFolder };
                 string path = Configuration.GetConfigString("store.location", null);
                 IBooksStorage bookStorage = path != null ? new BookStorage(path) : new BookStorage();
-                IDbSecurity security = new MacSecurity();
+                // MacSecurity reads the Mac's serial through IOKit, which only macOS has.
+                IDbSecurity security = OperatingSystem.IsMacOS() ? new MacSecurity() : new DummySecurity();
                 IDbSerializer serializer = new PlainSerializer();
                 serializer = new EncryptedSerializerDecorator(serializer, security);
                 db = new JsonDb(serializer, bookStorage.GetAbsolutePath("db.json"));
@@ -395,7 +400,7 @@ namespace Ralmetra.Kindle.OSX
                 await Task.Delay(TimeSpan.FromSeconds(1));
             }
 
-            dispatcher.RunOnUIThread(async s => await controller.Loaded(isSilent));
+            dispatcher.RunOnUIThread(async s => await controller.Loaded(isSilent), null);
         }
 
         void OpenApplicationWindow()
@@ -492,7 +497,7 @@ namespace Ralmetra.Kindle.OSX
 
         Task DispatchShowNotification(string title, string text, bool isError = false)
         {
-            dispatcher.RunOnUIThread(async s => await ShowNotification(title, text, isError));
+            dispatcher.RunOnUIThread(async s => await ShowNotification(title, text, isError), null);
 
             return Task.FromResult(0);
         }

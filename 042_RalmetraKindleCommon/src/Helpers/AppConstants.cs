@@ -5,8 +5,8 @@ namespace Ralmetra.Kindle.Common.Helpers
 {
     /// <summary>
     /// Addresses and switches of the desktop program. The book service's address is a setting:
-    /// the environment variable RALMETRA_KINDLE_SERVER (Main sets it from --server), else
-    /// http://localhost:5000/.
+    /// the environment variable RALMETRA_KINDLE_SERVER, else http://localhost:5000/; its scheme
+    /// says whether the sync and catalogue connections use TLS.
     /// </summary>
     public static class AppConstants
     {
@@ -17,14 +17,17 @@ namespace Ralmetra.Kindle.Common.Helpers
         /// <summary>Web address of the service (links, banners, covers).</summary>
         public static string BaseUrl => Server.GetLeftPart(UriPartial.Authority) + "/";
 
-        /// <summary>Address of the sync service's binary protocol.</summary>
-        public static string SyncServerUrl => new Uri(Server, "svc/sync/core.aspx").ToString();
+        /// <summary>Host of the sync service's binary protocol (with its port when not the scheme's default), as the resolver's SyncHost names it.</summary>
+        public static string SyncServerUrl => Server.Authority;
+
+        /// <summary>Whether the sync and catalogue connections use TLS (an https server setting).</summary>
+        public static bool UseSsl => Server.Scheme == Uri.UriSchemeHttps;
 
         /// <summary>Name the sync service's certificate is checked against.</summary>
         public static string ServerBaseAddress => Server.Host;
 
-        /// <summary>Address of the auth REST service (/v2/Resolver, /v2/User, /v2/Auth).</summary>
-        public static string ResolverClientUrl => BaseUrl;
+        /// <summary>Address of the auth REST service (/v2/Resolver, /v2/User, /v2/Auth); the clients add the paths, slash included.</summary>
+        public static string ResolverClientUrl => Server.GetLeftPart(UriPartial.Authority);
 
         public static string ResolverUser => "kindle";
 

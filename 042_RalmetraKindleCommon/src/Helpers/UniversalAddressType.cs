@@ -13,10 +13,14 @@ namespace Ralmetra.Kindle.Common.Helpers
 
     public static class UniversalAddressTypeExtensions
     {
-        /// <summary>Address of the page under the service's base address, e.g. https://host/kindle/catalogue.</summary>
+        /// <summary>
+        /// Address of the page under the service's base address, e.g. https://host/kindle/catalogue.
+        /// The base address is a URL, or a host as the resolver names it (the site is then on https).
+        /// </summary>
         public static string ToUrl(this UniversalAddressType type, string baseAddress)
         {
-            return new Uri(new Uri(baseAddress), type.ToPath()).ToString();
+            var root = baseAddress.Contains("://") ? baseAddress : "https://" + baseAddress;
+            return new Uri(new Uri(root), type.ToPath()).ToString();
         }
 
         private static string ToPath(this UniversalAddressType type)

@@ -1,5 +1,4 @@
 using AppKit;
-using Ralmetra.Kindle.OSX.Resources;
 using System;
 using Foundation;
 using CoreGraphics;

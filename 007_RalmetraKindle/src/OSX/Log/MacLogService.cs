@@ -199,10 +199,10 @@ namespace Ralmetra.Kindle.OSX.Log
                 case LogLevel.Debug:
                     exception.Match(e => Logger.Debug(message, e), () => Logger.Debug(message));
                     break;
-                case LogLevel.Information:
+                case LogLevel.Trace:
                     exception.Match(e => Logger.Info(message, e), () => Logger.Info(message));
                     break;
-                case LogLevel.Warning:
+                case LogLevel.Warn:
                     exception.Match(e => Logger.Warn(message, e), () => Logger.Warn(message));
                     break;
                 case LogLevel.Error:

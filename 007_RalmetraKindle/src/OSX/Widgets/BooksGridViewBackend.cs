@@ -26,6 +26,8 @@ using Xwt.Drawing;
 
 namespace Ralmetra.Kindle.OSX.Widgets
 {
+    using Resources = Ralmetra.Kindle.Common.Resources;
+
     /// <summary>
     /// Xwt backend showing books as a vertical grid; clicks arrive through the events hub and leave
     /// as indexes into the last source.
