@@ -1,0 +1,70 @@
+using System.Net.Http;
+using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Kindle.Common.Data;
+using Ralmetra.Kindle.Common.Db;
+using Ralmetra.Kindle.Common.Download;
+using Ralmetra.Kindle.Common.Helpers;
+using Ralmetra.Kindle.Common.Sync;
+using Ralmetra.Kindle.FileSystem;
+using Ralmetra.Kindle.Sync;
+using StubServer;
+
+namespace Ralmetra.Tests.Parts.Kindle
+{
+    /// <summary>The desktop program's sign-in through its own server setting and connection factory.</summary>
+    [TestFixture]
+    public class DesktopConnectionTests
+    {
+        private string _root;
+        private BookServer _server;
+        private string _setting;
+        private bool _catalogueSsl;
+
+        [SetUp]
+        public void SetUp()
+        {
+            _root = Directory.CreateTempSubdirectory("kindle-connection").FullName;
+            _server = new BookServer(LocalHttpServer.FreePort(), Directory.CreateDirectory(Path.Combine(_root, "books")).FullName, "jan", "secret");
+            _server.Start();
+            _setting = Environment.GetEnvironmentVariable(AppConstants.ServerSetting);
+            _catalogueSsl = CatalogueConnection.UseSsl;
+            Environment.SetEnvironmentVariable(AppConstants.ServerSetting, $"http://127.0.0.1:{_server.Port}/");
+        }
+
+        [TearDown]
+        public void TearDown()
+        {
+            Environment.SetEnvironmentVariable(AppConstants.ServerSetting, _setting);
+            CatalogueConnection.UseSsl = _catalogueSsl;
+            _server.Dispose();
+            Directory.Delete(_root, true);
+        }
+
+        private (ISyncManager Sync, IKindleDatabase Db) Create()
+        {
+            IKindleDatabase db = new JsonDb(new PlainSerializer(), Path.Combine(_root, "db.json"));
+            var settings = new ConnectionSettings(db);
+            ISyncManager sync = new SyncManager(new BookStorage(Directory.CreateDirectory(Path.Combine(_root, "cache")).FullName), db,
+                new DummySecurity(), Platform.MacOs, new ConnectionFactory(settings), settings, Mock.Of<ICountryService>(), Mock.Of<ICoverDownloadService>());
+            return (sync, db);
+        }
+
+        [Test]
+        public async Task SignIn_ReachesTheServerTheSettingNames_OnPlainHttp()
+        {
+            var (sync, db) = Create();
+
+            Assert.That(await sync.SignInAsync("jan", "secret"), Is.Not.Null);
+            Assert.That(db.App.ServerAddress, Is.EqualTo($"127.0.0.1:{_server.Port}"));
+        }
+
+        [Test]
+        public void SignIn_WithAWrongPassword_FailsWithForbidden()
+        {
+            var (sync, _) = Create();
+
+            var error = Assert.ThrowsAsync<HttpRequestException>(() => sync.SignInAsync("jan", "wrong"));
+            Assert.That(error.Message, Does.Contain("403"));
+        }
+    }
+}
