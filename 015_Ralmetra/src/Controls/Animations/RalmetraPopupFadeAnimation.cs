@@ -1,4 +1,5 @@
 using Ralmetra.Constants;
+using Microsoft.Maui;
 using Mopups.Animations;
 using System;
 using System.Threading;
