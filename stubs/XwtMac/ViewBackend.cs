@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using AppKit;
 using CoreGraphics;
 using Foundation;
@@ -69,12 +70,8 @@ namespace Xwt.Mac
                         yield return item;
                     yield break;
                 case NSCollectionView collection when collection.DataSource != null:
-                    var count = (int)collection.DataSource.GetNumberofItems(collection, 0);
-                    for (var i = 0; i < count; i++)
+                    foreach (var item in ShownItems.GetValue(collection.DataSource, source => MakeItems(collection, source)))
                     {
-                        var item = collection.DataSource.GetItem(collection, NSIndexPath.FromItemSection(i, 0));
-                        if (item == null)
-                            continue;
                         var texts = Texts(item.View).Where(x => x.Length > 0);
                         yield return ($"<{string.Join(" | ", texts)}>", _ => item.MouseUp(new NSEvent()));
                     }
@@ -84,6 +81,21 @@ namespace Xwt.Mac
             foreach (var child in view.Subviews)
                 foreach (var item in Items(child))
                     yield return item;
+        }
+
+        /// <summary>The items a data source made, once per data source, as a screen that shows them all.</summary>
+        private static readonly ConditionalWeakTable<NSCollectionViewDataSource, NSCollectionViewItem[]> ShownItems =
+            new ConditionalWeakTable<NSCollectionViewDataSource, NSCollectionViewItem[]>();
+
+        private static NSCollectionViewItem[] MakeItems(NSCollectionView collection, NSCollectionViewDataSource source)
+        {
+            var items = Enumerable.Range(0, (int)source.GetNumberofItems(collection, 0))
+                .Select(i => source.GetItem(collection, NSIndexPath.FromItemSection(i, 0)))
+                .Where(item => item != null)
+                .ToArray();
+            foreach (var item in items)
+                item.ViewDidAppear();
+            return items;
         }
 
         private static IEnumerable<string> Texts(NSView view)
