@@ -21,7 +21,7 @@ using System.Linq;
 
 namespace Ralmetra.Mobile.Db.Publications
 {
-    internal class PublicationRepository : BasePublicationRepository, IPublicationRepository, IPublicationSyncRepository
+    internal class PublicationRepository : BasePublicationRepository, IPublicationRepository, IPublicationSyncRepository, IPublicationWriteRepository, IPublicationMigrationRepository, IPublicationReactiveRepository, IPublicationRemoveRepository
     {
         #region Fields
 

@@ -16,7 +16,7 @@ namespace Ralmetra.Mobile.Db.TextFragments
     /// Bookmarks and quotes share one TextFragment table, told apart by IsBookmark; RemoteIdValue
     /// is the key matched against synced items.
     /// </summary>
-    internal class TextFragmentsRepository : WriteRepository<ITextFragment, TextFragment>, ITextFragmentSyncRepository, ITextFragmentWriteRepository
+    internal class TextFragmentsRepository : WriteRepository<ITextFragment, TextFragment>, ITextFragmentRepository, ITextFragmentSyncRepository, ITextFragmentWriteRepository
     {
         public TextFragmentsRepository(Realm realm) : base(realm)
         {

@@ -16,6 +16,17 @@ namespace Ralmetra.Mobile.Db.Samples.Models
     /// </summary>
     public interface ISample : IPersistedItem, INotifyPropertyChanged
     {
+        long RemoteId { get; }
+        string Title { get; }
+        string RemoteUrl { get; }
+        string FileName { get; }
+        Common.Data.ContentType ContentType { get; }
+        int DownloadProgress { get; }
+        bool IsDownloaded { get; }
+        bool IsEbook { get; }
+        void UpdateDownloadDate(DateTimeOffset downloadDate);
+        void UpdateDownloadProgress(int progress);
+        void MarkAsDownloaded();
     }
 
     /// <summary>

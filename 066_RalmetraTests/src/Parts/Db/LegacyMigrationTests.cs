@@ -3,11 +3,10 @@ using Mono.Data.Sqlite;
 using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Core.Utils.Encryption;
 using Ralmetra.Mobile.Common;
-using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Db;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.I18n;
-using Ralmetra.Mobile.Db.Unlimited;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Migrator;
 using Ralmetra.Mobile.IoC;
@@ -45,14 +44,7 @@ public class LegacyMigrationTests
         IoCContainer.ConfigureContainer(new DryIocAdapter());
         var container = IoCContainer.Instance;
         LegacyDBModuleConfiguration.ConfigureContainer(container);
-        // The registrations of MobileDbModuleConfiguration that the migration resolves.
-        container.RegisterType<IImportPublicationsRepository, ImportPublicationsRepository>();
-        container.RegisterType<IImportSettingsRepository, ImportSettingsRepository>();
-        container.RegisterType<IUnlimitedInfoImportRepository, UnlimitedInfoRepository>();
-        container.RegisterType<IConfDatabaseMigrator, ConfDatabaseMigrator>();
-        container.RegisterType<IDocDatabaseMigrator, DocDatabaseMigrator>();
-        container.RegisterType<ISynchrobookDatabaseMigrator, SynchrobookDatabaseMigrator>();
-        container.RegisterType<IStoreDatabaseMigrator, StoreDatabaseMigrator>();
+        MobileDbModuleConfiguration.ConfigureContainer(container);
         container.RegisterType<IDatabaseMigrator, DatabaseMigrator>();
         container.RegisterConstant(platform);
         container.RegisterConstant(Mock.Of<ILogService>());

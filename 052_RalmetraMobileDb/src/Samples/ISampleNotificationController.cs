@@ -1,0 +1,9 @@
+using System;
+
+namespace Ralmetra.Mobile.Db.Samples
+{
+    public interface ISampleNotificationController
+    {
+        void StopDownloadRequest(Guid sampleId);
+    }
+}
