@@ -83,5 +83,7 @@ public class LegacyMigrationTests
         var book = realm.All<Ralmetra.Mobile.Db.Publications.Models.Publication>().Single();
         Assert.That((book.Title, book.Author, book.RemoteId, book.LastAccessPositionValue), Is.EqualTo(("Lalka", "B. Prus", 77L, (long?)5120)));
         Assert.That(book.Bookmarks.Select(b => b.TextStart), Is.EqualTo(new[] { 1200L }));
+        var account = realm.All<AppConfig>().Single();
+        Assert.That((account.IsUserLoggedIn, account.DeviceIdValue), Is.EqualTo((true, (long?)4711)));
     }
 }
