@@ -87,13 +87,13 @@ namespace Ralmetra.Kindle.Sync
 
             // throwOnNoResult makes an empty reply throw, which HandleProtocolError above turns
             // into an error result rather than a null response here.
-            var response = _connectionFactory.CreateCatalogue().SendNew<RecycleResponse>(recycleReq, throwOnNoResult: true);
+            var response = _connectionFactory.CreateCatalogue().SendNew<RecycleResponse>(recycleReq, Core.Comm.Client.Http.CatalogueConnection.UseSsl);
 
             this.LogDebug($"{nameof(DoRecycle)} recycle result {nameof(response.Status)}={response.Status} {nameof(response.RecyclesLeft)}={response.RecyclesLeft}");
 
             // Any status other than success, including the server's refusal, is reported with that
             // status so the caller can tell the cases apart.
-            if (response.Status != RecycleRequestOutcome.success)
+            if (response.Status != RecycleRequestOutcome.OK)
             {
                 return Option.None<Unit, KindleRecycleDeviceError>(KindleRecycleDeviceError.RecycleError(response.Status));
             }

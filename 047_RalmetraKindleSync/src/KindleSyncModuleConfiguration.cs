@@ -21,14 +21,16 @@ namespace Ralmetra.Kindle.Sync
                 throw new ArgumentNullException(nameof(container));
             }
 
-            // These three are created once, lazily, from the global container, not the one passed
+            // These are created once, lazily, from the global container, not the one passed
             // in, so their dependencies must be registered there before first use.
+            SingletonFactory.FactoryMethod(() => new KindleConnectionFactory(IoCContainer.Instance));
             SingletonFactory.FactoryMethod(() => new KindleConnectionLoginHandler(IoCContainer.Instance));
             SingletonFactory.FactoryMethod(() => new KindlePublicationDownloadService(IoCContainer.Instance));
             SingletonFactory.FactoryMethod(() => new KindlePublicationDownloadManager(IoCContainer.Instance));
 
             // Interface lookups return the shared singletons registered above rather than new
             // instances.
+            container.RegisterType<IKindleConnectionFactory>(SingletonFactory.Instance<KindleConnectionFactory>);
             container.RegisterType<IKindleConnectionLoginHandler>(SingletonFactory.Instance<KindleConnectionLoginHandler>);
             container.RegisterType<IKindlePublicationDownloadService>(SingletonFactory.Instance<KindlePublicationDownloadService>);
             container.RegisterType<IKindlePublicationDownloadManager>(SingletonFactory.Instance<KindlePublicationDownloadManager>);

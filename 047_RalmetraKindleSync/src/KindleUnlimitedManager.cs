@@ -107,7 +107,7 @@ namespace Ralmetra.Kindle.Sync
                     var info = repo.GetCurrent();
                     var result = info.ErrorCode == UnlimitedError.Ok 
                                  && info.SecondsTillExpiration > 0
-                                 && info.State != Core.Comm.Data.UnlimitedState.Reset;
+                                 && info.State != UnlimitedState.NEW_USER;
                     return result;
                 });
         }

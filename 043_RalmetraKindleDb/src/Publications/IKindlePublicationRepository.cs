@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Daltevan.DownloadManager.Enums;
 using JetBrains.Annotations;
 using Ralmetra.Kindle.Common;
 using Ralmetra.Kindle.Db.DataAccess;
@@ -36,4 +37,14 @@ public interface IKindlePublicationRepository : IKindleReadRepository<IKindlePub
     /// Returns the publications whose version changed.
     /// </summary>
     IEnumerable<IKindlePublication> UpdateVersion([NotNull] IEnumerable<KindlePublicationToUpdate> publications);
+    /// <summary>
+    /// Records how far the publication's download went; a publication being downloaded is not
+    /// downloaded yet.
+    /// </summary>
+    void SetDownloadProgress(Guid localId, uint progress, DownloadStatusEnum status);
+    /// <summary>
+    /// The publication with its stored server data as the document to apply; throws when no
+    /// publication has this id.
+    /// </summary>
+    KindlePublicationToUpdate GetPublicationToUpdate(Guid localId);
 }

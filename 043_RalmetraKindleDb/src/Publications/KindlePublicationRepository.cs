@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Daltevan.DownloadManager.Enums;
 using Ralmetra.Core.Comm.Data.ListItems;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Kindle.Db.DataAccess;
@@ -131,6 +132,34 @@ namespace Ralmetra.Kindle.Db.Publications
             }));
 
             return result;
+        }
+
+        public void SetDownloadProgress(Guid localId, uint progress, DownloadStatusEnum status)
+        {
+            GetById(localId).MatchSome(publication => Write(() =>
+            {
+                var stored = (KindlePublication) publication;
+                stored.DownloadProgress = (int) progress;
+                stored.IsDownloaded = status != DownloadStatusEnum.Downloading;
+            }));
+        }
+
+        public KindlePublicationToUpdate GetPublicationToUpdate(Guid localId)
+        {
+            var publication = GetPublicationById(localId)
+                .ValueOr(() => throw new InvalidOperationException($"No publication {localId}"));
+            var document = new UnlimitedDocumentListItem
+            {
+                Id = publication.RemoteId,
+                Version = publication.Version,
+                Name = publication.Title,
+                Publisher = publication.Author,
+                WordsCount = publication.WordsCount,
+                IsUnlimited = publication.IsUnlimited,
+                IsLibraryUnlimited = publication.IsLibraryUnlimited.ValueOr(false),
+                CoverUrl = publication.CoverUrl.ValueOr((string) null)
+            };
+            return new KindlePublicationToUpdate(publication, document);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace Ralmetra.Kindle.Sync.Errors
         public KindleRecycleDeviceErrorCode ErrorCode { get; }
 
         /// <summary>
-        /// True only for a RecycleError whose outcome is NoLicenseToRecycleForUser or DeviceBusy.
+        /// True only for a RecycleError whose outcome is NoVictimFound or DeviceRegisteredWithOtherUser.
         /// Every other code, and a missing outcome, gives false.
         /// </summary>
         public bool IsRecoverableRecycleError
@@ -50,7 +50,7 @@ namespace Ralmetra.Kindle.Sync.Errors
             {
                 if (ErrorCode == KindleRecycleDeviceErrorCode.RecycleError)
                 {
-                    return ServerResult.Map(outcome => outcome is RecycleRequestOutcome.NoLicenseToRecycleForUser or RecycleRequestOutcome.DeviceBusy).ValueOr(false);
+                    return ServerResult.Map(outcome => outcome is RecycleRequestOutcome.NoVictimFound or RecycleRequestOutcome.DeviceRegisteredWithOtherUser).ValueOr(false);
                 }
 
                 return false;

@@ -1,12 +1,15 @@
 using Ralmetra.Core.Comm.Client;
 using Ralmetra.Core.Comm.Data.Filters;
 using Ralmetra.Core.Comm.Data.ListItems;
+using Ralmetra.Core.Comm.Data.Metadata;
 using Ralmetra.Core.Comm.Packets.Requests;
+using Ralmetra.Kindle.Db.Publications.Model;
 using Optional;
 using Optional.Collections;
 using Optional.Unsafe;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace Ralmetra.Kindle.Sync.Extensions
@@ -65,6 +68,36 @@ namespace Ralmetra.Kindle.Sync.Extensions
             }
 
             connection.LogoutConfirmed(confirmedItems.ToList(), Array.Empty<long>());
+        }
+
+        /// <summary>
+        /// The publication's file links for this user and device: the whole-part answer of its
+        /// requested version, read as document metadata.
+        /// </summary>
+        public static DocMetadata RetrieveDocumentContentMeta(this ICoreConnection connection, IKindlePublication publication)
+        {
+            if (connection == null)
+            {
+                throw new ArgumentNullException(nameof(connection));
+            }
+
+            if (publication == null)
+            {
+                throw new ArgumentNullException(nameof(publication));
+            }
+
+            var partsReq = new DocPartsRequest
+            {
+                DocumentId = publication.RemoteId,
+                GetMiniature = false,
+                MetadataOnly = false,
+                RequestedVersion = publication.Version,
+                CurrentVersion = -1
+            };
+            partsReq.AddWholePart();
+
+            using var reader = new BinaryReader(connection.GetDocumentPart(partsReq).DataStream);
+            return (DocMetadata)MetadataReader.read(reader, 9);
         }
 
         private static OptionsFilter CreateOptionsFilter() => new OptionsFilter

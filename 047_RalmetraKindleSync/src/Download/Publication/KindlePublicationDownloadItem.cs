@@ -16,6 +16,7 @@ public class KindlePublicationDownloadItem : KindleDownloadItem
         : base(publication.LocalId, kindleDeviceSerialNumber)
     {
         RemoteId = publication.RemoteId;
+        PublicationTitle = publication.Title;
         DestinationFileName = destinationFileName;
         UrlInfo = urlInfo;
     }
@@ -24,12 +25,15 @@ public class KindlePublicationDownloadItem : KindleDownloadItem
         : base(other.LocalId, other.KindleDeviceSerialNumber)
     {
         RemoteId = other.RemoteId;
+        PublicationTitle = other.PublicationTitle;
         DestinationFileName = other.DestinationFileName;
         UrlInfo = other.UrlInfo;
         RetryCount = other.RetryCount;
     }
 
     public long RemoteId { get; }
+
+    public string PublicationTitle { get; }
 
     public UrlContentRef UrlInfo { get; }
 

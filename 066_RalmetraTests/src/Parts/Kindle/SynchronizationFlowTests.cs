@@ -27,7 +27,7 @@ namespace Ralmetra.Tests.Parts.Kindle
             var books = Directory.CreateDirectory(Path.Combine(_root, "books")).FullName;
             // The server numbers the book as the id its MOBI header carries, as the real service does.
             File.WriteAllText(Path.Combine(books, ServerState.FileName), "{\"NextBookId\":12345}");
-            File.WriteAllBytes(Path.Combine(books, "lalka.mobi"), SlimMobiFileTests.RalmetraBook());
+            File.WriteAllBytes(Path.Combine(books, "lalka.mobi"), MobiBooks.RalmetraBook());
             _server = new BookServer(LocalHttpServer.FreePort(), books, "jan", "secret");
             _server.Start();
         }
@@ -62,7 +62,7 @@ namespace Ralmetra.Tests.Parts.Kindle
             await flow.TransferBooks(Array.Empty<BookMeta>(), db.User.AvailableBooks.ToArray());
 
             string docs = Path.Combine(_root, "kindle", "documents");
-            Assert.That(File.ReadAllBytes(Path.Combine(docs, "12345.azw")).Length, Is.EqualTo(SlimMobiFileTests.RalmetraBook().Length));
+            Assert.That(File.ReadAllBytes(Path.Combine(docs, "12345.azw")).Length, Is.EqualTo(MobiBooks.RalmetraBook().Length));
             var mbp = new byte[216];
             mbp[214] = 3; mbp[215] = 9;  // furthest reading point 777 (big-endian)
             File.WriteAllBytes(Path.Combine(docs, "12345.mbp"), mbp);
