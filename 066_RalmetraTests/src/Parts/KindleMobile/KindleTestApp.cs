@@ -1,4 +1,3 @@
-using Daltevan.DownloadManager;
 using Ralmetra.Kindle.Common.Platform;
 using Ralmetra.Kindle.Db;
 using Ralmetra.Kindle.Db.DataAccess;
@@ -48,7 +47,7 @@ internal sealed class KindleTestApp : IDisposable
         Container.RegisterType<IKindleRemoveFileWorkflow>(() => new KindleRemoveFileWorkflow(Container));
         Container.RegisterType<IMobiHeaderReader, MobiHeaderReader>();
         Container.RegisterType<IKindleConnectivity>(() => Connectivity.Object);
-        Container.RegisterType<IKindleExtendedStorageManager>(() => FileStorage());
+        Container.RegisterType<IKindleExtendedStorageManager>(() => new KindleExtendedStorageManager());
 
         var platform = new Mock<IKindlePlatformInfo>();
         platform.Setup(p => p.KindleDocumentsDir).Returns(Path.Combine(Folder, "books"));
@@ -97,21 +96,5 @@ internal sealed class KindleTestApp : IDisposable
         {
             Directory.Delete(Folder, true);
         }
-    }
-
-    /// <summary>
-    /// The app's file storage on the machine's file system.
-    /// </summary>
-    private static IKindleExtendedStorageManager FileStorage()
-    {
-        var files = new StorageManager();
-        var storage = new Mock<IKindleExtendedStorageManager>();
-        storage.Setup(s => s.OpenFileRead(It.IsAny<string>())).Returns<string>(files.OpenFileRead);
-        storage.Setup(s => s.OpenFileWrite(It.IsAny<string>())).Returns<string>(files.OpenFileWrite);
-        storage.Setup(s => s.FileExists(It.IsAny<string>())).Returns<string>(files.FileExists);
-        storage.Setup(s => s.FileSize(It.IsAny<string>())).Returns<string>(files.FileSize);
-        storage.Setup(s => s.DirectoryExists(It.IsAny<string>())).Returns<string>(files.DirectoryExists);
-        storage.Setup(s => s.CreateDirectory(It.IsAny<string>())).Callback<string>(files.CreateDirectory);
-        return storage.Object;
     }
 }
