@@ -1,4 +1,5 @@
 using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Helpers;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;

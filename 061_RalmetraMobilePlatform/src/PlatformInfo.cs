@@ -30,6 +30,8 @@ namespace Ralmetra.Mobile.Platform
         public abstract string OsVersionString { get; }
 
         public abstract string FilesDir { get; }
+        public abstract string LegacyDbPath { get; }
+        public abstract string LegacySynchrobookDbPath { get; }
 
         public abstract DeviceKind DeviceKind { get; }
         public abstract string BundleAssetsUrlPrefix { get; }

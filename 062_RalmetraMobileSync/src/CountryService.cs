@@ -7,6 +7,7 @@ using Ralmetra.Core.Comm.Client.Http.Security;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.Common.Helpers;
 using Ralmetra.Mobile.Common.Platform;
 using Ralmetra.Mobile.Db.Settings.Models;

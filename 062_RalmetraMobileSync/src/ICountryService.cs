@@ -1,5 +1,6 @@
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.Common.Platform;
 using Ralmetra.Mobile.Sync.Errors;
 using Optional;

@@ -13,12 +13,22 @@ namespace Ralmetra.Kindle.Db.DataAccess
     public class KindleRealmConfig : IKindleRealmConfig
     {
         private const ulong SchemaVersion = 1;
+        private static byte[] _key;
+
+        /// <summary>
+        /// Takes the database key before the configuration is created (app start-up gives both realms the same key).
+        /// </summary>
+        public static void InitRealm(byte[] key)
+        {
+            _key = key;
+        }
 
         public KindleRealmConfig()
         {
             RealmConfiguration = new RealmConfiguration(IoCContainer.Instance.Resolve<IKindleDatabasePathProvider>().ProvideDbPath())
             {
                 SchemaVersion = SchemaVersion,
+                EncryptionKey = _key,
                 Schema = new[]
                 {
                     typeof(KindleConfig),

@@ -12,6 +12,12 @@ namespace Ralmetra.Mobile.Common.Helpers
     {
         public const string ServerSetting = "RALMETRA_MOBILE_SERVER";
 
+        /// <summary>
+        /// Appended to the device id this app activates with, so the server tells it apart from the
+        /// raw id the older reader used (which still keys the legacy database, see GetDeviceIdWithoutPostfix).
+        /// </summary>
+        public const string DeviceActivationCodePostfix = "_ralmetra";
+
         private static Uri Server => new Uri(Environment.GetEnvironmentVariable(ServerSetting) ?? "http://localhost:5000/");
 
         /// <summary>
