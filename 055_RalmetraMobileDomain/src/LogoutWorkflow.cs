@@ -1,7 +1,6 @@
 using Ralmetra.Mobile.Common.App;
 using Ralmetra.Mobile.Db.Audio;
 using Ralmetra.Mobile.Db.DataAccess;
-using Ralmetra.Mobile.Db.Library;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Shelves;
 using Ralmetra.Mobile.Db.TextFragments;

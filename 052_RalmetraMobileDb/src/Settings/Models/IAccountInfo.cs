@@ -27,5 +27,7 @@ namespace Ralmetra.Mobile.Db.Settings.Models
         void UpdateIsLoyalUser(bool isLoyal);
 
         void UpdateLocaleInfo(char decimalSeparator, string currencySymbol);
+
+        void RestoreDefault();
     }
 }
