@@ -35,7 +35,7 @@ namespace Ralmetra
         /// </summary>
         public void NavigateToInitialPage()
         {
-            IoCContainer.Instance.Resolve<IAppNavigationService>().ResetNavigationStack(Views.WelcomeView).Subscribe();
+            IoCContainer.Instance.Resolve<IAppNavigationService>().ResetNavigationStack(Constants.Views.WelcomeView).Subscribe();
         }
 
         /// <summary>

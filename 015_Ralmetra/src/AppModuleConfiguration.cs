@@ -1,6 +1,10 @@
 using Ralmetra.Handlers;
+using Ralmetra.Main;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Navigation;
+using Ralmetra.ViewModels;
+using Ralmetra.Views;
+using Microsoft.Maui.Controls;
 using Mopups.Interfaces;
 using Mopups.Services;
 
@@ -19,6 +23,11 @@ namespace Ralmetra
             var navigation = new System.Lazy<AppNavigationService>(() => new AppNavigationService(container));
             container.RegisterType<IAppNavigationService>(() => navigation.Value);
             container.RegisterType<IHandleEvent>(() => UnableToDecryptStreamHandler.Instance, nameof(UnableToDecryptStreamHandler));
+
+            container.RegisterType<IWelcomeViewModel>(() => new WelcomeViewModel(container));
+            container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
+            container.RegisterType(() => new MainViewModel(container));
+            container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>()), Constants.Views.MainView);
         }
     }
 }

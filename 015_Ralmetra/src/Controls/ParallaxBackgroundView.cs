@@ -1,5 +1,6 @@
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.UI;
+using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using System;
 

@@ -9,8 +9,10 @@ namespace Ralmetra.Views;
 
 public partial class WelcomeView : ContentPage
 {
-    private sealed partial class OnBoardingScreenTemplate
+    private sealed partial class PhoneScreenTemplate
     {
+        internal WelcomeView root;
+
         /// <summary>
         /// Builds the visual tree for one onboarding page. Every call creates a fresh grid and name
         /// scope, so pages never share elements. The result is returned as object for use as a data

@@ -11,8 +11,10 @@ namespace Ralmetra.Views;
 
 public partial class WelcomeView : ContentPage, IDisposable
 {
-    private sealed partial class au
+    private sealed partial class TabletScreenTemplate
     {
+        internal WelcomeView root;
+
         /// <summary>
         /// Builds one welcome slide from the slide's data: an illustration in the Auto row above a
         /// title and description stacked at the bottom of the Star row. Every binding is a bare

@@ -6,6 +6,7 @@ using Ralmetra.Controls.Behavior;
 using Ralmetra.Controls.Behavior.BasedOnOrientation;
 using Ralmetra.Controls.Converters;
 using Ralmetra.Controls.Effects;
+using Ralmetra.Extensions;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
@@ -33,6 +34,17 @@ public partial class WelcomeView : Microsoft.Maui.Controls.ContentPage, IDisposa
     private TintedImage LogoTablet;
     private ParallaxView ParallaxTablet;
     private SimpleButton LoginButtonTablet;
+
+    public WelcomeView(IWelcomeViewModel viewModel)
+    {
+        InitializeComponent();
+        BindingContext = viewModel;
+    }
+
+    public void Dispose()
+    {
+        this.TearDown();
+    }
 
     /// <summary>
     /// Builds phone and tablet trees in code; OnIdiom picks one of each pair, so layout changes

@@ -64,7 +64,7 @@ public class AppPagesTests
     public void NavigateToInitialPage_ShowsTheWelcomeScreenAloneInTheAppsWindow()
     {
         var welcome = new ContentPage();
-        IoCContainer.Instance.RegisterType<Page>(() => welcome, Views.WelcomeView);
+        IoCContainer.Instance.RegisterType<Page>(() => welcome, Ralmetra.Constants.Views.WelcomeView);
 
         _app.NavigateToInitialPage();
 
