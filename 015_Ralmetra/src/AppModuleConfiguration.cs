@@ -1,5 +1,6 @@
 using Ralmetra.Handlers;
 using Ralmetra.Main;
+using Ralmetra.Mobile.Common.App;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Navigation;
 using Ralmetra.ViewModels;
@@ -12,8 +13,9 @@ namespace Ralmetra
 {
     /// <summary>
     /// The app's own registrations, called by ContainerIniter.RegisterCommonDependencies: one
-    /// navigation service over the Mopups popup stack, and the app's event handlers (started by
-    /// EventHandlers.Init). Pages are registered as Page under their name in Constants.Views.
+    /// navigation service over the Mopups popup stack, the app's event handlers (started by
+    /// EventHandlers.Init), the app-state notifications, the stored app info and the screens'
+    /// view models. Pages are registered as Page under their name in Constants.Views.
     /// </summary>
     public static class AppModuleConfiguration
     {
@@ -24,6 +26,9 @@ namespace Ralmetra
             container.RegisterType<IAppNavigationService>(() => navigation.Value);
             container.RegisterType<IHandleEvent>(() => UnableToDecryptStreamHandler.Instance, nameof(UnableToDecryptStreamHandler));
 
+            container.RegisterType<IAppStateNotificationService>(() => AppStateNotificationService.Instance);
+            container.RegisterType<IAppStateNotificationController>(() => AppStateNotificationService.Instance);
+            container.RegisterType<IAppInfoStorage>(() => new AppInfoStorage(container.Resolve<IAppInfoService>()));
             container.RegisterType<IWelcomeViewModel>(() => new WelcomeViewModel(container));
             container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
             container.RegisterType(() => new MainViewModel(container));

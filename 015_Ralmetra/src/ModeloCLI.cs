@@ -47,9 +47,9 @@ namespace Ralmetra
         /// <summary>
         /// The -1 sentinel maps to None, so a missing key means no version was stored yet.
         /// </summary>
-        public Optional.Option<int> AppLastVersion() => Optional.OptionExtensions.SomeWhen<int>(Ralmetra.AppInfoStorage.Settings.GetValueOrDefault<int>("app_last_version_key", -1), (System.Func<int, bool>) (version => version != -1));
+        public Optional.Option<int> AppLastVersion() => Optional.OptionExtensions.SomeWhen<int>(Ralmetra.AppInfoStorage.Settings.GetValueOrDefault("app_last_version_key", -1), (System.Func<int, bool>) (version => version != -1));
 
-        public bool WasReferralUrlChecked => Ralmetra.AppInfoStorage.Settings.GetValueOrDefault<bool>("was_referral_url_checked_key", false);
+        public bool WasReferralUrlChecked => Ralmetra.AppInfoStorage.Settings.GetValueOrDefault("was_referral_url_checked_key", false);
         public void SetReferralUrlWasChecked() => Ralmetra.AppInfoStorage.Settings.AddOrUpdateValue("was_referral_url_checked_key", true);
 
         public void ResetReferralUrlWasChecked() => Ralmetra.AppInfoStorage.Settings.AddOrUpdateValue("was_referral_url_checked_key", false);
@@ -60,14 +60,14 @@ namespace Ralmetra
         /// </summary>
         public bool IsAppUpdated()
         {
-            return Ralmetra.AppInfoStorage.Settings.GetValueOrDefault<int>("prev_app_version_key", -1) != -1;
+            return Ralmetra.AppInfoStorage.Settings.GetValueOrDefault("prev_app_version_key", -1) != -1;
         }
 
         public void SetLastSentOsVersion(string version) => Ralmetra.AppInfoStorage.Settings.AddOrUpdateValue("last_sent_os_version_key", version);
 
-        public Optional.Option<string> LastSentOsVersion => Optional.OptionExtensions.SomeNotNull<string>(Ralmetra.AppInfoStorage.Settings.GetValueOrDefault<string>("last_sent_os_version_key", string.Empty));
+        public Optional.Option<string> LastSentOsVersion => Optional.OptionExtensions.SomeNotNull<string>(Ralmetra.AppInfoStorage.Settings.GetValueOrDefault("last_sent_os_version_key", string.Empty));
 
-        public bool WasPostNotificationsPermissionChecked => Ralmetra.AppInfoStorage.Settings.GetValueOrDefault<bool>("was_post_notifications_permission_checked_key", false);
+        public bool WasPostNotificationsPermissionChecked => Ralmetra.AppInfoStorage.Settings.GetValueOrDefault("was_post_notifications_permission_checked_key", false);
         public void SetWasPostNotificationsPermissionChecked() => Ralmetra.AppInfoStorage.Settings.AddOrUpdateValue("was_post_notifications_permission_checked_key", true);
     }
     public abstract class AppIniter : Ralmetra.Mobile.Platform.BaseAppIniter

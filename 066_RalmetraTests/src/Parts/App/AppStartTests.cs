@@ -53,7 +53,6 @@ public class AppStartTests
             container.RegisterConstant(Mock.Of<IDialogService>());
             container.RegisterConstant(Mock.Of<IScreenInfo>(s => s.ScaledSize == new Microsoft.Maui.Graphics.Size(400, 800)));
             container.RegisterConstant(Mock.Of<IAppOrientationService>(o => o.OrientationStream == Observable.Never<ViewportOrientation>()));
-            container.RegisterConstant(Mock.Of<IAppStateNotificationController>());
         }
 
         public bool IsDbInitialized { get; private set; }
