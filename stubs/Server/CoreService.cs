@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using Ralmetra.Core.Comm.Data.Filters;
 using Ralmetra.Core.Comm.Data.ListItems;
 using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
 using Ralmetra.Core.Comm.Enums;
@@ -69,7 +70,7 @@ namespace StubServer
                     return new Packet { Type = (short)Commands.LOGOUT_OK };
                 case DocListRequest list:
                     CheckSession(list.SessionId);
-                    return IsKindleSession(list.SessionId) ? ListKindleDocuments() : ListDocuments();
+                    return IsKindleSession(list.SessionId) ? ListKindleDocuments() : ListDocuments(list);
                 case DocRequest doc:
                     CheckSession(doc.SessionId);
                     return Download(doc.DocumentId, doc.RequestedVersion, new[] { new KeyValuePair<long, long>(0, -1) });
@@ -162,6 +163,44 @@ namespace StubServer
                 throw new CoreError(Errors.ERR_AUTH_EXPIRED);
             }
         }
+
+        /// <summary>
+        /// A list asked with an options filter (the app's full sync) comes in pages of subscription
+        /// items, the last item of a page carrying the token of the next; the page after the last
+        /// is empty. Without one, the plain document list.
+        /// </summary>
+        private Packet ListDocuments(DocListRequest request)
+        {
+            var reader = new BinaryReader(new MemoryStream(request.FilterData ?? Array.Empty<byte>()));
+            var options = Enumerable.Range(0, request.FilterCount).Select(_ => AbstractQueryFilter.readFilter(reader))
+                .OfType<OptionsFilter>().FirstOrDefault();
+            if (options == null)
+            {
+                return ListDocuments();
+            }
+
+            var books = options.Options.NextPageToken == LastPageToken ? new List<Book>() : Library.Books.ToList();
+            using var raw = new MemoryStream();
+            foreach (var book in books)
+            {
+                var item = new UnlimitedDocumentListItem
+                {
+                    Id = book.Id,
+                    Name = book.Title,
+                    Publisher = book.Author,
+                    Size = (int)book.Length,
+                    Version = book.Version,
+                    ContentType = book.IsMobi ? DocumentContentType.MOBI : DocumentContentType.EPUB,
+                    NextPageToken = LastPageToken,
+                };
+                byte[] bytes = item.toByteArray();
+                raw.Write(bytes, 0, bytes.Length);
+            }
+
+            return new DocListResp { DocumentCount = books.Count, RawData = raw.ToArray() };
+        }
+
+        private const string LastPageToken = "last";
 
         private Packet ListDocuments()
         {

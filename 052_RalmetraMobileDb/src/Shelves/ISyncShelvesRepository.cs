@@ -13,7 +13,7 @@ namespace Ralmetra.Mobile.Db.Shelves
     {
         IEnumerable<IShelf> GetAllModifiedShelves();
 
-        void UpdateLocalShelves(IEnumerable<IGrouping<string, long>> shelvesToUpdate);
+        bool UpdateLocalShelves(IEnumerable<IGrouping<string, long>> shelvesToUpdate);
 
         void ImportRemoteShelveUpdates(IEnumerable<ShelfSyncItem> items);
 

@@ -124,17 +124,19 @@ namespace Ralmetra.Mobile.Db.Shelves
         /// Server groups whose key matches no local shelf are skipped. Matching shelves get the
         /// publications added on top of what they already hold.
         /// </summary>
-        public void UpdateLocalShelves(IEnumerable<IGrouping<string, long>> shelvesToUpdate)
+        public bool UpdateLocalShelves(IEnumerable<IGrouping<string, long>> shelvesToUpdate)
         {
+            var anyAdded = false;
             Write(() =>
             {
                 foreach (var shelveData in shelvesToUpdate)
                 {
                     GetShelfByName(shelveData.Key)
                         .Map(shelf => (Shelf)shelf)
-                        .MatchSome(shelf => { AddPublications(shelf, shelveData.AsEnumerable()); });
+                        .MatchSome(shelf => { anyAdded |= AddPublications(shelf, shelveData.AsEnumerable()); });
                 }
             });
+            return anyAdded;
         }
 
         /// <summary>
@@ -142,7 +144,7 @@ namespace Ralmetra.Mobile.Db.Shelves
         /// least one publication was added, so a shelf whose IDs are all unknown is not marked as
         /// modified.
         /// </summary>
-        private void AddPublications(Shelf persistedShelf, IEnumerable<long> publicationRemoteIds)
+        private bool AddPublications(Shelf persistedShelf, IEnumerable<long> publicationRemoteIds)
         {
             bool shouldUpdateEditTime = false;
             foreach (var publicationRemoteId in publicationRemoteIds)
@@ -159,6 +161,8 @@ namespace Ralmetra.Mobile.Db.Shelves
             {
                 persistedShelf.UpdateEditTime();
             }
+
+            return shouldUpdateEditTime;
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using Optional;
 namespace Ralmetra.Mobile.Db.Settings.Models
 {
     /// <summary>
-    /// When the shelves and the trash were last synchronised; none means never.
+    /// When the shelves, the trash and the available formats were last synchronised; none means never.
     /// </summary>
     public interface ISyncDates : IConfigItem, INotifyPropertyChanged
     {
@@ -13,9 +13,13 @@ namespace Ralmetra.Mobile.Db.Settings.Models
 
         Option<DateTimeOffset> LastTrashSync { get; }
 
+        Option<DateTimeOffset> LastFormatsSync { get; }
+
         void UpdateShelvesSyncDate(DateTimeOffset syncTime);
 
         void UpdateTrashSyncDate(DateTimeOffset syncTime);
+
+        void UpdateLastFormatsSyncDate(DateTimeOffset syncTime);
 
         void RestoreDefault();
     }

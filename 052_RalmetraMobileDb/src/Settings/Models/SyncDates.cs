@@ -25,9 +25,14 @@ namespace Ralmetra.Mobile.Db.Settings.Models
         [DoNotNotify]
         public DateTimeOffset? LastTrashSyncValue { get; set; }
 
+        [DoNotNotify]
+        public DateTimeOffset? LastFormatsSyncValue { get; set; }
+
         public Option<DateTimeOffset> LastShelvesSync => LastShelvesSyncValue.ToOption();
 
         public Option<DateTimeOffset> LastTrashSync => LastTrashSyncValue.ToOption();
+
+        public Option<DateTimeOffset> LastFormatsSync => LastFormatsSyncValue.ToOption();
 
         public void UpdateShelvesSyncDate(DateTimeOffset syncTime)
         {
@@ -37,6 +42,11 @@ namespace Ralmetra.Mobile.Db.Settings.Models
         public void UpdateTrashSyncDate(DateTimeOffset syncTime)
         {
             this.Write(() => LastTrashSyncValue = syncTime);
+        }
+
+        public void UpdateLastFormatsSyncDate(DateTimeOffset syncTime)
+        {
+            this.Write(() => LastFormatsSyncValue = syncTime);
         }
 
         public void ImportLegacySyncDates(SyncDatesDto dto)
@@ -57,6 +67,7 @@ namespace Ralmetra.Mobile.Db.Settings.Models
                 {
                     LastShelvesSyncValue = null;
                     LastTrashSyncValue = null;
+                    LastFormatsSyncValue = null;
                 }
             );
         }
@@ -76,6 +87,9 @@ namespace Ralmetra.Mobile.Db.Settings.Models
                     break;
                 case nameof(LastTrashSyncValue):
                     RaisePropertyChanged(nameof(LastTrashSync));
+                    break;
+                case nameof(LastFormatsSyncValue):
+                    RaisePropertyChanged(nameof(LastFormatsSync));
                     break;
             }
         }
