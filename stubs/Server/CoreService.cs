@@ -180,20 +180,30 @@ namespace StubServer
             }
 
             var books = options.Options.NextPageToken == LastPageToken ? new List<Book>() : Library.Books.ToList();
+            return DocumentList(books, book =>
+            {
+                var item = SubscriptionItem(book);
+                item.ContentType = book.IsMobi ? DocumentContentType.MOBI : DocumentContentType.EPUB;
+                item.NextPageToken = LastPageToken;
+                return item;
+            });
+        }
+
+        private static UnlimitedDocumentListItem SubscriptionItem(Book book) => new UnlimitedDocumentListItem
+        {
+            Id = book.Id,
+            Name = book.Title,
+            Publisher = book.Author,
+            Size = (int)book.Length,
+            Version = book.Version,
+        };
+
+        private static DocListResp DocumentList(IReadOnlyCollection<Book> books, Func<Book, AbstractListItem> toItem)
+        {
             using var raw = new MemoryStream();
             foreach (var book in books)
             {
-                var item = new UnlimitedDocumentListItem
-                {
-                    Id = book.Id,
-                    Name = book.Title,
-                    Publisher = book.Author,
-                    Size = (int)book.Length,
-                    Version = book.Version,
-                    ContentType = book.IsMobi ? DocumentContentType.MOBI : DocumentContentType.EPUB,
-                    NextPageToken = LastPageToken,
-                };
-                byte[] bytes = item.toByteArray();
+                byte[] bytes = toItem(book).toByteArray();
                 raw.Write(bytes, 0, bytes.Length);
             }
 
@@ -204,17 +214,12 @@ namespace StubServer
 
         private Packet ListDocuments()
         {
-            var books = Library.Books;
-            using var raw = new MemoryStream();
-            foreach (var book in books)
+            return DocumentList(Library.Books, book =>
             {
                 var item = new DocumentListItem { Id = book.Id, Name = book.Title, Description = book.Author, Size = (int)book.Length, Version = book.Version };
                 item.encodeCategoryAndFileType(0, false, !book.IsMobi, false, book.IsMobi);
-                byte[] bytes = item.toByteArray();
-                raw.Write(bytes, 0, bytes.Length);
-            }
-
-            return new DocListResp { DocumentCount = books.Count, RawData = raw.ToArray() };
+                return item;
+            });
         }
 
         /// <summary>The file's bytes, or the parts asked for (offset, length; -1 = to the end).</summary>

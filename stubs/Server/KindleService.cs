@@ -41,23 +41,12 @@ namespace StubServer
         private Packet ListKindleDocuments()
         {
             var books = Library.Books.Where(b => b.IsMobi).ToList();
-            using var raw = new MemoryStream();
-            foreach (var book in books)
+            return DocumentList(books, book =>
             {
-                var item = new UnlimitedDocumentListItem
-                {
-                    Id = book.Id,
-                    Name = book.Title,
-                    Publisher = book.Author,
-                    Size = (int)book.Length,
-                    Version = book.Version,
-                    WordsCount = Math.Max(1, book.Length / BytesPerWord),
-                };
-                byte[] bytes = item.toByteArray();
-                raw.Write(bytes, 0, bytes.Length);
-            }
-
-            return new DocListResp { DocumentCount = books.Count, RawData = raw.ToArray() };
+                var item = SubscriptionItem(book);
+                item.WordsCount = Math.Max(1, book.Length / BytesPerWord);
+                return item;
+            });
         }
 
         /// <summary>The book's metadata: one link to its file.</summary>
