@@ -108,7 +108,7 @@ namespace Ralmetra.Tests.Parts.Sync
             container.RegisterType<ISettingsRepository, SettingsRepository>();
             AccountSettings.DefaultCountry = Country.Poland;
             ConfigIniter.InitConfig(realmFactory, Mock.Of<IPlatformInfo>());
-            realmFactory.UseRepository((ISettingsRepository s) => s.AppConfig.SaveSignUpConfig("jan", "secret", deviceId, Domain.Ralmetra, Option.None<string>()));
+            realmFactory.UseRepository((ISettingsRepository s) => s.AppConfig.SaveSignUpConfig("jan", "secret", deviceId, global::Ralmetra.Core.Comm.Domain.Ralmetra, Option.None<string>()));
 
             var requestId = Guid.NewGuid();
             var result = SyncManager.Create(container).Synchronize(SyncRequest.SyncAllRequest(requestId)).Wait();
