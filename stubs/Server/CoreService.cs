@@ -76,12 +76,7 @@ namespace StubServer
                     return Download(doc.DocumentId, doc.RequestedVersion, new[] { new KeyValuePair<long, long>(0, -1) });
                 case DocPartsRequest parts:
                     CheckSession(parts.SessionId);
-                    if (IsKindleSession(parts.SessionId) && !parts.MetadataOnly)
-                    {
-                        return KindleContentLink(parts.DocumentId, parts.RequestedVersion);
-                    }
-
-                    return Download(parts.DocumentId, parts.RequestedVersion, parts.Parts);
+                    return ContentLink(parts.DocumentId, parts.RequestedVersion, IsKindleSession(parts.SessionId));
                 case SyncCustomListReq syncList:
                     CheckSession(syncList.SessionId);
                     return CompareSyncList(syncList);

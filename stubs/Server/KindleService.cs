@@ -49,8 +49,11 @@ namespace StubServer
             });
         }
 
-        /// <summary>The book's metadata: one link to its file.</summary>
-        private Packet KindleContentLink(long documentId, long version)
+        /// <summary>
+        /// A document part is the book's metadata block: one link to its file, which a Kindle
+        /// session takes as the book source and the app as its EPUB or MOBI content.
+        /// </summary>
+        private Packet ContentLink(long documentId, long version, bool kindle)
         {
             var book = Library.Find(documentId) ?? throw new CoreError(Errors.ERR_UNKNOWN_DOC);
             if (version != 0 && version != book.Version)
@@ -63,7 +66,10 @@ namespace StubServer
                 Url = $"http://{Address}{KindleContentPath}{book.Id}",
                 FileName = book.File,
                 DownloadSize = book.Length,
-                FileMeta = new FileMetadata(book.File, (int)book.Length) { FileType = DocumentContentType.BOOK_SOURCE },
+                FileMeta = new FileMetadata(book.File, (int)book.Length)
+                {
+                    FileType = kindle ? DocumentContentType.BOOK_SOURCE : book.IsMobi ? DocumentContentType.MOBI : DocumentContentType.EPUB,
+                },
             };
             var meta = new DocMetadata();
             meta.addItem(link);
