@@ -2,6 +2,7 @@ using Ralmetra.Handlers;
 using Ralmetra.Main;
 using Ralmetra.Mobile.Common.App;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Sync;
 using Ralmetra.Navigation;
 using Ralmetra.ViewModels;
 using Ralmetra.Views;
@@ -14,7 +15,7 @@ namespace Ralmetra
     /// <summary>
     /// The app's own registrations, called by ContainerIniter.RegisterCommonDependencies: one
     /// navigation service over the Mopups popup stack, the app's event handlers (started by
-    /// EventHandlers.Init), the app-state notifications, the stored app info and the screens'
+    /// EventHandlers.Init), the resolver synchronizer, the app-state notifications, the stored app info and the screens'
     /// view models. Pages are registered as Page under their name in Constants.Views.
     /// </summary>
     public static class AppModuleConfiguration
@@ -26,6 +27,8 @@ namespace Ralmetra
             container.RegisterType<IAppNavigationService>(() => navigation.Value);
             container.RegisterType<IHandleEvent>(() => UnableToDecryptStreamHandler.Instance, nameof(UnableToDecryptStreamHandler));
 
+            var resolverSynchronizer = new System.Lazy<ResolverSynchronizer>(() => new ResolverSynchronizer(container));
+            container.RegisterType<IResolverSynchronizer>(() => resolverSynchronizer.Value);
             container.RegisterType<IAppStateNotificationService>(() => AppStateNotificationService.Instance);
             container.RegisterType<IAppStateNotificationController>(() => AppStateNotificationService.Instance);
             container.RegisterType<IAppInfoStorage>(() => new AppInfoStorage(container.Resolve<IAppInfoService>()));

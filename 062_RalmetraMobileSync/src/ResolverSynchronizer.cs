@@ -11,9 +11,10 @@ using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Properties;
-using Ralmetra.Mobile.Db.Events.AppConfigEvents;
+using static Ralmetra.Mobile.Db.Events.AppConfigEvents;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync.Connection;
 using Ralmetra.Mobile.Sync.Errors;
@@ -156,7 +157,7 @@ public class ResolverSynchronizer : IResolverSynchronizer, IDisposable
                 _isSynchronizing = true;
                 var resolverResponse = await RequestResolver();
                 // A null response becomes ResolverEmptyResponse.
-                return ProcessResolverResponse(Option.SomeNotNull(resolverResponse));
+                return ProcessResolverResponse(resolverResponse.SomeNotNull());
             }
             catch (Exception e)
             {

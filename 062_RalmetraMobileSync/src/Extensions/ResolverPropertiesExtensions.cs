@@ -24,7 +24,6 @@ public static class ResolverPropertiesExtensions
         return option.Map(
             p => new ServerConfig(
                 p.Item1,
-                p.Item2,
                 p.Item3,
                 p.Item4));
     }
