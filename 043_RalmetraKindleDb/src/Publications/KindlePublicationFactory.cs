@@ -19,13 +19,7 @@ namespace Ralmetra.Kindle.Db.Publications
             if (kindleDeviceSerialNumber == null) throw new ArgumentNullException(nameof(kindleDeviceSerialNumber));
             if (fileMetadata == null) throw new ArgumentNullException(nameof(fileMetadata));
 
-            return new KindlePublicationContent
-            {
-                RemoteFileName = fileMetadata.Name,
-                Size = fileMetadata.FileLength,
-                ContentTypeValue = (int) KindlePublicationContent.ContentTypeOf(fileMetadata.Name),
-                Order = order
-            };
+            return KindlePublicationContent.Describing(fileMetadata, order);
         }
 
         public KindlePublicationToStore CreatePublicationToStore(AbstractListItem document, string directoryName)

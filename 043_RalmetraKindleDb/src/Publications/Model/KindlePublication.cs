@@ -113,13 +113,7 @@ public class KindlePublication : RealmObject, IKindlePublication
     {
         if (metadata == null) throw new ArgumentNullException(nameof(metadata));
         if (kindleDeviceSerialNumber == null) throw new ArgumentNullException(nameof(kindleDeviceSerialNumber));
-        this.WriteIfManaged(() => ContentValue = new KindlePublicationContent
-        {
-            RemoteFileName = metadata.Name,
-            Size = metadata.FileLength,
-            ContentTypeValue = (int) KindlePublicationContent.ContentTypeOf(metadata.Name),
-            Order = order
-        });
+        this.WriteIfManaged(() => ContentValue = KindlePublicationContent.Describing(metadata, order));
     }
 
     public void UpdateDeviceStatus(KindleDevicePublicationStatus deviceStatus) => this.WriteIfManaged(() => DeviceStatusValue = (int) deviceStatus);

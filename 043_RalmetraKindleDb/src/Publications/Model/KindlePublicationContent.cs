@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Ralmetra.Core.Comm.Data.Metadata;
 using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Db.DataAccess;
 using Realms;
@@ -40,9 +41,20 @@ public class KindlePublicationContent : RealmObject, IKindlePublicationContent
     public short Order { get; set; }
 
     /// <summary>
+    /// A new record of the file as the server describes it, not yet downloaded.
+    /// </summary>
+    public static KindlePublicationContent Describing(FileMetadata metadata, short order) => new KindlePublicationContent
+    {
+        RemoteFileName = metadata.Name,
+        Size = metadata.FileLength,
+        ContentTypeValue = (int) ContentTypeOf(metadata.Name),
+        Order = order
+    };
+
+    /// <summary>
     /// The content type follows the file's extension (.epub, .pdf, .mp3, .mobi/.azw).
     /// </summary>
-    public static KindleContentType ContentTypeOf(string fileName)
+    private static KindleContentType ContentTypeOf(string fileName)
     {
         switch (Path.GetExtension(fileName ?? string.Empty).ToLowerInvariant())
         {
