@@ -1,9 +1,14 @@
 using Ralmetra.Handlers;
+using Ralmetra.Kindle.Sync;
 using Ralmetra.Main;
 using Ralmetra.Mobile.Common.App;
+using Ralmetra.Mobile.Common.Properties;
+using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
+using Ralmetra.Mobile.Sync.Connection;
 using Ralmetra.Navigation;
+using Ralmetra.Properties;
 using Ralmetra.ViewModels;
 using Ralmetra.Views;
 using Microsoft.Maui.Controls;
@@ -36,6 +41,16 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
             container.RegisterType(() => new MainViewModel(container));
             container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>()), Constants.Views.MainView);
+
+            container.RegisterType<IConnectionSettings>(() => new ConnectionSettings(container.Resolve<ISettingsReader>()));
+            container.RegisterType<IConnectionFactory>(() => ConnectionFactory.Instance);
+            var connectivity = new System.Lazy<Mobile.Sync.Connectivity>(() => new Mobile.Sync.Connectivity());
+            container.RegisterType<Mobile.Sync.IConnectivity>(() => connectivity.Value);
+            container.RegisterType<IKindleConnectivity>(() => connectivity.Value);
+            container.RegisterType<IResolverProperties>(() => new ResolverProperties(Settings.Instance));
+            var mainScreenTabs = new System.Lazy<MainScreenTabsService>(() => new MainScreenTabsService());
+            container.RegisterType<IMainScreenTabsService>(() => mainScreenTabs.Value);
+            container.RegisterType<IMainScreenTabsController>(() => mainScreenTabs.Value);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Optional;
 
@@ -47,6 +48,9 @@ namespace Ralmetra.Mobile.I18n
         public static Option<Country> FromIsoCode(string isoCode) => FromISOCode(isoCode).SomeWhen(c => c != Country.Unknown);
 
         public static string ToIsoCode(this Country country) => ToISOCode(country);
+
+        /// <summary>The culture of the country's language: pl-PL or de-DE.</summary>
+        public static CultureInfo ToCultureInfo(this Country country) => new CultureInfo($"{country.ToIsoCode().ToLowerInvariant()}-{country.ToIsoCode()}");
 
         static CountryConvert()
         {

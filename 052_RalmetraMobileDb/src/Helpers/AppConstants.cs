@@ -25,5 +25,21 @@ namespace Ralmetra.Mobile.Common.Helpers
         /// service answers for every country, so each country falls back to its address.
         /// </summary>
         public static string FallbackCatalogueUrl(Country country) => Server.GetLeftPart(UriPartial.Authority) + "/";
+
+        /// <summary>Path of the sync service's binary protocol.</summary>
+        public const string CoreUrl = "/svc/sync/core.aspx";
+
+        /// <summary>Name the sync service's certificate is checked against when the resolver names none.</summary>
+        public static string SyncFallbackAddress => Server.Host;
+
+        /// <summary>Address of the auth REST service (/v2/Resolver...); the clients add the paths, slash included.</summary>
+        public static string ResolverClientUrl => Server.GetLeftPart(UriPartial.Authority);
+
+        public static string ResolverUser => "mobile";
+
+        public static string ResolverPassword => Environment.GetEnvironmentVariable("RALMETRA_MOBILE_RESOLVER_PASSWORD") ?? string.Empty;
+
+        /// <summary>Port of the configured service.</summary>
+        public static int ServerPort => Server.Port;
     }
 }

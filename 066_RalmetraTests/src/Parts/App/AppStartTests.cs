@@ -1,92 +1,163 @@
-using System.Reactive;
+using System.Globalization;
+using System.Net.Http;
 using System.Reactive.Linq;
+using System.Reflection;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Networking;
+using Microsoft.Maui.Storage;
 using Optional;
 using Prism;
 using Prism.Ioc;
 using Ralmetra.Core.Comm;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Dialogs;
+using Ralmetra.Kindle.Common.Platform;
 using Ralmetra.Main;
 using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Common.Helpers;
+using Ralmetra.Mobile.Common.Platform;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Platform;
-using Ralmetra.Mobile.Tests.Utils;
+using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Navigation;
 using Ralmetra.ViewModels;
 using Ralmetra.ViewModels.OnBoarding;
 using Ralmetra.Views;
 using Realms;
+using StubServer;
 
 namespace Ralmetra.Tests.Parts.App;
 
 /// <summary>
-/// The app as the Android head starts it: the real container, the App, the initial page.
+/// The app as the Android head starts it: the real container, the app's own AppIniter over a
+/// database file, the App, the initial page; the server is the book service stand-in on 127.0.0.1,
+/// reached through the app's server-address setting.
 /// </summary>
 public class AppStartTests
 {
-    /// <summary>
-    /// The database of every start in these tests (in memory): the factories that read settings
-    /// keep the first one they are given.
-    /// </summary>
-    private static readonly IRealmConfig Database = new FakeRealmConfig();
+    private static readonly string Folder = Directory.CreateTempSubdirectory("app-start").FullName;
+    private static readonly MemoryPreferences Preferences = new MemoryPreferences();
 
+    private string _folder;
+    private BookServer _server;
     private Ralmetra.App _app;
 
     /// <summary>
-    /// What the Android head registers for the start: the platform's facts and where the database
-    /// is. Its app initer opens the database and fills in the default settings.
+    /// What the Android head registers (DroidContainerIniter, DroidPlatformModuleConfiguration):
+    /// the platform's facts, where the databases are and their key, the HTTP handlers, the
+    /// country of the device's language, and the app's initer over 015's AppIniter.
     /// </summary>
-    private class AndroidHead : IPlatformInitializer, IAppIniter
+    private class AndroidHead : IPlatformInitializer
     {
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
             var container = IoCContainer.Instance;
-            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));
-            container.RegisterConstant(Database);
-            container.RegisterConstant<IAppIniter>(this);
+            var key = new byte[64];
+            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.DocumentsDir == Folder));
+            container.RegisterConstant(Mock.Of<IKindlePlatformInfo>(p => p.KindleDocumentsDir == Folder));
+            container.RegisterConstant<IDatabasePathProvider>(new DatabasePathProvider());
+            container.RegisterConstant(Mock.Of<IKindleDatabasePathProvider>(p => p.ProvideDbPath() == Path.Combine(Folder, "kindle.realm")));
+            container.RegisterConstant(Mock.Of<IKeyProvider>(k => k.GenerateNewKey() == key && k.ProvideKey(It.IsAny<bool>()) == key.Some()));
+            container.RegisterConstant<IHttpHandlerFactory>(new HttpHandlers());
+            container.RegisterConstant<ICountryService>(new DeviceCountryService());
+            container.RegisterConstant<IAppIniter>(new DroidAppIniter());
             container.RegisterConstant(Mock.Of<IUpdateInfoService>(u => u.ProvideUpdateInfo() == Enumerable.Empty<OnBoardingScreen>()));
             container.RegisterConstant(Mock.Of<IDialogService>());
             container.RegisterConstant(Mock.Of<IScreenInfo>(s => s.ScaledSize == new Microsoft.Maui.Graphics.Size(400, 800)));
             container.RegisterConstant(Mock.Of<IAppOrientationService>(o => o.OrientationStream == Observable.Never<ViewportOrientation>()));
         }
-
-        public bool IsDbInitialized { get; private set; }
-
-        public bool IsAppInitialized => IsDbInitialized;
-
-        public IObservable<Unit> Init() => PreInit();
-
-        public IObservable<Unit> PreInit() => Observable.Defer(() =>
-        {
-            ConfigIniter.InitConfig(IoCContainer.Instance.Resolve<IRealmFactory>(), IoCContainer.Instance.Resolve<IPlatformInfo>());
-            IsDbInitialized = true;
-            return Observable.Return(Unit.Default);
-        });
     }
+
+    /// <summary>As DroidAppIniter: the app's AppIniter with nothing of Android's added.</summary>
+    private sealed class DroidAppIniter : AppIniter
+    {
+    }
+
+    /// <summary>As DroidCountryService: the country of the device's language (Polish here).</summary>
+    private sealed class DeviceCountryService : CountryService
+    {
+        protected override string IsoLanguageCode => "pl";
+    }
+
+    /// <summary>As DroidDatabasePathProvider: one database file of the installation.</summary>
+    private sealed class DatabasePathProvider : IDatabasePathProvider
+    {
+        public string ProvideDbPath() => Path.Combine(Folder, "lgm.realm");
+
+        public bool DatabaseExists(bool cached = false) => File.Exists(ProvideDbPath());
+    }
+
+    private sealed class HttpHandlers : HttpHandlerFactory
+    {
+        public override HttpMessageHandler ProvideHandler(HttpHandlerKind kind) => new HttpClientHandler();
+
+        public override HttpMessageHandler ProvideHandler() => new HttpClientHandler();
+    }
+
+    /// <summary>Android's shared preferences, kept in memory.</summary>
+    private sealed class MemoryPreferences : IPreferences
+    {
+        private readonly Dictionary<(string, string), object> _values = new();
+
+        public bool ContainsKey(string key, string sharedName = null) => _values.ContainsKey((key, sharedName));
+
+        public void Remove(string key, string sharedName = null) => _values.Remove((key, sharedName));
+
+        public void Clear(string sharedName = null) => _values.Clear();
+
+        public void Set<T>(string key, T value, string sharedName = null) => _values[(key, sharedName)] = value;
+
+        public T Get<T>(string key, T defaultValue, string sharedName = null) =>
+            _values.TryGetValue((key, sharedName), out var value) ? (T)value : defaultValue;
+    }
+
+    /// <summary>
+    /// The parts of MAUI that Android gives: the network (connected over Wi-Fi) and the preferences.
+    /// </summary>
+    private static void InstallPlatform()
+    {
+        Install(typeof(Microsoft.Maui.Networking.Connectivity), typeof(Microsoft.Maui.Networking.IConnectivity),
+            Mock.Of<Microsoft.Maui.Networking.IConnectivity>(c => c.NetworkAccess == NetworkAccess.Internet && c.ConnectionProfiles == new[] { ConnectionProfile.WiFi }));
+        Install(typeof(Microsoft.Maui.Storage.Preferences), typeof(IPreferences), Preferences);
+        Preferences.Clear();
+    }
+
+    private static void Install(Type api, Type implementationType, object implementation) =>
+        api.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+            .Single(m => (m.Name == "SetCurrent" || m.Name == "SetDefault") && m.GetParameters().Single().ParameterType == implementationType)
+            .Invoke(null, new[] { implementation });
 
     [SetUp]
     public void SetUp()
     {
+        _folder = Directory.CreateTempSubdirectory("app-start-books").FullName;
+        _server = new BookServer(LocalHttpServer.FreePort(), _folder, "jan", "secret");
+        _server.Start();
+        Environment.SetEnvironmentVariable(AppConstants.ServerSetting, $"http://{_server.Address}/");
         UiThread.Install();
+        InstallPlatform();
         ImmediateScheduleProvider.Instance.Init(true);
         AccountSettings.DefaultCountry = Ralmetra.Mobile.I18n.Country.Poland;
         ContainerIniter.Setup();
         ContainerIniter.RegisterCommonDependencies();
-        var head = new AndroidHead();
-        _app = new Ralmetra.App(head);
+        _app = new Ralmetra.App(new AndroidHead());
         Application.Current = _app;
     }
 
     [TearDown]
     public void TearDown()
     {
-        Realm.DeleteRealm(Database.RealmConfiguration);
+        Realm.DeleteRealm(RealmConfig.Instance.RealmConfiguration);
         Application.Current = null;
+        CultureInfo.DefaultThreadCurrentCulture = null;
+        CultureInfo.DefaultThreadCurrentUICulture = null;
+        Environment.SetEnvironmentVariable(AppConstants.ServerSetting, null);
+        _server.Dispose();
+        Directory.Delete(_folder, true);
     }
 
     private Page Shown => _app.GetWindow(_app).Page is NavigationPage nav
@@ -100,6 +171,7 @@ public class AppStartTests
 
         Assert.IsInstanceOf<WelcomeView>(Shown);
         Assert.IsTrue(((IWelcomeViewModel)Shown.BindingContext).ShowOnBoarding);
+        Assert.AreEqual(_server.Address, IoCContainer.Instance.Resolve<ISettingsReader>().GetSettings((IAppConfig config) => config.ServerAddress));
         var navigation = IoCContainer.Instance.Resolve<IAppNavigationService>();
         Assert.IsTrue((await navigation.NavigateTo(Ralmetra.Constants.Views.MainView)).HasValue);
         Assert.IsInstanceOf<MainView>(Shown);
@@ -110,7 +182,7 @@ public class AppStartTests
     [Test]
     public void StoredUser_ShowsTheMainScreen()
     {
-        new AndroidHead().Init().Wait();
+        IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
             config.SaveSignUpConfig("reader", "secret", 7, Domain.PLAY, Option.None<string>()));
 

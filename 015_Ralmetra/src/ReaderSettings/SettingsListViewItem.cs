@@ -1,0 +1,25 @@
+using Prism.Mvvm;
+
+namespace Ralmetra.ReaderSettings
+{
+    /// <summary>
+    /// One value of a reader settings list and whether it is the chosen one.
+    /// </summary>
+    public class SettingsListViewItem<T> : BindableBase
+    {
+        private bool _isSelected;
+
+        public SettingsListViewItem(T value)
+        {
+            Value = value;
+        }
+
+        public T Value { get; }
+
+        public bool IsSelected
+        {
+            get => _isSelected;
+            set => SetProperty(ref _isSelected, value);
+        }
+    }
+}

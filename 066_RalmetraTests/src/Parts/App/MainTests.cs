@@ -1,0 +1,59 @@
+using System.Reactive.Linq;
+using Ralmetra.Constants;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Main;
+using Ralmetra.Mobile.IoC.DryIoc;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// The main screen's tabs: the view model over the app's tabs service.
+/// </summary>
+public class MainTests
+{
+    private MainScreenTabsService _tabs;
+    private MainViewModel _main;
+
+    [SetUp]
+    public void SetUp()
+    {
+        ImmediateScheduleProvider.Instance.Init();
+        _tabs = new MainScreenTabsService();
+        var container = new DryIocAdapter();
+        container.RegisterConstant<IMainScreenTabsService>(_tabs);
+        container.RegisterConstant<IMainScreenTabsController>(_tabs);
+        _main = new MainViewModel(container);
+    }
+
+    [Test]
+    public void Back_ReturnsOverTheVisitedTabsOnceEach_AndEndsOnDashboard()
+    {
+        foreach (var tab in new[] { MainScreenTab.Dashboard, MainScreenTab.Shelves, MainScreenTab.Search, MainScreenTab.Shelves })
+            _main.CurrentTab = tab;
+
+        Assert.IsTrue(_main.OnBackButtonPressed());
+        Assert.AreEqual(MainScreenTab.Search, _main.CurrentTab);
+        Assert.IsTrue(_main.OnBackButtonPressed());
+        Assert.AreEqual(MainScreenTab.Dashboard, _main.CurrentTab);
+        Assert.IsFalse(_main.OnBackButtonPressed());
+    }
+
+    [Test]
+    public void Back_FromATabWithNothingBeforeIt_GoesToDashboard()
+    {
+        _main.CurrentTab = MainScreenTab.Catalogue;
+
+        Assert.IsTrue(_main.OnBackButtonPressed());
+        Assert.AreEqual(MainScreenTab.Dashboard, _main.CurrentTab);
+        Assert.IsFalse(_main.OnBackButtonPressed());
+    }
+
+    [Test]
+    public void KindleConfigurationRequest_ShowsTheShelvesWithItsParameter()
+    {
+        _tabs.RequestShelvesTabWithKindleConfiguration(MainScreenTab.Dashboard);
+
+        Assert.AreEqual(MainScreenTab.Shelves, _main.CurrentTab);
+        Assert.IsTrue(_main.CurrentTabParameters.Map(p => p.ContainsKey(NavigationParams.ConfigureKindle)).ValueOr(false));
+    }
+}
