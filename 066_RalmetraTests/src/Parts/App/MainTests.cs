@@ -1,4 +1,5 @@
 using System.Reactive.Linq;
+using Microsoft.Maui.Controls;
 using Ralmetra.Constants;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Main;
@@ -55,5 +56,21 @@ public class MainTests
 
         Assert.AreEqual(MainScreenTab.Shelves, _main.CurrentTab);
         Assert.IsTrue(_main.CurrentTabParameters.Map(p => p.ContainsKey(NavigationParams.ConfigureKindle)).ValueOr(false));
+    }
+
+    [Test]
+    public void TheMainPage_ShowsTheRequestedTab_AndBackLeavesTheTabThatWasPicked()
+    {
+        UiThread.Install();
+        var view = new MainView(_main);
+        foreach (var _ in Enum.GetValues<MainScreenTab>())
+            view.Children.Add(new ContentPage());
+
+        _tabs.RequestTab(MainScreenTab.Search);
+        Assert.AreSame(view.Children[(int)MainScreenTab.Search], view.CurrentPage);
+        view.CurrentPage = view.Children[(int)MainScreenTab.Shelves];
+
+        Assert.IsTrue(_main.OnBackButtonPressed());
+        Assert.AreSame(view.Children[(int)MainScreenTab.Search], view.CurrentPage);
     }
 }
