@@ -36,6 +36,19 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
             container.RegisterType(() => new MainViewModel(container));
             container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>()), Constants.Views.MainView);
+            var openAppUrlEventsHandler = new System.Lazy<OpenAppUrlEventsHandler>(() => new OpenAppUrlEventsHandler(container));
+            container.RegisterType<IOpenAppUrlEventsHandler>(() => openAppUrlEventsHandler.Value);
+            container.RegisterType<IHandleEvent>(() =>
+            {
+                openAppUrlEventsHandler.Value.Init();
+                return openAppUrlEventsHandler.Value;
+            }, nameof(OpenAppUrlEventsHandler));
+            var pushToMainScreenHandler = new System.Lazy<PushToMainScreenHandler>(() => new PushToMainScreenHandler(container));
+            container.RegisterType<IHandleEvent>(() => pushToMainScreenHandler.Value, nameof(PushToMainScreenHandler));
+            var countdownFinishedHandler = new System.Lazy<CountdownFinishedHandler>(() => new CountdownFinishedHandler(container));
+            container.RegisterType<IHandleEvent>(() => countdownFinishedHandler.Value, nameof(CountdownFinishedHandler));
+            container.RegisterType<Sync.IPreparingContentErrorService>(() => Sync.PreparingContentErrorService.Instance);
+            container.RegisterType<IHandleEvent>(() => Sync.PreparingContentErrorService.Instance, nameof(Sync.PreparingContentErrorService));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Ralmetra.Handlers
     /// <summary>
     /// An IHandleEvent for the events of type T.
     /// </summary>
-    public interface IHandleEvent<in T> : IHandleEvent
+    public interface IHandleEvent<in T> : IHandleEvent, System.IDisposable
     {
     }
 }

@@ -1,5 +1,5 @@
-using Ralmetra.Core.Comm.Data;
-using Ralmetra.Mobile.Common;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.Common.Data;
 using Optional;
 

@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Ralmetra.Core.Comm.Data;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Ralmetra.Core.Comm.Push;
 using Ralmetra.Core.Comm.Push.Content;
 using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Properties;
 using Optional;
 using Optional.Unsafe;
@@ -18,7 +19,7 @@ namespace Ralmetra.Push;
 /// </summary>
 public class PushMessageValidator : IPushMessageValidator
 {
-    private const PushProtocol SupportedPushProtocol = PushProtocol.V2;
+    private const PushProtocol SupportedPushProtocol = PushProtocol.OpenInAppUrl;
 
     private readonly IPushProperties _pushProperties;
 
@@ -34,7 +35,7 @@ public class PushMessageValidator : IPushMessageValidator
 
         // Sync requests skip every check, so a sync message is accepted even with a newer protocol
         // or no filter at all.
-        if (message.ActionType == PushAction.RunSynchronization)
+        if (message.ActionType == PushAction.RunSync)
             return Option.None<PushRejection>();
 
         // Checks run in order and stop at the first rejection: version, then action type, then
@@ -66,7 +67,7 @@ public class PushMessageValidator : IPushMessageValidator
 
     private Option<PushRejection> ValidateCountry(PushLocale country)
     {
-        if (country == PushLocale.Unknown)
+        if (country == PushLocale.Any)
             // Filter not set
             return Option.None<PushRejection>();
 
@@ -93,11 +94,11 @@ public class PushMessageValidator : IPushMessageValidator
 
     private static bool IsActionSupported(PushAction action) => SupportedActions.Contains(action);
 
-    private static readonly List<PushAction> SupportedActions = new() { PushAction.OpenUrl, PushAction.DownloadBook, PushAction.RunSynchronization, PushAction.SaveKindleData };
+    private static readonly List<PushAction> SupportedActions = new() { PushAction.MainScreen, PushAction.OpenUrl, PushAction.RunSync, PushAction.OpenInAppUrl };
 
     private static Option<PushRejection> ValidateLanguage(PushLocale language)
     {
-        if (language == PushLocale.Unknown)
+        if (language == PushLocale.Any)
             // Filter for language not set
             return Option.None<PushRejection>();
 
@@ -129,11 +130,11 @@ public class PushMessageValidator : IPushMessageValidator
         if (targetGroups == null)
             throw new ArgumentNullException(nameof(targetGroups));
 
-        return !loggedIn.HasValue && targetGroups.Contains(UnlimitedState.Nothing);
+        return !loggedIn.HasValue && targetGroups.Contains(UnlimitedState.None);
     }
 
     /// <summary>
-    /// Older protocols are accepted as well; only versions above V2 are rejected.
+    /// Older protocols are accepted as well; only versions above OpenInAppUrl (2) are rejected.
     /// </summary>
     private static Option<PushRejection> ValidateVersion(PushProtocol protocol) => protocol <= SupportedPushProtocol
         ? Option.None<PushRejection>()

@@ -1,6 +1,6 @@
 using System;
 using Ralmetra.Handlers;
-using Ralmetra.Mobile.Common.Events.SynchronizeEvents;
+using static Ralmetra.Mobile.Common.Events.SynchronizeEvents;
 namespace Ralmetra.Sync
 {
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using Ralmetra.Core.Utils.Client;
-using Ralmetra.Events.Player.SleepModeEvents;
+using static Ralmetra.Events.Player.SleepModeEvents;
 using Ralmetra.Handlers;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.IoC.DryIoc;
@@ -22,7 +22,7 @@ public class CountdownFinishedHandlerTests
     {
         // Schedules run immediately, so the handler reacts synchronously when the event is
         // published and Verify can run right after.
-        _ = _schedule.Init(true);
+        _schedule.Init(true);
         _playbackService = new Mock<IRalmetraPlaybackService>();
         _container = new DryIocAdapter();
         IoCContainer.ConfigureContainer(_container);
@@ -54,7 +54,7 @@ public class CountdownFinishedHandlerTests
         _ = _playbackService.Setup(x => x.StopAndClearPosition());
 
         // act
-        _ = CountdownFinished.Publish();
+        CountdownFinished.Publish();
 
         // assert
         _playbackService.Verify(x => x.StopAndClearPosition(), Times.Once);

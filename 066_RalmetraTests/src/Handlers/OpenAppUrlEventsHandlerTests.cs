@@ -3,7 +3,6 @@
 using System;
 using System.Reactive.Linq;
 
-using Ralmetra.Core.Utils.SharedModels;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Handlers;
 using Ralmetra.Main;

@@ -2,7 +2,7 @@ using System;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Handlers;
 using Ralmetra.Main;
-using Ralmetra.Mobile.Common.Events.PushEvents;
+using static Ralmetra.Mobile.Common.Events.PushEvents;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.IoC.DryIoc;
 using Ralmetra.Mobile.Tests.Utils;

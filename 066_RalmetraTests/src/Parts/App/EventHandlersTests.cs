@@ -29,6 +29,6 @@ public class EventHandlersTests
         this.Publish();
 
         CollectionAssert.AreEqual(new[] { this }, recorder.Value.Seen);
-        recorder.Value.Dispose();
+        foreach (var handler in IoCContainer.Instance.ResolveAll<IHandleEvent>().OfType<IDisposable>()) handler.Dispose();
     }
 }

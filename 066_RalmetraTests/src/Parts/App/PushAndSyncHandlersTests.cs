@@ -1,0 +1,179 @@
+using System.Reactive.Linq;
+using Optional;
+using Prism;
+using Prism.Ioc;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+using Ralmetra.Core.Comm.Push;
+using Ralmetra.Core.Comm.Push.Content;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Handlers;
+using Ralmetra.Main;
+using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.Common.Events;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Platform;
+using Ralmetra.Mobile.Tests.Utils;
+using Ralmetra.Properties;
+using Ralmetra.Push;
+using Ralmetra.Sync;
+using Realms;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// Push messages and sync errors in the app as the Android head starts it (container, App,
+/// database with its default settings, event handlers started).
+/// </summary>
+public class PushAndSyncHandlersTests
+{
+    private static readonly IRealmConfig Database = new FakeRealmConfig();
+
+    private readonly Mock<IMainScreenTabsController> _tabs = new();
+
+    /// <summary>
+    /// The head's part: platform facts, the database, and the notification of a push message,
+    /// which the user opens at once (as MainActivity takes an opened in-app link).
+    /// </summary>
+    private sealed class AndroidHead : IPlatformInitializer, IPushNotificationService
+    {
+        private readonly IMainScreenTabsController _tabs;
+
+        public AndroidHead(IMainScreenTabsController tabs) => _tabs = tabs;
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            var container = IoCContainer.Instance;
+            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));
+            container.RegisterConstant(Database);
+            container.RegisterConstant<IPushNotificationService>(this);
+            container.RegisterConstant(_tabs);
+        }
+
+        public void Show(Message message, PushTokenType tokenType)
+        {
+            if (message.ActionType == PushAction.OpenInAppUrl)
+            {
+                PushEvents.PushOccured.Publish();
+                OpenAppUrlEventsHub.Hub.Publish(message.ActionParam);
+            }
+        }
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+        _ = new Ralmetra.App(new AndroidHead(_tabs.Object));
+        ConfigIniter.InitConfig(IoCContainer.Instance.Resolve<IRealmFactory>(), IoCContainer.Instance.Resolve<IPlatformInfo>());
+        EventHandlers.Init();
+    }
+
+    [TearDown]
+    public void TearDown()
+    {
+        foreach (var handler in IoCContainer.Instance.ResolveAll<IHandleEvent>().OfType<IDisposable>()) handler.Dispose();
+        Realm.DeleteRealm(Database.RealmConfiguration);
+    }
+
+    private static Message InAppUrlMessage(string url, Filter filter)
+    {
+        var message = Message.OpenInAppUrl("New audiobook", "Listen now", url);
+        message.Version = PushProtocol.OpenInAppUrl;
+        message.Filter = filter;
+        return message;
+    }
+
+    [Test]
+    public void PushMessageWithAnAppUrl_OpensThatCataloguePage()
+    {
+        var properties = Mock.Of<IPushProperties>(p => p.IsActivated == Option.Some(false));
+        var message = InAppUrlMessage("/audiobooki/1234", new Filter { TargetUnlimitedGroups = new[] { UnlimitedState.None } });
+        var catalogue = IoCContainer.Instance.Resolve<ISettingsReader>().GetSettings(c => c.CatalogueAddress);
+
+        new PushMessageValidator(properties).Validate(message).MatchNone(() =>
+            IoCContainer.Instance.Resolve<IPushNotificationService>().Show(message, PushTokenType.Fcm));
+
+        _tabs.Verify(t => t.RequestCatalogueTab("https://" + catalogue + "/audiobooki/1234"), Times.Once);
+    }
+
+    [Test]
+    public void AppUrlOpenedBeforeTheHandlerStarts_IsOpenedOnceItStarts()
+    {
+        var handler = IoCContainer.Instance.Resolve<IOpenAppUrlEventsHandler>();
+        handler.Reset();
+
+        OpenAppUrlEventsHub.Hub.Publish("promocje");
+        _tabs.Verify(t => t.RequestCatalogueTab(It.IsAny<string>()), Times.Never);
+        handler.Init();
+
+        _tabs.Verify(t => t.RequestCatalogueTab(It.Is<string>(u => u.EndsWith("/promocje"))), Times.Once);
+    }
+
+    [Test]
+    public void PushToTheMainScreen_ShowsTheDashboard()
+    {
+        PushEvents.PushToMainScreenOccured.Publish();
+
+        _tabs.Verify(t => t.RequestTab(MainScreenTab.Dashboard), Times.Once);
+    }
+
+    [Test]
+    public void Validator_RejectsANewerProtocolBeforeLookingAtTheAction()
+    {
+        var message = InAppUrlMessage("/x", new Filter());
+        message.Version = (PushProtocol)3;
+
+        var rejection = new PushMessageValidator(Mock.Of<IPushProperties>()).Validate(message);
+
+        Assert.AreEqual(PushRejectionReason.IncompatibleVersion, rejection.Map(r => r.Reason).ValueOr(PushRejectionReason.UnsupportedAction));
+    }
+
+    [Test]
+    public void Validator_RejectsAMessageForSignedInUsersOnADeviceNotActivated()
+    {
+        var properties = Mock.Of<IPushProperties>(p => p.IsActivated == Option.Some(false));
+        var message = InAppUrlMessage("/x", new Filter { LoggedIn = true });
+
+        var rejection = new PushMessageValidator(properties).Validate(message);
+
+        Assert.AreEqual(PushRejectionReason.UserNotLoggedIn, rejection.Map(r => r.Reason).ValueOr(PushRejectionReason.UnsupportedAction));
+    }
+
+    private sealed class ShownErrors : PreparingContentErrorHandler
+    {
+        public readonly List<SynchronizeEvents.PreparingContentError> Shown = new();
+
+        public bool Stopped { get; set; }
+
+        public ShownErrors() : base(IoCContainer.Instance)
+        {
+        }
+
+        public override void ShowMessage(SynchronizeEvents.PreparingContentError error)
+        {
+            if (Stopped) return;
+            Shown.Add(error);
+            PreparingContentErrorService.ErrorHandled(error);
+        }
+    }
+
+    [Test]
+    public void PreparingContentError_OfTheSync_IsShownOnceByThePlatformHandler()
+    {
+        var book = Guid.NewGuid();
+        SynchronizeEvents.PreparingContentError.Publish(book, 1);
+        var handler = new ShownErrors();
+
+        handler.Init();
+        SynchronizeEvents.PreparingContentError.Publish(book, 1);
+        handler.Stopped = true;
+
+        CollectionAssert.AreEqual(new[] { book, book }, handler.Shown.Select(e => e.PublicationLocalId));
+    }
+}
