@@ -49,6 +49,13 @@ namespace Ralmetra
             container.RegisterType<IHandleEvent>(() => countdownFinishedHandler.Value, nameof(CountdownFinishedHandler));
             container.RegisterType<Sync.IPreparingContentErrorService>(() => Sync.PreparingContentErrorService.Instance);
             container.RegisterType<IHandleEvent>(() => Sync.PreparingContentErrorService.Instance, nameof(Sync.PreparingContentErrorService));
+            var kindleSyncRequests = new System.Lazy<Kindle.Domain.KindleSyncRequestService>(() => new Kindle.Domain.KindleSyncRequestService());
+            container.RegisterType<Kindle.Domain.IKindleSyncRequestService>(() => kindleSyncRequests.Value);
+            container.RegisterType<Kindle.Domain.IKindleSyncRequestController>(() => kindleSyncRequests.Value);
+            var kindleSyncHandler = new System.Lazy<Kindle.Sync.KindleSyncHandler>(() => new Kindle.Sync.KindleSyncHandler(container));
+            container.RegisterType<Kindle.Sync.IKindleSyncHandler>(() => kindleSyncHandler.Value);
+            var kindleTransferHandler = new System.Lazy<Kindle.Sync.KindleTransferHandler>(() => new Kindle.Sync.KindleTransferHandler());
+            container.RegisterType<Kindle.Sync.IKindleTransferHandler>(() => kindleTransferHandler.Value);
         }
     }
 }

@@ -7,6 +7,10 @@ using Ralmetra.Core.Comm.Push;
 using Ralmetra.Core.Comm.Push.Content;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Handlers;
+using Ralmetra.Kindle.Domain;
+using Ralmetra.Kindle.Sync;
+using Ralmetra.Kindle.Sync.Errors;
+using Ralmetra.Kindle.Sync.Events;
 using Ralmetra.Main;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
@@ -175,5 +179,21 @@ public class PushAndSyncHandlersTests
         handler.Stopped = true;
 
         CollectionAssert.AreEqual(new[] { book, book }, handler.Shown.Select(e => e.PublicationLocalId));
+    }
+
+    [Test]
+    public void KindleSync_AskedFromTheApp_IsInProgressUntilItsOwnResultComes()
+    {
+        var requests = new List<KindleSyncRequest>();
+        using var requested = IoCContainer.Instance.Resolve<IKindleSyncRequestService>().SyncRequestedStream.Subscribe(requests.Add);
+        var handler = IoCContainer.Instance.Resolve<IKindleSyncHandler>();
+        var inProgress = new List<bool>();
+        using var progress = handler.SyncInProgressStream.Subscribe(inProgress.Add);
+
+        handler.HandleSync();
+        KindleSyncEvents.SyncFinished.Publish(Option.Some<Guid, KindleSynchronizationError>(Guid.NewGuid()));
+        KindleSyncEvents.SyncFinished.Publish(Option.None<Guid, KindleSynchronizationError>(KindleSynchronizationError.AlreadyInProgress(requests.Single().RequestId)));
+
+        Assert.That(inProgress, Is.EqualTo(new[] { false, true, false }));
     }
 }

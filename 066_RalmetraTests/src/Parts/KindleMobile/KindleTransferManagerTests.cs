@@ -10,6 +10,8 @@ using Ralmetra.Kindle.Sync.Errors;
 using Ralmetra.Kindle.Sync.License;
 using Ralmetra.Kindle.Sync.Shelves;
 using Ralmetra.Kindle.Sync.Transfer;
+using Ralmetra.Kindle.Sync.Events;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Tests.Parts.KindleMobile;
 
@@ -65,6 +67,31 @@ public class KindleTransferManagerTests
 
         Assert.That(result, Is.EqualTo(Option.None<Guid, KindleTransferError>(KindleTransferError.NoNetwork(request.RequestId))));
         Assert.That(Directory.Exists(Path.Combine(_app.KindleRoot, "documents")), Is.False);
+    }
+
+    /// <summary>
+    /// Sending a book from the app: the transfer handler asks for the transfer, the platform's
+    /// transfer service (here: the head's part, as 058's KindleTransferService does) runs it, and
+    /// the handler reports the result once the book is in the Kindle's folder.
+    /// </summary>
+    [Test]
+    public void TransferHandler_SendsABookIntoTheKindleFolder_AndReportsTheResult()
+    {
+        ImmediateScheduleProvider.Instance.Init(true);
+        var handler = new KindleTransferHandler();
+        using var transferService = EventsHub.EventsStream<KindleSyncEvents.TransferRequested>()
+            .Subscribe(requested => new KindleTransferManager(_app.Container).Transfer(requested.Request).Wait());
+        var results = new List<Option<Guid, KindleTransferError>>();
+        var inProgress = new List<bool>();
+        using var resultSubscription = handler.TransferResultStream.Subscribe(results.Add);
+        using var progressSubscription = handler.TransferInProgressStream.Subscribe(inProgress.Add);
+        var request = KindleTransferRequest.DownloadAndDelete(new[] { BookId }, Array.Empty<long>());
+
+        handler.HandleTransfer(request);
+
+        Assert.That(File.ReadAllBytes(Path.Combine(_app.KindleRoot, "documents", "4711.azw")), Is.EqualTo(_book));
+        Assert.That(results, Is.EqualTo(new[] { Option.Some<Guid, KindleTransferError>(request.RequestId) }));
+        Assert.That(inProgress, Is.EqualTo(new[] { false, true, false }));
     }
 
     /// <summary>
