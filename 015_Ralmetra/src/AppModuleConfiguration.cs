@@ -56,6 +56,7 @@ namespace Ralmetra
             container.RegisterType<Kindle.Sync.IKindleSyncHandler>(() => kindleSyncHandler.Value);
             var kindleTransferHandler = new System.Lazy<Kindle.Sync.KindleTransferHandler>(() => new Kindle.Sync.KindleTransferHandler());
             container.RegisterType<Kindle.Sync.IKindleTransferHandler>(() => kindleTransferHandler.Value);
+            container.RegisterType<Shelf.KindleFilters.IKindleShelfFiltersViewModel>(() => new Shelf.KindleFilters.KindleShelfFiltersViewModel(container));
         }
     }
 }

@@ -29,5 +29,19 @@ namespace Ralmetra.Events
 
             public static void Publish() => EventsHub.Publish(Instance);
         }
+
+        /// <summary>
+        /// The Kindle shelf's filter panel asks to be closed.
+        /// </summary>
+        public class KindleShelfFilterCloseRequested
+        {
+            private static readonly KindleShelfFilterCloseRequested Instance = new();
+
+            private KindleShelfFilterCloseRequested()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
     }
 }

@@ -17,21 +17,23 @@ using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Platform;
 using Ralmetra.Mobile.Tests.Utils;
 using Ralmetra.Properties;
 using Ralmetra.Push;
+using Ralmetra.Shelf.KindleFilters;
 using Ralmetra.Sync;
 using Realms;
 
 namespace Ralmetra.Tests.Parts.App;
 
 /// <summary>
-/// Push messages and sync errors in the app as the Android head starts it (container, App,
-/// database with its default settings, event handlers started).
+/// Push messages, sync errors and the Kindle shelf in the app as the Android head starts it
+/// (container, App, database with its default settings, event handlers started).
 /// </summary>
-public class PushAndSyncHandlersTests
+public class HandlersPushKindleTests
 {
     private static readonly IRealmConfig Database = new FakeRealmConfig();
 
@@ -195,5 +197,23 @@ public class PushAndSyncHandlersTests
         KindleSyncEvents.SyncFinished.Publish(Option.None<Guid, KindleSynchronizationError>(KindleSynchronizationError.AlreadyInProgress(requests.Single().RequestId)));
 
         Assert.That(inProgress, Is.EqualTo(new[] { false, true, false }));
+    }
+
+    [Test]
+    public void KindleShelfFilters_FollowTheStoredFilters_AndKeepOneOfNewAndRemovedOn()
+    {
+        var writer = IoCContainer.Instance.Resolve<ISettingsWriter>();
+        writer.WriteSettings((IAccountSettings account) => account.RestoreDefaultKindleFilters());
+        using var filters = IoCContainer.Instance.Resolve<IKindleShelfFiltersViewModel>();
+
+        filters.NewFilter.IsActiveChangedCommand.Execute(null);
+
+        Assert.Multiple(() =>
+        {
+            Assert.IsFalse(filters.NewFilter.IsActive);
+            Assert.IsFalse(filters.RemovedFromDeviceFilter.CanBeChanged);
+            Assert.IsFalse(filters.RemovedFromDeviceFilter.IsActiveChangedCommand.CanExecute(null));
+            Assert.IsTrue(filters.LoadedOnDeviceFilter.IsActive);
+        });
     }
 }
