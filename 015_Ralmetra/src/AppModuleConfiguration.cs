@@ -57,6 +57,7 @@ namespace Ralmetra
             var kindleTransferHandler = new System.Lazy<Kindle.Sync.KindleTransferHandler>(() => new Kindle.Sync.KindleTransferHandler());
             container.RegisterType<Kindle.Sync.IKindleTransferHandler>(() => kindleTransferHandler.Value);
             container.RegisterType<Shelf.KindleFilters.IKindleShelfFiltersViewModel>(() => new Shelf.KindleFilters.KindleShelfFiltersViewModel(container));
+            container.RegisterType<Shelf.KindleInformation.IKindleShelfInformationViewModel>(() => new Shelf.KindleInformation.KindleShelfInformationViewModel());
         }
     }
 }

@@ -43,5 +43,19 @@ namespace Ralmetra.Events
 
             public static void Publish() => EventsHub.Publish(Instance);
         }
+
+        /// <summary>
+        /// The Kindle shelf's information panel asks to be closed.
+        /// </summary>
+        public class KindleShelfInformationCloseRequested
+        {
+            private static readonly KindleShelfInformationCloseRequested Instance = new();
+
+            private KindleShelfInformationCloseRequested()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
     }
 }

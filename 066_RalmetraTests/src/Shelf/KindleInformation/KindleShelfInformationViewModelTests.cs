@@ -1,6 +1,6 @@
 using System;
 using System.Reactive.Linq;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
 using Ralmetra.Kindle.Common.Events;
 using Ralmetra.Shelf.KindleInformation;
 using NUnit.Framework;
