@@ -51,6 +51,28 @@ namespace Ralmetra
             var mainScreenTabs = new System.Lazy<MainScreenTabsService>(() => new MainScreenTabsService());
             container.RegisterType<IMainScreenTabsService>(() => mainScreenTabs.Value);
             container.RegisterType<IMainScreenTabsController>(() => mainScreenTabs.Value);
+            var openAppUrlEventsHandler = new System.Lazy<OpenAppUrlEventsHandler>(() => new OpenAppUrlEventsHandler(container));
+            container.RegisterType<IOpenAppUrlEventsHandler>(() => openAppUrlEventsHandler.Value);
+            container.RegisterType<IHandleEvent>(() =>
+            {
+                openAppUrlEventsHandler.Value.Init();
+                return openAppUrlEventsHandler.Value;
+            }, nameof(OpenAppUrlEventsHandler));
+            var pushToMainScreenHandler = new System.Lazy<PushToMainScreenHandler>(() => new PushToMainScreenHandler(container));
+            container.RegisterType<IHandleEvent>(() => pushToMainScreenHandler.Value, nameof(PushToMainScreenHandler));
+            var countdownFinishedHandler = new System.Lazy<CountdownFinishedHandler>(() => new CountdownFinishedHandler(container));
+            container.RegisterType<IHandleEvent>(() => countdownFinishedHandler.Value, nameof(CountdownFinishedHandler));
+            container.RegisterType<Sync.IPreparingContentErrorService>(() => Sync.PreparingContentErrorService.Instance);
+            container.RegisterType<IHandleEvent>(() => Sync.PreparingContentErrorService.Instance, nameof(Sync.PreparingContentErrorService));
+            var kindleSyncRequests = new System.Lazy<Kindle.Domain.KindleSyncRequestService>(() => new Kindle.Domain.KindleSyncRequestService());
+            container.RegisterType<Kindle.Domain.IKindleSyncRequestService>(() => kindleSyncRequests.Value);
+            container.RegisterType<Kindle.Domain.IKindleSyncRequestController>(() => kindleSyncRequests.Value);
+            var kindleSyncHandler = new System.Lazy<Kindle.Sync.KindleSyncHandler>(() => new Kindle.Sync.KindleSyncHandler(container));
+            container.RegisterType<Kindle.Sync.IKindleSyncHandler>(() => kindleSyncHandler.Value);
+            var kindleTransferHandler = new System.Lazy<Kindle.Sync.KindleTransferHandler>(() => new Kindle.Sync.KindleTransferHandler());
+            container.RegisterType<Kindle.Sync.IKindleTransferHandler>(() => kindleTransferHandler.Value);
+            container.RegisterType<Shelf.KindleFilters.IKindleShelfFiltersViewModel>(() => new Shelf.KindleFilters.KindleShelfFiltersViewModel(container));
+            container.RegisterType<Shelf.KindleInformation.IKindleShelfInformationViewModel>(() => new Shelf.KindleInformation.KindleShelfInformationViewModel());
         }
     }
 }
