@@ -36,6 +36,14 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
             container.RegisterType(() => new MainViewModel(container));
             container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>()), Constants.Views.MainView);
+            var searchService = new System.Lazy<Search.SearchService>(() => new Search.SearchService(container));
+            container.RegisterType<Search.ISearchClientFactory>(() => new Search.SearchClientFactory(container.Resolve<Mobile.Db.Settings.ISettingsReader>()));
+            container.RegisterType<Search.ISearchService>(() => searchService.Value);
+            container.RegisterType<Search.ISearchViewModel>(() => new Search.SearchViewModel(container));
+            container.RegisterType<Search.ISearchDetailsViewModel>(() => new Search.SearchDetailsViewModel(container));
+            container.RegisterType<Search.ISearchTabViewModel>(() => new Search.SearchTabViewModel(container));
+            container.RegisterType<Store.ITrialValidator>(() => new Store.TrialValidator(container));
+            container.RegisterType<Store.IStoreViewModel>(() => new Store.StoreViewModel(container));
         }
     }
 }

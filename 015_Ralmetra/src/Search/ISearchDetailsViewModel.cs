@@ -3,6 +3,7 @@ using System.Windows.Input;
 using Ralmetra.Controls;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Search.Items;
+using MvvmHelpers;
 
 namespace Ralmetra.Search
 {

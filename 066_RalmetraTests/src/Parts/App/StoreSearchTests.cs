@@ -1,0 +1,163 @@
+using System.Net.Http;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Threading;
+using Microsoft.Maui.Controls;
+using Prism;
+using Prism.Ioc;
+using Ralmetra.Core.Api3.Search;
+using Ralmetra.Core.Api3.Search.Client;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Dialogs;
+using Ralmetra.Events.Store;
+using Ralmetra.Main;
+using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Platform;
+using Ralmetra.Mobile.Sync;
+using Ralmetra.Mobile.Tests.Utils;
+using Ralmetra.Mobile.UI;
+using Ralmetra.Search;
+using Ralmetra.Search.Items;
+using Ralmetra.Store;
+using Ralmetra.Tests.Parts.Books;
+using Ralmetra.ViewModels.OnBoarding;
+using Realms;
+using StubBilling;
+using StubServer;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// The search tab and the store of the app started as the Android head starts it, against the book
+/// service stand-in (search) and the billing stand-in (store).
+/// </summary>
+public class StoreSearchTests
+{
+    private string _root;
+    private BookServer _server;
+    private Mock<ISearchClientFactory> _searchClients;
+    private Mock<IMainScreenTabsController> _tabs;
+    private BillingStoreService _billing;
+
+    /// <summary>
+    /// The Android head of the app start tests, with the search client at the stand-in server, the
+    /// billing stand-in as the store service and a signed-out user manager.
+    /// </summary>
+    private class AndroidHead : AppStartTests.AndroidHead
+    {
+        private readonly StoreSearchTests _test;
+
+        public AndroidHead(StoreSearchTests test) => _test = test;
+
+        public override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            base.RegisterTypes(containerRegistry);
+            var container = IoCContainer.Instance;
+            container.RegisterConstant(Mock.Of<IUserManager>(u => u.OperationInProgress == Observable.Return(false)));
+            container.RegisterConstant(_test._searchClients.Object);
+            container.RegisterConstant(_test._tabs.Object);
+            container.RegisterConstant<IStoreService>(_test._billing);
+        }
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        _root = Directory.CreateTempSubdirectory("store-search").FullName;
+        for (int i = 1; i <= 4; i++)
+        {
+            File.WriteAllBytes(Path.Combine(_root, $"book{i}.epub"), TestEpub.Create().ToArray());
+        }
+
+        _server = new BookServer(LocalHttpServer.FreePort(), _root, "jan", "secret");
+        _server.Start();
+        // The stand-in answers the search at its root over plain HTTP.
+        _searchClients = new Mock<ISearchClientFactory>();
+        _searchClients.Setup(f => f.CreateSearchClient()).Returns(() => new SearchClient(new HttpClient(), $"http://127.0.0.1:{_server.Port}"));
+        _tabs = new Mock<IMainScreenTabsController>();
+        _billing = new BillingStoreService(new[]
+        {
+            new StorePackage("monthly", "Subscription", "9.99", string.Empty, true, Enumerable.Empty<StorePackageRowInfo>(), false)
+        });
+
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        AccountSettings.DefaultCountry = Ralmetra.Mobile.I18n.Country.Poland;
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+        Application.Current = new Ralmetra.App(new AndroidHead(this));
+        ((Ralmetra.App)Application.Current).NavigateToInitialPage();
+    }
+
+    [TearDown]
+    public void TearDown()
+    {
+        Realm.DeleteRealm(AppStartTests.Database.RealmConfiguration);
+        Application.Current = null;
+        _server.Dispose();
+        Directory.Delete(_root, true);
+    }
+
+    private static T WaitFor<T>(Func<T> read, Func<T, bool> done)
+    {
+        var until = DateTime.UtcNow.AddSeconds(10);
+        var value = read();
+        while (!done(value) && DateTime.UtcNow < until)
+        {
+            Thread.Sleep(20);
+            value = read();
+        }
+
+        return value;
+    }
+
+    [Test]
+    public void Search_AWordOfABooksTitle_ListsTheBook_AndItsDetailsOpen()
+    {
+        var tab = IoCContainer.Instance.Resolve<ISearchTabViewModel>();
+
+        tab.Search.SearchText = "book";
+
+        var items = WaitFor(() => tab.Search.Items.ToList(), x => x.Count > 0);
+        Assert.That(items.OfType<ISearchResultRemoteBookItem>().Select(b => b.Title), Is.EqualTo(new[] { "Test Book", "Test Book", "Test Book" }));
+        tab.Search.SearchItemTappedCommand.Execute(items.OfType<ISearchResultSeeMoreRemoteItem>().Single());
+        Assert.IsTrue(tab.ShowSearchDetailsView);
+        var details = WaitFor(() => tab.SearchDetails.Items.OfType<ISearchResultRemoteBookItem>().ToList(), x => x.Count > 0);
+        Assert.AreEqual(4, details.Count);
+        ((SearchDetailsViewModel)tab.SearchDetails).SearchItemTappedCommand.Execute(details[0]);
+        _tabs.Verify(t => t.RequestCatalogueTab(details[0].BookItem.CatalogueUrl, MainScreenTab.Search));
+    }
+
+    [Test]
+    public void Search_ABlankPhrase_IsNotSearched()
+    {
+        var search = IoCContainer.Instance.Resolve<ISearchTabViewModel>().Search;
+
+        search.SearchText = "   ";
+
+        Assert.IsFalse(search.HasValidSearchText);
+        Assert.IsFalse(search.IsSearching);
+        Assert.IsEmpty(search.Items);
+        _searchClients.Verify(f => f.CreateSearchClient(), Times.Never);
+    }
+
+    [Test]
+    public void Store_ShowsThePriceList_AndBuyingAnswersUnpaid()
+    {
+        var started = false;
+        using var subscription = EventsHub.EventsStream<StoreEvents.SubscriptionStarted>().Subscribe(_ => started = true);
+        var store = (StoreViewModel)IoCContainer.Instance.Resolve<IStoreViewModel>();
+
+        store.LoadPackages(false);
+        var package = store.Package.ValueOr((StorePackage)null);
+        store.BuyPackageCommand.Execute(package);
+
+        Assert.AreEqual("Subscription", package?.Title);
+        Assert.IsFalse(started);
+        Assert.IsFalse(store.TransactionInProgress);
+    }
+}
