@@ -44,6 +44,7 @@ namespace Ralmetra
             container.RegisterType<Search.ISearchTabViewModel>(() => new Search.SearchTabViewModel(container));
             container.RegisterType<Store.ITrialValidator>(() => new Store.TrialValidator(container));
             container.RegisterType<Store.IStoreViewModel>(() => new Store.StoreViewModel(container));
+            container.RegisterType<Store.IMainStoreViewModel>(() => new Store.MainStoreViewModel(container));
         }
     }
 }

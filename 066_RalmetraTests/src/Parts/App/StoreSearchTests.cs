@@ -5,6 +5,7 @@ using System.Threading;
 using Microsoft.Maui.Controls;
 using Prism;
 using Prism.Ioc;
+using Ralmetra.Browser;
 using Ralmetra.Core.Api3.Search;
 using Ralmetra.Core.Api3.Search.Client;
 using Ralmetra.Core.Utils.Client;
@@ -42,6 +43,7 @@ public class StoreSearchTests
     private Mock<ISearchClientFactory> _searchClients;
     private Mock<IMainScreenTabsController> _tabs;
     private BillingStoreService _billing;
+    private Mock<IBrowserActionViewModel> _browser;
 
     /// <summary>
     /// The Android head of the app start tests, with the search client at the stand-in server, the
@@ -61,6 +63,7 @@ public class StoreSearchTests
             container.RegisterConstant(_test._searchClients.Object);
             container.RegisterConstant(_test._tabs.Object);
             container.RegisterConstant<IStoreService>(_test._billing);
+            container.RegisterConstant(_test._browser.Object);
         }
     }
 
@@ -79,6 +82,7 @@ public class StoreSearchTests
         _searchClients = new Mock<ISearchClientFactory>();
         _searchClients.Setup(f => f.CreateSearchClient()).Returns(() => new SearchClient(new HttpClient(), $"http://127.0.0.1:{_server.Port}"));
         _tabs = new Mock<IMainScreenTabsController>();
+        _browser = new Mock<IBrowserActionViewModel>();
         _billing = new BillingStoreService(new[]
         {
             new StorePackage("monthly", "Subscription", "9.99", string.Empty, true, Enumerable.Empty<StorePackageRowInfo>(), false)
@@ -159,5 +163,19 @@ public class StoreSearchTests
         Assert.AreEqual("Subscription", package?.Title);
         Assert.IsFalse(started);
         Assert.IsFalse(store.TransactionInProgress);
+    }
+
+    [Test]
+    public void StorePage_ShowsTheRegulationsOverTheStore_AndBackClosesThemFirst()
+    {
+        using var page = IoCContainer.Instance.Resolve<IMainStoreViewModel>();
+
+        page.StoreViewModel.OpenRegulationsCommand.Execute(null);
+        Assert.IsTrue(page.AreRegulationsShown);
+        _browser.Verify(b => b.OnNavigatedTo(It.Is<Prism.Navigation.INavigationParameters>(p => Equals(p["BrowserAction"], BrowserAction.Regulations))));
+        page.GoBackCommand.Execute(null);
+
+        Assert.IsFalse(page.AreRegulationsShown);
+        _browser.Verify(b => b.Clear());
     }
 }
