@@ -73,6 +73,15 @@ namespace Ralmetra
             container.RegisterType<Kindle.Sync.IKindleTransferHandler>(() => kindleTransferHandler.Value);
             container.RegisterType<Shelf.KindleFilters.IKindleShelfFiltersViewModel>(() => new Shelf.KindleFilters.KindleShelfFiltersViewModel(container));
             container.RegisterType<Shelf.KindleInformation.IKindleShelfInformationViewModel>(() => new Shelf.KindleInformation.KindleShelfInformationViewModel());
+            var searchService = new System.Lazy<Search.SearchService>(() => new Search.SearchService(container));
+            container.RegisterType<Search.ISearchClientFactory>(() => new Search.SearchClientFactory(container.Resolve<Mobile.Db.Settings.ISettingsReader>()));
+            container.RegisterType<Search.ISearchService>(() => searchService.Value);
+            container.RegisterType<Search.ISearchViewModel>(() => new Search.SearchViewModel(container));
+            container.RegisterType<Search.ISearchDetailsViewModel>(() => new Search.SearchDetailsViewModel(container));
+            container.RegisterType<Search.ISearchTabViewModel>(() => new Search.SearchTabViewModel(container));
+            container.RegisterType<Store.ITrialValidator>(() => new Store.TrialValidator(container));
+            container.RegisterType<Store.IStoreViewModel>(() => new Store.StoreViewModel(container));
+            container.RegisterType<Store.IMainStoreViewModel>(() => new Store.MainStoreViewModel(container));
         }
     }
 }

@@ -51,9 +51,9 @@ public class AppStartTests
     /// the platform's facts, where the databases are and their key, the HTTP handlers, the
     /// country of the device's language, and the app's initer over 015's AppIniter.
     /// </summary>
-    private class AndroidHead : IPlatformInitializer
+    internal class AndroidHead : IPlatformInitializer
     {
-        public void RegisterTypes(IContainerRegistry containerRegistry)
+        public virtual void RegisterTypes(IContainerRegistry containerRegistry)
         {
             var container = IoCContainer.Instance;
             var key = new byte[64];
@@ -136,28 +136,39 @@ public class AppStartTests
     {
         _folder = Directory.CreateTempSubdirectory("app-start-books").FullName;
         _server = new BookServer(LocalHttpServer.FreePort(), _folder, "jan", "secret");
-        _server.Start();
-        Environment.SetEnvironmentVariable(AppConstants.ServerSetting, $"http://{_server.Address}/");
+        _app = Start(_server, new AndroidHead());
+    }
+
+    /// <summary>
+    /// Starts the book service stand-in and the app over the given head (also for other app tests).
+    /// </summary>
+    internal static Ralmetra.App Start(BookServer server, AndroidHead head)
+    {
+        server.Start();
+        Environment.SetEnvironmentVariable(AppConstants.ServerSetting, $"http://{server.Address}/");
         UiThread.Install();
         InstallPlatform();
         ImmediateScheduleProvider.Instance.Init(true);
         AccountSettings.DefaultCountry = Ralmetra.Mobile.I18n.Country.Poland;
         ContainerIniter.Setup();
         ContainerIniter.RegisterCommonDependencies();
-        _app = new Ralmetra.App(new AndroidHead());
-        Application.Current = _app;
+        var app = new Ralmetra.App(head);
+        Application.Current = app;
+        return app;
     }
 
     [TearDown]
-    public void TearDown()
+    public void TearDown() => Stop(_server, _folder);
+
+    internal static void Stop(BookServer server, string folder)
     {
         Realm.DeleteRealm(RealmConfig.Instance.RealmConfiguration);
         Application.Current = null;
         CultureInfo.DefaultThreadCurrentCulture = null;
         CultureInfo.DefaultThreadCurrentUICulture = null;
         Environment.SetEnvironmentVariable(AppConstants.ServerSetting, null);
-        _server.Dispose();
-        Directory.Delete(_folder, true);
+        server.Dispose();
+        Directory.Delete(folder, true);
     }
 
     private Page Shown => _app.GetWindow(_app).Page is NavigationPage nav
