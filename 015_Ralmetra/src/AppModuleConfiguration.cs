@@ -1,9 +1,12 @@
+using Ralmetra.ChooseCountry;
 using Ralmetra.Handlers;
 using Ralmetra.Main;
 using Ralmetra.Mobile.Common.App;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Navigation;
+using Ralmetra.SignIn;
 using Ralmetra.ViewModels;
 using Ralmetra.Views;
 using Microsoft.Maui.Controls;
@@ -36,6 +39,18 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
             container.RegisterType(() => new MainViewModel(container));
             container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>()), Constants.Views.MainView);
+            container.RegisterType<IUnlimitedManager>(() => UnlimitedManager.Instance);
+            var userManager = new System.Lazy<AppUserManager>(() => new AppUserManager(container));
+            container.RegisterType<IUserManager>(() => userManager.Value);
+            container.RegisterType<ILoginViewModel>(() => new LoginViewModel(container));
+            container.RegisterType<IRegisterViewModel>(() => new RegisterViewModel(container));
+            container.RegisterType<IOperatorChooseViewModel>(() => new OperatorChooseViewModel(container.Resolve<IAppNavigationService>()));
+            container.RegisterType<IAppLoginViewModel>(() => new AppLoginViewModel(container));
+            container.RegisterType<Page>(() => new AppLoginView(container.Resolve<IAppLoginViewModel>()), Constants.Views.AppLoginView);
+            container.RegisterType<Page>(() => new ContentPage { Content = new OperatorChooseView(), BindingContext = container.Resolve<IOperatorChooseViewModel>() }, Constants.Views.OperatorChooseView);
+            container.RegisterType<ICountryChooseDialogService>(() => new CountryChooseDialogService(container.Resolve<IPopupNavigation>()));
+            container.RegisterType<IChooseCountryViewModel>(() => new ChooseCountryViewModel(container));
+            container.RegisterType<Page>(() => new ChooseCountryView(container.Resolve<IChooseCountryViewModel>()), Constants.Views.ChooseCountryView);
         }
     }
 }

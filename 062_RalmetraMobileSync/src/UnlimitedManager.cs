@@ -18,7 +18,7 @@ namespace Ralmetra.Mobile.Sync;
 /// Stores the subscription state, reading counters and linked accounts from server responses, one
 /// response at a time.
 /// </summary>
-internal class UnlimitedManager : IUnlimitedManager
+public class UnlimitedManager : IUnlimitedManager
 {
     public static IUnlimitedManager Instance => Lazy.Value;
 

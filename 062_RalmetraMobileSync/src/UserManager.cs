@@ -22,6 +22,7 @@ using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.Domain.Exceptions;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync.Connection;
 using Ralmetra.Mobile.Sync.Download.Cover;
@@ -197,9 +198,9 @@ namespace Ralmetra.Mobile.Sync
 
             return RequestHandler.HandleSingleRequest(
                 _sync, 
-                isAlreadyRunning: () => _signingInProgress,
-                onAlreadyRunningError: () => SingInError.AlreadyInProgress,
-                onOperationDetails: () => DoSignInWithToken(token, domain, userName));
+                isInProgress: () => _signingInProgress,
+                alreadyInProgressError: () => SingInError.AlreadyInProgress,
+                request: () => DoSignInWithToken(token, domain, userName));
         }
         
         /// <summary>
@@ -218,14 +219,14 @@ namespace Ralmetra.Mobile.Sync
 
             return RequestHandler.HandleSingleRequestWithNotification(
                 _sync, 
-                isAlreadyRunning: () => _signingInProgress,
-                onRunningChange: inProgress =>
+                isInProgress: () => _signingInProgress,
+                notifyInProgress: inProgress =>
                 {
                     _signingInProgress = inProgress;
                     _signingInStream.OnNext(inProgress);
                 },
-                onAlreadyRunningError: () => SingInError.AlreadyInProgress,
-                onOperationDetails: () => DoRegister(data, signInData));
+                alreadyInProgressError: () => SingInError.AlreadyInProgress,
+                request: () => DoRegister(data, signInData));
         }
 
         public void SignUp(RegistrationData data, SignInData signInData)
@@ -288,7 +289,7 @@ namespace Ralmetra.Mobile.Sync
                 DeviceCode = DeviceId(_platformInfo),
                 Domain = Core.Comm.Packets.Requests.UserDomain.Play,     // default for ralmetra users is "play"
                 Email = data.Email,
-                Locale = appConfig.UserLocale, // for european countries must be Europe
+                Locale = appConfig.UserLocale, // for european countries must be De
                 Password = System.Text.Encoding.UTF8.GetBytes(data.Password),
                 User = System.Text.Encoding.UTF8.GetBytes(data.Login),
                 ExtraData = new RegistrationExtra { AcceptsNewsletter = data.AcceptNewsletter },
@@ -300,7 +301,7 @@ namespace Ralmetra.Mobile.Sync
             var accountInfo = settingsRepository.AccountInfo;
             accountInfo.UpdateIsLoyalUser(true);
 
-            if (platformRequest.Locale == Core.Comm.Packets.Requests.UserLocale.Europe)
+            if (platformRequest.Locale == Core.Comm.Packets.Requests.UserLocale.De)
             {
                 accountInfo.UpdateLocaleInfo('.', "€");
             }
@@ -358,14 +359,14 @@ namespace Ralmetra.Mobile.Sync
 
             return RequestHandler.HandleSingleRequestWithNotification(
                 _sync, 
-                isAlreadyRunning: () => _signingInProgress,
-                onRunningChange: inProgress =>
+                isInProgress: () => _signingInProgress,
+                notifyInProgress: inProgress =>
                 {
                     _signingInProgress = inProgress;
                     _signingInStream.OnNext(inProgress);
                 },
-                onAlreadyRunningError: () => SingInError.AlreadyInProgress,
-                onOperationDetails: () => DoSignIn(login, password, signInData));
+                alreadyInProgressError: () => SingInError.AlreadyInProgress,
+                request: () => DoSignIn(login, password, signInData));
         }
 
         private async Task<Option<SignInData, SingInError>> DoSignIn(string login, string password, SignInData signInData)
@@ -513,14 +514,14 @@ namespace Ralmetra.Mobile.Sync
 
             return RequestHandler.HandleSingleRequestWithNotification(
                 _sync, 
-                isAlreadyRunning: () => _signingInProgress,
-                onRunningChange: inProgress =>
+                isInProgress: () => _signingInProgress,
+                notifyInProgress: inProgress =>
                 {
                     _signingInProgress = inProgress;
                     _signingInStream.OnNext(inProgress);
                 },
-                onAlreadyRunningError: () => SingInError.AlreadyInProgress,
-                onOperationDetails: () => DoSignInWithToken(token, domain, signInData, userName));
+                alreadyInProgressError: () => SingInError.AlreadyInProgress,
+                request: () => DoSignInWithToken(token, domain, signInData, userName));
         }
 
         private Option<SignInData, SingInError> DoSignInWithToken(string token, Domain domain, SignInData signInData, Option<string> userName)
@@ -616,14 +617,14 @@ namespace Ralmetra.Mobile.Sync
 
             return RequestHandler.HandleSingleRequestWithNotification(
                 _sync, 
-                isAlreadyRunning: () => _logoutInProgress,
-                onRunningChange: inProgress =>
+                isInProgress: () => _logoutInProgress,
+                notifyInProgress: inProgress =>
                 {
                     _logoutInProgress = inProgress;
                     _logoutStream.OnNext(inProgress);
                 },
-                onAlreadyRunningError: () => LogoutError.AlreadyInProgress,
-                onOperationDetails: DoLogout);
+                alreadyInProgressError: () => LogoutError.AlreadyInProgress,
+                request: DoLogout);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.I18n;
 
 namespace Ralmetra.ChooseCountry;
 

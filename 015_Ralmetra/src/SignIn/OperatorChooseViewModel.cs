@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Reactive.Linq;
 using Ralmetra.Controls;
 using Ralmetra.Events.SignIn;
-using Ralmetra.Events.SignIn.Models;
 using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Navigation;
-using Ralmetra.Services.SignIn.Models;
-using Ralmetra.Services.Tracking;
 using Ralmetra.Utils;
 using Ralmetra.ViewModels;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Navigation;
 
 namespace Ralmetra.SignIn;
@@ -50,7 +46,7 @@ public class OperatorChooseViewModel : ViewModelBase, IOperatorChooseViewModel, 
 
         // NavigateTo only runs once subscribed; the empty Subscribe starts it, and
         // RunInUIObserveOnUI keeps the navigation on the UI thread.
-        _navigationService.NavigateTo(nameof(OperatorLoginView), navigationParams)
+        _navigationService.NavigateTo(Constants.Views.OperatorLoginView, navigationParams)
             .RunInUIObserveOnUI()
             .Subscribe();
     }

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Windows.Input;
-using Ralmetra.Controls.Common.UserActions;
 
 namespace Ralmetra.SignIn
 {

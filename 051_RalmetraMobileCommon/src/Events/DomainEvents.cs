@@ -58,5 +58,29 @@ namespace Ralmetra.Mobile.Common.Events
 
             public static void Publish() => EventsHub.Publish(Instance);
         }
+
+        /// <summary>The user asked to log out; the logout itself follows.</summary>
+        public sealed class LogoutRequest
+        {
+            private static readonly LogoutRequest Instance = new LogoutRequest();
+
+            private LogoutRequest()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
+
+        /// <summary>The user's session ended and the user's data was cleared.</summary>
+        public sealed class UserLoggedOut
+        {
+            private static readonly UserLoggedOut Instance = new UserLoggedOut();
+
+            private UserLoggedOut()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
     }
 }

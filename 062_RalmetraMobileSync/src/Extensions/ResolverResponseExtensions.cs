@@ -11,12 +11,10 @@ public static class ResolverResponseExtensions
             throw new ArgumentNullException(nameof(resolverResponse));
         }
 
-        // Passes the time-to-live span as is, not an absolute expiry date as the pending path
-        // does.
+        // The time-to-live span becomes an expiry date from now, as the pending path stores it.
         return new ServerConfig(
             resolverResponse.SyncHost, 
-            resolverResponse.MobileCatalogueHost, 
             resolverResponse.BaseAddress, 
-            resolverResponse.TimeToLive);
+            DateTimeOffset.Now.Add(resolverResponse.TimeToLive));
     }
 }

@@ -33,7 +33,7 @@ public class AppStartTests
     /// The database of every start in these tests (in memory): the factories that read settings
     /// keep the first one they are given.
     /// </summary>
-    private static readonly IRealmConfig Database = new FakeRealmConfig();
+    internal static readonly IRealmConfig Database = new FakeRealmConfig();
 
     private Ralmetra.App _app;
 
