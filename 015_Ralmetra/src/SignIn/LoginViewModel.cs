@@ -1,20 +1,14 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Reactive;
-using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows.Input;
 using Prism.Commands;
-using Prism.Navigation;
 using Ralmetra.Browser;
-using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Events.SignIn;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
-using Ralmetra.Mobile.Sync;
-using Ralmetra.Navigation;
-using Ralmetra.ViewModels;
 
 namespace Ralmetra.SignIn;
 
@@ -23,51 +17,26 @@ namespace Ralmetra.SignIn;
 /// shows the outcome's error under the fields. The sign-in screen (AppLoginViewModel) leaves on
 /// success.
 /// </summary>
-public class LoginViewModel : ViewModelBase, ILoginViewModel
+public class LoginViewModel : SignInFormViewModel, ILoginViewModel
 {
-    private readonly IUserManager _userManager;
-    private readonly IAppNavigationService _navigationService;
-    private readonly CompositeDisposable _subscriptions = new();
     private readonly Subject<Unit> _navigateToSignUpRequests = new();
     private readonly Subject<BrowserAction> _browserActionRequests = new();
 
-    private bool _inProgress;
     private string _login;
     private string _loginErrorText;
     private string _password;
     private string _passwordErrorText;
     private bool _canSignInWithExternalAccount;
 
-    public LoginViewModel(IContainer container)
+    public LoginViewModel(IContainer container) : base(container, userManager => userManager.LoginResultStream)
     {
-        if (container is null) throw new ArgumentNullException(nameof(container));
-
-        _userManager = container.Resolve<IUserManager>();
-        _navigationService = container.Resolve<IAppNavigationService>();
-
-        SignInData = new SignInData(Constants.Views.AppLoginView);
         SignInOptions = new ObservableCollection<SignInOptionModel> { SignInOptionModel.Play, SignInOptionModel.TalvoZo };
 
         SignInCommand = new DelegateCommand(SignIn, () => !InProgress).ObservesProperty(() => InProgress);
         NavigateToSignUpViewCommand = new DelegateCommand(() => _navigateToSignUpRequests.OnNext(Unit.Default));
         OperatorChooseCommand = new DelegateCommand(AppLoginEvents.OperatorChooseRequested.Publish);
         ForgotPasswordCommand = new DelegateCommand(() => _browserActionRequests.OnNext(BrowserAction.ForgetPassword));
-        SingInOptionSelectedCommand = new DelegateCommand<SignInOptionModel>(SignInWith);
-
-        _userManager.OperationInProgress
-            .ObserveOnUI()
-            .Subscribe(inProgress => InProgress = inProgress)
-            .DisposeWith(_subscriptions);
-        _userManager.LoginResultStream
-            .ObserveOnUI()
-            .Subscribe(result => result.MatchNone(error => PasswordErrorText = error.ToErrorText()))
-            .DisposeWith(_subscriptions);
-    }
-
-    public bool InProgress
-    {
-        get => _inProgress;
-        set => SetProperty(ref _inProgress, value);
+        SingInOptionSelectedCommand = new DelegateCommand<SignInOptionModel>(option => SignInWith(option.Option));
     }
 
     public string Login
@@ -128,20 +97,10 @@ public class LoginViewModel : ViewModelBase, ILoginViewModel
 
     public IObservable<BrowserAction> BrowserActionRequestStream => _browserActionRequests.AsObservable();
 
-    public SignInData SignInData { get; set; }
-
     public void SetCanSignInWithExternalAccount(bool state)
     {
         _canSignInWithExternalAccount = state;
         RaisePropertyChanged(nameof(CanShowExternalLogin));
-    }
-
-    public void OnAppear()
-    {
-    }
-
-    public void OnDisappear()
-    {
     }
 
     /// <summary>
@@ -156,24 +115,14 @@ public class LoginViewModel : ViewModelBase, ILoginViewModel
             return;
         }
 
-        _userManager.Login(Login.Trim(), Password, SignInData);
+        UserManager.Login(Login.Trim(), Password, SignInData);
     }
 
-    /// <summary>
-    /// External providers sign in on the operator login page, which reads the provider from
-    /// "SignInOption".
-    /// </summary>
-    private void SignInWith(SignInOptionModel option)
-    {
-        var parameters = new NavigationParameters { { Constants.NavigationParams.SignInOption, option.Option } };
-        _navigationService.NavigateTo(Constants.Views.OperatorLoginView, parameters)
-            .RunInUIObserveOnUI()
-            .Subscribe();
-    }
+    protected override void ShowError(string text) => PasswordErrorText = text;
 
-    public void Dispose()
+    public override void Dispose()
     {
-        _subscriptions.Dispose();
+        base.Dispose();
         _navigateToSignUpRequests.OnCompleted();
         _browserActionRequests.OnCompleted();
     }

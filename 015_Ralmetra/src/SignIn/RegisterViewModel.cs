@@ -1,17 +1,12 @@
 using System;
-using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows.Input;
 using Prism.Commands;
-using Prism.Navigation;
 using Ralmetra.Browser;
-using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Sync;
-using Ralmetra.Navigation;
-using Ralmetra.ViewModels;
 
 namespace Ralmetra.SignIn;
 
@@ -20,14 +15,10 @@ namespace Ralmetra.SignIn;
 /// creates the account and signs in, and a failure shows under the password. The sign-in screen
 /// (AppLoginViewModel) leaves on success.
 /// </summary>
-public class RegisterViewModel : ViewModelBase, IRegisterViewModel
+public class RegisterViewModel : SignInFormViewModel, IRegisterViewModel
 {
-    private readonly IUserManager _userManager;
-    private readonly IAppNavigationService _navigationService;
-    private readonly CompositeDisposable _subscriptions = new();
     private readonly Subject<BrowserAction> _browserActionRequests = new();
 
-    private bool _inProgress;
     private string _userName;
     private string _userNameErrorText;
     private string _emailAddress;
@@ -35,33 +26,12 @@ public class RegisterViewModel : ViewModelBase, IRegisterViewModel
     private string _password;
     private string _passwordErrorText;
 
-    public RegisterViewModel(IContainer container)
+    public RegisterViewModel(IContainer container) : base(container, userManager => userManager.RegisterResultStream)
     {
-        if (container is null) throw new ArgumentNullException(nameof(container));
-
-        _userManager = container.Resolve<IUserManager>();
-        _navigationService = container.Resolve<IAppNavigationService>();
-
-        SignInData = new SignInData(Constants.Views.AppLoginView);
-
         SignUpCommand = new DelegateCommand(SignUp, () => !InProgress).ObservesProperty(() => InProgress);
-        SignUpWithFacebookCommand = new DelegateCommand(SignUpWithFacebook);
+        // Provider accounts are made on the provider's sign-in page.
+        SignUpWithFacebookCommand = new DelegateCommand(() => SignInWith(SignInOption.Facebook));
         OpenRegulationsCommand = new DelegateCommand(() => _browserActionRequests.OnNext(BrowserAction.Regulations));
-
-        _userManager.OperationInProgress
-            .ObserveOnUI()
-            .Subscribe(inProgress => InProgress = inProgress)
-            .DisposeWith(_subscriptions);
-        _userManager.RegisterResultStream
-            .ObserveOnUI()
-            .Subscribe(result => result.MatchNone(error => PasswordErrorText = error.ToErrorText()))
-            .DisposeWith(_subscriptions);
-    }
-
-    public bool InProgress
-    {
-        get => _inProgress;
-        set => SetProperty(ref _inProgress, value);
     }
 
     public string UserName
@@ -132,16 +102,6 @@ public class RegisterViewModel : ViewModelBase, IRegisterViewModel
 
     public IObservable<BrowserAction> BrowserActionRequestStream => _browserActionRequests.AsObservable();
 
-    public SignInData SignInData { get; set; }
-
-    public void OnAppear()
-    {
-    }
-
-    public void OnDisappear()
-    {
-    }
-
     private void SignUp()
     {
         UserNameErrorText = string.IsNullOrWhiteSpace(UserName) ? StringResources.LoginEmptyWarning : null;
@@ -152,24 +112,14 @@ public class RegisterViewModel : ViewModelBase, IRegisterViewModel
             return;
         }
 
-        _userManager.SignUp(new RegistrationData(UserName.Trim(), Password, EmailAddress.Trim(), false), SignInData);
+        UserManager.SignUp(new RegistrationData(UserName.Trim(), Password, EmailAddress.Trim(), false), SignInData);
     }
 
-    /// <summary>
-    /// Provider accounts are made on the operator login page, which reads the provider from
-    /// "SignInOption".
-    /// </summary>
-    private void SignUpWithFacebook()
-    {
-        var parameters = new NavigationParameters { { Constants.NavigationParams.SignInOption, SignInOption.Facebook } };
-        _navigationService.NavigateTo(Constants.Views.OperatorLoginView, parameters)
-            .RunInUIObserveOnUI()
-            .Subscribe();
-    }
+    protected override void ShowError(string text) => PasswordErrorText = text;
 
-    public void Dispose()
+    public override void Dispose()
     {
-        _subscriptions.Dispose();
+        base.Dispose();
         _browserActionRequests.OnCompleted();
     }
 }

@@ -41,9 +41,9 @@ public class AppStartTests
     /// What the Android head registers for the start: the platform's facts and where the database
     /// is. Its app initer opens the database and fills in the default settings.
     /// </summary>
-    private class AndroidHead : IPlatformInitializer, IAppIniter
+    internal class AndroidHead : IPlatformInitializer, IAppIniter
     {
-        public void RegisterTypes(IContainerRegistry containerRegistry)
+        public virtual void RegisterTypes(IContainerRegistry containerRegistry)
         {
             var container = IoCContainer.Instance;
             container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));

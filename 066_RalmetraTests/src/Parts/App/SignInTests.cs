@@ -1,8 +1,6 @@
-using System.Reactive;
 using System.Reactive.Linq;
 using Microsoft.Maui.Controls;
 using Optional;
-using Prism;
 using Prism.Ioc;
 using Ralmetra.Api.Auth.Client;
 using Ralmetra.Core.Comm.Client.Http;
@@ -18,14 +16,11 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
-using Ralmetra.Mobile.Platform;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.Sync.Connection;
-using Ralmetra.Mobile.UI;
 using Ralmetra.Navigation;
 using Ralmetra.SignIn;
 using Ralmetra.ViewModels;
-using Ralmetra.ViewModels.OnBoarding;
 using Mopups.Services;
 using Ralmetra.ChooseCountry;
 using Ralmetra.Dialogs.ChooseCountry;
@@ -54,11 +49,11 @@ public class SignInTests
     private Ralmetra.App _app;
 
     /// <summary>
-    /// The Android head's registrations (as in AppStartTests), and what the app does not register
-    /// yet: connections to the stand-in, network state, country service, the pre-activation
-    /// cleanup (055's module), the referral and resolver properties (no implementation).
+    /// The Android head of the app start, and what the app does not register yet: connections to
+    /// the stand-in, network state, country service, the pre-activation cleanup (055's module), the
+    /// referral and resolver properties (no implementation), the log.
     /// </summary>
-    private class Head : IPlatformInitializer, IAppIniter
+    private class Head : AppStartTests.AndroidHead
     {
         private readonly int _port;
 
@@ -70,18 +65,12 @@ public class SignInTests
 
         public Mock<IDialogService> Dialogs { get; } = new();
 
-        public void RegisterTypes(IContainerRegistry containerRegistry)
+        public override void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            base.RegisterTypes(containerRegistry);
             var container = IoCContainer.Instance;
-            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));
             container.RegisterConstant(Mock.Of<ILogService>());
-            container.RegisterConstant(Database);
-            container.RegisterConstant<IAppIniter>(this);
-            container.RegisterConstant(Mock.Of<IUpdateInfoService>(u => u.ProvideUpdateInfo() == Enumerable.Empty<OnBoardingScreen>()));
             container.RegisterConstant(Dialogs.Object);
-            container.RegisterConstant(Mock.Of<IScreenInfo>(s => s.ScaledSize == new Microsoft.Maui.Graphics.Size(400, 800)));
-            container.RegisterConstant(Mock.Of<IAppOrientationService>(o => o.OrientationStream == Observable.Never<ViewportOrientation>()));
-
             Connections.Setup(f => f.CreateResolver()).Returns(() => new ResolverClient($"http://127.0.0.1:{_port}"));
             Connections.Setup(f => f.CreateCore()).Returns(() =>
                 (IExtendedCoreConnection)new Mock<CoreWrapper>("127.0.0.1", _port, "/svc/sync/core.aspx") { CallBase = true }.As<IExtendedCoreConnection>().Object);
@@ -92,19 +81,6 @@ public class SignInTests
             container.RegisterConstant(Mock.Of<IReferralUrlManager>());
             container.RegisterConstant(Mock.Of<IResolverProperties>());
         }
-
-        public bool IsDbInitialized { get; private set; }
-
-        public bool IsAppInitialized => IsDbInitialized;
-
-        public IObservable<Unit> Init() => PreInit();
-
-        public IObservable<Unit> PreInit() => Observable.Defer(() =>
-        {
-            ConfigIniter.InitConfig(IoCContainer.Instance.Resolve<IRealmFactory>(), IoCContainer.Instance.Resolve<IPlatformInfo>());
-            IsDbInitialized = true;
-            return Observable.Return(Unit.Default);
-        });
     }
 
     [SetUp]
