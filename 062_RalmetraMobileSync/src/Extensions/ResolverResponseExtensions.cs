@@ -11,7 +11,7 @@ public static class ResolverResponseExtensions
             throw new ArgumentNullException(nameof(resolverResponse));
         }
 
-        // The time-to-live span becomes an expiry date from now, as the pending path stores it.
+        // The time to live counts from now, as the pending path stores it.
         return new ServerConfig(
             resolverResponse.SyncHost, 
             resolverResponse.BaseAddress, 
