@@ -1,14 +1,17 @@
+using Ralmetra.ChooseCountry;
 using Ralmetra.Handlers;
 using Ralmetra.Kindle.Sync;
 using Ralmetra.Main;
 using Ralmetra.Mobile.Common.App;
 using Ralmetra.Mobile.Common.Properties;
 using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.Sync.Connection;
 using Ralmetra.Navigation;
 using Ralmetra.Properties;
+using Ralmetra.SignIn;
 using Ralmetra.ViewModels;
 using Ralmetra.Views;
 using Microsoft.Maui.Controls;
@@ -82,6 +85,18 @@ namespace Ralmetra
             container.RegisterType<Store.ITrialValidator>(() => new Store.TrialValidator(container));
             container.RegisterType<Store.IStoreViewModel>(() => new Store.StoreViewModel(container));
             container.RegisterType<Store.IMainStoreViewModel>(() => new Store.MainStoreViewModel(container));
+            container.RegisterType<IUnlimitedManager>(() => UnlimitedManager.Instance);
+            var userManager = new System.Lazy<AppUserManager>(() => new AppUserManager(container));
+            container.RegisterType<IUserManager>(() => userManager.Value);
+            container.RegisterType<ILoginViewModel>(() => new LoginViewModel(container));
+            container.RegisterType<IRegisterViewModel>(() => new RegisterViewModel(container));
+            container.RegisterType<IOperatorChooseViewModel>(() => new OperatorChooseViewModel(container.Resolve<IAppNavigationService>()));
+            container.RegisterType<IAppLoginViewModel>(() => new AppLoginViewModel(container));
+            container.RegisterType<Page>(() => new AppLoginView(container.Resolve<IAppLoginViewModel>()), Constants.Views.AppLoginView);
+            container.RegisterType<Page>(() => new ContentPage { Content = new OperatorChooseView(), BindingContext = container.Resolve<IOperatorChooseViewModel>() }, Constants.Views.OperatorChooseView);
+            container.RegisterType<ICountryChooseDialogService>(() => new CountryChooseDialogService(container.Resolve<IPopupNavigation>()));
+            container.RegisterType<IChooseCountryViewModel>(() => new ChooseCountryViewModel(container));
+            container.RegisterType<Page>(() => new ChooseCountryView(container.Resolve<IChooseCountryViewModel>()), Constants.Views.ChooseCountryView);
         }
     }
 }

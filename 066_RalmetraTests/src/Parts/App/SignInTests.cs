@@ -1,0 +1,200 @@
+using System.Globalization;
+using System.Reactive.Linq;
+using Microsoft.Maui.Controls;
+using Mopups.Services;
+using Optional;
+using Prism.Ioc;
+using Ralmetra.ChooseCountry;
+using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Core.Utils.Client.Log;
+using Ralmetra.Dialogs;
+using Ralmetra.Dialogs.ChooseCountry;
+using Ralmetra.Main;
+using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.Domain;
+using Ralmetra.Mobile.I18n;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Localization;
+using Ralmetra.Mobile.Sync;
+using Ralmetra.Mobile.Sync.Connection;
+using Ralmetra.Mobile.Sync.Errors;
+using Ralmetra.Navigation;
+using Ralmetra.SignIn;
+using Ralmetra.ViewModels;
+using Ralmetra.Views;
+using StubServer;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// Sign-in from the login page of the app as the app start test starts it, against the book
+/// service stand-in (account jan / secret); the country choice of a first start.
+/// </summary>
+public class SignInTests
+{
+    private string _folder;
+    private BookServer _server;
+    private Head _head;
+    private Ralmetra.App _app;
+
+    /// <summary>
+    /// The Android head of the app start, with what Android registers besides (the log, the core
+    /// connection: here plain HTTP to the stand-in, where Android's is SSL on port 443) and what no
+    /// part of the app registers yet: the pre-activation cleanup (055's module waits), the referral
+    /// URL manager (no implementation).
+    /// </summary>
+    private class Head : AppStartTests.AndroidHead
+    {
+        private readonly int _port;
+
+        public Head(int port) => _port = port;
+
+        public Mock<IDialogService> Dialogs { get; } = new();
+
+        public override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            base.RegisterTypes(containerRegistry);
+            var container = IoCContainer.Instance;
+            container.RegisterConstant(Mock.Of<ILogService>());
+            container.RegisterConstant(Dialogs.Object);
+            container.RegisterConstant(Mock.Of<IPreactivationCleanupWorkflow>());
+            container.RegisterConstant(Mock.Of<IReferralUrlManager>());
+            container.RegisterType(() =>
+                (IExtendedCoreConnection)new Mock<CoreWrapper>("127.0.0.1", _port, "/svc/sync/core.aspx") { CallBase = true }.As<IExtendedCoreConnection>().Object);
+        }
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        _folder = Directory.CreateTempSubdirectory("sign-in").FullName;
+        _server = new BookServer(LocalHttpServer.FreePort(), _folder, "jan", "secret");
+        _head = new Head(_server.Port);
+        _app = AppStartTests.Start(_server, _head);
+    }
+
+    [TearDown]
+    public void TearDown() => AppStartTests.Stop(_server, _folder);
+
+    private Page Shown => _app.GetWindow(_app).Page is NavigationPage nav
+        ? nav.Navigation.ModalStack.LastOrDefault() ?? nav.CurrentPage
+        : null;
+
+    private static ISettingsReader Settings => IoCContainer.Instance.Resolve<ISettingsReader>();
+
+    private static bool IsUserStored => Settings.GetSettings(config => config.IsUserLoggedIn);
+
+    private static async Task WaitFor(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++)
+        {
+            await Task.Delay(50);
+        }
+    }
+
+    /// <summary>
+    /// The welcome screen leads a new user to the sign-in screen; its login form.
+    /// </summary>
+    private async Task<ILoginViewModel> OpenLoginPage()
+    {
+        _app.NavigateToInitialPage();
+        ((IWelcomeViewModel)Shown.BindingContext).GoNextCommand.Execute(null);
+        await WaitFor(() => Shown is AppLoginView);
+        Assert.IsInstanceOf<AppLoginView>(Shown);
+        return ((IAppLoginViewModel)Shown.BindingContext).LoginViewModel;
+    }
+
+    [Test]
+    public async Task LoginWithTheAccount_ReachesTheMainScreen_AndStoresTheUser()
+    {
+        var login = await OpenLoginPage();
+
+        login.Login = "jan";
+        login.Password = "secret";
+        login.SignInCommand.Execute(null);
+        await WaitFor(() => Shown is MainView);
+
+        Assert.IsInstanceOf<MainView>(Shown);
+        Assert.IsTrue(IsUserStored);
+        Assert.AreEqual("jan", Settings.GetSettings(config => config.UserName.ValueOr(string.Empty)));
+    }
+
+    [Test]
+    public async Task WrongPassword_ShowsTheInvalidLoginText_AndStaysOnTheLoginPage()
+    {
+        var login = await OpenLoginPage();
+
+        login.Login = "jan";
+        login.Password = "wrong";
+        login.SignInCommand.Execute(null);
+        await WaitFor(() => login.HasPasswordError);
+
+        Assert.AreEqual(StringResources.LoginInvalidErrorOrPassword, login.PasswordErrorText);
+        Assert.IsInstanceOf<AppLoginView>(Shown);
+        Assert.IsFalse(IsUserStored);
+    }
+
+    [Test]
+    public async Task EmptyEmail_IsRefusedWithItsWarning_AndNothingIsSent()
+    {
+        var login = await OpenLoginPage();
+
+        login.Login = "";
+        login.Password = "secret";
+        login.SignInCommand.Execute(null);
+
+        Assert.AreEqual(StringResources.LoginEmptyWarning, login.LoginErrorText);
+        Assert.IsFalse(login.HasPasswordError);
+        // A sign-in sent to the user manager would be in progress until the service answers.
+        Assert.IsFalse(login.InProgress);
+        Assert.IsFalse(IsUserStored);
+    }
+
+    /// <summary>
+    /// The country choice screen after the start, its country dialog answered with Germany.
+    /// </summary>
+    private async Task<IChooseCountryViewModel> ChooseGermany()
+    {
+        _app.NavigateToInitialPage();
+        await IoCContainer.Instance.Resolve<IAppNavigationService>().NavigateTo(Ralmetra.Constants.Views.ChooseCountryView);
+        var choice = (IChooseCountryViewModel)Shown.BindingContext;
+        choice.ShowDialogCommand.Execute(null);
+        await WaitFor(() => MopupService.Instance.PopupStack.Any());
+        ((IChooseCountryContentViewModel)MopupService.Instance.PopupStack.Last().BindingContext).ChooseGermanyCommand.Execute(null);
+        await WaitFor(() => choice.ChosenCountry.HasValue);
+        return choice;
+    }
+
+    [Test]
+    public async Task ChosenCountry_ResolvesItsServer_IsKept_AndTheAppStartsAgain()
+    {
+        var choice = await ChooseGermany();
+
+        choice.GoNextCommand.Execute(null);
+        await WaitFor(() => Shown is WelcomeView);
+
+        Assert.IsInstanceOf<WelcomeView>(Shown);
+        Assert.IsEmpty(MopupService.Instance.PopupStack);
+        Assert.AreEqual(Country.Germany, Settings.GetSettings((IAccountSettings settings) => settings.Country));
+        Assert.AreEqual(_server.Address, Settings.GetSettings((IAppConfig config) => config.BaseAddress));
+        Assert.AreEqual("de", CultureInfo.DefaultThreadCurrentUICulture?.TwoLetterISOLanguageName);
+    }
+
+    [Test]
+    public async Task CountryWhoseServerIsNotResolved_IsNotKept_AndTheUserIsTold()
+    {
+        var countries = new Mock<ICountryService>();
+        countries.Setup(c => c.ResolveServerAddress(Country.Germany)).Returns(Option.None<ServerConfig, ResolveServerAddressError>(ResolveServerAddressError.NoNetworkError));
+        IoCContainer.Instance.RegisterConstant(countries.Object);
+        var choice = await ChooseGermany();
+
+        choice.GoNextCommand.Execute(null);
+        await WaitFor(() => _head.Dialogs.Invocations.Any(i => i.Method.Name == nameof(IDialogService.ShowToast)));
+
+        _head.Dialogs.Verify(d => d.ShowToast(StringResources.CountryChangeResolveCommonError));
+        Assert.AreEqual(Country.Poland, Settings.GetSettings((IAccountSettings settings) => settings.Country));
+        countries.Verify(c => c.ChangeUiToCountry(Country.Germany), Times.Never);
+    }
+}
