@@ -24,5 +24,15 @@ namespace Ralmetra.Mobile.Common
         /// Width in pixels of a sample's small cover.
         /// </summary>
         public const int SampleSmallCoverSize = 200;
+
+        /// <summary>
+        /// Image shown while a publication has no cover file (the app's bundled placeholder).
+        /// </summary>
+        public const string PlaceholderSource = "cover_placeholder.png";
+
+        /// <summary>
+        /// Name of a temp cover (a title not on the shelf, keyed by its remote id).
+        /// </summary>
+        public const string TempCoverFileNameFormat = "temp_cover_{0}" + DefaultItemIconExtension;
     }
 }

@@ -100,7 +100,7 @@ namespace Ralmetra.Publication
             var filename = _fileService.GetCoverFileName(sample);
             _tempFileDownloadService.Enqueue(
                 TempFileRequest.AudioSampleCoverRequest(
-                    sample.CoverUri,
+                    sample.CoverUri.ToString(),
                     filename));
 
             return PublicationCover.PlaceHolder;
@@ -123,7 +123,7 @@ namespace Ralmetra.Publication
             }
 
             var relativePath = _fileService.GetTempCoverFileName(remoteId);
-            _tempFileDownloadService.Enqueue(TempFileRequest.TempCoverRequest(coverUrl, relativePath, remoteId));
+            _tempFileDownloadService.Enqueue(TempFileRequest.TempCoverRequest(coverUrl.ToString(), relativePath, remoteId));
 
             return PublicationCover.PlaceHolder;
         }

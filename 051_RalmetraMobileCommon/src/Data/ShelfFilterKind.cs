@@ -15,5 +15,11 @@ namespace Ralmetra.Mobile.Common.Data
         Recent = 1 << 0,
         ReadyForOffline = 1 << 1,
         Kindle = 1 << 2,
+        /// <summary>
+        /// Read and Unread narrow the shelf by reading state when only one of them is set.
+        /// </summary>
+        Read = 1 << 3,
+        Unread = 1 << 4,
+        OnlyDownloaded = 1 << 5,
     }
 }

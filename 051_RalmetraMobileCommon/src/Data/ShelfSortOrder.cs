@@ -4,5 +4,10 @@ namespace Ralmetra.Mobile.Common.Data
     {
         LastUpdate,
         ByLastReadDateDsc,
+        OldestFirst,
+        ByDownloadDate,
+        ByPurchaseDate,
+        ByAuthor,
+        ByTitle,
     }
 }

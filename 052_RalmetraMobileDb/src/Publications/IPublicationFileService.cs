@@ -71,6 +71,12 @@ namespace Ralmetra.Mobile.Db.Publications
         /// </summary>
         System.Threading.Tasks.Task RemoveTempFilesNotUsedSince(DateTime date);
         string GetSmallCoverFileName(Uri uri);
+        /// <summary>
+        /// Temp covers (titles not on the shelf) live in the temp folder, named by remote id.
+        /// </summary>
+        bool CoverTempFileExists(long remoteId);
+        string GetTempCoverAbsolutePath(long remoteId);
+        string GetTempCoverFileName(long remoteId);
         Option<string> GetPathToSmallCover(IAudioSampleModel sample);
         string GetPlaybackCoverAbsolutePath(IPublication publication);
         void DeleteCover(IPublication publication);

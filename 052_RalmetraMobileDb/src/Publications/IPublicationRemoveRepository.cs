@@ -14,5 +14,6 @@ namespace Ralmetra.Mobile.Db.Publications
         /// </summary>
         IEnumerable<IPublication> GetPublicationsWithExpiredLicense();
         void DeletePublication(IPublication publication);
+        void DeletePublication(IPublication publication, bool canDeleteTts);
     }
 }

@@ -577,6 +577,21 @@ namespace Ralmetra.Mobile.Db.Publications
             });
         }
 
+        public bool CoverTempFileExists(long remoteId)
+        {
+            return File.Exists(GetTempCoverAbsolutePath(remoteId));
+        }
+
+        public string GetTempCoverAbsolutePath(long remoteId)
+        {
+            return GetPathToTempFile(GetTempCoverFileName(remoteId));
+        }
+
+        public string GetTempCoverFileName(long remoteId)
+        {
+            return string.Format(Consts.TempCoverFileNameFormat, remoteId);
+        }
+
         public string GetSmallCoverFileName(Uri uri)
         {
             return SampleCoverFileName(uri, Consts.SampleSmallCoverSize);

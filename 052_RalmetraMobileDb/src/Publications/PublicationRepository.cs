@@ -59,7 +59,13 @@ namespace Ralmetra.Mobile.Db.Publications
             return publicationContent;
         }
 
-        public void DeletePublication(IPublication publication)
+        public void DeletePublication(IPublication publication) => DeletePublication(publication, true);
+
+        /// <summary>
+        /// With canDeleteTts false, an ebook's TTS audiobook is only unlinked and kept (it is
+        /// removed as its own entry).
+        /// </summary>
+        public void DeletePublication(IPublication publication, bool canDeleteTts)
         {
             if (publication == null)
                 throw new ArgumentNullException(nameof(publication));
@@ -85,7 +91,7 @@ namespace Ralmetra.Mobile.Db.Publications
                 // audiobook can still be read from the live object.
                 if (publication.IsEbook)
                 {
-                    DeleteEbookSpecificData(publicationObj);
+                    DeleteEbookSpecificData(publicationObj, canDeleteTts);
                 }
 
                 if (publication.IsAudio)
@@ -117,13 +123,13 @@ namespace Ralmetra.Mobile.Db.Publications
         /// Unlinks the audiobook from the ebook being deleted. A TTS audiobook is deleted with it,
         /// while any other audiobook is kept and only unlinked.
         /// </summary>
-        private void DeleteEbookSpecificData(IEbook ebook)
+        private void DeleteEbookSpecificData(IEbook ebook, bool canDeleteTts)
         {
             ebook.LinkedAudiobook.MatchSome(audiobook =>
             {
                 audiobook.ResetLinkedEbook();
 
-                if (audiobook.IsTts)
+                if (audiobook.IsTts && canDeleteTts)
                 {
                     this.LogDebug($"{nameof(DeleteEbookSpecificData)} RemoteId: {ebook.RemoteId}, Delete TTS data RemoteId: {audiobook.RemoteId}.");
 

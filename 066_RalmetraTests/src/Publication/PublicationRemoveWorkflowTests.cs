@@ -2,7 +2,6 @@ using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.IoC.DryIoc;
 using Ralmetra.Player;
 using Ralmetra.Mobile.Db.DataAccess;
-using Ralmetra.Mobile.Db.EpubBookmarks;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Tests.Utils;

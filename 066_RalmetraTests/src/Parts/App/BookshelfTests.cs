@@ -1,0 +1,292 @@
+using System.Net.Http;
+using System.Reactive.Linq;
+using System.Text;
+using Microsoft.Maui.Controls;
+using Optional;
+using Optional.Unsafe;
+using Prism;
+using Prism.Ioc;
+using Ralmetra.Core.Api3.AvailableFormats.Client;
+using Ralmetra.Core.Comm;
+using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Core.Comm.Data.Enums;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Core.Utils.Client.Log;
+using Ralmetra.Dialogs;
+using Ralmetra.Handlers;
+using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Db.Publications.Models;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.Db.Shelves;
+using Ralmetra.Mobile.Domain;
+using Ralmetra.Mobile.Domain.Publications;
+using Ralmetra.Mobile.I18n;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Localization;
+using Ralmetra.Mobile.Sync;
+using Ralmetra.Mobile.Sync.Connection;
+using Ralmetra.Mobile.Sync.Download.Cover;
+using Ralmetra.Mobile.Sync.Download.Temp;
+using Ralmetra.Mobile.Sync.Publications;
+using Ralmetra.Mobile.Sync.Publications.Formats;
+using Ralmetra.Mobile.Sync.Publications.Meta;
+using Ralmetra.Mobile.Sync.Publications.Rating;
+using Ralmetra.Mobile.Sync.Shelves;
+using Ralmetra.Mobile.Tests.Utils;
+using Ralmetra.Player;
+using Ralmetra.Options.Publication.MainOptionsViews;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Rating;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Sharing;
+using Ralmetra.Publication;
+using Ralmetra.Shelf;
+using Ralmetra.Shelf.Filters;
+using Ralmetra.Shelf.Kindle;
+using Ralmetra.Tests.Parts.Books;
+using Ralmetra.Viewer;
+using StubServer;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// The bookshelf of the app started as the Android head starts it, after a full sync against the
+/// book service stand-in on 127.0.0.1 (two books).
+/// </summary>
+public class BookshelfTests
+{
+    private static readonly IRealmConfig Database = new FakeRealmConfig();
+
+    private string _root;
+    private BookServer _server;
+    private IContainer _container;
+    private IRealmFactory _realmFactory;
+    private long _deviceId;
+
+    private class Head : IPlatformInitializer
+    {
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            IoCContainer.Instance.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));
+            IoCContainer.Instance.RegisterConstant(Database);
+        }
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        _root = Directory.CreateTempSubdirectory("bookshelf").FullName;
+        var books = Directory.CreateDirectory(Path.Combine(_root, "books")).FullName;
+        File.WriteAllBytes(Path.Combine(books, "first.epub"), TestEpub.Create().ToArray());
+        File.WriteAllBytes(Path.Combine(books, "second.epub"), TestEpub.Create().ToArray());
+        _server = new BookServer(LocalHttpServer.FreePort(), books, "jan", "secret");
+        _server.Start();
+
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        AccountSettings.DefaultCountry = Country.Poland;
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+        Application.Current = new Ralmetra.App(new Head());
+        _container = IoCContainer.Instance;
+        _realmFactory = _container.Resolve<IRealmFactory>();
+        ConfigIniter.InitConfig(_realmFactory, _container.Resolve<IPlatformInfo>());
+        RegisterWhatTheHeadAndOtherPartsGive();
+        _deviceId = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx")
+            .ActivateDevice(Encoding.UTF8.GetBytes("jan"), Encoding.UTF8.GetBytes("secret"), Encoding.UTF8.GetBytes("phone")).DeviceId;
+        _realmFactory.UseRepository((ISettingsRepository s) => s.AppConfig.SaveSignUpConfig("jan", "secret", _deviceId, Domain.Ralmetra, Option.None<string>()));
+        Sync();
+    }
+
+    /// <summary>
+    /// The database is the process's one (the settings factories keep the first they are given):
+    /// it is emptied here.
+    /// </summary>
+    [TearDown]
+    public void TearDown()
+    {
+        _realmFactory.UseRepository((IPublicationRemoveRepository repository) =>
+        {
+            foreach (var publication in repository.GetAllPublications().ToList())
+            {
+                repository.DeletePublication(publication);
+            }
+        });
+        _realmFactory.UseRepository((IShelfWriteRepository shelves) => shelves.Clear());
+        _container.Resolve<ISettingsWriter>().WriteSettings((IAccountSettings account) => account.RestoreDefaultFilters());
+        Application.Current = null;
+        _server.Dispose();
+        Directory.Delete(_root, true);
+    }
+
+    /// <summary>
+    /// The sync chain as FullSyncTests builds it (a plain-HTTP connection to the stand-in), and
+    /// mocks of what the Android head and the download, Kindle and player parts register.
+    /// </summary>
+    private void RegisterWhatTheHeadAndOtherPartsGive()
+    {
+        var connection = new Mock<CoreWrapper>("127.0.0.1", _server.Port, "/svc/sync/core.aspx") { CallBase = true };
+        var connectionFactory = new Mock<IConnectionFactory>();
+        connectionFactory.Setup(f => f.CreateCore()).Returns(() => (IExtendedCoreConnection)connection.As<IExtendedCoreConnection>().Object);
+        var formats = new Mock<IAvailableFormatsClientFactory>();
+        formats.Setup(f => f.CreateClient()).Returns(() => new AvailableFormatsClient(new HttpClient(), new AvailableFormatsClientOptions($"http://127.0.0.1:{_server.Port}")));
+        var timeStats = new Mock<ITimeStatsService>();
+        timeStats.Setup(t => t.GetNotSendStats()).Returns(Array.Empty<Ralmetra.Mobile.Db.Publications.Stats.ITimeStats>());
+
+        _container.RegisterConstant(new Mock<ILogService>().Object);
+        _container.RegisterConstant(Mock.Of<IConnectivity>(c => c.IsConnected));
+        _container.RegisterConstant(connectionFactory.Object);
+        _container.RegisterConstant(new Mock<ILayoutInfo>().Object);
+        _container.RegisterConstant(timeStats.Object);
+        _container.RegisterConstant(formats.Object);
+        _container.RegisterConstant(new Mock<IPublicationFileService>().Object);
+        _container.RegisterConstant(new Mock<ICoverDownloadService>().Object);
+        _container.RegisterConstant(new Mock<ITempFileDownloadService>().Object);
+        _container.RegisterConstant(new Mock<ICoverConverter>().Object);
+        _container.RegisterConstant(new Mock<IExtendedStorageManager>().Object);
+        _container.RegisterConstant(new Mock<ISynchrobookService>().Object);
+        _container.RegisterConstant(new Mock<IKindleBookshelfViewModel>().Object);
+        _container.RegisterConstant(new Mock<IPublicationOpenHandler>().Object);
+        _container.RegisterConstant(new Mock<IRalmetraPlaybackService>().Object);
+        _container.RegisterConstant(new Mock<IViewerStateService>().Object);
+        _container.RegisterType<IPublicationContentService>(() => new PublicationContentService(_container));
+        _container.RegisterType<ISyncContentFilterService, SyncContentFilterService>();
+        _container.RegisterType<IConnectionLoginHandler, ConnectionLoginHandler>();
+        _container.RegisterType<IPublicationSyncService, PublicationSyncService>();
+        _container.RegisterType<IShelvesSyncService, ShelvesSyncService>();
+        _container.RegisterType<IPublicationMetaSyncService, PublicationMetaSyncService>();
+        _container.RegisterType<IPublicationRatingSyncService, PublicationRatingSyncService>();
+        _container.RegisterType<IAvailableFormatsSyncService, AvailableFormatsSyncService>();
+        _container.RegisterType<IRemovePublicationSyncService, RemovePublicationSyncService>();
+        _container.RegisterType<ITrashSyncService, TrashSyncService>();
+        _container.RegisterConstant(new Mock<IRemoveFileWorkflow>().Object);
+        _container.RegisterType<ITrashWorkflow, TrashWorkflow>();
+        _container.RegisterType<Page>(() => new ContentPage(), Ralmetra.Constants.Views.InputCollectionDialogView);
+    }
+
+    private void Sync()
+    {
+        var requestId = Guid.NewGuid();
+        var result = SyncManager.Create(_container).Synchronize(SyncRequest.SyncAllRequest(requestId)).Wait();
+        Assert.That(result.Match(id => id.ToString(), e => e.ToString()), Is.EqualTo(requestId.ToString()));
+    }
+
+    private IBookshelfViewModel OpenBookshelf()
+    {
+        var bookshelf = _container.Resolve<IBookshelfViewModel>();
+        bookshelf.OnBecomeActive();
+        return bookshelf;
+    }
+
+    private static long[] RemoteIds(IBookshelfViewModel bookshelf) =>
+        bookshelf.Publications.Select(model => model.PublicationRemoteId).OrderBy(id => id).ToArray();
+
+    private long[] ServerBookIds => _server.Library.Books.Select(book => book.Id).OrderBy(id => id).ToArray();
+
+    private IPublication StoredBook(long remoteId) =>
+        _realmFactory.UseRepository((IPublicationRepository publications) => publications.GetPublicationByRemoteId(remoteId)).ValueOrFailure();
+
+    [Test]
+    public void AfterSync_TheBookshelfListsTheSyncedBooks()
+    {
+        var bookshelf = OpenBookshelf();
+
+        Assert.AreEqual(2, ServerBookIds.Length);
+        CollectionAssert.AreEqual(ServerBookIds, RemoteIds(bookshelf));
+        Assert.IsFalse(bookshelf.ShowEmptyTemplate);
+    }
+
+    [Test]
+    public void ReadFilter_NarrowsTheShelfToTheOpenedBook_AndItsResetChipWidensItAgain()
+    {
+        var opened = ServerBookIds[1];
+        StoredBook(opened).UpdateLastAccess(DateTimeOffset.Now.Some());
+        var bookshelf = OpenBookshelf();
+
+        using (var filters = _container.Resolve<IShelfFilterViewModel>())
+        {
+            filters.ReadFilter.IsActiveChangedCommand.Execute(null);
+        }
+
+        CollectionAssert.AreEqual(new[] { opened }, RemoteIds(bookshelf));
+        Assert.IsTrue(bookshelf.CanShowChips);
+        bookshelf.FilterChips.Single(chip => !chip.FilterKind.HasValue).RemoveFilterCommand.Execute(null);
+        CollectionAssert.AreEqual(ServerBookIds, RemoteIds(bookshelf));
+    }
+
+    [Test]
+    public void NewCollection_NamedInItsDialog_HoldsTheBookPickedForIt()
+    {
+        var nameModel = _container.Resolve<ICollectionNameEditModel>();
+        _container.RegisterConstant(nameModel);
+        var tab = _container.Resolve<IBookshelfTabViewModel>();
+        tab.Bookshelf.OnBecomeActive();
+
+        tab.Bookshelf.AddCollectionCommand.Execute(null);
+        nameModel.CollectionName = "Favourites";
+        nameModel.ValidateInputCommand.Execute(null);
+        Assert.IsTrue(tab.ShowCollectionDetailsView);
+        var picked = tab.CollectionDetails.Publications.First();
+        tab.CollectionDetails.PublicationTappedCommand.Execute(picked);
+        Assert.IsTrue(tab.OnBackButtonPressed());
+        tab.OnFinishCollectionDetailsAnimationCommand.Execute(null);
+
+        var collection = tab.Bookshelf.Collections.Single();
+        Assert.AreEqual("Favourites", collection.Shelf.Name);
+        Assert.AreEqual(1, collection.PublicationsCount);
+        Assert.AreEqual(picked.PublicationRemoteId, collection.Shelf.Publications.Single().RemoteId);
+    }
+
+    [Test]
+    public void EmptyCollectionName_IsRefusedWithItsMessage_AndNoCollectionIsCreated()
+    {
+        var nameModel = _container.Resolve<ICollectionNameEditModel>();
+        var closed = false;
+        using var results = nameModel.ResultStream.Subscribe(_ => closed = true);
+
+        nameModel.CollectionName = string.Empty;
+        nameModel.ValidateInputCommand.Execute(null);
+
+        Assert.IsTrue(nameModel.HasCollectionNameError);
+        Assert.AreEqual(StringResources.BookshelvesEnterCollectionName, nameModel.CollectionNameErrorText);
+        Assert.IsFalse(closed);
+        Assert.IsFalse(_realmFactory.UseRepository((IShelfRepository shelves) => shelves.GetAllVisibleShelves().Any()));
+    }
+
+    /// <summary>
+    /// Through the title's rating sub-menu (its sharing sub-menu is a mock: no class yet).
+    /// </summary>
+    [Test]
+    public void Rating_SavedInTheRatingSubMenu_IsSentWithTheNextSync()
+    {
+        _container.RegisterType(() => Mock.Of<ISharingViewModel>(s => s.Kind == PublicationSubMenuKind.Share));
+        var model = OpenBookshelf().Publications.First();
+        bool RatingOnServer() => _server.State.SyncItems.Any(item => item.Kind == CustomSyncType.Rating.ToString());
+        Assert.IsFalse(RatingOnServer());
+
+        var rating = _container.Resolve<ISubMenuFlowController>()
+            .CreateSubMenus(PublicationSubMenuKind.Rate, model, Ralmetra.Constants.Views.BookshelfView)
+            .OfType<IRatingViewModel>().Single();
+        rating.Rating = 4;
+        rating.SaveCommand.Execute(null);
+        Sync();
+
+        Assert.IsTrue(RatingOnServer());
+        Assert.AreEqual(Option.Some(4), StoredBook(model.PublicationRemoteId).Rating);
+    }
+
+    [Test]
+    public void RemovingABook_TakesItOffTheShelf()
+    {
+        var bookshelf = OpenBookshelf();
+        var removed = bookshelf.Publications.First();
+
+        Assert.IsTrue(_container.Resolve<IPublicationRemoveWorkflow>().RemovePublication(removed.Publication.LocalId));
+        bookshelf.OnResume();
+
+        CollectionAssert.DoesNotContain(RemoteIds(bookshelf), removed.PublicationRemoteId);
+        Assert.AreEqual(1, bookshelf.Publications.Count);
+    }
+}
