@@ -8,6 +8,7 @@ using Ralmetra.Mobile.Domain.Publications;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Navigation;
+using Ralmetra.Options.Collection;
 using Ralmetra.Options.Publication;
 using Ralmetra.Options.Publication.MainOptionsViews;
 using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.OptionList;
@@ -72,6 +73,9 @@ namespace Ralmetra
             container.RegisterType<IOptionListViewModel, OptionListViewModel>();
             container.RegisterType<IRatingViewModel, RatingViewModel>();
             container.RegisterType<IPublicationOptionsViewModel>(() => new PublicationOptionsViewModel(container));
+            container.RegisterType<IMainCollectionOptionsViewModel, MainCollectionOptionsViewModel>();
+            container.RegisterType<IPublicationChooseViewModel, PublicationChooseViewModel>();
+            container.RegisterType<ICollectionOptionsViewModel>(() => new CollectionOptionsViewModel(container));
         }
     }
 }

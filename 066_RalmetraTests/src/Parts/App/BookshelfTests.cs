@@ -15,6 +15,7 @@ using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Dialogs;
 using Ralmetra.Handlers;
 using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
@@ -240,6 +241,21 @@ public class BookshelfTests
     }
 
     [Test]
+    public void CollectionOptions_ChangeName_RenamesTheCollection()
+    {
+        var collectionId = _container.Resolve<Ralmetra.Mobile.Domain.Collections.ICollectionService>().CreateCollection("Favourites");
+        var options = (Ralmetra.Options.Collection.MainCollectionOptionsViewModel)_container
+            .Resolve<Ralmetra.Options.Collection.IMainCollectionOptionsViewModel, Guid>(collectionId);
+
+        options.Options.Single(option => option.Kind == Ralmetra.Options.MenuOptionKind.ChangeName).Command.Execute(null);
+        options.NameModel.CollectionName = "Read later";
+        options.NameModel.ValidateInputCommand.Execute(null);
+
+        Assert.IsTrue(options.IsChangingName);
+        Assert.AreEqual("Read later", _realmFactory.UseRepository((IShelfRepository shelves) => shelves.GetShelfById(collectionId)).ValueOrFailure().Name);
+    }
+
+    [Test]
     public void EmptyCollectionName_IsRefusedWithItsMessage_AndNoCollectionIsCreated()
     {
         var nameModel = _container.Resolve<ICollectionNameEditModel>();
@@ -288,5 +304,70 @@ public class BookshelfTests
 
         CollectionAssert.DoesNotContain(RemoteIds(bookshelf), removed.PublicationRemoteId);
         Assert.AreEqual(1, bookshelf.Publications.Count);
+    }
+}
+
+/// <summary>
+/// The shelf's own rules with their collaborators mocked.
+/// </summary>
+public class BookshelfRulesTests
+{
+    [TestCase("Favourites", true)]
+    [TestCase("a name longer than thirty characters", false)]
+    public void CollectionName_ThatExistsOrIsTooLong_IsRefusedWithItsMessage(string name, bool exists)
+    {
+        var realmFactory = new Mock<IRealmFactory>();
+        realmFactory.Setup(f => f.UseRepository(It.IsAny<Func<IShelfRepository, bool>>())).Returns(exists);
+        var container = new Ralmetra.Mobile.IoC.DryIoc.DryIocAdapter();
+        container.RegisterConstant(realmFactory.Object);
+        var model = new Ralmetra.Shelf.Collection.CollectionNameEditModel(container);
+
+        model.CollectionName = name;
+        model.ValidateInputCommand.Execute(null);
+
+        Assert.AreEqual(exists
+            ? StringResources.BookshelvesCollectionWithSuchNameAlreadyExists
+            : string.Format(StringResources.BookshelvesCollectionNameLimitReached, 30), model.CollectionNameErrorText);
+    }
+
+    [TestCase(ShelfFilterKind.Read | ShelfFilterKind.Unread, new ShelfFilterKind[0])]
+    [TestCase(ShelfFilterKind.Unread | ShelfFilterKind.OnlyDownloaded,
+        new[] { ShelfFilterKind.Unread, ShelfFilterKind.OnlyDownloaded })]
+    public void FilterChips_StandForTheFiltersThatNarrowTheShelf_ThenTheResetChip(ShelfFilterKind active, ShelfFilterKind[] narrowing)
+    {
+        var container = new Ralmetra.Mobile.IoC.DryIoc.DryIocAdapter();
+        container.RegisterConstant(new Mock<ISettingsWriter>().Object);
+        container.RegisterType<IFilterChipModel, FilterChipModel>();
+        IoCContainer.ConfigureContainer(container);
+
+        var chips = new FiltersChipModelFactory().BuildChipModels(active).ToList();
+
+        var expected = narrowing.Select(kind => Option.Some(kind)).ToList();
+        if (expected.Any())
+        {
+            expected.Add(Option.None<ShelfFilterKind>());
+        }
+
+        CollectionAssert.AreEqual(expected, chips.Select(chip => chip.FilterKind));
+    }
+
+    [Test]
+    public void SubMenuFlow_WithoutARalmetraSignIn_OffersNoReview_AndClosesAfterItsLastSubMenu()
+    {
+        var container = new Ralmetra.Mobile.IoC.DryIoc.DryIocAdapter();
+        container.RegisterConstant(Mock.Of<ISettingsReader>());
+        container.RegisterConstant(Mock.Of<Mobile.Sync.IConnectivity>(c => c.IsConnected));
+        container.RegisterConstant(Mock.Of<IRatingViewModel>());
+        container.RegisterConstant(Mock.Of<ISharingViewModel>());
+        var flow = new SubMenuFlowController(container);
+        var closed = false;
+        using var closeRequests = EventsHub.EventsStream<Ralmetra.Events.Options.PublicationOptionEvents.PublicationOptionsCloseRequest>()
+            .Subscribe(_ => closed = true);
+
+        flow.CreateSubMenus(PublicationSubMenuKind.Rate, Mock.Of<Ralmetra.Shelf.Publication.IPublicationModel>(), string.Empty).ToList();
+        flow.NextSubMenu(PublicationSubMenuKind.Share);
+
+        Assert.AreEqual(PublicationSubMenuKind.Share, flow.HasNextSubMenu(PublicationSubMenuKind.Rate).ValueOrFailure());
+        Assert.IsTrue(closed);
     }
 }
