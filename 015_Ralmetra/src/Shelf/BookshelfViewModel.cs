@@ -10,7 +10,6 @@ using System.Windows.Input;
 using Ralmetra.Controls;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Dialogs;
-using Ralmetra.Handlers;
 using Ralmetra.Main;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.DataAccess;
@@ -19,7 +18,6 @@ using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Db.Shelves;
-using Ralmetra.Mobile.Db.Unlimited;
 using Ralmetra.Mobile.Domain.Collections;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
@@ -89,9 +87,10 @@ namespace Ralmetra.Shelf
             SwitchShelfViewTypeCommand = new DelegateCommand<SelectableItem<ShelfType>>(SelectShelfType);
             ToggleShelfViewTypeCommand = new DelegateCommand(() => _settingsWriter.WriteSettings((IAccountSettings account) => account.ToggleShelfViewType()));
             RefreshShelfCommand = new DelegateCommand(Refresh);
-            PublicationTappedCommand = new DelegateCommand<IPublicationModel>(OpenPublication);
+            PublicationTappedCommand = new DelegateCommand<IPublicationModel>(model =>
+                _subscriptions.Add(ShelfPublicationActions.Open(_container, _realm, model)));
             ShowPublicationOptionsCommand = new DelegateCommand<IPublicationModel>(model =>
-                Navigate(Constants.Views.PublicationOptionsView, new NavigationParameters { { "PublicationId", model.Publication.LocalId }, { "FromView", Constants.Views.BookshelfView } }));
+                _subscriptions.Add(ShelfPublicationActions.ShowOptions(_container, model)));
             CollectionSelectedCommand = new DelegateCommand<ICollectionModel>(model => _collectionSelected.OnNext(model.Shelf.LocalId));
             ShowCollectionOptionsCommand = new DelegateCommand<ICollectionModel>(model =>
                 Navigate(Constants.Views.CollectionOptionsView, new NavigationParameters { { "CollectionId", model.Shelf.LocalId } }));
@@ -342,13 +341,6 @@ namespace Ralmetra.Shelf
                     _selectPublicationToCollection.OnNext(collectionId);
                 }));
             Navigate(Constants.Views.InputCollectionDialogView, new NavigationParameters { { "model", nameModel } });
-        }
-
-        private void OpenPublication(IPublicationModel model)
-        {
-            var unlimitedInfo = _realmFactory.GetRealmRepository<IUnlimitedInfoRepository>(_realm).GetCurrent();
-            _subscriptions.Add(_container.Resolve<IPublicationOpenHandler>().OpenOrDownload(model, unlimitedInfo)
-                .Subscribe(_ => { }, error => this.LogError(nameof(OpenPublication), error)));
         }
 
         private void Navigate(string view, INavigationParameters parameters)

@@ -4,26 +4,21 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using System.Windows.Input;
-using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Db.Shelves;
-using Ralmetra.Mobile.Db.Unlimited;
-using Ralmetra.Handlers;
 using Ralmetra.Mobile.Domain.Collections;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.UI;
-using Ralmetra.Navigation;
 using Ralmetra.Shelf.Publication;
 using Ralmetra.Theme;
 using Optional;
 using Prism.Commands;
 using Prism.Mvvm;
-using Prism.Navigation;
 using Realms;
 
 namespace Ralmetra.Shelf.Collection
@@ -58,9 +53,7 @@ namespace Ralmetra.Shelf.Collection
                 container.Resolve<ISettingsWriter>().WriteSettings((IAccountSettings account) => account.ToggleShelfViewType()));
             PublicationTappedCommand = new DelegateCommand<IPublicationModel>(OnPublicationTapped);
             ShowPublicationOptionsCommand = new DelegateCommand<IPublicationModel>(model =>
-                _subscriptions.Add(container.Resolve<IAppNavigationService>()
-                    .NavigateTo(Constants.Views.PublicationOptionsView, new NavigationParameters { { "PublicationId", model.Publication.LocalId }, { "FromView", Constants.Views.BookshelfView } })
-                    .Subscribe(result => result.MatchNone(error => this.LogError(nameof(ShowPublicationOptionsCommand), error)))));
+                _subscriptions.Add(ShelfPublicationActions.ShowOptions(container, model)));
         }
 
         public IAccountSettings AccountSettings { get; }
@@ -164,9 +157,7 @@ namespace Ralmetra.Shelf.Collection
         {
             if (ViewType != CollectionViewType.Select)
             {
-                var unlimitedInfo = _realmFactory.GetRealmRepository<IUnlimitedInfoRepository>(_realm).GetCurrent();
-                _subscriptions.Add(_container.Resolve<IPublicationOpenHandler>().OpenOrDownload(model, unlimitedInfo)
-                    .Subscribe(_ => { }, error => this.LogError(nameof(OnPublicationTapped), error)));
+                _subscriptions.Add(ShelfPublicationActions.Open(_container, _realm, model));
                 return;
             }
 
