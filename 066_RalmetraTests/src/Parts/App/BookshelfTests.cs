@@ -58,22 +58,11 @@ namespace Ralmetra.Tests.Parts.App;
 /// </summary>
 public class BookshelfTests
 {
-    private static readonly IRealmConfig Database = new FakeRealmConfig();
-
     private string _root;
     private BookServer _server;
     private IContainer _container;
     private IRealmFactory _realmFactory;
     private long _deviceId;
-
-    private class Head : IPlatformInitializer
-    {
-        public void RegisterTypes(IContainerRegistry containerRegistry)
-        {
-            IoCContainer.Instance.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));
-            IoCContainer.Instance.RegisterConstant(Database);
-        }
-    }
 
     [SetUp]
     public void SetUp()
@@ -83,14 +72,7 @@ public class BookshelfTests
         File.WriteAllBytes(Path.Combine(books, "first.epub"), TestEpub.Create().ToArray());
         File.WriteAllBytes(Path.Combine(books, "second.epub"), TestEpub.Create().ToArray());
         _server = new BookServer(LocalHttpServer.FreePort(), books, "jan", "secret");
-        _server.Start();
-
-        UiThread.Install();
-        ImmediateScheduleProvider.Instance.Init(true);
-        AccountSettings.DefaultCountry = Country.Poland;
-        ContainerIniter.Setup();
-        ContainerIniter.RegisterCommonDependencies();
-        Application.Current = new Ralmetra.App(new Head());
+        AppStartTests.Start(_server, new AppStartTests.AndroidHead());
         _container = IoCContainer.Instance;
         _realmFactory = _container.Resolve<IRealmFactory>();
         ConfigIniter.InitConfig(_realmFactory, _container.Resolve<IPlatformInfo>());
@@ -117,9 +99,7 @@ public class BookshelfTests
         });
         _realmFactory.UseRepository((IShelfWriteRepository shelves) => shelves.Clear());
         _container.Resolve<ISettingsWriter>().WriteSettings((IAccountSettings account) => account.RestoreDefaultFilters());
-        Application.Current = null;
-        _server.Dispose();
-        Directory.Delete(_root, true);
+        AppStartTests.Stop(_server, _root);
     }
 
     /// <summary>
