@@ -1,6 +1,9 @@
+using Ralmetra.Dashboard;
 using Ralmetra.Handlers;
 using Ralmetra.Main;
+using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.App;
+using Ralmetra.Mobile.Domain.Publications;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Navigation;
@@ -36,6 +39,16 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
             container.RegisterType(() => new MainViewModel(container));
             container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>()), Constants.Views.MainView);
+            var dashboardPanelService = new System.Lazy<DashboardPanelService>(() => new DashboardPanelService(container.Resolve<IPlatformInfo>()));
+            container.RegisterType<IDashboardPanelService>(() => dashboardPanelService.Value);
+            container.RegisterType<IHeaderStatsService>(() => new HeaderStatsService(container));
+            var personalizedListsService = new System.Lazy<PersonalizedListsService>(() => new PersonalizedListsService(container));
+            container.RegisterType<IPersonalizedListsService>(() => personalizedListsService.Value);
+            container.RegisterType<ITimeStatsService>(() => new TimeStatsService(container.Resolve<Ralmetra.Mobile.Db.DataAccess.IRealmFactory>().GetInstance()));
+            var syncManager = new System.Lazy<ISyncManager>(() => SyncManager.Create(container));
+            container.RegisterType<ISyncManager>(() => syncManager.Value);
+            container.RegisterType<IDashboardViewModel>(() => new DashboardViewModel(container));
+            container.RegisterType<Core.Utils.Client.IDateTimeOffsetService>(() => Core.Utils.Client.DateTimeOffsetService.Instance);
         }
     }
 }

@@ -24,5 +24,11 @@ namespace Ralmetra.Mobile.Common
         /// Width in pixels of a sample's small cover.
         /// </summary>
         public const int SampleSmallCoverSize = 200;
+
+        /// <summary>
+        /// Words on one page of text (the reader's page, 019 WordsPerRalmetraPage); the reading-time
+        /// estimate takes it as a minute's reading until enough of the user's own time is measured.
+        /// </summary>
+        public const double WordsPerPage = 200.0;
     }
 }

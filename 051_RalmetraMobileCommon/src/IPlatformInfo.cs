@@ -46,6 +46,7 @@ namespace Ralmetra.Mobile.Common
         bool IsGooglePlayDistribution { get; }
         bool RequiresBluetoothPermission { get; }
         bool IsSupportedEink { get; }
+        Ralmetra.Core.Comm.Push.DeviceKind DeviceKind { get; }
         EdgeInsets GetEdgeInsets();
     }
 }

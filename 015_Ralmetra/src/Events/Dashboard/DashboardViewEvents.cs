@@ -1,7 +1,6 @@
 namespace Ralmetra.Events.Dashboard;
 
 using Core.Utils.Client;
-using Ralmetra.Controls.Model;
 
 
 public static class DashboardViewEvents
