@@ -1,49 +1,32 @@
-using System.Net.Http;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Text;
 using Microsoft.Maui.Controls;
 using Optional;
-using Prism;
-using Prism.Ioc;
-using Ralmetra.Core.Api3.AvailableFormats.Client;
 using Ralmetra.Core.Comm;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Dashboard;
 using Ralmetra.Dashboard.Panels;
-using Ralmetra.Dialogs;
 using Ralmetra.Events.Dashboard;
-using Ralmetra.Main;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
-using Ralmetra.Mobile.Db.Shelves;
 using Ralmetra.Mobile.Db.Unlimited.Models;
 using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.Domain.Publications;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
-using Ralmetra.Mobile.Platform;
 using Ralmetra.Mobile.Sync;
-using Ralmetra.Mobile.Sync.Connection;
 using Ralmetra.Mobile.Sync.Download.Cover;
-using Ralmetra.Mobile.Sync.Publications;
-using Ralmetra.Mobile.Sync.Publications.Formats;
-using Ralmetra.Mobile.Sync.Publications.Meta;
-using Ralmetra.Mobile.Sync.Publications.Rating;
-using Ralmetra.Mobile.Sync.Shelves;
 using Ralmetra.Mobile.Tests.Utils;
-using Ralmetra.Mobile.UI;
 using Ralmetra.Shelf.Publication;
 using Ralmetra.Tests.Parts.Books;
-using Ralmetra.ViewModels;
-using Ralmetra.ViewModels.OnBoarding;
 using Realms;
 using StubServer;
 
@@ -125,30 +108,19 @@ public class DashboardTests
 
     /// <summary>
     /// What the app's start does not register yet: the connection to the stand-in (plain HTTP), the
-    /// sync's services, and the shelf's recently-read filter and publication models (issue 14),
-    /// here reduced to what the dashboard asks of them.
+    /// sync's services and the host's services it asks for, and the shelf's recently-read filter and
+    /// publication models (issue 14), here reduced to what the dashboard asks of them. The
+    /// personalization service is answered empty: the app reaches it over HTTPS at its server address.
     /// </summary>
     private void RegisterWhatTheStartLacks(IContainer container)
     {
-        var connection = new Mock<CoreWrapper>("127.0.0.1", _server.Port, "/svc/sync/core.aspx") { CallBase = true };
-        container.RegisterConstant(Mock.Of<IConnectionFactory>(f => f.CreateCore() == (IExtendedCoreConnection)connection.As<IExtendedCoreConnection>().Object));
-        container.RegisterConstant(Mock.Of<IAvailableFormatsClientFactory>(f =>
-            f.CreateClient() == new AvailableFormatsClient(new HttpClient(), new AvailableFormatsClientOptions($"http://127.0.0.1:{_server.Port}"))));
+        Sync.SyncServices.Register(container, _server.Port);
         container.RegisterConstant(Mock.Of<IConnectivity>(c => c.IsConnected));
         container.RegisterConstant(new Mock<Ralmetra.Core.Utils.Client.Log.ILogService>().Object);
         container.RegisterConstant(new Mock<ILayoutInfo>().Object);
         container.RegisterConstant(new Mock<IPublicationFileService>().Object);
         container.RegisterConstant(Mock.Of<ICoverDownloadService>(c => c.CoverDownloadedStream == Observable.Never<CoverDownloadItem>()));
         container.RegisterConstant(new Mock<ISynchrobookService>().Object);
-        container.RegisterType<IPublicationContentService>(() => new PublicationContentService(container));
-        container.RegisterType<ISyncContentFilterService, SyncContentFilterService>();
-        container.RegisterType<IConnectionLoginHandler, ConnectionLoginHandler>();
-        container.RegisterType<IPublicationSyncService, PublicationSyncService>();
-        container.RegisterType<IShelvesSyncService, ShelvesSyncService>();
-        container.RegisterType<IPublicationMetaSyncService, PublicationMetaSyncService>();
-        container.RegisterType<IPublicationRatingSyncService, PublicationRatingSyncService>();
-        container.RegisterType<IAvailableFormatsSyncService, AvailableFormatsSyncService>();
-        container.RegisterType<IRemovePublicationSyncService, RemovePublicationSyncService>();
         container.RegisterConstant(Mock.Of<IPersonalizedListsService>(s =>
             s.GetAllValidLocal(It.IsAny<Ralmetra.Mobile.Db.PersonalizedLists.IPersonalizedListsRepository>()) == Enumerable.Empty<Ralmetra.Mobile.Db.PersonalizedLists.Models.PersonalizedPublicationListDto>()
             && s.Refresh() == Observable.Empty<Unit>()));

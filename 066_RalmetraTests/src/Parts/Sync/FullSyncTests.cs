@@ -70,12 +70,6 @@ namespace Ralmetra.Tests.Parts.Sync
             var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
             long deviceId = core.ActivateDevice(Encoding.UTF8.GetBytes("jan"), Encoding.UTF8.GetBytes("secret"), Encoding.UTF8.GetBytes("phone")).DeviceId;
 
-            // Plain HTTP: the app's connection goes over TLS to the production port offset.
-            var connection = new Mock<CoreWrapper>("127.0.0.1", _server.Port, "/svc/sync/core.aspx") { CallBase = true };
-            var connectionFactory = new Mock<IConnectionFactory>();
-            connectionFactory.Setup(f => f.CreateCore()).Returns(() => (IExtendedCoreConnection)connection.As<IExtendedCoreConnection>().Object);
-            var formats = new Mock<IAvailableFormatsClientFactory>();
-            formats.Setup(f => f.CreateClient()).Returns(() => new AvailableFormatsClient(new HttpClient(), new AvailableFormatsClientOptions($"http://127.0.0.1:{_server.Port}")));
             var timeStats = new Mock<ITimeStatsService>();
             timeStats.Setup(t => t.GetNotSendStats()).Returns(Array.Empty<Ralmetra.Mobile.Db.Publications.Stats.ITimeStats>());
 
@@ -84,27 +78,17 @@ namespace Ralmetra.Tests.Parts.Sync
             container.RegisterConstant(new Mock<ISettingsWriter>().Object);
             container.RegisterConstant(new Mock<ILogService>().Object);
             container.RegisterConstant(Mock.Of<IConnectivity>(c => c.IsConnected));
-            container.RegisterConstant(connectionFactory.Object);
             container.RegisterConstant(new Mock<IPlatformInfo>().Object);
             container.RegisterConstant(new Mock<ILayoutInfo>().Object);
             container.RegisterConstant(timeStats.Object);
-            container.RegisterConstant(formats.Object);
             container.RegisterConstant(new Mock<IPublicationFileService>().Object);
             container.RegisterConstant(new Mock<ICoverDownloadService>().Object);
             container.RegisterConstant(new Mock<ISynchrobookService>().Object);
             container.RegisterConstant(new Mock<IPublicationNotificationController>().Object);
             container.RegisterType<IPublicationFactory>(() => PublicationFactory.Instance);
-            container.RegisterType<IPublicationContentService>(() => new PublicationContentService(container));
-            container.RegisterType<ISyncContentFilterService, SyncContentFilterService>();
-            container.RegisterType<IConnectionLoginHandler, ConnectionLoginHandler>();
             container.RegisterType<IPublicationSyncRepository, PublicationRepository>();
             container.RegisterType<ISyncShelvesRepository, ShelfRepository>();
-            container.RegisterType<IPublicationSyncService, PublicationSyncService>();
-            container.RegisterType<IShelvesSyncService, ShelvesSyncService>();
-            container.RegisterType<IPublicationMetaSyncService, PublicationMetaSyncService>();
-            container.RegisterType<IPublicationRatingSyncService, PublicationRatingSyncService>();
-            container.RegisterType<IAvailableFormatsSyncService, AvailableFormatsSyncService>();
-            container.RegisterType<IRemovePublicationSyncService, RemovePublicationSyncService>();
+            SyncServices.Register(container, _server.Port);
             container.RegisterType<ISettingsRepository, SettingsRepository>();
             AccountSettings.DefaultCountry = Country.Poland;
             ConfigIniter.InitConfig(realmFactory, Mock.Of<IPlatformInfo>());
