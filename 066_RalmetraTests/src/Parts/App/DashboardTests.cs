@@ -322,4 +322,23 @@ public class DashboardTests
         lists.Verify(l => l.Refresh(), Times.Once);
         Assert.IsTrue(dashboard.CanShowPersonalizedList);
     }
+
+    [Test]
+    public void StoredLists_AreExpired_OnceTheFirstOfThemExpires_AndWhenNoneIsStored()
+    {
+        var container = NewContainer();
+        Ralmetra.Mobile.Db.MobileDbModuleConfiguration.ConfigureContainer(container);
+        var realmFactory = RealmFactory.Create(new FakeRealmConfig());
+        container.RegisterConstant<IRealmFactory>(realmFactory);
+        var service = new PersonalizedListsService(container);
+        void Store(params int[] expiresInHours) => realmFactory.WithRealm(realm =>
+            realmFactory.GetRealmRepository<Ralmetra.Mobile.Db.PersonalizedLists.IPersonalizedListsRepository>(realm).ImportPersonalizedLists(expiresInHours
+                .Select(hours => new Ralmetra.Core.Api3.Personalization.PersonalizedList { Title = "list", ExpirationUtc = DateTime.UtcNow.AddHours(hours) }).ToList()));
+
+        Assert.IsTrue(service.IsExpired());
+        Store(2, 1);
+        Assert.IsFalse(service.IsExpired());
+        Store(2, -1);
+        Assert.IsTrue(service.IsExpired());
+    }
 }
