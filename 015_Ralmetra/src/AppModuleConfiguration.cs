@@ -1,9 +1,6 @@
-using Ralmetra.Dashboard;
 using Ralmetra.Handlers;
 using Ralmetra.Main;
-using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.App;
-using Ralmetra.Mobile.Domain.Publications;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Navigation;
@@ -39,15 +36,15 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
             container.RegisterType(() => new MainViewModel(container));
             container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>()), Constants.Views.MainView);
-            var dashboardPanelService = new System.Lazy<DashboardPanelService>(() => new DashboardPanelService(container.Resolve<IPlatformInfo>()));
-            container.RegisterType<IDashboardPanelService>(() => dashboardPanelService.Value);
-            container.RegisterType<IHeaderStatsService>(() => new HeaderStatsService(container));
-            var personalizedListsService = new System.Lazy<PersonalizedListsService>(() => new PersonalizedListsService(container));
-            container.RegisterType<IPersonalizedListsService>(() => personalizedListsService.Value);
-            container.RegisterType<ITimeStatsService>(() => new TimeStatsService(container.Resolve<Ralmetra.Mobile.Db.DataAccess.IRealmFactory>().GetInstance()));
+            var dashboardPanelService = new System.Lazy<Dashboard.DashboardPanelService>(() => new Dashboard.DashboardPanelService(container.Resolve<Mobile.Common.IPlatformInfo>()));
+            container.RegisterType<Dashboard.IDashboardPanelService>(() => dashboardPanelService.Value);
+            container.RegisterType<Dashboard.IHeaderStatsService>(() => new Dashboard.HeaderStatsService(container));
+            var personalizedListsService = new System.Lazy<Dashboard.PersonalizedListsService>(() => new Dashboard.PersonalizedListsService(container));
+            container.RegisterType<Dashboard.IPersonalizedListsService>(() => personalizedListsService.Value);
+            container.RegisterType<Mobile.Domain.Publications.ITimeStatsService>(() => new Mobile.Domain.Publications.TimeStatsService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>().GetInstance()));
             var syncManager = new System.Lazy<ISyncManager>(() => SyncManager.Create(container));
             container.RegisterType<ISyncManager>(() => syncManager.Value);
-            container.RegisterType<IDashboardViewModel>(() => new DashboardViewModel(container));
+            container.RegisterType<Dashboard.IDashboardViewModel>(() => new Dashboard.DashboardViewModel(container));
             container.RegisterType<Core.Utils.Client.IDateTimeOffsetService>(() => Core.Utils.Client.DateTimeOffsetService.Instance);
         }
     }

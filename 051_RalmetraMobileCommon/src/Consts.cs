@@ -7,6 +7,12 @@ namespace Ralmetra.Mobile.Common
     public static class Consts
     {
         /// <summary>
+        /// Words on one page of text (the reader's page, 019 WordsPerRalmetraPage); the reading-time
+        /// estimate takes it as a minute's reading until enough of the user's own time is measured.
+        /// </summary>
+        public const double WordsPerPage = 200.0;
+
+        /// <summary>
         /// Extension (with the dot) of the cover and icon images.
         /// </summary>
         public const string DefaultItemIconExtension = ".jpg";
@@ -24,11 +30,5 @@ namespace Ralmetra.Mobile.Common
         /// Width in pixels of a sample's small cover.
         /// </summary>
         public const int SampleSmallCoverSize = 200;
-
-        /// <summary>
-        /// Words on one page of text (the reader's page, 019 WordsPerRalmetraPage); the reading-time
-        /// estimate takes it as a minute's reading until enough of the user's own time is measured.
-        /// </summary>
-        public const double WordsPerPage = 200.0;
     }
 }

@@ -1,24 +1,20 @@
 namespace Ralmetra.Mobile.Common
 {
     /// <summary>
-    /// Where a downloadable item shown on screen stands (IDownloadableModel.State): a shelf
-    /// publication's download button (016 DroidDownloadStateButton) shows Unknown to Failed; an
-    /// audiobook chapter (AudioChapterModel) goes NotPresent, AddedToDownloadQueue, Progress, Done,
-    /// or Error.
+    /// Download state shown on a cover or list row: a publication's (NotDownloaded, InDownloadQueue,
+    /// NotFinishedDownload, Downloaded) or an audio chapter's (NotPresent, AddedToDownloadQueue,
+    /// Progress, Done, Error).
     /// </summary>
     public enum DownloadableModelState
     {
-        Unknown,
         NotDownloaded,
-        Queued,
-        Pending,
-        Paused,
+        InDownloadQueue,
+        NotFinishedDownload,
         Downloaded,
-        Failed,
         NotPresent,
         AddedToDownloadQueue,
         Progress,
         Done,
-        Error
+        Error,
     }
 }
