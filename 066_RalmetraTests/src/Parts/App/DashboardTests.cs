@@ -21,6 +21,7 @@ using Ralmetra.Mobile.Db.Unlimited.Models;
 using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.Domain.Publications;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Platform;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.Sync.Download.Cover;
@@ -38,7 +39,6 @@ namespace Ralmetra.Tests.Parts.App;
 /// </summary>
 public class DashboardTests
 {
-    private string _root;
     private BookServer _server;
 
     [SetUp]
@@ -46,64 +46,59 @@ public class DashboardTests
     {
         UiThread.Install();
         ImmediateScheduleProvider.Instance.Init(true);
-        AccountSettings.DefaultCountry = Ralmetra.Mobile.I18n.Country.Poland;
-        _root = Directory.CreateTempSubdirectory("dashboard").FullName;
-        var books = Directory.CreateDirectory(Path.Combine(_root, "books")).FullName;
-        File.WriteAllBytes(Path.Combine(books, "book.epub"), TestEpub.Create().ToArray());
-        _server = new BookServer(LocalHttpServer.FreePort(), books, "jan", "secret");
-        _server.Start();
     }
 
-    [TearDown]
-    public void TearDown()
-    {
-        _server.Dispose();
-        Realm.DeleteRealm(AppStartTests.Database.RealmConfiguration);
-        Directory.Delete(_root, true);
-        Application.Current = null;
-    }
-
+    /// <summary>
+    /// Started as AppStartTests starts it (the app's own AppIniter, the server setting pointing at
+    /// the stand-in), with a stored user whose device the stand-in activated.
+    /// </summary>
     [Test]
     public void AfterSync_TheDashboardShowsHeaderStats_TheBookReadLast_AndTheUnpaidAccountsPanel()
     {
-        ContainerIniter.Setup();
-        ContainerIniter.RegisterCommonDependencies();
-        var head = new AppStartTests.AndroidHead();
-        var app = new Ralmetra.App(head);
-        Application.Current = app;
-        head.Init().Wait();
-        var container = IoCContainer.Instance;
-        var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
-        long deviceId = core.ActivateDevice(Encoding.UTF8.GetBytes("jan"), Encoding.UTF8.GetBytes("secret"), Encoding.UTF8.GetBytes("phone")).DeviceId;
-        container.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
-            config.SaveSignUpConfig("jan", "secret", deviceId, Domain.Ralmetra, Option.None<string>()));
-        RegisterWhatTheStartLacks(container);
-        app.NavigateToInitialPage();
-
-        var requestId = Guid.NewGuid();
-        var synced = container.Resolve<ISyncManager>().Synchronize(SyncRequest.SyncAllRequest(requestId)).Wait();
-        Assert.That(synced.Match(id => id.ToString(), e => e.ToString()), Is.EqualTo(requestId.ToString()), () => synced.Match(_ => "", e => e.ToString()).Substring(0, 1500));
-        var book = _server.Library.Books.Single();
-        // The user reads the book that sync brought in (opening it downloads it and records the access).
-        var realmFactory = container.Resolve<IRealmFactory>();
-        realmFactory.WithRealm(realm => realm.Write(() =>
+        var folder = Directory.CreateTempSubdirectory("dashboard").FullName;
+        File.WriteAllBytes(Path.Combine(folder, "book.epub"), TestEpub.Create().ToArray());
+        _server = new BookServer(LocalHttpServer.FreePort(), folder, "jan", "secret");
+        var app = AppStartTests.Start(_server, new AppStartTests.AndroidHead());
+        try
         {
-            var publication = realmFactory.GetRealmRepository<IPublicationSyncRepository>(realm).GetPublicationByRemoteId(book.Id).ValueOr(() => null);
-            publication.UpdateDownloadProgress(100);
-            publication.UpdateLastAccess(DateTimeOffset.UtcNow.Some());
-        }));
+            var container = IoCContainer.Instance;
+            container.Resolve<IAppIniter>().PreInit().Wait();
+            var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
+            long deviceId = core.ActivateDevice(Encoding.UTF8.GetBytes("jan"), Encoding.UTF8.GetBytes("secret"), Encoding.UTF8.GetBytes("phone")).DeviceId;
+            container.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
+                config.SaveSignUpConfig("jan", "secret", deviceId, Domain.Ralmetra, Option.None<string>()));
+            RegisterWhatTheStartLacks(container);
+            app.NavigateToInitialPage();
 
-        using var dashboard = (DashboardViewModel)container.Resolve<IDashboardViewModel>();
-        dashboard.OnNavigatedTo();
-        dashboard.OnBecomeActive();
+            var requestId = Guid.NewGuid();
+            var synced = container.Resolve<ISyncManager>().Synchronize(SyncRequest.SyncAllRequest(requestId)).Wait();
+            Assert.That(synced.Match(id => id.ToString(), e => e.ToString()), Is.EqualTo(requestId.ToString()));
+            var book = _server.Library.Books.Single();
+            // The user reads the book that sync brought in (opening it downloads it and records the access).
+            var realmFactory = container.Resolve<IRealmFactory>();
+            realmFactory.WithRealm(realm => realm.Write(() =>
+            {
+                var publication = realmFactory.GetRealmRepository<IPublicationSyncRepository>(realm).GetPublicationByRemoteId(book.Id).ValueOr(() => null);
+                publication.UpdateDownloadProgress(100);
+                publication.UpdateLastAccess(DateTimeOffset.UtcNow.Some());
+            }));
 
-        Assert.Multiple(() =>
+            using var dashboard = (DashboardViewModel)container.Resolve<IDashboardViewModel>();
+            dashboard.OnNavigatedTo();
+            dashboard.OnBecomeActive();
+
+            Assert.Multiple(() =>
+            {
+                Assert.AreEqual((StringResources.DustOnShelves, StringResources.FindTimeToRead), (dashboard.HeaderTitle, dashboard.HeaderValue));
+                Assert.AreEqual(new[] { book.Title }, dashboard.LastReadItems.Select(model => model.Title).ToArray());
+                Assert.IsTrue(dashboard.HasLastReadItems);
+                Assert.AreEqual(new[] { PanelAction.OpenCatalogue, PanelAction.PriceList }, Actions(dashboard.Panels));
+            });
+        }
+        finally
         {
-            Assert.AreEqual((StringResources.DustOnShelves, StringResources.FindTimeToRead), (dashboard.HeaderTitle, dashboard.HeaderValue));
-            Assert.AreEqual(new[] { book.Title }, dashboard.LastReadItems.Select(model => model.Title).ToArray());
-            Assert.IsTrue(dashboard.HasLastReadItems);
-            Assert.AreEqual(new[] { PanelAction.OpenCatalogue, PanelAction.PriceList }, Actions(dashboard.Panels));
-        });
+            AppStartTests.Stop(_server, folder);
+        }
     }
 
     /// <summary>

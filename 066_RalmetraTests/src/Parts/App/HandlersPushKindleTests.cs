@@ -1,0 +1,219 @@
+using System.Reactive.Linq;
+using Optional;
+using Prism;
+using Prism.Ioc;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+using Ralmetra.Core.Comm.Push;
+using Ralmetra.Core.Comm.Push.Content;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Handlers;
+using Ralmetra.Kindle.Domain;
+using Ralmetra.Kindle.Sync;
+using Ralmetra.Kindle.Sync.Errors;
+using Ralmetra.Kindle.Sync.Events;
+using Ralmetra.Main;
+using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.Common.Events;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Platform;
+using Ralmetra.Mobile.Tests.Utils;
+using Ralmetra.Properties;
+using Ralmetra.Push;
+using Ralmetra.Shelf.KindleFilters;
+using Ralmetra.Sync;
+using Realms;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// Push messages, sync errors and the Kindle shelf in the app as the Android head starts it
+/// (container, App, database with its default settings, event handlers started).
+/// </summary>
+public class HandlersPushKindleTests
+{
+    private static readonly IRealmConfig Database = new FakeRealmConfig();
+
+    private readonly Mock<IMainScreenTabsController> _tabs = new();
+
+    /// <summary>
+    /// The head's part: platform facts, the database, and the notification of a push message,
+    /// which the user opens at once (as MainActivity takes an opened in-app link).
+    /// </summary>
+    private sealed class AndroidHead : IPlatformInitializer, IPushNotificationService
+    {
+        private readonly IMainScreenTabsController _tabs;
+
+        public AndroidHead(IMainScreenTabsController tabs) => _tabs = tabs;
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            var container = IoCContainer.Instance;
+            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));
+            container.RegisterConstant(Database);
+            container.RegisterConstant<IPushNotificationService>(this);
+            container.RegisterConstant(_tabs);
+        }
+
+        public void Show(Message message, PushTokenType tokenType)
+        {
+            if (message.ActionType == PushAction.OpenInAppUrl)
+            {
+                PushEvents.PushOccured.Publish();
+                OpenAppUrlEventsHub.Hub.Publish(message.ActionParam);
+            }
+        }
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+        _ = new Ralmetra.App(new AndroidHead(_tabs.Object));
+        ConfigIniter.InitConfig(IoCContainer.Instance.Resolve<IRealmFactory>(), IoCContainer.Instance.Resolve<IPlatformInfo>());
+        EventHandlers.Init();
+    }
+
+    [TearDown]
+    public void TearDown()
+    {
+        foreach (var handler in IoCContainer.Instance.ResolveAll<IHandleEvent>().OfType<IDisposable>()) handler.Dispose();
+        Realm.DeleteRealm(Database.RealmConfiguration);
+    }
+
+    private static Message InAppUrlMessage(string url, Filter filter)
+    {
+        var message = Message.OpenInAppUrl("New audiobook", "Listen now", url);
+        message.Version = PushProtocol.OpenInAppUrl;
+        message.Filter = filter;
+        return message;
+    }
+
+    [Test]
+    public void PushMessageWithAnAppUrl_OpensThatCataloguePage()
+    {
+        var properties = Mock.Of<IPushProperties>(p => p.IsActivated == Option.Some(false));
+        var message = InAppUrlMessage("/audiobooki/1234", new Filter { TargetUnlimitedGroups = new[] { UnlimitedState.None } });
+        var catalogue = IoCContainer.Instance.Resolve<ISettingsReader>().GetSettings(c => c.CatalogueAddress);
+
+        new PushMessageValidator(properties).Validate(message).MatchNone(() =>
+            IoCContainer.Instance.Resolve<IPushNotificationService>().Show(message, PushTokenType.Fcm));
+
+        _tabs.Verify(t => t.RequestCatalogueTab("https://" + catalogue + "/audiobooki/1234"), Times.Once);
+    }
+
+    [Test]
+    public void AppUrlOpenedBeforeTheHandlerStarts_IsOpenedOnceItStarts()
+    {
+        var handler = IoCContainer.Instance.Resolve<IOpenAppUrlEventsHandler>();
+        handler.Reset();
+
+        OpenAppUrlEventsHub.Hub.Publish("promocje");
+        _tabs.Verify(t => t.RequestCatalogueTab(It.IsAny<string>()), Times.Never);
+        handler.Init();
+
+        _tabs.Verify(t => t.RequestCatalogueTab(It.Is<string>(u => u.EndsWith("/promocje"))), Times.Once);
+    }
+
+    [Test]
+    public void PushToTheMainScreen_ShowsTheDashboard()
+    {
+        PushEvents.PushToMainScreenOccured.Publish();
+
+        _tabs.Verify(t => t.RequestTab(MainScreenTab.Dashboard), Times.Once);
+    }
+
+    [Test]
+    public void Validator_RejectsANewerProtocolBeforeLookingAtTheAction()
+    {
+        var message = InAppUrlMessage("/x", new Filter());
+        message.Version = (PushProtocol)3;
+
+        var rejection = new PushMessageValidator(Mock.Of<IPushProperties>()).Validate(message);
+
+        Assert.AreEqual(PushRejectionReason.IncompatibleVersion, rejection.Map(r => r.Reason).ValueOr(PushRejectionReason.UnsupportedAction));
+    }
+
+    [Test]
+    public void Validator_RejectsAMessageForSignedInUsersOnADeviceNotActivated()
+    {
+        var properties = Mock.Of<IPushProperties>(p => p.IsActivated == Option.Some(false));
+        var message = InAppUrlMessage("/x", new Filter { LoggedIn = true });
+
+        var rejection = new PushMessageValidator(properties).Validate(message);
+
+        Assert.AreEqual(PushRejectionReason.UserNotLoggedIn, rejection.Map(r => r.Reason).ValueOr(PushRejectionReason.UnsupportedAction));
+    }
+
+    private sealed class ShownErrors : PreparingContentErrorHandler
+    {
+        public readonly List<SynchronizeEvents.PreparingContentError> Shown = new();
+
+        public bool Stopped { get; set; }
+
+        public ShownErrors() : base(IoCContainer.Instance)
+        {
+        }
+
+        public override void ShowMessage(SynchronizeEvents.PreparingContentError error)
+        {
+            if (Stopped) return;
+            Shown.Add(error);
+            PreparingContentErrorService.ErrorHandled(error);
+        }
+    }
+
+    [Test]
+    public void PreparingContentError_OfTheSync_IsShownOnceByThePlatformHandler()
+    {
+        var book = Guid.NewGuid();
+        SynchronizeEvents.PreparingContentError.Publish(book, 1);
+        var handler = new ShownErrors();
+
+        handler.Init();
+        SynchronizeEvents.PreparingContentError.Publish(book, 1);
+        handler.Stopped = true;
+
+        CollectionAssert.AreEqual(new[] { book, book }, handler.Shown.Select(e => e.PublicationLocalId));
+    }
+
+    [Test]
+    public void KindleSync_AskedFromTheApp_IsInProgressUntilItsOwnResultComes()
+    {
+        var requests = new List<KindleSyncRequest>();
+        using var requested = IoCContainer.Instance.Resolve<IKindleSyncRequestService>().SyncRequestedStream.Subscribe(requests.Add);
+        var handler = IoCContainer.Instance.Resolve<IKindleSyncHandler>();
+        var inProgress = new List<bool>();
+        using var progress = handler.SyncInProgressStream.Subscribe(inProgress.Add);
+
+        handler.HandleSync();
+        KindleSyncEvents.SyncFinished.Publish(Option.Some<Guid, KindleSynchronizationError>(Guid.NewGuid()));
+        KindleSyncEvents.SyncFinished.Publish(Option.None<Guid, KindleSynchronizationError>(KindleSynchronizationError.AlreadyInProgress(requests.Single().RequestId)));
+
+        Assert.That(inProgress, Is.EqualTo(new[] { false, true, false }));
+    }
+
+    [Test]
+    public void KindleShelfFilters_FollowTheStoredFilters_AndKeepOneOfNewAndRemovedOn()
+    {
+        var writer = IoCContainer.Instance.Resolve<ISettingsWriter>();
+        writer.WriteSettings((IAccountSettings account) => account.RestoreDefaultKindleFilters());
+        using var filters = IoCContainer.Instance.Resolve<IKindleShelfFiltersViewModel>();
+
+        filters.NewFilter.IsActiveChangedCommand.Execute(null);
+
+        Assert.Multiple(() =>
+        {
+            Assert.IsFalse(filters.NewFilter.IsActive);
+            Assert.IsFalse(filters.RemovedFromDeviceFilter.CanBeChanged);
+            Assert.IsFalse(filters.RemovedFromDeviceFilter.IsActiveChangedCommand.CanExecute(null));
+            Assert.IsTrue(filters.LoadedOnDeviceFilter.IsActive);
+        });
+    }
+}
