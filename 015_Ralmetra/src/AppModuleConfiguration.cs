@@ -137,6 +137,16 @@ namespace Ralmetra
             container.RegisterType<IMainCollectionOptionsViewModel, MainCollectionOptionsViewModel>();
             container.RegisterType<IPublicationChooseViewModel, PublicationChooseViewModel>();
             container.RegisterType<ICollectionOptionsViewModel>(() => new CollectionOptionsViewModel(container));
+            var dashboardPanelService = new System.Lazy<Dashboard.DashboardPanelService>(() => new Dashboard.DashboardPanelService(container.Resolve<Mobile.Common.IPlatformInfo>()));
+            container.RegisterType<Dashboard.IDashboardPanelService>(() => dashboardPanelService.Value);
+            container.RegisterType<Dashboard.IHeaderStatsService>(() => new Dashboard.HeaderStatsService(container));
+            var personalizedListsService = new System.Lazy<Dashboard.PersonalizedListsService>(() => new Dashboard.PersonalizedListsService(container));
+            container.RegisterType<Dashboard.IPersonalizedListsService>(() => personalizedListsService.Value);
+            container.RegisterType<Mobile.Domain.Publications.ITimeStatsService>(() => new Mobile.Domain.Publications.TimeStatsService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>().GetInstance()));
+            var syncManager = new System.Lazy<ISyncManager>(() => SyncManager.Create(container));
+            container.RegisterType<ISyncManager>(() => syncManager.Value);
+            container.RegisterType<Dashboard.IDashboardViewModel>(() => new Dashboard.DashboardViewModel(container));
+            container.RegisterType<Core.Utils.Client.IDateTimeOffsetService>(() => Core.Utils.Client.DateTimeOffsetService.Instance);
         }
     }
 }
