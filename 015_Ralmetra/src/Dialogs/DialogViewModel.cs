@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Events;
-using Ralmetra.MobileUI.AppBookReader.Books.Audio.AudioPlayer;
 using Ralmetra.ViewModels;
 using Microsoft.Maui;
 using Optional;

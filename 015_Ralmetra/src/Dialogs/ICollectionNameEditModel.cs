@@ -6,7 +6,7 @@ namespace Ralmetra.Dialogs;
 /// <summary>
 /// Collection name input whose validation may run asynchronously, shown by IsValidating.
 /// </summary>
-public interface ICollectionNameEditModel : IDialogModel<InputDialogResult>
+public interface ICollectionNameEditModel : IDialogModel<Ralmetra.Mobile.Dialogs.InputDialogResult>
 {
     ICommand CancelCommand { get; }
     ICommand ValidateInputCommand { get; }

@@ -3,6 +3,7 @@ using System.Reactive;
 using Optional;
 using Ralmetra.Dialogs.Results;
 using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Shelf.Publication;
 using Ralmetra.Shelf.Publication.PresentationMode;
 using Prism.Navigation;
@@ -14,7 +15,7 @@ namespace Ralmetra.Dialogs;
 /// </summary>
 public interface IRalmetraDialogService : IDialogService
 {
-    IObservable<Results.InputDialogResult> ShowInputCollectionDialog();
+    IObservable<Ralmetra.Mobile.Dialogs.InputDialogResult> ShowInputCollectionDialog();
     IObservable<Results.PasswordActionResult> ShowWrongPasswordDialog();
     IObservable<Option<Country>> ShowChooseCountryDialog();
     IObservable<Unit> ShowPublicationOptions(Guid publicationId, string fromView);
@@ -23,7 +24,7 @@ public interface IRalmetraDialogService : IDialogService
     IObservable<ReportErrorResult> ShowReportErrorDialog();
     IObservable<Results.PasswordActionResult> ShowConfirmPasswordDialog();
     IObservable<Unit> ShowShelfFilters();
-    IObservable<Option<PresentationMode>> ShowChoosePresentationMode(ChoosePresentationMode data);
+    IObservable<Option<Mobile.Common.Data.PresentationMode>> ShowChoosePresentationMode(ChoosePresentationMode data);
     IObservable<Unit> ShowKindleShelfFilters();
     IObservable<Unit> ShowKindleShelfInformation();
     IObservable<Unit> ShowConfigureKindle(NavigationParameters navigationParameters);

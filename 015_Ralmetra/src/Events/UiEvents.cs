@@ -6,7 +6,7 @@ namespace Ralmetra.Events
     /// Messages about the main view's lifecycle; each is a dataless signal published through the
     /// EventsHub.
     /// </summary>
-    public static class UiEvents
+    public static partial class UiEvents
     {
         public class MainViewStarted
         {

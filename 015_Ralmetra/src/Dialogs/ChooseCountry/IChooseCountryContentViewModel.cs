@@ -1,6 +1,6 @@
 using System.Windows.Input;
 using Optional;
-using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.I18n;
 
 namespace Ralmetra.Dialogs.ChooseCountry;
 
