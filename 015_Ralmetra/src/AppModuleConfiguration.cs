@@ -1,6 +1,12 @@
+using Ralmetra.Dialogs;
+using Ralmetra.Dialogs.Password;
 using Ralmetra.Handlers;
 using Ralmetra.Main;
+using Ralmetra.MainMenu;
+using Ralmetra.MainMenu.LegalInfo;
+using Ralmetra.MainMenu.Settings;
 using Ralmetra.Mobile.Common.App;
+using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Navigation;
@@ -36,6 +42,17 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
             container.RegisterType(() => new MainViewModel(container));
             container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>()), Constants.Views.MainView);
+            var mainMenuModel = new System.Lazy<MainMenuModel>(() => new MainMenuModel(container));
+            container.RegisterType<IMainMenuModel>(() => mainMenuModel.Value);
+            container.RegisterType<IMainMenuViewModel>(() => new MainMenuViewModel(container));
+            container.RegisterType<IAppSettingsViewModel>(() => new AppSettingsViewModel(container));
+            container.RegisterType<IChangeThemeViewModel>(() => new ChangeThemeViewModel(container));
+            container.RegisterType<IChangeCountryViewModel>(() => new ChangeCountryViewModel(container));
+            container.RegisterType<IMainSettingsViewModel>(() => new MainSettingsViewModel(container));
+            container.RegisterType<ILegalInfoViewModel>(() => new LegalInfoViewModel(container));
+            container.RegisterType<IDeleteAccountViewModel>(() => new DeleteAccountViewModel(container.Resolve<IRalmetraDialogService>(), container.Resolve<ISettingsReader>()));
+            container.RegisterType<Page>(() => new PasswordActionDialogView(new PasswordActionDialogViewModel()), Constants.Views.PasswordActionDialogView);
+            SingleEventHandler.Register<Mobile.Db.Events.AccountSettingsEvents.ThemeModeChanged>(() => new ThemeModeChangedHandler());
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows.Input;
 using Prism.Commands;
+using Prism.Mvvm;
 
 namespace Ralmetra.Dialogs;
 
@@ -9,7 +10,7 @@ namespace Ralmetra.Dialogs;
 /// A dialog model whose buttons each give one result: the first button pressed gives the result
 /// and completes the stream (a later press adds nothing).
 /// </summary>
-public abstract class SingleResultDialogModel<T> : IDialogModel<T>
+public abstract class SingleResultDialogModel<T> : BindableBase, IDialogModel<T>
 {
     private readonly AsyncSubject<T> _result = new();
 
@@ -17,7 +18,7 @@ public abstract class SingleResultDialogModel<T> : IDialogModel<T>
 
     protected ICommand ResultCommand(T result) => new DelegateCommand(() => Close(result));
 
-    private void Close(T result)
+    protected void Close(T result)
     {
         if (_result.IsCompleted)
         {

@@ -1,7 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using Ralmetra.Core.Utils.Client;
-using Ralmetra.Events.AppEvents;
+using static Ralmetra.Events.AppEvents;
 using Ralmetra.Mobile.Db.Events;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
@@ -34,7 +34,7 @@ namespace Ralmetra.Handlers
                 var themeMode = IoCContainer.Instance.Resolve<ISettingsReader>()
                     .GetSettings<Mobile.Common.Data.UITheme>(s => s.Theme);
 
-                AppTheme.ThemeFor(themeMode);
+                Theme.AppTheme.ThemeFor(themeMode);
             }).RunInUI().Subscribe();
         }
     }

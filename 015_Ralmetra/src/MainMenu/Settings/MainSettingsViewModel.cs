@@ -5,10 +5,10 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
 using Ralmetra.Main;
-using Ralmetra.Mobile.Common.Events.AnalyticsEvents;
-using Ralmetra.Mobile.Common.Events.DomainEvents;
+using static Ralmetra.Mobile.Common.Events.AnalyticsEvents;
+using static Ralmetra.Mobile.Common.Events.DomainEvents;
 using Ralmetra.Mobile.Common.Requests;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
@@ -53,14 +53,14 @@ namespace Ralmetra.MainMenu.Settings
 
             EventsStream<Microsoft.Maui.ApplicationModel.AppTheme>()
                 .ObserveOnUI()
-                .Subscribe(appTheme => Publish(StatusBarStyleRequested.AppThemeConsistentStatusBar()))
+                .Subscribe(appTheme => StatusBarStyleRequested.AppThemeConsistentStatusBar().Publish())
                 .DisposeWith(_localSubscriptions);
 
             Title = StringResources.AppSettings;
 
             // Not added to _localSubscriptions, so title updates outlive ClearSubscriptions.
             // Pulling the current value sets the title for index 0 straight away.
-            this.ObserveForChange(vm => vm.ViewIndex, pullCurrentValue: true)
+            this.ObserveForChange(vm => vm.ViewIndex, pushNow: true)
                 .RunInUIObserveOnUI()
                 .Subscribe(_ => UpdateTitle());
 
@@ -107,7 +107,7 @@ namespace Ralmetra.MainMenu.Settings
 
         private void HandleChangeThemeRequest()
         {
-            ScreenShown.Publish(nameof(ChangeThemeView));
+            ScreenShown.Publish(Constants.Views.ChangeThemeView);
             // Indices are 0 for general, 1 for country and 2 for theme. They must match
             // UpdateTitle.
             ViewIndex = 2;
@@ -127,7 +127,7 @@ namespace Ralmetra.MainMenu.Settings
 
         private void HandleChangeCountryRequest()
         {
-            ScreenShown.Publish(nameof(ChangeCountryView));
+            ScreenShown.Publish(Constants.Views.ChangeCountryView);
             ViewIndex = 1;
         }
 
@@ -151,8 +151,8 @@ namespace Ralmetra.MainMenu.Settings
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
-            Publish(StatusBarStyleRequested.AppThemeConsistentStatusBar());
-            ScreenShown.Publish(nameof(MainSettingsView));
+            StatusBarStyleRequested.AppThemeConsistentStatusBar().Publish();
+            ScreenShown.Publish(Constants.Views.MainSettingsView);
         }
 
         private async Task NavigateBack()
@@ -173,7 +173,7 @@ namespace Ralmetra.MainMenu.Settings
 
                 // The dark status bar is restored only when leaving settings entirely, not when
                 // returning from a sub-view.
-                Publish(StatusBarStyleRequested.AlwaysDarkStatusBar());
+                StatusBarStyleRequested.AlwaysDarkStatusBar().Publish();
                 await _navigationService.GoBack(true);
                 AppSettingsClosed.Publish();
             }

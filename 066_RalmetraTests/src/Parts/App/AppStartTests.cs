@@ -33,7 +33,7 @@ public class AppStartTests
     /// The database of every start in these tests (in memory): the factories that read settings
     /// keep the first one they are given.
     /// </summary>
-    private static readonly IRealmConfig Database = new FakeRealmConfig();
+    internal static readonly IRealmConfig Database = new FakeRealmConfig();
 
     private Ralmetra.App _app;
 
@@ -41,9 +41,9 @@ public class AppStartTests
     /// What the Android head registers for the start: the platform's facts and where the database
     /// is. Its app initer opens the database and fills in the default settings.
     /// </summary>
-    private class AndroidHead : IPlatformInitializer, IAppIniter
+    internal class AndroidHead : IPlatformInitializer, IAppIniter
     {
-        public void RegisterTypes(IContainerRegistry containerRegistry)
+        public virtual void RegisterTypes(IContainerRegistry containerRegistry)
         {
             var container = IoCContainer.Instance;
             container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));

@@ -1,0 +1,222 @@
+using System.Reactive;
+using System.Reactive.Linq;
+using Microsoft.Maui.Controls;
+using Mopups.Interfaces;
+using Optional;
+using Prism;
+using Prism.Ioc;
+using Ralmetra.Core.Comm;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Dialogs;
+using Ralmetra.Dialogs.Password;
+using Ralmetra.Main;
+using Ralmetra.MainMenu;
+using Ralmetra.MainMenu.LegalInfo;
+using Ralmetra.MainMenu.Settings;
+using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Common.App;
+using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.Domain;
+using Ralmetra.Mobile.Domain.Publications;
+using Ralmetra.Mobile.Domain.Samples;
+using Ralmetra.Mobile.I18n;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Localization;
+using Ralmetra.Mobile.Platform;
+using Ralmetra.Mobile.Sync;
+using Ralmetra.Mobile.Sync.Connection;
+using Ralmetra.Mobile.Sync.Errors;
+using Ralmetra.Mobile.UI;
+using Ralmetra.Theme;
+using Ralmetra.ViewModels.OnBoarding;
+using Ralmetra.Views;
+using Realms;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// The main menu and settings on the app started as the Android head starts it. The parts that
+/// other issues bring (the tabs controller, the user manager, the connection and country
+/// services) are mocks registered as the head would register them.
+/// </summary>
+public class MenuTests
+{
+    private Ralmetra.App _app;
+    private readonly Mock<ICountryService> _countryService = new();
+    private readonly Mock<IConnectionFactory> _connectionFactory = new();
+
+    /// <summary>
+    /// The Android head's part: the platform, the database, its dialog service (toasts and snack
+    /// bars are the platform's) and the services of other issues.
+    /// </summary>
+    private class AndroidHead : AppStartTests.AndroidHead
+    {
+        private readonly MenuTests _tests;
+
+        public AndroidHead(MenuTests tests) => _tests = tests;
+
+        public override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            base.RegisterTypes(containerRegistry);
+            var container = IoCContainer.Instance;
+            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.AppVersion == "1.0" && p.DocumentsDir == Path.GetTempPath()));
+            var dialogs = new HeadDialogService();
+            container.RegisterConstant<IDialogService>(dialogs);
+            container.RegisterConstant<IRalmetraDialogService>(dialogs);
+            container.RegisterConstant<ISnackBarService>(dialogs);
+            container.RegisterConstant(Mock.Of<IBluetoothPermissionService>());
+            container.RegisterConstant(Mock.Of<IMainScreenTabsController>());
+            container.RegisterConstant(_tests._countryService.Object);
+            container.RegisterConstant(_tests._connectionFactory.Object);
+            container.RegisterConstant(Mock.Of<Mobile.Sync.IConnectivity>(c => c.IsConnected));
+            container.RegisterConstant(Mock.Of<IAppInfoStorage>());
+            container.RegisterConstant(Mock.Of<IPublicationContentService>());
+            container.RegisterConstant(Mock.Of<ISampleRemoveWorkflow>());
+            container.RegisterConstant(Mock.Of<IPublicationFileService>());
+            container.RegisterConstant(Mock.Of<Kindle.Sync.IKindleSyncManager>(m => m.IsSynchronizing == Observable.Return(false)));
+            container.RegisterConstant(Mock.Of<Kindle.Sync.IKindleTransferManager>(m => m.IsTransferring == Observable.Return(false)));
+            var userManager = new Mock<IUserManager>();
+            userManager.Setup(u => u.Logout()).Returns(Observable.Defer(() =>
+            {
+                new LogoutWorkflow(IoCContainer.Instance).Logout();
+                return Observable.Return(Option.Some<Unit, LogoutError>(Unit.Default));
+            }));
+            container.RegisterConstant(userManager.Object);
+        }
+    }
+
+    private sealed class HeadDialogService : DialogService
+    {
+        public override void ShowToast(string message)
+        {
+        }
+
+        public override void DismissSnackBar()
+        {
+        }
+
+        protected override void ShowSnackBar(string message, Option<Action> onCancel, Option<Action> onDismiss)
+        {
+        }
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        AccountSettings.DefaultCountry = Country.Poland;
+        Start();
+        new AndroidHead(this).Init().Wait();
+    }
+
+    [TearDown]
+    public void TearDown()
+    {
+        IoCContainer.Instance.Resolve<IPopupNavigation>().PopAllAsync(false).Wait();
+        AppTheme.ThemeFor(UITheme.Light);
+        Realm.DeleteRealm(AppStartTests.Database.RealmConfiguration);
+        Application.Current = null;
+    }
+
+    private void Start()
+    {
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+        _app = new Ralmetra.App(new AndroidHead(this));
+        Application.Current = _app;
+    }
+
+    private static void SignIn() =>
+        IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
+            config.SaveSignUpConfig("reader", "secret1", 7, Domain.PLAY, Option.None<string>()));
+
+    private Page Shown => _app.GetWindow(_app).Page is NavigationPage nav
+        ? nav.Navigation.ModalStack.LastOrDefault() ?? nav.CurrentPage
+        : null;
+
+    [Test]
+    public void ChangingTheTheme_AppliesTheDarkColors_AndIsKeptAfterARestart()
+    {
+        SignIn();
+        _app.NavigateToInitialPage();
+        var settings = IoCContainer.Instance.Resolve<IMainSettingsViewModel>();
+
+        settings.SettingsViewModel.ToggleThemeCommand.Execute(null);
+        settings.ChangeThemeViewModel.ModeSelectedCommand.Execute(settings.ChangeThemeViewModel.Modes.Single(m => m.Item == UITheme.Dark));
+
+        Assert.AreEqual(2, settings.ViewIndex);
+        Assert.IsFalse(AppTheme.Current.IsLight);
+        Assert.AreEqual(DarkColors.DialogBackground, AppTheme.Current.DialogBackground);
+        Assert.AreEqual(Microsoft.Maui.ApplicationModel.AppTheme.Dark, _app.UserAppTheme);
+
+        Start();
+        _app.NavigateToInitialPage();
+
+        Assert.AreEqual(UITheme.Dark, IoCContainer.Instance.Resolve<ISettingsReader>().GetSettings((IAccountSettings a) => a.Theme));
+        Assert.IsTrue(IoCContainer.Instance.Resolve<IChangeThemeViewModel>().Modes.Single(m => m.Item == UITheme.Dark).IsSelected);
+    }
+
+    [Test]
+    public void ChangingTheCountry_StoresTheServerAddressResolvedForIt()
+    {
+        var germany = new ServerConfig("https://127.0.0.1:1/de/sync", "https://127.0.0.1:1/de/", DateTimeOffset.Now.AddDays(1));
+        _countryService.Setup(c => c.ResolveServerAddress(Country.Germany)).Returns(Option.Some<ServerConfig, ResolveServerAddressError>(germany));
+        _app.NavigateToInitialPage();
+        var settings = IoCContainer.Instance.Resolve<IMainSettingsViewModel>();
+        var resolved = settings.ChangeCountryViewModel.CountryAddressResolvedStream.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).Replay();
+        resolved.Connect();
+
+        settings.SettingsViewModel.ChangeCountryCommand.Execute(null);
+        settings.ChangeCountryViewModel.SwitchToGermanyCommand.Execute(null);
+        resolved.Wait();
+
+        var reader = IoCContainer.Instance.Resolve<ISettingsReader>();
+        Assert.AreEqual(Country.Germany, reader.GetSettings((IAccountSettings a) => a.Country));
+        Assert.AreEqual(germany.SyncAddress, reader.GetSettings((IAppConfig c) => c.ServerAddress));
+        Assert.IsTrue(settings.ChangeCountryViewModel.AreGermanySelected);
+        _countryService.Verify(c => c.ChangeUiToCountry(Country.Germany));
+    }
+
+    [Test]
+    public void LoggingOutFromTheMenu_ReturnsToTheWelcomePage_AndClearsTheUsersBooks()
+    {
+        SignIn();
+        var realms = IoCContainer.Instance.Resolve<IRealmFactory>();
+        realms.WithRealm(realm => realms.GetRealmRepository<IPublicationWriteRepository>(realm).CreatePublication("Dune"));
+        _app.NavigateToInitialPage();
+        Assert.IsInstanceOf<MainView>(Shown);
+
+        IoCContainer.Instance.Resolve<IMainMenuViewModel>().LogoutCommand.Execute(null);
+
+        Assert.IsInstanceOf<WelcomeView>(Shown);
+        realms.WithRealm(realm =>
+        {
+            Assert.That(realms.GetRealmRepository<IPublicationRepository>(realm).GetAllPublications(), Is.Empty);
+            Assert.That(realms.GetRealmRepository<ISettingsRepository>(realm).AppConfig.IsUserLoggedIn, Is.False);
+        });
+    }
+
+    [Test]
+    public void DeletingTheAccount_AsksForThePassword_AndRefusesAnEmptyOne()
+    {
+        SignIn();
+        _app.NavigateToInitialPage();
+        var deleteAccount = IoCContainer.Instance.Resolve<IDeleteAccountViewModel>();
+
+        deleteAccount.DeleteAccountCommand.Execute(null);
+        var dialog = IoCContainer.Instance.Resolve<IPopupNavigation>().PopupStack.LastOrDefault();
+        Assert.IsInstanceOf<PasswordActionDialogView>(dialog);
+        var password = ((PasswordActionDialogViewModel)dialog.BindingContext).Model;
+        password.RightActionCommand.Execute(null);
+
+        Assert.IsTrue(password.HasPasswordError);
+        Assert.AreEqual(StringResources.PasswordEmptyWarning, password.PasswordError);
+        _connectionFactory.Verify(f => f.CreateCatalogue(), Times.Never);
+        Assert.IsTrue(IoCContainer.Instance.Resolve<ISettingsReader>().GetSettings((IAppConfig c) => c.IsUserLoggedIn));
+    }
+}
