@@ -7,6 +7,7 @@ using Prism;
 using Prism.Ioc;
 using Ralmetra.Core.Comm;
 using Ralmetra.Core.Utils.Client;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Dialogs;
 using Ralmetra.Dialogs.Password;
 using Ralmetra.Main;
@@ -107,6 +108,8 @@ public class MenuTests
     [SetUp]
     public void SetUp()
     {
+        _countryService.Reset();
+        _connectionFactory.Reset();
         UiThread.Install();
         ImmediateScheduleProvider.Instance.Init(true);
         AccountSettings.DefaultCountry = Country.Poland;
@@ -218,5 +221,44 @@ public class MenuTests
         Assert.AreEqual(StringResources.PasswordEmptyWarning, password.PasswordError);
         _connectionFactory.Verify(f => f.CreateCatalogue(), Times.Never);
         Assert.IsTrue(IoCContainer.Instance.Resolve<ISettingsReader>().GetSettings((IAppConfig c) => c.IsUserLoggedIn));
+    }
+
+    [Test]
+    public void ChangingTheCountry_WhenItsAddressCannotBeResolved_KeepsTheCountryAndAddress()
+    {
+        _countryService.Setup(c => c.ResolveServerAddress(Country.Germany)).Returns(Option.None<ServerConfig, ResolveServerAddressError>(ResolveServerAddressError.NoNetworkError));
+        _app.NavigateToInitialPage();
+        var reader = IoCContainer.Instance.Resolve<ISettingsReader>();
+        var address = reader.GetSettings((IAppConfig c) => c.ServerAddress);
+        var country = IoCContainer.Instance.Resolve<MainMenu.Settings.IChangeCountryViewModel>();
+        var done = ((System.ComponentModel.INotifyPropertyChanged)country).PropertyChangedAsObservable()
+            .Where(e => e.PropertyName == nameof(MainMenu.Settings.IChangeCountryViewModel.IsResolvingServerAddress) && !country.IsResolvingServerAddress)
+            .FirstAsync().Timeout(TimeSpan.FromSeconds(10)).Replay();
+        done.Connect();
+
+        country.SwitchToGermanyCommand.Execute(null);
+        done.Wait();
+
+        Assert.AreEqual(Country.Poland, reader.GetSettings((IAccountSettings a) => a.Country));
+        Assert.AreEqual(address, reader.GetSettings((IAppConfig c) => c.ServerAddress));
+        _countryService.Verify(c => c.ChangeUiToCountry(It.IsAny<Country>()), Times.Never);
+    }
+
+    [Test]
+    public void PasswordDialog_ItsLeftAction_ClosesItAndGoesBackToTheLegalInformation()
+    {
+        SignIn();
+        _app.NavigateToInitialPage();
+        var deleteAccount = IoCContainer.Instance.Resolve<IDeleteAccountViewModel>();
+        var wentBack = false;
+        using var back = deleteAccount.NavigateBackStream.Subscribe(_ => wentBack = true);
+        var popups = IoCContainer.Instance.Resolve<IPopupNavigation>();
+        deleteAccount.DeleteAccountCommand.Execute(null);
+        var dialog = (PasswordActionDialogViewModel)popups.PopupStack.Last().BindingContext;
+
+        dialog.Model.LeftActionCommand.Execute(null);
+
+        Assert.IsEmpty(popups.PopupStack);
+        Assert.IsTrue(wentBack);
     }
 }
