@@ -5,6 +5,7 @@ using Mopups.Interfaces;
 using Optional;
 using Prism.Navigation;
 using Ralmetra.Core.Utils.Client;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Dialogs.Password;
 using Ralmetra.Dialogs.RateApp;
 using Ralmetra.Dialogs.ReportError;
@@ -42,6 +43,32 @@ public abstract class DialogService : IRalmetraDialogService, ISnackBarService
     public IObservable<DialogResult> ShowMessage<TEvent>(IMessageDialogModel model) => ShowMessage(model);
 
     public abstract void ShowToast(string message);
+
+    public void AskQuestion(IMessageDialogModel model, Action onAllow, Action onDisallow) =>
+        ShowMessage(model)
+            .ObserveOnUI()
+            .Subscribe(result =>
+            {
+                if (result is DialogResult.Positive or DialogResult.PositiveChecked)
+                {
+                    onAllow();
+                }
+                else
+                {
+                    onDisallow();
+                }
+            });
+
+    public virtual bool IsShowingDialog
+    {
+        get
+        {
+            lock (_sync)
+            {
+                return _shown.Count > 0;
+            }
+        }
+    }
 
     public virtual IObservable<Unit> ShowPublicationRatingView(Guid publicationId, string fromView) =>
         ShowPublicationOptions(publicationId, fromView);
@@ -122,8 +149,8 @@ public abstract class DialogService : IRalmetraDialogService, ISnackBarService
 
     /// <summary>
     /// Navigates to the popup on subscription and gives its first result, closing the popup;
-    /// a popup closed without a result (its page popped) gives nothingChosen; unsubscribing
-    /// before that closes it too.
+    /// a popup closed without a result (its page popped), or one that could not be shown, gives
+    /// nothingChosen; unsubscribing before that closes it too.
     /// </summary>
     private IObservable<TResult> Open<TResult>(string view, INavigationParameters parameters, IObservable<TResult> result, TResult nothingChosen, bool isSheet, bool allowRepeat)
     {
@@ -173,8 +200,10 @@ public abstract class DialogService : IRalmetraDialogService, ISnackBarService
             Navigation.NavigateTo(view, parameters).Subscribe(
                 opened => opened.MatchNone(error =>
                 {
+                    this.LogWarning($"Dialog {view} could not be shown", error);
                     Close();
-                    observer.OnError(error);
+                    observer.OnNext(nothingChosen);
+                    observer.OnCompleted();
                 }),
                 _ => { });
 
