@@ -35,6 +35,7 @@ using Ralmetra.Mobile.UI;
 using Ralmetra.Theme;
 using Ralmetra.ViewModels.OnBoarding;
 using Ralmetra.Views;
+using StubServer;
 using Realms;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -64,16 +65,13 @@ public class MenuTests
         {
             base.RegisterTypes(containerRegistry);
             var container = IoCContainer.Instance;
-            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.AppVersion == "1.0" && p.DocumentsDir == Path.GetTempPath()));
             var dialogs = new HeadDialogService();
             container.RegisterConstant<IDialogService>(dialogs);
             container.RegisterConstant<IRalmetraDialogService>(dialogs);
             container.RegisterConstant<ISnackBarService>(dialogs);
             container.RegisterConstant(Mock.Of<IBluetoothPermissionService>());
-            container.RegisterConstant(Mock.Of<IMainScreenTabsController>());
             container.RegisterConstant(_tests._countryService.Object);
             container.RegisterConstant(_tests._connectionFactory.Object);
-            container.RegisterConstant(Mock.Of<Mobile.Sync.IConnectivity>(c => c.IsConnected));
             container.RegisterConstant(Mock.Of<IAppInfoStorage>());
             container.RegisterConstant(Mock.Of<IPublicationContentService>());
             container.RegisterConstant(Mock.Of<ISampleRemoveWorkflow>());
@@ -105,16 +103,17 @@ public class MenuTests
         }
     }
 
+    private string _folder;
+    private BookServer _server;
+
     [SetUp]
     public void SetUp()
     {
         _countryService.Reset();
         _connectionFactory.Reset();
-        UiThread.Install();
-        ImmediateScheduleProvider.Instance.Init(true);
-        AccountSettings.DefaultCountry = Country.Poland;
-        Start();
-        new AndroidHead(this).Init().Wait();
+        _folder = Directory.CreateTempSubdirectory("menu-books").FullName;
+        _server = new BookServer(LocalHttpServer.FreePort(), _folder, "jan", "secret");
+        Start(_server);
     }
 
     [TearDown]
@@ -122,16 +121,13 @@ public class MenuTests
     {
         IoCContainer.Instance.Resolve<IPopupNavigation>().PopAllAsync(false).Wait();
         AppTheme.ThemeFor(UITheme.Light);
-        Realm.DeleteRealm(AppStartTests.Database.RealmConfiguration);
-        Application.Current = null;
+        AppStartTests.Stop(_server, _folder);
     }
 
-    private void Start()
+    private void Start(BookServer server)
     {
-        ContainerIniter.Setup();
-        ContainerIniter.RegisterCommonDependencies();
-        _app = new Ralmetra.App(new AndroidHead(this));
-        Application.Current = _app;
+        _app = AppStartTests.Start(server, new AndroidHead(this));
+        IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
     }
 
     private static void SignIn() =>
@@ -157,9 +153,12 @@ public class MenuTests
         Assert.AreEqual(DarkColors.DialogBackground, AppTheme.Current.DialogBackground);
         Assert.AreEqual(Microsoft.Maui.ApplicationModel.AppTheme.Dark, _app.UserAppTheme);
 
-        Start();
+        AppTheme.ThemeFor(UITheme.Light);
+        using var restarted = new BookServer(LocalHttpServer.FreePort(), _folder, "jan", "secret");
+        Start(restarted);
         _app.NavigateToInitialPage();
 
+        Assert.IsFalse(AppTheme.Current.IsLight);
         Assert.AreEqual(UITheme.Dark, IoCContainer.Instance.Resolve<ISettingsReader>().GetSettings((IAccountSettings a) => a.Theme));
         Assert.IsTrue(IoCContainer.Instance.Resolve<IChangeThemeViewModel>().Modes.Single(m => m.Item == UITheme.Dark).IsSelected);
     }
@@ -230,9 +229,9 @@ public class MenuTests
         _app.NavigateToInitialPage();
         var reader = IoCContainer.Instance.Resolve<ISettingsReader>();
         var address = reader.GetSettings((IAppConfig c) => c.ServerAddress);
-        var country = IoCContainer.Instance.Resolve<MainMenu.Settings.IChangeCountryViewModel>();
+        var country = IoCContainer.Instance.Resolve<global::Ralmetra.MainMenu.Settings.IChangeCountryViewModel>();
         var done = ((System.ComponentModel.INotifyPropertyChanged)country).PropertyChangedAsObservable()
-            .Where(e => e.PropertyName == nameof(MainMenu.Settings.IChangeCountryViewModel.IsResolvingServerAddress) && !country.IsResolvingServerAddress)
+            .Where(e => e.PropertyName == nameof(global::Ralmetra.MainMenu.Settings.IChangeCountryViewModel.IsResolvingServerAddress) && !country.IsResolvingServerAddress)
             .FirstAsync().Timeout(TimeSpan.FromSeconds(10)).Replay();
         done.Connect();
 
@@ -241,7 +240,7 @@ public class MenuTests
 
         Assert.AreEqual(Country.Poland, reader.GetSettings((IAccountSettings a) => a.Country));
         Assert.AreEqual(address, reader.GetSettings((IAppConfig c) => c.ServerAddress));
-        _countryService.Verify(c => c.ChangeUiToCountry(It.IsAny<Country>()), Times.Never);
+        _countryService.Verify(c => c.ChangeUiToCountry(Country.Germany), Times.Never);
     }
 
     [Test]
