@@ -1,8 +1,12 @@
 using Ralmetra.ChooseCountry;
 using Ralmetra.Dialogs;
+using Ralmetra.Dialogs.Password;
 using Ralmetra.Handlers;
 using Ralmetra.Kindle.Sync;
 using Ralmetra.Main;
+using Ralmetra.MainMenu;
+using Ralmetra.MainMenu.LegalInfo;
+using Ralmetra.MainMenu.Settings;
 using Ralmetra.Mobile.Common.App;
 using Ralmetra.Mobile.Common.Properties;
 using Ralmetra.Mobile.Db.Settings;
@@ -147,6 +151,18 @@ namespace Ralmetra
             container.RegisterType<ISyncManager>(() => syncManager.Value);
             container.RegisterType<Dashboard.IDashboardViewModel>(() => new Dashboard.DashboardViewModel(container));
             container.RegisterType<Core.Utils.Client.IDateTimeOffsetService>(() => Core.Utils.Client.DateTimeOffsetService.Instance);
+            var mainMenuModel = new System.Lazy<MainMenuModel>(() => new MainMenuModel(container));
+            container.RegisterType<IMainMenuModel>(() => mainMenuModel.Value);
+            container.RegisterType<IMainMenuViewModel>(() => new MainMenuViewModel(container));
+            container.RegisterType<IAppSettingsViewModel>(() => new AppSettingsViewModel(container));
+            container.RegisterType<IChangeThemeViewModel>(() => new ChangeThemeViewModel(container));
+            container.RegisterType<MainMenu.Settings.IChangeCountryViewModel>(() => new MainMenu.Settings.ChangeCountryViewModel(container));
+            container.RegisterType<IMainSettingsViewModel>(() => new MainSettingsViewModel(container));
+            container.RegisterType<ILegalInfoViewModel>(() => new LegalInfoViewModel(container));
+            container.RegisterType<IDeleteAccountViewModel>(() => new DeleteAccountViewModel(container.Resolve<IRalmetraDialogService>(), container.Resolve<ISettingsReader>()));
+            container.RegisterType<Page>(() => new PasswordActionDialogView(new PasswordActionDialogViewModel()), Constants.Views.PasswordActionDialogView);
+            SingleEventHandler.Register<Mobile.Db.Events.AccountSettingsEvents.ThemeModeChanged>(() => new ThemeModeChangedHandler());
+            container.RegisterType<IAppLegalInfoViewModel>(() => new AppLegalInfoViewModel(container));
         }
     }
 }
