@@ -51,6 +51,18 @@ namespace Ralmetra
             var mainScreenTabs = new System.Lazy<MainScreenTabsService>(() => new MainScreenTabsService());
             container.RegisterType<IMainScreenTabsService>(() => mainScreenTabs.Value);
             container.RegisterType<IMainScreenTabsController>(() => mainScreenTabs.Value);
+            var audioFileNotifications = new System.Lazy<Core.AudioPlayer.Services.Player.AudioFileNotificationService>(() => new Core.AudioPlayer.Services.Player.AudioFileNotificationService());
+            container.RegisterType<Core.AudioPlayer.Services.Player.IAudioFileNotificationService>(() => audioFileNotifications.Value);
+            container.RegisterType<Core.AudioPlayer.Services.Player.IAudioFileNotificationController>(() => audioFileNotifications.Value);
+            container.RegisterType<Core.AudioPlayer.Services.IAudioDecoderService>(() => new Mobile.Shared.AudioDecoderService());
+            var audioPlayer = new System.Lazy<Core.AudioPlayer.Services.Player.AudioPlayerService>(() => new Core.AudioPlayer.Services.Player.AudioPlayerService(container.Resolve<Core.AudioPlayer.Services.Player.IAudioLibrary>(), container.Resolve<Core.AudioPlayer.Services.Player.IAudioFileNotificationService>(), container.Resolve<Core.Utils.Client.IScheduleProvider>(), container.Resolve<Core.AudioPlayer.Services.ILogService>()));
+            container.RegisterType<Core.AudioPlayer.Services.Player.IAudioPlayerService>(() => audioPlayer.Value);
+            var sleepMode = new System.Lazy<Player.SleepModeService>(() => new Player.SleepModeService(container));
+            container.RegisterType<Player.ISleepModeService>(() => sleepMode.Value);
+            container.RegisterType<Player.ISleepModeStateModel>(() => new Player.SleepModeStateModel(container));
+            container.RegisterType<Player.Toc.IAudioBookmarksViewModel>(() => new Player.Toc.AudioBookmarksViewModel(container));
+            container.RegisterType<Player.IPlayerViewModel>(() => new Player.PlayerViewModel(container));
+            container.RegisterType<Page>(() => new Player.PlayerView(container.Resolve<Player.IPlayerViewModel>()), Constants.Views.PlayerView);
         }
     }
 }

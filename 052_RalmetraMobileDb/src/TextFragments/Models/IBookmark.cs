@@ -15,5 +15,9 @@ namespace Ralmetra.Mobile.Db.TextFragments.Models
         long TextStart { get; }
 
         Option<string> Name { get; }
+
+        System.Guid LocalId { get; }
+
+        System.DateTimeOffset CreatedDate { get; }
     }
 }

@@ -1,0 +1,152 @@
+using Ralmetra.Controls;
+using Ralmetra.Controls.Converters;
+using Microsoft.Maui.Controls;
+using Optional;
+
+namespace Ralmetra.Player
+{
+	/// <summary>
+	/// The player page, built in code from the bindings of PlayerView.xaml.cs: the top bar (close,
+	/// table of contents, car view, reader, settings, bookmark), the cover, the sleep timer, the
+	/// jump-back bar, the transport row (previous chapter, jump back, play/pause or the download
+	/// state, jump forward, next chapter) and the playback speed.
+	/// </summary>
+	public partial class PlayerView
+	{
+		private readonly IPlayerViewModel _viewModel;
+		private readonly Label _leftToPlayLabel;
+
+		public PlayerView(IPlayerViewModel viewModel)
+		{
+			NavigationPage.SetHasNavigationBar(this, false);
+			BindingContext = _viewModel = viewModel;
+
+			_leftToPlayLabel = new Label();
+			_leftToPlayLabel.SetBinding(Label.TextProperty, new Binding(nameof(PlayerViewModel.LeftToPlay)));
+			var positionLabel = new Label();
+			positionLabel.SetBinding(Label.TextProperty, new Binding(nameof(PlayerViewModel.CurrentPosition)));
+			var titleLabel = new Label();
+			titleLabel.SetBinding(Label.TextProperty, new Binding(nameof(PlayerViewModel.AudiobookTitle)));
+			var chapterLabel = new Label();
+			chapterLabel.SetBinding(Label.TextProperty, new Binding(nameof(PlayerViewModel.VoiceOverChapterTitle)));
+
+			var background = new Image { Aspect = Microsoft.Maui.Aspect.AspectFill, Opacity = 0.3 };
+			background.SetBinding(Image.SourceProperty, CreateBackgroundUrlBinding());
+			var cover = new Image { Aspect = Microsoft.Maui.Aspect.AspectFit };
+			cover.SetBinding(Image.SourceProperty, CreateCoverUrlBinding());
+
+			var switchToReader = CommandButton("Reader", CreateSwitchToReaderCommandBinding());
+			switchToReader.SetBinding(IsVisibleProperty, CreateCanShowSwitchToReaderBinding());
+			var topBar = Row(
+				CommandButton("Close", CreateCloseViewCommandBinding()),
+				Hidden(CommandButton("Contents", CreateShowTableOfContentCommandBinding()), CreateIsSampleBinding()),
+				CommandButton("Car", CreateChangeDisplayViewTypeCommandBinding()),
+				switchToReader,
+				CommandButton("Settings", CreateShowSettingsCommandBinding()),
+				Hidden(CommandButton("Bookmark", CreateToggleBookmarkCommandBinding()), CreateIsSampleBinding()));
+
+			var sleepMode = CommandButton("Sleep", CreateSleepModeToggleCommandBinding());
+			var sleepProgress = new ProgressBar();
+			sleepProgress.SetBinding(ProgressBar.ProgressProperty, CreateSleepModeProgressBinding());
+			sleepProgress.SetBinding(IsVisibleProperty, CreateSleepModeActiveBinding());
+			var sleepTimeLeft = new Label();
+			sleepTimeLeft.SetBinding(Label.TextProperty, CreateSleepModeTimeLeftBinding());
+			sleepTimeLeft.SetBinding(IsVisibleProperty, CreateSleepModeActiveBinding());
+
+			var jumpBack = CommandButton("Back to previous position", CreateBackToPreviousPositionCommandBinding());
+			jumpBack.SetBinding(IsEnabledProperty, CreateCanJumpBackBinding());
+			var jumpBackBar = Row(jumpBack, CommandButton("Clear", CreateClearJumpBackListCommandBinding()));
+			jumpBackBar.SetBinding(IsVisibleProperty, CreateIsShowingJumpBackButtonBinding());
+
+			var jumpBackward = CommandButton(string.Empty, CreateJumpBackwardCommandBinding());
+			jumpBackward.SetBinding(Button.TextProperty, CreateSkipTimeBackBinding());
+			var jumpForward = CommandButton(string.Empty, CreateJumpForwardCommandBinding());
+			jumpForward.SetBinding(Button.TextProperty, CreateSkipTimeForwardBinding());
+			var toggle = CommandButton("Play", CreateTogglePlayerStateCommandBinding());
+			toggle.SetBinding(IsVisibleProperty, CreateIsToggleVisibleBinding());
+			var playing = new Label();
+			playing.SetBinding(Label.TextProperty, CreateIsPlayingBinding());
+			var download = CommandButton("Download", CreateToggleDownloadButtonCommandBinding());
+			download.SetBinding(IsVisibleProperty, CreateIsDownloadingBinding());
+			var downloadProgress = new Label();
+			downloadProgress.SetBinding(Label.TextProperty, CreateDownloadProgressBinding());
+			downloadProgress.SetBinding(IsVisibleProperty, CreateIsDownloadingBinding());
+			var downloadError = new Label();
+			downloadError.SetBinding(Label.TextProperty, CreateDownloadErrorBinding());
+			var loading = new ActivityIndicator();
+			loading.SetBinding(ActivityIndicator.IsRunningProperty, CreateIsLoadingBinding());
+			var transport = Row(
+				CommandButton("Previous chapter", CreatePreviousChapterCommandBinding()),
+				jumpBackward, toggle, download, downloadProgress, loading, jumpForward,
+				CommandButton("Next chapter", new Binding(nameof(PlayerViewModel.NextChapterCommand))));
+
+			var speed = CommandButton(string.Empty, CreateChangePlaybackSpeedCommandBinding());
+			speed.SetBinding(Button.TextProperty, CreatePlaybackSpeedBinding());
+
+			var content = new VerticalStackLayout
+			{
+				topBar, titleLabel, cover, chapterLabel, Row(positionLabel, _leftToPlayLabel),
+				Row(sleepMode, sleepProgress, sleepTimeLeft), jumpBackBar, transport, playing, downloadError, speed
+			};
+			Content = new Grid { background, content };
+		}
+
+		public Option<IViewWrapper> LeftToPlayView =>
+			_leftToPlayLabel.IsVisible ? Option.Some<IViewWrapper>(new VisibleView(_leftToPlayLabel)) : Option.None<IViewWrapper>();
+
+		public ContentPage Page => this;
+
+		public void InvokeAppearing() => OnAppearing();
+
+		public void InvokeDisappearing() => OnDisappearing();
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			Ralmetra.Events.Player.PlayerViewEvents.PlayerViewOnAppearing.Publish();
+		}
+
+		protected override bool OnBackButtonPressed()
+		{
+			_viewModel.CloseViewCommand.Execute(null);
+			return true;
+		}
+
+		public void Dispose()
+		{
+			BindingContext = null;
+		}
+
+		private static Button CommandButton(string text, BindingBase command)
+		{
+			var button = new Button { Text = text };
+			button.SetBinding(Button.CommandProperty, command);
+			return button;
+		}
+
+		private static View Hidden(View view, BindingBase when)
+		{
+			view.SetBinding(IsVisibleProperty, new Binding(((Binding)when).Path, converter: new InvertedBooleanValueConverter()));
+			return view;
+		}
+
+		private static HorizontalStackLayout Row(params View[] views)
+		{
+			var row = new HorizontalStackLayout();
+			foreach (var view in views)
+			{
+				row.Add(view);
+			}
+			return row;
+		}
+
+		private sealed class VisibleView : IViewWrapper
+		{
+			private readonly VisualElement _view;
+
+			public VisibleView(VisualElement view) => _view = view;
+
+			public bool IsVisible => _view.IsVisible;
+		}
+	}
+}

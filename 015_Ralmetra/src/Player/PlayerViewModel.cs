@@ -1,0 +1,518 @@
+using System.ComponentModel;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Windows.Input;
+using Ralmetra.Core.AudioPlayer.Model;
+using Ralmetra.Core.AudioPlayer.Services.Player;
+using Ralmetra.Core.Epub;
+using Ralmetra.Core.Utils.Client.Log;
+using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Events.Player;
+using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Db.Publications.Models;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.Db.TextFragments;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.IoC;
+using IContainer = Ralmetra.Mobile.IoC.IContainer;
+using Ralmetra.Mobile.Sync.Download;
+using Ralmetra.Mobile.Sync.Download.Publication.Audio;
+using Ralmetra.Mobile.Sync.Errors;
+using Ralmetra.Mobile.UI;
+using Ralmetra.Player.Toc;
+using Ralmetra.ViewModels;
+using Optional;
+using Optional.Unsafe;
+using Prism.Commands;
+using Prism.Navigation;
+
+namespace Ralmetra.Player
+{
+    /// <summary>
+    /// The player screen over the app's playback service: it opens the audiobook named by the
+    /// navigation ("AudiobookId", or an ebook's id, whose lector is played), restores its saved
+    /// position, and turns the screen's commands into playback steps. Positions are shown within
+    /// the chapter (Chapter display mode) or within the whole book (Remaining, Percent).
+    /// </summary>
+    public class PlayerViewModel : ViewModelBase, IPlayerViewModel
+    {
+        public const string AudiobookIdParameter = "AudiobookId";
+        public const string OpenReaderOnFailureParameter = "OpenReaderOnFailure";
+
+        private static readonly float[] PlaybackSpeeds = { 0.75f, 1f, 1.25f, 1.5f, 2f };
+
+        private readonly IContainer _container;
+        private readonly IRalmetraPlaybackService _playback;
+        private readonly INativeNavigationService _nativeNavigation;
+        private readonly IPublicationRepository _publicationRepository;
+        private readonly IAudioDownloadService _audioDownloadService;
+        private readonly ILogService _logService;
+        private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
+        private readonly SerialDisposable _fileSubscription = new SerialDisposable();
+        private readonly SerialDisposable _listSubscription = new SerialDisposable();
+
+        private Guid _audiobookId;
+        private Guid _documentId;
+        private bool _openReaderOnFailure = true;
+        private bool _isClosed;
+        private IAudioFileModel _currentAudioFile;
+        private bool _isPlaying;
+        private bool _canJumpBack;
+        private bool _showToc;
+        private string _audiobookTitle;
+        private string _coverUrl;
+        private PlayerViewState _playerViewState = PlayerViewState.Default;
+        private Option<IPlayerTocViewModel> _playerTocViewModel;
+
+        public PlayerViewModel(IContainer container)
+        {
+            _container = container;
+            _playback = container.Resolve<IRalmetraPlaybackService>();
+            _nativeNavigation = container.Resolve<INativeNavigationService>();
+            _publicationRepository = container.Resolve<IRealmFactory>().GetRealmRepository<IPublicationRepository>(RealmHolder.Instance);
+            _audioDownloadService = container.Resolve<IAudioDownloadService>();
+            _logService = container.Resolve<ILogService>();
+            AudioSettings = container.Resolve<IRealmFactory>().GetRealmRepository<ISettingsRepository>(RealmHolder.Instance).Audio;
+            SleepModeState = container.Resolve<ISleepModeStateModel>();
+
+            CloseViewCommand = new DelegateCommand(CloseView);
+            NavigateBackCommand = new DelegateCommand(CloseView);
+            NextChapterCommand = new DelegateCommand(() => _playback.RequestNextFile());
+            PreviousChapterCommand = new DelegateCommand(() => _playback.RequestPreviousFile());
+            SeekStartedCommand = new DelegateCommand(() => _playback.SeekStarted(Option.None<float>()));
+            SeekEndedCommand = new DelegateCommand(() => _playback.SeekToPosition());
+            JumpBackwardCommand = new DelegateCommand(() => _playback.JumpBackward(TimeSpan.FromSeconds(AudioSettings.SkipTimeBack)));
+            JumpForwardCommand = new DelegateCommand(() => _playback.JumpForward(TimeSpan.FromSeconds(AudioSettings.SkipTimeForward)));
+            TogglePlayerStateCommand = new DelegateCommand(() => _playback.TogglePlaybackState().Subscribe(_ => { }, OnError));
+            BackToPreviousPositionCommand = new DelegateCommand(() => _playback.BackToPreviousPosition());
+            ClearJumpBackListCommand = new DelegateCommand(() =>
+            {
+                _playback.ClearPreviousPositionsList();
+                CanJumpBack = false;
+            });
+            SwitchToReaderCommand = new DelegateCommand(() => NavigateToEbook(false));
+            ShowTableOfContentCommand = new DelegateCommand(ShowTableOfContent);
+            ToggleBookmarkCommand = new DelegateCommand(ToggleBookmark);
+            ShowSettingsCommand = new DelegateCommand(() => _container.Resolve<IPlayerNavigationService>().ShowSettings());
+            ToggleDownloadButtonCommand = new DelegateCommand(ToggleDownload);
+            TogglePositionDisplayModeCommand = new DelegateCommand(() => AudioSettings.TogglePositionDisplayMode());
+            ChangeDisplayViewTypeCommand = new DelegateCommand(() => AudioSettings.UpdatePreferredView(
+                AudioSettings.PreferredView == PreferredPlayerView.Full ? PreferredPlayerView.Car : PreferredPlayerView.Full));
+            ChangePlaybackSpeedCommand = new DelegateCommand(ChangePlaybackSpeed);
+
+            AudioSettings.PropertyChanged += OnAudioSettingsChanged;
+        }
+
+        public ICommand CloseViewCommand { get; }
+        public ICommand NextChapterCommand { get; }
+        public ICommand PreviousChapterCommand { get; }
+        public ICommand SeekStartedCommand { get; }
+        public ICommand SeekEndedCommand { get; }
+        public ICommand JumpBackwardCommand { get; }
+        public ICommand JumpForwardCommand { get; }
+        public ICommand TogglePlayerStateCommand { get; }
+        public ICommand BackToPreviousPositionCommand { get; }
+        public ICommand ClearJumpBackListCommand { get; }
+        public ICommand SwitchToReaderCommand { get; }
+        public ICommand ShowTableOfContentCommand { get; }
+        public ICommand ToggleBookmarkCommand { get; }
+        public ICommand ShowSettingsCommand { get; }
+        public ICommand ToggleDownloadButtonCommand { get; }
+        public ICommand NavigateBackCommand { get; }
+        public ICommand TogglePositionDisplayModeCommand { get; }
+        public ICommand ChangeDisplayViewTypeCommand { get; }
+        public ICommand ChangePlaybackSpeedCommand { get; }
+
+        public IAudioSettings AudioSettings { get; }
+
+        public ISleepModeStateModel SleepModeState { get; }
+
+        public IAudioFileModel CurrentAudioFile
+        {
+            get => _currentAudioFile;
+            private set
+            {
+                if (SetProperty(ref _currentAudioFile, value))
+                {
+                    _fileSubscription.Disposable = value == null
+                        ? Disposable.Empty
+                        : Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(
+                                h => value.PropertyChanged += h, h => value.PropertyChanged -= h)
+                            .Subscribe(_ => RaisePositionsChanged());
+                    RaisePositionsChanged();
+                    RaisePropertyChanged(nameof(VoiceOverChapterTitle));
+                    RaisePropertyChanged(nameof(DownloadProgress));
+                }
+            }
+        }
+
+        /// <summary>Seconds played: within the chapter in Chapter mode, else within the whole book.</summary>
+        public int CurrentPosition => CurrentAudioFile == null
+            ? 0
+            : CurrentAudioFile.CurrentPosition + (IsBookMode ? OffsetInBook : 0);
+
+        /// <summary>Seconds left: of the chapter in Chapter mode, else of the whole book.</summary>
+        public int LeftToPlay => CurrentAudioFile == null
+            ? 0
+            : IsBookMode
+                ? BookLength - OffsetInBook - CurrentAudioFile.CurrentPosition
+                : CurrentAudioFile.LengthInSeconds - CurrentAudioFile.CurrentPosition;
+
+        private bool IsBookMode => AudioSettings.PositionDisplayMode != AudioPositionDisplayMode.Chapter;
+
+        private IEnumerable<IAudioFileModel> AudioFiles =>
+            _playback.CurrentAudioList.Map(list => list.AudioFiles ?? Enumerable.Empty<IAudioFileModel>())
+                .ValueOr(Enumerable.Empty<IAudioFileModel>());
+
+        private int OffsetInBook => AudioFiles.Where(file => file.Number < CurrentAudioFile.Number).Sum(file => file.LengthInSeconds);
+
+        private int BookLength => Math.Max(AudioFiles.Sum(file => file.LengthInSeconds), CurrentAudioFile?.LengthInSeconds ?? 0);
+
+        public string CoverUrl
+        {
+            get => _coverUrl;
+            private set
+            {
+                if (SetProperty(ref _coverUrl, value))
+                {
+                    RaisePropertyChanged(nameof(BackgroundUrl));
+                }
+            }
+        }
+
+        public string BackgroundUrl => CoverUrl;
+
+        public string AudiobookTitle
+        {
+            get => _audiobookTitle;
+            private set => SetProperty(ref _audiobookTitle, value);
+        }
+
+        public string VoiceOverChapterTitle => CurrentAudioFile?.Title ?? string.Empty;
+
+        public bool IsPlaying
+        {
+            get => _isPlaying;
+            private set => SetProperty(ref _isPlaying, value);
+        }
+
+        public bool CanJumpBack
+        {
+            get => _canJumpBack;
+            private set
+            {
+                if (SetProperty(ref _canJumpBack, value))
+                {
+                    RaisePropertyChanged(nameof(IsShowingJumpBackButton));
+                }
+            }
+        }
+
+        public bool IsShowingJumpBackButton => CanJumpBack;
+
+        public bool CanShowSwitchToReader => _publicationRepository.GetPublicationById(_audiobookId)
+            .Exists(publication => publication.IsSynchrobook || publication.IsEbook);
+
+        public Option<IPlayerTocViewModel> PlayerTocViewModel
+        {
+            get => _playerTocViewModel;
+            private set => SetProperty(ref _playerTocViewModel, value);
+        }
+
+        public bool ShowToc
+        {
+            get => _showToc;
+            private set => SetProperty(ref _showToc, value);
+        }
+
+        public bool IsSample => _playback.CurrentSample.HasValue && _audiobookId == Guid.Empty;
+
+        public int DownloadProgress => CurrentChapter.Map(chapter => chapter.DownloadProgress).ValueOr(0);
+
+        public PlayerViewState PlayerViewState
+        {
+            get => _playerViewState;
+            private set => SetProperty(ref _playerViewState, value);
+        }
+
+        public bool IsCarViewShown => AudioSettings.PreferredView == PreferredPlayerView.Car;
+
+        private Option<Mobile.Db.Audio.Models.IAudioChapter> CurrentChapter =>
+            _publicationRepository.GetPublicationById(_audiobookId)
+                .FlatMap(publication => (publication as IAudiobook).SomeNotNull())
+                .FlatMap(audiobook => audiobook.Chapters.FirstOrDefault(chapter => chapter.FileIndex == CurrentAudioFile?.Number).SomeNotNull());
+
+        public override void Initialize(INavigationParameters parameters)
+        {
+            base.Initialize(parameters);
+            if (parameters.TryGetValue<bool>(OpenReaderOnFailureParameter, out var openReaderOnFailure))
+            {
+                _openReaderOnFailure = openReaderOnFailure;
+            }
+            if (!parameters.TryGetValue<string>(AudiobookIdParameter, out var id) || !Guid.TryParse(id, out var publicationId))
+            {
+                return;
+            }
+
+            var publication = _publicationRepository.GetPublicationById(publicationId);
+            var audiobook = publication.FlatMap(p => p.IsAudio
+                ? (p as IAudiobook).SomeNotNull()
+                : _publicationRepository.FindLectorForEbook(p.LocalId));
+            _audiobookId = audiobook.Map(a => a.LocalId).ValueOr(publicationId);
+            _documentId = publication.Exists(p => p.IsEbook)
+                ? publicationId
+                : audiobook.FlatMap(a => a.LinkedEbook).Map(ebook => ebook.LocalId).ValueOr(_audiobookId);
+            AudiobookTitle = publication.Map(p => p.Title).ValueOrDefault();
+            CoverUrl = publication.FlatMap(p => p.PlaybackCoverUrl.Else(p.CoverUrl)).ValueOrDefault();
+            RaisePropertyChanged(nameof(CanShowSwitchToReader));
+
+            ObservePlayback();
+            _playback.StopOtherThan(_audiobookId);
+            if (_playback.PlayingAudioId.Contains(_audiobookId) && _playback.CurrentAudioList.HasValue)
+            {
+                OnAudioListReady(_playback.CurrentAudioList.ValueOrFailure());
+                return;
+            }
+            LoadAudioList(audiobook);
+        }
+
+        private void ObservePlayback()
+        {
+            _subscriptions.Add(_playback.StateChangeStream.Subscribe(_ =>
+            {
+                IsPlaying = _playback.IsPlaying();
+                CurrentAudioFile = _playback.CurrentAudioFile.ValueOrDefault() ?? CurrentAudioFile;
+            }));
+            _subscriptions.Add(_playback.JumpElementAddedStream.Subscribe(_ => CanJumpBack = true));
+            _subscriptions.Add(_playback.JumpListEmptyStream.Subscribe(_ => CanJumpBack = false));
+            _subscriptions.Add(_audioDownloadService.DownloadEventStream
+                .Where(info => info.Source.Exists(item => item.FileIndex == CurrentAudioFile?.Number))
+                .Subscribe(OnDownloadEvent));
+        }
+
+        private void LoadAudioList(Option<IAudiobook> audiobook)
+        {
+            PlayerViewState = PlayerViewState.WithLoading(true);
+            _subscriptions.Add(_container.Resolve<IAudioContentService>().CreateAudioList(_documentId, _audiobookId)
+                .SelectMany(list => _playback.InitializeBooksInfo(_documentId, _audiobookId).Select(_ => list))
+                .SelectMany(list => _playback.InitializeAudioList(list).Select(_ => list))
+                .Subscribe(list =>
+                {
+                    RestorePosition(audiobook, list);
+                    OnAudioListReady(list);
+                }, OnError));
+        }
+
+        /// <summary>The saved position is the audio file index and the second in it, encoded.</summary>
+        private void RestorePosition(Option<IAudiobook> audiobook, IAudioListModel list)
+        {
+            audiobook.FlatMap(a => a.LastLocalPosition.Else(a.LastAccessPosition))
+                .Filter(EpubPosition.isPositionEncoded)
+                .Map(EpubPosition.decodePosition)
+                .Filter(position => list.AudioFiles.Any(file => file.Number == position.chapterIndex))
+                .MatchSome(position => _playback.ChangePosition(position.chapterIndex, position.position).Subscribe());
+        }
+
+        private void OnAudioListReady(IAudioListModel list)
+        {
+            _listSubscription.Disposable = Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(
+                    h => list.PropertyChanged += h, h => list.PropertyChanged -= h)
+                .Where(args => args.EventArgs.PropertyName == nameof(IAudioListModel.CurrentAudioFile))
+                .Subscribe(_ => CurrentAudioFile = list.CurrentAudioFile);
+            CurrentAudioFile = list.CurrentAudioFile;
+            IsPlaying = _playback.IsPlaying();
+            PlayerViewState = PlayerViewState.WithLoading(false);
+        }
+
+        private void OnDownloadEvent(DownloadInfo<AudioDownloadError, AudioFileDownloadItem> info)
+        {
+            var state = PlayerViewState.DownloadState;
+            switch (info.State)
+            {
+                case DownloadState.AddedToQueue:
+                case DownloadState.Downloading:
+                    state = state.WithDownloading(true).WithAudioDownloadError(Option.None<AudioDownloadError>());
+                    break;
+                case DownloadState.DownloadError:
+                    state = state.WithDownloading(false).WithAudioDownloadError(info.Error);
+                    break;
+                default:
+                    state = state.WithDownloading(false);
+                    break;
+            }
+            PlayerViewState = PlayerViewState.WithDownloadState(state);
+            RaisePropertyChanged(nameof(DownloadProgress));
+        }
+
+        private void OnError(Exception exception)
+        {
+            _logService.Error(this, "Audiobook could not be opened", exception);
+            PlayerViewState = PlayerViewState.WithLoading(false)
+                .WithDownloadState(PlayerViewState.DownloadState.WithDownloading(false));
+        }
+
+        private void ToggleDownload()
+        {
+            var downloadState = PlayerViewState.DownloadState;
+            if (downloadState.IsDownloading && !downloadState.Error.HasValue)
+            {
+                _audioDownloadService.StopDownload();
+                return;
+            }
+            _audioDownloadService.DownloadAudiobook(_audiobookId, CurrentAudioFile?.Number ?? 0);
+        }
+
+        /// <summary>
+        /// Bookmarks the current place of the audiobook, named "file title, hh:mm:ss"; a bookmark
+        /// already standing at that place is removed instead.
+        /// </summary>
+        private void ToggleBookmark()
+        {
+            var file = CurrentAudioFile;
+            var audiobook = _publicationRepository.GetPublicationById(_audiobookId);
+            if (file == null || !audiobook.HasValue)
+            {
+                return;
+            }
+            var position = EpubPosition.encodeLastPos((short)file.Number, file.CurrentPosition);
+            var bookmarks = _container.Resolve<IRealmFactory>().GetRealmRepository<IBookmarkRepository>(RealmHolder.Instance);
+            var existing = audiobook.ValueOrFailure().Bookmarks
+                .Where(bookmark => !bookmark.IsRemoved && bookmark.TextStart == position)
+                .ToList();
+            if (existing.Any())
+            {
+                bookmarks.MarkBookmarksAsRemoved(existing);
+                return;
+            }
+            var time = TimeSpan.FromSeconds(file.CurrentPosition).ToString(@"hh\:mm\:ss");
+            bookmarks.AddBookmark(audiobook.ValueOrFailure(), position, $"{file.Title ?? AudiobookTitle}, {time}");
+        }
+
+        private void ShowTableOfContent()
+        {
+            var toc = PlayerTocViewModel.ValueOr(() => _container.Resolve<IPlayerTocViewModel>());
+            PlayerTocViewModel = toc.Some();
+            toc.OnShow(_audiobookId, AudiobookTitle, Option.None<Guid>());
+            ShowToc = true;
+        }
+
+        private void HideTableOfContent()
+        {
+            PlayerTocViewModel.MatchSome(toc => toc.OnHide());
+            ShowToc = false;
+        }
+
+        private void ChangePlaybackSpeed()
+        {
+            var next = PlaybackSpeeds.FirstOrDefault(speed => speed > AudioSettings.PlaybackSpeed + 0.001f);
+            AudioSettings.UpdatePlaybackSpeed(next == 0 ? PlaybackSpeeds[0] : next);
+        }
+
+        private void CloseView()
+        {
+            if (ShowToc)
+            {
+                HideTableOfContent();
+                return;
+            }
+            _playback.SaveAudioPosition();
+            if (_audiobookId != Guid.Empty)
+            {
+                _playback.SyncAudioToDocument();
+            }
+            Close();
+        }
+
+        public void CloseViewWithoutSync()
+        {
+            _playback.SaveAudioPosition();
+            Close();
+        }
+
+        private void Close()
+        {
+            if (_isClosed)
+            {
+                return;
+            }
+            _isClosed = true;
+            PlayerViewEvents.PlayerClosed.Publish(_documentId, _audiobookId);
+            _nativeNavigation.GoBack(true);
+        }
+
+        /// <summary>
+        /// Opens the reader for the book: what to do there is asked of the switch service. With
+        /// OpenReaderOnFailure off (the player was opened because the reader failed), the player
+        /// only goes back.
+        /// </summary>
+        public void NavigateToEbook(bool handlingError)
+        {
+            if (!_openReaderOnFailure)
+            {
+                Close();
+                return;
+            }
+            _container.Resolve<ISwitchToReaderService>().DetermineSwitchAction(_audiobookId).Match(result =>
+            {
+                switch (result.RequestedAction)
+                {
+                    case SwitchToReaderResult.Action.Open:
+                        _playback.PauseAndSync();
+                        PlayerViewEvents.SwitchToViewerRequest.Publish(result.PublicationId);
+                        break;
+                    case SwitchToReaderResult.Action.Close:
+                        Close();
+                        break;
+                    default:
+                        _playback.PauseAndSync();
+                        PlayerViewEvents.OpenEbookFromAudioInViewer.Publish(_audiobookId);
+                        break;
+                }
+            }, reason => _logService.Warning(this, $"The reader cannot be opened: {reason}"));
+        }
+
+        private void OnAudioSettingsChanged(object sender, PropertyChangedEventArgs args)
+        {
+            if (args.PropertyName == nameof(IAudioSettings.PositionDisplayMode) || args.PropertyName == nameof(IAudioSettings.PositionDisplayModeValue))
+            {
+                RaisePositionsChanged();
+            }
+            else if (args.PropertyName == nameof(IAudioSettings.PreferredView) || args.PropertyName == nameof(IAudioSettings.PreferredViewValue))
+            {
+                RaisePropertyChanged(nameof(IsCarViewShown));
+            }
+            else if (args.PropertyName == nameof(IAudioSettings.PlaybackSpeed))
+            {
+                _container.Resolve<IAudioPlayerService>().ChangePlaybackSpeed(AudioSettings.PlaybackSpeed);
+            }
+        }
+
+        private void RaisePositionsChanged()
+        {
+            RaisePropertyChanged(nameof(CurrentPosition));
+            RaisePropertyChanged(nameof(LeftToPlay));
+        }
+
+        public void OnResume()
+        {
+            IsPlaying = _playback.IsPlaying();
+            CurrentAudioFile = _playback.CurrentAudioFile.ValueOrDefault() ?? CurrentAudioFile;
+        }
+
+        public void OnSleep(bool entersBackground = false)
+        {
+            _playback.SaveAudioPosition();
+        }
+
+        public override void Destroy()
+        {
+            AudioSettings.PropertyChanged -= OnAudioSettingsChanged;
+            _subscriptions.Dispose();
+            _fileSubscription.Dispose();
+            _listSubscription.Dispose();
+            PlayerTocViewModel.MatchSome(toc => toc.Dispose());
+            base.Destroy();
+        }
+    }
+}

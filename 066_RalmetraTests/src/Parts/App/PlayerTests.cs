@@ -1,0 +1,229 @@
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using Microsoft.Maui.Controls;
+using Optional;
+using Prism;
+using Prism.Ioc;
+using Prism.Navigation;
+using Ralmetra.Core.AudioPlayer.Model;
+using Ralmetra.Core.AudioPlayer.Services;
+using Ralmetra.Core.AudioPlayer.Services.Player;
+using Ralmetra.Core.Utils.Client;
+using ILogService = Ralmetra.Core.Utils.Client.Log.ILogService;
+using Ralmetra.Events.Player;
+using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Db;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Audio.Models;
+using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Db.Publications.Models;
+using Ralmetra.Mobile.Db.TextFragments;
+using Ralmetra.Mobile.Db.TextFragments.Models;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Sync.Download;
+using Ralmetra.Mobile.Sync.Download.Publication.Audio;
+using Ralmetra.Mobile.Sync.Errors;
+using Ralmetra.Mobile.UI;
+using Ralmetra.Navigation;
+using Ralmetra.Player;
+using Ralmetra.Player.Toc;
+using Realms;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// The audiobook player in the app as the Android head starts it: the app's container and
+/// navigation, the player page and view model, the app's playback over the audio player on the
+/// BASS stand-in. The audiobook (two 10-second chapter files), its audio list and the audio
+/// downloads are given by mocks: the audio content service and 062's downloads are not in the
+/// app yet.
+/// </summary>
+public class PlayerTests
+{
+    private static readonly string Folder = Directory.CreateTempSubdirectory("player").FullName;
+    private readonly Guid _audiobookId = Guid.NewGuid();
+    private readonly List<IBookmark> _bookmarks = new();
+    private Ralmetra.App _app;
+
+    /// <summary>The head's playback: no audio focus, foreground service or Bluetooth on this host.</summary>
+    private sealed class HeadPlaybackService : RalmetraPlaybackService
+    {
+        public HeadPlaybackService(IContainer container) : base(container)
+        {
+        }
+
+        public override void StopAudioService() { }
+
+        public override void StartAudioService() { }
+
+        public override void ObserveBluetoothConnection() { }
+
+        public override void StopObserveBluetoothConnection() { }
+
+        public override void DropAudioFocus() { }
+    }
+
+    /// <summary>What DroidContainerIniter registers for the player, and the mocked audiobook.</summary>
+    private sealed class Head : IPlatformInitializer
+    {
+        private readonly PlayerTests _test;
+
+        public Head(PlayerTests test) => _test = test;
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            var container = IoCContainer.Instance;
+            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));
+            container.RegisterConstant(Mock.Of<IScheduleProvider>(s => s.UiScheduler == Scheduler.Immediate && s.TaskPool == Scheduler.Default && s.Immediate == Scheduler.Immediate));
+            container.RegisterConstant(Mock.Of<ILogService>());
+            container.RegisterConstant(Mock.Of<Core.AudioPlayer.Services.ILogService>());
+            container.RegisterConstant<IAudioLibrary>(BassAudioLibrary.Instance);
+            container.RegisterConstant(Mock.Of<INativeNavigationService>());
+            var playback = new Lazy<HeadPlaybackService>(() => new HeadPlaybackService(container));
+            container.RegisterType<IRalmetraPlaybackService>(() => playback.Value);
+            container.RegisterConstant(Mock.Of<IAudioDownloadService>(d =>
+                d.DownloadEventStream == Observable.Never<DownloadInfo<AudioDownloadError, AudioFileDownloadItem>>()));
+            _test.RegisterAudiobook(container);
+        }
+    }
+
+    private static string ChapterFile(int index)
+    {
+        var path = Path.Combine(Folder, $"chapter{index}.mp3");
+        // A 10-second "MP3": one MPEG-1 layer III frame header (128 kbit/s) and silence.
+        var data = new byte[160000];
+        new byte[] { 0xFF, 0xFB, 0x90, 0x44 }.CopyTo(data, 0);
+        File.WriteAllBytes(path, data);
+        return path;
+    }
+
+    private void RegisterAudiobook(IContainer container)
+    {
+        var audiobook = new Mock<IAudiobook>();
+        audiobook.Setup(a => a.LocalId).Returns(_audiobookId);
+        audiobook.Setup(a => a.IsAudio).Returns(true);
+        audiobook.Setup(a => a.Title).Returns("Dune");
+        audiobook.Setup(a => a.Bookmarks).Returns(_bookmarks);
+        audiobook.Setup(a => a.Chapters).Returns(Enumerable.Empty<IAudioChapter>());
+        var publications = new Mock<IPublicationRepository>();
+        publications.Setup(p => p.GetPublicationById(_audiobookId)).Returns(Option.Some<IPublication>(audiobook.Object));
+
+        var bookmarks = new Mock<IBookmarkRepository>();
+        bookmarks.Setup(b => b.AddBookmark(audiobook.Object, It.IsAny<long>(), It.IsAny<string>()))
+            .Callback((IPublication publication, long position, string name) => _bookmarks.Add(Mock.Of<IBookmark>(b =>
+                b.Publication == publication && b.TextStart == position && b.Name == Option.Some(name) && b.LocalId == Guid.NewGuid())));
+
+        // the app's settings in a database of this test; the audiobook and its bookmarks mocked
+        var realm = Realm.GetInstance(new InMemoryConfiguration($"player-{Guid.NewGuid()}"));
+        var settings = container.ResolveWithRealm<ISettingsRepository>(realm);
+        var realms = new Mock<IRealmFactory>();
+        realms.Setup(r => r.GetInstance()).Returns(realm);
+        realms.Setup(r => r.WithRealm(It.IsAny<Action<Realm>>())).Callback<Action<Realm>>(action => action(realm));
+        realms.Setup(r => r.GetRealmRepository<ISettingsRepository>(It.IsAny<Realm>())).Returns(settings);
+        realms.Setup(r => r.GetRealmRepository<IPublicationRepository>(It.IsAny<Realm>())).Returns(publications.Object);
+        realms.Setup(r => r.GetRealmRepository<IBookmarkRepository>(It.IsAny<Realm>())).Returns(bookmarks.Object);
+        container.RegisterConstant(realms.Object);
+
+        var decoder = container.Resolve<IAudioDecoderService>();
+        container.RegisterConstant(Mock.Of<IAudioContentService>(c => c.CreateAudioList(_audiobookId, _audiobookId) == Observable.Defer(() =>
+            Observable.Return<IAudioListModel>(new AudioListModel(1, 7, decoder)
+            {
+                AudioFiles = Enumerable.Range(0, 2).Select(i => new AudioFileModel
+                {
+                    Number = i, Title = $"Chapter {i + 1}", LocalFilePath = ChapterFile(i), LengthInSeconds = 10, IsReadyToPlayback = true
+                }).ToList()
+            }))));
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        Mobile.Db.Settings.Models.AccountSettings.DefaultCountry = Mobile.I18n.Country.Poland;
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+        _app = new Ralmetra.App(new Head(this));
+        Application.Current = _app;
+        RealmHolder.Init();
+        RealmHolder.WaitForInit();
+        ConfigIniter.InitConfig(IoCContainer.Instance.Resolve<IRealmFactory>(), IoCContainer.Instance.Resolve<IPlatformInfo>());
+        IoCContainer.Instance.RegisterType<Page>(() => new ContentPage(), Ralmetra.Constants.Views.WelcomeView);
+        _app.NavigateToInitialPage();
+    }
+
+    [TearDown]
+    public void TearDown()
+    {
+        IoCContainer.Instance.Resolve<IRalmetraPlaybackService>().StopAndClear();
+        Application.Current = null;
+    }
+
+    private async Task<IPlayerViewModel> OpenPlayer()
+    {
+        var parameters = new NavigationParameters { { PlayerViewModel.AudiobookIdParameter, _audiobookId.ToString() } };
+        Assert.IsTrue((await IoCContainer.Instance.Resolve<IAppNavigationService>().NavigateTo(Ralmetra.Constants.Views.PlayerView, parameters)).HasValue);
+        var navigation = ((NavigationPage)_app.GetWindow(_app).Page).Navigation;
+        var shown = navigation.ModalStack.LastOrDefault() ?? navigation.NavigationStack.Last();
+        Assert.IsInstanceOf<PlayerView>(shown);
+        var player = (IPlayerViewModel)shown.BindingContext;
+        Assert.That(() => player.CurrentAudioFile, Is.Not.Null.After(2000, 50));
+        return player;
+    }
+
+    [Test]
+    public async Task Audiobook_OpensInThePlayer_PlayPauseSeekAndNextChapterMoveTheDevice()
+    {
+        var player = await OpenPlayer();
+        Assert.AreEqual("Chapter 1", player.CurrentAudioFile.Title);
+
+        player.TogglePlayerStateCommand.Execute(null);
+        Assert.That(() => player.IsPlaying, Is.True.After(2000, 50));
+
+        player.TogglePlayerStateCommand.Execute(null);
+        Assert.That(() => player.IsPlaying, Is.False.After(2000, 50));
+
+        player.SeekStartedCommand.Execute(null);
+        player.CurrentAudioFile.CurrentPosition = 6;
+        player.SeekEndedCommand.Execute(null);
+        player.TogglePlayerStateCommand.Execute(null);
+        Assert.That(() => player.IsPlaying, Is.True.After(2000, 50));
+        player.CurrentAudioFile.CurrentPosition = 0;
+        // the player's poll reads the device, which plays on from second 6
+        Assert.That(() => player.CurrentAudioFile.CurrentPosition, Is.EqualTo(6).After(2000, 50));
+
+        player.NextChapterCommand.Execute(null);
+        Assert.That(() => player.CurrentAudioFile.Number, Is.EqualTo(1).After(2000, 50));
+        Assert.AreEqual("Chapter 2", player.CurrentAudioFile.Title);
+    }
+
+    [Test]
+    public async Task SleepTimer_RunsOut_PlaybackStops()
+    {
+        var player = await OpenPlayer();
+        player.TogglePlayerStateCommand.Execute(null);
+        Assert.That(() => player.IsPlaying, Is.True.After(2000, 50));
+
+        SleepModeEvents.StartCountdownRequest.Publish(TimeSpan.FromSeconds(1));
+
+        Assert.IsTrue(player.SleepModeState.IsSleepModeActive);
+        Assert.That(() => player.IsPlaying, Is.False.After(3000, 50));
+        Assert.IsFalse(player.SleepModeState.IsSleepModeActive);
+    }
+
+    [Test]
+    public async Task Bookmark_AddedAtTheCurrentPlace_IsListedWithItsTime()
+    {
+        var player = await OpenPlayer();
+        player.CurrentAudioFile.CurrentPosition = 75;
+
+        player.ToggleBookmarkCommand.Execute(null);
+
+        var list = IoCContainer.Instance.Resolve<IAudioBookmarksViewModel>();
+        list.LoadBookmarks(_audiobookId);
+        var bookmark = list.Bookmarks.Single();
+        Assert.AreEqual("Chapter 1", bookmark.Title);
+        Assert.AreEqual(" - 00:01:15", bookmark.LocationInPublication);
+    }
+}
