@@ -63,6 +63,7 @@ namespace Ralmetra
             container.RegisterType<Player.Toc.IAudioBookmarksViewModel>(() => new Player.Toc.AudioBookmarksViewModel(container));
             container.RegisterType<Player.IPlayerViewModel>(() => new Player.PlayerViewModel(container));
             container.RegisterType<Page>(() => new Player.PlayerView(container.Resolve<Player.IPlayerViewModel>()), Constants.Views.PlayerView);
+            container.RegisterType<Player.ISwitchToReaderService>(() => new Player.SwitchToReaderService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>()));
         }
     }
 }

@@ -57,12 +57,13 @@ public class SleepModeService : ISleepModeService
                     _notifications.OnNext(SleepModeNotification.CountingInProgress(counted, left));
                     return;
                 }
+                StopCountdown();
                 var playback = _container.Resolve<IRalmetraPlaybackService>();
                 if (playback.IsPlaying())
                 {
                     playback.Pause();
                 }
-                FinishCountdown();
+                SleepModeEvents.CountdownFinished.Publish();
             });
     }
 

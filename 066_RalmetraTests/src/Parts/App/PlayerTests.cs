@@ -20,10 +20,13 @@ using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.TextFragments;
 using Ralmetra.Mobile.Db.TextFragments.Models;
+using Ralmetra.Mobile.Db.Unlimited;
+using Ralmetra.Mobile.Db.Unlimited.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync.Download;
 using Ralmetra.Mobile.Sync.Download.Publication.Audio;
 using Ralmetra.Mobile.Sync.Errors;
+using Ralmetra.Mobile.Sync.Position;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Navigation;
 using Ralmetra.Player;
@@ -36,13 +39,14 @@ namespace Ralmetra.Tests.Parts.App;
 /// The audiobook player in the app as the Android head starts it: the app's container and
 /// navigation, the player page and view model, the app's playback over the audio player on the
 /// BASS stand-in. The audiobook (two 10-second chapter files), its audio list and the audio
-/// downloads are given by mocks: the audio content service and 062's downloads are not in the
-/// app yet.
+/// downloads and position sync are given by mocks: the audio content service and 062's downloads
+/// and position sync are not in the app yet.
 /// </summary>
 public class PlayerTests
 {
     private static readonly string Folder = Directory.CreateTempSubdirectory("player").FullName;
     private readonly Guid _audiobookId = Guid.NewGuid();
+    private readonly Guid _ebookId = Guid.NewGuid();
     private readonly List<IBookmark> _bookmarks = new();
     private Ralmetra.App _app;
 
@@ -84,6 +88,7 @@ public class PlayerTests
             container.RegisterType<IRalmetraPlaybackService>(() => playback.Value);
             container.RegisterConstant(Mock.Of<IAudioDownloadService>(d =>
                 d.DownloadEventStream == Observable.Never<DownloadInfo<AudioDownloadError, AudioFileDownloadItem>>()));
+            container.RegisterConstant(Mock.Of<IPositionSyncService>());
             _test.RegisterAudiobook(container);
         }
     }
@@ -106,6 +111,8 @@ public class PlayerTests
         audiobook.Setup(a => a.Title).Returns("Dune");
         audiobook.Setup(a => a.Bookmarks).Returns(_bookmarks);
         audiobook.Setup(a => a.Chapters).Returns(Enumerable.Empty<IAudioChapter>());
+        audiobook.Setup(a => a.IsSynchrobook).Returns(true);
+        audiobook.Setup(a => a.LinkedEbook).Returns(Option.Some(Mock.Of<IEbook>(e => e.LocalId == _ebookId && e.IsEbook && e.HasEbookContentDownloaded)));
         var publications = new Mock<IPublicationRepository>();
         publications.Setup(p => p.GetPublicationById(_audiobookId)).Returns(Option.Some<IPublication>(audiobook.Object));
 
@@ -123,10 +130,11 @@ public class PlayerTests
         realms.Setup(r => r.GetRealmRepository<ISettingsRepository>(It.IsAny<Realm>())).Returns(settings);
         realms.Setup(r => r.GetRealmRepository<IPublicationRepository>(It.IsAny<Realm>())).Returns(publications.Object);
         realms.Setup(r => r.GetRealmRepository<IBookmarkRepository>(It.IsAny<Realm>())).Returns(bookmarks.Object);
+        realms.Setup(r => r.GetRealmRepository<IUnlimitedInfoRepository>(It.IsAny<Realm>())).Returns(Mock.Of<IUnlimitedInfoRepository>(u => u.GetCurrent() == Mock.Of<IUnlimitedInfo>()));
         container.RegisterConstant(realms.Object);
 
         var decoder = container.Resolve<IAudioDecoderService>();
-        container.RegisterConstant(Mock.Of<IAudioContentService>(c => c.CreateAudioList(_audiobookId, _audiobookId) == Observable.Defer(() =>
+        container.RegisterConstant(Mock.Of<IAudioContentService>(c => c.CreateAudioList(_ebookId, _audiobookId) == Observable.Defer(() =>
             Observable.Return<IAudioListModel>(new AudioListModel(1, 7, decoder)
             {
                 AudioFiles = Enumerable.Range(0, 2).Select(i => new AudioFileModel
@@ -225,5 +233,17 @@ public class PlayerTests
         var bookmark = list.Bookmarks.Single();
         Assert.AreEqual("Chapter 1", bookmark.Title);
         Assert.AreEqual(" - 00:01:15", bookmark.LocationInPublication);
+    }
+
+    [Test]
+    public async Task SwitchToReader_LinkedEbookOnTheDevice_AsksTheViewerForTheEbook()
+    {
+        var player = await OpenPlayer();
+        var requested = Option.None<Guid>();
+        using var subscription = EventsHub.EventsStream<PlayerViewEvents.SwitchToViewerRequest>().Subscribe(r => requested = r.EbookId.Some());
+
+        player.SwitchToReaderCommand.Execute(null);
+
+        Assert.AreEqual(_ebookId.Some(), requested);
     }
 }
