@@ -1,4 +1,6 @@
 using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.Common.Helpers;
+using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.IoC;
 

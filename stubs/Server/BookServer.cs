@@ -118,6 +118,11 @@ namespace StubServer
                 return HandleKindleContent(request, response, path);
             }
 
+            if (path.StartsWith(AudioPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleAudioFile(request, response, path);
+            }
+
             if (path.StartsWith(CataloguePath, StringComparison.OrdinalIgnoreCase))
             {
                 return HandleCatalogue(response, path);

@@ -89,6 +89,9 @@ namespace StubServer
                 case TrashSyncRequest trash:
                     CheckSession(trash.SessionId);
                     return SyncTrash(trash);
+                case Ralmetra.Core.Comm.Packets.Requests.Audio.AudioFileRequest audio:
+                    CheckSession(audio.SessionId);
+                    return AudioFileLink(audio);
                 default:
                     throw new CoreError(Errors.ERR_UNIMPLEMENTED);
             }

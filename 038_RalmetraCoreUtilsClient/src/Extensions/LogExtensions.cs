@@ -74,7 +74,7 @@ namespace Ralmetra.Core.Utils.Client.Extensions
                 () => DefaultLog(tag, BaseLogService.LogLevel.Debug, message));
         }
 
-        public static void LogDebug(this object obj, string message)
+        public static void LogDebug(this object obj, [System.Runtime.CompilerServices.CallerMemberName] string message = "")
         {
             BaseLogService.Instance.Match(logService => logService.Debug(obj, message),
                 () => DefaultLog(obj, BaseLogService.LogLevel.Debug, message));

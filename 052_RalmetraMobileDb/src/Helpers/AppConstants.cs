@@ -18,6 +18,12 @@ namespace Ralmetra.Mobile.Common.Helpers
         /// </summary>
         public const string DeviceActivationCodePostfix = "_ralmetra";
 
+        /// <summary>
+        /// Secret the REST clients sign their requests with: the environment variable
+        /// RALMETRA_MOBILE_API_KEY, else empty.
+        /// </summary>
+        public static string AuthApiKey => Environment.GetEnvironmentVariable("RALMETRA_MOBILE_API_KEY") ?? string.Empty;
+
         private static Uri Server => new Uri(Environment.GetEnvironmentVariable(ServerSetting) ?? "http://localhost:5000/");
 
         /// <summary>
@@ -25,5 +31,13 @@ namespace Ralmetra.Mobile.Common.Helpers
         /// service answers for every country, so each country falls back to its address.
         /// </summary>
         public static string FallbackCatalogueUrl(Country country) => Server.GetLeftPart(UriPartial.Authority) + "/";
+
+        /// <summary>
+        /// The support site's help page for the country: the service's /support/ page under the
+        /// country's ISO code, or the general one while no country is chosen.
+        /// </summary>
+        public static string ToSupportHelpPageAddress(this Country country) =>
+            Server.GetLeftPart(UriPartial.Authority) + "/support/" +
+            (country == Country.Unknown ? string.Empty : country.ToIsoCode().ToLowerInvariant() + "/");
     }
 }

@@ -8,7 +8,7 @@ namespace Ralmetra.Mobile.Sync.Extensions
     public static class AudioFileNotificationControllerExtensions
     {
         /// <summary>
-        /// downloadFinish true reports the file as downloaded, false as deleted.
+        /// downloadFinish true reports the file as downloaded (ready to play), false as deleted (not ready).
         /// </summary>
         public static void OnAudioFileDownloadChange(this IAudioFileNotificationController controller
             , AudioFileDownloadItem downloadItem, bool downloadFinish = false)
@@ -23,7 +23,7 @@ namespace Ralmetra.Mobile.Sync.Extensions
             }
 
             controller.AudioFileChanged(downloadItem.AudiobookRemoteId, downloadItem.FileIndex
-                , downloadFinish ? AudioFileChangeType.FileDownloaded : AudioFileChangeType.FileDeleted);
+                , downloadFinish ? AudioFileChangeType.IsReady : AudioFileChangeType.NotReady);
         }
     }
 }

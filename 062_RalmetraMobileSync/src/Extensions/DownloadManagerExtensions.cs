@@ -15,7 +15,7 @@ public static class DownloadManagerExtensions
     /// as plain bytes. Any exception, including a missing file, gives false, while a null path
     /// still throws.
     /// </summary>
-    public static bool TryOpenFile(Optional.Option<IPublicationKey> keyOrNone, string filePath)
+    public static bool TryOpenFile(this Optional.Option<IPublicationKey> keyOrNone, string filePath)
     {
         if (filePath is null)
         {

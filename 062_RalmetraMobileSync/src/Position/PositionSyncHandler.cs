@@ -15,7 +15,7 @@ using Ralmetra.Mobile.Sync.Connection;
 using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.Mobile.Sync.Extensions;
 using Ralmetra.Mobile.Sync.Publications.Meta;
-using Ralmetra.Mobile.Sync.Tasks;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Optional;
 using Optional.Linq;
 using Unit = System.Reactive.Unit;

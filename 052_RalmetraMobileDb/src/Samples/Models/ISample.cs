@@ -16,6 +16,7 @@ namespace Ralmetra.Mobile.Db.Samples.Models
     /// </summary>
     public interface ISample : IPersistedItem, INotifyPropertyChanged
     {
+        Guid LocalId { get; }
         long RemoteId { get; }
         string Title { get; }
         string RemoteUrl { get; }

@@ -3,7 +3,7 @@ using Ralmetra.Mobile.Domain.Extensions;
 using Ralmetra.Mobile.Common.Extensions;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.IoC;
-using Ralmetra.Mobile.Sync.Events.Downloads;
+using static Ralmetra.Mobile.Sync.Events.Downloads;
 using System.Collections.Concurrent;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;

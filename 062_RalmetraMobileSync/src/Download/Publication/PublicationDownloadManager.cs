@@ -6,7 +6,6 @@ using Daltevan.DownloadManager;
 using Ralmetra.Core.Epub;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Common.Extensions;
-using Ralmetra.Mobile.Db.Epub.Models;
 using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.Domain.Extensions;
 using Ralmetra.Mobile.Domain.Publications;

@@ -5,7 +5,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Kindle.Sync;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Samples;
 using Ralmetra.Mobile.Db.Samples.Models;
@@ -339,7 +338,7 @@ public class SampleDownloadService : ReactiveDownloadService<SampleDownloadError
         {
             HandleEbook(queueItem)
                .Match(
-                    _ => { _samplesToDownloadQueue.TryDequeue(out _); },
+                    _ => { _samplesToDownloadQueue.TryDequeue(out var _); },
                     error =>
                     {
                         if (error.IsGeneralError)

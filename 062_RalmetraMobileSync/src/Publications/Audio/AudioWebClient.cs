@@ -145,9 +145,9 @@ public class AudioWebClient : IAudioWebClient
             return _fileService.OpenAudioMapping(author);
         });
 
-        // Flattens the nested option from the lookup and the file open, so a missing publication
-        // and a missing mapping both give an empty sequence.
-        return mapping.FlatMap(p => p)
+        // GetById flattens the nested option from the lookup and the file open, so a missing
+        // publication and a missing mapping both give an empty sequence.
+        return mapping
             .Bind(mapping =>
             {
                 try

@@ -6,7 +6,7 @@ using Ralmetra.Mobile.Db.Audio.Models;
 using Ralmetra.Mobile.Db.Audio;
 using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Mobile.Common.Extensions;
-using Ralmetra.Mobile.Common.Streams;
+using Optional.Linq;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
