@@ -24,6 +24,7 @@ namespace Ralmetra.Mobile.IoC
             "Ralmetra.Mobile.Db.MobileDbModuleConfiguration, Ralmetra.Mobile.Db",
             "Ralmetra.Mobile.Domain.DomainModuleConfiguration, Ralmetra.Mobile.Domain",
             "Ralmetra.Mobile.LegacyDB.LegacyDBModuleConfiguration, Ralmetra.Mobile.LegacyDB",
+            "Ralmetra.Mobile.Sync.SyncModuleConfiguration, Ralmetra.Mobile.Sync",
             "Ralmetra.AppModuleConfiguration, Ralmetra",
         };
 

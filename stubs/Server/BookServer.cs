@@ -133,6 +133,11 @@ namespace StubServer
                 return HandleAuthApi(request, response, path);
             }
 
+            if (path.StartsWith(ReviewsServicePath + ReviewsPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleReviews(request, response, path.Substring(ReviewsServicePath.Length));
+            }
+
             if (path.StartsWith("/v1/", StringComparison.OrdinalIgnoreCase))
             {
                 return HandleApi3(request, response, path);

@@ -1,5 +1,5 @@
 // Stand-in for the product's book service (stubs/Server): the reviews calls (/v1/reviews) that 073
-// makes; the account's reviews are kept in the state file.
+// makes, also under /svc/reviews where the app's client has them; the account's reviews are kept in the state file.
 using System;
 using System.Linq;
 using System.Net;
@@ -21,6 +21,9 @@ namespace StubServer
     public sealed partial class BookServer
     {
         private const string ReviewsPath = "/v1/reviews";
+
+        /// <summary>Where the app's review client (062 ReviewClientFactory) has the service: /svc/reviews/v1/reviews.</summary>
+        private const string ReviewsServicePath = "/svc/reviews";
 
         private bool HandleReviews(HttpListenerRequest request, HttpListenerResponse response, string path)
         {

@@ -24,6 +24,11 @@ namespace Ralmetra.Mobile.Common.Helpers
         /// </summary>
         public static string AuthApiKey => Environment.GetEnvironmentVariable("RALMETRA_MOBILE_API_KEY") ?? string.Empty;
 
+        /// <summary>
+        /// Scheme of the service's web calls (reviews), the one of the server setting.
+        /// </summary>
+        public static string WebScheme => Server.Scheme;
+
         private static Uri Server => new Uri(Environment.GetEnvironmentVariable(ServerSetting) ?? "http://localhost:5000/");
 
         /// <summary>

@@ -57,9 +57,9 @@ namespace Ralmetra.Mobile.Sync.Publications.Reviews
 
         private static IReviewApi CreateClient(string baseAddress, string userName, string password)
         {
-            // The stored server address is a bare host, so the scheme and service path are added
-            // here.
-            var baseUri = "https://" + baseAddress + "/svc/reviews";
+            // The stored server address is a bare host, so the scheme (the server setting's) and
+            // service path are added here.
+            var baseUri = AppConstants.WebScheme + "://" + baseAddress + "/svc/reviews";
             var clientData = new ReviewsClientData(baseUri, AppConstants.AuthApiKey, userName, password);
             return new ReviewsClient(HttpClient, clientData);
         }

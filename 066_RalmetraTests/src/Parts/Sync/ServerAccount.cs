@@ -51,11 +51,14 @@ namespace Ralmetra.Tests.Parts.Sync
             Container.RegisterConstant<IRealmFactory>(RealmFactory);
             Container.RegisterConstant(SettingsReader.Create(RealmFactory));
             Container.RegisterConstant(new Mock<ILogService>().Object);
-            Container.RegisterConstant(Mock.Of<IConnectivity>(c => c.IsConnected));
+            Container.RegisterConstant(Mock.Of<IConnectivity>(c => c.IsConnected && c.ConnectivityChangedStream == System.Reactive.Linq.Observable.Never<NetworkConnectionInfo>()));
             Container.RegisterConstant(new Mock<IPlatformInfo>().Object);
             Container.RegisterConstant(timeStats.Object);
             Container.RegisterConstant(NewConnectionFactory().Object);
             Container.RegisterType<IConnectionLoginHandler, ConnectionLoginHandler>();
+            var handlers = new Mock<IHttpHandlerFactory>();
+            handlers.Setup(h => h.ProvideHandler(It.IsAny<HttpHandlerKind>())).Returns(() => new System.Net.Http.HttpClientHandler());
+            Container.RegisterConstant(handlers.Object);
             AccountSettings.DefaultCountry = Country.Poland;
             Container.RegisterType<Ralmetra.Mobile.Db.Publications.IPublicationFileService>(() => new Ralmetra.Mobile.Db.Publications.PublicationFileService());
             ConfigIniter.InitConfig(RealmFactory, Mock.Of<IPlatformInfo>(p => p.DocumentsDir == Path.Combine(Root, "docs") && p.TempDir == Path.Combine(Root, "temp")));
