@@ -118,6 +118,11 @@ namespace StubServer
                 return HandleKindleContent(request, response, path);
             }
 
+            if (path.StartsWith(AudioPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleAudioFile(request, response, path);
+            }
+
             if (path.StartsWith(CataloguePath, StringComparison.OrdinalIgnoreCase))
             {
                 return HandleCatalogue(response, path);
@@ -126,6 +131,11 @@ namespace StubServer
             if (path.StartsWith("/v2/", StringComparison.OrdinalIgnoreCase))
             {
                 return HandleAuthApi(request, response, path);
+            }
+
+            if (path.StartsWith(ReviewsServicePath + ReviewsPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleReviews(request, response, path.Substring(ReviewsServicePath.Length));
             }
 
             if (path.StartsWith("/v1/", StringComparison.OrdinalIgnoreCase))

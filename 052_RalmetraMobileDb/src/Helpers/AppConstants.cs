@@ -18,6 +18,17 @@ namespace Ralmetra.Mobile.Common.Helpers
         /// </summary>
         public const string DeviceActivationCodePostfix = "_ralmetra";
 
+        /// <summary>
+        /// Secret the REST clients sign their requests with: the environment variable
+        /// RALMETRA_MOBILE_API_KEY, else empty.
+        /// </summary>
+        public static string AuthApiKey => Environment.GetEnvironmentVariable("RALMETRA_MOBILE_API_KEY") ?? string.Empty;
+
+        /// <summary>
+        /// Scheme of the service's web calls (reviews), the one of the server setting.
+        /// </summary>
+        public static string WebScheme => Server.Scheme;
+
         private static Uri Server => new Uri(Environment.GetEnvironmentVariable(ServerSetting) ?? "http://localhost:5000/");
 
         /// <summary>
@@ -41,5 +52,12 @@ namespace Ralmetra.Mobile.Common.Helpers
 
         /// <summary>Port of the configured service.</summary>
         public static int ServerPort => Server.Port;
+        /// <summary>
+        /// The support site's help page for the country: the service's /support/ page under the
+        /// country's ISO code, or the general one while no country is chosen.
+        /// </summary>
+        public static string ToSupportHelpPageAddress(this Country country) =>
+            Server.GetLeftPart(UriPartial.Authority) + "/support/" +
+            (country == Country.Unknown ? string.Empty : country.ToIsoCode().ToLowerInvariant() + "/");
     }
 }
