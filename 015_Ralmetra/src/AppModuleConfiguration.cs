@@ -73,6 +73,8 @@ namespace Ralmetra
             container.RegisterType<Kindle.Sync.IKindleTransferHandler>(() => kindleTransferHandler.Value);
             container.RegisterType<Shelf.KindleFilters.IKindleShelfFiltersViewModel>(() => new Shelf.KindleFilters.KindleShelfFiltersViewModel(container));
             container.RegisterType<Shelf.KindleInformation.IKindleShelfInformationViewModel>(() => new Shelf.KindleInformation.KindleShelfInformationViewModel());
+            container.RegisterType<Epub.ProcessedContent.IChapterProcessor>(() => new Epub.ProcessedContent.ChapterProcessor(Viewer.ViewerConsts.ChunkTextLengthLimit));
+            container.RegisterType<Viewer.IContentLoader>(() => new Viewer.ContentLoader(container.Resolve<Epub.ProcessedContent.IChapterProcessor>()));
         }
     }
 }

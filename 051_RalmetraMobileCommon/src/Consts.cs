@@ -24,5 +24,10 @@ namespace Ralmetra.Mobile.Common
         /// Width in pixels of a sample's small cover.
         /// </summary>
         public const int SampleSmallCoverSize = 200;
+
+        /// <summary>
+        /// Namespace of the reader's own files (css, scripts) embedded in the app.
+        /// </summary>
+        public const string ResourceNamespace = "Ralmetra.Resources";
     }
 }

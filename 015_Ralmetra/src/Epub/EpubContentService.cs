@@ -17,6 +17,7 @@ using Mobile.Common;
 using Mobile.Db.Publications.Models;
 using Optional;
 using ProcessedContent;
+using ProcessedChapter = ProcessedContent.ProcessedChapter;
 using Mobile.Db.Publications;
 using Mobile.Sync;
 using Daltevan.Storage;
@@ -60,8 +61,8 @@ public sealed class EpubContentService : IEpubContentService
 		// Resource paths are also tried under these common content folders and the container's own
 		// OPS folder, e.g. "img/a.png" may also be tried as "OEBPS/img/a.png".
 		var fallbackDirNames = new HashSet<string>{"OPS", "OEBPS"};
-		Option
-			.SomeNotNull(epubContainer.OPSDir)
+		epubContainer.OPSDir
+			.SomeNotNull()
 			.Filter(opsDir => !string.IsNullOrWhiteSpace(opsDir))
 			.MatchSome(opsDir => fallbackDirNames.Add(opsDir));
 
@@ -89,7 +90,7 @@ public sealed class EpubContentService : IEpubContentService
         }
     }
 
-	public Option<(string filePath, string tempFilePath)> ExtractCover(IPublication publication)
+	public Option<(string tempFilePath, string filePath)> ExtractCover(IPublication publication)
 	{
 		if (publication is null)
 		{
@@ -98,7 +99,7 @@ public sealed class EpubContentService : IEpubContentService
 
 		// Blocking wait, because this method is synchronous.
 		_sync.Wait();
-		var result = Option.None<(string filePath, string tempFilePath)>();
+		var result = Option.None<(string tempFilePath, string filePath)>();
 		try
 		{
 			// create cover retriever
@@ -107,10 +108,10 @@ public sealed class EpubContentService : IEpubContentService
 			// close stream
 
 			var coverRetriever = _epubContainer
-				.FlatMap(container => Option.SomeNotNull(container.CreateCoverRetriever()));
+				.FlatMap(container => container.CreateCoverRetriever().SomeNotNull());
 
 			var coverContentItem = coverRetriever
-				.FlatMap(coverRetriever => Option.SomeNotNull(coverRetriever.FindCover()));
+				.FlatMap(coverRetriever => coverRetriever.FindCover().SomeNotNull());
 				
 			// Any exception from finding or copying the cover is logged and turned into None, so
 			// callers only see whether a cover exists.
@@ -246,7 +247,7 @@ public sealed class EpubContentService : IEpubContentService
 
 		if (assembly.GetManifestResourceNames().Contains(assemblyManifestName))
 		{
-			return Option.SomeNotNull(assembly.GetManifestResourceStream(assemblyManifestName));
+			return assembly.GetManifestResourceStream(assemblyManifestName).SomeNotNull();
 		}
 
 		return Option.None<Stream>();
@@ -275,7 +276,7 @@ public sealed class EpubContentService : IEpubContentService
 				foreach (var searchFilePath in ListContentSearchPaths(_fallbackContentDirectoryNames, filePath))
 				{
 					// The first path found in the book wins; order follows the set's enumeration.
-					var contentInfo = Option.SomeNotNull(epubContainer.GetContentItem(searchFilePath));
+					var contentInfo = epubContainer.GetContentItem(searchFilePath).SomeNotNull();
 					if (contentInfo.HasValue)
 					{
 						return contentInfo.Map(info => GetContentItemStream(epubContainer, info));

@@ -17,7 +17,7 @@ namespace Ralmetra.Epub
         /// Returns None when no cover can be produced; otherwise gives the cover's mime type and
         /// path.
         /// </summary>
-        Option<(string mime, string path)> ExtractCover(IPublication publication);
+        Option<(string tempFilePath, string filePath)> ExtractCover(IPublication publication);
 
         /// <summary>
         /// The current chapter is optional, and None is passed when no chapter has been processed
@@ -25,7 +25,7 @@ namespace Ralmetra.Epub
         /// </summary>
         Task<Option<ContentLoadResult>> LoadChunkContent(ChapterLoadParameters parameters, Option<ProcessedChapter> currentChapter);
 
-        Option<(Stream stream, string mime)> GetEpubResourceContent(string path);
+        Option<(Stream content, string mimeType)> GetEpubResourceContent(string path);
 
         /// <summary>
         /// Asynchronous, so callers should await it before loading content again.

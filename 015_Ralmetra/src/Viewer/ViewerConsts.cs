@@ -11,5 +11,9 @@ namespace Ralmetra.Viewer
         /// The font scale is a percent, so 100 is unscaled text.
         /// </summary>
         public const double DefaultFontScale = 100d;
+        /// <summary>
+        /// Length of html (in characters) after which a chapter's body is cut into the next chunk.
+        /// </summary>
+        public const int ChunkTextLengthLimit = 102400;
     }
 }
