@@ -75,6 +75,9 @@ namespace Ralmetra
             container.RegisterType<Shelf.KindleInformation.IKindleShelfInformationViewModel>(() => new Shelf.KindleInformation.KindleShelfInformationViewModel());
             container.RegisterType<Epub.ProcessedContent.IChapterProcessor>(() => new Epub.ProcessedContent.ChapterProcessor(Viewer.ViewerConsts.ChunkTextLengthLimit));
             container.RegisterType<Viewer.IContentLoader>(() => new Viewer.ContentLoader(container.Resolve<Epub.ProcessedContent.IChapterProcessor>()));
+            container.RegisterType<Viewer.IImportEpubService>(() => new Viewer.ImportEpubService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>(),
+                container.Resolve<Mobile.Db.Publications.IPublicationFileService>(), container.Resolve<Mobile.Db.Publications.IPublicationFactory>(),
+                container.Resolve<Mobile.Sync.IExtendedStorageManager>(), container.Resolve<Publication.ICoverService>()));
         }
     }
 }

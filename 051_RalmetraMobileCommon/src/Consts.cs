@@ -29,5 +29,10 @@ namespace Ralmetra.Mobile.Common
         /// Namespace of the reader's own files (css, scripts) embedded in the app.
         /// </summary>
         public const string ResourceNamespace = "Ralmetra.Resources";
+
+        /// <summary>
+        /// Cover source of a publication that has no cover of its own.
+        /// </summary>
+        public const string PlaceholderSource = "placeholder";
     }
 }

@@ -19,7 +19,7 @@ public class ChapterProcessor : StandardChapterProcessor<ProcessedChapter>, ICha
         "area", "br", "col", "hr", "img", "image", "input", "link", "meta", "source", "wbr"
     };
 
-    private static readonly Regex SoftHyphens = new("\u00AD|&shy;|&#173;|&#x0*ad;", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    internal static readonly Regex SoftHyphens = new("\u00AD|&shy;|&#173;|&#x0*ad;", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     public ChapterProcessor(int chunkTextLengthLimit)
     {

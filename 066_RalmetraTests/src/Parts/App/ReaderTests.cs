@@ -1,6 +1,8 @@
 using System.IO.Compression;
+using System.Reactive;
 using System.Reactive.Linq;
 using System.Text;
+using System.Threading;
 using Optional;
 using Optional.Unsafe;
 using Prism;
@@ -8,6 +10,7 @@ using Prism.Ioc;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Epub;
 using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
@@ -37,6 +40,13 @@ public class ReaderTests
             var container = IoCContainer.Instance;
             container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.DocumentsDir == _folder));
             container.RegisterConstant(Database);
+            container.RegisterConstant<IPublicationFileService>(new PublicationFileService());
+            // 062's storage manager and 015's cover service are not in the build yet: a file copy and no cover.
+            var storage = new Mock<IExtendedStorageManager>();
+            storage.Setup(s => s.CopyFileWithStreams(It.IsAny<string>(), It.IsAny<string>()))
+                .Callback((string source, string destination) => File.Copy(source, destination));
+            container.RegisterConstant(storage.Object);
+            container.RegisterConstant(Mock.Of<Ralmetra.Publication.ICoverService>());
         }
     }
 
@@ -78,18 +88,38 @@ public class ReaderTests
         ContainerIniter.Setup();
         ContainerIniter.RegisterCommonDependencies();
         _ = new Ralmetra.App(new AndroidHead(_folder));
+        Mobile.Db.Settings.Models.AccountSettings.DefaultCountry = Mobile.I18n.Country.Poland;
+        var realmFactory = IoCContainer.Instance.Resolve<Mobile.Db.DataAccess.IRealmFactory>();
+        ConfigIniter.InitConfig(realmFactory, IoCContainer.Instance.Resolve<IPlatformInfo>());
+        // The app's database is one per process: its config is set back to this platform's (documents in this test's folder).
+        IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((Mobile.Db.Settings.Models.IAppConfig config) =>
+            ((Mobile.Db.Settings.Models.IImportAppConfig)config).RestoreDefault(IoCContainer.Instance.Resolve<IPlatformInfo>()));
+    }
+
+    /// <summary>
+    /// Imports the EPUB as the app does and opens the imported publication's file.
+    /// </summary>
+    private static async Task<(Guid id, ExtendedEpubContainer container, EpubContentService content)> ImportAndOpen(string path)
+    {
+        var info = new ImportEpubInfo(path, new FileInfo(path).Length, new byte[16], "Book", "Author");
+        var id = (await IoCContainer.Instance.Resolve<IImportEpubService>().Import(info)).ValueOrFailure();
+        var ebook = IoCContainer.Instance.Resolve<Mobile.Db.DataAccess.IRealmFactory>()
+            .UseRepository<IPublicationRepository, Option<Mobile.Db.Publications.Models.IEbook>>(r => r.GetEbookById(id)).ValueOrFailure();
+        var epubPath = IoCContainer.Instance.Resolve<IPublicationFileService>().GetEpubAbsolutePath(ebook).ValueOrFailure();
+        var container = new ExtendedEpubContainer(new EpubFileBookData(epubPath, Option.None<Core.Utils.Encryption.EncryptionKey>()));
+        var content = new EpubContentService(container, IoCContainer.Instance.Resolve<IExtendedStorageManager>(),
+            IoCContainer.Instance.Resolve<IPublicationFileService>(), IoCContainer.Instance.Resolve<IContentLoader>());
+        return (id, container, content);
     }
 
     [TearDown]
     public void TearDown() => Directory.Delete(_folder, true);
 
     [Test]
-    public async Task OpenedEpub_LoadsItsFirstChapterChunks_AndListsItsChapters()
+    public async Task ImportedEpub_Opens_LoadsItsFirstChapterChunks_AndListsItsChapters()
     {
         var path = WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma Alę.</p>"));
-        var container = new ExtendedEpubContainer(new EpubFileBookData(path, Option.None<Core.Utils.Encryption.EncryptionKey>()));
-        var content = new EpubContentService(container, Mock.Of<IExtendedStorageManager>(), Mock.Of<IPublicationFileService>(),
-            IoCContainer.Instance.Resolve<IContentLoader>());
+        var (_, container, content) = await ImportAndOpen(path);
 
         var toc = container.GetToc();
         var loaded = (await content.LoadChunkContent(new ChapterLoadParameters(toc[0], ViewerChapterLoadSource.LoadEpub), Option.None<ProcessedChapter>())).ValueOrFailure();
@@ -101,6 +131,25 @@ public class ReaderTests
         StringAssert.Contains(">kota.</w>", loaded.Html);
         Assert.IsTrue(loaded.RequestedChapter.HasAnchor("h0"));
         Assert.AreEqual(4, loaded.RequestedChapter.TotalWordsCount);
+        await content.Clear();
+    }
+
+    [Test]
+    public async Task InBookSearch_FindsAWordInTheSecondChapter()
+    {
+        var path = WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma <b>Alę</b> i psa.</p>"));
+        var (_, container, content) = await ImportAndOpen(path);
+        var search = new EpubSearchEngine(content, (chapter, offset) => container.GetPercentForPosition(chapter, offset),
+            () => new Core.Epub.Reader.HTMLParserFactory().Create());
+        var results = new List<EpubSearchResult>();
+
+        await search.SearchInEbook(container.GetToc(), "ALĘ I", Observer.Create<EpubSearchResult>(results.Add), CancellationToken.None);
+
+        Assert.AreEqual(1, results.Count);
+        Assert.AreEqual("Koniec", results[0].ChapterTitle);
+        Assert.AreEqual("Alę i", results[0].FoundPhrase);
+        var chapterHtml = container.GetToc()[1].GetRawContent();
+        Assert.AreEqual(Encoding.UTF8.GetByteCount(chapterHtml[..chapterHtml.IndexOf("Alę", StringComparison.Ordinal)]), results[0].FilePosition);
         await content.Clear();
     }
 }
