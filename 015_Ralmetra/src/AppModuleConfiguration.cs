@@ -176,6 +176,11 @@ namespace Ralmetra
             container.RegisterType<Player.IPlayerViewModel>(() => new Player.PlayerViewModel(container));
             container.RegisterType<Page>(() => new Player.PlayerView(container.Resolve<Player.IPlayerViewModel>()), Constants.Views.PlayerView);
             container.RegisterType<Player.ISwitchToReaderService>(() => new Player.SwitchToReaderService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>()));
+            container.RegisterType<Epub.ProcessedContent.IChapterProcessor>(() => new Epub.ProcessedContent.ChapterProcessor(Viewer.ViewerConsts.ChunkTextLengthLimit));
+            container.RegisterType<Viewer.IContentLoader>(() => new Viewer.ContentLoader(container.Resolve<Epub.ProcessedContent.IChapterProcessor>()));
+            container.RegisterType<Viewer.IImportEpubService>(() => new Viewer.ImportEpubService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>(),
+                container.Resolve<Mobile.Db.Publications.IPublicationFileService>(), container.Resolve<Mobile.Db.Publications.IPublicationFactory>(),
+                container.Resolve<Mobile.Sync.IExtendedStorageManager>(), container.Resolve<Publication.ICoverService>()));
         }
     }
 }

@@ -40,5 +40,10 @@ namespace Ralmetra.Mobile.Common
         /// Name of a temp cover (a title not on the shelf, keyed by its remote id).
         /// </summary>
         public const string TempCoverFileNameFormat = "temp_cover_{0}" + DefaultItemIconExtension;
+
+        /// <summary>
+        /// Namespace of the reader's own files (css, scripts) embedded in the app.
+        /// </summary>
+        public const string ResourceNamespace = "Ralmetra.Resources";
     }
 }

@@ -1,0 +1,155 @@
+using System.IO.Compression;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Text;
+using System.Threading;
+using Optional;
+using Optional.Unsafe;
+using Prism;
+using Prism.Ioc;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Epub;
+using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Sync;
+using Ralmetra.Mobile.Tests.Utils;
+using Ralmetra.Epub.ProcessedContent;
+using Ralmetra.Viewer;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// The e-book reader in the app as the Android head starts it (container, App, database): an EPUB
+/// written by the test is opened and read through the app's own reader services.
+/// </summary>
+public class ReaderTests
+{
+    private static readonly Mobile.Db.DataAccess.IRealmConfig Database = new FakeRealmConfig();
+    private string _folder;
+
+    private sealed class AndroidHead : IPlatformInitializer
+    {
+        private readonly string _folder;
+
+        public AndroidHead(string folder) => _folder = folder;
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            var container = IoCContainer.Instance;
+            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.DocumentsDir == _folder));
+            container.RegisterConstant(Database);
+            container.RegisterConstant<IPublicationFileService>(new PublicationFileService());
+            // 062's storage manager and 015's cover service are not in the build yet: a file copy and no cover.
+            var storage = new Mock<IExtendedStorageManager>();
+            storage.Setup(s => s.CopyFileWithStreams(It.IsAny<string>(), It.IsAny<string>()))
+                .Callback((string source, string destination) => File.Copy(source, destination));
+            container.RegisterConstant(storage.Object);
+            container.RegisterConstant(Mock.Of<Ralmetra.Publication.ICoverService>());
+        }
+    }
+
+    /// <summary>
+    /// A two-chapter EPUB 2 book: container, package with spine and NCX, one xhtml file a chapter.
+    /// </summary>
+    internal static string WriteEpub(string folder, params (string title, string text)[] chapters)
+    {
+        var path = Path.Combine(folder, "book.epub");
+        using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
+        void Add(string name, string text)
+        {
+            using var writer = new StreamWriter(zip.CreateEntry(name).Open(), new UTF8Encoding(false));
+            writer.Write(text);
+        }
+
+        Add("mimetype", "application/epub+zip");
+        Add("META-INF/container.xml", "<?xml version=\"1.0\"?><container version=\"1.0\" xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\"><rootfiles><rootfile full-path=\"OEBPS/content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>");
+        var items = string.Concat(chapters.Select((_, i) => $"<item id=\"c{i}\" href=\"c{i}.xhtml\" media-type=\"application/xhtml+xml\"/>"));
+        var spine = string.Concat(chapters.Select((_, i) => $"<itemref idref=\"c{i}\"/>"));
+        Add("OEBPS/content.opf", "<?xml version=\"1.0\"?><package xmlns=\"http://www.idpf.org/2007/opf\" version=\"2.0\" unique-identifier=\"id\"><metadata xmlns:dc=\"http://purl.org/dc/elements/1.1/\"><dc:title>Book</dc:title><dc:creator>Author</dc:creator><dc:identifier id=\"id\">book-1</dc:identifier><dc:language>pl</dc:language></metadata>"
+            + $"<manifest><item id=\"ncx\" href=\"toc.ncx\" media-type=\"application/x-dtbncx+xml\"/>{items}</manifest><spine toc=\"ncx\">{spine}</spine></package>");
+        var points = string.Concat(chapters.Select((c, i) => $"<navPoint id=\"n{i}\" playOrder=\"{i + 1}\"><navLabel><text>{c.title}</text></navLabel><content src=\"c{i}.xhtml\"/></navPoint>"));
+        Add("OEBPS/toc.ncx", $"<?xml version=\"1.0\"?><ncx xmlns=\"http://www.daisy.org/z3986/2005/ncx/\" version=\"2005-1\"><head><meta name=\"dtb:uid\" content=\"book-1\"/></head><docTitle><text>Book</text></docTitle><navMap>{points}</navMap></ncx>");
+        for (var i = 0; i < chapters.Length; i++)
+        {
+            Add($"OEBPS/c{i}.xhtml", $"<?xml version=\"1.0\" encoding=\"utf-8\"?><html xmlns=\"http://www.w3.org/1999/xhtml\"><head><title>{chapters[i].title}</title></head><body><h1 id=\"h{i}\">{chapters[i].title}</h1>{chapters[i].text}</body></html>");
+        }
+
+        return path;
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        _folder = Directory.CreateTempSubdirectory("reader").FullName;
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+        _ = new Ralmetra.App(new AndroidHead(_folder));
+        Mobile.Db.Settings.Models.AccountSettings.DefaultCountry = Mobile.I18n.Country.Poland;
+        var realmFactory = IoCContainer.Instance.Resolve<Mobile.Db.DataAccess.IRealmFactory>();
+        ConfigIniter.InitConfig(realmFactory, IoCContainer.Instance.Resolve<IPlatformInfo>());
+        // The app's database is one per process: its config is set back to this platform's (documents in this test's folder).
+        IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((Mobile.Db.Settings.Models.IAppConfig config) =>
+            ((Mobile.Db.Settings.Models.IImportAppConfig)config).RestoreDefault(IoCContainer.Instance.Resolve<IPlatformInfo>()));
+    }
+
+    /// <summary>
+    /// Imports the EPUB as the app does and opens the imported publication's file.
+    /// </summary>
+    private static async Task<(Guid id, ExtendedEpubContainer container, EpubContentService content)> ImportAndOpen(string path)
+    {
+        var info = new ImportEpubInfo(path, new FileInfo(path).Length, new byte[16], "Book", "Author");
+        var id = (await IoCContainer.Instance.Resolve<IImportEpubService>().Import(info)).ValueOrFailure();
+        var ebook = IoCContainer.Instance.Resolve<Mobile.Db.DataAccess.IRealmFactory>()
+            .UseRepository<IPublicationRepository, Option<Mobile.Db.Publications.Models.IEbook>>(r => r.GetEbookById(id)).ValueOrFailure();
+        var epubPath = IoCContainer.Instance.Resolve<IPublicationFileService>().GetEpubAbsolutePath(ebook).ValueOrFailure();
+        var container = new ExtendedEpubContainer(new EpubFileBookData(epubPath, Option.None<Core.Utils.Encryption.EncryptionKey>()));
+        var content = new EpubContentService(container, IoCContainer.Instance.Resolve<IExtendedStorageManager>(),
+            IoCContainer.Instance.Resolve<IPublicationFileService>(), IoCContainer.Instance.Resolve<IContentLoader>());
+        return (id, container, content);
+    }
+
+    [TearDown]
+    public void TearDown() => Directory.Delete(_folder, true);
+
+    [Test]
+    public async Task ImportedEpub_Opens_LoadsItsFirstChapterChunks_AndListsItsChapters()
+    {
+        var path = WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma Alę.</p>"));
+        var (_, container, content) = await ImportAndOpen(path);
+
+        var toc = container.GetToc();
+        var loaded = (await content.LoadChunkContent(new ChapterLoadParameters(toc[0], ViewerChapterLoadSource.LoadEpub), Option.None<ProcessedChapter>())).ValueOrFailure();
+
+        CollectionAssert.AreEqual(new[] { "Początek", "Koniec" }, toc.Select(c => c.Title));
+        Assert.AreEqual(ContentLoadAction.LoadHtml, loaded.LoadAction);
+        Assert.AreEqual(0, loaded.RequestedChapter.CurrentChunkIndex);
+        StringAssert.Contains("<w fp=", loaded.Html);
+        StringAssert.Contains(">kota.</w>", loaded.Html);
+        Assert.IsTrue(loaded.RequestedChapter.HasAnchor("h0"));
+        Assert.AreEqual(4, loaded.RequestedChapter.TotalWordsCount);
+        await content.Clear();
+    }
+
+    [Test]
+    public async Task InBookSearch_FindsAWordInTheSecondChapter()
+    {
+        var path = WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma <b>Alę</b> i psa.</p>"));
+        var (_, container, content) = await ImportAndOpen(path);
+        var search = new EpubSearchEngine(content, (chapter, offset) => container.GetPercentForPosition(chapter, offset),
+            () => new Core.Epub.Reader.HTMLParserFactory().Create());
+        var results = new List<EpubSearchResult>();
+
+        await search.SearchInEbook(container.GetToc(), "ALĘ I", Observer.Create<EpubSearchResult>(results.Add), CancellationToken.None);
+
+        Assert.AreEqual(1, results.Count);
+        Assert.AreEqual("Koniec", results[0].ChapterTitle);
+        Assert.AreEqual("Alę i", results[0].FoundPhrase);
+        var chapterHtml = container.GetToc()[1].GetRawContent();
+        Assert.AreEqual(Encoding.UTF8.GetByteCount(chapterHtml[..chapterHtml.IndexOf("Alę", StringComparison.Ordinal)]), results[0].FilePosition);
+        await content.Clear();
+    }
+}
