@@ -17,6 +17,7 @@ using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.Tests.Utils;
 using Ralmetra.Epub.ProcessedContent;
 using Ralmetra.Viewer;
+using Ralmetra.Viewer.Toc;
 
 namespace Ralmetra.Tests.Parts.App;
 
@@ -47,6 +48,7 @@ public class ReaderTests
                 .Callback((string source, string destination) => File.Copy(source, destination));
             container.RegisterConstant(storage.Object);
             container.RegisterConstant(Mock.Of<Ralmetra.Publication.ICoverService>());
+            container.RegisterConstant(Mock.Of<Core.Utils.Client.Log.ILogService>());
         }
     }
 
@@ -150,6 +152,32 @@ public class ReaderTests
         Assert.AreEqual("Alę i", results[0].FoundPhrase);
         var chapterHtml = container.GetToc()[1].GetRawContent();
         Assert.AreEqual(Encoding.UTF8.GetByteCount(chapterHtml[..chapterHtml.IndexOf("Alę", StringComparison.Ordinal)]), results[0].FilePosition);
+        await content.Clear();
+    }
+
+    [Test]
+    public async Task BookmarkAndQuoteAddedToTheImportedBook_AreListedInTheirTabs()
+    {
+        var (id, _, content) = await ImportAndOpen(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>")));
+        var realmFactory = IoCContainer.Instance.Resolve<Mobile.Db.DataAccess.IRealmFactory>();
+        realmFactory.WithRealm(realm =>
+        {
+            var ebook = realmFactory.UseRepository<IPublicationRepository, Option<Mobile.Db.Publications.Models.IEbook>>(realm, r => r.GetEbookById(id)).ValueOrFailure();
+            realmFactory.UseRepository<Mobile.Db.TextFragments.ITextFragmentWriteRepository>(realm, r =>
+            {
+                r.AddBookmark(ebook, 12, "Początek 3");
+                r.AddQuote(ebook, 40, "Ala ma kota.", "#FFFF00");
+            });
+        });
+        var bookmarks = IoCContainer.Instance.Resolve<IBookmarkListViewModel, Guid>(id);
+        var quotes = IoCContainer.Instance.Resolve<IQuoteListViewModel, Guid>(id);
+
+        bookmarks.Init();
+        quotes.Init();
+
+        var bookmark = bookmarks.Items.Single();
+        Assert.AreEqual(("Początek", "S.3 - ", 12L), (bookmark.Title, bookmark.LocationInPublication, bookmark.Position));
+        Assert.AreEqual("Ala ma kota.", quotes.Items.Single().Content);
         await content.Clear();
     }
 }
