@@ -181,6 +181,8 @@ namespace Ralmetra
             container.RegisterType<Viewer.IImportEpubService>(() => new Viewer.ImportEpubService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>(),
                 container.Resolve<Mobile.Db.Publications.IPublicationFileService>(), container.Resolve<Mobile.Db.Publications.IPublicationFactory>(),
                 container.Resolve<Mobile.Sync.IExtendedStorageManager>(), container.Resolve<Publication.ICoverService>()));
+            var syncErrorHandler = new System.Lazy<Sync.SyncErrorHandler>(() => new Sync.SyncErrorHandler(container));
+            container.RegisterType<IHandleEvent>(() => syncErrorHandler.Value, nameof(Sync.SyncErrorHandler));
         }
     }
 }

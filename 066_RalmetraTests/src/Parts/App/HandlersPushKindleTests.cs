@@ -6,6 +6,8 @@ using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Ralmetra.Core.Comm.Push;
 using Ralmetra.Core.Comm.Push.Content;
 using Ralmetra.Core.Utils.Client;
+using Ralmetra.Dialogs;
+using Ralmetra.Dialogs.Results;
 using Ralmetra.Handlers;
 using Ralmetra.Kindle.Domain;
 using Ralmetra.Kindle.Sync;
@@ -16,6 +18,7 @@ using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
@@ -26,6 +29,7 @@ using Ralmetra.Push;
 using Ralmetra.Shelf.KindleFilters;
 using Ralmetra.Sync;
 using Realms;
+using SyncOutcome = Optional.Option<System.Guid, Ralmetra.Mobile.Sync.Errors.SynchronizationError>;
 
 namespace Ralmetra.Tests.Parts.App;
 
@@ -39,6 +43,8 @@ public class HandlersPushKindleTests
 
     private readonly Mock<IMainScreenTabsController> _tabs = new();
 
+    private readonly Mock<IRalmetraDialogService> _dialogs = new();
+
     /// <summary>
     /// The head's part: platform facts, the database, and the notification of a push message,
     /// which the user opens at once (as MainActivity takes an opened in-app link).
@@ -46,8 +52,13 @@ public class HandlersPushKindleTests
     private sealed class AndroidHead : IPlatformInitializer, IPushNotificationService
     {
         private readonly IMainScreenTabsController _tabs;
+        private readonly IRalmetraDialogService _dialogs;
 
-        public AndroidHead(IMainScreenTabsController tabs) => _tabs = tabs;
+        public AndroidHead(IMainScreenTabsController tabs, IRalmetraDialogService dialogs)
+        {
+            _tabs = tabs;
+            _dialogs = dialogs;
+        }
 
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
@@ -56,6 +67,7 @@ public class HandlersPushKindleTests
             container.RegisterConstant(Database);
             container.RegisterConstant<IPushNotificationService>(this);
             container.RegisterConstant(_tabs);
+            container.RegisterConstant(_dialogs);
         }
 
         public void Show(Message message, PushTokenType tokenType)
@@ -71,11 +83,12 @@ public class HandlersPushKindleTests
     [SetUp]
     public void SetUp()
     {
+        _dialogs.Reset();
         UiThread.Install();
         ImmediateScheduleProvider.Instance.Init(true);
         ContainerIniter.Setup();
         ContainerIniter.RegisterCommonDependencies();
-        _ = new Ralmetra.App(new AndroidHead(_tabs.Object));
+        _ = new Ralmetra.App(new AndroidHead(_tabs.Object, _dialogs.Object));
         ConfigIniter.InitConfig(IoCContainer.Instance.Resolve<IRealmFactory>(), IoCContainer.Instance.Resolve<IPlatformInfo>());
         EventHandlers.Init();
     }
@@ -215,5 +228,35 @@ public class HandlersPushKindleTests
             Assert.IsFalse(filters.RemovedFromDeviceFilter.IsActiveChangedCommand.CanExecute(null));
             Assert.IsTrue(filters.LoadedOnDeviceFilter.IsActive);
         });
+    }
+
+    [Test]
+    public void WrongPasswordOfTheSync_ShowsTheWrongPasswordDialog_WhoseLeftButtonSyncsAgain()
+    {
+        _dialogs.Setup(d => d.ShowWrongPasswordDialog()).Returns(Observable.Return(PasswordActionResult.LeftButtonAction));
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.ISyncManager>(m => m.SyncResultStream == Observable.Never<SyncOutcome>()));
+        var requests = new List<SyncRequest>();
+        using var requested = IoCContainer.Instance.Resolve<ISyncRequestService>().SyncRequestedStream.Subscribe(requests.Add);
+
+        SynchronizeEvents.WrongPasswordError.Publish();
+
+        _dialogs.Verify(d => d.ShowWrongPasswordDialog(), Times.Once);
+        Assert.AreEqual(1, requests.Count);
+    }
+
+    [Test]
+    public void MaintenanceOnTheServer_DuringASync_ShowsTheServersMessageOnce()
+    {
+        var results = new System.Reactive.Subjects.Subject<SyncOutcome>();
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.ISyncManager>(m => m.SyncResultStream == results));
+        _dialogs.Setup(d => d.ShowMessage(It.IsAny<IMessageDialogModel>())).Returns(Observable.Never<DialogResult>());
+        IoCContainer.Instance.Resolve<ISyncRequestController>().RequestSyncAll();
+        var maintenance = new Ralmetra.Core.Comm.Exceptions.HttpException(555, "Back at six");
+        SyncOutcome Failed() => Option.None<Guid, Ralmetra.Mobile.Sync.Errors.SynchronizationError>(Ralmetra.Mobile.Sync.Errors.SynchronizationError.GeneralError(maintenance, Guid.NewGuid()));
+
+        results.OnNext(Failed());
+        results.OnNext(Failed());
+
+        _dialogs.Verify(d => d.ShowMessage(It.Is<IMessageDialogModel>(m => m.Message == "Back at six")), Times.Once);
     }
 }
