@@ -183,6 +183,8 @@ namespace Ralmetra
                 container.Resolve<Mobile.Sync.IExtendedStorageManager>(), container.Resolve<Publication.ICoverService>()));
             container.RegisterType<Viewer.Toc.IBookmarkListViewModel, Viewer.Toc.BookmarkListViewModel>();
             container.RegisterType<Viewer.Toc.IQuoteListViewModel, Viewer.Toc.QuoteListViewModel>();
+            var syncErrorHandler = new System.Lazy<Sync.SyncErrorHandler>(() => new Sync.SyncErrorHandler(container));
+            container.RegisterType<IHandleEvent>(() => syncErrorHandler.Value, nameof(Sync.SyncErrorHandler));
         }
     }
 }
