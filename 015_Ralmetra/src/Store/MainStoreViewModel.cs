@@ -63,7 +63,7 @@ namespace Ralmetra.Store
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
-            StoreViewModel.LoadPackages(false);
+            StoreViewModel.LoadPackages(parameters.GetValue<bool>(StoreNavigationService.RestoreModeParameter));
         }
 
         private void ShowRegulations()
