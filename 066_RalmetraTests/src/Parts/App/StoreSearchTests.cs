@@ -44,6 +44,7 @@ public class StoreSearchTests
     private Mock<IMainScreenTabsController> _tabs;
     private BillingStoreService _billing;
     private Mock<IBrowserActionViewModel> _browser;
+    private Mock<IDialogService> _dialogs;
 
     /// <summary>
     /// The Android head of the app start tests, with the search client at the stand-in server, the
@@ -64,6 +65,7 @@ public class StoreSearchTests
             container.RegisterConstant(_test._tabs.Object);
             container.RegisterConstant<IStoreService>(_test._billing);
             container.RegisterConstant(_test._browser.Object);
+            container.RegisterConstant(_test._dialogs.Object);
         }
     }
 
@@ -82,6 +84,8 @@ public class StoreSearchTests
         _searchClients.Setup(f => f.CreateSearchClient()).Returns(() => new SearchClient(new HttpClient(), $"http://127.0.0.1:{_server.Port}"));
         _tabs = new Mock<IMainScreenTabsController>();
         _browser = new Mock<IBrowserActionViewModel>();
+        _dialogs = new Mock<IDialogService>();
+        _dialogs.Setup(d => d.ShowMessage(It.IsAny<IMessageDialogModel>())).Returns(Observable.Return(Ralmetra.Dialogs.Results.DialogResult.Negative));
         _billing = new BillingStoreService(new[]
         {
             new StorePackage("monthly", "Subscription", "9.99", string.Empty, true, Enumerable.Empty<StorePackageRowInfo>(), false)
@@ -150,6 +154,21 @@ public class StoreSearchTests
         Assert.AreEqual("Subscription", package?.Title);
         Assert.IsFalse(started);
         Assert.IsFalse(store.TransactionInProgress);
+    }
+
+    [Test]
+    public void ForceLoginStore_SignedOut_DoesNotStartThePurchase()
+    {
+        var transactions = 0;
+        using var subscription = EventsHub.EventsStream<StoreEvents.TransactionProcessing>().Subscribe(_ => transactions++);
+        using var store = new ForceLoginStoreViewModel(IoCContainer.Instance);
+
+        store.LoadPackages(false);
+        store.BuyPackageCommand.Execute(null);
+
+        Assert.IsTrue(store.Package.HasValue);
+        Assert.AreEqual(0, transactions);
+        _dialogs.Verify(d => d.ShowMessage(It.IsAny<IMessageDialogModel>()));
     }
 
     [Test]
