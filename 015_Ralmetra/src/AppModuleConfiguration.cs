@@ -181,6 +181,9 @@ namespace Ralmetra
             container.RegisterType<Viewer.IImportEpubService>(() => new Viewer.ImportEpubService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>(),
                 container.Resolve<Mobile.Db.Publications.IPublicationFileService>(), container.Resolve<Mobile.Db.Publications.IPublicationFactory>(),
                 container.Resolve<Mobile.Sync.IExtendedStorageManager>(), container.Resolve<Publication.ICoverService>()));
+            container.RegisterType<Mobile.Sync.Publications.Audio.IAudioWebClient>(() => new Mobile.Sync.Publications.Audio.AudioWebClient(container));
+            container.RegisterType<Player.IAudioContentService>(() => new Player.AudioContentService(container));
+            container.RegisterType<Publication.IPublicationPositionService>(() => new Publication.PublicationPositionService(container.Resolve<Player.IAudioContentService>(), container.Resolve<Mobile.Db.DataAccess.IRealmFactory>()));
         }
     }
 }

@@ -65,7 +65,7 @@ namespace Ralmetra.Publication
                                 // reports success.
                                 var ebookPositionOption = audiobook.LastAccessPosition
                                     .Map(EpubPosition.decodePosition)
-                                    .FlatMap(audioPosition => mapping.MapAudioToEpub((int)audioPosition.chapterIndex, audioPosition.position));
+                                    .FlatMap(audioPosition => mapping.MapAudioToEpub((int)audioPosition.chapterIndex, audioPosition.position).SomeNotNull());
                                 
                                 ebookPositionOption.MatchSome(ebookPosition =>
                                 {

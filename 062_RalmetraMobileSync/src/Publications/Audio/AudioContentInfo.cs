@@ -20,6 +20,15 @@ public sealed class AudioContentInfo
 
     public AudioContentInfoToDisplay ContentToDisplay { get; }
 
+    /// <summary>The lector voice the notice is about (empty when there is none).</summary>
+    public System.Guid AudioVoiceId { get; private set; }
+
+    public long AudiobookRemoteId { get; private set; }
+
+    /// <summary>A lector version of the audiobook the user can switch to.</summary>
+    public static AudioContentInfo LectorUpdate(System.Guid audioVoiceId, long audiobookRemoteId) =>
+        new AudioContentInfo(AudioContentInfoToDisplay.LectorUpdateAvailable) { AudioVoiceId = audioVoiceId, AudiobookRemoteId = audiobookRemoteId };
+
     /// <summary>Nothing to tell the user.</summary>
     public static AudioContentInfo NoContentInfo() => new AudioContentInfo(AudioContentInfoToDisplay.None);
 }

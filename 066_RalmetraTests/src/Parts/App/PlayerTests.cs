@@ -109,8 +109,10 @@ public class PlayerTests
         audiobook.Setup(a => a.LocalId).Returns(_audiobookId);
         audiobook.Setup(a => a.IsAudio).Returns(true);
         audiobook.Setup(a => a.Title).Returns("Dune");
+        audiobook.Setup(a => a.RemoteId).Returns(7);
         audiobook.Setup(a => a.Bookmarks).Returns(_bookmarks);
-        audiobook.Setup(a => a.Chapters).Returns(Enumerable.Empty<IAudioChapter>());
+        audiobook.Setup(a => a.Chapters).Returns(Enumerable.Range(0, 2).Select(i => Mock.Of<IAudioChapter>(c =>
+            c.FileIndex == i && c.Title == $"Chapter {i + 1}" && c.LocalFilePath == ChapterFile(i) && c.TotalSeconds == 10 && c.IsDownloaded)).ToList());
         audiobook.Setup(a => a.IsSynchrobook).Returns(true);
         audiobook.Setup(a => a.LinkedEbook).Returns(Option.Some(Mock.Of<IEbook>(e => e.LocalId == _ebookId && e.IsEbook && e.HasEbookContentDownloaded)));
         var publications = new Mock<IPublicationRepository>();
@@ -133,15 +135,6 @@ public class PlayerTests
         realms.Setup(r => r.GetRealmRepository<IUnlimitedInfoRepository>(It.IsAny<Realm>())).Returns(Mock.Of<IUnlimitedInfoRepository>(u => u.GetCurrent() == Mock.Of<IUnlimitedInfo>()));
         container.RegisterConstant(realms.Object);
 
-        var decoder = container.Resolve<IAudioDecoderService>();
-        container.RegisterConstant(Mock.Of<IAudioContentService>(c => c.CreateAudioList(_ebookId, _audiobookId) == Observable.Defer(() =>
-            Observable.Return<IAudioListModel>(new AudioListModel(1, 7, decoder)
-            {
-                AudioFiles = Enumerable.Range(0, 2).Select(i => new AudioFileModel
-                {
-                    Number = i, Title = $"Chapter {i + 1}", LocalFilePath = ChapterFile(i), LengthInSeconds = 10, IsReadyToPlayback = true
-                }).ToList()
-            }))));
     }
 
     [SetUp]
