@@ -185,6 +185,9 @@ namespace Ralmetra
             container.RegisterType<Viewer.Toc.IQuoteListViewModel, Viewer.Toc.QuoteListViewModel>();
             var syncErrorHandler = new System.Lazy<Sync.SyncErrorHandler>(() => new Sync.SyncErrorHandler(container));
             container.RegisterType<IHandleEvent>(() => syncErrorHandler.Value, nameof(Sync.SyncErrorHandler));
+            container.RegisterType<Mobile.Sync.Publications.Audio.IAudioWebClient>(() => new Mobile.Sync.Publications.Audio.AudioWebClient(container));
+            container.RegisterType<Player.IAudioContentService>(() => new Player.AudioContentService(container));
+            container.RegisterType<Publication.IPublicationPositionService>(() => new Publication.PublicationPositionService(container.Resolve<Player.IAudioContentService>(), container.Resolve<Mobile.Db.DataAccess.IRealmFactory>()));
         }
     }
 }
