@@ -30,10 +30,12 @@ public class PersonalizedListsService : IPersonalizedListsService
     private readonly IContainer _container;
     private readonly object _sync = new();
     private IObservable<Unit> _runningRefresh;
+    private readonly Lazy<HttpClient> _httpClient;
 
     public PersonalizedListsService(IContainer container)
     {
         _container = container ?? throw new ArgumentNullException(nameof(container));
+        _httpClient = new Lazy<HttpClient>(() => new HttpClient(_container.Resolve<IHttpHandlerFactory>().ProvideHandler(HttpHandlerKind.General)));
     }
 
     public bool IsRefreshing
@@ -109,8 +111,7 @@ public class PersonalizedListsService : IPersonalizedListsService
         var (isLogged, userName, password, serverAddress) = settingsReader.GetSettings(config =>
             (config.IsUserLoggedIn, config.UserName, config.Password, config.ServerAddress));
         var platformInfo = _container.Resolve<IPlatformInfo>();
-        var httpClient = new HttpClient(_container.Resolve<IHttpHandlerFactory>().ProvideHandler(HttpHandlerKind.General));
-        IAsyncPersonalizedListRetriever client = new PersonalizationClient(httpClient, "https://" + serverAddress + "/svc/app3");
+        IAsyncPersonalizedListRetriever client = new PersonalizationClient(_httpClient.Value, "https://" + serverAddress + "/svc/app3");
 
         this.LogDebug($"{nameof(Refresh)} logged in: {isLogged}");
         if (isLogged && userName.HasValue && password.HasValue)
