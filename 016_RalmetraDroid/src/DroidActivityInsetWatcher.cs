@@ -35,7 +35,7 @@ namespace Ralmetra.Droid
                 // throws nothing.
                 Optional.Option<Window> vWindow = activity.Window.SomeNotNull();
                 Optional.Option<View> vDecorView = vWindow.FlatMap(window => window.DecorView.SomeNotNull());
-                Optional.Option<View> vRootView = vDecorView.FlatMap(decorView => decorView.FindViewById(Android.Resource.Id.Content).SomeNotNull());
+                Optional.Option<View> vRootView = vDecorView.FlatMap(decorView => decorView.FindViewById(global::Android.Resource.Id.Content).SomeNotNull());
                 vRootView.MatchSome(rootView =>
                 {
                     rootView.SetOnApplyWindowInsetsListener(new OnApplyWindowInsetsListener());

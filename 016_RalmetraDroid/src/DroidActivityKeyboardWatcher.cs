@@ -100,7 +100,7 @@ namespace Ralmetra.Droid
 
         private Optional.Option<View> GetParentView() 
         {
-            return _activity.FlatMap(x => x.FindViewById(Android.Resource.Id.Content).SomeNotNull());
+            return _activity.FlatMap(x => x.FindViewById(global::Android.Resource.Id.Content).SomeNotNull());
         }
 
         private void InitPostResume(View parentView) 

@@ -31,13 +31,13 @@ using static Ralmetra.Mobile.Common.Consts;
 namespace Ralmetra.Droid {
     public class DroidAppIniter : AppIniter {
         public static IAppIniter Instance => LazyInstance.Value;
-        private readonly Android.Content.Context _context;
+        private readonly global::Android.Content.Context _context;
 
         private static readonly Lazy<IAppIniter> LazyInstance = new Lazy<IAppIniter>(
             () => new DroidAppIniter());
 
         private DroidAppIniter() {
-            _context = Android.App.Application.Context;
+            _context = global::Android.App.Application.Context;
         }
 
         /// <summary>
@@ -75,10 +75,10 @@ namespace Ralmetra.Droid {
 
         private void SendAnrLogs() {
             // Historical process exit reasons are only available from Android 11 (API R) on.
-            if ((int)Android.OS.Build.VERSION.SdkInt < (int)Android.OS.BuildVersionCodes.R) {
+            if ((int)global::Android.OS.Build.VERSION.SdkInt < (int)global::Android.OS.BuildVersionCodes.R) {
                 return;
             }
-            var am = _context.GetSystemService("activity").JavaCast<Android.App.ActivityManager>();
+            var am = _context.GetSystemService("activity").JavaCast<global::Android.App.ActivityManager>();
             am.SomeNotNull().MatchSome(am => {
                 var lastTimestamp = Settings.Instance.GetValueOrDefault("ExitInfoTimestamp", 0L, "DroidReportPreferences");
                 // Only the most recent exit record is requested. Records at or before the stored
@@ -89,7 +89,7 @@ namespace Ralmetra.Droid {
                     // not retried.
                     Settings.Instance.AddOrUpdateValue("ExitInfoTimestamp", exitInfo.Timestamp, "DroidReportPreferences");
                     switch (exitInfo.Reason) {
-                        case Android.App.ApplicationExitInfo.ReasonAnr:
+                        case global::Android.App.ApplicationExitInfo.ReasonAnr:
                             HandleAnr(exitInfo);
                             break;
                     }
@@ -97,7 +97,7 @@ namespace Ralmetra.Droid {
             });
         }
 
-        private void HandleAnr(Android.App.ApplicationExitInfo exitInfo) {
+        private void HandleAnr(global::Android.App.ApplicationExitInfo exitInfo) {
             exitInfo.TraceInputStream.SomeNotNull().MatchSome(stream => {
                 using (var reader = new StreamReader(stream)) {
                     ((DroidLogService)DroidLogService.Instance).SendAnrLogs(this, new AnrException(), reader.ReadToEnd());

@@ -19,7 +19,7 @@ namespace Ralmetra.Droid
         /// <summary>
         /// Initial orientation is read from the application context on first Instance access.
         /// </summary>
-        private DroidAppOrientationService() : base(Android.App.Application.Context.GetViewportOrientation())
+        private DroidAppOrientationService() : base(global::Android.App.Application.Context.GetViewportOrientation())
         {
         }
 

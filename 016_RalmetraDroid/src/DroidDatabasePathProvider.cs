@@ -22,7 +22,7 @@ namespace Ralmetra.Droid {
             () => new DroidDatabasePathProvider());
 
         private DroidDatabasePathProvider() {
-            _dirPath = Android.App.Application.Context.GetDir(DatabaseDirectory, FileCreationMode.Private).AbsolutePath;
+            _dirPath = global::Android.App.Application.Context.GetDir(DatabaseDirectory, FileCreationMode.Private).AbsolutePath;
         }
 
         public string ProvideDbPath() {

@@ -69,7 +69,7 @@ namespace Ralmetra.Droid
 
             // The array itself may be null when storage is unavailable, in which case the list
             // stays empty.
-            Android.App.Application.Context
+            global::Android.App.Application.Context
                 .GetExternalFilesDirs(null)
                 .SomeNotNull()
                 .MatchSome(directories => directories
@@ -79,7 +79,7 @@ namespace Ralmetra.Droid
             return externalsData;
         }
 
-        protected override string LogDirectoryPath => Android.App.Application.Context.CacheDir.AbsolutePath;
+        protected override string LogDirectoryPath => global::Android.App.Application.Context.CacheDir.AbsolutePath;
 
         /// <summary>
         /// Runs once after the base service first initializes. Every unhandled managed exception
@@ -101,8 +101,8 @@ namespace Ralmetra.Droid
         protected override void AppendReportExtras(StringBuilder reportBuilder)
         {
             reportBuilder
-                .Append("Device: manufacturer=" + Android.OS.Build.Manufacturer + ", model=" + Android.OS.Build.Model + ", ")
-                .Append("product=" + Android.OS.Build.Product + ", brand=" + Android.OS.Build.Brand)
+                .Append("Device: manufacturer=" + global::Android.OS.Build.Manufacturer + ", model=" + global::Android.OS.Build.Model + ", ")
+                .Append("product=" + global::Android.OS.Build.Product + ", brand=" + global::Android.OS.Build.Brand)
                 .AppendLine();
 
             var screenInfo = DroidScreenInfo.Instance;
@@ -126,9 +126,9 @@ namespace Ralmetra.Droid
             Option<string> data;
             try
             {
-                string status = Android.OS.Environment.GetExternalStorageState(directoryFile);
-                bool emulated = Android.OS.Environment.InvokeIsExternalStorageEmulated(directoryFile);
-                bool removable = Android.OS.Environment.InvokeIsExternalStorageRemovable(directoryFile);
+                string status = global::Android.OS.Environment.GetExternalStorageState(directoryFile);
+                bool emulated = global::Android.OS.Environment.InvokeIsExternalStorageEmulated(directoryFile);
+                bool removable = global::Android.OS.Environment.InvokeIsExternalStorageRemovable(directoryFile);
                 string directory = directoryFile.Path;
                 Option<(double free, double total)> space = GetStorageSpace(directory);
                 // Free and total space are in megabytes, for example "1523.45/29812.5MB".
@@ -154,7 +154,7 @@ namespace Ralmetra.Droid
         {
             try
             {
-                var stat = new Android.OS.StatFs(path);
+                var stat = new global::Android.OS.StatFs(path);
                 // Both factors are longs, so large volumes do not overflow int.
                 var availableBytes = stat.BlockSizeLong * stat.AvailableBlocksLong;
                 var totalBytes = stat.BlockSizeLong * stat.BlockCountLong;
@@ -192,22 +192,22 @@ namespace Ralmetra.Droid
             switch (level)
             {
                 case BaseLogService.LogLevel.D:
-                    Android.Util.Log.Debug(_appName, message);
+                    global::Android.Util.Log.Debug(_appName, message);
                     _crashlyticsClient.Log(message);
                     break;
 
                 case BaseLogService.LogLevel.W:
-                    Android.Util.Log.Warn(_appName, message);
+                    global::Android.Util.Log.Warn(_appName, message);
                     _crashlyticsClient.Log(message);
                     break;
 
                 case BaseLogService.LogLevel.E:
-                    Android.Util.Log.Error(_appName, message);
+                    global::Android.Util.Log.Error(_appName, message);
                     _crashlyticsClient.Log(message);
                     break;
 
                 case BaseLogService.LogLevel.I:
-                    Android.Util.Log.Info(_appName, message);
+                    global::Android.Util.Log.Info(_appName, message);
                     _crashlyticsClient.Log(message);
                     break;
             }

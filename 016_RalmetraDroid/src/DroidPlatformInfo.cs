@@ -37,7 +37,7 @@ namespace Ralmetra.Droid
         /// Computed once on first use from the application context; both IsTablet and DeviceKind
         /// depend on it.
         /// </summary>
-        private static readonly Lazy<bool> IsTabletLazy = new Lazy<bool>(() => InitTabletFlag(Android.App.Application.Context));
+        private static readonly Lazy<bool> IsTabletLazy = new Lazy<bool>(() => InitTabletFlag(global::Android.App.Application.Context));
         private const string AnimatorDurationScale = "animator_duration_scale";
 
         private static readonly ISettings Settings = Ralmetra.Settings.Instance;
@@ -258,11 +258,11 @@ namespace Ralmetra.Droid
 
                 if (!ValidatePreinstallerFile(appExternalPreinstaller, internalPreinstaller))
                 {
-                    var packagePreinstaller = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, packageName, PreinstallerFileName);
+                    var packagePreinstaller = Path.Combine(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, packageName, PreinstallerFileName);
 
                     if (!ValidatePreinstallerFile(packagePreinstaller, internalPreinstaller))
                     {
-                        var ralmetraPreinstaller = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Ralmetra", PreinstallerFileName);
+                        var ralmetraPreinstaller = Path.Combine(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Ralmetra", PreinstallerFileName);
 
                         ValidatePreinstallerFile(ralmetraPreinstaller, internalPreinstaller);
                     }
@@ -368,7 +368,7 @@ namespace Ralmetra.Droid
 
                 try
                 {
-                    var rootExternalPath = new DirectoryInfo(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
+                    var rootExternalPath = new DirectoryInfo(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
                     var externalFontsPath = rootExternalPath.EnumerateDirectories()
                         .Where(di => di.Name.ToLower() == "fonts")
                         .Select(di => di.FullName);
@@ -423,8 +423,8 @@ namespace Ralmetra.Droid
         {
             return new HardwareData
             {
-                Manufacturer = Android.OS.Build.Manufacturer,
-                SystemVersion = Android.OS.Build.VERSION.SdkInt.ToString(),
+                Manufacturer = global::Android.OS.Build.Manufacturer,
+                SystemVersion = global::Android.OS.Build.VERSION.SdkInt.ToString(),
                 DeviceType = IsTabletLazy.Value ? "tablet" : "phone"
             };
         }
@@ -446,7 +446,7 @@ namespace Ralmetra.Droid
         public override bool RequiresBluetoothPermission
         {
             // Android 12 (API 31, S) and later need the runtime Bluetooth permission.
-            get { return Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.S; }
+            get { return global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.S; }
         }
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace Ralmetra.Droid
                 // Directory of the app's private files dir, found by resolving a placeholder file
                 // name inside it.
                 var appCacheDirectory = Path.GetDirectoryName(context.GetFileStreamPath(TempFilename).AbsolutePath);
-                var privateSynchrobookDatabaseDirectory = context.GetDir(SynchrobookDatabaseDirectory, Android.Content.FileCreationMode.Private).AbsolutePath;
+                var privateSynchrobookDatabaseDirectory = context.GetDir(SynchrobookDatabaseDirectory, global::Android.Content.FileCreationMode.Private).AbsolutePath;
                 var externalFileDir = GetExternalFilesDir(context);
                 // FilesDir is the parent of the external files directory, not that directory
                 // itself.
@@ -512,12 +512,12 @@ namespace Ralmetra.Droid
 
         private static bool GetIsSystemAnimationEnabled()
         {
-            Option<Context> applicationContext = Android.App.Application.Context.SomeNotNull();
+            Option<Context> applicationContext = global::Android.App.Application.Context.SomeNotNull();
 
             // A missing setting is read as 1, meaning enabled. An animator scale of 0 means the
             // user turned animations off.
             return applicationContext.Map(context =>
-                Android.Provider.Settings.Global.GetFloat(context.ContentResolver, AnimatorDurationScale, 1f) > 0).ValueOr(false);
+                global::Android.Provider.Settings.Global.GetFloat(context.ContentResolver, AnimatorDurationScale, 1f) > 0).ValueOr(false);
         }
 
         private static string InitAppVersion(Context context)
@@ -681,11 +681,11 @@ namespace Ralmetra.Droid
                 return false;
             }
 
-            return Android.App.Application.Context.GetSystemService(Context.ActivityService).JavaCast<Android.App.ActivityManager>()
+            return global::Android.App.Application.Context.GetSystemService(Context.ActivityService).JavaCast<global::Android.App.ActivityManager>()
                 .SomeNotNull()
                 .Map((manager) =>
                 {
-                    var memoryInfo = new Android.App.ActivityManager.MemoryInfo();
+                    var memoryInfo = new global::Android.App.ActivityManager.MemoryInfo();
                     manager.GetMemoryInfo(memoryInfo);
                     return memoryInfo.TotalMem >= MinMemoryRequiredByHyphenation;
                 })
@@ -698,7 +698,7 @@ namespace Ralmetra.Droid
         /// </summary>
         public override Option<UITheme> GetRequestedTheme()
         {
-            return Android.App.Application.Context.Resources
+            return global::Android.App.Application.Context.Resources
                 .SomeNotNull()
                 .FlatMap(r => r.Configuration.SomeNotNull())
                 .Map(c => c.UiMode & UiMode.NightMask)

@@ -38,7 +38,7 @@ namespace Ralmetra.Droid
 				return;
 			}
 
-			SyncService.Sync(Android.App.Application.Context, syncRequest);
+			SyncService.Sync(global::Android.App.Application.Context, syncRequest);
 		}
 	}
 }

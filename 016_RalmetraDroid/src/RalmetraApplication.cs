@@ -23,7 +23,7 @@ namespace Ralmetra.Droid
         /// <summary>
         /// Handle constructor that Xamarin.Android needs to create this instance from Java.
         /// </summary>
-        public RalmetraApplication(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
+        public RalmetraApplication(IntPtr handle, global::Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
 
@@ -43,19 +43,19 @@ namespace Ralmetra.Droid
             UnregisterActivityLifecycleCallbacks(this);
         }
 
-        public void OnActivityCreated(Android.App.Activity activity, Bundle savedInstanceState)
+        public void OnActivityCreated(global::Android.App.Activity activity, Bundle savedInstanceState)
         {
         }
 
-        public void OnActivityDestroyed(Android.App.Activity activity)
+        public void OnActivityDestroyed(global::Android.App.Activity activity)
         {
         }
 
-        public void OnActivityPaused(Android.App.Activity activity)
+        public void OnActivityPaused(global::Android.App.Activity activity)
         {
         }
 
-        public void OnActivityResumed(Android.App.Activity activity)
+        public void OnActivityResumed(global::Android.App.Activity activity)
         {
             // Uses the flag left by the last stop, so a resume right after a configuration change
             // is not reported as an app resume.
@@ -66,11 +66,11 @@ namespace Ralmetra.Droid
             AnimationHelper.OverrideAnimationDurationAsNeeded();
         }
 
-        public void OnActivitySaveInstanceState(Android.App.Activity activity, Bundle outState)
+        public void OnActivitySaveInstanceState(global::Android.App.Activity activity, Bundle outState)
         {
         }
 
-        public void OnActivityStarted(Android.App.Activity activity)
+        public void OnActivityStarted(global::Android.App.Activity activity)
         {
             _activeActivities++;
 
@@ -85,7 +85,7 @@ namespace Ralmetra.Droid
             }
         }
 
-            public void OnActivityStopped(Android.App.Activity activity)
+            public void OnActivityStopped(global::Android.App.Activity activity)
         {
             _activeActivities--;
 

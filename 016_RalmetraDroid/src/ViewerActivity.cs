@@ -356,7 +356,7 @@ namespace Ralmetra.Droid
         /// model exists. Volume keys are consumed only when the view model allows page turning with
         /// them. Up means previous (-1) and down means next (+1).
         /// </summary>
-        public override bool OnKeyDown(Keycode keyCode, Android.Views.KeyEvent e)
+        public override bool OnKeyDown(Keycode keyCode, global::Android.Views.KeyEvent e)
         {
             this.LogDebug($"OnKeyDown keyCode={keyCode}");
             KeepScreenOn();
@@ -399,7 +399,7 @@ namespace Ralmetra.Droid
         /// The matching key-up is consumed as well. Otherwise the system would handle the release,
         /// for example by changing the volume.
         /// </summary>
-        public override bool OnKeyUp(Keycode keyCode, Android.Views.KeyEvent e)
+        public override bool OnKeyUp(Keycode keyCode, global::Android.Views.KeyEvent e)
         {
             this.LogDebug($"OnKeyUp keyCode={keyCode}");
 
@@ -412,9 +412,9 @@ namespace Ralmetra.Droid
             return fwdKey.ValueOr(base.OnKeyUp(keyCode, e));
         }
 
-        public override bool DispatchTouchEvent(Android.Views.MotionEvent ev)
+        public override bool DispatchTouchEvent(global::Android.Views.MotionEvent ev)
         {
-            if (ev.Action == Android.Views.MotionEventActions.Down)
+            if (ev.Action == global::Android.Views.MotionEventActions.Down)
             {
                 KeepScreenOn();
             }
@@ -422,7 +422,7 @@ namespace Ralmetra.Droid
         }
 
 
-        public override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
+        public override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
         {
             try
             {
@@ -768,7 +768,7 @@ namespace Ralmetra.Droid
         /// <summary>
         /// Reacts when the user brings the bars back, for example by swiping from the edge.
         /// </summary>
-        private void SystemUiVisibilityChange(object sender, Android.Views.View.SystemUiVisibilityChangeEventArgs e)
+        private void SystemUiVisibilityChange(object sender, global::Android.Views.View.SystemUiVisibilityChangeEventArgs e)
         {
             if (_swallowSystemUiEvent)
             {

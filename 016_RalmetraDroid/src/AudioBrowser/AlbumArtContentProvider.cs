@@ -12,7 +12,7 @@ namespace Ralmetra.Droid.AudioBrowser
     [ContentProvider(new[] { "ralmetra.android.main.AlbumArtContentProvider" }, Exported = true)]
     public class AlbumArtContentProvider : ContentProvider
     {
-        public override ParcelFileDescriptor OpenFile(Android.Net.Uri uri, string mode)
+        public override ParcelFileDescriptor OpenFile(global::Android.Net.Uri uri, string mode)
         {
             var file = uri.Path
                 .SomeNotNull()
@@ -24,17 +24,17 @@ namespace Ralmetra.Droid.AudioBrowser
             return ParcelFileDescriptor.Open(file, ParcelFileMode.ReadOnly);
         }
 
-        public override int Delete(Android.Net.Uri uri, string selection, string[] selectionArgs)
+        public override int Delete(global::Android.Net.Uri uri, string selection, string[] selectionArgs)
         {
             return 0;
         }
 
-        public override string GetType(Android.Net.Uri uri)
+        public override string GetType(global::Android.Net.Uri uri)
         {
             return null;
         }
 
-        public override Android.Net.Uri Insert(Android.Net.Uri uri, ContentValues values)
+        public override global::Android.Net.Uri Insert(global::Android.Net.Uri uri, ContentValues values)
         {
             return null;
         }
@@ -44,7 +44,7 @@ namespace Ralmetra.Droid.AudioBrowser
             return true;
         }
 
-        public override ICursor Query(Android.Net.Uri uri,
+        public override ICursor Query(global::Android.Net.Uri uri,
                                       string[] projection,
                                       string selection,
                                       string[] selectionArgs,
@@ -53,7 +53,7 @@ namespace Ralmetra.Droid.AudioBrowser
             return null;
         }
 
-        public override int Update(Android.Net.Uri uri,
+        public override int Update(global::Android.Net.Uri uri,
                                    ContentValues values,
                                    string selection,
                                    string[] selectionArgs)

@@ -224,7 +224,7 @@ namespace Ralmetra.Droid.AudioBrowser
 		{
 			return Uri.Parse(
 				"android.resource://" +
-				Android.App.Application.Context.PackageName + "/drawable/" + name);
+				global::Android.App.Application.Context.PackageName + "/drawable/" + name);
 		}
 	}
 }

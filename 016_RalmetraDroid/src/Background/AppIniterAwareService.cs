@@ -24,7 +24,7 @@ namespace Ralmetra.Droid.Background
 
         protected AppIniterAwareService() { }
 
-        protected AppIniterAwareService(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        protected AppIniterAwareService(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         protected object Sync { get; } = new object();
 

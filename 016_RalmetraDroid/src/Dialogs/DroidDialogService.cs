@@ -23,7 +23,7 @@ public class DroidDialogService : Ralmetra.Dialogs.DialogService
     private static readonly Lazy<DroidDialogService> LazyInstance =
         new Lazy<DroidDialogService>(() => new DroidDialogService());
     
-    private readonly Android.Content.Context _context;
+    private readonly global::Android.Content.Context _context;
 
     private DroidDialogService()
     {
@@ -46,7 +46,7 @@ public class DroidDialogService : Ralmetra.Dialogs.DialogService
         var activity = Platform.CurrentActivity;
         // The snackbar is attached to the current activity's content view, so it needs a
         // foreground activity.
-        var contentView = activity.FindViewById(Android.Resource.Id.Content);
+        var contentView = activity.FindViewById(global::Android.Resource.Id.Content);
 
         var snackBar = Snackbar.Make(contentView, message, Snackbar.LengthLong);
         
@@ -59,7 +59,7 @@ public class DroidDialogService : Ralmetra.Dialogs.DialogService
         
         ViewCompat.SetElevation(snackBar.View, SnackbarElevation);
 
-        var textView = snackBar.View.FindViewById<Android.Widget.TextView>(Resource.Id.snackbar_text);
+        var textView = snackBar.View.FindViewById<global::Android.Widget.TextView>(Resource.Id.snackbar_text);
         textView.SetTextColor(Theme.AppTheme.Current.PrimaryLabelTextColor.ToAndroid());
 
         // The Revert action is added only when a cancel action is given.

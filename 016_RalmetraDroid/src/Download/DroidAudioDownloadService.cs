@@ -28,33 +28,33 @@ namespace Ralmetra.Droid.Download
         {
             base.OnDownloadStarted();
 
-            AudioChapterDownloadService.DownloadStarted(Android.App.Application.Context);
+            AudioChapterDownloadService.DownloadStarted(global::Android.App.Application.Context);
         }
 
         protected override void OnDownloadStart(Guid localId)
         {
             base.OnDownloadStart(localId);
 
-            AudioChapterDownloadService.AudiobookDownloadStart(Android.App.Application.Context, localId);
+            AudioChapterDownloadService.AudiobookDownloadStart(global::Android.App.Application.Context, localId);
         }
 
         protected override void OnAudioChapterDownloadStarted(Guid localId)
         {
             base.OnAudioChapterDownloadStarted(localId);
 
-            AudioChapterDownloadService.AudioChapterDownloadStart(Android.App.Application.Context, localId);
+            AudioChapterDownloadService.AudioChapterDownloadStart(global::Android.App.Application.Context, localId);
         }
 
         protected override void OnConnectionLost(Guid audioId)
         {
             base.OnConnectionLost(audioId);
-            AudioChapterDownloadService.ConnectionLost(Android.App.Application.Context, audioId);
+            AudioChapterDownloadService.ConnectionLost(global::Android.App.Application.Context, audioId);
         }
 
         protected override void OnWifiConnectionLost(Guid audioId)
         {
             base.OnWifiConnectionLost(audioId);
-            AudioChapterDownloadService.WifiConnectionLost(Android.App.Application.Context, audioId);
+            AudioChapterDownloadService.WifiConnectionLost(global::Android.App.Application.Context, audioId);
         }
 
         #endregion

@@ -24,20 +24,20 @@ namespace Ralmetra.Droid.Download
         {
             base.OnDownloadStarted();
 
-            DownloadService.DownloadStarted(Android.App.Application.Context);
+            DownloadService.DownloadStarted(global::Android.App.Application.Context);
         }
 
         protected override void OnDownloadStart(Guid localId)
         {
             base.OnDownloadStart(localId);
 
-            DownloadService.PublicationDownloadStart(Android.App.Application.Context, localId);
+            DownloadService.PublicationDownloadStart(global::Android.App.Application.Context, localId);
         }
 
         protected override void OnDownloadFinish(Guid localId)
         {
             base.OnDownloadFinish(localId);
-            DownloadService.PublicationDownloadEnd(Android.App.Application.Context, localId);
+            DownloadService.PublicationDownloadEnd(global::Android.App.Application.Context, localId);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Ralmetra.Droid.Download
         protected override void OnCancelDownload()
         {
             base.OnCancelDownload();
-            DownloadService.PublicationDownloadCancelled(Android.App.Application.Context);
+            DownloadService.PublicationDownloadCancelled(global::Android.App.Application.Context);
         }
 
         #endregion

@@ -24,21 +24,21 @@ namespace Ralmetra.Droid.Download
         {
             base.OnDownloadStarted();
 
-            DownloadService.DownloadStarted(Android.App.Application.Context);
+            DownloadService.DownloadStarted(global::Android.App.Application.Context);
         }
 
         protected override void OnDownloadStart(Guid localId)
         {
             base.OnDownloadStart(localId);
 
-            DownloadService.SampleDownloadStart(Android.App.Application.Context, localId);
+            DownloadService.SampleDownloadStart(global::Android.App.Application.Context, localId);
         }
 
         protected override void OnDownloadFinish(Guid localId)
         {
             base.OnDownloadFinish(localId);
 
-            DownloadService.SampleDownloadEnd(Android.App.Application.Context, localId);
+            DownloadService.SampleDownloadEnd(global::Android.App.Application.Context, localId);
         }
 
         #endregion

@@ -14,22 +14,22 @@ public static class BitmapExtensions
         // The file stream is opened here and is never closed through this handle; only the Java
         // BufferedOutputStream wrapper is closed below, which also closes the stream it wraps.
         FileOutputStream fileOutputStream = new FileOutputStream(fileName);
-        IntPtr jclass = Android.Runtime.JNIEnv.FindClass("java/io/BufferedOutputStream");
+        IntPtr jclass = global::Android.Runtime.JNIEnv.FindClass("java/io/BufferedOutputStream");
         // The bitmap is compressed into a buffered wrapper around the file stream, built through
         // JNI with the OutputStream constructor signature.
-        IntPtr jobject = Android.Runtime.JNIEnv.CreateInstance(jclass, "(Ljava/io/OutputStream;)V", new Android.Runtime.JValue(fileOutputStream.Handle));
+        IntPtr jobject = global::Android.Runtime.JNIEnv.CreateInstance(jclass, "(Ljava/io/OutputStream;)V", new global::Android.Runtime.JValue(fileOutputStream.Handle));
         bool flag = bitmap.Compress(format, quality, jobject);
-        IntPtr methodID = Android.Runtime.JNIEnv.GetMethodID(jclass, "close", "()V");
+        IntPtr methodID = global::Android.Runtime.JNIEnv.GetMethodID(jclass, "close", "()V");
         // Closing the wrapper flushes its buffer to the file, so it must run after Compress or the
         // file can be left short.
-        Android.Runtime.JNIEnv.CallVoidMethod(jobject, methodID);
+        global::Android.Runtime.JNIEnv.CallVoidMethod(jobject, methodID);
         if (jobject != IntPtr.Zero)
         {
-            Android.Runtime.JNIEnv.DeleteLocalRef(jobject);
+            global::Android.Runtime.JNIEnv.DeleteLocalRef(jobject);
         }
         if (jclass != IntPtr.Zero)
         {
-            Android.Runtime.JNIEnv.DeleteGlobalRef(jclass);
+            global::Android.Runtime.JNIEnv.DeleteGlobalRef(jclass);
         }
         return flag;
     }
@@ -40,17 +40,17 @@ public static class BitmapExtensions
     }
     
     private static bool Compress(this Bitmap bitmap, Bitmap.CompressFormat format, int quality, IntPtr streamHandle) {
-        var bitmapClass = Android.Runtime.JNIEnv.FindClass("android/graphics/Bitmap");
-        var compressId = Android.Runtime.JNIEnv.GetMethodID(bitmapClass, "compress", "(Landroid/graphics/Bitmap$CompressFormat;ILjava/io/OutputStream;)Z");
+        var bitmapClass = global::Android.Runtime.JNIEnv.FindClass("android/graphics/Bitmap");
+        var compressId = global::Android.Runtime.JNIEnv.GetMethodID(bitmapClass, "compress", "(Landroid/graphics/Bitmap$CompressFormat;ILjava/io/OutputStream;)Z");
         // A null format is passed to Java as a null reference.
-        var jnifmt = new Android.Runtime.JValue(format == null ? IntPtr.Zero : format.Handle);
-        var jniq = new Android.Runtime.JValue(quality);
-        var jnistream = new Android.Runtime.JValue(streamHandle);
+        var jnifmt = new global::Android.Runtime.JValue(format == null ? IntPtr.Zero : format.Handle);
+        var jniq = new global::Android.Runtime.JValue(quality);
+        var jnistream = new global::Android.Runtime.JValue(streamHandle);
         // Calls Bitmap.compress directly through JNI with the raw stream handle, so CompressToFile
         // can pass a JNI-created object that has no managed wrapper.
-        var result = Android.Runtime.JNIEnv.CallBooleanMethod(bitmap.Handle, compressId, new [] { jnifmt, jniq, jnistream });
+        var result = global::Android.Runtime.JNIEnv.CallBooleanMethod(bitmap.Handle, compressId, new [] { jnifmt, jniq, jnistream });
         if (bitmapClass != IntPtr.Zero) {
-            Android.Runtime.JNIEnv.DeleteGlobalRef(bitmapClass);
+            global::Android.Runtime.JNIEnv.DeleteGlobalRef(bitmapClass);
         }
         return result;
     }

@@ -66,7 +66,7 @@ namespace Ralmetra.Droid.Extensions
             return builder.PutString(MediaMetadataCompat.MetadataKeyTitle, title);
         }
 
-        public static MediaMetadataCompat.Builder AlbumArtUri(this MediaMetadataCompat.Builder builder, Android.Net.Uri uri)
+        public static MediaMetadataCompat.Builder AlbumArtUri(this MediaMetadataCompat.Builder builder, global::Android.Net.Uri uri)
         {
             if (builder == null)
             {

@@ -15,7 +15,7 @@ public static class ThicknessExtensions
     /// <param name="context">The android context to make conversion dp -> pixels</param>
     public static Thickness ToAndroid(
         this Thickness thickness,
-        Android.Content.Context context
+        global::Android.Content.Context context
     )
     {
         // Each side is converted on its own with the given context's density, e.g. 8dp at density

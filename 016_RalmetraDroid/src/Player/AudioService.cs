@@ -140,7 +140,7 @@ namespace Ralmetra.Droid.Player
             }
         }
 
-        public override Android.OS.IBinder OnBind(Intent intent)
+        public override global::Android.OS.IBinder OnBind(Intent intent)
         {
             this.LogDebug("OnBind");
             return base.OnBind(intent);
@@ -503,7 +503,7 @@ namespace Ralmetra.Droid.Player
                 .Match(
                     views =>
                     {
-                        var mediaItems = new Android.Runtime.JavaList<MediaBrowserCompat.MediaItem>(
+                        var mediaItems = new global::Android.Runtime.JavaList<MediaBrowserCompat.MediaItem>(
                             views.Select(meta => new MediaBrowserCompat.MediaItem(
                                 meta.Description,
                                 meta.Flags())));

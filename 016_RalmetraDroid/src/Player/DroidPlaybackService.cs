@@ -135,7 +135,7 @@ namespace Ralmetra.Droid.Player
                 AudioFocusRequest result;
                 // API 26 and later need an AudioFocusRequest object that must be kept for
                 // abandoning focus later.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
                 {
                     var audioAttributes = new AudioAttributes.Builder()
                         .SetContentType(AudioContentType.Speech)
@@ -156,7 +156,7 @@ namespace Ralmetra.Droid.Player
                 else
                 {
                     result = _audioManager.RequestAudioFocus(_audioFocusChangeListener,
-                        Android.Media.Stream.Music,
+                        global::Android.Media.Stream.Music,
                         AudioFocus.Gain);
                 }
 
@@ -207,7 +207,7 @@ namespace Ralmetra.Droid.Player
             AudioFocusRequest result;
             // Must use the same request object that gained focus; if none was stored this counts
             // as a failure and the state stays focused.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
             {
                 result = _audioFocusRequest
                     .Map(request => _audioManager.AbandonAudioFocusRequest(request))
@@ -303,9 +303,9 @@ namespace Ralmetra.Droid.Player
             }
 
             var intentFilter = new IntentFilter();
-            intentFilter.AddAction(Android.Bluetooth.BluetoothDevice.ActionAclConnected);
-            intentFilter.AddAction(Android.Bluetooth.BluetoothDevice.ActionAclDisconnected);
-            intentFilter.AddAction(Android.Bluetooth.BluetoothAdapter.ActionStateChanged);
+            intentFilter.AddAction(global::Android.Bluetooth.BluetoothDevice.ActionAclConnected);
+            intentFilter.AddAction(global::Android.Bluetooth.BluetoothDevice.ActionAclDisconnected);
+            intentFilter.AddAction(global::Android.Bluetooth.BluetoothAdapter.ActionStateChanged);
 
             _context.RegisterReceiver(_bluetoothBroadcastReceiver, intentFilter);
 

@@ -37,7 +37,7 @@ namespace Ralmetra.Droid.Push
         private readonly IPushProperties _pushProperties;
         private readonly IScreenInfo _screenInfo;
 
-        private static Context Context => Android.App.Application.Context;
+        private static Context Context => global::Android.App.Application.Context;
         /// <summary>
         /// Scales the base size by screen density, so a pixel ratio of 2.5 gives 160 pixels.
         /// </summary>
@@ -110,7 +110,7 @@ namespace Ralmetra.Droid.Push
             // An unparsable URL drops the notification instead of throwing.
             try
             {
-                var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(message.ActionParam));
+                var intent = new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(message.ActionParam));
                 return intent.Some();
             }
             catch (System.Exception)

@@ -358,8 +358,8 @@ namespace Ralmetra.Droid.Renderers
             base.Dispose(disposing);
         }
 
-        private Android.Widget.RelativeLayout _rootLayout = null;
-        private Android.Widget.FrameLayout _pageContainer = null;
+        private global::Android.Widget.RelativeLayout _rootLayout = null;
+        private global::Android.Widget.FrameLayout _pageContainer = null;
         private BottomNavigationViewEx _bottomNav = null;
 
         private void SetupNativeView()

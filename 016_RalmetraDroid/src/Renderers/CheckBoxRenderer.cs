@@ -38,7 +38,7 @@ namespace Ralmetra.Droid.Renderers
             Control.TextSize = (float)e.NewElement.FontSize;
             // The box colour is set as a single-colour tint list, so it looks the same in every
             // state.
-            Control.ButtonTintList = Android.Content.Res.ColorStateList.ValueOf(e.NewElement.Color.ToAndroid());
+            Control.ButtonTintList = global::Android.Content.Res.ColorStateList.ValueOf(e.NewElement.Color.ToAndroid());
 
             // A null or empty font name keeps the current typeface.
             if (!string.IsNullOrEmpty(e.NewElement.FontName))
@@ -72,7 +72,7 @@ namespace Ralmetra.Droid.Renderers
             Controls.MatchSome(controls =>
             {
                 var (control, checkBox) = controls;
-                checkBox.ButtonTintList = Android.Content.Res.ColorStateList.ValueOf(control.Color.ToAndroid());
+                checkBox.ButtonTintList = global::Android.Content.Res.ColorStateList.ValueOf(control.Color.ToAndroid());
             });
         }
 
@@ -105,7 +105,7 @@ namespace Ralmetra.Droid.Renderers
                 });
         }
 
-        private void CheckBoxCheckedChange(object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)
+        private void CheckBoxCheckedChange(object sender, global::Android.Widget.CompoundButton.CheckedChangeEventArgs e)
         {
             // The same equality guard on this side stops a loop between the form and native
             // values.
@@ -117,17 +117,17 @@ namespace Ralmetra.Droid.Renderers
         /// A missing or unreadable font asset falls back to the default typeface and does not
         /// throw.
         /// </summary>
-        private Android.Graphics.Typeface TrySetFont(string fontName)
+        private global::Android.Graphics.Typeface TrySetFont(string fontName)
         {
             try
             {
-                var typeface = Android.Graphics.Typeface.CreateFromAsset(Context.Assets, fontName);
+                var typeface = global::Android.Graphics.Typeface.CreateFromAsset(Context.Assets, fontName);
                 return typeface;
             }
             catch (System.Exception e)
             {
                 System.Console.WriteLine($"Font {fontName} not found {e}");
-                return Android.Graphics.Typeface.Default;
+                return global::Android.Graphics.Typeface.Default;
             }
         }
     }

@@ -67,7 +67,7 @@ namespace Ralmetra.Droid.Renderers
         }
 
         protected CollectionDetailsPublicationGridViewHolder(nint javaReference,
-            Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+            global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 

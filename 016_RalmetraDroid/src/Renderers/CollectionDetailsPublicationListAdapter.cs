@@ -20,7 +20,7 @@ namespace Ralmetra.Droid.Renderers
         }
 
         protected CollectionDetailsPublicationListAdapter(nint javaReference,
-            Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+            global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 

@@ -59,7 +59,7 @@ namespace Ralmetra.Droid.Renderers
         }
 
         protected CollectionDetailsPublicationListViewHolder(nint javaReference,
-            Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+            global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 
@@ -81,7 +81,7 @@ namespace Ralmetra.Droid.Renderers
 
             PublicationCoverView.ShowReadProgress = state;
             // Gone rather than Invisible, so the hidden button takes no layout space.
-            OptionsButton.Visibility = state ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Gone;
+            OptionsButton.Visibility = state ? global::Android.Views.ViewStates.Visible : global::Android.Views.ViewStates.Gone;
         }
     }
 }

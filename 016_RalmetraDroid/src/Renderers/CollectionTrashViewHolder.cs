@@ -61,7 +61,7 @@ namespace Ralmetra.Droid.Renderers
             }
         }
 
-        protected CollectionTrashViewHolder(nint javaReference, Android.Runtime.JniHandleOwnership transfer) : base(
+        protected CollectionTrashViewHolder(nint javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(
             javaReference, transfer)
         {
         }

@@ -96,7 +96,7 @@ namespace Ralmetra.Droid.Renderers
             }
         }
 
-        protected CollectionViewHolderBase(nint javaReference, Android.Runtime.JniHandleOwnership transfer) : base(
+        protected CollectionViewHolderBase(nint javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(
             javaReference, transfer)
         {
         }

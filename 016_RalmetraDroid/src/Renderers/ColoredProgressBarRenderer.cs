@@ -33,7 +33,7 @@ namespace Ralmetra.Droid.Renderers
             // The native bar is created once; on a later element change the existing control is
             // reused and only restyled.
             if (Control == null)
-                SetNativeControl(_progressBar = new ProgressBar(Context, null, Android.Resource.Attribute.ProgressBarStyleHorizontal));
+                SetNativeControl(_progressBar = new ProgressBar(Context, null, global::Android.Resource.Attribute.ProgressBarStyleHorizontal));
 
             ColoredProgressBar coloredProgressBar = e.NewElement;
 

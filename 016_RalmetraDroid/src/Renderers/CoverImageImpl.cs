@@ -230,7 +230,7 @@ namespace Ralmetra.Droid.Renderers
                          .Where(x => x.Opacity == targetOpacity)
                          .Or(() => (targetOpacity, new Paint(PaintFlags.AntiAlias)
                                                    {
-                                                     Color = Android.Graphics.Color.White,
+                                                     Color = global::Android.Graphics.Color.White,
                                                      Alpha = targetOpacity
                                                    }));
 
@@ -310,7 +310,7 @@ namespace Ralmetra.Droid.Renderers
     /// </summary>
     private void DrawIcons(Canvas canvas, int controlWidth, int controlHeight, List<Drawable> formatIconDrawables)
     {
-      _iconBgPaint.MatchNone(() => _iconBgPaint = new Paint { Color = Android.Graphics.Color.White }.Some());
+      _iconBgPaint.MatchNone(() => _iconBgPaint = new Paint { Color = global::Android.Graphics.Color.White }.Some());
 
       int iconBottom = controlHeight - _readingProgressBarHeight;
       int iconLeft = controlWidth - formatIconDrawables.Count * _formatIconDimen;

@@ -25,7 +25,7 @@ namespace Ralmetra.Droid.Renderers
             SetThemeColors();
         }
 
-        protected DashboardLastReadPublicationListAdapter(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer)
+        protected DashboardLastReadPublicationListAdapter(System.IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
             // The JNI constructor also reads the theme so the label colours are not left at their

@@ -86,7 +86,7 @@ namespace Ralmetra.Droid.Renderers
             longPressedEffect.Attach();
         }
 
-        protected DashboardLastReadViewHolder(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer)
+        protected DashboardLastReadViewHolder(System.IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
         }

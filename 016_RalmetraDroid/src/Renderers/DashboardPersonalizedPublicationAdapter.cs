@@ -33,7 +33,7 @@ namespace Ralmetra.Droid.Renderers
             SetThemeColors();
         }
 
-        protected DashboardPersonalizedPublicationAdapter(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer)
+        protected DashboardPersonalizedPublicationAdapter(System.IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
         }

@@ -91,7 +91,7 @@ namespace Ralmetra.Droid.Renderers
             longPressedEffect.Attach();
         }
 
-        protected DashboardPersonalizedPublicationViewHolder(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer)
+        protected DashboardPersonalizedPublicationViewHolder(System.IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
         }

@@ -38,7 +38,7 @@ namespace Ralmetra.Droid.Renderers
         private const double OpacityForSelectedCoverDark = 0.6;
         private const double OpacityForNotSelectedCover = 1.0;
 
-        private Android.Views.View _view;
+        private global::Android.Views.View _view;
         private int _coverWidthInPx;
         private int _collectionHeightInPx;
         private bool _isSelected;

@@ -249,7 +249,7 @@ namespace Ralmetra.Droid.Renderers
         /// <summary>
         /// Overlays are drawn after the base image so they appear on top of the cover.
         /// </summary>
-        protected override void OnDraw(Android.Graphics.Canvas canvas)
+        protected override void OnDraw(global::Android.Graphics.Canvas canvas)
         {
             base.OnDraw(canvas);
             _coverImageImpl.MatchSome(cii => cii.AfterOnDraw(canvas));

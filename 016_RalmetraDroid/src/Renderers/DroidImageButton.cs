@@ -16,7 +16,7 @@ namespace Ralmetra.Droid.Renderers
     /// Square 48 dp image button whose tint follows its own IsEnabled property. This property hides
     /// the Android View enabled state, which is left untouched.
     /// </summary>
-    public class DroidImageButton : Android.Widget.ImageButton
+    public class DroidImageButton : global::Android.Widget.ImageButton
     {
         private const double DisabledAlpha = 0.25;
         private const double EnabledAlpha = 1.0;

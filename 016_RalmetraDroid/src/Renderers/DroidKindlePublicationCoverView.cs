@@ -152,7 +152,7 @@ namespace Ralmetra.Droid.Renderers
         {
             // Starting a Glide load for a finishing or destroyed activity would fail, so the load
             // is skipped.
-            if (_coverImage.Context is Android.App.Activity activity &&
+            if (_coverImage.Context is global::Android.App.Activity activity &&
                 (activity.IsFinishing || activity.IsDestroyed))
             {
                 return;
@@ -246,7 +246,7 @@ namespace Ralmetra.Droid.Renderers
 
             _coverVerticalOptions = coverVerticalOptions;
 
-            (_coverImage.LayoutParameters as Android.Widget.RelativeLayout.LayoutParams).SomeNotNull()
+            (_coverImage.LayoutParameters as global::Android.Widget.RelativeLayout.LayoutParams).SomeNotNull()
                 .MatchSome(layoutParams =>
                 {
                     // Old vertical rules are cleared first, otherwise the previous alignment would
@@ -257,14 +257,14 @@ namespace Ralmetra.Droid.Renderers
                 });
         }
 
-        private static void RemoveAllCoverLayoutRules(Android.Widget.RelativeLayout.LayoutParams layoutParams)
+        private static void RemoveAllCoverLayoutRules(global::Android.Widget.RelativeLayout.LayoutParams layoutParams)
         {
             layoutParams.RemoveRule(LayoutRules.AlignParentTop);
             layoutParams.RemoveRule(LayoutRules.AlignParentBottom);
             layoutParams.RemoveRule(LayoutRules.CenterVertical);
         }
 
-        private void ApplyCoverLayoutRules(Android.Widget.RelativeLayout.LayoutParams layoutParams,
+        private void ApplyCoverLayoutRules(global::Android.Widget.RelativeLayout.LayoutParams layoutParams,
             Xamarin.Forms.LayoutAlignment layoutAlignment)
         {
             switch (layoutAlignment)

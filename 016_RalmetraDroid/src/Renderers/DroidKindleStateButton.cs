@@ -27,7 +27,7 @@ namespace Ralmetra.Droid.Renderers
     /// Round state button with a progress ring and a tinted icon, driven by a publication model and
     /// running Command with that model when tapped.
     /// </summary>
-    public class DroidKindleStateButton : Android.Widget.RelativeLayout
+    public class DroidKindleStateButton : global::Android.Widget.RelativeLayout
     {
         private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
         /// <summary>

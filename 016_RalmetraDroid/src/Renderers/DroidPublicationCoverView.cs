@@ -315,7 +315,7 @@ namespace Ralmetra.Droid.Renderers
         internal void LoadCover()
         {
             if (_coverImage == null || 
-                (_coverImage.Context is Android.App.Activity activity && (activity.IsFinishing || activity.IsDestroyed)))
+                (_coverImage.Context is global::Android.App.Activity activity && (activity.IsFinishing || activity.IsDestroyed)))
             {
                 return;
             }

@@ -15,7 +15,7 @@ namespace Ralmetra.Droid.Renderers
         private const float SeparatorHeightForDecoration = 6f;
         private SeparatorDecoration _itemDecoration;
 
-        protected FastGridViewRenderer(Android.Content.Context context) : base(context)
+        protected FastGridViewRenderer(global::Android.Content.Context context) : base(context)
         {
         }
 

@@ -65,7 +65,7 @@ namespace Ralmetra.Droid.Renderers
             // activity and one wrapped in a ContextThemeWrapper are checked.
             var context = imageView.Context;
             // check if the associated activity is valid to use
-            if (context is Android.App.Activity activity)
+            if (context is global::Android.App.Activity activity)
             {
                 if (activity.IsFinishing)
                 {
@@ -83,7 +83,7 @@ namespace Ralmetra.Droid.Renderers
             }
 
             if (context is ContextThemeWrapper wrapper &&
-                wrapper.BaseContext is Android.App.Activity baseActivity)
+                wrapper.BaseContext is global::Android.App.Activity baseActivity)
             {
                 if (baseActivity.IsFinishing || baseActivity.IsDestroyed)
                 {
@@ -449,7 +449,7 @@ namespace Ralmetra.Droid.Renderers
             /// </summary>
             /// <param name="javaReference">Java reference.</param>
             /// <param name="transfer">Transfer.</param>
-            protected CustomTarget(nint javaReference, Android.Runtime.JniHandleOwnership transfer)
+            protected CustomTarget(nint javaReference, global::Android.Runtime.JniHandleOwnership transfer)
                 : base(javaReference, transfer)
             {
             }

@@ -30,7 +30,7 @@ namespace Ralmetra.Droid.Renderers
             // taken over.
             this.Renderer.UpdateCanGoBack();
 
-            var intent = new Android.Content.Intent(Android.Content.Intent.ActionView, request.Url);
+            var intent = new global::Android.Content.Intent(global::Android.Content.Intent.ActionView, request.Url);
             // Throws ActivityNotFoundException if no installed app can handle the URL.
             this.Renderer.Context.StartActivity(intent);
             return true;
@@ -47,7 +47,7 @@ namespace Ralmetra.Droid.Renderers
             if (string.IsNullOrEmpty(extension))
                 return base.ShouldOverrideUrlLoading(view, url);
 
-            var intent = new Android.Content.Intent(Android.Content.Intent.ActionView, Uri.Parse(url));
+            var intent = new global::Android.Content.Intent(global::Android.Content.Intent.ActionView, Uri.Parse(url));
             this.Renderer.Context.StartActivity(intent);
             return true;
         }

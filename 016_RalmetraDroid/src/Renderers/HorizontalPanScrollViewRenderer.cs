@@ -27,7 +27,7 @@ namespace Ralmetra.Droid.Renderers
         private const int OnScrollAnimationDuration = 200;
 
         private readonly GestureDetector _detector;
-        private Android.Widget.HorizontalScrollView _hScrollView;
+        private global::Android.Widget.HorizontalScrollView _hScrollView;
         private bool _isAttached;
 
         private bool _skipScroll;
@@ -128,7 +128,7 @@ namespace Ralmetra.Droid.Renderers
                     view.GenericMotion -= HandleGenericMotion;
                     view.Touch -= HandleTouch;
 
-                    _hScrollView = (Android.Widget.HorizontalScrollView)view;
+                    _hScrollView = (global::Android.Widget.HorizontalScrollView)view;
 
                     _hScrollView.GenericMotion += HandleGenericMotion;
                     _hScrollView.Touch += HandleTouch;
@@ -192,10 +192,10 @@ namespace Ralmetra.Droid.Renderers
             
             // Animates a 0 to 1 fraction over 200 ms; each frame interpolates from the start
             // position, e.g. start 100, target 500, v 0.5 gives 300.
-            var animator = Android.Animation.ValueAnimator.OfFloat(0.0f, 1.0f);
+            var animator = global::Android.Animation.ValueAnimator.OfFloat(0.0f, 1.0f);
             animator.SetInterpolator(new AccelerateDecelerateInterpolator());
             animator.SetDuration(OnScrollAnimationDuration);
-            animator.Update += (object o, Android.Animation.ValueAnimator.AnimatorUpdateEventArgs animatorUpdateEventArgs) =>
+            animator.Update += (object o, global::Android.Animation.ValueAnimator.AnimatorUpdateEventArgs animatorUpdateEventArgs) =>
             {
                 var v = (double)animatorUpdateEventArgs.Animation.AnimatedValue;
                 var distanceX = GetDistance(currentX, x, v);

@@ -185,7 +185,7 @@ namespace Ralmetra.Droid.Renderers
             {
             try
                 {
-                if (Context is Android.App.Activity activity)
+                if (Context is global::Android.App.Activity activity)
                     {
                     if (activity.IsFinishing)
                         {

@@ -36,7 +36,7 @@ namespace Ralmetra.Droid.Renderers
         #region fields
 
         private Option<(Color, Color, Drawable)> _backgroundDrawable;
-        private Option<Android.Widget.Button> _button;
+        private Option<global::Android.Widget.Button> _button;
         private bool _isDisposed;
 
         #endregion
@@ -44,7 +44,7 @@ namespace Ralmetra.Droid.Renderers
 
         #region ctor, properties
 
-        public RoundedButtonImpl(Android.Widget.Button button)
+        public RoundedButtonImpl(global::Android.Widget.Button button)
         {
             _button = (button ?? throw new ArgumentNullException(nameof(button))).Some();
             InitProperties();
@@ -150,7 +150,7 @@ namespace Ralmetra.Droid.Renderers
 
             _backgroundDrawable.MatchSome(x => x.Item3.Dispose());
             _backgroundDrawable = Option.None<(Color, Color, Drawable)>();
-            _button = Option.None<Android.Widget.Button>();
+            _button = Option.None<global::Android.Widget.Button>();
         }
 
         private Func<Color> _backgroundColor;

@@ -77,7 +77,7 @@ namespace Ralmetra.Droid.Renderers
         /// Pairs the element cast to RoundedButton with the native button; None when either is
         /// null.
         /// </summary>
-        private Option<(RoundedButton, Android.Widget.Button)> Controls => Element
+        private Option<(RoundedButton, global::Android.Widget.Button)> Controls => Element
             .SomeNotNull()
             .Map(e => (RoundedButton)e)
             .Merge(Control.SomeNotNull());

@@ -11,7 +11,7 @@ namespace Ralmetra.Droid.Renderers
     /// </summary>
     public class ScrollRecyclerView : RecyclerView
     {
-        public ScrollRecyclerView(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        public ScrollRecyclerView(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 

@@ -41,7 +41,7 @@ namespace Ralmetra.Droid.Renderers
         /// Inner parts of the SearchView are held as options because the lookup by resource id
         /// returns null when the layout lacks that view, and every later use must then do nothing.
         /// </summary>
-        private Option<Android.Views.View> _searchPlate;
+        private Option<global::Android.Views.View> _searchPlate;
 
         private Option<AppCompatImageView> _searchButton;
 
@@ -61,7 +61,7 @@ namespace Ralmetra.Droid.Renderers
             _searchButton.MatchSome(button =>
             {
                 button.SetImageResource(2131165392);
-                var iconMargins = (Android.Views.ViewGroup.MarginLayoutParams)button.LayoutParameters;
+                var iconMargins = (global::Android.Views.ViewGroup.MarginLayoutParams)button.LayoutParameters;
                 // Only the right margin is changed, to 32 raw pixels, keeping the other three
                 // margins the layout already set.
                 iconMargins.SetMargins(iconMargins.LeftMargin, iconMargins.TopMargin, 32, iconMargins.BottomMargin);
@@ -75,7 +75,7 @@ namespace Ralmetra.Droid.Renderers
             _autoCompleteTv = view.FindViewById<AutoCompleteTextView>(2131231323).SomeNotNull();
             _autoCompleteTv.MatchSome(autoCompleteTv =>
             {
-                autoCompleteTv.Typeface = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, NativeFonts.Roboto);
+                autoCompleteTv.Typeface = Typeface.CreateFromAsset(global::Android.App.Application.Context.Assets, NativeFonts.Roboto);
                 // Left and bottom padding are zeroed so the text lines up with the icon; top and
                 // right padding are kept.
                 autoCompleteTv.SetPadding(0, autoCompleteTv.PaddingTop, autoCompleteTv.PaddingRight, 0);
@@ -181,7 +181,7 @@ namespace Ralmetra.Droid.Renderers
 
         private void UpdateTheme()
         {
-            Android.Views.View searchPlate = _searchView.FindViewById(2131231322);
+            global::Android.Views.View searchPlate = _searchView.FindViewById(2131231322);
             // Tints the search plate's background drawable with SrcIn, so it keeps its shape but
             // takes the theme colour; a plate without a background is left alone.
             var findDrawable = _searchPlate.FlatMap(view => view.Background.SomeNotNull());
@@ -245,7 +245,7 @@ namespace Ralmetra.Droid.Renderers
                 .FlatMap(context => context.GetSystemService("input_method").SomeNotNull()
                     .Map(m => (InputMethodManager)m));
 
-            ActionExtensions.ToFunc<InputMethodManager, Android.OS.IBinder>(
+            ActionExtensions.ToFunc<InputMethodManager, global::Android.OS.IBinder>(
                 (manager, binder) =>
                 {
                     manager.HideSoftInputFromWindow(binder, HideSoftInputFlags.None);

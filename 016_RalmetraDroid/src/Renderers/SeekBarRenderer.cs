@@ -19,7 +19,7 @@ namespace Ralmetra.Droid.Renderers
     /// Renders the Forms SeekBar with CustomSpeedSeekBar and reports drag start, drag end and
     /// progress back to the element.
     /// </summary>
-    public class SeekBarRenderer : ViewRenderer<SeekBar, CustomSpeedSeekBar>, Android.Widget.SeekBar.IOnSeekBarChangeListener
+    public class SeekBarRenderer : ViewRenderer<SeekBar, CustomSpeedSeekBar>, global::Android.Widget.SeekBar.IOnSeekBarChangeListener
     {
         /// <summary>
         /// This is only the initial maximum; it is replaced by Element.Maximum as soon as an
@@ -139,7 +139,7 @@ namespace Ralmetra.Droid.Renderers
         /// Represents a callback that scrolling of the scrollThumb has started via user interaction
         /// </summary>
         /// <param name="seekBar"></param>
-        public void OnStartTrackingTouch(Android.Widget.SeekBar seekBar)
+        public void OnStartTrackingTouch(global::Android.Widget.SeekBar seekBar)
         {
             var seek = Element;
             var seekStarted = seek.SeekStartCommand.SomeNotNull();
@@ -153,7 +153,7 @@ namespace Ralmetra.Droid.Renderers
         /// Represents a callback that scrolling of the scrollThumb has stopped via user interaction
         /// </summary>
         /// <param name="seekBar"></param>
-        public void OnStopTrackingTouch(Android.Widget.SeekBar seekBar)
+        public void OnStopTrackingTouch(global::Android.Widget.SeekBar seekBar)
         {
             var seek = Element;
             var seekEnded = seek.SeekEndCommand.SomeNotNull();
@@ -169,7 +169,7 @@ namespace Ralmetra.Droid.Renderers
         /// <param name="seekBar"></param>
         /// <param name="progress"></param>
         /// <param name="fromUser"></param>
-        public void OnProgressChanged(Android.Widget.SeekBar seekBar, int progress, bool fromUser)
+        public void OnProgressChanged(global::Android.Widget.SeekBar seekBar, int progress, bool fromUser)
         {
             // The first callback after a value is set is swallowed, then every later change is
             // written to the element. A value set before any progress callback has fired is

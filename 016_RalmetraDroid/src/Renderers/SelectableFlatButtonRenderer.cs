@@ -69,7 +69,7 @@ namespace Ralmetra.Droid.Renderers
             // Gives a 4 dp corner radius, converted to pixels for the current screen density.
             bkg.SetCornerRadius((float)Context.DpToPixels(4));
 
-            var ripple = new RippleDrawable(ColorStateList.ValueOf(Android.Graphics.Color.LightGray), bkg, null);
+            var ripple = new RippleDrawable(ColorStateList.ValueOf(global::Android.Graphics.Color.LightGray), bkg, null);
             native.SetBackground(ripple);
 
             // Clearing the state list animator removes the default press elevation, so only the

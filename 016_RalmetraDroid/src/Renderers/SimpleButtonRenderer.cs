@@ -78,7 +78,7 @@ namespace Ralmetra.Droid.Renderers
             backgroundDrawable.SetCornerRadius(cornerRadius);
             // Wraps the rounded background in a ripple; the null mask means the ripple is bounded
             // by the background shape.
-            var drawable = new RippleDrawable(Android.Content.Res.ColorStateList.ValueOf(Colors.RippleColor.ToAndroid()), backgroundDrawable, null);
+            var drawable = new RippleDrawable(global::Android.Content.Res.ColorStateList.ValueOf(Colors.RippleColor.ToAndroid()), backgroundDrawable, null);
             Control.SetBackground(drawable);
             Control.SetIncludeFontPadding(false);
         }

@@ -14,11 +14,11 @@ namespace Ralmetra.Droid.Renderers
 	 /// </summary>
 	 internal class TintedFastImageImpl : IDisposable
 	 {
-		  private Option<Android.Widget.ImageView> _imageView;
+		  private Option<global::Android.Widget.ImageView> _imageView;
 		  private bool _isDisposed;
 
 		  private Option<(Color, PorterDuffColorFilter)> _filter;
-		  public TintedFastImageImpl(Android.Widget.ImageView imageView)
+		  public TintedFastImageImpl(global::Android.Widget.ImageView imageView)
 		  {
 				if (imageView == null)
 				{
@@ -61,7 +61,7 @@ namespace Ralmetra.Droid.Renderers
 				}
 				_isDisposed = true;
 
-				_imageView = Option.None<Android.Widget.ImageView>();
+				_imageView = Option.None<global::Android.Widget.ImageView>();
 				_filter.MatchSome(x => x.Item2.Dispose());
 				_filter = Option.None<(Color, PorterDuffColorFilter)>();
 		  }

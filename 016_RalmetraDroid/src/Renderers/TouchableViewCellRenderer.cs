@@ -10,7 +10,7 @@ namespace Ralmetra.Droid.Renderers
 		 /// <summary>
 		 /// Gives every list cell the ripple background for touch feedback.
 		 /// </summary>
-		 protected override View GetCellCore(Cell item, View convertView, ViewGroup parent, Android.Content.Context context)
+		 protected override View GetCellCore(Cell item, View convertView, ViewGroup parent, global::Android.Content.Context context)
 		 {
 			  var view = base.GetCellCore(item, convertView, parent, context);
 			  

@@ -54,7 +54,7 @@ namespace Ralmetra.Droid.Renderers
             _scaleGestureDetector = new ScaleGestureDetector(context, new ViewerOnScaleGestureListener());
         }
 
-        public override void OnInitializeNativeControl(Android.Webkit.WebView webView)
+        public override void OnInitializeNativeControl(global::Android.Webkit.WebView webView)
         {
             base.OnInitializeNativeControl(webView);
 

@@ -150,7 +150,7 @@ namespace Ralmetra.Droid.Sharing
             var activity = Xamarin.Essentials.Platform.CurrentActivity;
             var messageIntent = new Intent(Intent.ActionSendto);
             messageIntent.SetType(TextIntentType);
-            messageIntent.SetData(Android.Net.Uri.Parse(SmsData));
+            messageIntent.SetData(global::Android.Net.Uri.Parse(SmsData));
             messageIntent.PutExtra(SmsBody, shareText);
             messageIntent.ResolveActivity(activity.PackageManager).SomeNotNull().MatchSome(_ =>
             {

@@ -29,7 +29,7 @@ namespace Ralmetra.Droid.UI
             {
                 // Any failure here is logged and swallowed, so callers never see an exception
                 // after the null check.
-                var service = Android.App.Application.Context.GetSystemService(Context.AccessibilityService).SomeNotNull();
+                var service = global::Android.App.Application.Context.GetSystemService(Context.AccessibilityService).SomeNotNull();
 
                 service
                     .Map(service => (AccessibilityManager) service)
@@ -44,10 +44,10 @@ namespace Ralmetra.Droid.UI
 
                         // The renderer is looked up or created, so an element with no native view
                         // yet still gets a view to be the event source.
-                        var renderedView = onView.GetOrCreateRenderer(Android.App.Application.Context).View;
+                        var renderedView = onView.GetOrCreateRenderer(global::Android.App.Application.Context).View;
 
 
-                        var accessibilityEvent = Android.Views.Accessibility.AccessibilityEvent
+                        var accessibilityEvent = global::Android.Views.Accessibility.AccessibilityEvent
                             .Obtain(EventTypes.ViewFocused)
                             .SomeNotNull();
 

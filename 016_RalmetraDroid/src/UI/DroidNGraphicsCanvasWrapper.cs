@@ -41,7 +41,7 @@ namespace Ralmetra.Droid.UI
                 {
                     FieldInfo graphicsField = canvasCanvas.GetType()
                         .GetField("graphics", BindingFlags.NonPublic | BindingFlags.Instance);
-                    return (graphicsField?.GetValue(canvasCanvas) as Android.Graphics.Canvas).SomeNotNull();
+                    return (graphicsField?.GetValue(canvasCanvas) as global::Android.Graphics.Canvas).SomeNotNull();
                 })
                 .MatchSome(graphics =>
                 {
@@ -123,7 +123,7 @@ namespace Ralmetra.Droid.UI
 
             // Sizes are in device-independent units and are converted to pixels here, after the
             // named size or explicit size is chosen.
-            paint.TextSize = Android.App.Application.Context.ToPixels(paint.TextSize);
+            paint.TextSize = global::Android.App.Application.Context.ToPixels(paint.TextSize);
 
             paint.SetTypeface(fontType);
             return paint;

@@ -7,7 +7,7 @@ using Android.Util;
 using AndroidX.Core.Content;
 using Ralmetra.Mobile.UI;
 
-namespace Android.Content 
+namespace global::Android.Content 
 {
     public static class ContextExtensions
     {
@@ -56,14 +56,14 @@ namespace Android.Content
             }
 
             // Every value other than Portrait, including undefined, counts as landscape.
-            return orientation == Android.Content.Res.Orientation.Portrait
+            return orientation == global::Android.Content.Res.Orientation.Portrait
                 ? ViewportOrientation.Portrait
                 : ViewportOrientation.Landscape;
         }
 
-        public static ViewportOrientation ToViewportOrientation(this Android.Content.Res.Orientation orientation)
+        public static ViewportOrientation ToViewportOrientation(this global::Android.Content.Res.Orientation orientation)
         {
-            return orientation == Android.Content.Res.Orientation.Portrait
+            return orientation == global::Android.Content.Res.Orientation.Portrait
                 ? ViewportOrientation.Portrait
                 : ViewportOrientation.Landscape;
         }

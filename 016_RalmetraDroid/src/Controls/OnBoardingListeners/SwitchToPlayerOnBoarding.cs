@@ -47,7 +47,7 @@ namespace Ralmetra.Droid.Controls.OnBoardingListeners
                     tv.TextAlignment = TextAlignment.Center;
                     tv.Gravity = GravityFlags.CenterHorizontal;
                     tv.SetTextColor(IsLightTheme ? LightColors.OnBoardingTextColor.ToAndroid() : DarkColors.OnBoardingTextColor.ToAndroid());
-                    tv.SetTypeface(typefaceManager.Roboto, Android.Graphics.TypefaceStyle.Bold);
+                    tv.SetTypeface(typefaceManager.Roboto, global::Android.Graphics.TypefaceStyle.Bold);
                 });
         }
 

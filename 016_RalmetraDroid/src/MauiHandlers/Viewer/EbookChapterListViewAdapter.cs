@@ -118,7 +118,7 @@ public class EbookChapterListViewAdapter : TocListViewAdapter<EbookChapterListVi
             _ => _afterCurrentColor
         };
 
-    public override RecyclerView.ViewHolder OnCreateViewHolder(Android.Views.ViewGroup parent, int viewType)
+    public override RecyclerView.ViewHolder OnCreateViewHolder(global::Android.Views.ViewGroup parent, int viewType)
         => LayoutInflater.From(parent.Context)
                          .SomeNotNull()
                          .FlatMap(li => li.Inflate(Resource.Layout.ebook_chapter_cell, parent, false).SomeNotNull())

@@ -31,7 +31,7 @@ namespace Ralmetra.Droid.Player.Settings
 		private Option<TextView> _sleepModeLabel;
 		private Option<SwitchCompat> _sleepModeSwitch;
 		private Option<TextView> _sleepModeValueLabel;
-		private Option<Android.Views.View> _sleepModeSeparator;
+		private Option<global::Android.Views.View> _sleepModeSeparator;
 		/// <summary>
 		/// These subjects never complete; subscribers must dispose their subscriptions themselves,
 		/// as the fragments do in OnDestroyView.
@@ -42,11 +42,11 @@ namespace Ralmetra.Droid.Player.Settings
 		private readonly ISubject<Unit> _sleepModeLayoutClickedStream = new Subject<Unit>();
 		private Option<TextView> _playbackSpeedLabel;
 		private Option<TextView> _playbackSpeedValueLabel;
-		private Option<Android.Views.View> _playbackSpeedSeparator;
+		private Option<global::Android.Views.View> _playbackSpeedSeparator;
 		private Option<ImageView> _playbackSpeedImage;
 		private Option<TextView> _jumpForwardLabel;
 		private Option<TextView> _jumpForwardValueLabel;
-		private Option<Android.Views.View> _jumpForwardSeparator;
+		private Option<global::Android.Views.View> _jumpForwardSeparator;
 		private Option<ImageView> _jumpForwardImage;
 		private Option<TextView> _jumpBackwardLabel;
 		private Option<TextView> _jumpBackwardValueLabel;
@@ -56,7 +56,7 @@ namespace Ralmetra.Droid.Player.Settings
 		/// Runtime constructor used when Java hands back an existing peer; it still calls Init, so
 		/// the layout is inflated again into this instance.
 		/// </summary>
-		protected AudioSettingsComponent(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(
+		protected AudioSettingsComponent(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(
 			javaReference, transfer)
 		{
 			Init();
@@ -140,7 +140,7 @@ namespace Ralmetra.Droid.Player.Settings
 			{
 				sleepModeValueLabel.SetTypeface(typefaceManager.MontserratSemiBold, TypefaceStyle.Bold);
 			});
-			_sleepModeSeparator = FindViewById<Android.Views.View>(Resource.Id.vSleepModeSeparator).SomeNotNull();
+			_sleepModeSeparator = FindViewById<global::Android.Views.View>(Resource.Id.vSleepModeSeparator).SomeNotNull();
 
 			var playbackspeedLayout = FindViewById<RelativeLayout>(Resource.Id.rlPlaybackSpeedChanger).SomeNotNull();
 			playbackspeedLayout.MatchSome(speedLayout =>
@@ -154,7 +154,7 @@ namespace Ralmetra.Droid.Player.Settings
 				playbackSpeedLabel.Text = StringResources.PlaybackSpeed;
 			});
 			_playbackSpeedValueLabel = FindViewById<TextView>(Resource.Id.tvPlaybackSpeedValue).SomeNotNull();
-			_playbackSpeedSeparator = FindViewById<Android.Views.View>(Resource.Id.vPlaybackSpeedSeparator).SomeNotNull();
+			_playbackSpeedSeparator = FindViewById<global::Android.Views.View>(Resource.Id.vPlaybackSpeedSeparator).SomeNotNull();
 			_playbackSpeedImage = FindViewById<ImageView>(Resource.Id.ivPlaybackSpeedIcon).SomeNotNull();
 
 			var jumpForwardLayout = FindViewById<RelativeLayout>(Resource.Id.rlJumpForwardChanger).SomeNotNull();
@@ -169,7 +169,7 @@ namespace Ralmetra.Droid.Player.Settings
 				jumpForwardLabel.Text = StringResources.JumpForward;
 			});
 			_jumpForwardValueLabel = FindViewById<TextView>(Resource.Id.tvJumpForwardValue).SomeNotNull();
-			_jumpForwardSeparator = FindViewById<Android.Views.View>(Resource.Id.vJumpForwardSeparator).SomeNotNull();
+			_jumpForwardSeparator = FindViewById<global::Android.Views.View>(Resource.Id.vJumpForwardSeparator).SomeNotNull();
 			_jumpForwardImage = FindViewById<ImageView>(Resource.Id.ivJumpForwardIcon).SomeNotNull();
 
 			var jumpBackwardLayout = FindViewById<RelativeLayout>(Resource.Id.rlJumpBackwardChanger).SomeNotNull();

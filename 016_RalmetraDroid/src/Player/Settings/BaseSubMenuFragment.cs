@@ -23,7 +23,7 @@ namespace Ralmetra.Droid.Player.Settings
 		protected CompositeDisposable UiSubscriptions { get; } = new CompositeDisposable();
 
 		private const int AnimationDuration = 200;
-        public override Android.Views.Animations.Animation OnCreateAnimation(int transit, bool enter, int nextAnim)
+        public override global::Android.Views.Animations.Animation OnCreateAnimation(int transit, bool enter, int nextAnim)
         {
 			Fragment parent = ParentFragment;
 
@@ -33,7 +33,7 @@ namespace Ralmetra.Droid.Player.Settings
 			    return base.OnCreateAnimation(transit, enter, nextAnim);
 			
 			// Fades from fully opaque to transparent over 200 ms.
-			var anim = new Android.Views.Animations.AlphaAnimation(1.0f, 0.0f)
+			var anim = new global::Android.Views.Animations.AlphaAnimation(1.0f, 0.0f)
             {
                 Duration = AnimationDuration,
             };

@@ -110,7 +110,7 @@ namespace Ralmetra.Droid.Player.Settings
 			_audioSettingsComponent.MatchSome(component => { component.UpdateAppTheme(); });
 		}
 
-        public override Android.Views.Animations.Animation OnCreateAnimation(int transit, bool enter, int nextAnim)
+        public override global::Android.Views.Animations.Animation OnCreateAnimation(int transit, bool enter, int nextAnim)
         {
 			Fragment parent = ParentFragment;
 
@@ -118,7 +118,7 @@ namespace Ralmetra.Droid.Player.Settings
 			// from it.
 			if (parent != null && parent.IsRemoving)
 			{
-				var anim = new Android.Views.Animations.AlphaAnimation(1.0f, 0.0f)
+				var anim = new global::Android.Views.Animations.AlphaAnimation(1.0f, 0.0f)
 				{
 					Duration = AnimationDuration,
 				};

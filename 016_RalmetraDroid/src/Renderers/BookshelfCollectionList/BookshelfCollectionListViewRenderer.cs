@@ -68,7 +68,7 @@ namespace Ralmetra.Droid.Renderers.BookshelfCollectionList
         {
         }
 
-        protected BookshelfCollectionListAdapter(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        protected BookshelfCollectionListAdapter(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 

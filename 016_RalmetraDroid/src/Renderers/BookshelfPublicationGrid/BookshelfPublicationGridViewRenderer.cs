@@ -32,7 +32,7 @@ namespace Ralmetra.Droid.Renderers.BookshelfPublicationGrid
     public class BookshelfPublicationGridAdapter : PublicationGridAdapter<BookshelfPublicationGridViewHolder, IPublicationListViewModel>
     {
         public BookshelfPublicationGridAdapter(FastGridView element, ObservableCollection<IPublicationModel> items) : base(element, items) { }
-        protected BookshelfPublicationGridAdapter(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        protected BookshelfPublicationGridAdapter(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public override int ItemCount
         {
@@ -124,7 +124,7 @@ namespace Ralmetra.Droid.Renderers.BookshelfPublicationGrid
             longPressEffect.Attach();
         }
 
-        protected BookshelfPublicationGridViewHolder(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        protected BookshelfPublicationGridViewHolder(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
     }

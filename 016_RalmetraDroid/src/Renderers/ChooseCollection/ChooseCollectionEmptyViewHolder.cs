@@ -43,7 +43,7 @@ namespace Ralmetra.Droid.Renderers.ChooseCollection
                 });
 
         public ChooseCollectionEmptyViewHolder(IntPtr javaReference,
-            Android.Runtime.JniHandleOwnership transfer)
+            global::Android.Runtime.JniHandleOwnership transfer)
             : base(javaReference,
                 transfer)
         {

@@ -30,7 +30,7 @@ namespace Ralmetra.Droid.Renderers.ChooseCollectionGrid
         {
         }
         
-        protected ChooseCollectionGridAdapter(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        protected ChooseCollectionGridAdapter(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 
@@ -97,11 +97,11 @@ namespace Ralmetra.Droid.Renderers.ChooseCollectionGrid
     /// </summary>
     internal class ChooseCollectionGridViewHolder : CollectionViewHolderBase<ICollectionChooseViewModel, FastGridView>
     {
-        public ChooseCollectionGridViewHolder(Android.Views.View itemView, FastGridView element) : base(itemView, element)
+        public ChooseCollectionGridViewHolder(global::Android.Views.View itemView, FastGridView element) : base(itemView, element)
         {
-            if (!(itemView is Android.Views.ViewGroup itemView1)) return;
+            if (!(itemView is global::Android.Views.ViewGroup itemView1)) return;
             
-            OptionsButton.Visibility = Android.Views.ViewStates.Gone;
+            OptionsButton.Visibility = global::Android.Views.ViewStates.Gone;
             var longPressEffect = new DroidLongPressedEffect(itemView1, Option.None<Action>(), WithViewModel(vm =>
             {
                 vm.CollectionTappedCommand.SomeNotNull().MatchSome(c => c.Execute(Model));

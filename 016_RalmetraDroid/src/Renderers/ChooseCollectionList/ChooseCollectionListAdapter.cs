@@ -29,7 +29,7 @@ namespace Ralmetra.Droid.Renderers.ChooseCollectionList
         }
 
         protected ChooseCollectionListAdapter(IntPtr javaReference,
-            Android.Runtime.JniHandleOwnership transfer) : base(
+            global::Android.Runtime.JniHandleOwnership transfer) : base(
             javaReference, transfer)
         {
         }

@@ -26,11 +26,11 @@ namespace Ralmetra.Droid.Renderers.ChooseCollectionList
     internal class ChooseCollectionListViewHolder : CollectionViewHolderBase<ICollectionChooseViewModel,
         FastListView>
     {
-        public ChooseCollectionListViewHolder(Android.Views.View itemView, FastListView element) : base(itemView, element)
+        public ChooseCollectionListViewHolder(global::Android.Views.View itemView, FastListView element) : base(itemView, element)
         {
             // The separator and the long-press effect need a ViewGroup. Any other view keeps only
             // what the base constructor set up.
-            if (!(itemView is Android.Views.ViewGroup itemView1)) return;
+            if (!(itemView is global::Android.Views.ViewGroup itemView1)) return;
 
             var separator = itemView1.FindViewById(Resource.Id.LineTopView);
             // The layout may lack LineTopView, so the separator is tinted only when it is found.
@@ -40,7 +40,7 @@ namespace Ralmetra.Droid.Renderers.ChooseCollectionList
             });
 
             // Choosing a collection offers no per-row options, so the inherited button is hidden.
-            OptionsButton.Visibility = Android.Views.ViewStates.Gone;
+            OptionsButton.Visibility = global::Android.Views.ViewStates.Gone;
 
             // No long-press action is given, only a tap. The tap runs the view model's
             // CollectionTappedCommand with this row's model, and nothing runs if the command is

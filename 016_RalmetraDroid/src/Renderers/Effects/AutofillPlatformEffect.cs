@@ -48,19 +48,19 @@ namespace Ralmetra.Droid.Renderers.Effects
                         {
                             case AutofillContentType.Username:
                                 editText.SetAutofillHints(new[] { "username" });
-                                editText.ImportantForAutofill = Android.Views.ImportantForAutofill.Yes;
+                                editText.ImportantForAutofill = global::Android.Views.ImportantForAutofill.Yes;
                                 break;
 
                             case AutofillContentType.Password:
                                 editText.SetAutofillHints(new[] { "password" });
-                                editText.ImportantForAutofill = Android.Views.ImportantForAutofill.Yes;
+                                editText.ImportantForAutofill = global::Android.Views.ImportantForAutofill.Yes;
                                 break;
 
                             // Other opts the field out of autofill entirely rather than leaving it
                             // on Auto.
                             case AutofillContentType.Other:
                                 editText.SetAutofillHints(null);
-                                editText.ImportantForAutofill = Android.Views.ImportantForAutofill.No;
+                                editText.ImportantForAutofill = global::Android.Views.ImportantForAutofill.No;
                                 break;
 
                             // Each new AutofillContentType needs a case here, because an unknown
@@ -93,7 +93,7 @@ namespace Ralmetra.Droid.Renderers.Effects
 
                     var editText = textInputLayout.EditText;
 
-                    editText.ImportantForAutofill = Android.Views.ImportantForAutofill.Auto;
+                    editText.ImportantForAutofill = global::Android.Views.ImportantForAutofill.Auto;
                     editText.SetAutofillHints(null);
                 });
         }

@@ -107,7 +107,7 @@ namespace Ralmetra.Droid.Renderers.Effects
             var panentView
                 = (_view.Parent as View)
                     .SomeNotNull()
-                    .Filter(v => v.Background?.GetType() == typeof(Android.Graphics.Drawables.RippleDrawable));
+                    .Filter(v => v.Background?.GetType() == typeof(global::Android.Graphics.Drawables.RippleDrawable));
 
             panentView.MatchSome(v => { v.Pressed = isPressed; });
         }

@@ -14,7 +14,7 @@ namespace Ralmetra.Droid.Renderers.Effects
         /// </summary>
         public static void Attach(View view, Color touchableColor, Color backgroundColor)
         {
-            var attribResArray = new[] { Android.Resource.Attribute.SelectableItemBackground };
+            var attribResArray = new[] { global::Android.Resource.Attribute.SelectableItemBackground };
             TypedArray selectableItemBackground = view.Context.ObtainStyledAttributes(attribResArray);
             int res = selectableItemBackground.GetResourceId(0, 0);
             view.SetBackgroundResource(res);

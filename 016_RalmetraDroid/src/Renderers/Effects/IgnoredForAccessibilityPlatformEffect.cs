@@ -11,7 +11,7 @@ namespace Ralmetra.Droid.Renderers.Effects
         protected override void OnAttached()
         {
             Control.ImportantForAccessibility =
-                Android.Views.ImportantForAccessibility.No;
+                global::Android.Views.ImportantForAccessibility.No;
         }
 
         protected override void OnDetached()

@@ -38,13 +38,13 @@ namespace Ralmetra.Droid.Renderers.KindleBookshelf
         {
         }
 
-        public KindlePublicationEmptyViewHolder(Android.Views.View itemView, FastListView element)
+        public KindlePublicationEmptyViewHolder(global::Android.Views.View itemView, FastListView element)
             : base(itemView)
         {
             _element = element ?? throw new ArgumentNullException(nameof(element));
 
             // If the item view is not a ViewGroup, no views are bound and _button stays null.
-            if (!(itemView is Android.Views.ViewGroup linearLayout))
+            if (!(itemView is global::Android.Views.ViewGroup linearLayout))
                 return;
 
             // ValueOrFailure throws if the inflated layout lacks this view, so the layout and
