@@ -6,7 +6,7 @@ using Android.Runtime;
 
 namespace Java.Lang
 {
-	public class Object : IJavaObject, IDisposable
+	public partial class Object : IJavaObject, IDisposable
 	{
 		static long _lastHandle;
 

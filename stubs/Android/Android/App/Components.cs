@@ -7,7 +7,7 @@ using Android.Views;
 
 namespace Android.App
 {
-	public class Application : ContextWrapper
+	public partial class Application : ContextWrapper
 	{
 		public Application() { }
 		public Application(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
@@ -15,7 +15,7 @@ namespace Android.App
 		public virtual void OnCreate() { }
 	}
 
-	public class Activity : ContextThemeWrapper
+	public partial class Activity : ContextThemeWrapper
 	{
 		public Activity() { }
 		protected Activity(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
@@ -32,7 +32,7 @@ namespace Android.App
 		public virtual void OnBackPressed() { }
 	}
 
-	public abstract class Service : ContextWrapper
+	public abstract partial class Service : ContextWrapper
 	{
 		protected Service() { }
 		protected Service(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }

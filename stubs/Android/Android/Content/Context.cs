@@ -4,13 +4,13 @@ using System;
 
 namespace Android.Content
 {
-	public abstract class Context : Java.Lang.Object
+	public abstract partial class Context : Java.Lang.Object
 	{
 		protected Context() { }
 		protected Context(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
 	}
 
-	public class ContextWrapper : Context
+	public partial class ContextWrapper : Context
 	{
 		public ContextWrapper() { }
 		public ContextWrapper(Context baseContext) { BaseContext = baseContext; }
@@ -24,7 +24,7 @@ namespace Android.Content
 		}
 	}
 
-	public class Intent : Java.Lang.Object
+	public partial class Intent : Java.Lang.Object
 	{
 		public Intent() { }
 		public Intent(string action) { Action = action; }
@@ -32,11 +32,11 @@ namespace Android.Content
 		public string Action { get; set; }
 	}
 
-	public class IntentFilter : Java.Lang.Object
+	public partial class IntentFilter : Java.Lang.Object
 	{
 	}
 
-	public abstract class BroadcastReceiver : Java.Lang.Object
+	public abstract partial class BroadcastReceiver : Java.Lang.Object
 	{
 		protected BroadcastReceiver() { }
 		protected BroadcastReceiver(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
@@ -44,7 +44,7 @@ namespace Android.Content
 		public abstract void OnReceive(Context context, Intent intent);
 	}
 
-	public abstract class ContentProvider : Java.Lang.Object
+	public abstract partial class ContentProvider : Java.Lang.Object
 	{
 		protected ContentProvider() { }
 		protected ContentProvider(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Android.OS
 {
-	public class Bundle : Java.Lang.Object
+	public partial class Bundle : Java.Lang.Object
 	{
 		readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 

@@ -6,14 +6,14 @@ using Android.Content;
 
 namespace Android.Views
 {
-	public class ContextThemeWrapper : ContextWrapper
+	public partial class ContextThemeWrapper : ContextWrapper
 	{
 		public ContextThemeWrapper() { }
 		public ContextThemeWrapper(Context baseContext, int themeResId) : base(baseContext) { }
 		protected ContextThemeWrapper(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
 	}
 
-	public class View : Java.Lang.Object
+	public partial class View : Java.Lang.Object
 	{
 		public View(Context context) { Context = context; }
 		protected View(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
@@ -23,7 +23,7 @@ namespace Android.Views
 		public virtual int Id { get; set; }
 	}
 
-	public abstract class ViewGroup : View
+	public abstract partial class ViewGroup : View
 	{
 		readonly List<View> _children = new List<View>();
 
