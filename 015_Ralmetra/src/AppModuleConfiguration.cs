@@ -188,6 +188,13 @@ namespace Ralmetra
             container.RegisterType<Mobile.Sync.Publications.Audio.IAudioWebClient>(() => new Mobile.Sync.Publications.Audio.AudioWebClient(container));
             container.RegisterType<Player.IAudioContentService>(() => new Player.AudioContentService(container));
             container.RegisterType<Publication.IPublicationPositionService>(() => new Publication.PublicationPositionService(container.Resolve<Player.IAudioContentService>(), container.Resolve<Mobile.Db.DataAccess.IRealmFactory>()));
+            container.RegisterType<Player.Toc.IAudioChapterListModel>(() => new Player.Toc.AudioChapterListModel(container));
+            container.RegisterType<Player.Toc.IAudioUpdateViewModel>(() => new Player.Toc.AudioUpdateViewModel(container));
+            container.RegisterType<Player.Toc.IPlayerTocViewModel>(() => new Player.Toc.PlayerTocViewModel(container));
+            container.RegisterType<Player.IPlaybackCoverLoader>(() => new Player.PlaybackCoverLoader(container));
+            container.RegisterType<Player.IPlaybackSearchService>(() => new Player.PlaybackSearchService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>(), container.Resolve<Mobile.Domain.Publications.IPublicationAvailabilityService>()));
+            var autoDownload = new System.Lazy<Player.AudioAutoDownloadService>(() => new Player.AudioAutoDownloadService(container));
+            container.RegisterType<Player.IAudioAutoDownloadService>(() => autoDownload.Value);
         }
     }
 }

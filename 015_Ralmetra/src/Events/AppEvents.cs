@@ -28,5 +28,17 @@ namespace Ralmetra.Events
 
             public static void Publish() => EventsHub.Publish(Instance);
         }
+
+        /// <summary>The app's start-up (database, container, handlers) has finished.</summary>
+        public class AppInitialized
+        {
+            private static readonly AppInitialized Instance = new();
+
+            private AppInitialized()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
     }
 }

@@ -286,6 +286,8 @@ namespace Ralmetra.Player
             }));
             _subscriptions.Add(_playback.JumpElementAddedStream.Subscribe(_ => CanJumpBack = true));
             _subscriptions.Add(_playback.JumpListEmptyStream.Subscribe(_ => CanJumpBack = false));
+            _subscriptions.Add(Core.Utils.Client.EventsHub.EventsStream<Mobile.Common.Events.DomainEvents.ChapterPlaybackRequested>()
+                .Subscribe(request => PlayChapter(request.AudioChapterId)));
             _subscriptions.Add(_audioDownloadService.DownloadEventStream
                 .Where(info => info.Source.Exists(item => item.FileIndex == CurrentAudioFile?.Number))
                 .Subscribe(OnDownloadEvent));
@@ -389,9 +391,28 @@ namespace Ralmetra.Player
             bookmarks.AddBookmark(audiobook.ValueOrFailure(), position, $"{file.Title ?? AudiobookTitle}, {time}");
         }
 
+        /// <summary>A chapter picked in the table of contents plays from its start.</summary>
+        private void PlayChapter(Guid audioChapterId)
+        {
+            _publicationRepository.GetAudiobookById(_audiobookId)
+                .FlatMap(audiobook => audiobook.Chapters.FirstOrDefault(chapter => chapter.LocalId == audioChapterId).SomeNotNull())
+                .MatchSome(chapter =>
+                {
+                    _playback.PlayFromAudioPosition(new Core.Audio.AudioPosition(chapter.FileIndex, 0));
+                    HideTableOfContent();
+                });
+        }
+
+        private IPlayerTocViewModel CreateTableOfContent()
+        {
+            var toc = _container.Resolve<IPlayerTocViewModel>();
+            _subscriptions.Add(toc.CloseStream.Subscribe(_ => HideTableOfContent()));
+            return toc;
+        }
+
         private void ShowTableOfContent()
         {
-            var toc = PlayerTocViewModel.ValueOr(() => _container.Resolve<IPlayerTocViewModel>());
+            var toc = PlayerTocViewModel.ValueOr(CreateTableOfContent);
             PlayerTocViewModel = toc.Some();
             toc.OnShow(_audiobookId, AudiobookTitle, Option.None<Guid>());
             ShowToc = true;

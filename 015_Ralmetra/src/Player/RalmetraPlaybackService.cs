@@ -86,7 +86,7 @@ public abstract class RalmetraPlaybackService : IRalmetraPlaybackService
         CurrentAudioFile.Map(file => new AudioPosition(Math.Max(file.Number, 0), Math.Max(file.CurrentPosition, 0)));
 
     public Option<EpubPosition> CurrentDocumentPosition => _mapping.FlatMap(mapping =>
-        CurrentAudioPosition.Map(position => mapping.MapAudioToEpub(position.Mp3FileIndex, position.SecondsOffset)));
+        CurrentAudioPosition.Map(position => mapping.MapAudioToEpub(position.Mp3FileIndex, position.SecondsOffset)).NotNull());
 
     public Option<long> EncodedDocumentPosition =>
         CurrentDocumentPosition.Map(position => EpubPosition.encodeLastPos(position.chapterIndex, position.position));

@@ -82,5 +82,18 @@ namespace Ralmetra.Mobile.Common.Events
 
             public static void Publish() => EventsHub.Publish(Instance);
         }
+
+        /// <summary>The user asked to play an audio chapter (by its local id) from the table of contents.</summary>
+        public sealed class ChapterPlaybackRequested
+        {
+            private ChapterPlaybackRequested(Guid audioChapterId)
+            {
+                AudioChapterId = audioChapterId;
+            }
+
+            public Guid AudioChapterId { get; }
+
+            public static void Publish(Guid audioChapterId) => EventsHub.Publish(new ChapterPlaybackRequested(audioChapterId));
+        }
     }
 }

@@ -74,7 +74,7 @@ namespace Ralmetra.Player.Toc
             // Only terminal or queue-change events get through; progress and ordered events never
             // reach OnDownloadStateUpdate, so its no-op case is defensive.
             _audioDownloadService.DownloadEventStream
-                .Where(x => x.HasError || x.State == DownloadState.DownloadFinished || x.State == DownloadState.RemovedFromQueue || x.State == DownloadState.Queued)
+                .Where(x => x.HasError || x.State == DownloadState.Finished || x.State == DownloadState.DownloadCancel || x.State == DownloadState.AddedToQueue)
                 .ObserveOnUI()
                 .Subscribe(OnDownloadStateUpdate)
                 .DisposeWith(_subscriptions);
@@ -123,10 +123,10 @@ namespace Ralmetra.Player.Toc
             // initial state reflects the same queue contents.
             ObservableFactory.CreateUnit(() =>
                 {
-                    var idsInQueue = _audioDownloadService.DownloadQueue;
+                    var isInQueue = _audioDownloadService.IsDownloadingPublication(audiobookId);
                     _publicationRepository.GetAudiobookById(audiobookId).MatchSome(audiobook =>
                     {
-                        _chapters = audiobook.Chapters.Select(c => new AudioChapterModel(c, c.DetermineDownloadState(idsInQueue.Contains(c.LocalId)))).ToDictionary(c => c.AudioChapter.LocalId, c => c);
+                        _chapters = audiobook.Chapters.Select(c => new AudioChapterModel(c, c.DetermineDownloadState(isInQueue))).ToDictionary(c => c.AudioChapter.LocalId, c => c);
                         RaisePropertyChanged(nameof(Chapters));
                         // Re-marks the playing chapter against the freshly built models. Without
                         // this, a reload loses the IsPlayed flag, because the old model instances
@@ -171,7 +171,7 @@ namespace Ralmetra.Player.Toc
             _ralmetraPlaybackService.CurrentAudioList
                 .MatchSome(currentAudioList =>
                 {
-                    if (audioChapterModel.AudioChapter.Audiobook.RemoteId == currentAudioList.AudiobookId
+                    if (audioChapterModel.AudioChapter.Audiobook.RemoteId == currentAudioList.AudioId
                         && audioChapterModel.AudioChapter.FileIndex == currentAudioList.CurrentAudioFile.Number)
                     {
                         _ralmetraPlaybackService.Stop();
@@ -287,16 +287,15 @@ namespace Ralmetra.Player.Toc
                 {
                     switch (downloadInfo.State)
                     {
-                        case DownloadState.Queued:
+                        case DownloadState.AddedToQueue:
                             model.OnAddedToDownloadQueue();
                             break;
-                        case DownloadState.DownloadFinished:
+                        case DownloadState.Finished:
                             model.OnDownloadFinished();
                             break;
-                        case DownloadState.DownloadProgress:
-                        case DownloadState.Ordered:
+                        case DownloadState.Downloading:
                             break;
-                        case DownloadState.RemovedFromQueue:
+                        case DownloadState.DownloadCancel:
                             model.OnRemovedFromDownloadQueue();
                             break;
                         default:

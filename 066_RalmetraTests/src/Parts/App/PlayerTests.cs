@@ -5,7 +5,9 @@ using Optional;
 using Prism;
 using Prism.Ioc;
 using Prism.Navigation;
+using Ralmetra.Core.Audio;
 using Ralmetra.Core.AudioPlayer.Model;
+using Ralmetra.Core.Epub;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Core.AudioPlayer.Services.Player;
 using Ralmetra.Core.Utils.Client;
@@ -48,6 +50,7 @@ public class PlayerTests
     private readonly Guid _audiobookId = Guid.NewGuid();
     private readonly Guid _ebookId = Guid.NewGuid();
     private readonly List<IBookmark> _bookmarks = new();
+    private readonly Mock<IEbook> _ebook = new();
     private Ralmetra.App _app;
 
     /// <summary>The head's playback: no audio focus, foreground service or Bluetooth on this host.</summary>
@@ -114,9 +117,16 @@ public class PlayerTests
         audiobook.Setup(a => a.Chapters).Returns(Enumerable.Range(0, 2).Select(i => Mock.Of<IAudioChapter>(c =>
             c.FileIndex == i && c.Title == $"Chapter {i + 1}" && c.LocalFilePath == ChapterFile(i) && c.TotalSeconds == 10 && c.IsDownloaded)).ToList());
         audiobook.Setup(a => a.IsSynchrobook).Returns(true);
-        audiobook.Setup(a => a.LinkedEbook).Returns(Option.Some(Mock.Of<IEbook>(e => e.LocalId == _ebookId && e.IsEbook && e.HasEbookContentDownloaded)));
+        _ebook.Setup(e => e.LocalId).Returns(_ebookId);
+        _ebook.Setup(e => e.IsEbook).Returns(true);
+        _ebook.Setup(e => e.HasEbookContentDownloaded).Returns(true);
+        audiobook.Setup(a => a.LinkedEbook).Returns(Option.Some(_ebook.Object));
         var publications = new Mock<IPublicationRepository>();
         publications.Setup(p => p.GetPublicationById(_audiobookId)).Returns(Option.Some<IPublication>(audiobook.Object));
+        publications.Setup(p => p.GetPublicationById(_ebookId)).Returns(Option.Some<IPublication>(_ebook.Object));
+        var files = new Mock<IPublicationFileService>();
+        files.Setup(f => f.OpenAudioMapping(audiobook.Object)).Returns(() => Option.Some(CreateMapping()));
+        container.RegisterConstant(files.Object);
 
         var bookmarks = new Mock<IBookmarkRepository>();
         bookmarks.Setup(b => b.AddBookmark(audiobook.Object, It.IsAny<long>(), It.IsAny<string>()))
@@ -135,6 +145,23 @@ public class PlayerTests
         realms.Setup(r => r.GetRealmRepository<IUnlimitedInfoRepository>(It.IsAny<Realm>())).Returns(Mock.Of<IUnlimitedInfoRepository>(u => u.GetCurrent() == Mock.Of<IUnlimitedInfo>()));
         container.RegisterConstant(realms.Object);
 
+    }
+
+    private static EpubPosition At(short chapter, int position) => new EpubPosition { chapterIndex = chapter, position = position };
+
+    /// <summary>The audio-to-text mapping: chapter N's audio reads the book's chapter N, text offset 50 from second 6.</summary>
+    private static OptimizedAudioMeta CreateMapping()
+    {
+        var meta = new AudioMeta(new[] { new SpineFileInfo(20, 200), new SpineFileInfo(10, 100) }, "Lector", false);
+        for (short i = 0; i < 2; i++)
+        {
+            var mp3 = new Mp3Data(i) { Duration = TimeSpan.FromSeconds(10), Size = 160000, Title = "part " + i };
+            meta.AddAudioFileSync(mp3, new[] { new MappedEpubPosition(At(i, 0), 0, 0), new MappedEpubPosition(At(i, 50), 6, 5) });
+        }
+        var stream = new MemoryStream();
+        OptimizedAudioMeta.Store(meta, stream);
+        stream.Position = 0;
+        return new OptimizedAudioMeta(stream);
     }
 
     [SetUp]
@@ -238,5 +265,19 @@ public class PlayerTests
         player.SwitchToReaderCommand.Execute(null);
 
         Assert.AreEqual(_ebookId.Some(), requested);
+    }
+
+    [Test]
+    public async Task SwitchToReader_AtASecondOfTheAudio_TheEbookKeepsTheMatchingTextPosition()
+    {
+        var player = await OpenPlayer();
+        player.SeekStartedCommand.Execute(null);
+        player.CurrentAudioFile.CurrentPosition = 8;
+        player.SeekEndedCommand.Execute(null);
+
+        player.SwitchToReaderCommand.Execute(null);
+
+        // the reader opens the ebook at its saved position: second 8 of chapter 1 is text offset 50 of chapter 1
+        _ebook.Verify(e => e.SaveLocalPosition(EpubPosition.encodeLastPos(0, 50)));
     }
 }
