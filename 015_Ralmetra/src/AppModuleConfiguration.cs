@@ -195,6 +195,7 @@ namespace Ralmetra
             container.RegisterType<Player.IPlaybackSearchService>(() => new Player.PlaybackSearchService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>(), container.Resolve<Mobile.Domain.Publications.IPublicationAvailabilityService>()));
             var autoDownload = new System.Lazy<Player.AudioAutoDownloadService>(() => new Player.AudioAutoDownloadService(container));
             container.RegisterType<Player.IAudioAutoDownloadService>(() => autoDownload.Value);
+            container.RegisterType<Player.Settings.IPlayerSettingsViewModel>(() => new Player.Settings.PlayerSettingsViewModel(container));
         }
     }
 }

@@ -1,3 +1,4 @@
+using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 
 namespace Ralmetra.Controls;
@@ -20,6 +21,16 @@ public class FastImage : Image
 
     public static readonly BindableProperty BackgroundResourceProperty =
         BindableProperty.Create(nameof(BackgroundResource), typeof(string), typeof(FastImage), null);
+
+    /// <summary>Space kept free around the picture inside the element (the platform handler insets it).</summary>
+    public static readonly BindableProperty PaddingProperty =
+        BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(FastImage), default(Thickness));
+
+    public Thickness Padding
+    {
+        get => (Thickness)GetValue(PaddingProperty);
+        set => SetValue(PaddingProperty, value);
+    }
 
     public double ImageWidthRequest
     {

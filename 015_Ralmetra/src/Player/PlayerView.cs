@@ -1,3 +1,4 @@
+using System;
 using Ralmetra.Controls;
 using Ralmetra.Controls.Converters;
 using Microsoft.Maui.Controls;
@@ -15,6 +16,9 @@ namespace Ralmetra.Player
 	{
 		private readonly IPlayerViewModel _viewModel;
 		private readonly Label _leftToPlayLabel;
+
+		/// <summary>How long the player shows before its onboarding hint may appear.</summary>
+		private static readonly TimeSpan OnBoardingDelay = TimeSpan.FromSeconds(2);
 
 		public PlayerView(IPlayerViewModel viewModel)
 		{
@@ -88,13 +92,19 @@ namespace Ralmetra.Player
 				topBar, titleLabel, cover, chapterLabel, Row(positionLabel, _leftToPlayLabel),
 				Row(sleepMode, sleepProgress, sleepTimeLeft), jumpBackBar, transport, playing, downloadError, speed
 			};
-			Content = new Grid { background, content };
+			content.SetBinding(IsVisibleProperty, new Binding(nameof(PlayerViewModel.IsCarViewShown), converter: new InvertedBooleanValueConverter()));
+			var carView = new CarMode.CarModeView();
+			carView.SetBinding(IsVisibleProperty, new Binding(nameof(PlayerViewModel.IsCarViewShown)));
+			Content = new Grid { background, content, carView };
 		}
 
 		public Option<IViewWrapper> LeftToPlayView =>
 			_leftToPlayLabel.IsVisible ? Option.Some<IViewWrapper>(new VisibleView(_leftToPlayLabel)) : Option.None<IViewWrapper>();
 
 		public ContentPage Page => this;
+
+		/// <summary>The onboarding hint of this page, from its first appearance on.</summary>
+		public Option<IPlayerOnBoardingService> PlayerOnBoardingService { get; private set; }
 
 		public void InvokeAppearing() => OnAppearing();
 
@@ -103,6 +113,10 @@ namespace Ralmetra.Player
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
+			if (!PlayerOnBoardingService.HasValue)
+			{
+				PlayerOnBoardingService = Option.Some<IPlayerOnBoardingService>(new PlayerOnBoardingService(Mobile.IoC.IoCContainer.Instance, this, OnBoardingDelay));
+			}
 			Ralmetra.Events.Player.PlayerViewEvents.PlayerViewOnAppearing.Publish();
 		}
 
@@ -115,6 +129,7 @@ namespace Ralmetra.Player
 		public void Dispose()
 		{
 			BindingContext = null;
+			PlayerOnBoardingService.MatchSome(service => service.Dispose());
 		}
 
 		private static Button CommandButton(string text, BindingBase command)

@@ -40,7 +40,7 @@ namespace Ralmetra.Player
         public const string AudiobookIdParameter = "AudiobookId";
         public const string OpenReaderOnFailureParameter = "OpenReaderOnFailure";
 
-        private static readonly float[] PlaybackSpeeds = { 0.75f, 1f, 1.25f, 1.5f, 2f };
+        internal static readonly float[] PlaybackSpeeds = { 0.75f, 1f, 1.25f, 1.5f, 2f };
 
         private readonly IContainer _container;
         private readonly IRalmetraPlaybackService _playback;

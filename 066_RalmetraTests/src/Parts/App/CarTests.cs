@@ -1,6 +1,16 @@
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Optional;
+using Ralmetra.Car;
+using Ralmetra.Core.Epub;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Mobile.Db.Audio.Models;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Db.Publications.Models;
+using Ralmetra.Mobile.Db.Unlimited;
+using Ralmetra.Mobile.Db.Unlimited.Models;
+using Ralmetra.Mobile.IoC;
 using Ralmetra.Core.AudioPlayer.Model;
 using Ralmetra.Core.AudioPlayer.Services.Player;
 using Ralmetra.Mobile.IoC.DryIoc;
@@ -10,6 +20,7 @@ using Ralmetra.Mobile.Sync.Download.Publication.Audio;
 using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.Player;
 using Ralmetra.Tests.Car;
+using Realms;
 
 namespace Ralmetra.Tests.Parts.App;
 
@@ -81,5 +92,42 @@ public class CarTests
         AskForChapter(3);
 
         Assert.AreEqual("network", _told);
+    }
+
+    /// <summary>The car's open handler over the app's unlimited state (a mocked subscription).</summary>
+    private static TestMediaPublicationOpenHandler CarHandler(IUnlimitedInfo unlimited)
+    {
+        ImmediateScheduleProvider.Instance.Init(true);
+        var realms = new Mock<IRealmFactory>();
+        realms.Setup(r => r.GetInstance()).Returns(() => Realm.GetInstance(new InMemoryConfiguration($"car-{Guid.NewGuid()}")));
+        realms.Setup(r => r.GetRealmRepository<IUnlimitedInfoRepository>(It.IsAny<Realm>())).Returns(Mock.Of<IUnlimitedInfoRepository>(u => u.GetCurrent() == unlimited));
+        var container = new DryIocAdapter();
+        container.RegisterConstant(realms.Object);
+        IoCContainer.ConfigureContainer(container);
+        RealmHolder.Init();
+        RealmHolder.WaitForInit();
+        return new TestMediaPublicationOpenHandler(container);
+    }
+
+    [Test]
+    public void CarPicksAnUnlimitedAudiobook_SubscriptionWithoutAudiobooks_CannotPlayIt()
+    {
+        var audiobook = Mock.Of<IAudiobook>(a => a.IsAudio && a.IsUnlimited && a.CheckLicenseState() == PublicationLicenseState.Valid);
+
+        var status = CarHandler(Mock.Of<IUnlimitedInfo>(u => u.CanReadUnlimited())).GetPublicationStatus(audiobook);
+
+        Assert.AreEqual(CarPublicationStatus.UnlimitedCannotPlay, status);
+    }
+
+    [Test]
+    public void CarPicksAnAudiobook_TheChapterItOpensAtIsNotOnTheDevice_AudioNotDownloaded()
+    {
+        var audiobook = Mock.Of<IAudiobook>(a => a.IsAudio && a.CheckLicenseState() == PublicationLicenseState.Valid
+            && a.OpenPosition == Option.Some(EpubPosition.encodeLastPos(1, 5))
+            && a.Chapters == new[] { Mock.Of<IAudioChapter>(c => c.FileIndex == 0 && c.IsDownloaded), Mock.Of<IAudioChapter>(c => c.FileIndex == 1) });
+
+        var status = CarHandler(Mock.Of<IUnlimitedInfo>()).GetPublicationStatus(audiobook);
+
+        Assert.AreEqual(CarPublicationStatus.AudioContentNotDownloaded, status);
     }
 }

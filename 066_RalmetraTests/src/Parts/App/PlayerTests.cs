@@ -92,6 +92,9 @@ public class PlayerTests
             container.RegisterConstant(Mock.Of<IAudioDownloadService>(d =>
                 d.DownloadEventStream == Observable.Never<DownloadInfo<AudioDownloadError, AudioFileDownloadItem>>()));
             container.RegisterConstant(Mock.Of<IPositionSyncService>());
+            container.RegisterConstant(Mock.Of<Ralmetra.Controls.OnBoarding.IOnBoardingService>());
+            container.RegisterConstant(Mock.Of<IScreenInfo>(s => s.ScaledSize == new Microsoft.Maui.Graphics.Size(400, 800)));
+            container.RegisterConstant(Mock.Of<IAppOrientationService>(o => o.OrientationStream == Observable.Never<ViewportOrientation>()));
             _test.RegisterAudiobook(container);
         }
     }
@@ -279,5 +282,33 @@ public class PlayerTests
 
         // the reader opens the ebook at its saved position: second 8 of chapter 1 is text offset 50 of chapter 1
         _ebook.Verify(e => e.SaveLocalPosition(EpubPosition.encodeLastPos(0, 50)));
+    }
+
+    [Test]
+    public async Task Settings_PlaybackSpeedPickedInItsSubMenu_TheDevicePlaysAtIt()
+    {
+        await OpenPlayer();
+        using var settings = (Ralmetra.Player.Settings.PlayerSettingsViewModel)IoCContainer.Instance.Resolve<Ralmetra.Player.Settings.IPlayerSettingsViewModel>();
+
+        EventsHub.Publish(PlaybackSettingUiEvent.PlaybackSpeedTapped);
+        var speeds = (Ralmetra.Player.Settings.IListSubMenuViewModel)settings.CurrentSubMenu.ValueOr(() => null);
+        SubMenuEvents.ItemSelected.Publish(speeds.PossibleValues.Single(item => item.GetValue<float>().Contains(1.5f)));
+
+        Assert.IsFalse(settings.CurrentSubMenu.HasValue);
+        Assert.That(() => IoCContainer.Instance.Resolve<IAudioPlayerService>().PlaybackSpeed, Is.EqualTo(1.5f).After(2000, 50));
+    }
+
+    [Test]
+    public async Task CarView_Chosen_ThePlayerShowsTheCarModeView()
+    {
+        var player = await OpenPlayer();
+        var navigation = ((NavigationPage)_app.GetWindow(_app).Page).Navigation;
+        var page = (PlayerView)(navigation.ModalStack.LastOrDefault() ?? navigation.NavigationStack.Last());
+        var carView = ((Grid)page.Content).Children.OfType<Ralmetra.Player.CarMode.CarModeView>().Single();
+
+        Assert.IsFalse(carView.IsVisible);
+        player.ChangeDisplayViewTypeCommand.Execute(null);
+
+        Assert.IsTrue(carView.IsVisible);
     }
 }
