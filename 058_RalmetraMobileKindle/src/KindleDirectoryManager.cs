@@ -176,12 +176,12 @@ namespace Ralmetra.Mobile.Kindle
         }
 
         private static Option<Uri> GetKindleRootPath(string uuid) =>
-            new Uri.Builder()
+            (new Uri.Builder()
                 .Scheme(Scheme)
                 ?.Authority(ExternalStorageDocsAuthority)
                 ?.AppendPath(TreePath)
                 ?.AppendPath(uuid + ":")
-                ?.Build()
+                ?.Build())
                 .SomeNotNull();
     }
 }

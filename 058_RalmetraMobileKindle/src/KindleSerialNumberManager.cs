@@ -9,13 +9,14 @@ using AndroidX.DocumentFile.Provider;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Kindle.Common.Data;
-using Ralmetra.Mobile.Kindle.Events.UsbEvents;
+using static Ralmetra.Mobile.Kindle.Events.UsbEvents;
 using Ralmetra.Mobile.Kindle.Exceptions;
 using Ralmetra.Mobile.Kindle.Extensions;
 using Optional;
 using Optional.Collections;
 using Xamarin.Essentials;
 using Uri = Android.Net.Uri;
+using Platform = Xamarin.Essentials.Platform;
 
 namespace Ralmetra.Mobile.Kindle
 {

@@ -392,13 +392,13 @@ public class KindleTransferService : Service
 				var publicationToDownloadRemoteIds = intent
 					.GetLongArrayExtra(ExtraPublicationToDownloadRemoteIds)
 					.SomeNotNull()
-					.Map(x => x.AsEnumerable())
+					.Map(x => x.AsEnumerable<long>())
 					.ValueOrFailure();
 
 				var publicationToDeleteRemoteIds = intent
 					.GetLongArrayExtra(ExtraPublicationToDeleteRemoteIds)
 					.SomeNotNull()
-					.Map(x => x.AsEnumerable())
+					.Map(x => x.AsEnumerable<long>())
 					.ValueOrFailure();
 
 				var transferRequest = KindleTransferRequest.DownloadAndDelete(requestId, publicationToDownloadRemoteIds, publicationToDeleteRemoteIds);
