@@ -188,6 +188,10 @@ namespace Ralmetra
             container.RegisterType<Mobile.Sync.Publications.Audio.IAudioWebClient>(() => new Mobile.Sync.Publications.Audio.AudioWebClient(container));
             container.RegisterType<Player.IAudioContentService>(() => new Player.AudioContentService(container));
             container.RegisterType<Publication.IPublicationPositionService>(() => new Publication.PublicationPositionService(container.Resolve<Player.IAudioContentService>(), container.Resolve<Mobile.Db.DataAccess.IRealmFactory>()));
+            container.RegisterType<IHandleEvent>(() => AccountsMergedHandler.Instance, nameof(AccountsMergedHandler));
+            container.RegisterType<Browser.IBrowserActionViewModel>(() => new Browser.BrowserActionViewModel(container));
+            container.RegisterType(() => new MainMenu.Subscription.SubscriptionViewModel(container));
+            container.RegisterType<PriceList.IPriceListViewModel>(() => new PriceList.PriceListViewModel(container));
         }
     }
 }

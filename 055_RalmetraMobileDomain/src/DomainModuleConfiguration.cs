@@ -1,8 +1,6 @@
 using Ralmetra.Mobile.Common.App;
-using Ralmetra.Mobile.Common.Commands.Sync;
 using Ralmetra.Mobile.Db.Audio;
 using Ralmetra.Mobile.Db.DataAccess;
-using Ralmetra.Mobile.Db.Library;
 using Ralmetra.Mobile.Db.TextFragments;
 using Ralmetra.Mobile.Domain.Collections;
 using Ralmetra.Mobile.Domain.Exceptions;

@@ -13,7 +13,9 @@ using Ralmetra.Catalogue;
 using Ralmetra.Controls;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Events.Handlers;
+using IContainer = Ralmetra.Mobile.IoC.IContainer;
+using IConnectivity = Ralmetra.Mobile.Sync.IConnectivity;
+using AppTheme = Ralmetra.Theme.AppTheme;
 using Ralmetra.Extensions;
 using Ralmetra.Exceptions;
 using Ralmetra.Handlers;
@@ -269,7 +271,7 @@ namespace Ralmetra.Browser
 
         private string BaseAddress()
         {
-            return "https://" + _settingsReader.GetSettings(x => x.CatalogueAddress);
+            return "https://" + _settingsReader.GetSettings(x => x.BaseAddress);
         }
 
         private bool ShouldInjectAppProxy()
@@ -304,7 +306,7 @@ namespace Ralmetra.Browser
 
         private HybridWebViewSource BrowserActionSource(BrowserAction browserAction)
         {
-            var catalogueAddress = _settingsReader.GetSettings(appConfig => appConfig.CatalogueAddress);
+            var catalogueAddress = _settingsReader.GetSettings(appConfig => appConfig.BaseAddress);
             var webViewUrlTemplate = "https://{0}/{1}".WithAppendedAppMode().WithTheme();
 
             switch (browserAction)

@@ -59,5 +59,17 @@ namespace Ralmetra.Mobile.Common.Helpers
         public static string ToSupportHelpPageAddress(this Country country) =>
             Server.GetLeftPart(UriPartial.Authority) + "/support/" +
             (country == Country.Unknown ? string.Empty : country.ToIsoCode().ToLowerInvariant() + "/");
+
+        /// <summary>
+        /// The help page's article on connecting a Kindle through an OTG cable.
+        /// </summary>
+        public static string ToSupportOtgCableArticleAddress(this Country country) =>
+            country.ToSupportHelpPageAddress() + "kindle-otg-cable/";
+
+        /// <summary>
+        /// The help page's article on finding a Kindle's serial number.
+        /// </summary>
+        public static string ToSupportKindleSerialNumberArticleAddress(this Country country) =>
+            country.ToSupportHelpPageAddress() + "kindle-serial-number/";
     }
 }

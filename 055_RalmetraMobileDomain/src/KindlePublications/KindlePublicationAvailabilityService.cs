@@ -30,12 +30,12 @@ public class KindlePublicationAvailabilityService : IKindlePublicationAvailabili
         // The filter is lazy, so the repository query runs each time the result is enumerated.
         return repository.GetAllShelvePublications().Where(publication =>
         {
-            if (isNew && publication.DeviceStatus == KindleDevicePublicationStatus.NewCreated)
+            if (isNew && publication.DeviceStatus == KindleDevicePublicationStatus.New)
             {
                 return true;
             }
 
-            if (loadedOnDevice && publication.DeviceStatus == KindleDevicePublicationStatus.Loaded)
+            if (loadedOnDevice && publication.DeviceStatus == KindleDevicePublicationStatus.LoadedOnDevice)
             {
                 return true;
             }
@@ -45,7 +45,7 @@ public class KindlePublicationAvailabilityService : IKindlePublicationAvailabili
                 return true;
             }
 
-            if (inPreparing && publication.DeviceStatus == KindleDevicePublicationStatus.Preparing)
+            if (inPreparing && publication.DeviceStatus == KindleDevicePublicationStatus.InPreparing)
             {
                 return true;
             }

@@ -3,13 +3,10 @@ using System.Reactive;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Common.App;
 using Ralmetra.Mobile.Db.DataAccess;
-using Ralmetra.Mobile.Db.Notes;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
-using Ralmetra.Mobile.Db.Publications.Versions;
 using Ralmetra.Mobile.Db.Samples;
 using Ralmetra.Mobile.Db.Samples.Models;
-using Ralmetra.Mobile.Domain.Shelves;
 using Ralmetra.Mobile.IoC;
 using Optional;
 
@@ -43,7 +40,7 @@ namespace Ralmetra.Mobile.Domain.Samples
             catch (Exception e)
             {
                 this.LogWarning($"Error while removing sample RemoteId={sample.RemoteId} FileName={sample.FileName}", e);
-                return e.None<Unit, Exception>();
+                return Option.None<Unit, Exception>(e);
             }
         }
     }

@@ -1,0 +1,131 @@
+using System.Reactive.Linq;
+using Optional;
+using Prism.Ioc;
+using Prism.Navigation;
+using Ralmetra.Browser;
+using Ralmetra.Catalogue;
+using Ralmetra.Controls;
+using Ralmetra.Core.Comm;
+using Ralmetra.Events;
+using Ralmetra.MainMenu.Subscription;
+using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Platform;
+using Ralmetra.PriceList;
+using Ralmetra.Store;
+using Ralmetra.Sync;
+using StubServer;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// The web price list and the subscription page of the app started as the Android head starts it,
+/// a user signed in: the catalogue pages open through the catalogue's sign-in with the account's
+/// data, and what their scripts send is handled.
+/// </summary>
+public class PriceListTests
+{
+    private string _root;
+    private BookServer _server;
+    private Mock<IStoreNavigationService> _store;
+    private Mock<ISyncHandler> _sync;
+
+    private class AndroidHead : AppStartTests.AndroidHead
+    {
+        private readonly PriceListTests _test;
+
+        public AndroidHead(PriceListTests test) => _test = test;
+
+        public override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            base.RegisterTypes(containerRegistry);
+            var container = IoCContainer.Instance;
+            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.IsGooglePlayDistribution && p.PlatformVersion == "Android 14+"));
+            container.RegisterConstant(Mock.Of<ITelephonyManager>(t => t.GetNormalizedSimOperator() == "26002".Some()));
+            container.RegisterConstant(_test._store.Object);
+            container.RegisterConstant(_test._sync.Object);
+        }
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        _root = Directory.CreateTempSubdirectory("price-list").FullName;
+        _server = new BookServer(LocalHttpServer.FreePort(), _root, "jan", "secret");
+        _store = new Mock<IStoreNavigationService>();
+        _sync = new Mock<ISyncHandler>();
+        AppStartTests.Start(_server, new AndroidHead(this));
+        IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
+        IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
+            config.SaveSignUpConfig("reader", "secret", 7, Domain.PLAY, Option.None<string>()));
+    }
+
+    [TearDown]
+    public void TearDown() => AppStartTests.Stop(_server, _root);
+
+    /// <summary>The catalogue's host, as the resolver (here its fallback: the server stand-in) names it.</summary>
+    private static string CatalogueAddress =>
+        IoCContainer.Instance.Resolve<ISettingsReader>().GetSettings((IAppConfig config) => config.BaseAddress);
+
+    [Test]
+    public void PriceList_OpensTheCataloguesSignIn_WithTheAccount_RedirectingToThePriceList()
+    {
+        var priceList = IoCContainer.Instance.Resolve<IPriceListViewModel>();
+
+        ((PriceListViewModel)priceList).OnNavigatedTo(new NavigationParameters { { StoreNavigationService.SourceViewParameter, "MainMenuView" } });
+
+        Assert.AreEqual($"https://{CatalogueAddress}/login?appMode=true&os=Android+14%2B&sim=26002&theme=light&v=4", priceList.UrlSource.Url);
+        Assert.AreEqual("reader", priceList.UrlSource.Data["UserName"]);
+        Assert.AreEqual("true", priceList.UrlSource.Data[CataloguePostDataProvider.RedirectToPriceListKey]);
+    }
+
+    [Test]
+    public void PriceList_PageAsksForThePayment_TheStoreTakesThePurchase_AndInjectsTheProxyOnlyIntoCataloguePages()
+    {
+        var priceList = IoCContainer.Instance.Resolve<IPriceListViewModel>();
+        var scripts = new List<string>();
+        using var evals = priceList.JavaScriptProxy.EvalStream.Subscribe(scripts.Add);
+
+        priceList.WebNavigatedCommand.Execute("https://payments.example/?from=" + CatalogueAddress);
+        priceList.WebNavigatedCommand.Execute($"https://{CatalogueAddress}/cennik");
+        priceList.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:PROXY_UPDATED_HEADER\",\"data\":{\"title\":\"Plans\"}}");
+        priceList.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:OPEN_PAYMENT_PATH\",\"data\":{\"url\":\"/pay/1\",\"loginRequest\":false,\"title\":\"Pay\"}}");
+
+        Assert.AreEqual(1, scripts.Count);
+        StringAssert.Contains(CatalogueJavaScriptProxy.BridgeName, scripts[0]);
+        Assert.AreEqual("Plans", priceList.Title);
+        _store.Verify(s => s.TryOpenStoreView(Constants.Views.PriceListView));
+    }
+
+    [Test]
+    public void Subscription_OpensTheSubscriptionPageSignedIn_AndSyncsWhenABrowserCloses()
+    {
+        var subscription = IoCContainer.Instance.Resolve<SubscriptionViewModel>();
+
+        subscription.OnNavigatedTo(new NavigationParameters());
+        UiEvents.BrowserClosed.Publish(BrowserAction.ViewExternalUrl);
+
+        var source = (UrlHybridWebViewSource)subscription.Source;
+        StringAssert.StartsWith($"https://{CatalogueAddress}/login?appMode=true&os=Android+14%2B&redirect=%2Fcatalogue%3FappMode%3Dtrue", source.Url);
+        Assert.AreEqual("secret", source.Data["Password"]);
+        _sync.Verify(s => s.HandleSync(), Times.Once);
+    }
+
+    [Test]
+    public void Browser_TheProxyIsInjectedOnTheSubscriptionPage_UntilThePageRegistersIt_AndAnUnknownMessageChangesNothing()
+    {
+        var browser = IoCContainer.Instance.Resolve<IBrowserActionViewModel>();
+        browser.OnNavigatedTo(new NavigationParameters { { BrowserActionViewModel.BrowserActionNav, BrowserAction.Subscription } });
+
+        browser.NavigatedCommand.Execute(null);
+        Assert.IsTrue(browser.IsInjectingAppProxy);
+        browser.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:UNKNOWN\"}");
+        browser.JavaScriptMessageReceivedCommand.Execute("not json");
+        Assert.IsTrue(browser.IsInjectingAppProxy);
+        browser.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:APP_PROXY_REGISTERED\",\"data\":{\"url\":\"/x\"}}");
+
+        Assert.IsFalse(browser.IsInjectingAppProxy);
+    }
+}
