@@ -192,6 +192,8 @@ namespace Ralmetra
             container.RegisterType<Browser.IBrowserActionViewModel>(() => new Browser.BrowserActionViewModel(container));
             container.RegisterType(() => new MainMenu.Subscription.SubscriptionViewModel(container));
             container.RegisterType<PriceList.IPriceListViewModel>(() => new PriceList.PriceListViewModel(container));
+            container.RegisterType<Catalogue.ICatalogueViewModel>(() => new Catalogue.CatalogueViewModel(container));
+            container.RegisterType<IOperatorLoginViewModel>(() => new OperatorLoginViewModel(container));
         }
     }
 }

@@ -1,4 +1,7 @@
+using System;
 using Newtonsoft.Json;
+using Ralmetra.Core.Utils.Client.Extensions;
+using Ralmetra.Exceptions;
 
 namespace Ralmetra.Catalogue;
 
@@ -12,6 +15,27 @@ internal class CatalogueJavaScriptMessage
 
     [JsonProperty("data")]
     public CatalogueJavaScriptMessageData Data { get; set; }
+
+    /// <summary>
+    /// Reads a page's message and hands it to handle, which says whether it knew the type; a
+    /// message that cannot be read, fails or has an unknown type is reported for the receiver,
+    /// never thrown.
+    /// </summary>
+    public static void Receive(object receiver, string message, Func<CatalogueJavaScriptMessage, bool> handle)
+    {
+        try
+        {
+            var javaScriptMessage = JsonConvert.DeserializeObject<CatalogueJavaScriptMessage>(message);
+            if (!handle(javaScriptMessage))
+            {
+                receiver.LogReport(new BrowserActionUnknownMessageException("Unsupported action type " + javaScriptMessage.Type), message);
+            }
+        }
+        catch (Exception exception)
+        {
+            receiver.LogReport(new JavaScriptMessageReceivedException(exception.Message, exception), message);
+        }
+    }
 }
 
 /// <summary>

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using Ralmetra.Controls;
+using Ralmetra.Extensions;
+using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Handlers;
 using Ralmetra.Mobile.Db.Settings;
 
@@ -40,5 +43,25 @@ public static class CataloguePostDataProvider
         }
 
         return postParams;
+    }
+
+    /// <summary>
+    /// The catalogue's sign-in page (at baseUrl) with the account's data posted and the redirect
+    /// the given key asks for; a forced logout is posted once.
+    /// </summary>
+    public static UrlHybridWebViewSource CreateSignInSource(ISettingsReader reader, string baseUrl, string redirectKey)
+    {
+        var postData = CreatePostData(reader);
+        postData[redirectKey] = True;
+        if (postData.ContainsKey(ForceLogoutKey))
+        {
+            AccountsMergedHandler.OnLogout();
+        }
+
+        return new UrlHybridWebViewSource
+        {
+            Url = $"{baseUrl}/{UniversalAddressType.LoginOrRedirect.ToUriPart()}".WithAppendedAppMode().WithTheme().WithAppendedCatalogueParams(),
+            Data = postData
+        };
     }
 }

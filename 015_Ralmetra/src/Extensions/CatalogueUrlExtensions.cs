@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using Optional;
 using Ralmetra.Catalogue;
 using Ralmetra.Mobile.Common;
@@ -15,8 +16,8 @@ namespace Ralmetra.Extensions
     /// <summary>
     /// The parameters the catalogue pages read from an address: appMode (the page runs inside the
     /// app), theme, and the catalogue parameters os, sim and v (protocol version). Each adds its
-    /// parameters in place of any of the same name (in any casing); the query comes back ordered
-    /// by key and the fragment's parts ordered too.
+    /// parameters in place of any of the same name (in any casing); the query and the fragment's
+    /// parts come back ordered (CatalogueUrl).
     /// </summary>
     public static class CatalogueUrlExtensions
     {
@@ -66,8 +67,8 @@ namespace Ralmetra.Extensions
         /// </summary>
         public static string WithoutQueryString(this string url)
         {
-            var (path, _, fragment) = Split(url);
-            return Join(path, Enumerable.Empty<(string, string)>(), fragment);
+            var catalogueUrl = CatalogueUrl.FromUrl(url);
+            return catalogueUrl.RawUrl + catalogueUrl.Fragment;
         }
 
         /// <summary>
@@ -84,35 +85,10 @@ namespace Ralmetra.Extensions
         private static string WithQueryParameters(this string url, IEnumerable<(string Key, string Value)> parameters)
         {
             var added = parameters.ToList();
-            var (path, query, fragment) = Split(url);
-            var kept = query.Where(p => !added.Any(a => string.Equals(a.Key, p.Key, StringComparison.OrdinalIgnoreCase)));
-            return Join(path, kept.Concat(added), fragment);
-        }
-
-        private static (string Path, List<(string Key, string Value)> Query, string[] Fragment) Split(string url)
-        {
-            var fragmentStart = url.IndexOf('#');
-            var fragment = fragmentStart < 0
-                ? Array.Empty<string>()
-                : url.Substring(fragmentStart + 1).Split('&', StringSplitOptions.RemoveEmptyEntries);
-            var rest = fragmentStart < 0 ? url : url.Substring(0, fragmentStart);
-            var queryStart = rest.IndexOf('?');
-            var query = queryStart < 0
-                ? new List<(string, string)>()
-                : rest.Substring(queryStart + 1).Split('&', StringSplitOptions.RemoveEmptyEntries)
-                    .Select(p => p.Split('=', 2))
-                    .Select(p => (p[0], p.Length > 1 ? p[1] : null))
-                    .ToList();
-            return (queryStart < 0 ? rest : rest.Substring(0, queryStart), query, fragment);
-        }
-
-        private static string Join(string path, IEnumerable<(string Key, string Value)> query, string[] fragment)
-        {
-            var queryText = string.Join("&", query.OrderBy(p => p.Key, StringComparer.Ordinal)
-                .Select(p => p.Value == null ? p.Key : $"{p.Key}={p.Value}"));
-            var fragmentText = string.Join("&", fragment.OrderBy(p => p, StringComparer.Ordinal));
-            return path + (queryText.Length > 0 ? "?" + queryText : string.Empty) +
-                   (fragmentText.Length > 0 ? "#" + fragmentText : string.Empty);
+            var sameKeys = "^(" + string.Join("|", added.Select(p => Regex.Escape(p.Key))) + ")(=|$)";
+            var catalogueUrl = CatalogueUrl.WithRemovedQueryParams(url, sameKeys);
+            var query = catalogueUrl.AddParam(string.Join("&", added.Select(p => $"{p.Key}={p.Value}")));
+            return catalogueUrl.RawUrl + "?" + query + catalogueUrl.Fragment;
         }
     }
 }

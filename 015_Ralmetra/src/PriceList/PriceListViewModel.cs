@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows.Input;
-using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Navigation;
 using Ralmetra.Browser;
@@ -12,7 +11,6 @@ using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Events.Store;
 using Ralmetra.Events;
-using Ralmetra.Exceptions;
 using Ralmetra.Extensions;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
@@ -126,21 +124,8 @@ namespace Ralmetra.PriceList
         /// <summary>
         /// The sign-in page with the account's data, redirecting to the price list.
         /// </summary>
-        private void Load()
-        {
-            var postData = CataloguePostDataProvider.CreatePostData(_settingsReader);
-            postData[CataloguePostDataProvider.RedirectToPriceListKey] = CataloguePostDataProvider.True;
-            if (postData.ContainsKey(CataloguePostDataProvider.ForceLogoutKey))
-            {
-                Handlers.AccountsMergedHandler.OnLogout();
-            }
-
-            UrlSource = new UrlHybridWebViewSource
-            {
-                Url = $"{BaseUrl}/{UniversalAddressType.LoginOrRedirect.ToUriPart()}".WithAppendedAppMode().WithTheme().WithAppendedCatalogueParams(),
-                Data = postData
-            };
-        }
+        private void Load() =>
+            UrlSource = CataloguePostDataProvider.CreateSignInSource(_settingsReader, BaseUrl, CataloguePostDataProvider.RedirectToPriceListKey);
 
         /// <summary>
         /// The proxy goes only into the catalogue's own pages (the query is left out of the check).
@@ -153,35 +138,24 @@ namespace Ralmetra.PriceList
             }
         }
 
-        /// <summary>
-        /// A message that cannot be read or has an unknown type is reported, never thrown.
-        /// </summary>
-        private void JavaScriptMessageReceived(string message)
-        {
-            try
+        private void JavaScriptMessageReceived(string message) =>
+            CatalogueJavaScriptMessage.Receive(this, message, javaScriptMessage =>
             {
-                var javaScriptMessage = JsonConvert.DeserializeObject<CatalogueJavaScriptMessage>(message);
                 switch (javaScriptMessage.Type)
                 {
                     case "APPPROXY:PROXY_UPDATED_HEADER":
                         Title = javaScriptMessage.Data.Title;
-                        break;
+                        return true;
                     case "APPPROXY:OPEN_PAYMENT_PATH":
                         OpenPaymentPath(javaScriptMessage.Data);
-                        break;
+                        return true;
                     case "APPPROXY:APP_PROXY_REGISTERED":
                         this.LogDebug($"{nameof(JavaScriptMessageReceived)} {javaScriptMessage.Type}");
-                        break;
+                        return true;
                     default:
-                        this.LogReport(new BrowserActionUnknownMessageException("Unsupported action type " + javaScriptMessage.Type), message);
-                        break;
+                        return false;
                 }
-            }
-            catch (Exception exception)
-            {
-                this.LogReport(new JavaScriptMessageReceivedException(exception.Message, exception), message);
-            }
-        }
+            });
 
         private void OpenPaymentPath(IOpenPaymentPathData data)
         {

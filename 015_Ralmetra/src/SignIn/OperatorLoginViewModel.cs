@@ -11,7 +11,8 @@ using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Dialogs;
 using Ralmetra.Dialogs.Results;
 using Ralmetra.Events.SignIn;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
+using static Ralmetra.Constants.Views;
 using Ralmetra.Extensions;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Events;
@@ -65,7 +66,7 @@ public class OperatorLoginViewModel : ApplicationLifecycleAwareViewModel, IOpera
         _syncHandler = container.Resolve<Sync.ISyncHandler>();
         _userManager = container.Resolve<IUserManager>();
 
-        _baseUrl = _settingsReader.GetSettings<string>(x => x.CatalogueAddress);
+        _baseUrl = _settingsReader.GetSettings<string>(x => x.BaseAddress);
 
         GoBackCommand = new DelegateCommand(async () => await GoBack());
         JavaScriptMessageReceivedCommand = new DelegateCommand<string>(JavaScriptMessageReceived);

@@ -13,7 +13,10 @@ using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Platform;
+using Ralmetra.Mobile.Sync;
+using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.PriceList;
+using Ralmetra.SignIn;
 using Ralmetra.Store;
 using Ralmetra.Sync;
 using StubServer;
@@ -21,11 +24,11 @@ using StubServer;
 namespace Ralmetra.Tests.Parts.App;
 
 /// <summary>
-/// The web price list and the subscription page of the app started as the Android head starts it,
+/// The catalogue tab, the web price list and the subscription page of the app started as the Android head starts it,
 /// a user signed in: the catalogue pages open through the catalogue's sign-in with the account's
 /// data, and what their scripts send is handled.
 /// </summary>
-public class PriceListTests
+public class CatalogueTests
 {
     private string _root;
     private BookServer _server;
@@ -34,9 +37,9 @@ public class PriceListTests
 
     private class AndroidHead : AppStartTests.AndroidHead
     {
-        private readonly PriceListTests _test;
+        private readonly CatalogueTests _test;
 
-        public AndroidHead(PriceListTests test) => _test = test;
+        public AndroidHead(CatalogueTests test) => _test = test;
 
         public override void RegisterTypes(IContainerRegistry containerRegistry)
         {
@@ -46,6 +49,7 @@ public class PriceListTests
             container.RegisterConstant(Mock.Of<ITelephonyManager>(t => t.GetNormalizedSimOperator() == "26002".Some()));
             container.RegisterConstant(_test._store.Object);
             container.RegisterConstant(_test._sync.Object);
+            container.RegisterConstant(Mock.Of<IUserManager>(u => u.LoginResultStream == Observable.Never<Option<SignInData, SingInError>>()));
         }
     }
 
@@ -127,5 +131,52 @@ public class PriceListTests
         browser.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:APP_PROXY_REGISTERED\",\"data\":{\"url\":\"/x\"}}");
 
         Assert.IsFalse(browser.IsInjectingAppProxy);
+    }
+
+    [Test]
+    public void Catalogue_OpensSignedIn_ThenTheAskedPage_AndBackReturnsOverThePagesVisited()
+    {
+        var catalogue = IoCContainer.Instance.Resolve<ICatalogueViewModel>();
+        Assert.AreEqual("true", catalogue.UrlSource.Data[CataloguePostDataProvider.RedirectToCatalogueKey]);
+
+        ((CatalogueViewModel)catalogue).OnNavigatedTo(new NavigationParameters { { Constants.NavigationParams.CatalogueUrl, "/ebook,b7.html" } });
+        Assert.AreEqual($"https://{CatalogueAddress}/ebook,b7.html?appMode=true&theme=light", catalogue.UrlSource.Url);
+        catalogue.WebNavigatedCommand.Execute($"https://{CatalogueAddress}/catalogue");
+        catalogue.WebNavigatedCommand.Execute(catalogue.UrlSource.Url);
+
+        Assert.IsTrue(catalogue.IsInjectingAppProxy);
+        Assert.IsTrue(catalogue.OnBackButtonPressed());
+        Assert.AreEqual($"https://{CatalogueAddress}/catalogue?appMode=true&theme=light", catalogue.UrlSource.Url);
+        catalogue.WebNavigatedCommand.Execute(catalogue.UrlSource.Url);
+        Assert.IsFalse(catalogue.OnBackButtonPressed());
+    }
+
+    [Test]
+    public void Catalogue_PageScript_NamesItsSearchInfo_AndAsksForThePriceList()
+    {
+        var catalogue = IoCContainer.Instance.Resolve<ICatalogueViewModel>();
+
+        catalogue.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:APP_PROXY_REGISTERED\",\"data\":{\"url\":\"/\",\"searchInfo\":{\"enabled\":true,\"text\":\"Search tips\"}}}");
+        catalogue.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:OPEN_PAYMENT_PATH\",\"data\":{\"url\":\"/cennik\"}}");
+
+        Assert.IsTrue(catalogue.CanShowInfo);
+        Assert.IsFalse(catalogue.IsInjectingAppProxy);
+        _store.Verify(s => s.OpenPriceList(Constants.Views.CatalogueView));
+    }
+
+    [Test]
+    public void OperatorLogin_OpensTheOperatorsSignInPage_AndSyncsWhenThePageSaysTheSubscriptionChanged()
+    {
+        var login = IoCContainer.Instance.Resolve<IOperatorLoginViewModel>();
+        var scripts = new List<string>();
+        using var evals = login.JavaScriptProxy.EvalStream.Subscribe(scripts.Add);
+
+        ((OperatorLoginViewModel)login).OnNavigatedTo(new NavigationParameters { { nameof(SignInOption), SignInOption.Play } });
+        login.WebNavigatedCommand.Execute(login.UrlSource.Url);
+        login.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:UNLIMITED_SUBSCRIPTION_CHANGED\"}");
+
+        Assert.AreEqual($"https://{CatalogueAddress}/play/login/?appMode=true", login.UrlSource.Url);
+        Assert.AreEqual(1, scripts.Count);
+        _sync.Verify(s => s.HandleSync(), Times.Once);
     }
 }
