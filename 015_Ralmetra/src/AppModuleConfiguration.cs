@@ -196,6 +196,12 @@ namespace Ralmetra
             var autoDownload = new System.Lazy<Player.AudioAutoDownloadService>(() => new Player.AudioAutoDownloadService(container));
             container.RegisterType<Player.IAudioAutoDownloadService>(() => autoDownload.Value);
             container.RegisterType<Player.Settings.IPlayerSettingsViewModel>(() => new Player.Settings.PlayerSettingsViewModel(container));
+            container.RegisterType<IHandleEvent>(() => AccountsMergedHandler.Instance, nameof(AccountsMergedHandler));
+            container.RegisterType<Browser.IBrowserActionViewModel>(() => new Browser.BrowserActionViewModel(container));
+            container.RegisterType(() => new MainMenu.Subscription.SubscriptionViewModel(container));
+            container.RegisterType<PriceList.IPriceListViewModel>(() => new PriceList.PriceListViewModel(container));
+            container.RegisterType<Catalogue.ICatalogueViewModel>(() => new Catalogue.CatalogueViewModel(container));
+            container.RegisterType<IOperatorLoginViewModel>(() => new OperatorLoginViewModel(container));
         }
     }
 }
