@@ -188,6 +188,18 @@ namespace Ralmetra
             container.RegisterType<Mobile.Sync.Publications.Audio.IAudioWebClient>(() => new Mobile.Sync.Publications.Audio.AudioWebClient(container));
             container.RegisterType<Player.IAudioContentService>(() => new Player.AudioContentService(container));
             container.RegisterType<Publication.IPublicationPositionService>(() => new Publication.PublicationPositionService(container.Resolve<Player.IAudioContentService>(), container.Resolve<Mobile.Db.DataAccess.IRealmFactory>()));
+            container.RegisterType<TextFragment.ITextFragmentService>(() => TextFragment.TextFragmentService.Create(container));
+            var viewerFonts = new System.Lazy<Viewer.Font.ViewerFontRepository>(() =>
+            {
+                var repository = new Viewer.Font.ViewerFontRepository(container);
+                repository.Init();
+                return repository;
+            });
+            container.RegisterType<Viewer.Font.IViewerFontRepository>(() => viewerFonts.Value);
+            var viewerFontSettings = new System.Lazy<Viewer.Font.ViewerFontSettings>(() => new Viewer.Font.ViewerFontSettings(container));
+            container.RegisterType<Viewer.Font.IViewerFontSettings>(() => viewerFontSettings.Value);
+            container.RegisterType<Viewer.IViewerBookPositionHistory>(() => new Viewer.ViewerBookPositionHistory(container.Resolve<Core.Utils.Client.Log.ILogService>()));
+            container.RegisterType<Viewer.IViewerViewModel>(() => new Viewer.ViewerViewModel(container));
         }
     }
 }

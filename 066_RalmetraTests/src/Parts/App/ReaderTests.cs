@@ -12,6 +12,7 @@ using Ralmetra.Epub;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.Tests.Utils;
@@ -49,6 +50,9 @@ public class ReaderTests
             container.RegisterConstant(storage.Object);
             container.RegisterConstant(Mock.Of<Ralmetra.Publication.ICoverService>());
             container.RegisterConstant(Mock.Of<Core.Utils.Client.Log.ILogService>());
+            container.RegisterConstant(Mock.Of<Mobile.UI.INativeNavigationService>());
+            // 015's font preview generator is not written yet (it draws through 016's ITtfPreviewImageGenerator).
+            container.RegisterConstant(Mock.Of<Ralmetra.Viewer.Font.IViewerFontPreviewGenerator>());
         }
     }
 
@@ -116,6 +120,97 @@ public class ReaderTests
 
     [TearDown]
     public void TearDown() => Directory.Delete(_folder, true);
+
+    /// <summary>
+    /// Imports the EPUB and opens it in the reader's view model as the viewer screen does.
+    /// </summary>
+    private async Task<(Guid id, ViewerViewModel viewer, List<string> scripts)> ImportAndRead(string path)
+    {
+        var info = new ImportEpubInfo(path, new FileInfo(path).Length, new byte[16], "Book", "Author");
+        var id = (await IoCContainer.Instance.Resolve<IImportEpubService>().Import(info)).ValueOrFailure();
+        var viewer = Read(id);
+        return (id, viewer, Scripts(viewer));
+    }
+
+    private static ViewerViewModel Read(Guid id)
+    {
+        RealmHolder.Init();
+        RealmHolder.WaitForInit();
+        var viewer = (ViewerViewModel)IoCContainer.Instance.Resolve<IViewerViewModel>();
+        var parameters = new Prism.Navigation.NavigationParameters { { Constants.NavigationParams.LocalEbookId, id.ToString() } };
+        viewer.Initialize(parameters);
+        viewer.OnNavigatedTo(parameters);
+        Assert.That(() => viewer.CurrentChapter.HasValue && !viewer.IsLoading, Is.True.After(5000, 20));
+        return viewer;
+    }
+
+    private static List<string> Scripts(IViewerViewModel viewer)
+    {
+        var scripts = new List<string>();
+        viewer.JavaScriptProxy.EvalStream.Subscribe(scripts.Add);
+        return scripts;
+    }
+
+    private static string ChapterTitle(IViewerViewModel viewer) => viewer.CurrentChapter.ValueOrFailure().SourceChapter.Title;
+
+    [Test]
+    public async Task ImportedEpub_OpensInTheReader_AtItsFirstChapter_WithItsChaptersInTheContents()
+    {
+        var (_, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma Alę.</p>")));
+
+        Assert.AreEqual("Początek", ChapterTitle(viewer));
+        StringAssert.Contains(">kota.</w>", viewer.CurrentChapter.ValueOrFailure().CurrentChunkHtml);
+        CollectionAssert.AreEqual(new[] { "Początek", "Koniec" }, viewer.Toc.ValueOrFailure().TocListViewModel.Items.Select(i => i.Title));
+        viewer.Destroy();
+    }
+
+    [Test]
+    public async Task FontSizeIncreased_RestylesThePageShown()
+    {
+        var (_, viewer, scripts) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>")));
+        var before = viewer.ReaderSettings.FontScale;
+
+        viewer.ReaderSettings.IncreaseFontSize();
+
+        Assert.Greater(viewer.ReaderSettings.FontScale, before);
+        Assert.AreEqual($"document.body.style.fontSize='{viewer.ReaderSettings.FontScale.ToString(System.Globalization.CultureInfo.InvariantCulture)}%';", scripts.Last());
+        viewer.ReaderSettings.DecreaseFontSize();
+        viewer.Destroy();
+    }
+
+    [Test]
+    public async Task ChapterChosenInTheContents_IsWhereTheBookReopens()
+    {
+        var (id, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma Alę.</p>")));
+        var toc = viewer.Toc.ValueOrFailure().TocListViewModel;
+
+        toc.ItemSelectedCommand.Execute(toc.Items.Last());
+        Assert.That(() => ChapterTitle(viewer), Is.EqualTo("Koniec").After(5000, 20));
+        viewer.GoBackCommand.Execute(null);
+        viewer.Destroy();
+        var reopened = Read(id);
+
+        Assert.AreEqual("Koniec", ChapterTitle(reopened));
+        reopened.Destroy();
+    }
+
+    [Test]
+    public async Task BookmarkToggledOnThePage_AndQuoteAdded_AreListedInTheReadersContents()
+    {
+        var (id, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>")));
+
+        viewer.ToggleBookmark();
+        IoCContainer.Instance.Resolve<Ralmetra.TextFragment.ITextFragmentService>()
+            .AddQuote(new Ralmetra.TextFragment.QuoteDescription(id, 0, 40, "Ala ma kota."));
+        var toc = viewer.Toc.ValueOrFailure();
+        toc.BookmarkListViewModel.Init();
+        toc.QuoteListViewModel.Init();
+
+        Assert.IsTrue(viewer.IsBookmarkOnPage);
+        Assert.AreEqual("Początek", toc.BookmarkListViewModel.Items.Single().Title);
+        Assert.AreEqual("Ala ma kota.", toc.QuoteListViewModel.Items.Single().Content);
+        viewer.Destroy();
+    }
 
     [Test]
     public async Task ImportedEpub_Opens_LoadsItsFirstChapterChunks_AndListsItsChapters()
