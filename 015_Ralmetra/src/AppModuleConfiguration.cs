@@ -200,6 +200,10 @@ namespace Ralmetra
             container.RegisterType<Viewer.Font.IViewerFontSettings>(() => viewerFontSettings.Value);
             container.RegisterType<Viewer.IViewerBookPositionHistory>(() => new Viewer.ViewerBookPositionHistory(container.Resolve<Core.Utils.Client.Log.ILogService>()));
             container.RegisterType<Viewer.IViewerViewModel>(() => new Viewer.ViewerViewModel(container));
+            container.RegisterType<Viewer.Font.IViewerFontPreviewGenerator>(() => new Viewer.Font.ViewerFontPreviewGenerator(container));
+            var viewerState = new Viewer.ViewerStateService();
+            viewerState.Init();
+            container.RegisterConstant<Viewer.IViewerStateService>(viewerState);
         }
     }
 }

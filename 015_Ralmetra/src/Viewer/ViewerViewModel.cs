@@ -15,6 +15,7 @@ using Ralmetra.Core.Epub.Reader.Container;
 using Ralmetra.Epub;
 using Ralmetra.Epub.ProcessedContent;
 using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
@@ -54,7 +55,6 @@ namespace Ralmetra.Viewer
         private readonly IContainer _container;
         private readonly ViewerJavaScriptProxy _javaScriptProxy = new ViewerJavaScriptProxy();
 
-        private Option<IEbook> _ebook;
         private Option<ViewerTocViewModel> _toc;
         private IChapter[] _chapters = Array.Empty<IChapter>();
         private bool _isClosed;
@@ -275,7 +275,7 @@ namespace Ralmetra.Viewer
             if (!path.HasValue) return;
 
             IsLoading = true;
-            _ebook = ebook;
+            DomainEvents.CurrentOpenEpubChanged.Publish(LocalEbookId);
             var container = new ExtendedEpubContainer(new EpubFileBookData(path.ValueOrFailure(), ebook.FlatMap(e => e.Key).Map(key => key.Key)));
             EpubContainer = Option.Some<IExtendedEpubContainer>(container);
             EpubContentService = Option.Some<IEpubContentService>(new EpubContentService(container, _storageManager, _publicationFileService, _contentLoader));
@@ -550,6 +550,7 @@ namespace Ralmetra.Viewer
         {
             SavePosition();
             _isClosed = true;
+            LocalEbookId.MatchSome(_ => DomainEvents.CurrentOpenEpubChanged.Publish(Option.None<Guid>()));
             ReaderSettings.PropertyChanged -= OnReaderSettingsChanged;
             _fontSettings.PropertyChanged -= OnFontChanged;
             _toc.MatchSome(toc => toc.Dispose());

@@ -82,5 +82,18 @@ namespace Ralmetra.Mobile.Common.Events
 
             public static void Publish() => EventsHub.Publish(Instance);
         }
+
+        /// <summary>The reader opened an ebook (its local id) or closed it (None).</summary>
+        public sealed class CurrentOpenEpubChanged
+        {
+            private CurrentOpenEpubChanged(Optional.Option<Guid> localId)
+            {
+                LocalId = localId;
+            }
+
+            public Optional.Option<Guid> LocalId { get; }
+
+            public static void Publish(Optional.Option<Guid> localId) => EventsHub.Publish(new CurrentOpenEpubChanged(localId));
+        }
     }
 }

@@ -40,7 +40,7 @@ public class ReaderTests
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
             var container = IoCContainer.Instance;
-            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.DocumentsDir == _folder));
+            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.DocumentsDir == _folder && p.FilesDir == _folder));
             container.RegisterConstant(Database);
             container.RegisterConstant<IPublicationFileService>(new PublicationFileService());
             // 062's storage manager and 015's cover service are not in the build yet: a file copy and no cover.
@@ -51,8 +51,9 @@ public class ReaderTests
             container.RegisterConstant(Mock.Of<Ralmetra.Publication.ICoverService>());
             container.RegisterConstant(Mock.Of<Core.Utils.Client.Log.ILogService>());
             container.RegisterConstant(Mock.Of<Mobile.UI.INativeNavigationService>());
-            // 015's font preview generator is not written yet (it draws through 016's ITtfPreviewImageGenerator).
-            container.RegisterConstant(Mock.Of<Ralmetra.Viewer.Font.IViewerFontPreviewGenerator>());
+            // As DroidContainerIniter: the previews' files; the drawing of a font preview is Android's.
+            container.RegisterType<Mobile.Db.Font.IFontFileService>(() => new Mobile.Db.Font.FontFileService(container));
+            container.RegisterConstant(Mock.Of<Ralmetra.Viewer.Font.TTF.ITtfPreviewImageGenerator>());
         }
     }
 
@@ -156,8 +157,9 @@ public class ReaderTests
     [Test]
     public async Task ImportedEpub_OpensInTheReader_AtItsFirstChapter_WithItsChaptersInTheContents()
     {
-        var (_, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma Alę.</p>")));
+        var (id, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma Alę.</p>")));
 
+        Assert.AreEqual(id, IoCContainer.Instance.Resolve<IViewerStateService>().CurrentEbookId.ValueOrFailure());
         Assert.AreEqual("Początek", ChapterTitle(viewer));
         StringAssert.Contains(">kota.</w>", viewer.CurrentChapter.ValueOrFailure().CurrentChunkHtml);
         CollectionAssert.AreEqual(new[] { "Początek", "Koniec" }, viewer.Toc.ValueOrFailure().TocListViewModel.Items.Select(i => i.Title));
