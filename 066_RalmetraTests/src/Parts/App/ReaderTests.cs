@@ -171,8 +171,9 @@ public class ReaderTests
     {
         var (_, viewer, scripts) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>")));
         var before = viewer.ReaderSettings.FontScale;
+        var settings = new Ralmetra.ReaderSettings.MainReaderSettingsViewModel(IoCContainer.Instance, viewer.ReaderSettings);
 
-        viewer.ReaderSettings.IncreaseFontSize();
+        settings.IncreaseFontSizeCommand.Execute();
 
         Assert.Greater(viewer.ReaderSettings.FontScale, before);
         Assert.AreEqual($"document.body.style.fontSize='{viewer.ReaderSettings.FontScale.ToString(System.Globalization.CultureInfo.InvariantCulture)}%';", scripts.Last());
