@@ -204,6 +204,8 @@ namespace Ralmetra
             var viewerState = new Viewer.ViewerStateService();
             viewerState.Init();
             container.RegisterConstant<Viewer.IViewerStateService>(viewerState);
+            container.RegisterType<ReaderSettings.ReaderSettingsViewModel>(() => new ReaderSettings.ReaderSettingsViewModel(container));
+            container.RegisterType<ReaderSettings.IReaderSettingsViewModel>(() => container.Resolve<ReaderSettings.ReaderSettingsViewModel>());
         }
     }
 }

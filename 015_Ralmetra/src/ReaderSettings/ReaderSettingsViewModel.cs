@@ -13,7 +13,6 @@ using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.UI;
 using Ralmetra.ViewModels;
 using Prism.Commands;
-using Ralmetra.ReaderSettings.FlowDirection;
 using Ralmetra.ReaderSettings.Font;
 using Ralmetra.ReaderSettings.LineSpacing;
 using Ralmetra.ReaderSettings.Margin;

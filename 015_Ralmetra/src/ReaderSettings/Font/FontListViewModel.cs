@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Linq;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;

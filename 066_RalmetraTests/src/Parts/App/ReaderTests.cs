@@ -51,6 +51,7 @@ public class ReaderTests
             container.RegisterConstant(Mock.Of<Ralmetra.Publication.ICoverService>());
             container.RegisterConstant(Mock.Of<Core.Utils.Client.Log.ILogService>());
             container.RegisterConstant(Mock.Of<Mobile.UI.INativeNavigationService>());
+            container.RegisterConstant(Mock.Of<Mobile.UI.IViewerNavigationService>());
             // As DroidContainerIniter: the previews' files; the drawing of a font preview is Android's.
             container.RegisterType<Mobile.Db.Font.IFontFileService>(() => new Mobile.Db.Font.FontFileService(container));
             container.RegisterConstant(Mock.Of<Ralmetra.Viewer.Font.TTF.ITtfPreviewImageGenerator>());
@@ -171,9 +172,9 @@ public class ReaderTests
     {
         var (_, viewer, scripts) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>")));
         var before = viewer.ReaderSettings.FontScale;
-        var settings = new Ralmetra.ReaderSettings.MainReaderSettingsViewModel(IoCContainer.Instance, viewer.ReaderSettings);
+        var settings = IoCContainer.Instance.Resolve<Ralmetra.ReaderSettings.IReaderSettingsViewModel>();
 
-        settings.IncreaseFontSizeCommand.Execute();
+        settings.MainReaderSettingsViewModel.IncreaseFontSizeCommand.Execute();
 
         Assert.Greater(viewer.ReaderSettings.FontScale, before);
         Assert.AreEqual($"document.body.style.fontSize='{viewer.ReaderSettings.FontScale.ToString(System.Globalization.CultureInfo.InvariantCulture)}%';", scripts.Last());
