@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Collections.Generic;
 using System;
 using System.Collections.ObjectModel;
 using System.Reactive;
@@ -72,5 +74,26 @@ namespace Ralmetra.ReaderSettings
         }
 
         protected abstract void OnSelectedItemChanged(SettingsListViewItem<T> selectedItem);
+
+        /// <summary>
+        /// Lists the values with the current one chosen, without applying it again.
+        /// </summary>
+        protected void ShowValues(IEnumerable<T> values, T current)
+        {
+            var items = values.Select(value => new SettingsListViewItem<T>(value) { IsSelected = Equals(value, current) }).ToList();
+            _selectedItem = items.FirstOrDefault(item => item.IsSelected);
+            Items = new ObservableCollection<SettingsListViewItem<T>>(items);
+        }
+
+        /// <summary>
+        /// Marks exactly the items of the chosen value.
+        /// </summary>
+        protected void MarkChosen(T value)
+        {
+            foreach (var item in Items)
+            {
+                item.IsSelected = Equals(item.Value, value);
+            }
+        }
     }
 }

@@ -1,11 +1,8 @@
-using System.Collections.ObjectModel;
 using System.Linq;
-using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Optional;
-using Optional.Collections;
 
 namespace Ralmetra.ReaderSettings.LineSpacing
 {
@@ -27,12 +24,7 @@ namespace Ralmetra.ReaderSettings.LineSpacing
         public LineSpacingListViewModel(IContainer container, IReaderSettings readerSettings)
             : base(container, readerSettings)
         {
-            var items = new[] { Option.None<double>() }
-                .Concat(Spacings.Select(spacing => spacing.Some()))
-                .Select(spacing => new SettingsListViewItem<Option<double>>(spacing) { IsSelected = spacing == readerSettings.LineSpacing })
-                .ToList();
-            items.FirstOrNone(item => item.IsSelected).MatchSome(item => _selectedItem = item);
-            Items = new ObservableCollection<SettingsListViewItem<Option<double>>>(items);
+            ShowValues(new[] { Option.None<double>() }.Concat(Spacings.Select(spacing => spacing.Some())), readerSettings.LineSpacing);
         }
 
         public override string Title => StringResources.MainReaderSettingsViewLineSpacing;
@@ -40,7 +32,7 @@ namespace Ralmetra.ReaderSettings.LineSpacing
         protected override void OnSelectedItemChanged(SettingsListViewItem<Option<double>> selectedItem)
         {
             Settings.UpdateLineSpacing(selectedItem.Value);
-            Items.ForEach(item => item.IsSelected = item.Value == selectedItem.Value);
+            MarkChosen(selectedItem.Value);
         }
     }
 }

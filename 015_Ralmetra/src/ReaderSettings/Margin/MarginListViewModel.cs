@@ -1,10 +1,7 @@
-using System.Collections.ObjectModel;
 using System.Linq;
-using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
-using Optional.Collections;
 
 namespace Ralmetra.ReaderSettings.Margin
 {
@@ -23,11 +20,7 @@ namespace Ralmetra.ReaderSettings.Margin
         public MarginListViewModel(IContainer container, IReaderSettings readerSettings)
             : base(container, readerSettings)
         {
-            var items = Enumerable.Range(1, 10)
-                .Select(margin => new SettingsListViewItem<double>(margin) { IsSelected = margin == readerSettings.Margins })
-                .ToList();
-            items.FirstOrNone(item => item.IsSelected).MatchSome(item => _selectedItem = item);
-            Items = new ObservableCollection<SettingsListViewItem<double>>(items);
+            ShowValues(Enumerable.Range(1, 10).Select(margin => (double)margin), readerSettings.Margins);
         }
 
         public override string Title => StringResources.MainReaderSettingsViewMargins;
@@ -35,7 +28,7 @@ namespace Ralmetra.ReaderSettings.Margin
         protected override void OnSelectedItemChanged(SettingsListViewItem<double> selectedItem)
         {
             Settings.UpdateMargins(selectedItem.Value);
-            Items.ForEach(item => item.IsSelected = item.Value == selectedItem.Value);
+            MarkChosen(selectedItem.Value);
         }
     }
 }

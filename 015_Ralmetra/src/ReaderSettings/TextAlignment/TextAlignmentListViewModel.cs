@@ -1,11 +1,8 @@
-using System.Collections.ObjectModel;
 using System.Linq;
-using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
-using Optional.Collections;
 
 namespace Ralmetra.ReaderSettings.TextAlignment
 {
@@ -25,11 +22,7 @@ namespace Ralmetra.ReaderSettings.TextAlignment
         public TextAlignmentListViewModel(IContainer container, IReaderSettings readerSettings)
             : base(container, readerSettings)
         {
-            var items = new[] { ViewerTextAlign.Original, ViewerTextAlign.Justify }
-                .Select(align => new SettingsListViewItem<ViewerTextAlign>(align) { IsSelected = align == readerSettings.TextAlignment })
-                .ToList();
-            items.FirstOrNone(item => item.IsSelected).MatchSome(item => _selectedItem = item);
-            Items = new ObservableCollection<SettingsListViewItem<ViewerTextAlign>>(items);
+            ShowValues(new[] { ViewerTextAlign.Original, ViewerTextAlign.Justify }, readerSettings.TextAlignment);
         }
 
         public override string Title => StringResources.MainReaderSettingsViewTextAlignment;
@@ -37,7 +30,7 @@ namespace Ralmetra.ReaderSettings.TextAlignment
         protected override void OnSelectedItemChanged(SettingsListViewItem<ViewerTextAlign> selectedItem)
         {
             Settings.UpdateTextAlignment(selectedItem.Value);
-            Items.ForEach(item => item.IsSelected = item.Value == selectedItem.Value);
+            MarkChosen(selectedItem.Value);
         }
     }
 }

@@ -183,6 +183,25 @@ public class ReaderTests
     }
 
     [Test]
+    public void MarginChosenInTheReaderSettingsList_IsStored()
+    {
+        RealmHolder.Init();
+        RealmHolder.WaitForInit();
+        var settings = IoCContainer.Instance.Resolve<Ralmetra.ReaderSettings.IReaderSettingsViewModel>();
+        var before = settings.Settings.Margins;
+        var chosen = before == 7 ? 3d : 7d;
+
+        settings.MainReaderSettingsViewModel.NavigateToMarginListCommand.Execute(null);
+        Assert.That(() => settings.SettingsView, Is.EqualTo(Ralmetra.ReaderSettings.SettingsViewType.Margin).After(2000, 20));
+        var margins = (Ralmetra.ReaderSettings.ISettingsListViewModel<double>)settings.SettingsListViewModel;
+        ((Ralmetra.ReaderSettings.SettingsListViewModel<double>)margins).SelectedItem = margins.Items.Single(i => i.Value == chosen);
+
+        Assert.AreEqual(chosen, settings.Settings.Margins);
+        Assert.AreEqual(new[] { chosen }, margins.Items.Where(i => i.IsSelected).Select(i => i.Value));
+        settings.Settings.UpdateMargins(before);
+    }
+
+    [Test]
     public async Task ChapterChosenInTheContents_IsWhereTheBookReopens()
     {
         var (id, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma Alę.</p>")));
