@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Ralmetra.Mobile.Common.Bookmarks;
 
 namespace Ralmetra.TextFragment
 {
