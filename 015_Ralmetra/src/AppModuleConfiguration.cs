@@ -202,6 +202,24 @@ namespace Ralmetra
             container.RegisterType<PriceList.IPriceListViewModel>(() => new PriceList.PriceListViewModel(container));
             container.RegisterType<Catalogue.ICatalogueViewModel>(() => new Catalogue.CatalogueViewModel(container));
             container.RegisterType<IOperatorLoginViewModel>(() => new OperatorLoginViewModel(container));
+            container.RegisterType<TextFragment.ITextFragmentService>(() => TextFragment.TextFragmentService.Create(container));
+            var viewerFonts = new System.Lazy<Viewer.Font.ViewerFontRepository>(() =>
+            {
+                var repository = new Viewer.Font.ViewerFontRepository(container);
+                repository.Init();
+                return repository;
+            });
+            container.RegisterType<Viewer.Font.IViewerFontRepository>(() => viewerFonts.Value);
+            var viewerFontSettings = new System.Lazy<Viewer.Font.ViewerFontSettings>(() => new Viewer.Font.ViewerFontSettings(container));
+            container.RegisterType<Viewer.Font.IViewerFontSettings>(() => viewerFontSettings.Value);
+            container.RegisterType<Viewer.IViewerBookPositionHistory>(() => new Viewer.ViewerBookPositionHistory(container.Resolve<Core.Utils.Client.Log.ILogService>()));
+            container.RegisterType<Viewer.IViewerViewModel>(() => new Viewer.ViewerViewModel(container));
+            container.RegisterType<Viewer.Font.IViewerFontPreviewGenerator>(() => new Viewer.Font.ViewerFontPreviewGenerator(container));
+            var viewerState = new Viewer.ViewerStateService();
+            viewerState.Init();
+            container.RegisterConstant<Viewer.IViewerStateService>(viewerState);
+            container.RegisterType<ReaderSettings.ReaderSettingsViewModel>(() => new ReaderSettings.ReaderSettingsViewModel(container));
+            container.RegisterType<ReaderSettings.IReaderSettingsViewModel>(() => container.Resolve<ReaderSettings.ReaderSettingsViewModel>());
         }
     }
 }

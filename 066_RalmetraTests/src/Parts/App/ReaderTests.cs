@@ -12,6 +12,7 @@ using Ralmetra.Epub;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.Tests.Utils;
@@ -39,7 +40,7 @@ public class ReaderTests
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
             var container = IoCContainer.Instance;
-            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.DocumentsDir == _folder));
+            container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.DocumentsDir == _folder && p.FilesDir == _folder));
             container.RegisterConstant(Database);
             container.RegisterConstant<IPublicationFileService>(new PublicationFileService());
             // 062's storage manager and 015's cover service are not in the build yet: a file copy and no cover.
@@ -49,6 +50,11 @@ public class ReaderTests
             container.RegisterConstant(storage.Object);
             container.RegisterConstant(Mock.Of<Ralmetra.Publication.ICoverService>());
             container.RegisterConstant(Mock.Of<Core.Utils.Client.Log.ILogService>());
+            container.RegisterConstant(Mock.Of<Mobile.UI.INativeNavigationService>());
+            container.RegisterConstant(Mock.Of<Mobile.UI.IViewerNavigationService>());
+            // As DroidContainerIniter: the previews' files; the drawing of a font preview is Android's.
+            container.RegisterType<Mobile.Db.Font.IFontFileService>(() => new Mobile.Db.Font.FontFileService(container));
+            container.RegisterConstant(Mock.Of<Ralmetra.Viewer.Font.TTF.ITtfPreviewImageGenerator>());
         }
     }
 
@@ -116,6 +122,118 @@ public class ReaderTests
 
     [TearDown]
     public void TearDown() => Directory.Delete(_folder, true);
+
+    /// <summary>
+    /// Imports the EPUB and opens it in the reader's view model as the viewer screen does.
+    /// </summary>
+    private async Task<(Guid id, ViewerViewModel viewer, List<string> scripts)> ImportAndRead(string path)
+    {
+        var info = new ImportEpubInfo(path, new FileInfo(path).Length, new byte[16], "Book", "Author");
+        var id = (await IoCContainer.Instance.Resolve<IImportEpubService>().Import(info)).ValueOrFailure();
+        var viewer = Read(id);
+        return (id, viewer, Scripts(viewer));
+    }
+
+    private static ViewerViewModel Read(Guid id)
+    {
+        RealmHolder.Init();
+        RealmHolder.WaitForInit();
+        var viewer = (ViewerViewModel)IoCContainer.Instance.Resolve<IViewerViewModel>();
+        var parameters = new Prism.Navigation.NavigationParameters { { Constants.NavigationParams.LocalEbookId, id.ToString() } };
+        viewer.Initialize(parameters);
+        viewer.OnNavigatedTo(parameters);
+        Assert.That(() => viewer.CurrentChapter.HasValue && !viewer.IsLoading, Is.True.After(5000, 20));
+        return viewer;
+    }
+
+    private static List<string> Scripts(IViewerViewModel viewer)
+    {
+        var scripts = new List<string>();
+        viewer.JavaScriptProxy.EvalStream.Subscribe(scripts.Add);
+        return scripts;
+    }
+
+    private static string ChapterTitle(IViewerViewModel viewer) => viewer.CurrentChapter.ValueOrFailure().SourceChapter.Title;
+
+    [Test]
+    public async Task ImportedEpub_OpensInTheReader_AtItsFirstChapter_WithItsChaptersInTheContents()
+    {
+        var (id, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma Alę.</p>")));
+
+        Assert.AreEqual(id, IoCContainer.Instance.Resolve<IViewerStateService>().CurrentEbookId.ValueOrFailure());
+        Assert.AreEqual("Początek", ChapterTitle(viewer));
+        StringAssert.Contains(">kota.</w>", viewer.CurrentChapter.ValueOrFailure().CurrentChunkHtml);
+        CollectionAssert.AreEqual(new[] { "Początek", "Koniec" }, viewer.Toc.ValueOrFailure().TocListViewModel.Items.Select(i => i.Title));
+        viewer.Destroy();
+    }
+
+    [Test]
+    public async Task FontSizeIncreased_RestylesThePageShown()
+    {
+        var (_, viewer, scripts) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>")));
+        var before = viewer.ReaderSettings.FontScale;
+        var settings = IoCContainer.Instance.Resolve<Ralmetra.ReaderSettings.IReaderSettingsViewModel>();
+
+        settings.MainReaderSettingsViewModel.IncreaseFontSizeCommand.Execute();
+
+        Assert.Greater(viewer.ReaderSettings.FontScale, before);
+        Assert.AreEqual($"document.body.style.fontSize='{viewer.ReaderSettings.FontScale.ToString(System.Globalization.CultureInfo.InvariantCulture)}%';", scripts.Last());
+        viewer.ReaderSettings.DecreaseFontSize();
+        viewer.Destroy();
+    }
+
+    [Test]
+    public void MarginChosenInTheReaderSettingsList_IsStored()
+    {
+        RealmHolder.Init();
+        RealmHolder.WaitForInit();
+        var settings = IoCContainer.Instance.Resolve<Ralmetra.ReaderSettings.IReaderSettingsViewModel>();
+        var before = settings.Settings.Margins;
+        var chosen = before == 7 ? 3d : 7d;
+
+        settings.MainReaderSettingsViewModel.NavigateToMarginListCommand.Execute(null);
+        Assert.That(() => settings.SettingsView, Is.EqualTo(Ralmetra.ReaderSettings.SettingsViewType.Margin).After(2000, 20));
+        var margins = (Ralmetra.ReaderSettings.ISettingsListViewModel<double>)settings.SettingsListViewModel;
+        ((Ralmetra.ReaderSettings.SettingsListViewModel<double>)margins).SelectedItem = margins.Items.Single(i => i.Value == chosen);
+
+        Assert.AreEqual(chosen, settings.Settings.Margins);
+        Assert.AreEqual(new[] { chosen }, margins.Items.Where(i => i.IsSelected).Select(i => i.Value));
+        settings.Settings.UpdateMargins(before);
+    }
+
+    [Test]
+    public async Task ChapterChosenInTheContents_IsWhereTheBookReopens()
+    {
+        var (id, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma Alę.</p>")));
+        var toc = viewer.Toc.ValueOrFailure().TocListViewModel;
+
+        toc.ItemSelectedCommand.Execute(toc.Items.Last());
+        Assert.That(() => ChapterTitle(viewer), Is.EqualTo("Koniec").After(5000, 20));
+        viewer.GoBackCommand.Execute(null);
+        viewer.Destroy();
+        var reopened = Read(id);
+
+        Assert.AreEqual("Koniec", ChapterTitle(reopened));
+        reopened.Destroy();
+    }
+
+    [Test]
+    public async Task BookmarkToggledOnThePage_AndQuoteAdded_AreListedInTheReadersContents()
+    {
+        var (id, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>")));
+
+        viewer.ToggleBookmark();
+        IoCContainer.Instance.Resolve<Ralmetra.TextFragment.ITextFragmentService>()
+            .AddQuote(new Ralmetra.TextFragment.QuoteDescription(id, 0, 40, "Ala ma kota."));
+        var toc = viewer.Toc.ValueOrFailure();
+        toc.BookmarkListViewModel.Init();
+        toc.QuoteListViewModel.Init();
+
+        Assert.IsTrue(viewer.IsBookmarkOnPage);
+        Assert.AreEqual("Początek", toc.BookmarkListViewModel.Items.Single().Title);
+        Assert.AreEqual("Ala ma kota.", toc.QuoteListViewModel.Items.Single().Content);
+        viewer.Destroy();
+    }
 
     [Test]
     public async Task ImportedEpub_Opens_LoadsItsFirstChapterChunks_AndListsItsChapters()
