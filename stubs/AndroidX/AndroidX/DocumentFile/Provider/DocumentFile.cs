@@ -1,6 +1,7 @@
-// Stand-in for Xamarin.AndroidX.DocumentFile's AndroidX.DocumentFile.Provider.DocumentFile (minimal,
-// written by droid-os for 058): a document of the external storage provider under a tree URI,
-// which is a file or folder of a storage volume's folder (see Mono.Android's DocumentsContract).
+// Stand-in for Xamarin.AndroidX.DocumentFile's AndroidX.DocumentFile.Provider.DocumentFile: a
+// document of the external storage provider under a tree URI, which is a file or folder of a storage
+// volume's folder (see Mono.Android's DocumentsContract); a file uri or a bare path names a folder
+// of this machine directly.
 using System;
 using System.IO;
 using System.Linq;
@@ -23,6 +24,16 @@ namespace AndroidX.DocumentFile.Provider
 
 		public static DocumentFile FromTreeUri(Context context, Uri treeUri)
 		{
+			if (treeUri == null)
+			{
+				throw new ArgumentNullException(nameof(treeUri));
+			}
+
+			if (treeUri.Scheme == null || treeUri.Scheme == "file")
+			{
+				return FromFile(new Java.IO.File(treeUri.Scheme == null ? treeUri.ToString() : treeUri.Path));
+			}
+
 			var documentId = DocumentsContract.GetTreeDocumentId(treeUri);
 			try
 			{
