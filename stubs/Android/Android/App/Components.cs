@@ -9,8 +9,8 @@ namespace Android.App
 {
 	public partial class Application : ContextWrapper
 	{
-		public Application() { }
-		public Application(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+		public Application() { Context = this; }
+		public Application(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { Context = this; }
 
 		public virtual void OnCreate() { }
 	}
@@ -22,12 +22,13 @@ namespace Android.App
 
 		public virtual Intent Intent { get; set; }
 
-		protected virtual void OnCreate(Bundle savedInstanceState) { }
-		protected virtual void OnStart() { }
-		protected virtual void OnResume() { }
-		protected virtual void OnPause() { }
-		protected virtual void OnStop() { }
-		protected virtual void OnDestroy() { }
+		// As Android's, the base lifecycle methods tell the application's lifecycle callbacks.
+		protected virtual void OnCreate(Bundle savedInstanceState) => Application?.DispatchActivity(c => c.OnActivityCreated(this, savedInstanceState));
+		protected virtual void OnStart() => Application?.DispatchActivity(c => c.OnActivityStarted(this));
+		protected virtual void OnResume() => Application?.DispatchActivity(c => c.OnActivityResumed(this));
+		protected virtual void OnPause() => Application?.DispatchActivity(c => c.OnActivityPaused(this));
+		protected virtual void OnStop() => Application?.DispatchActivity(c => c.OnActivityStopped(this));
+		protected virtual void OnDestroy() => Application?.DispatchActivity(c => c.OnActivityDestroyed(this));
 		protected virtual void OnNewIntent(Intent intent) { }
 		public virtual void OnBackPressed() { }
 	}

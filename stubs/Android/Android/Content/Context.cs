@@ -121,6 +121,13 @@ namespace Android.Content
 				case NotificationService: return new Android.App.NotificationManager();
 				case StorageService: return new Android.OS.Storage.StorageManager();
 				case UsbService: return new Android.Hardware.Usb.UsbManager();
+				case ActivityService: return new Android.App.ActivityManager();
+				case TelephonyService: return new Android.Telephony.TelephonyManager();
+				case PowerService: return new Android.OS.PowerManager();
+				case ClipboardService: return new ClipboardManager();
+				case ConnectivityService: return new Android.Net.ConnectivityManager();
+				case WifiService: return new Android.Net.Wifi.WifiManager();
+				case AudioService: return new Android.Media.AudioManager();
 				default: return null;
 			}
 		}

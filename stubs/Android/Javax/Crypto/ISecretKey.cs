@@ -1,0 +1,7 @@
+// Stand-in for Mono.Android's Javax.Crypto.ISecretKey.
+namespace Javax.Crypto
+{
+	public partial interface ISecretKey : Java.Security.IKey
+	{
+	}
+}
