@@ -1,0 +1,8 @@
+// Stand-in for Mono.Android's Android.Text.Style.CharacterStyle: the base of text spans (016
+// imports the namespace; no span is made there).
+namespace Android.Text.Style
+{
+	public abstract partial class CharacterStyle : Java.Lang.Object
+	{
+	}
+}
