@@ -1,10 +1,12 @@
-// Stand-in for Xamarin.AndroidX.DocumentFile's AndroidX.DocumentFile.Provider.DocumentFile: a document
-// tree over a plain folder of this machine. A tree uri is a file uri (or a bare path) naming the folder;
-// every document's Uri is the file uri of its path, which the ContentResolver stand-in opens.
+// Stand-in for Xamarin.AndroidX.DocumentFile's AndroidX.DocumentFile.Provider.DocumentFile (minimal,
+// written by droid-os for 058): a document of the external storage provider under a tree URI,
+// which is a file or folder of a storage volume's folder (see Mono.Android's DocumentsContract).
 using System;
 using System.IO;
 using System.Linq;
 using Android.Content;
+using Android.Provider;
+using Uri = Android.Net.Uri;
 
 namespace AndroidX.DocumentFile.Provider
 {
@@ -12,47 +14,51 @@ namespace AndroidX.DocumentFile.Provider
 	{
 		readonly string _path;
 
-		DocumentFile(string path)
+		DocumentFile(DocumentFile parent, Uri uri, string path)
 		{
+			ParentFile = parent;
+			Uri = uri;
 			_path = path;
 		}
 
-		/// <summary>The tree's root; a uri that names no folder of this machine gives a document with nothing in it.</summary>
-		public static DocumentFile FromTreeUri(Context context, Android.Net.Uri treeUri)
+		public static DocumentFile FromTreeUri(Context context, Uri treeUri)
 		{
-			if (treeUri == null)
+			var documentId = DocumentsContract.GetTreeDocumentId(treeUri);
+			try
 			{
-				throw new ArgumentNullException(nameof(treeUri));
+				documentId = DocumentsContract.GetDocumentId(treeUri);
+			}
+			catch (Java.Lang.IllegalArgumentException)
+			{
+				// a tree URI without a document names the tree's own document
 			}
 
-			string path = treeUri.Scheme == null ? treeUri.ToString()
-				: treeUri.Scheme == "file" ? treeUri.Path
-				: null;
-			return new DocumentFile(path);
+			var uri = DocumentsContract.BuildDocumentUriUsingTree(treeUri, documentId);
+			return new DocumentFile(null, uri, ContentResolver.PathOf(uri));
 		}
 
-		public Android.Net.Uri Uri => _path == null ? null : Android.Net.Uri.FromFile(new Java.IO.File(_path));
+		public static DocumentFile FromFile(Java.IO.File file) => new DocumentFile(null, Uri.FromFile(file), file.AbsolutePath);
 
-		public string Name => _path == null ? null : Path.GetFileName(_path.TrimEnd('/'));
-
+		public Uri Uri { get; }
+		public DocumentFile ParentFile { get; }
+		public string Name => _path == null ? null : Path.GetFileName(_path.TrimEnd('/', '\\'));
 		public bool IsDirectory => _path != null && Directory.Exists(_path);
-
 		public bool IsFile => _path != null && File.Exists(_path);
+		public string Type => IsDirectory ? null : "application/octet-stream";
+		public bool IsVirtual => false;
 
 		public bool Exists() => IsDirectory || IsFile;
-
+		public bool CanRead() => Exists();
 		public bool CanWrite() => Exists();
-
+		public long Length() => IsFile ? new FileInfo(_path).Length : 0L;
 		public long LastModified() => Exists() ? new DateTimeOffset(File.GetLastWriteTimeUtc(_path)).ToUnixTimeMilliseconds() : 0L;
 
 		public DocumentFile[] ListFiles()
-		{
-			return IsDirectory
-				? Directory.EnumerateFileSystemEntries(_path).Select(path => new DocumentFile(path)).ToArray()
-				: new DocumentFile[0];
-		}
+			=> IsDirectory
+				? Directory.EnumerateFileSystemEntries(_path).OrderBy(p => p, StringComparer.Ordinal).Select(Child).ToArray()
+				: Array.Empty<DocumentFile>();
 
-		public DocumentFile FindFile(string displayName) => ListFiles().FirstOrDefault(file => displayName == file.Name);
+		public DocumentFile FindFile(string displayName) => ListFiles().FirstOrDefault(file => file.Name == displayName);
 
 		public DocumentFile CreateDirectory(string displayName)
 		{
@@ -61,12 +67,11 @@ namespace AndroidX.DocumentFile.Provider
 				return null;
 			}
 
-			var path = Path.Combine(_path, displayName);
+			var path = FreeName(displayName);
 			Directory.CreateDirectory(path);
-			return new DocumentFile(path);
+			return Child(path);
 		}
 
-		/// <summary>Creates an empty file; the mime type gives no extension here, the name is taken as given.</summary>
 		public DocumentFile CreateFile(string mimeType, string displayName)
 		{
 			if (!IsDirectory)
@@ -74,12 +79,11 @@ namespace AndroidX.DocumentFile.Provider
 				return null;
 			}
 
-			var path = Path.Combine(_path, displayName);
+			var path = FreeName(displayName);
 			using (File.Create(path)) { }
-			return new DocumentFile(path);
+			return Child(path);
 		}
 
-		/// <summary>Deletes the file, or the folder with all it holds.</summary>
 		public bool Delete()
 		{
 			if (IsFile)
@@ -95,6 +99,42 @@ namespace AndroidX.DocumentFile.Provider
 			}
 
 			return false;
+		}
+
+		public bool RenameTo(string displayName)
+		{
+			var target = Path.Combine(Path.GetDirectoryName(_path), displayName);
+			if (IsFile) { File.Move(_path, target); return true; }
+			if (IsDirectory) { Directory.Move(_path, target); return true; }
+			return false;
+		}
+
+		/// <summary>As the storage provider does, a taken name gets " (1)", " (2)"... before its extension.</summary>
+		string FreeName(string displayName)
+		{
+			var path = Path.Combine(_path, displayName);
+			var stem = Path.GetFileNameWithoutExtension(displayName);
+			var extension = Path.GetExtension(displayName);
+			for (var i = 1; File.Exists(path) || Directory.Exists(path); i++)
+			{
+				path = Path.Combine(_path, $"{stem} ({i}){extension}");
+			}
+
+			return path;
+		}
+
+		DocumentFile Child(string path)
+		{
+			if (Uri.Scheme == "file")
+			{
+				return new DocumentFile(this, Uri.FromFile(new Java.IO.File(path)), path);
+			}
+
+			var documentId = DocumentsContract.GetDocumentId(Uri);
+			var childId = documentId.EndsWith(":", StringComparison.Ordinal)
+				? documentId + Path.GetFileName(path)
+				: documentId + "/" + Path.GetFileName(path);
+			return new DocumentFile(this, DocumentsContract.BuildDocumentUriUsingTree(Uri, childId), path);
 		}
 	}
 }
