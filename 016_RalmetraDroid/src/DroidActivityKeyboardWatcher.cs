@@ -8,7 +8,7 @@ using Android.Views;
 using Android.Widget;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Droid.UI;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
 using Optional;
 using Optional.Unsafe;
 

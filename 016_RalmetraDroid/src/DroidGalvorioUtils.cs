@@ -13,6 +13,7 @@ using Exception = System.Exception;
 
 namespace Ralmetra.Droid
 {
+    using Settings = global::Android.Provider.Settings;
     /// <summary>
     /// https://developer.galvorio.com/consumer/en/doc/50112
     /// </summary>

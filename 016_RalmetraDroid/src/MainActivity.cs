@@ -39,6 +39,7 @@ using Prism.Ioc;
 using Prism;
 using Ralmetra.Mobile.Common.Events;
 using System.Diagnostics;
+using Activity = Android.App.Activity;
 
 using Stream = System.IO.Stream;
 using File = Java.IO.File;

@@ -7,10 +7,11 @@ using Ralmetra.Droid.Native;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.IoC;
-using Ralmetra.Mobile.Platform.Interfaces;
+using Ralmetra.Mobile.I18n;
 using Optional;
 using Sentry;
 using Java.Util;
+using Ralmetra.Mobile.UITests.Common.Utils;
 
 namespace Ralmetra.Droid
 {

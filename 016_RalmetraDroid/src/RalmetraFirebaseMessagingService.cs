@@ -4,7 +4,7 @@ using Ralmetra.Core.Comm.Push.Content;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
-using Ralmetra.Mobile.Common.Events.AnalyticsEvents;
+using static Ralmetra.Mobile.Common.Events.AnalyticsEvents;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Properties;
 using Ralmetra.Push;

@@ -6,7 +6,7 @@ using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Droid.Native;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Events;
-using Ralmetra.Mobile.Common.Events.AnalyticsEvents;
+using static Ralmetra.Mobile.Common.Events.AnalyticsEvents;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Properties;
 using Ralmetra.Push;

@@ -28,5 +28,33 @@ namespace Ralmetra.Events
 
             public static void Publish() => EventsHub.Publish(Instance);
         }
+
+        /// <summary>
+        /// The app came back to the screen (a resume that is no configuration change).
+        /// </summary>
+        public class AppResumed
+        {
+            private static readonly AppResumed Instance = new();
+
+            private AppResumed()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
+
+        /// <summary>
+        /// A new activity starts the UI: services that keep state of the previous one drop it.
+        /// </summary>
+        public class ResetStateFullDependenciesRequest
+        {
+            private static readonly ResetStateFullDependenciesRequest Instance = new();
+
+            private ResetStateFullDependenciesRequest()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
     }
 }

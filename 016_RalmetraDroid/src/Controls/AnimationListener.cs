@@ -1,6 +1,6 @@
 using Ralmetra.Controls.OnBoarding;
 using Ralmetra.Droid.Showcase.Interfaces;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
 
 namespace Ralmetra.Droid.Controls
 {

@@ -13,7 +13,7 @@ using Ralmetra.Droid.Showcase;
 using Ralmetra.Droid.Showcase.Interfaces;
 using Ralmetra.Extensions;
 using Ralmetra.Mobile.Common.Data;
-using Ralmetra.Mobile.Common.Events.PushEvents;
+using static Ralmetra.Mobile.Common.Events.PushEvents;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.IoC;

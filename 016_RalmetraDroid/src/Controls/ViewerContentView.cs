@@ -9,6 +9,8 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Platform;
 using Optional;
 using Optional.Unsafe;
+using System;
+using System.Collections.Generic;
 
 namespace Ralmetra.Droid.Controls;
 

@@ -37,6 +37,7 @@ namespace Ralmetra.Droid.Download
 	using NotificationCompat = AndroidX.Core.App.NotificationCompat;
 	using Realm = Realms.Realm;
 	using R = global::Android.Resource;
+	using Notification = global::Android.App.Notification;
 
 	/// <summary>Audio chapter downlad service.</summary>
 	[Service(Name = "ralmetra.services.AudioChapterDownloadService")]

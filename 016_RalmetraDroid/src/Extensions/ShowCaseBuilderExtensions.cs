@@ -5,7 +5,7 @@ namespace Ralmetra.Droid.Extensions
     using System;
     using Xamarin.Forms.Platform.Android;
     using Ralmetra.Mobile.Common.Data;
-    using Ralmetra.Droid.Showcase.ShowCaseView;
+    using static Ralmetra.Droid.Showcase.ShowCaseView;
     using Ralmetra.Theme;
 
     #endregion

@@ -1,5 +1,6 @@
 namespace Ralmetra.Droid.Helpers
 {
+    using Settings = global::Android.Provider.Settings;
     #region Usings
 
     using System;

@@ -1,6 +1,7 @@
 using Ralmetra.Theme;
 using Microsoft.Maui.ApplicationModel;
 using Optional;
+using AppTheme = Ralmetra.Theme.AppTheme;
 
 namespace Ralmetra.Droid.Native
 {

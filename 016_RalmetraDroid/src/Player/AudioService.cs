@@ -25,7 +25,7 @@ using Ralmetra.Droid.AudioBrowser;
 using Ralmetra.Droid.Background;
 using Ralmetra.Droid.Extensions;
 using Ralmetra.Droid.Notifications;
-using Ralmetra.Events.AppEvents;
+using static Ralmetra.Events.AppEvents;
 using Ralmetra.Exceptions;
 using Ralmetra.Extensions;
 using Ralmetra.Mobile.Common.Events;

@@ -15,7 +15,7 @@ using Ralmetra.Core.Comm.Push.Content;
 using Ralmetra.Droid.Notifications;
 using Ralmetra.Mobile.Analytics;
 using Ralmetra.Mobile.Common.Data;
-using Ralmetra.Mobile.Common.Events.AnalyticsEvents;
+using static Ralmetra.Mobile.Common.Events.AnalyticsEvents;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Properties;

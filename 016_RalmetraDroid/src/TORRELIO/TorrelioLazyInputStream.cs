@@ -5,6 +5,7 @@ using Galvorio.Agconnect.Config;
 using Microsoft.Maui.Storage;
 
 namespace Ralmetra.Droid.TORRELIO;
+using Log = global::Android.Util.Log;
 
 public class TorrelioLazyInputStream : LazyInputStream
 {

@@ -20,6 +20,7 @@ using Size = Xamarin.Forms.Size;
 
 namespace Ralmetra.Droid.UI
 {
+    using Settings = global::Android.Provider.Settings;
     public class DroidScreenInfo : IDroidScreenInfo
     {
         #region Public properties

@@ -1,0 +1,45 @@
+// Stand-in for the part of Android's runtime that drives an app's components (ActivityThread):
+// the hooks through which the host stand-in (stubs/AndroidHost) gives each component its context
+// and intent and calls its lifecycle, as Android does from outside the app.
+using System.Runtime.CompilerServices;
+using Android.Content;
+using Android.OS;
+
+[assembly: InternalsVisibleTo("Ralmetra.AndroidHost")]
+
+namespace Android.App
+{
+	public partial class Application
+	{
+		internal void HostAttach(Context baseContext) => AttachBaseContext(baseContext);
+		internal void HostCreate() => OnCreate();
+	}
+
+	public partial class Activity
+	{
+		internal void HostAttach(Context baseContext, Intent intent)
+		{
+			AttachBaseContext(baseContext);
+			Intent = intent;
+		}
+
+		internal void HostCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+		internal void HostStart() => OnStart();
+		internal void HostResume() => OnResume();
+		internal void HostPause() => OnPause();
+		internal void HostStop() => OnStop();
+		internal void HostDestroy() => OnDestroy();
+
+		/// <summary>A later intent for a running single-task activity: Android sets it and hands it to OnNewIntent.</summary>
+		internal void HostNewIntent(Intent intent) => OnNewIntent(intent);
+
+		internal void HostBackPressed() => OnBackPressed();
+	}
+
+	public abstract partial class Service
+	{
+		internal void HostAttach(Context baseContext) => AttachBaseContext(baseContext);
+		internal void HostCreate() => OnCreate();
+		internal void HostDestroy() => OnDestroy();
+	}
+}

@@ -1,0 +1,142 @@
+// Stand-in for Android's part in running an app (the package manager reading the manifest, the
+// process start, ActivityThread): loads the app's assembly as Android installs an APK, creates the
+// Application and the activity named as the app's start, calls their lifecycle and delivers
+// intents. What the app does behind that is its own.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using Android.App;
+using Android.Content;
+using Android.OS;
+
+namespace AndroidHost
+{
+	public sealed class AndroidRuntime
+	{
+		public const string ActionOpenAppUrl = "ralmetra.android.main.OPEN_APP_URL";
+		public const string AppUrlExtra = "AppUrlParam";
+
+		private readonly Assembly _app;
+		private readonly string _startActivity;
+
+		public AndroidRuntime(Assembly app, string startActivity = "MainActivity")
+		{
+			_app = app;
+			_startActivity = startActivity;
+		}
+
+		public Application Application { get; private set; }
+
+		/// <summary>The activity in front (the only one this host runs at a time).</summary>
+		public Activity Activity { get; private set; }
+
+		public bool IsResumed { get; private set; }
+
+		/// <summary>
+		/// The app's assembly at the path (or, when the host already holds it, that one); the assemblies
+		/// beside it are found there, as Android finds them in the APK.
+		/// </summary>
+		public static Assembly LoadApp(string path)
+		{
+			var name = Path.GetFileNameWithoutExtension(path);
+			var loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name);
+			if (loaded != null)
+				return loaded;
+			var folder = Path.GetDirectoryName(Path.GetFullPath(path));
+			AssemblyLoadContext.Default.Resolving += (context, assemblyName) =>
+			{
+				var candidate = Path.Combine(folder, assemblyName.Name + ".dll");
+				return File.Exists(candidate) ? context.LoadFromAssemblyPath(candidate) : null;
+			};
+			return AssemblyLoadContext.Default.LoadFromAssemblyPath(Path.GetFullPath(path));
+		}
+
+		/// <summary>The process start: the manifest's Application class is created and its OnCreate runs.</summary>
+		public void StartProcess(string dataFolder)
+		{
+			Directory.CreateDirectory(dataFolder);
+			Application.DataFolder = dataFolder;
+			var type = _app.GetTypes().SingleOrDefault(t => typeof(Application).IsAssignableFrom(t) && HasAttribute(t, "Android.App.ApplicationAttribute"))
+			           ?? typeof(Application);
+			Application = (Application)Create(type);
+			Application.Context = Application;
+			Application.HostCreate();
+		}
+
+		/// <summary>The launcher's tap (or a VIEW intent from another app): the start activity is created with the intent, then OnCreate, OnStart, OnResume.</summary>
+		public void Launch(Intent intent)
+		{
+			var type = _app.GetTypes().Single(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract && t.Name == _startActivity);
+			Activity = (Activity)Create(type);
+			Activity.HostAttach(Application, intent);
+			Activity.HostCreate(null);
+			Start();
+			Resume();
+		}
+
+		/// <summary>An intent for the running single-task activity: OnNewIntent (between a pause and a resume, as Android does).</summary>
+		public void Deliver(Intent intent)
+		{
+			var wasResumed = IsResumed;
+			if (wasResumed)
+				Pause();
+			Activity.Intent = intent;
+			Activity.HostNewIntent(intent);
+			if (wasResumed)
+				Resume();
+		}
+
+		public void Start() => Activity.HostStart();
+
+		public void Resume()
+		{
+			Activity.HostResume();
+			IsResumed = true;
+		}
+
+		public void Pause()
+		{
+			Activity.HostPause();
+			IsResumed = false;
+		}
+
+		public void Stop() => Activity.HostStop();
+
+		public void Destroy()
+		{
+			if (IsResumed)
+				Pause();
+			Stop();
+			Activity.HostDestroy();
+		}
+
+		public void Back() => Activity.HostBackPressed();
+
+		public static Intent ViewIntent(string file) =>
+			new Intent(Intent.ActionView, Android.Net.Uri.Parse("file://" + Path.GetFullPath(file)));
+
+		public static Intent AppUrlIntent(string url)
+		{
+			var intent = new Intent(ActionOpenAppUrl);
+			intent.PutExtra(AppUrlExtra, url);
+			return intent;
+		}
+
+		public static Intent MainIntent() => new Intent(Intent.ActionMain);
+
+		private static bool HasAttribute(Type type, string attributeName) =>
+			type.GetCustomAttributes(false).Any(a => a.GetType().FullName == attributeName);
+
+		/// <summary>Android creates Java-bound classes through their handle constructor when they have one.</summary>
+		private static object Create(Type type)
+		{
+			var handleConstructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+				new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }, null);
+			return handleConstructor != null
+				? handleConstructor.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer })
+				: Activator.CreateInstance(type, true);
+		}
+	}
+}

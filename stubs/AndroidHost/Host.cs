@@ -1,0 +1,67 @@
+// Stand-in for an Android device running one app: the main thread, MAUI's platform services, the
+// app's process with its start activity, and the window that shows the activity's MAUI app.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.Content;
+
+namespace AndroidHost
+{
+	public sealed class Host
+	{
+		public Host(Assembly app, string dataFolder)
+		{
+			Looper = new MainLooper();
+			Runtime = new AndroidRuntime(app);
+			DataFolder = dataFolder;
+			Screen = new Screen(() => MauiApplication);
+		}
+
+		public MainLooper Looper { get; }
+		public AndroidRuntime Runtime { get; }
+		public Screen Screen { get; }
+		public string DataFolder { get; }
+
+		/// <summary>The MAUI application the start activity loaded (LoadApplication keeps it).</summary>
+		public Microsoft.Maui.Controls.Application MauiApplication =>
+			Runtime.Activity == null
+				? null
+				: Runtime.Activity.GetType()
+					.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+					.Where(p => typeof(Microsoft.Maui.Controls.Application).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0)
+					.Select(p => (Microsoft.Maui.Controls.Application)p.GetValue(Runtime.Activity))
+					.FirstOrDefault(a => a != null) ?? Microsoft.Maui.Controls.Application.Current;
+
+		/// <summary>
+		/// The device comes up on the calling thread (its main thread), the app's process starts and the
+		/// start activity is launched with the intent; the loaded app's window is opened as the platform does.
+		/// </summary>
+		public void Start(Intent launchIntent)
+		{
+			Looper.Prepare();
+			MauiPlatform.Install(DataFolder);
+			Runtime.StartProcess(DataFolder);
+			Runtime.Launch(launchIntent);
+			OpenWindow();
+		}
+
+		private void OpenWindow()
+		{
+			var app = MauiApplication;
+			if (app == null || app.Windows.Count > 0)
+				return;
+			Microsoft.Maui.Controls.Application.Current ??= app;
+			((Microsoft.Maui.IApplication)app).CreateWindow(null);
+		}
+
+		/// <summary>The default data folder: RALMETRA_ANDROID_DATA, else a folder under the user's local data.</summary>
+		public static string DefaultDataFolder()
+		{
+			var fromEnvironment = Environment.GetEnvironmentVariable("RALMETRA_ANDROID_DATA");
+			return string.IsNullOrEmpty(fromEnvironment)
+				? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ralmetra-android")
+				: fromEnvironment;
+		}
+	}
+}

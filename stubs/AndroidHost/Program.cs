@@ -1,0 +1,115 @@
+// The Android host stand-in's start: `dotnet run --project stubs/AndroidHost [-- [--app <Ralmetra.Droid.dll>]
+// [--data <folder>] [--view <file.epub>]]`. It stands in for Android's part only (see AndroidRuntime);
+// the screen is shown in the terminal and commands are read from standard input:
+// "N" taps control N (on a field: its Return key), "N text" types text into field N, "back", "pause",
+// "resume", "stop", "start", "destroy", "view <file>" (a VIEW intent with the file), "url <address>"
+// (an app URL intent), "show", "wait S", "quit".
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace AndroidHost
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			string Option(string name) => args.SkipWhile(a => a != name).Skip(1).FirstOrDefault();
+			var appPath = Option("--app") ?? FindApp();
+			if (appPath == null)
+			{
+				Console.Error.WriteLine("The app (Ralmetra.Droid.dll) was not found: build 016_RalmetraDroid or pass --app <path>.");
+				return 1;
+			}
+
+			var host = new Host(AndroidRuntime.LoadApp(appPath), Option("--data") ?? Host.DefaultDataFolder());
+			string lastShown = null;
+			host.Looper.Failed += e => Console.Error.WriteLine($"! {e}");
+			host.Looper.Idle += () =>
+			{
+				var shown = host.Screen.Render();
+				if (shown == lastShown)
+					return;
+				lastShown = shown;
+				Console.WriteLine(shown);
+			};
+			var view = Option("--view");
+			host.Looper.Dispatch(() => host.Start(view != null ? AndroidRuntime.ViewIntent(view) : AndroidRuntime.MainIntent()));
+			new Thread(() => ReadCommands(host, () => lastShown = null)) { IsBackground = true, Name = "Terminal input" }.Start();
+			host.Looper.Prepare();
+			host.Looper.Loop();
+			return 0;
+		}
+
+		private static string FindApp()
+		{
+			var beside = Path.Combine(AppContext.BaseDirectory, "Ralmetra.Droid.dll");
+			if (File.Exists(beside))
+				return beside;
+			for (var folder = new DirectoryInfo(Directory.GetCurrentDirectory()); folder != null; folder = folder.Parent)
+			{
+				var built = Path.Combine(folder.FullName, "016_RalmetraDroid", "bin", "Debug", "net10.0", "Ralmetra.Droid.dll");
+				if (File.Exists(built))
+					return built;
+			}
+			return null;
+		}
+
+		private static void ReadCommands(Host host, Action reprint)
+		{
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				var parts = line.Trim().Split(' ', 2);
+				var argument = parts.Length > 1 ? parts[1] : null;
+				switch (parts[0])
+				{
+					case "quit":
+						host.Looper.Quit();
+						return;
+					case "wait" when double.TryParse(argument, out var seconds):
+						Thread.Sleep(TimeSpan.FromSeconds(seconds));
+						continue;
+					case "":
+						continue;
+				}
+
+				host.Looper.Dispatch(() => Run(host, parts[0], argument, reprint));
+			}
+			host.Looper.Quit();
+		}
+
+		private static void Run(Host host, string command, string argument, Action reprint)
+		{
+			var runtime = host.Runtime;
+			switch (command)
+			{
+				case "back": runtime.Back(); return;
+				case "pause": runtime.Pause(); return;
+				case "resume": runtime.Resume(); return;
+				case "stop": runtime.Stop(); return;
+				case "start": runtime.Start(); return;
+				case "destroy": runtime.Destroy(); return;
+				case "view": runtime.Deliver(AndroidRuntime.ViewIntent(argument)); return;
+				case "url": runtime.Deliver(AndroidRuntime.AppUrlIntent(argument)); return;
+				case "show": reprint(); return;
+			}
+
+			if (!int.TryParse(command, out var number))
+			{
+				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, show, wait S, quit");
+				return;
+			}
+
+			// The numbers are those of the screen as last printed.
+			var item = host.Screen.Items.FirstOrDefault(i => i.Number == number);
+			if (item == null)
+				Console.WriteLine($"? no control {number}");
+			else if (argument != null && item.Type != null)
+				item.Type(argument);
+			else if (item.Tap != null)
+				item.Tap();
+		}
+	}
+}
