@@ -14,7 +14,7 @@ namespace Xamarin.Essentials
 
 		public static Context AppContext
 		{
-			get => _appContext;
+			get => _appContext ?? Application.Context;
 			private set => _appContext = value;
 		}
 
