@@ -1,7 +1,6 @@
-// Stand-in for Xamarin.AndroidX.DocumentFile's AndroidX.DocumentFile.Provider.DocumentFile: a
-// document of the external storage provider under a tree URI, which is a file or folder of a storage
-// volume's folder (see Mono.Android's DocumentsContract); a file uri or a bare path names a folder
-// of this machine directly.
+// Stand-in for Xamarin.AndroidX.DocumentFile's AndroidX.DocumentFile.Provider.DocumentFile (minimal,
+// written by droid-os for 058): a document of the external storage provider under a tree URI,
+// which is a file or folder of a storage volume's folder (see Mono.Android's DocumentsContract).
 using System;
 using System.IO;
 using System.Linq;
@@ -24,16 +23,6 @@ namespace AndroidX.DocumentFile.Provider
 
 		public static DocumentFile FromTreeUri(Context context, Uri treeUri)
 		{
-			if (treeUri == null)
-			{
-				throw new ArgumentNullException(nameof(treeUri));
-			}
-
-			if (treeUri.Scheme == null || treeUri.Scheme == "file")
-			{
-				return FromFile(new Java.IO.File(treeUri.Scheme == null ? treeUri.ToString() : treeUri.Path));
-			}
-
 			var documentId = DocumentsContract.GetTreeDocumentId(treeUri);
 			try
 			{
