@@ -1,0 +1,86 @@
+// Stand-in for Xamarin.AndroidX.Fragment's AndroidX.Fragment.App.FragmentManager: the fragments of an
+// activity (or of a parent fragment), by the container each was added to.
+using System.Collections.Generic;
+using System.Linq;
+using Android.Views;
+
+namespace AndroidX.Fragment.App
+{
+	public partial class FragmentManager : Java.Lang.Object
+	{
+		readonly List<Fragment> _fragments = new List<Fragment>();
+
+		internal FragmentManager(FragmentActivity activity, Fragment parentFragment)
+		{
+			Activity = activity;
+			ParentFragment = parentFragment;
+		}
+
+		internal FragmentActivity Activity { get; }
+
+		internal Fragment ParentFragment { get; }
+
+		public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
+
+		/// <summary>The fragment added last to the container with this id (or whose view has this id).</summary>
+		public Fragment FindFragmentById(int id)
+			=> _fragments.LastOrDefault(fragment => fragment.ContainerId == id)
+			?? _fragments.LastOrDefault(fragment => fragment.View != null && fragment.View.Id == id);
+
+		ViewGroup Container(int containerViewId)
+			=> (ParentFragment != null ? ParentFragment.View?.FindViewById(containerViewId) : Activity?.FindViewById(containerViewId)) as ViewGroup;
+
+		internal void Add(int containerViewId, Fragment fragment)
+		{
+			fragment.FragmentManager = this;
+			fragment.ContainerId = containerViewId;
+			fragment.IsRemoving = false;
+			_fragments.Add(fragment);
+
+			var container = Container(containerViewId);
+			fragment.View = fragment.OnCreateView(LayoutInflater.From(Activity), container, null);
+			if (fragment.View != null)
+			{
+				container?.AddView(fragment.View);
+			}
+		}
+
+		internal void Remove(Fragment fragment)
+		{
+			if (!_fragments.Remove(fragment))
+			{
+				return;
+			}
+
+			fragment.IsRemoving = true;
+			var childManager = fragment.ChildFragmentManagerIfMade;
+			if (childManager != null)
+			{
+				foreach (var child in childManager._fragments.ToList())
+				{
+					childManager.Remove(child);
+				}
+			}
+
+			if (fragment.View != null)
+			{
+				fragment.View.Parent?.RemoveView(fragment.View);
+				fragment.OnDestroyView();
+				fragment.View = null;
+			}
+
+			fragment.OnDestroy();
+			fragment.FragmentManager = null;
+		}
+
+		internal void Replace(int containerViewId, Fragment fragment)
+		{
+			foreach (var added in _fragments.Where(f => f.ContainerId == containerViewId).ToList())
+			{
+				Remove(added);
+			}
+
+			Add(containerViewId, fragment);
+		}
+	}
+}
