@@ -7,6 +7,6 @@ namespace FFImageLoading.Extensions
 	public static class UnitsExtensions
 	{
 		public static int DpToPixels(this int dp)
-			=> (int)Math.Round(dp * global::Android.Content.Res.Resources.System.DisplayMetrics.Density);
+			=> (int)Math.Round(dp * global::Android.App.Application.Context.Resources.DisplayMetrics.Density);
 	}
 }
