@@ -65,20 +65,22 @@ namespace Bumptech.Glide
 			}
 
 			Run(
-				image => image.Match(bitmap => view.SetImageBitmap(bitmap), view.SetImageDrawable),
+				image => image.Match(view.SetImageBitmap, view.SetImageResource),
 				() => SetError(view));
 		}
 
 		public T Into<T>(T target) where T : ITarget
 		{
 			Run(
-				image => target.OnResourceReady(image.Bitmap ?? (Java.Lang.Object)image.Drawable, null),
-				() => target.OnLoadFailed(_options.ErrorId == 0 ? null : _context.GetDrawable(_options.ErrorId)));
+				image => target.OnResourceReady(image.Bitmap ?? ResourceBitmap(image.ResourceId), null),
+				() => target.OnLoadFailed(_options.ErrorId == 0 ? null : new BitmapDrawable(ResourceBitmap(_options.ErrorId))));
 			return target;
 		}
 
 		/// <summary>A load whose result Get waits for (off the main thread, as the app calls it).</summary>
 		public IFutureTarget Submit(int width, int height) => new FutureTarget(LoadAsync());
+
+		Bitmap ResourceBitmap(int resourceId) => BitmapFactory.DecodeResource(_context.Resources, resourceId);
 
 		void SetError(ImageView view)
 		{
@@ -120,9 +122,7 @@ namespace Bumptech.Glide
 				switch (_model)
 				{
 					case int resourceId when resourceId != 0:
-						return _asBitmap
-							? new Image(BitmapFactory.DecodeResource(_context.Resources, resourceId))
-							: new Image(_context.GetDrawable(resourceId));
+						return _asBitmap ? new Image(ResourceBitmap(resourceId)) : new Image(resourceId);
 					case byte[] bytes:
 						return new Image(BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length));
 					case string url when url.StartsWith("http://", StringComparison.OrdinalIgnoreCase)
@@ -146,16 +146,16 @@ namespace Bumptech.Glide
 			}
 		}
 
-		/// <summary>A loaded image: a bitmap, or (for a drawable resource not asked as a bitmap) a drawable.</summary>
+		/// <summary>A loaded image: a bitmap, or (for a drawable resource not asked as a bitmap) the resource's id.</summary>
 		sealed class Image
 		{
 			public Image(Bitmap bitmap) { Bitmap = bitmap; }
-			public Image(Drawable drawable) { Drawable = drawable; }
+			public Image(int resourceId) { ResourceId = resourceId; }
 
 			public Bitmap Bitmap { get; }
-			public Drawable Drawable { get; }
+			public int ResourceId { get; }
 
-			public void Match(Action<Bitmap> onBitmap, Action<Drawable> onDrawable)
+			public void Match(Action<Bitmap> onBitmap, Action<int> onResource)
 			{
 				if (Bitmap != null)
 				{
@@ -163,7 +163,7 @@ namespace Bumptech.Glide
 				}
 				else
 				{
-					onDrawable(Drawable);
+					onResource(ResourceId);
 				}
 			}
 		}
@@ -179,8 +179,7 @@ namespace Bumptech.Glide
 
 			public Java.Lang.Object Get()
 			{
-				var image = _load.GetAwaiter().GetResult();
-				return image?.Bitmap ?? (Java.Lang.Object)image?.Drawable;
+				return _load.GetAwaiter().GetResult()?.Bitmap;
 			}
 		}
 	}

@@ -9,7 +9,7 @@ namespace Google.Android.Material.Snackbar
 {
 	public partial class Snackbar : BaseTransientBottomBar
 	{
-		Button _actionView;
+		global::Android.Widget.Button _actionView;
 
 		Snackbar(ViewGroup parent, View content, int duration) : base(parent, content, duration) { }
 
@@ -36,7 +36,7 @@ namespace Google.Android.Material.Snackbar
 		{
 			if (_actionView == null)
 			{
-				_actionView = new Button(View.Context);
+				_actionView = new global::Android.Widget.Button(View.Context);
 				((ViewGroup)View).AddView(_actionView);
 				_actionView.Click += (sender, args) =>
 				{
