@@ -1,0 +1,25 @@
+// Stand-in for Xamarin.Forms.Platform.Android's PageRenderer: a view group standing for a Forms
+// page; it tells the page when it appears and disappears.
+using Android.Content;
+
+namespace Xamarin.Forms.Platform.Android
+{
+	public class PageRenderer : VisualElementRenderer<Page>
+	{
+		public PageRenderer(Context context) : base(context)
+		{
+		}
+
+		protected override void OnAttachedToWindow()
+		{
+			base.OnAttachedToWindow();
+			((IPageController)Element)?.SendAppearing();
+		}
+
+		protected override void OnDetachedFromWindow()
+		{
+			base.OnDetachedFromWindow();
+			((IPageController)Element)?.SendDisappearing();
+		}
+	}
+}

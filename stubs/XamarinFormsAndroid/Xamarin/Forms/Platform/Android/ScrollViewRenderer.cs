@@ -1,0 +1,93 @@
+// Stand-in for Xamarin.Forms.Platform.Android's ScrollViewRenderer: a nested scroll view standing
+// for a Forms ScrollView.
+using System;
+using System.ComponentModel;
+using Android.Content;
+using Android.Views;
+using AView = Android.Views.View;
+using AndroidX.Core.Widget;
+
+namespace Xamarin.Forms.Platform.Android
+{
+	public class ScrollViewRenderer : NestedScrollView, IVisualElementRenderer, IEffectControlProvider
+	{
+		VisualElementTracker _tracker;
+		bool _disposed;
+
+		public ScrollViewRenderer(Context context) : base(context)
+		{
+		}
+
+		public VisualElement Element { get; private set; }
+
+		protected IScrollViewController Controller => Element as IScrollViewController;
+
+		public VisualElementTracker Tracker => _tracker;
+
+		public AView View => this;
+
+		public ViewGroup ViewGroup => this;
+
+		public event EventHandler<VisualElementChangedEventArgs> ElementChanged;
+
+		public event EventHandler<PropertyChangedEventArgs> ElementPropertyChanged;
+
+		public SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint)
+		{
+			Measure(widthConstraint, heightConstraint);
+			return new SizeRequest(new Size(MeasuredWidth, MeasuredHeight), new Size(40, 40));
+		}
+
+		public void SetElement(VisualElement element)
+		{
+			var oldElement = Element;
+			Element = element;
+
+			if (oldElement != null)
+				oldElement.PropertyChanged -= HandlePropertyChanged;
+			if (element != null)
+				element.PropertyChanged += HandlePropertyChanged;
+
+			_tracker ??= new VisualElementTracker(this);
+
+			OnElementChanged(new VisualElementChangedEventArgs(oldElement, element));
+			EffectControlProvider.Register(this, oldElement, element);
+		}
+
+		public void SetLabelFor(int? id)
+		{
+			if (id.HasValue)
+				LabelFor = id.Value;
+		}
+
+		public void UpdateLayout() => _tracker?.UpdateLayout();
+
+		void IEffectControlProvider.RegisterEffect(Effect effect)
+		{
+			if (effect is PlatformEffect platformEffect)
+				platformEffect.SetViews(this, this);
+		}
+
+		protected virtual void OnElementChanged(VisualElementChangedEventArgs e) => ElementChanged?.Invoke(this, e);
+
+		protected override void Dispose(bool disposing)
+		{
+			if (!_disposed && disposing)
+			{
+				_disposed = true;
+				_tracker?.Dispose();
+				_tracker = null;
+				if (Element != null)
+				{
+					Element.PropertyChanged -= HandlePropertyChanged;
+					if (Platform.GetRenderer(Element) == this)
+						Platform.SetRenderer(Element, null);
+				}
+			}
+
+			base.Dispose(disposing);
+		}
+
+		void HandlePropertyChanged(object sender, PropertyChangedEventArgs e) => ElementPropertyChanged?.Invoke(this, e);
+	}
+}

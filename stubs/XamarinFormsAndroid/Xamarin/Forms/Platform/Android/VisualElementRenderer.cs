@@ -1,0 +1,165 @@
+// Stand-in for Xamarin.Forms.Platform.Android's VisualElementRenderer<TElement>: an Android view
+// group standing for one element, kept in step with the element's properties. The element may be
+// a Forms or a MAUI control (the app's own controls are MAUI ones); nothing is drawn.
+using System;
+using System.ComponentModel;
+using Android.Content;
+using Android.Views;
+using AView = Android.Views.View;
+
+namespace Xamarin.Forms.Platform.Android
+{
+	public abstract class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer, IEffectControlProvider
+		where TElement : class
+	{
+		VisualElementTracker _tracker;
+		bool _disposed;
+
+		protected VisualElementRenderer(Context context) : base(context)
+		{
+		}
+
+		public TElement Element { get; private set; }
+
+		// Whether the children of the element get renderers of their own, added to this view group.
+		protected bool AutoPackage { get; set; } = true;
+
+		public VisualElementTracker Tracker => _tracker;
+
+		public AView View => this;
+
+		public ViewGroup ViewGroup => this;
+
+		VisualElement IVisualElementRenderer.Element => Element as VisualElement;
+
+		public event EventHandler<VisualElementChangedEventArgs> ElementChanged;
+
+		public event EventHandler<PropertyChangedEventArgs> ElementPropertyChanged;
+
+		public virtual SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint)
+		{
+			Measure(widthConstraint, heightConstraint);
+			return new SizeRequest(new Size(MeasuredWidth, MeasuredHeight), MinimumSize());
+		}
+
+		public void SetElement(TElement element)
+		{
+			if (element == null)
+				throw new ArgumentNullException(nameof(element));
+
+			var oldElement = Element;
+			Element = element;
+
+			if (oldElement is INotifyPropertyChanged oldNotifier)
+				oldNotifier.PropertyChanged -= OnElementPropertyChanged;
+			if (element is INotifyPropertyChanged notifier)
+				notifier.PropertyChanged += OnElementPropertyChanged;
+
+			if (AutoPackage && element is Layout layout)
+			{
+				foreach (var child in layout.Children)
+				{
+					if (child is VisualElement visualChild && Platform.GetRenderer(visualChild) == null)
+					{
+						var childRenderer = Platform.CreateRendererWithContext(visualChild, Context);
+						Platform.SetRenderer(visualChild, childRenderer);
+						AddView(childRenderer.View);
+					}
+				}
+			}
+
+			_tracker ??= new VisualElementTracker(this);
+
+			OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
+			EffectControlProvider.Register(this, oldElement, element);
+		}
+
+		void IVisualElementRenderer.SetElement(VisualElement element)
+		{
+			if (!(element is TElement typed))
+				throw new ArgumentException($"Element is not of type {typeof(TElement)}", nameof(element));
+			SetElement(typed);
+		}
+
+		public void SetLabelFor(int? id)
+		{
+			if (id.HasValue)
+				LabelFor = id.Value;
+		}
+
+		public void UpdateLayout() => _tracker?.UpdateLayout();
+
+		void IEffectControlProvider.RegisterEffect(Effect effect)
+		{
+			if (effect is PlatformEffect platformEffect)
+				platformEffect.SetViews(this, this);
+		}
+
+		protected virtual Size MinimumSize() => new Size();
+
+		protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
+		{
+			UpdateBackgroundColor();
+			UpdateBackground();
+			ElementChanged?.Invoke(this, new VisualElementChangedEventArgs(e.OldElement as VisualElement, e.NewElement as VisualElement));
+		}
+
+		protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == VisualElement.BackgroundColorProperty.PropertyName || e.PropertyName == "BackgroundColor")
+				UpdateBackgroundColor();
+			else if (e.PropertyName == VisualElement.BackgroundProperty.PropertyName)
+				UpdateBackground();
+
+			ElementPropertyChanged?.Invoke(this, e);
+		}
+
+		protected override void OnLayout(bool changed, int l, int t, int r, int b)
+		{
+			for (var i = 0; i < ChildCount; i++)
+			{
+				var child = GetChildAt(i);
+				child.Layout(0, 0, r - l, b - t);
+			}
+		}
+
+		protected virtual void UpdateBackgroundColor()
+		{
+			switch (Element)
+			{
+				case VisualElement formsElement when formsElement.BackgroundColor != Color.Default:
+					SetBackgroundColor(formsElement.BackgroundColor.ToAndroid());
+					break;
+				case Microsoft.Maui.Controls.VisualElement mauiElement when mauiElement.BackgroundColor != null:
+					SetBackgroundColor(mauiElement.BackgroundColor.ToAndroid());
+					break;
+			}
+		}
+
+		protected virtual void UpdateBackground()
+		{
+			if (Element is VisualElement formsElement && formsElement.Background is SolidColorBrush brush && brush.Color != Color.Default)
+				SetBackgroundColor(brush.Color.ToAndroid());
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (_disposed)
+				return;
+			_disposed = true;
+
+			if (disposing)
+			{
+				_tracker?.Dispose();
+				_tracker = null;
+
+				if (Element is INotifyPropertyChanged notifier)
+					notifier.PropertyChanged -= OnElementPropertyChanged;
+				if (Element is VisualElement formsElement && Platform.GetRenderer(formsElement) == this)
+					Platform.SetRenderer(formsElement, null);
+			}
+
+			base.Dispose(disposing);
+		}
+	}
+}
