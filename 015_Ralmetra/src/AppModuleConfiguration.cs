@@ -188,6 +188,12 @@ namespace Ralmetra
             container.RegisterType<Mobile.Sync.Publications.Audio.IAudioWebClient>(() => new Mobile.Sync.Publications.Audio.AudioWebClient(container));
             container.RegisterType<Player.IAudioContentService>(() => new Player.AudioContentService(container));
             container.RegisterType<Publication.IPublicationPositionService>(() => new Publication.PublicationPositionService(container.Resolve<Player.IAudioContentService>(), container.Resolve<Mobile.Db.DataAccess.IRealmFactory>()));
+            container.RegisterType<Publication.ExternalEpub.IOpenEpubEventsHandler>(() => Publication.ExternalEpub.OpenEpubEventsHandler.Instance);
+            container.RegisterType<IHandleEvent>(() =>
+            {
+                Publication.ExternalEpub.OpenEpubEventsHandler.Instance.Init();
+                return Publication.ExternalEpub.OpenEpubEventsHandler.Instance;
+            }, nameof(Publication.ExternalEpub.OpenEpubEventsHandler));
         }
     }
 }

@@ -281,7 +281,7 @@ namespace Ralmetra.Droid
 				{
 					// The handler is reset because its state belongs to this activity instance,
 					// and a new one may be created under SingleTask.
-					var openAppUrlEventHandler = container.Resolve<Handlers.IOpenAppUrlEventsHandler>();
+					var openAppUrlEventHandler = container.Resolve<Ralmetra.Handlers.IOpenAppUrlEventsHandler>();
 					openAppUrlEventHandler.Reset();
 				}
 			);
@@ -457,7 +457,7 @@ namespace Ralmetra.Droid
 			{
 				PushEvents.PushOccured.Publish();
 
-				Handlers.OpenAppUrlEventsHub.Hub.Publish(search);
+				Ralmetra.Handlers.OpenAppUrlEventsHub.Hub.Publish(search);
 			});
 		}
 

@@ -3,6 +3,7 @@
 // Application and the activity named as the app's start, calls their lifecycle and delivers
 // intents. What the app does behind that is its own.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -20,12 +21,19 @@ namespace AndroidHost
 
 		private readonly Assembly _app;
 		private readonly string _startActivity;
+		private readonly Dictionary<Type, Service> _services = new Dictionary<Type, Service>();
+		private readonly Stack<Activity> _backStack = new Stack<Activity>();
+		private Action<Action> _post = action => action();
+		private int _startId;
 
 		public AndroidRuntime(Assembly app, string startActivity = "MainActivity")
 		{
 			_app = app;
 			_startActivity = startActivity;
 		}
+
+		/// <summary>The services running now.</summary>
+		public IReadOnlyCollection<Service> Services => _services.Values;
 
 		public Application Application { get; private set; }
 
@@ -63,6 +71,78 @@ namespace AndroidHost
 			Application = (Application)Create(type);
 			Application.Context = Application;
 			Application.HostCreate();
+		}
+
+		/// <summary>
+		/// From now on the app's requests to start or stop services and activities are carried out,
+		/// each posted to the main thread as Android does.
+		/// </summary>
+		public void HandleRequests(Action<Action> post)
+		{
+			_post = post;
+			Context.ServiceStartRequested += (context, intent) => _post(() => StartService(intent));
+			Context.ServiceStopRequested += (context, intent) => _post(() => StopService(intent.Component?.Type));
+			Service.StopSelfRequested += service => _post(() => StopService(service.GetType()));
+			Context.ActivityStartRequested += (context, intent) => _post(() => StartActivity(intent));
+			Activity.ActivityForResultRequested += (caller, intent, requestCode) => _post(() => StartActivity(intent));
+			Activity.FinishRequested += activity => _post(() => Finish(activity));
+		}
+
+		/// <summary>A service of the app: created and OnCreate on its first start, then OnStartCommand for each.</summary>
+		private void StartService(Intent intent)
+		{
+			var type = intent.Component?.Type;
+			if (type == null || !typeof(Service).IsAssignableFrom(type))
+				return;
+			if (!_services.TryGetValue(type, out var service))
+			{
+				service = (Service)Create(type);
+				_services[type] = service;
+				service.HostAttach(Application);
+				service.HostCreate();
+			}
+			service.OnStartCommand(intent, 0, ++_startId);
+		}
+
+		private void StopService(Type type)
+		{
+			if (type != null && _services.Remove(type, out var service))
+				service.HostDestroy();
+		}
+
+		/// <summary>Another activity of the app comes to the front; the one before waits paused and stopped on the back stack.</summary>
+		private void StartActivity(Intent intent)
+		{
+			var type = intent.Component?.Type;
+			if (type == null || !typeof(Activity).IsAssignableFrom(type) || Activity == null)
+				return;
+			if (type == Activity.GetType())
+			{
+				Deliver(intent);
+				return;
+			}
+			if (IsResumed)
+				Pause();
+			Stop();
+			_backStack.Push(Activity);
+			Activity = (Activity)Create(type);
+			Activity.HostAttach(Application, intent);
+			Activity.HostCreate(null);
+			Start();
+			Resume();
+		}
+
+		/// <summary>A finished activity is destroyed and the one below it comes back.</summary>
+		private void Finish(Activity activity)
+		{
+			if (activity != Activity)
+				return;
+			Destroy();
+			if (_backStack.Count == 0)
+				return;
+			Activity = _backStack.Pop();
+			Start();
+			Resume();
 		}
 
 		/// <summary>The launcher's tap (or a VIEW intent from another app): the start activity is created with the intent, then OnCreate, OnStart, OnResume.</summary>

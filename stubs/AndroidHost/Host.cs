@@ -42,6 +42,7 @@ namespace AndroidHost
 			Looper.Prepare();
 			MauiPlatform.Install(DataFolder);
 			Runtime.StartProcess(DataFolder);
+			Runtime.HandleRequests(action => Looper.Dispatch(action));
 			Runtime.Launch(launchIntent);
 			OpenWindow();
 		}
