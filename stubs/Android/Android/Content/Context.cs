@@ -55,6 +55,8 @@ namespace Android.Content
 
 		public virtual ContentResolver ContentResolver => ContentResolver.Instance;
 
+		public virtual Java.Lang.ClassLoader ClassLoader => Java.Lang.ClassLoader.App;
+
 		public virtual Android.Content.PM.PackageManager PackageManager => Android.Content.PM.PackageManager.Instance;
 
 		public virtual Android.Content.Res.Resources Resources
@@ -75,6 +77,12 @@ namespace Android.Content
 		}
 
 		public virtual Android.Content.Res.AssetManager Assets => Resources.Assets;
+
+		/// <summary>A drawable resource (the host registers the app's drawables by id; see Resources).</summary>
+		public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id);
+
+		public Android.Content.Res.TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes)
+			=> new Android.Content.Res.TypedArray(null);
 
 		public virtual Java.IO.File FilesDir => Folder("files");
 
@@ -103,7 +111,7 @@ namespace Android.Content
 			{
 				if (!SystemServices.TryGetValue(name, out var service))
 				{
-					service = CreateSystemService(name);
+					service = CreateSystemService(name, this);
 					if (service != null)
 					{
 						SystemServices[name] = service;
@@ -114,10 +122,14 @@ namespace Android.Content
 			}
 		}
 
-		static Java.Lang.Object CreateSystemService(string name)
+		static Java.Lang.Object CreateSystemService(string name, Context context)
 		{
 			switch (name)
 			{
+				// the system bars: 24dp status and 48dp navigation bar at the metrics' density
+				case WindowService: return new Android.Views.WindowManagerImpl(new Android.Views.Display(context.Resources.DisplayMetrics, 63 + 126));
+				case InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
+				case AccessibilityService: return new Android.Views.Accessibility.AccessibilityManager();
 				case NotificationService: return new Android.App.NotificationManager();
 				case StorageService: return new Android.OS.Storage.StorageManager();
 				case UsbService: return new Android.Hardware.Usb.UsbManager();

@@ -75,6 +75,8 @@ namespace Android.Content.Res
 		public int GetDimensionPixelOffset(int id) => Value<int>(id);
 		public float GetDimension(int id) => Value<int>(id);
 		public string GetString(int id) => Value<string>(id);
+		public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Value<Android.Graphics.Drawables.Drawable>(id);
+		public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => Value<Android.Graphics.Drawables.Drawable>(id);
 		public int GetColor(int id) => Value<int>(id);
 		public int GetColor(int id, Theme theme) => Value<int>(id);
 

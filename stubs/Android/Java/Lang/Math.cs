@@ -1,0 +1,7 @@
+// Stand-in for Mono.Android's Java.Lang.Math (016 names it in an alias only, so no members).
+namespace Java.Lang
+{
+	public sealed partial class Math : Object
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for Mono.Android's Java.Util.Concurrent.TimeUnit (016 imports the namespace only, so no members).
+namespace Java.Util.Concurrent
+{
+	public sealed partial class TimeUnit : Java.Lang.Object
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for Mono.Android's Java.Util.IList (016 names it in an alias only, so no members).
+namespace Java.Util
+{
+	public partial interface IList : Android.Runtime.IJavaObject
+	{
+	}
+}
