@@ -4,11 +4,9 @@ using Android.Content;
 
 namespace AndroidX.Core.Content
 {
-	public partial class FileProvider : ContentProvider
+	public partial class FileProvider : Java.Lang.Object
 	{
 		public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
 			=> new Android.Net.Uri.Builder().Scheme("content").Authority(authority).Path("/root" + file.AbsolutePath).Build();
-
-		public override bool OnCreate() => true;
 	}
 }
