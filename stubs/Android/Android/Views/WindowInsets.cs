@@ -48,6 +48,9 @@ namespace Android.Views
 			return Insets.Of(left, top, right, bottom);
 		}
 
+		/// <summary>The insets of those bars even while they are hidden (no bar hides here).</summary>
+		public Insets GetInsetsIgnoringVisibility(int typeMask) => GetInsets(typeMask);
+
 		public static partial class Type
 		{
 			public static int StatusBars() => 1;
