@@ -1,15 +1,18 @@
-// Stand-in for Mono.Android's Java.Lang.Boolean (minimal, written by droid-ui for the cookie
-// manager's callback): a boxed boolean.
+// Stand-in for Mono.Android's Java.Lang.Boolean: a boxed bool.
 namespace Java.Lang
 {
 	public sealed partial class Boolean : Object
 	{
-		public Boolean(bool value) { Value = value; }
+		readonly bool _value;
 
-		public bool Value { get; }
+		public Boolean(bool value) { _value = value; }
 
-		public bool BooleanValue() => Value;
+		public bool BooleanValue() => _value;
 
-		public override string ToString() => Value ? "true" : "false";
+		public static explicit operator bool(Boolean value) => value._value;
+
+		public override bool Equals(object obj) => obj is Boolean other && other._value.Equals(_value);
+		public override int GetHashCode() => _value.GetHashCode();
+		public override string ToString() => System.Convert.ToString(_value, System.Globalization.CultureInfo.InvariantCulture);
 	}
 }

@@ -1,10 +1,9 @@
-// Stand-in for Mono.Android's Java.Lang.ICharSequence (minimal, written by droid-ui for TextView's
-// formatted text): a run of characters.
+// Stand-in for Mono.Android's Java.Lang.ICharSequence: text as Java passes it.
 namespace Java.Lang
 {
 	public partial interface ICharSequence : Android.Runtime.IJavaObject
 	{
-		char CharAt(int index);
 		int Length();
+		char CharAt(int index);
 	}
 }
