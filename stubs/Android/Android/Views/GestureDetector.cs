@@ -80,6 +80,9 @@ namespace Android.Views
 
 		public class SimpleOnGestureListener : Java.Lang.Object, IOnGestureListener
 		{
+			public SimpleOnGestureListener() { }
+			protected SimpleOnGestureListener(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
 			public virtual bool OnDown(MotionEvent e) => false;
 			public virtual bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY) => false;
 			public virtual void OnLongPress(MotionEvent e) { }

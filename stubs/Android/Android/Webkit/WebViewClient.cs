@@ -5,6 +5,9 @@ namespace Android.Webkit
 {
 	public partial class WebViewClient : Java.Lang.Object
 	{
+		public WebViewClient() { }
+		protected WebViewClient(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
 		public virtual bool ShouldOverrideUrlLoading(WebView view, string url) => false;
 		public virtual bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request) => false;
 		public virtual void OnPageStarted(WebView view, string url, Bitmap favicon) { }

@@ -104,7 +104,7 @@ namespace Android.Widget
 		{
 			CurrentTextColor = color;
 			Paint.Color = color;
-			TextColors = Android.Content.Res.ColorStateList.ValueOf(color);
+			TextColors = new Android.Content.Res.ColorStateList(new[] { new int[0] }, new int[] { color });
 		}
 
 		public void SetTextColor(Android.Content.Res.ColorStateList colors)

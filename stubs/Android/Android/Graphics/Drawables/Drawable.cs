@@ -8,6 +8,9 @@ namespace Android.Graphics.Drawables
 	{
 		Rect _bounds = new Rect();
 
+		protected Drawable() { }
+		protected Drawable(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
 		public Rect Bounds
 		{
 			get => _bounds;
