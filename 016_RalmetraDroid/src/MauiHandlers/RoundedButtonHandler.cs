@@ -1,12 +1,12 @@
 using Android.Content;
 using Android.Views;
-using Base.Domain.Extensions;
 using Ralmetra.Controls;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Droid.Extensions;
 using Ralmetra.Droid.Renderers;
 using Ralmetra.Events;
 using Ralmetra.Resources.Icons;
+using Microsoft.Maui;
 using Microsoft.Maui.Handlers;
 using Optional;
 using System.Reactive.Disposables;

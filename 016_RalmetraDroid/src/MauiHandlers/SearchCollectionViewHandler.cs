@@ -1,9 +1,9 @@
+using System;
 using Android.Content;
-using Base.Domain.Extensions;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Droid.Extensions;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Search.Controls;
 using Ralmetra.Search.Items;

@@ -1,4 +1,3 @@
-using Ralmetra.Droid.MauiHandlers.ListView;
 
 namespace Ralmetra.Droid.MauiHandlers.Swipe
 {

@@ -6,7 +6,7 @@ using Ralmetra.Controls;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Droid.Extensions;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
 using Ralmetra.Viewer.Toc;
 using Microsoft.Maui.Controls;
 using Android.Widget;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -9,7 +10,7 @@ using Ralmetra.Controls;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Droid.Extensions;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
 using Ralmetra.Viewer.Toc;
 using Microsoft.Maui.Platform;
 using Optional;
