@@ -1,5 +1,4 @@
-// Stand-in for Mono.Android's Android.Util.ComplexUnitType (minimal, written by droid-ui for
-// TextView.SetTextSize; values as Android's).
+// Stand-in for Mono.Android's Android.Util.ComplexUnitType.
 namespace Android.Util
 {
 	public enum ComplexUnitType

@@ -1,8 +1,13 @@
-// Stand-in for AndroidX.AppCompat's AppCompatActivity (minimal, written by droid-forms for
-// FormsAppCompatActivity until droid-libs' fuller one): an activity; no action bar is drawn.
+// Stand-in for Xamarin.AndroidX.AppCompat's AndroidX.AppCompat.App.AppCompatActivity: an activity with
+// the support fragment manager; no action bar or theme is drawn.
+using System;
+using Android.Runtime;
+
 namespace AndroidX.AppCompat.App
 {
-	public class AppCompatActivity : global::Android.App.Activity
+	public partial class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
 	{
+		public AppCompatActivity() { }
+		protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 	}
 }
