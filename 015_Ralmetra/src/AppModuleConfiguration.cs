@@ -220,6 +220,12 @@ namespace Ralmetra
             container.RegisterConstant<Viewer.IViewerStateService>(viewerState);
             container.RegisterType<ReaderSettings.ReaderSettingsViewModel>(() => new ReaderSettings.ReaderSettingsViewModel(container));
             container.RegisterType<ReaderSettings.IReaderSettingsViewModel>(() => container.Resolve<ReaderSettings.ReaderSettingsViewModel>());
+            container.RegisterType<Publication.ExternalEpub.IOpenEpubEventsHandler>(() => Publication.ExternalEpub.OpenEpubEventsHandler.Instance);
+            container.RegisterType<IHandleEvent>(() =>
+            {
+                Publication.ExternalEpub.OpenEpubEventsHandler.Instance.Init();
+                return Publication.ExternalEpub.OpenEpubEventsHandler.Instance;
+            }, nameof(Publication.ExternalEpub.OpenEpubEventsHandler));
         }
     }
 }

@@ -39,6 +39,7 @@ using Prism.Ioc;
 using Prism;
 using Ralmetra.Mobile.Common.Events;
 using System.Diagnostics;
+using Activity = Android.App.Activity;
 
 using Stream = System.IO.Stream;
 using File = Java.IO.File;
@@ -280,7 +281,7 @@ namespace Ralmetra.Droid
 				{
 					// The handler is reset because its state belongs to this activity instance,
 					// and a new one may be created under SingleTask.
-					var openAppUrlEventHandler = container.Resolve<Handlers.IOpenAppUrlEventsHandler>();
+					var openAppUrlEventHandler = container.Resolve<Ralmetra.Handlers.IOpenAppUrlEventsHandler>();
 					openAppUrlEventHandler.Reset();
 				}
 			);
@@ -456,7 +457,7 @@ namespace Ralmetra.Droid
 			{
 				PushEvents.PushOccured.Publish();
 
-				Handlers.OpenAppUrlEventsHub.Hub.Publish(search);
+				Ralmetra.Handlers.OpenAppUrlEventsHub.Hub.Publish(search);
 			});
 		}
 

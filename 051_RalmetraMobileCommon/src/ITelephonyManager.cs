@@ -3,10 +3,13 @@ using Optional;
 namespace Ralmetra.Mobile.Common
 {
     /// <summary>
-    /// The device's SIM, as the platform reads it.
+    /// The SIM card's mobile operator, as far as the app's offers depend on it.
     /// </summary>
     public interface ITelephonyManager
     {
+        bool IsPlay { get; }
+        bool IsTalvoZo { get; }
+
         /// <summary>
         /// The SIM's operator code (MCC+MNC) while a SIM is ready; a shared code is given as its
         /// operator's own where the platform can tell.
