@@ -82,6 +82,8 @@ namespace Android.Views
 		public string ContentDescription { get; set; }
 		public ImportantForAccessibility ImportantForAccessibility { get; set; }
 		public ImportantForAutofill ImportantForAutofill { get; set; }
+		public string[] AutofillHints { get; private set; }
+		public void SetAutofillHints(params string[] autofillHints) => AutofillHints = autofillHints;
 		public int LabelFor { get; set; }
 		public float Alpha { get; set; } = 1f;
 		public float TranslationX { get; set; }
@@ -120,6 +122,7 @@ namespace Android.Views
 		public int BackgroundResource { get; private set; }
 
 		public void SetBackground(Drawable background) => Background = background;
+		public void SetBackgroundDrawable(Drawable background) => Background = background;
 
 		public virtual void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
 

@@ -165,6 +165,9 @@ namespace Android.Widget
 			}
 		}
 
+		public int MinWidth { get; private set; }
+		public void SetMinWidth(int minPixels) => MinWidth = minPixels;
+
 		public bool IsAllCaps { get; private set; }
 		public void SetAllCaps(bool allCaps) => IsAllCaps = allCaps;
 

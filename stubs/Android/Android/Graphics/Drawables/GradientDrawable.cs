@@ -38,6 +38,8 @@ namespace Android.Graphics.Drawables
 			Colors = null;
 		}
 
+		public void SetColor(int argb) => SetColor(new Color(argb));
+
 		public void SetColors(int[] colors)
 		{
 			Colors = colors;
