@@ -22,7 +22,6 @@ using Ralmetra.Theme;
 using Ralmetra.Mobile.Common.App;
 using Ralmetra.Helpers;
 using Naxam.Controls.Platform.Droid;
-using Notifications = Ralmetra.Resources.Strings.Notifications;
 using Ralmetra.Publication.ExternalEpub;
 using Rg.Plugins.Popup;
 using Ralmetra.Mobile.Kindle;

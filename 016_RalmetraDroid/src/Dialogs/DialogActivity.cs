@@ -2,7 +2,6 @@ using Android.OS;
 using Xamarin.Forms.Platform.Android;
 using Android.App;
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Mobile.Platform.Context;
 
 namespace Ralmetra.Droid.Dialogs;
 

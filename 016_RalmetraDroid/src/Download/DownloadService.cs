@@ -13,8 +13,6 @@ using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Samples.Models;
 using Ralmetra.Mobile.Db.Samples;
-using Ralmetra.Mobile.Domain.Entities.Publication;
-using Ralmetra.Mobile.Domain.Entities.Sample;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Sync.Download.Publication;

@@ -18,5 +18,27 @@ namespace Ralmetra.Droid.Exceptions
             // match.
             return exception is SocketException;
         }
+
+        /// <summary>
+        /// True when the error or one of its inner errors is a failed TLS handshake (the HTTP
+        /// handler's authentication error).
+        /// </summary>
+        public bool HasSslHandshakeInnerException(Exception exception)
+        {
+            if (exception == null)
+            {
+                throw new ArgumentNullException(nameof(exception));
+            }
+
+            for (var current = exception; current != null; current = current.InnerException)
+            {
+                if (current is System.Security.Authentication.AuthenticationException)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
     }
 }

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Content;
-using Ralmetra.Mobile.Platform.Resources;
 using Optional;
 using Optional.Collections;
 using Optional.Unsafe;

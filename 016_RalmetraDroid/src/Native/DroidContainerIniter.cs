@@ -22,7 +22,6 @@ using Ralmetra.Droid.UI;
 using Ralmetra.Droid.Viewer;
 using Ralmetra.Droid.Viewer.Font.TTF;
 using Ralmetra.Droid.Showcase;
-using Ralmetra.Droid.UI.Mapping;
 using Ralmetra.Mobile.Analytics;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.App;

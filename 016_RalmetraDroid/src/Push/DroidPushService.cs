@@ -14,8 +14,6 @@ using Android.Gms.Tasks;
 using Android.Runtime;
 using Java.Interop;
 using Java.Lang;
-using Ralmetra.Droid.Analytics;
-using Ralmetra.Droid.Platform;
 using Optional;
 using Optional.Unsafe;
 

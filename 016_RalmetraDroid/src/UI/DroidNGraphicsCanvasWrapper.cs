@@ -7,7 +7,6 @@ using Android.Text;
 using Android.Text.Style;
 using Java.Lang;
 using Ralmetra.Mobile.UI;
-using Ralmetra.Mobile.UI.Components;
 using NGraphics;
 using Optional;
 using Typeface = Android.Graphics.Typeface;

@@ -30,13 +30,14 @@ namespace Ralmetra.Droid.UI
         /// SingleTop reuses a PlayerActivity already on top, which then gets the new parameters as
         /// a fresh intent.
         /// </summary>
-        public static Intent BuildAudioNavigationIntent(Context context, Guid localId, bool doNotSyncOnOpen = false, bool askForGsmDownload = false, bool withEnterFromBottomAnimation = true, bool openEbookFailed = false)
+        public static Intent BuildAudioNavigationIntent(Context context, Guid localId, bool doNotSyncOnOpen = false, bool askForGsmDownload = false, bool withEnterFromBottomAnimation = true, bool openEbookFailed = false, bool openReaderOnFailure = true)
         {
             NavigationParameters parameters = new NavigationParameters
             {
                 { "AudiobookId", localId.ToString() },
                 { "DontSyncOnOpen", doNotSyncOnOpen },
-                { "AskForDownloadOnGsm", askForGsmDownload }
+                { "AskForDownloadOnGsm", askForGsmDownload },
+                { "OpenReaderOnFailure", openReaderOnFailure }
             };
 
             if (doNotSyncOnOpen)
@@ -142,13 +143,14 @@ namespace Ralmetra.Droid.UI
             NavigateToViewer(parameters);
         }
 
-        public void NavigateToViewer(Guid localId, bool isSample = false, bool doNotSyncOnOpen = false, bool withEnterFromBottomAnimation = true, bool openEbookFromAudio = false)
+        public void NavigateToViewer(Guid localId, bool isSample = false, bool doNotSyncOnOpen = false, bool withEnterFromBottomAnimation = true, bool openEbookFromAudio = false, bool openPlayerOnFailure = false)
         {
             NavigationParameters parameters = new NavigationParameters
             {
                 { isSample ? "LocalSampleId" : "LocalEbookId", localId.ToString() },
                 { "DontSyncOnOpen", doNotSyncOnOpen },
-                { "OpenEbookFromAudio", openEbookFromAudio }
+                { "OpenEbookFromAudio", openEbookFromAudio },
+                { "OpenPlayerOnFailure", openPlayerOnFailure }
             };
 
             if (doNotSyncOnOpen)
@@ -159,13 +161,13 @@ namespace Ralmetra.Droid.UI
             NavigateToViewer(parameters, withEnterFromBottomAnimation);
         }
 
-        public void NavigateToPlayer(Guid localId, bool doNotSyncOnOpen = false, bool withEnterFromBottomAnimation = true, bool openEbookFailed = false)
+        public void NavigateToPlayer(Guid localId, bool doNotSyncOnOpen = false, bool withEnterFromBottomAnimation = true, bool openEbookFailed = false, bool openReaderOnFailure = true)
         {
             Activity currentActivity = Platform.CurrentActivity;
             Context context = currentActivity;
 
             context.StartActivity(BuildAudioNavigationIntent(
-                context, localId, doNotSyncOnOpen, askForGsmDownload: false, withEnterFromBottomAnimation, openEbookFailed));
+                context, localId, doNotSyncOnOpen, askForGsmDownload: false, withEnterFromBottomAnimation, openEbookFailed, openReaderOnFailure));
         }
 
         public void NavigateToPlayer(string sampleUrl, string coverUrl, string title)

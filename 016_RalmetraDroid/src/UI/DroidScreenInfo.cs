@@ -11,7 +11,6 @@ using Android.Views;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.UI;
-using Ralmetra.Mobile.UI.Screens;
 using Optional;
 using Optional.Unsafe;
 using Xamarin.Essentials;

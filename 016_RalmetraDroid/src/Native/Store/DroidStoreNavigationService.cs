@@ -2,7 +2,6 @@ using System;
 using Ralmetra.Dialogs;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.IoC;
-using Ralmetra.Strings;
 using Prism.Navigation;
 using Xamarin.Forms;
 using Ralmetra.Store;

@@ -3,7 +3,6 @@ using Ralmetra.Core.Comm.Http;
 using Ralmetra.Core.Comm.Http.Unlimited;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management;
-using Ralmetra.Core.Comm.Unlimited.GPlay;
 using Ralmetra.Core.Comm.Exceptions;
 using Ralmetra.Droid.Exceptions;
 using Ralmetra.Events.Store;
