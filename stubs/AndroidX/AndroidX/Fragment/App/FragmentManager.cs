@@ -27,20 +27,9 @@ namespace AndroidX.Fragment.App
 			=> _fragments.LastOrDefault(fragment => fragment.ContainerId == id)
 			?? _fragments.LastOrDefault(fragment => fragment.View != null && fragment.View.Id == id);
 
-		/// <summary>
-		/// The container view: in the parent fragment's view, or in the activity's content view (through
-		/// Activity.FindViewById where the Mono.Android stand-in has it; null before).
-		/// </summary>
+		/// <summary>The container view: in the parent fragment's view, or in the activity's content view.</summary>
 		ViewGroup Container(int containerViewId)
-		{
-			if (ParentFragment != null)
-			{
-				return ParentFragment.View?.FindViewById(containerViewId) as ViewGroup;
-			}
-
-			var findViewById = Activity?.GetType().GetMethod("FindViewById", new[] { typeof(int) });
-			return findViewById?.Invoke(Activity, new object[] { containerViewId }) as ViewGroup;
-		}
+			=> (ParentFragment != null ? ParentFragment.View?.FindViewById(containerViewId) : Activity?.FindViewById(containerViewId)) as ViewGroup;
 
 		internal void Add(int containerViewId, Fragment fragment)
 		{
