@@ -7,6 +7,7 @@ using Ralmetra.Droid.Renderers;
 using Ralmetra.Events;
 using Ralmetra.Resources.Icons;
 using Microsoft.Maui;
+using IView = Microsoft.Maui.IView;
 using Microsoft.Maui.Handlers;
 using Optional;
 using System.Reactive.Disposables;

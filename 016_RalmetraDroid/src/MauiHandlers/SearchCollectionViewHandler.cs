@@ -13,7 +13,7 @@ using Optional;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using AndroidRecyclerView = AndroidX.RecyclerView.Widget.RecyclerView;
-using Keyboard = Microsoft.Maui.Controls.Keyboard;
+using Keyboard = Microsoft.Maui.Keyboard;
 using LinearLayoutManager = AndroidX.RecyclerView.Widget.LinearLayoutManager;
 
 namespace Ralmetra.Droid.MauiHandlers;
