@@ -11,7 +11,7 @@ namespace Ralmetra.Droid.Handlers
     using Xamarin.Forms.Internals;
     using Ralmetra.Core.Utils.Client.Extensions;
     using Ralmetra.Droid.Extensions;
-    using Ralmetra.Events.UiEvents;
+    using static Ralmetra.Events.UiEvents;
     using Ralmetra.Mobile.Common.Data;
     using Ralmetra.Mobile.UI;
     using Ralmetra.Theme;

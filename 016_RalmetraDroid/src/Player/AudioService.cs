@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reactive;
+using Notification = global::Android.App.Notification;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;

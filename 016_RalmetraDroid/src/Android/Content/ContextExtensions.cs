@@ -7,7 +7,7 @@ using Android.Util;
 using AndroidX.Core.Content;
 using Ralmetra.Mobile.UI;
 
-namespace global::Android.Content 
+namespace Android.Content 
 {
     public static class ContextExtensions
     {
