@@ -196,6 +196,7 @@ namespace Ralmetra
             var autoDownload = new System.Lazy<Player.AudioAutoDownloadService>(() => new Player.AudioAutoDownloadService(container));
             container.RegisterType<Player.IAudioAutoDownloadService>(() => autoDownload.Value);
             container.RegisterType<Player.Settings.IPlayerSettingsViewModel>(() => new Player.Settings.PlayerSettingsViewModel(container));
+            container.RegisterType(() => new Dashboard.DashboardTabViewModel(container));
         }
     }
 }

@@ -14,13 +14,14 @@ public class MainTests
 {
     private MainScreenTabsService _tabs;
     private MainViewModel _main;
+    private DryIocAdapter _container;
 
     [SetUp]
     public void SetUp()
     {
         ImmediateScheduleProvider.Instance.Init();
         _tabs = new MainScreenTabsService();
-        var container = new DryIocAdapter();
+        var container = _container = new DryIocAdapter();
         container.RegisterConstant<IMainScreenTabsService>(_tabs);
         container.RegisterConstant<IMainScreenTabsController>(_tabs);
         _main = new MainViewModel(container);
@@ -72,5 +73,27 @@ public class MainTests
 
         Assert.IsTrue(_main.OnBackButtonPressed());
         Assert.AreSame(view.Children[(int)MainScreenTab.Search], view.CurrentPage);
+    }
+
+    [Test]
+    public void AKindlePluggedInWhileTheDashboardTabIsActive_ShowsTheShelvesWithTheKindleConfiguration_NotOnceTheTabIsLeft()
+    {
+        _container.RegisterConstant(Mock.Of<Ralmetra.Dashboard.IDashboardViewModel>());
+        _container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Kindle.IKindleAvailabilityService>(a => a.IsSupportedMobileOs()));
+        _container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Kindle.IKindleDeviceDetector>(d => d.IsDeviceAttached() && d.IsValidVendorId(0x1949)));
+        _container.RegisterConstant(Mock.Of<Ralmetra.Dialogs.IRalmetraDialogService>(d => d.CanConfigureKindleDialogBeOpened()));
+        var dashboardTab = new Ralmetra.Dashboard.DashboardTabViewModel(_container);
+        dashboardTab.OnNavigatedTo(new Prism.Navigation.NavigationParameters());
+
+        Ralmetra.Mobile.Kindle.Events.UsbEvents.DeviceAttached.Publish(0x1234);
+        Assert.AreEqual(MainScreenTab.Dashboard, _main.CurrentTab);
+        Ralmetra.Mobile.Kindle.Events.UsbEvents.DeviceAttached.Publish(0x1949);
+        Assert.AreEqual(MainScreenTab.Shelves, _main.CurrentTab);
+        Assert.IsTrue(_main.CurrentTabParameters.Map(p => p.ContainsKey(NavigationParams.ConfigureKindle)).ValueOr(false));
+
+        dashboardTab.OnSleep();
+        _main.CurrentTab = MainScreenTab.Dashboard;
+        Ralmetra.Mobile.Kindle.Events.UsbEvents.DeviceAttached.Publish(0x1949);
+        Assert.AreEqual(MainScreenTab.Dashboard, _main.CurrentTab);
     }
 }
