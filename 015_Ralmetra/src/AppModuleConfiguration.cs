@@ -226,6 +226,7 @@ namespace Ralmetra
                 Publication.ExternalEpub.OpenEpubEventsHandler.Instance.Init();
                 return Publication.ExternalEpub.OpenEpubEventsHandler.Instance;
             }, nameof(Publication.ExternalEpub.OpenEpubEventsHandler));
+            container.RegisterType(() => new Dashboard.DashboardTabViewModel(container));
         }
     }
 }
