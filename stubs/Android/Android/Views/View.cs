@@ -546,6 +546,14 @@ namespace Android.Views
 
 		public virtual WindowInsets OnApplyWindowInsets(WindowInsets insets) => insets;
 
+		/// <summary>Hands the window's last insets to the tree again (none before the window gave any).</summary>
+		public void RequestApplyInsets()
+		{
+			var root = RootView;
+			if (root.RootWindowInsets != null)
+				root.DispatchApplyWindowInsets(root.RootWindowInsets);
+		}
+
 		// Action modes ask the parents; a view outside any window gets none.
 
 		public virtual ActionMode StartActionMode(ActionMode.ICallback callback) =>
