@@ -1,4 +1,4 @@
-using Ralmetra.Mobile.Common.Events.AnalyticsEvents;
+using static Ralmetra.Mobile.Common.Events.AnalyticsEvents;
 
 namespace Ralmetra.Mobile.Analytics;
 
