@@ -14,8 +14,8 @@ using Ralmetra.Mobile.UI;
 using Optional;
 using Optional.Unsafe;
 using Xamarin.Essentials;
-using Xamarin.Forms;
-using Size = Xamarin.Forms.Size;
+using Microsoft.Maui;
+using Size = Microsoft.Maui.Graphics.Size;
 
 namespace Ralmetra.Droid.UI
 {

@@ -9,6 +9,9 @@ namespace Java.Lang
 
 		public int IntValue() => _value;
 
+		/// <summary>The class of the primitive int, for reflection lookups.</summary>
+		public static Class Type => Class.FromType(typeof(int));
+
 		public static explicit operator int(Integer value) => value._value;
 
 		public override bool Equals(object obj) => obj is Integer other && other._value.Equals(_value);
