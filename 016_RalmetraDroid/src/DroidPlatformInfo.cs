@@ -317,7 +317,7 @@ namespace Ralmetra.Droid
         private static string DeviceIdValue
         {
             // Empty means no id is stored yet; Init uses that to decide whether to create one.
-            get { return Settings.GetValueOrDefault<string>(DeviceIdKey, string.Empty, PreferencesName); }
+            get { return Settings.GetValueOrDefault(DeviceIdKey, string.Empty, PreferencesName); }
             set { Settings.AddOrUpdateValue(DeviceIdKey, value, PreferencesName); }
         }
 

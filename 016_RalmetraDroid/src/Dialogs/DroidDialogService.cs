@@ -10,6 +10,7 @@ using Xamarin.Essentials;
 using Application = Android.App.Application;
 using ToastLength = Android.Widget.ToastLength;
 using Toast = Android.Widget.Toast;
+using Platform = Xamarin.Essentials.Platform;
 
 namespace Ralmetra.Droid.Dialogs;
 

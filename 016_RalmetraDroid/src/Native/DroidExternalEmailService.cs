@@ -10,6 +10,7 @@ using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Platform;
+using Ralmetra.Mobile.Common.Helpers;
 using Uri = Android.Net.Uri;
 
 namespace Ralmetra.Droid.Native

@@ -35,7 +35,7 @@ namespace Ralmetra.Droid.Sharing
         {
             // Draw story image
             DroidCoverImage coverImageDroid = coverImage as DroidCoverImage ??
-                throw new ArgumentOutOfRangeException(nameof(CoverImage));
+                throw new ArgumentOutOfRangeException(nameof(coverImage));
             
             // Scaling to 512 keeps the cover width fixed, which is why it is drawn at x 284: (1080
             // - 512) / 2 = 284 centres it.

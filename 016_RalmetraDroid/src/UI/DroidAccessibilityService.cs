@@ -7,6 +7,7 @@ using Ralmetra.Droid.Extensions;
 using Ralmetra.Mobile.UI;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Optional;
 
 namespace Ralmetra.Droid.UI
 {

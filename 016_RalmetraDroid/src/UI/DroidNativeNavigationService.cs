@@ -66,7 +66,7 @@ namespace Ralmetra.Droid.UI
             if (context == null) throw new ArgumentNullException(nameof(context));
             if (sample == null) throw new ArgumentNullException(nameof(sample));
 
-            return BuildAudioSampleNavigationIntent(context, sample.File.FileUri.AbsoluteUri,
+            return BuildAudioSampleNavigationIntent(context, sample.File.LocalFilePath,
                 sample.CoverUri.AbsoluteUri, sample.File.Title);
         }
 

@@ -18,7 +18,7 @@ namespace Ralmetra.Droid.UI
         /// Returns true only when there is a renderer with a native view whose Java handle is not
         /// zero. A disposed view has a zero handle.
         /// </summary>
-        public bool IsNativeViewAlive(VisualElement visualElement)
+        public bool IsNativeViewAlive(Microsoft.Maui.Controls.VisualElement visualElement)
         {
             // Throws if the element is null. Any failure during the lookup is reported and treated
             // as not alive.
@@ -26,9 +26,9 @@ namespace Ralmetra.Droid.UI
 
             try
             {
-                return Platform.GetRenderer(visualElement)
+                return visualElement.Handler
                     .SomeNotNull()
-                    .FlatMap(renderer => renderer.View.SomeNotNull())
+                    .FlatMap(handler => (handler.PlatformView as global::Android.Views.View).SomeNotNull())
                     .Map(view => view.Handle)
                     .Map(handle => handle != IntPtr.Zero)
                     .ValueOr(false);

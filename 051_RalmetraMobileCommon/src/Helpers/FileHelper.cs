@@ -21,5 +21,18 @@ namespace Ralmetra.Mobile.Common.Helpers
 
             File.Delete(sourcePath);
         }
+
+        /// <summary>
+        /// Copies a file by copying its content through streams to the destination (which is
+        /// overwritten); the source stays.
+        /// </summary>
+        public static void CopyFileWithStreams(string sourcePath, string destinationPath)
+        {
+            using (var source = File.OpenRead(sourcePath))
+            using (var destination = File.Create(destinationPath))
+            {
+                source.CopyTo(destination);
+            }
+        }
     }
 }

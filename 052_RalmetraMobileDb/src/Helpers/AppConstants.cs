@@ -1,5 +1,6 @@
 using System;
 using Ralmetra.Mobile.I18n;
+using Optional;
 
 namespace Ralmetra.Mobile.Common.Helpers
 {
@@ -71,5 +72,25 @@ namespace Ralmetra.Mobile.Common.Helpers
         /// </summary>
         public static string ToSupportKindleSerialNumberArticleAddress(this Country country) =>
             country.ToSupportHelpPageAddress() + "kindle-serial-number/";
+
+        /// <summary>
+        /// The support mailbox for the country, at the configured service's host: support@host, or
+        /// support-&lt;iso code&gt;@host once a country is chosen.
+        /// </summary>
+        public static string ToSupportEmailAddress(this Country country) =>
+            "support" + (country == Country.Unknown ? string.Empty : "-" + country.ToIsoCode().ToLowerInvariant()) + "@" + Server.Host;
+
+        /// <summary>
+        /// Postfix of a side build's version name (and of its file provider authority): the
+        /// environment variable RALMETRA_MOBILE_VERSION_POSTFIX, else none.
+        /// </summary>
+        public static Option<string> VersionNamePostfix =>
+            Environment.GetEnvironmentVariable("RALMETRA_MOBILE_VERSION_POSTFIX").SomeWhen(postfix => !string.IsNullOrWhiteSpace(postfix));
+
+        /// <summary>
+        /// The app's id at the story-sharing service: the environment variable
+        /// RALMETRA_MOBILE_FACEBOOK_APP_ID, else empty.
+        /// </summary>
+        public static string FacebookAppId => Environment.GetEnvironmentVariable("RALMETRA_MOBILE_FACEBOOK_APP_ID") ?? string.Empty;
     }
 }

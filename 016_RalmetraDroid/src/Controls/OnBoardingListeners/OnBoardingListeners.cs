@@ -14,6 +14,7 @@ using Optional;
 using Optional.Collections;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
+using AndroidX.Core.Content;
 
 using Thickness = Xamarin.Forms.Thickness;
 

@@ -12,6 +12,8 @@ using Optional;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
+using RelativeLayout = Android.Widget.RelativeLayout;
+using TextAlignment = Android.Views.TextAlignment;
 
 namespace Ralmetra.Droid.Controls.OnBoardingListeners
 {

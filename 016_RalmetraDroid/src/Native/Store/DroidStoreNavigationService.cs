@@ -10,7 +10,7 @@ namespace Ralmetra.Droid.Native.Store
 {
     public class DroidStoreNavigationService : StoreNavigationService
     {
-        public DroidStoreNavigationService(INavigationService navigationService, IDialogService dialogService) : base(
+        public DroidStoreNavigationService(Ralmetra.Navigation.IAppNavigationService navigationService, IDialogService dialogService) : base(
             navigationService, dialogService)
         {
         }
@@ -38,7 +38,7 @@ namespace Ralmetra.Droid.Native.Store
                 return;
             }
 
-            NavigationService.NavigateAsync(nameof(Views.CellphonesStore.PriceListView));
+            base.OpenPriceList(fromViewType);
         }
     }
 }

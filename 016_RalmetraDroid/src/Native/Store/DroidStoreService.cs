@@ -325,7 +325,7 @@ namespace Ralmetra.Droid.Native.Store
         {
             var restoreResult = await CheckPurchasesInGooglePlay();
 
-            if (restoreResult.Status == DroidRestoreStatus.HasActivePackage)
+            if (restoreResult.Status == DroidRestoreStatus.Ok)
             {
                 // HasActivePackage responses carry a purchase; ValueOrFailure throws if one is
                 // missing.

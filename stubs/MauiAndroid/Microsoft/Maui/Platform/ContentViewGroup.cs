@@ -11,6 +11,11 @@ namespace Microsoft.Maui.Platform
 		{
 		}
 
+		public ContentViewGroup(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+		public ContentViewGroup(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
+		public ContentViewGroup(Context context, Android.Util.IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+		public ContentViewGroup(Context context, Android.Util.IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
+
 		public ICrossPlatformLayout CrossPlatformLayout { get; set; }
 
 		protected override void OnLayout(bool changed, int l, int t, int r, int b)

@@ -6,7 +6,7 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public static class ContextExtensions
 	{
-		public static double ToPixels(this Context self, double dp) => dp * Density(self);
+		public static float ToPixels(this Context self, double dp) => (float)(dp * Density(self));
 
 		public static double FromPixels(this Context self, double pixels) => pixels / Density(self);
 

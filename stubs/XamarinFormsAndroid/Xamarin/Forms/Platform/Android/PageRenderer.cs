@@ -10,6 +10,11 @@ namespace Xamarin.Forms.Platform.Android
 		{
 		}
 
+		// The older form without a context takes the one Forms.Init was given.
+		public PageRenderer() : base(Forms.Context)
+		{
+		}
+
 		protected override void OnAttachedToWindow()
 		{
 			base.OnAttachedToWindow();

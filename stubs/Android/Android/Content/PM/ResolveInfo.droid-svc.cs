@@ -1,0 +1,8 @@
+// Stand-in for Mono.Android's Android.Content.PM.ResolveInfo (members added by droid-svc): the activity that takes the intent.
+namespace Android.Content.PM
+{
+	public partial class ResolveInfo
+	{
+		public ActivityInfo ActivityInfo { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+// Stand-in for Mono.Android's Android.Views.ViewGroup (members added by droid-svc): the setter form of ClipChildren.
+namespace Android.Views
+{
+	public abstract partial class ViewGroup
+	{
+		public void SetClipChildren(bool clipChildren) => ClipChildren = clipChildren;
+	}
+}
