@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
+using System.IO;
 using Ralmetra.Api.Auth.Interfaces;
 using Ralmetra.Api.Auth.Model.Models;
 using Ralmetra.Core.Comm.Client.Http.Security;
@@ -12,6 +13,8 @@ using Ralmetra.Mobile.Common.Helpers;
 using Ralmetra.Mobile.Common.Platform;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.LegacyDB;
+using Ralmetra.Mobile.Db.Migrator;
 using Ralmetra.Mobile.Sync.Connection;
 using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.Mobile.Sync.Extensions;
@@ -51,7 +54,8 @@ public abstract class CountryService : ICountryService
             return false;
         }
 
-        return CountryConvert.FromIsoCode(IsoLanguageCode)
+        // A country the older app stored counts before the device language.
+        return GetExistingCountry().Else(() => CountryConvert.FromIsoCode(IsoLanguageCode))
             .Match(
                 country =>
                 {
@@ -121,6 +125,35 @@ public abstract class CountryService : ICountryService
             this.LogWarning("Unable to resolve server address will use value from config", e);
             SslCoreWrapper.CertificateServerName = AppConstants.SyncFallbackAddress;
             return GeneralError(e);
+        }
+    }
+
+    /// <summary>
+    /// The country an earlier installation already chose, if the platform can find one.
+    /// </summary>
+    protected virtual Option<Country> GetExistingCountry() => Option.None<Country>();
+
+    /// <summary>
+    /// The country in the Config table of the older app's configuration database (conf.db3) in
+    /// the folder; None when there is no such database, table or known country.
+    /// </summary>
+    protected static Option<Country> CountryFromLegacyDb(string folder)
+    {
+        var dbPath = Path.Combine(folder, ConfDatabaseMigrator.ConfDbName);
+        if (!File.Exists(dbPath))
+        {
+            return Option.None<Country>();
+        }
+
+        var sqlite = SqliteService.Instance;
+        var reader = new ConfigReader();
+        using (var connection = sqlite.OpenDatabase(dbPath))
+        {
+            var country = sqlite.TableExists(connection, reader.TableName)
+                ? reader.Read(connection).SomeNotNull().FlatMap(config => config.Country.SomeNotNull()).FlatMap(CountryConvert.FromIsoCode)
+                : Option.None<Country>();
+            sqlite.CloseDatabase(connection);
+            return country;
         }
     }
 

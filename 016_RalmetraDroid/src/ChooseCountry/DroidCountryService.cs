@@ -6,6 +6,7 @@ using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Sync;
 using Optional;
+using Ralmetra.Mobile.I18n;
 
 namespace Ralmetra.Droid.ChooseCountry
 {

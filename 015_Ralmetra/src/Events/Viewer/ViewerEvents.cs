@@ -1,0 +1,38 @@
+using Ralmetra.Core.Utils.Client;
+
+namespace Ralmetra.Events.Viewer
+{
+    /// <summary>
+    /// Requests the reader's page gets from outside its view model (gestures, keys).
+    /// </summary>
+    public static partial class ViewerEvents
+    {
+        /// <summary>
+        /// A pinch outwards: the text grows by one font size step.
+        /// </summary>
+        public class IncreaseFontSize
+        {
+            private static readonly IncreaseFontSize Instance = new();
+
+            private IncreaseFontSize()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
+
+        /// <summary>
+        /// A pinch inwards: the text shrinks by one font size step.
+        /// </summary>
+        public class DecreaseFontSize
+        {
+            private static readonly DecreaseFontSize Instance = new();
+
+            private DecreaseFontSize()
+            {
+            }
+
+            public static void Publish() => EventsHub.Publish(Instance);
+        }
+    }
+}
