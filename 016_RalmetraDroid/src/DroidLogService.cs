@@ -191,22 +191,22 @@ namespace Ralmetra.Droid
 
             switch (level)
             {
-                case BaseLogService.LogLevel.D:
+                case BaseLogService.LogLevel.Debug:
                     global::Android.Util.Log.Debug(_appName, message);
                     _crashlyticsClient.Log(message);
                     break;
 
-                case BaseLogService.LogLevel.W:
+                case BaseLogService.LogLevel.Warn:
                     global::Android.Util.Log.Warn(_appName, message);
                     _crashlyticsClient.Log(message);
                     break;
 
-                case BaseLogService.LogLevel.E:
+                case BaseLogService.LogLevel.Error:
                     global::Android.Util.Log.Error(_appName, message);
                     _crashlyticsClient.Log(message);
                     break;
 
-                case BaseLogService.LogLevel.I:
+                case BaseLogService.LogLevel.Trace:
                     global::Android.Util.Log.Info(_appName, message);
                     _crashlyticsClient.Log(message);
                     break;

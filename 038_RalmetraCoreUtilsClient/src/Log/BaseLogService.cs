@@ -27,4 +27,11 @@ public abstract class BaseLogService : Ralmetra.Kindle.Utils.Client.Log.BaseLogS
         Report(target, e, additionalInfo);
 
     public virtual void Report(string tag, Exception e, string additionalInfo) => Error(tag, additionalInfo, e);
+
+    /// <summary>
+    /// The Kindle client sets the user through this instance member; it goes on to the subclass's own user hook.
+    /// </summary>
+    public override void SetUserId(string userId) => ApplyUserId(userId);
+
+    protected abstract void ApplyUserId(string userId);
 }
