@@ -227,19 +227,19 @@ namespace Ralmetra.Droid.Background
         {
             switch (requestedSyncType)
             {
-                case SyncType.SyncAll:
+                case SyncType.All:
                     _syncRequestQueue.Enqueue(SyncRequest.SyncAllRequest(requestId));
                     break;
-                case SyncType.SyncShelvesAndTrash:
+                case SyncType.ShelvesAndTrash:
                     _syncRequestQueue.Enqueue(SyncRequest.SyncShelvesAndTrashRequest(requestId));
                     break;
-                case SyncType.SyncRatings:
+                case SyncType.Ratings:
                     _syncRequestQueue.Enqueue(SyncRequest.SyncRatingsRequest(requestId));
                     break;
-                case SyncType.SyncMeta:
+                case SyncType.PublicationsMeta:
                     _syncRequestQueue.Enqueue(SyncRequest.SyncMetaRequest(requestId));
                     break;
-                case SyncType.SyncTextFragments:
+                case SyncType.TextFragments:
                     if (Guid.TryParse(requestedLocalId, out var localId))
                     {
                         _syncRequestQueue.Enqueue(SyncRequest.SyncTextFragmentsRequest(localId, requestId));

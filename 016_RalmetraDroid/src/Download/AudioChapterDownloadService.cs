@@ -220,8 +220,8 @@ namespace Ralmetra.Droid.Download
 		/// <inhertdoc/>
 		public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
 		{
-			this.LogTrace($"OnStartCommand action: {Option.SomeNotNull(intent).Map(_ => _.Action).ValueOr(string.Empty)}");
-			Option.SomeNotNull(intent)
+			this.LogTrace($"OnStartCommand action: {intent.SomeNotNull().Map(_ => _.Action).ValueOr(string.Empty)}");
+			intent.SomeNotNull()
 				.Where(_ => !string.IsNullOrEmpty(_.Action))
 				.MatchSome(startIntent =>
 					{
@@ -549,7 +549,7 @@ namespace Ralmetra.Droid.Download
 			notificationBuilder.SetContentTitle(title);
 			notificationBuilder.SetContentText(subTitle.ValueOr(string.Empty));
 
-			Option.SomeNotNull(contentIntent).MatchSome(intent => notificationBuilder.SetContentIntent(intent));
+			contentIntent.SomeNotNull().MatchSome(intent => notificationBuilder.SetContentIntent(intent));
 
 			var notificationIntent = BreakDownloadIntent(Application.Context);
 			notificationBuilder.AddAction(0, StringResources.Cancel, notificationIntent);

@@ -322,9 +322,9 @@ namespace Ralmetra.Droid.Download
 
                     ReplacePublicationSubscription(publication.RemoteId, () =>
                     {
-                        // emitInitial makes the notification show the current progress at once
+                        // pushNow makes the notification show the current progress at once
                         // instead of waiting for the first change.
-                        return publication.ObserveForChange(x => x.DownloadProgress, emitInitial: true)
+                        return publication.ObserveForChange(x => x.DownloadProgress, pushNow: true)
                             .Subscribe(_ =>
                             {
                                 UpdateProgress((int)publication.RemoteId, publication.Title, publication.DownloadProgress);
@@ -389,7 +389,7 @@ namespace Ralmetra.Droid.Download
                     // Samples share the publication subscription map, keyed by remote id.
                     ReplacePublicationSubscription(sample.RemoteId, () =>
                     {
-                        return sample.ObserveForChange(x => x.DownloadProgress, emitInitial: true)
+                        return sample.ObserveForChange(x => x.DownloadProgress, pushNow: true)
                             .Subscribe(progress =>
                             {
                                 UpdateProgress((int)sample.RemoteId, sample.Title, sample.DownloadProgress);

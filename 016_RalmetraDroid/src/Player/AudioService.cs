@@ -743,7 +743,7 @@ namespace Ralmetra.Droid.Player
             {
                 _playbackService.StopSkipping();
             }
-            else if (_playbackService.State == PlayerState.Play)
+            else if (_playbackService.State == PlayerState.Playing)
             {
                 var controlsPause = TransportControls;
                 controlsPause.MatchSome(controls => controls.Pause());
@@ -847,9 +847,9 @@ namespace Ralmetra.Droid.Player
                             // The list starts at the file of the saved position. For example, a
                             // list built on file 1 with a saved position in file 4 is re-pointed
                             // to file 4. If no file numbered 4 exists, it stays on file 1.
-                            return audioList.CurrentAudioFile.Number != position.Mp3FileIndex
-                                ? audioList.With(audioList.Audiobook, audioList.AudioFiles.FirstOrDefault(x => x.Number == position.Mp3FileIndex) ?? audioList.CurrentAudioFile)
-                                : audioList;
+                            if (audioList.CurrentAudioFile.Number != position.Mp3FileIndex)
+                                audioList.ChangeAudioFile(audioList.AudioFiles.FirstOrDefault(x => x.Number == position.Mp3FileIndex) ?? audioList.CurrentAudioFile);
+                            return audioList;
                         },
                         () => audioList))
                 .SelectMany(audioList => _playbackService.InitializeAudioList(audioList))
@@ -916,17 +916,10 @@ namespace Ralmetra.Droid.Player
                 _albumArt.MatchNone(UpdateCover);
             }
 
-            // An error state tears down observation and stops the service.
-            if (_playbackService.State == PlayerState.Error)
-            {
-                StopObserve();
-                return;
-            }
-
             // A failure during a switch between publications is expected and ignored. Otherwise
             // the error is published and handling continues below, so state, notification and
             // metadata are still refreshed.
-            if (_playbackService.State == PlayerState.Fail)
+            if (_playbackService.State == PlayerState.Faulted)
             {
                 if (_isSwitchingAudioContent)
                 {
@@ -1057,7 +1050,7 @@ namespace Ralmetra.Droid.Player
                     {
                         _loadCoverSubscription.Disposable = _tempFileDownloadService.DownloadedStream
                             .Where(request => _playbackService.CurrentSample
-                                .Map(s => s.CoverUri == request.DownloadUrl)
+                                .Map(s => s.CoverUri.ToString() == request.DownloadUrl)
                                 .ValueOr(false))
                             .Subscribe(
                                 _ => UpdateCover());
@@ -1103,7 +1096,7 @@ namespace Ralmetra.Droid.Player
                         {
                             _loadCoverSubscription.Disposable = _tempFileDownloadService.DownloadedStream
                                 .Where(request => _playbackService.CurrentSample
-                                    .Map(s => s.CoverUri == request.DownloadUrl)
+                                    .Map(s => s.CoverUri.ToString() == request.DownloadUrl)
                                     .ValueOr(false))
                                 .Subscribe(
                                     _ => UpdateCover());
@@ -1410,9 +1403,9 @@ namespace Ralmetra.Droid.Player
                     var publication = publicationOption.ValueOrFailure();
                     var status = _mediaPublicationOpenHandler.GetPublicationStatus(publication);
 
-                    // Only a publication with Ok status is opened. Any other status is reported as
+                    // Only a publication with CanBeOpened status is opened. Any other status is reported as
                     // a session error through OpenMediaError.
-                    if (status == CarPublicationStatus.Ok)
+                    if (status == CarPublicationStatus.CanBeOpened)
                     {
                         // Set before opening, so the Fail and paused states produced while the old
                         // content is torn down are not reported.
@@ -1435,7 +1428,7 @@ namespace Ralmetra.Droid.Player
                 // Returns only when both conditions hold. A failed player after init, or an
                 // uninitialized app without a failure, still gets Play.
                 if (!_appIniter.IsAppInitialized &&
-                    _playbackService.State == PlayerState.Fail)
+                    _playbackService.State == PlayerState.Faulted)
                 {
                     return;
                 }

@@ -9,6 +9,7 @@ using Ralmetra.Player;
 using Optional;
 using Optional.Collections;
 using Xamarin.Essentials;
+using PermissionStatus = Microsoft.Maui.ApplicationModel.PermissionStatus;
 
 namespace Ralmetra.Droid.Player
 {

@@ -68,11 +68,11 @@ namespace Ralmetra.Droid.Player
 
             // Skip actions are advertised only when a neighbouring file exists, so the controls
             // never offer a dead button.
-            if (audioList.HasNextFile)
+            if (audioList.HasNextFile())
             {
                 actions |= PlaybackStateCompat.ActionSkipToNext;
             }
-            if (audioList.HasPreviousFile)
+            if (audioList.HasPreviousFile())
             {
                 actions |= PlaybackStateCompat.ActionSkipToPrevious;
             }
@@ -111,7 +111,7 @@ namespace Ralmetra.Droid.Player
         {
             // True when exactly one of next/previous exists; with both or neither the order stays
             // backward, forward.
-            return !audioList.HasNextFile && audioList.HasPreviousFile || audioList.HasNextFile && !audioList.HasPreviousFile;
+            return !audioList.HasNextFile() && audioList.HasPreviousFile() || audioList.HasNextFile() && !audioList.HasPreviousFile();
         }
     }
 }
