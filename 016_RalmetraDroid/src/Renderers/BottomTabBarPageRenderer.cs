@@ -19,6 +19,8 @@ using AView = Android.Views.View;
 using Color = Android.Graphics.Color;
 using ResourceManager = Xamarin.Forms.Platform.Android.ResourceManager;
 using BottomNavigationViewEx = Com.Ittianyu.Bottomnavigationviewex.BottomNavigationViewEx;
+using IPageController = Microsoft.Maui.Controls.IPageController;
+using Page = Microsoft.Maui.Controls.Page;
 
 [assembly: ExportRenderer(typeof(BottomTabBarPage), typeof(BottomTabBarPageRenderer))]
 

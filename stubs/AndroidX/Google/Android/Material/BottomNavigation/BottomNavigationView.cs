@@ -23,7 +23,9 @@ namespace Google.Android.Material.BottomNavigation
 
 		public Drawable ItemBackground { get; set; }
 
-		public IMenuItem SelectedItem { get; private set; }
+		public IMenu Menu { get; } = new BottomNavigationMenu();
+
+		public IMenuItem SelectedItem => ((BottomNavigationMenu)Menu).CheckedItem;
 
 		public void SetOnNavigationItemSelectedListener(IOnNavigationItemSelectedListener listener) => _selectedListener = listener;
 
@@ -38,7 +40,7 @@ namespace Google.Android.Material.BottomNavigation
 			}
 			else if (_selectedListener == null || _selectedListener.OnNavigationItemSelected(item))
 			{
-				SelectedItem = item;
+				item.SetChecked(true);
 			}
 		}
 

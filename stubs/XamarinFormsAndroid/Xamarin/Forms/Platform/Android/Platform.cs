@@ -27,6 +27,37 @@ namespace Xamarin.Forms.Platform.Android
 			return renderer;
 		}
 
+		// The app's own controls are MAUI elements: their renderers are kept here, made the same way.
+		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Microsoft.Maui.Controls.VisualElement, IVisualElementRenderer> _mauiRenderers =
+			new System.Runtime.CompilerServices.ConditionalWeakTable<Microsoft.Maui.Controls.VisualElement, IVisualElementRenderer>();
+
+		public static IVisualElementRenderer GetRenderer(Microsoft.Maui.Controls.VisualElement bindable) =>
+			bindable != null && _mauiRenderers.TryGetValue(bindable, out var renderer) ? renderer : null;
+
+		public static void SetRenderer(Microsoft.Maui.Controls.VisualElement bindable, IVisualElementRenderer value)
+		{
+			_mauiRenderers.Remove(bindable);
+			if (value != null)
+				_mauiRenderers.Add(bindable, value);
+		}
+
+		public static IVisualElementRenderer CreateRendererWithContext(Microsoft.Maui.Controls.VisualElement element, Context context)
+		{
+			var rendererType = Registrar.Registered.GetHandlerTypeForObject(element);
+			var renderer = rendererType != null && typeof(IMauiElementRenderer).IsAssignableFrom(rendererType)
+				? (IMauiElementRenderer)Activator.CreateInstance(rendererType, context)
+				: new DefaultMauiRenderer(context);
+			renderer.SetMauiElement(element);
+			return (IVisualElementRenderer)renderer;
+		}
+
+		internal class DefaultMauiRenderer : VisualElementRenderer<Microsoft.Maui.Controls.VisualElement>
+		{
+			public DefaultMauiRenderer(Context context) : base(context)
+			{
+			}
+		}
+
 		// The renderer of an element no exported renderer stands for: a view group of its children.
 		internal class DefaultRenderer : VisualElementRenderer<VisualElement>
 		{

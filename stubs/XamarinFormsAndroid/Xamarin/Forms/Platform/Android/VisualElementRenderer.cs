@@ -9,7 +9,13 @@ using AView = Android.Views.View;
 
 namespace Xamarin.Forms.Platform.Android
 {
-	public abstract class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer, IEffectControlProvider
+	// A renderer that takes a MAUI element (the app's own controls).
+	internal interface IMauiElementRenderer
+	{
+		void SetMauiElement(Microsoft.Maui.Controls.VisualElement element);
+	}
+
+	public abstract class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer, IEffectControlProvider, IMauiElementRenderer
 		where TElement : class
 	{
 		VisualElementTracker _tracker;
@@ -75,6 +81,13 @@ namespace Xamarin.Forms.Platform.Android
 		}
 
 		void IVisualElementRenderer.SetElement(VisualElement element)
+		{
+			if (!(element is TElement typed))
+				throw new ArgumentException($"Element is not of type {typeof(TElement)}", nameof(element));
+			SetElement(typed);
+		}
+
+		void IMauiElementRenderer.SetMauiElement(Microsoft.Maui.Controls.VisualElement element)
 		{
 			if (!(element is TElement typed))
 				throw new ArgumentException($"Element is not of type {typeof(TElement)}", nameof(element));
@@ -157,6 +170,8 @@ namespace Xamarin.Forms.Platform.Android
 					notifier.PropertyChanged -= OnElementPropertyChanged;
 				if (Element is VisualElement formsElement && Platform.GetRenderer(formsElement) == this)
 					Platform.SetRenderer(formsElement, null);
+				else if (Element is Microsoft.Maui.Controls.VisualElement mauiElement && Platform.GetRenderer(mauiElement) == this)
+					Platform.SetRenderer(mauiElement, null);
 			}
 
 			base.Dispose(disposing);
