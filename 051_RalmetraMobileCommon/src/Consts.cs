@@ -45,5 +45,10 @@ namespace Ralmetra.Mobile.Common
         /// Namespace of the reader's own files (css, scripts) embedded in the app.
         /// </summary>
         public const string ResourceNamespace = "Ralmetra.Resources";
+
+        /// <summary>
+        /// User id the crash and error reports carry while no user is signed in.
+        /// </summary>
+        public const string AnonymousUserName = "anonymous";
     }
 }

@@ -3,7 +3,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Events.AppEvents;
+using static Ralmetra.Events.AppEvents;
 using Ralmetra.Events.MainView;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;

@@ -1,7 +1,7 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using Ralmetra.Core.Utils.Client;
-using Ralmetra.Mobile.Common.Requests.AppRequests;
+using static Ralmetra.Mobile.Common.Requests.AppRequests;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Domain.Publications;
@@ -33,7 +33,7 @@ namespace Ralmetra.Handlers
                 if (initer.IsAppInitialized)
                 {
                     var viewerFontCache = IoCContainer.Instance.Resolve<IViewerFontCache>();
-                    await viewerFontCache.Refresh(refreshOnlyAlreadyCachedFonts: true);
+                    await viewerFontCache.Refresh(force: true);
                 }
                 
             }).Subscribe();

@@ -6,7 +6,7 @@ using Ralmetra.Dialogs;
 using Ralmetra.Log;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Common;
-using Ralmetra.Mobile.Common.Events.DomainEvents;
+using static Ralmetra.Mobile.Common.Events.DomainEvents;
 using Ralmetra.Mobile.IoC;
 using static Ralmetra.Mobile.Common.Consts;
 

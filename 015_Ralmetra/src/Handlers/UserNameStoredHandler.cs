@@ -29,7 +29,7 @@ namespace Ralmetra.Handlers
             }
             else
             {
-                IoCContainer.Instance.Resolve<IKeyProvider>().ProvideKey(publicationKey: true);
+                IoCContainer.Instance.Resolve<IKeyProvider>().ProvideKey(true);
             }
         }
     }

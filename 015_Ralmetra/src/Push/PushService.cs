@@ -24,6 +24,7 @@ using Ralmetra.Properties;
 using Optional;
 using Optional.Unsafe;
 using AppCenter = Microsoft.AppCenter.AppCenter;
+using IDeviceInfo = Ralmetra.Mobile.Common.IDeviceInfo;
 
 namespace Ralmetra.Push;
 
@@ -252,7 +253,7 @@ public abstract class PushService : IPushService
         }
 
         // Sync requests leave before validation and are never shown as notifications.
-        if (message.ActionType == PushAction.RunSynchronization)
+        if (message.ActionType == PushAction.RunSync)
         {
             HandleRunSync(message, tokenType);
             return;
@@ -281,7 +282,7 @@ public abstract class PushService : IPushService
         try
         {
             var isMsal = tokenType == PushTokenType.Msal;
-            await client.RegisterAsync(new PushRegistration(token, PlatformInfo.Os.ToDeviceOs(isMsal), PlatformInfo.DeviceKind));
+            await ((IPushRegistration)client).RegisterAsync(new PushRegistration(token, PlatformInfo.Os.ToDeviceOs(isMsal), PlatformInfo.DeviceKind));
 
             this.LogDebug("RegisterTokenOnServer token sent");
             StorePushRegistration(token, tokenType);

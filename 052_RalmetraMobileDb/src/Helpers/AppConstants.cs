@@ -52,6 +52,9 @@ namespace Ralmetra.Mobile.Common.Helpers
 
         /// <summary>Port of the configured service.</summary>
         public static int ServerPort => Server.Port;
+
+        /// <summary>No crash and usage reporting service is configured.</summary>
+        public static Optional.Option<string> AppCenterId => Optional.Option.None<string>();
         /// <summary>
         /// The support site's help page for the country: the service's /support/ page under the
         /// country's ISO code, or the general one while no country is chosen.

@@ -94,7 +94,7 @@ namespace Ralmetra.Handlers.Migration
 
                 // The remaining titles are ordered non-trashed first (false sorts before true),
                 // then by newest first download.
-                foreach (var publication in repo.GetAllPublications().AsEnumerable()
+                foreach (var publication in repo.GetAllPublications().AsEnumerable<IPublication>()
                              .Where(x => !x.IsLocalOnly && !recentlyReadPublications.Contains(x.LocalId))
                              .OrderBy(x => x.IsTrashed)
                              .ThenByDescending(x => x.FirstDownloadDate))
