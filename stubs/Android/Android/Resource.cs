@@ -1,19 +1,20 @@
-// Stand-in for Mono.Android's Android.Resource: the platform's android.R ids the head names (platform values).
+// Stand-in for Mono.Android's Android.Resource: the platform's own resource ids (android.R) the code names,
+// with the platform's values.
 namespace Android
 {
-    public partial class Resource
-    {
-        public partial class Id
-        {
-            public const int Content = 16908290;
-        }
+	public partial class Resource
+	{
+		public partial class Attribute
+		{
+			public const int ProgressBarStyleHorizontal = 0x01010078;
+			public const int SelectableItemBackground = 0x0101030e;
+			public const int StateChecked = 0x010100a0;
+			public const int StateEnabled = 0x0101009e;
+		}
 
-        public partial class Attribute
-        {
-            public const int ProgressBarStyleHorizontal = 16842872;
-            public const int StateEnabled = 16842910;
-            public const int StateChecked = 16842912;
-            public const int SelectableItemBackground = 16843534;
-        }
-    }
+		public partial class Id
+		{
+			public const int Content = 0x01020002;
+		}
+	}
 }
