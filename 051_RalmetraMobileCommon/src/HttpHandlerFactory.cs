@@ -13,6 +13,11 @@ namespace Ralmetra.Mobile.Common
 
         public abstract HttpMessageHandler ProvideHandler();
 
+        public static HttpMessageHandler CreateHandler(HttpHandlerKind kind)
+        {
+            return IoCContainer.Instance.Resolve<IHttpHandlerFactory>().ProvideHandler(kind);
+        }
+
         public static HttpClient CreateClient()
         {
             return new HttpClient(IoCContainer.Instance.Resolve<IHttpHandlerFactory>().ProvideHandler());

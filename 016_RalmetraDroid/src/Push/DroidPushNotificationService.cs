@@ -62,13 +62,13 @@ namespace Ralmetra.Droid.Push
             {
                 case PushAction.MainScreen:
                     return PrepareMainScreenIntent();
-                case PushAction.OpenWebPage:
+                case PushAction.OpenUrl:
                     return PrepareOpenUrlIntent(message);
-                case PushAction.OpenAppUrl:
+                case PushAction.OpenInAppUrl:
                     return PrepareOpenInAppUrlIntent(message);
-                case PushAction.OpenBook:
-                case PushAction.OpenCollection:
-                case PushAction.Confirm:
+                case PushAction.BookDetails:
+                case PushAction.PurchaseSubscription:
+                case PushAction.RunSync:
                     // These actions produce no intent, so Show posts no notification for them.
                     return Option.None<Intent>();
                 default:
@@ -78,7 +78,7 @@ namespace Ralmetra.Droid.Push
 
         private static Option<Intent> PrepareMainScreenIntent()
         {
-            var intent = new Intent(Context, typeof(SplashActivity));
+            var intent = new Intent(Context, typeof(MainActivity));
             intent.PutExtra("PushAction", "ralmetra.android.main.PUSH_TO_MAIN_SCREEN");
             // A unique action keeps otherwise identical intents from matching the same
             // PendingIntent, which would reuse the older extras.
@@ -96,7 +96,7 @@ namespace Ralmetra.Droid.Push
                 return Option.None<Intent>();
             }
 
-            var intent = new Intent(Context, typeof(SplashActivity));
+            var intent = new Intent(Context, typeof(MainActivity));
             intent.PutExtra("PushAction", "ralmetra.android.main.OPEN_APP_URL");
             intent.PutExtra("AppUrlParam", message.ActionParam);
             intent.SetAction(Guid.NewGuid().ToString());

@@ -93,7 +93,7 @@ namespace Ralmetra.Droid.Push
                 {
                     // The Java result has to be cast to the binding interface before use. A failed
                     // cast is caught and logged below.
-                    t.Result.SomeNotNull().Map(x => x.JavaCast<IInstanceIdResult>()).MatchSome(idResult =>
+                    t.Result.SomeNotNull().Map(x => JavaObjectExtensions.JavaCast<IInstanceIdResult>(x)).MatchSome(idResult =>
                     {
                         _instanceIdSubject.OnNext(idResult);
                     });
