@@ -23,7 +23,6 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading;
-using static Ralmetra.Crashlytics.Globals;
 using static Ralmetra.Events.AppEvents;
 using static Ralmetra.Mobile.Common.Consts;
 

@@ -69,7 +69,7 @@ public static class ActivityExtensions
   public static Option<FrameLayout> GetDecorView(this Option<Activity> activity)
   {
     var decorView = activity
-        .FlatMap(a => Option.SomeNotNull(a.Window))
+        .FlatMap(a => a.Window.SomeNotNull())
         .Map(window => (FrameLayout)window.DecorView);
 
     return decorView;

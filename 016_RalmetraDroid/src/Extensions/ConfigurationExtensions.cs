@@ -34,15 +34,15 @@ namespace Ralmetra.Droid.Extensions
                 case UiMode.NightYes:
                     // PublishIfChanged is expected to skip publishing when the theme is already
                     // the same.
-                    SystemThemeChanged.PublishIfChanged(Xamarin.Forms.OSAppTheme.Dark);
+                    SystemThemeChanged.PublishIfChanged(Microsoft.Maui.ApplicationModel.AppTheme.Dark);
                     break;
                 case UiMode.NightNo:
-                    SystemThemeChanged.PublishIfChanged(Xamarin.Forms.OSAppTheme.Light);
+                    SystemThemeChanged.PublishIfChanged(Microsoft.Maui.ApplicationModel.AppTheme.Light);
                     break;
                 // An undefined night mode maps to Unspecified rather than keeping the previous
                 // theme.
                 case UiMode.NightUndefined:
-                    SystemThemeChanged.PublishIfChanged(Xamarin.Forms.OSAppTheme.Unspecified);
+                    SystemThemeChanged.PublishIfChanged(Microsoft.Maui.ApplicationModel.AppTheme.Unspecified);
                     break;
             }
         }

@@ -114,4 +114,15 @@ public static class ViewExtensions
                 );
             });
     }
+
+    /// <summary>
+    /// Closes the on-screen keyboard that the view's window holds, through the activity's input method service.
+    /// </summary>
+    public static void HideKeyboard(this View view, Android.App.Activity activity)
+    {
+        activity.GetSystemService(Context.InputMethodService)
+            .SomeNotNull()
+            .Map(manager => (Android.Views.InputMethods.InputMethodManager)manager)
+            .MatchSome(manager => manager.HideSoftInputFromWindow(view.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None));
+    }
 }
