@@ -160,6 +160,7 @@ public class AppLoginViewModel : ViewModelBase, IAppLoginViewModel
         result.MatchSome(signInData =>
         {
             HasNavigatedFromSignIn = true;
+            AppLoginEvents.AppLoginSuccessful.Publish();
             _navigationService.ResetNavigationStack(signInData.TargetView.ValueOr(Constants.Views.MainView))
                 .Subscribe();
         });

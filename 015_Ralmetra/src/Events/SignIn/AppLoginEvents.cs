@@ -39,5 +39,16 @@ namespace Ralmetra.Events.SignIn
 
             static OperatorChooseRequested Instance = new ();
         }
+
+        /// <summary>The user signed in from the sign-in screen (the system may keep the typed login).</summary>
+        public class AppLoginSuccessful
+        {
+            AppLoginSuccessful() { }
+            public static void Publish() {
+                EventsHub.Publish(Instance);
+            }
+
+            static AppLoginSuccessful Instance = new ();
+        }
     }
 }

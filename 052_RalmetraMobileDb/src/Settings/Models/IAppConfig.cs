@@ -62,6 +62,8 @@ namespace Ralmetra.Mobile.Db.Settings.Models
 
         Option<string> PushRegistrationId { get; }
 
+        PushTokenType PushRegistrationType { get; }
+
         void UpdateLastSync(Option<DateTimeOffset> lastSync);
 
         void UpdateLastRun();

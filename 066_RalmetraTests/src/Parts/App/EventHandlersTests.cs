@@ -22,6 +22,7 @@ public class EventHandlersTests
     {
         ContainerIniter.Setup();
         ContainerIniter.RegisterCommonDependencies();
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Common.IPlatformInfo>());
         var recorder = new Lazy<Recorder>();
         IoCContainer.Instance.RegisterType<IHandleEvent>(() => recorder.Value, nameof(Recorder));
 
