@@ -14,6 +14,10 @@ public class TappableView : ContentView
     public static readonly BindableProperty CommandParameterProperty =
         BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TappableView), null);
 
+    /// <summary>When set, a tap shows no ripple (the Android head leaves the rounded ripple background off).</summary>
+    public static readonly BindableProperty DisableRippleEffectProperty =
+        BindableProperty.Create(nameof(DisableRippleEffect), typeof(bool), typeof(TappableView), false);
+
     public TappableView()
     {
         var tap = new TapGestureRecognizer();
@@ -32,5 +36,11 @@ public class TappableView : ContentView
     {
         get => GetValue(CommandParameterProperty);
         set => SetValue(CommandParameterProperty, value);
+    }
+
+    public bool DisableRippleEffect
+    {
+        get => (bool)GetValue(DisableRippleEffectProperty);
+        set => SetValue(DisableRippleEffectProperty, value);
     }
 }

@@ -5,7 +5,6 @@ using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Droid.Extensions;
 using Ralmetra.Droid.Renderers;
 using Ralmetra.Events;
-using Ralmetra.Resources.Icons;
 using Microsoft.Maui;
 using IView = Microsoft.Maui.IView;
 using Microsoft.Maui.Handlers;

@@ -179,8 +179,8 @@ namespace Ralmetra.Droid.Renderers
             }
         }
 
-        private Xamarin.Forms.Color _readingProgressBackgroundColor = Colors.White75Transparent;
-        public Xamarin.Forms.Color ReadingProgressBackgroundColor
+        private Microsoft.Maui.Graphics.Color _readingProgressBackgroundColor = Colors.White75Transparent;
+        public Microsoft.Maui.Graphics.Color ReadingProgressBackgroundColor
         {
             get => _readingProgressBackgroundColor;
             set
@@ -195,8 +195,8 @@ namespace Ralmetra.Droid.Renderers
             }
         }
 
-        private Xamarin.Forms.Color _readingProgressColor = Colors.RalmetraGreen;
-        public Xamarin.Forms.Color ReadingProgressColor
+        private Microsoft.Maui.Graphics.Color _readingProgressColor = Colors.RalmetraGreen;
+        public Microsoft.Maui.Graphics.Color ReadingProgressColor
         {
             get => _readingProgressColor;
             set

@@ -9,7 +9,6 @@ using Android.Widget;
 using Bumptech.Glide;
 using Bumptech.Glide.Request;
 using Bumptech.Glide.Request.Target;
-using Ralmetra.App;
 using Ralmetra.Constants;
 using Ralmetra.Controls.Effects;
 using Ralmetra.Core.Utils.Client.Extensions;
@@ -24,7 +23,6 @@ using Optional.Linq;
 using Optional.Unsafe;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Extensions = Xamarin.Forms.Internals.Extensions;
 
 namespace Ralmetra.Droid.Renderers
 {

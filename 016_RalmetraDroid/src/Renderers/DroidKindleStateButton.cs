@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Ralmetra.App;
 using Ralmetra.Constants;
 using Ralmetra.Controls.Effects;
 using Ralmetra.Core.Utils.Client.Extensions;
@@ -19,7 +18,6 @@ using Optional.Linq;
 using Optional.Unsafe;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Extensions = Xamarin.Forms.Internals.Extensions;
 
 namespace Ralmetra.Droid.Renderers
 {

@@ -9,7 +9,7 @@ namespace Ralmetra.Droid.Renderers
     /// Base renderer that exposes Element and Control as Option values, which are None while null.
     /// </summary>
     public class NativeRenderer<TView, TNativeView> : ViewRenderer<TView, TNativeView>
-        where TView : View
+        where TView : class
         where TNativeView : global::Android.Views.View
     {
         protected NativeRenderer(global::Android.Content.Context context) : base(context)

@@ -29,7 +29,7 @@ namespace Ralmetra.Droid.Renderers
         {
             base.OnElementChanged(e);
 
-            if (!e.HasNewElement())
+            if (e.NewElement == null)
             {
                 return;
             }

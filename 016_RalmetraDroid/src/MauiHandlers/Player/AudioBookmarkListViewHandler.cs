@@ -6,7 +6,7 @@ using AndroidX.RecyclerView.Widget;
 using Ralmetra.Controls;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Droid.Extensions;
-using Ralmetra.Mobile.UI.Client.Player;
+using Ralmetra.Player.Toc;
 using Microsoft.Maui.Platform;
 using Optional;
 using RecyclerView = AndroidX.RecyclerView.Widget.RecyclerView;

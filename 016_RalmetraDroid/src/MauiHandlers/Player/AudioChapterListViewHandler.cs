@@ -8,7 +8,7 @@ using AndroidX.RecyclerView.Widget;
 using Ralmetra.Controls;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Droid.Extensions;
-using Ralmetra.Mobile.UI.Client.Player;
+using Ralmetra.Player.Toc;
 using Optional;
 using Optional.Unsafe;
 using RecyclerView = AndroidX.RecyclerView.Widget.RecyclerView;

@@ -22,6 +22,7 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
 using Color = Xamarin.Forms.Color;
+using Stream = System.IO.Stream;
 
 namespace Ralmetra.Droid.Renderers.Effects
 {

@@ -14,7 +14,6 @@ using Optional.Unsafe;
 using Xamarin.Forms.Platform.Android;
 using static Ralmetra.Core.Utils.Client.Extensions.DisposableExtensions;
 using static Optional.OptionExtensions;
-using static Ralmetra.Droid.Extensions.CollectionExtensions;
 using Android.Widget;
 using Android.Runtime;
 using Android.Graphics;

@@ -14,6 +14,7 @@ using Xamarin.Forms;
 using static Ralmetra.Core.Utils.Client.Extensions.DisposableExtensions;
 using static Ralmetra.Core.Utils.Client.Extensions.OptionExtensions;
 using static Optional.Unsafe.OptionUnsafeExtensions;
+using View = Android.Views.View;
 
 namespace Ralmetra.Droid.Renderers.KindleBookshelfPublicationGrid
 {

@@ -81,6 +81,8 @@ namespace Android.Content
 		/// <summary>A drawable resource (the host registers the app's drawables by id; see Resources).</summary>
 		public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id);
 
+		public Android.Content.Res.TypedArray ObtainStyledAttributes(int[] attrs) => ObtainStyledAttributes(null, attrs, 0, 0);
+
 		public Android.Content.Res.TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes)
 			=> new Android.Content.Res.TypedArray(null);
 

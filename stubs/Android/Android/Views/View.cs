@@ -229,6 +229,7 @@ namespace Android.Views
 
 		public virtual void Invalidate() => InvalidateCount++;
 		public void PostInvalidate() => Invalidate();
+		public void Invalidate(Android.Graphics.Rect dirty) => Invalidate();
 
 		public virtual void Draw(Canvas canvas)
 		{
@@ -586,6 +587,8 @@ namespace Android.Views
 				action();
 			return true;
 		}
+
+		public bool Post(Java.Lang.IRunnable action) => Post(action.Run);
 
 		public bool PostDelayed(Action action, long delayMillis)
 		{

@@ -7,6 +7,12 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public class EditorRenderer : EditorRendererBase<FormsEditText>
 	{
+		// The obsolete form (before contexts were passed): the activity Forms was started with.
+		[System.Obsolete("Use EditorRenderer(Context)")]
+		public EditorRenderer() : this(Forms.Context)
+		{
+		}
+
 		public EditorRenderer(Context context) : base(context)
 		{
 		}

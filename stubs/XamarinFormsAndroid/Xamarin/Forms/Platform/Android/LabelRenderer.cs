@@ -8,6 +8,12 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public class LabelRenderer : ViewRenderer<Label, TextView>
 	{
+		// The obsolete form (before contexts were passed): the activity Forms was started with.
+		[System.Obsolete("Use LabelRenderer(Context)")]
+		public LabelRenderer() : this(Forms.Context)
+		{
+		}
+
 		public LabelRenderer(Context context) : base(context)
 		{
 		}

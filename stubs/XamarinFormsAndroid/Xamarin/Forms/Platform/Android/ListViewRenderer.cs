@@ -7,6 +7,12 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public class ListViewRenderer : ViewRenderer<ListView, AListView>
 	{
+		// The obsolete form (before contexts were passed): the activity Forms was started with.
+		[System.Obsolete("Use ListViewRenderer(Context)")]
+		public ListViewRenderer() : this(Forms.Context)
+		{
+		}
+
 		public ListViewRenderer(Context context) : base(context)
 		{
 		}

@@ -14,6 +14,12 @@ namespace Xamarin.Forms.Platform.Android
 		VisualElementTracker _tracker;
 		bool _disposed;
 
+		// The obsolete form (before contexts were passed): the activity Forms was started with.
+		[System.Obsolete("Use ScrollViewRenderer(Context)")]
+		public ScrollViewRenderer() : this(Forms.Context)
+		{
+		}
+
 		public ScrollViewRenderer(Context context) : base(context)
 		{
 		}
