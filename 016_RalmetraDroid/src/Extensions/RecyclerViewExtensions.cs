@@ -37,5 +37,27 @@ namespace Ralmetra.Droid.Extensions
                 recyclerView.LogDebug($"Exception occurred during removing decorations. Message {e.Message}");
             }
         }
+
+        /// <summary>
+        /// Closes every swiped-open row shown (its content slides back), except the rows whose item
+        /// view the filter rejects.
+        /// </summary>
+        public static void ResetSwipeViewHolders(this AndroidX.RecyclerView.Widget.RecyclerView recyclerView,
+            System.Func<global::Android.Views.View, bool> filter = null)
+        {
+            for (var i = 0; i < recyclerView.ChildCount; i++)
+            {
+                var child = recyclerView.GetChildAt(i);
+                if (filter != null && !filter(child))
+                {
+                    continue;
+                }
+
+                if (recyclerView.GetChildViewHolder(child) is MauiHandlers.Swipe.ISwipeableViewHolder swipeable)
+                {
+                    swipeable.ContentContainer.TranslationX = 0f;
+                }
+            }
+        }
     }
 }
