@@ -227,6 +227,20 @@ namespace Ralmetra
                 return Publication.ExternalEpub.OpenEpubEventsHandler.Instance;
             }, nameof(Publication.ExternalEpub.OpenEpubEventsHandler));
             container.RegisterType(() => new Dashboard.DashboardTabViewModel(container));
+            container.RegisterType<Kindle.Db.DataAccess.IAppConfigProvider>(() => new Kindle.AppConfigProvider(container.Resolve<ISettingsReader>(), container.Resolve<Mobile.Common.IPlatformInfo>()));
+            container.RegisterType<Kindle.Sync.Connection.IKindleConnectionSettings>(() => new Kindle.Sync.Connection.KindleConnectionSettings(container.Resolve<IConnectionSettings>()));
+            container.RegisterType<Mobile.Platform.IRalmetraNavigationService>(() => new Mobile.Platform.RalmetraNavigationService());
+            container.RegisterType<Shelf.Kindle.ConnectKindle.IConnectKindleViewModel>(() => new Shelf.Kindle.ConnectKindle.ConnectKindleViewModel(container));
+            container.RegisterType<Shelf.Kindle.PickDirectory.IPickDirectoryViewModel>(() => new Shelf.Kindle.PickDirectory.PickDirectoryViewModel(container));
+            container.RegisterType<Shelf.Kindle.SerialNumber.ISerialNumberViewModel>(() => new Shelf.Kindle.SerialNumber.SerialNumberViewModel(container));
+            container.RegisterType<Shelf.Kindle.Activation.IDeviceActivationViewModel>(() => new Shelf.Kindle.Activation.DeviceActivationViewModel(container));
+            container.RegisterType<Shelf.Kindle.DeviceRecycle.IDeviceRecycleViewModel>(() => new Shelf.Kindle.DeviceRecycle.DeviceRecycleViewModel(container));
+            container.RegisterType<Shelf.Kindle.CheckConnection.ICheckConnectionViewModel>(() => new Shelf.Kindle.CheckConnection.CheckConnectionViewModel(container));
+            container.RegisterType<Shelf.Kindle.AddKindleDevice.IAddKindleDeviceViewModel>(() => new Shelf.Kindle.AddKindleDevice.AddKindleDeviceViewModel());
+            container.RegisterType<Shelf.Kindle.IConfigureKindleViewModel>(() => new Shelf.Kindle.ConfigureKindleViewModel(container));
+            container.RegisterType<Shelf.KindleFilters.IKindleFilterChipModel, Shelf.KindleFilters.KindleFilterChipModel>();
+            var kindleChipModelFactory = new System.Lazy<Shelf.KindleFilters.KindleFiltersChipModelFactory>(() => new Shelf.KindleFilters.KindleFiltersChipModelFactory());
+            container.RegisterType<Shelf.KindleFilters.IKindleFiltersChipModelFactory>(() => kindleChipModelFactory.Value);
         }
     }
 }

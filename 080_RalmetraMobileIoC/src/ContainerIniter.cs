@@ -25,6 +25,7 @@ namespace Ralmetra.Mobile.IoC
             "Ralmetra.Mobile.Domain.DomainModuleConfiguration, Ralmetra.Mobile.Domain",
             "Ralmetra.Mobile.LegacyDB.LegacyDBModuleConfiguration, Ralmetra.Mobile.LegacyDB",
             "Ralmetra.Mobile.Sync.SyncModuleConfiguration, Ralmetra.Mobile.Sync",
+            "Ralmetra.Mobile.Kindle.KindleModuleConfiguration, Ralmetra.Mobile.Kindle",
             "Ralmetra.AppModuleConfiguration, Ralmetra",
         };
 

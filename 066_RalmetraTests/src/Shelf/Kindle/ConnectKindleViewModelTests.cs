@@ -4,7 +4,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Events.Shelf.KindleEvents;
+using static Ralmetra.Events.Shelf.KindleEvents;
 using Ralmetra.Mobile.IoC.DryIoc;
 using Ralmetra.Mobile.Kindle;
 using Ralmetra.Shelf.Kindle;

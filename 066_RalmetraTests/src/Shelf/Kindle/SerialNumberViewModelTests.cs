@@ -6,7 +6,7 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Ralmetra.Events;
 using Ralmetra.Events.Shelf;
-using Ralmetra.Events.Shelf.KindleEvents;
+using static Ralmetra.Events.Shelf.KindleEvents;
 using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Db;
 using Ralmetra.Kindle.Db.Settings.Models;

@@ -12,6 +12,7 @@ using Optional;
 using Optional.Unsafe;
 using Prism.Commands;
 using Prism.Navigation;
+using IConnectivity = Ralmetra.Mobile.Sync.IConnectivity;
 
 namespace Ralmetra.Shelf.Kindle.CheckConnection;
 

@@ -19,7 +19,7 @@ namespace Ralmetra.Shelf.Kindle.CheckConnection
     /// Offline screen that retries a device action after the connection returns.
     /// </summary>
     public interface ICheckConnectionViewModel: 
-        IViewModelBase, IParallaxScreen, IParallaxResponsiveScreen
+        IViewModelBase, IParallaxScreen, IParallaxResponsiveScreen, System.IDisposable
     {
         KindleViewState ViewState { get; }
         ICommand RetryCommand { get; }

@@ -11,7 +11,7 @@ namespace Ralmetra.Shelf.Kindle.DeviceRecycle
     /// Screen that frees a device slot before activating a new one.
     /// </summary>
     public interface IDeviceRecycleViewModel : 
-        IViewModelBase, IParallaxScreen, IParallaxResponsiveScreen
+        IViewModelBase, IParallaxScreen, IParallaxResponsiveScreen, System.IDisposable
     {
         DeviceRecycleStep Step { get; }
         ICommand RecycleDeviceCommand { get; }

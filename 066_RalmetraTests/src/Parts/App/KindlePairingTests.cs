@@ -1,0 +1,145 @@
+using System.Reactive.Linq;
+using Optional;
+using Prism.Ioc;
+using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Events.Shelf;
+using Ralmetra.Kindle.Common.Platform;
+using Ralmetra.Kindle.Db;
+using Ralmetra.Kindle.Db.DataAccess;
+using Ralmetra.Kindle.Db.Publications.Model;
+using Ralmetra.Kindle.Db.Settings;
+using Ralmetra.Kindle.Domain;
+using Ralmetra.Kindle.Sync;
+using Ralmetra.Kindle.Sync.Connection;
+using Ralmetra.Kindle.Sync.Events;
+using Ralmetra.Mobile.Common.Platform;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Kindle;
+using Ralmetra.Mobile.Platform;
+using Ralmetra.Shelf.Kindle;
+using Ralmetra.Tests.Parts.Mobi;
+using StubServer;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// Kindle pairing on the phone, in the app as the Android head starts it against the book service
+/// stand-in: a temporary folder stands for the mounted Kindle.
+/// </summary>
+public class KindlePairingTests
+{
+    private const string SerialNumber = "G000K91234567890";
+    private const long BookId = 12345;
+
+    private string _folder;
+    private string _kindle;
+    private BookServer _server;
+    private IDisposable _transferService;
+
+    /// <summary>
+    /// The head's Kindle parts: the core connection (DroidContainerIniter registers it) and
+    /// Android's folder picker, where the user picks the Kindle's storage.
+    /// </summary>
+    private sealed class KindleHead : AppStartTests.AndroidHead
+    {
+        private readonly int _port;
+        private readonly string _kindle;
+
+        public KindleHead(int port, string kindle)
+        {
+            _port = port;
+            _kindle = kindle;
+        }
+
+        public override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            base.RegisterTypes(containerRegistry);
+            IoCContainer.Instance.RegisterType<IKindleCoreConnection>(() => new ServerConnection(_port));
+            IoCContainer.Instance.RegisterConstant(Mock.Of<IKindleDirectoryManager>(m => m.Pick() == Observable.Return(Option.Some(_kindle))));
+        }
+    }
+
+    private sealed class ServerConnection : CoreWrapper, IKindleCoreConnection
+    {
+        public ServerConnection(int port) : base("127.0.0.1", port, "/svc/sync/core.aspx")
+        {
+        }
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        _folder = Directory.CreateTempSubdirectory("kindle-pairing").FullName;
+        _kindle = "file://" + Directory.CreateDirectory(Path.Combine(_folder, "kindle", "documents")).Parent!.FullName;
+        Android.App.Application.DataFolder = Path.Combine(_folder, "data");
+        _ = new Android.App.Application();
+        _server = new BookServer(LocalHttpServer.FreePort(), Directory.CreateDirectory(Path.Combine(_folder, "server")).FullName, "jan", "secret");
+        AppStartTests.Start(_server, new KindleHead(_server.Port, _kindle));
+        // The platform's transfer service (058's KindleTransferService) runs the requested transfers.
+        _transferService = EventsHub.EventsStream<KindleSyncEvents.TransferRequested>()
+            .Subscribe(requested => IoCContainer.Instance.Resolve<IKindleTransferManager>().Transfer(requested.Request).Wait());
+    }
+
+    [TearDown]
+    public void TearDown()
+    {
+        _transferService.Dispose();
+        AppStartTests.Stop(_server, _folder);
+    }
+
+    private static IActionButtonInfo Button => Mock.Of<IActionButtonInfo>();
+
+    [Test]
+    public void PairingAKindleBySerialNumber_StoresTheDevice_AndASentBookIsCopiedIntoItsFolder()
+    {
+        IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
+        IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
+            config.SaveSignUpConfig("jan", "secret", 7, Core.Comm.Domain.PLAY, Option.None<string>()));
+        var wizard = IoCContainer.Instance.Resolve<IConfigureKindleViewModel>();
+        var closed = 0;
+        using var close = EventsHub.EventsStream<KindleEvents.ConfigureKindleCloseRequested>().Subscribe(_ => closed++);
+
+        using var destroy = System.Reactive.Disposables.Disposable.Create(((Ralmetra.ViewModels.IViewModelBase)wizard).Destroy);
+
+        wizard.PickDirectoryViewModel.ButtonClickCommand.Execute(Button);
+        Assert.AreEqual((int)KindleSubMenuKind.SerialNumber, wizard.ViewIndex);
+        wizard.SerialNumberViewModel.SerialNumber = SerialNumber;
+        wizard.SerialNumberViewModel.ButtonClickCommand.Execute(Button);
+
+        var settings = IoCContainer.Instance.Resolve<IKindleSettingsReader>();
+        Assert.Multiple(() =>
+        {
+            Assert.AreEqual(1, closed);
+            Assert.AreEqual(SerialNumber, settings.GetSettings(config => config.SerialNumber).ValueOr(string.Empty));
+            Assert.IsTrue(settings.GetSettings(config => config.DeviceId).Exists(id => id > 0));
+            Assert.AreEqual(_kindle, settings.GetSettings(config => config.DeviceRootPath).ValueOr(string.Empty));
+            Assert.AreEqual(SerialNumber, File.ReadAllText(Path.Combine(_kindle.Substring("file://".Length), "documents", "ralmetra_settings.dat")));
+        });
+
+        // A book of the Kindle shelf, downloaded for this Kindle, is sent to it.
+        var book = MobiBooks.RalmetraBook();
+        var bookFolder = Directory.CreateDirectory(Path.Combine(settings.GetSettings(config => config.DocumentFolder), BookId.ToString(), SerialNumber));
+        File.WriteAllBytes(Path.Combine(bookFolder.FullName, BookId + ".mobi"), book);
+        IoCContainer.Instance.Resolve<IKindleRealmFactory>().WithRealm(realm => realm.Write(() => realm.Add(new KindlePublication
+        {
+            RemoteId = BookId,
+            Title = "Lalka",
+            FileName = BookId.ToString(),
+            IsDownloaded = true,
+            ContentValue = new KindlePublicationContent { RemoteFileName = BookId + ".mobi", IsDownloaded = true }
+        })));
+        var handler = IoCContainer.Instance.Resolve<IKindleTransferHandler>();
+        var request = KindleTransferRequest.DownloadAndDelete(new[] { BookId }, Array.Empty<long>());
+        var results = new List<bool>();
+        using var transferred = handler.TransferResultStream.Subscribe(result => results.Add(result.HasValue));
+
+        handler.HandleTransfer(request);
+
+        Assert.AreEqual(new[] { true }, results);
+        Assert.IsTrue(File.Exists(Path.Combine(_kindle.Substring("file://".Length), "documents", BookId + ".azw")));
+        Assert.AreEqual(new[] { BookId }, IoCContainer.Instance.Resolve<IKindleDevice>().ListRalmetraPublications(_kindle).Select(p => p.RemoteId));
+    }
+}
