@@ -227,6 +227,9 @@ namespace Ralmetra
                 return Publication.ExternalEpub.OpenEpubEventsHandler.Instance;
             }, nameof(Publication.ExternalEpub.OpenEpubEventsHandler));
             container.RegisterType(() => new Dashboard.DashboardTabViewModel(container));
+            container.RegisterType<View>(() => new Dashboard.DashboardTabView { BindingContext = container.Resolve<Dashboard.DashboardTabViewModel>() }, Constants.Views.DashboardView);
+            container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), new[] { container.Resolve<View>(Constants.Views.DashboardView) }), Constants.Views.MainView);
+            container.RegisterType<Mobile.Sync.Connection.IConnectionLoginHandler>(() => new Mobile.Sync.Connection.ConnectionLoginHandler(container));
         }
     }
 }

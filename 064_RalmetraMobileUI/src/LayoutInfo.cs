@@ -11,6 +11,21 @@ public class LayoutInfo
 {
     private static LayoutInfo _instance;
 
+    /// <summary>
+    /// A screen whose shorter side is this wide or wider is a tablet's.
+    /// </summary>
+    private const double TabletShorterSide = 600;
+
+    /// <summary>
+    /// Width to height of a dashboard panel.
+    /// </summary>
+    private const double DashboardPanelAspectRatio = 1.6;
+
+    /// <summary>
+    /// Space beside the dashboard panels (as the dashboard pads them: phones 20, tablets 40).
+    /// </summary>
+    private readonly double _dashboardPanelSideSpace;
+
     private LayoutInfo(IScreenInfo screenInfo, ViewportOrientation orientation)
     {
         var size = screenInfo.ScaledSize;
@@ -18,6 +33,7 @@ public class LayoutInfo
         ScreenWidth = orientation == ViewportOrientation.Portrait
             ? Math.Min(size.Width, size.Height)
             : Math.Max(size.Width, size.Height);
+        _dashboardPanelSideSpace = Math.Min(size.Width, size.Height) >= TabletShorterSide ? 40 : 20;
     }
 
     public static LayoutInfo Instance =>
@@ -28,6 +44,19 @@ public class LayoutInfo
     /// Width of the screen in device-independent units.
     /// </summary>
     public double ScreenWidth { get; }
+
+    /// <summary>
+    /// A dashboard panel fills the screen's width but the space on either side, e.g. 320 on a 360
+    /// wide phone.
+    /// </summary>
+    public double DashboardPanelMaxWidth => ScreenWidth - 2 * _dashboardPanelSideSpace;
+
+    public double DashboardPanelMaxHeight => DashboardPanelMaxWidth / DashboardPanelAspectRatio;
+
+    /// <summary>
+    /// Half the side space between two panels, so the next panel shows at the edge.
+    /// </summary>
+    public double DashboardPanelSpacing => _dashboardPanelSideSpace / 2;
 
     public static void Init(ViewportOrientation orientation)
     {

@@ -4,7 +4,8 @@ using Microsoft.Maui.Controls;
 namespace Ralmetra.Controls;
 
 /// <summary>
-/// A stack with one child per item of ItemsSource, each built from ItemTemplate.
+/// A stack with one child per item of ItemsSource, each built from ItemTemplate (or the template
+/// ItemTemplate selects, when it is a selector).
 /// </summary>
 public class ItemsStack : StackLayout
 {
@@ -14,7 +15,14 @@ public class ItemsStack : StackLayout
 
     public static readonly BindableProperty ItemTemplateProperty =
         BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ItemsStack), null,
-            propertyChanged: (b, _, v) => BindableLayout.SetItemTemplate(b, (DataTemplate)v));
+            propertyChanged: (b, _, v) =>
+            {
+                // A template selector goes to the layout as its selector, one template per item.
+                if (v is DataTemplateSelector selector)
+                    BindableLayout.SetItemTemplateSelector(b, selector);
+                else
+                    BindableLayout.SetItemTemplate(b, (DataTemplate)v);
+            });
 
     public IEnumerable ItemsSource
     {

@@ -1,5 +1,9 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using Microsoft.Maui.Controls;
+using Optional;
+using Prism.Navigation;
+using Ralmetra.Navigation;
 
 namespace Ralmetra.Main
 {
@@ -7,10 +11,14 @@ namespace Ralmetra.Main
     /// The main screen: a tabbed page whose tabs (dashboard, catalogue, shelves, search, menu)
     /// are the MainScreenTab pages, in the order of MainScreenTab's values. The tab the view model
     /// shows is the current page, and a tab the user picks becomes the view model's current tab.
+    /// The tab views are hosted as the content of the tab pages: the shown one is the current view
+    /// (for the app's lifecycle), is told it was navigated to with the parameters of the request that
+    /// showed it, and the one left that it was navigated from.
     /// </summary>
-    public class MainView : TabbedPage
+    public class MainView : TabbedPage, IViewHost
     {
         private readonly MainViewModel _viewModel;
+        private Option<View> _shownView;
 
         public MainView(MainViewModel viewModel)
         {
@@ -18,6 +26,19 @@ namespace Ralmetra.Main
             BindingContext = _viewModel = viewModel;
             _viewModel.PropertyChanged += OnViewModelPropertyChanged;
         }
+
+        /// <summary>
+        /// The main screen with the given tab views, in the order of MainScreenTab's values.
+        /// </summary>
+        public MainView(MainViewModel viewModel, IEnumerable<View> tabViews) : this(viewModel)
+        {
+            foreach (var tabView in tabViews)
+            {
+                Children.Add(new ContentPage { Content = tabView });
+            }
+        }
+
+        public Option<View> CurrentView => (CurrentPage as ContentPage)?.Content.SomeNotNull() ?? Option.None<View>();
 
         protected override void OnCurrentPageChanged()
         {
@@ -27,6 +48,11 @@ namespace Ralmetra.Main
             {
                 _viewModel.CurrentTab = (MainScreenTab)index;
             }
+
+            var parameters = _viewModel.CurrentTabParameters.ValueOr(() => new NavigationParameters());
+            _shownView.MatchSome(view => (view.BindingContext as INavigatedAware)?.OnNavigatedFrom(parameters));
+            _shownView = CurrentView;
+            _shownView.MatchSome(view => (view.BindingContext as INavigatedAware)?.OnNavigatedTo(parameters));
         }
 
         private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)

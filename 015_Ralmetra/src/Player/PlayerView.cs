@@ -2,6 +2,7 @@ using System;
 using Ralmetra.Controls;
 using Ralmetra.Controls.Converters;
 using Microsoft.Maui.Controls;
+using Label = Microsoft.Maui.Controls.Label;
 using Optional;
 
 namespace Ralmetra.Player

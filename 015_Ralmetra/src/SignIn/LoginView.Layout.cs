@@ -1,5 +1,6 @@
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Label = Microsoft.Maui.Controls.Label;
 using Ralmetra.Controls;
 using Ralmetra.Controls.Effects;
 using Ralmetra.Mobile.Localization;

@@ -1,6 +1,7 @@
 #nullable disable
 using System.Collections.Generic;
 using Ralmetra.Controls;
+using Label = Microsoft.Maui.Controls.Label;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;

@@ -1,5 +1,6 @@
 using Ralmetra.Constants;
 using Ralmetra.Controls;
+using Label = Microsoft.Maui.Controls.Label;
 using Ralmetra.Controls.Behavior.BasedOnOrientation;
 using Ralmetra.ViewModels.OnBoarding;
 using Microsoft.Maui;

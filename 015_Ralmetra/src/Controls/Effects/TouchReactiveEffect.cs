@@ -1,3 +1,4 @@
+using System.Linq;
 using Microsoft.Maui.Controls;
 
 namespace Ralmetra.Controls.Effects;
@@ -7,4 +8,18 @@ namespace Ralmetra.Controls.Effects;
 /// </summary>
 public class TouchReactiveEffect : RoutingEffect
 {
+    /// <summary>
+    /// The colour the element shows while touched; setting it gives the element this effect.
+    /// </summary>
+    public static readonly BindableProperty TouchBackgroundColorProperty =
+        BindableProperty.CreateAttached("TouchBackgroundColor", typeof(Microsoft.Maui.Graphics.Color), typeof(TouchReactiveEffect), null,
+            propertyChanged: (bindable, _, _) =>
+            {
+                if (bindable is Element element && !element.Effects.OfType<TouchReactiveEffect>().Any())
+                    element.Effects.Add(new TouchReactiveEffect());
+            });
+
+    public static Microsoft.Maui.Graphics.Color GetTouchBackgroundColor(BindableObject view) => (Microsoft.Maui.Graphics.Color)view.GetValue(TouchBackgroundColorProperty);
+
+    public static void SetTouchBackgroundColor(BindableObject view, Microsoft.Maui.Graphics.Color value) => view.SetValue(TouchBackgroundColorProperty, value);
 }

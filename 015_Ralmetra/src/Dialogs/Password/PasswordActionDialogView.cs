@@ -1,6 +1,7 @@
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Ralmetra.Controls;
+using Label = Microsoft.Maui.Controls.Label;
 using Ralmetra.Controls.Effects;
 
 namespace Ralmetra.Dialogs.Password;

@@ -69,6 +69,13 @@ public class AppStartTests
             container.RegisterConstant(Mock.Of<IDialogService>());
             container.RegisterConstant(Mock.Of<IScreenInfo>(s => s.ScaledSize == new Microsoft.Maui.Graphics.Size(400, 800)));
             container.RegisterConstant(Mock.Of<IAppOrientationService>(o => o.OrientationStream == Observable.Never<ViewportOrientation>()));
+            container.RegisterConstant<Ralmetra.Mobile.Db.Publications.IPublicationFileService>(new Ralmetra.Mobile.Db.Publications.PublicationFileService());
+            container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.Download.Cover.ICoverConverter>());
+            container.RegisterConstant(new Mock<Ralmetra.Core.Utils.Client.Log.ILogService>().Object);
+            // The dialogs, and the Kindle detection every main screen tab asks for (no Kindle attached).
+            container.RegisterConstant(Mock.Of<IRalmetraDialogService>());
+            container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Kindle.IKindleAvailabilityService>());
+            container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Kindle.IKindleDeviceDetector>());
         }
     }
 

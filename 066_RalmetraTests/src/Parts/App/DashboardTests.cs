@@ -68,7 +68,6 @@ public class DashboardTests
             container.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
                 config.SaveSignUpConfig("jan", "secret", deviceId, Domain.Ralmetra, Option.None<string>()));
             RegisterWhatTheStartLacks(container);
-            app.NavigateToInitialPage();
 
             var requestId = Guid.NewGuid();
             var synced = container.Resolve<ISyncManager>().Synchronize(SyncRequest.SyncAllRequest(requestId)).Wait();
@@ -83,20 +82,30 @@ public class DashboardTests
                 publication.UpdateLastAccess(DateTimeOffset.UtcNow.Some());
             }));
 
-            using var dashboard = (DashboardViewModel)container.Resolve<IDashboardViewModel>();
-            dashboard.OnNavigatedTo();
-            dashboard.OnBecomeActive();
+            // The stored user's start shows the main screen, whose first tab is the dashboard page (its
+            // Android layout, on a phone).
+            SetDevice(Mock.Of<Microsoft.Maui.Devices.IDeviceInfo>(d => d.Platform == Microsoft.Maui.Devices.DevicePlatform.Android
+                && d.Idiom == Microsoft.Maui.Devices.DeviceIdiom.Phone));
+            app.NavigateToInitialPage();
+            var main = (Ralmetra.Main.MainView)((NavigationPage)app.GetWindow(app).Page).CurrentPage;
+            var page = (DashboardTabView)main.CurrentView.ValueOr(() => null);
+            string Shown(Ralmetra.Controls.Effects.UiId id) => Microsoft.Maui.VisualTreeElementExtensions.GetVisualTreeDescendants(page).OfType<Label>()
+                .Single(label => Ralmetra.Controls.Effects.Automation.GetUiId(label) == id).Text;
 
             Assert.Multiple(() =>
             {
-                Assert.AreEqual((StringResources.DustOnShelves, StringResources.FindTimeToRead), (dashboard.HeaderTitle, dashboard.HeaderValue));
-                Assert.AreEqual(new[] { book.Title }, dashboard.LastReadItems.Select(model => model.Title).ToArray());
-                Assert.IsTrue(dashboard.HasLastReadItems);
-                Assert.AreEqual(new[] { PanelAction.OpenCatalogue, PanelAction.PriceList }, Actions(dashboard.Panels));
+                Assert.AreEqual((StringResources.DustOnShelves, StringResources.FindTimeToRead),
+                    (Shown(Ralmetra.Controls.Effects.UiId.HeaderTitleLabel), Shown(Ralmetra.Controls.Effects.UiId.HeaderValueLabel)));
+                Assert.AreEqual(new[] { book.Title },
+                    page.FindByName<Ralmetra.Controls.FastListView>("LastReadList").ItemsSource.Cast<IPublicationModel>().Select(model => model.Title).ToArray());
+                Assert.IsTrue(page.FindByName<VisualElement>("LastReadGrid").IsVisible);
+                Assert.AreEqual(new[] { PanelAction.OpenCatalogue, PanelAction.PriceList },
+                    Actions(page.FindByName<Ralmetra.Controls.ItemsStack>("PanelsStack").Children.Select(panel => (IDashboardPanelModel)((BindableObject)panel).BindingContext)));
             });
         }
         finally
         {
+            SetDevice(null);
             AppStartTests.Stop(_server, folder);
         }
     }
@@ -129,6 +138,10 @@ public class DashboardTests
                 .Select(p => Mock.Of<IPublicationModel>(m => m.Publication == p && m.Title == p.Title)).ToList());
         container.RegisterConstant(models.Object);
     }
+
+    private static void SetDevice(Microsoft.Maui.Devices.IDeviceInfo device) =>
+        typeof(Microsoft.Maui.Devices.DeviceInfo).GetMethod("SetCurrent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(null, new object[] { device });
 
     private static IContainer NewContainer()
     {

@@ -1,5 +1,6 @@
 using Microsoft.Maui.Controls;
 using Ralmetra.Controls;
+using Label = Microsoft.Maui.Controls.Label;
 
 namespace Ralmetra.Tests.Parts.App;
 
