@@ -252,6 +252,9 @@ namespace Ralmetra
             container.RegisterType<Shelf.KindleFilters.IKindleFilterChipModel, Shelf.KindleFilters.KindleFilterChipModel>();
             var kindleChipModelFactory = new System.Lazy<Shelf.KindleFilters.KindleFiltersChipModelFactory>(() => new Shelf.KindleFilters.KindleFiltersChipModelFactory());
             container.RegisterType<Shelf.KindleFilters.IKindleFiltersChipModelFactory>(() => kindleChipModelFactory.Value);
+            container.RegisterType<View>(() => new Dashboard.DashboardTabView { BindingContext = container.Resolve<Dashboard.DashboardTabViewModel>() }, Constants.Views.DashboardView);
+            container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), new[] { container.Resolve<View>(Constants.Views.DashboardView) }), Constants.Views.MainView);
+            container.RegisterType<Mobile.Sync.Connection.IConnectionLoginHandler>(() => new Mobile.Sync.Connection.ConnectionLoginHandler(container));
         }
     }
 }
