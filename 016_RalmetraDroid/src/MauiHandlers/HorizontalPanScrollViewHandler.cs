@@ -21,6 +21,8 @@ using View = Android.Views.View;
 
 namespace Ralmetra.Droid.MauiHandlers;
 
+using Log = Ralmetra.Mobile.Common.Extensions.Log;
+
 /// <summary>
 /// Horizontal scroller that pans by the finger's motion and snaps to a neighbouring panel when the
 /// finger lifts.
