@@ -238,6 +238,7 @@ namespace Ralmetra
             container.RegisterType<ISampleOpenHandler>(() => new SampleOpenHandler(container.Resolve<Core.Utils.Client.Log.ILogService>(), container.Resolve<IOpenWorkflow>(), container.Resolve<Mobile.Sync.Download.Sample.ISampleDownloadService>()));
             var fileMigrationHandler = new System.Lazy<Handlers.Migration.FileMigrationHandler>(() => new Handlers.Migration.FileMigrationHandler(container));
             container.RegisterType<Handlers.Migration.IFileMigrationHandler>(() => fileMigrationHandler.Value);
+            container.RegisterType<INetworkDownloadPermissionHandler>(() => NetworkDownloadPermissionHandler.Create(container));
         }
     }
 }
