@@ -255,6 +255,7 @@ namespace Ralmetra
             container.RegisterType<View>(() => new Dashboard.DashboardTabView { BindingContext = container.Resolve<Dashboard.DashboardTabViewModel>() }, Constants.Views.DashboardView);
             container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), new[] { container.Resolve<View>(Constants.Views.DashboardView) }), Constants.Views.MainView);
             container.RegisterType<Mobile.Sync.Connection.IConnectionLoginHandler>(() => new Mobile.Sync.Connection.ConnectionLoginHandler(container));
+            container.RegisterType<INetworkDownloadPermissionHandler>(() => NetworkDownloadPermissionHandler.Create(container));
         }
     }
 }

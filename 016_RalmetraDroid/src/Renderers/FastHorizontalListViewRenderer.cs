@@ -62,7 +62,7 @@ namespace Ralmetra.Droid.Renderers
 
         protected virtual void UpdatePadding()
         {
-            RecyclerView.SetPaddingDp(Element.Padding);
+            RecyclerView.SetPaddingDp(new Xamarin.Forms.Thickness(Element.Padding.Left, Element.Padding.Top, Element.Padding.Right, Element.Padding.Bottom));
         }
         
         /// <summary>
