@@ -241,6 +241,10 @@ namespace Ralmetra
             container.RegisterType<Shelf.KindleFilters.IKindleFilterChipModel, Shelf.KindleFilters.KindleFilterChipModel>();
             var kindleChipModelFactory = new System.Lazy<Shelf.KindleFilters.KindleFiltersChipModelFactory>(() => new Shelf.KindleFilters.KindleFiltersChipModelFactory());
             container.RegisterType<Shelf.KindleFilters.IKindleFiltersChipModelFactory>(() => kindleChipModelFactory.Value);
+            container.RegisterType<Shelf.Kindle.Publication.IKindlePublicationModelFactory>(() => new Shelf.Kindle.Publication.KindlePublicationModelFactory());
+            container.RegisterType<Shelf.Kindle.IKindleBookshelfChipsViewModel>(() => new Shelf.Kindle.KindleBookshelfChipsViewModel(container));
+            container.RegisterType<Shelf.Kindle.IKindleEmptyBookshelfViewModel>(() => new Shelf.Kindle.KindleEmptyBookshelfViewModel(container));
+            container.RegisterType<Shelf.Kindle.IKindleBookshelfViewModel>(() => new Shelf.Kindle.KindleBookshelfViewModel(container));
         }
     }
 }

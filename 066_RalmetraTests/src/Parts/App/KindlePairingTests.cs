@@ -4,6 +4,7 @@ using Prism.Ioc;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Events.Shelf;
+using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Common.Platform;
 using Ralmetra.Kindle.Db;
 using Ralmetra.Kindle.Db.DataAccess;
@@ -119,7 +120,7 @@ public class KindlePairingTests
             Assert.AreEqual(SerialNumber, File.ReadAllText(Path.Combine(_kindle.Substring("file://".Length), "documents", "ralmetra_settings.dat")));
         });
 
-        // A book of the Kindle shelf, downloaded for this Kindle, is sent to it.
+        // A new book of the Kindle shelf, downloaded for this Kindle, is chosen on the shelf in Kindle mode and sent.
         var book = MobiBooks.RalmetraBook();
         var bookFolder = Directory.CreateDirectory(Path.Combine(settings.GetSettings(config => config.DocumentFolder), BookId.ToString(), SerialNumber));
         File.WriteAllBytes(Path.Combine(bookFolder.FullName, BookId + ".mobi"), book);
@@ -129,17 +130,21 @@ public class KindlePairingTests
             Title = "Lalka",
             FileName = BookId.ToString(),
             IsDownloaded = true,
+            DeviceStatusValue = (int)KindleDevicePublicationStatus.New,
             ContentValue = new KindlePublicationContent { RemoteFileName = BookId + ".mobi", IsDownloaded = true }
         })));
-        var handler = IoCContainer.Instance.Resolve<IKindleTransferHandler>();
-        var request = KindleTransferRequest.DownloadAndDelete(new[] { BookId }, Array.Empty<long>());
+        IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAccountSettings account) => account.RestoreDefaultKindleFilters());
+        using var shelf = IoCContainer.Instance.Resolve<IKindleBookshelfViewModel>();
         var results = new List<bool>();
-        using var transferred = handler.TransferResultStream.Subscribe(result => results.Add(result.HasValue));
+        using var transferred = IoCContainer.Instance.Resolve<IKindleTransferHandler>().TransferResultStream.Subscribe(result => results.Add(result.HasValue));
 
-        handler.HandleTransfer(request);
+        shelf.ToggleKindleModeCommand.Execute(null);
+        shelf.PublicationTappedCommand.Execute(shelf.Publications.Single(p => p.Publication.RemoteId == BookId));
+        shelf.SynchronizeCommand.Execute(null);
 
         Assert.AreEqual(new[] { true }, results);
         Assert.IsTrue(File.Exists(Path.Combine(_kindle.Substring("file://".Length), "documents", BookId + ".azw")));
         Assert.AreEqual(new[] { BookId }, IoCContainer.Instance.Resolve<IKindleDevice>().ListRalmetraPublications(_kindle).Select(p => p.RemoteId));
+        Assert.IsTrue(shelf.Publications.Single().IsLoadedOnDevice);
     }
 }
