@@ -20,6 +20,7 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Kindle;
 using Ralmetra.Mobile.Platform;
+using Prism;
 using Ralmetra.Shelf.Kindle;
 using Ralmetra.Tests.Parts.Mobi;
 using StubServer;
@@ -146,5 +147,48 @@ public class KindlePairingTests
         Assert.IsTrue(File.Exists(Path.Combine(_kindle.Substring("file://".Length), "documents", BookId + ".azw")));
         Assert.AreEqual(new[] { BookId }, IoCContainer.Instance.Resolve<IKindleDevice>().ListRalmetraPublications(_kindle).Select(p => p.RemoteId));
         Assert.IsTrue(shelf.Publications.Single().IsLoadedOnDevice);
+    }
+}
+
+/// <summary>
+/// The Kindle setup steps' pages from their XAML, over the app's resources.
+/// </summary>
+public class KindleStepViewsTests
+{
+    private sealed class Platform : IPlatformInitializer
+    {
+        public void RegisterTypes(IContainerRegistry containerRegistry) =>
+            IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Common.IPlatformInfo>(p => p.IsDroid));
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+        Microsoft.Maui.Controls.Application.Current = new Ralmetra.App(new Platform());
+    }
+
+    [TearDown]
+    public void TearDown() => Microsoft.Maui.Controls.Application.Current = null;
+
+    [Test]
+    public void RetryButtonOfTheCheckConnectionStep_ReportsItsClickWithTheStepsMessageAndItsText()
+    {
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.IConnectivity>(c => !c.IsConnected));
+        using var viewModel = new Ralmetra.Shelf.Kindle.CheckConnection.CheckConnectionViewModel(IoCContainer.Instance);
+        var view = new Ralmetra.Shelf.Kindle.CheckConnection.CheckConnectionView { BindingContext = viewModel };
+        var clicks = new List<Ralmetra.Mobile.Common.Events.AnalyticsEvents.LogEvent>();
+        using var analytics = EventsHub.EventsStream<Ralmetra.Mobile.Common.Events.AnalyticsEvents.LogEvent>().Subscribe(clicks.Add);
+        KindleEvents.CheckConnectionRequested.Publish(Ralmetra.Shelf.Kindle.CheckConnection.NetworkRestoredKindleAction.RecycleDevice, message: "No connection");
+
+        var retry = (Ralmetra.Controls.SimpleButton)view.FindByName("RetryButton");
+        retry.Command.Execute(retry.CommandParameter);
+
+        var click = clicks.Single(e => e.Name == "kindle_configure_view_action_clicked");
+        Assert.AreEqual("No connection", click.Parameters["title"]);
+        Assert.AreEqual(retry.Text, click.Parameters["description"]);
     }
 }
