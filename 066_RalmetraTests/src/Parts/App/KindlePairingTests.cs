@@ -164,15 +164,23 @@ public class KindleStepViewsTests
     [SetUp]
     public void SetUp()
     {
-        UiThread.Install();
-        ImmediateScheduleProvider.Instance.Init(true);
-        ContainerIniter.Setup();
-        ContainerIniter.RegisterCommonDependencies();
+        StartContainer();
         Microsoft.Maui.Controls.Application.Current = new Ralmetra.App(new Platform());
     }
 
     [TearDown]
     public void TearDown() => Microsoft.Maui.Controls.Application.Current = null;
+
+    /// <summary>
+    /// The app's container as the head starts it, with work run at once on the calling thread.
+    /// </summary>
+    internal static void StartContainer()
+    {
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+    }
 
     [Test]
     public void RetryButtonOfTheCheckConnectionStep_ReportsItsClickWithTheStepsMessageAndItsText()
@@ -190,5 +198,83 @@ public class KindleStepViewsTests
         var click = clicks.Single(e => e.Name == "kindle_configure_view_action_clicked");
         Assert.AreEqual("No connection", click.Parameters["title"]);
         Assert.AreEqual(retry.Text, click.Parameters["description"]);
+    }
+}
+
+/// <summary>
+/// The setup wizard's steps joined as the app registers them, over stand-ins of the Kindle
+/// managers.
+/// </summary>
+public class KindleWizardTests
+{
+    private const string RootPath = "file:///kindle";
+    private Mock<IKindleUserManager> _userManager;
+    private Mock<IKindleActivationWorkflow> _activation;
+    private Mock<IKindleSerialNumberManager> _serialNumbers;
+    private Mock<IKindleRealmFactory> _kindleRealm;
+    private IConfigureKindleViewModel _wizard;
+
+    [SetUp]
+    public void SetUp()
+    {
+        KindleStepViewsTests.StartContainer();
+        _userManager = new Mock<IKindleUserManager>();
+        _activation = new Mock<IKindleActivationWorkflow>();
+        _serialNumbers = new Mock<IKindleSerialNumberManager>();
+        _kindleRealm = new Mock<IKindleRealmFactory>();
+        var container = IoCContainer.Instance;
+        container.RegisterConstant(_userManager.Object);
+        container.RegisterConstant(_activation.Object);
+        container.RegisterConstant(_serialNumbers.Object);
+        container.RegisterConstant(_kindleRealm.Object);
+        container.RegisterConstant(Mock.Of<IAppConfigProvider>(p => p.UserName == Option.Some("jan") && p.Password == Option.Some("secret")));
+        container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.IConnectivity>(c => c.IsConnected));
+        _serialNumbers.Setup(m => m.StoreSerialNumberInFile(RootPath, It.IsAny<Ralmetra.Kindle.Common.Data.KindleDeviceSerialNumber>()))
+            .Returns(Option.Some(RootPath + "/documents/ralmetra_settings.dat"));
+        _wizard = container.Resolve<IConfigureKindleViewModel>();
+    }
+
+    [TearDown]
+    public void TearDown() => ((Ralmetra.ViewModels.IViewModelBase)_wizard).Destroy();
+
+    private static Core.Comm.Packets.Responses.Unlimited.ActivationUnlimitedResponse Activated() => new() { DeviceId = 3 };
+
+    private void EnterSerialNumber(string serialNumber)
+    {
+        _wizard.SerialNumberViewModel.SetPath(RootPath);
+        _wizard.SerialNumberViewModel.SerialNumber = serialNumber;
+        _wizard.SerialNumberViewModel.ButtonClickCommand.Execute(Mock.Of<IActionButtonInfo>());
+    }
+
+    [Test]
+    public void ActivationWithoutNetwork_ShowsTheCheckConnectionStep_WhoseRetryActivatesTheKindle()
+    {
+        _userManager.SetupSequence(m => m.ActivateKindleDevice(It.IsAny<Ralmetra.Kindle.Common.Data.KindleDeviceSerialNumber>(), "jan", "secret"))
+            .Returns(Option.None<Core.Comm.Packets.Responses.Unlimited.ActivationUnlimitedResponse, DeviceActivationError>(DeviceActivationError.NoNetworkAvailable))
+            .Returns(Option.Some<Core.Comm.Packets.Responses.Unlimited.ActivationUnlimitedResponse, DeviceActivationError>(Activated()));
+
+        EnterSerialNumber("G000K91234567890");
+        Assert.AreEqual((int)KindleSubMenuKind.CheckConnection, _wizard.ViewIndex);
+        _activation.Verify(a => a.Activate(It.IsAny<IKindleActivationPayload>()), Times.Never);
+
+        _wizard.CheckConnectionViewModel.RetryCommand.Execute(Mock.Of<IActionButtonInfo>());
+
+        _activation.Verify(a => a.Activate(It.Is<IKindleActivationPayload>(p => (string)p.SerialNumber == "G000K91234567890" && p.Response.DeviceId == 3)), Times.Once);
+    }
+
+    [Test]
+    public void AnotherKindleThanTheRecordedOne_IsAddedBeforeItIsActivated()
+    {
+        _kindleRealm.Setup(f => f.UseRepository(It.IsAny<Func<IKindleSettingsRepository, Option<string>>>())).Returns(Option.Some("G000K90000000000"));
+        _userManager.Setup(m => m.ActivateKindleDevice(It.IsAny<Ralmetra.Kindle.Common.Data.KindleDeviceSerialNumber>(), "jan", "secret"))
+            .Returns(Option.Some<Core.Comm.Packets.Responses.Unlimited.ActivationUnlimitedResponse, DeviceActivationError>(Activated()));
+
+        EnterSerialNumber("G000K91234567890");
+        Assert.AreEqual((int)KindleSubMenuKind.AddDevice, _wizard.ViewIndex);
+        _userManager.Verify(m => m.ActivateKindleDevice(It.IsAny<Ralmetra.Kindle.Common.Data.KindleDeviceSerialNumber>(), It.IsAny<string>(), It.IsAny<string>()), Times.Never);
+
+        _wizard.AddKindleDeviceViewModel.AddDeviceCommand.Execute(Mock.Of<IActionButtonInfo>());
+
+        _activation.Verify(a => a.Activate(It.IsAny<IKindleActivationPayload>()), Times.Once);
     }
 }
