@@ -256,6 +256,10 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), new[] { container.Resolve<View>(Constants.Views.DashboardView) }), Constants.Views.MainView);
             container.RegisterType<Mobile.Sync.Connection.IConnectionLoginHandler>(() => new Mobile.Sync.Connection.ConnectionLoginHandler(container));
             container.RegisterType<INetworkDownloadPermissionHandler>(() => NetworkDownloadPermissionHandler.Create(container));
+            container.RegisterType<Shelf.Kindle.Publication.IKindlePublicationModelFactory>(() => new Shelf.Kindle.Publication.KindlePublicationModelFactory());
+            container.RegisterType<Shelf.Kindle.IKindleBookshelfChipsViewModel>(() => new Shelf.Kindle.KindleBookshelfChipsViewModel(container));
+            container.RegisterType<Shelf.Kindle.IKindleEmptyBookshelfViewModel>(() => new Shelf.Kindle.KindleEmptyBookshelfViewModel(container));
+            container.RegisterType<Shelf.Kindle.IKindleBookshelfViewModel>(() => new Shelf.Kindle.KindleBookshelfViewModel(container));
         }
     }
 }

@@ -4,6 +4,7 @@ using Prism.Ioc;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Events.Shelf;
+using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Common.Platform;
 using Ralmetra.Kindle.Db;
 using Ralmetra.Kindle.Db.DataAccess;
@@ -19,6 +20,7 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Kindle;
 using Ralmetra.Mobile.Platform;
+using Prism;
 using Ralmetra.Shelf.Kindle;
 using Ralmetra.Tests.Parts.Mobi;
 using StubServer;
@@ -119,7 +121,7 @@ public class KindlePairingTests
             Assert.AreEqual(SerialNumber, File.ReadAllText(Path.Combine(_kindle.Substring("file://".Length), "documents", "ralmetra_settings.dat")));
         });
 
-        // A book of the Kindle shelf, downloaded for this Kindle, is sent to it.
+        // A new book of the Kindle shelf, downloaded for this Kindle, is chosen on the shelf in Kindle mode and sent.
         var book = MobiBooks.RalmetraBook();
         var bookFolder = Directory.CreateDirectory(Path.Combine(settings.GetSettings(config => config.DocumentFolder), BookId.ToString(), SerialNumber));
         File.WriteAllBytes(Path.Combine(bookFolder.FullName, BookId + ".mobi"), book);
@@ -129,17 +131,150 @@ public class KindlePairingTests
             Title = "Lalka",
             FileName = BookId.ToString(),
             IsDownloaded = true,
+            DeviceStatusValue = (int)KindleDevicePublicationStatus.New,
             ContentValue = new KindlePublicationContent { RemoteFileName = BookId + ".mobi", IsDownloaded = true }
         })));
-        var handler = IoCContainer.Instance.Resolve<IKindleTransferHandler>();
-        var request = KindleTransferRequest.DownloadAndDelete(new[] { BookId }, Array.Empty<long>());
+        IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAccountSettings account) => account.RestoreDefaultKindleFilters());
+        using var shelf = IoCContainer.Instance.Resolve<IKindleBookshelfViewModel>();
         var results = new List<bool>();
-        using var transferred = handler.TransferResultStream.Subscribe(result => results.Add(result.HasValue));
+        using var transferred = IoCContainer.Instance.Resolve<IKindleTransferHandler>().TransferResultStream.Subscribe(result => results.Add(result.HasValue));
 
-        handler.HandleTransfer(request);
+        shelf.ToggleKindleModeCommand.Execute(null);
+        shelf.PublicationTappedCommand.Execute(shelf.Publications.Single(p => p.Publication.RemoteId == BookId));
+        shelf.SynchronizeCommand.Execute(null);
 
         Assert.AreEqual(new[] { true }, results);
         Assert.IsTrue(File.Exists(Path.Combine(_kindle.Substring("file://".Length), "documents", BookId + ".azw")));
         Assert.AreEqual(new[] { BookId }, IoCContainer.Instance.Resolve<IKindleDevice>().ListRalmetraPublications(_kindle).Select(p => p.RemoteId));
+        Assert.IsTrue(shelf.Publications.Single().IsLoadedOnDevice);
+    }
+}
+
+/// <summary>
+/// The Kindle setup steps' pages from their XAML, over the app's resources.
+/// </summary>
+public class KindleStepViewsTests
+{
+    private sealed class Platform : IPlatformInitializer
+    {
+        public void RegisterTypes(IContainerRegistry containerRegistry) =>
+            IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Common.IPlatformInfo>(p => p.IsDroid));
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        StartContainer();
+        Microsoft.Maui.Controls.Application.Current = new Ralmetra.App(new Platform());
+    }
+
+    [TearDown]
+    public void TearDown() => Microsoft.Maui.Controls.Application.Current = null;
+
+    /// <summary>
+    /// The app's container as the head starts it, with work run at once on the calling thread.
+    /// </summary>
+    internal static void StartContainer()
+    {
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        ContainerIniter.Setup();
+        ContainerIniter.RegisterCommonDependencies();
+    }
+
+    [Test]
+    public void RetryButtonOfTheCheckConnectionStep_ReportsItsClickWithTheStepsMessageAndItsText()
+    {
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.IConnectivity>(c => !c.IsConnected));
+        using var viewModel = new Ralmetra.Shelf.Kindle.CheckConnection.CheckConnectionViewModel(IoCContainer.Instance);
+        var view = new Ralmetra.Shelf.Kindle.CheckConnection.CheckConnectionView { BindingContext = viewModel };
+        var clicks = new List<Ralmetra.Mobile.Common.Events.AnalyticsEvents.LogEvent>();
+        using var analytics = EventsHub.EventsStream<Ralmetra.Mobile.Common.Events.AnalyticsEvents.LogEvent>().Subscribe(clicks.Add);
+        KindleEvents.CheckConnectionRequested.Publish(Ralmetra.Shelf.Kindle.CheckConnection.NetworkRestoredKindleAction.RecycleDevice, message: "No connection");
+
+        var retry = (Ralmetra.Controls.SimpleButton)view.FindByName("RetryButton");
+        retry.Command.Execute(retry.CommandParameter);
+
+        var click = clicks.Single(e => e.Name == "kindle_configure_view_action_clicked");
+        Assert.AreEqual("No connection", click.Parameters["title"]);
+        Assert.AreEqual(retry.Text, click.Parameters["description"]);
+    }
+}
+
+/// <summary>
+/// The setup wizard's steps joined as the app registers them, over stand-ins of the Kindle
+/// managers.
+/// </summary>
+public class KindleWizardTests
+{
+    private const string RootPath = "file:///kindle";
+    private Mock<IKindleUserManager> _userManager;
+    private Mock<IKindleActivationWorkflow> _activation;
+    private Mock<IKindleSerialNumberManager> _serialNumbers;
+    private Mock<IKindleRealmFactory> _kindleRealm;
+    private IConfigureKindleViewModel _wizard;
+
+    [SetUp]
+    public void SetUp()
+    {
+        KindleStepViewsTests.StartContainer();
+        _userManager = new Mock<IKindleUserManager>();
+        _activation = new Mock<IKindleActivationWorkflow>();
+        _serialNumbers = new Mock<IKindleSerialNumberManager>();
+        _kindleRealm = new Mock<IKindleRealmFactory>();
+        var container = IoCContainer.Instance;
+        container.RegisterConstant(_userManager.Object);
+        container.RegisterConstant(_activation.Object);
+        container.RegisterConstant(_serialNumbers.Object);
+        container.RegisterConstant(_kindleRealm.Object);
+        container.RegisterConstant(Mock.Of<IAppConfigProvider>(p => p.UserName == Option.Some("jan") && p.Password == Option.Some("secret")));
+        container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.IConnectivity>(c => c.IsConnected));
+        _serialNumbers.Setup(m => m.StoreSerialNumberInFile(RootPath, It.IsAny<Ralmetra.Kindle.Common.Data.KindleDeviceSerialNumber>()))
+            .Returns(Option.Some(RootPath + "/documents/ralmetra_settings.dat"));
+        _wizard = container.Resolve<IConfigureKindleViewModel>();
+    }
+
+    [TearDown]
+    public void TearDown() => ((Ralmetra.ViewModels.IViewModelBase)_wizard).Destroy();
+
+    private static Core.Comm.Packets.Responses.Unlimited.ActivationUnlimitedResponse Activated() => new() { DeviceId = 3 };
+
+    private void EnterSerialNumber(string serialNumber)
+    {
+        _wizard.SerialNumberViewModel.SetPath(RootPath);
+        _wizard.SerialNumberViewModel.SerialNumber = serialNumber;
+        _wizard.SerialNumberViewModel.ButtonClickCommand.Execute(Mock.Of<IActionButtonInfo>());
+    }
+
+    [Test]
+    public void ActivationWithoutNetwork_ShowsTheCheckConnectionStep_WhoseRetryActivatesTheKindle()
+    {
+        _userManager.SetupSequence(m => m.ActivateKindleDevice(It.IsAny<Ralmetra.Kindle.Common.Data.KindleDeviceSerialNumber>(), "jan", "secret"))
+            .Returns(Option.None<Core.Comm.Packets.Responses.Unlimited.ActivationUnlimitedResponse, DeviceActivationError>(DeviceActivationError.NoNetworkAvailable))
+            .Returns(Option.Some<Core.Comm.Packets.Responses.Unlimited.ActivationUnlimitedResponse, DeviceActivationError>(Activated()));
+
+        EnterSerialNumber("G000K91234567890");
+        Assert.AreEqual((int)KindleSubMenuKind.CheckConnection, _wizard.ViewIndex);
+        _activation.Verify(a => a.Activate(It.IsAny<IKindleActivationPayload>()), Times.Never);
+
+        _wizard.CheckConnectionViewModel.RetryCommand.Execute(Mock.Of<IActionButtonInfo>());
+
+        _activation.Verify(a => a.Activate(It.Is<IKindleActivationPayload>(p => (string)p.SerialNumber == "G000K91234567890" && p.Response.DeviceId == 3)), Times.Once);
+    }
+
+    [Test]
+    public void AnotherKindleThanTheRecordedOne_IsAddedBeforeItIsActivated()
+    {
+        _kindleRealm.Setup(f => f.UseRepository(It.IsAny<Func<IKindleSettingsRepository, Option<string>>>())).Returns(Option.Some("G000K90000000000"));
+        _userManager.Setup(m => m.ActivateKindleDevice(It.IsAny<Ralmetra.Kindle.Common.Data.KindleDeviceSerialNumber>(), "jan", "secret"))
+            .Returns(Option.Some<Core.Comm.Packets.Responses.Unlimited.ActivationUnlimitedResponse, DeviceActivationError>(Activated()));
+
+        EnterSerialNumber("G000K91234567890");
+        Assert.AreEqual((int)KindleSubMenuKind.AddDevice, _wizard.ViewIndex);
+        _userManager.Verify(m => m.ActivateKindleDevice(It.IsAny<Ralmetra.Kindle.Common.Data.KindleDeviceSerialNumber>(), It.IsAny<string>(), It.IsAny<string>()), Times.Never);
+
+        _wizard.AddKindleDeviceViewModel.AddDeviceCommand.Execute(Mock.Of<IActionButtonInfo>());
+
+        _activation.Verify(a => a.Activate(It.IsAny<IKindleActivationPayload>()), Times.Once);
     }
 }
