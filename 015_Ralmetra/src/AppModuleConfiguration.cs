@@ -239,6 +239,7 @@ namespace Ralmetra
             var fileMigrationHandler = new System.Lazy<Handlers.Migration.FileMigrationHandler>(() => new Handlers.Migration.FileMigrationHandler(container));
             container.RegisterType<Handlers.Migration.IFileMigrationHandler>(() => fileMigrationHandler.Value);
             container.RegisterType<INetworkDownloadPermissionHandler>(() => NetworkDownloadPermissionHandler.Create(container));
+            SingleEventHandler.Register<Events.RuntimeEvents.SystemThemeChanged>(() => new SystemThemeChangedHandler());
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Ralmetra.Handlers
             // The system theme is applied only when the user setting is SystemDefault. An explicit
             // theme choice ignores system changes.
             if (UIThemeExtensions.FromSettingsOrDefault() == Mobile.Common.Data.UITheme.SystemDefault)
-                AppTheme.ThemeFromSystemUi(systemTheme);
+                Theme.AppTheme.ThemeFromSystemUi(systemTheme);
         }
     }
 }
