@@ -234,7 +234,6 @@ namespace Ralmetra
             container.RegisterType<IHandleEvent>(() => syncResolverHandler.Value, nameof(SyncResolverHandler));
             SingleEventHandler.Register<Mobile.Common.Events.DomainEvents.UserLoggedOut>(() => new UserLoggedOutHandler(IoCContainer.Instance));
             SingleEventHandler.Register<Mobile.Db.Events.AppConfigEvents.UserNameStored>(() => new UserNameStoredHandler());
-            SingleEventHandler.Register<Mobile.Common.Requests.AppRequests.RestartUiRequest>(() => new UiRestartHandler());
             container.RegisterType<ISampleOpenHandler>(() => new SampleOpenHandler(container.Resolve<Core.Utils.Client.Log.ILogService>(), container.Resolve<IOpenWorkflow>(), container.Resolve<Mobile.Sync.Download.Sample.ISampleDownloadService>()));
             var fileMigrationHandler = new System.Lazy<Handlers.Migration.FileMigrationHandler>(() => new Handlers.Migration.FileMigrationHandler(container));
             container.RegisterType<Handlers.Migration.IFileMigrationHandler>(() => fileMigrationHandler.Value);
@@ -260,6 +259,7 @@ namespace Ralmetra
             container.RegisterType<Shelf.Kindle.IKindleBookshelfChipsViewModel>(() => new Shelf.Kindle.KindleBookshelfChipsViewModel(container));
             container.RegisterType<Shelf.Kindle.IKindleEmptyBookshelfViewModel>(() => new Shelf.Kindle.KindleEmptyBookshelfViewModel(container));
             container.RegisterType<Shelf.Kindle.IKindleBookshelfViewModel>(() => new Shelf.Kindle.KindleBookshelfViewModel(container));
+            SingleEventHandler.Register<Events.RuntimeEvents.SystemThemeChanged>(() => new SystemThemeChangedHandler());
         }
     }
 }
