@@ -1,3 +1,4 @@
+using System;
 using AndroidX.RecyclerView.Widget;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Handlers;
@@ -56,7 +57,7 @@ public abstract class TocListViewHandler<TListView, TAdapter>: ViewHandler<TList
     /// </summary>
     protected static PropertyInfo ScrollToRequestedEventArgsItemProperty =>
         typeof(ScrollToRequestedEventArgs)
-            .GetProperty(nameof(ScrollToRequestedEventArgs.Item), BindingFlags.Instance | BindingFlags.NonPublic)!;
+            .GetProperty("Item", BindingFlags.Instance | BindingFlags.NonPublic)!;
 
     protected TocListViewHandler() : base(TocListViewPropertyMapper) { }
 
