@@ -147,7 +147,7 @@ namespace Ralmetra.Droid.Renderers
             _lastTargetItemIndex.MatchSome(ScrollToItem);
         }
 
-        public override void OnAttachedToWindow()
+        protected override void OnAttachedToWindow()
         {
             base.OnAttachedToWindow();
             _isAttached = true;
