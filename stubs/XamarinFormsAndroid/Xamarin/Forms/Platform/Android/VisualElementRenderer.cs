@@ -77,6 +77,7 @@ namespace Xamarin.Forms.Platform.Android
 			_tracker ??= new VisualElementTracker(this);
 
 			OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
+			SetContentDescription();
 			EffectControlProvider.Register(this, oldElement, element);
 		}
 
@@ -109,6 +110,26 @@ namespace Xamarin.Forms.Platform.Android
 		}
 
 		protected virtual Size MinimumSize() => new Size();
+
+		// What accessibility services read for the element: its automation name (and help text), or for
+		// a MAUI element its semantic description (and hint).
+		protected virtual void SetContentDescription()
+		{
+			string name = null, help = null;
+			switch (Element)
+			{
+				case BindableObject formsElement:
+					name = AutomationProperties.GetName(formsElement);
+					help = AutomationProperties.GetHelpText(formsElement);
+					break;
+				case Microsoft.Maui.Controls.BindableObject mauiElement:
+					name = Microsoft.Maui.Controls.SemanticProperties.GetDescription(mauiElement);
+					help = Microsoft.Maui.Controls.SemanticProperties.GetHint(mauiElement);
+					break;
+			}
+			if (!string.IsNullOrEmpty(name) || !string.IsNullOrEmpty(help))
+				ContentDescription = string.IsNullOrEmpty(help) ? name : string.IsNullOrEmpty(name) ? help : $"{name}. {help}";
+		}
 
 		protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
 		{
