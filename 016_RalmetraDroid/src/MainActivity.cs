@@ -32,6 +32,8 @@ using System.Reactive.Disposables;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Core.Utils.Client;
+using Ralmetra.Controls.Behavior;
+using Xamarin.Forms.Platform.Android;
 using Java.IO;
 using Optional;
 using Prism.Ioc;

@@ -5,7 +5,7 @@ using Xamarin.Android.Net;
 
 namespace Ralmetra.Droid.Native
 {
-  public class DroidHttpHandlerFactory : HttpHandlerFactory
+  public class DroidHttpHandlerFactory : HttpHandlerFactory, Ralmetra.Kindle.Common.IKindleHttpHandlerFactory
   {
     public override HttpMessageHandler ProvideHandler(HttpHandlerKind kind)
     {
@@ -28,5 +28,12 @@ namespace Ralmetra.Droid.Native
     {
       return new AndroidClientHandler();
     }
+
+    /// <summary>
+    /// The Kindle feature's cover downloads and remote streams go through the same native handler.
+    /// </summary>
+    public HttpClient CreateCoverDownloadClient() => new HttpClient(ProvideHandler());
+
+    public HttpMessageHandler CreateKindleRemoteStreamHandler() => ProvideHandler();
   }
 }

@@ -3,7 +3,7 @@ using Ralmetra.Mobile.Sync.Connection;
 #nullable enable
 namespace Ralmetra.Droid.Comm.Client
 {
-    public class DroidExtendedCoreConnection : ExtendedCoreConnection
+    public class DroidExtendedCoreConnection : ExtendedCoreConnection, Ralmetra.Kindle.Sync.Connection.IKindleCoreConnection
     {
         /// <summary>
         /// The port is fixed at 443. Only the host varies.
