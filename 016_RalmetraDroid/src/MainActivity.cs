@@ -488,7 +488,7 @@ namespace Ralmetra.Droid
 
 				var stopwatch = Stopwatch.StartNew();
 
-				DroidContainerIniter.RegisterNativeDependencies();
+				DroidContainerIniter.InitContainer();
 				this.LogDebug("Native dependencies registered");
 
 				stopwatch.Stop();
