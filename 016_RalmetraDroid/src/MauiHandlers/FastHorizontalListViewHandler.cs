@@ -65,7 +65,7 @@ namespace Ralmetra.Droid.MauiHandlers
         protected void UpdatePadding(THorizontalListView listView)
         {
             // Padding is given in device-independent units and converted by SetPaddingDp.
-            RecyclerView.SetPaddingDp(listView.Padding);
+            RecyclerView.SetPaddingDp(new Xamarin.Forms.Thickness(listView.Padding.Left, listView.Padding.Top, listView.Padding.Right, listView.Padding.Bottom));
         }
 
         private static void UpdateItemsSource(FastHorizontalListViewHandler<THorizontalListView> handler, THorizontalListView listView)
