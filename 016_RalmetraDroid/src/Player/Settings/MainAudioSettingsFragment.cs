@@ -79,19 +79,19 @@ namespace Ralmetra.Droid.Player.Settings
 				// left to whoever handles the event.
 				audioSettingsComponent.PlaybackSpeedLayoutClickedStream.Subscribe(_ =>
 				{
-					LEvents.Publish(PlaybackSettingUiEvent.PlaybackSpeed);
+					LEvents.Publish(PlaybackSettingUiEvent.PlaybackSpeedTapped);
 				}).DisposeWith(_uiSubscriptions);
 				audioSettingsComponent.JumpBackwardSpeedLayoutClickedStream.Subscribe(_ =>
 				{
-					LEvents.Publish(PlaybackSettingUiEvent.JumpBackward);
+					LEvents.Publish(PlaybackSettingUiEvent.JumpBackwardTapped);
 				}).DisposeWith(_uiSubscriptions);
 				audioSettingsComponent.JumpForwardSpeedLayoutClickedStream.Subscribe(_ =>
 				{
-					LEvents.Publish(PlaybackSettingUiEvent.JumpForward);
+					LEvents.Publish(PlaybackSettingUiEvent.JumpForwardTapped);
 				}).DisposeWith(_uiSubscriptions);
 				audioSettingsComponent.SleepModeLayoutClickedStream.Subscribe(_ =>
 				{
-					LEvents.Publish(PlaybackSettingUiEvent.SleepMode);
+					LEvents.Publish(PlaybackSettingUiEvent.SleepModeValueTapped);
 				}).DisposeWith(_uiSubscriptions);
 			});
 			return view;

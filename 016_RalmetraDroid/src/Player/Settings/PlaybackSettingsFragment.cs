@@ -69,7 +69,7 @@ namespace Ralmetra.Droid.Player.Settings
                 component
                     .Map(x => x.OverlayTappedStream)
                     .ValueOr(Observable.Empty<Unit>)
-                    .Subscribe(_ => EventsHub.Publish(PlaybackSettingUiEvent.AllClosing))
+                    .Subscribe(_ => EventsHub.Publish(PlaybackSettingUiEvent.BackgroundTapped))
                     .DisposeWith(_childSubscription);
 
                 ChildFragmentManager
@@ -87,7 +87,7 @@ namespace Ralmetra.Droid.Player.Settings
                 component
                     .Map(x => x.OverlayTappedStream)
                     .ValueOr(Observable.Empty<Unit>)
-                    .Subscribe(_ => EventsHub.Publish(PlaybackSettingUiEvent.AllClosing))
+                    .Subscribe(_ => EventsHub.Publish(PlaybackSettingUiEvent.BackgroundTapped))
                     .DisposeWith(_childSubscription);
 
                 ChildFragmentManager
@@ -146,7 +146,7 @@ namespace Ralmetra.Droid.Player.Settings
             // sleep mode menu is current because the next switch clears it.
             EventsHub
                 .EventsStream<SleepModeEvents.StartCountdownRequest>()
-                .Subscribe(_ => EventsHub.Publish(PlaybackSettingUiEvent.AllClosing))
+                .Subscribe(_ => EventsHub.Publish(PlaybackSettingUiEvent.BackgroundTapped))
                 .DisposeWith(_childSubscription);
 
             ShowSubMenu(sleepModeFragment);
@@ -158,7 +158,7 @@ namespace Ralmetra.Droid.Player.Settings
             component
                 .Map(x => x.OverlayTappedStream)
                 .ValueOr(Observable.Empty<Unit>)
-                .Subscribe(_ => EventsHub.Publish(PlaybackSettingUiEvent.AllClosing))
+                .Subscribe(_ => EventsHub.Publish(PlaybackSettingUiEvent.BackgroundTapped))
                 .DisposeWith(_childSubscription);
 
             // CommitAllowingStateLoss lets the switch run even after the host state was saved; the
@@ -198,7 +198,7 @@ namespace Ralmetra.Droid.Player.Settings
             component
                 .Map(x => x.OverlayTappedStream)
                 .ValueOr(Observable.Empty<Unit>)
-                .Subscribe(_ => EventsHub.Publish(PlaybackSettingUiEvent.AllClosing))
+                .Subscribe(_ => EventsHub.Publish(PlaybackSettingUiEvent.BackgroundTapped))
                 .DisposeWith(_childSubscription);
 
             ChildFragmentManager

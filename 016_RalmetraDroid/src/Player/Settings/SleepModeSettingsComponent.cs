@@ -90,7 +90,7 @@ namespace Ralmetra.Droid.Player.Settings
             _separator.MatchSome(separator => separator.SetBackgroundColor(AppTheme.Current.SeparatorLineColor.ToAndroid()));
             _hoursMinutesColon.MatchSome(hoursMinutesColon => hoursMinutesColon.SetTextColor(AppTheme.Current.PrimaryLabelTextColor.ToAndroid()));
             _minutesSecondsColon.MatchSome(minutesSecondsColon => minutesSecondsColon.SetTextColor(AppTheme.Current.PrimaryLabelTextColor.ToAndroid()));
-            _backButton.MatchSome(backButton => backButton.TintColor = AppTheme.Current.ImageButtonTintColor);
+            _backButton.MatchSome(backButton => backButton.TintColor = AppTheme.Current.ImageButtonTintColor.ToFormsColor());
             _startCountdownButton.MatchSome(startCountdownButton => startCountdownButton.SetTextColor(AppTheme.Current.RalmetraGreenButtonTextColor.ToAndroid()));
             UpdatePickerTextColor(_hoursPicker);
             UpdatePickerTextColor(_minutesPicker);

@@ -48,7 +48,7 @@ namespace Ralmetra.Droid.Player.Settings
                 // base fragment's UI subscriptions.
                 component.BackButtonClickedStream.Subscribe(_ =>
                 {
-                    EventsHub.Publish(PlaybackSettingUiEvent.BackChanged);
+                    EventsHub.Publish(PlaybackSettingUiEvent.BackButtonTapped);
                 }).DisposeWith(UiSubscriptions);
             });
 

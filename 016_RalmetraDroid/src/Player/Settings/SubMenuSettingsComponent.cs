@@ -9,6 +9,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Ralmetra.Controls;
+using Ralmetra.Droid.Extensions;
 using Ralmetra.Droid.Renderers;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Theme;
@@ -79,7 +80,7 @@ namespace Ralmetra.Droid.Player.Settings
              
              _backButton.MatchSome(backButton =>
              {
-                 backButton.TintColor = AppTheme.Current.ImageButtonTintColor;
+                 backButton.TintColor = AppTheme.Current.ImageButtonTintColor.ToFormsColor();
              });
          }
 

@@ -51,7 +51,7 @@ namespace Ralmetra.Droid.Player.Settings
                 // fragment's UI lifetime.
                 subMenuComponent.BackButtonClickedStream.Subscribe(_ =>
                 {
-                    EventsHub.Publish(PlaybackSettingUiEvent.SettingsChangingCanceled);
+                    EventsHub.Publish(PlaybackSettingUiEvent.BackButtonTapped);
                 }).DisposeWith(UiSubscriptions);
                 
                 subMenuComponent.SelectedOptionChangedStream.Subscribe(SubMenuEvents.ItemSelected.Publish).DisposeWith(UiSubscriptions);
