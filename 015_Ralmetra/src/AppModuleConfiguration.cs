@@ -240,6 +240,9 @@ namespace Ralmetra
             container.RegisterType<Handlers.Migration.IFileMigrationHandler>(() => fileMigrationHandler.Value);
             container.RegisterType<INetworkDownloadPermissionHandler>(() => NetworkDownloadPermissionHandler.Create(container));
             SingleEventHandler.Register<Events.RuntimeEvents.SystemThemeChanged>(() => new SystemThemeChangedHandler());
+            container.RegisterType<View>(() => new Dashboard.DashboardTabView { BindingContext = container.Resolve<Dashboard.DashboardTabViewModel>() }, Constants.Views.DashboardView);
+            container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), new[] { container.Resolve<View>(Constants.Views.DashboardView) }), Constants.Views.MainView);
+            container.RegisterType<Mobile.Sync.Connection.IConnectionLoginHandler>(() => new Mobile.Sync.Connection.ConnectionLoginHandler(container));
         }
     }
 }
