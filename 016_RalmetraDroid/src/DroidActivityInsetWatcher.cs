@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using Java.Lang;
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Controls.Behavior;
 using Ralmetra.Droid.UI;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;

@@ -32,7 +32,6 @@ using System.Reactive.Disposables;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Core.Utils.Client;
-using Ralmetra.Controls.Behavior;
 using Xamarin.Forms.Platform.Android;
 using Java.IO;
 using Optional;
