@@ -32,6 +32,7 @@ using System.Reactive.Disposables;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Core.Utils.Client;
+using Xamarin.Forms.Platform.Android;
 using Java.IO;
 using Optional;
 using Prism.Ioc;
@@ -486,7 +487,7 @@ namespace Ralmetra.Droid
 
 				var stopwatch = Stopwatch.StartNew();
 
-				DroidContainerIniter.RegisterNativeDependencies();
+				DroidContainerIniter.InitContainer();
 				this.LogDebug("Native dependencies registered");
 
 				stopwatch.Stop();
