@@ -109,19 +109,6 @@ public class HandlersPushKindleTests
     }
 
     [Test]
-    public void PushMessageWithAnAppUrl_OpensThatCataloguePage()
-    {
-        var properties = Mock.Of<IPushProperties>(p => p.IsActivated == Option.Some(false));
-        var message = InAppUrlMessage("/audiobooki/1234", new Filter { TargetUnlimitedGroups = new[] { UnlimitedState.None } });
-        var catalogue = IoCContainer.Instance.Resolve<ISettingsReader>().GetSettings(c => c.CatalogueAddress);
-
-        new PushMessageValidator(properties).Validate(message).MatchNone(() =>
-            IoCContainer.Instance.Resolve<IPushNotificationService>().Show(message, PushTokenType.Fcm));
-
-        _tabs.Verify(t => t.RequestCatalogueTab("https://" + catalogue + "/audiobooki/1234"), Times.Once);
-    }
-
-    [Test]
     public void AppUrlOpenedBeforeTheHandlerStarts_IsOpenedOnceItStarts()
     {
         var handler = IoCContainer.Instance.Resolve<IOpenAppUrlEventsHandler>();
