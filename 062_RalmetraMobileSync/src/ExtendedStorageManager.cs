@@ -1,4 +1,5 @@
 using Daltevan.DownloadManager;
+using Ralmetra.Mobile.Common.Helpers;
 
 namespace Ralmetra.Mobile.Sync;
 
@@ -8,12 +9,7 @@ namespace Ralmetra.Mobile.Sync;
 /// </summary>
 public class ExtendedStorageManager : StorageManager, IExtendedStorageManager
 {
-    public void CopyFileWithStreams(string sourcePath, string destinationPath)
-    {
-        using var source = OpenFileRead(sourcePath);
-        using var destination = File.Create(destinationPath);
-        source.CopyTo(destination);
-    }
+    public void CopyFileWithStreams(string sourcePath, string destinationPath) => FileHelper.CopyFileWithStreams(sourcePath, destinationPath);
 
     public void MoveFileWithStreams(string sourcePath, string destinationPath)
     {

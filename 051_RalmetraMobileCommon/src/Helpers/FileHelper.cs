@@ -13,12 +13,7 @@ namespace Ralmetra.Mobile.Common.Helpers
         /// </summary>
         public static void MoveFileWithStreams(string sourcePath, string destinationPath)
         {
-            using (var source = File.OpenRead(sourcePath))
-            using (var destination = File.Create(destinationPath))
-            {
-                source.CopyTo(destination);
-            }
-
+            CopyFileWithStreams(sourcePath, destinationPath);
             File.Delete(sourcePath);
         }
 
