@@ -258,7 +258,7 @@ namespace Ralmetra.Droid.Controls
                 .Build();
         }
         
-        public void ShowOnBoardingSearch(IView onView)
+        public void ShowOnBoardingSearch(IViewWrapper onView)
         {
             // Null is rejected with an ArgumentNullException. A view that cannot be turned into a
             // Forms View throws an ArgumentException instead; neither case is ignored.
@@ -280,7 +280,7 @@ namespace Ralmetra.Droid.Controls
                 None: () => throw new ArgumentException("missing view for onboarding"));
         }
 
-        public void ShowOnBoardingSwitchToAudiobook(IView onView, ViewerMode mode)
+        public void ShowOnBoardingSwitchToAudiobook(IViewWrapper onView, ViewerMode mode)
         {
             if (onView == null)
             {
@@ -298,7 +298,7 @@ namespace Ralmetra.Droid.Controls
                 None: () => throw new ArgumentException("missing view for onboarding"));
         }
 
-        public void ShowOnBoardingSwitchToTts(IView onView, ViewerMode mode)
+        public void ShowOnBoardingSwitchToTts(IViewWrapper onView, ViewerMode mode)
         {
             if (onView == null)
             {
@@ -316,7 +316,7 @@ namespace Ralmetra.Droid.Controls
                 None: () => throw new ArgumentException("missing view for onboarding"));
         }
 
-        public void ShowOnBoardingViewerSettings(IView onView, ViewerMode mode)
+        public void ShowOnBoardingViewerSettings(IViewWrapper onView, ViewerMode mode)
         {
             if (onView == null)
             {
@@ -334,7 +334,7 @@ namespace Ralmetra.Droid.Controls
                 None: () => throw new ArgumentException("missing view for onboarding"));
         }
 
-        public void ShowOnBoardingViewerBottomMenu(IView onBookPositionView, IView onLeftTextView, ViewerMode mode)
+        public void ShowOnBoardingViewerBottomMenu(IViewWrapper onBookPositionView, IViewWrapper onLeftTextView, ViewerMode mode)
         {
             if (onBookPositionView == null)
             {
@@ -386,7 +386,7 @@ namespace Ralmetra.Droid.Controls
                 None: () => throw new ArgumentException("missing view for onboarding"));
         }
 
-        public void ShowOnBoardingPlayerLeftToPlay(IView onView)
+        public void ShowOnBoardingPlayerLeftToPlay(IViewWrapper onView)
         {
             if (onView == null)
             {
@@ -404,7 +404,7 @@ namespace Ralmetra.Droid.Controls
                 None: () => throw new ArgumentException("missing view for onboarding"));
         }
 
-        public void ShowOnBoardingShareOption(IView onView)
+        public void ShowOnBoardingShareOption(IViewWrapper onView)
         {
             if (onView == null)
             {
@@ -422,7 +422,7 @@ namespace Ralmetra.Droid.Controls
                 None: () => throw new ArgumentException("missing view for onboarding"));
         }
 
-        public void ShowOnBoardingRatePublication(IView onView)
+        public void ShowOnBoardingRatePublication(IViewWrapper onView)
         {
             if (onView == null)
             {
@@ -440,7 +440,7 @@ namespace Ralmetra.Droid.Controls
                 None: () => throw new ArgumentException("missing view for onboarding"));
         }
 
-        public void ShowOnBoardingFilters(IView onView)
+        public void ShowOnBoardingFilters(IViewWrapper onView)
         {
             if (onView == null)
             {
@@ -458,7 +458,7 @@ namespace Ralmetra.Droid.Controls
                 None: () => throw new ArgumentException("missing view for onboarding"));
         }
 
-        public void ShowOnBoardingOpenInCatalogue(IView onView)
+        public void ShowOnBoardingOpenInCatalogue(IViewWrapper onView)
         {
             if (onView == null)
             {

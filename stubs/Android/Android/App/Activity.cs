@@ -106,6 +106,9 @@ namespace Android.App
 
 		public Android.Views.Window Window => _window ??= new Android.Views.Window(this);
 
+		public virtual void SetContentView(int layoutResID) =>
+			SetContentView(Android.Views.LayoutInflater.From(this).Inflate(layoutResID, null));
+
 		public virtual void SetContentView(Android.Views.View view)
 		{
 			var content = Window.ContentParent;
