@@ -26,6 +26,7 @@ namespace AndroidHost
 		private Action<Action> _post = action => action();
 		private int _startId;
 
+		/// <summary>The start activity is the one the manifest marks as the launcher's (MainLauncher), else the one named.</summary>
 		public AndroidRuntime(Assembly app, string startActivity = "MainActivity")
 		{
 			_app = app;
@@ -132,11 +133,19 @@ namespace AndroidHost
 			Resume();
 		}
 
-		/// <summary>A finished activity is destroyed and the one below it comes back.</summary>
+		/// <summary>A finished activity is destroyed and the one below it comes back; one finished behind the front one only leaves the back stack.</summary>
 		private void Finish(Activity activity)
 		{
 			if (activity != Activity)
+			{
+				if (!_backStack.Contains(activity))
+					return;
+				var kept = _backStack.Where(a => a != activity).Reverse().ToList();
+				_backStack.Clear();
+				kept.ForEach(_backStack.Push);
+				activity.HostDestroy();
 				return;
+			}
 			Destroy();
 			if (_backStack.Count == 0)
 				return;
@@ -148,7 +157,9 @@ namespace AndroidHost
 		/// <summary>The launcher's tap (or a VIEW intent from another app): the start activity is created with the intent, then OnCreate, OnStart, OnResume.</summary>
 		public void Launch(Intent intent)
 		{
-			var type = _app.GetTypes().Single(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract && t.Name == _startActivity);
+			var activities = _app.GetTypes().Where(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+			var type = activities.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+			           ?? activities.Single(t => t.Name == _startActivity);
 			Activity = (Activity)Create(type);
 			Activity.HostAttach(Application, intent);
 			Activity.HostCreate(null);

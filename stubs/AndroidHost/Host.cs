@@ -44,7 +44,8 @@ namespace AndroidHost
 			Runtime.StartProcess(DataFolder);
 			Runtime.HandleRequests(action => Looper.Dispatch(action));
 			Runtime.Launch(launchIntent);
-			OpenWindow();
+			// The start activity may hand on to another (a splash screen does): the window opens once that has run.
+			Looper.Dispatch(OpenWindow);
 		}
 
 		private void OpenWindow()
