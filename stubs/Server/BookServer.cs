@@ -52,6 +52,7 @@ namespace StubServer
             Library.Scan();
             _listener.Start();
             Task.Run(AcceptLoop);
+            StartSecureFront();
         }
 
         public void Dispose()
@@ -62,6 +63,7 @@ namespace StubServer
             }
 
             _listener.Close();
+            _secureListener?.Stop();
         }
 
         private async Task AcceptLoop()
