@@ -34,7 +34,7 @@ using Color = System.Drawing.Color;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using SystemUiFlags = Android.Views.SystemUiFlags;
 using StatusBarVisibility = Android.Views.StatusBarVisibility;
-using static Xamarin.Forms.Platform.Android.ColorExtensions;
+using static Microsoft.Maui.Controls.Compatibility.Platform.Android.ColorExtensions;
 using System.Diagnostics;
 using Xamarin.Essentials;
 using Ralmetra.Mobile.Db.Settings;
@@ -231,7 +231,7 @@ namespace Ralmetra.Droid
             // animation.
             var withEnterFromBottomAnimation = Intent
                 .SomeNotNull()
-                .Map(intent => intent.GetBooleanExtra(nameof(MainActivity.WithEnterFromBottomAnimation), true))
+                .Map(intent => intent.GetBooleanExtra(nameof(DroidConsts.WithEnterFromBottomAnimation), true))
                 .ValueOr(true);
 
             if (withEnterFromBottomAnimation)
@@ -331,15 +331,15 @@ namespace Ralmetra.Droid
             var settingsReader = IoCContainer.Instance.Resolve<ISettingsReader>();
             var viewerMode = settingsReader.GetSettings(rs => rs.Mode);
 
-            Xamarin.Forms.Color contentBackground;
+            Microsoft.Maui.Graphics.Color contentBackground;
 
             switch (viewerMode)
             {
                 case ViewerMode.White:
-                    contentBackground = Xamarin.Forms.Color.White;
+                    contentBackground = Microsoft.Maui.Graphics.Colors.White;
                     break;
                 case ViewerMode.Black:
-                    contentBackground = Xamarin.Forms.Color.Black;
+                    contentBackground = Microsoft.Maui.Graphics.Colors.Black;
                     break;
                 case ViewerMode.Sepia:
                     contentBackground = Colors.SepiaLight;
@@ -483,7 +483,7 @@ namespace Ralmetra.Droid
             {
                 this.LogDebug($"OnBackPressed");
 
-                ViewModel.MatchSome(viewModel => viewModel.GoBackCommand.Execute());
+                ViewModel.MatchSome(viewModel => viewModel.GoBackCommand.Execute(null));
             }
         }
 
@@ -570,16 +570,16 @@ namespace Ralmetra.Droid
             {
                 if (pageChangeDirection < 0)
                 {
-                    if (viewModel.RequestPrevPageCommand.CanExecute())
+                    if (viewModel.RequestPrevPageCommand.CanExecute(null))
                     {
-                        viewModel.RequestPrevPageCommand.Execute();
+                        viewModel.RequestPrevPageCommand.Execute(null);
                     }
                 }
                 else if (pageChangeDirection > 0)
                 {
-                    if (viewModel.RequestNextPageCommand.CanExecute())
+                    if (viewModel.RequestNextPageCommand.CanExecute(null))
                     {
-                        viewModel.RequestNextPageCommand.Execute();
+                        viewModel.RequestNextPageCommand.Execute(null);
                     }
                 }
             });
@@ -591,9 +591,9 @@ namespace Ralmetra.Droid
             ViewModel.MatchSome(viewModel =>
             {
                 var command = viewModel.ToggleViewerMenuCommand;
-                if (command.CanExecute())
+                if (command.CanExecute(null))
                 {
-                    command.Execute();
+                    command.Execute(null);
                 }
             });
         }
@@ -807,7 +807,7 @@ namespace Ralmetra.Droid
                         && !vm.IsImagePreviewVisible
                         && vm.HasLoadedContentAtLeastOnce)
                     {
-                        vm.ToggleViewerMenuCommand.Execute();
+                        vm.ToggleViewerMenuCommand.Execute(null);
                     }
                 });
             }

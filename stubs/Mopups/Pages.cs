@@ -28,7 +28,16 @@ namespace Mopups.Pages
         public static readonly BindableProperty HasKeyboardOffsetProperty =
             BindableProperty.Create(nameof(HasKeyboardOffset), typeof(bool), typeof(PopupPage), true);
 
+        public static readonly BindableProperty BackgroundClickedCommandProperty =
+            BindableProperty.Create(nameof(BackgroundClickedCommand), typeof(System.Windows.Input.ICommand), typeof(PopupPage));
+
         public event EventHandler BackgroundClicked;
+
+        public System.Windows.Input.ICommand BackgroundClickedCommand
+        {
+            get => (System.Windows.Input.ICommand)GetValue(BackgroundClickedCommandProperty);
+            set => SetValue(BackgroundClickedCommandProperty, value);
+        }
 
         public IPopupAnimation Animation
         {
@@ -67,12 +76,14 @@ namespace Mopups.Pages
         }
 
         /// <summary>
-        /// Called by the platform on a tap outside the content: raises BackgroundClicked, then
-        /// OnBackgroundClicked; true closes the popup.
+        /// Called by the platform on a tap outside the content: raises BackgroundClicked, runs
+        /// BackgroundClickedCommand (where it can run), then OnBackgroundClicked; true closes the popup.
         /// </summary>
         public bool SendBackgroundClick()
         {
             BackgroundClicked?.Invoke(this, EventArgs.Empty);
+            if (BackgroundClickedCommand?.CanExecute(null) == true)
+                BackgroundClickedCommand.Execute(null);
             return OnBackgroundClicked();
         }
 

@@ -47,7 +47,7 @@ public partial class ReaderSettingsView : RalmetraPopupPage, IDisposable
         // changes restyle the popup. The mode is re-read from Settings rather than taken from the
         // change event.
         _subscription.Disposable = ViewModel!.Settings
-            .ObserveForChange(x => x.Mode, skipCurrentValue: true)
+            .ObserveForChange(x => x.Mode, pushNow: false)
             .Select(_ => ViewModel.Settings.Mode)
             .Subscribe(OnReaderModeUpdated);
         if (OperatingSystem.IsIOS())

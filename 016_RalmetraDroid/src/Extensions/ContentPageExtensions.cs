@@ -5,8 +5,8 @@ namespace Ralmetra.Droid.Extensions
     using System;
     using AndroidX.Fragment.App;
     using Android.Content;
-    using Xamarin.Forms;
-    using Xamarin.Forms.Platform.Android;
+    using Microsoft.Maui.Controls;
+    using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 
     #endregion
 
@@ -28,15 +28,15 @@ namespace Ralmetra.Droid.Extensions
 
             // The theme and resources are captured first because creating the fragment can
             // overwrite them.
-            var currentTheme = Xamarin.Forms.Application.Current.UserAppTheme;
-            var resource = Xamarin.Forms.Application.Current.Resources;
+            var currentTheme = Microsoft.Maui.Controls.Application.Current.UserAppTheme;
+            var resource = Microsoft.Maui.Controls.Application.Current.Resources;
 
             var fragment = view.CreateSupportFragment(context);
 
-            Xamarin.Forms.Application.Current.UserAppTheme = currentTheme; // preserves the theme after creating fragment
+            Microsoft.Maui.Controls.Application.Current.UserAppTheme = currentTheme; // preserves the theme after creating fragment
             // Resources are put back together with the theme so theme-dependent values stay
             // consistent.
-            Xamarin.Forms.Application.Current.Resources = resource;
+            Microsoft.Maui.Controls.Application.Current.Resources = resource;
             
             return fragment;
         }

@@ -14,10 +14,10 @@ using Ralmetra.ReaderSettings;
 using Ralmetra.Viewer.Font;
 using Optional;
 using Prism.Mvvm;
-using Rg.Plugins.Popup.Interfaces.Animations;
-using Rg.Plugins.Popup.Pages;
+using Mopups.Interfaces.Animations;
+using Mopups.Pages;
 using Xamarin.Essentials;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
 
 namespace Ralmetra.Droid.UI
 {
@@ -223,7 +223,7 @@ namespace Ralmetra.Droid.UI
         }
 
         /// <summary>
-        /// Disposes the renderer before the view and the fragment, and always resets _currentPage.
+        /// Disconnects the page's handler before the view and the fragment are disposed, and always resets _currentPage.
         /// The view model is kept, so a reopened viewer reuses it.
         /// </summary>
         private void CleanUp()
@@ -233,9 +233,9 @@ namespace Ralmetra.Droid.UI
             _currentPage = Option.None<(Page Page, Fragment Fragment)>();
             _viewer.MatchSome(x =>
             {
-                x.View.GetOrCreateRenderer(x.Activity)
+                x.View.Handler
                     .SomeNotNull()
-                    .MatchSome(renderer => renderer.Dispose());
+                    .MatchSome(handler => handler.DisconnectHandler());
                 x.View.Dispose();
                 x.Fragment.Dispose();
             });

@@ -1,3 +1,4 @@
+using System;
 using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Events.Viewer
@@ -33,6 +34,26 @@ namespace Ralmetra.Events.Viewer
             }
 
             public static void Publish() => EventsHub.Publish(Instance);
+        }
+
+        /// <summary>
+        /// The reader hands the book over to the player: the ebook's id, and whether the ebook
+        /// itself could not be opened (the player then opens without it).
+        /// </summary>
+        public class SwitchToPlayerRequest
+        {
+            private SwitchToPlayerRequest(Guid ebookId, bool openEbookFailed)
+            {
+                EbookId = ebookId;
+                OpenEbookFailed = openEbookFailed;
+            }
+
+            public Guid EbookId { get; }
+
+            public bool OpenEbookFailed { get; }
+
+            public static void Publish(Guid ebookId, bool openEbookFailed) =>
+                EventsHub.Publish(new SwitchToPlayerRequest(ebookId, openEbookFailed));
         }
     }
 }

@@ -1,0 +1,167 @@
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using Microsoft.Maui.Controls;
+using Optional;
+using Ralmetra.Controls;
+using Ralmetra.Controls.OnBoarding;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.UI;
+using Button = Microsoft.Maui.Controls.Button;
+using Label = Microsoft.Maui.Controls.Label;
+
+namespace Ralmetra.Viewer
+{
+    /// <summary>
+    /// The reader's page, bound to an IViewerViewModel: the book's text in a web view that runs the
+    /// view model's scripts and reports its size and taps back, a loading indicator, and the
+    /// reader's menu while it is open (close, reader settings, bookmark; the book position slider,
+    /// the position and what is left of the chapter).
+    /// </summary>
+    public class ViewerView : ContentPage, IViewerOnBoardingTarget, IDisposable
+    {
+        private readonly WebView _webView;
+        private readonly Label _bookPositionLabel;
+        private readonly Label _chapterLeftLabel;
+        private readonly Button _settingsButton;
+        private readonly CompositeDisposable _viewModelSubscriptions = new CompositeDisposable();
+
+        public ViewerView()
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+
+            _webView = new WebView { Source = new HtmlWebViewSource { Html = string.Empty } };
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += OnContentTapped;
+            _webView.GestureRecognizers.Add(tap);
+            _webView.SizeChanged += (_, _) => SetPageSize();
+
+            var loading = new ActivityIndicator();
+            loading.SetBinding(ActivityIndicator.IsRunningProperty, new Binding(nameof(IViewerViewModel.IsLoading)));
+            loading.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsLoading)));
+
+            var close = new Button { Text = "Close" };
+            close.SetBinding(Button.CommandProperty, new Binding(nameof(IViewerViewModel.GoBackCommand)));
+            _settingsButton = new Button { Text = "Settings" };
+            _settingsButton.Clicked += (_, _) => _ = IoCContainer.Instance.Resolve<IViewerNavigationService>().NavigateToSettingsPopupAsync();
+            var bookmark = new Button { Text = "Bookmark" };
+            bookmark.Clicked += (_, _) => ViewModel.MatchSome(viewModel => viewModel.ToggleBookmark());
+            var topMenu = new HorizontalStackLayout { close, _settingsButton, bookmark };
+            topMenu.VerticalOptions = LayoutOptions.Start;
+            topMenu.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsViewerMenuVisible)));
+
+            var position = new Slider { Minimum = 0, Maximum = 100 };
+            position.SetBinding(Slider.ValueProperty, new Binding(nameof(IViewerViewModel.BookPositionInPercent), BindingMode.TwoWay));
+            _bookPositionLabel = new Label();
+            _bookPositionLabel.SetBinding(Label.TextProperty, new Binding(nameof(IViewerViewModel.BookPositionText)));
+            _chapterLeftLabel = new Label();
+            _chapterLeftLabel.SetBinding(Label.TextProperty, new Binding(nameof(IViewerViewModel.ChapterLeftText)));
+            var bottomMenu = new VerticalStackLayout { position, new HorizontalStackLayout { _bookPositionLabel, _chapterLeftLabel } };
+            bottomMenu.VerticalOptions = LayoutOptions.End;
+            bottomMenu.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsViewerMenuVisible)));
+
+            Content = new Grid { _webView, loading, topMenu, bottomMenu };
+        }
+
+        private Option<IViewerViewModel> ViewModel => (BindingContext as IViewerViewModel).SomeNotNull();
+
+        /// <summary>
+        /// The onboarding hints of the view model bound; None while no view model is bound.
+        /// </summary>
+        public Option<IViewerOnBoardingService> ViewerOnBoardingService { get; private set; }
+
+        /// <summary>
+        /// This page has no switch to audio.
+        /// </summary>
+        public Option<ISwitchToAudioView> SwitchToAudioView => Option.None<ISwitchToAudioView>();
+
+        public Option<IViewWrapper> BookPositionView => Option.Some<IViewWrapper>(new ShownView(_bookPositionLabel));
+
+        public Option<IViewWrapper> ChapterLeftView => Option.Some<IViewWrapper>(new ShownView(_chapterLeftLabel));
+
+        public Option<IViewWrapper> SettingsView => Option.Some<IViewWrapper>(new ShownView(_settingsButton));
+
+        /// <summary>
+        /// A new view model gets the page's scripts, size and onboarding; the one before is let go.
+        /// </summary>
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+
+            _viewModelSubscriptions.Clear();
+            ViewerOnBoardingService.MatchSome(service => service.Dispose());
+            ViewerOnBoardingService = Option.None<IViewerOnBoardingService>();
+
+            ViewModel.MatchSome(viewModel =>
+            {
+                _viewModelSubscriptions.Add(viewModel.JavaScriptProxy.EvalStream
+                    .ObserveOnUI()
+                    .Subscribe(script => _webView.Eval(script)));
+                ViewerOnBoardingService = Option.Some<IViewerOnBoardingService>(
+                    new ViewerOnBoardingService(IoCContainer.Instance, this, viewModel));
+                SetPageSize();
+            });
+        }
+
+        private void SetPageSize()
+        {
+            if (_webView.Width <= 0 || _webView.Height <= 0)
+            {
+                return;
+            }
+
+            ViewModel.MatchSome(viewModel => viewModel.SetPageSize((int)_webView.Width, (int)_webView.Height));
+        }
+
+        /// <summary>
+        /// A tap on the text is a touch at that point (the view model turns the page or opens the
+        /// menu by where it is).
+        /// </summary>
+        private void OnContentTapped(object sender, TappedEventArgs e)
+        {
+            var point = e.GetPosition(_webView);
+            if (!point.HasValue)
+            {
+                return;
+            }
+
+            ViewModel.MatchSome(viewModel =>
+            {
+                viewModel.TouchStart(point.Value.X, point.Value.Y);
+                viewModel.TouchEnd(point.Value.X, point.Value.Y);
+            });
+        }
+
+        public void Dispose()
+        {
+            BindingContext = null;
+            _viewModelSubscriptions.Dispose();
+        }
+
+        /// <summary>
+        /// A view of this page as the onboarding sees it: on screen while it and every view
+        /// holding it are visible.
+        /// </summary>
+        private sealed class ShownView : IViewWrapper
+        {
+            private readonly VisualElement _view;
+
+            public ShownView(VisualElement view) => _view = view;
+
+            public bool IsVisible
+            {
+                get
+                {
+                    for (Element element = _view; element != null; element = element.Parent)
+                    {
+                        if (element is VisualElement visual && !visual.IsVisible)
+                        {
+                            return false;
+                        }
+                    }
+
+                    return true;
+                }
+            }
+        }
+    }
+}

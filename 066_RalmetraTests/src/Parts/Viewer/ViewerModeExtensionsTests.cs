@@ -1,0 +1,18 @@
+using Ralmetra.Extensions;
+using Ralmetra.Mobile.Common.Data;
+
+namespace Ralmetra.Tests.Parts.Viewer;
+
+public class ViewerModeExtensionsTests
+{
+    /// <summary>
+    /// The system bars take the page's colour of the reader's mode: white, black, light sepia.
+    /// </summary>
+    [Test]
+    public void ReaderModes_GiveTheirPageColours()
+    {
+        Assert.AreEqual(Ralmetra.Theme.LightColors.ViewerBackground, ViewerMode.Day.ToViewerBackgroundColor());
+        Assert.AreEqual(Ralmetra.Theme.DarkColors.ViewerBackground, ViewerMode.Night.ToViewerBackgroundColor());
+        Assert.AreEqual(Ralmetra.Constants.Colors.SepiaLight, ViewerMode.Sepia.ToViewerBackgroundColor());
+    }
+}

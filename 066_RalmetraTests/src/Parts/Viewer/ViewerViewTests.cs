@@ -1,0 +1,66 @@
+using System.Reactive.Linq;
+using System.Reflection;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using Ralmetra.Controls.OnBoarding;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Tests.Parts.App;
+using Ralmetra.Viewer;
+
+namespace Ralmetra.Tests.Parts.Viewer;
+
+/// <summary>
+/// The reader's page as the viewer screen binds it to its view model.
+/// </summary>
+public class ViewerViewTests
+{
+    private ViewerJavaScriptProxy _proxy;
+    private Mock<IViewerViewModel> _viewModel;
+
+    [SetUp]
+    public void SetUp()
+    {
+        UiThread.Install();
+        ImmediateScheduleProvider.Instance.Init(true);
+        ContainerIniter.Setup();
+        IoCContainer.Instance.RegisterConstant(Mock.Of<IOnBoardingService>());
+        _proxy = new ViewerJavaScriptProxy();
+        _viewModel = new Mock<IViewerViewModel>();
+        _viewModel.Setup(vm => vm.JavaScriptProxy).Returns(_proxy);
+    }
+
+    private static WebView WebViewOf(ViewerView page) => ((Grid)page.Content).Children.OfType<WebView>().Single();
+
+    [Test]
+    public void ScriptsOfTheBoundReader_RunInThePagesWebView_UntilItIsUnbound()
+    {
+        var page = new ViewerView { BindingContext = _viewModel.Object };
+        var scripts = new List<string>();
+        ((IWebViewController)WebViewOf(page)).EvalRequested += (_, e) => scripts.Add(e.Script);
+
+        _proxy.Eval("document.write('a');");
+        page.BindingContext = null;
+        _proxy.Eval("document.write('b');");
+
+        CollectionAssert.AreEqual(new[] { "document.write('a');" }, scripts);
+        Assert.IsFalse(page.ViewerOnBoardingService.HasValue);
+    }
+
+    [Test]
+    public void TapOnTheText_IsATouchAtThatPoint()
+    {
+        var page = new ViewerView { BindingContext = _viewModel.Object };
+        var webView = WebViewOf(page);
+        var tap = webView.GestureRecognizers.OfType<TapGestureRecognizer>().Single();
+        var sendTapped = typeof(TapGestureRecognizer).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+            .Single(m => m.Name == "SendTapped");
+        Func<IElement, Point?> position = _ => new Point(30, 40);
+
+        sendTapped.Invoke(tap, new object[] { webView, position });
+
+        _viewModel.Verify(vm => vm.TouchStart(30, 40), Times.Once);
+        _viewModel.Verify(vm => vm.TouchEnd(30, 40), Times.Once);
+    }
+}
