@@ -47,17 +47,7 @@ public abstract class DialogService : IRalmetraDialogService, ISnackBarService
     public void AskQuestion(IMessageDialogModel model, Action onAllow, Action onDisallow) =>
         ShowMessage(model)
             .ObserveOnUI()
-            .Subscribe(result =>
-            {
-                if (result is DialogResult.Positive or DialogResult.PositiveChecked)
-                {
-                    onAllow();
-                }
-                else
-                {
-                    onDisallow();
-                }
-            });
+            .Subscribe(result => result.AnswerQuestion(onAllow, onDisallow));
 
     public virtual bool IsShowingDialog
     {

@@ -27,7 +27,7 @@ using Xamarin.Forms.Platform.Android;
 using AppTheme = Ralmetra.Theme.AppTheme;
 using OnBoardingContainer = Ralmetra.Droid.Showcase.ShowCaseView.Builder;
 using Platform = Xamarin.Essentials.Platform;
-using View = Xamarin.Forms.View;
+using View = Microsoft.Maui.Controls.View;
 
 namespace Ralmetra.Droid.Controls
 {
@@ -143,7 +143,7 @@ namespace Ralmetra.Droid.Controls
 
         private static ShowCaseView CreateSearchOnBoarding(View onView)
         {
-            return CreateBaseBuilder(onView, FocusShape.Rectangle, true, OnBoardingKind.Search)
+            return CreateBaseBuilder(onView, FocusShape.Rectangle, true, OnBoardingKind.SearchBar)
                 .SetupTheme()
                 .CustomView(Resource.Layout.showcase_search, new SearchOnBoarding())
                 .ShowOnce(SearchBarOnBoardingKey)
@@ -250,7 +250,7 @@ namespace Ralmetra.Droid.Controls
         private static ShowCaseView CreateOpenInCatalogueOnBoarding(View onView)
         {
             var onViewRenderer = onView.GetOrCreateRenderer(Platform.CurrentActivity).View;
-            return CreateBaseBuilder(onView, FocusShape.Rectangle, true, OnBoardingKind.CanBeOpenedInCatalogue)
+            return CreateBaseBuilder(onView, FocusShape.Rectangle, true, OnBoardingKind.OpenInCatalogue)
                 .SetupTheme()
                 .CustomView(Resource.Layout.showcase_above_option, new AboveOptionOnBoarding(onViewRenderer, StringResources.OnBoarding_OpenInCatalogue))
                 .Root((ViewGroup)onViewRenderer.RootView)
@@ -270,14 +270,14 @@ namespace Ralmetra.Droid.Controls
             Option<View> view = onView.ToView();
 
             view.Match(
-                Some: v =>
+                some: v =>
                 {
                     // Only one hint is visible at a time; the current one is closed before the new
                     // one opens.
                     HideCurrent();
                     CreateSearchOnBoarding(v).Show();
                 },
-                None: () => throw new ArgumentException("missing view for onboarding"));
+                none: () => throw new ArgumentException("missing view for onboarding"));
         }
 
         public void ShowOnBoardingSwitchToAudiobook(IViewWrapper onView, ViewerMode mode)
@@ -290,12 +290,12 @@ namespace Ralmetra.Droid.Controls
             Option<View> view = onView.ToView();
 
             view.Match(
-                Some: v =>
+                some: v =>
                 {
                     HideCurrent();
                     CreateSwitchToAudiobookOnBoarding(v, mode).Show();
                 },
-                None: () => throw new ArgumentException("missing view for onboarding"));
+                none: () => throw new ArgumentException("missing view for onboarding"));
         }
 
         public void ShowOnBoardingSwitchToTts(IViewWrapper onView, ViewerMode mode)
@@ -308,12 +308,12 @@ namespace Ralmetra.Droid.Controls
             Option<View> view = onView.ToView();
 
             view.Match(
-                Some: v =>
+                some: v =>
                 {
                     HideCurrent();
                     CreateSwitchToTtsOnBoarding(v, mode).Show();
                 },
-                None: () => throw new ArgumentException("missing view for onboarding"));
+                none: () => throw new ArgumentException("missing view for onboarding"));
         }
 
         public void ShowOnBoardingViewerSettings(IViewWrapper onView, ViewerMode mode)
@@ -326,12 +326,12 @@ namespace Ralmetra.Droid.Controls
             Option<View> view = onView.ToView();
 
             view.Match(
-                Some: v =>
+                some: v =>
                 {
                     HideCurrent();
                     CreateViewerSettingsOnBoarding(v, mode).Show();
                 },
-                None: () => throw new ArgumentException("missing view for onboarding"));
+                none: () => throw new ArgumentException("missing view for onboarding"));
         }
 
         public void ShowOnBoardingViewerBottomMenu(IViewWrapper onBookPositionView, IViewWrapper onLeftTextView, ViewerMode mode)
@@ -352,7 +352,7 @@ namespace Ralmetra.Droid.Controls
                 onBookPositionView.ToView().Merge(onLeftTextView.ToView()); 
 
             views.Match(
-                Some: view =>
+                some: view =>
                 {
                     (View onBookPositionViewView, View onLeftTextViewView) = view;
 
@@ -383,7 +383,7 @@ namespace Ralmetra.Droid.Controls
 
                     showCaseQueue.Show();
                 },
-                None: () => throw new ArgumentException("missing view for onboarding"));
+                none: () => throw new ArgumentException("missing view for onboarding"));
         }
 
         public void ShowOnBoardingPlayerLeftToPlay(IViewWrapper onView)
@@ -396,12 +396,12 @@ namespace Ralmetra.Droid.Controls
             Option<View> view = onView.ToView();
 
             view.Match(
-                Some: v =>
+                some: v =>
                 {
                     HideCurrent();
                     CreatePlayerLeftToPlayOnBoarding(v).Show();
                 },
-                None: () => throw new ArgumentException("missing view for onboarding"));
+                none: () => throw new ArgumentException("missing view for onboarding"));
         }
 
         public void ShowOnBoardingShareOption(IViewWrapper onView)
@@ -414,12 +414,12 @@ namespace Ralmetra.Droid.Controls
             Option<View> view = onView.ToView();
 
             view.Match(
-                Some: v =>
+                some: v =>
                 {
                     HideCurrent();
                     CreateShareOptionOnBoarding(v).Show();
                 },
-                None: () => throw new ArgumentException("missing view for onboarding"));
+                none: () => throw new ArgumentException("missing view for onboarding"));
         }
 
         public void ShowOnBoardingRatePublication(IViewWrapper onView)
@@ -432,12 +432,12 @@ namespace Ralmetra.Droid.Controls
             Option<View> view = onView.ToView();
 
             view.Match(
-                Some: v =>
+                some: v =>
                 {
                     HideCurrent();
                     CreateRatePublicationOnBoarding(v).Show();
                 },
-                None: () => throw new ArgumentException("missing view for onboarding"));
+                none: () => throw new ArgumentException("missing view for onboarding"));
         }
 
         public void ShowOnBoardingFilters(IViewWrapper onView)
@@ -450,12 +450,12 @@ namespace Ralmetra.Droid.Controls
             Option<View> view = onView.ToView();
 
             view.Match(
-                Some: v =>
+                some: v =>
                 {
                     HideCurrent();
                     CreateFiltersOnBoarding(v).Show();
                 },
-                None: () => throw new ArgumentException("missing view for onboarding"));
+                none: () => throw new ArgumentException("missing view for onboarding"));
         }
 
         public void ShowOnBoardingOpenInCatalogue(IViewWrapper onView)
@@ -468,12 +468,12 @@ namespace Ralmetra.Droid.Controls
             Option<View> view = onView.ToView();
 
             view.Match(
-                Some: v =>
+                some: v =>
                 {
                     HideCurrent();
                     CreateOpenInCatalogueOnBoarding(v).Show();
                 },
-                None: () => throw new ArgumentException("missing view for onboarding"));
+                none: () => throw new ArgumentException("missing view for onboarding"));
         }
 
         /// <summary>
@@ -521,7 +521,7 @@ namespace Ralmetra.Droid.Controls
             // check and the stored flag diverge. An unknown kind throws.
             return onBoardingKind switch
             {
-                OnBoardingKind.Search => preferences.GetBoolean(SearchBarOnBoardingKey, false),
+                OnBoardingKind.SearchBar => preferences.GetBoolean(SearchBarOnBoardingKey, false),
                 OnBoardingKind.SwitchToAudiobook => preferences.GetBoolean(SwitchToAudiobookOnBoardingKey, false),
                 OnBoardingKind.BookPosition => preferences.GetBoolean(BookPositionOnBoardingKey, false),
                 OnBoardingKind.LeftText => preferences.GetBoolean(LeftTextOnBoardingKey, false),
@@ -530,7 +530,7 @@ namespace Ralmetra.Droid.Controls
                 OnBoardingKind.ShareOption => preferences.GetBoolean(ShareOptionOnBoardingKey, false),
                 OnBoardingKind.RatePublication => preferences.GetBoolean(RatePublicationOnBoardingKey, false),
                 OnBoardingKind.Filters => preferences.GetBoolean(FiltersOnBoardingKey, false),
-                OnBoardingKind.CanBeOpenedInCatalogue => preferences.GetBoolean(CanBeOpenedInCatalogueOnBoardingKey, false),
+                OnBoardingKind.OpenInCatalogue => preferences.GetBoolean(CanBeOpenedInCatalogueOnBoardingKey, false),
                 OnBoardingKind.SwitchToTts => preferences.GetBoolean(SwitchToTtsOnBoardingKey, false),
                 _ => throw new ArgumentOutOfRangeException(nameof(onBoardingKind))
             };

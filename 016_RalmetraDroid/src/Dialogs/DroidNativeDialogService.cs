@@ -24,6 +24,8 @@ using Optional;
 using Xamarin.Forms;
 using Ralmetra.Options.Publication;
 using Ralmetra.ViewModels;
+using Page = Microsoft.Maui.Controls.Page;
+using PopupPage = Mopups.Pages.PopupPage;
 
 namespace Ralmetra.Droid.Dialogs
 {
@@ -80,7 +82,7 @@ namespace Ralmetra.Droid.Dialogs
                 var navigationParameters = new NavigationParameters
                 {
                     {"PublicationId", publicationId},
-                    {"SubMenuViewType", MainOptionsViews.SubMenu.PublicationSubMenuKind.Book},
+                    {"SubMenu", Ralmetra.Options.Publication.MainOptionsViews.SubMenu.PublicationSubMenuKind.Main},
                     {"FromView", fromView}
                 };
 
