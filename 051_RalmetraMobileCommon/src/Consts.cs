@@ -50,5 +50,22 @@ namespace Ralmetra.Mobile.Common
         /// User id the crash and error reports carry while no user is signed in.
         /// </summary>
         public const string AnonymousUserName = "anonymous";
+
+        /// <summary>
+        /// No-break space: keeps a number on one line with the word after it.
+        /// </summary>
+        public const string Nbsp = "\u00A0";
+
+        /// <summary>
+        /// Where the plural forms of counted words change.
+        /// </summary>
+        public static class Plurals
+        {
+            /// <summary>
+            /// The first month count that takes the plural word; from 2 up to it the "few" form
+            /// stands (in Polish 2-4 months take the few form, 5 and more the plural).
+            /// </summary>
+            public const int MonthPlural = 5;
+        }
     }
 }

@@ -11,6 +11,11 @@ namespace Ralmetra.Store
         MergeAccountFailed, 
         CantMergeSameDomain,
         CantStartDuplicateSubscription,
-        TrialPurchaseNotAllowed
+        TrialPurchaseNotAllowed,
+        /// <summary>
+        /// The server knows no such package (an invalid or an already activated one).
+        /// </summary>
+        PackageNotExists,
+        PackageExpired
     }
 }

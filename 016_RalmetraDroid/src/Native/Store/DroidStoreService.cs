@@ -13,6 +13,7 @@ using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Db.Unlimited;
+using Ralmetra.Mobile.Db.Unlimited.Models;
 using Ralmetra.Mobile.Domain.Extensions;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Sync;
@@ -91,7 +92,7 @@ namespace Ralmetra.Droid.Native.Store
             _navigationService = container.Resolve<INavigationService>();
             _trialValidator = container.Resolve<ITrialValidator>();
             var platformInfo = container.Resolve<IPlatformInfo>();
-            _hardwareData = platformInfo.HardwareInfo;
+            _hardwareData = ((Mobile.Platform.PlatformInfo)platformInfo).HardwareInfo;
             // For Google Play installs the manufacturer sent to the backend is replaced by a
             // marker, so the backend can tell the distribution channel when it builds the store
             // response.
@@ -390,12 +391,12 @@ namespace Ralmetra.Droid.Native.Store
                 _dialogService.ShowMessage(messageModel).RunInUIObserveOnUI()
                     .Subscribe(result =>
                     {
-                        if (result == DialogResult.Yes)
+                        if (result == DialogResult.Positive)
                         {
                             var parameters = new NavigationParameters
                             {
                                 { "SourceView", "MainStoreView" },
-                                { "TargetScreen", AppLoginScreen.SignIn },
+                                { "TargetScreen", AppLoginScreen.Login },
                                 { "CanSignInWithExternalAccount", false }
                             };
                             _navigationService.NavigateAsync("AppLoginView", parameters);
@@ -453,7 +454,7 @@ namespace Ralmetra.Droid.Native.Store
         {
             var unlimitedInfoRepository = _realmFactory.GetRealmRepository<IUnlimitedInfoRepository>(realm);
             var unlimitedInfo = unlimitedInfoRepository.GetCurrent();
-            return unlimitedInfo.ErrorCode == 0 && unlimitedInfo.GetUnlimitedAccess() == UnlimitedAccess.NoAccess;
+            return unlimitedInfo.ErrorCode == 0 && unlimitedInfo.GetUnlimitedAccess() == UnlimitedAccess.Revoked;
         });
 
         private void OnRestoreFinish()
@@ -575,7 +576,7 @@ namespace Ralmetra.Droid.Native.Store
                     var response = _connectionFactory.WithCatalogueConnection(connection =>
                         connection.StartSubscriptionWithExternalService(Core.Comm.Domain.UnlimitedGPlay,
                             JsonConvert.SerializeObject(purchaseData)));
-                    if (response.TransactionStatus == ManagementTransactionStatus.Success)
+                    if (response.TransactionStatus == ManagementTransactionStatus.COMPLETED)
                     {
                         var unlimitedInfo = response.CurrentUnlInfo.SomeNotNull();
                         unlimitedInfo.MatchSome(unlimitedInfo =>
@@ -602,26 +603,26 @@ namespace Ralmetra.Droid.Native.Store
                 {
                     switch (pe.Error)
                     {
-                        case Core.Comm.Enums.Errors.UnlimitedPackageSerialNumberInvalid:
+                        case Core.Comm.Enums.Errors.ERR_INVALID_SUBSCRIPTION:
                             EventsHub.Publish(ActivateSubscriptionError.PackageNotExists);
                             break;
-                        case Core.Comm.Enums.Errors.UnlimitedPackageExpired:
+                        case Core.Comm.Enums.Errors.ERR_UNLIMITED_EXPIRED:
                             EventsHub.Publish(ActivateSubscriptionError.PackageExpired);
                             break;
                         // An already activated package is reported the same way as a package that
                         // does not exist.
-                        case Core.Comm.Enums.Errors.UnlimitedPackageAlreadyActivated:
+                        case Core.Comm.Enums.Errors.ERR_DUPLICATE_SUBSCRIPTION:
                             EventsHub.Publish(ActivateSubscriptionError.PackageNotExists);
                             break;
                         default:
-                            EventsHub.Publish(ActivateSubscriptionError.GeneralError);
+                            EventsHub.Publish(ActivateSubscriptionError.StartSubscriptionFailed);
                             break;
                     }
-                }, () => EventsHub.Publish(ActivateSubscriptionError.GeneralError));
+                }, () => EventsHub.Publish(ActivateSubscriptionError.StartSubscriptionFailed));
             }
             else
             {
-                EventsHub.Publish(ActivateSubscriptionError.GeneralError);
+                EventsHub.Publish(ActivateSubscriptionError.StartSubscriptionFailed);
             }
         }
 

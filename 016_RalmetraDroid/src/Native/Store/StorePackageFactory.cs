@@ -128,7 +128,7 @@ namespace Ralmetra.Droid.Native.Store
             }
             catch (Exception ex)
             {
-                gpPeriod.LogReport(ex);
+                gpPeriod.LogReport(ex, nameof(SubscriptionLength));
 
                 return defaultValue;
             }
