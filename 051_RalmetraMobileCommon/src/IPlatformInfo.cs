@@ -47,6 +47,10 @@ namespace Ralmetra.Mobile.Common
         bool RequiresBluetoothPermission { get; }
         bool IsSupportedEink { get; }
         Ralmetra.Core.Comm.Push.DeviceKind DeviceKind { get; }
+        /// <summary>
+        /// The device as the store's offers depend on it (manufacturer, system version, phone or tablet).
+        /// </summary>
+        Ralmetra.Core.Comm.Http.Unlimited.HardwareData HardwareInfo { get; }
         EdgeInsets GetEdgeInsets();
     }
 }

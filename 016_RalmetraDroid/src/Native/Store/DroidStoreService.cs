@@ -69,7 +69,7 @@ namespace Ralmetra.Droid.Native.Store
         private readonly ITrialValidator _trialValidator;
         private readonly IUserManager _userManager;
         private readonly IRealmFactory _realmFactory;
-        private readonly INavigationService _navigationService;
+        private readonly Ralmetra.Navigation.IAppNavigationService _navigationService;
 
         private readonly ISubject<bool> _transactionInProgressSubject = new BehaviorSubject<bool>(false);
         private readonly object _observeSync = new object();
@@ -89,10 +89,10 @@ namespace Ralmetra.Droid.Native.Store
             _dialogService = container.Resolve<IDialogService>();
             _unlimitedManager = container.Resolve<IUnlimitedManager>();
             _userManager = container.Resolve<IUserManager>();
-            _navigationService = container.Resolve<INavigationService>();
+            _navigationService = container.Resolve<Ralmetra.Navigation.IAppNavigationService>();
             _trialValidator = container.Resolve<ITrialValidator>();
             var platformInfo = container.Resolve<IPlatformInfo>();
-            _hardwareData = ((Mobile.Platform.PlatformInfo)platformInfo).HardwareInfo;
+            _hardwareData = platformInfo.HardwareInfo;
             // For Google Play installs the manufacturer sent to the backend is replaced by a
             // marker, so the backend can tell the distribution channel when it builds the store
             // response.
@@ -399,7 +399,7 @@ namespace Ralmetra.Droid.Native.Store
                                 { "TargetScreen", AppLoginScreen.Login },
                                 { "CanSignInWithExternalAccount", false }
                             };
-                            _navigationService.NavigateAsync("AppLoginView", parameters);
+                            _navigationService.NavigateTo("AppLoginView", parameters).Subscribe();
                         }
                     });
             }

@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Android.Google.BillingClient's Android.BillingClient.Api.BillingClient: a Play
 // billing connection that answers unpaid. It connects, offers no products, holds no purchases, and a
 // purchase flow ends with the item unavailable (told to the purchases listener too, as Play does).
+// Only a test's own calls (BillingClient.store.cs) offer products or let the next purchase flow end paid.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -35,19 +36,25 @@ namespace Android.BillingClient.Api
 		public BillingResult IsFeatureSupported(string feature) => Answer(BillingResponseCode.Ok);
 
 		public Task<QuerySkuDetailsResult> QuerySkuDetailsAsync(SkuDetailsParams skuDetailsParams)
-			=> Task.FromResult(new QuerySkuDetailsResult(Answer(BillingResponseCode.Ok), new List<SkuDetails>()));
+			=> Task.FromResult(new QuerySkuDetailsResult(Answer(BillingResponseCode.Ok), OfferedFor(skuDetailsParams)));
 
 		public Task<QueryPurchasesResult> QueryPurchasesAsync(QueryPurchasesParams queryPurchasesParams)
-			=> Task.FromResult(new QueryPurchasesResult(Answer(BillingResponseCode.Ok), new List<Purchase>()));
+			=> Task.FromResult(new QueryPurchasesResult(Answer(BillingResponseCode.Ok), HeldPurchases()));
 
-		/// <summary>No purchase is held, so there is none to acknowledge.</summary>
+		/// <summary>Only a held purchase can be acknowledged.</summary>
 		public Task<BillingResult> AcknowledgePurchaseAsync(AcknowledgePurchaseParams acknowledgeParams)
-			=> Task.FromResult(Answer(BillingResponseCode.ItemNotOwned));
+			=> Task.FromResult(Answer(Acknowledge(acknowledgeParams.PurchaseToken)
+				? BillingResponseCode.Ok
+				: BillingResponseCode.ItemNotOwned));
 
+		/// <summary>
+		/// Unpaid: the item is unavailable, unless a test paid this flow (PayNextPurchaseFlow).
+		/// </summary>
 		public BillingResult LaunchBillingFlow(Activity activity, BillingFlowParams billingFlowParams)
 		{
-			var result = Answer(BillingResponseCode.ItemUnavailable);
-			_purchasesUpdated?.Invoke(result, null);
+			var paid = _connected ? TakePaidPurchase(billingFlowParams) : null;
+			var result = paid != null ? Answer(BillingResponseCode.Ok) : Answer(BillingResponseCode.ItemUnavailable);
+			_purchasesUpdated?.Invoke(result, paid != null ? new List<Purchase> { paid } : null);
 			return result;
 		}
 

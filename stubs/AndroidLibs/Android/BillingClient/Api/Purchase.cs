@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Android.Google.BillingClient's Android.BillingClient.Api.Purchase: the members the
-// store reads. The billing stand-in holds no purchases, so none is ever made here.
+// store reads. The billing stand-in holds no purchases unless a test pays a flow (Purchase.store.cs).
 using System.Collections.Generic;
 
 namespace Android.BillingClient.Api
@@ -8,8 +8,8 @@ namespace Android.BillingClient.Api
 	{
 		Purchase() { }
 
-		public AccountIdentifiers AccountIdentifiers { get; }
-		public bool IsAcknowledged { get; }
+		public AccountIdentifiers AccountIdentifiers { get; internal set; }
+		public bool IsAcknowledged { get; internal set; }
 		public string PackageName { get; }
 		public PurchaseState PurchaseState { get; }
 		public string PurchaseToken { get; }

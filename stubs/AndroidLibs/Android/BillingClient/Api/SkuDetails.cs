@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Android.Google.BillingClient's Android.BillingClient.Api.SkuDetails: the members the
-// store reads. The billing stand-in offers no products, so none is ever made here.
+// store reads. The billing stand-in offers no products unless a test offers one (SkuDetails.store.cs).
 namespace Android.BillingClient.Api
 {
 	public partial class SkuDetails : Java.Lang.Object
