@@ -13,6 +13,7 @@ using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Db.Unlimited;
+using Ralmetra.Mobile.Db.Unlimited.Models;
 using Ralmetra.Mobile.Domain.Extensions;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Sync;
@@ -68,7 +69,7 @@ namespace Ralmetra.Droid.Native.Store
         private readonly ITrialValidator _trialValidator;
         private readonly IUserManager _userManager;
         private readonly IRealmFactory _realmFactory;
-        private readonly INavigationService _navigationService;
+        private readonly Ralmetra.Navigation.IAppNavigationService _navigationService;
 
         private readonly ISubject<bool> _transactionInProgressSubject = new BehaviorSubject<bool>(false);
         private readonly object _observeSync = new object();
@@ -88,7 +89,7 @@ namespace Ralmetra.Droid.Native.Store
             _dialogService = container.Resolve<IDialogService>();
             _unlimitedManager = container.Resolve<IUnlimitedManager>();
             _userManager = container.Resolve<IUserManager>();
-            _navigationService = container.Resolve<INavigationService>();
+            _navigationService = container.Resolve<Ralmetra.Navigation.IAppNavigationService>();
             _trialValidator = container.Resolve<ITrialValidator>();
             var platformInfo = container.Resolve<IPlatformInfo>();
             _hardwareData = platformInfo.HardwareInfo;
@@ -390,15 +391,15 @@ namespace Ralmetra.Droid.Native.Store
                 _dialogService.ShowMessage(messageModel).RunInUIObserveOnUI()
                     .Subscribe(result =>
                     {
-                        if (result == DialogResult.Yes)
+                        if (result == DialogResult.Positive)
                         {
                             var parameters = new NavigationParameters
                             {
                                 { "SourceView", "MainStoreView" },
-                                { "TargetScreen", AppLoginScreen.SignIn },
+                                { "TargetScreen", AppLoginScreen.Login },
                                 { "CanSignInWithExternalAccount", false }
                             };
-                            _navigationService.NavigateAsync("AppLoginView", parameters);
+                            _navigationService.NavigateTo("AppLoginView", parameters).Subscribe();
                         }
                     });
             }
@@ -453,7 +454,7 @@ namespace Ralmetra.Droid.Native.Store
         {
             var unlimitedInfoRepository = _realmFactory.GetRealmRepository<IUnlimitedInfoRepository>(realm);
             var unlimitedInfo = unlimitedInfoRepository.GetCurrent();
-            return unlimitedInfo.ErrorCode == 0 && unlimitedInfo.GetUnlimitedAccess() == UnlimitedAccess.NoAccess;
+            return unlimitedInfo.ErrorCode == 0 && unlimitedInfo.GetUnlimitedAccess() == UnlimitedAccess.Revoked;
         });
 
         private void OnRestoreFinish()
@@ -575,7 +576,7 @@ namespace Ralmetra.Droid.Native.Store
                     var response = _connectionFactory.WithCatalogueConnection(connection =>
                         connection.StartSubscriptionWithExternalService(Core.Comm.Domain.UnlimitedGPlay,
                             JsonConvert.SerializeObject(purchaseData)));
-                    if (response.TransactionStatus == ManagementTransactionStatus.Success)
+                    if (response.TransactionStatus == ManagementTransactionStatus.COMPLETED)
                     {
                         var unlimitedInfo = response.CurrentUnlInfo.SomeNotNull();
                         unlimitedInfo.MatchSome(unlimitedInfo =>
@@ -602,26 +603,26 @@ namespace Ralmetra.Droid.Native.Store
                 {
                     switch (pe.Error)
                     {
-                        case Core.Comm.Enums.Errors.UnlimitedPackageSerialNumberInvalid:
+                        case Core.Comm.Enums.Errors.ERR_INVALID_SUBSCRIPTION:
                             EventsHub.Publish(ActivateSubscriptionError.PackageNotExists);
                             break;
-                        case Core.Comm.Enums.Errors.UnlimitedPackageExpired:
+                        case Core.Comm.Enums.Errors.ERR_UNLIMITED_EXPIRED:
                             EventsHub.Publish(ActivateSubscriptionError.PackageExpired);
                             break;
                         // An already activated package is reported the same way as a package that
                         // does not exist.
-                        case Core.Comm.Enums.Errors.UnlimitedPackageAlreadyActivated:
+                        case Core.Comm.Enums.Errors.ERR_DUPLICATE_SUBSCRIPTION:
                             EventsHub.Publish(ActivateSubscriptionError.PackageNotExists);
                             break;
                         default:
-                            EventsHub.Publish(ActivateSubscriptionError.GeneralError);
+                            EventsHub.Publish(ActivateSubscriptionError.StartSubscriptionFailed);
                             break;
                     }
-                }, () => EventsHub.Publish(ActivateSubscriptionError.GeneralError));
+                }, () => EventsHub.Publish(ActivateSubscriptionError.StartSubscriptionFailed));
             }
             else
             {
-                EventsHub.Publish(ActivateSubscriptionError.GeneralError);
+                EventsHub.Publish(ActivateSubscriptionError.StartSubscriptionFailed);
             }
         }
 
