@@ -21,7 +21,7 @@ namespace Ralmetra.Droid
             container.RegisterType<Mobile.Sync.Download.Sample.ISampleDownloadService>(() => Download.DroidSampleDownloadService.Instance);
             // Registered under a name, so it can be resolved alongside other event handlers of the
             // same type.
-            container.RegisterType<Handlers.IHandleEvent>(() => SingletonFactory.Instance<Sync.DroidSyncErrorHandler>(), "DroidSyncErrorHandler");
+            container.RegisterType<Ralmetra.Handlers.IHandleEvent>(() => SingletonFactory.Instance<Sync.DroidSyncErrorHandler>(), "DroidSyncErrorHandler");
 
             container.RegisterType<INativeAppStateService>(() => Native.DroidAppStateService.Instance);
             // Type mappings without a factory; how they are resolved is left to the container.

@@ -175,10 +175,7 @@ namespace Ralmetra.Droid.Download
 			var intent = DroidNativeNavigationService.BuildAudioNavigationIntent(
 				context,
 				localId,
-				playNext: true,
-				autoPlay: true,
-				addToQueue: true,
-				choosePlaylistOnAdding: false);
+				askForGsmDownload: true);
 			var pendingIntent = PendingIntent.GetActivity(
 				context,
 				1,

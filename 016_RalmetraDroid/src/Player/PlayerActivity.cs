@@ -95,7 +95,7 @@ namespace Ralmetra.Droid.Player
                 {
                     var vm = IoCContainer.Instance.Resolve<IPlayerViewModel>();
                     _viewModel = vm.Some();
-                    _view = new PlayerView { BindingContext = vm };
+                    _view = new PlayerView(vm);
                     // Throws when the intent or its navigation parameters extra is missing.
                     var navParams = CreateNavigationParameters(Intent);
                     vm.Initialize(navParams);
@@ -176,7 +176,7 @@ namespace Ralmetra.Droid.Player
             }
         }
 
-        private static Fragment ShowContentFragment(FragmentActivity activity, ContentPage view)
+        private static Fragment ShowContentFragment(FragmentActivity activity, Microsoft.Maui.Controls.ContentPage view)
         {
             var fragment = view.CreateThemedFragment(activity);
             var maybeFragment = fragment.SomeNotNull();
@@ -300,7 +300,7 @@ namespace Ralmetra.Droid.Player
 
         public void TryNavigateBackToViewer()
         {
-            _viewModel.MatchSome(vm => vm.NavigateToEbook());
+            _viewModel.MatchSome(vm => vm.NavigateToEbook(true));
         }
 
         public override void OnBackPressed()

@@ -125,7 +125,7 @@ public class AppStartTests
     /// <summary>
     /// The parts of MAUI that Android gives: the network (connected over Wi-Fi) and the preferences.
     /// </summary>
-    private static void InstallPlatform()
+    internal static void InstallPlatform()
     {
         Install(typeof(Microsoft.Maui.Networking.Connectivity), typeof(Microsoft.Maui.Networking.IConnectivity),
             Mock.Of<Microsoft.Maui.Networking.IConnectivity>(c => c.NetworkAccess == NetworkAccess.Internet && c.ConnectionProfiles == new[] { ConnectionProfile.WiFi }));
