@@ -49,6 +49,7 @@ namespace Ralmetra.Droid.Player
         private Option<IPlayerViewModel> _viewModel = Option.None<IPlayerViewModel>();
         private PlayerView _view;
         private Option<Fragment> _contentFragment;
+        private Option<Guid> _publicationId = Option.None<Guid>();
 
         private static bool IsInitialized => Forms.IsInitialized;
 
@@ -98,6 +99,7 @@ namespace Ralmetra.Droid.Player
                     _view = new PlayerView(vm);
                     // Throws when the intent or its navigation parameters extra is missing.
                     var navParams = CreateNavigationParameters(Intent);
+                    _publicationId = PublicationId(navParams);
                     vm.Initialize(navParams);
                     _contentFragment = ShowContentFragment(this, _view).Some();
                     vm.OnNavigatedTo(navParams);
@@ -126,6 +128,16 @@ namespace Ralmetra.Droid.Player
 
             return new NavigationParameters(encodedNavigationParams);
         }
+
+        /// <summary>
+        /// The publication the player was opened for (none for a sample): each resume publishes
+        /// it, so a book that ended while the player was away gets its rating asked for
+        /// (PlayerResumeHandler).
+        /// </summary>
+        private static Option<Guid> PublicationId(NavigationParameters parameters) =>
+            parameters.TryGetValue<string>(PlayerViewModel.AudiobookIdParameter, out var id) && Guid.TryParse(id, out var publicationId)
+                ? publicationId.Some()
+                : Option.None<Guid>();
 
         private void PreventFragmentsRecreation(Bundle savedInstanceState)
         {
@@ -271,6 +283,7 @@ namespace Ralmetra.Droid.Player
                 RequestedOrientation = ScreenOrientation.Portrait;
 
             _viewModel.MatchSome(vm => vm.OnResume());
+            _publicationId.MatchSome(PlayerViewEvents.PlayerResume.Publish);
         }
 
         protected override void OnPause()
@@ -365,6 +378,7 @@ namespace Ralmetra.Droid.Player
             {
                 var rawNavigationParameters = intent.GetStringExtra(NavParameters);
                 var navigationParameters = new NavigationParameters(rawNavigationParameters);
+                _publicationId = PublicationId(navigationParameters);
                 vm.Initialize(navigationParameters);
             });
         }
