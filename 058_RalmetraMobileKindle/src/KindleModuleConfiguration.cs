@@ -6,13 +6,15 @@ using Ralmetra.Kindle.Sync.License;
 using Ralmetra.Kindle.Sync.Shelves;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Kindle.Connection;
+using Ralmetra.Mobile.Kindle.Sync;
 
 namespace Ralmetra.Mobile.Kindle
 {
     /// <summary>
     /// Registers the phone's Kindle parts (the Kindle over its storage folder, its serial number
-    /// file, USB detection, folder picking, attach and detach handling) and the Kindle managers
-    /// they run (activation, recycling, transfer). One instance each per container.
+    /// file, USB detection, folder picking, attach and detach handling, the auto-sync service
+    /// that runs sync and transfer requests) and the Kindle managers they run (activation, recycling,
+    /// transfer). One instance each per container.
     /// </summary>
     public static class KindleModuleConfiguration
     {
@@ -38,6 +40,8 @@ namespace Ralmetra.Mobile.Kindle
             container.RegisterType<IKindleDeviceLicenseManager>(() => new KindleDeviceLicenseManager(container));
             var transferManager = new Lazy<KindleTransferManager>(() => new KindleTransferManager(container));
             container.RegisterType<IKindleTransferManager>(() => transferManager.Value);
+            var autoSyncService = new Lazy<KindleAutoSyncService>(() => new KindleAutoSyncService(container));
+            container.RegisterType<IKindleAutoSyncService>(() => autoSyncService.Value);
         }
     }
 }

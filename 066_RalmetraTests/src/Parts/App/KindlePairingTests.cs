@@ -19,6 +19,8 @@ using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Kindle;
+using Ralmetra.Mobile.Kindle.Notification;
+using Ralmetra.Mobile.Kindle.Sync;
 using Ralmetra.Mobile.Platform;
 using Prism;
 using Ralmetra.Shelf.Kindle;
@@ -39,11 +41,27 @@ public class KindlePairingTests
     private string _folder;
     private string _kindle;
     private BookServer _server;
-    private IDisposable _transferService;
 
     /// <summary>
-    /// The head's Kindle parts: the core connection (DroidContainerIniter registers it) and
-    /// Android's folder picker, where the user picks the Kindle's storage.
+    /// The phone's main thread: the test's own while the app's process lives; afterwards what an
+    /// ended process asked for is not carried out.
+    /// </summary>
+    private static Action<Action> _mainThread = _ => { };
+
+    /// <summary>
+    /// The phone's Android, carrying out the app's service starts; one for the test process, as
+    /// every host that handles requests gets them all.
+    /// </summary>
+    private static readonly Lazy<AndroidHost.AndroidRuntime> Phone = new(() =>
+    {
+        var runtime = new AndroidHost.AndroidRuntime(typeof(KindleTransferService).Assembly);
+        runtime.HandleRequests(action => _mainThread(action));
+        return runtime;
+    });
+
+    /// <summary>
+    /// The head's Kindle parts: the core connection and the notifications (DroidContainerIniter
+    /// registers them) and Android's folder picker, where the user picks the Kindle's storage.
     /// </summary>
     private sealed class KindleHead : AppStartTests.AndroidHead
     {
@@ -61,6 +79,9 @@ public class KindlePairingTests
             base.RegisterTypes(containerRegistry);
             IoCContainer.Instance.RegisterType<IKindleCoreConnection>(() => new ServerConnection(_port));
             IoCContainer.Instance.RegisterConstant(Mock.Of<IKindleDirectoryManager>(m => m.Pick() == Observable.Return(Option.Some(_kindle))));
+            var notifications = new Mock<IKindleNotificationHelper>();
+            notifications.Setup(n => n.CreateGeneralNotificationBuilder()).Returns(() => new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context));
+            IoCContainer.Instance.RegisterConstant(notifications.Object);
         }
     }
 
@@ -76,19 +97,18 @@ public class KindlePairingTests
     {
         _folder = Directory.CreateTempSubdirectory("kindle-pairing").FullName;
         _kindle = "file://" + Directory.CreateDirectory(Path.Combine(_folder, "kindle", "documents")).Parent!.FullName;
-        Android.App.Application.DataFolder = Path.Combine(_folder, "data");
-        _ = new Android.App.Application();
+        Phone.Value.StartProcess(Path.Combine(_folder, "data"));
+        _mainThread = action => action();
         _server = new BookServer(LocalHttpServer.FreePort(), Directory.CreateDirectory(Path.Combine(_folder, "server")).FullName, "jan", "secret");
         AppStartTests.Start(_server, new KindleHead(_server.Port, _kindle));
-        // The platform's transfer service (058's KindleTransferService) runs the requested transfers.
-        _transferService = EventsHub.EventsStream<KindleSyncEvents.TransferRequested>()
-            .Subscribe(requested => IoCContainer.Instance.Resolve<IKindleTransferManager>().Transfer(requested.Request).Wait());
     }
 
     [TearDown]
     public void TearDown()
     {
-        _transferService.Dispose();
+        // The process ends: a transfer service still running goes with it.
+        Android.App.Application.Context.StopService(new Android.Content.Intent(Android.App.Application.Context, typeof(KindleTransferService)));
+        _mainThread = _ => { };
         AppStartTests.Stop(_server, _folder);
     }
 
@@ -98,6 +118,7 @@ public class KindlePairingTests
     public void PairingAKindleBySerialNumber_StoresTheDevice_AndASentBookIsCopiedIntoItsFolder()
     {
         IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
+        IoCContainer.Instance.Resolve<IKindleAutoSyncService>().Init();
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
             config.SaveSignUpConfig("jan", "secret", 7, Core.Comm.Domain.PLAY, Option.None<string>()));
         var wizard = IoCContainer.Instance.Resolve<IConfigureKindleViewModel>();
@@ -147,6 +168,22 @@ public class KindlePairingTests
         Assert.IsTrue(File.Exists(Path.Combine(_kindle.Substring("file://".Length), "documents", BookId + ".azw")));
         Assert.AreEqual(new[] { BookId }, IoCContainer.Instance.Resolve<IKindleDevice>().ListRalmetraPublications(_kindle).Select(p => p.RemoteId));
         Assert.IsTrue(shelf.Publications.Single().IsLoadedOnDevice);
+    }
+
+    [Test]
+    public void KindleSync_AskedFromTheApp_IsRunByTheKindleSyncManager()
+    {
+        var requestId = Guid.NewGuid();
+        var syncManager = new Mock<IKindleSyncManager>();
+        syncManager.Setup(m => m.Synchronize(It.IsAny<KindleSyncRequest>()))
+            .Returns(Observable.Return(Option.Some<Guid, Kindle.Sync.Errors.KindleSynchronizationError>(requestId)));
+        IoCContainer.Instance.RegisterConstant(syncManager.Object);
+        IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
+        IoCContainer.Instance.Resolve<IKindleAutoSyncService>().Init();
+
+        IoCContainer.Instance.Resolve<IKindleSyncHandler>().HandleSync(requestId);
+
+        syncManager.Verify(m => m.Synchronize(It.Is<KindleSyncRequest>(r => r.RequestId == requestId)), Times.Once);
     }
 }
 
