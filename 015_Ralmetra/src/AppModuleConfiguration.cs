@@ -260,6 +260,8 @@ namespace Ralmetra
             container.RegisterType<Shelf.Kindle.IKindleEmptyBookshelfViewModel>(() => new Shelf.Kindle.KindleEmptyBookshelfViewModel(container));
             container.RegisterType<Shelf.Kindle.IKindleBookshelfViewModel>(() => new Shelf.Kindle.KindleBookshelfViewModel(container));
             SingleEventHandler.Register<Events.RuntimeEvents.SystemThemeChanged>(() => new SystemThemeChangedHandler());
+            container.RegisterType<Dialogs.MessageViewModel>(() => new Dialogs.MessageViewModel());
+            container.RegisterType<Page>(() => new Dialogs.DialogView { BindingContext = container.Resolve<Dialogs.MessageViewModel>() }, Constants.Views.DialogView);
         }
     }
 }

@@ -6,6 +6,7 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using Ralmetra.Controls;
 using Ralmetra.Controls.Effects;
+using Label = Microsoft.Maui.Controls.Label;
 
 namespace Ralmetra.Dialogs;
 
@@ -74,7 +75,7 @@ public partial class DialogView : DialogPage
       actions.SetValue(VisualElement.HeightRequestProperty, 68.0);
       // The right padding is 8 on Android and 24 on iOS, so on iOS the buttons line up with the
       // 24-unit text margins. Other platforms get zero padding.
-      actions.SetValue(Layout.PaddingProperty,
+      actions.SetValue(Microsoft.Maui.Controls.Layout.PaddingProperty,
         DeviceInfo.Platform == DevicePlatform.Android ? new Thickness(0.0, 8.0, 8.0, 8.0)
         : DeviceInfo.Platform == DevicePlatform.iOS ? new Thickness(0.0, 8.0, 24.0, 8.0)
         : default(Thickness));
@@ -82,7 +83,7 @@ public partial class DialogView : DialogPage
       var negativeButton = new DialogButton();
       negativeButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("Model.NegativeText", converter: (IValueConverter)FindResource("NotEmptyStringConverter")));
       negativeButton.Style = (Style)FindResource("DialogButtonStyle");
-      negativeButton.SetBinding(Label.TextProperty, new Binding("Model.NegativeText"));
+      negativeButton.SetBinding(Button.TextProperty, new Binding("Model.NegativeText"));
       negativeButton.SetBinding(DialogButton.CommandProperty, new Binding("Model.NegativeCommand"));
       negativeButton.SetValue(Automation.UiIdProperty, UiId.NegativeButton);
       actions.Children.Add(negativeButton);
@@ -90,12 +91,12 @@ public partial class DialogView : DialogPage
       var positiveButton = new DialogButton();
       positiveButton.SetBinding(VisualElement.IsVisibleProperty, new Binding("Model.PositiveText", converter: (IValueConverter)FindResource("NotEmptyStringConverter")));
       positiveButton.Style = (Style)FindResource("DialogButtonStyle");
-      positiveButton.SetBinding(Label.TextProperty, new Binding("Model.PositiveText"));
+      positiveButton.SetBinding(Button.TextProperty, new Binding("Model.PositiveText"));
       positiveButton.SetBinding(DialogButton.CommandProperty, new Binding("Model.PositiveCommand"));
-      // The Android description comes from its own model property, while iOS reads the visible
-      // button text.
-      positiveButton.SetBinding(Ralmetra.Controls.Effects.Accessibility.AndroidDescriptionProperty, new Binding("Model.PositiveTextDescription"));
-      positiveButton.SetBinding(Ralmetra.Controls.Effects.Accessibility.IOSDescriptionProperty, new Binding("Model.PositiveText"));
+      // One description for every platform now: the second binding (the visible button text)
+      // replaces the first.
+      positiveButton.SetBinding(Ralmetra.Controls.Effects.Accessibility.DescriptionProperty, new Binding("Model.PositiveTextDescription"));
+      positiveButton.SetBinding(Ralmetra.Controls.Effects.Accessibility.DescriptionProperty, new Binding("Model.PositiveText"));
       positiveButton.SetValue(Automation.UiIdProperty, UiId.PositiveButton);
       actions.Children.Add(positiveButton);
 

@@ -13,6 +13,7 @@ using Mopups.Animations;
 using Mopups.Pages;
 using CheckBox = Ralmetra.Controls.CheckBox;
 using Colors = Ralmetra.Constants.Colors;
+using Label = Microsoft.Maui.Controls.Label;
 
 namespace Ralmetra.Dialogs;
 
@@ -108,7 +109,7 @@ public partial class DialogView : DialogPage
 
         CloseWhenBackgroundIsClicked = false;
 
-        SetBinding(Accessibility.AndroidDescriptionProperty, new Binding("Model.AccessibilityDescription"));
+        SetBinding(Accessibility.DescriptionProperty, new Binding("Model.AccessibilityDescription"));
         SetBinding(Automation.UiIdProperty, new Binding("Model.AutomationId"));
 
         var backgroundTappedBehavior = new PopupPageBackgroundTappedBehavior();
