@@ -5,6 +5,14 @@ namespace Ralmetra.Tests.Parts.Viewer;
 
 public class ViewerModeExtensionsTests
 {
+    [SetUp]
+    public void SetUp()
+    {
+        // The app's colours read the platform once.
+        Mobile.IoC.ContainerIniter.Setup();
+        Mobile.IoC.IoCContainer.Instance.RegisterConstant(Mock.Of<Mobile.Common.IPlatformInfo>(p => p.IsDroid));
+    }
+
     /// <summary>
     /// The system bars take the page's colour of the reader's mode: white, black, light sepia.
     /// </summary>
