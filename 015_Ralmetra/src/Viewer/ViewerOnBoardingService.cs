@@ -1,42 +1,37 @@
 using System.Reactive.Linq;
-using Ralmetra.Controls;
 using Ralmetra.Controls.OnBoarding;
 using Ralmetra.Core.Utils.Client.Extensions;
+using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.IoC;
 using Optional;
 
 namespace Ralmetra.Viewer
 {
     /// <summary>
-    /// Each time the reader's menu opens, points the user at one menu item not pointed at before
-    /// (as the platform's onboarding service keeps them): the switch to audio (audiobook or
-    /// text-to-speech), then the reader settings, then the bottom bar (book position and what is
-    /// left of the chapter). Only items on screen are pointed at, in the colours of the reader's mode.
+    /// A while after the reader shows, points the user once at one of its items not pointed at
+    /// before (as the platform's onboarding service keeps them) whose view is on screen: the switch
+    /// to audio (audiobook or text-to-speech), else the reader settings, else the bottom bar (book
+    /// position and what is left of the chapter); in the colours of the reader's mode.
     /// </summary>
     public class ViewerOnBoardingService : ViewOnBoardingService, IViewerOnBoardingService
     {
         private readonly IViewerOnBoardingTarget _onBoardingTarget;
-        private readonly IViewerViewModel _viewModel;
+        private readonly ISettingsReader _settingsReader;
 
-        public ViewerOnBoardingService(IContainer container, IViewerOnBoardingTarget onBoardingTarget, IViewerViewModel viewModel)
+        public ViewerOnBoardingService(IContainer container, IViewerOnBoardingTarget onBoardingTarget, TimeSpan delay)
             : base(container)
         {
             _onBoardingTarget = onBoardingTarget ?? throw new ArgumentNullException(nameof(onBoardingTarget));
-            _viewModel = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
-            Pending.Disposable = viewModel.ObserveForChange(vm => vm.IsViewerMenuVisible, false)
-                .Where(_ => viewModel.IsViewerMenuVisible)
+            _settingsReader = container.Resolve<ISettingsReader>();
+            Pending.Disposable = Observable.Timer(delay)
                 .ObserveOnUI()
+                .Where(_ => !OnBoardingService.IsVisible())
                 .Subscribe(_ => ShowNext());
         }
 
         private void ShowNext()
         {
-            if (OnBoardingService.IsVisible())
-            {
-                return;
-            }
-
-            var mode = _viewModel.ReaderSettings.Mode;
+            var mode = _settingsReader.GetSettings(settings => settings.Mode);
             var switchToAudio = _onBoardingTarget.SwitchToAudioView.Filter(view => view.IsVisible
                 && OnBoardingService.CanShowOnBoarding(view.IsTts ? OnBoardingKind.SwitchToTts : OnBoardingKind.SwitchToAudiobook));
             if (switchToAudio.HasValue)

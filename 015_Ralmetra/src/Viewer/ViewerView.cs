@@ -13,9 +13,9 @@ namespace Ralmetra.Viewer
 {
     /// <summary>
     /// The reader's page, bound to an IViewerViewModel: the book's text in a web view that runs the
-    /// view model's scripts and reports its size and taps back, a loading indicator, and the
-    /// reader's menu while it is open (close, reader settings, bookmark; the book position slider,
-    /// the position and what is left of the chapter).
+    /// view model's scripts and reports its size and taps back, a loading indicator, the bottom bar
+    /// (the position in the book and what is left of the chapter), and the reader's menu while it
+    /// is open (close, reader settings, bookmark; the book position slider).
     /// </summary>
     public class ViewerView : ContentPage, IViewerOnBoardingTarget, IDisposable
     {
@@ -24,6 +24,9 @@ namespace Ralmetra.Viewer
         private readonly Label _chapterLeftLabel;
         private readonly Button _settingsButton;
         private readonly CompositeDisposable _viewModelSubscriptions = new CompositeDisposable();
+
+        /// <summary>How long the reader shows before its onboarding hint may appear.</summary>
+        private static readonly TimeSpan OnBoardingDelay = TimeSpan.FromSeconds(2);
 
         public ViewerView()
         {
@@ -55,9 +58,9 @@ namespace Ralmetra.Viewer
             _bookPositionLabel.SetBinding(Label.TextProperty, new Binding(nameof(IViewerViewModel.BookPositionText)));
             _chapterLeftLabel = new Label();
             _chapterLeftLabel.SetBinding(Label.TextProperty, new Binding(nameof(IViewerViewModel.ChapterLeftText)));
+            position.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsViewerMenuVisible)));
             var bottomMenu = new VerticalStackLayout { position, new HorizontalStackLayout { _bookPositionLabel, _chapterLeftLabel } };
             bottomMenu.VerticalOptions = LayoutOptions.End;
-            bottomMenu.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsViewerMenuVisible)));
 
             Content = new Grid { _webView, loading, topMenu, bottomMenu };
         }
@@ -65,7 +68,7 @@ namespace Ralmetra.Viewer
         private Option<IViewerViewModel> ViewModel => (BindingContext as IViewerViewModel).SomeNotNull();
 
         /// <summary>
-        /// The onboarding hints of the view model bound; None while no view model is bound.
+        /// The onboarding hints of this page, from the first view model bound on.
         /// </summary>
         public Option<IViewerOnBoardingService> ViewerOnBoardingService { get; private set; }
 
@@ -81,23 +84,24 @@ namespace Ralmetra.Viewer
         public Option<IViewWrapper> SettingsView => Option.Some<IViewWrapper>(new ShownView(_settingsButton));
 
         /// <summary>
-        /// A new view model gets the page's scripts, size and onboarding; the one before is let go.
+        /// A new view model gets the page's scripts and size; the one before is let go. The first
+        /// one bound starts the onboarding.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
 
             _viewModelSubscriptions.Clear();
-            ViewerOnBoardingService.MatchSome(service => service.Dispose());
-            ViewerOnBoardingService = Option.None<IViewerOnBoardingService>();
-
             ViewModel.MatchSome(viewModel =>
             {
                 _viewModelSubscriptions.Add(viewModel.JavaScriptProxy.EvalStream
                     .ObserveOnUI()
                     .Subscribe(script => _webView.Eval(script)));
-                ViewerOnBoardingService = Option.Some<IViewerOnBoardingService>(
-                    new ViewerOnBoardingService(IoCContainer.Instance, this, viewModel));
+                if (!ViewerOnBoardingService.HasValue)
+                {
+                    ViewerOnBoardingService = Option.Some<IViewerOnBoardingService>(
+                        new ViewerOnBoardingService(IoCContainer.Instance, this, OnBoardingDelay));
+                }
                 SetPageSize();
             });
         }
@@ -135,6 +139,7 @@ namespace Ralmetra.Viewer
         {
             BindingContext = null;
             _viewModelSubscriptions.Dispose();
+            ViewerOnBoardingService.MatchSome(service => service.Dispose());
         }
 
         /// <summary>

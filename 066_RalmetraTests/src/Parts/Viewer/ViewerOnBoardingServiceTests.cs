@@ -1,24 +1,23 @@
-using System.ComponentModel;
 using System.Reactive.Linq;
 using Optional;
 using Ralmetra.Controls;
 using Ralmetra.Controls.OnBoarding;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Mobile.Common.Data;
-using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Viewer;
 
 namespace Ralmetra.Tests.Parts.Viewer;
 
 /// <summary>
-/// The reader's onboarding: which hint the opening of the menu brings, and what back does to it.
+/// The reader's onboarding: which hint comes a while after the reader shows, and what back does.
 /// </summary>
 public class ViewerOnBoardingServiceTests
 {
+    private static readonly TimeSpan Delay = TimeSpan.FromMilliseconds(50);
     private Mock<IOnBoardingService> _onBoarding;
-    private Mock<IViewerViewModel> _viewModel;
     private Mock<IViewerOnBoardingTarget> _target;
-    private bool _menuVisible;
 
     private sealed class ShownView : ISwitchToAudioView
     {
@@ -32,9 +31,6 @@ public class ViewerOnBoardingServiceTests
         ImmediateScheduleProvider.Instance.Init(true);
         _onBoarding = new Mock<IOnBoardingService>();
         _onBoarding.Setup(s => s.CanShowOnBoarding(It.IsAny<OnBoardingKind>())).Returns(true);
-        _viewModel = new Mock<IViewerViewModel>();
-        _viewModel.Setup(vm => vm.IsViewerMenuVisible).Returns(() => _menuVisible);
-        _viewModel.Setup(vm => vm.ReaderSettings.Mode).Returns(ViewerMode.Sepia);
         _target = new Mock<IViewerOnBoardingTarget>();
         _target.Setup(t => t.SwitchToAudioView).Returns(Option.None<ISwitchToAudioView>());
         _target.Setup(t => t.SettingsView).Returns(Option.Some<IViewWrapper>(new ShownView()));
@@ -44,48 +40,52 @@ public class ViewerOnBoardingServiceTests
 
     private ViewerOnBoardingService Start()
     {
+        var settings = new Mock<ISettingsReader>();
+        settings.Setup(s => s.GetSettings(It.IsAny<Func<IReaderSettings, ViewerMode>>())).Returns(ViewerMode.Sepia);
         var container = new Mock<Ralmetra.Mobile.IoC.IContainer>();
         container.Setup(c => c.Resolve<IOnBoardingService>(It.IsAny<Ralmetra.Mobile.IoC.Parameter[]>())).Returns(_onBoarding.Object);
-        return new ViewerOnBoardingService(container.Object, _target.Object, _viewModel.Object);
+        container.Setup(c => c.Resolve<ISettingsReader>(It.IsAny<Ralmetra.Mobile.IoC.Parameter[]>())).Returns(settings.Object);
+        return new ViewerOnBoardingService(container.Object, _target.Object, Delay);
     }
 
-    private void OpenMenu()
+    private bool Called(System.Linq.Expressions.Expression<Action<IOnBoardingService>> call)
     {
-        _menuVisible = true;
-        _viewModel.Raise(vm => vm.PropertyChanged += null, new PropertyChangedEventArgs(nameof(IViewerViewModel.IsViewerMenuVisible)));
+        try
+        {
+            _onBoarding.Verify(call, Times.Once);
+            return true;
+        }
+        catch (MockException)
+        {
+            return false;
+        }
     }
 
     [Test]
-    public void MenuOpened_PointsAtTheSettings_InTheReadersMode()
+    public void AfterAWhile_PointsAtTheSettingsOnScreen_InTheReadersMode()
     {
         using var service = Start();
 
-        OpenMenu();
-
-        _onBoarding.Verify(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), ViewerMode.Sepia), Times.Once);
+        Assert.That(() => Called(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(2000, 10));
         _onBoarding.Verify(s => s.ShowOnBoardingViewerBottomMenu(It.IsAny<IViewWrapper>(), It.IsAny<IViewWrapper>(), It.IsAny<ViewerMode>()), Times.Never);
     }
 
     [Test]
-    public void MenuOpened_WithTheSettingsHintShownBefore_PointsAtTheBottomBar()
+    public void WithTheSettingsHintShownBefore_PointsAtTheBottomBar()
     {
         _onBoarding.Setup(s => s.CanShowOnBoarding(OnBoardingKind.ViewerSettings)).Returns(false);
         using var service = Start();
 
-        OpenMenu();
-
-        _onBoarding.Verify(s => s.ShowOnBoardingViewerBottomMenu(It.IsAny<IViewWrapper>(), It.IsAny<IViewWrapper>(), ViewerMode.Sepia), Times.Once);
+        Assert.That(() => Called(s => s.ShowOnBoardingViewerBottomMenu(It.IsAny<IViewWrapper>(), It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(2000, 10));
     }
 
     [Test]
-    public void MenuOpened_WithASwitchToSpeechOnScreen_PointsAtIt()
+    public void WithASwitchToSpeechOnScreen_PointsAtIt()
     {
         _target.Setup(t => t.SwitchToAudioView).Returns(Option.Some<ISwitchToAudioView>(new ShownView { IsTts = true }));
         using var service = Start();
 
-        OpenMenu();
-
-        _onBoarding.Verify(s => s.ShowOnBoardingSwitchToTts(It.IsAny<IViewWrapper>(), ViewerMode.Sepia), Times.Once);
+        Assert.That(() => Called(s => s.ShowOnBoardingSwitchToTts(It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(2000, 10));
         _onBoarding.Verify(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), It.IsAny<ViewerMode>()), Times.Never);
     }
 
@@ -100,12 +100,12 @@ public class ViewerOnBoardingServiceTests
     }
 
     [Test]
-    public void Back_WithNoHintShown_IsLeftToTheReader_AndNoHintFollows()
+    public void Back_BeforeAnyHint_IsLeftToTheReader_AndNoHintFollows()
     {
         using var service = Start();
 
         Assert.IsTrue(service.TryDisableHandlingEvent());
-        OpenMenu();
+        System.Threading.Thread.Sleep(Delay * 4);
 
         _onBoarding.Verify(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), It.IsAny<ViewerMode>()), Times.Never);
     }

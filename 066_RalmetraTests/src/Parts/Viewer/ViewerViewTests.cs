@@ -26,6 +26,7 @@ public class ViewerViewTests
         ImmediateScheduleProvider.Instance.Init(true);
         ContainerIniter.Setup();
         IoCContainer.Instance.RegisterConstant(Mock.Of<IOnBoardingService>());
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Mobile.Db.Settings.ISettingsReader>());
         _proxy = new ViewerJavaScriptProxy();
         _viewModel = new Mock<IViewerViewModel>();
         _viewModel.Setup(vm => vm.JavaScriptProxy).Returns(_proxy);
@@ -45,7 +46,6 @@ public class ViewerViewTests
         _proxy.Eval("document.write('b');");
 
         CollectionAssert.AreEqual(new[] { "document.write('a');" }, scripts);
-        Assert.IsFalse(page.ViewerOnBoardingService.HasValue);
     }
 
     [Test]
