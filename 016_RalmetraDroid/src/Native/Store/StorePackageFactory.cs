@@ -103,7 +103,6 @@ namespace Ralmetra.Droid.Native.Store
                 // Only digits right after the first character are read, so a mixed period such as
                 // "P1Y2M" reads count 1 with unit 'M'.
                 var digits = gpPeriod
-                    .AsEnumerable()
                     .Skip(1)
                     .TakeWhile(char.IsDigit)
                     .ToList();

@@ -205,6 +205,17 @@ public class DroidStoreServiceTests
     }
 
     [Test]
+    public void StorePackageFactory_WithoutATrial_ThePriceNamesTheBillingPeriod_InTheFormItsCountTakes()
+    {
+        string Offer(string period) => StorePackageFactory.Create(
+            new SkuDetails(Sku, 9_990_000, "PLN", period, null), new UnlPacketData { PacketId = Sku }, false).MainDescription;
+
+        Assert.AreEqual($"{9.99m} pln {StringResources.AppStore_SubsSingleMonth}", Offer("P1M"));
+        Assert.AreEqual($"{9.99m} pln 3\u00A0{StringResources.AppStore_SubsFewMonth}", Offer("P3M"));
+        Assert.AreEqual($"{9.99m} pln {StringResources.AppStore_SubsEvery} 6\u00A0{StringResources.AppStore_SubsPluralMonth}", Offer("P6M"));
+    }
+
+    [Test]
     public void LoadActivePackages_PlayOffersNothing_NoPackagesAreAvailable()
     {
         var connection = Catalogue();
