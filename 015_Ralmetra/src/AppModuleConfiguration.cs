@@ -262,6 +262,7 @@ namespace Ralmetra
             SingleEventHandler.Register<Events.RuntimeEvents.SystemThemeChanged>(() => new SystemThemeChangedHandler());
             container.RegisterType<Dialogs.MessageViewModel>(() => new Dialogs.MessageViewModel());
             container.RegisterType<Page>(() => new Dialogs.DialogView { BindingContext = container.Resolve<Dialogs.MessageViewModel>() }, Constants.Views.DialogView);
+            container.RegisterType<PublicationOptionsViewModel>(() => new PublicationOptionsViewModel(container));
         }
     }
 }

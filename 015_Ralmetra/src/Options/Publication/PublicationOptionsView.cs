@@ -1,0 +1,182 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Input;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Ralmetra.Controls;
+using Ralmetra.Controls.Animations;
+using Ralmetra.Mobile.Localization;
+using Ralmetra.Options.Publication.MainOptionsViews;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.OptionList;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Rating;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Review;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Sharing;
+using Colors = Ralmetra.Constants.Colors;
+using Label = Microsoft.Maui.Controls.Label;
+
+namespace Ralmetra.Options.Publication;
+
+/// <summary>
+/// A title's options sheet, bound to an IPublicationOptionsViewModel: the sub-menu now shown (an
+/// option list, the rating, the review or the sharing options), or the choice of collections.
+/// A background tap asks the view model to close the sheet; AppearAnimationEndCommand is run by
+/// the dialog service once the sheet has appeared.
+/// </summary>
+public class PublicationOptionsView : RalmetraPopupPage
+{
+    public static readonly BindableProperty AppearAnimationEndCommandProperty =
+        BindableProperty.Create(nameof(AppearAnimationEndCommand), typeof(ICommand), typeof(PublicationOptionsView));
+
+    public static readonly BindableProperty AppearAnimationEndCommandParameterProperty =
+        BindableProperty.Create(nameof(AppearAnimationEndCommandParameter), typeof(object), typeof(PublicationOptionsView));
+
+    private readonly ContentView _sheet = new ContentView();
+    private INotifyPropertyChanged _viewModel;
+    private INotifyPropertyChanged _mainOptions;
+
+    public PublicationOptionsView()
+    {
+        BackgroundColor = Colors.Black50Transparent;
+        CloseWhenBackgroundIsClicked = false;
+        Animation = new RalmetraPopupFadeAnimation { TargetBackgroundColor = Colors.Black50Transparent };
+        SetBinding(AppearAnimationEndCommandProperty, new Binding(nameof(IPublicationOptionsViewModel.AppearAnimationEndCommand)));
+        SetBinding(BackgroundClickedCommandProperty, new Binding(nameof(IPublicationOptionsViewModel.CloseViewCommand)));
+        _sheet.VerticalOptions = LayoutOptions.End;
+        Content = _sheet;
+    }
+
+    public ICommand AppearAnimationEndCommand
+    {
+        get => (ICommand)GetValue(AppearAnimationEndCommandProperty);
+        set => SetValue(AppearAnimationEndCommandProperty, value);
+    }
+
+    public object AppearAnimationEndCommandParameter
+    {
+        get => GetValue(AppearAnimationEndCommandParameterProperty);
+        set => SetValue(AppearAnimationEndCommandParameterProperty, value);
+    }
+
+    protected override void OnBindingContextChanged()
+    {
+        base.OnBindingContextChanged();
+        Listen(ref _viewModel, BindingContext as INotifyPropertyChanged);
+        ShowSheet();
+    }
+
+    private void Listen(ref INotifyPropertyChanged current, INotifyPropertyChanged next)
+    {
+        if (current != null)
+        {
+            current.PropertyChanged -= OnShownChanged;
+        }
+
+        current = next;
+        if (current != null)
+        {
+            current.PropertyChanged += OnShownChanged;
+        }
+    }
+
+    private void OnShownChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName is nameof(IPublicationOptionsViewModel.MainOptions) or nameof(IPublicationOptionsViewModel.ViewType)
+            or nameof(IPublicationOptionsViewModel.CollectionChoose) or nameof(IMainPublicationOptionsViewModel.CurrentSubMenuIndex))
+        {
+            ShowSheet();
+        }
+    }
+
+    private void ShowSheet()
+    {
+        var viewModel = BindingContext as IPublicationOptionsViewModel;
+        Listen(ref _mainOptions, viewModel?.MainOptions);
+        if (viewModel?.ViewType == PublicationOptionsViewType.ShelvesSelection && viewModel.CollectionChoose != null)
+        {
+            _sheet.Content = CollectionsSheet(viewModel.CollectionChoose);
+        }
+        else if (viewModel?.MainOptions?.SubMenus != null)
+        {
+            _sheet.Content = SubMenuSheet(viewModel.MainOptions.SubMenus.ElementAt(viewModel.MainOptions.CurrentSubMenuIndex));
+        }
+        else
+        {
+            _sheet.Content = null;
+        }
+    }
+
+    private static View SubMenuSheet(IPublicationSubMenuViewModel subMenu)
+    {
+        var rows = new VerticalStackLayout { Padding = new Thickness(16), BackgroundColor = Microsoft.Maui.Graphics.Colors.White, BindingContext = subMenu };
+        switch (subMenu)
+        {
+            case IOptionListViewModel list:
+                rows.Add(BoundLabel(nameof(IOptionListViewModel.Title)));
+                rows.Add(BoundLabel(nameof(IOptionListViewModel.Author)));
+                AddOptions(rows, list.Options, list.OptionSelectedCommand);
+                break;
+            case IRatingViewModel:
+                rows.Add(BoundLabel(nameof(IRatingViewModel.RatingText)));
+                var stars = new Stepper { Minimum = 0, Maximum = 5, Increment = 1 };
+                stars.SetBinding(Stepper.ValueProperty, new Binding(nameof(IRatingViewModel.Rating), BindingMode.TwoWay));
+                rows.Add(stars);
+                rows.Add(CommandButton(StringResources.Ok, nameof(IRatingViewModel.SaveCommand)));
+                break;
+            case IReviewViewModel:
+                var review = new Editor();
+                review.SetBinding(Editor.TextProperty, new Binding(nameof(IReviewViewModel.ReviewText), BindingMode.TwoWay));
+                rows.Add(review);
+                rows.Add(CommandButton(StringResources.Ok, nameof(IReviewViewModel.ActionCommand)));
+                rows.Add(CommandButton(StringResources.close, nameof(IReviewViewModel.SkipCommand)));
+                break;
+            case ISharingViewModel sharing:
+                AddOptions(rows, sharing.Options, sharing.OptionSelectedCommand);
+                rows.Add(CommandButton(StringResources.close, nameof(ISharingViewModel.CloseCommand)));
+                break;
+        }
+
+        return rows;
+    }
+
+    private static View CollectionsSheet(ICollectionChooseViewModel collections)
+    {
+        var rows = new VerticalStackLayout { Padding = new Thickness(16), BackgroundColor = Microsoft.Maui.Graphics.Colors.White, BindingContext = collections };
+        var list = new VerticalStackLayout();
+        BindableLayout.SetItemTemplate(list, new DataTemplate(() =>
+        {
+            var row = new Button { Command = collections.CollectionTappedCommand };
+            row.SetBinding(Button.TextProperty, new Binding("Shelf.Name"));
+            row.SetBinding(Button.CommandParameterProperty, new Binding("."));
+            return row;
+        }));
+        BindableLayout.SetItemsSource(list, collections.Collections);
+        rows.Add(list);
+        rows.Add(CommandButton(StringResources.AddNewCollection, nameof(ICollectionChooseViewModel.AddCollectionCommand)));
+        rows.Add(CommandButton(StringResources.close, nameof(ICollectionChooseViewModel.OnCloseCommand)));
+        return rows;
+    }
+
+    private static void AddOptions(Layout rows, IEnumerable<IMenuOptionViewModel> options, ICommand selected)
+    {
+        foreach (var option in options)
+        {
+            rows.Add(new Button { Text = option.Title, Command = selected, CommandParameter = option });
+        }
+    }
+
+    private static Label BoundLabel(string property)
+    {
+        var label = new Label();
+        label.SetBinding(Label.TextProperty, new Binding(property));
+        return label;
+    }
+
+    private static Button CommandButton(string text, string command)
+    {
+        var button = new Button { Text = text };
+        button.SetBinding(Button.CommandProperty, new Binding(command));
+        return button;
+    }
+}
