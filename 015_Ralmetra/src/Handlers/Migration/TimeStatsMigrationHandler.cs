@@ -35,13 +35,13 @@ namespace Ralmetra.Handlers.Migration
         public static IObservable<Unit> FixStatsMigration() =>
             ObservableFactory.CreateUnit(() =>
             {
-                if (!Settings.Instance.GetValueOrDefault(FixDueKey, false))
-                {
-                    return;
-                }
-
                 try
                 {
+                    if (!Settings.Instance.GetValueOrDefault(FixDueKey, false))
+                    {
+                        return;
+                    }
+
                     var realmFactory = IoCContainer.Instance.Resolve<IRealmFactory>();
                     realmFactory.WithRealm(realm =>
                     {
