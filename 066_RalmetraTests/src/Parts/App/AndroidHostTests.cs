@@ -1,5 +1,7 @@
 using AndroidHost;
 using Microsoft.Maui.Dispatching;
+using System.Threading;
+using Ralmetra.Mobile.Common.Helpers;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.IoC;
