@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using Ralmetra.Constants;
+using Ralmetra.Mobile.Common.Platform;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Sync;
 using Ralmetra.Navigation;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -31,11 +33,15 @@ namespace Ralmetra
 
         /// <summary>
         /// Shows the welcome screen as the only page of the window: it runs the app's start and
-        /// leads to sign-in, or to the main screen when a user is stored.
+        /// leads to sign-in, or to the main screen when a user is stored. A first start on a device
+        /// whose language names no country shows the country choice first, which leads there.
         /// </summary>
         public void NavigateToInitialPage()
         {
-            IoCContainer.Instance.Resolve<IAppNavigationService>().ResetNavigationStack(Constants.Views.WelcomeView).Subscribe();
+            var shouldChooseCountry = IoCContainer.Instance.Resolve<ICountryService>()
+                .ShouldChooseCountry(IoCContainer.Instance.Resolve<IDatabasePathProvider>());
+            IoCContainer.Instance.Resolve<IAppNavigationService>()
+                .ResetNavigationStack(shouldChooseCountry ? Constants.Views.ChooseCountryView : Constants.Views.WelcomeView).Subscribe();
         }
 
         /// <summary>

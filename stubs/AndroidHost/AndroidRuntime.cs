@@ -67,6 +67,8 @@ namespace AndroidHost
 		{
 			Directory.CreateDirectory(dataFolder);
 			Application.DataFolder = dataFolder;
+			ResourceValues.Register(_app);
+			Android.Content.Res.AssetManager.Folder = Path.Combine(Path.GetDirectoryName(_app.Location) ?? ".", "Assets");
 			var type = _app.GetTypes().SingleOrDefault(t => typeof(Application).IsAssignableFrom(t) && HasAttribute(t, "Android.App.ApplicationAttribute"))
 			           ?? typeof(Application);
 			Application = (Application)Create(type);

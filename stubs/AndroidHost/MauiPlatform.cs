@@ -1,6 +1,6 @@
 // Stand-in for the parts of MAUI that Android's platform layer gives an app (MAUI's Android
 // Essentials and resources): preferences kept in a file of the app's data folder, a network that
-// is connected over Wi-Fi (the host's own), and the empty set of system styles.
+// is connected over Wi-Fi (the host's own), a phone's device info, and the empty set of system styles.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Devices;
 using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 
@@ -20,6 +21,7 @@ namespace AndroidHost
 			DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.ISystemResourcesProvider>(new SystemResources());
 			SetCurrent(typeof(Preferences), typeof(IPreferences), new FilePreferences(Path.Combine(dataFolder, "shared_prefs", "maui-preferences.json")));
 			SetCurrent(typeof(Connectivity), typeof(IConnectivity), new HostConnectivity());
+			SetCurrent(typeof(DeviceInfo), typeof(IDeviceInfo), new PhoneInfo());
 		}
 
 		/// <summary>MAUI keeps its platform implementations behind internal setters; the platform layer sets them.</summary>
@@ -31,6 +33,18 @@ namespace AndroidHost
 		private sealed class SystemResources : Microsoft.Maui.Controls.Internals.ISystemResourcesProvider
 		{
 			public Microsoft.Maui.Controls.Internals.IResourceDictionary GetSystemResources() => new ResourceDictionary();
+		}
+
+		private sealed class PhoneInfo : IDeviceInfo
+		{
+			public string Model => "Host";
+			public string Manufacturer => "AndroidHost";
+			public string Name => Environment.MachineName;
+			public string VersionString => Version.ToString();
+			public Version Version => new Version(14, 0);
+			public DevicePlatform Platform => DevicePlatform.Android;
+			public DeviceIdiom Idiom => DeviceIdiom.Phone;
+			public DeviceType DeviceType => DeviceType.Virtual;
 		}
 
 		private sealed class HostConnectivity : IConnectivity

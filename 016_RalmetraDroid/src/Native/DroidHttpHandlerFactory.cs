@@ -17,6 +17,16 @@ namespace Ralmetra.Droid.Native
         case HttpHandlerKind.Comm:
         case HttpHandlerKind.ApiDev:
         case HttpHandlerKind.Api:
+        // The kinds the app's clients ask for (resolver, downloads, covers, reviews, push...).
+        case HttpHandlerKind.Default:
+        case HttpHandlerKind.General:
+        case HttpHandlerKind.GeneralFast:
+        case HttpHandlerKind.Download:
+        case HttpHandlerKind.BookCover:
+        case HttpHandlerKind.ReadShortLivedCache:
+        case HttpHandlerKind.ResolverApi:
+        case HttpHandlerKind.ReviewSync:
+        case HttpHandlerKind.Android:
           return new AndroidClientHandler();
         default:
           // A new HttpHandlerKind value throws here until it is added to the list above.

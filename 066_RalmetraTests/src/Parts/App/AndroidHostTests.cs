@@ -1,5 +1,6 @@
 using AndroidHost;
 using Microsoft.Maui.Dispatching;
+using System.Globalization;
 using System.Threading;
 using Ralmetra.Mobile.Common.Helpers;
 using Ralmetra.Mobile.Db.DataAccess;
@@ -22,6 +23,8 @@ public class AndroidHostTests
     private BookServer _server;
     private Host _host;
     private IDispatcherProvider _dispatcher;
+    private readonly List<Exception> _failures = new();
+    private CultureInfo _culture;
 
     [SetUp]
     public void SetUp()
@@ -31,35 +34,38 @@ public class AndroidHostTests
         _server.Start();
         Environment.SetEnvironmentVariable(AppConstants.ServerSetting, $"http://{_server.Address}/");
         _dispatcher = DispatcherProvider.Current;
+        // A new process: no container yet, so the head's platform initializer builds it.
+        IoCContainer.ConfigureContainer(null);
         _host = new Host(typeof(Ralmetra.Droid.MainActivity).Assembly, Path.Combine(_folder, "data"));
+        _host.Looper.Failed += _failures.Add;
+        // A Polish phone: the app takes the country from the device's language.
+        _culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("pl-PL");
     }
 
     [TearDown]
     public void TearDown()
     {
+        CultureInfo.CurrentCulture = _culture;
         _host.Looper.Quit();
         SynchronizationContext.SetSynchronizationContext(null);
         DispatcherProvider.SetCurrent(_dispatcher);
         AppStartTests.Stop(_server, _folder);
+        CollectionAssert.IsEmpty(_failures, "the main thread's work failed");
     }
 
+    /// <summary>
+    /// One start per test process: like Android's process, the head registers its services once.
+    /// </summary>
     [Test]
-    public void MainActivity_ShowsTheWelcomeScreen()
-    {
-        _host.Start(AndroidRuntime.MainIntent());
-        _host.Looper.RunPending(TimeSpan.FromSeconds(1));
-
-        Assert.IsInstanceOf<WelcomeView>(_host.Screen.CurrentPage);
-    }
-
-    [Test]
-    public void ViewIntentWithAnEpub_IsImportedAndStored()
+    public void MainActivity_StartedWithAnEpubToView_ShowsTheWelcomeScreen_AndStoresTheBook()
     {
         var epub = ReaderTests.WriteEpub(_folder, ("One", "First chapter."), ("Two", "Second chapter."));
 
         _host.Start(AndroidRuntime.ViewIntent(epub));
         _host.Looper.RunPending(TimeSpan.FromSeconds(2));
 
+        Assert.IsInstanceOf<WelcomeView>(_host.Screen.CurrentPage);
         var stored = IoCContainer.Instance.Resolve<IRealmFactory>()
             .UseRepository<IPublicationRepository, int>(r => r.GetAllShelvePublications().Count());
         Assert.AreEqual(1, stored);

@@ -22,8 +22,12 @@ public class AppPagesTests
     /// </summary>
     private class Platform : IPlatformInitializer
     {
-        public void RegisterTypes(IContainerRegistry containerRegistry) =>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
             IoCContainer.Instance.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));
+            IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.ICountryService>());
+            IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Common.Platform.IDatabasePathProvider>());
+        }
     }
 
     [SetUp]

@@ -82,6 +82,8 @@ public class PlayerTests
         {
             var container = IoCContainer.Instance;
             container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid));
+            container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.ICountryService>());
+            container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Common.Platform.IDatabasePathProvider>());
             container.RegisterConstant(Mock.Of<IScheduleProvider>(s => s.UiScheduler == Scheduler.Immediate && s.TaskPool == Scheduler.Default && s.Immediate == Scheduler.Immediate));
             container.RegisterConstant(Mock.Of<ILogService>());
             container.RegisterConstant(Mock.Of<Core.AudioPlayer.Services.ILogService>());

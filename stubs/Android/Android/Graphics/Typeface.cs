@@ -59,10 +59,10 @@ namespace Android.Graphics
 			}
 			catch (IOException)
 			{
-			}
-			if (skia == null)
 				throw new Java.Lang.RuntimeException("Font asset not found " + path);
-			return new Typeface(path, TypefaceStyle.Normal, skia);
+			}
+			// As Android's: an asset that is there but is no font it can read gives the default typeface.
+			return skia == null ? Default : new Typeface(path, TypefaceStyle.Normal, skia);
 		}
 	}
 }

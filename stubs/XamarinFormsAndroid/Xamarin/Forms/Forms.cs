@@ -2,6 +2,7 @@
 // for an activity (platform services, flags, idiom, exported renderers, the app's drawables).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 using Xamarin.Forms.Internals;
@@ -17,9 +18,12 @@ namespace Xamarin.Forms
 
 		public static Context Context { get; private set; }
 
-		// Flags are read by Init, so they are set before it.
+		// Flags are read by Init, so they are set before it; an activity created again in the same
+		// process (after Init) sets them again, which changes nothing.
 		public static void SetFlags(params string[] flags)
 		{
+			if (IsInitialized && flags.All(_flags.Contains))
+				return;
 			if (IsInitialized)
 				throw new InvalidOperationException($"{nameof(SetFlags)} must be called before {nameof(Init)}");
 			foreach (var flag in flags)

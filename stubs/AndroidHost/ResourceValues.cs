@@ -1,0 +1,38 @@
+// Stand-in for Android's resource table: the values the app's Resources/values/*.xml give (bool,
+// integer, color, string, dimen), set for the ids of the app's Resource class as aapt would.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+
+namespace AndroidHost
+{
+	internal static class ResourceValues
+	{
+		public static void Register(Assembly app)
+		{
+			var folder = Path.Combine(Path.GetDirectoryName(app.Location) ?? ".", "Resources", "values");
+			var resource = app.GetTypes().FirstOrDefault(t => t.Name == "Resource" && !t.IsNested);
+			if (resource == null || !Directory.Exists(folder))
+				return;
+			foreach (var element in Directory.GetFiles(folder, "*.xml").SelectMany(f => XDocument.Load(f).Root.Elements()))
+			{
+				var (typeName, value) = Parse(element.Name.LocalName, element.Value.Trim());
+				var id = resource.GetNestedType(typeName)?.GetField((string)element.Attribute("name"));
+				if (id != null)
+					Android.Content.Res.Resources.SetValue((int)id.GetValue(null), value);
+			}
+		}
+
+		private static (string TypeName, object Value) Parse(string kind, string text) => kind switch
+		{
+			"bool" => ("Boolean", bool.Parse(text)),
+			"integer" => ("Integer", int.Parse(text, CultureInfo.InvariantCulture)),
+			"color" => ("Color", unchecked((int)uint.Parse(text.TrimStart('#').PadLeft(8, 'F'), NumberStyles.HexNumber))),
+			"dimen" => ("Dimension", (int)float.Parse(text.TrimEnd('d', 'p', 'x', 's'), CultureInfo.InvariantCulture)),
+			_ => ("String", text)
+		};
+	}
+}
