@@ -263,6 +263,7 @@ namespace Ralmetra
             container.RegisterType<Dialogs.MessageViewModel>(() => new Dialogs.MessageViewModel());
             container.RegisterType<Page>(() => new Dialogs.DialogView { BindingContext = container.Resolve<Dialogs.MessageViewModel>() }, Constants.Views.DialogView);
             container.RegisterType<PublicationOptionsViewModel>(() => new PublicationOptionsViewModel(container));
+            container.RegisterType<Core.AudioPlayer.Services.ILogService>(() => (Core.AudioPlayer.Services.ILogService)container.Resolve<Log.ISentryLogService>());
         }
     }
 }

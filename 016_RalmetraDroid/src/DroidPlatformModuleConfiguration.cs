@@ -28,6 +28,7 @@ namespace Ralmetra.Droid
             container.RegisterType<ViewModels.OnBoarding.IUpdateInfoService, Native.DroidUpdateInfoService>();
             container.RegisterType<Store.IStoreNavigationService, Native.Store.DroidStoreNavigationService>();
             container.RegisterType<Mobile.Db.Migrator.IDatabaseMigrator, Mobile.Db.Migrator.DatabaseMigrator>();
+            container.RegisterType<Ralmetra.Handlers.IPermissionHandler, Native.DroidPermissionHandler>();
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Ralmetra.Mobile.Kindle
 {
     /// <summary>
     /// Registers the phone's Kindle parts (the Kindle over its storage folder, its serial number
-    /// file, USB detection, folder picking, attach and detach handling, the auto-sync service
+    /// file, USB detection and whether the OS offers it, folder picking, attach and detach handling, the auto-sync service
     /// that runs sync and transfer requests) and the Kindle managers they run (activation, recycling,
     /// transfer). One instance each per container.
     /// </summary>
@@ -25,6 +25,7 @@ namespace Ralmetra.Mobile.Kindle
             container.RegisterType<IKindleDevice>(() => new KindleDevice());
             container.RegisterType<IKindleSerialNumberManager>(() => new KindleSerialNumberManager());
             container.RegisterType<IKindleDeviceDetector>(() => new KindleDeviceDetector());
+            container.RegisterType<IKindleAvailabilityService>(() => new KindleAvailabilityService(container));
             container.RegisterType<IKindleDirectoryManager>(() => new KindleDirectoryManager());
             var connectionHandler = new Lazy<KindleConnectionHandler>(() => new KindleConnectionHandler(container));
             container.RegisterType<IKindleConnectionHandler>(() => connectionHandler.Value);

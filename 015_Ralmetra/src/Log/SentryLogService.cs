@@ -17,7 +17,7 @@ namespace Ralmetra.Log
     /// saved to the log folder or attached to a tracked error. The platform head adds the system log,
     /// the platform context of events and the report extras.
     /// </summary>
-    public abstract class SentryLogService : BaseLogService, ISentryLogService
+    public abstract class SentryLogService : BaseLogService, ISentryLogService, Core.AudioPlayer.Services.ILogService
     {
         private const string ReportFileName = "report.txt";
 
@@ -119,6 +119,14 @@ namespace Ralmetra.Log
                     return BreadcrumbLevel.Info;
             }
         }
+
+        // The audio player's log contract (026) goes to the same log: a report with its key and
+        // value, a black-box report with its text, an event as a trace line.
+        void Core.AudioPlayer.Services.ILogService.Report(Exception e, string key, string value) => Report(this, e, key, value);
+
+        void Core.AudioPlayer.Services.ILogService.BlackBox(Exception e, string additionalInfo) => Report(this, e, additionalInfo);
+
+        void Core.AudioPlayer.Services.ILogService.LogEvent(string tag, string message) => Trace(tag, message);
 
         public override void Dispose()
         {

@@ -3,31 +3,31 @@ using Microsoft.Maui.Dispatching;
 using System.Globalization;
 using System.Threading;
 using Ralmetra.Mobile.Common.Helpers;
-using Ralmetra.Mobile.Db.DataAccess;
-using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.IoC;
-using Ralmetra.Mobile.UI;
 using Ralmetra.Views;
 using StubServer;
 
 namespace Ralmetra.Tests.Parts.App;
 
 /// <summary>
-/// The Android head as Android starts it: the host stand-in creates RalmetraApplication and
-/// MainActivity (016) with a data folder and runs their lifecycle; the server is the book service
-/// stand-in reached through the app's server-address setting.
+/// The Android head as Android starts it: the host stand-in creates RalmetraApplication and the
+/// launcher's SplashActivity, which hands on to MainActivity (016), with a data folder, and runs
+/// their lifecycle; the server is the book service stand-in reached through the app's
+/// server-address setting. One start for the fixture: like Android's process, the head registers
+/// its services once.
 /// </summary>
-public class AndroidHostTests
+[NonParallelizable]
+public partial class AndroidHostTests
 {
     private string _folder;
     private BookServer _server;
     private Host _host;
     private IDispatcherProvider _dispatcher;
-    private readonly List<Exception> _failures = new();
     private CultureInfo _culture;
+    private readonly List<Exception> _failures = new();
 
-    [SetUp]
-    public void SetUp()
+    [OneTimeSetUp]
+    public void StartTheApp()
     {
         _folder = Directory.CreateTempSubdirectory("android-host").FullName;
         _server = new BookServer(LocalHttpServer.FreePort(), _folder, "jan", "secret");
@@ -41,33 +41,29 @@ public class AndroidHostTests
         // A Polish phone: the app takes the country from the device's language.
         _culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("pl-PL");
+
+        _host.Start(AndroidRuntime.MainIntent());
+        _host.Looper.RunPending(TimeSpan.FromSeconds(1));
     }
 
-    [TearDown]
-    public void TearDown()
+    [OneTimeTearDown]
+    public void StopTheApp()
     {
         CultureInfo.CurrentCulture = _culture;
+        _host.Runtime.Destroy();
+        _host.Looper.RunPending(TimeSpan.FromMilliseconds(200));
         _host.Looper.Quit();
         SynchronizationContext.SetSynchronizationContext(null);
         DispatcherProvider.SetCurrent(_dispatcher);
         AppStartTests.Stop(_server, _folder);
-        CollectionAssert.IsEmpty(_failures, "the main thread's work failed");
     }
 
-    /// <summary>
-    /// One start per test process: like Android's process, the head registers its services once.
-    /// </summary>
+    [TearDown]
+    public void NothingFailedOnTheMainThread() => CollectionAssert.IsEmpty(_failures, "the main thread's work failed");
+
     [Test]
-    public void MainActivity_StartedWithAnEpubToView_ShowsTheWelcomeScreen_AndStoresTheBook()
+    public void MainActivity_ShowsTheWelcomeScreen()
     {
-        var epub = ReaderTests.WriteEpub(_folder, ("One", "First chapter."), ("Two", "Second chapter."));
-
-        _host.Start(AndroidRuntime.ViewIntent(epub));
-        _host.Looper.RunPending(TimeSpan.FromSeconds(2));
-
         Assert.IsInstanceOf<WelcomeView>(_host.Screen.CurrentPage);
-        var stored = IoCContainer.Instance.Resolve<IRealmFactory>()
-            .UseRepository<IPublicationRepository, int>(r => r.GetAllShelvePublications().Count());
-        Assert.AreEqual(1, stored);
     }
 }

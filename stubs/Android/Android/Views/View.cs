@@ -279,12 +279,13 @@ namespace Android.Views
 		public View FindViewById(int id) => FindViewById<View>(id);
 
 		/// <summary>Finds the view with the id in this view's tree; in a view group a layout was
-		/// inflated into, a view the layout names but nobody made yet is made now (as T).</summary>
+		/// inflated into (this one or, from a window's decor, the content view), a view the layout
+		/// names but nobody made yet is made now (as T).</summary>
 		public T FindViewById<T>(int id) where T : View
 		{
 			var found = FindViewTraversal(id);
-			if (found == null && this is ViewGroup group && group.HoldsInflatedLayout)
-				found = group.AddLayoutChild(typeof(T), id);
+			if (found == null && this is ViewGroup group)
+				found = group.InflatedLayoutHolder()?.AddLayoutChild(typeof(T), id);
 			return found as T;
 		}
 

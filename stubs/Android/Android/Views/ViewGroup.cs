@@ -110,6 +110,10 @@ namespace Android.Views
 		/// <summary>The layout resources inflated into this group.</summary>
 		internal List<int> InflatedLayouts { get; } = new List<int>();
 
+		/// <summary>This group or the first group under it that a layout was inflated into (an activity's content view).</summary>
+		internal ViewGroup InflatedLayoutHolder() =>
+			HoldsInflatedLayout ? this : _children.OfType<ViewGroup>().Select(child => child.InflatedLayoutHolder()).FirstOrDefault(holder => holder != null);
+
 		internal View AddLayoutChild(Type viewType, int id)
 		{
 			if (viewType.IsAbstract)

@@ -37,6 +37,15 @@ namespace Xamarin.Essentials
 			public override Task<PermissionStatus> RequestAsync() => CheckStatusAsync();
 		}
 
+		/// <summary>Reading shared storage: a runtime permission before Android 13, which no longer has it.</summary>
+		public partial class StorageRead : BasePlatformPermission
+		{
+			public override (string androidPermission, bool isRuntime)[] RequiredPermissions
+				=> global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Tiramisu
+					? new (string androidPermission, bool isRuntime)[0]
+					: new[] { ("android.permission.READ_EXTERNAL_STORAGE", true) };
+		}
+
 		public partial class Phone : BasePlatformPermission
 		{
 			public override (string androidPermission, bool isRuntime)[] RequiredPermissions
