@@ -61,7 +61,7 @@ public partial class AndroidHostTests
     [TearDown]
     public void NothingFailedOnTheMainThread() => CollectionAssert.IsEmpty(_failures, "the main thread's work failed");
 
-    [Test]
+    [Test, Order(1)]
     public void MainActivity_ShowsTheWelcomeScreen()
     {
         Assert.IsInstanceOf<WelcomeView>(_host.Screen.CurrentPage);
