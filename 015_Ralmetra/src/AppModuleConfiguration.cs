@@ -264,6 +264,8 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new Dialogs.DialogView { BindingContext = container.Resolve<Dialogs.MessageViewModel>() }, Constants.Views.DialogView);
             container.RegisterType<PublicationOptionsViewModel>(() => new PublicationOptionsViewModel(container));
             container.RegisterType<Core.AudioPlayer.Services.ILogService>(() => (Core.AudioPlayer.Services.ILogService)container.Resolve<Log.ISentryLogService>());
+            var viewerFontCache = new System.Lazy<Viewer.Font.ViewerFontCache>(() => new Viewer.Font.ViewerFontCache(container));
+            container.RegisterType<Viewer.Font.IViewerFontCache>(() => viewerFontCache.Value);
         }
     }
 }

@@ -15,6 +15,7 @@ namespace AndroidHost
 		{
 			var folder = Path.Combine(Path.GetDirectoryName(app.Location) ?? ".", "Resources", "values");
 			var resource = app.GetTypes().FirstOrDefault(t => t.Name == "Resource" && !t.IsNested);
+			RegisterLayoutRoots(resource, Path.Combine(Path.GetDirectoryName(folder), "layout"));
 			if (resource == null || !Directory.Exists(folder))
 				return;
 			foreach (var element in Directory.GetFiles(folder, "*.xml").SelectMany(f => XDocument.Load(f).Root.Elements()))
@@ -23,6 +24,25 @@ namespace AndroidHost
 				var id = resource.GetNestedType(typeName)?.GetField((string)element.Attribute("name"));
 				if (id != null)
 					Android.Content.Res.Resources.SetValue((int)id.GetValue(null), value);
+			}
+		}
+
+		/// <summary>
+		/// The root view type each of the app's layout files names (Resources/layout/*.xml), so an
+		/// inflated layout's views get the layout parameters of that root.
+		/// </summary>
+		private static void RegisterLayoutRoots(Type resource, string folder)
+		{
+			if (resource == null || !Directory.Exists(folder))
+				return;
+			foreach (var file in Directory.GetFiles(folder, "*.xml"))
+			{
+				var id = resource.GetNestedType("Layout")?.GetField(Path.GetFileNameWithoutExtension(file));
+				var name = XDocument.Load(file).Root.Name.LocalName;
+				var views = typeof(Android.Views.View).Assembly;
+				var type = views.GetType("Android.Widget." + name) ?? views.GetType("Android.Views." + name);
+				if (id != null && type != null)
+					Android.Views.LayoutInflater.RegisterLayoutRoot((int)id.GetValue(null), context => (Android.Views.View)Activator.CreateInstance(type, context));
 			}
 		}
 

@@ -55,6 +55,14 @@ namespace Prism.Navigation
 
         public void Add(string key, object value) => _entries.Add(new KeyValuePair<string, object>(key, value));
 
+        /// <summary>
+        /// The query string the parameters are passed on as ("?a=1&amp;b=2", escaped), which the
+        /// string constructor reads back; empty when there are none.
+        /// </summary>
+        public override string ToString() => _entries.Count == 0
+            ? string.Empty
+            : "?" + string.Join("&", _entries.Select(e => Uri.EscapeDataString(e.Key) + "=" + Uri.EscapeDataString(System.Convert.ToString(e.Value, System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty)));
+
         public bool ContainsKey(string key) => _entries.Any(e => e.Key == key);
 
         public int Count => _entries.Count;

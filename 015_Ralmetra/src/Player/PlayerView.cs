@@ -162,6 +162,8 @@ namespace Ralmetra.Player
 
 			public VisibleView(VisualElement view) => _view = view;
 
+			public View View => _view as View;
+
 			public bool IsVisible => _view.IsVisible;
 		}
 	}

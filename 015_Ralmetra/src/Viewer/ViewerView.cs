@@ -152,6 +152,8 @@ namespace Ralmetra.Viewer
 
             public ShownView(VisualElement view) => _view = view;
 
+            public View View => _view as View;
+
             public bool IsVisible
             {
                 get

@@ -141,6 +141,12 @@ namespace Ralmetra.Viewer
 
         public Option<Guid> LocalEbookId { get; private set; }
 
+        /// <summary>
+        /// An EPUB file from outside the app (navigation parameter EpubPath), stored as a new ebook
+        /// when the screen opens.
+        /// </summary>
+        private Option<string> _epubPath;
+
         public int PageHeight { get; private set; } = ViewerConsts.DefaultPageHeight;
 
         public int PageWidth { get; private set; } = ViewerConsts.DefaultPageWidth;
@@ -243,6 +249,7 @@ namespace Ralmetra.Viewer
             LocalEbookId = parameters.TryGetValue(NavigationParams.LocalEbookId, out string localId) && Guid.TryParse(localId, out var id)
                 ? id.Some()
                 : Option.None<Guid>();
+            _epubPath = parameters.TryGetValue(NavigationParams.EpubPath, out string epubPath) ? epubPath.SomeNotNull() : Option.None<string>();
         }
 
         public override void OnNavigatedTo(INavigationParameters parameters)
@@ -270,6 +277,11 @@ namespace Ralmetra.Viewer
         /// </summary>
         private async Task Open()
         {
+            if (!LocalEbookId.HasValue && _epubPath.HasValue)
+            {
+                LocalEbookId = await Import(_epubPath.ValueOrFailure());
+            }
+
             var ebook = LocalEbookId.FlatMap(id => _realmFactory.UseRepository<IPublicationRepository, Option<IEbook>>(r => r.GetEbookById(id)));
             var path = ebook.FlatMap(e => _publicationFileService.GetEpubAbsolutePath(e).WithoutException());
             if (!path.HasValue) return;
@@ -295,6 +307,28 @@ namespace Ralmetra.Viewer
                 position => JumpTo(position, ViewerChapterLoadSource.LoadEpub, rememberCurrent: false),
                 () => Load(new ChapterLoadParameters(_chapters.First(), ViewerChapterLoadSource.LoadEpub), false));
             IsLoading = false;
+        }
+
+        /// <summary>
+        /// Stores an outside EPUB as a new ebook: its title (the file's name when the book names
+        /// none) and authors from its package file, its size and MD5 hash.
+        /// </summary>
+        private async Task<Option<Guid>> Import(string path)
+        {
+            var metadata = await Task.Run(() =>
+            {
+                using var book = new ExtendedEpubContainer(new EpubFileBookData(path, Option.None<Core.Utils.Encryption.EncryptionKey>()));
+                return book.Structure.Meta;
+            });
+            byte[] hash;
+            using (var file = File.OpenRead(path))
+            {
+                hash = System.Security.Cryptography.MD5.HashData(file);
+            }
+
+            var title = string.IsNullOrEmpty(metadata?.Title) ? Path.GetFileNameWithoutExtension(path) : metadata.Title;
+            var info = new ImportEpubInfo(path, new FileInfo(path).Length, hash, title, metadata?.Author ?? string.Empty);
+            return await _container.Resolve<IImportEpubService>().Import(info);
         }
 
         /// <summary>

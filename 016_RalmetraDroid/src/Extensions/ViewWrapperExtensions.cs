@@ -7,9 +7,9 @@ namespace Ralmetra.Droid.Extensions
     public static class ViewWrapperExtensions
     {
         /// <summary>
-        /// The MAUI view a hint can anchor on: the wrapper itself when it is that view; None when
-        /// the wrapper only reports the visibility of a view it keeps to itself.
+        /// The MAUI view a hint can anchor on: the wrapper itself when it is that view, else the
+        /// view it stands for; None when it names none.
         /// </summary>
-        public static Option<View> ToView(this IViewWrapper wrapper) => (wrapper as View).SomeNotNull();
+        public static Option<View> ToView(this IViewWrapper wrapper) => wrapper.View.SomeNotNull();
     }
 }
