@@ -264,6 +264,7 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new Dialogs.DialogView { BindingContext = container.Resolve<Dialogs.MessageViewModel>() }, Constants.Views.DialogView);
             container.RegisterType<PublicationOptionsViewModel>(() => new PublicationOptionsViewModel(container));
             container.RegisterType<Core.AudioPlayer.Services.ILogService>(() => (Core.AudioPlayer.Services.ILogService)container.Resolve<Log.ISentryLogService>());
+            container.RegisterType<IReferralUrlManager>(() => new ReferralUrlManager(container));
         }
     }
 }

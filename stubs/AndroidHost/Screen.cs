@@ -52,7 +52,8 @@ namespace AndroidHost
 		private static Page Front(Page page)
 		{
 			var modal = page?.Navigation.ModalStack.LastOrDefault();
-			if (modal != null)
+			// The window's modal stack is the same from each of its pages, the shown modal's too.
+			if (modal != null && modal != page)
 				return Front(modal);
 			return page switch
 			{

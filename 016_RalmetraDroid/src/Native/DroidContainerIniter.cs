@@ -187,9 +187,8 @@ namespace Ralmetra.Droid.Native
             container.RegisterType<IExtendedCatalogueConnection>(() =>
             {
                 var connectionSettings = IoCContainer.Instance.Resolve<IConnectionSettings>();
-                // The port and the last value are fixed here and are not taken from the connection
-                // settings.
-                return new ExtendedCatalogueConnection(connectionSettings.ServerAddress, 443, 30000);
+                // The port is the connection settings' one; the timeout is fixed here.
+                return new ExtendedCatalogueConnection(connectionSettings.ServerAddress, connectionSettings.ServerPort, 30000);
             });
             // The Kindle connections reuse the same connection classes but read their address from
             // IKindleConnectionSettings.
@@ -201,7 +200,7 @@ namespace Ralmetra.Droid.Native
             container.RegisterType<IKindleCatalogueConnection>(() =>
             {
                 var connectionSettings = IoCContainer.Instance.Resolve<IKindleConnectionSettings>();
-                return new ExtendedCatalogueConnection(connectionSettings.ServerAddress, 443, 30000);
+                return new ExtendedCatalogueConnection(connectionSettings.ServerAddress, connectionSettings.ServerPort, 30000);
             });
             container.RegisterType<IAppOrientationService>(() => DroidAppOrientationService.Instance);
             container.RegisterType<IAppInfoService, DroidAppInfoService>();
