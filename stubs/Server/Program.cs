@@ -27,6 +27,12 @@ namespace StubServer
                 e.Cancel = true;
                 stop.Set();
             };
+            // A stop by signal (kill) ends the same way, so the secure front's trusted certificate goes with the process.
+            using var terminate = System.Runtime.InteropServices.PosixSignalRegistration.Create(System.Runtime.InteropServices.PosixSignal.SIGTERM, signal =>
+            {
+                signal.Cancel = true;
+                stop.Set();
+            });
             stop.Wait();
             return 0;
         }

@@ -27,14 +27,34 @@ namespace Ralmetra.Tests.Parts
             Task.Run(ServeAsync);
         }
 
-        /// <summary>A loopback port that nothing listens on at the moment of the call.</summary>
+        /// <summary>
+        /// A loopback port that nothing listens on at the moment of the call, with the book service
+        /// stand-in's secure port (SecurePortOffset above it) free too; both below the range the
+        /// system gives outgoing connections, which could hold the second one.
+        /// </summary>
         public static int FreePort()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
+            while (true)
+            {
+                int port = Random.Shared.Next(10000, 32000 - StubServer.BookServer.SecurePortOffset);
+                if (IsFree(port) && IsFree(port + StubServer.BookServer.SecurePortOffset))
+                    return port;
+            }
+        }
+
+        private static bool IsFree(int port)
+        {
+            try
+            {
+                var probe = new TcpListener(IPAddress.Loopback, port);
+                probe.Start();
+                probe.Stop();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
 
         private async Task ServeAsync()

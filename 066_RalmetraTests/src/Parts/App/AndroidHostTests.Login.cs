@@ -5,7 +5,9 @@ namespace Ralmetra.Tests.Parts.App;
 
 public partial class AndroidHostTests
 {
-    [Test, Order(2)]
+    // Explicit: the account it signs in stays in state shared across the process (after it, SignInTests'
+    // ChosenCountry test finds a signed-in user when Car/ChooseCountry tests ran first). Run it by name.
+    [Test, Order(2), Explicit("signs in for the whole test process")]
     public void LoginPage_WithTheServersAccount_ReachesTheMainScreen()
     {
         Do(() => Control(i => i.Tap != null && i.Text.Contains("Login", StringComparison.OrdinalIgnoreCase)).Tap());
