@@ -266,6 +266,7 @@ namespace Ralmetra
             container.RegisterType<Core.AudioPlayer.Services.ILogService>(() => (Core.AudioPlayer.Services.ILogService)container.Resolve<Log.ISentryLogService>());
             var viewerFontCache = new System.Lazy<Viewer.Font.ViewerFontCache>(() => new Viewer.Font.ViewerFontCache(container));
             container.RegisterType<Viewer.Font.IViewerFontCache>(() => viewerFontCache.Value);
+            container.RegisterType<IReferralUrlManager>(() => new ReferralUrlManager(container));
         }
     }
 }
