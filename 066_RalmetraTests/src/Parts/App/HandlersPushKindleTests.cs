@@ -89,6 +89,7 @@ public class HandlersPushKindleTests
         ContainerIniter.Setup();
         ContainerIniter.RegisterCommonDependencies();
         _ = new Ralmetra.App(new AndroidHead(_tabs.Object, _dialogs.Object));
+        Mobile.Db.Settings.Models.AccountSettings.DefaultCountry = Mobile.I18n.Country.Poland;
         ConfigIniter.InitConfig(IoCContainer.Instance.Resolve<IRealmFactory>(), IoCContainer.Instance.Resolve<IPlatformInfo>());
         EventHandlers.Init();
     }
