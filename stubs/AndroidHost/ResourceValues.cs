@@ -13,9 +13,10 @@ namespace AndroidHost
 	{
 		public static void Register(Assembly app)
 		{
-			var folder = Path.Combine(Path.GetDirectoryName(app.Location) ?? ".", "Resources", "values");
+			var resources = Path.Combine(Path.GetDirectoryName(app.Location) ?? ".", "Resources");
+			var folder = Path.Combine(resources, "values");
 			var resource = app.GetTypes().FirstOrDefault(t => t.Name == "Resource" && !t.IsNested);
-			RegisterLayoutRoots(resource, Path.Combine(Path.GetDirectoryName(folder), "layout"));
+			RegisterLayoutRoots(resource, Path.Combine(resources, "layout"));
 			if (resource == null || !Directory.Exists(folder))
 				return;
 			foreach (var element in Directory.GetFiles(folder, "*.xml").SelectMany(f => XDocument.Load(f).Root.Elements()))
@@ -35,11 +36,11 @@ namespace AndroidHost
 		{
 			if (resource == null || !Directory.Exists(folder))
 				return;
+			var views = typeof(Android.Views.View).Assembly;
 			foreach (var file in Directory.GetFiles(folder, "*.xml"))
 			{
 				var id = resource.GetNestedType("Layout")?.GetField(Path.GetFileNameWithoutExtension(file));
 				var name = XDocument.Load(file).Root.Name.LocalName;
-				var views = typeof(Android.Views.View).Assembly;
 				var type = views.GetType("Android.Widget." + name) ?? views.GetType("Android.Views." + name);
 				if (id != null && type != null)
 					Android.Views.LayoutInflater.RegisterLayoutRoot((int)id.GetValue(null), context => (Android.Views.View)Activator.CreateInstance(type, context));
