@@ -14,7 +14,7 @@ using Android.OS;
 
 namespace AndroidHost
 {
-	public sealed class AndroidRuntime
+	public sealed partial class AndroidRuntime
 	{
 		public const string ActionOpenAppUrl = "ralmetra.android.main.OPEN_APP_URL";
 		public const string AppUrlExtra = "AppUrlParam";
