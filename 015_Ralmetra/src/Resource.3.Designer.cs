@@ -14,7 +14,7 @@ namespace Ralmetra
             }
         }
 
-        public class Integer
+        public partial class Integer
         {
             public const int abc_config_activityDefaultDur = 2131623936;
             public const int abc_config_activityShortDur = 2131623937;
@@ -42,7 +42,7 @@ namespace Ralmetra
             }
         }
 
-        public class Layout
+        public partial class Layout
         {
             public const int abc_action_bar_title_item = 2130903040;
             public const int abc_action_bar_up_container = 2130903041;
@@ -262,7 +262,7 @@ namespace Ralmetra
             }
         }
 
-        public class Raw
+        public partial class Raw
         {
             public const int android = 2131165184;
             public const int android_tap_fix = 2131165185;
@@ -311,7 +311,7 @@ namespace Ralmetra
             }
         }
 
-        public class String
+        public partial class String
         {
             public const int ApplicationLabel = 2131230856;
             public const int ApplicationName = 2131230721;

@@ -16,7 +16,7 @@ namespace Ralmetra
 			}
 		}
 
-		public class Xml
+		public partial class Xml
 		{
 
 			// aapt resource value: 0x7f060000

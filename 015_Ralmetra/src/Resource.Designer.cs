@@ -7,7 +7,7 @@ namespace Ralmetra {
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
 	public partial class Resource
 	{
-		public class Drawable
+		public partial class Drawable
 		{
 			public const int abc_ab_share_pack_mtrl_alpha = 2130837504;
 			public const int abc_action_bar_item_background_material = 2130837505;
