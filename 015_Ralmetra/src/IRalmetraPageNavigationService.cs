@@ -2,6 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Prism.Navigation;
 using Xamarin.Forms;
+using Page = Xamarin.Forms.Page;
 
 namespace Ralmetra
 {

@@ -1,6 +1,7 @@
 using Android.Runtime;
 using Java.Lang;
 using Ralmetra.Reader.Utils.Import;
+using Object = Java.Lang.Object;
 
 namespace Ralmetra.Activities
 {

@@ -10,6 +10,8 @@ using HttpListener = System.Net.HttpListener;
 
 namespace Ralmetra.Activities.WP7Epub
 {
+	using Log = Ralmetra.Core.Utils.Diag.Log;
+
 	public class AndroidBrowserCommandParser : BrowserCommandParser
 	{
 		#region constants

@@ -12,6 +12,9 @@ namespace Ralmetra.Activities.WP7Epub
 	/// </summary>
 	public class AndroidImageDecoder : IImageBoundDecoder<Bitmap>
 	{
+		// The chapter processor asks for the image's own bounds (as its header reader gives them), unscaled.
+		Bitmap IImageBoundDecoder<Bitmap>.DecodeImageAndBound(ImageSize size, byte[] imgData) => DecodeImageAndBound(size, imgData, 1.0);
+
 		public Bitmap DecodeImageAndBound(ImageSize size, byte[] imgData, double imgScale)
 		{
 			// InJustDecodeBounds reads only the header, so no pixel memory is allocated.

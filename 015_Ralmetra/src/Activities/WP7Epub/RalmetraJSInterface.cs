@@ -3,6 +3,7 @@ using Android.Webkit;
 using Ralmetra.Core.Epub.Reader;
 using Ralmetra.Core.Utils.Diag;
 using Object = Java.Lang.Object;
+using WebView = global::Android.Webkit.WebView;
 
 namespace Ralmetra.Activities.WP7Epub
 {

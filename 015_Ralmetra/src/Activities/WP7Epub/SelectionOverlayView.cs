@@ -4,6 +4,8 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using View = global::Android.Views.View;
+using PointF = System.Drawing.PointF;
 
 namespace Ralmetra.Activities.WP7Epub
 {

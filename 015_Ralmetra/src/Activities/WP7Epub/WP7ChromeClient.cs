@@ -2,6 +2,7 @@ using System;
 using Android.Webkit;
 using Ralmetra.Core.Utils.Diag;
 using Object = Java.Lang.Object;
+using WebView = global::Android.Webkit.WebView;
 
 namespace Ralmetra.Activities.WP7Epub
 {
