@@ -4,6 +4,8 @@ using System.Reactive.Linq;
 
 namespace Ralmetra.AudioServices
 {
+    using AppState = Ralmetra.Mobile.Common.AppState;
+
     /// <summary>
     /// Android implementation of the app state interfaces. It tracks no foreground or background
     /// state.

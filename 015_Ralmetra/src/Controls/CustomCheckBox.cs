@@ -9,7 +9,7 @@ namespace Ralmetra.Controls
 	/// <summary>
 	/// Check box whose typeface comes from the XML fontName attribute.
 	/// </summary>
-	public class CustomCheckBox : CheckBox
+	public class CustomCheckBox : global::Android.Widget.CheckBox
 	{
 		protected string _fontName;
 

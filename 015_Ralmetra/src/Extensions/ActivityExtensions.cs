@@ -9,7 +9,7 @@ namespace Ralmetra.Extensions
 		/// since been replaced.
 		/// </summary>
 		public static T FindById<T> (this Activity activity, int id, ref T field)
-			where T : Android.Views.View
+			where T : global::Android.Views.View
 		{
 			if (field == null)
 			{

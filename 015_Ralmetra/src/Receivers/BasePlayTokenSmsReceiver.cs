@@ -1,5 +1,6 @@
 using System;
 using Android.Telephony;
+using SmsMessage = Android.Telephony.SmsMessage;
 
 namespace Ralmetra.Receivers
 {

@@ -2,11 +2,13 @@ using System;
 using Android.Content;
 using Android.OS;
 using Android.Telephony;
+using SmsMessage = Android.Telephony.SmsMessage;
 using Java.Lang;
 using Ralmetra.Core.Utils.Diag;
 
 namespace Ralmetra.Receivers
 {
+	using Log = Ralmetra.Core.Utils.Diag.Log;
 
 	/// <summary>
 	/// Reacts only to the SMS-received broadcast and passes on just the first PDU of the message.

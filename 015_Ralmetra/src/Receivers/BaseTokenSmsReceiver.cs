@@ -1,6 +1,7 @@
 using System;
 using Ralmetra.Core.Utils.Diag;
 using Android.Telephony;
+using SmsMessage = Android.Telephony.SmsMessage;
 
 namespace Ralmetra.Receivers
 {

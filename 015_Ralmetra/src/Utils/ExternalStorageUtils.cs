@@ -1,5 +1,7 @@
 using Android.OS;
 using Java.IO;
+using Environment = Android.OS.Environment;
+using File = Java.IO.File;
 
 namespace Ralmetra.Utils
 {

@@ -10,6 +10,8 @@ using Build = Android.OS.Build;
 
 namespace Ralmetra.Mobile.Shared
 {
+    using Platform = Ralmetra.Reader.Native.Platform;
+
     /// <summary>
     /// Talks to the core server over SSL using the stored account credentials.
     /// </summary>

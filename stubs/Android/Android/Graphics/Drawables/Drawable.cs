@@ -17,8 +17,8 @@ namespace Android.Graphics.Drawables
 			set => SetBounds(value.Left, value.Top, value.Right, value.Bottom);
 		}
 
-		public int IntrinsicWidth => GetIntrinsicWidth();
-		public int IntrinsicHeight => GetIntrinsicHeight();
+		public virtual int IntrinsicWidth => GetIntrinsicWidth();
+		public virtual int IntrinsicHeight => GetIntrinsicHeight();
 		protected virtual int GetIntrinsicWidth() => -1;
 		protected virtual int GetIntrinsicHeight() => -1;
 
