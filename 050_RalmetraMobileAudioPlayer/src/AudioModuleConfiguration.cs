@@ -11,6 +11,7 @@ using Ralmetra.Mobile.Common.Reporting;
 using Ralmetra.Mobile.Common.Workflow;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Mobile.AudioPlayer
 {

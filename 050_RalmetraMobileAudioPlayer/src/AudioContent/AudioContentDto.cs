@@ -1,6 +1,6 @@
 using System;
 using Ralmetra.Mobile.AudioPlayer.TableOfContent;
-using SQLite.Net.Attributes;
+using SQLite;
 
 namespace Ralmetra.Mobile.AudioPlayer.AudioContent
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ralmetra.Mobile.AudioPlayer.TableOfContent;
 using Ralmetra.Mobile.Common.Publication;
-using SQLite.Net;
+using SQLite;
 
 namespace Ralmetra.Mobile.AudioPlayer.AudioContent
 {

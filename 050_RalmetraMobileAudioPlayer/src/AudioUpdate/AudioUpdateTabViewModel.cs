@@ -13,6 +13,7 @@ using Ralmetra.Mobile.UI.Model;
 using Ralmetra.Mobile.Dialogs;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
+using Ralmetra.Mobile.UI.ViewModel;
 
 namespace Ralmetra.Mobile.AudioPlayer.AudioUpdate
 {

@@ -12,6 +12,7 @@ using Ralmetra.Core.AudioPlayer.Model;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Mobile.AudioPlayer.TableOfContent;
 using Ralmetra.Mobile.Common.Publication;
+using Ralmetra.Core.Utils.Client.Extensions;
 
 #endregion
 

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Ralmetra.Core.AudioPlayer.Model;
 using Ralmetra.Core.AudioPlayer.Services;
-using Ralmetra.Mobile.AudioPlayer.Bll.Model;
 using Ralmetra.Mobile.AudioPlayer.Notification;
 using Ralmetra.Mobile.AudioPlayer.TableOfContent;
 using Ralmetra.Mobile.Common.Settings.Network;
@@ -14,6 +14,7 @@ using Ralmetra.Mobile.IoC;
 using Daltevan.DownloadManager;
 using File = System.IO.File;
 using Ralmetra.Mobile;
+using Ralmetra.Core.Utils.Client.Extensions;
 
 namespace Ralmetra.Mobile.AudioPlayer.Download
 {
@@ -104,7 +105,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Download
             }
         }
 
-        public override void OnStreamChunkRead(FileDownloadManagerItemChunkReadEventArgs e)
+        public override Task OnStreamChunkRead(FileDownloadManagerItemChunkReadEventArgs e)
         {
             try
             {
@@ -121,6 +122,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Download
             {
                 _logService.Warning(Tag, "OnStreamChunkRead " + ex);
             }
+            return Task.CompletedTask;
         }
 
         protected override void OnStreamReceived(FileDownloadManagerItemStreamReceivedEventArgs e)
@@ -464,8 +466,9 @@ namespace Ralmetra.Mobile.AudioPlayer.Download
             Enqueue(queueItem);
 
             var currentItem = queue.FirstOrDefault();
-            if (currentItem != null && !currentItem.Equals(queueItem) && RemoveFromQueue(currentItem))
+            if (currentItem != null && !currentItem.Equals(queueItem) && HasItemInQueue(currentItem))
             {
+                RemoveFromQueue(currentItem);
                 Enqueue(currentItem);
             }
         }

@@ -38,11 +38,11 @@ namespace Ralmetra.Mobile.AudioPlayer.Notification
 		public void NotifyAudioFileDownloadChanges(AudioFileNotification item)
 		{
 			// The controller is told first, then stream subscribers; an item not yet downloaded is
-			// always reported as Downloading, even at zero progress.
+			// always reported as NotReady, even at zero progress.
 			_audioFileNotificationController.AudioFileChanged(item.AudioBookId, item.FileIndex,
 				item.IsDownloaded
-					? AudioFileChangeType.DownloadFinished
-					: AudioFileChangeType.Downloading);
+					? AudioFileChangeType.IsReady
+					: AudioFileChangeType.NotReady);
 			_audioFilesDownloadNotificationSubject.OnNext(item);
 		}
 

@@ -10,6 +10,7 @@ using Ralmetra.Mobile.AudioPlayer.TableOfContent;
 using Ralmetra.Mobile.Common.Publication;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Mobile.AudioPlayer.Playback
 {

@@ -5,10 +5,10 @@ using System.Reactive.Linq;
 using Ralmetra.Core.AudioPlayer.Model;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Core.AudioPlayer.Services.Player;
-using Ralmetra.Core.AudioPlayer.ViewModels;
 using Ralmetra.Mobile.Dialogs;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.UI;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Mobile.AudioPlayer.Playback
 {
@@ -209,7 +209,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
         public virtual void TogglePlaybackState(IAudioListModel audioList)
         {
             if (audioList == null) return;
-            if (AudioPlayer.State == PlayerState.Idle)
+            if (AudioPlayer.State == PlayerState.NotInitialized)
             {
                 // Loading runs on the task pool and completion is observed on the UI scheduler;
                 // the subscription is not kept, so it cannot be cancelled.
@@ -220,9 +220,9 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
 
         public bool IsPlaybackReady()
         {
-            // Ready means neither the Idle nor the Error flag is set, so any combination including
-            // either counts as not ready.
-            return !State.HasFlag(PlayerState.Idle) && !State.HasFlag(PlayerState.Error);
+            // Ready means neither the NotInitialized nor the Faulted flag is set, so any combination
+            // including either counts as not ready.
+            return !State.HasFlag(PlayerState.NotInitialized) && !State.HasFlag(PlayerState.Faulted);
         }
 
         public abstract void StopAudioService();

@@ -34,6 +34,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
 using System.Windows.Input;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Mobile.AudioPlayer.Playback
 {

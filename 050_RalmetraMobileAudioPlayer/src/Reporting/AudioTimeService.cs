@@ -12,6 +12,7 @@ using Ralmetra.Mobile.Dialogs;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
 using ILogService = Ralmetra.Core.AudioPlayer.Services.ILogService;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Mobile.AudioPlayer.Reporting
 {

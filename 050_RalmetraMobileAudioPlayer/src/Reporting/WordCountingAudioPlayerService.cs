@@ -7,6 +7,7 @@ using Ralmetra.Core.AudioPlayer.Services.Player;
 using Ralmetra.Mobile.AudioPlayer.Reporting;
 using Ralmetra.Mobile.UI;
 using ILogService = Ralmetra.Core.AudioPlayer.Services.ILogService;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Mobile.AudioPlayer.Reporting
 {
@@ -81,7 +82,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Reporting
             base.Play();
             // A new region is started after stop or when none is open; resuming from pause keeps
             // the open region.
-            if ((_audioRegion == null) || (State & PlaybackState.Stopped) != 0)
+            if ((_audioRegion == null) || (State & PlayerState.NotInitialized) != 0)
             {
                 Log("Play-StartAudioRegion");
                 StartAudioRegion();

@@ -7,6 +7,7 @@ using Ralmetra.Core.AudioPlayer.Services.Player;
 using Ralmetra.Mobile.AudioPlayer.Playback;
 using Ralmetra.Mobile.AudioPlayer.Settings;
 using Ralmetra.Mobile.UI;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Mobile.AudioPlayer.SleepMode
 {

@@ -11,6 +11,7 @@ using Ralmetra.Mobile.Common.Comm;
 using Ralmetra.Mobile.Common.Publication;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Mobile.AudioPlayer.Synchrobooks
 {

@@ -26,6 +26,7 @@ using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Mobile.UI.ViewModel;
 using ReactiveUI;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
 {
@@ -551,8 +552,8 @@ namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
             {
                 // Merges live file-number changes with the post-load value. With no audio list,
                 // only the post-load value is emitted.
-                return _playback?.CurrentAudioList?.ObservableFor(x => x.CurrentAudioFile)
-                         .Select(x => x.Number)
+                return _playback?.CurrentAudioList?.ObservableForProperty(x => x.CurrentAudioFile)
+                         .Select(x => x.Value.Number)
                          .Merge(_currentAudioIndex)
                          as IObservable<int>
                        ?? _currentAudioIndex;

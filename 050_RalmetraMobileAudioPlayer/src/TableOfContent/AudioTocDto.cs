@@ -1,7 +1,7 @@
 using System;
 using Ralmetra.Core.AudioPlayer.Model;
 using Ralmetra.Mobile.Common.Publication;
-using SQLite.Net.Attributes;
+using SQLite;
 
 namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
 {

@@ -12,6 +12,8 @@ using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Mobile.UI.Model;
 using ReactiveUI;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Mobile.UI.ViewModel;
 
 namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
 {
@@ -218,7 +220,7 @@ namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
                     StringResources.Yes, StringResources.No)
                 .Subscribe(result =>
                 {
-                    if (result == DialogResult.Ok)
+                    if (result == DialogResult.Positive)
                     {
                         // SerialDisposable disposes the previous removal when a new one starts, so
                         // at most one removal subscription per row is live.

@@ -15,8 +15,8 @@ namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
 
         void Clear<T>();
         /// <summary>
-        /// Runs the query on an SQLite.Net connection and returns its result.
+        /// Runs the query on an SQLite connection and returns its result.
         /// </summary>
-        T Get<T>(Func<SQLite.Net.SQLiteConnection, T> query);
+        T Get<T>(Func<SQLite.SQLiteConnection, T> query);
     }
 }

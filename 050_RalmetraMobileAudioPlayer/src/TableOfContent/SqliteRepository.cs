@@ -2,23 +2,20 @@ using System;
 using System.Collections.Generic;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Mobile.AudioPlayer.AudioContent;
-using SQLite.Net;
-using SQLite.Net.Interop;
+using SQLite;
 
 namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
 {
     public class SqliteRepository : ISqliteRepository
     {
         private readonly IDatabasePathProvider _databasePathProvider;
-        private readonly ISQLitePlatform _sqlitePlatform;
         private readonly ILogService _logService;
 
         private string Tag => GetType().Name;
 
-        public SqliteRepository(IDatabasePathProvider databasePathProvider, ISQLitePlatform sqlitePlatform, ILogService logService)
+        public SqliteRepository(IDatabasePathProvider databasePathProvider, ILogService logService)
         {
             _databasePathProvider = databasePathProvider;
-            _sqlitePlatform = sqlitePlatform;
             _logService = logService;
             Initialize();
         }
@@ -39,7 +36,7 @@ namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
                 if (_connection == null)
                 {
                     var path = _databasePathProvider.GetDatabasePath();
-                    _connection = new SQLiteConnection(_sqlitePlatform, path,
+                    _connection = new SQLiteConnection(path,
                         SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex);
                     _connection.CreateTable<AudioTocDto>();
                     _connection.CreateTable<AudioContentDto>();
@@ -110,7 +107,7 @@ namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
         /// <summary>
         /// Returns a lazy query; it runs when enumerated, after the lock has already been released.
         /// </summary>
-        public TableQuery<T> Get<T>() where T : class
+        public TableQuery<T> Get<T>() where T : new()
         {
             lock (_connectionLock)
             {

@@ -1,7 +1,5 @@
-using System;
-using System.Linq.Expressions;
 using Ralmetra.Mobile.UI.Model;
-using ReactiveUI;
+using Ralmetra.Mobile.UI.View;
 
 namespace Ralmetra.Mobile.UI.ViewModel;
 
@@ -10,13 +8,37 @@ namespace Ralmetra.Mobile.UI.ViewModel;
 /// </summary>
 public interface IRxViewModel : IBaseModel
 {
+    /// <summary>
+    /// The screen showing this model (an activity sets itself while it lives), or null.
+    /// </summary>
+    IView View { get; set; }
+
+    /// <summary>
+    /// The view showing this model came to the front (an activity's resume).
+    /// </summary>
+    void OnNavigatedTo();
+
+    /// <summary>
+    /// The view showing this model left the front (an activity's pause).
+    /// </summary>
+    void OnNavigatedFrom();
 }
 
 public abstract class RxViewModel : BaseModel, IRxViewModel
 {
+    public IView View { get; set; }
+
     /// <summary>
-    /// Raises the change of the property the lambda names, e.g. RaisePropertyChanged(() => Items).
+    /// A model that loads or subscribes while shown does it here; the base holds nothing to start.
     /// </summary>
-    protected void RaisePropertyChanged<T>(Expression<Func<T>> property) =>
-        this.RaisePropertyChanged(((MemberExpression)property.Body).Member.Name);
+    public virtual void OnNavigatedTo()
+    {
+    }
+
+    /// <summary>
+    /// A model that subscribes while shown lets go here; the base holds nothing to stop.
+    /// </summary>
+    public virtual void OnNavigatedFrom()
+    {
+    }
 }

@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using ReactiveUI;
 
 namespace Ralmetra.Mobile.UI.Model
@@ -9,5 +10,10 @@ namespace Ralmetra.Mobile.UI.Model
 
     public class BaseModel : ReactiveObject, IBaseModel
     {
+        /// <summary>
+        /// Raises the change of the property the lambda names, e.g. RaisePropertyChanged(() => Items).
+        /// </summary>
+        protected void RaisePropertyChanged<T>(Expression<Func<T>> property) =>
+            this.RaisePropertyChanged(((MemberExpression)property.Body).Member.Name);
     }
 }
