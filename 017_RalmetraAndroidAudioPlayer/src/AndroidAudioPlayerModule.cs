@@ -16,7 +16,7 @@ namespace Ralmetra.Android.AudioPlayer
 		{
 			// The BASS wrapper holds the open file stream and end-of-stream callback, so one
 			// shared instance backs all playback.
-			container.RegisterAsSingleton<IAudioLibrary, BassAudioLibrary>();
+			container.RegisterConstant<IAudioLibrary>(BassAudioLibrary.Instance);
 
 			container.RegisterAsSingleton<IPlaybackService, AndroidPlaybackService>(
 				new ConstructorParameter(typeof(global::Android.Content.Context), global::Android.App.Application.Context));

@@ -8,6 +8,7 @@ using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Core.AudioPlayer.Services.Player;
 using Ralmetra.Mobile.AudioPlayer.Playback;
 using Ralmetra.Mobile.UI;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Android.AudioPlayer.Services
 {

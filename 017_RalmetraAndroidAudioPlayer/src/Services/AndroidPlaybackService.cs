@@ -12,6 +12,7 @@ using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Core.AudioPlayer.Services.Player;
 using Ralmetra.Mobile.AudioPlayer.Playback;
 using Ralmetra.Mobile.UI;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Android.AudioPlayer.Services
 {
@@ -229,15 +230,15 @@ namespace Ralmetra.Android.AudioPlayer.Services
 
             // While the player is still loading, the list is initialised first and the toggle is
             // sent after that completes on the UI scheduler. The toggle is skipped if the state is
-            // still Loading at that point.
-            if(AudioPlayer.State == PlayerState.Loading)
+            // still NotInitialized at that point.
+            if(AudioPlayer.State == PlayerState.NotInitialized)
             {
                 InitializeAudioList(audioList)
                     .SubscribeOn(ScheduleProvider.TaskPool)
                     .ObserveOn(ScheduleProvider.UiScheduler)
                     .Subscribe((x) =>
                     {
-                        if (State == PlayerState.Loading)
+                        if (State == PlayerState.NotInitialized)
                             return;
 
                         _context.StartService(serviceIntent);

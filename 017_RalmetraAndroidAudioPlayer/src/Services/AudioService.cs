@@ -26,6 +26,8 @@ using Square.Picasso;
 
 using AudioManager = Android.Media.AudioManager;
 using Session = Android.Support.V4.Media.Session;
+using Notification = Android.App.Notification;
+using Ralmetra.Core.Utils.Client;
 
 namespace Ralmetra.Android.AudioPlayer.Services
 {
@@ -94,7 +96,7 @@ namespace Ralmetra.Android.AudioPlayer.Services
 
             // Media buttons are routed to the support library's MediaButtonReceiver. The session
             // also gets the pending intent, which is needed before Lollipop.
-            _eventReceiver = new ComponentName(PackageName, Java.Lang.Class.FromType(typeof(Session.MediaButtonReceiver)).Name);
+            _eventReceiver = new ComponentName(PackageName, Java.Lang.Class.FromType(typeof(AndroidX.Media.Session.MediaButtonReceiver)).Name);
             Intent mediaEventIntent = new Intent(Intent.ActionMediaButton);
             mediaEventIntent.SetComponent(_eventReceiver);
             _mediaPendingIntent = PendingIntent.GetBroadcast(ApplicationContext, 0, mediaEventIntent, 0);
@@ -305,7 +307,7 @@ namespace Ralmetra.Android.AudioPlayer.Services
                 .Subscribe(
                     _ =>
                         {
-                            if (_playbackService.State == PlayerState.Stopped)
+                            if (_playbackService.State == PlayerState.NotInitialized)
                             {
                                 _userStopped = true;
                                 StopObserve();

@@ -12,6 +12,7 @@ using Ralmetra.Mobile.Common.Publication;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Core.Utils.Client;
+using Ralmetra.Core.Utils.Client.Extensions;
 
 namespace Ralmetra.Mobile.AudioPlayer.Synchrobooks
 {
@@ -303,23 +304,23 @@ namespace Ralmetra.Mobile.AudioPlayer.Synchrobooks
             if (!epubPositionChange.HasValue &&
                 !audioPositionChange.HasValue)
             {
-                return PresentationMode.FollowEpubPosition;
+                return PresentationMode.Ebook;
             }
 
             if (!epubPositionChange.HasValue)
             {
-                return PresentationMode.FollowAudiobookPosition;
+                return PresentationMode.Audio;
             }
 
             if (!audioPositionChange.HasValue)
             {
                 // If the ebook has no stored mode, it falls back to following the epub.
-                return epub.PresentationMode.HasValue ? epub.PresentationMode.Value : PresentationMode.FollowEpubPosition;
+                return epub.PresentationMode.HasValue ? epub.PresentationMode.Value : PresentationMode.Ebook;
             }
 
             return epubPositionChange.Value > audioPositionChange.Value
-                ? PresentationMode.FollowEpubPosition
-                : PresentationMode.FollowAudiobookPosition;
+                ? PresentationMode.Ebook
+                : PresentationMode.Audio;
         }
 
         /// <summary>
@@ -349,7 +350,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Synchrobooks
                 {
                     // A trashed audiobook still moves the position, but the book is set to follow
                     // the epub.
-                    ebook.PresentationMode = !audiobook.IsTrashed ? PresentationMode.FollowAudiobookPosition : PresentationMode.FollowEpubPosition;
+                    ebook.PresentationMode = !audiobook.IsTrashed ? PresentationMode.Audio : PresentationMode.Ebook;
                     _versionInfoRepository.Save(ebook);
 
                     // The position is mapped only when a stored audio mapping exists. Without one,
