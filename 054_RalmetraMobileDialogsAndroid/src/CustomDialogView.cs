@@ -1,6 +1,5 @@
 using System;
 using Android.Views;
-using AFollestad.MaterialDialogs;
 using Ralmetra.Mobile.UI;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
