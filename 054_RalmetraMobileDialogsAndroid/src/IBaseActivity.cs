@@ -1,11 +1,10 @@
 using Android.Content;
-using Android.Support.V4.App;
 
 namespace Ralmetra.Mobile.UI
 {
     /// <summary>
     /// The activity the dialogs are shown on (the old app's BaseActivity): its context, whether it is
-    /// on screen or finishing, and the fragment manager the dialog fragments are added to.
+    /// on screen or finishing, and the (support) fragment manager the dialog fragments are added to.
     /// </summary>
     public interface IBaseActivity
     {
@@ -17,6 +16,6 @@ namespace Ralmetra.Mobile.UI
 
         bool IsFinishing { get; }
 
-        FragmentManager SupportFragmentManager { get; }
+        AndroidX.Fragment.App.FragmentManager SupportFragmentManager { get; }
     }
 }

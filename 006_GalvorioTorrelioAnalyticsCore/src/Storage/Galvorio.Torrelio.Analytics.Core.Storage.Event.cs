@@ -75,7 +75,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 		/// <summary>
 		/// JNI calls this as a native method using the platform's standard calling convention.
 		/// </summary>
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_GetAssociationid (IntPtr jnienv, IntPtr native__this)
 		{
 			// The JNI caller owns native__this, so DoNotTransfer leaves that reference untouched
@@ -96,7 +95,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_setAssociationid_Ljava_lang_String_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_SetAssociationid_Ljava_lang_String_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -154,7 +152,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_getContent;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_GetContent (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -171,7 +168,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_setContent_Ljava_lang_String_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_SetContent_Ljava_lang_String_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -210,7 +206,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_getEvtid;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_GetEvtid (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -227,7 +222,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_setEvtid_Ljava_lang_String_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_SetEvtid_Ljava_lang_String_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -266,7 +260,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_getEvttime;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_GetEvttime (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -283,7 +276,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_setEvttime_Ljava_lang_String_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_SetEvttime_Ljava_lang_String_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -322,7 +314,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_getEvttype;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_GetEvttype (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -339,7 +330,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_setEvttype_Ljava_lang_String_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_SetEvttype_Ljava_lang_String_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -378,7 +368,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_getId;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_GetId (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -397,7 +386,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_setId_Ljava_lang_Long_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_SetId_Ljava_lang_Long_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -445,7 +433,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_getPid;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_GetPid (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -462,7 +449,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_setPid_Ljava_lang_String_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_SetPid_Ljava_lang_String_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -501,7 +487,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_getServiceTag;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_GetServiceTag (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -518,7 +503,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_setServiceTag_Ljava_lang_String_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_SetServiceTag_Ljava_lang_String_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -557,7 +541,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_getSessionName;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_GetSessionName (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -574,7 +557,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_setSessionName_Ljava_lang_String_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_SetSessionName_Ljava_lang_String_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -613,7 +595,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_getSessionid;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_GetSessionid (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -630,7 +611,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_setSessionid_Ljava_lang_String_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_SetSessionid_Ljava_lang_String_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -747,7 +727,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_clone;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_Clone (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -776,7 +755,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_formJson_Lorg_json_JSONObject_;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static void n_FormJson_Lorg_json_JSONObject_ (IntPtr jnienv, IntPtr native__this, IntPtr native_p0)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;
@@ -812,7 +790,6 @@ namespace Galvorio.Torrelio.Analytics.Core.Storage {
 			return cb_toJson;
 		}
 
-		[global::System.Runtime.InteropServices.UnmanagedFunctionPointer (global::System.Runtime.InteropServices.CallingConvention.Winapi)]
 		static IntPtr n_ToJson (IntPtr jnienv, IntPtr native__this)
 		{
 			var __this = global::Java.Lang.Object.GetObject<Galvorio.Torrelio.Analytics.Core.Storage.Event> (jnienv, native__this, JniHandleOwnership.DoNotTransfer)! as Galvorio.Torrelio.Analytics.Core.Storage.Event;

@@ -42,7 +42,7 @@ namespace Java.Lang
 				return value;
 			}
 
-			return target.IsEnum ? Enum.ToObject(target, value) : Convert.ChangeType(value, target);
+			return target.IsEnum ? System.Enum.ToObject(target, value) : Convert.ChangeType(value, target);
 		}
 
 		internal sealed class Boxed : Object
