@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.AndroidX.Media's Android.Support.V4.Media.Session.MediaControllerCompat: a
-// controller of a session in this process; its transport controls call the session's callback and its
-// registered callbacks hear the session's metadata and playback state changes.
+// controller of a session in this process (made on the session or on its token, as another app's
+// controller is); its transport controls call the session's callback and its registered callbacks
+// hear the session's metadata and playback state changes.
 using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
@@ -17,6 +18,14 @@ namespace Android.Support.V4.Media.Session
 			_session = session;
 			session.Controllers.Add(this);
 		}
+
+		public MediaControllerCompat(Context context, MediaSessionCompat.Token sessionToken) : this(context, sessionToken.Session)
+		{
+		}
+
+		public PlaybackStateCompat PlaybackState => _session.PlaybackState;
+
+		public MediaMetadataCompat Metadata => _session.Metadata;
 
 		public void RegisterCallback(Callback callback) => _callbacks.Add(callback);
 
@@ -66,6 +75,7 @@ namespace Android.Support.V4.Media.Session
 			public void SkipToNext() => _session.SessionCallback?.OnSkipToNext();
 			public void SkipToPrevious() => _session.SessionCallback?.OnSkipToPrevious();
 			public void SendCustomAction(string action, Bundle args) => _session.SessionCallback?.OnCustomAction(action, args);
+			public void PlayFromMediaId(string mediaId, Bundle extras) => _session.SessionCallback?.OnPlayFromMediaId(mediaId, extras);
 		}
 	}
 }

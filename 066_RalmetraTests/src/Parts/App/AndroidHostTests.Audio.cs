@@ -1,0 +1,190 @@
+using Android.Content;
+using Android.Media;
+using Android.Support.V4.Media;
+using Android.Support.V4.Media.Session;
+using AndroidHost;
+using Ralmetra.Droid.AudioBrowser;
+using Ralmetra.Mobile.Common.Data;
+using Ralmetra.Mobile.Db.Audio.Models;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Publications.Models;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Core.Comm;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Player;
+using PublicationModel = Ralmetra.Mobile.Db.Publications.Models.Publication;
+
+namespace Ralmetra.Tests.Parts.App;
+
+public partial class AndroidHostTests
+{
+    /// <summary>
+    /// Android Auto binds to the app's media browser service (016's AudioService, found by its
+    /// manifest filter) as a signed-in user's car would, and opens the audiobooks tab: the audiobook
+    /// on the device is listed under its title.
+    /// </summary>
+    [Test, Order(20)]
+    public void AndroidAuto_OpensTheAudiobooksTab_TheAudiobookOnTheDeviceIsListed()
+    {
+        InTheCar((car, audiobookId) =>
+        {
+            var items = car.Open(AudioBrowseTree.AudiobooksTabId);
+
+            var item = items.Single(i => i.MediaId == audiobookId.ToString());
+            Assert.AreEqual("Diuna", item.Description.Title);
+            Assert.IsTrue(item.IsPlayable);
+        });
+    }
+
+    /// <summary>The car's play command for the listed audiobook reaches the media session: its chapter plays on the BASS stand-in.</summary>
+    [Test, Order(21)]
+    public void AndroidAuto_PlaysTheAudiobookThroughTheMediaSession_ItPlays()
+    {
+        InTheCar((car, audiobookId) =>
+        {
+            car.Play(audiobookId);
+
+            Assert.IsTrue(WaitUntil(Playback.IsPlaying), "the audiobook does not play");
+            Assert.AreEqual("Rozdział 1", Playback.CurrentAudioFile.Map(f => f.Title).ValueOr(string.Empty));
+        });
+    }
+
+    /// <summary>The headphones come out while the audiobook plays: Android's AUDIO_BECOMING_NOISY broadcast pauses it.</summary>
+    [Test, Order(22)]
+    public void AudioBecomingNoisy_WhilePlaying_PausesPlayback()
+    {
+        InTheCar((car, audiobookId) =>
+        {
+            car.Play(audiobookId);
+            Assert.IsTrue(WaitUntil(Playback.IsPlaying), "the audiobook does not play");
+
+            _host.Looper.Dispatch(() => Android.App.Application.Context.SendBroadcast(new Intent(AudioManager.ActionAudioBecomingNoisy)));
+
+            Assert.IsTrue(WaitUntil(() => !Playback.IsPlaying()), "playback goes on");
+        });
+    }
+
+    private static IRalmetraPlaybackService Playback => IoCContainer.Instance.Resolve<IRalmetraPlaybackService>();
+
+    /// <summary>
+    /// The stand-in's user signed in on the phone, an audiobook downloaded to it (one 10-second
+    /// chapter) and Android Auto connected to the app's media browser service; afterwards playback
+    /// stops, the car disconnects, the audiobook goes and the user is signed out, as the other tests expect.
+    /// </summary>
+    private void InTheCar(Action<Car, Guid> drive)
+    {
+        _host.Runtime.HandleBindRequests();
+        SignedIn(true);
+        var audiobookId = AddAudiobook();
+        var car = new Car(_host, _host.Runtime.InstallAndroidAuto());
+        try
+        {
+            Assert.IsTrue(car.Connect(_host.Runtime.FindService(AndroidRuntime.MediaBrowserServiceAction)), "the car is not let in");
+            drive(car, audiobookId);
+        }
+        finally
+        {
+            _host.Looper.Dispatch(() => Playback.StopAndClear());
+            _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
+            _host.Looper.Dispatch(car.Disconnect);
+            RemoveAudiobook(audiobookId);
+            SignedIn(false);
+        }
+    }
+
+    /// <summary>
+    /// The phone's account as an earlier sign-in with the stand-in's user stored it, or cleared as a
+    /// sign-out leaves it.
+    /// </summary>
+    private static void SignedIn(bool signedIn) =>
+        IoCContainer.Instance.Resolve<IRealmFactory>().UseRepository<ISettingsRepository>(settings =>
+        {
+            if (signedIn)
+                settings.AppConfig.SaveSignUpConfig("jan", "secret", 1, Domain.PLAY, Optional.Option.None<string>());
+            else
+                settings.AppConfig.ClearSignUpConfig();
+        });
+
+    private Guid AddAudiobook()
+    {
+        var path = Path.Combine(_folder, "audio", "chapter0.mp3");
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        // A 10-second "MP3": one MPEG-1 layer III frame header (128 kbit/s) and silence.
+        var data = new byte[160000];
+        new byte[] { 0xFF, 0xFB, 0x90, 0x44 }.CopyTo(data, 0);
+        File.WriteAllBytes(path, data);
+        var audiobook = new PublicationModel { RemoteId = 901, Version = 1, Title = "Diuna", Author = "Frank Herbert",
+            ContentTypeValue = (int)ContentType.Audio, DownloadProgress = 100, FirstDownloadDate = DateTimeOffset.Now };
+        var chapter = new AudioChapter { PublicationValue = audiobook, FileIndex = 0, Title = "Rozdział 1", LocalFilePath = path,
+            TotalSeconds = 10, Size = data.Length, IsDownloaded = true };
+        IoCContainer.Instance.Resolve<IRealmFactory>().WithRealm(realm => realm.Write(() => { realm.Add(audiobook); realm.Add(chapter); }));
+        return audiobook.LocalId;
+    }
+
+    private static void RemoveAudiobook(Guid id) =>
+        IoCContainer.Instance.Resolve<IRealmFactory>().WithRealm(realm => realm.Write(() =>
+        {
+            foreach (var publication in realm.All<PublicationModel>().Where(p => p.LocalId == id).ToList())
+            {
+                foreach (var chapter in publication.Chapters.OfType<AudioChapter>().ToList())
+                    realm.Remove(chapter);
+                realm.Remove(publication);
+            }
+        }));
+
+    private bool WaitUntil(Func<bool> condition, int seconds = 5)
+    {
+        for (var i = 0; i < seconds * 10 && !condition(); i++)
+            _host.Looper.RunPending(TimeSpan.FromMilliseconds(100));
+        return condition();
+    }
+
+    /// <summary>Android Auto's side: its media browser on the app's service and a controller on the session the service gives it.</summary>
+    private sealed class Car : MediaBrowserCompat.ConnectionCallback
+    {
+        private readonly Host _host;
+        private readonly Context _context;
+        private readonly Dictionary<string, IList<MediaBrowserCompat.MediaItem>> _children = new();
+        private MediaBrowserCompat _browser;
+        private bool _connected;
+
+        public Car(Host host, Context context)
+        {
+            _host = host;
+            _context = context;
+        }
+
+        public override void OnConnected() => _connected = true;
+
+        public bool Connect(ComponentName service)
+        {
+            _browser = new MediaBrowserCompat(_context, service, this, null);
+            _host.Looper.Dispatch(_browser.Connect);
+            for (var i = 0; i < 100 && !_connected; i++)
+                _host.Looper.RunPending(TimeSpan.FromMilliseconds(100));
+            return _connected;
+        }
+
+        /// <summary>What the browser shows under the id (subscribed to as the car's screen does).</summary>
+        public IList<MediaBrowserCompat.MediaItem> Open(string parentId)
+        {
+            _host.Looper.Dispatch(() => _browser.Subscribe(parentId, new Children(this)));
+            _host.Looper.RunPending(TimeSpan.FromMilliseconds(300));
+            return _children.TryGetValue(parentId, out var items) ? items : new List<MediaBrowserCompat.MediaItem>();
+        }
+
+        public void Play(Guid mediaId) =>
+            _host.Looper.Dispatch(() => new MediaControllerCompat(_context, _browser.SessionToken).GetTransportControls().PlayFromMediaId(mediaId.ToString(), null));
+
+        public void Disconnect() => _browser?.Disconnect();
+
+        private sealed class Children : MediaBrowserCompat.SubscriptionCallback
+        {
+            private readonly Car _car;
+
+            public Children(Car car) => _car = car;
+
+            public override void OnChildrenLoaded(string parentId, IList<MediaBrowserCompat.MediaItem> children) => _car._children[parentId] = children;
+        }
+    }
+}
