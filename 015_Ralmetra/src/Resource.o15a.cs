@@ -4,6 +4,19 @@ namespace Ralmetra
 {
 	public partial class Resource
 	{
+		// Ids the pieces lack: numbered after the pieces' last id of the same kind.
+		public partial class Id
+		{
+			public const int DialogOkOkButton = 2131428105;
+			public const int DialogOkCancelCancelButton = 2131428106;
+		}
+
+		// Styles: the pieces give none (Resource.4's Style is empty); 0x7f0c is a kind number the pieces leave free.
+		public partial class Style
+		{
+			public const int TransparentDialogTheme = 2131492864;
+		}
+
 		public partial class Styleable
 		{
 			public static int[] ActionBar;

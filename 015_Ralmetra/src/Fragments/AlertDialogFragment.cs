@@ -3,6 +3,7 @@ using Android.OS;
 using Android.Views;
 using Android.Content;
 using Android.Views.InputMethods;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {

@@ -19,7 +19,7 @@ namespace Ralmetra.Fragments
 		{ }
 
 		public OkCancelDialogFragment(string msg, string title = null,
-			int icon = Android.Resource.Drawable.IcDialogAlert, int positiveBtnStringId = Android.Resource.String.Ok)
+			int icon = global::Android.Resource.Drawable.IcDialogAlert, int positiveBtnStringId = global::Android.Resource.String.Ok)
 			: base(msg, title, icon, positiveBtnStringId)
 		{ }
 
@@ -33,7 +33,7 @@ namespace Ralmetra.Fragments
 			builder.SetMessage(_msg);
 			builder.SetIcon(_icon);
 			builder.SetPositiveButton(_positiveBtnStringId, (s, e) => { FireOkPressed(); });
-			builder.SetNegativeButton(Android.Resource.String.Cancel, (s, e) => { FireCancelPressed(); });
+			builder.SetNegativeButton(global::Android.Resource.String.Cancel, (s, e) => { FireCancelPressed(); });
 
 			return builder.Create();
 		}

@@ -9,7 +9,7 @@ using Android.Runtime;
 
 namespace Ralmetra.Fragments
 {
-	public class OkDialogFragment : Android.Support.V4.App.DialogFragment
+	public class OkDialogFragment : global::Android.Support.V4.App.DialogFragment
 	{
 		protected const string TitleState = "title";
 		protected const string MessageState = "message";
@@ -39,7 +39,7 @@ namespace Ralmetra.Fragments
 		{ }
 
 		public OkDialogFragment(string msg, string title = null,
-			int icon = Android.Resource.Drawable.IcDialogAlert, int positiveBtnStringId = Android.Resource.String.Ok)
+			int icon = global::Android.Resource.Drawable.IcDialogAlert, int positiveBtnStringId = global::Android.Resource.String.Ok)
 		{
 			_msg = msg;
 			_title = title;
@@ -47,7 +47,7 @@ namespace Ralmetra.Fragments
 			_positiveBtnStringId = positiveBtnStringId;
 		}
 
-		public override Android.Views.View OnCreateView(LayoutInflater p0, ViewGroup p1, Bundle p2)
+		public override global::Android.Views.View OnCreateView(LayoutInflater p0, ViewGroup p1, Bundle p2)
 		{
 			Dialog.SetCanceledOnTouchOutside(false);
 			return base.OnCreateView(p0, p1, p2);
@@ -56,7 +56,7 @@ namespace Ralmetra.Fragments
 		public override Dialog OnCreateDialog(Bundle savedInstanceState)
 		{
 			RestoreState(savedInstanceState);
-			var builder = new AlertDialog.Builder(new Android.Views.ContextThemeWrapper(Activity, Resource.Style.TransparentDialogTheme));
+			var builder = new AlertDialog.Builder(new global::Android.Views.ContextThemeWrapper(Activity, Resource.Style.TransparentDialogTheme));
 
 			builder.SetTitle(_title);
 			if (null != _msg)

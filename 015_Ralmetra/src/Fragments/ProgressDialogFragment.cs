@@ -6,10 +6,11 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {
-	public class ProgressDialogFragment : Android.Support.V4.App.DialogFragment
+	public class ProgressDialogFragment : global::Android.Support.V4.App.DialogFragment
 	{
 		protected const string TitleState = "title";
 		protected const string MessageState = "message";
