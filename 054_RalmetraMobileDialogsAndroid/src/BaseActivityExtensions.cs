@@ -25,7 +25,7 @@ namespace Ralmetra.Mobile.Dialogs.Android
 
         public static AndroidFragment FindDialog(this IBaseActivity currentActivity, string tag)
         {
-            return currentActivity.SupportFragmentManager.FindFragmentByTag(tag);
+            return currentActivity.SupportFragmentManager.FindFragmentByTag(tag) as AndroidFragment;
         }
     }
 }

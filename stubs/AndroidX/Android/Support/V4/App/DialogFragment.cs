@@ -15,9 +15,10 @@ namespace Android.Support.V4.App
 
 		public virtual Android.App.Dialog OnCreateDialog(Bundle savedInstanceState) => new Android.App.Dialog(Activity);
 
-		/// <summary>Makes the dialog, lets the fragment's view be created over it, and shows it.</summary>
+		/// <summary>Keeps the fragment under the tag, makes the dialog, lets the fragment's view be created over it, and shows it.</summary>
 		public void Show(AndroidX.Fragment.App.FragmentManager manager, string tag)
 		{
+			manager?.AddTagged(tag, this);
 			Dialog = OnCreateDialog(null);
 			OnCreateView(null, null, null);
 			Dialog.Show();
