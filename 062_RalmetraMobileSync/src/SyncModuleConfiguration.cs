@@ -8,12 +8,18 @@ using Ralmetra.Mobile.Sync.Download.Publication.Audio;
 using Ralmetra.Mobile.Sync.Download.Sample;
 using Ralmetra.Mobile.Sync.Download.Temp;
 using Ralmetra.Mobile.Sync.Position;
+using Ralmetra.Mobile.Sync.Publications;
+using Ralmetra.Mobile.Sync.Publications.Formats;
+using Ralmetra.Mobile.Sync.Publications.Meta;
+using Ralmetra.Mobile.Sync.Publications.Rating;
 using Ralmetra.Mobile.Sync.Publications.Reviews;
+using Ralmetra.Mobile.Sync.Shelves;
 
 namespace Ralmetra.Mobile.Sync;
 
 /// <summary>
-/// Registers the sync part's downloads, positions and reviews. The platform registers its download
+/// Registers the sync part's downloads, positions, reviews and the services of a full sync (each
+/// made with the sync's realm, see SyncManager). The platform registers its download
 /// services and the managers they share (audio files, publications, position sync) before the
 /// common modules run, so those are left to it.
 /// </summary>
@@ -42,5 +48,15 @@ public static class SyncModuleConfiguration
         container.RegisterType<IPositionSyncHandler, PositionSyncHandler>();
         container.RegisterType<IReviewClientFactory, ReviewClientFactory>();
         container.RegisterType<IReviewSyncService>(() => SingletonFactory.Instance<ReviewSyncService>());
+        container.RegisterType<ISyncContentFilterService, SyncContentFilterService>();
+        container.RegisterType<IPublicationSyncService, PublicationSyncService>();
+        container.RegisterType<IShelvesSyncService, ShelvesSyncService>();
+        container.RegisterType<ITrashSyncService, TrashSyncService>();
+        container.RegisterType<IPublicationMetaSyncService, PublicationMetaSyncService>();
+        container.RegisterType<ITextFragmentSyncService, TextFragmentSyncService>();
+        container.RegisterType<IPublicationRatingSyncService, PublicationRatingSyncService>();
+        container.RegisterType<IAvailableFormatsClientFactory, AvailableFormatsClientFactory>();
+        container.RegisterType<IAvailableFormatsSyncService, AvailableFormatsSyncService>();
+        container.RegisterType<IRemovePublicationSyncService, RemovePublicationSyncService>();
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.IoC;
 
 namespace Ralmetra.Mobile.UI;
@@ -7,7 +8,7 @@ namespace Ralmetra.Mobile.UI;
 /// The app's layout sizes for the screen in one orientation. Init sets them for the orientation
 /// the app starts in; until then Instance takes the orientation service's current one.
 /// </summary>
-public class LayoutInfo
+public class LayoutInfo : ILayoutInfo
 {
     private static LayoutInfo _instance;
 
@@ -26,6 +27,13 @@ public class LayoutInfo
     /// </summary>
     private readonly double _dashboardPanelSideSpace;
 
+    /// <summary>
+    /// Covers side by side in a row of the shelf's grid (a list row's cover is half as wide).
+    /// </summary>
+    private const int GridColumns = 3;
+
+    private readonly double _pixelRatio;
+
     private LayoutInfo(IScreenInfo screenInfo, ViewportOrientation orientation)
     {
         var size = screenInfo.ScaledSize;
@@ -34,6 +42,7 @@ public class LayoutInfo
             ? Math.Min(size.Width, size.Height)
             : Math.Max(size.Width, size.Height);
         _dashboardPanelSideSpace = Math.Min(size.Width, size.Height) >= TabletShorterSide ? 40 : 20;
+        _pixelRatio = screenInfo.PixelRatio;
     }
 
     public static LayoutInfo Instance =>
@@ -57,6 +66,23 @@ public class LayoutInfo
     /// Half the side space between two panels, so the next panel shows at the edge.
     /// </summary>
     public double DashboardPanelSpacing => _dashboardPanelSideSpace / 2;
+
+    /// <summary>
+    /// The widest cover the app draws, the player's, spans the screen but the side space, in
+    /// pixels: the server is asked for covers that wide and larger ones are scaled down to it.
+    /// </summary>
+    public int CoverMaxWidthPx => Pixels(ScreenWidth - 2 * _dashboardPanelSideSpace);
+
+    public int PlaybackCoverWidthPx => CoverMaxWidthPx;
+
+    /// <summary>
+    /// The shelf grid's covers share that width, e.g. 106 dp each on a 360 dp wide phone (in pixels).
+    /// </summary>
+    public int GridCoverWidth => Pixels((ScreenWidth - 2 * _dashboardPanelSideSpace) / GridColumns);
+
+    public int ListCoverWidth => GridCoverWidth / 2;
+
+    private int Pixels(double deviceIndependentUnits) => (int)Math.Round(deviceIndependentUnits * _pixelRatio);
 
     public static void Init(ViewportOrientation orientation)
     {

@@ -73,6 +73,8 @@ namespace AndroidHost
 			           ?? typeof(Application);
 			Application = (Application)Create(type);
 			Application.Context = Application;
+			InstallProviders();
+			RegisterReceivers();
 			Application.HostCreate();
 		}
 

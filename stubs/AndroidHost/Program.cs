@@ -3,7 +3,11 @@
 // the screen is shown in the terminal and commands are read from standard input:
 // "N" taps control N (on a field: its Return key), "N text" types text into field N, "back", "pause",
 // "resume", "stop", "start", "destroy", "view <file>" (a VIEW intent with the file), "url <address>"
-// (an app URL intent), "show", "wait S", "quit".
+// (an app URL intent), "service <Name>" (starts the app's service of that manifest or class name),
+// "broadcast <action> [uri]" (a broadcast from outside the app), "query <uri>" (a content URI through
+// the app's providers: the rows, or the size of the file the provider opens), "push <json>" (a push
+// message with that JSON under its "json" key, handed to the app's Firebase messaging service),
+// "notifications" (the status bar), "show", "wait S", "quit".
 using System;
 using System.IO;
 using System.Linq;
@@ -94,11 +98,29 @@ namespace AndroidHost
 				case "view": runtime.Deliver(AndroidRuntime.ViewIntent(argument)); return;
 				case "url": runtime.Deliver(AndroidRuntime.AppUrlIntent(argument)); return;
 				case "show": reprint(); return;
+				case "service":
+					if (!runtime.StartService(argument))
+						Console.WriteLine($"? no service {argument}");
+					return;
+				case "broadcast":
+					var words = (argument ?? string.Empty).Split(' ', 2);
+					runtime.SendBroadcast(new Android.Content.Intent(words[0], words.Length > 1 ? Android.Net.Uri.Parse(words[1]) : null));
+					return;
+				case "query": Console.WriteLine(Query(runtime, Android.Net.Uri.Parse(argument))); return;
+				case "push":
+					var message = new Android.Content.Intent("com.google.firebase.MESSAGING_EVENT");
+					message.PutExtra("json", argument);
+					runtime.DeliverToService(message);
+					return;
+				case "notifications":
+					foreach (var (id, notification) in runtime.Notifications)
+						Console.WriteLine($"[{id}] {Field(notification, "ContentTitle")} {Field(notification, "ContentText")}".TrimEnd());
+					return;
 			}
 
 			if (!int.TryParse(command, out var number))
 			{
-				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, show, wait S, quit");
+				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, notifications, show, wait S, quit");
 				return;
 			}
 
@@ -110,6 +132,32 @@ namespace AndroidHost
 				item.Type(argument);
 			else if (item.Tap != null)
 				item.Tap();
+		}
+
+		private static object Field(Android.App.Notification notification, string name) =>
+			notification.Fields.TryGetValue(name, out var value) ? value : null;
+
+		/// <summary>The rows a provider answers for the URI, else the size of the file it opens for it.</summary>
+		private static string Query(AndroidRuntime runtime, Android.Net.Uri uri)
+		{
+			try
+			{
+				var cursor = runtime.Query(uri);
+				if (cursor != null)
+				{
+					var rows = new System.Text.StringBuilder(string.Join(" | ", cursor.GetColumnNames()));
+					while (cursor.MoveToNext())
+						rows.Append('\n').Append(string.Join(" | ", Enumerable.Range(0, cursor.ColumnCount).Select(cursor.GetString)));
+					cursor.Close();
+					return rows.ToString();
+				}
+				using var file = runtime.OpenFile(uri);
+				return $"{uri}: {file.Length} bytes";
+			}
+			catch (Exception e)
+			{
+				return $"? {uri}: {e.Message}";
+			}
 		}
 	}
 }

@@ -61,8 +61,9 @@ namespace DryIoc
 
         /// <summary>
         /// Without a key the last unkeyed registration answers; an unregistered class is made from
-        /// its constructor when the rules allow. The custom values reach only the constructor of
-        /// the service asked for, not its dependencies.
+        /// its constructor when the rules allow. The custom values reach the constructor of the
+        /// service asked for; those given by type also reach the dependencies the container makes
+        /// for it, as DryIoc's runtime arguments do (a realm given to a service reaches its repositories).
         /// </summary>
         public object Resolve(Type serviceType, object serviceKey, Parameters made)
         {
@@ -246,7 +247,7 @@ namespace DryIoc
                 return value;
             }
 
-            return CanResolve(p.ParameterType) ? Resolve(p.ParameterType) : p.DefaultValue;
+            return CanResolve(p.ParameterType) ? Resolve(p.ParameterType, null, resolveTime?.Typed()) : p.DefaultValue;
         }
 
         private sealed class Registration

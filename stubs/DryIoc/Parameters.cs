@@ -27,6 +27,13 @@ namespace DryIoc
 
         internal int Count => _values.Count;
 
+        /// <summary>The values given by type (null when there are none): a resolve's runtime values that reach its dependencies.</summary>
+        internal Parameters Typed()
+        {
+            var typed = _values.Where(v => v.Name == null).ToList();
+            return typed.Count == 0 ? null : new Parameters(typed);
+        }
+
         internal bool TryGet(ParameterInfo parameter, out object value)
         {
             foreach (var v in _values)

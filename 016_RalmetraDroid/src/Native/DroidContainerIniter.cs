@@ -140,6 +140,7 @@ namespace Ralmetra.Droid.Native
             container.RegisterType<INGraphicsCanvasWrapper, DroidNGraphicsCanvasWrapper>();
             container.RegisterType<IScreenInfo>(() => DroidScreenInfo.Instance);
             container.RegisterType<IDroidScreenInfo>(() => DroidScreenInfo.Instance);
+            container.RegisterType<ILayoutInfo>(() => LayoutInfo.Instance);
             container.RegisterType<IClipboardService, DroidClipboardService>();
             container.RegisterType<IDroidNativeNavigationService>(() => DroidNativeNavigationService.Instance);
             container.RegisterType<INativeNavigationService>(() => DroidNativeNavigationService.Instance);

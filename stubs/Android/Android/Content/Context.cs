@@ -1,8 +1,10 @@
 // Stand-in for Mono.Android's Android.Content.Context: the app's folders lie under
 // Android.App.Application.DataFolder (files, cache, app_<name>, external storage, shared_prefs);
 // system services are one plain stand-in each per process; receivers registered with a filter get
-// the broadcasts whose action the filter lists; activity and service starts are recorded for the
-// host stand-in, which creates and runs the components.
+// the broadcasts whose action the filter lists, and so do the manifest's receivers (the host
+// registers their classes; each broadcast makes a new one, as Android does); an intent naming its
+// receiver's class goes to that manifest receiver only; activity and service starts are recorded
+// for the host stand-in, which creates and runs the components.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,6 +37,7 @@ namespace Android.Content
 		static readonly object Sync = new object();
 		static readonly Dictionary<string, Java.Lang.Object> SystemServices = new Dictionary<string, Java.Lang.Object>();
 		static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> Receivers = new List<(BroadcastReceiver, IntentFilter, Context)>();
+		static readonly List<(Type Receiver, IntentFilter Filter)> ManifestReceivers = new List<(Type, IntentFilter)>();
 		static readonly Dictionary<string, Android.Content.Res.Resources> ResourcesByPackage = new Dictionary<string, Android.Content.Res.Resources>();
 
 		/// <summary>Called for every StartActivity (with the starting context) and StartService; the host stand-in acts on them.</summary>
@@ -174,18 +177,45 @@ namespace Android.Content
 			}
 		}
 
-		/// <summary>Delivers the intent to every registered receiver whose filter matches (in order of registration).</summary>
+		/// <summary>The host registers a receiver class of the app's manifest with one of its filters (a class without filters: null).</summary>
+		internal static void AddManifestReceiver(Type receiver, IntentFilter filter)
+		{
+			lock (Sync)
+			{
+				ManifestReceivers.Add((receiver, filter));
+			}
+		}
+
+		/// <summary>
+		/// Delivers the intent to every registered receiver whose filter matches (in order of registration),
+		/// then to a new instance of each manifest receiver class one of whose filters matches; an intent
+		/// that names its receiver's class reaches that manifest receiver only.
+		/// </summary>
 		public virtual void SendBroadcast(Intent intent)
 		{
 			List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> matching;
+			List<Type> manifestMatching;
+			var named = intent.Component;
 			lock (Sync)
 			{
-				matching = Receivers.Where(entry => entry.Filter != null && entry.Filter.Matches(intent)).ToList();
+				matching = named != null
+					? new List<(BroadcastReceiver, IntentFilter, Context)>()
+					: Receivers.Where(entry => entry.Filter != null && entry.Filter.Matches(intent)).ToList();
+				manifestMatching = ManifestReceivers
+					.Where(entry => named != null
+						? entry.Receiver == named.Type || entry.Receiver.FullName == named.ClassName
+						: entry.Filter != null && entry.Filter.Matches(intent))
+					.Select(entry => entry.Receiver).Distinct().ToList();
 			}
 
 			foreach (var entry in matching)
 			{
 				entry.Receiver.OnReceive(entry.Context, intent);
+			}
+
+			foreach (var type in manifestMatching)
+			{
+				((BroadcastReceiver)Activator.CreateInstance(type, true)).OnReceive(ApplicationContext, intent);
 			}
 		}
 

@@ -1,0 +1,108 @@
+// Stand-in for Android's package manager and activity manager as they route requests from outside
+// the app to its manifest's components: the content providers ([ContentProvider], created when the
+// process starts, before Application.OnCreate, highest InitOrder first, and published under their
+// authorities), the broadcast receivers ([BroadcastReceiver] with [IntentFilter]), and the services
+// (by class, by [Service] name, or by an [IntentFilter] action, as the system resolves the intent
+// it sends a service, e.g. a push message).
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Content;
+using Android.Database;
+
+namespace AndroidHost
+{
+	public sealed partial class AndroidRuntime
+	{
+		/// <summary>The manifest's providers: created with the application's context, their OnCreate run, then published by authority.</summary>
+		private void InstallProviders()
+		{
+			var providers = _app.GetTypes()
+				.Where(t => typeof(ContentProvider).IsAssignableFrom(t) && !t.IsAbstract)
+				.Select(t => (Type: t, Entry: t.GetCustomAttribute<ContentProviderAttribute>()))
+				.Where(p => p.Entry != null)
+				.OrderByDescending(p => p.Entry.InitOrder);
+			foreach (var (type, entry) in providers)
+			{
+				var provider = (ContentProvider)Create(type);
+				provider.Context = Application;
+				// As Android's: the provider is published whatever its OnCreate answers.
+				provider.OnCreate();
+				foreach (var authority in entry.Authorities)
+					ContentResolver.AddProvider(authority, provider);
+			}
+		}
+
+		/// <summary>The manifest's receivers with their filters: each broadcast that one matches makes a new one.</summary>
+		private void RegisterReceivers()
+		{
+			foreach (var type in _app.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
+			                                                && t.GetCustomAttribute<BroadcastReceiverAttribute>() != null))
+			{
+				var filters = type.GetCustomAttributes<IntentFilterAttribute>().ToList();
+				if (filters.Count == 0)
+					Context.AddManifestReceiver(type, null);
+				foreach (var entry in filters)
+					Context.AddManifestReceiver(type, Filter(entry));
+			}
+		}
+
+		private static IntentFilter Filter(IntentFilterAttribute entry)
+		{
+			var filter = new IntentFilter { Priority = entry.Priority };
+			foreach (var action in entry.Actions ?? Array.Empty<string>())
+				filter.AddAction(action);
+			foreach (var scheme in (entry.DataSchemes ?? Array.Empty<string>()).Append(entry.DataScheme).Where(s => s != null))
+				filter.AddDataScheme(scheme);
+			return filter;
+		}
+
+		/// <summary>
+		/// Starts (or hands another start command to) the app's service named by its manifest name or its
+		/// class's name (`service <Name>`); false when the app has none of that name.
+		/// </summary>
+		public bool StartService(string name)
+		{
+			var type = ServiceTypes().FirstOrDefault(t => t.GetCustomAttribute<ServiceAttribute>()?.Name == name || t.Name == name || t.FullName == name);
+			if (type == null)
+				return false;
+			StartService(new Intent(Application, type));
+			return true;
+		}
+
+		/// <summary>
+		/// An intent from outside the app for one of its services (a push message the system hands on):
+		/// it goes to the service it names, else to the one whose intent filter lists its action; false
+		/// when no service of the app takes it.
+		/// </summary>
+		public bool DeliverToService(Intent intent)
+		{
+			var type = intent.Component?.Type
+			           ?? ServiceTypes().FirstOrDefault(t => intent.Action != null
+			                                              && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions?.Contains(intent.Action) == true));
+			if (type == null)
+				return false;
+			intent.SetComponent(new ComponentName(Application, type));
+			StartService(intent);
+			return true;
+		}
+
+		private System.Collections.Generic.IEnumerable<Type> ServiceTypes() =>
+			_app.GetTypes().Where(t => typeof(Service).IsAssignableFrom(t) && !t.IsAbstract);
+
+		/// <summary>A broadcast from outside the app (the system's, another app's): the app's receivers whose filters match get it.</summary>
+		public void SendBroadcast(Intent intent) => Application.SendBroadcast(intent);
+
+		/// <summary>A query of a content URI, as another app (a car's media browser) makes it through its content resolver.</summary>
+		public ICursor Query(Android.Net.Uri uri) => Application.ContentResolver.Query(uri, null, null, null, null);
+
+		/// <summary>A file behind a content URI, as another app opens it through its content resolver.</summary>
+		public Stream OpenFile(Android.Net.Uri uri) => Application.ContentResolver.OpenInputStream(uri);
+
+		/// <summary>The notifications the app shows now (the status bar's), by id.</summary>
+		public System.Collections.Generic.IReadOnlyDictionary<int, Notification> Notifications =>
+			((NotificationManager)Application.GetSystemService(Context.NotificationService)).Posted;
+	}
+}
