@@ -3,7 +3,8 @@
 // process starts, before Application.OnCreate, highest InitOrder first, and published under their
 // authorities), the broadcast receivers ([BroadcastReceiver] with [IntentFilter]), and the services
 // (by class, by [Service] name, or by an [IntentFilter] action, as the system resolves the intent
-// it sends a service, e.g. a push message).
+// it sends a service, e.g. a push message); USB devices plugged in and out, as the USB service
+// announces them.
 using System;
 using System.IO;
 using System.Linq;
@@ -100,6 +101,21 @@ namespace AndroidHost
 
 		/// <summary>A file behind a content URI, as another app opens it through its content resolver.</summary>
 		public Stream OpenFile(Android.Net.Uri uri) => Application.ContentResolver.OpenInputStream(uri);
+
+		/// <summary>A USB device plugged into the phone: the USB manager lists it and the attach broadcast goes out with it.</summary>
+		public Android.Hardware.Usb.UsbDevice AttachUsbDevice(string deviceName, int vendorId, int productId, string serialNumber, string productName, string manufacturerName)
+		{
+			var device = Android.Hardware.Usb.UsbManager.Attach(deviceName, vendorId, productId, serialNumber, productName, manufacturerName);
+			SendBroadcast(new Intent(Android.Hardware.Usb.UsbManager.ActionUsbDeviceAttached).PutExtra(Android.Hardware.Usb.UsbManager.ExtraDevice, device));
+			return device;
+		}
+
+		/// <summary>The device unplugged: it leaves the USB manager's list and the detach broadcast goes out with it.</summary>
+		public void DetachUsbDevice(Android.Hardware.Usb.UsbDevice device)
+		{
+			Android.Hardware.Usb.UsbManager.Detach(device.DeviceName);
+			SendBroadcast(new Intent(Android.Hardware.Usb.UsbManager.ActionUsbDeviceDetached).PutExtra(Android.Hardware.Usb.UsbManager.ExtraDevice, device));
+		}
 
 		/// <summary>The notifications the app shows now (the status bar's), by id.</summary>
 		public System.Collections.Generic.IReadOnlyDictionary<int, Notification> Notifications =>

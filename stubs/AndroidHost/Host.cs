@@ -39,13 +39,22 @@ namespace AndroidHost
 		/// </summary>
 		public void Start(Intent launchIntent)
 		{
+			StartProcess();
+			Runtime.Launch(launchIntent);
+			// The start activity may hand on to another (a splash screen does): the window opens once that has run.
+			Looper.Dispatch(OpenWindow);
+		}
+
+		/// <summary>
+		/// The device comes up on the calling thread and the app's process starts without its UI, as
+		/// Android starts it for a service (a push message, a sync) while no activity of the app runs.
+		/// </summary>
+		public void StartProcess()
+		{
 			Looper.Prepare();
 			MauiPlatform.Install(DataFolder);
 			Runtime.StartProcess(DataFolder);
 			Runtime.HandleRequests(action => Looper.Dispatch(action));
-			Runtime.Launch(launchIntent);
-			// The start activity may hand on to another (a splash screen does): the window opens once that has run.
-			Looper.Dispatch(OpenWindow);
 		}
 
 		private void OpenWindow()

@@ -1,12 +1,14 @@
 // Stand-in for the parts of MAUI that Android's platform layer gives an app (MAUI's Android
 // Essentials and resources): preferences kept in a file of the app's data folder, a network that
-// is connected over Wi-Fi (the host's own), a phone's device info, and the empty set of system styles.
+// is connected over Wi-Fi (the host's own), a phone's device info, the app's package files (its
+// assets) and folders, and the empty set of system styles.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
+using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Networking;
@@ -22,6 +24,7 @@ namespace AndroidHost
 			SetCurrent(typeof(Preferences), typeof(IPreferences), new FilePreferences(Path.Combine(dataFolder, "shared_prefs", "maui-preferences.json")));
 			SetCurrent(typeof(Connectivity), typeof(IConnectivity), new HostConnectivity());
 			SetCurrent(typeof(DeviceInfo), typeof(IDeviceInfo), new PhoneInfo());
+			SetCurrent(typeof(FileSystem), typeof(IFileSystem), new AppFiles(dataFolder));
 		}
 
 		/// <summary>MAUI keeps its platform implementations behind internal setters; the platform layer sets them.</summary>
@@ -45,6 +48,28 @@ namespace AndroidHost
 			public DevicePlatform Platform => DevicePlatform.Android;
 			public DeviceIdiom Idiom => DeviceIdiom.Phone;
 			public DeviceType DeviceType => DeviceType.Virtual;
+		}
+
+		/// <summary>The app's package files are its assets (as MAUI's Android layer opens them through the asset manager).</summary>
+		private sealed class AppFiles : IFileSystem
+		{
+			private readonly string _dataFolder;
+
+			public AppFiles(string dataFolder) => _dataFolder = dataFolder;
+
+			public string CacheDirectory => Path.Combine(_dataFolder, "cache");
+			public string AppDataDirectory => Path.Combine(_dataFolder, "files");
+
+			public Task<Stream> OpenAppPackageFileAsync(string filename)
+			{
+				var path = Path.Combine(Android.Content.Res.AssetManager.Folder, filename);
+				return File.Exists(path)
+					? Task.FromResult<Stream>(File.OpenRead(path))
+					: Task.FromException<Stream>(new FileNotFoundException("No asset " + filename, filename));
+			}
+
+			public Task<bool> AppPackageFileExistsAsync(string filename) =>
+				Task.FromResult(File.Exists(Path.Combine(Android.Content.Res.AssetManager.Folder, filename)));
 		}
 
 		private sealed class HostConnectivity : IConnectivity

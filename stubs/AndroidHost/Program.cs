@@ -1,5 +1,6 @@
 // The Android host stand-in's start: `dotnet run --project stubs/AndroidHost [-- [--app <Ralmetra.Droid.dll>]
-// [--data <folder>] [--view <file.epub>]]`. It stands in for Android's part only (see AndroidRuntime);
+// [--data <folder>] [--view <file.epub> | --service <Name> | --push <json>]]` (the last two start the
+// app's process without its UI, for that service or push message, as Android does). It stands in for Android's part only (see AndroidRuntime);
 // the screen is shown in the terminal and commands are read from standard input:
 // "N" taps control N (on a field: its Return key), "N text" types text into field N, "back", "pause",
 // "resume", "stop", "start", "destroy", "view <file>" (a VIEW intent with the file), "url <address>"
@@ -39,7 +40,16 @@ namespace AndroidHost
 				Console.WriteLine(shown);
 			};
 			var view = Option("--view");
-			host.Looper.Dispatch(() => host.Start(view != null ? AndroidRuntime.ViewIntent(view) : AndroidRuntime.MainIntent()));
+			var service = Option("--service");
+			var push = Option("--push");
+			if (service != null || push != null)
+				host.Looper.Dispatch(() =>
+				{
+					host.StartProcess();
+					Run(host, service != null ? "service" : "push", service ?? push, () => lastShown = null);
+				});
+			else
+				host.Looper.Dispatch(() => host.Start(view != null ? AndroidRuntime.ViewIntent(view) : AndroidRuntime.MainIntent()));
 			new Thread(() => ReadCommands(host, () => lastShown = null)) { IsBackground = true, Name = "Terminal input" }.Start();
 			host.Looper.Prepare();
 			host.Looper.Loop();

@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Android.Content;
+using Galvorio.Agconnect.Config;
 using Newtonsoft.Json;
 using Optional;
 using Ralmetra.Core.Comm;
@@ -17,6 +18,8 @@ using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Kindle.Events;
+using Ralmetra.Core.Utils.Client;
 using Ralmetra.Tests.Parts.Books;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -56,6 +59,45 @@ public partial class AndroidHostTests
 
         Assert.IsTrue(WaitFor(() => _host.Runtime.Notifications.Values.Any(n => n.Fields.TryGetValue("ContentTitle", out var shown) && (string)shown == message.Title)),
             "the push message's notification is not shown");
+    }
+
+    [Test, Order(13)]
+    public void TheAlbumArtProvider_OpensTheCoverFileOfTheUriACarAsksFor()
+    {
+        var cover = Path.Combine(_folder, "cover.jpg");
+        File.WriteAllBytes(cover, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+        var uri = new Android.Net.Uri.Builder().Scheme("content").Authority("ralmetra.android.main.AlbumArtContentProvider").AppendPath(cover).Build();
+
+        using var opened = new MemoryStream();
+        using (var stream = _host.Runtime.OpenFile(uri))
+            stream.CopyTo(opened);
+
+        CollectionAssert.AreEqual(File.ReadAllBytes(cover), opened.ToArray());
+    }
+
+    [Test, Order(14)]
+    public void AtProcessStart_TheTorrelioProvider_OverlaysTheConfigWithTheAppsAsset()
+    {
+        var context = _host.Runtime.Application;
+
+        using var overlay = AGConnectServicesConfig.FromContext(context).Overlays.Single().Get(context);
+
+        StringAssert.Contains(context.PackageName, new StreamReader(overlay).ReadToEnd());
+    }
+
+    [Test, Order(15)]
+    public void AKindlePluggedIn_ReachesTheAppsUsbEvents_ThroughTheReceiverMainActivityRegistered()
+    {
+        var attached = new List<int>();
+        using var subscription = EventsHub.EventsStream<UsbEvents.DeviceAttached>().Subscribe(e => attached.Add(e.VendorId));
+
+        Android.Hardware.Usb.UsbDevice kindle = null;
+        _host.Looper.Dispatch(() => kindle = _host.Runtime.AttachUsbDevice("/dev/bus/usb/001/002", 0x1949, 0x0004, "G000KINDLE", "Kindle", "Amazon"));
+        _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
+        _host.Looper.Dispatch(() => _host.Runtime.DetachUsbDevice(kindle));
+        _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
+
+        CollectionAssert.AreEqual(new[] { 0x1949 }, attached);
     }
 
     private string AddServerBook(string file)
