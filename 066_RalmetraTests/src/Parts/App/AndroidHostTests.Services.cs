@@ -57,9 +57,23 @@ public partial class AndroidHostTests
 
         _host.Looper.Dispatch(() => _host.Runtime.DeliverToService(intent));
 
-        Assert.IsTrue(WaitFor(() => _host.Runtime.Notifications.Values.Any(n => n.Fields.TryGetValue("ContentTitle", out var shown) && (string)shown == message.Title)),
-            "the push message's notification is not shown");
+        Assert.IsTrue(WaitFor(() => Shown(message.Title)), "the push message's notification is not shown");
     }
+
+    [Test, Order(16)]
+    public void APushMessage_HandedToTheTorrelioService_ShowsItsNotification()
+    {
+        var message = new Message("Read now", "New e-book", PushAction.MainScreen) { Version = PushProtocol.OpenInAppUrl, Filter = new Filter() };
+        var intent = new Intent("com.galvorio.push.action.MESSAGING_EVENT");
+        intent.PutExtra("json", JsonConvert.SerializeObject(message));
+
+        _host.Looper.Dispatch(() => _host.Runtime.DeliverToService(intent));
+
+        Assert.IsTrue(WaitFor(() => Shown(message.Title)), "the push message's notification is not shown");
+    }
+
+    private bool Shown(string title) =>
+        _host.Runtime.Notifications.Values.Any(n => n.Fields.TryGetValue("ContentTitle", out var shown) && (string)shown == title);
 
     [Test, Order(13)]
     public void TheAlbumArtProvider_OpensTheCoverFileOfTheUriACarAsksFor()
