@@ -49,31 +49,24 @@ public partial class AndroidHostTests
     }
 
     [Test, Order(12)]
-    public void APushMessage_HandedToTheFirebaseService_ShowsItsNotification()
-    {
-        var message = new Message("Listen now", "New audiobook", PushAction.MainScreen) { Version = PushProtocol.OpenInAppUrl, Filter = new Filter() };
-        var intent = new Intent("com.google.firebase.MESSAGING_EVENT");
-        intent.PutExtra("json", JsonConvert.SerializeObject(message));
-
-        _host.Looper.Dispatch(() => _host.Runtime.DeliverToService(intent));
-
-        Assert.IsTrue(WaitFor(() => Shown(message.Title)), "the push message's notification is not shown");
-    }
+    public void APushMessage_HandedToTheFirebaseService_ShowsItsNotification() =>
+        Assert.IsTrue(PushShowsItsNotification("com.google.firebase.MESSAGING_EVENT", "New audiobook"), "the push message's notification is not shown");
 
     [Test, Order(16)]
-    public void APushMessage_HandedToTheTorrelioService_ShowsItsNotification()
+    public void APushMessage_HandedToTheTorrelioService_ShowsItsNotification() =>
+        Assert.IsTrue(PushShowsItsNotification("com.galvorio.push.action.MESSAGING_EVENT", "New e-book"), "the push message's notification is not shown");
+
+    /// <summary>The push service hands the app's messaging service a message (its JSON under "json") as the intent with its action.</summary>
+    private bool PushShowsItsNotification(string action, string title)
     {
-        var message = new Message("Read now", "New e-book", PushAction.MainScreen) { Version = PushProtocol.OpenInAppUrl, Filter = new Filter() };
-        var intent = new Intent("com.galvorio.push.action.MESSAGING_EVENT");
+        var message = new Message("Open the app", title, PushAction.MainScreen) { Version = PushProtocol.OpenInAppUrl, Filter = new Filter() };
+        var intent = new Intent(action);
         intent.PutExtra("json", JsonConvert.SerializeObject(message));
 
         _host.Looper.Dispatch(() => _host.Runtime.DeliverToService(intent));
 
-        Assert.IsTrue(WaitFor(() => Shown(message.Title)), "the push message's notification is not shown");
+        return WaitFor(() => _host.Runtime.Notifications.Values.Any(n => n.Fields.TryGetValue("ContentTitle", out var shown) && (string)shown == title));
     }
-
-    private bool Shown(string title) =>
-        _host.Runtime.Notifications.Values.Any(n => n.Fields.TryGetValue("ContentTitle", out var shown) && (string)shown == title);
 
     [Test, Order(13)]
     public void TheAlbumArtProvider_OpensTheCoverFileOfTheUriACarAsksFor()
