@@ -1,0 +1,167 @@
+using System.Net;
+using System.Net.Security;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Android.Content;
+using Galvorio.Agconnect.Config;
+using Newtonsoft.Json;
+using Optional;
+using Ralmetra.Core.Comm;
+using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Core.Comm.Client.Http.Security;
+using Ralmetra.Core.Comm.Push;
+using Ralmetra.Core.Comm.Push.Content;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.Domain;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Kindle.Events;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Tests.Parts.Books;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// The head's background entry points as Android drives them from outside the app: services it
+/// starts, push messages it hands to the messaging service, providers it queries. A test that signs
+/// the server's account in signs it out again (the logout also clears the synced books).
+/// </summary>
+public partial class AndroidHostTests
+{
+    [Test, Order(10)]
+    public void SyncService_Started_BringsTheAccountsBooksIntoRealm()
+    {
+        var title = AddServerBook("sync.epub");
+        SignIn();
+        try
+        {
+            _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
+
+            Assert.IsTrue(WaitFor(() => Titles().Contains(title)), "the synced book is not in Realm");
+        }
+        finally
+        {
+            SignOut();
+        }
+    }
+
+    [Test, Order(12)]
+    public void APushMessage_HandedToTheFirebaseService_ShowsItsNotification() =>
+        Assert.IsTrue(PushShowsItsNotification("com.google.firebase.MESSAGING_EVENT", "New audiobook"), "the push message's notification is not shown");
+
+    [Test, Order(16)]
+    public void APushMessage_HandedToTheTorrelioService_ShowsItsNotification() =>
+        Assert.IsTrue(PushShowsItsNotification("com.galvorio.push.action.MESSAGING_EVENT", "New e-book"), "the push message's notification is not shown");
+
+    /// <summary>The push service hands the app's messaging service a message (its JSON under "json") as the intent with its action.</summary>
+    private bool PushShowsItsNotification(string action, string title)
+    {
+        var message = new Message("Open the app", title, PushAction.MainScreen) { Version = PushProtocol.OpenInAppUrl, Filter = new Filter() };
+        var intent = new Intent(action);
+        intent.PutExtra("json", JsonConvert.SerializeObject(message));
+
+        _host.Looper.Dispatch(() => _host.Runtime.DeliverToService(intent));
+
+        return WaitFor(() => _host.Runtime.Notifications.Values.Any(n => n.Fields.TryGetValue("ContentTitle", out var shown) && (string)shown == title));
+    }
+
+    [Test, Order(13)]
+    public void TheAlbumArtProvider_OpensTheCoverFileOfTheUriACarAsksFor()
+    {
+        var cover = Path.Combine(_folder, "cover.jpg");
+        File.WriteAllBytes(cover, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+        var uri = new Android.Net.Uri.Builder().Scheme("content").Authority("ralmetra.android.main.AlbumArtContentProvider").AppendPath(cover).Build();
+
+        using var opened = new MemoryStream();
+        using (var stream = _host.Runtime.OpenFile(uri))
+            stream.CopyTo(opened);
+
+        CollectionAssert.AreEqual(File.ReadAllBytes(cover), opened.ToArray());
+    }
+
+    [Test, Order(14)]
+    public void AtProcessStart_TheTorrelioProvider_OverlaysTheConfigWithTheAppsAsset()
+    {
+        var context = _host.Runtime.Application;
+
+        using var overlay = AGConnectServicesConfig.FromContext(context).Overlays.Single().Get(context);
+
+        StringAssert.Contains(context.PackageName, new StreamReader(overlay).ReadToEnd());
+    }
+
+    [Test, Order(15)]
+    public void AKindlePluggedIn_ReachesTheAppsUsbEvents_ThroughTheReceiverMainActivityRegistered()
+    {
+        var attached = new List<int>();
+        using var subscription = EventsHub.EventsStream<UsbEvents.DeviceAttached>().Subscribe(e => attached.Add(e.VendorId));
+
+        Android.Hardware.Usb.UsbDevice kindle = null;
+        _host.Looper.Dispatch(() => kindle = _host.Runtime.AttachUsbDevice("/dev/bus/usb/001/002", 0x1949, 0x0004, "G000KINDLE", "Kindle", "Amazon"));
+        _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
+        _host.Looper.Dispatch(() => _host.Runtime.DetachUsbDevice(kindle));
+        _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
+
+        CollectionAssert.AreEqual(new[] { 0x1949 }, attached);
+    }
+
+    private string AddServerBook(string file)
+    {
+        File.WriteAllBytes(Path.Combine(_folder, file), TestEpub.Create().ToArray());
+        _server.Library.Scan();
+        return _server.Library.Books.Single(b => b.File == file).Title;
+    }
+
+    private RemoteCertificateValidationCallback _appsCertificateCheck;
+
+    /// <summary>
+    /// The account is activated on the server and stored as the app's signed-in user. The server's TLS
+    /// certificate is among the user's trusted roots, but .NET on Linux reads that store once per
+    /// process, before this process's server put it there: the app's own check is given what the
+    /// store says now.
+    /// </summary>
+    private void SignIn()
+    {
+        RuntimeHelpers.RunClassConstructor(typeof(SslCoreWrapper).TypeHandle);
+        _appsCertificateCheck = ServicePointManager.ServerCertificateValidationCallback;
+        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+            _appsCertificateCheck(sender, certificate, chain, errors == SslPolicyErrors.RemoteCertificateChainErrors && UserTrusts(certificate) ? SslPolicyErrors.None : errors);
+        var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
+        long deviceId = core.ActivateDevice(Encoding.UTF8.GetBytes("jan"), Encoding.UTF8.GetBytes("secret"), Encoding.UTF8.GetBytes("phone")).DeviceId;
+        IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
+            config.SaveSignUpConfig("jan", "secret", deviceId, Domain.Ralmetra, Option.None<string>()));
+    }
+
+    private void SignOut()
+    {
+        _host.Looper.Dispatch(() => new LogoutWorkflow(IoCContainer.Instance).Logout());
+        _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
+        ServicePointManager.ServerCertificateValidationCallback = _appsCertificateCheck;
+    }
+
+    private static bool UserTrusts(X509Certificate certificate)
+    {
+        using var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+        roots.Open(OpenFlags.ReadOnly);
+        return roots.Certificates.Find(X509FindType.FindByThumbprint, certificate.GetCertHashString(), false).Count > 0;
+    }
+
+    private static IRealmFactory Realms() => IoCContainer.Instance.Resolve<IRealmFactory>();
+
+    private static List<string> Titles() =>
+        Realms().UseRepository<IPublicationRepository, List<string>>(r => r.GetAllPublications().Select(p => p.Title).ToList());
+
+    /// <summary>Runs the main thread until the condition holds (at most 30 s).</summary>
+    private bool WaitFor(Func<bool> condition)
+    {
+        for (var waited = 0; waited < 60; waited++)
+        {
+            if (condition())
+                return true;
+            _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
+        }
+        return condition();
+    }
+}
