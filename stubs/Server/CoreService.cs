@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using Ralmetra.Core.Comm.Data.Enums;
 using Ralmetra.Core.Comm.Data.Filters;
 using Ralmetra.Core.Comm.Data.ListItems;
 using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
@@ -170,14 +171,17 @@ namespace StubServer
         private Packet ListDocuments(DocListRequest request)
         {
             var reader = new BinaryReader(new MemoryStream(request.FilterData ?? Array.Empty<byte>()));
-            var options = Enumerable.Range(0, request.FilterCount).Select(_ => AbstractQueryFilter.readFilter(reader))
-                .OfType<OptionsFilter>().FirstOrDefault();
+            var filters = Enumerable.Range(0, request.FilterCount).Select(_ => AbstractQueryFilter.readFilter(reader)).ToList();
+            var options = filters.OfType<OptionsFilter>().FirstOrDefault();
             if (options == null)
             {
                 return ListDocuments();
             }
 
-            var books = options.Options.NextPageToken == LastPageToken ? new List<Book>() : Library.Books.ToList();
+            // A single item's list names the document by its id.
+            var id = filters.FirstOrDefault(filter => filter.Type == (short)FilterTypes.ID)?.Argument as long?;
+            var books = options.Options.NextPageToken == LastPageToken ? new List<Book>()
+                : Library.Books.Where(book => id == null || book.Id == id).ToList();
             return DocumentList(books, book =>
             {
                 var item = SubscriptionItem(book);

@@ -3,7 +3,7 @@ namespace Ralmetra.Core.Comm.Data.Enums
     /// <summary>Filter types every filter class knows (a short on the wire).</summary>
     public enum FilterTypes : short
     {
-        EQUAL = 1,
+        INCLUDE_TRASH_DATA = 1,
         GREATER = 2,
         LESS = 3,
         CONTAINS = 4,
@@ -12,13 +12,15 @@ namespace Ralmetra.Core.Comm.Data.Enums
         SIZE = 7,
         COMBINED = 8,
         DATE_PERIOD = 9,
-        SOURCE_PLUGIN = 10,
-        INT = 11,
-        INCLUDE_TRASH_DATA = 12,
+        /// <summary>The document's id (a long): the app's single-item list asks with it first.</summary>
+        ID = 10,
+        /// <summary>A long equal to the item's; the single-item list sends the version with it.</summary>
+        EQUAL = 11,
+        INT = 12,
         CONTAINS_ICASE = 13,
         DOCUMENT_CONTENT_TYPE = 14,
         BOOL = 15,
-        ID = 16,
+        SOURCE_PLUGIN = 16,
         /// <summary>Argument kept as raw bytes; the options filter carries its map this way.</summary>
         RAW = 17,
 

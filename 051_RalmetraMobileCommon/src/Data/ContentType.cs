@@ -6,8 +6,9 @@ namespace Ralmetra.Mobile.Common.Data
     /// </summary>
     public enum ContentType
     {
-        Ebook,
-        Audiobook,
+        // The values the server's list items (DocumentContentType) and the older version's databases give.
+        Ebook = 1,
+        Audiobook = 4,
         TTS,
         EBook = Ebook,
         Audio = Audiobook,

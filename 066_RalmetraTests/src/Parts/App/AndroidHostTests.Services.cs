@@ -19,6 +19,7 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Kindle.Events;
+using Ralmetra.Mobile.Sync.Download.Publication;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Tests.Parts.Books;
 
@@ -41,6 +42,30 @@ public partial class AndroidHostTests
             _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
 
             Assert.IsTrue(WaitFor(() => Titles().Contains(title)), "the synced book is not in Realm");
+        }
+        finally
+        {
+            SignOut();
+        }
+    }
+
+    [Test, Order(11)]
+    public void TheAppsDownload_RunsUnderDownloadService_AndBringsTheBookFile()
+    {
+        var title = AddServerBook("download.epub");
+        SignIn();
+        try
+        {
+            _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
+            Assert.IsTrue(WaitFor(() => Titles().Contains(title)), "the synced book is not in Realm");
+            var remoteId = _server.Library.Books.Single(b => b.File == "download.epub").Id;
+            var id = Realms().UseRepository<IPublicationRepository, Guid>(r => r.GetAllPublications().Single(p => p.RemoteId == remoteId).LocalId);
+
+            _host.Looper.Dispatch(() => Realms().UseRepository<IPublicationRepository>(r =>
+                r.GetPublicationById(id).MatchSome(IoCContainer.Instance.Resolve<IPublicationDownloadService>().RequestDownload)));
+
+            Assert.IsTrue(WaitFor(() => _host.Runtime.Services.Any(s => s is Ralmetra.Droid.Download.DownloadService)), "DownloadService is not started");
+            Assert.IsTrue(WaitFor(() => Realms().GetById<Ralmetra.Mobile.Db.Publications.Models.IPublication, bool>(id, p => p.IsDownloaded).ValueOr(false)), "the book file is not downloaded");
         }
         finally
         {
