@@ -20,15 +20,18 @@ public partial class AndroidHostTests
 {
     /// <summary>
     /// Android Auto binds to the app's media browser service (016's AudioService, found by its
-    /// manifest filter) as a signed-in user's car would, and opens the audiobooks tab: the audiobook
-    /// on the device is listed under its title.
+    /// manifest filter) as a signed-in user's car would, and opens the audiobooks tab of its root: the
+    /// audiobook on the device is listed under its title.
     /// </summary>
     [Test, Order(20)]
     public void AndroidAuto_OpensTheAudiobooksTab_TheAudiobookOnTheDeviceIsListed()
     {
         InTheCar((car, audiobookId) =>
         {
-            var items = car.Open(AudioBrowseTree.AudiobooksTabId);
+            var tab = car.Open(car.Root).Single(i => i.MediaId == AudioBrowseTree.AudiobooksTabId);
+            Assert.IsTrue(tab.IsBrowsable);
+
+            var items = car.Open(tab.MediaId);
 
             var item = items.Single(i => i.MediaId == audiobookId.ToString());
             Assert.AreEqual("Diuna", item.Description.Title);
@@ -155,6 +158,8 @@ public partial class AndroidHostTests
         }
 
         public override void OnConnected() => _connected = true;
+
+        public string Root => _browser.Root;
 
         public bool Connect(ComponentName service)
         {
