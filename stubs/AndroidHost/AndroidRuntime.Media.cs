@@ -92,10 +92,7 @@ namespace AndroidHost
 		}
 
 		private Type ServiceFor(string action) =>
-			action == null
-				? null
-				: _app.GetTypes().FirstOrDefault(t => typeof(Service).IsAssignableFrom(t) && !t.IsAbstract
-				                                      && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions?.Contains(action) == true));
+			action == null ? null : ServiceTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions?.Contains(action) == true));
 
 		/// <summary>Another app's context: its own package and user id.</summary>
 		private sealed class OtherApp : ContextWrapper

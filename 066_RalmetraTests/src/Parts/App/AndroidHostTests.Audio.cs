@@ -3,14 +3,13 @@ using Android.Media;
 using Android.Support.V4.Media;
 using Android.Support.V4.Media.Session;
 using AndroidHost;
+using AndroidX.Core.App;
+using Ralmetra.Droid.Player;
 using Ralmetra.Droid.AudioBrowser;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.Audio.Models;
 using Ralmetra.Mobile.Db.DataAccess;
-using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.IoC;
-using Ralmetra.Core.Comm;
-using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Player;
 using PublicationModel = Ralmetra.Mobile.Db.Publications.Models.Publication;
 
@@ -47,7 +46,7 @@ public partial class AndroidHostTests
         {
             car.Play(audiobookId);
 
-            Assert.IsTrue(WaitUntil(Playback.IsPlaying), "the audiobook does not play");
+            Assert.IsTrue(WhilePlayingWaitFor(Playback.IsPlaying), "the audiobook does not play");
             Assert.AreEqual("Rozdział 1", Playback.CurrentAudioFile.Map(f => f.Title).ValueOr(string.Empty));
         });
     }
@@ -59,25 +58,49 @@ public partial class AndroidHostTests
         InTheCar((car, audiobookId) =>
         {
             car.Play(audiobookId);
-            Assert.IsTrue(WaitUntil(Playback.IsPlaying), "the audiobook does not play");
+            Assert.IsTrue(WhilePlayingWaitFor(Playback.IsPlaying), "the audiobook does not play");
 
-            _host.Looper.Dispatch(() => Android.App.Application.Context.SendBroadcast(new Intent(AudioManager.ActionAudioBecomingNoisy)));
+            _host.Looper.Dispatch(() => _host.Runtime.SendBroadcast(new Intent(AudioManager.ActionAudioBecomingNoisy)));
 
-            Assert.IsTrue(WaitUntil(() => !Playback.IsPlaying()), "playback goes on");
+            Assert.IsTrue(WhilePlayingWaitFor(() => !Playback.IsPlaying()), "playback goes on");
         });
     }
+
+    /// <summary>
+    /// The playback notification's pause button while the audiobook plays: its broadcast goes to the
+    /// app's notification receiver, which hands the pause to AudioService: playback pauses.
+    /// </summary>
+    [Test, Order(23)]
+    public void PlaybackNotification_PauseTapped_PausesPlayback()
+    {
+        InTheCar((car, audiobookId) =>
+        {
+            car.Play(audiobookId);
+            Assert.IsTrue(WhilePlayingWaitFor(() => Playback.IsPlaying() && NotificationButton(AudioService.ActionPause) != null), "no pause button while it plays");
+
+            _host.Looper.Dispatch(NotificationButton(AudioService.ActionPause).ActionIntent.Send);
+
+            Assert.IsTrue(WhilePlayingWaitFor(() => !Playback.IsPlaying()), "playback goes on");
+        });
+    }
+
+    /// <summary>The button of the notifications shown now whose intent carries the action.</summary>
+    private NotificationCompat.Action NotificationButton(string action) =>
+        _host.Runtime.Notifications.Values
+            .SelectMany(n => n.Fields.TryGetValue("Actions", out var buttons) ? (IEnumerable<NotificationCompat.Action>)buttons : Array.Empty<NotificationCompat.Action>())
+            .FirstOrDefault(button => button.ActionIntent?.Intent?.Action == action);
 
     private static IRalmetraPlaybackService Playback => IoCContainer.Instance.Resolve<IRalmetraPlaybackService>();
 
     /// <summary>
-    /// The stand-in's user signed in on the phone, an audiobook downloaded to it (one 10-second
+    /// The stand-in's user signed in on the phone, an audiobook downloaded to it (one 2-minute
     /// chapter) and Android Auto connected to the app's media browser service; afterwards playback
-    /// stops, the car disconnects, the audiobook goes and the user is signed out, as the other tests expect.
+    /// stops, the car disconnects and the user signs out (the audiobook goes with the sign-out).
     /// </summary>
     private void InTheCar(Action<Car, Guid> drive)
     {
         _host.Runtime.HandleBindRequests();
-        SignedIn(true);
+        SignIn();
         var audiobookId = AddAudiobook();
         var car = new Car(_host, _host.Runtime.InstallAndroidAuto());
         try
@@ -90,56 +113,37 @@ public partial class AndroidHostTests
             _host.Looper.Dispatch(() => Playback.StopAndClear());
             _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
             _host.Looper.Dispatch(car.Disconnect);
-            RemoveAudiobook(audiobookId);
-            SignedIn(false);
+            SignOut();
         }
     }
 
     /// <summary>
-    /// The phone's account as an earlier sign-in with the stand-in's user stored it, or cleared as a
-    /// sign-out leaves it.
+    /// Runs the main thread until the condition holds (at most 10 s), looking between short quiet
+    /// spells: while the audiobook plays, the player posts work to the main thread every few tenths
+    /// of a second, so the main thread is never quiet for long.
     /// </summary>
-    private static void SignedIn(bool signedIn) =>
-        IoCContainer.Instance.Resolve<IRealmFactory>().UseRepository<ISettingsRepository>(settings =>
-        {
-            if (signedIn)
-                settings.AppConfig.SaveSignUpConfig("jan", "secret", 1, Domain.PLAY, Optional.Option.None<string>());
-            else
-                settings.AppConfig.ClearSignUpConfig();
-        });
+    private bool WhilePlayingWaitFor(Func<bool> condition)
+    {
+        var end = DateTime.UtcNow.AddSeconds(10);
+        while (!condition() && DateTime.UtcNow < end)
+            _host.Looper.RunPending(TimeSpan.FromMilliseconds(50));
+        return condition();
+    }
 
     private Guid AddAudiobook()
     {
         var path = Path.Combine(_folder, "audio", "chapter0.mp3");
         Directory.CreateDirectory(Path.GetDirectoryName(path));
-        // A 10-second "MP3": one MPEG-1 layer III frame header (128 kbit/s) and silence.
-        var data = new byte[160000];
-        new byte[] { 0xFF, 0xFB, 0x90, 0x44 }.CopyTo(data, 0);
+        // A 2-minute "MP3" (longer than any wait here): one MPEG-1 layer III frame header (32 kbit/s) and silence.
+        var data = new byte[480000];
+        new byte[] { 0xFF, 0xFB, 0x10, 0x44 }.CopyTo(data, 0);
         File.WriteAllBytes(path, data);
         var audiobook = new PublicationModel { RemoteId = 901, Version = 1, Title = "Diuna", Author = "Frank Herbert",
             ContentTypeValue = (int)ContentType.Audio, DownloadProgress = 100, FirstDownloadDate = DateTimeOffset.Now };
         var chapter = new AudioChapter { PublicationValue = audiobook, FileIndex = 0, Title = "Rozdział 1", LocalFilePath = path,
-            TotalSeconds = 10, Size = data.Length, IsDownloaded = true };
+            TotalSeconds = 120, Size = data.Length, IsDownloaded = true };
         IoCContainer.Instance.Resolve<IRealmFactory>().WithRealm(realm => realm.Write(() => { realm.Add(audiobook); realm.Add(chapter); }));
         return audiobook.LocalId;
-    }
-
-    private static void RemoveAudiobook(Guid id) =>
-        IoCContainer.Instance.Resolve<IRealmFactory>().WithRealm(realm => realm.Write(() =>
-        {
-            foreach (var publication in realm.All<PublicationModel>().Where(p => p.LocalId == id).ToList())
-            {
-                foreach (var chapter in publication.Chapters.OfType<AudioChapter>().ToList())
-                    realm.Remove(chapter);
-                realm.Remove(publication);
-            }
-        }));
-
-    private bool WaitUntil(Func<bool> condition, int seconds = 5)
-    {
-        for (var i = 0; i < seconds * 10 && !condition(); i++)
-            _host.Looper.RunPending(TimeSpan.FromMilliseconds(100));
-        return condition();
     }
 
     /// <summary>Android Auto's side: its media browser on the app's service and a controller on the session the service gives it.</summary>
