@@ -26,7 +26,7 @@ namespace AndroidHost
 		/// <summary>The services a bind created, with the number of starts asked for until then.</summary>
 		private readonly Dictionary<Type, int> _createdByBind = new Dictionary<Type, int>();
 		private bool _bindsHandled;
-		private int _lastUid = Android.OS.Process.FirstApplicationUid;
+		private Context _androidAuto;
 
 		/// <summary>From now on binds to the app's services are carried out (each posted to the main thread, as Android does).</summary>
 		public void HandleBindRequests()
@@ -46,16 +46,19 @@ namespace AndroidHost
 		}
 
 		/// <summary>
-		/// Android Auto installed beside the app: its context (its own package and user id) and its
-		/// notification access, which lets the app's media browser service take it for a known caller.
+		/// Android Auto installed beside the app (once): its context (its own package and the user id
+		/// the installation after the app's gets) and its notification access, which lets the app's
+		/// media browser service take it for a known caller.
 		/// </summary>
 		public Context InstallAndroidAuto()
 		{
+			if (_androidAuto != null)
+				return _androidAuto;
 			var listeners = Android.Provider.Settings.Secure.GetString(Application.ContentResolver, EnabledNotificationListeners);
 			if (listeners == null || !listeners.Split(':').Contains(AndroidAutoNotificationListener))
 				Android.Provider.Settings.Put(EnabledNotificationListeners,
 					string.IsNullOrEmpty(listeners) ? AndroidAutoNotificationListener : listeners + ":" + AndroidAutoNotificationListener);
-			return new OtherApp(AndroidAutoPackage, ++_lastUid);
+			return _androidAuto = new OtherApp(AndroidAutoPackage, Android.OS.Process.MyUid() + 1);
 		}
 
 		private bool BindService(Context client, Intent intent, IServiceConnection connection, Bind flags)
