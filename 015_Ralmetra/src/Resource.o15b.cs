@@ -8,6 +8,7 @@ namespace Ralmetra
 		{
 			public const int AspectRatioImageView_aspectRatio = 0;
 			public const int CustomCheckBox_fontName = 0;
+			public const int CustomTextView_fontName = 0;
 		}
 	}
 }
