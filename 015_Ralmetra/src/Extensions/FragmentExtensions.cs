@@ -4,8 +4,8 @@ using Android.Widget;
 namespace Ralmetra.Extensions
 {
 	public static class FragmentExtensions {
-		public static T FindViewById<T> (this Android.Support.V4.App.Fragment fragment, int id, ref T field)
-			where T : Android.Views.View {
+		public static T FindViewById<T> (this global::Android.Support.V4.App.Fragment fragment, int id, ref T field)
+			where T : global::Android.Views.View {
 			// Caches nothing while the fragment has no view, so a later call can still find the
 			// view.
 			if (fragment.View != null && field == null) {
