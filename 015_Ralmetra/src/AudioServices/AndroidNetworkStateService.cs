@@ -5,6 +5,7 @@ using Android.App;
 using Android.Net;
 using Daltevan.DownloadManager.Android;
 using Ralmetra.Mobile.Common.Settings.Network;
+using Application = Android.App.Application;
 
 namespace Ralmetra.AudioServices
 {
