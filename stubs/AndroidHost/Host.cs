@@ -55,6 +55,7 @@ namespace AndroidHost
 			MauiPlatform.Install(DataFolder);
 			Runtime.StartProcess(DataFolder);
 			Runtime.HandleRequests(action => Looper.Dispatch(action));
+			Runtime.HandleBindRequests();
 		}
 
 		private void OpenWindow()

@@ -99,7 +99,6 @@ public partial class AndroidHostTests
     /// </summary>
     private void InTheCar(Action<Car, Guid> drive)
     {
-        _host.Runtime.HandleBindRequests();
         SignIn();
         var audiobookId = AddAudiobook();
         var car = new Car(_host, _host.Runtime.InstallAndroidAuto());
