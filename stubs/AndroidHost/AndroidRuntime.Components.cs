@@ -80,9 +80,7 @@ namespace AndroidHost
 		/// </summary>
 		public bool DeliverToService(Intent intent)
 		{
-			var type = intent.Component?.Type
-			           ?? ServiceTypes().FirstOrDefault(t => intent.Action != null
-			                                              && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions?.Contains(intent.Action) == true));
+			var type = intent.Component?.Type ?? ServiceFor(intent.Action);
 			if (type == null)
 				return false;
 			intent.SetComponent(new ComponentName(Application, type));
@@ -92,6 +90,10 @@ namespace AndroidHost
 
 		private System.Collections.Generic.IEnumerable<Type> ServiceTypes() =>
 			_app.GetTypes().Where(t => typeof(Service).IsAssignableFrom(t) && !t.IsAbstract);
+
+		/// <summary>The app's service whose manifest filter lists the action, or null.</summary>
+		private Type ServiceFor(string action) =>
+			action == null ? null : ServiceTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions?.Contains(action) == true));
 
 		/// <summary>A broadcast from outside the app (the system's, another app's): the app's receivers whose filters match get it.</summary>
 		public void SendBroadcast(Intent intent) => Application.SendBroadcast(intent);

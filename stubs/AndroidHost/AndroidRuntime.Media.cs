@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Android.App;
 using Android.Content;
 
@@ -15,9 +14,6 @@ namespace AndroidHost
 {
 	public sealed partial class AndroidRuntime
 	{
-		/// <summary>The action a media browser service's manifest filter lists (Android Auto looks the app's up by it).</summary>
-		public const string MediaBrowserServiceAction = "android.media.browse.MediaBrowserService";
-
 		public const string AndroidAutoPackage = "com.google.android.projection.gearhead";
 		private const string AndroidAutoNotificationListener = AndroidAutoPackage + "/com.google.android.gearhead.notifications.SharedNotificationListenerService";
 		private const string EnabledNotificationListeners = "enabled_notification_listeners";
@@ -72,11 +68,8 @@ namespace AndroidHost
 				{
 					if (!flags.HasFlag(Bind.AutoCreate))
 						return;
-					service = (Service)Create(type);
-					_services[type] = service;
 					_createdByBind[type] = Context.StartedServices.Count;
-					service.HostAttach(Application);
-					service.HostCreate();
+					service = CreateService(type);
 				}
 				_bindings[connection] = type;
 				connection.OnServiceConnected(new ComponentName(Application, type), service.OnBind(intent));
@@ -93,9 +86,6 @@ namespace AndroidHost
 			    && !Context.StartedServices.Skip(startsBefore).Any(started => started.Component?.Type == type))
 				StopService(type);
 		}
-
-		private Type ServiceFor(string action) =>
-			action == null ? null : ServiceTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions?.Contains(action) == true));
 
 		/// <summary>Another app's context: its own package and user id.</summary>
 		private sealed class OtherApp : ContextWrapper

@@ -100,13 +100,18 @@ namespace AndroidHost
 			if (type == null || !typeof(Service).IsAssignableFrom(type))
 				return;
 			if (!_services.TryGetValue(type, out var service))
-			{
-				service = (Service)Create(type);
-				_services[type] = service;
-				service.HostAttach(Application);
-				service.HostCreate();
-			}
+				service = CreateService(type);
 			service.OnStartCommand(intent, 0, ++_startId);
+		}
+
+		/// <summary>The service's first start or bind: it is created, attached to the application and its OnCreate runs.</summary>
+		private Service CreateService(Type type)
+		{
+			var service = (Service)Create(type);
+			_services[type] = service;
+			service.HostAttach(Application);
+			service.HostCreate();
+			return service;
 		}
 
 		private void StopService(Type type)

@@ -104,7 +104,7 @@ public partial class AndroidHostTests
         var car = new Car(_host, _host.Runtime.InstallAndroidAuto());
         try
         {
-            Assert.IsTrue(car.Connect(_host.Runtime.FindService(AndroidRuntime.MediaBrowserServiceAction)), "the car is not let in");
+            Assert.IsTrue(car.Connect(_host.Runtime.FindService(AndroidX.Media.MediaBrowserServiceCompat.ServiceInterface)), "the car is not let in");
             drive(car, audiobookId);
         }
         finally
@@ -121,13 +121,7 @@ public partial class AndroidHostTests
     /// spells: while the audiobook plays, the player posts work to the main thread every few tenths
     /// of a second, so the main thread is never quiet for long.
     /// </summary>
-    private bool WhilePlayingWaitFor(Func<bool> condition)
-    {
-        var end = DateTime.UtcNow.AddSeconds(10);
-        while (!condition() && DateTime.UtcNow < end)
-            _host.Looper.RunPending(TimeSpan.FromMilliseconds(50));
-        return condition();
-    }
+    private bool WhilePlayingWaitFor(Func<bool> condition) => WaitFor(condition, quietSeconds: 0.05, seconds: 10);
 
     private Guid AddAudiobook()
     {

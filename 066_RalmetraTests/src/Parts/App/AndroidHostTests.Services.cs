@@ -178,15 +178,12 @@ public partial class AndroidHostTests
     private static List<string> Titles() =>
         Realms().UseRepository<IPublicationRepository, List<string>>(r => r.GetAllPublications().Select(p => p.Title).ToList());
 
-    /// <summary>Runs the main thread until the condition holds (at most 30 s).</summary>
-    private bool WaitFor(Func<bool> condition)
+    /// <summary>Runs the main thread, in spells that end when it has been quiet that long, until the condition holds (at most 30 s).</summary>
+    private bool WaitFor(Func<bool> condition, double quietSeconds = 0.5, int seconds = 30)
     {
-        for (var waited = 0; waited < 60; waited++)
-        {
-            if (condition())
-                return true;
-            _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
-        }
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition() && DateTime.UtcNow < end)
+            _host.Looper.RunPending(TimeSpan.FromSeconds(quietSeconds));
         return condition();
     }
 }
