@@ -186,6 +186,23 @@ namespace Realms
                 : (RealmObjectBase)Activator.CreateInstance(Type, true);
         }
 
+        /// <summary>
+        /// An object read back from the file. Realm builds an object only when the app reads it, so a
+        /// model whose constructor needs what the app sets after opening (AccountSettings'
+        /// DefaultCountry) is made without its constructor when that constructor fails here.
+        /// </summary>
+        public RealmObjectBase CreateStored()
+        {
+            try
+            {
+                return CreateInstance();
+            }
+            catch (Exception)
+            {
+                return (RealmObjectBase)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(Type);
+            }
+        }
+
         /// <summary>The primary key of an object not yet added (read from its own fields).</summary>
         public object PrimaryKeyOf(RealmObjectBase obj)
         {

@@ -658,7 +658,7 @@ namespace Realms
                 foreach (JObject record in (JArray)table.Value)
                 {
                     var id = (long)record["$id"];
-                    var obj = known.TryGetValue(id, out var existing) ? existing : info.CreateInstance();
+                    var obj = known.TryGetValue(id, out var existing) ? existing : info.CreateStored();
                     obj.Store = this;
                     obj.Realm ??= _owner;
                     obj.RowId = id;
