@@ -2,6 +2,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Ralmetra.Core.Audio;
+using Ralmetra.Core.AudioPlayer.Events;
 using Ralmetra.Core.AudioPlayer.Model;
 using Ralmetra.Core.AudioPlayer.Services.Player;
 using Ralmetra.Core.Epub;
@@ -39,7 +40,16 @@ public abstract class RalmetraPlaybackService : IRalmetraPlaybackService
         LogService = container.Resolve<ILogService>();
         AudioPlayer = container.Resolve<IAudioPlayerService>();
         BookPositionRequestOwnerId = Guid.NewGuid();
+        AudioPlayer.AudioEndedStream.Subscribe(OnAudioEnded);
     }
+
+    /// <summary>
+    /// The last file played out (the stream gives the audio list's id, the audiobook's remote id):
+    /// AudioEnded names the playing document by its remote id, the audiobook itself if it is gone.
+    /// </summary>
+    private void OnAudioEnded(long audiobookRemoteId) =>
+        AudioPositionEvents.AudioEnded.Publish(PlayingDocumentId.FlatMap(id => _container.Resolve<IRealmFactory>().GetRealmRepository<IPublicationRepository>(RealmHolder.Instance).GetPublicationById(id))
+            .Map(document => document.RemoteId).ValueOr(audiobookRemoteId), audiobookRemoteId);
 
     protected ILogService LogService { get; }
 

@@ -44,7 +44,7 @@ namespace Ralmetra.Tests.Parts.App;
 /// downloads and position sync are given by mocks: the audio content service and 062's downloads
 /// and position sync are not in the app yet.
 /// </summary>
-public class PlayerTests
+public partial class PlayerTests
 {
     private static readonly string Folder = Directory.CreateTempSubdirectory("player").FullName;
     private readonly Guid _audiobookId = Guid.NewGuid();
