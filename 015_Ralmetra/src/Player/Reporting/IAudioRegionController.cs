@@ -1,3 +1,5 @@
+using Ralmetra.Mobile.AudioPlayer.Reporting;
+
 namespace Ralmetra.Player.Reporting
 {
     /// <summary>
