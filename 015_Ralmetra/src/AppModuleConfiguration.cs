@@ -163,6 +163,12 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new PasswordActionDialogView(new PasswordActionDialogViewModel()), Constants.Views.PasswordActionDialogView);
             SingleEventHandler.Register<Mobile.Db.Events.AccountSettingsEvents.ThemeModeChanged>(() => new ThemeModeChangedHandler());
             container.RegisterType<IAppLegalInfoViewModel>(() => new AppLegalInfoViewModel(container));
+            container.RegisterType<Page>(() => new MainSettingsView(new MainSettingsViewModel(container)), Constants.Views.MainSettingsView);
+            container.RegisterType<Page>(() => new Dialogs.RateApp.RateAppDialogView(new Dialogs.RateApp.RateAppDialogViewModel()), Constants.Views.RateAppDialogView);
+            container.RegisterType<Page>(() => new InputCollectionDialogView(new InputCollectionDialogViewModel()), Constants.Views.InputCollectionDialogView);
+            container.RegisterType<MainMenu.RecommendToFriends.IRecommendToFriendsViewModel>(() => new MainMenu.RecommendToFriends.RecommendToFriendsViewModel(container));
+            container.RegisterType<Page>(() => new MainMenu.RecommendToFriends.RecommendToFriendsView(container.Resolve<MainMenu.RecommendToFriends.IRecommendToFriendsViewModel>()), Constants.Views.RecommendToFriendsView);
+            container.RegisterType<View>(() => new MainMenuView(container.Resolve<IMainMenuViewModel>()), Constants.Views.MainMenuView);
             var audioFileNotifications = new System.Lazy<Core.AudioPlayer.Services.Player.AudioFileNotificationService>(() => new Core.AudioPlayer.Services.Player.AudioFileNotificationService());
             container.RegisterType<Core.AudioPlayer.Services.Player.IAudioFileNotificationService>(() => audioFileNotifications.Value);
             container.RegisterType<Core.AudioPlayer.Services.Player.IAudioFileNotificationController>(() => audioFileNotifications.Value);
@@ -252,7 +258,8 @@ namespace Ralmetra
             var kindleChipModelFactory = new System.Lazy<Shelf.KindleFilters.KindleFiltersChipModelFactory>(() => new Shelf.KindleFilters.KindleFiltersChipModelFactory());
             container.RegisterType<Shelf.KindleFilters.IKindleFiltersChipModelFactory>(() => kindleChipModelFactory.Value);
             container.RegisterType<View>(() => new Dashboard.DashboardTabView { BindingContext = container.Resolve<Dashboard.DashboardTabViewModel>() }, Constants.Views.DashboardView);
-            container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), new[] { container.Resolve<View>(Constants.Views.DashboardView) }), Constants.Views.MainView);
+            // The tabs in MainScreenTab order; a tab whose view is not in the build yet (null) has an empty page.
+            container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), new View[] { container.Resolve<View>(Constants.Views.DashboardView), null, null, null, container.Resolve<View>(Constants.Views.MainMenuView) }), Constants.Views.MainView);
             container.RegisterType<Mobile.Sync.Connection.IConnectionLoginHandler>(() => new Mobile.Sync.Connection.ConnectionLoginHandler(container));
             container.RegisterType<INetworkDownloadPermissionHandler>(() => NetworkDownloadPermissionHandler.Create(container));
             container.RegisterType<Shelf.Kindle.Publication.IKindlePublicationModelFactory>(() => new Shelf.Kindle.Publication.KindlePublicationModelFactory());

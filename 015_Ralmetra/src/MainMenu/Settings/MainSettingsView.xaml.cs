@@ -17,6 +17,7 @@ using System.Reactive.Linq;
 using Ralmetra.Controls.Effects;
 using Ralmetra.MainMenu.Settings;
 using System;
+using Microsoft.Maui;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Devices;
 using Color = Microsoft.Maui.Graphics.Color;
@@ -108,6 +109,16 @@ public partial class MainSettingsView : RalmetraPopupPage
         base.OnSizeAllocated(width, height);
 
         UpdateSafeAreaInsets();
+    }
+
+    /// <summary>
+    /// The page pads itself on the left, top and right only (SystemPaddingSides), so the system's
+    /// bottom padding goes to the container at the page's bottom.
+    /// </summary>
+    private void UpdateContainerBottomPadding(Layout container)
+    {
+        var padding = container.Padding;
+        container.Padding = new Thickness(padding.Left, padding.Top, padding.Right, SystemPadding.Bottom);
     }
 
     private void UpdateSafeAreaInsets()
