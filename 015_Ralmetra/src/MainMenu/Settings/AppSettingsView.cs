@@ -50,7 +50,7 @@ public class AppSettingsView : ContentView, IDisposable
                     Choice(StringResources.SettingsRemainingPages, $"{nameof(IAppSettingsViewModel.ReaderSettings)}.{nameof(IReaderSettings.ChapterLeftDisplayMode)}", nameof(IAppSettingsViewModel.ChangeChapterLeftDisplayModeCommand)),
                     Choice(Text("SettingsAudioLeftToPlay"), $"{nameof(IAppSettingsViewModel.AudioSettings)}.{nameof(IAudioSettings.PositionDisplayMode)}", nameof(IAppSettingsViewModel.ToggleAudioLeftToPlayDisplayModeCommand)),
                     Toggle("SettingsAutomaticCarView", nameof(IAppSettingsViewModel.TurnCarModeWhenBtDetected), vm => vm.TurnCarModeWhenBtDetected, vm => vm.ToggleAutomaticCarViewCommand),
-                    Toggle(nameof(StringResources.SettingsDownloadWhenWifi), nameof(IAppSettingsViewModel.AllowDownloadOnGsm), vm => vm.AllowDownloadOnGsm, vm => vm.ToggleAllowDownloadOnGsmCommand),
+                    Toggle("SettingsAllowDownloadOnGsm", nameof(IAppSettingsViewModel.AllowDownloadOnGsm), vm => vm.AllowDownloadOnGsm, vm => vm.ToggleAllowDownloadOnGsmCommand),
                     kindleSync,
                 }
             }

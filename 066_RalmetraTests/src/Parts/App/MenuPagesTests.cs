@@ -7,8 +7,10 @@ using Prism.Ioc;
 using Ralmetra.Controls;
 using Ralmetra.Core.Comm;
 using Ralmetra.Dialogs;
+using Ralmetra.I18n;
 using Ralmetra.Main;
 using Ralmetra.MainMenu;
+using Ralmetra.MainMenu.RecommendToFriends;
 using Ralmetra.MainMenu.Settings;
 using Ralmetra.Mobile.Common.App;
 using Ralmetra.Mobile.Common.Data;
@@ -22,6 +24,8 @@ using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Platform;
 using Ralmetra.Mobile.Sync;
+using Ralmetra.Mobile.UI;
+using Ralmetra.Sharing;
 using Ralmetra.Theme;
 using StubServer;
 using Label = Microsoft.Maui.Controls.Label;
@@ -37,13 +41,20 @@ public class MenuPagesTests
     private Ralmetra.App _app;
     private string _folder;
     private BookServer _server;
+    private readonly Mock<IClipboardService> _clipboard = new();
 
     private sealed class AndroidHead : AppStartTests.AndroidHead
     {
+        private readonly MenuPagesTests _tests;
+
+        public AndroidHead(MenuPagesTests tests) => _tests = tests;
+
         public override void RegisterTypes(IContainerRegistry containerRegistry)
         {
             base.RegisterTypes(containerRegistry);
             var container = IoCContainer.Instance;
+            container.RegisterConstant(_tests._clipboard.Object);
+            container.RegisterConstant(Mock.Of<IShareService>());
             var dialogs = new HeadDialogService();
             container.RegisterConstant<IDialogService>(dialogs);
             container.RegisterConstant<IRalmetraDialogService>(dialogs);
@@ -77,9 +88,10 @@ public class MenuPagesTests
     [SetUp]
     public void SetUp()
     {
+        _clipboard.Reset();
         _folder = Directory.CreateTempSubdirectory("menu-pages").FullName;
         _server = new BookServer(LocalHttpServer.FreePort(), _folder, "jan", "secret");
-        _app = AppStartTests.Start(_server, new AndroidHead());
+        _app = AppStartTests.Start(_server, new AndroidHead(this));
         IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
             config.SaveSignUpConfig("reader", "secret1", 7, Domain.PLAY, Option.None<string>()));
@@ -102,13 +114,22 @@ public class MenuPagesTests
     private static void Click(Element within, string text) =>
         ((IButtonController)Descendants(within).OfType<Button>().Single(b => b.Text == text && b.IsEnabled)).SendClicked();
 
-    [Test]
-    public void SettingsFromTheMenu_ShowTheThemeChoice_AndTheOtherThemePickedIsApplied()
+    /// <summary>
+    /// The menu tab, picked on the main screen.
+    /// </summary>
+    private View ShowMenu()
     {
         var main = (MainView)((NavigationPage)_app.GetWindow(_app).Page).CurrentPage;
         main.CurrentPage = main.Children[(int)MainScreenTab.MainMenu];
         var menu = main.CurrentView.ValueOr(() => null);
         Assert.IsInstanceOf<MainMenuView>(menu);
+        return menu;
+    }
+
+    [Test]
+    public void SettingsFromTheMenu_ShowTheThemeChoice_AndTheOtherThemePickedIsApplied()
+    {
+        var menu = ShowMenu();
 
         Click(menu, StringResources.AppSettings);
         var settings = Popups.PopupStack.Last();
@@ -146,5 +167,24 @@ public class MenuPagesTests
         Assert.AreEqual(StringResources.BookshelvesEnterCollectionName, name.ErrorText);
         Assert.IsFalse(answered);
         Assert.AreSame(page, Popups.PopupStack.Last());
+    }
+
+    [Test]
+    public void RecommendToFriendsFromTheMenu_ShowsTheAccountsReferralLink_AndCopiesIt()
+    {
+        const string link = "https://127.0.0.1/ref/reader";
+        IoCContainer.Instance.Resolve<IReferralUrlManager>().ProcessReferralUrl(link.Some());
+        var menu = ShowMenu();
+
+        Click(menu, new LocalizedText { Text = "RecommendToFriends" }.ProvideValue(null));
+        var navigation = _app.GetWindow(_app).Page.Navigation;
+        var page = navigation.ModalStack.LastOrDefault();
+        Assert.IsInstanceOf<RecommendToFriendsView>(page);
+        Assert.IsTrue(Descendants(page).OfType<Label>().Any(l => l.Text == link));
+        Click(page, new LocalizedText { Text = "RecommendToFriendsCopy" }.ProvideValue(null));
+        Click(page, StringResources.close);
+
+        _clipboard.Verify(c => c.StoreText(link));
+        Assert.IsEmpty(navigation.ModalStack);
     }
 }
