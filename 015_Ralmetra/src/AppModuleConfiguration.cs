@@ -166,6 +166,7 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new MainSettingsView(new MainSettingsViewModel(container)), Constants.Views.MainSettingsView);
             container.RegisterType<Page>(() => new Dialogs.RateApp.RateAppDialogView(new Dialogs.RateApp.RateAppDialogViewModel()), Constants.Views.RateAppDialogView);
             container.RegisterType<Page>(() => new InputCollectionDialogView(new InputCollectionDialogViewModel()), Constants.Views.InputCollectionDialogView);
+            container.RegisterType<Page>(() => new Dialogs.ReportError.ReportErrorDialogView(new Dialogs.ReportError.ReportErrorDialogViewModel()), Constants.Views.ReportErrorDialogView);
             container.RegisterType<MainMenu.RecommendToFriends.IRecommendToFriendsViewModel>(() => new MainMenu.RecommendToFriends.RecommendToFriendsViewModel(container));
             container.RegisterType<Page>(() => new MainMenu.RecommendToFriends.RecommendToFriendsView(container.Resolve<MainMenu.RecommendToFriends.IRecommendToFriendsViewModel>()), Constants.Views.RecommendToFriendsView);
             container.RegisterType<View>(() => new MainMenuView(container.Resolve<IMainMenuViewModel>()), Constants.Views.MainMenuView);

@@ -7,6 +7,7 @@ using Prism.Ioc;
 using Ralmetra.Controls;
 using Ralmetra.Core.Comm;
 using Ralmetra.Dialogs;
+using Ralmetra.Dialogs.ReportError;
 using Ralmetra.I18n;
 using Ralmetra.Main;
 using Ralmetra.MainMenu;
@@ -42,6 +43,7 @@ public class MenuPagesTests
     private string _folder;
     private BookServer _server;
     private readonly Mock<IClipboardService> _clipboard = new();
+    private readonly Mock<IExternalEmailService> _email = new();
 
     private sealed class AndroidHead : AppStartTests.AndroidHead
     {
@@ -55,6 +57,7 @@ public class MenuPagesTests
             var container = IoCContainer.Instance;
             container.RegisterConstant(_tests._clipboard.Object);
             container.RegisterConstant(Mock.Of<IShareService>());
+            container.RegisterConstant(_tests._email.Object);
             var dialogs = new HeadDialogService();
             container.RegisterConstant<IDialogService>(dialogs);
             container.RegisterConstant<IRalmetraDialogService>(dialogs);
@@ -89,6 +92,7 @@ public class MenuPagesTests
     public void SetUp()
     {
         _clipboard.Reset();
+        _email.Reset();
         _folder = Directory.CreateTempSubdirectory("menu-pages").FullName;
         _server = new BookServer(LocalHttpServer.FreePort(), _folder, "jan", "secret");
         _app = AppStartTests.Start(_server, new AndroidHead(this));
@@ -186,5 +190,19 @@ public class MenuPagesTests
 
         _clipboard.Verify(c => c.StoreText(link));
         Assert.IsEmpty(navigation.ModalStack);
+    }
+
+    [Test]
+    public void ReportingAnErrorFromTheMenu_SendingAMessage_ClosesTheDialogAndWritesToSupport()
+    {
+        var menu = ShowMenu();
+
+        Click(menu, new LocalizedText { Text = "ReportError" }.ProvideValue(null));
+        var dialog = Popups.PopupStack.LastOrDefault();
+        Assert.IsInstanceOf<ReportErrorDialogView>(dialog);
+        Click(dialog, StringResources.ContactSupportAction);
+
+        Assert.IsEmpty(Popups.PopupStack);
+        _email.Verify(e => e.WriteToSupport());
     }
 }
