@@ -2,29 +2,29 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows.Input;
+using Ralmetra.Events.MainView;
 using Ralmetra.Main;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Shelf.Collection;
+using Ralmetra.ViewModels;
 using Prism.Commands;
-using Prism.Mvvm;
 
 namespace Ralmetra.Shelf
 {
     /// <summary>
     /// The shelves tab: the bookshelf, with a collection's details (or the trash, or the choice of
     /// titles for a collection) shown over it when the bookshelf asks for them. Back closes the
-    /// details first; otherwise the tabs controller handles it.
+    /// details first; otherwise the tabs controller handles it. Each time the tab becomes active,
+    /// the bookshelf reads its lists again and the app hears that the bookshelf was opened.
     /// </summary>
-    public class BookshelfTabViewModel : BindableBase, IBookshelfTabViewModel, IDisposable
+    public class BookshelfTabViewModel : MainScreenItemViewModel, IBookshelfTabViewModel, IDisposable
     {
-        private readonly IContainer _container;
         private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
         private bool _showCollectionDetailsView;
         private bool _shouldAnimate;
 
-        public BookshelfTabViewModel(IContainer container)
+        public BookshelfTabViewModel(IContainer container) : base(container)
         {
-            _container = container ?? throw new ArgumentNullException(nameof(container));
             Bookshelf = container.Resolve<IBookshelfViewModel>();
             CollectionDetails = container.Resolve<ICollectionDetailsViewModel>();
             OnFinishCollectionDetailsAnimationCommand = new DelegateCommand(OnFinishCollectionDetailsAnimation);
@@ -53,9 +53,17 @@ namespace Ralmetra.Shelf
             private set => SetProperty(ref _shouldAnimate, value);
         }
 
-        public void OnBecomeActive() => Bookshelf.OnBecomeActive();
+        protected override MainScreenTab Tab => MainScreenTab.Shelves;
 
-        public bool OnBackButtonPressed()
+        public override void OnBecomeActive()
+        {
+            base.OnBecomeActive();
+            Bookshelf.OnBecomeActive();
+            Bookshelf.KindleBookshelfViewModel.OnBecomeActive();
+            MainViewEvents.BookShelfOpened.Publish();
+        }
+
+        public override bool OnBackButtonPressed()
         {
             if (ShowCollectionDetailsView)
             {
@@ -63,7 +71,7 @@ namespace Ralmetra.Shelf
                 return true;
             }
 
-            return _container.Resolve<IMainScreenTabsController>().GoBack();
+            return base.OnBackButtonPressed();
         }
 
         private void OpenDetails(Action load)
