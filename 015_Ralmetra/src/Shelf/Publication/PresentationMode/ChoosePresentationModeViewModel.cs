@@ -11,6 +11,7 @@ namespace Ralmetra.Shelf.Publication.PresentationMode
     using Ralmetra.Mobile.Db.Publications.Models;
     using Ralmetra.Mobile.Domain.Publications;
     using Ralmetra.Mobile.IoC;
+    using IContainer = Ralmetra.Mobile.IoC.IContainer;
     using Ralmetra.Mobile.Localization;
     using Ralmetra.Mobile.Sync;
     using Ralmetra.Mobile.Sync.AddToShelf;

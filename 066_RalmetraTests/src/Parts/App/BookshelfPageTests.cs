@@ -1,0 +1,49 @@
+using Microsoft.Maui.Controls;
+using Prism.Navigation;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Shelf;
+using Ralmetra.Shelf.Publication;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// The bookshelf page built from its XAML through the container, as the main screen's shelves tab,
+/// after BookshelfTests' start and full sync against the book service stand-in (two books).
+/// </summary>
+public class BookshelfPageTests
+{
+    private readonly BookshelfTests _started = new BookshelfTests();
+
+    [SetUp]
+    public void SetUp()
+    {
+        UiThread.Install();
+        _started.SetUp();
+    }
+
+    [TearDown]
+    public void TearDown() => _started.TearDown();
+
+    /// <summary>
+    /// The shelves tab is shown as the main screen shows a tab: told it was navigated to.
+    /// </summary>
+    [Test]
+    public void ShelvesTab_ShownLikeTheMainScreenShowsIt_ListsTheSyncedBooks()
+    {
+        var container = IoCContainer.Instance;
+        var tab = (BookshelfTabView)container.Resolve<View>(Ralmetra.Constants.Views.BookshelfView);
+
+        ((INavigatedAware)tab.BindingContext).OnNavigatedTo(new NavigationParameters());
+
+        var page = tab.Bookshelf;
+        var shown = page.FindByName<CollectionView>("ResultsView").ItemsSource.Cast<IPublicationModel>()
+            .Select(model => model.PublicationRemoteId).OrderBy(id => id).ToArray();
+        var synced = container.Resolve<IRealmFactory>().UseRepository((IPublicationRepository publications) =>
+            publications.GetAllShelvePublications().Select(publication => publication.RemoteId).OrderBy(id => id).ToArray());
+        Assert.AreEqual(2, synced.Length);
+        CollectionAssert.AreEqual(synced, shown);
+        Assert.IsTrue(page.FindByName<RefreshView>("ResultsRefreshView").IsVisible);
+    }
+}
