@@ -252,16 +252,16 @@ namespace Ralmetra
             var kindleChipModelFactory = new System.Lazy<Shelf.KindleFilters.KindleFiltersChipModelFactory>(() => new Shelf.KindleFilters.KindleFiltersChipModelFactory());
             container.RegisterType<Shelf.KindleFilters.IKindleFiltersChipModelFactory>(() => kindleChipModelFactory.Value);
             container.RegisterType<View>(() => new Dashboard.DashboardTabView { BindingContext = container.Resolve<Dashboard.DashboardTabViewModel>() }, Constants.Views.DashboardView);
-            container.RegisterType<View>(() => new BookshelfTabView { BindingContext = container.Resolve<IBookshelfTabViewModel>() }, Constants.Views.BookshelfView);
+            container.RegisterType<View>(() => new BookshelfTabView(() => container.Resolve<IBookshelfTabViewModel>()), Constants.Views.BookshelfView);
             // The main screen's tab views by tab, one line each; a tab whose view is not registered yet
-            // stays empty, so each view sits at its MainScreenTab index.
+            // stays empty (bound to nothing of the main screen's), so each view sits at its MainScreenTab index.
             var mainScreenTabViews = new System.Collections.Generic.Dictionary<MainScreenTab, string>
             {
                 { MainScreenTab.Dashboard, Constants.Views.DashboardView },
                 { MainScreenTab.Shelves, Constants.Views.BookshelfView },
             };
             container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), Enumerable.Range(0, (int)mainScreenTabViews.Keys.Max() + 1)
-                .Select(tab => mainScreenTabViews.TryGetValue((MainScreenTab)tab, out var view) ? container.Resolve<View>(view) : new Controls.MainScreenTabPage())), Constants.Views.MainView);
+                .Select(tab => mainScreenTabViews.TryGetValue((MainScreenTab)tab, out var view) ? container.Resolve<View>(view) : new Controls.MainScreenTabPage { BindingContext = new object() })), Constants.Views.MainView);
             container.RegisterType<Mobile.Sync.Connection.IConnectionLoginHandler>(() => new Mobile.Sync.Connection.ConnectionLoginHandler(container));
             container.RegisterType<INetworkDownloadPermissionHandler>(() => NetworkDownloadPermissionHandler.Create(container));
             container.RegisterType<Shelf.Kindle.Publication.IKindlePublicationModelFactory>(() => new Shelf.Kindle.Publication.KindlePublicationModelFactory());

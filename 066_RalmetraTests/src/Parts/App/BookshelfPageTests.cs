@@ -1,5 +1,5 @@
 using Microsoft.Maui.Controls;
-using Prism.Navigation;
+using Ralmetra.Main;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.IoC;
@@ -27,17 +27,19 @@ public class BookshelfPageTests
     public void TearDown() => _started.TearDown();
 
     /// <summary>
-    /// The shelves tab is shown as the main screen shows a tab: told it was navigated to.
+    /// The main screen as the container builds it (its dashboard tab left empty here: the dashboard
+    /// has its own tests), showing the shelves tab.
     /// </summary>
     [Test]
-    public void ShelvesTab_ShownLikeTheMainScreenShowsIt_ListsTheSyncedBooks()
+    public void ShelvesTab_OfTheMainScreen_ListsTheSyncedBooks()
     {
         var container = IoCContainer.Instance;
-        var tab = (BookshelfTabView)container.Resolve<View>(Ralmetra.Constants.Views.BookshelfView);
+        container.RegisterType<View>(() => new Ralmetra.Controls.MainScreenTabPage { BindingContext = new object() }, Ralmetra.Constants.Views.DashboardView);
+        var main = (MainView)container.Resolve<Page>(Ralmetra.Constants.Views.MainView);
 
-        ((INavigatedAware)tab.BindingContext).OnNavigatedTo(new NavigationParameters());
+        main.CurrentPage = main.Children[(int)MainScreenTab.Shelves];
 
-        var page = tab.Bookshelf;
+        var page = ((BookshelfTabView)main.CurrentView.ValueOr(() => null)).Bookshelf;
         var shown = page.FindByName<CollectionView>("ResultsView").ItemsSource.Cast<IPublicationModel>()
             .Select(model => model.PublicationRemoteId).OrderBy(id => id).ToArray();
         var synced = container.Resolve<IRealmFactory>().UseRepository((IPublicationRepository publications) =>

@@ -238,10 +238,10 @@ namespace Ralmetra.Shelf.Publication.PresentationMode
                     // Any error value not listed here throws instead of showing a dialog.
                     var message = error switch
                     {
-                        AddToShelfError.NetworkDisconnected => StringResources.NetworkDisconnected,
-                        AddToShelfError.NotFound => StringResources.LoadPublicationErrorDialogContent,
-                        AddToShelfError.Server => StringResources.LoadPublicationErrorDialogContent,
-                        AddToShelfError.UnknownError => StringResources.LoadPublicationErrorDialogContent,
+                        AddToShelfError.NoNetworkConnection => StringResources.NetworkDisconnected,
+                        AddToShelfError.PublicationMissing => StringResources.LoadPublicationErrorDialogContent,
+                        AddToShelfError.SyncError => StringResources.LoadPublicationErrorDialogContent,
+                        AddToShelfError.UnableToBuyPublication => StringResources.LoadPublicationErrorDialogContent,
                         _ => throw new ArgumentOutOfRangeException(nameof(error), error, null)
                     };
 
@@ -334,13 +334,13 @@ namespace Ralmetra.Shelf.Publication.PresentationMode
         {
             // Playback is stopped and cleared before the reader opens.
             this._playbackService.StopAndClear();
-            this._nativeNavigationService.NavigateToViewer(navigationalData: localId, isFromDownloadedBooks: false, isFromInternal: false, isAudio: true, openEbookFromAudio, false);
+            this._nativeNavigationService.NavigateToViewer(localId, false, false, true, openEbookFromAudio, false);
         }
         private void OpenAudiobook(Guid localId)
         {
             // Any current playback is stopped and cleared before the player is opened.
             this._playbackService.StopAndClear();
-            this._nativeNavigationService.NavigateToPlayer(localId, isFromDownloaded: false, isPlaying: true, false, isFromNotification: false);
+            this._nativeNavigationService.NavigateToPlayer(localId, false, true, false, false);
         }
     }
 }
