@@ -252,7 +252,18 @@ namespace Ralmetra
             var kindleChipModelFactory = new System.Lazy<Shelf.KindleFilters.KindleFiltersChipModelFactory>(() => new Shelf.KindleFilters.KindleFiltersChipModelFactory());
             container.RegisterType<Shelf.KindleFilters.IKindleFiltersChipModelFactory>(() => kindleChipModelFactory.Value);
             container.RegisterType<View>(() => new Dashboard.DashboardTabView { BindingContext = container.Resolve<Dashboard.DashboardTabViewModel>() }, Constants.Views.DashboardView);
-            container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), new[] { container.Resolve<View>(Constants.Views.DashboardView) }), Constants.Views.MainView);
+            container.RegisterType<View>(() => new Catalogue.CatalogueView((Catalogue.CatalogueViewModel)container.Resolve<Catalogue.ICatalogueViewModel>()), Constants.Views.CatalogueView);
+            container.RegisterType<View>(() => new Search.SearchTabView(container.Resolve<Search.ISearchTabViewModel>()), Constants.Views.SearchView);
+            container.RegisterType<Page>(() => new PriceList.PriceListView(container.Resolve<PriceList.IPriceListViewModel>()), Constants.Views.PriceListView);
+            container.RegisterType<Page>(() => new Store.MainStoreView(container.Resolve<Store.IMainStoreViewModel>()), Constants.Views.MainStoreView);
+            container.RegisterType<Page>(() => new Browser.BrowserView(container.Resolve<MainMenu.Subscription.SubscriptionViewModel>()), Constants.Views.SubscriptionView);
+            container.RegisterType<Page>(() => new Browser.BrowserView(container.Resolve<Browser.IBrowserActionViewModel>()), Constants.Views.BrowserViewBottom);
+            container.RegisterType<Page>(() => new OperatorLoginView(container.Resolve<IOperatorLoginViewModel>()), Constants.Views.OperatorLoginView);
+            container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), new[]
+            {
+                container.Resolve<View>(Constants.Views.DashboardView),
+                container.Resolve<View>(Constants.Views.CatalogueView),
+            }), Constants.Views.MainView);
             container.RegisterType<Mobile.Sync.Connection.IConnectionLoginHandler>(() => new Mobile.Sync.Connection.ConnectionLoginHandler(container));
             container.RegisterType<INetworkDownloadPermissionHandler>(() => NetworkDownloadPermissionHandler.Create(container));
             container.RegisterType<Shelf.Kindle.Publication.IKindlePublicationModelFactory>(() => new Shelf.Kindle.Publication.KindlePublicationModelFactory());

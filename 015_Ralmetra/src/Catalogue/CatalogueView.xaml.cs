@@ -14,7 +14,7 @@ using Optional.Linq;
 
 namespace Ralmetra.Catalogue
 {
-    public partial class CatalogueView : IBackNavigationAware
+    public partial class CatalogueView : IBackNavigationAware, IDisposable
     {
         private const double InjectingAppProxyOpacity = 0.2;
         
@@ -110,11 +110,10 @@ namespace Ralmetra.Catalogue
             .Where(x => x)
             .ValueOr(() => false);
 
-        public override void Dispose()
+        public void Dispose()
         {
             WebView.DisposeHandler();
             this.TearDown();
-            base.Dispose();
         }
     }
 }

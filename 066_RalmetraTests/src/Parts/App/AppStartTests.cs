@@ -76,6 +76,8 @@ public class AppStartTests
             container.RegisterConstant(Mock.Of<IRalmetraDialogService>());
             container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Kindle.IKindleAvailabilityService>());
             container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Kindle.IKindleDeviceDetector>());
+            // No SIM: the catalogue tab's addresses carry no operator.
+            container.RegisterConstant(Mock.Of<ITelephonyManager>());
         }
     }
 
