@@ -263,17 +263,19 @@ namespace Ralmetra
             var kindleChipModelFactory = new System.Lazy<Shelf.KindleFilters.KindleFiltersChipModelFactory>(() => new Shelf.KindleFilters.KindleFiltersChipModelFactory());
             container.RegisterType<Shelf.KindleFilters.IKindleFiltersChipModelFactory>(() => kindleChipModelFactory.Value);
             container.RegisterType<View>(() => new Dashboard.DashboardTabView { BindingContext = container.Resolve<Dashboard.DashboardTabViewModel>() }, Constants.Views.DashboardView);
+            container.RegisterType<View>(() => new Catalogue.CatalogueView((Catalogue.CatalogueViewModel)container.Resolve<Catalogue.ICatalogueViewModel>()), Constants.Views.CatalogueView);
+            container.RegisterType<View>(() => new Search.SearchTabView(container.Resolve<Search.ISearchTabViewModel>()), Constants.Views.SearchView);
+            container.RegisterType<Page>(() => new PriceList.PriceListView(container.Resolve<PriceList.IPriceListViewModel>()), Constants.Views.PriceListView);
+            container.RegisterType<Page>(() => new Store.MainStoreView(container.Resolve<Store.IMainStoreViewModel>()), Constants.Views.MainStoreView);
+            container.RegisterType<Page>(() => new Browser.BrowserView(container.Resolve<MainMenu.Subscription.SubscriptionViewModel>()), Constants.Views.SubscriptionView);
+            container.RegisterType<Page>(() => new Browser.BrowserView(container.Resolve<Browser.IBrowserActionViewModel>()), Constants.Views.BrowserViewBottom);
+            container.RegisterType<Page>(() => new OperatorLoginView(container.Resolve<IOperatorLoginViewModel>()), Constants.Views.OperatorLoginView);
             container.RegisterType<View>(() => new BookshelfTabView(() => container.Resolve<IBookshelfTabViewModel>()), Constants.Views.BookshelfView);
-            // The main screen's tab views by tab, one line each; a tab whose view is not registered yet
-            // stays empty (bound to nothing of the main screen's), so each view sits at its MainScreenTab index.
-            var mainScreenTabViews = new System.Collections.Generic.Dictionary<MainScreenTab, string>
+            // The main screen's tab views, in MainScreenTab order.
+            container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), new[]
             {
-                { MainScreenTab.Dashboard, Constants.Views.DashboardView },
-                { MainScreenTab.Shelves, Constants.Views.BookshelfView },
-                { MainScreenTab.MainMenu, Constants.Views.MainMenuView },
-            };
-            container.RegisterType<Page>(() => new MainView(container.Resolve<MainViewModel>(), Enumerable.Range(0, (int)mainScreenTabViews.Keys.Max() + 1)
-                .Select(tab => mainScreenTabViews.TryGetValue((MainScreenTab)tab, out var view) ? container.Resolve<View>(view) : new Controls.MainScreenTabPage { BindingContext = new object() })), Constants.Views.MainView);
+                Constants.Views.DashboardView, Constants.Views.CatalogueView, Constants.Views.BookshelfView, Constants.Views.SearchView, Constants.Views.MainMenuView,
+            }.Select(view => container.Resolve<View>(view))), Constants.Views.MainView);
             container.RegisterType<Mobile.Sync.Connection.IConnectionLoginHandler>(() => new Mobile.Sync.Connection.ConnectionLoginHandler(container));
             container.RegisterType<INetworkDownloadPermissionHandler>(() => NetworkDownloadPermissionHandler.Create(container));
             container.RegisterType<Shelf.Kindle.Publication.IKindlePublicationModelFactory>(() => new Shelf.Kindle.Publication.KindlePublicationModelFactory());
