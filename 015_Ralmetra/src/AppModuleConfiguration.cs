@@ -137,6 +137,9 @@ namespace Ralmetra
             container.RegisterType<ISubMenuFlowController>(() => new SubMenuFlowController(container));
             container.RegisterType<IOptionListViewModel, OptionListViewModel>();
             container.RegisterType<IRatingViewModel, RatingViewModel>();
+            container.RegisterType<Options.Publication.MainOptionsViews.SubMenu.Review.IReviewViewModel, Options.Publication.MainOptionsViews.SubMenu.Review.ReviewViewModel>();
+            container.RegisterType<Options.Publication.MainOptionsViews.SubMenu.Sharing.ISharingViewModel, Options.Publication.MainOptionsViews.SubMenu.Sharing.SharingViewModel>();
+            container.RegisterType<Page>(() => new PublicationOptionsView { BindingContext = container.Resolve<PublicationOptionsViewModel>() }, Constants.Views.PublicationOptionsView);
             container.RegisterType<IPublicationOptionsViewModel>(() => new PublicationOptionsViewModel(container));
             container.RegisterType<IMainCollectionOptionsViewModel, MainCollectionOptionsViewModel>();
             container.RegisterType<IPublicationChooseViewModel, PublicationChooseViewModel>();

@@ -13,6 +13,7 @@ using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.OptionList;
 using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Rating;
 using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Review;
 using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Sharing;
+using Optional;
 using Colors = Ralmetra.Constants.Colors;
 using Label = Microsoft.Maui.Controls.Label;
 
@@ -22,10 +23,13 @@ namespace Ralmetra.Options.Publication;
 /// A title's options sheet, bound to an IPublicationOptionsViewModel: the sub-menu now shown (an
 /// option list, the rating, the review or the sharing options), or the choice of collections.
 /// A background tap asks the view model to close the sheet; AppearAnimationEndCommand is run by
-/// the dialog service once the sheet has appeared.
+/// the dialog service once the sheet has appeared. Once the sheet has appeared, its onboarding
+/// may point at a row of the option list.
 /// </summary>
-public class PublicationOptionsView : RalmetraPopupPage
+public class PublicationOptionsView : RalmetraPopupPage, IPublicationOptionsOnBoardingTarget, IDisposable
 {
+    private static readonly TimeSpan OnBoardingDelay = TimeSpan.FromSeconds(1);
+
     public static readonly BindableProperty AppearAnimationEndCommandProperty =
         BindableProperty.Create(nameof(AppearAnimationEndCommand), typeof(ICommand), typeof(PublicationOptionsView));
 
@@ -35,6 +39,7 @@ public class PublicationOptionsView : RalmetraPopupPage
     private readonly ContentView _sheet = new ContentView();
     private INotifyPropertyChanged _viewModel;
     private INotifyPropertyChanged _mainOptions;
+    private readonly Dictionary<MenuOptionKind, View> _optionRows = new Dictionary<MenuOptionKind, View>();
 
     public PublicationOptionsView()
     {
@@ -59,12 +64,48 @@ public class PublicationOptionsView : RalmetraPopupPage
         set => SetValue(AppearAnimationEndCommandParameterProperty, value);
     }
 
+    /// <summary>
+    /// The onboarding of this sheet, from its first appearance on.
+    /// </summary>
+    public Option<IPublicationOptionsOnBoardingService> OnBoardingService { get; private set; }
+
+    public Option<IViewWrapper> ShareView => Row(MenuOptionKind.Share);
+
+    public Option<IViewWrapper> RateView => Row(MenuOptionKind.Rate).Else(() => Row(MenuOptionKind.EditRate));
+
+    public Option<IViewWrapper> OpenInCatalogueView => Row(MenuOptionKind.OpenInCatalogue);
+
     protected override void OnBindingContextChanged()
     {
         base.OnBindingContextChanged();
         Listen(ref _viewModel, BindingContext as INotifyPropertyChanged);
         ShowSheet();
     }
+
+    protected override void OnAppearingAnimationEnd()
+    {
+        base.OnAppearingAnimationEnd();
+        if (!OnBoardingService.HasValue)
+        {
+            OnBoardingService = Option.Some<IPublicationOptionsOnBoardingService>(
+                new PublicationOptionsOnBoardingService(Mobile.IoC.IoCContainer.Instance, this, OnBoardingDelay));
+        }
+    }
+
+    /// <summary>
+    /// A back press first hides a hint that is showing.
+    /// </summary>
+    protected override bool OnBackButtonPressed() =>
+        OnBoardingService.Exists(service => !service.TryDisableHandlingEvent()) || base.OnBackButtonPressed();
+
+    public void Dispose()
+    {
+        BindingContext = null;
+        OnBoardingService.MatchSome(service => service.Dispose());
+    }
+
+    private Option<IViewWrapper> Row(MenuOptionKind kind) =>
+        _optionRows.TryGetValue(kind, out var row) ? Option.Some<IViewWrapper>(new RowView(row)) : Option.None<IViewWrapper>();
 
     private void Listen(ref INotifyPropertyChanged current, INotifyPropertyChanged next)
     {
@@ -93,6 +134,7 @@ public class PublicationOptionsView : RalmetraPopupPage
     {
         var viewModel = BindingContext as IPublicationOptionsViewModel;
         Listen(ref _mainOptions, viewModel?.MainOptions);
+        _optionRows.Clear();
         if (viewModel?.ViewType == PublicationOptionsViewType.ShelvesSelection && viewModel.CollectionChoose != null)
         {
             _sheet.Content = CollectionsSheet(viewModel.CollectionChoose);
@@ -107,7 +149,7 @@ public class PublicationOptionsView : RalmetraPopupPage
         }
     }
 
-    private static View SubMenuSheet(IPublicationSubMenuViewModel subMenu)
+    private View SubMenuSheet(IPublicationSubMenuViewModel subMenu)
     {
         var rows = new VerticalStackLayout { Padding = new Thickness(16), BackgroundColor = Microsoft.Maui.Graphics.Colors.White, BindingContext = subMenu };
         switch (subMenu)
@@ -115,7 +157,11 @@ public class PublicationOptionsView : RalmetraPopupPage
             case IOptionListViewModel list:
                 rows.Add(BoundLabel(nameof(IOptionListViewModel.Title)));
                 rows.Add(BoundLabel(nameof(IOptionListViewModel.Author)));
-                AddOptions(rows, list.Options, list.OptionSelectedCommand);
+                foreach (var row in AddOptions(rows, list.Options, list.OptionSelectedCommand))
+                {
+                    _optionRows[((IMenuOption)row.CommandParameter).Kind] = row;
+                }
+
                 break;
             case IRatingViewModel:
                 rows.Add(BoundLabel(nameof(IRatingViewModel.RatingText)));
@@ -127,6 +173,7 @@ public class PublicationOptionsView : RalmetraPopupPage
             case IReviewViewModel:
                 var review = new Editor();
                 review.SetBinding(Editor.TextProperty, new Binding(nameof(IReviewViewModel.ReviewText), BindingMode.TwoWay));
+                review.SetBinding(IsEnabledProperty, new Binding($"{nameof(IReviewViewModel.ViewState)}.{nameof(ReviewViewState.CanEdit)}"));
                 rows.Add(review);
                 rows.Add(CommandButton(StringResources.Ok, nameof(IReviewViewModel.ActionCommand)));
                 rows.Add(CommandButton(StringResources.close, nameof(IReviewViewModel.SkipCommand)));
@@ -158,12 +205,15 @@ public class PublicationOptionsView : RalmetraPopupPage
         return rows;
     }
 
-    private static void AddOptions(Layout rows, IEnumerable<IMenuOptionViewModel> options, ICommand selected)
+    private static List<Button> AddOptions(Layout rows, IEnumerable<IMenuOptionViewModel> options, ICommand selected)
     {
-        foreach (var option in options)
+        var buttons = options.Select(option => new Button { Text = option.Title, Command = selected, CommandParameter = option }).ToList();
+        foreach (var button in buttons)
         {
-            rows.Add(new Button { Text = option.Title, Command = selected, CommandParameter = option });
+            rows.Add(button);
         }
+
+        return buttons;
     }
 
     private static Label BoundLabel(string property)
@@ -178,5 +228,19 @@ public class PublicationOptionsView : RalmetraPopupPage
         var button = new Button { Text = text };
         button.SetBinding(Button.CommandProperty, new Binding(command));
         return button;
+    }
+
+    /// <summary>
+    /// A row of the option list as the onboarding sees it: on screen while the row is visible.
+    /// </summary>
+    private sealed class RowView : IViewWrapper
+    {
+        private readonly View _view;
+
+        public RowView(View view) => _view = view;
+
+        public View View => _view;
+
+        public bool IsVisible => _view.IsVisible;
     }
 }

@@ -1,0 +1,94 @@
+using System.Threading;
+using Mopups.Interfaces;
+using Optional;
+using Ralmetra.Controls.OnBoarding;
+using Ralmetra.Core.Comm;
+using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Common.Helpers;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Options.Publication;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Rating;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Review;
+using Ralmetra.Sharing;
+using Ralmetra.Shelf;
+using Ralmetra.Shelf.Publication;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// A book's options opened from the shelf of the app synced against the book service stand-in
+/// (the bookshelf tests' set-up), for a user signed in with a Ralmetra account.
+/// </summary>
+public class PublicationOptionsTests
+{
+    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(20);
+    private readonly BookshelfTests _shelf = new();
+    private const string ApiKeySetting = "RALMETRA_MOBILE_API_KEY";
+    private IContainer _container;
+    private string _apiKey;
+
+    [SetUp]
+    public void SetUp()
+    {
+        _shelf.SetUp();
+        _container = IoCContainer.Instance;
+        _container.Resolve<IRealmFactory>().UseRepository((ISettingsRepository s) =>
+            s.AppConfig.SaveSignUpConfig("jan", "secret", s.AppConfig.DeviceIdOrDefault, Domain.PLAY, Option.None<string>()));
+        // The address the resolver would store and the build's key (the reviews client is made from them).
+        _apiKey = Environment.GetEnvironmentVariable(ApiKeySetting);
+        Environment.SetEnvironmentVariable(ApiKeySetting, "review-key");
+        var server = new Uri(Environment.GetEnvironmentVariable(AppConstants.ServerSetting)).Authority;
+        _container.Resolve<IRealmFactory>().UseRepository((ISettingsRepository s) =>
+            s.AppConfig.SaveServerConfig(new ServerConfig(server, server, DateTimeOffset.Now.AddDays(1))));
+        _container.RegisterConstant(Mock.Of<IShareService>());
+        _container.RegisterConstant(Mock.Of<IOnBoardingService>());
+    }
+
+    [TearDown]
+    public void TearDown()
+    {
+        _container.Resolve<IPopupNavigation>().PopAllAsync(false).Wait();
+        Environment.SetEnvironmentVariable(ApiKeySetting, _apiKey);
+        _shelf.TearDown();
+    }
+
+    private IPublicationOptionsViewModel OpenOptions(IPublicationModel model)
+    {
+        var bookshelf = _container.Resolve<IBookshelfViewModel>();
+        bookshelf.OnBecomeActive();
+        bookshelf.ShowPublicationOptionsCommand.Execute(bookshelf.Publications.Single(p => p.PublicationRemoteId == model.PublicationRemoteId));
+        var popups = _container.Resolve<IPopupNavigation>();
+        Assert.IsTrue(SpinWait.SpinUntil(() => popups.PopupStack.OfType<PublicationOptionsView>().Any(), Patience));
+        return (IPublicationOptionsViewModel)popups.PopupStack.OfType<PublicationOptionsView>().Single().BindingContext;
+    }
+
+    /// <summary>
+    /// Rated and reviewed in the sheet's sub-menus, the review reaches the service (the sheet
+    /// closes after it); the sheet opened again fetches it back.
+    /// </summary>
+    [Test]
+    public void Review_StoredInTheOptionsSheet_IsFetchedBackFromTheServiceNextTime()
+    {
+        var bookshelf = _container.Resolve<IBookshelfViewModel>();
+        bookshelf.OnBecomeActive();
+        var model = bookshelf.Publications.First();
+        var sheet = OpenOptions(model);
+
+        var rating = sheet.MainOptions.SubMenus.OfType<IRatingViewModel>().Single();
+        rating.Rating = 4;
+        rating.SaveCommand.Execute(null);
+        var review = sheet.MainOptions.SubMenus.OfType<IReviewViewModel>().Single();
+        Assert.IsTrue(SpinWait.SpinUntil(() => review.ViewState.CanEdit, Patience));
+        review.ReviewText = "Worth it";
+        review.ActionCommand.Execute(null);
+
+        var popups = _container.Resolve<IPopupNavigation>();
+        Assert.IsTrue(SpinWait.SpinUntil(() => popups.PopupStack.Count == 0, Patience), review.ViewState.ErrorText.ValueOr(string.Empty));
+        var fetched = OpenOptions(model).MainOptions.SubMenus.OfType<IReviewViewModel>().Single();
+        Assert.IsTrue(SpinWait.SpinUntil(() => fetched.ViewState.CanEdit, Patience));
+        Assert.AreEqual("Worth it", fetched.ReviewText);
+    }
+}
