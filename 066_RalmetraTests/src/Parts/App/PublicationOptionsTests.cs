@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using System.Threading;
 using Mopups.Interfaces;
 using Optional;
@@ -11,7 +12,11 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Options.Publication;
 using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Rating;
+using Ralmetra.Options.Publication.MainOptionsViews;
 using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Review;
+using Ralmetra.Options.Publication.MainOptionsViews.SubMenu.Sharing;
+using Ralmetra.Core.Utils.Client;
+using Ralmetra.Mobile.Sync.Publications.Reviews;
 using Ralmetra.Sharing;
 using Ralmetra.Shelf;
 using Ralmetra.Shelf.Publication;
@@ -90,5 +95,67 @@ public class PublicationOptionsTests
         var fetched = OpenOptions(model).MainOptions.SubMenus.OfType<IReviewViewModel>().Single();
         Assert.IsTrue(SpinWait.SpinUntil(() => fetched.ViewState.CanEdit, Patience));
         Assert.AreEqual("Worth it", fetched.ReviewText);
+    }
+}
+
+/// <summary>
+/// The review and sharing sub-menus' own rules, their collaborators mocked.
+/// </summary>
+public class PublicationOptionsRulesTests
+{
+    private Mock<IReviewSyncService> _reviews;
+    private Mock<IShareService> _share;
+    private Mock<ISubMenuFlow> _flow;
+    private Mock<IPublicationModel> _model;
+    private Ralmetra.Mobile.IoC.DryIoc.DryIocAdapter _container;
+
+    [SetUp]
+    public void SetUp()
+    {
+        _reviews = new Mock<IReviewSyncService>();
+        _share = new Mock<IShareService>();
+        _flow = new Mock<ISubMenuFlow>();
+        _model = new Mock<IPublicationModel>();
+        Ralmetra.Core.Utils.Client.ImmediateScheduleProvider.Instance.Init(true);
+        var settings = new Mock<ISettingsReader>();
+        settings.Setup(s => s.GetSettings(It.IsAny<Func<IAppConfig, string>>())).Returns("shop.example");
+        _container = new Ralmetra.Mobile.IoC.DryIoc.DryIocAdapter();
+        _container.RegisterConstant(settings.Object);
+        _container.RegisterConstant(_reviews.Object);
+        _container.RegisterConstant(_share.Object);
+        _model.Setup(m => m.Publication).Returns(Mock.Of<Ralmetra.Mobile.Db.Publications.Models.IPublication>(p => p.RemoteId == 42));
+        _model.Setup(m => m.Title).Returns("Title");
+        _model.Setup(m => m.Author).Returns("Author");
+    }
+
+    [Test]
+    public void AfterAFailedStore_TheReviewIsFetchedAgain_AndItsTextKept()
+    {
+        using var review = new ReviewViewModel(_container, _model.Object, _flow.Object);
+        EventsHub.Publish(ReviewActionResult.Success(ReviewActionRequest.Fetch(42, Guid.NewGuid()), Option.None<Ralmetra.Core.Api3.Reviews.Models.Review>()));
+        review.ReviewText = "Worth it";
+        review.ActionCommand.Execute(null);
+        EventsHub.Publish(ReviewActionResult.Error(ReviewActionRequest.Store(42, Guid.NewGuid(), "Worth it", Option.None<Guid>()), "refused"));
+
+        Assert.AreEqual("refused", review.ViewState.ErrorText.ValueOr(string.Empty));
+        review.ActionCommand.Execute(null);
+
+        _reviews.Verify(r => r.StoreReview(42, "Worth it", Option.None<Guid>()), Times.Once);
+        _reviews.Verify(r => r.FetchReviewForPublication(42), Times.Exactly(2));
+        Assert.AreEqual("Worth it", review.ReviewText);
+        _flow.Verify(f => f.NextSubMenu(It.IsAny<Ralmetra.Options.Publication.MainOptionsViews.SubMenu.PublicationSubMenuKind>()), Times.Never);
+    }
+
+    [Test]
+    public void SharingToWhatsApp_SendsTheTitleAuthorAndCatalogueLink_AndMovesOn()
+    {
+        _share.Setup(s => s.CanShareToWhatsApp()).Returns(true);
+        using var sharing = new SharingViewModel(_container, _model.Object, _flow.Object);
+
+        CollectionAssert.AreEqual(new[] { ShareOptionKind.WhatsApp, ShareOptionKind.CopyLink, ShareOptionKind.More }, sharing.Options.Select(o => o.Kind));
+        sharing.OptionSelectedCommand.Execute(sharing.Options.First());
+
+        _share.Verify(s => s.ShareToWhatsApp("Title - Author https://shop.example/catalogue?ebookId=42"));
+        _flow.Verify(f => f.NextSubMenu(Ralmetra.Options.Publication.MainOptionsViews.SubMenu.PublicationSubMenuKind.Share));
     }
 }
