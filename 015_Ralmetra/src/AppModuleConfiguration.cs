@@ -163,6 +163,7 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new PasswordActionDialogView(new PasswordActionDialogViewModel()), Constants.Views.PasswordActionDialogView);
             SingleEventHandler.Register<Mobile.Db.Events.AccountSettingsEvents.ThemeModeChanged>(() => new ThemeModeChangedHandler());
             container.RegisterType<IAppLegalInfoViewModel>(() => new AppLegalInfoViewModel(container));
+            container.RegisterType<Page>(() => new AppLegalInfoView(container.Resolve<IAppLegalInfoViewModel>()), Constants.Views.AppLegalInfoView);
             container.RegisterType<Page>(() => new MainSettingsView(new MainSettingsViewModel(container)), Constants.Views.MainSettingsView);
             container.RegisterType<Page>(() => new Dialogs.RateApp.RateAppDialogView(new Dialogs.RateApp.RateAppDialogViewModel()), Constants.Views.RateAppDialogView);
             container.RegisterType<Page>(() => new InputCollectionDialogView(new InputCollectionDialogViewModel()), Constants.Views.InputCollectionDialogView);

@@ -37,7 +37,7 @@ namespace Ralmetra.Tests.Parts.App;
 /// The menu's pages from their XAML on the app started as the Android head starts it (the head
 /// as in MenuTests: its dialog service, the services of other issues as mocks).
 /// </summary>
-public class MenuPagesTests
+public partial class MenuPagesTests
 {
     private Ralmetra.App _app;
     private string _folder;
