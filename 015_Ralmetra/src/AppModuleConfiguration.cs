@@ -267,6 +267,7 @@ namespace Ralmetra
             var viewerFontCache = new System.Lazy<Viewer.Font.ViewerFontCache>(() => new Viewer.Font.ViewerFontCache(container));
             container.RegisterType<Viewer.Font.IViewerFontCache>(() => viewerFontCache.Value);
             container.RegisterType<IReferralUrlManager>(() => new ReferralUrlManager(container));
+            container.RegisterType<Viewer.Font.TTF.ITtfMetaReader>(() => new Viewer.Font.TTF.TtfMetaReader());
         }
     }
 }

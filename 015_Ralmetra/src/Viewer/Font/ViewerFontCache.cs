@@ -8,12 +8,15 @@ using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Font;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Viewer.Font.TTF;
+using Optional;
 
 namespace Ralmetra.Viewer.Font
 {
     /// <summary>
     /// Keeps the font table in step with the font files in the device's user font folders (rows of
-    /// removed files go, new files get a row with their size), then lets the viewer's font
+    /// removed files go, new files that can be read get a row with their size and the names and
+    /// style read from the file), then lets the viewer's font
     /// repository read the table again. Done once; a forced refresh does it again.
     /// </summary>
     public class ViewerFontCache : IViewerFontCache
@@ -45,8 +48,19 @@ namespace Ralmetra.Viewer.Font
                     _container.Resolve<IRealmFactory>().UseRepository<IFontRepository>(fonts =>
                     {
                         fonts.RemoveAllWithoutPaths(files);
-                        files.Where(path => !fonts.GetFontFileByPath(path).HasValue).ToList()
-                            .ForEach(path => fonts.CreateFontFile(path, new FileInfo(path).Length));
+                        var newFiles = files.Where(path => !fonts.GetFontFileByPath(path).HasValue).ToList();
+                        foreach (var meta in _container.Resolve<ITtfMetaReader>().ReadFiles(newFiles))
+                        {
+                            var file = fonts.CreateFontFile(meta.FullPath, new FileInfo(meta.FullPath).Length);
+                            file.UpdateHasValidHeader(meta.HasValidHeader);
+                            file.UpdateHasHeadTable(meta.HasHeadTable);
+                            file.UpdateHasNameTable(meta.HasNameTable);
+                            file.UpdateFontFamily(meta.FontFamily);
+                            file.UpdateFontSubfamily(meta.FontSubfamily);
+                            file.UpdateFontName(meta.FontName);
+                            file.UpdateIsBold(meta.IsBold.ToOption());
+                            file.UpdateIsItalic(meta.IsItalic.ToOption());
+                        }
                     });
                     _container.Resolve<IViewerFontRepository>().Init();
                 }).ConfigureAwait(false);

@@ -6,6 +6,7 @@ using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.IoC.DryIoc;
 using Ralmetra.Mobile.Tests.Utils;
 using Ralmetra.Viewer.Font;
+using Ralmetra.Viewer.Font.TTF;
 
 namespace Ralmetra.Tests.Parts.Viewer;
 
@@ -35,6 +36,7 @@ public class ViewerFontCacheTests
         container.RegisterConstant(_realmFactory);
         container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.UserFontDirs == new[] { _fonts, Path.Combine(_fonts, "missing") }));
         container.RegisterConstant(_viewerFonts.Object);
+        container.RegisterConstant<ITtfMetaReader>(new TtfMetaReader());
         _cache = new ViewerFontCache(container);
     }
 
@@ -60,6 +62,16 @@ public class ViewerFontCacheTests
 
         CollectionAssert.AreEquivalent(new[] { (font, 42L) }, StoredFonts());
         _viewerFonts.Verify(r => r.Init(), Times.Once);
+    }
+
+    [Test]
+    public async Task Refresh_StoresTheFamilyReadFromANewFontFile()
+    {
+        File.WriteAllBytes(Path.Combine(_fonts, "Garamond.ttf"), TtfMetaReaderTests.Font(0x00010000, 0, (3, 1, "Garamond"), (3, 4, "Garamond Regular")));
+
+        await _cache.Refresh(false);
+
+        Assert.AreEqual("Garamond", _realmFactory.UseRepository<IFontRepository, string>(r => r.GetAllFontFiles().ToList().Single().FontFamily.ValueOr("")));
     }
 
     [Test]
