@@ -94,6 +94,14 @@ namespace Ralmetra.Viewer
         bool IsRatingViewShown { get; }
         ISampleModel SampleModel { get; }
         bool IsSearchResultLayoutVisible { get; }
+        /// <summary>
+        /// The reader's menu of the open book; null until the book is open.
+        /// </summary>
+        Menu.IViewerMenuViewModel Menu { get; }
+        /// <summary>
+        /// The bar of the search result shown; null while none is.
+        /// </summary>
+        Search.IViewerSearchResultsViewModel SearchResults { get; }
         ICommand OnHideTocFinishedCommand { get; }
         Option<string> AvailableAudioIcon { get; }
     }

@@ -6,6 +6,9 @@ using Ralmetra.Controls;
 using Ralmetra.Controls.OnBoarding;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
+using Ralmetra.Epub;
+using Ralmetra.Viewer.Menu;
+using Ralmetra.Viewer.Search;
 using Button = Microsoft.Maui.Controls.Button;
 using Label = Microsoft.Maui.Controls.Label;
 
@@ -14,15 +17,16 @@ namespace Ralmetra.Viewer
     /// <summary>
     /// The reader's page, bound to an IViewerViewModel: the book's text in a web view that runs the
     /// view model's scripts and reports its size and taps back, a loading indicator, the bottom bar
-    /// (the position in the book and what is left of the chapter), and the reader's menu while it
-    /// is open (close, reader settings, bookmark; the book position slider).
+    /// (the position in the book and what is left of the chapter; the bar of a search result gone
+    /// to), and the reader's menu while it is open (the top menu with its search and the places it
+    /// found; the book position slider).
     /// </summary>
     public class ViewerView : ContentPage, IViewerOnBoardingTarget, IDisposable
     {
         private readonly WebView _webView;
         private readonly Label _bookPositionLabel;
         private readonly Label _chapterLeftLabel;
-        private readonly Button _settingsButton;
+        private readonly ViewerTopMenuView _topMenu;
         private readonly CompositeDisposable _viewModelSubscriptions = new CompositeDisposable();
 
         /// <summary>How long the reader shows before its onboarding hint may appear.</summary>
@@ -42,13 +46,18 @@ namespace Ralmetra.Viewer
             loading.SetBinding(ActivityIndicator.IsRunningProperty, new Binding(nameof(IViewerViewModel.IsLoading)));
             loading.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsLoading)));
 
-            var close = new Button { Text = "Close" };
-            close.SetBinding(Button.CommandProperty, new Binding(nameof(IViewerViewModel.GoBackCommand)));
-            _settingsButton = new Button { Text = "Settings" };
-            _settingsButton.Clicked += (_, _) => _ = IoCContainer.Instance.Resolve<IViewerNavigationService>().NavigateToSettingsPopupAsync();
-            var bookmark = new Button { Text = "Bookmark" };
-            bookmark.Clicked += (_, _) => ViewModel.MatchSome(viewModel => viewModel.ToggleBookmark());
-            var topMenu = new HorizontalStackLayout { close, _settingsButton, bookmark };
+            _topMenu = new ViewerTopMenuView();
+            _topMenu.SetBinding(BindingContextProperty, new Binding(nameof(IViewerViewModel.Menu)));
+            var results = new CollectionView { SelectionMode = SelectionMode.Single, ItemTemplate = new DataTemplate(SearchResultItem) };
+            results.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(IViewerMenuViewModel.Results)));
+            results.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerMenuViewModel.IsSearchActive)));
+            results.SelectionChanged += OnSearchResultSelected;
+            var noResults = new Label();
+            noResults.SetBinding(Label.TextProperty, new Binding(nameof(IViewerMenuViewModel.NoSearchResultText)));
+            noResults.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerMenuViewModel.HasNoSearchResults)));
+            var searchList = new VerticalStackLayout { noResults, results };
+            searchList.SetBinding(BindingContextProperty, new Binding(nameof(IViewerViewModel.Menu)));
+            var topMenu = new VerticalStackLayout { _topMenu, searchList };
             topMenu.VerticalOptions = LayoutOptions.Start;
             topMenu.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsViewerMenuVisible)));
 
@@ -59,10 +68,41 @@ namespace Ralmetra.Viewer
             _chapterLeftLabel = new Label();
             _chapterLeftLabel.SetBinding(Label.TextProperty, new Binding(nameof(IViewerViewModel.ChapterLeftText)));
             position.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsViewerMenuVisible)));
-            var bottomMenu = new VerticalStackLayout { position, new HorizontalStackLayout { _bookPositionLabel, _chapterLeftLabel } };
+            var searchResultsBar = new ViewerSearchResultsView();
+            searchResultsBar.SetBinding(BindingContextProperty, new Binding(nameof(IViewerViewModel.SearchResults)));
+            searchResultsBar.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsSearchResultLayoutVisible)));
+            searchResultsBar.BindingContextChanged += (_, _) =>
+            {
+                if (searchResultsBar.BindingContext != null)
+                {
+                    searchResultsBar.OnAppearing();
+                }
+            };
+            var bottomMenu = new VerticalStackLayout { searchResultsBar, position, new HorizontalStackLayout { _bookPositionLabel, _chapterLeftLabel } };
             bottomMenu.VerticalOptions = LayoutOptions.End;
 
             Content = new Grid { _webView, loading, topMenu, bottomMenu };
+        }
+
+        /// <summary>
+        /// A found place in the menu's search list: the phrase and its chapter.
+        /// </summary>
+        private static object SearchResultItem()
+        {
+            var phrase = new Label();
+            phrase.SetBinding(Label.TextProperty, new Binding(nameof(EpubTextSearchResult.FoundPhrase)));
+            var chapter = new Label();
+            chapter.SetBinding(Label.TextProperty, new Binding(nameof(EpubTextSearchResult.ChapterTitle)));
+            return new VerticalStackLayout { phrase, chapter };
+        }
+
+        private void OnSearchResultSelected(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.CurrentSelection.FirstOrDefault() is EpubTextSearchResult result && ((CollectionView)sender).BindingContext is IViewerMenuViewModel menu)
+            {
+                menu.RequestJumpToSearchResultCommand.Execute(result);
+                ((CollectionView)sender).SelectedItem = null;
+            }
         }
 
         private Option<IViewerViewModel> ViewModel => (BindingContext as IViewerViewModel).SomeNotNull();
@@ -81,7 +121,7 @@ namespace Ralmetra.Viewer
 
         public Option<IViewWrapper> ChapterLeftView => Option.Some<IViewWrapper>(new ShownView(_chapterLeftLabel));
 
-        public Option<IViewWrapper> SettingsView => Option.Some<IViewWrapper>(new ShownView(_settingsButton));
+        public Option<IViewWrapper> SettingsView => Option.Some<IViewWrapper>(new ShownView(_topMenu.SettingsView));
 
         /// <summary>
         /// A new view model gets the page's scripts and size; the one before is let go. The first

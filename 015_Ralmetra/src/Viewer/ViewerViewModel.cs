@@ -27,7 +27,9 @@ using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.UI;
 using Ralmetra.TextFragment;
 using Ralmetra.Viewer.Font;
+using Ralmetra.Viewer.Menu;
 using Ralmetra.Viewer.Sample;
+using Ralmetra.Viewer.Search;
 using Ralmetra.Viewer.TargetPosition;
 using Ralmetra.Viewer.Toc;
 using Ralmetra.ViewModels;
@@ -56,6 +58,8 @@ namespace Ralmetra.Viewer
         private readonly ViewerJavaScriptProxy _javaScriptProxy = new ViewerJavaScriptProxy();
 
         private Option<ViewerTocViewModel> _toc;
+        private IViewerMenuViewModel _menu;
+        private IViewerSearchResultsViewModel _searchResults;
         private IChapter[] _chapters = Array.Empty<IChapter>();
         private bool _isClosed;
 
@@ -221,7 +225,31 @@ namespace Ralmetra.Viewer
         /// </summary>
         public ISampleModel SampleModel => null;
 
-        public bool IsSearchResultLayoutVisible => false;
+        public bool IsSearchResultLayoutVisible => SearchResults != null;
+
+        /// <summary>
+        /// The reader's menu of the open book (its search searches this book); null until it is open.
+        /// </summary>
+        public IViewerMenuViewModel Menu
+        {
+            get => _menu;
+            private set => SetProperty(ref _menu, value);
+        }
+
+        /// <summary>
+        /// The bar of the search result the reader went to; null while none is shown.
+        /// </summary>
+        public IViewerSearchResultsViewModel SearchResults
+        {
+            get => _searchResults;
+            private set
+            {
+                if (SetProperty(ref _searchResults, value))
+                {
+                    RaisePropertyChanged(nameof(IsSearchResultLayoutVisible));
+                }
+            }
+        }
 
         public Option<string> AvailableAudioIcon => Option.None<string>();
 
@@ -302,6 +330,13 @@ namespace Ralmetra.Viewer
             toc.NavigateToFragmentStream.Subscribe(fragment => _ = JumpTo(EpubPosition.decodePosition(fragment.Position), ViewerChapterLoadSource.TableOfContents));
             Toc = toc.Some();
 
+            var search = new EpubSearchEngine(EpubContentService.ValueOrFailure(), (chapter, offset) => container.GetPercentForPosition(chapter, offset),
+                () => new Core.Epub.Reader.HTMLParserFactory().Create());
+            var menu = new ViewerMenuViewModel(this, _container.Resolve<IViewerNavigationService>(), Option.Some<IEpubSearchEngine>(search), _chapters);
+            menu.NavigationRequestStream.Subscribe(OnMenuNavigation);
+            menu.RequestJumpToSearchResultStream.Subscribe(ShowSearchResult);
+            Menu = menu;
+
             var openPosition = ebook.FlatMap(e => e.OpenPosition).Map(EpubPosition.decodePosition);
             await openPosition.Match(
                 position => JumpTo(position, ViewerChapterLoadSource.LoadEpub, rememberCurrent: false),
@@ -347,6 +382,35 @@ namespace Ralmetra.Viewer
         }
 
         public void CloseViewWithoutSync() => Close(false);
+
+        private void OnMenuNavigation(MenuTargetNavigation target)
+        {
+            switch (target)
+            {
+                case MenuTargetNavigation.Back:
+                    Close(true);
+                    break;
+                case MenuTargetNavigation.Toc:
+                    IsTocVisible = true;
+                    break;
+                case MenuTargetNavigation.Viewer:
+                    IsViewerMenuVisible = false;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Goes to a search result chosen in the menu and shows the bar that steps through the other
+        /// results; the menu closes.
+        /// </summary>
+        private void ShowSearchResult(SearchResults results)
+        {
+            var bar = new ViewerSearchResultsViewModel(results, ReaderSettings, () => SearchResults = null);
+            bar.RequestNavigationToSearchResultStream.Subscribe(result => _ = JumpTo(result.Position, ViewerChapterLoadSource.SearchResult));
+            SearchResults = bar;
+            IsViewerMenuVisible = false;
+            _ = JumpTo(results.NavigationTarget.Position, ViewerChapterLoadSource.SearchResult);
+        }
 
         private void SavePosition()
         {
@@ -588,6 +652,7 @@ namespace Ralmetra.Viewer
             ReaderSettings.PropertyChanged -= OnReaderSettingsChanged;
             _fontSettings.PropertyChanged -= OnFontChanged;
             _toc.MatchSome(toc => toc.Dispose());
+            _menu?.Dispose();
             EpubContentService.MatchSome(service => _ = service.Clear());
             EpubContainer.MatchSome(container => container.Dispose());
         }

@@ -202,7 +202,6 @@ public partial class ViewerTopMenuView : ContentView
             SearchButton.VerticalOptions = LayoutOptions.Center;
             SearchButton.SetValue(ImageButton.ImageSourceProperty, ImageSource.FromFile("ic_icon_search"));
             SearchButton.SetBinding(ImageButton.CommandProperty, new Binding("ActivateSearchCommand"));
-            SearchButton.SetValue(ImageButton.DisablingChangesColorProperty, false);
             SearchButton.SetValue(Automation.UiIdProperty, UiId.SearchButton);
             BindButtonSize(SearchButton);
             var searchTransition = new SearchButtonTransitionBehavior();

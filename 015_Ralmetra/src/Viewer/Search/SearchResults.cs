@@ -5,6 +5,7 @@ using Ralmetra.Epub;
 using Prism.Mvvm;
 using Optional;
 using Optional.Linq;
+using Ralmetra.Core.Utils.Client.Extensions;
 
 namespace Ralmetra.Viewer.Search;
 

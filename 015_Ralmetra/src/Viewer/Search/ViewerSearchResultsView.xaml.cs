@@ -20,7 +20,7 @@ public partial class ViewerSearchResultsView
     
     public ViewerSearchResultsView()
     {
-        this.Benchmark(InitializeComponent);
+        this.Benchmark(nameof(InitializeComponent), InitializeComponent);
     }
 
     /// <summary>

@@ -27,6 +27,7 @@ public class ViewerViewTests
         ContainerIniter.Setup();
         IoCContainer.Instance.RegisterConstant(Mock.Of<IOnBoardingService>());
         IoCContainer.Instance.RegisterConstant(Mock.Of<Mobile.Db.Settings.ISettingsReader>());
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Mobile.UI.IScreenInfo>(s => s.ScaledSize == new Size(400, 800)));
         _proxy = new ViewerJavaScriptProxy();
         _viewModel = new Mock<IViewerViewModel>();
         _viewModel.Setup(vm => vm.JavaScriptProxy).Returns(_proxy);
