@@ -102,6 +102,10 @@ namespace Ralmetra.Viewer
         /// The bar of the search result shown; null while none is.
         /// </summary>
         Search.IViewerSearchResultsViewModel SearchResults { get; }
+        /// <summary>
+        /// The popup over the selected text; null until the book is open.
+        /// </summary>
+        IViewerSelectionMenuViewModel SelectionMenu { get; }
         ICommand OnHideTocFinishedCommand { get; }
         Option<string> AvailableAudioIcon { get; }
     }

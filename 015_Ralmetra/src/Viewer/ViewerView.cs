@@ -19,7 +19,7 @@ namespace Ralmetra.Viewer
     /// view model's scripts and reports its size and taps back, a loading indicator, the bottom bar
     /// (the position in the book and what is left of the chapter; the bar of a search result gone
     /// to), and the reader's menu while it is open (the top menu with its search and the places it
-    /// found; the book position slider).
+    /// found; the book position slider); the popup over the text selected.
     /// </summary>
     public class ViewerView : ContentPage, IViewerOnBoardingTarget, IDisposable
     {
@@ -81,7 +81,20 @@ namespace Ralmetra.Viewer
             var bottomMenu = new VerticalStackLayout { searchResultsBar, position, new HorizontalStackLayout { _bookPositionLabel, _chapterLeftLabel } };
             bottomMenu.VerticalOptions = LayoutOptions.End;
 
-            Content = new Grid { _webView, loading, topMenu, bottomMenu };
+            var selectionMenu = new ViewerSelectionMenuView { HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start };
+            selectionMenu.SetBinding(BindingContextProperty, new Binding(nameof(IViewerViewModel.SelectionMenu)));
+            selectionMenu.SetBinding(View.MarginProperty, new Binding(nameof(IViewerSelectionMenuViewModel.Margin)));
+            selectionMenu.SetBinding(IsVisibleProperty, new Binding($"{nameof(BindingContext)}.{nameof(IViewerViewModel.HasSelection)}", source: this));
+            selectionMenu.BindingContextChanged += (_, _) =>
+            {
+                selectionMenu.OnDisappearing();
+                if (selectionMenu.BindingContext != null)
+                {
+                    selectionMenu.OnAppearing();
+                }
+            };
+
+            Content = new Grid { _webView, loading, topMenu, bottomMenu, selectionMenu };
         }
 
         /// <summary>

@@ -60,6 +60,7 @@ namespace Ralmetra.Viewer
         private Option<ViewerTocViewModel> _toc;
         private IViewerMenuViewModel _menu;
         private IViewerSearchResultsViewModel _searchResults;
+        private IViewerSelectionMenuViewModel _selectionMenu;
         private IChapter[] _chapters = Array.Empty<IChapter>();
         private bool _isClosed;
 
@@ -237,6 +238,15 @@ namespace Ralmetra.Viewer
         }
 
         /// <summary>
+        /// The popup over the text selected in the open book; null until it is open.
+        /// </summary>
+        public IViewerSelectionMenuViewModel SelectionMenu
+        {
+            get => _selectionMenu;
+            private set => SetProperty(ref _selectionMenu, value);
+        }
+
+        /// <summary>
         /// The bar of the search result the reader went to; null while none is shown.
         /// </summary>
         public IViewerSearchResultsViewModel SearchResults
@@ -336,6 +346,7 @@ namespace Ralmetra.Viewer
             menu.NavigationRequestStream.Subscribe(OnMenuNavigation);
             menu.RequestJumpToSearchResultStream.Subscribe(ShowSearchResult);
             Menu = menu;
+            SelectionMenu = new ViewerSelectionMenuViewModel(this, LocalEbookId.ValueOrFailure(), _textFragmentService, _container);
 
             var openPosition = ebook.FlatMap(e => e.OpenPosition).Map(EpubPosition.decodePosition);
             await openPosition.Match(
@@ -533,7 +544,8 @@ namespace Ralmetra.Viewer
 
         /// <summary>
         /// The page reports the file position of its first visible word as {"fp": n} and a
-        /// selection as {"selection": true|false}.
+        /// selection as {"selection": true|false} (a selection made with its text, position and
+        /// corners, as ViewerJavaScriptMessage reads them, for the selection popup).
         /// </summary>
         public void ProcessJavaScriptMessage(string message)
         {
@@ -545,6 +557,11 @@ namespace Ralmetra.Viewer
 
             if (json.TryGetValue("selection", out var selection))
             {
+                if (selection.Value<bool>())
+                {
+                    SelectionMenu?.UpdateSelection(ViewerJavaScriptMessage.FromJson(json));
+                }
+
                 HasSelection = selection.Value<bool>();
             }
         }
@@ -653,6 +670,7 @@ namespace Ralmetra.Viewer
             _fontSettings.PropertyChanged -= OnFontChanged;
             _toc.MatchSome(toc => toc.Dispose());
             _menu?.Dispose();
+            _selectionMenu?.Dispose();
             EpubContentService.MatchSome(service => _ = service.Clear());
             EpubContainer.MatchSome(container => container.Dispose());
         }

@@ -115,4 +115,26 @@ public class ReaderMenuTests
         page.Dispose();
         viewer.Destroy();
     }
+
+    [Test]
+    public async Task QuoteColorPickedInTheSelectionMenu_SavesTheSelectionAsAQuoteOfThatColor()
+    {
+        var viewer = await ImportAndRead(ReaderTests.WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>")));
+        var page = new ViewerView { BindingContext = viewer };
+        var html = viewer.CurrentChapter.ValueOrFailure().SourceChapter.GetRawContent();
+        var fp = System.Text.Encoding.UTF8.GetByteCount(html[..html.IndexOf("Ala", StringComparison.Ordinal)]);
+
+        viewer.ProcessJavaScriptMessage($"{{\"selection\":true,\"selectionText\":\"Ala ma kota.\",\"selectionFp\":{fp},\"startX\":20,\"startY\":100,\"endX\":120,\"endY\":120}}");
+        var menu = page.GetVisualTreeDescendants().OfType<ViewerSelectionMenuView>().Single();
+        Assert.IsTrue(menu.IsVisible);
+        page.GetVisualTreeDescendants().OfType<QuoteColorButton>().Single(b => b.Color == Constants.Colors.RedQuoteColor).Tap();
+
+        var quotes = IoCContainer.Instance.Resolve<Ralmetra.Viewer.Toc.IQuoteListViewModel, Guid>(viewer.LocalEbookId.ValueOrFailure());
+        quotes.Init();
+        var quote = quotes.Items.Single();
+        Assert.AreEqual(("Ala ma kota.", Constants.Colors.RedQuoteColor.ToArgbHex()), (quote.Content, quote.Color.ToArgbHex()));
+        Assert.IsFalse(((IViewerSelectionMenuViewModel)menu.BindingContext).CanSaveQuote);
+        page.Dispose();
+        viewer.Destroy();
+    }
 }
