@@ -95,18 +95,14 @@ namespace Ralmetra.Viewer
             UpdateMargin();
         }
 
-        private void UpdateMargin()
-        {
-            if (!_selection.SelectionStartX.HasValue || !_selection.SelectionStartY.HasValue)
+        private void UpdateMargin() =>
+            _selection.GetSelectionCoords().MatchSome(coords =>
             {
-                return;
-            }
-
-            var left = Math.Max(0, Math.Min(_selection.SelectionStartX.Value, _viewer.PageWidth - _popupSize.Width));
-            var above = _selection.SelectionStartY.Value - _popupSize.Height - Gap;
-            var top = above >= 0 ? above : Math.Min((_selection.SelectionEndY ?? _selection.SelectionStartY.Value) + Gap, _viewer.PageHeight - _popupSize.Height);
-            Margin = new Thickness(left, Math.Max(0, top), 0, 0);
-        }
+                var left = Math.Max(0, Math.Min(coords.start.X, _viewer.PageWidth - _popupSize.Width));
+                var above = coords.start.Y - _popupSize.Height - Gap;
+                var top = above >= 0 ? above : Math.Min(coords.end.Y + Gap, _viewer.PageHeight - _popupSize.Height);
+                Margin = new Thickness(left, Math.Max(0, top), 0, 0);
+            });
 
         private void PickColor(Color color)
         {

@@ -127,6 +127,8 @@ public class ReaderMenuTests
         viewer.ProcessJavaScriptMessage($"{{\"selection\":true,\"selectionText\":\"Ala ma kota.\",\"selectionFp\":{fp},\"startX\":20,\"startY\":100,\"endX\":120,\"endY\":120}}");
         var menu = page.GetVisualTreeDescendants().OfType<ViewerSelectionMenuView>().Single();
         Assert.IsTrue(menu.IsVisible);
+        // The popup (50 high) stands 8 above the selection's start, at its left.
+        Assert.AreEqual(new Thickness(20, 42, 0, 0), menu.Margin);
         page.GetVisualTreeDescendants().OfType<QuoteColorButton>().Single(b => b.Color == Constants.Colors.RedQuoteColor).Tap();
 
         var quotes = IoCContainer.Instance.Resolve<Ralmetra.Viewer.Toc.IQuoteListViewModel, Guid>(viewer.LocalEbookId.ValueOrFailure());
