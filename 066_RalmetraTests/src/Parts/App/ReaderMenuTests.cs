@@ -27,6 +27,7 @@ public class ReaderMenuTests
 {
     private static readonly Mobile.Db.DataAccess.IRealmConfig Database = new FakeRealmConfig();
     private string _folder;
+    private Realms.Realm _openDatabase;
 
     /// <summary>As ReaderTests' head: the files in the test's folder, the book's files copied.</summary>
     private sealed class AndroidHead : IPlatformInitializer
@@ -70,10 +71,17 @@ public class ReaderMenuTests
         ConfigIniter.InitConfig(realmFactory, IoCContainer.Instance.Resolve<IPlatformInfo>());
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((Mobile.Db.Settings.Models.IAppConfig config) =>
             ((Mobile.Db.Settings.Models.IImportAppConfig)config).RestoreDefault(IoCContainer.Instance.Resolve<IPlatformInfo>()));
+        // The test's database lives in memory while a realm of it is open (the app's realm holder
+        // may hold one of another test's database).
+        _openDatabase = realmFactory.GetInstance();
     }
 
     [TearDown]
-    public void TearDown() => Directory.Delete(_folder, true);
+    public void TearDown()
+    {
+        _openDatabase.Dispose();
+        Directory.Delete(_folder, true);
+    }
 
     private async Task<ViewerViewModel> ImportAndRead(string path)
     {
