@@ -9,7 +9,6 @@ using Ralmetra.Mobile.UI;
 using Ralmetra.Epub;
 using Ralmetra.Viewer.Menu;
 using Ralmetra.Viewer.Search;
-using Button = Microsoft.Maui.Controls.Button;
 using Label = Microsoft.Maui.Controls.Label;
 
 namespace Ralmetra.Viewer
