@@ -94,6 +94,18 @@ namespace Ralmetra.Viewer
         bool IsRatingViewShown { get; }
         ISampleModel SampleModel { get; }
         bool IsSearchResultLayoutVisible { get; }
+        /// <summary>
+        /// The reader's menu of the open book; null until the book is open.
+        /// </summary>
+        Menu.IViewerMenuViewModel Menu { get; }
+        /// <summary>
+        /// The bar of the search result shown; null while none is.
+        /// </summary>
+        Search.IViewerSearchResultsViewModel SearchResults { get; }
+        /// <summary>
+        /// The popup over the selected text; null until the book is open.
+        /// </summary>
+        IViewerSelectionMenuViewModel SelectionMenu { get; }
         ICommand OnHideTocFinishedCommand { get; }
         Option<string> AvailableAudioIcon { get; }
     }
