@@ -248,6 +248,8 @@ namespace Ralmetra
             container.RegisterType<Shelf.Kindle.CheckConnection.ICheckConnectionViewModel>(() => new Shelf.Kindle.CheckConnection.CheckConnectionViewModel(container));
             container.RegisterType<Shelf.Kindle.AddKindleDevice.IAddKindleDeviceViewModel>(() => new Shelf.Kindle.AddKindleDevice.AddKindleDeviceViewModel());
             container.RegisterType<Shelf.Kindle.IConfigureKindleViewModel>(() => new Shelf.Kindle.ConfigureKindleViewModel(container));
+            container.RegisterType<Page>(() => new Shelf.Kindle.ConfigureKindleView(container.Resolve<Shelf.Kindle.IConfigureKindleViewModel>()), Constants.Views.ConfigureKindleView);
+            container.RegisterType<Page>(() => new Shelf.KindleInformation.KindleShelfInformationView(new Shelf.KindleInformation.KindleShelfInformationViewModel()), Constants.Views.KindleShelfInformationView);
             container.RegisterType<Shelf.KindleFilters.IKindleFilterChipModel, Shelf.KindleFilters.KindleFilterChipModel>();
             var kindleChipModelFactory = new System.Lazy<Shelf.KindleFilters.KindleFiltersChipModelFactory>(() => new Shelf.KindleFilters.KindleFiltersChipModelFactory());
             container.RegisterType<Shelf.KindleFilters.IKindleFiltersChipModelFactory>(() => kindleChipModelFactory.Value);

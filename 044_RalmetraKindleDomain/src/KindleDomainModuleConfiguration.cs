@@ -37,6 +37,9 @@ namespace Ralmetra.Kindle.Domain
             container
                 .RegisterType<IKindleActivationWorkflow>(() => SingletonFactory.Instance<KindleActivationWorkflow>());
 
+            container
+                .RegisterType<IKindleTrashWorkflow>(() => new KindleTrashWorkflow(IoCContainer.Instance));
+
         }
     }
 }

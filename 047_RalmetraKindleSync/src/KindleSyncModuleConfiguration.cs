@@ -2,8 +2,12 @@ using System;
 using Daltevan.DownloadManager;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Kindle.Sync.Connection;
+using Ralmetra.Kindle.Sync.Download.Cover;
 using Ralmetra.Kindle.Sync.Download.Publication;
 using Ralmetra.Kindle.Sync.Mobi;
+using Ralmetra.Kindle.Sync.Publications;
+using Ralmetra.Kindle.Sync.Shelves;
+using Ralmetra.Kindle.Sync.Stats;
 using Ralmetra.Kindle.Sync.Transfer;
 using Ralmetra.Mobile.IoC;
 
@@ -34,6 +38,11 @@ namespace Ralmetra.Kindle.Sync
             container.RegisterType<IKindleConnectionLoginHandler>(SingletonFactory.Instance<KindleConnectionLoginHandler>);
             container.RegisterType<IKindlePublicationDownloadService>(SingletonFactory.Instance<KindlePublicationDownloadService>);
             container.RegisterType<IKindlePublicationDownloadManager>(SingletonFactory.Instance<KindlePublicationDownloadManager>);
+            // One sync manager (it runs one sync at a time) and one cover queue per container.
+            var syncManager = new Lazy<KindleSyncManager>(() => new KindleSyncManager(container));
+            container.RegisterType<IKindleSyncManager>(() => syncManager.Value);
+            var coverDownloadService = new Lazy<KindleCoverDownloadService>(() => new KindleCoverDownloadService(container));
+            container.RegisterType<IKindleCoverDownloadService>(() => coverDownloadService.Value);
 
             // These are registered by type, so each resolve may yield a new instance.
             container.RegisterType<IKindleSyncContentFilterService, KindleSyncContentFilterService>();
@@ -41,6 +50,9 @@ namespace Ralmetra.Kindle.Sync
 
             container.RegisterType<IKindlePublicationTransferService, KindlePublicationTransferService>();
             container.RegisterType<IMobiHeaderReader, MobiHeaderReader>();
+            container.RegisterType<IKindlePublicationSyncService, KindlePublicationSyncService>();
+            container.RegisterType<IKindleTrashSyncService, KindleTrashSyncService>();
+            container.RegisterType<IKindleReadingStatsService, KindleReadingStatsService>();
         }
     }
 }

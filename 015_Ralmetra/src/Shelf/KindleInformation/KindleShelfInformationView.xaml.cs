@@ -21,6 +21,10 @@ public partial class KindleShelfInformationView
         UpdateBackgroundColor();
 
         BindingContext = kindleShelfInformationViewModel;
+
+        // The close request (close button, back key, the Kindle detached) closes this popup.
+        EventsHub.EventsStream<Events.UiEvents.KindleShelfInformationCloseRequested>().Take(1).ObserveOnUI().Subscribe(_ =>
+            Mobile.IoC.IoCContainer.Instance.Resolve<Navigation.IAppNavigationService>().ClosePopup(Constants.Views.KindleShelfInformationView).Subscribe(_ => { }, _ => { }));
     }
 
     private void UpdateBackgroundColor()
@@ -40,6 +44,15 @@ public partial class KindleShelfInformationView
         }
     }
 
+    /// <summary>
+    /// The system's bottom inset as the container's bottom padding, its other padding kept.
+    /// </summary>
+    private void UpdateContainerBottomPadding(Layout container)
+    {
+        var padding = container.Padding;
+        container.Padding = new Microsoft.Maui.Thickness(padding.Left, padding.Top, padding.Right, SystemPadding.Bottom);
+    }
+
     protected override void OnAppearing()
     {
         base.OnAppearing();
@@ -47,7 +60,7 @@ public partial class KindleShelfInformationView
         // Reassigning the SerialDisposable disposes any earlier theme subscription, so repeated
         // appearances never stack handlers.
         _appThemeSubscription.Disposable = EventsHub
-            .EventsStream<AppTheme>()
+            .EventsStream<Microsoft.Maui.ApplicationModel.AppTheme>()
             .RunInUIObserveOnUI()
             .Subscribe(_ => UpdateBackgroundColor());
     }
