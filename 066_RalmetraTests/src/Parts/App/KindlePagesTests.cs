@@ -35,8 +35,19 @@ public class KindlePagesTests
     [SetUp]
     public void SetUp() => _app.SetUp();
 
+    /// <summary>
+    /// The Kindle database outlives the app's process here: what a test paired or stored goes.
+    /// </summary>
     [TearDown]
-    public void TearDown() => _app.TearDown();
+    public void TearDown()
+    {
+        IoCContainer.Instance.Resolve<IKindleRealmFactory>().WithRealm(realm => realm.Write(() =>
+        {
+            realm.RemoveAll<KindlePublication>();
+            realm.RemoveAll<Ralmetra.Kindle.Db.Settings.Models.KindleConfig>();
+        }));
+        _app.TearDown();
+    }
 
     private static void Tap(Element page, string name)
     {
@@ -49,6 +60,10 @@ public class KindlePagesTests
     {
         // The head's dialogs (DroidContainerIniter registers them).
         IoCContainer.Instance.RegisterConstant<IRalmetraDialogService>(Ralmetra.Droid.Dialogs.DroidDialogService.Instance);
+        // The Kindle connections of this app (047 keeps its factory once per process, bound to the
+        // first container that asks for it).
+        var container = IoCContainer.Instance;
+        container.RegisterType<Ralmetra.Kindle.Sync.Connection.IKindleConnectionFactory>(() => new Ralmetra.Kindle.Sync.Connection.KindleConnectionFactory(container));
         IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
             config.SaveSignUpConfig("jan", "secret", 7, Core.Comm.Domain.PLAY, Option.None<string>()));
@@ -66,6 +81,19 @@ public class KindlePagesTests
         var settings = IoCContainer.Instance.Resolve<IKindleSettingsReader>();
         Assert.AreEqual(SerialNumber, settings.GetSettings(config => config.SerialNumber).ValueOr(string.Empty));
         Assert.IsTrue(settings.GetSettings(config => config.DeviceId).Exists(id => id > 0));
+        Assert.IsEmpty(MopupService.Instance.PopupStack);
+    }
+
+    [Test]
+    public void KindleShelfInformation_OpensAsAPopup_AndItsCloseButtonClosesIt()
+    {
+        IoCContainer.Instance.RegisterConstant<IRalmetraDialogService>(Ralmetra.Droid.Dialogs.DroidDialogService.Instance);
+        IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
+
+        IoCContainer.Instance.Resolve<IRalmetraDialogService>().ShowKindleShelfInformation().Subscribe();
+        var information = (Ralmetra.Shelf.KindleInformation.KindleShelfInformationView)MopupService.Instance.PopupStack.Single();
+        ((Ralmetra.Shelf.KindleInformation.IKindleShelfInformationViewModel)information.BindingContext).CloseCommand.Execute(null);
+
         Assert.IsEmpty(MopupService.Instance.PopupStack);
     }
 
