@@ -71,6 +71,8 @@ public class KindlePagesTests
         IoCContainer.Instance.Resolve<IRalmetraDialogService>().ShowConfigureKindle(new NavigationParameters()).Subscribe();
         var wizard = (ConfigureKindleView)MopupService.Instance.PopupStack.Single();
         var steps = (ParallaxView)wizard.FindByName("Steps");
+        Assert.IsInstanceOf<ActionButtonInfo>(((Ralmetra.Shelf.Kindle.AddKindleDevice.AddKindleDeviceView)steps.Children[(int)KindleSubMenuKind.AddDevice])
+            .FindByName<SimpleButton>("AddDeviceButton").CommandParameter);
         Tap((PickDirectoryView)steps.Children[(int)KindleSubMenuKind.PickDirectory], "PickButton");
         var serialNumberStep = (SerialNumberView)steps.Children[(int)KindleSubMenuKind.SerialNumber];
         Assert.IsTrue(serialNumberStep.IsVisible);
@@ -103,6 +105,8 @@ public class KindlePagesTests
         // The head's cover converter and HTTP handlers (DroidContainerIniter registers them).
         IoCContainer.Instance.RegisterConstant<IKindleCoverConverter>(new Ralmetra.Droid.DroidCoverConverter());
         IoCContainer.Instance.RegisterConstant<Ralmetra.Kindle.Common.IKindleHttpHandlerFactory>(new Ralmetra.Droid.Native.DroidHttpHandlerFactory());
+        // This app's own file service (043 keeps its one once per process, with the first app's folder).
+        IoCContainer.Instance.RegisterConstant<IKindlePublicationFileService>(new KindlePublicationFileService());
         IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
         using var web = new LocalHttpServer(_ => (200, "cover image"));
         var realmFactory = IoCContainer.Instance.Resolve<IKindleRealmFactory>();
