@@ -37,4 +37,14 @@ public class RalmetraPopupPage : PopupPage
         get => (bool)GetValue(EnableKeyboardLayoutObservationProperty);
         set => SetValue(EnableKeyboardLayoutObservationProperty, value);
     }
+
+    /// <summary>
+    /// The page pads itself on the left, top and right only (SystemPaddingSides), so the system's
+    /// bottom padding goes to the container at the page's bottom.
+    /// </summary>
+    protected void UpdateContainerBottomPadding(Layout container)
+    {
+        var padding = container.Padding;
+        container.Padding = new Microsoft.Maui.Thickness(padding.Left, padding.Top, padding.Right, SystemPadding.Bottom);
+    }
 }

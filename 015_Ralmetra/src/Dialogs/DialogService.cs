@@ -100,10 +100,12 @@ public abstract class DialogService : IRalmetraDialogService, ISnackBarService
         ShowSheet(ViewNames.KindleShelfFiltersView, new NavigationParameters(), Observable.Empty<Unit>());
 
     public IObservable<Unit> ShowKindleShelfInformation() =>
-        ShowSheet(ViewNames.KindleShelfInformationView, new NavigationParameters(), Observable.Empty<Unit>());
+        ShowSheet(ViewNames.KindleShelfInformationView, new NavigationParameters(),
+            EventsHub.EventsStream<Events.UiEvents.KindleShelfInformationCloseRequested>().Select(_ => Unit.Default));
 
     public IObservable<Unit> ShowConfigureKindle(NavigationParameters navigationParameters) =>
-        ShowSheet(ViewNames.ConfigureKindleView, navigationParameters, Observable.Empty<Unit>());
+        ShowSheet(ViewNames.ConfigureKindleView, navigationParameters,
+            EventsHub.EventsStream<Events.Shelf.KindleEvents.ConfigureKindleCloseRequested>().Select(_ => Unit.Default));
 
     public IObservable<Option<Mobile.Common.Data.PresentationMode>> ShowChoosePresentationMode(ChoosePresentationMode data) =>
         Open(ViewNames.ChoosePresentationModeView, new NavigationParameters { { "ChoosePresentationMode", data } },

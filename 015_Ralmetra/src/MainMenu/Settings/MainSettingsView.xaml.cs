@@ -111,16 +111,6 @@ public partial class MainSettingsView : RalmetraPopupPage
         UpdateSafeAreaInsets();
     }
 
-    /// <summary>
-    /// The page pads itself on the left, top and right only (SystemPaddingSides), so the system's
-    /// bottom padding goes to the container at the page's bottom.
-    /// </summary>
-    private void UpdateContainerBottomPadding(Layout container)
-    {
-        var padding = container.Padding;
-        container.Padding = new Thickness(padding.Left, padding.Top, padding.Right, SystemPadding.Bottom);
-    }
-
     private void UpdateSafeAreaInsets()
     {
         if (DeviceInfo.Platform != DevicePlatform.iOS)

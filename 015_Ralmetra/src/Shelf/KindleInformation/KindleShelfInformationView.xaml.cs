@@ -21,10 +21,6 @@ public partial class KindleShelfInformationView
         UpdateBackgroundColor();
 
         BindingContext = kindleShelfInformationViewModel;
-
-        // The close request (close button, back key, the Kindle detached) closes this popup.
-        EventsHub.EventsStream<Events.UiEvents.KindleShelfInformationCloseRequested>().Take(1).ObserveOnUI().Subscribe(_ =>
-            Mobile.IoC.IoCContainer.Instance.Resolve<Navigation.IAppNavigationService>().ClosePopup(Constants.Views.KindleShelfInformationView).Subscribe(_ => { }, _ => { }));
     }
 
     private void UpdateBackgroundColor()
@@ -42,15 +38,6 @@ public partial class KindleShelfInformationView
         {
             UpdateContainerBottomPadding(ContentGrid);
         }
-    }
-
-    /// <summary>
-    /// The system's bottom inset as the container's bottom padding, its other padding kept.
-    /// </summary>
-    private void UpdateContainerBottomPadding(Layout container)
-    {
-        var padding = container.Padding;
-        container.Padding = new Microsoft.Maui.Thickness(padding.Left, padding.Top, padding.Right, SystemPadding.Bottom);
     }
 
     protected override void OnAppearing()
