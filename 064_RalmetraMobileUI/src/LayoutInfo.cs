@@ -71,6 +71,8 @@ public class LayoutInfo : ILayoutInfo
     /// The widest cover the app draws, the player's, spans the screen but the side space, in
     /// pixels: the server is asked for covers that wide and larger ones are scaled down to it.
     /// </summary>
+    public double CoverMaxWidth => ScreenWidth - 2 * _dashboardPanelSideSpace;
+
     public int CoverMaxWidthPx => Pixels(ScreenWidth - 2 * _dashboardPanelSideSpace);
 
     public int PlaybackCoverWidthPx => CoverMaxWidthPx;

@@ -182,6 +182,7 @@ namespace Ralmetra.Mobile.Db.DataAccess
                   typeof(PublicationKey),
                   typeof(PublicationRemovalData),
                   typeof(SynchrobookFormats),
+                  typeof(PresentationFormat),
                   typeof(PersonalizedPublication),
                   typeof(PersonalizedPublicationList),
                   typeof(ExternalAccount),

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications.Models;
+using Optional;
 
 namespace Ralmetra.Mobile.Db.Publications
 {
@@ -42,5 +43,10 @@ namespace Ralmetra.Mobile.Db.Publications
         void UpdateAudiobookProgress(Guid audiobookId, long position);
         void StorePublication(IPublication publication);
         void StorePublicationContent(IPublicationContent content);
+        /// <summary>
+        /// Keeps the mode chosen for a title not yet on the device, under its ebook and audiobook
+        /// remote ids; a second choice for the same ids replaces the first.
+        /// </summary>
+        void StoreFormOfPresentation(PresentationMode mode, Option<long> ebookId, Option<long> audioId);
     }
 }

@@ -4,6 +4,7 @@ using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
 using Ralmetra.Core.Comm.Packets.Responses;
 using Ralmetra.Core.Epub;
 using Ralmetra.Core.Utils.Client.Extensions;
+using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Mobile.Db.Audio.Models;
 using Ralmetra.Mobile.Db.DataAccess;
@@ -314,6 +315,23 @@ namespace Ralmetra.Mobile.Db.Publications
                                           Realm.All<Publication>()
                                                .Where(x => x.IsLocalOnly == false
                                                         && x.LastTrashedChangedValue != null));
+
+        public void StoreFormOfPresentation(PresentationMode mode, Option<long> ebookId, Option<long> audioId)
+        {
+            var ebookRemoteId = ebookId.ValueOr(PresentationFormat.NoId);
+            var audioRemoteId = audioId.ValueOr(PresentationFormat.NoId);
+            Write(() =>
+            {
+                var format = Realm.All<PresentationFormat>()
+                    .FirstOrDefault(f => f.EbookRemoteIdValue == ebookRemoteId && f.AudioRemoteIdValue == audioRemoteId);
+                if (format == null)
+                {
+                    format = Realm.Add(new PresentationFormat { EbookRemoteIdValue = ebookRemoteId, AudioRemoteIdValue = audioRemoteId });
+                }
+
+                format.PresentationModeValue = (int)mode;
+            });
+        }
 
         public void RestoreFromTrash(IPublication publication)
         {

@@ -97,7 +97,7 @@ namespace Ralmetra.Mobile.Domain.Publications
         /// </summary>
         private static Option<IPublication> PrepareOpenInAvailablePresentationMode(IEbook ebook, IUnlimitedInfo unlimitedInfo)
         {
-            var requestedPresentationMode = ((IPublication)ebook).PresentationMode.ValueOr(PresentationMode.Ebook);
+            var requestedPresentationMode = ((IPublication)ebook).PresentationMode;
             var canReadEbookInRetailMode = !((IPublication)ebook).IsUnlimited;
 
             return ebook.LinkedAudiobook.Match(audioVersion =>
@@ -259,7 +259,7 @@ namespace Ralmetra.Mobile.Domain.Publications
             var canOpen = openNotDownloadedContent ? Option.Some<Unit, Exception>(Unit.Default) : _fileService.CheckEpubIsAccessible(ebook);
             canOpen.Match(_ =>
                 {
-                    if (ebook.PresentationMode.ValueOr(PresentationMode.Ebook) == PresentationMode.Audio)
+                    if (ebook.PresentationMode == PresentationMode.Audio)
                     {
                         // If the linked audiobook is trashed, the player cannot be used, so the
                         // ebook falls back to the reader.
@@ -290,7 +290,7 @@ namespace Ralmetra.Mobile.Domain.Publications
             if (publication.IsEbook)
             {
                 // A mode outside Ebook and Audio navigates nowhere.
-                switch (publication.PresentationMode.ValueOr(PresentationMode.Ebook))
+                switch (publication.PresentationMode)
                 {
                     case PresentationMode.Ebook:
                         NavigateToReader((IEbook)publication);
@@ -369,7 +369,7 @@ namespace Ralmetra.Mobile.Domain.Publications
             {
                 // This only downgrades an unlimited audio mode to the reader when audio access is
                 // missing. It does not block opening.
-                if (publication.PresentationMode.ValueOr(PresentationMode.Ebook) == PresentationMode.Audio &&
+                if (publication.PresentationMode == PresentationMode.Audio &&
                     !unlimitedInfo.CanAccessAudio && !unlimitedInfo.CanAccessSingleAudiobook)
                 {
                     var ebook = (IEbook)publication;
@@ -415,7 +415,7 @@ namespace Ralmetra.Mobile.Domain.Publications
             // CanUserOpenPublication.
             if (publication.IsEbook && !publication.IsUnlimited)
             {
-                if (publication.PresentationMode.ValueOr(PresentationMode.Ebook) == PresentationMode.Audio)
+                if (publication.PresentationMode == PresentationMode.Audio)
                 {
                     var userInfo = unlimitedInfo;
                     var ebook = (IEbook)publication;

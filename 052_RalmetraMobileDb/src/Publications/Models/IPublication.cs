@@ -169,6 +169,11 @@ namespace Ralmetra.Mobile.Db.Publications.Models
 
         void UpdateLastAccess(Option<DateTimeOffset> lastAccessOrNone);
 
+        /// <summary>
+        /// Stores how the publication opens (reader or player), in its own write transaction.
+        /// </summary>
+        void UpdatePresentationMode(PresentationMode mode);
+
         void UpdateLastAccessPosition(Option<long> positionOrNone);
 
         void UpdateMeta(BookSync sync);

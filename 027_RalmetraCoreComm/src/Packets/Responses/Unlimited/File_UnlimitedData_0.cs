@@ -72,6 +72,8 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
         Ok = OK,
         NoError = OK,
         DailyActionLimit = DEVICE_COUNT,
+        // Spelling the mobile app's open workflow (055) uses.
+        DeviceLimitReached = DEVICE_COUNT,
         // An error the current server does not name.
         Unknown = -1,
     }
