@@ -1,4 +1,5 @@
 using Microsoft.Maui.Controls;
+using Optional;
 using Optional.Unsafe;
 using Prism.Navigation;
 using Ralmetra.Mobile.Common.Data;
@@ -94,5 +95,42 @@ public class PresentationModeTests
         var unlimitedInfo = realmFactory.UseRepository((IUnlimitedInfoRepository unlimited) => unlimited.GetCurrent());
         Assert.IsTrue(workflow.TryOpen(stored, unlimitedInfo, true));
         Assert.AreEqual("player", workflow.Opened);
+    }
+}
+
+/// <summary>
+/// The mode chosen for a title not yet on the device, kept over a Realm database.
+/// </summary>
+public class PresentationFormatTests
+{
+    [Test]
+    public void StoreFormOfPresentation_KeepsOneRecordPerPairOfIds_WithTheLastChoice()
+    {
+        var config = new Realms.RealmConfiguration(Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.realm"));
+        IoCContainer.ConfigureContainer(new Ralmetra.Mobile.IoC.DryIoc.DryIocAdapter());
+        Ralmetra.Mobile.Db.MobileDbModuleConfiguration.ConfigureContainer(IoCContainer.Instance);
+        IoCContainer.Instance.RegisterConstant(Mock.Of<IPublicationFileService>());
+        var realms = RealmFactory.Create(Mock.Of<IRealmConfig>(c => c.RealmConfiguration == config));
+        try
+        {
+            realms.UseRepository((IPublicationWriteRepository publications) =>
+            {
+                publications.StoreFormOfPresentation(Ralmetra.Mobile.Common.Data.PresentationMode.Audio, Option.Some(10L), Option.Some(11L));
+                publications.StoreFormOfPresentation(Ralmetra.Mobile.Common.Data.PresentationMode.Ebook, Option.Some(10L), Option.Some(11L));
+                publications.StoreFormOfPresentation(Ralmetra.Mobile.Common.Data.PresentationMode.Audio, Option.None<long>(), Option.Some(11L));
+            });
+
+            var formats = realms.WithRealm(realm => realm.All<PresentationFormat>().ToList()
+                .Select(f => (f.EbookRemoteId, f.AudioRemoteId, f.PresentationMode)).ToList());
+            CollectionAssert.AreEquivalent(new[]
+            {
+                (Option.Some(10L), Option.Some(11L), Option.Some(Ralmetra.Mobile.Common.Data.PresentationMode.Ebook)),
+                (Option.None<long>(), Option.Some(11L), Option.Some(Ralmetra.Mobile.Common.Data.PresentationMode.Audio)),
+            }, formats);
+        }
+        finally
+        {
+            Realms.Realm.DeleteRealm(config);
+        }
     }
 }
