@@ -6,13 +6,15 @@ using Ralmetra.Mobile.Localization;
 namespace Ralmetra.Tests.Parts.App;
 
 /// <summary>
-/// The legal information page, opened from the menu of the app set up as in MenuPagesTests.
+/// The legal information page, opened from the menu of the app set up as in MenuTests, a user signed in.
 /// </summary>
-public partial class MenuPagesTests
+public partial class MenuTests
 {
     [Test]
     public void LegalInformationFromTheMenu_OpensOverIt_AndShowsTheRegulationsInTheWebView()
     {
+        SignIn();
+        _app.NavigateToInitialPage();
         var menu = ShowMenu();
 
         Click(menu, StringResources.LegalInformation);

@@ -32,6 +32,7 @@ using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.Sync.Connection;
 using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.Mobile.UI;
+using Ralmetra.Sharing;
 using Ralmetra.Theme;
 using Ralmetra.ViewModels.OnBoarding;
 using Ralmetra.Views;
@@ -45,11 +46,13 @@ namespace Ralmetra.Tests.Parts.App;
 /// other issues bring (the tabs controller, the user manager, the connection and country
 /// services) are mocks registered as the head would register them.
 /// </summary>
-public class MenuTests
+public partial class MenuTests
 {
     private Ralmetra.App _app;
     private readonly Mock<ICountryService> _countryService = new();
     private readonly Mock<IConnectionFactory> _connectionFactory = new();
+    private readonly Mock<IClipboardService> _clipboard = new();
+    private readonly Mock<IExternalEmailService> _email = new();
 
     /// <summary>
     /// The Android head's part: the platform, the database, its dialog service (toasts and snack
@@ -65,6 +68,9 @@ public class MenuTests
         {
             base.RegisterTypes(containerRegistry);
             var container = IoCContainer.Instance;
+            container.RegisterConstant(_tests._clipboard.Object);
+            container.RegisterConstant(Mock.Of<IShareService>());
+            container.RegisterConstant(_tests._email.Object);
             var dialogs = new HeadDialogService();
             container.RegisterConstant<IDialogService>(dialogs);
             container.RegisterConstant<IRalmetraDialogService>(dialogs);
@@ -111,6 +117,8 @@ public class MenuTests
     {
         _countryService.Reset();
         _connectionFactory.Reset();
+        _clipboard.Reset();
+        _email.Reset();
         _folder = Directory.CreateTempSubdirectory("menu-books").FullName;
         _server = new BookServer(LocalHttpServer.FreePort(), _folder, "jan", "secret");
         Start(_server);

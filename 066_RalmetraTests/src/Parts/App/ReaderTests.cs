@@ -26,10 +26,11 @@ namespace Ralmetra.Tests.Parts.App;
 /// The e-book reader in the app as the Android head starts it (container, App, database): an EPUB
 /// written by the test is opened and read through the app's own reader services.
 /// </summary>
-public class ReaderTests
+public partial class ReaderTests
 {
     private static readonly Mobile.Db.DataAccess.IRealmConfig Database = new FakeRealmConfig();
     private string _folder;
+    private Realms.Realm _openDatabase;
 
     private sealed class AndroidHead : IPlatformInitializer
     {
@@ -55,6 +56,9 @@ public class ReaderTests
             // As DroidContainerIniter: the previews' files; the drawing of a font preview is Android's.
             container.RegisterType<Mobile.Db.Font.IFontFileService>(() => new Mobile.Db.Font.FontFileService(container));
             container.RegisterConstant(Mock.Of<Ralmetra.Viewer.Font.TTF.ITtfPreviewImageGenerator>());
+            // The reader's page (ReaderMenuTests.cs): its onboarding and the screen's size.
+            container.RegisterConstant(Mock.Of<Controls.OnBoarding.IOnBoardingService>());
+            container.RegisterConstant(Mock.Of<Mobile.UI.IScreenInfo>(s => s.ScaledSize == new Microsoft.Maui.Graphics.Size(400, 800)));
         }
     }
 
@@ -102,6 +106,9 @@ public class ReaderTests
         // The app's database is one per process: its config is set back to this platform's (documents in this test's folder).
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((Mobile.Db.Settings.Models.IAppConfig config) =>
             ((Mobile.Db.Settings.Models.IImportAppConfig)config).RestoreDefault(IoCContainer.Instance.Resolve<IPlatformInfo>()));
+        // The test's database lives in memory while a realm of it is open (the app's realm holder
+        // may hold one of another test's database).
+        _openDatabase = realmFactory.GetInstance();
     }
 
     /// <summary>
@@ -121,7 +128,11 @@ public class ReaderTests
     }
 
     [TearDown]
-    public void TearDown() => Directory.Delete(_folder, true);
+    public void TearDown()
+    {
+        _openDatabase.Dispose();
+        Directory.Delete(_folder, true);
+    }
 
     /// <summary>
     /// Imports the EPUB and opens it in the reader's view model as the viewer screen does.

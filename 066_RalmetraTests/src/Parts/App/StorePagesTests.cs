@@ -1,6 +1,4 @@
-using System.Net.Http;
 using System.Reactive.Linq;
-using System.Threading;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Optional;
@@ -17,13 +15,11 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Platform;
 using Ralmetra.Mobile.Sync;
-using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.PriceList;
 using Ralmetra.Search;
 using Ralmetra.Search.Items;
 using Ralmetra.Store;
 using Ralmetra.Sync;
-using Ralmetra.Tests.Parts.Books;
 using StubServer;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -41,15 +37,14 @@ public class StorePagesTests
     private Mock<ISearchClientFactory> _searchClients;
 
     /// <summary>
-    /// The Android head of the app start tests with its store navigation (the app distributed
-    /// outside the store), the search client at the stand-in, and the sync and user manager the
-    /// web pages ask for.
+    /// StoreSearchTests' search head with its store navigation (the app distributed outside the
+    /// store) and the sync the web pages ask for.
     /// </summary>
-    private class AndroidHead : AppStartTests.AndroidHead
+    private class AndroidHead : StoreSearchTests.SearchHead
     {
-        private readonly StorePagesTests _test;
-
-        public AndroidHead(StorePagesTests test) => _test = test;
+        public AndroidHead(StorePagesTests test) : base(test._searchClients.Object)
+        {
+        }
 
         public override void RegisterTypes(IContainerRegistry containerRegistry)
         {
@@ -58,25 +53,14 @@ public class StorePagesTests
             container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.PlatformVersion == "Android 14+"));
             container.RegisterType<IStoreNavigationService>(() => new Droid.Native.Store.DroidStoreNavigationService(
                 container.Resolve<Navigation.IAppNavigationService>(), container.Resolve<Ralmetra.Dialogs.IDialogService>()));
-            container.RegisterConstant(_test._searchClients.Object);
             container.RegisterConstant(Mock.Of<ISyncHandler>());
-            container.RegisterConstant(Mock.Of<IUserManager>(u => u.OperationInProgress == Observable.Return(false)
-                && u.LoginResultStream == Observable.Never<Option<SignInData, SingInError>>()));
         }
     }
 
     [SetUp]
     public void SetUp()
     {
-        _root = Directory.CreateTempSubdirectory("store-pages").FullName;
-        for (int i = 1; i <= 4; i++)
-        {
-            File.WriteAllBytes(Path.Combine(_root, $"book{i}.epub"), TestEpub.Create().ToArray());
-        }
-
-        _server = new BookServer(LocalHttpServer.FreePort(), _root, "jan", "secret");
-        _searchClients = new Mock<ISearchClientFactory>();
-        _searchClients.Setup(f => f.CreateSearchClient()).Returns(() => new SearchClient(new HttpClient(), $"http://127.0.0.1:{_server.Port}"));
+        (_root, _server, _searchClients) = StoreSearchTests.StandIn("store-pages");
         _app = AppStartTests.Start(_server, new AndroidHead(this));
         IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
@@ -90,19 +74,6 @@ public class StorePagesTests
     private Page Shown => _app.GetWindow(_app).Page is NavigationPage nav
         ? nav.Navigation.ModalStack.LastOrDefault() ?? nav.CurrentPage
         : null;
-
-    private static T WaitFor<T>(Func<T> read, Func<T, bool> done)
-    {
-        var until = DateTime.UtcNow.AddSeconds(10);
-        var value = read();
-        while (!done(value) && DateTime.UtcNow < until)
-        {
-            Thread.Sleep(20);
-            value = read();
-        }
-
-        return value;
-    }
 
     private static string Message(string type, string data) => $"{{\"type\":\"{type}\",\"data\":{data}}}";
 
@@ -134,13 +105,13 @@ public class StorePagesTests
         var catalogue = (ICatalogueViewModel)((ContentPage)main.Children[(int)MainScreenTab.Catalogue]).Content.BindingContext;
 
         catalogue.JavaScriptMessageReceivedCommand.Execute(Message("APPPROXY:OPEN_PAYMENT_PATH", "{\"url\":\"/cennik\"}"));
-        var priceList = WaitFor(() => Shown, page => page is PriceListView) as PriceListView;
+        var priceList = StoreSearchTests.WaitFor(() => Shown, page => page is PriceListView) as PriceListView;
         Assert.IsNotNull(priceList);
         Assert.AreEqual("true", ((IPriceListViewModel)priceList.BindingContext).UrlSource.Data[CataloguePostDataProvider.RedirectToPriceListKey]);
         Assert.AreSame(((IPriceListViewModel)priceList.BindingContext).UrlSource, priceList.WebView.Source);
         priceList.WebView.JavaScriptMessageReceivedCommand.Execute(Message("APPPROXY:OPEN_PAYMENT_PATH", "{\"url\":\"/pay/1\",\"title\":\"Pay\"}"));
 
-        var browser = WaitFor(() => Shown, page => page is BrowserView) as BrowserView;
+        var browser = StoreSearchTests.WaitFor(() => Shown, page => page is BrowserView) as BrowserView;
         Assert.IsNotNull(browser);
         StringAssert.EndsWith("/pay/1?appMode=true", ((UrlHybridWebViewSource)browser.WebView.Source).Url);
         Assert.AreEqual("Pay", ((IBrowserActionViewModel)browser.BindingContext).Title);
@@ -152,13 +123,13 @@ public class StorePagesTests
         var tab = (SearchTabView)IoCContainer.Instance.Resolve<View>(Constants.Views.SearchView);
 
         tab.PhraseEntry.Text = "book";
-        var rows = WaitFor(() => tab.ResultsList.ItemsSource?.Cast<ISearchItem>().ToList(), x => x?.Count > 0);
+        var rows = StoreSearchTests.WaitFor(() => tab.ResultsList.ItemsSource?.Cast<ISearchItem>().ToList(), x => x?.Count > 0);
         Assert.That(rows.OfType<ISearchResultRemoteBookItem>().Select(b => b.Title), Is.EqualTo(new[] { "Test Book", "Test Book", "Test Book" }));
         tab.ResultsList.SelectedItem = rows.OfType<ISearchResultSeeMoreRemoteItem>().Single();
 
         Assert.IsNull(tab.ResultsList.SelectedItem);
         Assert.IsTrue(tab.DetailsList.Parent is VisualElement { IsVisible: true });
-        var details = WaitFor(() => tab.DetailsList.ItemsSource.OfType<ISearchResultRemoteBookItem>().ToList(), x => x.Count > 0);
+        var details = StoreSearchTests.WaitFor(() => tab.DetailsList.ItemsSource.OfType<ISearchResultRemoteBookItem>().ToList(), x => x.Count > 0);
         Assert.AreEqual(4, details.Count);
     }
 }

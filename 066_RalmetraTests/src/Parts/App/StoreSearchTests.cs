@@ -3,6 +3,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading;
 using Microsoft.Maui.Controls;
+using Optional;
 using Prism;
 using Prism.Ioc;
 using Ralmetra.Browser;
@@ -19,6 +20,7 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Platform;
 using Ralmetra.Mobile.Sync;
+using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.Mobile.Tests.Utils;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Search;
@@ -47,21 +49,35 @@ public class StoreSearchTests
     private Mock<IDialogService> _dialogs;
 
     /// <summary>
-    /// The Android head of the app start tests, with the search client at the stand-in server, the
-    /// billing stand-in as the store service and a signed-out user manager.
+    /// The Android head of the app start tests with the search client at the stand-in server and a
+    /// signed-out user manager (no operation going on, no sign-in coming); StorePagesTests' head too.
     /// </summary>
-    private class AndroidHead : AppStartTests.AndroidHead
+    internal class SearchHead : AppStartTests.AndroidHead
+    {
+        private readonly ISearchClientFactory _searchClients;
+
+        public SearchHead(ISearchClientFactory searchClients) => _searchClients = searchClients;
+
+        public override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            base.RegisterTypes(containerRegistry);
+            IoCContainer.Instance.RegisterConstant(Mock.Of<IUserManager>(u => u.OperationInProgress == Observable.Return(false)
+                && u.LoginResultStream == Observable.Never<Option<SignInData, SingInError>>()));
+            IoCContainer.Instance.RegisterConstant(_searchClients);
+        }
+    }
+
+    /// <summary>The search head with the billing stand-in as the store service.</summary>
+    private class AndroidHead : SearchHead
     {
         private readonly StoreSearchTests _test;
 
-        public AndroidHead(StoreSearchTests test) => _test = test;
+        public AndroidHead(StoreSearchTests test) : base(test._searchClients.Object) => _test = test;
 
         public override void RegisterTypes(IContainerRegistry containerRegistry)
         {
             base.RegisterTypes(containerRegistry);
             var container = IoCContainer.Instance;
-            container.RegisterConstant(Mock.Of<IUserManager>(u => u.OperationInProgress == Observable.Return(false)));
-            container.RegisterConstant(_test._searchClients.Object);
             container.RegisterConstant(_test._tabs.Object);
             container.RegisterConstant<IStoreService>(_test._billing);
             container.RegisterConstant(_test._browser.Object);
@@ -69,19 +85,28 @@ public class StoreSearchTests
         }
     }
 
+    /// <summary>
+    /// The book service stand-in over four books in a new folder, and the search clients at it (the
+    /// stand-in answers the search at its root over plain HTTP).
+    /// </summary>
+    internal static (string Root, BookServer Server, Mock<ISearchClientFactory> SearchClients) StandIn(string folder)
+    {
+        var root = Directory.CreateTempSubdirectory(folder).FullName;
+        for (int i = 1; i <= 4; i++)
+        {
+            File.WriteAllBytes(Path.Combine(root, $"book{i}.epub"), TestEpub.Create().ToArray());
+        }
+
+        var server = new BookServer(LocalHttpServer.FreePort(), root, "jan", "secret");
+        var searchClients = new Mock<ISearchClientFactory>();
+        searchClients.Setup(f => f.CreateSearchClient()).Returns(() => new SearchClient(new HttpClient(), $"http://127.0.0.1:{server.Port}"));
+        return (root, server, searchClients);
+    }
+
     [SetUp]
     public void SetUp()
     {
-        _root = Directory.CreateTempSubdirectory("store-search").FullName;
-        for (int i = 1; i <= 4; i++)
-        {
-            File.WriteAllBytes(Path.Combine(_root, $"book{i}.epub"), TestEpub.Create().ToArray());
-        }
-
-        _server = new BookServer(LocalHttpServer.FreePort(), _root, "jan", "secret");
-        // The stand-in answers the search at its root over plain HTTP.
-        _searchClients = new Mock<ISearchClientFactory>();
-        _searchClients.Setup(f => f.CreateSearchClient()).Returns(() => new SearchClient(new HttpClient(), $"http://127.0.0.1:{_server.Port}"));
+        (_root, _server, _searchClients) = StandIn("store-search");
         _tabs = new Mock<IMainScreenTabsController>();
         _browser = new Mock<IBrowserActionViewModel>();
         _dialogs = new Mock<IDialogService>();
@@ -97,7 +122,7 @@ public class StoreSearchTests
     [TearDown]
     public void TearDown() => AppStartTests.Stop(_server, _root);
 
-    private static T WaitFor<T>(Func<T> read, Func<T, bool> done)
+    internal static T WaitFor<T>(Func<T> read, Func<T, bool> done)
     {
         var until = DateTime.UtcNow.AddSeconds(10);
         var value = read();
