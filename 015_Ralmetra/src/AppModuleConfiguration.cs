@@ -232,6 +232,9 @@ namespace Ralmetra
             var viewerState = new Viewer.ViewerStateService();
             viewerState.Init();
             container.RegisterConstant<Viewer.IViewerStateService>(viewerState);
+            container.RegisterType<Viewer.IViewerAudioIconService>(() => new Viewer.ViewerAudioIconService(container.Resolve<Mobile.Db.DataAccess.IRealmFactory>()));
+            container.RegisterType<Viewer.IViewerBookProgressTracker, Viewer.ViewerBookProgressTracker>();
+            container.RegisterType<Viewer.IViewerReadingSessionManager, Viewer.ViewerReadingSessionManager>();
             container.RegisterType<ReaderSettings.ReaderSettingsViewModel>(() => new ReaderSettings.ReaderSettingsViewModel(container));
             container.RegisterType<ReaderSettings.IReaderSettingsViewModel>(() => container.Resolve<ReaderSettings.ReaderSettingsViewModel>());
             container.RegisterType<Publication.ExternalEpub.IOpenEpubEventsHandler>(() => Publication.ExternalEpub.OpenEpubEventsHandler.Instance);

@@ -22,6 +22,7 @@ using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Domain;
+using Ralmetra.Mobile.Domain.Extensions;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.UI;
@@ -63,6 +64,9 @@ namespace Ralmetra.Viewer
         private IViewerSelectionMenuViewModel _selectionMenu;
         private IChapter[] _chapters = Array.Empty<IChapter>();
         private bool _isClosed;
+        private Option<IViewerReadingSessionManager> _readingSession;
+        private Option<short> _enteredChapter;
+        private Option<(int First, int Last, DateTimeOffset ShownAt)> _pageShown;
 
         public ViewerViewModel(IContainer container)
         {
@@ -261,7 +265,12 @@ namespace Ralmetra.Viewer
             }
         }
 
-        public Option<string> AvailableAudioIcon => Option.None<string>();
+        private Option<string> _availableAudioIcon;
+        public Option<string> AvailableAudioIcon
+        {
+            get => _availableAudioIcon;
+            private set => SetProperty(ref _availableAudioIcon, value);
+        }
 
         /// <summary>
         /// The contents, bookmarks and quotes panel of the open book; None until it is open.
@@ -347,6 +356,11 @@ namespace Ralmetra.Viewer
             menu.RequestJumpToSearchResultStream.Subscribe(ShowSearchResult);
             Menu = menu;
             SelectionMenu = new ViewerSelectionMenuViewModel(this, LocalEbookId.ValueOrFailure(), _textFragmentService, _container);
+            AvailableAudioIcon = _container.Resolve<IViewerAudioIconService>().IconForAvailableAudioFormat(LocalEbookId);
+            var id = LocalEbookId.ValueOrFailure();
+            var session = _container.Resolve<IViewerReadingSessionManager, Guid, IViewerBookProgressTracker>(id, _container.Resolve<IViewerBookProgressTracker, Guid>(id));
+            await session.StartMeasuringTime();
+            _readingSession = session.Some();
 
             var openPosition = ebook.FlatMap(e => e.OpenPosition).Map(EpubPosition.decodePosition);
             await openPosition.Match(
@@ -543,7 +557,9 @@ namespace Ralmetra.Viewer
         }
 
         /// <summary>
-        /// The page reports the file position of its first visible word as {"fp": n} and a
+        /// The page reports the file position of its first visible word as {"fp": n}, with the
+        /// indexes of its first and last visible words among the words of the chunk shown
+        /// ("first", "last"; the reading session counts them), and a
         /// selection as {"selection": true|false} (a selection made with its text, position and
         /// corners, as ViewerJavaScriptMessage reads them, for the selection popup).
         /// </summary>
@@ -553,6 +569,10 @@ namespace Ralmetra.Viewer
             if (json.TryGetValue("fp", out var fp))
             {
                 CurrentChapter.MatchSome(chapter => UpdatePosition(chapter.SourceChapter, fp.Value<int>()));
+                if (json.TryGetValue("first", out var first) && json.TryGetValue("last", out var last))
+                {
+                    _ = CountPage(first.Value<int>(), last.Value<int>());
+                }
             }
 
             if (json.TryGetValue("selection", out var selection))
@@ -564,6 +584,48 @@ namespace Ralmetra.Viewer
 
                 HasSelection = selection.Value<bool>();
             }
+        }
+
+        /// <summary>
+        /// A page shown: the page shown before is counted in the reading session with the time it
+        /// was shown (and the session stored when progress may be reported), then the chapter of
+        /// the new page is entered.
+        /// </summary>
+        private async Task CountPage(int first, int last)
+        {
+            if (!_readingSession.HasValue || !CurrentChapter.HasValue) return;
+
+            var session = _readingSession.ValueOrFailure();
+            var chapter = CurrentChapter.ValueOrFailure();
+            var now = DateTimeOffsetProvider.Now;
+            await CountPageShown(session, now);
+            var index = (short)chapter.SourceChapter.SpineIndex;
+            if (!_enteredChapter.Contains(index))
+            {
+                session.EnteredChapter(index, chapter.TotalWordsCount);
+                _enteredChapter = index.Some();
+            }
+
+            var start = chapter.CurrentChunk.StartFileOffsetIndex;
+            _pageShown = (start + first, start + last, now).Some();
+        }
+
+        private async Task CountPageShown(IViewerReadingSessionManager session, DateTimeOffset now)
+        {
+            if (!_pageShown.HasValue) return;
+
+            var page = _pageShown.ValueOrFailure();
+            _pageShown = Option.None<(int, int, DateTimeOffset)>();
+            if (await session.UpdateWordCount(page.First, page.Last, now - page.ShownAt, true))
+            {
+                await session.UpdateReadingSession((int)BookPositionInPercent);
+            }
+        }
+
+        private async Task FinishReading(IViewerReadingSessionManager session)
+        {
+            await CountPageShown(session, DateTimeOffsetProvider.Now);
+            await session.FinishReadingSession((int)BookPositionInPercent);
         }
 
         public void ClearSelection()
@@ -659,11 +721,17 @@ namespace Ralmetra.Viewer
         #endregion
 
         /// <summary>
-        /// Keeps the position, closes the contents panel and the book's files.
+        /// Keeps the position, finishes the reading session, closes the contents panel and the
+        /// book's files.
         /// </summary>
         public void Dispose()
         {
             SavePosition();
+            if (!_isClosed)
+            {
+                _readingSession.MatchSome(session => _ = FinishReading(session));
+            }
+
             _isClosed = true;
             LocalEbookId.MatchSome(_ => DomainEvents.CurrentOpenEpubChanged.Publish(Option.None<Guid>()));
             ReaderSettings.PropertyChanged -= OnReaderSettingsChanged;

@@ -26,7 +26,7 @@ namespace Ralmetra.Tests.Parts.App;
 /// The e-book reader in the app as the Android head starts it (container, App, database): an EPUB
 /// written by the test is opened and read through the app's own reader services.
 /// </summary>
-public class ReaderTests
+public partial class ReaderTests
 {
     private static readonly Mobile.Db.DataAccess.IRealmConfig Database = new FakeRealmConfig();
     private string _folder;
