@@ -144,6 +144,9 @@ namespace Ralmetra
             container.RegisterType<IMainCollectionOptionsViewModel, MainCollectionOptionsViewModel>();
             container.RegisterType<IPublicationChooseViewModel, PublicationChooseViewModel>();
             container.RegisterType<ICollectionOptionsViewModel>(() => new CollectionOptionsViewModel(container));
+            container.RegisterType<Page>(() => new ShelfFiltersView(container.Resolve<IShelfFilterViewModel>()), Constants.Views.ShelfFiltersView);
+            container.RegisterType<Page>(() => new CollectionOptionsView { BindingContext = container.Resolve<ICollectionOptionsViewModel>() }, Constants.Views.CollectionOptionsView);
+            container.RegisterType<Page>(() => new Shelf.KindleFilters.KindleShelfFiltersView(container.Resolve<Shelf.KindleFilters.IKindleShelfFiltersViewModel>()), Constants.Views.KindleShelfFiltersView);
             var dashboardPanelService = new System.Lazy<Dashboard.DashboardPanelService>(() => new Dashboard.DashboardPanelService(container.Resolve<Mobile.Common.IPlatformInfo>()));
             container.RegisterType<Dashboard.IDashboardPanelService>(() => dashboardPanelService.Value);
             container.RegisterType<Dashboard.IHeaderStatsService>(() => new Dashboard.HeaderStatsService(container));

@@ -90,14 +90,17 @@ public abstract class DialogService : IRalmetraDialogService, ISnackBarService
         ShowSheet(ViewNames.PublicationOptionsView, new NavigationParameters { { "PublicationId", publicationId }, { "FromView", fromView } },
             EventsHub.EventsStream<PublicationOptionsClosed>().Select(_ => Unit.Default));
 
+    // The collection options' view model closes its popup itself (ClosePopup): the popped page ends the sheet.
     public IObservable<Unit> ShowCollectionOptions(Guid collectionId) =>
         ShowSheet(ViewNames.CollectionOptionsView, new NavigationParameters { { "CollectionId", collectionId } }, Observable.Empty<Unit>());
 
     public IObservable<Unit> ShowShelfFilters() =>
-        ShowSheet(ViewNames.ShelfFiltersView, new NavigationParameters(), Observable.Empty<Unit>());
+        ShowSheet(ViewNames.ShelfFiltersView, new NavigationParameters(),
+            EventsHub.EventsStream<Events.UiEvents.ShelfFilterCloseRequested>().Select(_ => Unit.Default));
 
     public IObservable<Unit> ShowKindleShelfFilters() =>
-        ShowSheet(ViewNames.KindleShelfFiltersView, new NavigationParameters(), Observable.Empty<Unit>());
+        ShowSheet(ViewNames.KindleShelfFiltersView, new NavigationParameters(),
+            EventsHub.EventsStream<Events.UiEvents.KindleShelfFilterCloseRequested>().Select(_ => Unit.Default));
 
     public IObservable<Unit> ShowKindleShelfInformation() =>
         ShowSheet(ViewNames.KindleShelfInformationView, new NavigationParameters(),
