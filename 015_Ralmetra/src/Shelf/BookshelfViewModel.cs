@@ -83,7 +83,7 @@ namespace Ralmetra.Shelf
             };
 
             AddCollectionCommand = new DelegateCommand(AddCollection);
-            OpenFiltersCommand = new DelegateCommand(() => Navigate(Constants.Views.ShelfFiltersView, new NavigationParameters()));
+            OpenFiltersCommand = new DelegateCommand(() => _container.Resolve<IRalmetraDialogService>().ShowShelfFilters().Subscribe());
             SwitchShelfViewTypeCommand = new DelegateCommand<SelectableItem<ShelfType>>(SelectShelfType);
             ToggleShelfViewTypeCommand = new DelegateCommand(() => _settingsWriter.WriteSettings((IAccountSettings account) => account.ToggleShelfViewType()));
             RefreshShelfCommand = new DelegateCommand(Refresh);
@@ -93,7 +93,7 @@ namespace Ralmetra.Shelf
                 _subscriptions.Add(ShelfPublicationActions.ShowOptions(_container, model)));
             CollectionSelectedCommand = new DelegateCommand<ICollectionModel>(model => _collectionSelected.OnNext(model.Shelf.LocalId));
             ShowCollectionOptionsCommand = new DelegateCommand<ICollectionModel>(model =>
-                Navigate(Constants.Views.CollectionOptionsView, new NavigationParameters { { "CollectionId", model.Shelf.LocalId } }));
+                _container.Resolve<IRalmetraDialogService>().ShowCollectionOptions(model.Shelf.LocalId).Subscribe());
             NavigateToTrashCommand = new DelegateCommand(() => _trashSelected.OnNext(Unit.Default));
             BookshelfEmptyViewActionCommand = new DelegateCommand(() =>
                 _container.Resolve<IMainScreenTabsController>().RequestTab(MainScreenTab.Shelves, MainScreenTab.Catalogue));
