@@ -19,25 +19,39 @@ public class ShelfFiltersView : RalmetraPopupPage
 {
     public ShelfFiltersView(IShelfFilterViewModel viewModel)
     {
-        BackgroundColor = Colors.Black50Transparent;
-        Animation = new RalmetraPopupFadeAnimation { TargetBackgroundColor = Colors.Black50Transparent };
-        CloseWhenBackgroundIsClicked = false;
-        BindingContext = viewModel;
-        SetBinding(BackgroundClickedCommandProperty, new Binding(nameof(IShelfFilterViewModel.CloseCommand)));
-
-        var rows = new VerticalStackLayout { Padding = new Thickness(16), BackgroundColor = Microsoft.Maui.Graphics.Colors.White, VerticalOptions = LayoutOptions.End };
-        rows.Add(FilterRow(nameof(ShelfFilterKind.Read), viewModel.ReadFilter));
-        rows.Add(FilterRow(nameof(ShelfFilterKind.Unread), viewModel.UnreadFilter));
-        rows.Add(FilterRow(nameof(ShelfFilterKind.OnlyDownloaded), viewModel.OnlyDownloadedFilter));
-        foreach (var item in viewModel.SortOrderItems)
+        var rows = new List<View>
         {
-            rows.Add(Row(item.Title, nameof(SelectableItem<ShelfSortOrder>.IsSelected), viewModel.SortOrderSelectedCommand, item, item));
+            FilterRow(nameof(ShelfFilterKind.Read), viewModel.ReadFilter),
+            FilterRow(nameof(ShelfFilterKind.Unread), viewModel.UnreadFilter),
+            FilterRow(nameof(ShelfFilterKind.OnlyDownloaded), viewModel.OnlyDownloadedFilter),
+        };
+        rows.AddRange(viewModel.SortOrderItems.Select(item =>
+            Row(item.Title, nameof(SelectableItem<ShelfSortOrder>.IsSelected), viewModel.SortOrderSelectedCommand, item, item)));
+        Fill(this, viewModel, nameof(IShelfFilterViewModel.CloseCommand), rows);
+    }
+
+    /// <summary>
+    /// A filter sheet's page over its view model: the rows and a close button at the bottom, a
+    /// background tap running the view model's close command as the close button does.
+    /// </summary>
+    internal static void Fill(RalmetraPopupPage page, object viewModel, string closeCommand, IEnumerable<View> rows)
+    {
+        page.BackgroundColor = Colors.Black50Transparent;
+        page.Animation = new RalmetraPopupFadeAnimation { TargetBackgroundColor = Colors.Black50Transparent };
+        page.CloseWhenBackgroundIsClicked = false;
+        page.BindingContext = viewModel;
+        page.SetBinding(BackgroundClickedCommandProperty, new Binding(closeCommand));
+
+        var stack = new VerticalStackLayout { Padding = new Thickness(16), BackgroundColor = Microsoft.Maui.Graphics.Colors.White, VerticalOptions = LayoutOptions.End };
+        foreach (var row in rows)
+        {
+            stack.Add(row);
         }
 
         var close = new Button { Text = StringResources.close };
-        close.SetBinding(Button.CommandProperty, new Binding(nameof(IShelfFilterViewModel.CloseCommand)));
-        rows.Add(close);
-        Content = rows;
+        close.SetBinding(Button.CommandProperty, new Binding(closeCommand));
+        stack.Add(close);
+        page.Content = stack;
     }
 
     private static View FilterRow(string title, IShelfFilterModel filter) =>

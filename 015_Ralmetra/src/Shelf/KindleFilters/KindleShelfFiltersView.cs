@@ -1,11 +1,7 @@
-using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Ralmetra.Controls;
-using Ralmetra.Controls.Animations;
 using Ralmetra.Mobile.Common.Data;
-using Ralmetra.Mobile.Localization;
 using Ralmetra.Shelf.Filters;
-using Colors = Ralmetra.Constants.Colors;
 
 namespace Ralmetra.Shelf.KindleFilters;
 
@@ -19,21 +15,13 @@ public class KindleShelfFiltersView : RalmetraPopupPage
 {
     public KindleShelfFiltersView(IKindleShelfFiltersViewModel viewModel)
     {
-        BackgroundColor = Colors.Black50Transparent;
-        Animation = new RalmetraPopupFadeAnimation { TargetBackgroundColor = Colors.Black50Transparent };
-        CloseWhenBackgroundIsClicked = false;
-        BindingContext = viewModel;
-        SetBinding(BackgroundClickedCommandProperty, new Binding(nameof(IKindleShelfFiltersViewModel.CloseCommand)));
-
-        var rows = new VerticalStackLayout { Padding = new Thickness(16), BackgroundColor = Microsoft.Maui.Graphics.Colors.White, VerticalOptions = LayoutOptions.End };
-        rows.Add(FilterRow(nameof(KindleShelfFilterKind.New), viewModel.NewFilter));
-        rows.Add(FilterRow(nameof(KindleShelfFilterKind.RemovedFromDevice), viewModel.RemovedFromDeviceFilter));
-        rows.Add(FilterRow(nameof(KindleShelfFilterKind.LoadedOnDevice), viewModel.LoadedOnDeviceFilter));
-        rows.Add(FilterRow(nameof(KindleShelfFilterKind.InPreparing), viewModel.InPreparingFilter));
-        var close = new Button { Text = StringResources.close };
-        close.SetBinding(Button.CommandProperty, new Binding(nameof(IKindleShelfFiltersViewModel.CloseCommand)));
-        rows.Add(close);
-        Content = rows;
+        ShelfFiltersView.Fill(this, viewModel, nameof(IKindleShelfFiltersViewModel.CloseCommand), new[]
+        {
+            FilterRow(nameof(KindleShelfFilterKind.New), viewModel.NewFilter),
+            FilterRow(nameof(KindleShelfFilterKind.RemovedFromDevice), viewModel.RemovedFromDeviceFilter),
+            FilterRow(nameof(KindleShelfFilterKind.LoadedOnDevice), viewModel.LoadedOnDeviceFilter),
+            FilterRow(nameof(KindleShelfFilterKind.InPreparing), viewModel.InPreparingFilter),
+        });
     }
 
     private static View FilterRow(string title, IKindleShelfFilterModel filter) =>
