@@ -257,6 +257,7 @@ namespace Ralmetra
             SingleEventHandler.Register<Mobile.Common.Requests.AppRequests.RestartUiRequest>(() => new UiRestartHandler());
             container.RegisterType<IOpenWorkflow>(() => new Publication.PublicationOpenWorkflow(container));
             container.RegisterType<IPublicationOpenHandler>(() => new PublicationOpenHandler(container));
+            container.RegisterType<IRevertActionHandler>(() => RevertActionHandler.Instance);
             container.RegisterType<ISampleOpenHandler>(() => new SampleOpenHandler(container.Resolve<Core.Utils.Client.Log.ILogService>(), container.Resolve<IOpenWorkflow>(), container.Resolve<Mobile.Sync.Download.Sample.ISampleDownloadService>()));
             var fileMigrationHandler = new System.Lazy<Handlers.Migration.FileMigrationHandler>(() => new Handlers.Migration.FileMigrationHandler(container));
             container.RegisterType<Handlers.Migration.IFileMigrationHandler>(() => fileMigrationHandler.Value);

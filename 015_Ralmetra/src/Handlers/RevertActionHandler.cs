@@ -160,22 +160,27 @@ namespace Ralmetra.Handlers
 
         public void ShowRemoveFromCollectionSnack(Guid collectionId, Guid publicationId, TimeSpan delay)
         {
+            // Each removal is applied at once, as the audio file's below; revert undoes it.
+            _collectionService.RemovePublicationFromCollection(collectionId, publicationId);
             ShowActionRevertOption(RemovedPublicationFromCollection,
                 ReversibleAction.RemoveFromCollection(collectionId, publicationId), delay);
         }
 
         public void ShowRemoveFilesSnack(Guid publicationId, TimeSpan delay)
         {
+            IoCContainer.Instance.Resolve<IRemoveFileWorkflow>().MarkAsFileRemoved(publicationId);
             ShowActionRevertOption(RemovedFiles, ReversibleAction.RemoveFiles(publicationId), delay);
         }
 
         public void ShowMoveToTrashSnack(Guid publicationId, TimeSpan delay)
         {
+            IoCContainer.Instance.Resolve<ITrashWorkflow>().MarkAsTrashed(publicationId, isTrashed: true);
             ShowActionRevertOption(MovedToTrash, ReversibleAction.MoveToTrash(publicationId), delay);
         }
 
         public void ShowRemoveCollectionSnack(Guid collectionId, TimeSpan delay)
         {
+            _collectionService.RemoveCollection(collectionId);
             ShowActionRevertOption(CollectionRemoved, ReversibleAction.RemoveCollection(collectionId), delay);
         }
 
@@ -285,7 +290,7 @@ namespace Ralmetra.Handlers
             CreateUnit(() =>
             {
                 var localRemoveFilesWorkflow = IoCContainer.Instance.Resolve<IRemoveFileWorkflow>();
-                localRemoveFilesWorkflow.RemovePublicationContent(publicationId, deleteFiles: true);
+                localRemoveFilesWorkflow.RemovePublicationContent(publicationId);
             }).RunInTask().Subscribe();
         }
 
@@ -307,10 +312,7 @@ namespace Ralmetra.Handlers
                 if (isTrashed)
                 {
                     //nie usuwamy z Realm bo usuwaja pozniej przy synchronizacji
-                    trashWorkflow.MoveToTrash(publicationId,
-                        removeFilesEvenIfPublicationIsLocked: false,
-                        removeFilesOnlyWhenNotInTrash: true,
-                        removeOnlyLocalFiles: true);
+                    trashWorkflow.MoveToTrash(publicationId);
                 }
             }).RunInTask().Subscribe();
         }
