@@ -4,6 +4,8 @@ using Microsoft.Maui.Controls;
 using Optional;
 using Prism.Navigation;
 using Ralmetra.Navigation;
+using Ralmetra.Search;
+using Ralmetra.Shelf;
 
 namespace Ralmetra.Main
 {
@@ -13,7 +15,8 @@ namespace Ralmetra.Main
     /// shows is the current page, and a tab the user picks becomes the view model's current tab.
     /// The tab views are hosted as the content of the tab pages: the shown one is the current view
     /// (for the app's lifecycle), is told it was navigated to with the parameters of the request that
-    /// showed it, and the one left that it was navigated from.
+    /// showed it, and the one left that it was navigated from. The back button goes to the shown tab
+    /// first, then to the view model (back over the visited tabs).
     /// </summary>
     public class MainView : TabbedPage, IViewHost
     {
@@ -54,6 +57,21 @@ namespace Ralmetra.Main
             _shownView = CurrentView;
             _shownView.MatchSome(view => (view.BindingContext as INavigatedAware)?.OnNavigatedTo(parameters));
         }
+
+        protected override bool OnBackButtonPressed() =>
+            CurrentView.Exists(TabHandlesBack) || _viewModel.OnBackButtonPressed();
+
+        /// <summary>
+        /// The tab view's own back, else its view model's (search and shelves close their details first).
+        /// </summary>
+        private static bool TabHandlesBack(View view) =>
+            (view as IBackNavigationAware ?? view.BindingContext as IBackNavigationAware)?.OnBackButtonPressed()
+            ?? view.BindingContext switch
+            {
+                IBookshelfTabViewModel shelves => shelves.OnBackButtonPressed(),
+                SearchTabViewModel search => search.OnBackButtonPressed(),
+                _ => false
+            };
 
         private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {

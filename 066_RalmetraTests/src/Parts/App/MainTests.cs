@@ -76,6 +76,22 @@ public class MainTests
     }
 
     [Test]
+    public void TheMainPage_HandsBackToTheShownTabFirst_ThenGoesOverTheVisitedTabs()
+    {
+        UiThread.Install();
+        var tab = new Mock<Ralmetra.Navigation.IBackNavigationAware>();
+        var view = new MainView(_main, Enum.GetValues<MainScreenTab>().Select(_ => new ContentView { BindingContext = tab.Object }));
+        _main.CurrentTab = MainScreenTab.Search;
+
+        tab.Setup(t => t.OnBackButtonPressed()).Returns(true);
+        Assert.IsTrue(view.SendBackButtonPressed());
+        Assert.AreEqual(MainScreenTab.Search, _main.CurrentTab);
+        tab.Setup(t => t.OnBackButtonPressed()).Returns(false);
+        Assert.IsTrue(view.SendBackButtonPressed());
+        Assert.AreEqual(MainScreenTab.Dashboard, _main.CurrentTab);
+    }
+
+    [Test]
     public void AKindlePluggedInWhileTheDashboardTabIsActive_ShowsTheShelvesWithTheKindleConfiguration_NotOnceTheTabIsLeft()
     {
         _container.RegisterConstant(Mock.Of<Ralmetra.Dashboard.IDashboardViewModel>());

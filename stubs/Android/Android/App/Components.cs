@@ -30,7 +30,8 @@ namespace Android.App
 		protected virtual void OnStop() => Application?.DispatchActivity(c => c.OnActivityStopped(this));
 		protected virtual void OnDestroy() => Application?.DispatchActivity(c => c.OnActivityDestroyed(this));
 		protected virtual void OnNewIntent(Intent intent) { }
-		public virtual void OnBackPressed() { }
+		// As Android's default back: the activity is finished.
+		public virtual void OnBackPressed() => Finish();
 	}
 
 	public abstract partial class Service : ContextWrapper

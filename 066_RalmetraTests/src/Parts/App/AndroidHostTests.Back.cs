@@ -1,0 +1,38 @@
+using Microsoft.Maui.Controls;
+using Mopups.Pages;
+using Ralmetra.Main;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Navigation;
+
+namespace Ralmetra.Tests.Parts.App;
+
+public partial class AndroidHostTests
+{
+    [Test, Order(30)]
+    public void Back_ClosesAPopupFirst_ThenReturnsFromThePickedTabToTheDashboard()
+    {
+        SignIn();
+        try
+        {
+            var navigation = IoCContainer.Instance.Resolve<IAppNavigationService>();
+            Do(() => navigation.ResetNavigationStack(Ralmetra.Constants.Views.MainView).Subscribe());
+            var main = (MainView)_host.Screen.CurrentPage;
+            Do(() => Control(i => i.Control == main.Children[(int)MainScreenTab.Search]).Tap());
+            IoCContainer.Instance.RegisterType<Page>(() => new PopupPage(), nameof(PopupPage));
+            Do(() => navigation.NavigateTo(nameof(PopupPage)).Subscribe());
+            Assert.IsInstanceOf<PopupPage>(_host.Screen.CurrentPage);
+
+            Do(() => _host.Runtime.Back());
+            Assert.AreSame(main, _host.Screen.CurrentPage, _host.Screen.Render());
+            Assert.AreSame(main.Children[(int)MainScreenTab.Search], main.CurrentPage);
+
+            Do(() => _host.Runtime.Back());
+            Assert.AreSame(main.Children[(int)MainScreenTab.Dashboard], main.CurrentPage, _host.Screen.Render());
+            Assert.IsFalse(_host.Runtime.Activity.IsFinishing);
+        }
+        finally
+        {
+            SignOut();
+        }
+    }
+}
