@@ -306,19 +306,13 @@ namespace Ralmetra
             container.RegisterType<Viewer.Font.IViewerFontCache>(() => viewerFontCache.Value);
             container.RegisterType<IReferralUrlManager>(() => new ReferralUrlManager(container));
             container.RegisterType<Viewer.Font.TTF.ITtfMetaReader>(() => new Viewer.Font.TTF.TtfMetaReader());
-            // The read-or-listen choice of a synchrobook: the phone layout, or the tablet one for the
-            // current orientation, over its view model; a title not on the device is bought first.
+            // The read-or-listen choice of a synchrobook; a title not on the device is bought first.
             container.RegisterType<IBuyHandler>(() => new BuyHandler(container));
             container.RegisterType<Mobile.Sync.AddToShelf.IAddToShelfHandler, Mobile.Sync.AddToShelf.AddToShelfHandler>();
             container.RegisterType<Shelf.Publication.PresentationMode.IChoosePresentationModeViewModel>(() => new Shelf.Publication.PresentationMode.ChoosePresentationModeViewModel(container));
-            container.RegisterType<Page>(() => new ContentPage
-            {
-                Content = DeviceInfo.Idiom != DeviceIdiom.Tablet ? new Shelf.Publication.PresentationMode.PhoneView()
-                    : container.Resolve<Mobile.UI.IAppOrientationService>().CurrentOrientation == Mobile.UI.ViewportOrientation.Landscape
-                        ? new Shelf.Publication.PresentationMode.TabletLandscapeView()
-                        : new Shelf.Publication.PresentationMode.TabletPortraitView(),
-                BindingContext = container.Resolve<Shelf.Publication.PresentationMode.IChoosePresentationModeViewModel>(),
-            }, Constants.Views.ChoosePresentationModeView);
+            container.RegisterType<Page>(() => new Shelf.Publication.PresentationMode.ChoosePresentationModePage(
+                container.Resolve<Shelf.Publication.PresentationMode.IChoosePresentationModeViewModel>(), () => container.Resolve<Mobile.UI.IAppOrientationService>().CurrentOrientation),
+                Constants.Views.ChoosePresentationModeView);
         }
     }
 }
