@@ -74,6 +74,7 @@ public class BookshelfTests
         _server = new BookServer(LocalHttpServer.FreePort(), books, "jan", "secret");
         AppStartTests.Start(_server, new AppStartTests.AndroidHead());
         _container = IoCContainer.Instance;
+        _container.Resolve<Mobile.Platform.IAppIniter>().PreInit().Wait();
         _realmFactory = _container.Resolve<IRealmFactory>();
         ConfigIniter.InitConfig(_realmFactory, _container.Resolve<IPlatformInfo>());
         RegisterWhatTheHeadAndOtherPartsGive();
