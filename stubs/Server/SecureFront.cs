@@ -108,7 +108,9 @@ namespace StubServer
         private static X509Certificate2 CreateTrustedCertificate()
         {
             using var key = RSA.Create(2048);
-            var request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            // A name of its own per run: a root of an earlier run that a killed process left in the
+            // store under the same name would otherwise be taken as this one's issuer.
+            var request = new CertificateRequest($"CN=127.0.0.1, OU={Guid.NewGuid():N}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
             var names = new SubjectAlternativeNameBuilder();
             names.AddIpAddress(IPAddress.Loopback);
