@@ -35,7 +35,7 @@ public class CollectionOptionsView : RalmetraPopupPage
     protected override void OnBindingContextChanged()
     {
         base.OnBindingContextChanged();
-        Listen(ref _viewModel, BindingContext as INotifyPropertyChanged);
+        Publication.PublicationOptionsView.Listen(ref _viewModel, BindingContext as INotifyPropertyChanged, OnShownChanged);
         ShowSheet();
     }
 
@@ -46,20 +46,6 @@ public class CollectionOptionsView : RalmetraPopupPage
     {
         base.OnAppearingAnimationEnd();
         (BindingContext as ICollectionOptionsViewModel)?.AppearAnimationEndCommand.Execute(null);
-    }
-
-    private void Listen(ref INotifyPropertyChanged current, INotifyPropertyChanged next)
-    {
-        if (current != null)
-        {
-            current.PropertyChanged -= OnShownChanged;
-        }
-
-        current = next;
-        if (current != null)
-        {
-            current.PropertyChanged += OnShownChanged;
-        }
     }
 
     private void OnShownChanged(object sender, PropertyChangedEventArgs e)
@@ -74,7 +60,7 @@ public class CollectionOptionsView : RalmetraPopupPage
     private void ShowSheet()
     {
         var viewModel = BindingContext as ICollectionOptionsViewModel;
-        Listen(ref _mainOptions, viewModel?.MainOptions as INotifyPropertyChanged);
+        Publication.PublicationOptionsView.Listen(ref _mainOptions, viewModel?.MainOptions as INotifyPropertyChanged, OnShownChanged);
         if (viewModel?.ViewType == ShelfOptionsViewType.PublicationSelection && viewModel.PublicationChoose != null)
         {
             _sheet.Content = PublicationsSheet(viewModel.PublicationChoose);

@@ -78,7 +78,7 @@ public class PublicationOptionsView : RalmetraPopupPage, IPublicationOptionsOnBo
     protected override void OnBindingContextChanged()
     {
         base.OnBindingContextChanged();
-        Listen(ref _viewModel, BindingContext as INotifyPropertyChanged);
+        Listen(ref _viewModel, BindingContext as INotifyPropertyChanged, OnShownChanged);
         ShowSheet();
     }
 
@@ -107,17 +107,20 @@ public class PublicationOptionsView : RalmetraPopupPage, IPublicationOptionsOnBo
     private Option<IViewWrapper> Row(MenuOptionKind kind) =>
         _optionRows.TryGetValue(kind, out var row) ? Option.Some<IViewWrapper>(new RowView(row)) : Option.None<IViewWrapper>();
 
-    private void Listen(ref INotifyPropertyChanged current, INotifyPropertyChanged next)
+    /// <summary>
+    /// Moves the handler from the model listened to so far to the next one.
+    /// </summary>
+    internal static void Listen(ref INotifyPropertyChanged current, INotifyPropertyChanged next, PropertyChangedEventHandler handler)
     {
         if (current != null)
         {
-            current.PropertyChanged -= OnShownChanged;
+            current.PropertyChanged -= handler;
         }
 
         current = next;
         if (current != null)
         {
-            current.PropertyChanged += OnShownChanged;
+            current.PropertyChanged += handler;
         }
     }
 
@@ -133,7 +136,7 @@ public class PublicationOptionsView : RalmetraPopupPage, IPublicationOptionsOnBo
     private void ShowSheet()
     {
         var viewModel = BindingContext as IPublicationOptionsViewModel;
-        Listen(ref _mainOptions, viewModel?.MainOptions);
+        Listen(ref _mainOptions, viewModel?.MainOptions, OnShownChanged);
         _optionRows.Clear();
         if (viewModel?.ViewType == PublicationOptionsViewType.ShelvesSelection && viewModel.CollectionChoose != null)
         {

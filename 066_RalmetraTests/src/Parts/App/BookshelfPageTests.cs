@@ -12,20 +12,8 @@ namespace Ralmetra.Tests.Parts.App;
 /// The bookshelf page built from its XAML through the container, as the main screen's shelves tab,
 /// after BookshelfTests' start and full sync against the book service stand-in (two books).
 /// </summary>
-public class BookshelfPageTests
+public partial class BookshelfTests
 {
-    private readonly BookshelfTests _started = new BookshelfTests();
-
-    [SetUp]
-    public void SetUp()
-    {
-        UiThread.Install();
-        _started.SetUp();
-    }
-
-    [TearDown]
-    public void TearDown() => _started.TearDown();
-
     /// <summary>
     /// The main screen as the container builds it (its dashboard tab left empty here: the dashboard
     /// has its own tests), showing the shelves tab.

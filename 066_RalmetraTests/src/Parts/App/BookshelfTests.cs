@@ -56,7 +56,7 @@ namespace Ralmetra.Tests.Parts.App;
 /// The bookshelf of the app started as the Android head starts it, after a full sync against the
 /// book service stand-in on 127.0.0.1 (two books).
 /// </summary>
-public class BookshelfTests
+public partial class BookshelfTests
 {
     private string _root;
     private BookServer _server;
