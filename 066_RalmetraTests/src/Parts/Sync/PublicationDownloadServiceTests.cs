@@ -56,7 +56,7 @@ namespace Ralmetra.Tests.Parts.Sync
             sync.Setup(s => s.SyncPublicationContent(publication.LocalId, It.IsAny<Guid>()))
                 .Returns(Observable.Return(Option.Some<Guid, SynchronizationError>(publication.LocalId)));
             container.RegisterConstant(sync.Object);
-            ServeContentMeta(Mock.Get(container.Resolve<IConnectionFactory>()));
+            SyncServices.ServeContentMeta(Mock.Get(container.Resolve<IConnectionFactory>()), _account.Container, _account.Server.Port);
             var service = new PublicationDownloadService(container);
             var done = service.DownloadEventStream.FirstAsync(e => e.State is DownloadState.Finished or DownloadState.DownloadError).ToTask();
 
@@ -65,31 +65,6 @@ namespace Ralmetra.Tests.Parts.Sync
             Assert.That(await Task.WhenAny(done, Task.Delay(20_000)), Is.SameAs(done));
             Assert.That(done.Result.State, Is.EqualTo(DownloadState.Finished));
             Assert.That(_account.RealmFactory.GetById<IPublication, bool>(publication.LocalId, p => p.IsDownloaded), Is.EqualTo(Option.Some(true)));
-        }
-
-        /// <summary>
-        /// The app's core connection reads a publication's content metadata over TLS; here it reads
-        /// it from the stand-in over plain HTTP, as the app's connection does.
-        /// </summary>
-        private void ServeContentMeta(Mock<IConnectionFactory> factory)
-        {
-            factory.Setup(f => f.CreateCore()).Returns(() =>
-            {
-                var core = new Mock<CoreWrapper>("127.0.0.1", _account.Server.Port, "/svc/sync/core.aspx") { CallBase = true };
-                core.As<IExtendedCoreConnection>().Setup(c => c.RetrieveDocumentContentMeta(It.IsAny<IPublication>())).Returns((IPublication p) =>
-                {
-                    var request = new DocPartsRequest { DocumentId = p.RemoteId, RequestedVersion = p.Version, CurrentVersion = -1 };
-                    request.AddWholePart();
-                    return core.Object.ReadDocumentMeta(request);
-                });
-                return core.As<IExtendedCoreConnection>().Object;
-            });
-            factory.Setup(f => f.AsLoggedUser(It.IsAny<Func<ICoreConnection, DocMetadata>>(), It.IsAny<ICoreConnection>(), It.IsAny<bool>()))
-                .Returns((Func<ICoreConnection, DocMetadata> action, ICoreConnection connection, bool stats) =>
-                {
-                    new ConnectionLoginHandler(_account.Container).LoginWithoutStats(connection);
-                    return action(connection);
-                });
         }
     }
 }

@@ -1,11 +1,16 @@
 using System.Net.Http;
 using Ralmetra.Core.Api3.AvailableFormats.Client;
 using Ralmetra.Core.Comm;
+using Ralmetra.Core.Comm.Client;
 using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Core.Comm.Data.Metadata;
+using Ralmetra.Core.Comm.Packets.Requests;
+using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Domain.Publications;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.Sync.Connection;
+using Ralmetra.Mobile.Sync.Extensions;
 using Ralmetra.Mobile.Sync.Publications;
 using Ralmetra.Mobile.Sync.Publications.Formats;
 using Ralmetra.Mobile.Sync.Publications.Meta;
@@ -21,6 +26,32 @@ namespace Ralmetra.Tests.Parts.Sync
     /// </summary>
     internal static class SyncServices
     {
+        /// <summary>
+        /// The app's core connection reads a publication's content metadata over TLS; here it reads
+        /// it from the stand-in over plain HTTP, signing in through the container's login handler
+        /// for the calls made as the logged user.
+        /// </summary>
+        public static void ServeContentMeta(Mock<IConnectionFactory> factory, IContainer container, int serverPort)
+        {
+            factory.Setup(f => f.CreateCore()).Returns(() =>
+            {
+                var core = new Mock<CoreWrapper>("127.0.0.1", serverPort, "/svc/sync/core.aspx") { CallBase = true };
+                core.As<IExtendedCoreConnection>().Setup(c => c.RetrieveDocumentContentMeta(It.IsAny<IPublication>())).Returns((IPublication p) =>
+                {
+                    var request = new DocPartsRequest { DocumentId = p.RemoteId, RequestedVersion = p.Version, CurrentVersion = -1 };
+                    request.AddWholePart();
+                    return core.Object.ReadDocumentMeta(request);
+                });
+                return core.As<IExtendedCoreConnection>().Object;
+            });
+            factory.Setup(f => f.AsLoggedUser(It.IsAny<Func<ICoreConnection, DocMetadata>>(), It.IsAny<ICoreConnection>(), It.IsAny<bool>()))
+                .Returns((Func<ICoreConnection, DocMetadata> action, ICoreConnection connection, bool stats) =>
+                {
+                    new ConnectionLoginHandler(container).LoginWithoutStats(connection);
+                    return action(connection);
+                });
+        }
+
         public static void Register(IContainer container, int serverPort)
         {
             var connection = new Mock<CoreWrapper>("127.0.0.1", serverPort, "/svc/sync/core.aspx") { CallBase = true };
