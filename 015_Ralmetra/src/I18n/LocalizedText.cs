@@ -19,5 +19,10 @@ namespace Ralmetra.I18n
             string.IsNullOrEmpty(Text) ? string.Empty : StringResources.ResourceManager.GetString(Text, StringResources.Culture) ?? Text;
 
         object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);
+
+        /// <summary>
+        /// The text of a key, as the markup extension gives it to XAML, for views built in code.
+        /// </summary>
+        public static string Get(string key) => new LocalizedText { Text = key }.ProvideValue(null);
     }
 }

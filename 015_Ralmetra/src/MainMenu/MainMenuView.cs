@@ -38,12 +38,12 @@ public class MainMenuView : MainScreenTabPage
                     new HorizontalStackLayout { Spacing = 8, Children = { synchronize, synchronizing } },
                     Entry(StringResources.AppSettings, nameof(IMainMenuViewModel.ShowAppSettingsCommand)),
                     Entry(StringResources.SubscriptionMenu, nameof(IMainMenuViewModel.ShowSubscriptionMenuCommand)),
-                    Entry(Text("PriceList"), nameof(IMainMenuViewModel.ShowPriceListCommand)),
-                    Entry(Text("RestoreSubscription"), nameof(IMainMenuViewModel.NavigateToRestoreSubscriptionCommand)),
-                    Entry(Text("RecommendToFriends"), nameof(IMainMenuViewModel.ShowRecommendToFriendsCommand)),
-                    Entry(Text("RateApp"), nameof(IMainMenuViewModel.RateAppCommand)),
+                    Entry(LocalizedText.Get("PriceList"), nameof(IMainMenuViewModel.ShowPriceListCommand)),
+                    Entry(LocalizedText.Get("RestoreSubscription"), nameof(IMainMenuViewModel.NavigateToRestoreSubscriptionCommand)),
+                    Entry(LocalizedText.Get("RecommendToFriends"), nameof(IMainMenuViewModel.ShowRecommendToFriendsCommand)),
+                    Entry(LocalizedText.Get("RateApp"), nameof(IMainMenuViewModel.RateAppCommand)),
                     Entry(StringResources.ContactBok, nameof(IMainMenuViewModel.ShowHelpCommand)),
-                    Entry(Text("ReportError"), nameof(IMainMenuViewModel.ReportErrorCommand)),
+                    Entry(LocalizedText.Get("ReportError"), nameof(IMainMenuViewModel.ReportErrorCommand)),
                     Entry(StringResources.LegalInformation, nameof(IMainMenuViewModel.ShowLegalInformationCommand)),
                     Entry(StringResources.log_out, nameof(IMainMenuViewModel.LogoutCommand)),
                     version,
@@ -51,8 +51,6 @@ public class MainMenuView : MainScreenTabPage
             }
         };
     }
-
-    private static string Text(string key) => new LocalizedText { Text = key }.ProvideValue(null);
 
     private static Button Entry(string text, string commandPath)
     {

@@ -17,12 +17,12 @@ public class RecommendToFriendsView : ContentPage
     public RecommendToFriendsView(IRecommendToFriendsViewModel viewModel)
     {
         BindingContext = _viewModel = viewModel;
-        Title = Text("RecommendToFriends");
+        Title = LocalizedText.Get("RecommendToFriends");
 
         var link = new Label { FontSize = 16 };
         link.SetBinding(Label.TextProperty, nameof(IRecommendToFriendsViewModel.ReferralUrl));
 
-        var howItWorks = new Label { Text = Text("RecommendToFriendsHowItWorksMessage"), FontSize = 14 };
+        var howItWorks = new Label { Text = LocalizedText.Get("RecommendToFriendsHowItWorksMessage"), FontSize = 14 };
         howItWorks.SetBinding(IsVisibleProperty, nameof(IRecommendToFriendsViewModel.ShowHowItWorksMessage));
 
         Content = new ScrollView
@@ -35,9 +35,9 @@ public class RecommendToFriendsView : ContentPage
                 {
                     new Label { Text = Title, FontSize = 20 },
                     link,
-                    Action(Text("RecommendToFriendsCopy"), nameof(IRecommendToFriendsViewModel.CopyToClipboardCommand)),
-                    Action(Text("RecommendToFriendsInvite"), nameof(IRecommendToFriendsViewModel.InviteFriendsCommand)),
-                    Action(Text("RecommendToFriendsHowItWorks"), nameof(IRecommendToFriendsViewModel.ToggleHowItWorksCommand)),
+                    Action(LocalizedText.Get("RecommendToFriendsCopy"), nameof(IRecommendToFriendsViewModel.CopyToClipboardCommand)),
+                    Action(LocalizedText.Get("RecommendToFriendsInvite"), nameof(IRecommendToFriendsViewModel.InviteFriendsCommand)),
+                    Action(LocalizedText.Get("RecommendToFriendsHowItWorks"), nameof(IRecommendToFriendsViewModel.ToggleHowItWorksCommand)),
                     howItWorks,
                     Action(StringResources.close, nameof(IRecommendToFriendsViewModel.CloseViewCommand)),
                 }
@@ -50,8 +50,6 @@ public class RecommendToFriendsView : ContentPage
         _viewModel.CloseViewCommand.Execute(null);
         return true;
     }
-
-    private static string Text(string key) => new LocalizedText { Text = key }.ProvideValue(null);
 
     private static Button Action(string text, string commandPath)
     {

@@ -46,9 +46,9 @@ public class AppSettingsView : ContentView, IDisposable
                     Toggle("SettingsVolumeButtons", nameof(IAppSettingsViewModel.ReaderVolumeButtons), vm => vm.ReaderVolumeButtons, vm => vm.SwitchVolumeButtonsSettingCommand),
                     Toggle("SettingsTwoColumnsInLandscape", nameof(IAppSettingsViewModel.ReaderTwoColumnsInLandscape), vm => vm.ReaderTwoColumnsInLandscape, vm => vm.SwitchColumnNumbersInLandscapeCommand),
                     Toggle("SettingsHyphenation", nameof(IAppSettingsViewModel.ReaderUseHyphenation), vm => vm.ReaderUseHyphenation, vm => vm.SwitchHyphenationCommand),
-                    Choice(Text("SettingsBookPosition"), $"{nameof(IAppSettingsViewModel.ReaderSettings)}.{nameof(IReaderSettings.BookPositionDisplayMode)}", nameof(IAppSettingsViewModel.ChangePositionDisplayModeCommand)),
+                    Choice(LocalizedText.Get("SettingsBookPosition"), $"{nameof(IAppSettingsViewModel.ReaderSettings)}.{nameof(IReaderSettings.BookPositionDisplayMode)}", nameof(IAppSettingsViewModel.ChangePositionDisplayModeCommand)),
                     Choice(StringResources.SettingsRemainingPages, $"{nameof(IAppSettingsViewModel.ReaderSettings)}.{nameof(IReaderSettings.ChapterLeftDisplayMode)}", nameof(IAppSettingsViewModel.ChangeChapterLeftDisplayModeCommand)),
-                    Choice(Text("SettingsAudioLeftToPlay"), $"{nameof(IAppSettingsViewModel.AudioSettings)}.{nameof(IAudioSettings.PositionDisplayMode)}", nameof(IAppSettingsViewModel.ToggleAudioLeftToPlayDisplayModeCommand)),
+                    Choice(LocalizedText.Get("SettingsAudioLeftToPlay"), $"{nameof(IAppSettingsViewModel.AudioSettings)}.{nameof(IAudioSettings.PositionDisplayMode)}", nameof(IAppSettingsViewModel.ToggleAudioLeftToPlayDisplayModeCommand)),
                     Toggle("SettingsAutomaticCarView", nameof(IAppSettingsViewModel.TurnCarModeWhenBtDetected), vm => vm.TurnCarModeWhenBtDetected, vm => vm.ToggleAutomaticCarViewCommand),
                     Toggle("SettingsAllowDownloadOnGsm", nameof(IAppSettingsViewModel.AllowDownloadOnGsm), vm => vm.AllowDownloadOnGsm, vm => vm.ToggleAllowDownloadOnGsmCommand),
                     kindleSync,
@@ -85,8 +85,6 @@ public class AppSettingsView : ContentView, IDisposable
     private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e) =>
         _toggles.Where(toggle => toggle.Property == e.PropertyName).ToList().ForEach(toggle => toggle.Refresh());
 
-    private static string Text(string key) => new LocalizedText { Text = key }.ProvideValue(null);
-
     /// <summary>
     /// A setting with a value to change: its title, its current value and a button running the
     /// command that changes it.
@@ -116,7 +114,7 @@ public class AppSettingsView : ContentView, IDisposable
                 command(vm).Execute(null);
             }
         });
-        return Row(new Label { Text = Text(titleKey), FontSize = 16, VerticalOptions = LayoutOptions.Center }, toggle);
+        return Row(new Label { Text = LocalizedText.Get(titleKey), FontSize = 16, VerticalOptions = LayoutOptions.Center }, toggle);
     }
 
     private static View Row(View title, View action)
