@@ -65,13 +65,7 @@ namespace Ralmetra.Main
         /// The tab view's own back, else its view model's (search and shelves close their details first).
         /// </summary>
         private static bool TabHandlesBack(View view) =>
-            (view as IBackNavigationAware ?? view.BindingContext as IBackNavigationAware)?.OnBackButtonPressed()
-            ?? view.BindingContext switch
-            {
-                IBookshelfTabViewModel shelves => shelves.OnBackButtonPressed(),
-                SearchTabViewModel search => search.OnBackButtonPressed(),
-                _ => false
-            };
+            (view as IBackNavigationAware ?? view.BindingContext as IBackNavigationAware)?.OnBackButtonPressed() ?? false;
 
         private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {

@@ -5,6 +5,7 @@ using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Main;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Navigation;
 using Ralmetra.ViewModels;
 
 namespace Ralmetra.Search
@@ -12,7 +13,7 @@ namespace Ralmetra.Search
     /// <summary>
     /// The search tab: the search view, and the details of a see-more group over it.
     /// </summary>
-    public class SearchTabViewModel : ViewModelBase, ISearchTabViewModel
+    public class SearchTabViewModel : ViewModelBase, ISearchTabViewModel, IBackNavigationAware
     {
         private readonly IContainer _container;
         private readonly CompositeDisposable _subscriptions = new();

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Ralmetra.Events.MainView;
 using Ralmetra.Main;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Navigation;
 using Ralmetra.Shelf.Collection;
 using Ralmetra.ViewModels;
 using Prism.Commands;
@@ -17,7 +18,7 @@ namespace Ralmetra.Shelf
     /// details first; otherwise the tabs controller handles it. Each time the tab becomes active,
     /// the bookshelf reads its lists again and the app hears that the bookshelf was opened.
     /// </summary>
-    public class BookshelfTabViewModel : MainScreenItemViewModel, IBookshelfTabViewModel, IDisposable
+    public class BookshelfTabViewModel : MainScreenItemViewModel, IBookshelfTabViewModel, IBackNavigationAware, IDisposable
     {
         private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
         private bool _showCollectionDetailsView;
