@@ -210,9 +210,6 @@ namespace Ralmetra
             var autoDownload = new System.Lazy<Player.AudioAutoDownloadService>(() => new Player.AudioAutoDownloadService(container));
             container.RegisterType<Player.IAudioAutoDownloadService>(() => autoDownload.Value);
             container.RegisterType<Player.Settings.IPlayerSettingsViewModel>(() => new Player.Settings.PlayerSettingsViewModel(container));
-            var audioRegions = new Player.Reporting.AudioRegionService();
-            container.RegisterConstant<Player.Reporting.IAudioRegionService>(audioRegions);
-            container.RegisterConstant<Player.Reporting.IAudioRegionController>(audioRegions);
             container.RegisterType<IHandleEvent>(() => AccountsMergedHandler.Instance, nameof(AccountsMergedHandler));
             container.RegisterType<Browser.IBrowserActionViewModel>(() => new Browser.BrowserActionViewModel(container));
             container.RegisterType(() => new MainMenu.Subscription.SubscriptionViewModel(container));

@@ -48,8 +48,11 @@ public abstract class RalmetraPlaybackService : IRalmetraPlaybackService
     /// AudioEnded names the playing document by its remote id, the audiobook itself if it is gone.
     /// </summary>
     private void OnAudioEnded(long audiobookRemoteId) =>
-        AudioPositionEvents.AudioEnded.Publish(PlayingDocumentId.FlatMap(id => _container.Resolve<IRealmFactory>().GetRealmRepository<IPublicationRepository>(RealmHolder.Instance).GetPublicationById(id))
+        AudioPositionEvents.AudioEnded.Publish(PlayingDocumentId.FlatMap(GetPublication)
             .Map(document => document.RemoteId).ValueOr(audiobookRemoteId), audiobookRemoteId);
+
+    private Option<IPublication> GetPublication(Guid id) =>
+        _container.Resolve<IRealmFactory>().GetRealmRepository<IPublicationRepository>(RealmHolder.Instance).GetPublicationById(id);
 
     protected ILogService LogService { get; }
 
@@ -108,7 +111,7 @@ public abstract class RalmetraPlaybackService : IRalmetraPlaybackService
             try
             {
                 PlayingInfo = Tuple.Create(documentId, audiobookId).Some();
-                _mapping = _container.Resolve<IRealmFactory>().GetRealmRepository<IPublicationRepository>(RealmHolder.Instance).GetPublicationById(audiobookId)
+                _mapping = GetPublication(audiobookId)
                     .FlatMap(publication => (publication as IAudiobook).SomeNotNull())
                     .FlatMap(audiobook => _container.Resolve<IPublicationFileService>().OpenAudioMapping(audiobook));
                 return Option.Some<Unit, Exception>(Unit.Default);
@@ -238,7 +241,7 @@ public abstract class RalmetraPlaybackService : IRalmetraPlaybackService
     {
         var audiobookId = PlayingAudioId;
         StopAndClear();
-        audiobookId.FlatMap(id => _container.Resolve<IRealmFactory>().GetRealmRepository<IPublicationRepository>(RealmHolder.Instance).GetPublicationById(id))
+        audiobookId.FlatMap(GetPublication)
             .MatchSome(publication => publication.SaveLocalPosition(EpubPosition.encodeLastPos(0, 0)));
     }
 
@@ -302,14 +305,14 @@ public abstract class RalmetraPlaybackService : IRalmetraPlaybackService
     /// <summary>Keeps the audio position on the audiobook, encoded as file index and second.</summary>
     public void SaveAudioPosition()
     {
-        var audiobook = PlayingAudioId.FlatMap(id => _container.Resolve<IRealmFactory>().GetRealmRepository<IPublicationRepository>(RealmHolder.Instance).GetPublicationById(id));
+        var audiobook = PlayingAudioId.FlatMap(GetPublication);
         audiobook.MatchSome(publication => CurrentAudioPosition.MatchSome(position =>
             publication.SaveLocalPosition(EpubPosition.encodeLastPos((short)position.Mp3FileIndex, position.SecondsOffset))));
         PlayingInfo.MatchSome(info =>
         {
             if (info.Item1 != info.Item2)
             {
-                _container.Resolve<IRealmFactory>().GetRealmRepository<IPublicationRepository>(RealmHolder.Instance).GetPublicationById(info.Item1)
+                GetPublication(info.Item1)
                     .MatchSome(document => EncodedDocumentPosition.MatchSome(document.SaveLocalPosition));
             }
         });
