@@ -100,7 +100,7 @@ namespace Ralmetra.Player
 		}
 
 		public Option<IViewWrapper> LeftToPlayView =>
-			_leftToPlayLabel.IsVisible ? Option.Some<IViewWrapper>(new VisibleView(_leftToPlayLabel)) : Option.None<IViewWrapper>();
+			_leftToPlayLabel.IsVisible ? Option.Some<IViewWrapper>(new ViewWrapper(_leftToPlayLabel)) : Option.None<IViewWrapper>();
 
 		public ContentPage Page => this;
 
@@ -154,17 +154,6 @@ namespace Ralmetra.Player
 				row.Add(view);
 			}
 			return row;
-		}
-
-		private sealed class VisibleView : IViewWrapper
-		{
-			private readonly VisualElement _view;
-
-			public VisibleView(VisualElement view) => _view = view;
-
-			public View View => _view as View;
-
-			public bool IsVisible => _view.IsVisible;
 		}
 	}
 }

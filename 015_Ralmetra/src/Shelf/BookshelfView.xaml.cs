@@ -29,7 +29,7 @@ public partial class BookshelfView : ContentView, IBookshelfOnBoardingTarget, ID
     }
 
     public Option<IViewWrapper> FiltersButtonView =>
-        FiltersButton.IsVisible ? Option.Some<IViewWrapper>(new ShownView(FiltersButton)) : Option.None<IViewWrapper>();
+        FiltersButton.IsVisible ? Option.Some<IViewWrapper>(new ViewWrapper(FiltersButton)) : Option.None<IViewWrapper>();
 
     private IBookshelfViewModel ViewModel => BindingContext as IBookshelfViewModel;
 
@@ -83,15 +83,4 @@ public partial class BookshelfView : ContentView, IBookshelfOnBoardingTarget, ID
     }
 
     public void Dispose() => _viewTypeSubscription.Dispose();
-
-    private sealed class ShownView : IViewWrapper
-    {
-        private readonly View _view;
-
-        public ShownView(View view) => _view = view;
-
-        public View View => _view;
-
-        public bool IsVisible => _view.IsVisible;
-    }
 }

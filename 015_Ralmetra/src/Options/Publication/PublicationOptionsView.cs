@@ -105,7 +105,7 @@ public class PublicationOptionsView : RalmetraPopupPage, IPublicationOptionsOnBo
     }
 
     private Option<IViewWrapper> Row(MenuOptionKind kind) =>
-        _optionRows.TryGetValue(kind, out var row) ? Option.Some<IViewWrapper>(new RowView(row)) : Option.None<IViewWrapper>();
+        _optionRows.TryGetValue(kind, out var row) ? Option.Some<IViewWrapper>(new ViewWrapper(row)) : Option.None<IViewWrapper>();
 
     /// <summary>
     /// Moves the handler from the model listened to so far to the next one.
@@ -231,19 +231,5 @@ public class PublicationOptionsView : RalmetraPopupPage, IPublicationOptionsOnBo
         var button = new Button { Text = text };
         button.SetBinding(Button.CommandProperty, new Binding(command));
         return button;
-    }
-
-    /// <summary>
-    /// A row of the option list as the onboarding sees it: on screen while the row is visible.
-    /// </summary>
-    private sealed class RowView : IViewWrapper
-    {
-        private readonly View _view;
-
-        public RowView(View view) => _view = view;
-
-        public View View => _view;
-
-        public bool IsVisible => _view.IsVisible;
     }
 }
