@@ -33,7 +33,7 @@ namespace Ralmetra
 			}
 		}
 
-		public override Android.Views.View GetView (int position, Android.Views.View convertView, Android.Views.ViewGroup parent)
+		public override global::Android.Views.View GetView (int position, global::Android.Views.View convertView, global::Android.Views.ViewGroup parent)
 		{
 			Android.Views.View row = convertView;
 			ViewHolder holder = null;

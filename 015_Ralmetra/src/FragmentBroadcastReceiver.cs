@@ -57,7 +57,7 @@ namespace Ralmetra
             return false;
         }
 
-        protected bool TryExecuteActivity<TActivity>(Action<TActivity> action) where TActivity : Android.App.Activity
+        protected bool TryExecuteActivity<TActivity>(Action<TActivity> action) where TActivity : global::Android.App.Activity
         {
             if (Fragment != null)
             {

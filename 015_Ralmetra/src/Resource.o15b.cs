@@ -7,6 +7,7 @@ namespace Ralmetra
 		public partial class Styleable
 		{
 			public const int AspectRatioImageView_aspectRatio = 0;
+			public const int CatalogueListView_numColumns = 0;
 			public const int CustomCheckBox_fontName = 0;
 			public const int CustomTextView_fontName = 0;
 		}

@@ -1,7 +1,5 @@
 using Android.Widget;
 using Ralmetra.Activities.Audio;
-using Ralmetra.Activities.DjvuReader;
-using Ralmetra.Activities.PdfReader;
 using Ralmetra.Activities.WP7Epub;
 using Ralmetra.Android.Eink;
 using Ralmetra.Reader.Db.Documents;

@@ -42,6 +42,8 @@ using Ralmetra.Utils;
 using ResolverClient = Ralmetra.Api.Auth.Client.ResolverClient;
 using Ralmetra.Api.Auth.Client;
 using System.Threading.Tasks;
+using Result = global::Android.App.Result;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {

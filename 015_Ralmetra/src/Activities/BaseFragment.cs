@@ -13,6 +13,7 @@ using Ralmetra.Mobile.UI;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
 using System;
 using Fragment = Android.Support.V4.App.Fragment;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {

@@ -12,6 +12,8 @@ using Ralmetra.Extensions;
 using Android.OS;
 using System.Text;
 using System.IO;
+using View = global::Android.Views.View;
+using Locale = global::Ralmetra.Reader.I10n.Locale;
 
 namespace Ralmetra.Activities
 {
@@ -19,7 +21,7 @@ namespace Ralmetra.Activities
     /// Confirms a purchase; the host activity must implement IBuyDialogClosed because OnAttach
     /// casts to it.
     /// </summary>
-    public class BuyDialogFragment : Android.Support.V4.App.DialogFragment
+    public class BuyDialogFragment : global::Android.Support.V4.App.DialogFragment
     {
         public const string Tag = "buy_dialog";
 
@@ -60,7 +62,7 @@ namespace Ralmetra.Activities
             base.OnDetach();
         }
 
-        public override View OnCreateView(LayoutInflater p0, ViewGroup p1, Android.OS.Bundle p2)
+        public override View OnCreateView(LayoutInflater p0, ViewGroup p1, global::Android.OS.Bundle p2)
         {
             // Both outside taps and back are blocked, so the dialog closes only through its Yes or
             // No buttons.
@@ -84,7 +86,7 @@ namespace Ralmetra.Activities
 			accountBalanceAfterTransactionTextView = view.FindById<TextView> (Resource.Id.baldance_after_transaction_text_view, ref accountBalanceAfterTransactionTextView);
 			discountLayout = view.FindById<ViewGroup> (Resource.Id.discountApplyLayout, ref discountLayout);
 			ralmetraTerms = view.FindById<TextView> (Resource.Id.ralmetra_terms_text_view, ref ralmetraTerms);
-			ralmetraTerms.MovementMethod = Android.Text.Method.LinkMovementMethod.Instance;
+			ralmetraTerms.MovementMethod = global::Android.Text.Method.LinkMovementMethod.Instance;
 
 			// After recreation, the item and account data come back from the byte arrays written
 			// in OnSaveInstanceState; the default constructor leaves them null otherwise.
@@ -92,14 +94,14 @@ namespace Ralmetra.Activities
 				using (MemoryStream itemStream = new MemoryStream(savedInstanceState.GetByteArray (DetailedItemState)))
 				{
 					using (BinaryReader itemReader = new BinaryReader (itemStream)) {
-						_detailedItem = (DetailedItemNewResponse)ResponseFactory.readResponse (itemReader);
+						_detailedItem = (DetailedItemNewResponse)ResponseFactory.ReadResponse (itemReader);
 					}
 				}
 
 				using (MemoryStream accountStream = new MemoryStream(savedInstanceState.GetByteArray (AccountInfoState)))
 				{
 					using (BinaryReader accountReader = new BinaryReader (accountStream)) {
-						_accountInfo = (AccountInfoNewResponse)ResponseFactory.readResponse (accountReader);
+						_accountInfo = (AccountInfoNewResponse)ResponseFactory.ReadResponse (accountReader);
 					}
 				}
 			}
@@ -176,7 +178,7 @@ namespace Ralmetra.Activities
             return sb.ToString();
         }
 
-        public override void OnSaveInstanceState(Android.OS.Bundle outState)
+        public override void OnSaveInstanceState(global::Android.OS.Bundle outState)
         {
             using (MemoryStream itemStream = new MemoryStream())
             {

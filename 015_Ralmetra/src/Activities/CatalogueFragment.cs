@@ -25,6 +25,10 @@ using Ralmetra.Mobile.UI;
 using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Model;
 using Ralmetra.ViewModel;
+using ImageButton = global::Android.Widget.ImageButton;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using Rect = global::Android.Graphics.Rect;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {

@@ -10,6 +10,8 @@ using Java.Lang;
 using Ralmetra.Helpers;
 using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.Localization;
+using ImageButton = global::Android.Widget.ImageButton;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {

@@ -9,6 +9,7 @@ using Android.Widget;
 
 using Ralmetra.Reader.Db;
 using Ralmetra.Helpers;
+using Button = global::Android.Widget.Button;
 
 namespace Ralmetra.Activities
 {

@@ -9,6 +9,7 @@ using Android.Widget;
 using Ralmetra.Helpers;
 using Ralmetra.Mobile.Localization;
 using Android.Content.Res;
+using Button = global::Android.Widget.Button;
 
 namespace Ralmetra.Activities
 {

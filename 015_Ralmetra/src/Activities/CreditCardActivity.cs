@@ -16,7 +16,6 @@ using Ralmetra.Reader.Db;
 using Ralmetra.Reader.I10n;
 using Ralmetra.Fragments;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
-using Ralmetra.IO;
 using Ralmetra.Core.Utils.Diag;
 using Android.Runtime;
 

@@ -9,6 +9,7 @@ using Ralmetra.Core.Comm.Packets.Responses.Catalogue.New;
 using Ralmetra.Reader.Sync;
 using Ralmetra.Reader.Sync.Catalogue;
 using Exception = System.Exception;
+using Object = global::Java.Lang.Object;
 
 namespace Ralmetra.Activities
 {
@@ -26,7 +27,7 @@ namespace Ralmetra.Activities
 			DetailedItem = detailedItem;
 		}
 	}
-	class DetailsLoader : Android.Support.V4.Content.AsyncTaskLoader
+	class DetailsLoader : global::Android.Support.V4.Content.AsyncTaskLoader
 	{
 		private DetailsLoaderResult _result;
 		private ItemDetailsRetriever _itemDetailsRetriever;

@@ -21,7 +21,7 @@ namespace Ralmetra.Activities
     /// Loads one main-screen shelf of up to BooksOnShelf items and keeps the last result, so a
     /// restart delivers it again instead of reloading.
     /// </summary>
-    class ListLoader : Android.Support.V4.Content.AsyncTaskLoader
+    class ListLoader : global::Android.Support.V4.Content.AsyncTaskLoader
     {
         const int BooksOnShelf = 4;
 

@@ -14,12 +14,12 @@ using Ralmetra.Mobile.Dialogs;
 using Ralmetra.Extensions;
 using Ralmetra.Mobile.I18n;
 using Ralmetra.Reader.Db;
-using Ralmetra.Reader.Net;
 using Ralmetra.Reader.Utils.Configuration;
-using Ralmetra.Reader.Utils.Network;
 using Ralmetra.Services;
 using Uri = Android.Net.Uri;
 using LM = Ralmetra.Mobile.Localization;
+using Button = global::Android.Widget.Button;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {

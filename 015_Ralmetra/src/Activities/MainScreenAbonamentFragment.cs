@@ -9,12 +9,9 @@ using Android.Text.Method;
 using Android.Widget;
 using Ralmetra.Api.Auth.Client;
 using Ralmetra.Reader.Sync;
-using Ralmetra.Reader.Sync.Localization;
 using Ralmetra.Services;
 using StringResources = Ralmetra.Mobile.Localization.StringResources;
 using Ralmetra.Android.Eink;
-using Ralmetra.Android.Native;
-using Ralmetra.AudioPlayer;
 using Ralmetra.Helpers;
 using Ralmetra.Mobile.AudioPlayer;
 using Ralmetra.Mobile.Common;
@@ -22,18 +19,19 @@ using Ralmetra.Mobile.Common.Sync;
 using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.Localization;
 using Android.Runtime;
-using Android.Support.Design.Widget;
 using Android.Views;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management;
 using Ralmetra.Core.Comm.Data;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Ralmetra.Mobile.IoC;
-using Ralmetra.Mobile.ReactiveUI;
 using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Db.Configuration;
 using Ralmetra.Reader.Sync.UnlimitedMgmt;
 using Ralmetra.Reader.Sync.Catalogue;
 using Square.Picasso;
+using Button = global::Android.Widget.Button;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {

@@ -40,6 +40,9 @@ using System.Threading.Tasks;
 using ProtocolException = Ralmetra.Core.Comm.Exceptions.ProtocolException;
 using CatalogueFormatFilter = Ralmetra.Mobile.Common.CatalogueFormatFilter;
 using Switch = Ralmetra.Controls.Switch;
+using Button = global::Android.Widget.Button;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {

@@ -3,6 +3,7 @@ using Android.OS;
 using Android.Views;
 using Ralmetra.Fragments;
 using Fragment = Android.Support.V4.App.Fragment;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {
@@ -28,7 +29,7 @@ namespace Ralmetra.Activities
         protected MainScreenAbonamentFragment MainScreenAbonamentFragment => ChildFragmentManager.FindFragmentByTag(MainScreenAbonamentFragment.Tag) as MainScreenAbonamentFragment;
 
         public MainScreenFragment() { }
-        public MainScreenFragment(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public MainScreenFragment(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public override void OnResume()
         {

@@ -8,6 +8,7 @@ using Ralmetra.Controls;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Reader.Db.Documents;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {
@@ -29,7 +30,7 @@ namespace Ralmetra.Activities
         protected TextView PerMinuteCaption => View?.FindViewById<TextView>(Resource.Id.fragment_mainscreen_statistics_perminute);
 
         public MainScreenStatisticsFragment() { }
-        public MainScreenStatisticsFragment(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public MainScreenStatisticsFragment(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {

@@ -10,6 +10,7 @@ using Ralmetra.Mobile.Common.Settings;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Reader.Db.Documents;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {
@@ -23,7 +24,7 @@ namespace Ralmetra.Activities
         private Clock ClockControl => View?.FindViewById<Clock>(Resource.Id.fragment_mainscreen_today_clock) as Clock;
 
         public MainScreenTodayFragment() { }
-        public MainScreenTodayFragment(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public MainScreenTodayFragment(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {

@@ -14,13 +14,14 @@ using Android.Widget;
 using Ralmetra.Core.Comm;
 using Ralmetra.Extensions;
 using Ralmetra.Fragments;
-using Ralmetra.IO;
 using Ralmetra.Reader.Sync.Catalogue;
 using Ralmetra.Reader.Sync.UnlimitedMgmt;
 using Ralmetra.Core.Utils.Diag;
 using Ralmetra.Reader.I10n; 
 using Ralmetra.Reader.Db;
 using Android.Runtime;
+using ImageButton = global::Android.Widget.ImageButton;
+using WebView = global::Android.Webkit.WebView;
 
 namespace Ralmetra.Activities
 {
@@ -112,7 +113,7 @@ namespace Ralmetra.Activities
             _isInstanceStateSaved = true;
         }
 
-        public override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
+        public override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
         {
             base.OnConfigurationChanged(newConfig);
         }

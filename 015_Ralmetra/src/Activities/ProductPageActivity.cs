@@ -44,9 +44,12 @@ using Ralmetra.Reader.Sync.Catalogue;
 using Ralmetra.Reader.Sync.Events;
 using Ralmetra.Reader.Utils;
 using Ralmetra.Services;
-using Ralmetra.Shared;
 using Ralmetra.Utils;
 using Square.Picasso;
+using Button = global::Android.Widget.Button;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using Result = global::Android.App.Result;
+using WebView = global::Android.Webkit.WebView;
 
 namespace Ralmetra.Activities
 {
@@ -92,7 +95,7 @@ namespace Ralmetra.Activities
         {
         }
 
-        public ProductPageActivity(IntPtr ptr, Android.Runtime.JniHandleOwnership own)
+        public ProductPageActivity(IntPtr ptr, global::Android.Runtime.JniHandleOwnership own)
             : base(ptr, own)
         {
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ralmetra.Api.Auth.Client.Models;
 using Ralmetra.Controls;
 using Ralmetra.Extensions;
 using Ralmetra.Fragments;
@@ -25,19 +24,17 @@ using Android.Support.V4.App;
 using Ralmetra.ViewModel;
 using Ralmetra.Core.Utils.Diag;
 using Ralmetra.Reader.ControlFlow;
-using Ralmetra.Reader.Db.IO;
 using Ralmetra.Reader.Db.UserItems;
-using Ralmetra.Mobile.Common.SystemService;
-using Ralmetra.Core.IoC;
-using Ralmetra.Android.Utils.Util;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
-using Ralmetra.Android.Utils.UI;
-using Ralmetra.IO;
 using Android.Support.V4.View;
 
 namespace Ralmetra.Activities
 {
     using global::Android.Support.V7.App;
+    using Color = global::Android.Graphics.Color;
+    using Font = global::Ralmetra.Model.Font;
+    using ImageButton = global::Android.Widget.ImageButton;
+    using View = global::Android.Views.View;
     
     /// <summary>
     /// Base reading screen: it owns the fading top bar and page slider, the table of contents

@@ -1,4 +1,3 @@
-using Ralmetra.Core.Comm.NetFx.Unlimited;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management;
 using Ralmetra.Reader.Sync.Catalogue;
 using Ralmetra.Reader.Sync.UnlimitedMgmt;

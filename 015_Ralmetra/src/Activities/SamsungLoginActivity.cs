@@ -20,6 +20,8 @@ using Ralmetra.Reader.Sync;
 using Ralmetra.Extensions;
 using Android.Net;
 using View = Android.Views.View;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using WebView = global::Android.Webkit.WebView;
 
 namespace Ralmetra.Activities
 {
@@ -28,7 +30,7 @@ namespace Ralmetra.Activities
     /// keeps the same WebView and loader instead of recreating the activity mid-login.
     /// </summary>
     [Activity(ConfigurationChanges = ConfigChanges.Keyboard | ConfigChanges.KeyboardHidden | ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
-    public class SamsungLoginActivity : BaseActivity, Android.Support.V4.App.LoaderManager.ILoaderCallbacks
+    public class SamsungLoginActivity : BaseActivity, global::Android.Support.V4.App.LoaderManager.ILoaderCallbacks
     {
         /// <summary>
         /// Substituted into the first placeholder of LoginUrl by StartWebView.
@@ -419,7 +421,7 @@ namespace Ralmetra.Activities
             }
         }
 
-        public Android.Support.V4.Content.Loader OnCreateLoader(int id, Bundle args)
+        public global::Android.Support.V4.Content.Loader OnCreateLoader(int id, Bundle args)
         {
             if (id == ActivationLoaderId)
             {
@@ -429,7 +431,7 @@ namespace Ralmetra.Activities
             return null;
         }
 
-        public void OnLoadFinished(Android.Support.V4.Content.Loader loader, Java.Lang.Object data)
+        public void OnLoadFinished(global::Android.Support.V4.Content.Loader loader, Java.Lang.Object data)
         {
             if (loader.Id == ActivationLoaderId)
             {
@@ -455,7 +457,7 @@ namespace Ralmetra.Activities
             }
         }
 
-        public void OnLoaderReset(Android.Support.V4.Content.Loader loader)
+        public void OnLoaderReset(global::Android.Support.V4.Content.Loader loader)
         {
         }
 
@@ -464,7 +466,7 @@ namespace Ralmetra.Activities
             string _code;
             SamsungActivationLoaderResult _result;
 
-            public SamsungActivationLoader(Android.Content.Context context, string code) : base(context)
+            public SamsungActivationLoader(global::Android.Content.Context context, string code) : base(context)
             {
                 _code = code;
             }

@@ -8,9 +8,6 @@ using Ralmetra.Adapters;
 using Ralmetra.Controls;
 using Android.Support.V4.App;
 using Ralmetra.Mobile.IoC;
-using Ralmetra.DataClient;
-using Ralmetra.Db.Helpers;
-using Ralmetra.Mobile.AudioPlayer.Consts;
 using Ralmetra.Mobile.AudioPlayer.Playback;
 using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.Localization;
@@ -28,6 +25,7 @@ using Android.Support.V4.View;
 using Ralmetra.Activities.Audio;
 using Ralmetra.Core.Utils.Diag;
 using Ralmetra.Fragments;
+using Switch = global::Ralmetra.Controls.Switch;
 
 namespace Ralmetra.Activities
 {

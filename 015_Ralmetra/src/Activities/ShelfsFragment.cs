@@ -9,24 +9,17 @@ using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
 using Ralmetra.Activities;
-using Ralmetra.Android.Ads;
 using Ralmetra.Android.Eink;
 using Ralmetra.Android.Eink.Screens.Dialogs;
-using Ralmetra.Android.OldGui;
-using Ralmetra.Android.OldGui.Adapters;
-using Ralmetra.Android.Reader;
-using Ralmetra.Android.Utils;
 using Ralmetra.Api;
 using Ralmetra.Controls;
 using Ralmetra.Dialogs;
 using Ralmetra.Fragments;
 using Ralmetra.Helpers.Adapters;
-using Ralmetra.Model.Book;
 using Ralmetra.Model.Shelf;
 using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Db.Configuration;
 using Ralmetra.Reader.Db.Documents;
-using Ralmetra.Reader.Db.Store;
 using Ralmetra.Reader.IO;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
 using Ralmetra.Reader.Sync;
@@ -34,12 +27,11 @@ using Ralmetra.Reader.Sync.Content;
 using Ralmetra.Reader.Sync.Events;
 using Ralmetra.Reader.Utils.Db;
 using Ralmetra.Services;
-using Ralmetra.Tasks.DownloadBook;
 using Ralmetra.ViewModel;
-using Ralmetra.Widget;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using View = global::Android.Views.View;
 
 
 namespace Ralmetra.Activities

@@ -36,6 +36,8 @@ using Ralmetra.Reader.Sync.Events;
 using Square.Picasso;
 using Ralmetra.Core.Comm;
 using Ralmetra.Core.Utils.Diag;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {

@@ -16,7 +16,6 @@ namespace Ralmetra.Activities
     using global::Android.Runtime;
     using global::Android.Support.V4.App;
     using global::Android.Support.V4.Content;
-    using global::Android.Support.V4.Content.PM;
     using global::Android.Util;
     using global::Android.Views;
     using global::Android.Widget;
@@ -545,7 +544,7 @@ namespace Ralmetra.Activities
         {
             // The diagonal check runs only on devices the resources mark as tablets, and only
             // while no compatibility value has been stored.
-            if (!Resources.GetBoolean(Resource.Bool.isTablet) || Resources.GetBoolean(2131558414))
+            if (!Resources.GetBoolean(Resource.Boolean.isTablet) || Resources.GetBoolean(2131558414))
             {
                 return;
             }

@@ -36,6 +36,7 @@ using Ralmetra.Utils;
 using Ralmetra.ViewModel;
 using Debug = System.Diagnostics.Debug;
 using ReaderConfig = Ralmetra.Reader.Db.Config;
+using View = global::Android.Views.View;
 
 #endregion
 

@@ -16,6 +16,7 @@ using Ralmetra.Reader.Sync;
 using Ralmetra.Extensions;
 using Android.Net;
 using View = Android.Views.View;
+using Locale = global::Ralmetra.Reader.I10n.Locale;
 
 namespace Ralmetra.Activities
 {
@@ -41,7 +42,7 @@ namespace Ralmetra.Activities
     {
         public TalvoZoLoginUrlRequestAsyncTaskResult Result { get; private set; }
 
-        public TalvoZoLoginUrlRequestAsyncTask(IntPtr doNotUse, Android.Runtime.JniHandleOwnership transfer) : base(doNotUse, transfer) { }
+        public TalvoZoLoginUrlRequestAsyncTask(IntPtr doNotUse, global::Android.Runtime.JniHandleOwnership transfer) : base(doNotUse, transfer) { }
 
         public TalvoZoLoginUrlRequestAsyncTask(AsyncTaskFragment<Java.Lang.Void, Java.Lang.Void, TalvoZoLoginUrlRequestAsyncTaskResult, TalvoZoLoginUrlRequestAsyncTask>.Listener<Java.Lang.Void, Java.Lang.Void, TalvoZoLoginUrlRequestAsyncTaskResult> listener) : base(listener) { }
         protected override TalvoZoLoginUrlRequestAsyncTaskResult RunInBackground(params Java.Lang.Void[] @params)
@@ -93,7 +94,7 @@ namespace Ralmetra.Activities
     {
         public TalvoZoLoginAsyncTaskResult Result { get; private set; }
 
-        public TalvoZoLoginAsyncTask(IntPtr doNotUse, Android.Runtime.JniHandleOwnership transfer) : base(doNotUse, transfer) { }
+        public TalvoZoLoginAsyncTask(IntPtr doNotUse, global::Android.Runtime.JniHandleOwnership transfer) : base(doNotUse, transfer) { }
 
         public TalvoZoLoginAsyncTask(AsyncTaskFragment<Java.Lang.String, Java.Lang.Void, TalvoZoLoginAsyncTaskResult, TalvoZoLoginAsyncTask>.Listener<Java.Lang.String, Java.Lang.Void, TalvoZoLoginAsyncTaskResult> listener) : base(listener) { }
 

@@ -3,9 +3,9 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Support.V4.View;
 using Android.Views;
-using Ralmetra.Mobile.Common.Diag;
 using Exception = System.Exception;
 using Object = Java.Lang.Object;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Adapters
 {

@@ -8,6 +8,8 @@ using Ralmetra.Core.Epub.Reader.Search;
 using Android.Support.V4.Content;
 using Ralmetra.Reader.Db;
 using Ralmetra.Helpers;
+using Color = global::Android.Graphics.Color;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Adapters
 {
@@ -106,7 +108,7 @@ namespace Ralmetra.Adapters
             _ = Config.Instance.GuiSettings.FontSize;
 
             // Only night mode gets the night colour; every other mode uses the day colour.
-            if (Config.Instance.ViewerSettings.Mode == Ralmetra.Reader.Db.Configuration.ViewerMode.NightMode)
+            if (Config.Instance.ViewerSettings.Mode == Ralmetra.Reader.Db.Configuration.ViewerMode.NIGHT)
             {
                 viewHolder.Quote.SetTextColor(_nightTextColor);
                 viewHolder.Position.SetTextColor(_nightTextColor);

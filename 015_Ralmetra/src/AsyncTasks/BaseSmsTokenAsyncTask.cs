@@ -31,7 +31,7 @@ namespace Ralmetra.AsyncTasks
         /// </summary>
         protected ManualResetEvent tokenAcqEvent = new ManualResetEvent(false);
 
-        public BaseSmsTokenAsyncTask(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+        public BaseSmsTokenAsyncTask(IntPtr handle, global::Android.Runtime.JniHandleOwnership transfer)
             : base(handle, transfer)
         {
         }

@@ -11,6 +11,7 @@ using Ralmetra.Core.Comm;
 using Ralmetra.Core.Comm.Exceptions;
 using Ralmetra.Reader.Sync;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+using Locale = global::Ralmetra.Reader.I10n.Locale;
 
 namespace Ralmetra.AsyncTasks
 {

@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Ralmetra.Mobile.Common.Comm;
 using Ralmetra.Services;
+using Application = global::Android.App.Application;
 
 namespace Ralmetra.AudioServices
 {

@@ -6,7 +6,6 @@ using Android.Content.Res;
 using Android.Graphics;
 using Android.Widget;
 using Ralmetra.Activities;
-using Ralmetra.Common;
 using Ralmetra.Core.Audio;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Mobile.Common.Bookmarks;
@@ -14,25 +13,14 @@ using Ralmetra.Mobile.Common.Publication;
 using Ralmetra.Mobile.Dialogs;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Model;
-using Ralmetra.Reader.Activities;
-using Ralmetra.Reader.Activities.Notes;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Db.SearchExtension.UserItems;
 using Ralmetra.Reader.Db.UserItems;
 using Ralmetra.Reader.Utils.Book;
 using Ralmetra.Reader.Utils.Db;
-using Ralmetra.Source;
-using Ralmetra.View;
-using Ralmetra.View.Extensions.Search;
 using Ralmetra.Core.Epub.Reader.Container;
 using Ralmetra.Core.Epub;
 using Ralmetra.Mobile.Shared;
-using Ralmetra.Mobile.Epub;
-using Ralmetra.Core.Epub.Reader.LinkedMedia;
-using Ralmetra.Reader.Utils.Book.LinkedMedia;
-using Ralmetra.Mobile.Epub.LinkedMedia;
-using Ralmetra.Mobile.Epub.Container;
-using Ralmetra.Reader.Utils.Book.LinkedMedia.Chapter;
 
 namespace Ralmetra.AudioServices
 {

@@ -1,18 +1,15 @@
 using System.Collections.Generic;
 using System.Linq;
 using Ralmetra.Activities;
-using Ralmetra.Core.Reader.Config;
 using Ralmetra.Dialogs;
 using Ralmetra.Helpers;
 using Ralmetra.Mobile.Common.Dialogs;
-using Ralmetra.Mobile.Common.Dialogs.Android;
 using Ralmetra.Mobile.Dialogs;
 using Ralmetra.Mobile.Dialogs.Android;
 using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Reader.Db;
-using Ralmetra.Reader.I18n;
 using Ralmetra.Services;
 
 namespace Ralmetra.AudioServices
@@ -24,9 +21,9 @@ namespace Ralmetra.AudioServices
     /// </summary>
     public class AndroidDialogViewProvider : IAndroidDialogViewProvider
     {
-        private readonly Android.Content.Context _context;
+        private readonly global::Android.Content.Context _context;
 
-        public AndroidDialogViewProvider(Android.Content.Context context)
+        public AndroidDialogViewProvider(global::Android.Content.Context context)
         {
             _context = context;
         }
@@ -51,10 +48,10 @@ namespace Ralmetra.AudioServices
         public IDialogView PermissionsDialogView(bool includeStoragePermission, bool includePhoneStatePermission, bool includeLocationPermission)
         {
             var dialog = new AndroidDialogView(BaseActivity.CurrentActivity, Resource.Layout.Dialog_NewPermissionsInRalmetra);
-            var dialogDescTextView = dialog.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.DialogDescriptionTextView);
-            var writeExternalStorageTextView = dialog.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.WriteExternalStorageTextView);
-            var readPhoneStateTextView = dialog.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.ReadPhoneStateTextView);
-            var accessCoarseLocationTextView = dialog.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.AccessCoarseLocationTextView);
+            var dialogDescTextView = dialog.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.DialogDescriptionTextView);
+            var writeExternalStorageTextView = dialog.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.WriteExternalStorageTextView);
+            var readPhoneStateTextView = dialog.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.ReadPhoneStateTextView);
+            var accessCoarseLocationTextView = dialog.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.AccessCoarseLocationTextView);
 
             dialogDescTextView.Text = StringResources.AndroidSplashPermissionsGeneralDesc;
 
@@ -64,19 +61,19 @@ namespace Ralmetra.AudioServices
                 writeExternalStorageTextView.TextFormatted = FormatHelper.GetFormattedHtml(
                     StringResources.AndroidSplashPermissionsWriteExternalStorageDesc);
             else
-                writeExternalStorageTextView.Visibility = Android.Views.ViewStates.Gone;
+                writeExternalStorageTextView.Visibility = global::Android.Views.ViewStates.Gone;
 
             if (includePhoneStatePermission)
                 readPhoneStateTextView.TextFormatted = FormatHelper.GetFormattedHtml(
                     StringResources.AndroidSplashPermissionsReadPhoneStorageDesc);
             else
-                readPhoneStateTextView.Visibility = Android.Views.ViewStates.Gone;
+                readPhoneStateTextView.Visibility = global::Android.Views.ViewStates.Gone;
 
             if (includeLocationPermission)
                 accessCoarseLocationTextView.TextFormatted = FormatHelper.GetFormattedHtml(
                     StringResources.AndroidSplashPermissionsAccessCoarseLocationDesc);
             else
-                accessCoarseLocationTextView.Visibility = Android.Views.ViewStates.Gone;
+                accessCoarseLocationTextView.Visibility = global::Android.Views.ViewStates.Gone;
 
             return dialog;
         }
@@ -87,8 +84,8 @@ namespace Ralmetra.AudioServices
                 Resource.Layout.Dialog_AudiobooksHowTo);
             // Line 1 goes through the HTML formatter and line 2 is set as plain text. Moving a
             // string from one call to the other changes how any markup in it is displayed.
-            dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.AudiobooksHowToLine1TextView).TextFormatted = FormatHelper.GetFormattedHtml(StringResources.DialogHowToAudiobook_Line1);
-            dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.AudiobooksHowToLine2TextView).Text = StringResources.DialogHowToAudiobook_Line2;
+            dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.AudiobooksHowToLine1TextView).TextFormatted = FormatHelper.GetFormattedHtml(StringResources.DialogHowToAudiobook_Line1);
+            dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.AudiobooksHowToLine2TextView).Text = StringResources.DialogHowToAudiobook_Line2;
 
             return dialogView;
         }
@@ -106,7 +103,7 @@ namespace Ralmetra.AudioServices
                 Resource.Layout.Dialog_PositionChoose, adapter.ResultStream);
 
             var titleTextView = asyncDialog.NativeView.FindViewById<CustomTextView>(Resource.Id.PositionChooseTitle);
-            var itemsListView = asyncDialog.NativeView.FindViewById<Android.Widget.ListView>(Resource.Id.PositionChooseList);
+            var itemsListView = asyncDialog.NativeView.FindViewById<global::Android.Widget.ListView>(Resource.Id.PositionChooseList);
             titleTextView.Text = title;
             itemsListView.Adapter = adapter;
 
@@ -198,7 +195,7 @@ namespace Ralmetra.AudioServices
         private IDialogView LoadUpdateToLectorDialogView()
         {
             var dialogView = new AndroidDialogView(BaseActivity.CurrentActivity, Resource.Layout.Dialog_UpdateToLectorLater);
-            dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.DialogUpdateToLectorDescriptionTextView).Text = StringResources.UpdateToLectorLater_DialogContent;
+            dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.DialogUpdateToLectorDescriptionTextView).Text = StringResources.UpdateToLectorLater_DialogContent;
             return dialogView;
         }
 
@@ -218,11 +215,11 @@ namespace Ralmetra.AudioServices
             if (application.Settings.CurrentVersion < 2005511)
             {
                 dialogView = new AndroidDialogView(BaseActivity.CurrentActivity, Resource.Layout.Dialog_WelcomeRalmetra);
-                dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line1TextView).Text =
+                dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line1TextView).Text =
                     StringResources.DialogWelcome_Line1;
-                dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line2TextView).Text =
+                dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line2TextView).Text =
                     StringResources.DialogWelcome_Line2;
-                dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line3TextView).Text =
+                dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line3TextView).Text =
                     StringResources.DialogWelcome_Line3;
 
                 list.Add(dialogView);
@@ -239,43 +236,43 @@ namespace Ralmetra.AudioServices
                 if (country == Country.Poland && loc.IsPolishLanguage())
                 {
                     dialogView = new AndroidDialogView(BaseActivity.CurrentActivity, Resource.Layout.Dialog_WelcomeRalmetra);
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line1TextView).Text =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line1TextView).Text =
                         StringResources.Dialog_Welcome_2005600_1;
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line2TextView).TextFormatted =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line2TextView).TextFormatted =
                         FormatHelper.GetFormattedHtml(StringResources.Dialog_Welcome_2005600_2);
                     // The first Poland dialog uses only two lines of the shared layout, so the
                     // third line is collapsed.
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line3TextView).Visibility =
-                        Android.Views.ViewStates.Gone;
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line3TextView).Visibility =
+                        global::Android.Views.ViewStates.Gone;
                     list.Add(dialogView);
 
                     // The Poland layout has its own five line ids; the Line1 to Line3 ids of the
                     // shared layout do not apply to it.
                     dialogView = new AndroidDialogView(BaseActivity.CurrentActivity, Resource.Layout.Dialog_WelcomeRalmetraPoland);
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.WelcomePolandLine1TextView).Text =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.WelcomePolandLine1TextView).Text =
                         StringResources.Dialog_Welcome_2005600_3;
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.WelcomePolandLine2TextView).TextFormatted =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.WelcomePolandLine2TextView).TextFormatted =
                         FormatHelper.GetFormattedHtml(StringResources.Dialog_Welcome_2005600_4);
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.WelcomePolandLine3TextView).TextFormatted =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.WelcomePolandLine3TextView).TextFormatted =
                         FormatHelper.GetFormattedHtml(StringResources.Dialog_Welcome_2005600_5);
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.WelcomePolandLine4TextView).TextFormatted =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.WelcomePolandLine4TextView).TextFormatted =
                         FormatHelper.GetFormattedHtml(StringResources.Dialog_Welcome_2005600_6);
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.WelcomePolandLine5TextView).Text =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.WelcomePolandLine5TextView).Text =
                         StringResources.Dialog_Welcome_2005600_7;
                     list.Add(dialogView);
                 }
                 else if (country == Country.Germany && loc.IsGermanLanguage())
                 {
                     dialogView = new AndroidDialogView(BaseActivity.CurrentActivity, Resource.Layout.Dialog_WelcomeRalmetra);
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line1TextView).Text =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line1TextView).Text =
                         StringResources.Dialog_Welcome_2005600_1;
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line2TextView).Text =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line2TextView).Text =
                         StringResources.Dialog_Welcome_2005600_2;
-                    var tv = dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line3TextView);
+                    var tv = dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line3TextView);
                     tv.Text = StringResources.Dialog_Welcome_2005600_3;
                     // GetDimensionPixelSize already returns pixels, so the unit must stay Px. With
                     // Sp or Dip the size would be scaled a second time.
-                    tv.SetTextSize(Android.Util.ComplexUnitType.Px,
+                    tv.SetTextSize(global::Android.Util.ComplexUnitType.Px,
                         _context.Resources.GetDimensionPixelSize(Resource.Dimension.dialog_textsize_onlybutton));
 
                     list.Add(dialogView);
@@ -283,13 +280,13 @@ namespace Ralmetra.AudioServices
                 else if (loc.IsEnglishLanguage())
                 {
                     dialogView = new AndroidDialogView(BaseActivity.CurrentActivity, Resource.Layout.Dialog_WelcomeRalmetra);
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line1TextView).Text =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line1TextView).Text =
                         StringResources.Dialog_Welcome_2005600_1;
-                    dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line2TextView).Text =
+                    dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line2TextView).Text =
                         StringResources.Dialog_Welcome_2005600_2;
-                    var tv = dialogView.NativeView.FindViewById<Android.Widget.TextView>(Resource.Id.Line3TextView);
+                    var tv = dialogView.NativeView.FindViewById<global::Android.Widget.TextView>(Resource.Id.Line3TextView);
                     tv.Text = StringResources.Dialog_Welcome_2005600_3;
-                    tv.SetTextSize(Android.Util.ComplexUnitType.Px,
+                    tv.SetTextSize(global::Android.Util.ComplexUnitType.Px,
                         _context.Resources.GetDimensionPixelSize(Resource.Dimension.dialog_textsize_onlybutton));
 
                     list.Add(dialogView);

@@ -5,7 +5,6 @@ using Java.Util;
 using Ralmetra.Activities.Audio;
 using Ralmetra.Model;
 using Ralmetra.Reader.Sync.Content;
-using Ralmetra.View;
 using Ralmetra.Core.Epub;
 using Ralmetra.Mobile.Common.Publication;
 using Ralmetra.Mobile.Common;
@@ -16,7 +15,6 @@ using Ralmetra.Mobile.Common.Dialogs;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Android.Eink;
 using Ralmetra.Reader.Db.Documents;
-using Ralmetra.Types;
 
 namespace Ralmetra.AudioServices
 {

@@ -2,7 +2,9 @@ using Android.Graphics;
 using Android.Content;
 using Android.Views;
 using System;
+using View = global::Android.Views.View;
 using Android.Renderscripts;
+using Element = global::Android.Renderscripts.Element;
 
 namespace Ralmetra.Controls
 {

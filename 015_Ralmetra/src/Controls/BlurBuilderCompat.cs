@@ -2,7 +2,9 @@ using Android.Graphics;
 using Android.Content;
 using Android.Views;
 using System;
+using View = global::Android.Views.View;
 using Android.Support.V8.Renderscript;
+using Element = global::Android.Support.V8.Renderscript.Element;
 
 namespace Ralmetra.Controls
 {

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using ActivityIndicator = Xamarin.Forms.ActivityIndicator;
 
 namespace Ralmetra.Controls
 {

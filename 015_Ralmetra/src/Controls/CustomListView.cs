@@ -5,6 +5,7 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
+using Rect = global::Android.Graphics.Rect;
 
 namespace Ralmetra.Controls
 {

@@ -8,6 +8,7 @@ using Android.Util;
 using Android.Widget;
 using Android.Support.V4.Content;
 using System;
+using Color = global::Android.Graphics.Color;
 
 namespace Ralmetra.Controls
 {
@@ -17,7 +18,7 @@ namespace Ralmetra.Controls
     /// </summary>
     public class ImageProgressButton : ImageButton
     {
-        public class SavedState : Android.Views.View.BaseSavedState
+        public class SavedState : global::Android.Views.View.BaseSavedState
         {
             public SavedState(IParcelable parcel) : base(parcel) { }
             /// <summary>
@@ -144,7 +145,7 @@ namespace Ralmetra.Controls
             return context.ObtainStyledAttributes(attributeSet, attr, 0, 0);
         }
 
-        protected override void OnDraw(Android.Graphics.Canvas canvas)
+        protected override void OnDraw(global::Android.Graphics.Canvas canvas)
         {
             // Progress is drawn only strictly between min and max, so 0 and 100 show no fill. It
             // is drawn before the image so the image stays on top.
@@ -155,7 +156,7 @@ namespace Ralmetra.Controls
             base.OnDraw(canvas);
         }
 
-        private void DrawProgress(Android.Graphics.Canvas canvas)
+        private void DrawProgress(global::Android.Graphics.Canvas canvas)
         {
             // For example, progress 25 on a 200px-wide button gives a 50px fill.
             float percent = (float)_progress / (float)_maxProgress;

@@ -9,6 +9,7 @@ using Android.Util;
 using Android.Widget;
 using Android.Support.V4.Content;
 using Android.Graphics;
+using Paint = global::Android.Graphics.Paint;
 
 namespace Ralmetra.Controls
 {

@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using Ralmetra.Controls.Enums;
 using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Db.Configuration;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
@@ -15,15 +14,17 @@ namespace Ralmetra.Controls
 {
     using Helpers;
     using Helpers.Adapters;
-    using De.Ostebaronen.Droid.Viewpagerindicator;
+    using DK.Ostebaronen.Droid.ViewPagerIndicator;
     using Ralmetra.Model;
     using Mobile.Localization;
+    using Button = global::Android.Widget.Button;
+    using View = global::Android.Views.View;
 
     /// <summary>
     /// Settings popup with two panels, the common settings and the font-face list; only one is
     /// visible at a time, and FontFaceSetupShown reports which one.
     /// </summary>
-    public class ReadPopup : Android.Widget.PopupWindow
+    public class ReadPopup : global::Android.Widget.PopupWindow
     {
         public const int MaxBrightness = 255;
         public const int MinBrightness = 15;
@@ -82,9 +83,9 @@ namespace Ralmetra.Controls
         {
             get { return ContentView?.FindViewById<TextView>(Resource.Id.popup_read_settings_name_font_bold); }
         }
-        public ReadPopup(IntPtr handle, Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership) { }
+        public ReadPopup(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership) { }
 
-        public ReadPopup(Android.Content.Context context)
+        public ReadPopup(global::Android.Content.Context context)
             : base(context)
         {
             ContentView = LayoutInflater.From(context).Inflate(Resource.Layout.popup_read_settings, null);
@@ -133,7 +134,7 @@ namespace Ralmetra.Controls
             FontBold.Checked = Config.Instance.GuiSettings.FontBold;
         }
 
-        private void Initialize(Android.Content.Context context)
+        private void Initialize(global::Android.Content.Context context)
         {
             Typeface tf = TypefaceManager.Get("DroidSerif-Bold.ttf");
 

@@ -4,16 +4,18 @@ using Android.Graphics;
 using Android.Util;
 using Android.Support.V4.Content;
 using Android.Widget;
+using Color = global::Android.Graphics.Color;
+using Paint = global::Android.Graphics.Paint;
 
 namespace Ralmetra.Controls
 {
 	/// <summary>
 	/// Кастомный SeekBar с текстом над ползунком
 	/// </summary>
-	public class SeekBarWithValue : Android.Widget.SeekBar
+	public class SeekBarWithValue : global::Android.Widget.SeekBar
 	{
         private Paint p;
-        private Android.Graphics.Drawables.Drawable d;
+        private global::Android.Graphics.Drawables.Drawable d;
 
         public SeekBarWithValue(Context context, IAttributeSet attrs) : base(context, attrs)
         {

@@ -1,11 +1,6 @@
 using Android.Content;
 using Android.Util;
-using Ralmetra.Api.Auth.Client.Requests;
-using Ralmetra.Core.Comm.Data.Responses;
 using Ralmetra.Droid.Controls;
-using Ralmetra.Droid.ViewModels;
-using Ralmetra.Entities.Books;
-using Ralmetra.Mobile.UI.ReactiveCatalogue.ViewModels;
 using Ralmetra.UI;
 
 namespace Ralmetra.Controls

@@ -2,6 +2,8 @@ using System;
 using Android.Content;
 using Android.Graphics;
 using Android.Util;
+using Paint = global::Android.Graphics.Paint;
+using Rect = global::Android.Graphics.Rect;
 
 namespace Ralmetra.Controls 
 {

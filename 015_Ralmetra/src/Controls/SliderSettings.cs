@@ -8,6 +8,9 @@ using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Helpers;
 using Ralmetra.Mobile.IoC;
 using System;
+using Color = global::Android.Graphics.Color;
+using Paint = global::Android.Graphics.Paint;
+using Rect = global::Android.Graphics.Rect;
 
 namespace Ralmetra.Controls
 {

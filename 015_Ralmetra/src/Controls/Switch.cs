@@ -9,6 +9,8 @@ using Android.Widget;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Color = global::Android.Graphics.Color;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Controls
 {

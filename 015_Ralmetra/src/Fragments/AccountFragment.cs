@@ -23,6 +23,8 @@ using Ralmetra.Reader.Sync;
 using System.Reactive.Subjects;
 using Ralmetra.Activities.Audio;
 using Ralmetra.Core.Utils.Diag;
+using Button = global::Android.Widget.Button;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {

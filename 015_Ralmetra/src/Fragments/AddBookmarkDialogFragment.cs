@@ -9,6 +9,8 @@ using Ralmetra.Reader.I10n;
 using Ralmetra.Reader.Utils.Db;
 using Android.Content;
 using Android.Runtime;
+using View = global::Android.Views.View;
+using Locale = global::Ralmetra.Reader.I10n.Locale;
 
 namespace Ralmetra.Fragments
 {
@@ -16,7 +18,7 @@ namespace Ralmetra.Fragments
 	/// Creates a bookmark at the last read position and asks for its name. The name is checked on
 	/// dismiss, and the dialog is shown again when the name is empty or already taken.
 	/// </summary>
-	public class AddBookmarkDialogFragment : OkDialogFragment, IDialogInterfaceOnDismissListener
+	public class AddBookmarkDialogFragment : OkDialogFragment, IDialogInterfaceOnDismissListener, IDialogInterfaceOnClickListener
 	{
 		public new const String Tag = "AddBookmarkDialogFragment";
 

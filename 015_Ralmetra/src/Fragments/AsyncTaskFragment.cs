@@ -93,7 +93,7 @@ namespace Ralmetra.Fragments
 			/// Constructor for the Java-side runtime. The listener stays null until OnAttach sets
 			/// it.
 			/// </summary>
-			public BaseAsyncTask(IntPtr doNotUse, Android.Runtime.JniHandleOwnership transfer) : base(doNotUse, transfer)
+			public BaseAsyncTask(IntPtr doNotUse, global::Android.Runtime.JniHandleOwnership transfer) : base(doNotUse, transfer)
 			{
 			}
 

@@ -26,9 +26,9 @@ namespace Ralmetra.Fragments
         private IAudiobookSettingsNotificationController _settingsNotificationController;
         private IScheduleProvider _scheduleProvider;
         private IAudiobookSettingsNotificationService _audiobookSettingsService;
-        private Android.Widget.ToggleButton SleepModeSwtich => View?.FindViewById<Android.Widget.ToggleButton>(Resource.Id.sleeo_mode_switch);
+        private global::Android.Widget.ToggleButton SleepModeSwtich => View?.FindViewById<Android.Widget.ToggleButton>(Resource.Id.sleeo_mode_switch);
         private SliderSettings SleepModeSlider => View?.FindViewById<SliderSettings>(Resource.Id.sleep_mode_slider);
-        private Android.Widget.ToggleButton DownloadWhenWifi => View?.FindViewById<Android.Widget.ToggleButton>(Resource.Id.download_when_wifi);
+        private global::Android.Widget.ToggleButton DownloadWhenWifi => View?.FindViewById<Android.Widget.ToggleButton>(Resource.Id.download_when_wifi);
         private SliderSettings AudioSpeed => View?.FindViewById<SliderSettings>(Resource.Id.audio_speed_settings);
         private SliderSettings SkipBack => View?.FindViewById<SliderSettings>(Resource.Id.skip_back_time_settings);
         private SliderSettings SkipForward => View?.FindViewById<SliderSettings>(Resource.Id.skip_forward_time_settings);
@@ -69,12 +69,12 @@ namespace Ralmetra.Fragments
             }
         }
 
-        public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Bundle savedInstanceState)
+        public override global::Android.Views.View OnCreateView(global::Android.Views.LayoutInflater inflater, global::Android.Views.ViewGroup container, Bundle savedInstanceState)
         {
             return inflater.Inflate(Resource.Layout.fragment_audiobook_settings, container, false);
         }
 
-        public override void OnViewCreated(Android.Views.View view, Bundle savedInstanceState)
+        public override void OnViewCreated(global::Android.Views.View view, Bundle savedInstanceState)
         {
             base.OnViewCreated(view, savedInstanceState);
 
@@ -183,7 +183,7 @@ namespace Ralmetra.Fragments
         /// Notifies the player once more if anything differs from the snapshot taken in LoadData.
         /// This also covers changes whose handlers do not notify. It always returns null.
         /// </summary>
-        public Android.Content.Intent GetChanges()
+        public global::Android.Content.Intent GetChanges()
         {
             if (!_initConfig.Equals(Config.Instance.AudioSettings))
             {

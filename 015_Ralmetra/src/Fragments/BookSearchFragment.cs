@@ -3,7 +3,7 @@ namespace Ralmetra.Fragments
     using Activities;
     using Activities.WP7Epub;
     using Adapters;
-    using Android.Graphics;
+    using global::Android.Graphics;
     using Extensions;
     using Helpers;
     using Ralmetra.Core.Epub.Reader.Search;
@@ -11,12 +11,12 @@ namespace Ralmetra.Fragments
     using Reader.Db;
     using Reader.Db.Configuration;
     using Reader.Native.Platforms.Monodroid;
-    using Android.Content;
-    using Android.OS;
-    using Android.Support.V4.Content;
-    using Android.Views;
-    using Android.Views.InputMethods;
-    using Android.Widget;
+    using global::Android.Content;
+    using global::Android.OS;
+    using global::Android.Support.V4.Content;
+    using global::Android.Views;
+    using global::Android.Views.InputMethods;
+    using global::Android.Widget;
     using Mobile.Dialogs;
     using System;
     using System.Linq;
@@ -51,7 +51,7 @@ namespace Ralmetra.Fragments
         {
         }
 
-        public BookSearchFragment(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer)
+        public BookSearchFragment(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
 
@@ -105,7 +105,7 @@ namespace Ralmetra.Fragments
             return inflater.Inflate(Resource.Layout.fragment_book_search, container, false);
         }
 
-        public override void OnAttach(Android.App.Activity activity)
+        public override void OnAttach(global::Android.App.Activity activity)
         {
             base.OnAttach(activity);
             // The host activity is expected to implement the listener. If it does not, _listener

@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Widget;
 using Ralmetra.Adapters;
-using Ralmetra.Entity;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Model.Catalogue;
 using System;
@@ -19,7 +18,7 @@ namespace Ralmetra.Fragments
         /// <summary>
         /// Runtime constructor used when the Java peer is recreated from a native handle.
         /// </summary>
-        public BookStatusReceiver(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        public BookStatusReceiver(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 

@@ -30,6 +30,9 @@ using Ralmetra.ViewModel;
 
 using Switch = Ralmetra.Controls.Switch;
 using UserItemQuery = Ralmetra.Reader.Db.SearchExtension.UserItems.UserItemSearch;
+using Color = global::Android.Graphics.Color;
+using ImageButton = global::Android.Widget.ImageButton;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {

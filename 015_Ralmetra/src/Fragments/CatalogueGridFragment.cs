@@ -35,6 +35,9 @@ using Ralmetra.ViewModel;
 using Square.Picasso;
 using Android.Support.V4.App;
 using Object = Java.Lang.Object;
+using Button = global::Android.Widget.Button;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {
@@ -98,7 +101,7 @@ namespace Ralmetra.Fragments
         {
         }
 
-        public CatalogueGridFragment(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer)
+        public CatalogueGridFragment(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
         }

@@ -10,20 +10,18 @@ using Android.Widget;
 using Java.IO;
 using Java.Lang;
 using Ralmetra.Core.Utils.Diag;
-using Ralmetra.Entity.Enum;
 using Ralmetra.Extensions;
 using Ralmetra.Model.Catalogue;
-using Ralmetra.Model.Catalogue.Subjects;
 using System;
 using System.Runtime.CompilerServices;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Adapters;
-using Ralmetra.Gui;
 using Environment = Android.OS.Environment;
 using Exception = System.Exception;
 using File = Java.IO.File;
 using Ralmetra.Core.Utils;
-using Ralmetra.Mobile.UI.Controls;
+using ImageButton = global::Android.Widget.ImageButton;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {

@@ -23,6 +23,11 @@ using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
 using Ralmetra.Reader.Sync.Catalogue;
+using Button = global::Android.Widget.Button;
+using ImageButton = global::Android.Widget.ImageButton;
+using ListView = global::Android.Widget.ListView;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {

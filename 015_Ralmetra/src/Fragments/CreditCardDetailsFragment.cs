@@ -8,6 +8,8 @@ using Android.Support.V4.App;
 using Android.Util;
 using Ralmetra.Activities;
 using Ralmetra.Extensions;
+using ImageButton = global::Android.Widget.ImageButton;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {

@@ -30,13 +30,16 @@ using Ralmetra.AudioServices;
 using Ralmetra.Extensions;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
 using Ralmetra.Reader.Sync.Catalogue;
+using Button = global::Android.Widget.Button;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {
     /// <summary>
     /// Fragment wyswietlajacy liste kategorii
     /// </summary>
-    public class CategoryChoiceDialogFragment : Android.Support.V4.App.DialogFragment, IDialogInterfaceOnKeyListener
+    public class CategoryChoiceDialogFragment : global::Android.Support.V4.App.DialogFragment, IDialogInterfaceOnKeyListener
     {
         public const string Tag = "CategoryChoiceDialogFragment";
         /// <summary>
@@ -86,7 +89,7 @@ namespace Ralmetra.Fragments
         /// </summary>
         /// <param name="javaReference">Java reference.</param>
         /// <param name="transfer">Transfer.</param>
-        public CategoryChoiceDialogFragment(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        public CategoryChoiceDialogFragment(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
             // Both constructors subscribe the result stream, so the Cancel handling also exists
             // when the runtime recreates the managed peer.
@@ -189,7 +192,7 @@ namespace Ralmetra.Fragments
         /// </summary>
         /// <returns>The create dialog.</returns>
         /// <param name="savedInstanceState">Saved instance state.</param>
-        public override Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
+        public override global::Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
         {
 
             //Create Materail dialog

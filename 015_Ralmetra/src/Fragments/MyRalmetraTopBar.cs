@@ -2,6 +2,8 @@ using System;
 using Android.Views;
 using Android.Widget;
 using Ralmetra.Mobile.Common.Comm;
+using ImageButton = global::Android.Widget.ImageButton;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {

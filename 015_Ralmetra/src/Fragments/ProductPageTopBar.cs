@@ -5,6 +5,8 @@ using Ralmetra.Activities.Interfaces;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
 using static Ralmetra.Mobile.Common.Comm.ISyncManager;
+using ImageButton = global::Android.Widget.ImageButton;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {

@@ -9,9 +9,10 @@ using Android.Views;
 using Android.Widget;
 using Android.Webkit;
 using Java.Lang;
+using CheckBox = global::Android.Widget.CheckBox;
 
 namespace Ralmetra.Fragments {
-	public class TalvoZoBuyPagesDialogFragment : Android.Support.V4.App.DialogFragment {
+	public class TalvoZoBuyPagesDialogFragment : global::Android.Support.V4.App.DialogFragment {
 		
 		public const string ArgumentPages = "pages";
 		public const string ArgumentPrice = "price";

@@ -32,6 +32,13 @@ namespace Ralmetra.Helpers
 		{
 		}
 
+		/// <summary>Shows the text in the app's font of that name (as the fontName attribute does).</summary>
+		public void SetFont(Context context, string fontName)
+		{
+			_fontName = fontName;
+			SetTypeface(TypefaceManager.Get(fontName), TypefaceStyle.Normal);
+		}
+
 		private void Initialize(Context context, IAttributeSet attrs)
 		{
 			var attrArray = context.ObtainStyledAttributes(attrs, Resource.Styleable.CustomTextView);

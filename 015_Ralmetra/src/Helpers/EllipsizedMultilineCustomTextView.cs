@@ -20,7 +20,7 @@ namespace Ralmetra.Helpers
         {
         }
 
-        public EllipsizedMultilineCustomTextView(IntPtr a, Android.Runtime.JniHandleOwnership b) : base(a, b)
+        public EllipsizedMultilineCustomTextView(IntPtr a, global::Android.Runtime.JniHandleOwnership b) : base(a, b)
         {
         }
 
@@ -52,7 +52,7 @@ namespace Ralmetra.Helpers
                 // Layout is null before the view is measured, so line breaks come from the current
                 // width minus compound padding.
                 var avaW = Width - CompoundPaddingLeft - CompoundPaddingRight;
-                layout = new StaticLayout(text, 0, text.Length, Paint, avaW, Android.Text.Layout.Alignment.AlignNormal, 1, 0, false);
+                layout = new StaticLayout(text, 0, text.Length, Paint, avaW, global::Android.Text.Layout.Alignment.AlignNormal, 1, 0, false);
             }
 
             // Start of the last allowed line. Text before it stays whole, and everything from here

@@ -2,6 +2,7 @@ using System;
 using Android.Views;
 using Android.App;
 using Android.OS;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers
 {

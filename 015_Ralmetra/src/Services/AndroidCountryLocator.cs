@@ -5,6 +5,7 @@ using Android.Telephony;
 using Ralmetra.Mobile.I18n;
 using System;
 using Java.Util;
+using Locale = global::Java.Util.Locale;
 
 namespace Ralmetra.Services
 {

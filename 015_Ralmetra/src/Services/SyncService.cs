@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Support.V7.App;
 using Ralmetra.Android.AudioPlayer;
-using Ralmetra.Android.ControlFlow;
 using Ralmetra.Core.AudioPlayer.Services;
 using Ralmetra.Core.Comm.Exceptions;
 using Ralmetra.Helpers;

@@ -1,7 +1,7 @@
 using Android.Content;
 using System;
 
-namespace Ralmetra.Settings
+namespace Ralmetra.UserPreferences
 {
 	/// <summary>
 	/// App-wide preferences stored under keys prefixed "App_".

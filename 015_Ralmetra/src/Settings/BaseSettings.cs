@@ -1,7 +1,7 @@
 using Android.Content;
 using System;
 
-namespace Ralmetra.Settings
+namespace Ralmetra.UserPreferences
 {
 	/// <summary>
 	/// Base for settings backed by shared preferences; each write commits on its own.

@@ -14,11 +14,11 @@ namespace Ralmetra.Utils
 		{
 			switch (or)
 			{
-				case ViewerOrientation.AutoRotation:
+				case ViewerOrientation.AUTO:
 					return ScreenOrientation.Unspecified;
-				case ViewerOrientation.Landscape:
+				case ViewerOrientation.LANDSCAPE:
 					return ScreenOrientation.Landscape;
-				case ViewerOrientation.Portrait:
+				case ViewerOrientation.PORTRAIT:
 					return ScreenOrientation.Portrait;
 			}
 			throw new NotSupportedException(or.ToString());
@@ -31,11 +31,11 @@ namespace Ralmetra.Utils
 		{
 			switch (or)
 			{
-				case ViewerOrientation.AutoRotation:
+				case ViewerOrientation.AUTO:
 					return Orientation.Undefined;
-				case ViewerOrientation.Landscape:
+				case ViewerOrientation.LANDSCAPE:
 					return Orientation.Landscape;
-				case ViewerOrientation.Portrait:
+				case ViewerOrientation.PORTRAIT:
 					return Orientation.Portrait;
 			}
 			throw new NotSupportedException(or.ToString());

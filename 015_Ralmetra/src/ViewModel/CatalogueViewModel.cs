@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Ralmetra.Core.Comm.Http.Catalogue;
 using Ralmetra.Model.Catalogue;
 using Ralmetra.Reader.Db;
-using Ralmetra.Reader.Db.Model;
 using Ralmetra.Reader.Sync.Catalogue;
 using Ralmetra.Mobile.Common;
 

@@ -7,10 +7,10 @@ namespace Ralmetra.Droid.Download
 	using System.Reactive.Linq;
 	using System.Threading.Tasks;
 
-	using Android.App;
-	using Android.Content;
-	using Android.Graphics;
-	using Android.OS;
+	using global::Android.App;
+	using global::Android.Content;
+	using global::Android.Graphics;
+	using global::Android.OS;
 
 	using AndroidX.Core.Content;
 

@@ -3,7 +3,7 @@ namespace Ralmetra.Droid.Extensions
     #region Usings
 
     using System;
-    using Android.BillingClient.Api;
+    using global::Android.BillingClient.Api;
     using Optional;
     using Ralmetra.Mobile.Localization;
 

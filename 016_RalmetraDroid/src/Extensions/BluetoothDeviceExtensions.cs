@@ -3,7 +3,7 @@ namespace Ralmetra.Droid.Extensions
     #region Usings
 
     using System;
-    using Android.Bluetooth;
+    using global::Android.Bluetooth;
     using Optional;
     using Ralmetra.Core.Utils.Client.Extensions;
 

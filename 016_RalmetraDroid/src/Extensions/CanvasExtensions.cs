@@ -3,8 +3,8 @@ namespace Ralmetra.Droid.Extensions
     #region Usings
 
     using System;
-    using Android.Graphics;
-    using Android.Text;
+    using global::Android.Graphics;
+    using global::Android.Text;
 
     #endregion
 

@@ -3,8 +3,8 @@ namespace Ralmetra.Droid.Extensions
     #region Usings
 
     using System;
-    using Android.Content;
-    using Android.Content.Res;
+    using global::Android.Content;
+    using global::Android.Content.Res;
     using Ralmetra.Events.RuntimeEvents;
     using Ralmetra.Mobile.IoC;
     using Ralmetra.Mobile.UI;

@@ -4,7 +4,7 @@ namespace Ralmetra.Droid.Extensions
 
     using System;
     using AndroidX.Fragment.App;
-    using Android.Content;
+    using global::Android.Content;
     using Microsoft.Maui.Controls;
     using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 

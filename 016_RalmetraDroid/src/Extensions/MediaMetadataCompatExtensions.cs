@@ -3,10 +3,10 @@ namespace Ralmetra.Droid.Extensions
     #region Usings
 
     using System;
-    using Android.App;
-    using Android.Media.Browse;
-    using Android.Net;
-    using Android.Support.V4.Media;
+    using global::Android.App;
+    using global::Android.Media.Browse;
+    using global::Android.Net;
+    using global::Android.Support.V4.Media;
 
     #endregion
 

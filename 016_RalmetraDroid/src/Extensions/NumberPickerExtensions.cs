@@ -3,9 +3,9 @@ namespace Ralmetra.Droid.Extensions
     #region Usings
 
     using System;
-    using Android.Graphics;
-    using Android.OS;
-    using Android.Widget;
+    using global::Android.Graphics;
+    using global::Android.OS;
+    using global::Android.Widget;
     using Optional;
     using Ralmetra.Core.Utils.Client.Extensions;
 

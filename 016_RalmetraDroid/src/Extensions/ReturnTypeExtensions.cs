@@ -3,7 +3,7 @@ namespace Ralmetra.Droid.Extensions
     #region Usings
 
     using System;
-    using Android.Views.InputMethods;
+    using global::Android.Views.InputMethods;
     using Xamarin.Forms;
 
     #endregion

@@ -118,11 +118,11 @@ public static class ViewExtensions
     /// <summary>
     /// Closes the on-screen keyboard that the view's window holds, through the activity's input method service.
     /// </summary>
-    public static void HideKeyboard(this View view, Android.App.Activity activity)
+    public static void HideKeyboard(this View view, global::Android.App.Activity activity)
     {
         activity.GetSystemService(Context.InputMethodService)
             .SomeNotNull()
-            .Map(manager => (Android.Views.InputMethods.InputMethodManager)manager)
-            .MatchSome(manager => manager.HideSoftInputFromWindow(view.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None));
+            .Map(manager => (global::Android.Views.InputMethods.InputMethodManager)manager)
+            .MatchSome(manager => manager.HideSoftInputFromWindow(view.WindowToken, global::Android.Views.InputMethods.HideSoftInputFlags.None));
     }
 }

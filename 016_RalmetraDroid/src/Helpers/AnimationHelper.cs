@@ -4,10 +4,10 @@ namespace Ralmetra.Droid.Helpers
     #region Usings
 
     using System;
-    using Android.App;
-    using Android.OS;
-    using Android.Provider;
-    using Android.Runtime;
+    using global::Android.App;
+    using global::Android.OS;
+    using global::Android.Provider;
+    using global::Android.Runtime;
     using Optional;
     using Xamarin.Forms.Internals;
     using Ralmetra.Core.Utils.Client.Extensions;

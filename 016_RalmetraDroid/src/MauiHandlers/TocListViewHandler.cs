@@ -72,7 +72,7 @@ public abstract class TocListViewHandler<TListView, TAdapter>: ViewHandler<TList
     {
         // Inflates the list layout; a missing inflater or view throws instead of returning a
         // partial platform view.
-        var listView = Android
+        var listView = global::Android
             .Views
             .LayoutInflater
             .From(Context)

@@ -2,10 +2,10 @@ namespace Ralmetra.Droid.Renderers
 {
     using System;
     using System.Windows.Input;
-    using Android.Content;
-    using Android.Runtime;
-    using Android.Util;
-    using Android.Widget;
+    using global::Android.Content;
+    using global::Android.Runtime;
+    using global::Android.Util;
+    using global::Android.Widget;
     using Optional;
     using Optional.Linq;
 

@@ -5,7 +5,7 @@ using Android.OS;
 
 namespace Ralmetra.Droid.Renderers;
 
-using AndroidRatingBar = Android.Widget.RatingBar;
+using AndroidRatingBar = global::Android.Widget.RatingBar;
 using RatingBar = Ralmetra.Controls.RatingBar;
 
 /// <summary>

@@ -1,16 +1,16 @@
 namespace Ralmetra.Droid.Renderers
 {
     using System;
-    using Android.Content;
-    using Android.Graphics;
-    using Android.Graphics.Drawables;
-    using Android.Views;
+    using global::Android.Content;
+    using global::Android.Graphics;
+    using global::Android.Graphics.Drawables;
+    using global::Android.Views;
     using AndroidX.RecyclerView.Widget;
     using Xamarin.Forms;
     using Xamarin.Forms.Platform.Android;
     using Color = Xamarin.Forms.Color;
-    using Rect = Android.Graphics.Rect;
-    using View = Android.Views.View;
+    using Rect = global::Android.Graphics.Rect;
+    using View = global::Android.Views.View;
 
     /// <summary>
     /// Draws a shadow drawable under each row of a list or grid and reserves space for it below

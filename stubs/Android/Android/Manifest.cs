@@ -12,6 +12,7 @@ namespace Android
 			public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
 			public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
 			public const string Internet = "android.permission.INTERNET";
+			public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
 		}
 	}
 }

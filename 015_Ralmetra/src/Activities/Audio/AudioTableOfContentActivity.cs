@@ -19,6 +19,11 @@ using Ralmetra.Mobile.UI.ViewModel;
 using Ralmetra.Reader.Db.UserItems;
 using ReactiveUI;
 using Xplat.Linq;
+using Button = global::Android.Widget.Button;
+using ImageButton = global::Android.Widget.ImageButton;
+using ListView = global::Android.Widget.ListView;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using Switch = global::Ralmetra.Controls.Switch;
 
 namespace Ralmetra.Activities.Audio
 {

@@ -19,26 +19,22 @@ using DK.Ostebaronen.Droid.ViewPagerIndicator;
 using Ralmetra.AudioServices;
 using Ralmetra.Controls;
 using Ralmetra.Core.AudioPlayer.Services;
-using Ralmetra.Fonts;
 using Ralmetra.Helpers;
-using Ralmetra.Controls.Dialogs;
-using Ralmetra.Mobile.AudioPlayer.Fragments;
 using Ralmetra.Mobile.AudioPlayer.Playback;
-using Ralmetra.Mobile.DownloadManager;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Mobile.UI.Model;
 using Ralmetra.Model;
-using Ralmetra.Services.Notifications;
 using Ralmetra.Mobile.UI.View;
-using Ralmetra.Android.Utils;
 using ReactiveUI;
 using Square.Picasso;
 using static Android.Support.V7.Widget.Toolbar;
-using Ralmetra.AudioServices.TTS.Service;
 using Com.Github.Lzyzsd.Circleprogress;
 using System.Reactive;
 using Android.Animation;
+using DonutProgress = global::Com.Github.Lzyzsd.Circleprogress.DonutProgress;
+using ImageButton = global::Android.Widget.ImageButton;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities.Audio
 {

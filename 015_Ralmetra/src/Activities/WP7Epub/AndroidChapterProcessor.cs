@@ -39,7 +39,7 @@ namespace Ralmetra.Activities.WP7Epub
 		{
 		}
 
-		public AndroidChapterProcessor(EpubContainer epub, IEpubColorConfig colors, IStaticResourcesProvider resProvider, IMD5HashCalculator hash) : base(epub, colors, resProvider, hash)
+		public AndroidChapterProcessor(EpubContainer epub, IEpubColorConfig colors, IStaticResourcesProvider resProvider, IMD5HashCalculator hash) : base(epub, colors, resProvider, hash, new FileSystemIO(), null)
 		{
 		}
 
@@ -54,11 +54,10 @@ namespace Ralmetra.Activities.WP7Epub
 				FontSize = (int)(Config.Instance.GuiSettings.FontSize * _fontSizeScale),
 				FontBold = Config.Instance.GuiSettings.FontBold,
 				NightMode = viewerConfig.Mode == ViewerMode.NIGHT,
-				Align = viewerConfig.Align != ViewerTextAlign.NONE ? viewerConfig.Align.ToString().ToLower() : String.Empty,
+				Align = viewerConfig.Align != ViewerTextAlign.ORIGINAL ? viewerConfig.Align.ToString().ToLower() : String.Empty,
 				LineSpacing = viewerConfig.IsLineSpacingAdjusted ? viewerConfig.LineSpacing.Value : Config.Instance.ViewerSettings.DEFAULT_LINE_SPACING,
 				PageWidth = 480,
 				PageHeight = 800,
-				ImageScale = (double)Application.Context.Resources.DisplayMetrics.DensityDpi / 160.0
 			};
 			return config;
 		}

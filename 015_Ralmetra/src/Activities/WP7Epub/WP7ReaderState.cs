@@ -1,7 +1,5 @@
 using Android.Graphics;
-using Ralmetra.Android.Native;
 using Ralmetra.Core.Epub.Reader.Container;
-using Ralmetra.Core.Epub.Reader.Utils;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
 using System.Collections.Generic;
 

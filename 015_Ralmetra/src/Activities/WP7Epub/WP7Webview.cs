@@ -6,11 +6,11 @@ using Android.Util;
 using Android.Views;
 using Android.Webkit;
 using Java.Lang;
-using Ralmetra.Android.Db.Database;
 using Ralmetra.Android.Eink.EpubViewer;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
 using Ralmetra.Reader.Utils;
 using Exception = System.Exception;
+using Point = global::Android.Graphics.Point;
 
 namespace Ralmetra.Activities.WP7Epub
 {

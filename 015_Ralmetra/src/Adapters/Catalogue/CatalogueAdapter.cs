@@ -20,6 +20,9 @@ using Ralmetra.Reader.Sync;
 using Ralmetra.Services;
 using Ralmetra.Utils;
 using Square.Picasso;
+using Button = global::Android.Widget.Button;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Adapters.Catalogue
 {

@@ -1,7 +1,6 @@
 using System.IO;
 
 using Android.Content;
-using Android.Database.Sqlite;
 
 using Ralmetra.Mobile.IoC;
 

@@ -4,13 +4,13 @@ using Android.Runtime;
 using Android.App;
 using Ralmetra.Reader;
 using Ralmetra.Core.Utils.Diag;
-using Ralmetra.Android.Sync;
 using Ralmetra.Reader.Sync.Content;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Dialogs;
 
 namespace Ralmetra.Android.Eink
 {
+	using Log = Ralmetra.Core.Utils.Diag.Log;
   static class ActionController
   {
     static bool initialized = false;

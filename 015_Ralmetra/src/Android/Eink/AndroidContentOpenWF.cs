@@ -2,7 +2,6 @@ using System;
 using Ralmetra.Reader.Utils;
 using Ralmetra.Reader.Utils.Db;
 using Ralmetra.Reader.Db.Documents;
-using Ralmetra.Reader.Db.Documents.Extensions;
 using Ralmetra.Reader.Sync.Content;
 using Android.Content;
 using Android.App;

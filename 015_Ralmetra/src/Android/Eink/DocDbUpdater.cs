@@ -269,7 +269,7 @@ namespace Ralmetra.Android.Eink
 				{
 					var searchArgument = new SearchArgument
 					{
-						Order = ItemSortOrder.DateLocal,
+						Order = ItemSortOrder.DATE_DOWNLOAD_DESC,
 						AllowEbooks = true,
 						AllowPapers = false,
 						OnlyDownloaded = true,

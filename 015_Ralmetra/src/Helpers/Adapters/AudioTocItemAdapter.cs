@@ -9,10 +9,10 @@ using Android.Support.V4.Content;
 using Android.Views;
 using Ralmetra.Controls;
 using Ralmetra.Droid;
-using Ralmetra.Helpers.Mvvm;
 using Ralmetra.Mobile.AudioPlayer.TableOfContent;
 using Ralmetra.Mobile.UI;
 using ReactiveUI;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers.Adapters
 {

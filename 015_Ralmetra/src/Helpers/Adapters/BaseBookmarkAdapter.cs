@@ -5,6 +5,7 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using Ralmetra.Reader.Db.UserItems;
+using ImageButton = global::Android.Widget.ImageButton;
 
 namespace Ralmetra.Helpers.Adapters
 {

@@ -10,7 +10,7 @@ namespace Ralmetra.Helpers.Adapters
 	/// <summary>
 	/// Shared base for the shelf adapters; its event args carry the ShelfItem the user acted on.
 	/// </summary>
-	public abstract class BaseShelfAdapter<T> : Android.Widget.BaseAdapter<T>
+	public abstract class BaseShelfAdapter<T> : global::Android.Widget.BaseAdapter<T>
 	{
 		public abstract class BaseEventArgs : EventArgs
 		{

@@ -11,7 +11,6 @@ using Android.Widget;
 using Daltevan.DownloadManager;
 using Java.Lang;
 using Ralmetra.Extensions;
-using Ralmetra.Mobile.AudioPlayer.Models;
 using Ralmetra.Mobile.Common.Bookshelves.Models;
 using Ralmetra.Mobile.Common.Comm;
 using Ralmetra.Mobile.Common.Download;
@@ -23,6 +22,9 @@ using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Sync.Content;
 using Square.Picasso;
+using ImageButton = global::Android.Widget.ImageButton;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers.Adapters
 {
@@ -464,7 +466,7 @@ namespace Ralmetra.Helpers.Adapters
                     _description = description;
                 }
 
-                public void OnBitmapFailed(Android.Graphics.Drawables.Drawable errorDrawable)
+                public void OnBitmapFailed(global::Android.Graphics.Drawables.Drawable errorDrawable)
                 {
                 }
 
@@ -488,7 +490,7 @@ namespace Ralmetra.Helpers.Adapters
                     _imageView.SetImageBitmap(bitmap);
                 }
 
-                public void OnPrepareLoad(Android.Graphics.Drawables.Drawable placeHolderDrawable)
+                public void OnPrepareLoad(global::Android.Graphics.Drawables.Drawable placeHolderDrawable)
                 {
                 }
             }

@@ -14,7 +14,8 @@ using Ralmetra.Reader.Sync.Content;
 using Java.IO;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Activities;
-using Com.Squareup.Picasso;
+using Square.Picasso;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers.Adapters
 {

@@ -19,6 +19,8 @@ using Android.Animation;
 using Ralmetra.Extensions;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Sync.Content;
+using ProgressBar = global::Android.Widget.ProgressBar;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers.Adapters 
 { 

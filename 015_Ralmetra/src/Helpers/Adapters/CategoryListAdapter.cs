@@ -6,6 +6,8 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Ralmetra.Reader.Model;
+using View = global::Android.Views.View;
+using ListView = global::Android.Widget.ListView;
 
 namespace Ralmetra.Helpers.Adapters
 {

@@ -6,6 +6,7 @@ using Android.Widget;
 using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Db.Configuration;
 using Android.Content.Res;
+using Color = global::Android.Graphics.Color;
 
 namespace Ralmetra.Helpers.Adapters
 {
@@ -42,10 +43,10 @@ namespace Ralmetra.Helpers.Adapters
                 {
                     switch (Config.Instance.ViewerSettings.Mode)
                     {
-                        case ViewerMode.Day:
+                        case ViewerMode.DAY:
                             color = _dayTextColor;
                             break;
-                        case ViewerMode.Night:
+                        case ViewerMode.NIGHT:
                             color = _nightTextColor;
                             break;
                     }

@@ -9,6 +9,8 @@ using Android.Widget;
 using Java.IO;
 using Java.Lang;
 using Font = Ralmetra.Model.Font;
+using Color = global::Android.Graphics.Color;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers.Adapters
 {

@@ -10,6 +10,8 @@ using Ralmetra.Reader.Db;
 using Java.Lang;
 using Ralmetra.ViewModel;
 using System.Linq;
+using View = global::Android.Views.View;
+using Color = global::Android.Graphics.Color;
 
 namespace Ralmetra.Helpers.Adapters
 {

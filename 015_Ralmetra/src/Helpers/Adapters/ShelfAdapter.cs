@@ -9,9 +9,10 @@ using Java.Lang;
 
 using Ralmetra.Model.Shelf;
 
-using Com.Squareup.Picasso;
+using Square.Picasso;
 
 using Bitmap = Android.Graphics.Bitmap;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers.Adapters
 {

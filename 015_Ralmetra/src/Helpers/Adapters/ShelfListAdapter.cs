@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Com.Squareup.Picasso;
+using Square.Picasso;
 using Ralmetra.Model.Shelf;
 using Ralmetra.Controls;
 using Android.Content;
@@ -11,6 +11,8 @@ using Android.App;
 using Java.Lang;
 using Ralmetra.Activities;
 using System.Linq;
+using ImageButton = global::Android.Widget.ImageButton;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers.Adapters
 {

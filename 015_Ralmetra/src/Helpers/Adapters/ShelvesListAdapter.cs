@@ -8,19 +8,14 @@ using Android.Views;
 using Android.Widget;
 using Com.Github.Lzyzsd.Circleprogress;
 using DK.Ostebaronen.Droid.ViewPagerIndicator;
-using Ralmetra.Android.Sync.Model.Book.Characteristics;
-using Ralmetra.Android.Sync.Provider;
 using Ralmetra.Controls;
 using Ralmetra.Mobile.Common.Bookshelves.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
-using Ralmetra.Mobile.Reader;
 using Ralmetra.Mobile.UI;
-using Ralmetra.Mobile.UI.Common;
-using Ralmetra.Mobile.Downloading.ViewModels;
 using Square.Picasso;
 using Ralmetra.Core.Utils.Diag;
-using Ralmetra.Android.Sync.Provider.Model.Book;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers.Adapters
 {

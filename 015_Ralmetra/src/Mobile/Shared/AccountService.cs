@@ -7,7 +7,6 @@ using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Download;
 using Ralmetra.Mobile.Common.Sync;
 using Ralmetra.Mobile.IoC;
-using Ralmetra.Mobile.UI.Extenstions;
 using Ralmetra.Reader.Utils;
 using System;
 using Ralmetra.Core.AudioPlayer.Services;

@@ -44,7 +44,7 @@ namespace Ralmetra.Mobile.Shared
         public IEnumerable<IBookShelfWrapper> GetAllItems()
         {
             // Returned oldest-created first; the log lists every shelf as (id - name).
-            var allShelves = ShelfSearch.BookShelves(new ShelfSearchArgument { Order = ItemSortOrder.INT_FROM_OLDEST_CREATED_TO_YOUNGEST, OmitPlatformExtension = true });
+            var allShelves = ShelfSearch.BookShelves(new ShelfSearchArgument { Order = ItemSortOrder.SHELF_ORDER_ASC, OmitPlatformExtension = true });
             _logService.LogEvent(Tag, $"GetAllBookShelves shelves=[{string.Join(", ", allShelves.Select(x => $"({x.Id} - {x.Name})"))}]");
             // Select is deferred, so wrappers are created anew on each enumeration of the result.
             return allShelves.Select(shelf => new BookShelfWrapper(shelf));

@@ -7,18 +7,16 @@ using Ralmetra.Mobile.AudioPlayer.Download;
 using Ralmetra.Mobile.AudioPlayer.Exceptions;
 using Ralmetra.Mobile.AudioPlayer.TableOfContent;
 using Ralmetra.Mobile.Common;
-using Ralmetra.Mobile.Common.Function;
 using Ralmetra.Mobile.Common.Publication;
 using Ralmetra.Mobile.Common.Reporting;
 using Ralmetra.Mobile.Common.Sync;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Reader.Db.Configuration;
 using Ralmetra.Reader.Db.Documents;
-using Ralmetra.Reader.Localization.Resources;
 using Ralmetra.Reader.Sync;
-using Ralmetra.Reader.Utils.Downloads;
 using UpdateCollectionResult = Ralmetra.Reader.Sync.UpdateCollectionResult;
 using VersionInfo = Ralmetra.Reader.Db.Documents.VersionInfo;
+using PresentationMode = global::Ralmetra.Mobile.Common.Publication.PresentationMode;
 
 namespace Ralmetra.Mobile.Shared
 {

@@ -15,7 +15,7 @@ namespace Ralmetra.Model.Catalogue
         /// Price only for users without unlimited access and only when the item is neither
         /// downloadable nor readable.
         /// </summary>
-        public bool IsPriceShown => Config.Instance.GetUnlimitedAccess() == UnlimitedAccess.None && !CanBeDownloaded && !CanBeRead;
+        public bool IsPriceShown => Config.Instance.GetUnlimitedAccess() == UnlimitedAccess.NONE && !CanBeDownloaded && !CanBeRead;
 
         /// <summary>
         /// With unlimited access anything not yet readable can be downloaded; otherwise a stored
@@ -25,7 +25,7 @@ namespace Ralmetra.Model.Catalogue
         {
             get
             {
-                var hasUnlimitedAccess = Config.Instance.GetUnlimitedAccess() == UnlimitedAccess.Unlimited;
+                var hasUnlimitedAccess = Config.Instance.GetUnlimitedAccess() == UnlimitedAccess.FULL;
                 return hasUnlimitedAccess && !CanBeRead
                     || !hasUnlimitedAccess && VersionInfo.getLatestVersion(Description.Id) != null && !CanBeRead;
             }

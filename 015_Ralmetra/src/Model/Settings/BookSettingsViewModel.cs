@@ -7,19 +7,12 @@ using ReactiveUI;
 using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Model;
 using Ralmetra.Mobile.UI.ViewModel;
-using Ralmetra.Mobile.Util;
-using Ralmetra.Core.Service;
-using Ralmetra.Core.Service.Client;
-using Ralmetra.Core.Comm.Packets.Measure;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Core.Epub;
-using Ralmetra.Core.Comm.Packets.Responses.Account;
 using Ralmetra.Core.Utils.Diag;
 using Newtonsoft.Json;
-using Ralmetra.Mobile.Common.Net;
 using Ralmetra.Mobile.AudioPlayer;
 using Ralmetra.Mobile.Localization;
-using Ralmetra.Model.AudioPlayer;
 
 
 namespace Ralmetra.Model.Settings

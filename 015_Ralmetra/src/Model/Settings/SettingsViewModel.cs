@@ -8,20 +8,13 @@ using Ralmetra.Core.Utils.Diag;
 using Ralmetra.Mobile.UI.ViewModel;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Model.Catalogue;
-using Ralmetra.Reader.BookShelf;
-using Ralmetra.Core.Storage;
-using Ralmetra.Reader.Helpers;
-using Ralmetra.Core.IO;
 using Ralmetra.Core.Comm.Packets.Responses.Catalogue.New;
-using Ralmetra.Core.Comm.Packets.Requests.Catalog.New;
 using Ralmetra.Core.Epub;
 using Android.App;
-using Ralmetra.Mobile.Util;
 using Ralmetra.Core.Comm;
 using Ralmetra.Reader.Model;
 using Ralmetra.Mobile.AudioPlayer;
 using Newtonsoft.Json;
-using Ralmetra.Reader.Api;
 using Ralmetra.Reader.Db.Documents;
 
 

@@ -8,6 +8,7 @@ using Ralmetra.Mobile.Localization;
 using Ralmetra.Shelf.Publication;
 using Colors = Ralmetra.Constants.Colors;
 using Label = Microsoft.Maui.Controls.Label;
+using Switch = Microsoft.Maui.Controls.Switch;
 
 namespace Ralmetra.Options.Collection;
 

@@ -6,6 +6,7 @@ using Ralmetra.Controls.Animations;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Localization;
 using Colors = Ralmetra.Constants.Colors;
+using Switch = Microsoft.Maui.Controls.Switch;
 
 namespace Ralmetra.Shelf.Filters;
 

@@ -6,6 +6,7 @@ using Ralmetra.Core.Utils.Diag;
 
 namespace Ralmetra.Utils.Analytics
 {
+	using Log = Ralmetra.Core.Utils.Diag.Log;
 	public class GoogleAnalyticsClient : IGoogleAnalyticsClient {
 		const string Tag="GoogleAnalyticsClient";
 		private Tracker tracker;

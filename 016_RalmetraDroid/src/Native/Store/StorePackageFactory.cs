@@ -5,7 +5,7 @@ namespace Ralmetra.Droid.Native.Store
     using System;
     using System.Globalization;
     using System.Linq;
-    using Android.BillingClient.Api;
+    using global::Android.BillingClient.Api;
     using Optional;
     using Optional.Collections;
     using Optional.Linq;

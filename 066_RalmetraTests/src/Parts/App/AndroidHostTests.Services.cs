@@ -98,7 +98,7 @@ public partial class AndroidHostTests
     {
         var cover = Path.Combine(_folder, "cover.jpg");
         File.WriteAllBytes(cover, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
-        var uri = new Android.Net.Uri.Builder().Scheme("content").Authority("ralmetra.android.main.AlbumArtContentProvider").AppendPath(cover).Build();
+        var uri = new global::Android.Net.Uri.Builder().Scheme("content").Authority("ralmetra.android.main.AlbumArtContentProvider").AppendPath(cover).Build();
 
         using var opened = new MemoryStream();
         using (var stream = _host.Runtime.OpenFile(uri))
@@ -123,7 +123,7 @@ public partial class AndroidHostTests
         var attached = new List<int>();
         using var subscription = EventsHub.EventsStream<UsbEvents.DeviceAttached>().Subscribe(e => attached.Add(e.VendorId));
 
-        Android.Hardware.Usb.UsbDevice kindle = null;
+        global::Android.Hardware.Usb.UsbDevice kindle = null;
         _host.Looper.Dispatch(() => kindle = _host.Runtime.AttachUsbDevice("/dev/bus/usb/001/002", 0x1949, 0x0004, "G000KINDLE", "Kindle", "Amazon"));
         _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
         _host.Looper.Dispatch(() => _host.Runtime.DetachUsbDevice(kindle));

@@ -80,7 +80,7 @@ public class KindlePairingTests
             IoCContainer.Instance.RegisterType<IKindleCoreConnection>(() => new ServerConnection(_port));
             IoCContainer.Instance.RegisterConstant(Mock.Of<IKindleDirectoryManager>(m => m.Pick() == Observable.Return(Option.Some(_kindle))));
             var notifications = new Mock<IKindleNotificationHelper>();
-            notifications.Setup(n => n.CreateGeneralNotificationBuilder()).Returns(() => new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context));
+            notifications.Setup(n => n.CreateGeneralNotificationBuilder()).Returns(() => new AndroidX.Core.App.NotificationCompat.Builder(global::Android.App.Application.Context));
             IoCContainer.Instance.RegisterConstant(notifications.Object);
         }
     }
@@ -107,7 +107,7 @@ public class KindlePairingTests
     public void TearDown()
     {
         // The process ends: a transfer service still running goes with it.
-        Android.App.Application.Context.StopService(new Android.Content.Intent(Android.App.Application.Context, typeof(KindleTransferService)));
+        global::Android.App.Application.Context.StopService(new global::Android.Content.Intent(global::Android.App.Application.Context, typeof(KindleTransferService)));
         _mainThread = _ => { };
         AppStartTests.Stop(_server, _folder);
     }

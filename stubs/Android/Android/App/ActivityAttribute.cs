@@ -15,5 +15,6 @@ namespace Android.App
 		public Type ParentActivity { get; set; }
 		public Android.Content.PM.LaunchMode LaunchMode { get; set; }
 		public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
+		public Android.Views.SoftInput WindowSoftInputMode { get; set; }
 	}
 }

@@ -5,7 +5,7 @@ using Android.Content;
 
 namespace Android.App
 {
-	public class Dialog : Java.Lang.Object, IDialogInterface
+	public partial class Dialog : Java.Lang.Object, IDialogInterface
 	{
 		public Dialog(Context context)
 		{
@@ -33,7 +33,15 @@ namespace Android.App
 
 		public void Show() => IsShowing = true;
 
-		public void Dismiss() => IsShowing = false;
+		public void Dismiss()
+		{
+			var wasShowing = IsShowing;
+			IsShowing = false;
+			if (wasShowing)
+				OnDismissed();
+		}
+
+		partial void OnDismissed();
 
 		public void Cancel() => Dismiss();
 	}

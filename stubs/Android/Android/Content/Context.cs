@@ -145,6 +145,8 @@ namespace Android.Content
 				case ConnectivityService: return new Android.Net.ConnectivityManager();
 				case WifiService: return new Android.Net.Wifi.WifiManager();
 				case AudioService: return new Android.Media.AudioManager();
+				case LayoutInflaterService: return Android.Views.LayoutInflater.From(context);
+				case LocationService: return new Android.Locations.LocationManager();
 				default: return null;
 			}
 		}

@@ -4,7 +4,7 @@ using System.Threading;
 
 namespace Android.OS
 {
-	public class Handler : Java.Lang.Object
+	public partial class Handler : Java.Lang.Object
 	{
 		readonly SynchronizationContext _context;
 
@@ -19,9 +19,9 @@ namespace Android.OS
 		{
 			msg.Target = this;
 			if (_context == null)
-				HandleMessage(msg);
+				DispatchMessage(msg);
 			else
-				_context.Post(_ => HandleMessage(msg), null);
+				_context.Post(_ => DispatchMessage(msg), null);
 			return true;
 		}
 	}

@@ -7,6 +7,8 @@ namespace Android.OS
 
 		public Handler Target { get; set; }
 
+		public int What { get; set; }
+
 		public int Arg1 { get; set; }
 
 		public int Arg2 { get; set; }
@@ -21,6 +23,7 @@ namespace Android.OS
 		public static Message Obtain(Message orig) => new Message
 		{
 			Target = orig.Target,
+			What = orig.What,
 			Arg1 = orig.Arg1,
 			Arg2 = orig.Arg2,
 			_data = orig._data == null ? null : new Bundle(orig._data),

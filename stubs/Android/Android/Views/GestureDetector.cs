@@ -51,7 +51,7 @@ namespace Android.Views
 							_listener.OnLongPress(down);
 							return true;
 						}
-						return _listener.OnSingleTapUp(e);
+						return OnTapUp(e);
 					}
 					var seconds = Math.Max(1, e.EventTime - _last.EventTime) / 1000f;
 					var velocityX = (e.GetX() - _last.GetX()) / seconds;

@@ -23,6 +23,7 @@ namespace Android.Webkit
 
 		public WebView(Context context) : base(context) { }
 		public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		public WebView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
 		protected WebView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public WebSettings Settings { get; } = new WebSettings();

@@ -14,5 +14,6 @@ namespace Android.Webkit
 		public virtual void OnPageFinished(WebView view, string url) { }
 		public virtual WebResourceResponse ShouldInterceptRequest(WebView view, IWebResourceRequest request) => null;
 		public virtual void OnReceivedError(WebView view, IWebResourceRequest request, WebResourceError error) { }
+		public virtual void OnReceivedError(WebView view, ClientError errorCode, string description, string failingUrl) { }
 	}
 }

@@ -19,7 +19,6 @@ namespace Android.Widget
 		public int FirstVisiblePosition { get; private set; }
 
 		/// <summary>How many items the list holds (its children here: items are views added to it).</summary>
-		public virtual int Count => ChildCount;
 
 		public void SetOnScrollListener(IOnScrollListener l)
 		{
@@ -32,10 +31,17 @@ namespace Android.Widget
 		{
 			position = Math.Max(0, Math.Min(position, Math.Max(0, Count - 1)));
 			_scrollListener?.OnScrollStateChanged(this, ScrollState.TouchScroll);
+			OnScrollStateChanged(ScrollState.TouchScroll);
 			FirstVisiblePosition = position;
 			_scrollListener?.OnScroll(this, position, Count - position, Count);
+			OnScrolled(position, Count - position, Count);
 			_scrollListener?.OnScrollStateChanged(this, ScrollState.Idle);
+			OnScrollStateChanged(ScrollState.Idle);
 		}
+
+		partial void OnScrolled(int firstVisibleItem, int visibleItemCount, int totalItemCount);
+
+		partial void OnScrollStateChanged(ScrollState scrollState);
 
 		public interface IOnScrollListener : IJavaObject
 		{

@@ -6,7 +6,7 @@ using Android.Views;
 
 namespace Android.Widget
 {
-	public abstract partial class BaseAdapter : Java.Lang.Object
+	public abstract partial class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
 	{
 		protected BaseAdapter() { }
 		protected BaseAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -24,7 +24,11 @@ namespace Android.Widget
 		/// <summary>How often the adapter was told that its data changed.</summary>
 		public int DataSetChangedCount { get; private set; }
 
-		public virtual void NotifyDataSetChanged() => DataSetChangedCount++;
+		public virtual void NotifyDataSetChanged()
+		{
+			DataSetChangedCount++;
+			DataSetChanged?.Invoke();
+		}
 	}
 
 	public abstract partial class BaseAdapter<T> : BaseAdapter

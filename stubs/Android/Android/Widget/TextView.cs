@@ -83,6 +83,8 @@ namespace Android.Widget
 		/// <summary>The keyboard's action key on this field (a front end presses it here).</summary>
 		public bool OnEditorAction(ImeAction actionCode)
 		{
+			if (_editorActionListener != null && _editorActionListener.OnEditorAction(this, actionCode, null))
+				return true;
 			if (EditorAction == null)
 				return false;
 			var args = new EditorActionEventArgs(false, actionCode, null);
@@ -180,7 +182,7 @@ namespace Android.Widget
 		public TextUtils.TruncateAt Ellipsize { get; set; }
 		public int MaxLines { get; private set; } = int.MaxValue;
 
-		public void SetMaxLines(int maxLines) => MaxLines = maxLines;
+		public virtual void SetMaxLines(int maxLines) => MaxLines = maxLines;
 		public void SetLines(int lines) => MaxLines = lines;
 
 		public void SetSingleLine() => SetSingleLine(true);

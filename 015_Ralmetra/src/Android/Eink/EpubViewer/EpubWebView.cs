@@ -13,9 +13,13 @@ using Android.Webkit;
 using Android.Widget;
 
 using Ralmetra.Core.Utils.Diag;
+using Activity = global::Android.App.Activity;
+using View = global::Android.Views.View;
+using WebView = global::Android.Webkit.WebView;
 
 namespace Ralmetra.Android.Eink.EpubViewer
 {
+    using Log = Ralmetra.Core.Utils.Diag.Log;
     public class EpubWebView : WebView, GestureDetector.IOnGestureListener, ScaleGestureDetector.IOnScaleGestureListener
     {
         #region Animated scrolling

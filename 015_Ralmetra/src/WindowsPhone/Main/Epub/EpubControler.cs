@@ -80,7 +80,7 @@ namespace Ralmetra.WindowsPhone.Main.Epub
 
                 if (issue != null)
                 {
-                    using (var p = new BookOpenEventProvider())
+                    var p = new BookOpenEventProvider();
                         p.fireEpubOpeningEvent(issue);
                     // openEventFired is set only when an issue was passed, so a matching close
                     // event is sent only for an issue that had an open event.
@@ -92,7 +92,7 @@ namespace Ralmetra.WindowsPhone.Main.Epub
                     ApplicationState.Current.goToScreen(
                         false != issue.DocumentCategory.IsEpub
                         ? ApplicationScreen.EPUB
-                        : ApplicationScreen.PDF);
+                        : ApplicationScreen.PAPER);
                 }
                 return true;
             }
@@ -127,7 +127,7 @@ namespace Ralmetra.WindowsPhone.Main.Epub
             {
                 var isChanged = lastIssueAccessOnLoad != issue.LastAccess;
 
-                using (var p = new BookCloseEventProvider())
+                var p = new BookCloseEventProvider();
                     p.FireEpubClosingEvent(reviewHandler, isChanged);
             }
         }

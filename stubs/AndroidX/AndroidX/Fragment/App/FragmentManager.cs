@@ -37,6 +37,7 @@ namespace AndroidX.Fragment.App
 			fragment.ContainerId = containerViewId;
 			fragment.IsRemoving = false;
 			_fragments.Add(fragment);
+			fragment.DispatchCreate();
 
 			var container = Container(containerViewId);
 			fragment.View = fragment.OnCreateView(LayoutInflater.From(Activity), container, null);
@@ -44,6 +45,7 @@ namespace AndroidX.Fragment.App
 			{
 				container?.AddView(fragment.View);
 			}
+			fragment.DispatchActivityCreated();
 		}
 
 		internal void Remove(Fragment fragment)
@@ -54,6 +56,7 @@ namespace AndroidX.Fragment.App
 			}
 
 			fragment.IsRemoving = true;
+			fragment.DispatchStop();
 			var childManager = fragment.ChildFragmentManagerIfMade;
 			if (childManager != null)
 			{
@@ -71,6 +74,7 @@ namespace AndroidX.Fragment.App
 			}
 
 			fragment.OnDestroy();
+			fragment.DispatchDetach();
 			fragment.FragmentManager = null;
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.AndroidX.Fragment's AndroidX.Fragment.App.FragmentManager (tags): the fragments shown under a tag
-// (a dialog fragment's Show), found again by it.
+// (a dialog fragment's Show, which puts the fragment in this manager), found again by it until taken out.
 using System.Collections.Generic;
 
 namespace AndroidX.Fragment.App
@@ -13,6 +13,19 @@ namespace AndroidX.Fragment.App
 			if (tag != null)
 			{
 				_tagged[tag] = fragment;
+			}
+			fragment.FragmentManager ??= this;
+		}
+
+		/// <summary>Takes a fragment shown under a tag out again (a dismissed dialog fragment).</summary>
+		internal void RemoveTagged(Fragment fragment)
+		{
+			foreach (var entry in new List<KeyValuePair<string, Fragment>>(_tagged))
+			{
+				if (entry.Value == fragment)
+				{
+					_tagged.Remove(entry.Key);
+				}
 			}
 		}
 

@@ -15,6 +15,7 @@ using Android.Support.V4.Util;
 using Ralmetra.Core.Comm.Packets;
 using Ralmetra.Core.Comm.Packets.Responses.Catalogue;
 using Ralmetra.Helpers;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Android.Eink.Adapters.Catalogue
 {

@@ -88,15 +88,15 @@ namespace Ralmetra.Android.Eink.Adapters.Sort
                 {
                     switch (sort)
                     {
-                        case UserItemSortOrder.Name:
-                        case UserItemSortOrder.Name_Reversed:
+                        case UserItemSortOrder.NAME_ASC:
+                        case UserItemSortOrder.NAME_DESC:
                             // Name is used only when x's name is non-empty; otherwise the items
                             // are compared by Text, even if y has a name.
                             if (!string.IsNullOrEmpty(x.Name))
                                 return x.Name.CompareTo(y.Name);
                             return x.Text.CompareTo(y.Text);
-                        case UserItemSortOrder.Creation_Date:
-                        case UserItemSortOrder.Creation_Date_Reversed:
+                        case UserItemSortOrder.DATE_CREATED_ASC:
+                        case UserItemSortOrder.DATE_CREATED_DESC:
                             return x.CreationDate.CompareTo(y.CreationDate);
                         default:
                             // An unhandled sort order throws, which stops the whole sort.

@@ -1,5 +1,5 @@
 // Stand-in for the Xamarin Android Support Library's Android.Support.V4.App.DialogFragment: a fragment that shows
-// the dialog its OnCreateDialog makes.
+// the dialog its OnCreateDialog makes, until it is dismissed (then it is no longer found by its tag).
 using System;
 using Android.OS;
 using Android.Runtime;
@@ -13,6 +13,25 @@ namespace Android.Support.V4.App
 
 		public Android.App.Dialog Dialog { get; private set; }
 
+		public bool Cancelable
+		{
+			get => Dialog?.Cancelable ?? _cancelable;
+			set
+			{
+				_cancelable = value;
+				Dialog?.SetCancelable(value);
+			}
+		}
+
+		bool _cancelable = true;
+
+		/// <summary>Closes the dialog and takes the fragment out of its manager.</summary>
+		public virtual void Dismiss()
+		{
+			Dialog?.Dismiss();
+			FragmentManager?.RemoveTagged(this);
+		}
+
 		public virtual Android.App.Dialog OnCreateDialog(Bundle savedInstanceState) => new Android.App.Dialog(Activity);
 
 		/// <summary>Keeps the fragment under the tag, makes the dialog, lets the fragment's view be created over it, and shows it.</summary>
@@ -20,6 +39,7 @@ namespace Android.Support.V4.App
 		{
 			manager?.AddTagged(tag, this);
 			Dialog = OnCreateDialog(null);
+			Dialog.SetCancelable(_cancelable);
 			OnCreateView(null, null, null);
 			Dialog.Show();
 		}

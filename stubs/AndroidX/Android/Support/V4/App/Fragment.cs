@@ -7,7 +7,7 @@ using Android.Runtime;
 
 namespace Android.Support.V4.App
 {
-	public class Fragment : AndroidX.Fragment.App.Fragment
+	public partial class Fragment : AndroidX.Fragment.App.Fragment
 	{
 		public Fragment() { }
 		protected Fragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }

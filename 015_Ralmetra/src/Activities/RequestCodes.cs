@@ -1,0 +1,17 @@
+namespace Ralmetra.Activities
+{
+	/// <summary>
+	/// Request codes the older app's activities start each other with. UnlimitedPurchase is 8, the code
+	/// BaseActivity starts the account-merge prompt with after a Plus login, whose return the tabs
+	/// activity answers by opening the purchase; the others stay clear of the literal codes (1-10) the
+	/// activities use.
+	/// </summary>
+	public enum RequestCodes
+	{
+		UnlimitedPurchase = 8,
+		UnlimitedBuyRequest = 20,
+		WordsBuyRequest = 21,
+		BuyTab = 22,
+		ChooseCountryRequestCode = 23,
+	}
+}

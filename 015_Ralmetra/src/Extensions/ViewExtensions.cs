@@ -1,0 +1,24 @@
+using View = global::Android.Views.View;
+
+namespace Ralmetra.Extensions
+{
+	/// <summary>
+	/// The view lookups of the older app's fragments and dialogs, as ActivityExtensions does for activities.
+	/// </summary>
+	public static class ViewExtensions
+	{
+		/// <summary>
+		/// Looks the view up in the given view only once; later calls return the cached field.
+		/// </summary>
+		public static T FindById<T>(this View view, int id, ref T field)
+			where T : View
+		{
+			if (field == null)
+			{
+				field = view.FindViewById<T>(id);
+			}
+
+			return field;
+		}
+	}
+}
