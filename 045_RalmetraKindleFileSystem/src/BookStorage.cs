@@ -485,7 +485,7 @@ namespace Ralmetra.Kindle.FileSystem
         /// </summary>
         async Task IBooksStorage.ClearAsync()
         {
-            // Deletes everything under the root except db.json in the root itself and the "log"
+            // Deletes everything under the root except db.json in the root itself and the "logs"
             // subdirectory.
             await Task.Run(() =>
             {
@@ -499,7 +499,7 @@ namespace Ralmetra.Kindle.FileSystem
                 }
                 foreach (var subDir in Directory.GetDirectories(rootDir))
                 {
-                    if (Path.GetFileName(subDir) != "log")
+                    if (Path.GetFileName(subDir) != "logs")
                     {
                         Directory.Delete(subDir, true);
                     }

@@ -54,6 +54,8 @@ namespace Xwt
                         Thread.Sleep(TimeSpan.FromSeconds(seconds));
                     else
                         onLine(line);
+                    if (parts[0] == "quit")
+                        return;
                 }
                 onEnd();
             }) { IsBackground = true, Name = "Terminal input" };

@@ -427,7 +427,7 @@ namespace Ralmetra.Kindle.OSX
             loginItem.Hidden = isLoggedIn || !isCountryChosen;
 
             syncItem.Hidden = !isLoggedIn;
-            syncItem.Enabled = !isLoggedIn;
+            syncItem.Enabled = isLoggedIn;
 
             updateItem.Hidden = !isCountryChosen;
             openRalmetraItem.Hidden = isLoggedIn;

@@ -4,7 +4,8 @@ namespace Ralmetra.Kindle.Common.Models
 {
     /// <summary>
     /// Where a book stands against the attached Kindle. Flags, so the books selection filter can
-    /// hold several at once; Unknown (0) is what a book read without a status gets.
+    /// hold several at once; Unknown (0) is what a book read without a status gets. A book the
+    /// server lists gets ExistingOnDeviceNoFormat, New's value: it is new until a Kindle holds it.
     /// </summary>
     [Flags]
     public enum DeviceBookStatus
@@ -14,6 +15,6 @@ namespace Ralmetra.Kindle.Common.Models
         InPreparing = 2,
         LoadedOnDevice = 4,
         RemovedFromDevice = 8,
-        ExistingOnDeviceNoFormat = 16
+        ExistingOnDeviceNoFormat = New
     }
 }

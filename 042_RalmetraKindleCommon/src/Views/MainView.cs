@@ -400,7 +400,7 @@ namespace Ralmetra.Kindle.Common.Views
 				if (e.Button == PointerButton.Left && banners != null && banners.Length > selectedBannerNum)
 				{
 					// Process.Start opens the banner URL with the system's default handler.
-					Process.Start(banners[selectedBannerNum].TargetUrl);
+					Process.Start(new ProcessStartInfo(banners[selectedBannerNum].TargetUrl) { UseShellExecute = true });
 				}
 			}
 			catch (Exception r)

@@ -160,11 +160,11 @@ namespace Ralmetra.Kindle.Common.Widgets
 
     private void LinkPanel_ButtonPressed(object sender, ButtonEventArgs e)
     {
-      // Only left clicks open the link, and an empty Link does nothing. Process.Start is called
-      // with the raw string.
+      // Only left clicks open the link, and an empty Link does nothing. The shell opens it with
+      // the system's default handler.
       if (e.Button == PointerButton.Left && !string.IsNullOrEmpty(Link))
       {
-        Process.Start(Link);
+        Process.Start(new ProcessStartInfo(Link) { UseShellExecute = true });
       }
     }
   }

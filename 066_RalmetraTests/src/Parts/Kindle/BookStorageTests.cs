@@ -29,5 +29,22 @@ namespace Ralmetra.Tests.Parts.Kindle
             Assert.That(storage.ContentIsStored(12345, kindle), Is.Null);
             Directory.Delete(root, true);
         }
+
+        [Test]
+        public async Task Clearing_KeepsTheDatabaseAndTheLogs()
+        {
+            var root = Directory.CreateTempSubdirectory("cache").FullName;
+            IBooksStorage storage = new BookStorage(root);
+            await storage.StoreBookContentAsync(12345, new KindleDevice { Serial = "B00E1234567890AB" }, new MemoryStream(MobiBooks.RalmetraBook()), false);
+            File.WriteAllText(storage.GetAbsolutePath("db.json"), "{}");
+            Directory.CreateDirectory(storage.GetAbsolutePath("logs"));
+            File.WriteAllText(storage.GetAbsolutePath("logs/ralmetra-kindle.log"), "started");
+
+            await storage.ClearAsync();
+
+            Assert.That(Directory.EnumerateFileSystemEntries(root).Select(Path.GetFileName), Is.EquivalentTo(new[] { "db.json", "logs" }));
+            Assert.That(File.ReadAllText(storage.GetAbsolutePath("logs/ralmetra-kindle.log")), Is.EqualTo("started"));
+            Directory.Delete(root, true);
+        }
     }
 }

@@ -59,6 +59,7 @@ namespace Ralmetra.Tests.Parts.Kindle
             await sync.LoginAsync("jan", "secret");
 
             Assert.That(await flow.SyncAsync(), Is.EqualTo(Option.Some<SyncFlowState, string>(SyncFlowState.BookSelectionRequired)));
+            Assert.That(db.User.AvailableBooks.Select(b => b.DeviceStatus), Is.EqualTo(new[] { DeviceBookStatus.New }));
             await flow.TransferBooks(Array.Empty<BookMeta>(), db.User.AvailableBooks.ToArray());
 
             string docs = Path.Combine(_root, "kindle", "documents");
