@@ -277,7 +277,7 @@ namespace Ralmetra.Reader.ControlFlow
             {
                 // When no handler asked to continue, the sender gets null rather than the event.
                 if (breakChainCount == 0) ev.Sender.eventHandleFinished(null);
-                else if (handlerResult != null && handlerResult.Status == EventResultStatus.Success)
+                else if (handlerResult != null && handlerResult.Status == EventResultStatus.Continue)
                 {
                     //takie trochę hackerskie, aczkolwiek użyteczne rozwiązanie jednego z problemów
                     if (ev is IApplicationEventWithResult)

@@ -33,7 +33,7 @@ namespace Ralmetra.Core.Utils.Encryption
                 return null;
             }
 
-            return Encoding.ASCII.GetString(buf);
+            return Encoding.UTF8.GetString(buf);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Ralmetra.Core.Utils.Encryption
 
             StringBuilder b = new StringBuilder();
             if (seed != null && seed.Length != 0) {
-                b.Append(getStringFromBytes(seed));
+                b.Append(Encoding.ASCII.GetString(seed));
             }
             b.Append(s);
 

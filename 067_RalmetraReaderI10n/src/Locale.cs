@@ -88,7 +88,7 @@ namespace Ralmetra.Reader.I10n
 
 			String key = "protocol_" + msg.Replace(" ", "_");
 			String val = getText(key);
-			if (key == val)
+			if (val == null)
 				val = getText("protocol_error");
 
 			return val;

@@ -31,10 +31,10 @@ namespace Daltevan.Storage.Zip.Configuration
                 throw new ArgumentOutOfRangeException(path + " is not a valid zip file", inner);
             }
 
-            return new ZippedFileSystem(name, zip, caseSensitive);
+            return new ZippedFileSystem(name, zip, caseSensitive, readOnly);
         }
 
-        internal ZippedFileSystem(string name, ZipArchive zip, bool caseSensitive)
+        internal ZippedFileSystem(string name, ZipArchive zip, bool caseSensitive, bool readOnly)
             : base(name)
         {
             if (zip == null)
@@ -42,7 +42,7 @@ namespace Daltevan.Storage.Zip.Configuration
                 throw new ArgumentNullException("zip");
             }
 
-            this.Provider = new ZipStorage(zip, caseSensitive, true);
+            this.Provider = new ZipStorage(zip, true, readOnly);
         }
 
         internal ZippedFileSystem(string name, string basePath, bool caseSensitive, bool readOnly)
@@ -58,7 +58,7 @@ namespace Daltevan.Storage.Zip.Configuration
                 basePath = Path.GetFullPath(basePath);
             }
 
-            this.Provider = new ZipStorage(ZipFile.Open(basePath, readOnly ? ZipArchiveMode.Read : ZipArchiveMode.Update), caseSensitive, true);
+            this.Provider = new ZipStorage(ZipFile.Open(basePath, readOnly ? ZipArchiveMode.Read : ZipArchiveMode.Update), true, readOnly);
         }
 
         public override Uri BaseUri

@@ -62,9 +62,9 @@ namespace Ralmetra.Tests.Parts.Encryption
             var key = Encoding.ASCII.GetBytes("0123456789abcdef");
             var iv = Encoding.ASCII.GetBytes("fedcba9876543210");
 
-            var encrypted = EncryptingStream.EncryptString("secret password", key, iv);
+            var encrypted = EncryptingStream.EncryptString("Pan Ignacy siedział", key, iv);
 
-            Assert.That(DecryptingStream.DecryptString(encrypted, key, iv), Is.EqualTo("secret password"));
+            Assert.That(DecryptingStream.DecryptString(encrypted, key, iv), Is.EqualTo("Pan Ignacy siedział"));
         }
 
         [Test]

@@ -2,6 +2,9 @@ using System.Threading;
 using NUnit.Framework;
 using Ralmetra.Reader.ControlFlow;
 using Ralmetra.Reader.ControlFlow.Events.Public;
+using Ralmetra.Reader.Db.Documents;
+using Ralmetra.Reader.IO;
+using Ralmetra.Reader.Utils.Book;
 
 namespace Ralmetra.Tests.Parts.Engine
 {
@@ -12,7 +15,7 @@ namespace Ralmetra.Tests.Parts.Engine
         public void DeliversAQueuedEventToItsHandler()
         {
             EngineHost.Start();
-            var loop = new MainEventLoop();
+            var loop = MainEventLoop.AppEventLoop ?? new MainEventLoop();
             LanguageChangedEvent received = null;
             var delivered = new ManualResetEventSlim();
             EventConsumers.Register<LanguageChangedEvent>(e => { received = e; delivered.Set(); });
@@ -27,6 +30,41 @@ namespace Ralmetra.Tests.Parts.Engine
             {
                 loop.stopEventLoop();
                 loop.waitForExit(5000);
+            }
+        }
+
+        [Test]
+        public void OpeningAndClosingABook_ReturnToTheCaller()
+        {
+            EngineHost.Start();
+            if (MainEventLoop.AppEventLoop == null) new MainEventLoop();
+            DocumentInfo doc = DocObjectsFactory.CreateDocumentInfo(4343);
+            doc.Name = "Lalka";
+            doc.Category = CategoryInfo.Book;
+            VersionInfo ver = DocObjectsFactory.CreateVersionInfo();
+            ver.FileName = Docs.createDirectory();
+            ver.ContentType = ContentType.EPUB;
+            ver.Version = 1;
+            ver.DownloadDate = ver.PublishDate = new DateTime(2020, 1, 2);
+            doc.addVersion(ver);
+            doc.save();
+            File.WriteAllBytes(Docs.GetContentAbsolutePath(ver.FileName, "book.epub"), new byte[0]);
+
+            var opener = new BookOpenEventProvider();
+            var closer = new BookCloseEventProvider();
+            try
+            {
+                Assert.That(Task.Run(() => opener.fireEpubOpeningEvent(ver)).Wait(5000), Is.True);
+                Assert.That(ApplicationState.Current.CurrentDocumentVersion, Is.SameAs(ver));
+                Assert.That(ApplicationState.Current.CurrentEpubName, Is.EqualTo("book.epub"));
+
+                Assert.That(Task.Run(() => closer.FireEpubClosingEvent(null, false)).Wait(5000), Is.True);
+                Assert.That(ApplicationState.Current.CurrentDocumentVersion, Is.Null);
+            }
+            finally
+            {
+                opener.Dispose();
+                closer.Dispose();
             }
         }
     }

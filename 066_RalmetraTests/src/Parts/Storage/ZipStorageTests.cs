@@ -2,6 +2,7 @@ using System.IO.Compression;
 using System.Text;
 using Daltevan.Storage;
 using Daltevan.Storage.Zip;
+using Daltevan.Storage.Zip.Configuration;
 
 namespace Ralmetra.Tests.Parts.Storage
 {
@@ -47,6 +48,24 @@ namespace Ralmetra.Tests.Parts.Storage
 
             Assert.That(dir.Name, Is.EqualTo("OEBPS"));
             Assert.That(dir.GetFile("ch1.html").Path, Is.EqualTo("OEBPS/ch1.html"));
+        }
+
+        [Test]
+        public void StorageFromSettings_WritesIntoTheZip_UnlessReadOnly()
+        {
+            var path = Path.Combine(Directory.CreateTempSubdirectory("zip").FullName, "books.zip");
+            ZipFile.Open(path, ZipArchiveMode.Create).Dispose();
+
+            using (var storage = ZippedFileSystem.Create(new Dictionary<string, string>(), "books", path).Provider)
+                storage.SaveStream("OEBPS/ch2.html", new MemoryStream(Encoding.UTF8.GetBytes("<p>Potop</p>")));
+
+            using (var storage = ZippedFileSystem.Create(new Dictionary<string, string>(), "books", path, true).Provider)
+            {
+                using var reader = new StreamReader(storage.GetFile("OEBPS/ch2.html").OpenRead());
+                Assert.That(reader.ReadToEnd(), Is.EqualTo("<p>Potop</p>"));
+                Assert.Throws<InvalidOperationException>(() => storage.CreateFile("OEBPS/ch3.html"));
+            }
+            Directory.Delete(Path.GetDirectoryName(path), true);
         }
     }
 }
