@@ -8,7 +8,9 @@
 // "broadcast <action> [uri]" (a broadcast from outside the app), "query <uri>" (a content URI through
 // the app's providers: the rows, or the size of the file the provider opens), "push <json>" (a push
 // message with that JSON under its "json" key, handed to the app's Firebase messaging service),
-// "notifications" (the status bar), "show", "wait S", "quit".
+// "offer <product id> <price> <currency> <period>" (Play offers that subscription product from now on, as
+// the app's publisher sets it up in the store; nothing is paid), "notifications" (the status bar), "show",
+// "wait S", "quit".
 using System;
 using System.IO;
 using System.Linq;
@@ -122,6 +124,9 @@ namespace AndroidHost
 					message.PutExtra("json", argument);
 					runtime.DeliverToService(message);
 					return;
+				case "offer":
+					Offer((argument ?? string.Empty).Split(' '));
+					return;
 				case "notifications":
 					foreach (var (id, notification) in runtime.Notifications)
 						Console.WriteLine($"[{id}] {Field(notification, "ContentTitle")} {Field(notification, "ContentText")}".TrimEnd());
@@ -130,7 +135,7 @@ namespace AndroidHost
 
 			if (!int.TryParse(command, out var number))
 			{
-				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, notifications, show, wait S, quit");
+				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, offer <product id> <price> <currency> <period>, notifications, show, wait S, quit");
 				return;
 			}
 
@@ -142,6 +147,19 @@ namespace AndroidHost
 				item.Type(argument);
 			else if (item.Tap != null)
 				item.Tap();
+		}
+
+		/// <summary>The Play billing stand-in (loaded with the app) offers the product: id, price, currency, ISO 8601 period ("P1M").</summary>
+		private static void Offer(string[] product)
+		{
+			if (product.Length != 4 || !decimal.TryParse(product[1], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var price))
+			{
+				Console.WriteLine("? offer <product id> <price> <currency> <period>, e.g. offer monthly 39.99 PLN P1M");
+				return;
+			}
+			const string billing = "Android.BillingClient.Api.{0}, Ralmetra.Stubs.AndroidLibs";
+			var details = Activator.CreateInstance(Type.GetType(string.Format(billing, "SkuDetails"), true), product[0], (long)(price * 1_000_000), product[2], product[3], null);
+			Type.GetType(string.Format(billing, "BillingClient"), true).GetMethod("Offer").Invoke(null, new[] { details });
 		}
 
 		private static object Field(Android.App.Notification notification, string name) =>

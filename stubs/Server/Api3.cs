@@ -1,5 +1,6 @@
 // Stand-in for the product's book service (stubs/Server): the Api3 JSON calls (search, available
-// formats, personalization, reviews) that 069/071/073/075 make, answered from the books folder.
+// formats, personalization, reviews) that 069/071/073/075 make, answered from the books folder, at
+// /v1/… and under /svc/app3/v1/…, where the app reaches them.
 using System;
 using System.Linq;
 using System.Net;
@@ -14,6 +15,9 @@ namespace StubServer
 {
     public sealed partial class BookServer
     {
+        /// <summary>Where the app's Api3 clients have the service: https://&lt;server address&gt;/svc/app3/v1/….</summary>
+        private const string Api3ServicePath = "/svc/app3";
+
         private bool HandleApi3(HttpListenerRequest request, HttpListenerResponse response, string path)
         {
             var query = request.QueryString;
@@ -28,11 +32,13 @@ namespace StubServer
                     WriteJson(response, Search(query["SearchPhrase"] ?? string.Empty, ParseInt(query["Offset"], 0), ParseInt(query["Limit"], 20)));
                     return true;
                 case "/v1/availableformats/ebook":
+                case "/v1/availableformats/audio":
                     long[] ids = request.HttpMethod == "POST"
                         ? JsonConvert.DeserializeAnonymousType(ReadBody(request), new { Ids = Array.Empty<long>() }).Ids
                         : (query["ids"] ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToArray();
-                    WriteJson(response, new AvailableFormatsResponseDTO(ids.Where(id => Library.Find(id) != null)
-                        .Select(id => new AvailableFormatsDTO(id, AvailableFormat.Ebook, AvailableFormat.Ebook)).ToList()));
+                    WriteJson(response, new AvailableFormatsResponseDTO(ids.Select(Library.Find).Where(book => book != null)
+                        .Select(book => (book.Id, Format: book.IsAudio ? AvailableFormat.Audio : AvailableFormat.Ebook))
+                        .Select(book => new AvailableFormatsDTO(book.Id, book.Format, book.Format)).ToList()));
                     return true;
                 case "/v1/anonymouslists":
                     WriteJson(response, new PersonalizedContent { Lists = new[] { AllBooksList() } });
@@ -69,7 +75,8 @@ namespace StubServer
         {
             Title = book.Title,
             Author = book.Author,
-            IsEbook = true,
+            IsEbook = !book.IsAudio || book.LinkedId != null,
+            IsAudiobook = book.IsAudio || book.LinkedId != null,
         };
 
         /// <summary>Basic authorization with the account's login and password.</summary>

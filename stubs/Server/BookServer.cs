@@ -13,6 +13,7 @@ namespace StubServer
         private readonly HttpListener _listener = new HttpListener();
         private readonly string _account;
         private readonly string _password;
+        private readonly int _innerPort = InnerPort();
         private DateTime? _paidUntil;
 
         public BookServer(int port, string booksFolder, string account, string password)
@@ -22,7 +23,7 @@ namespace StubServer
             _password = password ?? throw new ArgumentNullException(nameof(password));
             State = ServerState.Load(booksFolder);
             Library = new Library(booksFolder, State);
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            _listener.Prefixes.Add($"http://127.0.0.1:{_innerPort}/");
         }
 
         public int Port { get; }
@@ -52,7 +53,7 @@ namespace StubServer
             Library.Scan();
             _listener.Start();
             Task.Run(AcceptLoop);
-            StartSecureFront();
+            StartFront();
         }
 
         public void Dispose()
@@ -63,7 +64,7 @@ namespace StubServer
             }
 
             _listener.Close();
-            _secureListener?.Stop();
+            StopFront();
         }
 
         private async Task AcceptLoop()
@@ -127,7 +128,7 @@ namespace StubServer
 
             if (path.StartsWith(CataloguePath, StringComparison.OrdinalIgnoreCase))
             {
-                return HandleCatalogue(response, path);
+                return HandleCatalogue(request, response, path);
             }
 
             if (path.StartsWith("/v2/", StringComparison.OrdinalIgnoreCase))
@@ -143,6 +144,11 @@ namespace StubServer
             if (path.StartsWith("/v1/", StringComparison.OrdinalIgnoreCase))
             {
                 return HandleApi3(request, response, path);
+            }
+
+            if (path.StartsWith(Api3ServicePath + "/v1/", StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleApi3(request, response, path.Substring(Api3ServicePath.Length));
             }
 
             return false;

@@ -1,13 +1,19 @@
-// Stand-in for the product's book service (stubs/Server): the catalogue's purchase and subscription
-// calls under /svc/catalogue/. Nothing is ever paid: every purchase, deposit and subscription start
-// or extension is refused with the protocol's own error packet.
+// Stand-in for the product's book service (stubs/Server): the catalogue's calls under
+// /svc/catalogue/. Nothing is ever paid: every purchase, deposit and subscription start or extension
+// is refused with the protocol's own error packet. The start packets' listing answers the service's
+// price list, an audiobook's chapter list (audio-toc/) is linked for the account, and the account
+// cannot be deleted.
 using System;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Web;
 using Ralmetra.Core.Comm.Enums;
 using Ralmetra.Core.Comm.Packets;
+using Ralmetra.Core.Comm.Packets.Responses.Catalogue.New;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management;
 
 namespace StubServer
 {
@@ -21,21 +27,45 @@ namespace StubServer
             "unlimited/extend/", "unlimited/new-user/",
         };
 
-        private bool HandleCatalogue(HttpListenerResponse response, string path)
+        /// <summary>The service's price list: plan id (the app store's product id), name, monthly fee in zł, months.</summary>
+        private static readonly (string Id, string Name, double MonthFee, int Months)[] Plans =
+        {
+            ("monthly", "Unlimited, one month", 39.99, 1),
+            ("yearly", "Unlimited, one year", 29.99, 12),
+        };
+
+        private bool HandleCatalogue(HttpListenerRequest request, HttpListenerResponse response, string path)
         {
             string call = path.Substring(CataloguePath.Length) + "/";
-            Errors error;
-            if (PaymentPaths.Any(p => call.StartsWith(p, StringComparison.OrdinalIgnoreCase)))
+            var arguments = HttpUtility.ParseQueryString(request.HttpMethod == "POST" ? ReadBody(request) : request.Url.Query);
+            Packet answer;
+            if (call.Equals("unlimited/start/choose/", StringComparison.OrdinalIgnoreCase))
             {
-                error = Errors.ERR_NOT_ENOUGH_MONEY;
+                answer = PriceList();
+            }
+            else if (PaymentPaths.Any(p => call.StartsWith(p, StringComparison.OrdinalIgnoreCase)))
+            {
+                answer = new ErrorResponse(Errors.ERR_NOT_ENOUGH_MONEY);
             }
             else if (call.StartsWith("unlimited/cancel/", StringComparison.OrdinalIgnoreCase))
             {
-                error = Errors.ERR_INVALID_SUBSCRIPTION;
+                answer = new ErrorResponse(Errors.ERR_INVALID_SUBSCRIPTION);
             }
             else if (call.StartsWith("unlimited/recycle/", StringComparison.OrdinalIgnoreCase))
             {
-                error = Errors.ERR_NO_UNLIMITED_FOR_DEVICE;
+                answer = new ErrorResponse(Errors.ERR_NO_UNLIMITED_FOR_DEVICE);
+            }
+            else if (call.Equals("audio-toc/", StringComparison.OrdinalIgnoreCase))
+            {
+                answer = ForAccount(arguments, () => AudioTocLink(long.Parse(arguments["id"] ?? "0")));
+            }
+            else if (call.Equals("delete-account/", StringComparison.OrdinalIgnoreCase))
+            {
+                answer = ForAccount(arguments, () => new DeleteAccountResponse
+                {
+                    Status = DeleteAccountResponse.DeleteStatus.DeleteNotPossible,
+                    Message = "This service's one account cannot be deleted.",
+                });
             }
             else
             {
@@ -45,12 +75,47 @@ namespace StubServer
             using var body = new MemoryStream();
             using (var writer = new BinaryWriter(body, Encoding.UTF8, true))
             {
-                new ErrorResponse(error).ToStream(writer);
+                answer.ToStream(writer);
             }
 
             response.ContentType = "application/octet-stream";
             response.OutputStream.Write(body.ToArray());
             return true;
+        }
+
+        private Packet ForAccount(NameValueCollection arguments, Func<Packet> answer) =>
+            IsAccount(arguments["login"], arguments["pass"]) ? answer() : new ErrorResponse(Errors.ERR_WRONG_PASS);
+
+        private static PacketListResponse PriceList()
+        {
+            var list = new PacketListResponse { NativePriceList = true };
+            list.AddRange(Plans.Select(plan => new UnlPacketData
+            {
+                PacketId = plan.Id,
+                PacketName = plan.Name,
+                MonthFee = plan.MonthFee,
+                CurrencySymbol = "zł",
+                MonthLength = plan.Months,
+                SmartphoneCount = 1,
+                TabletCount = 1,
+                Rows = new[] { new UnlPacketTextRow { TextFragments = new[] { new UnlPacketTextFragment("Every book of the service", TextAttribute.Bold) } } },
+            }));
+            return list;
+        }
+
+        private Packet AudioTocLink(long audiobookId)
+        {
+            var audiobook = Library.Find(audiobookId);
+            if (audiobook == null || !audiobook.IsAudio)
+            {
+                return new ErrorResponse(Errors.ERR_UNKNOWN_DOC);
+            }
+
+            return new AudioTocResponse
+            {
+                DownloadUrl = $"http://{Address}{AudioPath}{audiobook.Id}/{TocFile}",
+                DownloadSize = Toc(audiobook).Length,
+            };
         }
     }
 }

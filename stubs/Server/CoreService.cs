@@ -93,6 +93,9 @@ namespace StubServer
                 case Ralmetra.Core.Comm.Packets.Requests.Audio.AudioFileRequest audio:
                     CheckSession(audio.SessionId);
                     return AudioFileLink(audio);
+                case Ralmetra.Core.Comm.Packets.Requests.Audio.AudioMappingRequest mapping:
+                    CheckSession(mapping.SessionId);
+                    return AudioMapping(mapping);
                 default:
                     throw new CoreError(Errors.ERR_UNIMPLEMENTED);
             }
@@ -115,7 +118,8 @@ namespace StubServer
                 }
             }
 
-            var response = new ActivationUnlimitedResponse { DeviceId = device.Id, UserId = UserId, UserLogin = _account };
+            // The account is the app's own kind (PLAY), whose users may delete it from the app.
+            var response = new ActivationUnlimitedResponse { DeviceId = device.Id, UserId = UserId, UserLogin = _account, AccountDomain = Ralmetra.Core.Comm.Domain.PLAY };
             SetSubscription(response);
             return response;
         }
@@ -185,8 +189,9 @@ namespace StubServer
             return DocumentList(books, book =>
             {
                 var item = SubscriptionItem(book);
-                item.ContentType = book.IsMobi ? DocumentContentType.MOBI : DocumentContentType.EPUB;
+                item.ContentType = book.IsAudio ? DocumentContentType.AUDIO : book.IsMobi ? DocumentContentType.MOBI : DocumentContentType.EPUB;
                 item.NextPageToken = LastPageToken;
+                DescribeAudio(item, book);
                 return item;
             });
         }
@@ -219,7 +224,7 @@ namespace StubServer
             return DocumentList(Library.Books, book =>
             {
                 var item = new DocumentListItem { Id = book.Id, Name = book.Title, Description = book.Author, Size = (int)book.Length, Version = book.Version };
-                item.encodeCategoryAndFileType(0, false, !book.IsMobi, false, book.IsMobi);
+                item.encodeCategoryAndFileType(0, book.IsAudio, book.IsEpub, false, book.IsMobi);
                 return item;
             });
         }
@@ -227,7 +232,8 @@ namespace StubServer
         /// <summary>The file's bytes, or the parts asked for (offset, length; -1 = to the end).</summary>
         private Packet Download(long documentId, long version, IEnumerable<KeyValuePair<long, long>> parts)
         {
-            var book = Library.Find(documentId) ?? throw new CoreError(Errors.ERR_UNKNOWN_DOC);
+            // An audiobook comes chapter by chapter (AudioFileRequest), not as one file.
+            var book = Library.Find(documentId) is { IsAudio: false } found ? found : throw new CoreError(Errors.ERR_UNKNOWN_DOC);
             if (version != 0 && version != book.Version)
             {
                 throw new CoreError(Errors.ERR_INVALID_DOC_VERSION);

@@ -55,7 +55,7 @@ namespace StubServer
         /// </summary>
         private Packet ContentLink(long documentId, long version, bool kindle)
         {
-            var book = Library.Find(documentId) ?? throw new CoreError(Errors.ERR_UNKNOWN_DOC);
+            var book = Library.Find(documentId) is { IsAudio: false } found ? found : throw new CoreError(Errors.ERR_UNKNOWN_DOC);
             if (version != 0 && version != book.Version)
             {
                 throw new CoreError(Errors.ERR_INVALID_DOC_VERSION);
@@ -105,7 +105,7 @@ namespace StubServer
         /// <summary>GET /kindle/content/&lt;id&gt;: the book's file, from the asked byte on ("Range: bytes=N-").</summary>
         private bool HandleKindleContent(HttpListenerRequest request, HttpListenerResponse response, string path)
         {
-            if (request.HttpMethod != "GET" || !long.TryParse(path.Substring(KindleContentPath.Length), out long id) || Library.Find(id) is not Book book)
+            if (request.HttpMethod != "GET" || !long.TryParse(path.Substring(KindleContentPath.Length), out long id) || Library.Find(id) is not { IsAudio: false } book)
             {
                 return false;
             }
