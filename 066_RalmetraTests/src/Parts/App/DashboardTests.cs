@@ -50,10 +50,11 @@ public class DashboardTests
 
     /// <summary>
     /// Started as AppStartTests starts it (the app's own AppIniter, the server setting pointing at
-    /// the stand-in), with a stored user whose device the stand-in activated.
+    /// the stand-in), with a stored user whose device the stand-in activated; the personalized lists
+    /// come from the stand-in's Api3 over HTTPS, as the app reaches it.
     /// </summary>
     [Test]
-    public void AfterSync_TheDashboardShowsHeaderStats_TheBookReadLast_AndTheUnpaidAccountsPanel()
+    public void AfterSync_TheDashboardShowsHeaderStats_TheBookReadLast_TheUnpaidAccountsPanel_AndTheServicesLists()
     {
         var folder = Directory.CreateTempSubdirectory("dashboard").FullName;
         File.WriteAllBytes(Path.Combine(folder, "book.epub"), TestEpub.Create().ToArray());
@@ -92,8 +93,14 @@ public class DashboardTests
             string Shown(Ralmetra.Controls.Effects.UiId id) => Microsoft.Maui.VisualTreeElementExtensions.GetVisualTreeDescendants(page).OfType<Label>()
                 .Single(label => Ralmetra.Controls.Effects.Automation.GetUiId(label) == id).Text;
 
+            var lists = page.FindByName<Ralmetra.Controls.DashboardPersonalizedListsView>("PersonalizedListsView");
+            string[] Listed() => ((IEnumerable<Ralmetra.Mobile.Db.PersonalizedLists.Models.PersonalizedPublicationListDto>)lists.ItemsSource)
+                .SelectMany(list => list.Publications).Select(publication => publication.Title).ToArray();
+            var listed = StoreSearchTests.WaitFor(Listed, titles => titles.Length > 0);
+
             Assert.Multiple(() =>
             {
+                Assert.AreEqual(new[] { book.Title }, listed);
                 Assert.AreEqual((StringResources.DustOnShelves, StringResources.FindTimeToRead),
                     (Shown(Ralmetra.Controls.Effects.UiId.HeaderTitleLabel), Shown(Ralmetra.Controls.Effects.UiId.HeaderValueLabel)));
                 Assert.AreEqual(new[] { book.Title },
@@ -113,8 +120,7 @@ public class DashboardTests
     /// <summary>
     /// What the app's start does not register yet: the connection to the stand-in (plain HTTP), the
     /// sync's services and the host's services it asks for, and the shelf's recently-read filter and
-    /// publication models (issue 14), here reduced to what the dashboard asks of them. The
-    /// personalization service is answered empty: the app reaches it over HTTPS at its server address.
+    /// publication models (issue 14), here reduced to what the dashboard asks of them.
     /// </summary>
     private void RegisterWhatTheStartLacks(IContainer container)
     {
@@ -125,9 +131,6 @@ public class DashboardTests
         container.RegisterConstant(new Mock<IPublicationFileService>().Object);
         container.RegisterConstant(Mock.Of<ICoverDownloadService>(c => c.CoverDownloadedStream == Observable.Never<CoverDownloadItem>()));
         container.RegisterConstant(new Mock<ISynchrobookService>().Object);
-        container.RegisterConstant(Mock.Of<IPersonalizedListsService>(s =>
-            s.GetAllValidLocal(It.IsAny<Ralmetra.Mobile.Db.PersonalizedLists.IPersonalizedListsRepository>()) == Enumerable.Empty<Ralmetra.Mobile.Db.PersonalizedLists.Models.PersonalizedPublicationListDto>()
-            && s.Refresh() == Observable.Empty<Unit>()));
         var availability = new Mock<IPublicationAvailabilityService>();
         availability.Setup(a => a.AvailableRecentlyRead(It.IsAny<IPublicationRepository>(), It.IsAny<int>()))
             .Returns((IPublicationRepository repository, int maxCount) => repository.GetAllDownloadedAndAccessedPublications().Take(maxCount).ToList());

@@ -106,8 +106,9 @@ public class SignInTests
         return ((IAppLoginViewModel)Shown.BindingContext).LoginViewModel;
     }
 
+    /// <summary>The stand-in's account is the app's own kind: its delete account asks for the password.</summary>
     [Test]
-    public async Task LoginWithTheAccount_ReachesTheMainScreen_AndStoresTheUser()
+    public async Task LoginWithTheAccount_ReachesTheMainScreen_AndStoresTheUser_WhoMayDeleteTheAccount()
     {
         var login = await OpenLoginPage();
 
@@ -119,6 +120,7 @@ public class SignInTests
         Assert.IsInstanceOf<MainView>(Shown);
         Assert.IsTrue(IsUserStored);
         Assert.AreEqual("jan", Settings.GetSettings(config => config.UserName.ValueOr(string.Empty)));
+        Assert.IsTrue(IoCContainer.Instance.Resolve<Ralmetra.MainMenu.LegalInfo.IDeleteAccountViewModel>().CanDeleteAccount);
     }
 
     [Test]

@@ -1,4 +1,3 @@
-using System.Net.Http;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading;
@@ -8,7 +7,6 @@ using Prism;
 using Prism.Ioc;
 using Ralmetra.Browser;
 using Ralmetra.Core.Api3.Search;
-using Ralmetra.Core.Api3.Search.Client;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Dialogs;
 using Ralmetra.Events.Store;
@@ -86,8 +84,8 @@ public class StoreSearchTests
     }
 
     /// <summary>
-    /// The book service stand-in over four books in a new folder, and the search clients at it (the
-    /// stand-in answers the search at its root over plain HTTP).
+    /// The book service stand-in over four books in a new folder, and the search clients at it: the
+    /// app's own factory's, over HTTPS at the stored server address (counted by the mock around it).
     /// </summary>
     internal static (string Root, BookServer Server, Mock<ISearchClientFactory> SearchClients) StandIn(string folder)
     {
@@ -99,7 +97,7 @@ public class StoreSearchTests
 
         var server = new BookServer(LocalHttpServer.FreePort(), root, "jan", "secret");
         var searchClients = new Mock<ISearchClientFactory>();
-        searchClients.Setup(f => f.CreateSearchClient()).Returns(() => new SearchClient(new HttpClient(), $"http://127.0.0.1:{server.Port}"));
+        searchClients.Setup(f => f.CreateSearchClient()).Returns(() => new SearchClientFactory(IoCContainer.Instance.Resolve<ISettingsReader>()).CreateSearchClient());
         return (root, server, searchClients);
     }
 
@@ -150,6 +148,18 @@ public class StoreSearchTests
         Assert.AreEqual(4, details.Count);
         ((SearchDetailsViewModel)tab.SearchDetails).SearchItemTappedCommand.Execute(details[0]);
         _tabs.Verify(t => t.RequestCatalogueTab(details[0].BookItem.CatalogueUrl, MainScreenTab.Search));
+    }
+
+    [Test]
+    public void Search_AWordNoBookHas_SaysNothingMatches()
+    {
+        var search = IoCContainer.Instance.Resolve<ISearchTabViewModel>().Search;
+
+        search.SearchText = "lighthouse";
+
+        Assert.IsTrue(WaitFor(() => search.NoSearchResult, shown => shown));
+        Assert.IsEmpty(search.Items);
+        _searchClients.Verify(f => f.CreateSearchClient());
     }
 
     [Test]

@@ -58,6 +58,12 @@ public class DroidStoreServiceTests
             IoCContainer.Instance.RegisterConstant(_test._dialogs.Object);
             IoCContainer.Instance.RegisterConstant(_test._navigation.Object);
             IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.IReferralUrlManager>());
+            // The catalogue connection as DroidContainerIniter makes it, at the stored server address.
+            IoCContainer.Instance.RegisterType<IExtendedCatalogueConnection>(() =>
+            {
+                var settings = IoCContainer.Instance.Resolve<IConnectionSettings>();
+                return new ExtendedCatalogueConnection(settings.ServerAddress, settings.ServerPort, 30000);
+            });
             Mock.Get(IoCContainer.Instance.Resolve<Ralmetra.Mobile.Common.IPlatformInfo>())
                 .Setup(p => p.HardwareInfo).Returns(new Ralmetra.Core.Comm.Http.Unlimited.HardwareData { Manufacturer = "Google", DeviceType = "phone" });
         }
@@ -180,15 +186,10 @@ public class DroidStoreServiceTests
         Assert.That(errors, Is.EqualTo(new[] { expected }));
     }
 
+    /// <summary>The stand-in's price list (monthly and yearly plans), asked over TLS on its port as the app asks it.</summary>
     [Test]
     public void LoadActivePackages_OffersWhatBothPlayAndTheServerKnow_WithTheTrialOnTheButton()
     {
-        var connection = Catalogue();
-        var packet = new UnlPacketData { PacketId = Sku, PacketName = "Unlimited" };
-        packet.Rows = new[] { new UnlPacketTextRow { TextFragments = new[] { new UnlPacketTextFragment("All books", TextAttribute.Bold) } } };
-        var list = new PacketListResponse { NativePriceList = true };
-        list.AddRange(new[] { packet, new UnlPacketData { PacketId = "yearly", PacketName = "Year" } });
-        connection.Setup(c => c.SendNew<PacketListResponse>(It.IsAny<AbstractHttpRestRequest>(), It.IsAny<bool>())).Returns(list);
         BillingClient.Offer(PlayProduct());
         var results = Record<StoreEvents.AvailableProductResultReceived>();
         var service = CreateService();
@@ -198,9 +199,9 @@ public class DroidStoreServiceTests
         WaitFor(() => results.Count > 0);
         var package = results.Single().Result.ValueOr(() => throw new AssertionException("no packages")).Single();
         Assert.AreEqual(Sku, package.Id);
-        Assert.AreEqual("Unlimited", package.Title);
+        Assert.AreEqual("Unlimited, one month", package.Title);
         Assert.AreEqual(string.Format(StringResources.Store_BuyButtonTrialFormat, 7), package.MainDescription);
-        Assert.That(package.Description.Select(r => (r.Text, r.Attribute)), Is.EqualTo(new[] { ("All books", StorePackageTextAttribute.Bold) }));
+        Assert.That(package.Description.Select(r => (r.Text, r.Attribute)), Is.EqualTo(new[] { ("Every book of the service", StorePackageTextAttribute.Bold) }));
         Assert.IsTrue(package.AllowFreeTrial);
     }
 
