@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Android.Google.BillingClient's Android.BillingClient.Api.BillingClient: a Play
 // billing connection that answers unpaid. It connects, offers no products, holds no purchases, and a
 // purchase flow ends with the item unavailable (told to the purchases listener too, as Play does).
-// Only a test's own calls (BillingClient.store.cs) offer products or let the next purchase flow end paid.
+// Only a test's own calls (BillingClient.store.cs) offer products or let the next purchase flow end paid;
+// the Android host's offer command offers a product too.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

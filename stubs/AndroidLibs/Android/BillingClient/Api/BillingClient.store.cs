@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Android.Google.BillingClient's Android.BillingClient.Api.BillingClient (part 2):
 // what the Play account behind every client holds. It starts empty: nothing offered, nothing held, no
-// flow paid. Only a test's own calls change that (Offer, PayNextPurchaseFlow); Reset empties it again.
+// flow paid. Only a test's own calls change that (Offer, PayNextPurchaseFlow; the Android host's offer
+// command, a person's setup of the store, also calls Offer); Reset empties it again.
 using System.Collections.Generic;
 using System.Linq;
 
