@@ -9,6 +9,7 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
+using Ralmetra.Mobile.Platform;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Navigation;
 using Ralmetra.ViewModels;
@@ -28,6 +29,7 @@ public class ChooseCountryViewModel : ViewModelBase, IChooseCountryViewModel
     private readonly ICountryChooseDialogService _countryChooseDialogService;
     private readonly ISettingsWriter _settingsWriter;
     private readonly IDialogService _dialogService;
+    private readonly IAppIniter _appIniter;
 
     private Country? _chosenCountry;
 
@@ -40,6 +42,7 @@ public class ChooseCountryViewModel : ViewModelBase, IChooseCountryViewModel
         _countryChooseDialogService = container.Resolve<ICountryChooseDialogService>();
         _settingsWriter = container.Resolve<ISettingsWriter>();
         _dialogService = container.Resolve<IDialogService>();
+        _appIniter = container.Resolve<IAppIniter>();
 
         ShowDialogCommand = new DelegateCommand(ShowDialog);
         GoNextCommand = new DelegateCommand(GoNext, () => ChosenCountry.HasValue).ObservesProperty(() => ChosenCountry);
@@ -67,6 +70,7 @@ public class ChooseCountryViewModel : ViewModelBase, IChooseCountryViewModel
     {
         var country = ChosenCountry.Value;
         Observable.Start(() => _countryService.ResolveServerAddress(country))
+            .SelectMany(resolved => resolved.HasValue ? OpenDatabaseFor(country).Select(_ => resolved) : Observable.Return(resolved))
             .RunInTaskObserveOnUI()
             .Subscribe(resolved => resolved.Match(
                 serverConfig =>
@@ -77,5 +81,15 @@ public class ChooseCountryViewModel : ViewModelBase, IChooseCountryViewModel
                     _navigationService.ResetNavigationStack(Constants.Views.WelcomeView).Subscribe();
                 },
                 _ => _dialogService.ShowToast(StringResources.CountryChangeResolveCommonError)));
+    }
+
+    /// <summary>
+    /// A first start shows the choice before the database is opened: the chosen country becomes the
+    /// default of the new database, which the app's start then opens, so the settings can be written.
+    /// </summary>
+    private IObservable<System.Reactive.Unit> OpenDatabaseFor(Country country)
+    {
+        _countryService.ChangeUiToCountry(country);
+        return _appIniter.PreInit();
     }
 }

@@ -182,6 +182,30 @@ public class SignInTests
         Assert.AreEqual("de", CultureInfo.DefaultThreadCurrentUICulture?.TwoLetterISOLanguageName);
     }
 
+    /// <summary>As DroidCountryService on a phone whose language names no country.</summary>
+    private sealed class NoCountryLanguage : CountryService
+    {
+        protected override string IsoLanguageCode => "en";
+    }
+
+    [Test]
+    public async Task FirstStartInALanguageOfNoCountry_TheChosenCountryOpensTheDatabase_AndOkLeadsToTheWelcomeScreen()
+    {
+        IoCContainer.Instance.RegisterConstant<ICountryService>(new NoCountryLanguage());
+        var database = IoCContainer.Instance.Resolve<Mobile.Common.Platform.IDatabasePathProvider>();
+        var choice = await ChooseGermany();
+        Assert.IsFalse(database.DatabaseExists());
+
+        choice.GoNextCommand.Execute(null);
+        await WaitFor(() => Shown is WelcomeView);
+
+        Assert.IsInstanceOf<WelcomeView>(Shown);
+        Assert.IsTrue(database.DatabaseExists());
+        Assert.AreEqual(Country.Germany, Settings.GetSettings((IAccountSettings settings) => settings.Country));
+        _app.NavigateToInitialPage();
+        Assert.IsInstanceOf<WelcomeView>(Shown);
+    }
+
     [Test]
     public async Task CountryWhoseServerIsNotResolved_IsNotKept_AndTheUserIsTold()
     {
