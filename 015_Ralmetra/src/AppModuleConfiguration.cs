@@ -119,6 +119,7 @@ namespace Ralmetra
             container.RegisterType<ICollectionService>(() => collectionService.Value);
             container.RegisterType<ISyncRequestService>(() => SyncRequestService.Instance);
             container.RegisterType<ISyncRequestController>(() => SyncRequestService.Instance);
+            container.RegisterType<Sync.ISyncHandler>(() => new Sync.SyncHandler(container));
             container.RegisterType<ICoverService>(() => CoverService.Create(container));
             container.RegisterType<IPublicationMetaService>(() => PublicationMetaService.Create(container));
             container.RegisterType<IPublicationRatingService>(() => PublicationRatingService.Create(container));

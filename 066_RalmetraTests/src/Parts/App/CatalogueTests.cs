@@ -11,6 +11,7 @@ using Ralmetra.MainMenu.Subscription;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Platform;
 using Ralmetra.Mobile.Sync;
@@ -18,7 +19,6 @@ using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.PriceList;
 using Ralmetra.SignIn;
 using Ralmetra.Store;
-using Ralmetra.Sync;
 using StubServer;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -33,7 +33,8 @@ public class CatalogueTests
     private string _root;
     private BookServer _server;
     private Mock<IStoreNavigationService> _store;
-    private Mock<ISyncHandler> _sync;
+    private readonly List<SyncRequest> _syncRequests = new();
+    private IDisposable _syncRequested;
 
     private class AndroidHead : AppStartTests.AndroidHead
     {
@@ -48,7 +49,6 @@ public class CatalogueTests
             container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.IsGooglePlayDistribution && p.PlatformVersion == "Android 14+"));
             container.RegisterConstant(Mock.Of<ITelephonyManager>(t => t.GetNormalizedSimOperator() == "26002".Some()));
             container.RegisterConstant(_test._store.Object);
-            container.RegisterConstant(_test._sync.Object);
             container.RegisterConstant(Mock.Of<IUserManager>(u => u.LoginResultStream == Observable.Never<Option<SignInData, SingInError>>()));
         }
     }
@@ -59,15 +59,21 @@ public class CatalogueTests
         _root = Directory.CreateTempSubdirectory("price-list").FullName;
         _server = new BookServer(LocalHttpServer.FreePort(), _root, "jan", "secret");
         _store = new Mock<IStoreNavigationService>();
-        _sync = new Mock<ISyncHandler>();
         AppStartTests.Start(_server, new AndroidHead(this));
+        // The app's sync handler hands its syncs to the sync request service.
+        _syncRequests.Clear();
+        _syncRequested = IoCContainer.Instance.Resolve<ISyncRequestService>().SyncRequestedStream.Subscribe(_syncRequests.Add);
         IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
             config.SaveSignUpConfig("reader", "secret", 7, Domain.PLAY, Option.None<string>()));
     }
 
     [TearDown]
-    public void TearDown() => AppStartTests.Stop(_server, _root);
+    public void TearDown()
+    {
+        _syncRequested.Dispose();
+        AppStartTests.Stop(_server, _root);
+    }
 
     /// <summary>The catalogue's host, as the resolver (here its fallback: the server stand-in) names it.</summary>
     private static string CatalogueAddress =>
@@ -114,7 +120,7 @@ public class CatalogueTests
         var source = (UrlHybridWebViewSource)subscription.Source;
         StringAssert.StartsWith($"https://{CatalogueAddress}/login?appMode=true&os=Android+14%2B&redirect=%2Fcatalogue%3FappMode%3Dtrue", source.Url);
         Assert.AreEqual("secret", source.Data["Password"]);
-        _sync.Verify(s => s.HandleSync(), Times.Once);
+        Assert.AreEqual(new[] { SyncType.All }, _syncRequests.Select(r => r.SyncType));
     }
 
     [Test]
@@ -177,6 +183,6 @@ public class CatalogueTests
 
         Assert.AreEqual($"https://{CatalogueAddress}/play/login/?appMode=true", login.UrlSource.Url);
         Assert.AreEqual(1, scripts.Count);
-        _sync.Verify(s => s.HandleSync(), Times.Once);
+        Assert.AreEqual(new[] { SyncType.All }, _syncRequests.Select(r => r.SyncType));
     }
 }
