@@ -117,7 +117,8 @@ namespace AndroidHost
 						AddTappable(label, labelText.Trim());
 					return;
 				case Button button:
-					Add(new Item { Text = $"[{button.Text}]", Control = button, Tap = () => ((IButtonController)button).SendClicked() });
+					// A button with no text (an icon only) shows the image bound to it.
+					Add(new Item { Text = $"[{(string.IsNullOrEmpty(button.Text) ? button.ImageSource?.ToString() : button.Text)}]", Control = button, Tap = () => ((IButtonController)button).SendClicked() });
 					return;
 				case ImageButton imageButton:
 					Add(new Item { Text = $"[{imageButton.AutomationId ?? imageButton.Source?.ToString() ?? "image button"}]", Control = imageButton, Tap = () => ((IButtonController)imageButton).SendClicked() });
