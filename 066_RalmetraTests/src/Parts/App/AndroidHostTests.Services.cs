@@ -132,6 +132,23 @@ public partial class AndroidHostTests
         CollectionAssert.AreEqual(new[] { 0x1949 }, attached);
     }
 
+    [Test, Order(17)]
+    public void LoggingOutFromTheMenu_WaitsForTheCookiesCallback_AndReturnsToTheWelcomeScreen()
+    {
+        SignIn();
+        try
+        {
+            _host.Looper.Dispatch(() => IoCContainer.Instance.Resolve<Ralmetra.MainMenu.IMainMenuViewModel>().LogoutCommand.Execute(null));
+
+            Assert.IsTrue(WaitFor(() => !Realms().UseRepository<ISettingsRepository, bool>(r => r.AppConfig.IsUserLoggedIn)), "the user is still signed in");
+            Assert.IsInstanceOf<Ralmetra.Views.WelcomeView>(_host.Screen.CurrentPage);
+        }
+        finally
+        {
+            SignOut();
+        }
+    }
+
     private string AddServerBook(string file)
     {
         File.WriteAllBytes(Path.Combine(_folder, file), TestEpub.Create().ToArray());

@@ -2,6 +2,7 @@
 // the hooks through which the host stand-in (stubs/AndroidHost) gives each component its context
 // and intent and calls its lifecycle, as Android does from outside the app.
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Android.Content;
 using Android.OS;
 
@@ -12,7 +13,14 @@ namespace Android.App
 	public partial class Application
 	{
 		internal void HostAttach(Context baseContext) => AttachBaseContext(baseContext);
-		internal void HostCreate() => OnCreate();
+		/// <summary>The process's main thread (its loop), where the Application is created.</summary>
+		internal static SynchronizationContext MainThread { get; private set; }
+
+		internal void HostCreate()
+		{
+			MainThread = SynchronizationContext.Current;
+			OnCreate();
+		}
 	}
 
 	public partial class Activity

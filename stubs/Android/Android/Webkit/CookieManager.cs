@@ -48,7 +48,10 @@ namespace Android.Webkit
 				return _cookies.Values.Any(c => c.Count > 0);
 		}
 
-		/// <summary>Removes every cookie, then tells the callback whether any was removed (as Android's).</summary>
+		/// <summary>
+		/// Removes every cookie, then tells the callback whether any was removed: later, on the main
+		/// thread, as Android's (never inside this call).
+		/// </summary>
 		public void RemoveAllCookies(IValueCallback callback)
 		{
 			bool removed;
@@ -57,7 +60,13 @@ namespace Android.Webkit
 				removed = _cookies.Values.Any(c => c.Count > 0);
 				_cookies.Clear();
 			}
-			callback?.OnReceiveValue(new Java.Lang.Boolean(removed));
+			if (callback == null)
+				return;
+			var main = Android.App.Application.MainThread;
+			if (main != null)
+				main.Post(_ => callback.OnReceiveValue(new Java.Lang.Boolean(removed)), null);
+			else
+				System.Threading.ThreadPool.QueueUserWorkItem(_ => callback.OnReceiveValue(new Java.Lang.Boolean(removed)));
 		}
 	}
 }
