@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Microsoft.Maui.Controls;
 using Optional;
 using Prism.Navigation;
+using Ralmetra.I18n;
 using Ralmetra.Navigation;
 using Ralmetra.Search;
 using Ralmetra.Shelf;
@@ -31,13 +32,14 @@ namespace Ralmetra.Main
         }
 
         /// <summary>
-        /// The main screen with the given tab views, in the order of MainScreenTab's values.
+        /// The main screen with the given tab views, in the order of MainScreenTab's values; each
+        /// tab's title is its text (MainTab and the tab's name).
         /// </summary>
         public MainView(MainViewModel viewModel, IEnumerable<View> tabViews) : this(viewModel)
         {
             foreach (var tabView in tabViews)
             {
-                Children.Add(new ContentPage { Content = tabView });
+                Children.Add(new ContentPage { Content = tabView, Title = LocalizedText.Get($"MainTab{(MainScreenTab)Children.Count}") });
             }
         }
 

@@ -3,6 +3,7 @@ using Microsoft.Maui.Controls;
 using Ralmetra.Constants;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Main;
+using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.IoC.DryIoc;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -82,6 +83,8 @@ public class MainTests
         var tab = new Mock<Ralmetra.Navigation.IBackNavigationAware>();
         var view = new MainView(_main, Enum.GetValues<MainScreenTab>().Select(_ => new ContentView { BindingContext = tab.Object }));
         _main.CurrentTab = MainScreenTab.Search;
+        Assert.AreEqual(new[] { StringResources.MainTabDashboard, StringResources.MainTabCatalogue, StringResources.MainTabShelves, StringResources.MainTabSearch, StringResources.MainTabMainMenu },
+            view.Children.Select(page => page.Title));
 
         tab.Setup(t => t.OnBackButtonPressed()).Returns(true);
         Assert.IsTrue(view.SendBackButtonPressed());
