@@ -47,7 +47,7 @@ public class AppSettingsView : ContentView, IDisposable
                     Toggle("SettingsTwoColumnsInLandscape", nameof(IAppSettingsViewModel.ReaderTwoColumnsInLandscape), vm => vm.ReaderTwoColumnsInLandscape, vm => vm.SwitchColumnNumbersInLandscapeCommand),
                     Toggle("SettingsHyphenation", nameof(IAppSettingsViewModel.ReaderUseHyphenation), vm => vm.ReaderUseHyphenation, vm => vm.SwitchHyphenationCommand),
                     Choice(LocalizedText.Get("SettingsBookPosition"), $"{nameof(IAppSettingsViewModel.ReaderSettings)}.{nameof(IReaderSettings.BookPositionDisplayMode)}", nameof(IAppSettingsViewModel.ChangePositionDisplayModeCommand)),
-                    Choice(StringResources.SettingsRemainingPages, $"{nameof(IAppSettingsViewModel.ReaderSettings)}.{nameof(IReaderSettings.ChapterLeftDisplayMode)}", nameof(IAppSettingsViewModel.ChangeChapterLeftDisplayModeCommand)),
+                    Choice(null, $"{nameof(IAppSettingsViewModel.ReaderSettings)}.{nameof(IReaderSettings.ChapterLeftDisplayMode)}", nameof(IAppSettingsViewModel.ChangeChapterLeftDisplayModeCommand), StringResources.SettingsRemainingPages),
                     Choice(LocalizedText.Get("SettingsAudioLeftToPlay"), $"{nameof(IAppSettingsViewModel.AudioSettings)}.{nameof(IAudioSettings.PositionDisplayMode)}", nameof(IAppSettingsViewModel.ToggleAudioLeftToPlayDisplayModeCommand)),
                     Toggle("SettingsAutomaticCarView", nameof(IAppSettingsViewModel.TurnCarModeWhenBtDetected), vm => vm.TurnCarModeWhenBtDetected, vm => vm.ToggleAutomaticCarViewCommand),
                     Toggle("SettingsAllowDownloadOnGsm", nameof(IAppSettingsViewModel.AllowDownloadOnGsm), vm => vm.AllowDownloadOnGsm, vm => vm.ToggleAllowDownloadOnGsmCommand),
@@ -86,13 +86,13 @@ public class AppSettingsView : ContentView, IDisposable
         _toggles.Where(toggle => toggle.Property == e.PropertyName).ToList().ForEach(toggle => toggle.Refresh());
 
     /// <summary>
-    /// A setting with a value to change: its title, its current value and a button running the
-    /// command that changes it.
+    /// A setting with a value to change: its title, its current value (filled into the format
+    /// where one is given) and a button running the command that changes it.
     /// </summary>
-    private static View Choice(string title, string valuePath, string commandPath)
+    private static View Choice(string title, string valuePath, string commandPath, string valueFormat = null)
     {
         var value = new Label { FontSize = 14, VerticalOptions = LayoutOptions.Center };
-        value.SetBinding(Label.TextProperty, valuePath);
+        value.SetBinding(Label.TextProperty, valuePath, stringFormat: valueFormat);
         var change = new Button { Text = StringResources.SettingsChangeButton };
         change.SetBinding(Button.CommandProperty, commandPath);
         return Row(new VerticalStackLayout { Children = { new Label { Text = title, FontSize = 16 }, value } }, change);

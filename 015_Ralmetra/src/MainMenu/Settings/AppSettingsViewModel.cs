@@ -4,11 +4,13 @@ using System.Reactive.Subjects;
 using System.Windows.Input;
 using Microsoft.Maui.ApplicationModel;
 using Prism.Commands;
+using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Kindle.Sync;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Events;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.I18n;
@@ -86,6 +88,9 @@ namespace Ralmetra.MainMenu.Settings
                 }
             });
             ToggleThemeCommand = new DelegateCommand(() => _subSettingsViewRequests.OnNext(SubSettingsViewKind.Theme));
+            EventsHub.EventsStream<AccountSettingsEvents.ThemeModeChanged>()
+                .Subscribe(_ => RaisePropertyChanged(nameof(Theme)))
+                .DisposeWith(_subscriptions);
 
             if (CanShowKindleSyncEnabled)
             {

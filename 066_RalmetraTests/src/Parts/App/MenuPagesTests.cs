@@ -57,6 +57,8 @@ public partial class MenuTests
         var appSettings = Descendants(settings).OfType<AppSettingsView>().Single();
         var themeRow = Descendants(appSettings).OfType<Grid>().Single(row => row.Children.OfType<VerticalStackLayout>()
             .Any(title => title.Children.OfType<Label>().Any(l => l.Text == StringResources.Theme)));
+        CollectionAssert.Contains(Descendants(appSettings).OfType<Label>().Select(l => l.Text),
+            string.Format(StringResources.SettingsRemainingPages, Mobile.Common.Data.ChapterLeftDisplayMode.ChapterPercentsCount));
         Click(themeRow, StringResources.SettingsChangeButton);
 
         var themes = Descendants(settings).OfType<ChangeThemeView>().Single();
@@ -69,6 +71,7 @@ public partial class MenuTests
         Assert.IsFalse(AppTheme.Current.IsLight);
         Assert.AreEqual(Microsoft.Maui.ApplicationModel.AppTheme.Dark, _app.UserAppTheme);
         Assert.IsTrue(((Grid)dark.Parent).Children.OfType<Label>().Single(l => l != dark).IsVisible);
+        Assert.AreEqual(StringResources.ThemeDark, Descendants(themeRow).OfType<Label>().Last().Text);
     }
 
     [Test]
