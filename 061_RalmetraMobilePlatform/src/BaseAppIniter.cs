@@ -14,6 +14,7 @@ using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Platform;
 using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Migrator;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Stats;
 using Ralmetra.Mobile.Db.Settings;
@@ -242,6 +243,11 @@ public abstract class BaseAppIniter : IAppIniter
         // open realm.
         RealmHolder.WaitForInit();
         this.LogDebug("RealmHolder.WaitForInit after init");
+        if (isFirstRun)
+        {
+            // Before the settings below are read: the older version's login and country count.
+            MigrateLegacyDb();
+        }
         IoCContainer.Instance.Resolve<IResolverSynchronizer>().Init();
 
         var countryService = IoCContainer.Instance.Resolve<ICountryService>();
@@ -267,6 +273,24 @@ public abstract class BaseAppIniter : IAppIniter
         if (CanSetTheme)
         {
             SetTheme(settingsReader);
+        }
+    }
+
+    /// <summary>
+    /// A first start where the older version ran takes over its databases (user, books, positions,
+    /// bookmarks, settings) once and removes them. One that cannot be read is logged, and the app
+    /// goes on as a fresh install.
+    /// </summary>
+    private void MigrateLegacyDb()
+    {
+        try
+        {
+            var result = IoCContainer.Instance.Resolve<IDatabaseMigrator>().MigrateDatabaseToRealm(true, true).Wait();
+            this.LogDebug($"{nameof(MigrateLegacyDb)} {result}");
+        }
+        catch (Exception e)
+        {
+            this.LogReport(e, $"{nameof(MigrateLegacyDb)} the older version's databases could not be read");
         }
     }
 

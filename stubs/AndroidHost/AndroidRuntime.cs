@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 using Android.App;
 using Android.Content;
@@ -45,7 +46,9 @@ namespace AndroidHost
 
 		/// <summary>
 		/// The app's assembly at the path (or, when the host already holds it, that one); the assemblies
-		/// beside it are found there, as Android finds them in the APK.
+		/// beside it are found there, as Android finds them in the APK, and its native libraries in
+		/// runtimes/&lt;this machine's platform and architecture&gt;/native, as Android's loader takes them
+		/// from the APK's lib/&lt;ABI&gt; folder.
 		/// </summary>
 		public static Assembly LoadApp(string path)
 		{
@@ -59,7 +62,24 @@ namespace AndroidHost
 				var candidate = Path.Combine(folder, assemblyName.Name + ".dll");
 				return File.Exists(candidate) ? context.LoadFromAssemblyPath(candidate) : null;
 			};
+			AssemblyLoadContext.Default.ResolvingUnmanagedDll += (assembly, libraryName) => LoadNative(folder, libraryName);
 			return AssemblyLoadContext.Default.LoadFromAssemblyPath(Path.GetFullPath(path));
+		}
+
+		private static IntPtr LoadNative(string folder, string libraryName)
+		{
+			var os = OperatingSystem.IsWindows() ? "win" : OperatingSystem.IsMacOS() ? "osx" : "linux";
+			var architecture = RuntimeInformation.ProcessArchitecture.ToString().ToLowerInvariant();
+			foreach (var platform in new[] { RuntimeInformation.RuntimeIdentifier, $"{os}-{architecture}" })
+			{
+				var native = Path.Combine(folder, "runtimes", platform, "native");
+				foreach (var file in new[] { libraryName, $"lib{libraryName}.so", $"lib{libraryName}.dylib", $"{libraryName}.dll" })
+				{
+					if (File.Exists(Path.Combine(native, file)) && NativeLibrary.TryLoad(Path.Combine(native, file), out var handle))
+						return handle;
+				}
+			}
+			return IntPtr.Zero;
 		}
 
 		/// <summary>The process start: the manifest's Application class is created and its OnCreate runs.</summary>
