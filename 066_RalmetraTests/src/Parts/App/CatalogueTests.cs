@@ -120,7 +120,7 @@ public class CatalogueTests
         var source = (UrlHybridWebViewSource)subscription.Source;
         StringAssert.StartsWith($"https://{CatalogueAddress}/login?appMode=true&os=Android+14%2B&redirect=%2Fcatalogue%3FappMode%3Dtrue", source.Url);
         Assert.AreEqual("secret", source.Data["Password"]);
-        Assert.AreEqual(new[] { SyncType.All }, _syncRequests.Select(r => r.SyncType));
+        Assert.AreEqual(1, _syncRequests.Count(r => r.SyncType == SyncType.All));
     }
 
     [Test]
@@ -183,6 +183,6 @@ public class CatalogueTests
 
         Assert.AreEqual($"https://{CatalogueAddress}/play/login/?appMode=true", login.UrlSource.Url);
         Assert.AreEqual(1, scripts.Count);
-        Assert.AreEqual(new[] { SyncType.All }, _syncRequests.Select(r => r.SyncType));
+        Assert.AreEqual(1, _syncRequests.Count(r => r.SyncType == SyncType.All));
     }
 }

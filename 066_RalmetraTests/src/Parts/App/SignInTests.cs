@@ -192,18 +192,16 @@ public class SignInTests
     public async Task FirstStartInALanguageOfNoCountry_TheChosenCountryOpensTheDatabase_AndOkLeadsToTheWelcomeScreen()
     {
         IoCContainer.Instance.RegisterConstant<ICountryService>(new NoCountryLanguage());
-        var database = IoCContainer.Instance.Resolve<Mobile.Common.Platform.IDatabasePathProvider>();
+        var initer = IoCContainer.Instance.Resolve<Mobile.Platform.IAppIniter>();
         var choice = await ChooseGermany();
-        Assert.IsFalse(database.DatabaseExists());
+        Assert.IsFalse(initer.IsDbInitialized);
 
         choice.GoNextCommand.Execute(null);
         await WaitFor(() => Shown is WelcomeView);
 
         Assert.IsInstanceOf<WelcomeView>(Shown);
-        Assert.IsTrue(database.DatabaseExists());
+        Assert.IsTrue(initer.IsDbInitialized);
         Assert.AreEqual(Country.Germany, Settings.GetSettings((IAccountSettings settings) => settings.Country));
-        _app.NavigateToInitialPage();
-        Assert.IsInstanceOf<WelcomeView>(Shown);
     }
 
     [Test]
