@@ -184,6 +184,28 @@ public class SignInTests
         Assert.AreEqual("de", CultureInfo.DefaultThreadCurrentUICulture?.TwoLetterISOLanguageName);
     }
 
+    /// <summary>As DroidCountryService on a phone whose language names no country.</summary>
+    private sealed class NoCountryLanguage : CountryService
+    {
+        protected override string IsoLanguageCode => "en";
+    }
+
+    [Test]
+    public async Task FirstStartInALanguageOfNoCountry_TheChosenCountryOpensTheDatabase_AndOkLeadsToTheWelcomeScreen()
+    {
+        IoCContainer.Instance.RegisterConstant<ICountryService>(new NoCountryLanguage());
+        var initer = IoCContainer.Instance.Resolve<Mobile.Platform.IAppIniter>();
+        var choice = await ChooseGermany();
+        Assert.IsFalse(initer.IsDbInitialized);
+
+        choice.GoNextCommand.Execute(null);
+        await WaitFor(() => Shown is WelcomeView);
+
+        Assert.IsInstanceOf<WelcomeView>(Shown);
+        Assert.IsTrue(initer.IsDbInitialized);
+        Assert.AreEqual(Country.Germany, Settings.GetSettings((IAccountSettings settings) => settings.Country));
+    }
+
     [Test]
     public async Task CountryWhoseServerIsNotResolved_IsNotKept_AndTheUserIsTold()
     {
