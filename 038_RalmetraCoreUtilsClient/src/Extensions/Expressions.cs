@@ -31,5 +31,11 @@ namespace Ralmetra.Core.Utils.Client.Extensions
 
             return memberExpression.Member.Name;
         }
+
+        /// <summary>
+        /// The same for a selector with no parameter, () =&gt; Prop.
+        /// </summary>
+        public static string GetPropertyName<TProperty>(this Expression<Func<TProperty>> propertySelector) =>
+            Expression.Lambda<Func<object, TProperty>>(propertySelector.Body, Expression.Parameter(typeof(object))).GetPropertyName();
     }
 }

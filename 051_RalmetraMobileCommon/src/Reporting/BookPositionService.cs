@@ -5,6 +5,7 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using Ralmetra.Core.AudioPlayer.Services;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Common.Comm;
 using Ralmetra.Mobile.Common.Publication;
 using Ralmetra.Mobile.Common.Settings.Network;

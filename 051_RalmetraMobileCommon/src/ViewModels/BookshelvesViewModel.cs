@@ -12,7 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.AudioPlayer.Services;
-using Ralmetra.Core.AudioPlayer.ViewModels;
 using Ralmetra.Mobile.Common.Bookshelves;
 using Ralmetra.Mobile.Common.Bookshelves.Models;
 using Ralmetra.Mobile.Common.Comm;
@@ -24,7 +23,7 @@ using Ralmetra.Mobile.Common.Sync;
 using Ralmetra.Mobile.Dialogs;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
-using Ralmetra.Mobile.UI;
+using Ralmetra.Core.Utils.Client.Extensions;
 using ValidatorResult = Ralmetra.Mobile.Dialogs.ValidatorResult;
 
 namespace Ralmetra.Mobile.Common.ViewModels
@@ -740,7 +739,7 @@ namespace Ralmetra.Mobile.Common.ViewModels
 				_logService.LogEvent(Tag, $"TogglePickingSelection ViewModel.HasSelectedBookshelf = false");
 				return;
 			}
-			AddOrRemoveBookFromCollection(SelectedCollection.Id.Value, bookshelfItem.Id);
+			AddOrRemoveBookFromCollection(SelectedCollection.Id.Value, ((BookBookshelfItem)bookshelfItem).Id);
 		}
 
 		private void AddOrRemoveBookFromCollection(long collectionId, long versionId)
@@ -901,7 +900,7 @@ namespace Ralmetra.Mobile.Common.ViewModels
                     IoCContainer.Instance.Resolve<IDialogService>().ShowMessageDialog(StringResources.ShelfItem_EbookNotDownloaded_AudioAvailable,
                         StringResources.Yes, StringResources.No).SubscribeOn(_scheduleProvider.UiScheduler).ObserveOn(_scheduleProvider.UiScheduler).Subscribe(res =>
                         {
-                            if (res == DialogResult.Ok)
+                            if (res == DialogResult.Positive)
                             {
                                 if (!_publicationNavigationService.NavigateToView(shelfItem.AudiobookVersionId.Value))
                                 {
