@@ -105,6 +105,14 @@ namespace Ralmetra.Reader.IO
 		}
 
 		/// <summary>
+		/// Whether the content's file is in its version folder.
+		/// </summary>
+		public static bool Exists(ContentInfo content)
+		{
+			return fileExists(content.Version.FileName, content.Filename);
+		}
+
+		/// <summary>
 		/// Deletes the content's file from its version folder.
 		/// </summary>
 		public static void Delete(ContentInfo content)
