@@ -23,7 +23,9 @@ namespace Ralmetra.Reader.Db
         RalmetraPlay,
         RalmetraAlfa,
         RalmetraAlpha,
-        RalmetraCountrySpecific
+        RalmetraCountrySpecific,
+        // The German alpha server (the server settings' presets).
+        AlphaDE
     }
 
     /// <summary>

@@ -9,7 +9,6 @@ using Ralmetra.Core.Utils.Encryption;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Reader.Db;
-using Ralmetra.Reader.Db.Data;
 using Ralmetra.Reader.Native;
 using Ralmetra.Reader.Sync;
 using System;
@@ -62,7 +61,7 @@ namespace Ralmetra.Reader.Sync
                     // the Ralmetra account instead.
                     if (!Config.Instance.IsActivated)
                     {
-                        var accountResponse = coreConnection.activateDevice(
+                        var accountResponse = coreConnection.ActivateDevice(
                             usr, pas,
                             Platform.Instance.NativeLib.getDeviceCode());
 
@@ -104,7 +103,7 @@ namespace Ralmetra.Reader.Sync
                 {
                     // Older protocol: nothing comes back to merge or sync, so only the credentials
                     // and device id are stored.
-                    var accountResponse = coreConnection.activateDevice_old(
+                    var accountResponse = coreConnection.ActivateDevice_old(
                         usr, pas,
                         Platform.Instance.NativeLib.getDeviceCode());
 
@@ -217,7 +216,7 @@ namespace Ralmetra.Reader.Sync
 
         public static ProtocolResult<TokenResponse> RequestToken(Domain externalServiceName)
         {
-            return TryInvoke<TokenResponse>("RequestToken", conn => conn.requestToken(null, Platform.Instance.NativeLib.getDeviceCode(), externalServiceName));
+            return TryInvoke<TokenResponse>("RequestToken", conn => conn.RequestToken(null, Platform.Instance.NativeLib.getDeviceCode(), externalServiceName, TokenLevel.Pdf));
         }
 
         /// <summary>
@@ -227,7 +226,7 @@ namespace Ralmetra.Reader.Sync
         public static ProtocolResult<string> RequestToken(Domain externalServiceName, string username = null, bool background = true, bool purchase = false)
         {
             return TryInvoke<string>("RequestToken", conn =>
-                conn.requestToken(username, Platform.Instance.NativeLib.getDeviceCode(), externalServiceName,
+                conn.RequestToken(username, Platform.Instance.NativeLib.getDeviceCode(), externalServiceName,
                     purchase
                         ? TokenLevel.Pay
                         : background
@@ -257,7 +256,7 @@ namespace Ralmetra.Reader.Sync
         {
             return TryInvoke<bool>("activateDevice", conn =>
             {
-                var response = conn.activateDevice(Platform.Instance.NativeLib.getDeviceCode(), token, externalService, username);
+                var response = conn.ActivateDevice(Platform.Instance.NativeLib.getDeviceCode(), token, externalService, username);
 
                 if (customAction != null)
                 {
@@ -294,7 +293,7 @@ namespace Ralmetra.Reader.Sync
                 var request = new RegistrationRequestExt()
                 {
                     DeviceCode = Platform.Instance.NativeLib.getDeviceCode(),
-                    Domain = Ralmetra.Core.Comm.Packets.Requests.UserDomain.Internal,
+                    Domain = Ralmetra.Core.Comm.Packets.Requests.UserDomain.Ralmetra,
                     Email = mail,
                     Locale = getLocale(),
                     Password = Encoding.UTF8.GetBytes(pass),
@@ -307,7 +306,7 @@ namespace Ralmetra.Reader.Sync
                 // one; TryInvoke's finally then disposes the same object again.
                 using (conn = ConnectionFactory.CoreConnection())
                 {
-                    ActivationUnlimitedResponse response = conn.register(request);
+                    ActivationUnlimitedResponse response = conn.Register(request);
 
                     if (request.JoinLoyalty)
                     {
@@ -316,7 +315,7 @@ namespace Ralmetra.Reader.Sync
 
                     // English locale is also the fallback for every country other than PL and DE,
                     // so all those users get '.' and the euro sign.
-                    if (request.Locale == Ralmetra.Core.Comm.Packets.Requests.UserLocale.EN)
+                    if (request.Locale == Ralmetra.Core.Comm.Packets.Requests.UserLocale.En)
                     {
                         Config.Instance.AccountData.DecimalSeparator = '.';
                         Config.Instance.AccountData.CurrencySymbol = "€";
@@ -365,11 +364,11 @@ namespace Ralmetra.Reader.Sync
             switch (Config.Instance.Country)
             {
                 case "PL":
-                    return Ralmetra.Core.Comm.Packets.Requests.UserLocale.PL;
+                    return Ralmetra.Core.Comm.Packets.Requests.UserLocale.Pl;
                 case "DE":
-                    return Ralmetra.Core.Comm.Packets.Requests.UserLocale.DE;
+                    return Ralmetra.Core.Comm.Packets.Requests.UserLocale.De;
                 default:
-                    return Ralmetra.Core.Comm.Packets.Requests.UserLocale.EN;
+                    return Ralmetra.Core.Comm.Packets.Requests.UserLocale.En;
             }
         }
 

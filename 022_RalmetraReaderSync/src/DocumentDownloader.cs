@@ -85,7 +85,7 @@ namespace Ralmetra.Reader.Sync
 			List<PublicationId> confirmed = new List<PublicationId>();
 			manager.FireEvent(SyncState.CheckingDocs);
 			Stopwatch listStopwatch = Stopwatch.StartNew();
-			List<AbstractListItem> remoteItems = conn.listDocuments(filterMaker.GetFilters());
+			List<AbstractListItem> remoteItems = conn.ListDocuments(filterMaker.GetFilters());
 			listStopwatch.Stop();
 			DateTimeOffset lastConnCommTime = DateTimeOffset.Now;
 			if (abort)
@@ -148,7 +148,7 @@ namespace Ralmetra.Reader.Sync
 				{
 					syncItemInfo = DoDownload(remoteItem, localDoc, isSample: false, ShouldDownloadMetaOnly(remoteItem));
 					ret.Add(syncItemInfo);
-					if (syncItemInfo.Status == SyncItemStatus.ErrorDownload)
+					if (syncItemInfo.Status == SyncItemStatus.FAILED)
 					{
 						manager.FireEvent(SyncState.DocumentDownloadError, remoteItem.Name, syncItemInfo.ErrorMessage);
 						// A failed download is not confirmed, and SingleDocDownloadFinished is not
@@ -175,7 +175,7 @@ namespace Ralmetra.Reader.Sync
 					if (syncItemInfo != null)
 					{
 						ret.Add(syncItemInfo);
-						if (syncItemInfo.Status == SyncItemStatus.Ok)
+						if (syncItemInfo.Status == SyncItemStatus.OK)
 						{
 							confirmed.Add(new PublicationId
 							{
@@ -290,7 +290,7 @@ namespace Ralmetra.Reader.Sync
 			Stopwatch stopwatch = Stopwatch.StartNew();
 			try
 			{
-				SyncItemInfo syncItemInfo = DownloadUtils.CreateSyncItem(d, localDoc, SyncItemType.Document);
+				SyncItemInfo syncItemInfo = DownloadUtils.CreateSyncItem(d, localDoc, SyncItemType.DOC);
 				VersionInfo versionInfo = null;
 				try
 				{
@@ -529,10 +529,10 @@ namespace Ralmetra.Reader.Sync
 						Version = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).BookVersion
 					};
 				}
-				bool isPdf = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(ItemTypeShortcut.Pdf);
-				bool isMobi = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(ItemTypeShortcut.Mobi);
-				bool isAudio = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(ItemTypeShortcut.Audio);
-				bool isEpub = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(ItemTypeShortcut.Epub);
+				bool isPdf = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(FileFormat.PDF);
+				bool isMobi = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(FileFormat.MOBI);
+				bool isAudio = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(FileFormat.AUDIO);
+				bool isEpub = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(FileFormat.EPUB);
 				abstractListItem.ContentType = abstractListItem.GetContentType(isAudio, isPdf, isEpub, isMobi);
 				manager.FireEvent(SyncState.BeforeDownloadDoc, 1);
 			}
@@ -542,7 +542,7 @@ namespace Ralmetra.Reader.Sync
 			// are both on.
 			SyncItemInfo syncItemInfo = DoDownload(abstractListItem, localDoc, item.IsSample, Config.Instance.SyncSettings.LazyCatalogueDownload && ShouldDownloadMetaOnly(abstractListItem));
 			result?.Add(syncItemInfo);
-			if (syncItemInfo.Status == SyncItemStatus.ErrorDownload)
+			if (syncItemInfo.Status == SyncItemStatus.FAILED)
 			{
 				manager.FireEvent(SyncState.DocumentDownloadError, abstractListItem.Name, syncItemInfo.ErrorMessage);
 				// A failed catalogue download throws, unlike bulk sync, which just moves on to the
@@ -604,7 +604,7 @@ namespace Ralmetra.Reader.Sync
 			}
 			filterMaker.AddSupportedFormatsFilters(filters);
 			Stopwatch stopwatch = Stopwatch.StartNew();
-			List<AbstractListItem> items = conn.listDocuments(filters);
+			List<AbstractListItem> items = conn.ListDocuments(filters);
 			stopwatch.Stop();
 			conn.Disconnect();
 			manager.FireEvent(SyncState.BeforeDownloadDoc, items.Count);
@@ -629,7 +629,7 @@ namespace Ralmetra.Reader.Sync
 		{
 			Stopwatch stopwatch = Stopwatch.StartNew();
 			DocumentInfo document = current.Document;
-			SyncItemInfo syncItemInfo = DownloadUtils.CreateSyncItem(doc, document, SyncItemType.Document);
+			SyncItemInfo syncItemInfo = DownloadUtils.CreateSyncItem(doc, document, SyncItemType.DOC);
 			try
 			{
 				FilePartDownloader filePartDownloader = new FilePartDownloader(manager)
@@ -670,7 +670,7 @@ namespace Ralmetra.Reader.Sync
 			Log.Warning(this, "downloadDocument {1} ({2}) error: {0}", e.Message, si.ItemId, (si.DocumentVersion != null) ? si.DocumentVersion.DocumentName : "?");
 			if (si != null)
 			{
-				si.Status = SyncItemStatus.ErrorDownload;
+				si.Status = SyncItemStatus.FAILED;
 				// Sample errors ending in "forbidden." are shown with a separate, localized
 				// message.
 				if (sample && e.Message != null && e.Message.ToLower().EndsWith(ErrMsgExpiredRequest))

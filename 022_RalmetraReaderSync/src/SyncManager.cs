@@ -22,7 +22,6 @@ using Ralmetra.Reader.Sync.CustomSync;
 using Ralmetra.Reader.Sync.CustomSync.Auto;
 using Ralmetra.Reader.Sync.Events;
 using Ralmetra.Reader.Sync.Exceptions;
-using Ralmetra.Reader.Sync.Unlimited;
 using System.Diagnostics;
 using System.Threading;
 using System.Text;
@@ -272,7 +271,7 @@ namespace Ralmetra.Reader.Sync
                 lock (stateLock)
                 {
                     // no progresss when stopped or nowifi
-                    return state != SyncState.Aborted && state != SyncState.Failed
+                    return state != SyncState.NOT_STARTED && state != SyncState.Aborted && state != SyncState.Failed
                         && state != SyncState.Started && state != SyncState.Finally
                         && state != SyncState.NoWifi;
                 }
@@ -963,11 +962,11 @@ namespace Ralmetra.Reader.Sync
 					bool stopSyncConnect = false;
 					foreach (SyncItemInfo itm in last.Items)
 					{
-						if ((itm.ItemType == SyncItemType.METADATA) && (itm.Status == SyncItemStatus.InProgress))
+						if ((itm.ItemType == SyncItemType.DOC_META) && (itm.Status == SyncItemStatus.IN_PROGRESS))
 						{
 							// restore the item status and join current sync to the last one
 
-							itm.Status = SyncItemStatus.Finished;
+							itm.Status = SyncItemStatus.OK;
 							itm.save();
 							stopSyncConnect = true;
 							break;
@@ -1034,7 +1033,7 @@ namespace Ralmetra.Reader.Sync
 							if (confirmedDownloads == null || confirmedDownloads.Count == 0)
 							{
 								// if no doc was downloaded or refreshed, call standard logout
-								conn.logout();
+								conn.Logout();
 							}
 							else
 							{
@@ -1051,7 +1050,7 @@ namespace Ralmetra.Reader.Sync
 
 								// Withdrawn book ids removed in this session are reported with the
 								// confirmation. When nothing was removed, null is passed.
-								conn.logoutConfirmed(pubIdsList, removedLocalBooks?.ToArray());
+								conn.LogoutConfirmed(pubIdsList, removedLocalBooks?.ToArray());
 							}
 						}
 						catch (Exception) { }
@@ -1101,7 +1100,7 @@ namespace Ralmetra.Reader.Sync
 
                 Stopwatch timer = Stopwatch.StartNew();
 
-                LoginUnlimitedResponse response = conn.login(request);
+                LoginUnlimitedResponse response = conn.Login(request);
 
                 timer.Stop();
 
@@ -1518,7 +1517,7 @@ namespace Ralmetra.Reader.Sync
             var entries = ItemSearch.FindBooks(new SearchArgument
             {
                 AllowEbooks = true,
-                AllowedContent = ContentType.Ebook,
+                AllowedContent = ContentType.EPUB,
                 IncludeSamples = false
             });
             return entries.Where(x => x.IsUnlimited).Any();
@@ -1529,7 +1528,7 @@ namespace Ralmetra.Reader.Sync
             var entries = ItemSearch.FindBooks(new SearchArgument
             {
                 AllowEbooks = true,
-                AllowedContent = ContentType.Ebook,
+                AllowedContent = ContentType.EPUB,
                 IncludeSamples = false
             });
             // Only a locally stored non-sample ebook with the same document id can be updated.
@@ -1579,7 +1578,7 @@ namespace Ralmetra.Reader.Sync
                 var entries = ItemSearch.FindBooks(new SearchArgument
                 {
                     AllowEbooks = true,
-                    AllowedContent = ContentType.Ebook,
+                    AllowedContent = ContentType.EPUB,
                     IncludeSamples = false
                 });
                 var filteredEntries = entries.Where(x => x.IsUnlimited).ToList();
@@ -1656,7 +1655,7 @@ namespace Ralmetra.Reader.Sync
         {
             // Migration is needed only with an active subscription, before it was ever completed,
             // and when a subscription ebook exists locally.
-            if (Config.Instance.GetUnlimitedAccess() != UnlimitedAccess.None && !Config.Instance.WasUpdateToAudiobooksFinished && HasBooksToUpdateToAudioBooks())
+            if (Config.Instance.GetUnlimitedAccess() != UnlimitedAccess.NONE && !Config.Instance.WasUpdateToAudiobooksFinished && HasBooksToUpdateToAudioBooks())
             {
                 return true;
             }
@@ -1666,7 +1665,7 @@ namespace Ralmetra.Reader.Sync
 
         public List<long> UpdateAudiobooksInfo()
         {
-            if (Config.Instance.GetUnlimitedAccess() != UnlimitedAccess.None && !Config.Instance.WasUpdateToAudiobooksFinished)
+            if (Config.Instance.GetUnlimitedAccess() != UnlimitedAccess.NONE && !Config.Instance.WasUpdateToAudiobooksFinished)
             {
                 return UpdateAudioVersions();
             }

@@ -42,14 +42,14 @@ namespace Ralmetra.Reader.Utils
 			string res = null;
 			switch (state) 
 			{
-			case ContentDownloadState.Error:
+			case ContentDownloadState.FAILED:
 				res = string.Format (StringResources.lazy_download_error, Db.Issue.getDisplayName (ver), 
 					IoCContainer.Instance.Resolve<ILocalize> ().GetExceptionMessage(e));
 				break;
-			case ContentDownloadState.Completed:
+			case ContentDownloadState.SUCCEED:
 				res = string.Format (StringResources.lazy_download_success, Db.Issue.getDisplayName (ver));
 				break;
-			case ContentDownloadState.Cancelled:
+			case ContentDownloadState.CANCELLED:
 				res = string.Format (StringResources.lazy_download_cancelled, Db.Issue.getDisplayName (ver));
 				break;
 			}
@@ -275,7 +275,7 @@ namespace Ralmetra.Reader.Utils
 				if (!Config.Instance.CanReadUnlimited) {
 					UnlimitedAccess access = Config.Instance.GetUnlimitedAccess();
 					string err = null;
-					if (access == UnlimitedAccess.Book) {
+					if (access == UnlimitedAccess.NEED_SYNC) {
 						err = StringResources.err_unlimited_need_sync;
 					} else {
 						err = StringResources.err_unlimited_access;

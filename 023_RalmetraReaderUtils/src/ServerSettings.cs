@@ -128,13 +128,13 @@ namespace Ralmetra.Reader.Utils
 		}
 
 		//konfig testowy
-		public static readonly ServerSettings RalmetraDevel = new ServerSettings(ServerConfigType.Devel, "beta.ebookstore.example") { UseSsl = true };
-		public static readonly ServerSettings RalmetraAlfaPl = new ServerSettings(ServerConfigType.AlphaPL, "alpha.ebookstore-pl.example") { UseSsl = true };
+		public static readonly ServerSettings RalmetraDevel = new ServerSettings(ServerConfigType.RalmetraDevel, "beta.ebookstore.example") { UseSsl = true };
+		public static readonly ServerSettings RalmetraAlfaPl = new ServerSettings(ServerConfigType.RalmetraAlfa, "alpha.ebookstore-pl.example") { UseSsl = true };
 		/// <summary>
-		/// This preset is built with ServerConfigType.AlphaPL, the same type as the Polish alpha
+		/// This preset is built with ServerConfigType.RalmetraAlfa, the same type as the Polish alpha
 		/// preset.
 		/// </summary>
-		public static readonly ServerSettings RalmetraAlfaDe = new ServerSettings(ServerConfigType.AlphaPL, "alpha.ebookstore-de.example") { UseSsl = true };
+		public static readonly ServerSettings RalmetraAlfaDe = new ServerSettings(ServerConfigType.RalmetraAlfa, "alpha.ebookstore-de.example") { UseSsl = true };
 		public static readonly ServerSettings RalmetraLocal = new ServerSettings(ServerConfigType.Local, "localhost") { UseSsl = false };
 		/// <summary>
 		/// Targets separate local ports for core and catalogue; CatalogueHost is a bare host here
@@ -142,15 +142,15 @@ namespace Ralmetra.Reader.Utils
 		/// </summary>
 		public static readonly ServerSettings RalmetraLocalIisExpress = new ServerSettings(ServerConfigType.Local, "localhost") {UseSsl = false, CorePort = 16091, CoreUrl = "/core.aspx", CataloguePort = 16093, CatalogueHost = "localhost"};
 		//konfig rozwojowy
-		public static readonly ServerSettings RalmetraAlpha = new ServerSettings(ServerConfigType.Alpha, "alpha.ebookstore-pl.example");     
+		public static readonly ServerSettings RalmetraAlpha = new ServerSettings(ServerConfigType.RalmetraAlpha, "alpha.ebookstore-pl.example");     
 		//konfig produkcyjny
-		public static readonly ServerSettings RalmetraRelease = new ServerSettings(ServerConfigType.Release,"www.ebookstore.example");
-		public static readonly ServerSettings RalmetraReleasePL = new ServerSettings(ServerConfigType.Release, "www.ebookstore-pl.example");
-		public static readonly ServerSettings RalmetraReleaseDE = new ServerSettings(ServerConfigType.Release, "www.ebookstore-de.example");
+		public static readonly ServerSettings RalmetraRelease = new ServerSettings(ServerConfigType.RalmetraRelease,"www.ebookstore.example");
+		public static readonly ServerSettings RalmetraReleasePL = new ServerSettings(ServerConfigType.RalmetraRelease, "www.ebookstore-pl.example");
+		public static readonly ServerSettings RalmetraReleaseDE = new ServerSettings(ServerConfigType.RalmetraRelease, "www.ebookstore-de.example");
 		//konfig preprodukcyjny
-		public static readonly ServerSettings RalmetraPreprod = new ServerSettings(ServerConfigType.Preprod, "preprod.ebookstore.example");
-		public static readonly ServerSettings RalmetraIos = new ServerSettings(ServerConfigType.Ios, "ios.sync.ebookstore.example") { UseSsl = true };
-		public static readonly ServerSettings RalmetraPLay = new ServerSettings(ServerConfigType.Play, "play.sync.ebookstore.example") { UseSsl = true };
+		public static readonly ServerSettings RalmetraPreprod = new ServerSettings(ServerConfigType.RalmetraPreprod, "preprod.ebookstore.example");
+		public static readonly ServerSettings RalmetraIos = new ServerSettings(ServerConfigType.RalmetraIos, "ios.sync.ebookstore.example") { UseSsl = true };
+		public static readonly ServerSettings RalmetraPLay = new ServerSettings(ServerConfigType.RalmetraPlay, "play.sync.ebookstore.example") { UseSsl = true };
 	} 
 
 	public static class ServerSettingsExtensions {
@@ -160,19 +160,19 @@ namespace Ralmetra.Reader.Utils
 		/// </summary>
 		public static ServerSettings ToServerSettings (this ServerConfigType cfg) {
 			switch (cfg) {
-			case ServerConfigType.Devel:
+			case ServerConfigType.RalmetraDevel:
 				return ServerSettings.RalmetraDevel;
-			case ServerConfigType.Release:
+			case ServerConfigType.RalmetraRelease:
 				return ServerSettings.RalmetraRelease;
 			case ServerConfigType.Local:
 				return ServerSettings.RalmetraLocal;
-			case ServerConfigType.Preprod:
+			case ServerConfigType.RalmetraPreprod:
 				return ServerSettings.RalmetraPreprod;
-			case ServerConfigType.Ios:
+			case ServerConfigType.RalmetraIos:
 				return ServerSettings.RalmetraIos;
-			case ServerConfigType.Play:
+			case ServerConfigType.RalmetraPlay:
 				return ServerSettings.RalmetraPLay;
-			case ServerConfigType.Alpha:
+			case ServerConfigType.RalmetraAlpha:
 				return ServerSettings.RalmetraAlpha;
 			case ServerConfigType.AlphaDE: 
 				return ServerSettings.RalmetraAlpha;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Utils.Diag;
 using System.Threading;
-using Ralmetra.Core.Comm.Packets.Responses.Catalogue.Old;
 using Ralmetra.Core.Comm.Packets.Responses.Catalogue.New;
 using Ralmetra.Core.Comm.Exceptions;
 using Ralmetra.Mobile.IoC;

@@ -1,4 +1,4 @@
-using Ralmetra.Android.Sync;
+using Ralmetra.Mobile.Sync.Connection;
 using Ralmetra.Core.Comm.Client.Http;
 
 namespace Ralmetra.Reader.Sync.Catalogue

@@ -25,7 +25,7 @@ namespace Ralmetra.Reader.Sync.Catalogue
 			// setup fake request to be able to create Prefetcher in ctor
 			var r = new SearchRequest(CatalogueConsts.CatalogueHost)
 			{
-				Sort = SortType.PriceAsc,
+				Sort = SortType.PriceAscending,
 				UserName = Config.Instance.UserName,
 				IsColor = Platform.Instance.ScreenProxy.IsColor,
 				AcceptedFormats = Platform.Instance.NativeLib.SupportedFormats,

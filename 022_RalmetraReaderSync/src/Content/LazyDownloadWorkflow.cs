@@ -137,9 +137,9 @@ namespace Ralmetra.Reader.Sync.Content
         {
           UnlimitedAccess unlimitedAccess = Config.Instance.GetUnlimitedAccess();
           AbstractUnlimitedInfo unlimitedState = Config.Instance.GetCurrentUnlimitedState();
-          if (unlimitedAccess == UnlimitedAccess.Unlimited)
+          if (unlimitedAccess == UnlimitedAccess.NEED_SYNC)
             mb.ShowMessage(StringResources.err_unlimited_need_sync);
-          else if (unlimitedState.ErrorCode == Ralmetra.Core.Comm.Packets.Responses.Unlimited.UnlimitedError.LIMIT_REACHED)
+          else if (unlimitedState.ErrorCode == Ralmetra.Core.Comm.Packets.Responses.Unlimited.UnlimitedError.WORD_LIMIT_REACHED)
             mb.ShowMessage(unlimitedState.ServerErrorMessage);
           else
             mb.ShowMessage(StringResources.err_unlimited_access);
@@ -160,7 +160,7 @@ namespace Ralmetra.Reader.Sync.Content
             return false;
           if (ver.HasToSelectContent)
           {
-            ContentType selected = ContentType.Unknown;
+            ContentType selected = ContentType.NONE;
             if (mb != null)
             {
               if (!mb.SelectContentType(ver, out selected))

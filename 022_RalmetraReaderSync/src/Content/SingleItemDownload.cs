@@ -1,4 +1,3 @@
-using Ralmetra.Core.Comm.Packets.Responses.Catalogue.Old;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Native;
 using Ralmetra.Core.Utils.Diag;

@@ -56,7 +56,7 @@ namespace Ralmetra.Reader.Sync.CustomSync
 
 			var bookId = new BookSync(issue.DocumentId, issue.Version).SynchronizationId;
 
-			var resp = conn.getSyncList(new[] { bookId }, CustomSyncType.All);
+			var resp = conn.GetSyncList(new[] { bookId }, CustomSyncType.All);
 
 			// Nothing is unchanged on the server for this book, so there is no type list to decode
 			// and nothing to import.
@@ -128,7 +128,7 @@ namespace Ralmetra.Reader.Sync.CustomSync
 				if (syncingData.ExportItems.Any())
 				{
 					var sw = Stopwatch.StartNew();
-					var exportResult = conn.export(syncingData.ExportItems.ToList());
+					var exportResult = conn.Export(syncingData.ExportItems.ToList());
 					sw.Stop();
 
 					if (abort)
@@ -260,7 +260,7 @@ namespace Ralmetra.Reader.Sync.CustomSync
 		List<long> importFromServer(ICoreConnection conn, ImportRequest import, bool docsOnly, bool shelfOnly)
 		{
 			var sw = Stopwatch.StartNew();
-			var serverItems = conn.import(import);
+			var serverItems = conn.Import(import);
 			var docIdsModifiedByImport = new List<long>();
 
 			if (import.NeedsImport)
@@ -418,7 +418,7 @@ namespace Ralmetra.Reader.Sync.CustomSync
 		{
 			var ids = getIdsToSync(syncType);
 
-			var syncResult = conn.getSyncList(ids, syncType);
+			var syncResult = conn.GetSyncList(ids, syncType);
 
 			var exportItems = getExportItems(syncResult.ExportItems, syncType);
 

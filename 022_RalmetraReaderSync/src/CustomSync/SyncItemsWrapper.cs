@@ -74,7 +74,7 @@ namespace Ralmetra.Reader.Sync.CustomSync
             // The name is sent only when the shelf was renamed.
             result.NewName = shelf.IsRenamed ? shelf.Name : null;
             var options = new ShelfSearchArgument() { BookShelfId = shelf.Id };
-            options.DetailsLevel = Retrieval.Id | Retrieval.Version;
+            options.DetailsLevel = Retrieval.ID | Retrieval.VERSION;
             options.OmitImportedItems = true;
 
             var items = ItemSearch.FindAll(options);

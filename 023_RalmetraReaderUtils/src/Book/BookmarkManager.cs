@@ -5,14 +5,9 @@ using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Db.SearchExtension.UserItems;
 using Ralmetra.Reader.Db.UserItems;
 using Ralmetra.Mobile.Localization;
-using Ralmetra.Reader.Base;
 using Ralmetra.Core.Comm;
-using Ralmetra.Core.Comm.ServiceExtension.Remote;
 using Ralmetra.Core.Utils.Diag;
 using Ralmetra.Core.Epub;
-using Ralmetra.Mobile.Common.Database.ProjectionExtension;
-using Ralmetra.Mobile.Common.NotificationExtension.Files;
-using Ralmetra.Core.Epub.I18n;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.IO;
 
@@ -73,7 +68,7 @@ namespace Ralmetra.Reader.Utils.Book
             var userItems = UserItemSearch.search(new UserItemSearchArgument()
             {
                 VersionFilter = book,
-                Type = UserItemType.BOOK_MARK,
+                Type = UserItemType.BOOKMARK,
             });
             this.bookmarks = userItems.Select(s => (IBookmark)s).ToList();
 

@@ -1,8 +1,6 @@
 using System;
 using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Db.Documents;
-using Ralmetra.Mobile.Common.Database.ProjectionExtension;
-using Ralmetra.Mobile.Common.NotificationExtension.Db;
 using Ralmetra.Core.Comm.Unlimited;
 
 namespace Ralmetra.Reader.Utils.Book

@@ -65,7 +65,7 @@ namespace Ralmetra.Reader.Utils.Configuration
             TimeTrace.Disable = true;
 
             // Pins the protocol version used for server communication.
-            ProtocolVersions.LatestVersion = Versions.version7; 
+            ProtocolVersions.LatestVersion = Versions.V7; 
         }
     }
 }

@@ -163,10 +163,10 @@ namespace Ralmetra.Reader.Utils.Db
             // extensions left out.
             var criterium = new SearchArgument()
             {
-                DetailsLevel = Retrieval.BASIC_INFO | Retrieval.NO_TRESHOLD_IMG | additional,
+                DetailsLevel = Retrieval.DEFAULT | additional,
                 Limit = items,
                 MinAccessCount = 1,
-                Order = ItemSortOrder.BY_ACCESS_COUNT,
+                Order = ItemSortOrder.ACCESS_COUNT_DESC,
                 OmitPlatformExtension = true
             };
 
@@ -222,7 +222,7 @@ namespace Ralmetra.Reader.Utils.Db
 
             var siarg = new SearchArgument()
                 {
-                    Order = ItemSortOrder.BY_DOWNLOAD,
+                    Order = ItemSortOrder.DATE_DOWNLOAD_ASC,
                     OnlyDownloaded = true
                 };
 

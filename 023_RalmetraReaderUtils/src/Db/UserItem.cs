@@ -1,6 +1,5 @@
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Reader.ControlFlow;
-using Ralmetra.Reader.ControlFlow.Events.Library;
 using Ralmetra.Reader.Db.UserItems;
 using Ralmetra.Reader.Sync.CustomSync.Auto;
 using System;

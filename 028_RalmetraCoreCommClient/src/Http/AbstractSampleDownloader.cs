@@ -56,7 +56,7 @@ namespace Ralmetra.Core.Comm.Client.Http
             // that stamp.
             DownloadRequest downloadRequest = new DownloadRequest(DateTime.Now);
             downloadRequest.DeviceId = devId;
-            downloadRequest.Scheme = "http";
+            downloadRequest.Scheme = DownloaderConnection.UseSsl ? "https" : "http";
             downloadRequest.Host = DownloadRequest.ServiceHost;
             downloadRequest.Port = DownloadRequest.ServicePort;
             downloadRequest.ServerPath = DownloadRequest.ServicePath;

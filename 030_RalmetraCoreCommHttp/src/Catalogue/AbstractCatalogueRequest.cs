@@ -30,10 +30,12 @@ namespace Ralmetra.Core.Comm.Http.Catalogue
         public const string CATALOGUE_ARG_CHARGE_UNLIMITED_PAYMENT = "unlpay";
         public const string CATALOGUE_ARG_PROMO_CODE = "promo";
 
-        protected static string OldCatalogueRootUrl
-        {
-            get { return OLD_CATALOGUE_ROOT_URL; }
-        }
+        /// <summary>
+        /// The root of the catalogue's paths; a store's configurator sets it (both roots alike).
+        /// </summary>
+        public static string CatalogRootUrl { get; set; } = CATALOGUE_ROOT_URL;
+
+        public static string OldCatalogueRootUrl { get; set; } = OLD_CATALOGUE_ROOT_URL;
 
         protected AbstractCatalogueRequest(string host, string path) : base(host, path)
         {

@@ -48,6 +48,12 @@ namespace Ralmetra.Core.Comm.Http.Catalogue
             set { SetQueryArg(CATALOGUE_ARG_LIMIT, value); }
         }
 
+        public bool IsColor
+        {
+            get { return GetQueryArg<bool>(SearchRequest.CATALOGUE_ARG_COLOR); }
+            set { SetQueryArg(SearchRequest.CATALOGUE_ARG_COLOR, value); }
+        }
+
         public string LanFilter
         {
             get { return GetQueryArg<string>(CATALOGUE_ARG_LAN_FILTER); }

@@ -15,7 +15,10 @@ namespace Ralmetra.Core.Comm.Http.Catalogue
 
         Books = 2,
 
-        Papers = 3
+        Papers = 3,
+
+        // Books and papers alike: no category asked for.
+        Both = 0
     }
 
 

@@ -1,12 +1,92 @@
+using System;
+using Ralmetra.Core.Comm.Enums;
+
 namespace Ralmetra.Core.Comm.Http.Catalogue
 {
     /// <summary>
-    /// Base of the catalogue calls that list items found under a path.
+    /// Base of the catalogue calls that list items found under a path; by itself the catalogue
+    /// search: the items of a category and genre matching a pattern, sorted, a page of them
+    /// (offset and limit) in the formats and for the screen the device takes.
     /// </summary>
     public class SearchRequest : AbstractCatalogueRequest
     {
+        public const string SEARCH_PATH = "search/";
+        public const string CATALOGUE_ARG_SORT = "sort";
+        public const string CATALOGUE_ARG_COLOR = "color";
+
         protected SearchRequest(string host, string path) : base(host, path)
         {
         }
+
+        public SearchRequest(string host) : this(host, CatalogRootUrl + SEARCH_PATH)
+        {
+        }
+
+        public string UserName
+        {
+            get { return GetQueryArg<string>(CATALOGUE_ARG_LOGIN); }
+            set { SetQueryArg(CATALOGUE_ARG_LOGIN, value); }
+        }
+
+        public CategoryFilter Category
+        {
+            get { return (CategoryFilter)GetQueryArg<Int32>(CATALOGUE_ARG_CATEGORY); }
+            set { SetQueryArg(CATALOGUE_ARG_CATEGORY, (Int32)value); }
+        }
+
+        public long? GenreId
+        {
+            get { return GetQueryArg<long?>(CATALOGUE_ARG_GENRE); }
+            set { SetQueryArg(CATALOGUE_ARG_GENRE, value); }
+        }
+
+        public string Pattern
+        {
+            get { return GetQueryArg<string>(CATALOGUE_ARG_SEARCH); }
+            set { SetQueryArg(CATALOGUE_ARG_SEARCH, value); }
+        }
+
+        public SortType Sort
+        {
+            get { return (SortType)GetQueryArg<Int32>(CATALOGUE_ARG_SORT); }
+            set { SetQueryArg(CATALOGUE_ARG_SORT, (Int32)value); }
+        }
+
+        public string LanFilter
+        {
+            get { return GetQueryArg<string>(CATALOGUE_ARG_LAN_FILTER); }
+            set { SetQueryArg(CATALOGUE_ARG_LAN_FILTER, value); }
+        }
+
+        public int? Offset
+        {
+            get { return GetQueryArg<int?>(CATALOGUE_ARG_OFFSET); }
+            set { SetQueryArg(CATALOGUE_ARG_OFFSET, value); }
+        }
+
+        public int? Limit
+        {
+            get { return GetQueryArg<int?>(CATALOGUE_ARG_LIMIT); }
+            set { SetQueryArg(CATALOGUE_ARG_LIMIT, value); }
+        }
+
+        public bool IsColor
+        {
+            get { return GetQueryArg<bool>(CATALOGUE_ARG_COLOR); }
+            set { SetQueryArg(CATALOGUE_ARG_COLOR, value); }
+        }
+
+        public FileFormat AcceptedFormats
+        {
+            get { return (FileFormat)GetQueryArg<Int32>(CATALOGUE_ARG_FILE_TYPE); }
+            set { SetQueryArg(CATALOGUE_ARG_FILE_TYPE, (Int32)value); }
+        }
+
+        public bool AcceptsHybrid
+        {
+            get { return GetQueryArg<bool>(CATALOGUE_ARG_HYBRID); }
+            set { SetQueryArg(CATALOGUE_ARG_HYBRID, value); }
+        }
+
     }
 }

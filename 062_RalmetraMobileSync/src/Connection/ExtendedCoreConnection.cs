@@ -16,6 +16,10 @@ public class ExtendedCoreConnection : SslCoreWrapper, IExtendedCoreConnection
     {
     }
 
+    public ExtendedCoreConnection(string host, int port, string url) : base(host, port, url)
+    {
+    }
+
     /// <summary>
     /// Asks for the whole first part of the publication's current version and reads the metadata
     /// block at its start.

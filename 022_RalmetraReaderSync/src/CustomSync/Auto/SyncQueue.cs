@@ -183,7 +183,7 @@ namespace Ralmetra.Reader.Sync.CustomSync.Auto
       {
         SyncItemId synchronizationId = task.Item.SynchronizationId;
         Log.Warning(nameof (SyncQueue), "started sync of item={0} ts={1}", task.Item.Type, synchronizationId.TimeStamp);
-        SyncCustomListResp syncList = conn.getSyncList(new SyncItemId[1]
+        SyncCustomListResp syncList = conn.GetSyncList(new SyncItemId[1]
         {
           synchronizationId
         }, task.Type, true);
@@ -202,7 +202,7 @@ namespace Ralmetra.Reader.Sync.CustomSync.Auto
             throw new Exception(string.Format("server demands export of item other than {0}", task.Item.ToString()));
           if (syncList.ExportItemCount > 1)
             throw new Exception("expected only 1 item to export");
-          expResp = conn.export(new List<AbstractSyncItem>()
+          expResp = conn.Export(new List<AbstractSyncItem>()
           {
             task.Item
           });
@@ -210,7 +210,7 @@ namespace Ralmetra.Reader.Sync.CustomSync.Auto
           // Access counts and stats are followed by an import so the server totals come back after
           // the export.
           if (task.Type == CustomSyncType.BookAccessCount || task.Type == CustomSyncType.BookStatsData)
-            conn.import(new ImportRequest());
+            conn.Import(new ImportRequest());
         }
       }
       if (shouldDisconnect())

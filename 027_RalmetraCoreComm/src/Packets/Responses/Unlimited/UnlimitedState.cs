@@ -81,6 +81,9 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		Suspended = 20,
 		IsSyncNecessary = 21,
 		OfflineActive = 22,
-		Disabled = 23
+		Disabled = 23,
+		// The state the older reader engine (022) checks before sending reading stats: the
+		// device's key was revoked.
+		KeyWasRevoked = 24
 	}
 }
