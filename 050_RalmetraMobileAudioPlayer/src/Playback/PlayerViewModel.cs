@@ -21,7 +21,6 @@ using Ralmetra.Mobile.Common.Reporting;
 using Ralmetra.Mobile.Common.Settings.Network;
 using Ralmetra.Mobile.Common.Sync;
 using Ralmetra.Mobile.Dialogs;
-using Ralmetra.Mobile.Dialogs.Views;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.UI;
@@ -207,7 +206,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                 _preDownloadFiles = config.DownloadWhenWifi;
             });
 
-            _audioPlayerService.StateChangeStream.Where(x => x == PlayerState.Started)
+            _audioPlayerService.StateChangeStream.Where(x => x == PlayerState.Playing)
                 .Subscribe(_ => OnAudioStarted());
 
             // The end handler runs on the task pool, and the dialog service is called from there.
@@ -593,7 +592,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                         StringResources.LoadAudioErrorPositiveAction, StringResources.LoadAudioErrorNegativeAction)
                         .Subscribe(res =>
                                     {
-                                        if (res == DialogResult.Right)
+                                        if (res == DialogResult.Positive)
                                         {
                                             // Choosing retry resets the counter, so the reload
                                             // again gets one silent automatic retry before the
@@ -646,7 +645,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                 $" GetAudioContent Start document docId: {document?.DocumentId}");
             _forcePositionRestore = forcePositionRestore;
             CurrentDocument = document;
-            CurrentDocument.PresentationMode = PresentationMode.Player;
+            CurrentDocument.PresentationMode = PresentationMode.Audio;
             var lastAccessPosition = document.LastAccessPosition;
             // DefaultPosition means use the document's last access position. It stays null when
             // the document has never been opened, and then no chapter comparison happens below.
@@ -812,7 +811,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                                 .SubscribeOn(_scheduleProvider.UiScheduler)
                                 .Subscribe(result => 
                                 {
-                                    if (result == DialogResult.Left)
+                                    if (result == DialogResult.Negative)
                                     {
                                         NavigateToEpub();
                                     }
@@ -863,7 +862,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                                 .ObserveOn(_scheduleProvider.UiScheduler)
                                 .Subscribe(result => 
                                 {
-                                    if (result == DialogResult.Right)
+                                    if (result == DialogResult.Positive)
                                         RequestTtsGeneration(documentId);
                                     else
                                         NavigateToEpub();
@@ -894,7 +893,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
             {
                 LoadContent(documentId, DefaultPosition, _forcePositionRestore);
             }
-            else if (result == GenerteTtsResult.RequestSuccessfull)
+            else if (result == GenerteTtsResult.InProgress)
             {
                 ShowDialog(() => _dialogService.ShowMessageDialog(
                                 StringResources.GenerateTTSProcessBegin,
@@ -972,7 +971,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                                 (lhs, rhs) => lhs)
                                 .Subscribe(result =>
                                 {
-                                    if (result == DialogResult.Right)
+                                    if (result == DialogResult.Positive)
                                     {
                                         if (!_isNetworkConnected)
                                         {
@@ -1099,7 +1098,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
         {
             _logService.Warning(Tag, exception.Message);
             _logService.BlackBox(exception);
-            var documentPosition = DefaultPosition;
+            long documentPosition = DefaultPosition;
 
             // The playback's own position is preferred for the retry, so a reload resumes where
             // playback stood.
@@ -1129,9 +1128,9 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
 
             // The EPUB is stored in player mode, so a later open of this book starts in the
             // player.
-            if (CurrentDocument.IsEpub && CurrentDocument.PresentationMode == PresentationMode.Reader)
+            if (CurrentDocument.IsEpub && CurrentDocument.PresentationMode == PresentationMode.Ebook)
             {
-                CurrentDocument.PresentationMode = PresentationMode.Player;
+                CurrentDocument.PresentationMode = PresentationMode.Audio;
                 _versionInfoRepository.Save(CurrentDocument);
             }
 
@@ -1227,7 +1226,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                 _playback.StateChangeStream
                     .DistinctUntilChanged()
                     .ObserveOn(_scheduleProvider.UiScheduler)
-                    .Subscribe(state => IsPlaying = state.HasFlag(PlayerState.Started)));
+                    .Subscribe(state => IsPlaying = state.HasFlag(PlayerState.Playing)));
 
             _localSubscriptions.Add(_playback.JumpElementAddedStream.ObserveOn(_scheduleProvider.UiScheduler).Subscribe(_ =>
             {
@@ -1566,8 +1565,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
             // is.
             switch (sleepModeTimerNotification.SleepModeState)
             {
-                case SleepModeState.Started:
-                case SleepModeState.Refreshed:
+                case SleepModeState.InProgress:
                     TimeToSleep = sleepModeTimerNotification.TimerValue;
                     break;
             }
@@ -1644,7 +1642,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                                 // is shown when it is the current file. A file not in the queue is
                                 // requested directly or, for a user request without pre-download,
                                 // after asking.
-                                var item = _downloadService.GetItemFromQueue(notification.AudioBookId, notification.RequestedFile.Number);
+                                var item = _downloadService.GetItemFromQueue(notification.AudioId, notification.RequestedFile.Number);
                                 if (item != null)
                                 {
                                     if (AudioList.CurrentAudioFile.Number == fileIndex)
@@ -1735,7 +1733,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                 _dialogService.ShowMessageDialog(content, StringResources.Yes, StringResources.No)
                                 .Subscribe(res =>
                                 {
-                                    if (res == DialogResult.Right)
+                                    if (res == DialogResult.Positive)
                                     {
                                         var fileIndex = _requestedFile?.Number ?? -1;
                                         SendDownloadRequest(fileIndex, _preDownloadFiles && _isWifiConnected);
@@ -1795,14 +1793,14 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                 return;
             }
 
-            if (_playback.State != PlayerState.Idle)
+            if (_playback.State != PlayerState.NotInitialized)
             {
                 _playback.Stop();
             }
 
             // The state is checked again after Stop. If Stop did not reach Idle synchronously, the
             // list is not initialized and the progress dialog stays open.
-            if (_playback.State == PlayerState.Idle)
+            if (_playback.State == PlayerState.NotInitialized)
             {
                 _logService.Debug(Tag, $"InitializeAudio Start");
                 // The saved file is selected in the list before initialization, so playback starts
@@ -1894,7 +1892,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
             SubscribeToBookPositionService();
             // The playing flag is taken from the playback state directly, because the state stream
             // only updates it while local subscriptions exist.
-            IsPlaying = _playback.State.HasFlag(PlayerState.Started);
+            IsPlaying = _playback.State.HasFlag(PlayerState.Playing);
             _playback.StartAudioService();
 
             _networkStateService.CheckNetworkState();
