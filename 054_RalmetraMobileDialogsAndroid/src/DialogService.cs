@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using Android.Support.V4.App;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Core.AudioPlayer.Services;
+using Ralmetra.Core.Utils.Client;
 using Ralmetra.Mobile.Dialogs.Android.DialogFragments;
 
 namespace Ralmetra.Mobile.Dialogs.Android

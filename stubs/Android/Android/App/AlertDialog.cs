@@ -6,7 +6,7 @@ using Android.Content;
 
 namespace Android.App
 {
-	public class AlertDialog : Dialog
+	public partial class AlertDialog : Dialog
 	{
 		readonly Dictionary<int, (string Text, Action<IDialogInterface, int> Click)> _buttons = new Dictionary<int, (string, Action<IDialogInterface, int>)>();
 
@@ -18,7 +18,7 @@ namespace Android.App
 
 		public void SetMessage(string message) => Message = message;
 
-		public class Builder
+		public partial class Builder
 		{
 			readonly Context _context;
 			readonly AlertDialog _dialog;

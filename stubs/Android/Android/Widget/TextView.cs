@@ -56,6 +56,7 @@ namespace Android.Widget
 		{
 			text ??= string.Empty;
 			var old = _text;
+			text = Filtered(text, old);
 			var was = new SpannedString(old);
 			foreach (var watcher in _watchers.ToList())
 				watcher.BeforeTextChanged(was, 0, old.Length, text.Length);

@@ -16,6 +16,20 @@ namespace AndroidX.Fragment.App
 			}
 		}
 
+		internal void RemoveTagged(Fragment fragment)
+		{
+			foreach (var tagged in new List<KeyValuePair<string, Fragment>>(_tagged))
+			{
+				if (tagged.Value == fragment)
+				{
+					_tagged.Remove(tagged.Key);
+				}
+			}
+		}
+
+		/// <summary>Fragment transactions here are carried out when committed, so none waits.</summary>
+		public bool ExecutePendingTransactions() => false;
+
 		/// <summary>The fragment last shown under the tag; null when none was.</summary>
 		public Fragment FindFragmentByTag(string tag) => tag != null && _tagged.TryGetValue(tag, out var fragment) ? fragment : null;
 	}

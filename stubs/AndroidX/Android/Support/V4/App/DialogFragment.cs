@@ -6,7 +6,7 @@ using Android.Runtime;
 
 namespace Android.Support.V4.App
 {
-	public class DialogFragment : Fragment
+	public partial class DialogFragment : Fragment
 	{
 		public DialogFragment() { }
 		protected DialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -19,6 +19,7 @@ namespace Android.Support.V4.App
 		public void Show(AndroidX.Fragment.App.FragmentManager manager, string tag)
 		{
 			manager?.AddTagged(tag, this);
+			FragmentManager = manager;
 			Dialog = OnCreateDialog(null);
 			OnCreateView(null, null, null);
 			Dialog.Show();
