@@ -35,7 +35,7 @@ namespace Ralmetra.Reader.Sync
 			var unlimited = doc as UnlimitedDocumentListItem;
 			if (unlimited == null)
 			{
-				return false;
+				return true;
 			}
 
 			ver.HasAudioSynchronized = unlimited.HasSyncedAudio;

@@ -214,12 +214,15 @@ namespace StubServer
 
         private const string LastPageToken = "last";
 
+        /// <summary>The category of books in the plain list (the older engine's category ids: 1 applications, 2 books, 3 papers).</summary>
+        private const long BookCategory = 2;
+
         private Packet ListDocuments()
         {
             return DocumentList(Library.Books, book =>
             {
                 var item = new DocumentListItem { Id = book.Id, Name = book.Title, Description = book.Author, Size = (int)book.Length, Version = book.Version };
-                item.encodeCategoryAndFileType(0, false, !book.IsMobi, false, book.IsMobi);
+                item.encodeCategoryAndFileType(BookCategory, false, !book.IsMobi, false, book.IsMobi);
                 return item;
             });
         }
