@@ -88,7 +88,14 @@ namespace AndroidHost
 			Context.ServiceStartRequested += (context, intent) => _post(() => StartService(intent));
 			Context.ServiceStopRequested += (context, intent) => _post(() => StopService(intent.Component?.Type));
 			Service.StopSelfRequested += service => _post(() => StopService(service.GetType()));
-			Context.ActivityStartRequested += (context, intent) => _post(() => StartActivity(intent));
+			Context.ActivityStartRequested += (context, intent) =>
+			{
+				// This device has no app that takes a message to send (no mail or messaging app): as
+				// Android's, the start throws to the caller.
+				if (intent.Component == null && (intent.Action == Intent.ActionSend || intent.Action == Intent.ActionSendto))
+					throw new ActivityNotFoundException($"No Activity found to handle {intent.Action} {intent.Data}");
+				_post(() => StartActivity(intent));
+			};
 			Activity.ActivityForResultRequested += (caller, intent, requestCode) => _post(() => StartActivity(intent));
 			Activity.FinishRequested += activity => _post(() => Finish(activity));
 		}
@@ -120,7 +127,11 @@ namespace AndroidHost
 				service.HostDestroy();
 		}
 
-		/// <summary>Another activity of the app comes to the front; the one before waits paused and stopped on the back stack.</summary>
+		/// <summary>
+		/// Another activity of the app comes to the front; the one before waits paused and stopped on
+		/// the back stack. With ClearTop, an activity of that kind on the back stack comes back and
+		/// those above it finish: with SingleTop it gets the intent, else it is made anew.
+		/// </summary>
 		private void StartActivity(Intent intent)
 		{
 			var type = intent.Component?.Type;
@@ -131,10 +142,30 @@ namespace AndroidHost
 				Deliver(intent);
 				return;
 			}
-			if (IsResumed)
-				Pause();
-			Stop();
-			_backStack.Push(Activity);
+			var below = intent.Flags.HasFlag(ActivityFlags.ClearTop) ? _backStack.FirstOrDefault(a => a.GetType() == type) : null;
+			if (below != null)
+			{
+				Destroy();
+				while (_backStack.Peek() != below)
+					_backStack.Pop().HostDestroy();
+				Activity = _backStack.Pop();
+				if (intent.Flags.HasFlag(ActivityFlags.SingleTop))
+				{
+					Activity.Intent = intent;
+					Activity.HostNewIntent(intent);
+					Start();
+					Resume();
+					return;
+				}
+				Activity.HostDestroy();
+			}
+			else
+			{
+				if (IsResumed)
+					Pause();
+				Stop();
+				_backStack.Push(Activity);
+			}
 			Activity = (Activity)Create(type);
 			Activity.HostAttach(Application, intent);
 			Activity.HostCreate(null);

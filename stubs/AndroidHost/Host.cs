@@ -15,7 +15,7 @@ namespace AndroidHost
 			Looper = new MainLooper();
 			Runtime = new AndroidRuntime(app);
 			DataFolder = dataFolder;
-			Screen = new Screen(() => MauiApplication);
+			Screen = new Screen(() => MauiApplication, FrontActivityPage);
 		}
 
 		public MainLooper Looper { get; }
@@ -32,6 +32,12 @@ namespace AndroidHost
 					.Where(p => typeof(Microsoft.Maui.Controls.Application).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0)
 					.Select(p => (Microsoft.Maui.Controls.Application)p.GetValue(Runtime.Activity))
 					.FirstOrDefault(a => a != null) ?? Microsoft.Maui.Controls.Application.Current;
+
+		/// <summary>The page of the front activity's fragment added last (a reader's page, a panel over it), or null.</summary>
+		public Microsoft.Maui.Controls.Page FrontActivityPage() =>
+			(Runtime.Activity as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager.Fragments
+				.Select(fragment => fragment.GetType().GetProperty("Page")?.GetValue(fragment) as Microsoft.Maui.Controls.Page)
+				.LastOrDefault(page => page != null);
 
 		/// <summary>
 		/// The device comes up on the calling thread (its main thread), the app's process starts and the

@@ -31,6 +31,7 @@ namespace AndroidHost
 			var host = new Host(AndroidRuntime.LoadApp(appPath), Option("--data") ?? Host.DefaultDataFolder());
 			string lastShown = null;
 			host.Looper.Failed += e => Console.Error.WriteLine($"! {e}");
+			Android.Widget.Toast.Shown += (_, toast) => Console.WriteLine($"(toast) {toast.Text}");
 			host.Looper.Idle += () =>
 			{
 				var shown = host.Screen.Render();

@@ -1,7 +1,9 @@
-// Part of the Android host stand-in: the terminal front end. It reads the page the app's MAUI
-// window shows (a popup first, then the modal page, the navigation stack's top, a tabbed page's
-// tab) and lists its title, texts, buttons, fields and tappable items with numbers; a command taps
-// or types into one of them through the control's own events and commands.
+// Part of the Android host stand-in: the terminal front end. It reads the page in front (a popup
+// first, then the page of the front activity's fragment added last, else the app's MAUI window:
+// the modal page, the navigation stack's top, a tabbed page's tab) and lists its title, texts,
+// buttons, fields and tappable items with numbers; a command taps or types into one of them through
+// the control's own events and commands. A web view shows the text of the document its platform
+// view was last given; its taps reach that platform view as touches.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +11,8 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.Json;
+using System.Text.RegularExpressions;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
@@ -18,10 +22,15 @@ namespace AndroidHost
 	public sealed class Screen
 	{
 		private readonly Func<Application> _application;
+		private readonly Func<Page> _activityPage;
 		private readonly List<Item> _items = new List<Item>();
 		private readonly ConditionalWeakTable<object, View> _itemViews = new ConditionalWeakTable<object, View>();
 
-		public Screen(Func<Application> application) => _application = application;
+		public Screen(Func<Application> application, Func<Page> activityPage = null)
+		{
+			_application = application;
+			_activityPage = activityPage ?? (() => null);
+		}
 
 		/// <summary>One line of the screen; those with Tap or Type have a number.</summary>
 		public sealed class Item
@@ -35,7 +44,10 @@ namespace AndroidHost
 
 		public IReadOnlyList<Item> Items => _items;
 
-		/// <summary>The page in front: the top popup, else the window's modal or navigation top (a tabbed page's current tab inside).</summary>
+		/// <summary>
+		/// The page in front: the top popup, else the front activity's page (a reader's page in its
+		/// fragment), else the window's modal or navigation top (a tabbed page's current tab inside).
+		/// </summary>
 		public Page CurrentPage
 		{
 			get
@@ -43,6 +55,9 @@ namespace AndroidHost
 				var popup = MopupService.Instance.PopupStack.LastOrDefault();
 				if (popup != null)
 					return popup;
+				var activityPage = _activityPage();
+				if (activityPage != null)
+					return Front(activityPage);
 				var app = _application();
 				var page = app?.Windows.FirstOrDefault()?.Page ?? app?.MainPage;
 				return Front(page);
@@ -146,6 +161,14 @@ namespace AndroidHost
 				case ItemsView itemsView:
 					WalkItems(itemsView, depth);
 					return;
+				case ListView listView when listView.ItemsSource is IEnumerable rows && listView.ItemTemplate != null:
+					// A list's rows as its item template makes them (a list whose handler draws its own rows has none).
+					foreach (var rowView in rows.Cast<object>().ToList().Select(row => ItemView(listView.ItemTemplate, listView, row)).Where(view => view != null))
+						Walk(rowView, depth + 1);
+					return;
+				case WebView webView:
+					AddPage(webView);
+					return;
 			}
 
 			if (element is View view && HasTap(view))
@@ -188,7 +211,7 @@ namespace AndroidHost
 			foreach (var item in source.Cast<object>().ToList())
 			{
 				var before = _items.Count;
-				var view = ItemView(itemsView, item);
+				var view = ItemView(itemsView.ItemTemplate, itemsView, item);
 				if (view != null)
 					Walk(view, depth + 1);
 				else
@@ -214,13 +237,13 @@ namespace AndroidHost
 				view.SelectedItem = item;
 		}
 
-		private View ItemView(ItemsView itemsView, object item)
+		private View ItemView(DataTemplate itemTemplate, Element itemsView, object item)
 		{
-			if (item == null || itemsView.ItemTemplate == null)
+			if (item == null || itemTemplate == null)
 				return null;
 			if (_itemViews.TryGetValue(item, out var cached))
 				return cached;
-			var template = itemsView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, itemsView) : itemsView.ItemTemplate;
+			var template = itemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, itemsView) : itemTemplate;
 			var content = template?.CreateContent();
 			var view = content as View ?? (content as ViewCell)?.View;
 			if (view == null)
@@ -229,6 +252,91 @@ namespace AndroidHost
 			view.Parent = itemsView;
 			_itemViews.AddOrUpdate(item, view);
 			return view;
+		}
+
+		/// <summary>
+		/// A web view: the text of the document its platform view shows; a tap touches the page's
+		/// middle, "left", "middle" or "right" typed into it touches the page there, and
+		/// "Name.method text" calls the page's JavaScript interface of that name as its script would.
+		/// </summary>
+		private void AddPage(WebView webView)
+		{
+			var platformView = Xamarin.Forms.Platform.Android.Platform.GetRenderer(webView)?.View;
+			var page = PlatformWebView(platformView);
+			if (page == null)
+			{
+				Add(new Item { Text = $"(web page {webView.Source})", Control = webView });
+				return;
+			}
+			if (platformView.Width <= 0)
+			{
+				// The device lays the page's view out on its whole screen.
+				var screen = page.Context.Resources.DisplayMetrics;
+				platformView.Layout(0, 0, screen.WidthPixels, screen.HeightPixels);
+			}
+			Add(new Item { Text = "(page) " + DocumentText(page), Control = webView, Tap = () => Touch(page, "middle"), Type = text => PageInput(page, text) });
+		}
+
+		private static Android.Webkit.WebView PlatformWebView(Android.Views.View view)
+		{
+			if (view is Android.Webkit.WebView webView)
+				return webView;
+			if (view is Android.Views.ViewGroup group)
+				for (var i = 0; i < group.ChildCount; i++)
+					if (PlatformWebView(group.GetChildAt(i)) is { } child)
+						return child;
+			return null;
+		}
+
+		/// <summary>The text of the document a script wrote last (document.write of a string), else of the page's data.</summary>
+		private static string DocumentText(Android.Webkit.WebView page)
+		{
+			const string Write = "document.write(";
+			var html = page.Scripts.Where(script => script.Contains(Write, StringComparison.Ordinal))
+				.Select(script =>
+				{
+					var reader = new Utf8JsonReader(Encoding.UTF8.GetBytes(script.Substring(script.IndexOf(Write, StringComparison.Ordinal) + Write.Length)));
+					return reader.Read() && reader.TokenType == JsonTokenType.String ? reader.GetString() : null;
+				})
+				.LastOrDefault(written => written != null) ?? page.LoadedData ?? string.Empty;
+			html = Regex.Replace(html, @"<(head|script|style)\b.*?</\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+			var text = Regex.Replace(System.Net.WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")), @"\s+", " ").Trim();
+			return text.Length > 1500 ? text.Substring(0, 1500) + "…" : text;
+		}
+
+		private static void PageInput(Android.Webkit.WebView page, string text)
+		{
+			var call = Regex.Match(text, @"^(\w+)\.(\w+) (.*)$", RegexOptions.Singleline);
+			if (!call.Success)
+			{
+				Touch(page, text);
+				return;
+			}
+			if (!page.JavascriptInterfaces.TryGetValue(call.Groups[1].Value, out var bridge))
+			{
+				Console.WriteLine($"? the page has no {call.Groups[1].Value}");
+				return;
+			}
+			var method = bridge.GetType().GetMethods().FirstOrDefault(m => m.GetCustomAttribute<Android.Webkit.JavascriptInterfaceAttribute>() != null
+			                                                               && string.Equals(m.Name, call.Groups[2].Value, StringComparison.OrdinalIgnoreCase));
+			if (method == null)
+				Console.WriteLine($"? {call.Groups[1].Value} has no {call.Groups[2].Value}");
+			else
+				method.Invoke(bridge, new object[] { call.Groups[3].Value });
+		}
+
+		/// <summary>A finger down and up on the page, at the middle of its height: left, middle or right of its width.</summary>
+		private static void Touch(Android.Webkit.WebView page, string where)
+		{
+			var part = where switch { "left" => 1 / 6f, "right" => 5 / 6f, "middle" => 1 / 2f, _ => float.NaN };
+			if (float.IsNaN(part))
+			{
+				Console.WriteLine("? left, middle, right or Name.method text");
+				return;
+			}
+			var time = Environment.TickCount64;
+			page.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(time, time, Android.Views.MotionEventActions.Down, page.Width * part, page.Height / 2f, 0));
+			page.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(time, time + 50, Android.Views.MotionEventActions.Up, page.Width * part, page.Height / 2f, 0));
 		}
 	}
 }

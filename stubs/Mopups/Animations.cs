@@ -1,5 +1,7 @@
 // Stands in for Mopups' popup animations (Mopups.Animations, .Base, Mopups.Interfaces.Animations):
-// fade and slide of the popup content, with an optional fade of the page background.
+// fade and slide of the popup content, with an optional fade of the page background; where the
+// element has no platform handler (nothing draws it), an animation is skipped and its end state set.
+using System;
 using System.Threading.Tasks;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -58,6 +60,21 @@ namespace Mopups.Animations.Base
         protected virtual void HidePage(Page page) => page.IsVisible = false;
 
         protected virtual void ShowPage(Page page) => page.IsVisible = true;
+
+        /// <summary>
+        /// Runs the animation where the element has a platform handler to animate it; without
+        /// one the fade or move is skipped and the element takes its end state at once.
+        /// </summary>
+        protected static Task Animate(VisualElement element, Func<Task> animation, Action end)
+        {
+            if (element.Handler != null)
+            {
+                return animation();
+            }
+
+            end();
+            return Task.CompletedTask;
+        }
     }
 
     public abstract class FadeBackgroundAnimation : BaseAnimation
@@ -103,9 +120,12 @@ namespace Mopups.Animations.Base
         {
             var done = new TaskCompletionSource<bool>();
             var start = page.BackgroundColor.Alpha;
-            new Animation(v => page.BackgroundColor = page.BackgroundColor.WithAlpha((float)v), start, targetAlpha)
-                .Commit(page, nameof(FadeBackground), 16, length, easing, (_, finished) => done.TrySetResult(finished));
-            return done.Task;
+            return Animate(page, () =>
+            {
+                new Animation(v => page.BackgroundColor = page.BackgroundColor.WithAlpha((float)v), start, targetAlpha)
+                    .Commit(page, nameof(FadeBackground), 16, length, easing, (_, finished) => done.TrySetResult(finished));
+                return done.Task;
+            }, () => page.BackgroundColor = page.BackgroundColor.WithAlpha(targetAlpha));
         }
     }
 }
@@ -142,13 +162,15 @@ namespace Mopups.Animations
         public override Task Appearing(View content, PopupPage page)
         {
             ShowPage(page);
-            return Task.WhenAll(base.Appearing(content, page), content?.FadeTo(_defaultOpacity, DurationIn, EasingIn) ?? Task.CompletedTask);
+            return Task.WhenAll(base.Appearing(content, page), content == null ? Task.CompletedTask
+                : Animate(content, () => content.FadeTo(_defaultOpacity, DurationIn, EasingIn), () => content.Opacity = _defaultOpacity));
         }
 
         public override Task Disappearing(View content, PopupPage page)
         {
             _defaultOpacity = content?.Opacity ?? 1;
-            return Task.WhenAll(base.Disappearing(content, page), content?.FadeTo(0, DurationOut, EasingOut) ?? Task.CompletedTask);
+            return Task.WhenAll(base.Disappearing(content, page), content == null ? Task.CompletedTask
+                : Animate(content, () => content.FadeTo(0, DurationOut, EasingOut), () => content.Opacity = 0));
         }
     }
 
@@ -210,7 +232,8 @@ namespace Mopups.Animations
                     break;
             }
 
-            return Task.WhenAll(base.Appearing(content, page), content.TranslateTo(_defaultTranslationX, _defaultTranslationY, DurationIn, EasingIn));
+            return Task.WhenAll(base.Appearing(content, page), Animate(content, () => content.TranslateTo(_defaultTranslationX, _defaultTranslationY, DurationIn, EasingIn),
+                () => (content.TranslationX, content.TranslationY) = (_defaultTranslationX, _defaultTranslationY)));
         }
 
         public override Task Disappearing(View content, PopupPage page)
@@ -230,7 +253,8 @@ namespace Mopups.Animations
                 MoveAnimationOptions.Right => ((double)GetLeftOffset(content, page), content.TranslationY),
                 _ => (content.TranslationX, content.TranslationY),
             };
-            return Task.WhenAll(base.Disappearing(content, page), content.TranslateTo(x, y, DurationOut, EasingOut));
+            return Task.WhenAll(base.Disappearing(content, page), Animate(content, () => content.TranslateTo(x, y, DurationOut, EasingOut),
+                () => (content.TranslationX, content.TranslationY) = (x, y)));
         }
     }
 }

@@ -1,6 +1,10 @@
 // Stand-in for MAUI Compatibility's PageExtensions (net-android): a MAUI content page as a support
 // fragment. The fragment holds the page (for the host's front end, which shows MAUI pages itself);
-// its Android view is an empty frame, as no MAUI handler draws on this machine.
+// its Android view is a frame of the renderers that the app exports for the page's elements (as
+// MAUI's compatibility layer makes them those elements' platform views); no MAUI handler draws the
+// other elements on this machine.
+using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -27,8 +31,23 @@ namespace Microsoft.Maui.Controls.Compatibility.Platform.Android
 
 			public ContentPage Page { get; }
 
-			public override AView OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) =>
-				new FrameLayout(_context);
+			public override AView OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+			{
+				var frame = new FrameLayout(_context);
+				foreach (var element in Rendered(Page))
+				{
+					var renderer = Xamarin.Forms.Platform.Android.Platform.GetRenderer(element)
+					               ?? Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(element, _context);
+					Xamarin.Forms.Platform.Android.Platform.SetRenderer(element, renderer);
+					frame.AddView(renderer.View);
+				}
+				return frame;
+			}
+
+			/// <summary>The page's elements that have an exported renderer, outside those of other such elements.</summary>
+			static IEnumerable<VisualElement> Rendered(Element element) =>
+				((IVisualTreeElement)element).GetVisualChildren().OfType<VisualElement>().SelectMany(child =>
+					Xamarin.Forms.Internals.Registrar.Registered.GetHandlerTypeForObject(child) != null ? new[] { child } : Rendered(child));
 		}
 	}
 }
