@@ -7,16 +7,17 @@ namespace Ralmetra.Controls;
 
 /// <summary>
 /// The web view of the catalogue's pages (and the app's other web screens), with the page
-/// script's bridge: after each page has loaded, the page gets HybridWebViewJavaScriptBridge,
-/// whose postMessage sends the text as a navigation to the bridge's own address; that navigation
-/// is cancelled and its text handed to JavaScriptMessageReceivedCommand. Loading (IsLoading) lasts
+/// script's bridge: after each page has loaded, a page that has no HybridWebViewJavaScriptBridge
+/// from the platform's web view gets one whose postMessage sends the text as a navigation to the
+/// bridge's own address; that navigation is cancelled and its text handed to
+/// JavaScriptMessageReceivedCommand. Loading (IsLoading) lasts
 /// from a page's navigating to its navigated; a failed or timed-out page sets IsFatalError. With
 /// EnableAppModeHideLoader, a page in app mode that the loaded page opens itself keeps IsLoading
 /// off, since the catalogue's page shows its own loader then; a new Source loads with it.
 /// NavigatingCommand and NavigatedCommand get the page's address. With IsTouchEnabled off, touches
 /// do not reach the page.
 /// </summary>
-public class CatalogueWebView : WebView
+public class CatalogueWebView : HybridWebView
 {
     public const string BridgeMessageUrl = "hybridwebview://message?";
     private const string AppModeQuery = "appMode=true";
@@ -25,19 +26,6 @@ public class CatalogueWebView : WebView
         "(function(){if(window.HybridWebViewJavaScriptBridge){return;}" +
         "window.HybridWebViewJavaScriptBridge={postMessage:function(m){window.location.href='" + BridgeMessageUrl + "'+encodeURIComponent(m);}};" +
         "})();";
-
-    public static readonly BindableProperty IsFatalErrorProperty =
-        BindableProperty.Create(nameof(IsFatalError), typeof(bool), typeof(CatalogueWebView), false);
-
-    public static readonly BindableProperty IsLoadingProperty =
-        BindableProperty.Create(nameof(IsLoading), typeof(bool), typeof(CatalogueWebView), false);
-
-    public static readonly BindableProperty IsTouchEnabledProperty =
-        BindableProperty.Create(nameof(IsTouchEnabled), typeof(bool), typeof(CatalogueWebView), true,
-            propertyChanged: (bindable, _, value) => ((CatalogueWebView)bindable).InputTransparent = !(bool)value);
-
-    public static readonly BindableProperty JavaScriptMessageReceivedCommandProperty =
-        BindableProperty.Create(nameof(JavaScriptMessageReceivedCommand), typeof(ICommand), typeof(CatalogueWebView));
 
     public static readonly BindableProperty NavigatingCommandProperty =
         BindableProperty.Create(nameof(NavigatingCommand), typeof(ICommand), typeof(CatalogueWebView));
@@ -53,31 +41,7 @@ public class CatalogueWebView : WebView
         Navigated += OnNavigated;
     }
 
-    public bool IsFatalError
-    {
-        get => (bool)GetValue(IsFatalErrorProperty);
-        set => SetValue(IsFatalErrorProperty, value);
-    }
-
-    public bool IsLoading
-    {
-        get => (bool)GetValue(IsLoadingProperty);
-        set => SetValue(IsLoadingProperty, value);
-    }
-
-    public bool IsTouchEnabled
-    {
-        get => (bool)GetValue(IsTouchEnabledProperty);
-        set => SetValue(IsTouchEnabledProperty, value);
-    }
-
     public bool EnableAppModeHideLoader { get; set; }
-
-    public ICommand JavaScriptMessageReceivedCommand
-    {
-        get => (ICommand)GetValue(JavaScriptMessageReceivedCommandProperty);
-        set => SetValue(JavaScriptMessageReceivedCommandProperty, value);
-    }
 
     public ICommand NavigatingCommand
     {
@@ -116,7 +80,7 @@ public class CatalogueWebView : WebView
         if (e.Url?.StartsWith(BridgeMessageUrl, StringComparison.Ordinal) == true)
         {
             e.Cancel = true;
-            Execute(JavaScriptMessageReceivedCommand, Uri.UnescapeDataString(e.Url.Substring(BridgeMessageUrl.Length)));
+            OnJavaScriptMessageReceived(Uri.UnescapeDataString(e.Url.Substring(BridgeMessageUrl.Length)));
             return;
         }
 

@@ -3,6 +3,8 @@ using Android.Views;
 using Android.Webkit;
 using Ralmetra.Controls;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CatalogueWebView), typeof(Ralmetra.Droid.Renderers.CatalogueWebViewRenderer))]
+
 namespace Ralmetra.Droid.Renderers
 {
     public class CatalogueWebViewRenderer : HybridWebViewRenderer<CatalogueWebView>

@@ -8,6 +8,8 @@ using Ralmetra.Droid.Extensions;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(FileHandlerWebView), typeof(Ralmetra.Droid.Renderers.FileHandlerWebViewRenderer))]
+
 namespace Ralmetra.Droid.Renderers
 {
     public class FileHandlerWebViewRenderer : HybridWebViewRenderer<FileHandlerWebView>

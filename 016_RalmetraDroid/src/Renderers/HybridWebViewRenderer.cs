@@ -24,6 +24,7 @@ namespace Ralmetra.Droid.Renderers
     using Xamarin.Forms.Platform.Android;
     using AbsoluteLayout = Android.Widget.AbsoluteLayout;
     using Color = Android.Graphics.Color;
+    using EvalRequested = Microsoft.Maui.Controls.Internals.EvalRequested;
     using ContextThemeWrapper = AndroidX.AppCompat.View.ContextThemeWrapper;
     using View = Android.Views.View;
     using WebView = Android.Webkit.WebView;

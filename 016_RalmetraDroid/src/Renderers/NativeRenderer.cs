@@ -20,6 +20,6 @@ namespace Ralmetra.Droid.Renderers
         /// <summary>
         /// This holds a value only when both the Forms element and the native control are set.
         /// </summary>
-        protected Option<(TView, TNativeView)> Controls => FormsControl.Merge(NativeControl);
+        protected Option<(TView Forms, TNativeView Control)> Controls => FormsControl.Merge(NativeControl);
     }
 }

@@ -14,8 +14,12 @@ using Optional;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Point = Microsoft.Maui.Graphics.Point;
+using View = Android.Views.View;
 
 #endregion
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Ralmetra.Controls.ViewerWebView), typeof(Ralmetra.Droid.Renderers.ViewerWebViewRenderer))]
 
 namespace Ralmetra.Droid.Renderers
 {

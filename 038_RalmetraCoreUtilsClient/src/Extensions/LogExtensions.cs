@@ -191,6 +191,11 @@ namespace Ralmetra.Core.Utils.Client.Extensions
                 () => DefaultLog(obj, BaseLogService.LogLevel.Error, message));
         }
         
+        /// <summary>
+        /// The exception reported with its own message.
+        /// </summary>
+        public static void LogReport(this object obj, Exception e) => obj.LogReport(e, e.Message);
+
         public static void LogReport(string tag, Exception e, string message)
         {
             if (tag == null)

@@ -14,6 +14,16 @@ namespace Ralmetra.Mobile.Common.Helpers
         public const string ServerSetting = "RALMETRA_MOBILE_SERVER";
 
         /// <summary>
+        /// Whether the pages of the app's web views can be inspected from a desktop browser: in
+        /// debug builds.
+        /// </summary>
+#if DEBUG
+        public const bool EnableWebViewDebugging = true;
+#else
+        public const bool EnableWebViewDebugging = false;
+#endif
+
+        /// <summary>
         /// Appended to the device id this app activates with, so the server tells it apart from the
         /// raw id the older reader used (which still keys the legacy database, see GetDeviceIdWithoutPostfix).
         /// </summary>
