@@ -462,10 +462,16 @@ namespace Ralmetra.Droid
         /// While onboarding is shown, back first tries to disable onboarding, and it closes the
         /// book only if that succeeds. With no onboarding service, back always goes to the view
         /// model. If the view model is not yet bound, back does nothing and the activity is not
-        /// finished.
+        /// finished. While the reader's settings panel is open, back closes the panel.
         /// </summary>
         public override void OnBackPressed()
         {
+            if (ViewerNavigationService.Map(service => service.CanGoBack).ValueOr(false))
+            {
+                _ = _viewerNavigationService.Value.GoBackAsync();
+                return;
+            }
+
             var handleOnBackPressed = _viewerView
                 .FlatMap(v => v.ViewerOnBoardingService)
                 .Map(service =>

@@ -3,6 +3,6 @@ namespace Ralmetra.Controls;
 /// <summary>
 /// The e-book's bookmarks in the reader; a row swipes aside to its delete action.
 /// </summary>
-public class EbookBookmarkListView : SwappableListView
+public class EbookBookmarkListView : SwappableViewerListView
 {
 }

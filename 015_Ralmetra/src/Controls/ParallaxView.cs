@@ -5,7 +5,8 @@ namespace Ralmetra.Controls;
 
 /// <summary>
 /// A pager that shows one item of ItemsSource at a time, the one at CurrentIndex: an item that is
-/// a View is shown as it is, any other through ItemTemplate with the item as its BindingContext.
+/// a View is shown as it is, any other through ItemTemplate (a selector's template for the item)
+/// with the item as its BindingContext.
 /// With EnableSwipe a fling to the left shows the next item, to the right the previous one; with
 /// EnableAnimation the item shown fades in over AnimationDuration ms. ShowIndicators and
 /// HasUniformTabletView are read by the platform handler.
@@ -115,7 +116,8 @@ public class ParallaxView : Grid
         Children.Clear();
         foreach (var item in ItemsSource ?? new object[0])
         {
-            var view = item as View ?? ItemTemplate?.CreateContent() as View;
+            var template = ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : ItemTemplate;
+            var view = item as View ?? template?.CreateContent() as View;
             if (view == null)
             {
                 continue;

@@ -1,4 +1,5 @@
 using Optional;
+using Optional.Collections;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Core.Utils.Encryption;
 using Ralmetra.Epub;
@@ -13,7 +14,9 @@ namespace Ralmetra.Viewer;
 /// <summary>
 /// Makes an EPUB from outside the app a local publication: its record and content in the
 /// database, the file copied into the publication's folder and the book's cover taken out of it.
-/// On any failure the record and the folder are removed again.
+/// On any failure the record and the folder are removed again. A file already stored (the same
+/// MD5 hash, its copy still in its publication's folder) is not stored again: its publication is
+/// the one imported.
 /// </summary>
 public class ImportEpubService : IImportEpubService
 {
@@ -41,6 +44,17 @@ public class ImportEpubService : IImportEpubService
         if (epubInfo == null)
         {
             throw new ArgumentNullException(nameof(epubInfo));
+        }
+
+        var stored = _realmFactory.UseRepository<IPublicationRepository, Option<Guid>>(repository =>
+            repository.GetPublicationContentsByHash(epubInfo.FileMd5Hash)
+                .Where(content => content.Publication != null
+                                  && File.Exists(_publicationFileService.GetContentAbsolutePath(content.Publication, content)))
+                .Select(content => content.Publication.LocalId)
+                .FirstOrNone());
+        if (stored.HasValue)
+        {
+            return stored;
         }
 
         var publication = _publicationFactory.CreatePublication(epubInfo);

@@ -3,29 +3,33 @@ using System.Reactive.Linq;
 using Microsoft.Maui.Controls;
 using Optional;
 using Ralmetra.Controls;
+using Ralmetra.Controls.Converters;
 using Ralmetra.Controls.OnBoarding;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Epub;
 using Ralmetra.Viewer.Menu;
 using Ralmetra.Viewer.Search;
+using Ralmetra.Viewer.Toc;
 using Label = Microsoft.Maui.Controls.Label;
 
 namespace Ralmetra.Viewer
 {
     /// <summary>
     /// The reader's page, bound to an IViewerViewModel: the book's text in a web view that runs the
-    /// view model's scripts and reports its size and taps back, a loading indicator, the bottom bar
+    /// view model's scripts and reports its size, the touches on it and its script's messages back, a loading indicator, the bottom bar
     /// (the position in the book and what is left of the chapter; the bar of a search result gone
     /// to), and the reader's menu while it is open (the top menu with its search and the places it
-    /// found; the book position slider); the popup over the text selected.
+    /// found; the book position slider); the popup over the text selected; the contents panel over
+    /// the page while it is open.
     /// </summary>
     public class ViewerView : ContentPage, IViewerOnBoardingTarget, IDisposable
     {
-        private readonly WebView _webView;
+        private readonly ViewerWebView _webView;
         private readonly Label _bookPositionLabel;
         private readonly Label _chapterLeftLabel;
         private readonly ViewerTopMenuView _topMenu;
+        private readonly ViewerTocView _toc;
         private readonly CompositeDisposable _viewModelSubscriptions = new CompositeDisposable();
 
         /// <summary>How long the reader shows before its onboarding hint may appear.</summary>
@@ -35,10 +39,12 @@ namespace Ralmetra.Viewer
         {
             NavigationPage.SetHasNavigationBar(this, false);
 
-            _webView = new WebView { Source = new HtmlWebViewSource { Html = string.Empty } };
-            var tap = new TapGestureRecognizer();
-            tap.Tapped += OnContentTapped;
-            _webView.GestureRecognizers.Add(tap);
+            _webView = new ViewerWebView { Source = new HtmlWebViewSource { Html = string.Empty } };
+            _webView.TouchStarted += (_, point) => ViewModel.MatchSome(viewModel => viewModel.TouchStart(point.X, point.Y));
+            _webView.TouchMoved += (_, point) => ViewModel.MatchSome(viewModel => viewModel.TouchMove(point.X, point.Y));
+            _webView.TouchFinished += (_, point) => ViewModel.MatchSome(viewModel => viewModel.TouchEnd(point.X, point.Y));
+            _webView.SetBinding(ViewerWebView.TouchMoveEnabledProperty, new Binding(nameof(IViewerViewModel.EnableTouchMove)));
+            _webView.JavaScriptMessageReceivedCommand = new Command<string>(message => ViewModel.MatchSome(viewModel => viewModel.ProcessJavaScriptMessage(message)));
             _webView.SizeChanged += (_, _) => SetPageSize();
 
             var loading = new ActivityIndicator();
@@ -47,7 +53,7 @@ namespace Ralmetra.Viewer
 
             _topMenu = new ViewerTopMenuView();
             _topMenu.SetBinding(BindingContextProperty, new Binding(nameof(IViewerViewModel.Menu)));
-            var results = new CollectionView { SelectionMode = SelectionMode.Single, ItemTemplate = new DataTemplate(SearchResultItem) };
+            var results = new ViewerSearchCollectionView { SelectionMode = SelectionMode.Single, ItemTemplate = new DataTemplate(SearchResultItem) };
             results.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(IViewerMenuViewModel.Results)));
             results.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerMenuViewModel.IsSearchActive)));
             results.SelectionChanged += OnSearchResultSelected;
@@ -69,7 +75,7 @@ namespace Ralmetra.Viewer
             position.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsViewerMenuVisible)));
             var searchResultsBar = new ViewerSearchResultsView();
             searchResultsBar.SetBinding(BindingContextProperty, new Binding(nameof(IViewerViewModel.SearchResults)));
-            searchResultsBar.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.IsSearchResultLayoutVisible)));
+            searchResultsBar.SetBinding(IsVisibleProperty, new Binding($"{nameof(BindingContext)}.{nameof(IViewerViewModel.IsSearchResultLayoutVisible)}", source: this));
             searchResultsBar.BindingContextChanged += (_, _) =>
             {
                 if (searchResultsBar.BindingContext != null)
@@ -93,7 +99,18 @@ namespace Ralmetra.Viewer
                 }
             };
 
-            Content = new Grid { _webView, loading, topMenu, bottomMenu, selectionMenu };
+            _toc = new ViewerTocView();
+            _toc.SetBinding(BindingContextProperty, new Binding(nameof(ViewerViewModel.Toc), converter: new OptionToAnyValueConverter<ViewerTocViewModel>()));
+            _toc.SetBinding(IsVisibleProperty, new Binding($"{nameof(BindingContext)}.{nameof(IViewerViewModel.IsTocVisible)}", source: this));
+            _toc.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == IsVisibleProperty.PropertyName)
+                {
+                    OnTocVisibilityChanged();
+                }
+            };
+
+            Content = new Grid { _webView, loading, topMenu, bottomMenu, selectionMenu, _toc };
         }
 
         /// <summary>
@@ -169,27 +186,25 @@ namespace Ralmetra.Viewer
         }
 
         /// <summary>
-        /// A tap on the text is a touch at that point (the view model turns the page or opens the
-        /// menu by where it is).
+        /// The contents panel shown lets its lists go to an entry again; hidden, it goes back to
+        /// its first tab.
         /// </summary>
-        private void OnContentTapped(object sender, TappedEventArgs e)
+        private void OnTocVisibilityChanged()
         {
-            var point = e.GetPosition(_webView);
-            if (!point.HasValue)
+            if (_toc.IsVisible)
             {
-                return;
+                (_toc.BindingContext as IViewerTocViewModel)?.OnShow();
             }
-
-            ViewModel.MatchSome(viewModel =>
+            else
             {
-                viewModel.TouchStart(point.Value.X, point.Value.Y);
-                viewModel.TouchEnd(point.Value.X, point.Value.Y);
-            });
+                ViewModel.MatchSome(viewModel => viewModel.OnHideTocFinishedCommand.Execute(null));
+            }
         }
 
         public void Dispose()
         {
             BindingContext = null;
+            _toc.Dispose();
             _viewModelSubscriptions.Dispose();
             ViewerOnBoardingService.MatchSome(service => service.Dispose());
         }

@@ -12,8 +12,10 @@ using Prism.Navigation;
 using Ralmetra.Constants;
 using Ralmetra.Core.Epub;
 using Ralmetra.Core.Epub.Reader.Container;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Epub;
 using Ralmetra.Epub.ProcessedContent;
+using Ralmetra.Extensions;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Common.Events;
 using Ralmetra.Mobile.Db.DataAccess;
@@ -24,6 +26,7 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.Domain.Extensions;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.UI;
 using Ralmetra.TextFragment;
@@ -45,7 +48,8 @@ namespace Ralmetra.Viewer
     /// The reading screen of one stored ebook (navigation parameter LocalEbookId): opens its EPUB,
     /// loads the chapter chunk at the saved position and hands it to the page as scripts, moves by
     /// chunks and chapters, jumps from the contents, toggles bookmarks, restyles the page when the
-    /// font or its size changes, and keeps the position in the ebook's record when it closes.
+    /// font, its size or the page settings (margins, line spacing, alignment, mode) change, and
+    /// keeps the position in the ebook's record when it closes.
     /// </summary>
     public class ViewerViewModel : ViewModelBase, IViewerViewModel, IDisposable
     {
@@ -319,10 +323,29 @@ namespace Ralmetra.Viewer
         public override void Destroy() => Dispose();
 
         /// <summary>
+        /// Opens the book; a file that is no EPUB (or a broken one) is told in a toast and the
+        /// reader closes.
+        /// </summary>
+        private async Task Open()
+        {
+            try
+            {
+                await OpenBook();
+            }
+            catch (Exception e)
+            {
+                this.LogError($"{nameof(Open)} failed", e);
+                IsLoading = false;
+                _container.Resolve<Dialogs.IDialogService>().ShowToast(StringResources.err_invalid_epub);
+                Close(false);
+            }
+        }
+
+        /// <summary>
         /// Opens the ebook's EPUB, lists its contents and loads the chapter at the ebook's open
         /// position (the first chapter when it has none).
         /// </summary>
-        private async Task Open()
+        private async Task OpenBook()
         {
             if (!LocalEbookId.HasValue && _epubPath.HasValue)
             {
@@ -509,6 +532,8 @@ namespace Ralmetra.Viewer
                 _javaScriptProxy.Eval($"document.open();document.write({JsonConvert.ToString(result.Html)});document.close();");
                 ApplyFont();
                 ApplyFontSize();
+                ApplyPageStyle();
+                _javaScriptProxy.Eval(PageScript);
                 HasLoadedContentAtLeastOnce = true;
             }
 
@@ -675,7 +700,48 @@ namespace Ralmetra.Viewer
             {
                 ApplyFontSize();
             }
+            else if (e.PropertyName is nameof(IReaderSettings.Margins) or nameof(IReaderSettings.LineSpacing)
+                     or nameof(IReaderSettings.TextAlignment) or nameof(IReaderSettings.Mode))
+            {
+                ApplyPageStyle();
+            }
         }
+
+        /// <summary>
+        /// The page's side margins (percent of its width), line spacing (the book's own when none
+        /// is chosen), text alignment (justified, or the book's own) and the colours of the mode.
+        /// </summary>
+        private void ApplyPageStyle()
+        {
+            var mode = ReaderSettings.Mode;
+            var text = mode == ViewerMode.Night ? Theme.DarkColors.PrimaryLabelTextColor
+                : mode == ViewerMode.Sepia ? Constants.Colors.SepiaDark
+                : Theme.LightColors.PrimaryLabelTextColor;
+            var margins = ReaderSettings.Margins.ToString(CultureInfo.InvariantCulture);
+            var lineHeight = ReaderSettings.LineSpacing.Map(spacing => spacing.ToString(CultureInfo.InvariantCulture)).ValueOr(string.Empty);
+            var align = ReaderSettings.TextAlignment == ViewerTextAlign.Original ? string.Empty : "justify";
+            _javaScriptProxy.Eval($"var s=document.body.style;s.padding='0 {margins}%';s.lineHeight='{lineHeight}';s.textAlign='{align}';" +
+                                  $"s.backgroundColor='{mode.ToViewerBackgroundColor().ToRgbaHex()}';s.color='{text.ToRgbaHex()}';");
+        }
+
+        /// <summary>
+        /// The page's reports through the web view's bridge: the file position of its first visible
+        /// word with the indexes of its first and last visible words ({"fp", "first", "last"}) when
+        /// it is shown or scrolled, and the selection as it changes (see ProcessJavaScriptMessage).
+        /// </summary>
+        private const string PageScript =
+            "(function(){var b=window.HybridWebViewJavaScriptBridge;if(!b){return;}" +
+            "function post(m){b.postMessage(JSON.stringify(m));}" +
+            "function fp(n){while(n&&n.nodeName.toLowerCase()!=='w'){n=n.parentNode;}return n?+n.getAttribute('fp'):null;}" +
+            "function position(){var w=document.getElementsByTagName('w'),first=-1,last=-1;" +
+            "for(var i=0;i<w.length;i++){var r=w[i].getBoundingClientRect();" +
+            "if(r.bottom>0&&r.top<window.innerHeight&&r.right>0&&r.left<window.innerWidth){if(first<0){first=i;}last=i;}}" +
+            "if(first>=0){post({fp:fp(w[first]),first:first,last:last});}}" +
+            "document.onselectionchange=function(){var s=window.getSelection();" +
+            "if(!s||s.isCollapsed||!s.rangeCount){post({selection:false});return;}" +
+            "var g=s.getRangeAt(0),r=g.getClientRects(),a=r[0],z=r[r.length-1];" +
+            "post({selection:true,selectionText:s.toString(),selectionFp:fp(g.startContainer),startX:a.left,startY:a.top,endX:z.right,endY:z.bottom});};" +
+            "window.onscroll=position;position();})();";
 
         private void OnFontChanged(object sender, PropertyChangedEventArgs e) => ApplyFont();
 

@@ -20,19 +20,19 @@ namespace Ralmetra.Viewer.Font
 
         /// <summary>
         /// Name (display and family name, as the reader settings store it) and asset file of each
-        /// font shipped with the app.
+        /// font shipped with the app (in the assets' Fonts folder).
         /// </summary>
         private static readonly (string Name, string File)[] EmbeddedFonts =
         {
-            ("Droid Serif", "DroidSerif.ttf"),
-            ("DejaVu Serif", "DejaVuSerif.ttf"),
-            ("Inconsolata", "Inconsolata.otf"),
-            ("Liberation Serif", "LiberationSerif.ttf"),
-            ("Neuton", "Neuton.ttf"),
-            ("Paratype Sans", "PT.ttf"),
-            ("Roboto", "Roboto.ttf"),
-            ("Sanchez", "Sanchez.otf"),
-            ("Brygada 1918", "Brygada1918-Regular.otf"),
+            ("Droid Serif", "Fonts/DroidSerif.ttf"),
+            ("DejaVu Serif", "Fonts/DejaVuSerif.ttf"),
+            ("Inconsolata", "Fonts/Inconsolata.otf"),
+            ("Liberation Serif", "Fonts/LiberationSerif.ttf"),
+            ("Neuton", "Fonts/Neuton.ttf"),
+            ("Paratype Sans", "Fonts/PT.ttf"),
+            ("Roboto", "Fonts/Roboto.ttf"),
+            ("Sanchez", "Fonts/Sanchez.otf"),
+            ("Brygada 1918", "Fonts/Brygada1918-Regular.otf"),
         };
 
         private readonly IContainer _container;

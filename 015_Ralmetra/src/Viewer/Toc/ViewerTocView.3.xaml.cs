@@ -1,7 +1,5 @@
 using System;
 using Ralmetra.Controls;
-using Ralmetra.Controls.IconLabel;
-using Ralmetra.Mobile.Common.Models.Epub;
 using Ralmetra.Theme;
 using Microsoft.Maui.Controls;
 

@@ -1,6 +1,10 @@
 using System;
 using System.Globalization;
 using Microsoft.Maui.Controls;
+using Prism.Events;
+using Ralmetra.Core.Utils.Client.Extensions;
+using Ralmetra.Events.Comm;
+using Ralmetra.Events.ViewerEvents;
 
 namespace Ralmetra.Viewer.Toc;
 
@@ -38,6 +42,32 @@ public partial class ViewerTocView : ContentView, IDisposable
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             return null;
+        }
+    }
+
+    /// <summary>
+    /// Unhooks the close-all handler so the view model stops calling into this view once it is
+    /// disposed.
+    /// </summary>
+    private void OnDispose()
+    {
+        TocVM.SwipeViewCloseAllRequestHandler -= CloseSwipeListRequested;
+    }
+
+    /// <summary>
+    /// Closes every item's right swipe view, skipping those already disposed so only live views are
+    /// changed.
+    /// </summary>
+    void CloseSwipeListRequested(SwipeViewCloseAllRequest e)
+    {
+        foreach (var viewerTocListItemView in _viewerTocListViewItems)
+        {
+            var isDisposed = viewerTocListItemView.RightSwipeView.IsDisposed();
+            this.LogDebug($"CloseSwipeListRequested IsDisposed={isDisposed}");
+            if (!isDisposed)
+            {
+                viewerTocListItemView.RightSwipeView.IsOpen = false;
+            }
         }
     }
 }

@@ -77,7 +77,7 @@ public class ViewerTocViewModel : BindableBase, IViewerTocViewModel, IDisposable
         SwitchTab(TocTabs.First());
 
         SwitchTabCommand = new DelegateCommand<SelectableItem<ViewerTocTab>>(SwitchTab);
-        GoBackCommand = new DelegateCommand(RequestNavigationBack, () => CanGoBack);
+        GoBackCommand = new DelegateCommand(RequestNavigationBack, () => CanGoBack).ObservesProperty(() => CanGoBack);
 
         ShowContent = true;
         Title = title;
