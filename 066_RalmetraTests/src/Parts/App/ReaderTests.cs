@@ -194,6 +194,47 @@ public partial class ReaderTests
     }
 
     [Test]
+    public async Task PageSettings_StyleThePage_WhenChanged_AndOnTheNextPageLoaded()
+    {
+        var (_, viewer, scripts) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Kot ma Alę.</p>")));
+        var settings = viewer.ReaderSettings;
+        var (margins, mode, spacing) = (settings.Margins, settings.Mode, settings.LineSpacing);
+        var sepia = Constants.Colors.SepiaLight.ToRgbaHex();
+
+        settings.UpdateMargins(8);
+        StringAssert.Contains("s.padding='0 8%'", scripts.Last());
+        settings.UpdateLineSpacing(Option.None<double>());
+        StringAssert.Contains("s.lineHeight=''", scripts.Last());
+        settings.UpdateViewerMode(Mobile.Common.Data.ViewerMode.Sepia);
+        StringAssert.Contains($"s.backgroundColor='{sepia}'", scripts.Last());
+        viewer.RequestNextPageCommand.Execute(null);
+        Assert.That(() => ChapterTitle(viewer), Is.EqualTo("Koniec").After(5000, 20));
+
+        var afterLoad = scripts.Skip(scripts.FindLastIndex(script => script.StartsWith("document.open()", StringComparison.Ordinal))).ToList();
+        Assert.IsTrue(afterLoad.Any(script => script.Contains("s.padding='0 8%'") && script.Contains($"s.backgroundColor='{sepia}'")), string.Join("\n", afterLoad));
+        settings.UpdateMargins(margins);
+        settings.UpdateViewerMode(mode);
+        settings.UpdateLineSpacing(spacing);
+        viewer.Destroy();
+    }
+
+    [Test]
+    public async Task TheSameFileImportedTwice_IsTheStoredPublication()
+    {
+        var path = WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>"));
+        var hash = System.Security.Cryptography.MD5.HashData(File.ReadAllBytes(path));
+        var info = new ImportEpubInfo(path, new FileInfo(path).Length, hash, "Book", "Author");
+        var import = IoCContainer.Instance.Resolve<IImportEpubService>();
+
+        var first = await import.Import(info);
+        var second = await import.Import(info);
+
+        Assert.AreEqual(first, second);
+        Assert.AreEqual(1, IoCContainer.Instance.Resolve<Mobile.Db.DataAccess.IRealmFactory>()
+            .UseRepository<IPublicationRepository, int>(r => r.GetPublicationContentsByHash(hash).Count()));
+    }
+
+    [Test]
     public void MarginChosenInTheReaderSettingsList_IsStored()
     {
         RealmHolder.Init();

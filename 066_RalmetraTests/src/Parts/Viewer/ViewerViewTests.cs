@@ -1,5 +1,4 @@
 using System.Reactive.Linq;
-using System.Reflection;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
@@ -25,12 +24,14 @@ public class ViewerViewTests
         UiThread.Install();
         ImmediateScheduleProvider.Instance.Init(true);
         ContainerIniter.Setup();
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Mobile.Common.IPlatformInfo>(p => p.IsDroid));
         IoCContainer.Instance.RegisterConstant(Mock.Of<IOnBoardingService>());
         IoCContainer.Instance.RegisterConstant(Mock.Of<Mobile.Db.Settings.ISettingsReader>());
         IoCContainer.Instance.RegisterConstant(Mock.Of<Mobile.UI.IScreenInfo>(s => s.ScaledSize == new Size(400, 800)));
         _proxy = new ViewerJavaScriptProxy();
         _viewModel = new Mock<IViewerViewModel>();
         _viewModel.Setup(vm => vm.JavaScriptProxy).Returns(_proxy);
+        _viewModel.Setup(vm => vm.OnHideTocFinishedCommand).Returns(Mock.Of<System.Windows.Input.ICommand>());
     }
 
     private static WebView WebViewOf(ViewerView page) => ((Grid)page.Content).Children.OfType<WebView>().Single();
@@ -50,18 +51,25 @@ public class ViewerViewTests
     }
 
     [Test]
-    public void TapOnTheText_IsATouchAtThatPoint()
+    public void TouchesOnTheText_AndThePageScriptsMessages_ReachTheReader()
     {
         var page = new ViewerView { BindingContext = _viewModel.Object };
-        var webView = WebViewOf(page);
-        var tap = webView.GestureRecognizers.OfType<TapGestureRecognizer>().Single();
-        var sendTapped = typeof(TapGestureRecognizer).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-            .Single(m => m.Name == "SendTapped");
-        Func<IElement, Point?> position = _ => new Point(30, 40);
+        var webView = (Controls.ViewerWebView)WebViewOf(page);
 
-        sendTapped.Invoke(tap, new object[] { webView, position });
+        webView.OnTouchStarted(new Point(30, 40));
+        webView.OnTouchFinished(new Point(35, 40));
+        webView.OnJavaScriptMessageReceived("{\"selection\":false}");
 
         _viewModel.Verify(vm => vm.TouchStart(30, 40), Times.Once);
-        _viewModel.Verify(vm => vm.TouchEnd(30, 40), Times.Once);
+        _viewModel.Verify(vm => vm.TouchEnd(35, 40), Times.Once);
+        _viewModel.Verify(vm => vm.ProcessJavaScriptMessage("{\"selection\":false}"), Times.Once);
+    }
+
+    [Test]
+    public void SearchResultsBar_IsHiddenOutsideASearch()
+    {
+        var page = new ViewerView { BindingContext = _viewModel.Object };
+
+        Assert.IsFalse(page.GetVisualTreeDescendants().OfType<Ralmetra.Viewer.Search.ViewerSearchResultsView>().Single().IsVisible);
     }
 }

@@ -1,0 +1,118 @@
+using AndroidHost;
+using Microsoft.Maui.Controls;
+using Mopups.Services;
+using Optional.Unsafe;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Platform;
+using Ralmetra.ReaderSettings;
+using Ralmetra.Viewer;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>
+/// The reader as a user drives it on the host: the book's page in ViewerActivity's fragment, taps
+/// on its web view, the menu's contents and settings panels, the page script's bridge.
+/// </summary>
+public partial class AndroidHostTests
+{
+    private Screen.Item OpenBook(string name, params (string title, string text)[] chapters)
+    {
+        var path = ReaderTests.WriteEpub(Directory.CreateDirectory(Path.Combine(_folder, name)).FullName, chapters);
+        _host.Looper.Dispatch(() => _host.Runtime.Deliver(AndroidRuntime.ViewIntent(path)));
+        _host.Looper.RunPending(TimeSpan.FromSeconds(2));
+        Assert.IsInstanceOf<ViewerView>(_host.Screen.CurrentPage, _host.Screen.Render());
+        return Control(i => i.Control is WebView);
+    }
+
+    private string PageText() => Control(i => i.Control is WebView).Text;
+
+    private static bool InContents(Element element) =>
+        element != null && (element is Ralmetra.Viewer.Toc.ViewerTocView || InContents(element.Parent));
+
+    /// <summary>Back until the reader is closed: a back may first put away the reader's onboarding hint.</summary>
+    private void CloseReader()
+    {
+        for (var presses = 0; presses < 3 && _host.Runtime.Activity is Ralmetra.Droid.ViewerActivity; presses++)
+            Do(() => _host.Runtime.Back());
+    }
+
+    [Test, Order(4)]
+    public void Reader_ShowsTheBooksText_ItsRightTurnsThePage_AndItsContentsGoToAChapter_ThenBackReturnsToTheApp()
+    {
+        var main = _host.Runtime.Activity;
+        var page = OpenBook("contents", ("Początek", "<p>Ala ma kota.</p>"), ("Środek", "<p>Kot ma psa.</p>"), ("Koniec", "<p>Pies ma Alę.</p>"));
+        StringAssert.Contains("Ala ma kota.", page.Text);
+
+        Do(() => page.Type("right"));
+        StringAssert.Contains("Kot ma psa.", PageText());
+
+        Do(() => Control(i => i.Control is WebView).Type("middle"));
+        Do(() => Control(i => i.Text == "[TableOfContentButton]").Tap());
+        Do(() => Control(i => i.Text.StartsWith("(Bookmarks", StringComparison.Ordinal)).Tap());
+        Do(() => Control(i => i.Text == "[GoBackButton]" && InContents(i.Control)).Tap());
+        StringAssert.DoesNotContain("(Bookmarks", _host.Screen.Render(), "the contents panel closes");
+        Do(() => Control(i => i.Text == "[TableOfContentButton]").Tap());
+        Do(() => Control(i => i.Text == "(Koniec)").Tap());
+        StringAssert.Contains("Pies ma Alę.", PageText());
+
+        CloseReader();
+        Assert.AreSame(main, _host.Runtime.Activity, "the app's activity comes back, not a new one");
+        Assert.IsNotNull(_host.Screen.CurrentPage, _host.Screen.Render());
+    }
+
+    [Test, Order(5)]
+    public void Reader_SelectionThePageScriptPosts_OpensTheSelectionMenu_WhoseQuoteIsListedInTheContents()
+    {
+        var page = OpenBook("selection", ("Początek", "<p>Ala ma kota.</p>"));
+        var html = ((IViewerViewModel)_host.Screen.CurrentPage.BindingContext).CurrentChapter.ValueOrFailure().SourceChapter.GetRawContent();
+        var fp = System.Text.Encoding.UTF8.GetByteCount(html[..html.IndexOf("Ala", StringComparison.Ordinal)]);
+
+        Do(() => page.Type("HybridWebViewJavaScriptBridge.postMessage {\"selection\":true,\"selectionText\":\"Ala ma kota.\",\"selectionFp\":" + fp + ",\"startX\":20,\"startY\":100,\"endX\":120,\"endY\":120}"));
+        Do(() => Control(i => i.Text == "(tap QuoteToggleButton)").Tap());
+        Do(() => Control(i => i.Control is WebView).Type("middle"));
+        Do(() => Control(i => i.Text == "[TableOfContentButton]").Tap());
+        Do(() => Control(i => i.Text.StartsWith("(Quotes", StringComparison.Ordinal)).Tap());
+
+        var shown = _host.Screen.Render();
+        CloseReader();
+        StringAssert.Contains("(Ala ma kota.", shown);
+    }
+
+    [Test, Order(6)]
+    public void ReaderSettingsPanel_IsClosedByBack_AndTheReaderStays()
+    {
+        OpenBook("settings", ("Początek", "<p>Ala ma kota.</p>"));
+        Do(() => Control(i => i.Control is WebView).Type("middle"));
+
+        Do(() => Control(i => i.Text == "[SettingsButton]").Tap());
+        Assert.IsInstanceOf<ReaderSettingsView>(_host.Screen.CurrentPage, _host.Screen.Render());
+        Do(() => _host.Runtime.Back());
+
+        Assert.IsInstanceOf<ViewerView>(_host.Screen.CurrentPage, _host.Screen.Render());
+        Assert.IsInstanceOf<Ralmetra.Droid.ViewerActivity>(_host.Runtime.Activity);
+        CloseReader();
+    }
+
+    [Test, Order(7)]
+    public void BrokenEpub_IsToldInAToast_AndTheReaderCloses()
+    {
+        var path = Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "broken")).FullName, "broken.epub");
+        File.WriteAllText(path, "no book");
+
+        _host.Looper.Dispatch(() => _host.Runtime.Deliver(AndroidRuntime.ViewIntent(path)));
+        _host.Looper.RunPending(TimeSpan.FromSeconds(2));
+
+        Assert.AreEqual(Mobile.Localization.StringResources.err_invalid_epub, Android.Widget.Toast.ShownToasts.Last().Text);
+        Assert.IsNotInstanceOf<Ralmetra.Droid.ViewerActivity>(_host.Runtime.Activity);
+    }
+
+    [Test, Order(8)]
+    public void WriteToSupport_WithNoEmailApp_ShowsTheAppsNoEmailDialog()
+    {
+        Do(() => IoCContainer.Instance.Resolve<IExternalEmailService>().WriteToSupport());
+
+        Assert.IsNotNull(MopupService.Instance.PopupStack.LastOrDefault(), _host.Screen.Render());
+        StringAssert.Contains(Mobile.Localization.StringResources.ContactSupportAction, _host.Screen.Render());
+        Do(() => Control(i => i.Text == $"[{Mobile.Localization.StringResources.Ok}]").Tap());
+    }
+}
