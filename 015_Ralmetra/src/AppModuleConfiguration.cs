@@ -272,6 +272,7 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new Shelf.Kindle.ConfigureKindleView(container.Resolve<Shelf.Kindle.IConfigureKindleViewModel>()), Constants.Views.ConfigureKindleView);
             container.RegisterType<Page>(() => new Shelf.KindleInformation.KindleShelfInformationView(new Shelf.KindleInformation.KindleShelfInformationViewModel()), Constants.Views.KindleShelfInformationView);
             container.RegisterType<Shelf.KindleFilters.IKindleFilterChipModel, Shelf.KindleFilters.KindleFilterChipModel>();
+            container.RegisterType<Shelf.KindleFilters.IKindleShelfFilterModel, Shelf.KindleFilters.KindleShelfFilterModel>();
             var kindleChipModelFactory = new System.Lazy<Shelf.KindleFilters.KindleFiltersChipModelFactory>(() => new Shelf.KindleFilters.KindleFiltersChipModelFactory());
             container.RegisterType<Shelf.KindleFilters.IKindleFiltersChipModelFactory>(() => kindleChipModelFactory.Value);
             container.RegisterType<View>(() => new Dashboard.DashboardTabView { BindingContext = container.Resolve<Dashboard.DashboardTabViewModel>() }, Constants.Views.DashboardView);

@@ -2,6 +2,10 @@ using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using Moq;
+using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Db.Settings.Models;
+using Realms;
 
 namespace Ralmetra.Mobile.Tests.Utils {
     public static class MockExtensions {
@@ -19,6 +23,27 @@ namespace Ralmetra.Mobile.Tests.Utils {
             
             mock.Setup(expression).Returns(setupValue);
             mock.Raise(m => m.PropertyChanged += null, new PropertyChangedEventArgs(memberExpression.Member.Name));
+        }
+
+        /// <summary>
+        /// A settings writer whose account writes run on these account settings.
+        /// </summary>
+        public static Mock<ISettingsWriter> Writer(this Mock<IAccountSettings> accountSettings) {
+            var writer = new Mock<ISettingsWriter>();
+            writer.Setup(x => x.WriteSettings(It.IsAny<Action<IAccountSettings>>())).Callback<Action<IAccountSettings>>(write => write(accountSettings.Object));
+            return writer;
+        }
+
+        /// <summary>
+        /// A realm factory that opens this realm, whose settings repository holds these account
+        /// settings.
+        /// </summary>
+        public static Mock<IRealmFactory> FactoryWithSettings(this Realm realm, Mock<ISettingsRepository> settingsRepository, Mock<IAccountSettings> accountSettings) {
+            settingsRepository.SetupGet(x => x.Account).Returns(accountSettings.Object);
+            var factory = new Mock<IRealmFactory>();
+            factory.Setup(x => x.GetInstance()).Returns(realm);
+            factory.Setup(x => x.GetRealmRepository<ISettingsRepository>(realm)).Returns(settingsRepository.Object);
+            return factory;
         }
     }
 }

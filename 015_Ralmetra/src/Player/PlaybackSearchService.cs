@@ -32,13 +32,13 @@ namespace Ralmetra.Player
             {
                 return Option.None<Guid>();
             }
-            var repository = _realmFactory.GetRealmRepository<IPublicationRepository>(RealmHolder.Instance);
-            return _publicationAvailabilityService.AvailablePublicationsForPlayback(repository)
-                .FirstOrNone(publication =>
-                    Matches(title, t => Holds(publication.Title, t))
-                    && Matches(author, a => Holds(publication.Author, a))
-                    && Matches(query, q => Holds(publication.Title, q) || Holds(publication.Author, q)))
-                .Map(publication => publication.LocalId);
+            return _realmFactory.UseRepository<IPublicationRepository, Option<Guid>>(repository =>
+                _publicationAvailabilityService.AvailablePublicationsForPlayback(repository)
+                    .FirstOrNone(publication =>
+                        Matches(title, t => Holds(publication.Title, t))
+                        && Matches(author, a => Holds(publication.Author, a))
+                        && Matches(query, q => Holds(publication.Title, q) || Holds(publication.Author, q)))
+                    .Map(publication => publication.LocalId));
         }
 
         /// <summary>A field not asked for matches every publication.</summary>

@@ -42,7 +42,7 @@ public class SleepModeService : ISleepModeService
 
     public IObservable<SleepModeNotification> SleepModeNotificationStream => _notifications.AsObservable();
 
-    private TimeSpan DefaultTimeToSleep => _container.Resolve<IRealmFactory>().GetRealmRepository<ISettingsRepository>(RealmHolder.Instance).Audio.TimeToSleep;
+    private TimeSpan DefaultTimeToSleep => _container.Resolve<IRealmFactory>().UseRepository<ISettingsRepository, TimeSpan>(settings => settings.Audio.TimeToSleep);
 
     private void StartCountdown(TimeSpan time)
     {

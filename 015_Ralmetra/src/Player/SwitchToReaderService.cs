@@ -5,6 +5,7 @@ using Ralmetra.Mobile.Db.Unlimited;
 using Ralmetra.Mobile.Localization;
 using Optional;
 using Optional.Unsafe;
+using Realms;
 
 namespace Ralmetra.Player
 {
@@ -24,9 +25,11 @@ namespace Ralmetra.Player
             _realmFactory = realmFactory ?? throw new ArgumentNullException(nameof(realmFactory));
         }
 
-        public Option<SwitchToReaderResult, string> DetermineSwitchAction(Guid publicationId)
+        public Option<SwitchToReaderResult, string> DetermineSwitchAction(Guid publicationId) =>
+            _realmFactory.WithRealm(realm => DetermineSwitchAction(realm, publicationId));
+
+        private Option<SwitchToReaderResult, string> DetermineSwitchAction(Realm realm, Guid publicationId)
         {
-            var realm = RealmHolder.Instance;
             var publicationOrNone = _realmFactory.GetRealmRepository<IPublicationRepository>(realm).GetPublicationById(publicationId);
             if (!publicationOrNone.HasValue)
             {

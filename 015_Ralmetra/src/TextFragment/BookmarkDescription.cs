@@ -44,7 +44,7 @@ namespace Ralmetra.TextFragment
         {
             var baseName = BaseName();
             var names = IoCContainer.Instance.Resolve<IRealmFactory>()
-                .UseRepository<IPublicationRepository, List<string>>(r => r.GetPublicationById(PublicationLocalId)
+                .UseRepository<IReadRepository<IPublication>, List<string>>(r => r.GetById(PublicationLocalId)
                     .Map(p => p.Bookmarks.Select(b => b.Name).Where(n => n.HasValue).Select(n => n.ValueOrFailure()).ToList())
                     .ValueOr(new List<string>()));
             var taken = names.Count(name => name == baseName || IsNumbered(name, baseName));

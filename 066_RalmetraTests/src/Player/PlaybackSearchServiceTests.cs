@@ -20,12 +20,21 @@ namespace Ralmetra.Tests.Player;
 public class PlaybackSearchServiceTests
 {
     /// <summary>
-    /// These mocks are never assigned in this fixture, so a test that reads .Object from them gets
-    /// a NullReferenceException before the constructor runs.
+    /// Made anew for every test; the realm factory hands the search the repository mock.
     /// </summary>
     private Mock<IRealmFactory> _realmFactory = null!;
     private Mock<IPublicationAvailabilityService> _publicationAvailabilityService = null!;
     private Mock<IPublicationRepository> _publicationRepository = null!;
+
+    [SetUp]
+    public void SetUp()
+    {
+        _realmFactory = new Mock<IRealmFactory>();
+        _publicationAvailabilityService = new Mock<IPublicationAvailabilityService>();
+        _publicationRepository = new Mock<IPublicationRepository>();
+        _realmFactory.Setup(x => x.UseRepository(It.IsAny<Func<IPublicationRepository, Optional.Option<Guid>>>()))
+            .Returns<Func<IPublicationRepository, Optional.Option<Guid>>>(UsePublicationRepository);
+    }
     
     [Test]
     public void Creation_ThrowsANE_RealmFactoryIsNull() =>

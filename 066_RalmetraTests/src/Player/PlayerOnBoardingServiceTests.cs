@@ -13,8 +13,8 @@ using NUnit.Framework;
 namespace Ralmetra.Tests.Player;
 
 /// <summary>
-/// Only the constructor's argument checks are tested here; the mock fields and helpers are never
-/// initialised in this fixture.
+/// Only the constructor's argument checks are tested here; SetUp builds the mocks and the global
+/// container they are resolved from.
 /// </summary>
 [TestFixture]
 public class PlayerOnBoardingServiceTests
@@ -26,6 +26,19 @@ public class PlayerOnBoardingServiceTests
     private Mock<IAudioSettings> _audioSettings = null!;
     private Mock<ISettingsRepository> _settingsRepository = null!;
     private Mock<IBluetoothConnectionService> _bluetoothConnectionService = null!;
+
+    [SetUp]
+    public void SetUp()
+    {
+        _onBoardingService = new Mock<IOnBoardingService>();
+        _playerOnBoardingTarget = new Mock<IPlayerOnBoardingTarget>();
+        _container = new DryIocAdapter();
+        _container.RegisterType(GetOnBoardingService);
+        IoCContainer.ConfigureContainer(_container);
+    }
+
+    [TearDown]
+    public void TearDown() => _container.Dispose();
 
     /// <summary>
     /// A null container must be rejected before the onboarding target is read, because the target
@@ -39,8 +52,8 @@ public class PlayerOnBoardingServiceTests
     }
 
     /// <summary>
-    /// This test takes its container from the global IoCContainer.Instance, so it depends on some
-    /// container having been configured before it runs.
+    /// This test takes its container from the global IoCContainer.Instance, which SetUp
+    /// configures.
     /// </summary>
     [Test]
     public void Constructor_OnBoardingTargetsIsNull_ThrowsArgumentNullException()

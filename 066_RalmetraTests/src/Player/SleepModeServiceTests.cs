@@ -4,6 +4,7 @@ using Ralmetra.Core.Utils.Client;
 using Ralmetra.Dialogs;
 using Ralmetra.Events.Player;
 using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.IoC.DryIoc;
 using Ralmetra.Mobile.UI;
@@ -64,6 +65,12 @@ namespace Ralmetra.Tests.Player
             _container.RegisterType<IOnBoardingService>(() => _onBoardingService.Object);
         }
 
+        [SetUp]
+        public void SetUp()
+        {
+            _realmFactory.Setup(x => x.UseRepository(It.IsAny<Func<ISettingsRepository, TimeSpan>>())).Returns(_defaultTimeToSleep);
+            _service = new SleepModeService(_container);
+        }
 
 
         [TearDown]

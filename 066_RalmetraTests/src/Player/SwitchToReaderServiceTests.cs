@@ -77,7 +77,7 @@ public partial class SwitchToReaderServiceTests
         // catalogue, which differs from having no value at all.
         publication.Setup(p => p.IsLibraryUnlimited).Returns(false.Some());
         _unlimitedInfo.Setup(x => x.GetUnlimitedAccess())
-            .Returns(UnlimitedAccess.UserLibrarySubscription);
+            .Returns(UnlimitedAccess.Library);
         _unlimitedInfo.Setup(x => x.IsLibrary)
             .Returns(true);
         _publicationRepository

@@ -20,11 +20,17 @@ public class PublicationPositionServiceTests
     private Mock<IAudioContentService> _audioContentService = null!;
     private Mock<IPublicationRepository> _publicationRepository = null!;
     /// <summary>
-    /// Created by tests and released in TearDown, so each test needs a live realm and config before
-    /// it ends.
+    /// Created in SetUp and released in TearDown.
     /// </summary>
     private Realms.Realm _realm = null!;
     private FakeRealmConfig _fakeRealmConfig = null!;
+
+    [SetUp]
+    public void SetUp()
+    {
+        _fakeRealmConfig = new FakeRealmConfig();
+        _realm = Realm.GetInstance(_fakeRealmConfig.RealmConfiguration);
+    }
 
     [TearDown]
     public void TearDown()

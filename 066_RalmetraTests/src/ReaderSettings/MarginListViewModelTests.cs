@@ -3,6 +3,7 @@ using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.IoC.DryIoc;
 using Ralmetra.Mobile.Tests.Utils;
 using Ralmetra.ReaderSettings;
 using Ralmetra.ReaderSettings.Margin;
@@ -28,6 +29,15 @@ namespace Ralmetra.Tests.ReaderSettings
         /// A value inside the 1 to 10 range, so the current setting does not change the list.
         /// </summary>
         private const double DefaultMarginsValue = 5;
+
+        [SetUp]
+        public void SetUp()
+        {
+            _container = new DryIocAdapter();
+            _fakeRealmConfig = new FakeRealmConfig();
+            _realm = Realm.GetInstance(_fakeRealmConfig.RealmConfiguration);
+            _readerSettings = new Mock<IReaderSettings>();
+        }
 
         [TearDown]
         public void TearDown()

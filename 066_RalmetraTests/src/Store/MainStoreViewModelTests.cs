@@ -24,11 +24,20 @@ namespace Ralmetra.Tests.Store
         private Mock<IMainScreenTabsController> _mainScreenTabsController = null!;
         private Mock<IStoreViewModel> _storeViewModel = null!;
         private Mock<IBrowserActionViewModel> _browserActionViewModel = null!;
-        /// <summary>
-        /// These fields are never set up in this fixture, so they stay null when the view model is
-        /// built.
-        /// </summary>
         private IContainer _container = null!;
+
+        [SetUp]
+        public void SetUp()
+        {
+            _schedule.Init(isEnabled: true);
+            _navigationService = new Mock<IAppNavigationService>();
+            _storeViewModel = new Mock<IStoreViewModel>();
+            _browserActionViewModel = new Mock<IBrowserActionViewModel>();
+            _container = new DryIocAdapter();
+            _container.RegisterConstant(_navigationService.Object);
+            _container.RegisterConstant(_storeViewModel.Object);
+            _container.RegisterConstant(_browserActionViewModel.Object);
+        }
 
         [Test]
         public void SubscriptionStartedEvent_ShouldCall_GoBackAsyncFromNavigationService()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Ralmetra.Core.Audio;
 using Ralmetra.Core.Epub;
 using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Common.Bookmarks;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.TextFragments;
@@ -38,6 +39,29 @@ public class BookmarkDescriptionTests
     private Mock<IBookmark> _firstBookmark = null!;
     private Mock<IBookmark> _secondBookmark = null!;
 
+
+    [SetUp]
+    public void SetUp()
+    {
+        _publicationLocalId = Guid.NewGuid();
+        _currentPosition = new EpubPosition();
+        _startPosition = new EpubPosition();
+        _endPosition = new EpubPosition();
+        _publication = new Mock<IPublication>();
+        _firstBookmark = new Mock<IBookmark>();
+        _secondBookmark = new Mock<IBookmark>();
+        _chapters = new List<ChapterBookmark>();
+        _ebookChapterService = new Mock<IEbookChapterService>();
+        _publicationReadRepository = new Mock<IReadRepository<IPublication>>();
+        _publicationReadRepository.Setup(x => x.GetById(_publicationLocalId)).Returns(_publication.Object.Some());
+        _fakeRealmConfig = new FakeRealmConfig();
+        _realmFactory = RealmFactory.Create(_fakeRealmConfig);
+        _container = new DryIocAdapter();
+        IoCContainer.ConfigureContainer(_container);
+        _container.RegisterConstant(_realmFactory);
+        _container.RegisterConstant(_publicationReadRepository.Object);
+        _container.RegisterConstant(_ebookChapterService.Object);
+    }
 
     [TearDown]
     public void TearDown()

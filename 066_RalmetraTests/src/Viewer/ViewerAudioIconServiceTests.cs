@@ -23,6 +23,14 @@ public class ViewerAudioIconServiceTests
 	private Realm _realm;
 	private FakeRealmConfig _fakeRealmConfig;
 
+	[SetUp]
+	public void SetUp()
+	{
+		_fakeRealmConfig = new FakeRealmConfig();
+		_realm = Realm.GetInstance(_fakeRealmConfig.RealmConfiguration);
+		_realmFactory = new Mock<IRealmFactory>();
+	}
+
 	/// <summary>
 	/// The realm is disposed before the fake config that backs it.
 	/// </summary>

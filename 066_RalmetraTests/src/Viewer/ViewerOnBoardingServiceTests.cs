@@ -28,7 +28,7 @@ namespace Ralmetra.Tests.Viewer
         {
             // The observable helpers get the immediate schedule provider before any service is
             // built, so scheduled work uses it from the first call.
-            IObservableExtensions.Init(_schedule, true);
+            _schedule.Init(true);
 
             _onBoardingService = new Mock<IOnBoardingService>(MockBehavior.Default)
                 .SetupAllProperties();

@@ -1,10 +1,12 @@
 using System;
 using System.Threading.Tasks;
+using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Publications.Stats;
 using Ralmetra.Mobile.Db.Settings;
+using Ralmetra.Mobile.Domain.Extensions;
 using Ralmetra.Mobile.IoC.DryIoc;
 using Ralmetra.Mobile.Tests.Utils;
 using Ralmetra.Viewer;
@@ -57,6 +59,8 @@ public class ViewerReadingSessionManagerTests
 
         // The Realm opened here comes from the fake config and lives for one test.
         _realm = _realmFactory.GetInstance();
+        // The session's start time is read from the domain's clock, the app's real one here.
+        DateTimeOffsetProvider.Setup(() => DateTimeOffsetService.Instance);
     }
 
     [TearDown]
@@ -71,6 +75,17 @@ public class ViewerReadingSessionManagerTests
     {
         _readRepository.Setup(rr => rr.GetById(ebook.LocalId)).Returns(Option.Some(ebook));
     }
+
+    private static IEbook CreateEbook() => PublicationMockFactory.CreateEbookMock().Object;
+
+    private void SetupSettingsRepository() => _settingsRepository.SetupAllProperties();
+
+    /// <summary>
+    /// The tracker lets progress be reported, so only the manager's own rules decide.
+    /// </summary>
+    private void SetupBookProgressTracker() => _viewerBookProgressTracker
+        .Setup(x => x.CheckProgress(It.IsAny<int>(), It.IsAny<int>(), It.IsAny<int>(), It.IsAny<TimeSpan>()))
+        .Returns(true);
     
     /// <summary>
     /// The realm factory and progress tracker are passed directly. The repositories reach the
@@ -107,7 +122,7 @@ public class ViewerReadingSessionManagerTests
         IViewerReadingSessionManager viewerReadingSessionManager = ReadingSessionManagerFactory(Guid.NewGuid());
         
         //Assert
-        Assert.IsFalse(await viewerReadingSessionManager.UpdateWordCount(0, 1, TimeSpan.Zero, suppressPopup: true));
+        Assert.IsFalse(await viewerReadingSessionManager.UpdateWordCount(0, 1, TimeSpan.Zero, rawValues: true));
         Assert.AreEqual(0, viewerReadingSessionManager.CurrentSessionWordsRead);
     }
 
@@ -126,7 +141,7 @@ public class ViewerReadingSessionManagerTests
         viewerReadingSessionManager.EnteredChapter(0, 5);
 
         //Assert
-        Assert.IsFalse(await viewerReadingSessionManager.UpdateWordCount(0, 4, TimeSpan.Zero, suppressPopup: true));
+        Assert.IsFalse(await viewerReadingSessionManager.UpdateWordCount(0, 4, TimeSpan.Zero, rawValues: true));
         Assert.AreEqual(0, viewerReadingSessionManager.CurrentSessionWordsRead);
     }
 
@@ -151,7 +166,7 @@ public class ViewerReadingSessionManagerTests
         viewerReadingSessionManager.EnteredChapter(0, 5);
 
         //Assert
-        Assert.IsFalse(await viewerReadingSessionManager.UpdateWordCount(0, 4, readingTime, suppressPopup: true));
+        Assert.IsFalse(await viewerReadingSessionManager.UpdateWordCount(0, 4, readingTime, rawValues: true));
         // Words and time are recorded even though the call returned false. The 5 comes from
         // EnteredChapter(0, 5), not from the 4 passed to UpdateWordCount.
         Assert.AreEqual(5, viewerReadingSessionManager.CurrentSessionWordsRead);
@@ -177,7 +192,7 @@ public class ViewerReadingSessionManagerTests
         viewerReadingSessionManager.EnteredChapter(0, 5);
 
         //Assert
-        Assert.IsTrue(await viewerReadingSessionManager.UpdateWordCount(0, 4, readingTime, suppressPopup: true));
+        Assert.IsTrue(await viewerReadingSessionManager.UpdateWordCount(0, 4, readingTime, rawValues: true));
         Assert.AreEqual(readingTime, viewerReadingSessionManager.CurrentSessionTimeSpent);
         // The word count is again the chapter's 5, matching the too-short case. Only the return
         // value differs.

@@ -19,7 +19,7 @@ public class ViewerStateServiceTests
     [SetUp]
     public void SetUp()
     {
-        Sch.Init(_schedule);
+        System.Reactive.Linq.ObservableExtensions.Init(_schedule);
     }
 
     [Test]

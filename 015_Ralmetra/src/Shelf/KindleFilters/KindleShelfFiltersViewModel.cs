@@ -27,11 +27,10 @@ public class KindleShelfFiltersViewModel : IKindleShelfFiltersViewModel
     {
         if (container == null) throw new ArgumentNullException(nameof(container));
 
-        var settingsWriter = container.Resolve<ISettingsWriter>();
-        NewFilter = new KindleShelfFilterModel(KindleShelfFilterKind.New, settingsWriter);
-        RemovedFromDeviceFilter = new KindleShelfFilterModel(KindleShelfFilterKind.RemovedFromDevice, settingsWriter);
-        LoadedOnDeviceFilter = new KindleShelfFilterModel(KindleShelfFilterKind.LoadedOnDevice, settingsWriter);
-        InPreparingFilter = new KindleShelfFilterModel(KindleShelfFilterKind.InPreparing, settingsWriter);
+        NewFilter = container.Resolve<IKindleShelfFilterModel, KindleShelfFilterKind>(KindleShelfFilterKind.New);
+        RemovedFromDeviceFilter = container.Resolve<IKindleShelfFilterModel, KindleShelfFilterKind>(KindleShelfFilterKind.RemovedFromDevice);
+        LoadedOnDeviceFilter = container.Resolve<IKindleShelfFilterModel, KindleShelfFilterKind>(KindleShelfFilterKind.LoadedOnDevice);
+        InPreparingFilter = container.Resolve<IKindleShelfFilterModel, KindleShelfFilterKind>(KindleShelfFilterKind.InPreparing);
         CloseCommand = new DelegateCommand(UiEvents.KindleShelfFilterCloseRequested.Publish);
 
         var realmFactory = container.Resolve<IRealmFactory>();

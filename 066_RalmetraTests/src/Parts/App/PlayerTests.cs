@@ -144,6 +144,8 @@ public partial class PlayerTests
         var realms = new Mock<IRealmFactory>();
         realms.Setup(r => r.GetInstance()).Returns(realm);
         realms.Setup(r => r.WithRealm(It.IsAny<Action<Realm>>())).Callback<Action<Realm>>(action => action(realm));
+        realms.Setup(r => r.WithRealm(It.IsAny<Func<Realm, Option<SwitchToReaderResult, string>>>()))
+            .Returns<Func<Realm, Option<SwitchToReaderResult, string>>>(action => action(realm));
         realms.Setup(r => r.GetRealmRepository<ISettingsRepository>(It.IsAny<Realm>())).Returns(settings);
         realms.Setup(r => r.GetRealmRepository<IPublicationRepository>(It.IsAny<Realm>())).Returns(publications.Object);
         realms.Setup(r => r.GetRealmRepository<IBookmarkRepository>(It.IsAny<Realm>())).Returns(bookmarks.Object);

@@ -2,6 +2,7 @@ using System;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.Tests.Utils;
 using Moq;
 using NUnit.Framework;
 using Optional.Unsafe;
@@ -18,6 +19,13 @@ public class FilterChipModelTests
 {
     private Mock<ISettingsWriter> _settingsWriter = null!;
     private Mock<IAccountSettings> _accountSettings = null!;
+
+    [SetUp]
+    public void SetUp()
+    {
+        _accountSettings = new Mock<IAccountSettings>();
+        _settingsWriter = _accountSettings.Writer();
+    }
 
     [Test]
     public void Creation_ThrowsANE_SettingWriterIsNull()

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Reactive.Linq;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.DataAccess;
@@ -58,6 +58,23 @@ public class ShelfFiltersViewModelTests
                 _ => _onlyDownloadedFilterModel.Object
             };
         });
+    }
+
+    [SetUp]
+    public void SetUp()
+    {
+        _schedule.Init(isEnabled: true);
+        _fakeRealmConfig = new FakeRealmConfig();
+        _realm = Realm.GetInstance(_fakeRealmConfig.RealmConfiguration);
+        _accountSettings = new Mock<IAccountSettings>();
+        _settingsRepository = new Mock<ISettingsRepository>();
+        _realmFactory = _realm.FactoryWithSettings(_settingsRepository, _accountSettings);
+        _readFilterModel = new Mock<IShelfFilterModel>();
+        _unreadFilterModel = new Mock<IShelfFilterModel>();
+        _onlyDownloadedFilterModel = new Mock<IShelfFilterModel>();
+        _container = new DryIocAdapter();
+        ConfigureContainer();
+        _container.RegisterConstant(_accountSettings.Writer().Object);
     }
 
     [TearDown]

@@ -4,6 +4,7 @@ using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Shelf.KindleFilters;
+using Ralmetra.Mobile.Tests.Utils;
 using Moq;
 using NUnit.Framework;
 
@@ -14,6 +15,13 @@ public class KindleShelfFilterModelTests
 {
     private Mock<ISettingsWriter> _settingsWriter;
     private Mock<IAccountSettings> _accountSettings;
+
+    [SetUp]
+    public void SetUp()
+    {
+        _accountSettings = new Mock<IAccountSettings>();
+        _settingsWriter = _accountSettings.Writer();
+    }
     
     [Test]
     public void Ctor_WhenGivenSettingsWriterIsNull_ThrowsArgumentNullException()

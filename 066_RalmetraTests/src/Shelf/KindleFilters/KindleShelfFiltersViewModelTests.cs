@@ -2,7 +2,7 @@ using System.Reactive.Linq;
 
 using Ralmetra.Core.TestUtils;
 using Ralmetra.Core.Utils.Client;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Settings;
@@ -67,6 +67,22 @@ public class KindleShelfFiltersViewModelTests
         });
     }
 
+    [SetUp]
+    public void SetUp()
+    {
+        _schedule.Init(isEnabled: true);
+        _fakeRealmConfig = new FakeRealmConfig();
+        _realm = Realm.GetInstance(_fakeRealmConfig.RealmConfiguration);
+        _accountSettings = new Mock<IAccountSettings>();
+        _settingsRepository = new Mock<ISettingsRepository>();
+        _realmFactory = _realm.FactoryWithSettings(_settingsRepository, _accountSettings);
+        _newFilter = new Mock<IKindleShelfFilterModel>();
+        _removedFromDeviceFilter = new Mock<IKindleShelfFilterModel>();
+        _loadedOnDeviceFilter = new Mock<IKindleShelfFilterModel>();
+        _inPreparingFilter = new Mock<IKindleShelfFilterModel>();
+        ConfigureContainer();
+    }
+
     [TearDown]
     public void TearDown()
     {
@@ -126,11 +142,11 @@ public class KindleShelfFiltersViewModelTests
     /// false), so at least one of the two stays on. With both active, both stay editable.
     /// LoadedOnDevice and InPreparing are always editable.
     /// </summary>
-    [TestCase(KindleShelfFilterKind.New | KindleShelfFilterKind.RemovedFromDevice | KindleShelfFilterKind.LoadedOnDevice | KindleShelfFilterKind.InPreparing, newCanBeChanged: true, removedFromDeviceCanBeChanged: true)]
-    [TestCase(KindleShelfFilterKind.New | KindleShelfFilterKind.RemovedFromDevice | KindleShelfFilterKind.LoadedOnDevice, newCanBeChanged: true, removedFromDeviceCanBeChanged: true)]
-    [TestCase(KindleShelfFilterKind.New | KindleShelfFilterKind.RemovedFromDevice, newCanBeChanged: true, removedFromDeviceCanBeChanged: true)]
-    [TestCase(KindleShelfFilterKind.New,                       newCanBeChanged: false, removedFromDeviceCanBeChanged: true)]
-    [TestCase(KindleShelfFilterKind.RemovedFromDevice,         newCanBeChanged: true,  removedFromDeviceCanBeChanged: false)]
+    [TestCase(KindleShelfFilterKind.New | KindleShelfFilterKind.RemovedFromDevice | KindleShelfFilterKind.LoadedOnDevice | KindleShelfFilterKind.InPreparing, true, true)]
+    [TestCase(KindleShelfFilterKind.New | KindleShelfFilterKind.RemovedFromDevice | KindleShelfFilterKind.LoadedOnDevice, true, true)]
+    [TestCase(KindleShelfFilterKind.New | KindleShelfFilterKind.RemovedFromDevice, true, true)]
+    [TestCase(KindleShelfFilterKind.New,                       false, true)]
+    [TestCase(KindleShelfFilterKind.RemovedFromDevice,         true,  false)]
     public void Ctor_SetsFiltersCanBeChangedInitialValues
     (
         KindleShelfFilterKind kind,

@@ -83,7 +83,7 @@ public class SynchrobookModelTests
     {
         //Arrange
         (Mock<IEbook> ebook, Mock<IAudiobook> audiobook) =
-            PublicationMockFactory.CreateSynchrobookMocks(PresentationMode.Audiobook, false, false);
+            PublicationMockFactory.CreateSynchrobookMocks(PresentationMode.Audio, false, false);
         // Progress goes on the audiobook, the chosen format, while the model wraps the ebook mock.
         audiobook.SetupGet(x => x.DownloadProgress).Returns(50);
         PrepareForSut(ebook);
@@ -101,7 +101,7 @@ public class SynchrobookModelTests
     {
         //Arrange
         Mock<IAudiobook> publication = PublicationMockFactory
-            .CreateSynchrobookMocks(PresentationMode.Audiobook, false, false).AudiobookMock;
+            .CreateSynchrobookMocks(PresentationMode.Audio, false, false).AudiobookMock;
         publication.SetupGet(x => x.DownloadProgress).Returns(50);
         PrepareForSut(publication);
         Ralmetra.Shelf.Publication.SynchrobookModel sut = CreateSut(publication);
@@ -154,7 +154,7 @@ public class SynchrobookModelTests
     {
         //Arrange
         (Mock<IEbook> ebook, Mock<IAudiobook> audiobook) =
-            PublicationMockFactory.CreateSynchrobookMocks(PresentationMode.Audiobook, false, false);
+            PublicationMockFactory.CreateSynchrobookMocks(PresentationMode.Audio, false, false);
         // Progress lives only on the chosen audiobook format, not on the ebook the model wraps.
         audiobook.SetupGet(x => x.DownloadProgress).Returns(50);
         PrepareForSut(ebook);
@@ -172,7 +172,7 @@ public class SynchrobookModelTests
     {
         //Arrange
         Mock<IAudiobook> publication = PublicationMockFactory
-            .CreateSynchrobookMocks(PresentationMode.Audiobook, false, false).AudiobookMock;
+            .CreateSynchrobookMocks(PresentationMode.Audio, false, false).AudiobookMock;
         publication.SetupGet(x => x.DownloadProgress).Returns(50);
         PrepareForSut(publication);
         Ralmetra.Shelf.Publication.SynchrobookModel sut = CreateSut(publication);
@@ -234,7 +234,7 @@ public class SynchrobookModelTests
     {
         //Arrange
         (Mock<IEbook> ebook, Mock<IAudiobook> audiobook) =
-            PublicationMockFactory.CreateSynchrobookMocks(PresentationMode.Audiobook, false, false);
+            PublicationMockFactory.CreateSynchrobookMocks(PresentationMode.Audio, false, false);
         
         Guid expectedLocalId = Guid.NewGuid();
         // Only the audiobook's id, the chosen format, is in the removing set; the model wraps the
@@ -256,7 +256,7 @@ public class SynchrobookModelTests
     {
         //Arrange
         Mock<IAudiobook> publication = PublicationMockFactory
-            .CreateSynchrobookMocks(PresentationMode.Audiobook, false, false).AudiobookMock;
+            .CreateSynchrobookMocks(PresentationMode.Audio, false, false).AudiobookMock;
         // Same ordering rule as the ebook case: the LocalId setup after PrepareForSut overrides
         // its default value.
         PrepareForSut(publication);
@@ -289,11 +289,9 @@ public class SynchrobookModelTests
 
     private static Ralmetra.Shelf.Publication.SynchrobookModel CreateSut<T>(Mock<T> publication) where T : class, IPublication
     {
-        // Every argument besides the publication is default(T) from It.IsAny: the default
-        // DownloadableModelState, (false, false, false) and false. The state the tests assert
-        // therefore comes from the handler being called, not from the constructor.
-        var sut = new Ralmetra.Shelf.Publication.SynchrobookModel(publication.Object, It.IsAny<DownloadableModelState>(),
-            It.IsAny<(bool, bool, bool)>(), It.IsAny<bool>());
+        // The state the tests assert comes from the handler being called, not from the
+        // constructor.
+        var sut = new Ralmetra.Shelf.Publication.SynchrobookModel(publication.Object, Mock.Of<Ralmetra.Publication.ICoverService>());
         return sut;
     }
 }

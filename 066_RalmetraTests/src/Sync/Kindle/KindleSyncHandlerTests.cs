@@ -30,6 +30,15 @@ public class KindleSyncHandlerTests
         _container.RegisterType<IKindleSyncRequestController>(() => _kindleSyncRequestController.Object);
     }
 
+    [SetUp]
+    public void SetUp()
+    {
+        _scheduleProvider.Init(isEnabled: true);
+        _kindleSyncRequestController = new Mock<IKindleSyncRequestController>();
+        _container = new DryIocAdapter();
+        ConfigureContainer();
+    }
+
     [Test]
     public void Ctor_WhenGivenContainerIsNull_ThrowsArgumentNullException()
     {
