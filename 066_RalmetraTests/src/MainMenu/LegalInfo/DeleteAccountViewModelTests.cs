@@ -20,6 +20,15 @@ public class DeleteAccountViewModelTests
     Mock<IAppConfig> _appConfig;
     Mock<IAppNavigationService> _navigationService;
 
+    [SetUp]
+    public void SetUp()
+    {
+        _ralmetraDialogService = new Mock<IRalmetraDialogService>();
+        _appConfig = new Mock<IAppConfig>();
+        _settingsReader = new Mock<ISettingsReader>();
+        _settingsReader.Setup(x => x.GetSettings(It.IsAny<Func<IAppConfig, bool>>())).Returns<Func<IAppConfig, bool>>(ReadAppConfig);
+    }
+
     /// <summary>
     /// Each case pairs the expected CanDeleteAccount with the sign-in flag. Only a user signed in
     /// with Ralmetra may delete the account.
@@ -57,7 +66,7 @@ public class DeleteAccountViewModelTests
     public void ConfirmPasswordDialogsIsShown_DeleteAccountCommand_Executed()
     {
         // Arrange
-        _ralmetraDialogService.Setup(x => x.ShowConfirmPasswordDialog()).Returns(Observable.Return(PasswordActionResult.Close));
+        _ralmetraDialogService.Setup(x => x.ShowConfirmPasswordDialog()).Returns(Observable.Return(PasswordActionResult.Cancel));
    
         // Act
         CreateSut().DeleteAccountCommand.Execute(null);
