@@ -11,6 +11,8 @@ using Ralmetra.Push;
 using Newtonsoft.Json;
 using Optional;
 using System;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 
 
 namespace Ralmetra.Droid {
@@ -22,12 +24,15 @@ namespace Ralmetra.Droid {
         // Push payloads are expected as JSON text under this data key.
         private const string JsonKey = "json";
         private Option<IPushService> _pushService;
+        private System.Threading.Tasks.Task _appInit;
 
         // The container has to be set up before resolving, because the service can start without
-        // the app's normal startup. If resolving fails, the error is reported and _pushService
-        // stays empty, so later messages and tokens are dropped.
+        // the app's normal startup; the app is initialized (its database, the push properties) as
+        // the other services do, and each message waits for that. If resolving fails, the error is
+        // reported and _pushService stays empty, so later messages and tokens are dropped.
         public override void OnCreate() {
             Native.DroidContainerIniter.InitContainer();
+            _appInit = IoCContainer.Instance.Resolve<Mobile.Platform.IAppIniter>().Init().RunInTask().ToTask();
             try {
                 _pushService = IoCContainer.Instance.Resolve<IPushService>().Some();
             } catch (Exception e) {
@@ -41,6 +46,7 @@ namespace Ralmetra.Droid {
         // logged and tracked; it is never rethrown.
         public override void OnMessageReceived(RemoteMessage msg) {
             this.LogDebug($"{nameof(OnMessageReceived)} started");
+            _appInit.Wait();
             var messageData = msg.Data.SomeNotNull();
             var jsonData = messageData.Filter(data => data.ContainsKey(JsonKey));
             var json = jsonData.Map(data => data[JsonKey]);

@@ -4,6 +4,7 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Reactive.Threading.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -78,12 +79,16 @@ namespace Ralmetra.Droid.Background
         public override void OnCreate()
         {
             base.OnCreate();
+            DroidContainerIniter.InitContainer();
             IoCContainer.Instance.SomeNotNull().MatchSome(_ =>
             {
                 Init();
 
+                // The queue is handled once the app is initialized: a scheduled sync starts the
+                // process without its UI, as it starts the other services.
+                var appInitialized = IoCContainer.Instance.Resolve<IAppIniter>().Init().RunInTask().ToTask();
                 _itemAddedToSyncQueueStream.ObserveOnTask()
-                    .Subscribe(async _ => await HandleSyncQueue());
+                    .Subscribe(async _ => { await appInitialized; await HandleSyncQueue(); });
                 _isInitialized = true;
             });
         }

@@ -3,7 +3,7 @@ using System.Text;
 
 namespace Ralmetra.Tests.Parts.Books
 {
-    /// <summary>Writes a small EPUB 2 (three chapters, an NCX table of contents, optionally a cover image) into memory.</summary>
+    /// <summary>Writes a small EPUB 2 (three chapters, an NCX table of contents, optionally a cover image; its title "Test Book" unless given) into memory.</summary>
     internal static class TestEpub
     {
         public static readonly string[] ChapterTexts =
@@ -17,7 +17,7 @@ namespace Ralmetra.Tests.Parts.Books
             "<?xml version=\"1.0\" encoding=\"utf-8\"?><html xmlns=\"http://www.w3.org/1999/xhtml\"><head><title>c" + i +
             "</title></head><body><p>" + ChapterTexts[i] + "</p></body></html>";
 
-        public static MemoryStream Create(byte[] cover = null)
+        public static MemoryStream Create(byte[] cover = null, string title = "Test Book")
         {
             var ms = new MemoryStream();
             using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
@@ -40,7 +40,7 @@ namespace Ralmetra.Tests.Parts.Books
                     Add(zip, $"OEBPS/c{i}.xhtml", Chapter(i));
                 }
                 Add(zip, "OEBPS/content.opf", "<?xml version=\"1.0\"?><package xmlns=\"http://www.idpf.org/2007/opf\" version=\"2.0\" unique-identifier=\"id\">" +
-                    "<metadata xmlns:dc=\"http://purl.org/dc/elements/1.1/\" xmlns:opf=\"http://www.idpf.org/2007/opf\"><dc:title>Test Book</dc:title>" +
+                    $"<metadata xmlns:dc=\"http://purl.org/dc/elements/1.1/\" xmlns:opf=\"http://www.idpf.org/2007/opf\"><dc:title>{title}</dc:title>" +
                     "<dc:creator opf:role=\"aut\">Ann Author</dc:creator><dc:language>en</dc:language><dc:identifier id=\"id\">urn:test:1</dc:identifier></metadata>" +
                     $"<manifest>{manifest}</manifest><spine toc=\"ncx\">{spine}</spine></package>");
                 Add(zip, "OEBPS/toc.ncx", $"<?xml version=\"1.0\"?><ncx xmlns=\"http://www.daisy.org/z3986/2005/ncx/\" version=\"2005-1\"><navMap>{nav}</navMap></ncx>");
