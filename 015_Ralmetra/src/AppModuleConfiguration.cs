@@ -167,6 +167,7 @@ namespace Ralmetra
             container.RegisterType<ILegalInfoViewModel>(() => new LegalInfoViewModel(container));
             container.RegisterType<IDeleteAccountViewModel>(() => new DeleteAccountViewModel(container.Resolve<IRalmetraDialogService>(), container.Resolve<ISettingsReader>()));
             container.RegisterType<Page>(() => new PasswordActionDialogView(new PasswordActionDialogViewModel()), Constants.Views.PasswordActionDialogView);
+            container.RegisterType<IPasswordActionDialogModel>(() => new WrongPasswordDialogModel(container));
             SingleEventHandler.Register<Mobile.Db.Events.AccountSettingsEvents.ThemeModeChanged>(() => new ThemeModeChangedHandler());
             container.RegisterType<IAppLegalInfoViewModel>(() => new AppLegalInfoViewModel(container));
             container.RegisterType<Page>(() => new AppLegalInfoView(container.Resolve<IAppLegalInfoViewModel>()), Constants.Views.AppLegalInfoView);

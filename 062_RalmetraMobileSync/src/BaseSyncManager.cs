@@ -171,6 +171,11 @@ public abstract class BaseSyncManager : IBaseSyncManager
                         SynchronizeEvents.UnauthorizedAccessError.Publish();
                         throw;
                     }
+                    catch (ProtocolException ex) when (ex.IsWrongPasswordError())
+                    {
+                        SynchronizeEvents.WrongPasswordError.Publish();
+                        throw;
+                    }
                     catch (Exception ex) when(ex.HasSslHandshakeInnerException())
                     {
                         SynchronizeEvents.SslHandshakeError.Publish();

@@ -21,6 +21,8 @@ using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Kindle.Events;
 using Ralmetra.Mobile.Sync.Download.Publication;
 using Ralmetra.Core.Utils.Client;
+using Ralmetra.Dialogs.Password;
+using Ralmetra.Mobile.Localization;
 using Ralmetra.Tests.Parts.Books;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -66,6 +68,29 @@ public partial class AndroidHostTests
 
             Assert.IsTrue(WaitFor(() => _host.Runtime.Services.Any(s => s is Ralmetra.Droid.Download.DownloadService)), "DownloadService is not started");
             Assert.IsTrue(WaitFor(() => Realms().GetById<Ralmetra.Mobile.Db.Publications.Models.IPublication, bool>(id, p => p.IsDownloaded).ValueOr(false)), "the book file is not downloaded");
+        }
+        finally
+        {
+            SignOut();
+        }
+    }
+
+    [Test, Order(17)]
+    public void ASyncRefusedForThePasswordChangedOnTheServer_AsksForTheNewOne_AndSyncsWithIt()
+    {
+        AddServerBook("password.epub");
+        var remoteId = _server.Library.Books.Single(b => b.File == "password.epub").Id;
+        SignIn(storedPassword: "old-secret");
+        try
+        {
+            _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PasswordActionDialogView), "the password dialog is not shown");
+
+            Do(() => Control(i => i.Type != null).Type("secret"));
+            Do(() => Control(i => i.Text == $"[{StringResources.Update}]").Tap());
+
+            Assert.IsTrue(WaitFor(() => Realms().UseRepository<IPublicationRepository, bool>(r => r.GetAllPublications().Any(p => p.RemoteId == remoteId))),
+                "the sync with the new password brought no book");
         }
         finally
         {
@@ -142,12 +167,13 @@ public partial class AndroidHostTests
     private RemoteCertificateValidationCallback _appsCertificateCheck;
 
     /// <summary>
-    /// The account is activated on the server and stored as the app's signed-in user. The server's TLS
+    /// The account is activated on the server and stored as the app's signed-in user, with the password
+    /// given (another than the server's stands for one changed on the server since). The server's TLS
     /// certificate is among the user's trusted roots, but .NET on Linux reads that store once per
     /// process, before this process's server put it there: the app's own check is given what the
     /// store says now.
     /// </summary>
-    private void SignIn()
+    private void SignIn(string storedPassword = "secret")
     {
         RuntimeHelpers.RunClassConstructor(typeof(SslCoreWrapper).TypeHandle);
         _appsCertificateCheck = ServicePointManager.ServerCertificateValidationCallback;
@@ -156,7 +182,7 @@ public partial class AndroidHostTests
         var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
         long deviceId = core.ActivateDevice(Encoding.UTF8.GetBytes("jan"), Encoding.UTF8.GetBytes("secret"), Encoding.UTF8.GetBytes("phone")).DeviceId;
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
-            config.SaveSignUpConfig("jan", "secret", deviceId, Domain.Ralmetra, Option.None<string>()));
+            config.SaveSignUpConfig("jan", storedPassword, deviceId, Domain.Ralmetra, Option.None<string>()));
     }
 
     private void SignOut()
