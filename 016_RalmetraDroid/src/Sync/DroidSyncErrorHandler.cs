@@ -63,9 +63,10 @@ namespace Ralmetra.Droid.Sync
             {
                 await base.OnWrongPasswordError();
             }
-            else
+            else if (currentActivity != null)
             {
-                // Any other activity throws.
+                // Any other activity throws; without one (a sync of the process started without
+                // its UI) nothing is shown.
                 throw new ArgumentOutOfRangeException(nameof(Platform.CurrentActivity));
             }
         }
