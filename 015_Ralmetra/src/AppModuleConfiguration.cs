@@ -58,6 +58,7 @@ namespace Ralmetra
             container.RegisterType<IAppStateNotificationService>(() => AppStateNotificationService.Instance);
             container.RegisterType<IAppStateNotificationController>(() => AppStateNotificationService.Instance);
             container.RegisterType<IAppInfoStorage>(() => new AppInfoStorage(container.Resolve<IAppInfoService>()));
+            container.RegisterType<Theme.IAppThemeProvider>(() => new Theme.AppThemeProvider());
             container.RegisterType<IWelcomeViewModel>(() => new WelcomeViewModel(container));
             container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
             container.RegisterType(() => new MainViewModel(container));

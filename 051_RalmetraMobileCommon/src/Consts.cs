@@ -66,6 +66,12 @@ namespace Ralmetra.Mobile.Common
             /// stands (in Polish 2-4 months take the few form, 5 and more the plural).
             /// </summary>
             public const int MonthPlural = 5;
+
+            /// <summary>
+            /// The text of a count of publications; its plural forms stand under this key with
+            /// "_One", "_Few", "_Many" or "_Other" after it.
+            /// </summary>
+            public const string Publications = "Publications";
         }
     }
 }

@@ -13,9 +13,9 @@ namespace Ralmetra.Controls
 	/// Seek bar where dragging farther vertically from the touch point scales horizontal movement
 	/// by a factor from SpeedFactors, for finer control.
 	/// </summary>
-	public class CustomSpeedSeekBar : SeekBar
+	public class CustomSpeedSeekBar : global::Android.Widget.SeekBar
 	{
-		SeekBar.IOnSeekBarChangeListener _listener;
+		global::Android.Widget.SeekBar.IOnSeekBarChangeListener _listener;
 		bool _isDragging;
 		float _initialY;
 		int _scaledTouchSlop;
@@ -138,7 +138,7 @@ namespace Ralmetra.Controls
 			}
 		}
 
-		public override void SetOnSeekBarChangeListener(SeekBar.IOnSeekBarChangeListener l)
+		public override void SetOnSeekBarChangeListener(global::Android.Widget.SeekBar.IOnSeekBarChangeListener l)
 		{
 			_listener = l;
 			base.SetOnSeekBarChangeListener(l);

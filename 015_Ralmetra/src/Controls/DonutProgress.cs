@@ -5,7 +5,8 @@ namespace Ralmetra.Controls;
 
 /// <summary>
 /// A ring showing progress: the unfinished ring, and over it the finished arc from
-/// StartingDegree (0 = three o'clock, -90 = twelve o'clock) clockwise, Progress of MaxProgress.
+/// StartingDegree (0 = three o'clock, -90 = twelve o'clock) clockwise, Progress of MaxProgress;
+/// Text is written in its middle in TextColor at TextSize.
 /// </summary>
 public class DonutProgress : GraphicsView, IDrawable
 {
@@ -16,6 +17,9 @@ public class DonutProgress : GraphicsView, IDrawable
     public static readonly BindableProperty UnfinishedStrokeColorProperty = Redrawing(nameof(UnfinishedStrokeColor), typeof(Color), Colors.LightGray);
     public static readonly BindableProperty FinishedStrokeWidthProperty = Redrawing(nameof(FinishedStrokeWidth), typeof(double), 4d);
     public static readonly BindableProperty UnfinishedStrokeWidthProperty = Redrawing(nameof(UnfinishedStrokeWidth), typeof(double), 4d);
+    public static readonly BindableProperty TextProperty = Redrawing(nameof(Text), typeof(string), null);
+    public static readonly BindableProperty TextColorProperty = Redrawing(nameof(TextColor), typeof(Color), Colors.Black);
+    public static readonly BindableProperty TextSizeProperty = Redrawing(nameof(TextSize), typeof(double), 14d);
 
     public DonutProgress()
     {
@@ -29,6 +33,9 @@ public class DonutProgress : GraphicsView, IDrawable
     public Color UnfinishedStrokeColor { get => (Color)GetValue(UnfinishedStrokeColorProperty); set => SetValue(UnfinishedStrokeColorProperty, value); }
     public double FinishedStrokeWidth { get => (double)GetValue(FinishedStrokeWidthProperty); set => SetValue(FinishedStrokeWidthProperty, value); }
     public double UnfinishedStrokeWidth { get => (double)GetValue(UnfinishedStrokeWidthProperty); set => SetValue(UnfinishedStrokeWidthProperty, value); }
+    public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+    public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
+    public double TextSize { get => (double)GetValue(TextSizeProperty); set => SetValue(TextSizeProperty, value); }
 
     /// <summary>The finished part, 0 to 1; nothing is finished while MaxProgress is not above 0.</summary>
     public double Fraction => MaxProgress > 0 ? Math.Clamp(Progress / MaxProgress, 0, 1) : 0;
@@ -40,6 +47,13 @@ public class DonutProgress : GraphicsView, IDrawable
         canvas.StrokeColor = UnfinishedStrokeColor;
         canvas.StrokeSize = (float)UnfinishedStrokeWidth;
         canvas.DrawEllipse(ring);
+        if (!string.IsNullOrEmpty(Text) && TextSize > 0)
+        {
+            canvas.FontColor = TextColor;
+            canvas.FontSize = (float)TextSize;
+            canvas.DrawString(Text, ring, HorizontalAlignment.Center, VerticalAlignment.Center);
+        }
+
         if (Fraction <= 0)
         {
             return;

@@ -6,6 +6,7 @@ namespace Ralmetra.Controls;
 /// <summary>
 /// The fast list laid out as a grid: as many columns of at least MinItemWidth as the width holds,
 /// rows RowHeight high, with separators between cells when ShowSeparator; a tap runs TappedCommand.
+/// With AutoLayout a cell keeps the width its layout gives it instead of MinItemWidth.
 /// </summary>
 public class FastGridView : FastListView, IFastGridView
 {
@@ -20,6 +21,15 @@ public class FastGridView : FastListView, IFastGridView
 
     public static readonly BindableProperty ShowSeparatorProperty =
         BindableProperty.Create(nameof(ShowSeparator), typeof(bool), typeof(FastGridView), false);
+
+    public static readonly BindableProperty AutoLayoutProperty =
+        BindableProperty.Create(nameof(AutoLayout), typeof(bool), typeof(FastGridView), false);
+
+    public bool AutoLayout
+    {
+        get => (bool)GetValue(AutoLayoutProperty);
+        set => SetValue(AutoLayoutProperty, value);
+    }
 
     public double MinItemWidth
     {

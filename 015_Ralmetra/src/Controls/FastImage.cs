@@ -6,7 +6,8 @@ namespace Ralmetra.Controls;
 /// <summary>
 /// An image that the platform loads through its image cache at ImageWidthRequest x
 /// ImageHeightRequest (device units; 0 = the view's size), cropped to a circle when IsCircleCrop,
-/// over the drawable BackgroundResource while loading.
+/// over the drawable BackgroundResource while loading. While the image loads it shows Placeholder,
+/// and Error where it cannot be loaded.
 /// </summary>
 public class FastImage : Image
 {
@@ -21,6 +22,24 @@ public class FastImage : Image
 
     public static readonly BindableProperty BackgroundResourceProperty =
         BindableProperty.Create(nameof(BackgroundResource), typeof(string), typeof(FastImage), null);
+
+    public static readonly BindableProperty PlaceholderProperty =
+        BindableProperty.Create(nameof(Placeholder), typeof(ImageSource), typeof(FastImage), null);
+
+    public static readonly BindableProperty ErrorProperty =
+        BindableProperty.Create(nameof(Error), typeof(ImageSource), typeof(FastImage), null);
+
+    public ImageSource Placeholder
+    {
+        get => (ImageSource)GetValue(PlaceholderProperty);
+        set => SetValue(PlaceholderProperty, value);
+    }
+
+    public ImageSource Error
+    {
+        get => (ImageSource)GetValue(ErrorProperty);
+        set => SetValue(ErrorProperty, value);
+    }
 
     /// <summary>Space kept free around the picture inside the element (the platform handler insets it).</summary>
     public static readonly BindableProperty PaddingProperty =

@@ -10,7 +10,8 @@ namespace Ralmetra.Controls;
 /// <summary>
 /// A list the platform shows in a recycler view inside a pull-to-refresh layout: pulling runs
 /// RefreshCommand with IsRefreshing set until the command's owner resets it; the list is padded by
-/// Padding and coloured from Theme.
+/// Padding and coloured from Theme. With ShowOnlyEmptyTemplate it shows only its empty row: the
+/// picture, EmptyViewText and a button titled EmptyViewActionText that runs EmptyViewCommand.
 /// </summary>
 public class FastListView : View, IFastListView
 {
@@ -38,6 +39,42 @@ public class FastListView : View, IFastListView
 
     public static readonly BindableProperty ChildrenAnimatorControllerProperty =
         BindableProperty.Create(nameof(ChildrenAnimatorController), typeof(IChildrenAnimatorController), typeof(FastListView), null);
+
+    public static readonly BindableProperty ShowOnlyEmptyTemplateProperty =
+        BindableProperty.Create(nameof(ShowOnlyEmptyTemplate), typeof(bool), typeof(FastListView), false);
+
+    public static readonly BindableProperty EmptyViewTextProperty =
+        BindableProperty.Create(nameof(EmptyViewText), typeof(string), typeof(FastListView), null);
+
+    public static readonly BindableProperty EmptyViewActionTextProperty =
+        BindableProperty.Create(nameof(EmptyViewActionText), typeof(string), typeof(FastListView), null);
+
+    public static readonly BindableProperty EmptyViewCommandProperty =
+        BindableProperty.Create(nameof(EmptyViewCommand), typeof(ICommand), typeof(FastListView), null);
+
+    public bool ShowOnlyEmptyTemplate
+    {
+        get => (bool)GetValue(ShowOnlyEmptyTemplateProperty);
+        set => SetValue(ShowOnlyEmptyTemplateProperty, value);
+    }
+
+    public string EmptyViewText
+    {
+        get => (string)GetValue(EmptyViewTextProperty);
+        set => SetValue(EmptyViewTextProperty, value);
+    }
+
+    public string EmptyViewActionText
+    {
+        get => (string)GetValue(EmptyViewActionTextProperty);
+        set => SetValue(EmptyViewActionTextProperty, value);
+    }
+
+    public ICommand EmptyViewCommand
+    {
+        get => (ICommand)GetValue(EmptyViewCommandProperty);
+        set => SetValue(EmptyViewCommandProperty, value);
+    }
 
     public IEnumerable ItemsSource
     {

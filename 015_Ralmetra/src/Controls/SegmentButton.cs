@@ -3,14 +3,15 @@ using Microsoft.Maui.Controls;
 namespace Ralmetra.Controls;
 
 /// <summary>
-/// A button with rounded corners (Radius, in device units) whose text is shown in capitals unless
-/// UseAllCaps is off; the platform handler draws its background.
+/// A button with rounded corners (Radius, in device units: Left, Top, Right and Bottom are the
+/// top-left, top-right, bottom-right and bottom-left corners) whose text is shown in capitals
+/// unless UseAllCaps is off; the platform handler draws its background.
 /// </summary>
 public class SegmentButton : Button
 {
     public static readonly BindableProperty RadiusProperty =
-        BindableProperty.Create(nameof(Radius), typeof(double), typeof(SegmentButton), 0d,
-            propertyChanged: (b, _, v) => ((SegmentButton)b).CornerRadius = (int)(double)v);
+        BindableProperty.Create(nameof(Radius), typeof(Microsoft.Maui.Thickness), typeof(SegmentButton), default(Microsoft.Maui.Thickness),
+            propertyChanged: (b, _, v) => ((SegmentButton)b).CornerRadius = (int)((Microsoft.Maui.Thickness)v).Left);
 
     public static readonly BindableProperty UseAllCapsProperty =
         BindableProperty.Create(nameof(UseAllCaps), typeof(bool), typeof(SegmentButton), true,
@@ -21,9 +22,9 @@ public class SegmentButton : Button
         TextTransform = Microsoft.Maui.TextTransform.Uppercase;
     }
 
-    public double Radius
+    public Microsoft.Maui.Thickness Radius
     {
-        get => (double)GetValue(RadiusProperty);
+        get => (Microsoft.Maui.Thickness)GetValue(RadiusProperty);
         set => SetValue(RadiusProperty, value);
     }
 

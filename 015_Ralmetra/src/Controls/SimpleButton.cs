@@ -7,7 +7,8 @@ namespace Ralmetra.Controls;
 /// <summary>
 /// A text button. VisibleText is its text while ShowText is on; with ShowText off it shows no text
 /// (a busy indicator stands over it). DisabledBackgroundColor, when Some, is the background the
-/// platform handler draws while the button is disabled.
+/// platform handler draws while the button is disabled, and DisabledTextColor, when set, the colour
+/// of its text then.
 /// </summary>
 public class SimpleButton : SegmentButton
 {
@@ -21,6 +22,15 @@ public class SimpleButton : SegmentButton
 
     public static readonly BindableProperty DisabledBackgroundColorProperty =
         BindableProperty.Create(nameof(DisabledBackgroundColor), typeof(Option<Color>), typeof(SimpleButton), Option.None<Color>());
+
+    public static readonly BindableProperty DisabledTextColorProperty =
+        BindableProperty.Create(nameof(DisabledTextColor), typeof(Color), typeof(SimpleButton), null);
+
+    public Color DisabledTextColor
+    {
+        get => (Color)GetValue(DisabledTextColorProperty);
+        set => SetValue(DisabledTextColorProperty, value);
+    }
 
     public string VisibleText
     {

@@ -67,6 +67,11 @@ namespace Ralmetra.Theme
         public Color DownloadButtonTintColor => Pick(LightColors.DownloadButtonTintColor, DarkColors.DownloadButtonTintColor);
         public Color RoundedButtonBackground => Pick(LightColors.RoundedButtonBackground, DarkColors.RoundedButtonBackground);
         public Color SeparatorLineColor => Pick(LightColors.SeparatorLineColor, DarkColors.SeparatorLineColor);
+        public Color GridSeparatorColor => SeparatorLineColor;
+        public Color SwipeToRefreshBackgroundColor => PageBackgroundAlternativeColor;
+        public Color NoPublicationImageColor => Pick(LightColors.NoResultsAssetColor, DarkColors.NoResultsAssetColor);
+        public Color TrashIconColor => ImageButtonTintColor;
+        public Color TrashButtonColor => Pick(Constants.Colors.LightTrashButtonColor, DarkColors.PageBackgroundAlternative);
         public Color DialogBackground => Pick(LightColors.DialogBackground, DarkColors.DialogBackground);
         public Color ImageColor => Pick(LightColors.ImageColor, DarkColors.ImageColor);
         public Color RalmetraGreenButtonTextColor => Pick(LightColors.RalmetraGreenButtonTextColor, DarkColors.RalmetraGreenButtonTextColor);

@@ -33,6 +33,16 @@ namespace Ralmetra.Theme
         Color RoundedButtonBackground { get; }
         
         Color SeparatorLineColor { get; }
+
+        /// <summary>
+        /// The lines between the cells of a grid list, the pull-to-refresh circle's background, the
+        /// picture of an empty shelf, and the trash row's icon and button.
+        /// </summary>
+        Color GridSeparatorColor { get; }
+        Color SwipeToRefreshBackgroundColor { get; }
+        Color NoPublicationImageColor { get; }
+        Color TrashIconColor { get; }
+        Color TrashButtonColor { get; }
         
         Color DialogBackground { get; }
         

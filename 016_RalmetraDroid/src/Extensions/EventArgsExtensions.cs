@@ -13,12 +13,12 @@ namespace Ralmetra.Droid.Extensions
     {
         #region Methods
 
-        public static bool HasNewElement<TElement>(this ElementChangedEventArgs<TElement> args) where TElement : Element
+        public static bool HasNewElement<TElement>(this ElementChangedEventArgs<TElement> args) where TElement : class
         {
             return args.HasNonNullPropertyValue(x => x.NewElement);
         }
 
-        public static bool HasOldElement<TElement>(this ElementChangedEventArgs<TElement> args) where TElement : Element
+        public static bool HasOldElement<TElement>(this ElementChangedEventArgs<TElement> args) where TElement : class
         {
             return args.HasNonNullPropertyValue(x => x.OldElement);
         }

@@ -29,4 +29,11 @@ public static class ThicknessExtensions
 
         return droidThickness;
     }
+
+    /// <summary>
+    /// The same for a MAUI thickness (the app's controls give those): dps to pixels, as the Forms
+    /// thickness the older Android views take.
+    /// </summary>
+    public static Thickness ToAndroid(this Microsoft.Maui.Thickness thickness, global::Android.Content.Context context) =>
+        thickness.ToFormsThickness().ToAndroid(context);
 }

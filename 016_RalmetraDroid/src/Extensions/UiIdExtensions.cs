@@ -128,6 +128,8 @@ namespace Ralmetra.Droid.Extensions
                     return 2131230830;
                 case UiId.BookmarkButton:
                     return 2131230804;
+                case UiId.BookmarkNameLabel:
+                    return 2131231065;
                 case UiId.BooksSearchResults:
                     return 2131230815;
                 case UiId.BooksSearchResultsAll:
@@ -240,6 +242,8 @@ namespace Ralmetra.Droid.Extensions
                     return 2131230782;
                 case UiId.DismissButton:
                     return 2131230763;
+                case UiId.DownloadedStateButton:
+                    return 2131231058;
                 case UiId.DownloadsSwitch:
                     return 2131230936;
                 case UiId.EditNoteCardButton:
@@ -268,6 +272,8 @@ namespace Ralmetra.Droid.Extensions
                     return 2131230798;
                 case UiId.EndLibrary:
                     return 2131230734;
+                case UiId.ErrorStateButton:
+                    return 2131231062;
                 case UiId.EventBookIcon:
                     return 2131230923;
                 case UiId.EventClickArea:
@@ -370,6 +376,8 @@ namespace Ralmetra.Droid.Extensions
                     return 2131230978;
                 case UiId.ImageBooks:
                     return 2131230983;
+                case UiId.InDownloadQueueStateButton:
+                    return 2131231060;
                 case UiId.InputArea:
                     return 2131230992;
                 case UiId.InputsContainer:
@@ -394,6 +402,16 @@ namespace Ralmetra.Droid.Extensions
                     return 2131230827;
                 case UiId.ItemSecondEmail:
                     return 2131230943;
+                case UiId.KindleErrorStateButton:
+                    return 2131231057;
+                case UiId.KindleNotSelectedStateButton:
+                    return 2131231055;
+                case UiId.KindlePublicationDownloadStateButton:
+                    return 2131231054;
+                case UiId.KindleSelectedStateButton:
+                    return 2131231056;
+                case UiId.LastReadList:
+                    return 2131231063;
                 case UiId.List:
                     return 2131230942;
                 case UiId.ManageOffline:
@@ -498,6 +516,8 @@ namespace Ralmetra.Droid.Extensions
                     return 2131230925;
                 case UiId.NoInternet:
                     return 2131230739;
+                case UiId.NotDownloadedStateButton:
+                    return 2131231059;
                 case UiId.Note:
                     return 2131230979;
                 case UiId.NoteCompendium:
@@ -512,6 +532,8 @@ namespace Ralmetra.Droid.Extensions
                     return 2131230755;
                 case UiId.NotePublisherInspired:
                     return 2131230762;
+                case UiId.NotFinishedDownloadStateButton:
+                    return 2131231061;
                 case UiId.NotificationsBBarCell:
                     return 2131230766;
                 case UiId.NotificationsNBarCell:
@@ -594,6 +616,8 @@ namespace Ralmetra.Droid.Extensions
                     return 2131230787;
                 case UiId.PaymentsButtonTV:
                     return 2131230791;
+                case UiId.PersonalizedList:
+                    return 2131231064;
                 case UiId.PickerContainer:
                     return 2131230790;
                 case UiId.PickerDescription:
@@ -610,6 +634,10 @@ namespace Ralmetra.Droid.Extensions
                     return 2131230953;
                 case UiId.PlayChapterControlLeftSlideButton:
                     return 2131230847;
+                case UiId.PublicationDownloadStateButton:
+                    return 2131231052;
+                case UiId.ShowPublicationOptionsButton:
+                    return 2131231053;
                 // Any UiId member without a case ends up here, including members added later. The
                 // exception carries the offending value so the missing mapping can be found from
                 // the log.

@@ -45,7 +45,7 @@ namespace Ralmetra.Droid.MauiHandlers
 
             LinearLayoutManager layoutManager = new LinearLayoutManager(Context, LinearLayoutManager.Horizontal, false);
             RecyclerView.SetLayoutManager(layoutManager);
-            RecyclerView.Id = Ralmetra.Controls.Effects.UiId.DashboardLastReadPublicationHorizontalListView.ToAndroid();
+            RecyclerView.Id = Ralmetra.Controls.Effects.UiId.LastReadList.ToAndroid();
 
             return recyclerView;
         }

@@ -47,7 +47,7 @@ namespace Ralmetra.Droid.MauiHandlers
             LinearLayoutManager layoutManager = new LinearLayoutManager(Context, LinearLayoutManager.Horizontal, false);
             RecyclerView.SetLayoutManager(layoutManager);
 
-            RecyclerView.Id = Ralmetra.Controls.Effects.UiId.DashboardPersonalizedPublicationListView.ToAndroid();
+            RecyclerView.Id = Ralmetra.Controls.Effects.UiId.PersonalizedList.ToAndroid();
 
             return recyclerView;
         }

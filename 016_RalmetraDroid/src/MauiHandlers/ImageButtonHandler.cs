@@ -63,13 +63,13 @@ namespace Ralmetra.Droid.MauiHandlers
                 {
                     platformView.DisablingChangesColor = virtualControl.DisablingChangesColor;
                     platformView.IsEnabled = virtualControl.IsEnabled;
-                    platformView.TintColor = virtualControl.TintColor;
+                    platformView.TintColor = virtualControl.TintColor.ToFormsColor();
                     platformView.DisableRippleEffect = virtualControl.DisableRippleEffect;
 
                     // TintColor is reapplied only when non-null, so a null tint keeps whatever the
                     // native control already had.
                     virtualControl.TintColor.SomeNotNull()
-                        .MatchSome(color => platformView.TintColor = color);
+                        .MatchSome(color => platformView.TintColor = color.ToFormsColor());
                 });
 
             // Runs after the state copy above so the drawable and tint use the values just set.
@@ -111,7 +111,7 @@ namespace Ralmetra.Droid.MauiHandlers
             handler.NativeControl()
                 .MatchSome(nativeControl =>
                     imageButton.TintColor.SomeNotNull()
-                        .MatchSome(color => nativeControl.TintColor = color));
+                        .MatchSome(color => nativeControl.TintColor = color.ToFormsColor()));
         }
 
         private static void UpdateIsEnabled(ImageButtonHandler handler, ImageButton imageButton)
@@ -181,14 +181,14 @@ namespace Ralmetra.Droid.MauiHandlers
             // Needs a non-blank image name and a live native view with a context; a zero Handle
             // means the Java peer is gone.
             this.VirtualControl()
-                .Filter(x => !string.IsNullOrWhiteSpace((string)x.ImageSource))
+                .Filter(x => !string.IsNullOrWhiteSpace((x.ImageSource as Microsoft.Maui.Controls.FileImageSource)?.File))
                 .Merge(this.NativeControl().Filter(x => x.Handle != IntPtr.Zero && x.Context != null))
                 .MatchSome(tuple =>
                 {
                     var (virtualControl, nativeControl) = tuple;
                     try
                     {
-                        nativeControl.SetImageDrawable(Microsoft.Maui.Controls.Compatibility.Platform.Android.ResourceManager.GetDrawable(nativeControl.Context, (string)virtualControl.ImageSource));
+                        nativeControl.SetImageDrawable(Microsoft.Maui.Controls.Compatibility.Platform.Android.ResourceManager.GetDrawable(nativeControl.Context, ((Microsoft.Maui.Controls.FileImageSource)virtualControl.ImageSource).File));
                     }
                     catch (ObjectDisposedException e)
                     {

@@ -23,6 +23,7 @@ using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 using Microsoft.Maui.Controls;
 using DroidPlaybackCover = Ralmetra.Droid.Controls.PlaybackCoverLayout;
 using PlaybackCover = Ralmetra.Controls.PlaybackCover;
+using DonutProgress = Com.Github.Lzyzsd.Circleprogress.DonutProgress;
 using Android.Widget;
 using System.IO;
 using Android.App;
@@ -188,8 +189,8 @@ public sealed class PlaybackCoverHandler : ViewHandler<PlaybackCover, DroidPlayb
             .SomeNotNull()
             .MatchSome(roundedButton =>
             {
-                roundedButton.BorderColor = theme.BackgroundColor.SomeNotNull();
-                roundedButton.BackgroundColor = theme.BackgroundColor.SomeNotNull();
+                roundedButton.BorderColor = theme.BackgroundColor.ToFormsColor();
+                roundedButton.BackgroundColor = theme.BackgroundColor.ToFormsColor();
             });
         
         _coverLayout.SleepModeContainer.FindViewById<DonutProgress>(Resource.Id.sleepDonutProgress)

@@ -1,3 +1,4 @@
+using System;
 using Android.Content;
 using Android.Views;
 using Ralmetra.Controls;
@@ -87,7 +88,7 @@ public sealed class RoundedButtonHandler : ViewHandler<RoundedButton, DroidRound
 				.SetImageDrawable(ResourceManager.GetDrawable(nativeControl.Context, (string)mauiControl.IconSource))))
 			.ToFunc()
 			.Some()
-			.Apply(VirtualControl())
+			.Apply(this.VirtualControl())
 			.Apply(_droidRoundedButton);
 	}
 
@@ -123,7 +124,7 @@ public sealed class RoundedButtonHandler : ViewHandler<RoundedButton, DroidRound
 
 	private static void MapBackgroundColor(RoundedButtonHandler handler, RoundedButton view)
 	{
-		handler.PlatformView.BackgroundColor = view.BackgroundColor.SomeNotNull();
+		view.BackgroundColor.SomeNotNull().MatchSome(color => handler.PlatformView.BackgroundColor = color.ToFormsColor());
 	}
 
 	/// <summary>
@@ -142,7 +143,7 @@ public sealed class RoundedButtonHandler : ViewHandler<RoundedButton, DroidRound
 
 	private static void MapBorderColor(RoundedButtonHandler handler, RoundedButton view)
 	{
-		handler.PlatformView.BorderColor = view.BorderColor.SomeNotNull();
+		view.BorderColor.SomeNotNull().MatchSome(color => handler.PlatformView.BorderColor = color.ToFormsColor());
 	}
 
 	private static void MapBorderWidth(RoundedButtonHandler handler, RoundedButton view)

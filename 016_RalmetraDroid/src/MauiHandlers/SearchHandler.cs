@@ -35,6 +35,8 @@ using Timer = System.Timers.Timer;
 
 namespace Ralmetra.Droid.MauiHandlers;
 
+using Search = Ralmetra.Controls.Search;
+
 /// <summary>
 /// Bridges the Search control to an AppCompat SearchView, keeping text in both directions,
 /// re-tinting on theme changes and hiding the keyboard on submit.

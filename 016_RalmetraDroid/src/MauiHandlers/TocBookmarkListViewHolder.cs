@@ -21,8 +21,6 @@ using Ralmetra.Droid.MauiHandlers.Swipe;
 using Ralmetra.Droid.Renderers;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Extensions;
-using Ralmetra.Mobile.Controls.TableOfContents;
-using Ralmetra.Mobile.Domain.Models.PublicationContent;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Theme;
 using Microsoft.Maui;

@@ -237,6 +237,7 @@ namespace Ralmetra.Droid.Native
             container.RegisterType<MainMenu.Settings.IBluetoothPermissionService, DroidBluetoothPermissionService>();
             container.RegisterType<ILogoutWorkflow>(() => SingletonFactory.Instance<LogoutWorkflow>());
             container.RegisterType<IAutofillManager, DroidAutofillManager>();
+            container.RegisterType<Ralmetra.Mobile.Platform.IHapticFeedbackService, DroidHapticFeedbackService>();
         }
         
         /// <summary>

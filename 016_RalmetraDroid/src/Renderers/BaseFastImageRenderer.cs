@@ -13,6 +13,8 @@ using Optional.Unsafe;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using FastImage = Ralmetra.Controls.FastImage;
+using Image = Microsoft.Maui.Controls.Image;
+using VisualElement = Microsoft.Maui.Controls.VisualElement;
 
 namespace Ralmetra.Droid.Renderers
 {
@@ -210,12 +212,12 @@ namespace Ralmetra.Droid.Renderers
             ElementHandle.MatchSome(element =>
             {
                 // No background resource leaves the current background as it is.
-                if (string.IsNullOrEmpty(element.BackgroundResource?.File))
+                if (string.IsNullOrEmpty(element.BackgroundResource))
                 {
                     return;
                 }
 
-                ResourceManager.GetDrawable(Context, element.BackgroundResource.File)
+                ResourceManager.GetDrawable(Context, element.BackgroundResource)
                     .SomeNotNull()
                     .MatchSome(x => { Background = x; });
             });

@@ -4,6 +4,7 @@ using Ralmetra.Core.Utils.Client.Extensions;
 using Optional;
 using Xamarin.Forms.Platform.Android;
 using Android.Widget;
+using SeekBar = Android.Widget.SeekBar;
 
 namespace Ralmetra.Droid.Renderers
 {
@@ -34,7 +35,7 @@ namespace Ralmetra.Droid.Renderers
                 Control.Progress = (int)((value - Element.Minimum) / (Element.Maximum - Element.Minimum) * MsMultiplier);
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Slider> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<Microsoft.Maui.Controls.Slider> e)
         {
             base.OnElementChanged(e);
 

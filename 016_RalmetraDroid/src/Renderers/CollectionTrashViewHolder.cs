@@ -3,6 +3,7 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Ralmetra.Constants;
 using Ralmetra.Controls;
+using Ralmetra.Droid.Extensions;
 using Ralmetra.Droid.Renderers.Effects;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
@@ -46,11 +47,11 @@ namespace Ralmetra.Droid.Renderers
                 TrashLabel = parent.FindViewById<TextView>(Resource.Id.textView_trash);
                 var imageView_trash = parent.FindViewById<DroidTintedFastImage>(Resource.Id.imageView_trash);
                 imageView_trash.IsTintEnabled = true;
-                imageView_trash.TintColor = element.Theme.TrashIconColor;
+                imageView_trash.TintColor = element.Theme.TrashIconColor.ToFormsColor();
 
                 // The rounded-corner effect is attached before the theme background is set, so the
                 // final background color comes from the element's theme.
-                DroidRoundedCornersEffect.Attach(NavigateToTrashButtonContainer, Colors.LightTrashButtonColor,
+                DroidRoundedCornersEffect.Attach(NavigateToTrashButtonContainer, Colors.LightTrashButtonColor.ToFormsColor(),
                     new Thickness(CornerRadius));
                 NavigateToTrashButtonContainer.SetBackgroundColor(element.Theme.TrashButtonColor.ToAndroid());
 

@@ -13,7 +13,6 @@ using Ralmetra.Shelf;
 using Ralmetra.Shelf.Collection;
 using Ralmetra.Theme;
 using Ralmetra.ViewModels;
-using Ralmetra.ViewModels.Shelf;
 using Optional;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -87,7 +86,7 @@ namespace Ralmetra.Droid.Renderers
                 NameTextView.SetTypeface(typefaceManager.MontserratBold, TypefaceStyle.Bold);
                 NameTextView.SetTextColor(AppTheme.Current.PrimaryLabelTextColor.ToAndroid());
 
-                OptionsButton.TintColor = AppTheme.Current.ImageButtonTintColor;
+                OptionsButton.TintColor = AppTheme.Current.ImageButtonTintColor.ToFormsColor();
                 OptionsButton.SetImageResource(Resource.Drawable.ic_ellipses_vertical_rounded_rect);
 
                 parent.TouchableEffect();
@@ -126,7 +125,7 @@ namespace Ralmetra.Droid.Renderers
 
         protected virtual void OnModelShelfPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(IReadShelfModel.Name))
+            if (e.PropertyName == nameof(Mobile.Db.Shelves.IShelf.Name))
             {
                 UpdateShelfName();
             }

@@ -3,7 +3,7 @@ using Android.Content;
 using Ralmetra.Controls;
 using Optional;
 using Xamarin.Forms.Platform.Android;
-using ElementChangedEventArgs = Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Xamarin.Forms.ListView>;
+using ElementChangedEventArgs = Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Microsoft.Maui.Controls.ListView>;
 using Xamarin.Forms.Internals;
 
 namespace Ralmetra.Droid.Renderers

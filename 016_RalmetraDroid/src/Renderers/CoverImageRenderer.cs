@@ -7,7 +7,7 @@ using Ralmetra.Theme;
 using Optional;
 using Optional.Unsafe;
 using ColorExtensions = Xamarin.Forms.Platform.Android.ColorExtensions;
-using ElementChangedEventArgs = Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Xamarin.Forms.Image>;
+using ElementChangedEventArgs = Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Microsoft.Maui.Controls.Image>;
 
 namespace Ralmetra.Droid.Renderers
 {

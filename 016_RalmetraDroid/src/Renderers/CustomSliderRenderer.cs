@@ -11,7 +11,7 @@ using Android.Widget;
 using Ralmetra.Controls;
 using Ralmetra.Droid.Extensions;
 using Optional;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
 using Xamarin.Forms.Platform.Android;
 using AColor = Android.Graphics.Color;
 

@@ -1,10 +1,11 @@
 using System;
 using Android.Content;
 using Ralmetra.Controls;
+using Xamarin.Forms.Platform.Android;
 
 namespace Ralmetra.Droid.Renderers
 {
-    public class DialogButtonRenderer : LabelRenderer
+    public class DialogButtonRenderer : ButtonRenderer
     {
         /// <summary>
         /// In dp, converted to pixels before it is applied.
@@ -16,7 +17,7 @@ namespace Ralmetra.Droid.Renderers
 
         }
 
-        protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Xamarin.Forms.Label> e)
+        protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Microsoft.Maui.Controls.Button> e)
         {
             base.OnElementChanged(e);
 

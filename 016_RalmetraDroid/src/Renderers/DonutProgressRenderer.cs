@@ -35,8 +35,8 @@ namespace Ralmetra.Droid.Renderers
 
             var xfElement = e.NewElement;
             var control = new NativeDonutProgress(Context) {
-                StartingDegree = xfElement.StartingDegree,
-                Progress = xfElement.Progress,
+                StartingDegree = (int)xfElement.StartingDegree,
+                Progress = (float)xfElement.Progress,
                 Text = xfElement.Text,
                 
                 UnfinishedStrokeWidth = (float)Context.DpToPixels(xfElement.UnfinishedStrokeWidth),
@@ -54,7 +54,7 @@ namespace Ralmetra.Droid.Renderers
                 TextSize = (float)Context.DpToPixels(xfElement.TextSize),
                 
                 // The total number of progress in the circle.
-                Max = xfElement.MaxProgress
+                Max = (int)xfElement.MaxProgress
             };
 
             SetNativeControl(control);
@@ -76,7 +76,7 @@ namespace Ralmetra.Droid.Renderers
             
             if (name == DonutProgress.ProgressProperty.PropertyName)
             {
-                Control.Progress = xfElement.Progress;
+                Control.Progress = (float)xfElement.Progress;
             }
             else if (name == DonutProgress.UnfinishedStrokeWidthProperty.PropertyName)
             {
@@ -108,11 +108,11 @@ namespace Ralmetra.Droid.Renderers
             }
             else if (name == DonutProgress.MaxProgressProperty.PropertyName)
             {
-                Control.Max = xfElement.MaxProgress;
+                Control.Max = (int)xfElement.MaxProgress;
             }
             else if (name == DonutProgress.StartingDegreeProperty.PropertyName)
             {
-                Control.StartingDegree = xfElement.StartingDegree;
+                Control.StartingDegree = (int)xfElement.StartingDegree;
             }
         }
         

@@ -195,7 +195,7 @@ namespace Ralmetra.Droid.Renderers
                 }
             };
 
-            SelectButton.BorderColor = SelectButton.BackgroundColor = AppTheme.Current.RoundedButtonBackground;
+            SelectButton.BorderColor = SelectButton.BackgroundColor = AppTheme.Current.RoundedButtonBackground.ToFormsColor();
             var selectedImage = ContextCompat.GetDrawable(Context, Resource.Drawable.ic_thumb_up);
             SelectButton.SetCompoundDrawablesWithIntrinsicBounds(null, selectedImage, null, null);
             SelectButton.Visibility = IsSelected ? ViewStates.Visible : ViewStates.Gone;

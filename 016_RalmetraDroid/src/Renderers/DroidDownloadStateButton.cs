@@ -33,6 +33,7 @@ namespace Ralmetra.Droid.Renderers
         private DroidRoundedButton _publicationDownloadStateButton;
         private bool _isDisposed;
         private Option<IPublicationModel> _publicationModel;
+        private Option<IDownloadableModel> _downloadableModel;
 
         public DroidDownloadStateButton(Context context) : base(context)
         {
@@ -80,6 +81,29 @@ namespace Ralmetra.Droid.Renderers
             }
         }
 
+        /// <summary>
+        /// A downloadable model that is no publication (an audiobook's chapter): shown the same way,
+        /// its own progress on the ring; a click passes it to Command. Assigning None clears it.
+        /// </summary>
+        public Option<IDownloadableModel> DownloadableModel
+        {
+            get => _downloadableModel;
+            set
+            {
+                _downloadableModel = value;
+                value.MatchSome(_ =>
+                {
+                    OnPublicationModelHasErrorChanged();
+                    OnPublicationModelShowDownloadProgressChanged();
+                    OnPublicationModelStateChanged();
+                    OnPublicationDownloadProgressChanged();
+                });
+            }
+        }
+
+        /// <summary>The model shown: the downloadable model when one is set, else the publication.</summary>
+        private Option<IDownloadableModel> ShownModel => _downloadableModel.Else(PublicationModel.Map(model => (IDownloadableModel)model));
+
         protected override void Dispose(bool disposing)
         {
             // The _isDisposed flag makes a second Dispose(true) skip the teardown, so the click
@@ -102,8 +126,8 @@ namespace Ralmetra.Droid.Renderers
             var view = Inflate(Context, Resource.Layout.control_download_state_button, this);
 
             _publicationDownloadStateButton = view.FindViewById<DroidRoundedButton>(Resource.Id.ImageCover_PublicationDownloadState);
-            _publicationDownloadStateButton.BorderColor = AppTheme.Current.DownloadButtonBackgroundColor;
-            _publicationDownloadStateButton.BackgroundColor = AppTheme.Current.DownloadButtonBackgroundColor;
+            _publicationDownloadStateButton.BorderColor = AppTheme.Current.DownloadButtonBackgroundColor.ToFormsColor();
+            _publicationDownloadStateButton.BackgroundColor = AppTheme.Current.DownloadButtonBackgroundColor.ToFormsColor();
             _publicationDownloadStateButton.Click += PublicationDownloadStateButtonClick;
 
             _donutProgress = view.FindViewById<DonutProgress>(Resource.Id.donut_progress);
@@ -115,7 +139,7 @@ namespace Ralmetra.Droid.Renderers
             _donutProgress.TextSize = 0;
             _downloadStateIcon = view.FindViewById<DroidTintedFastImage>(Resource.Id.ImageCover_DownloadStateIcon);
             _downloadStateIcon.IsTintEnabled = true;
-            _downloadStateIcon.TintColor = AppTheme.Current.DownloadButtonIconColor;
+            _downloadStateIcon.TintColor = AppTheme.Current.DownloadButtonIconColor.ToFormsColor();
         }
 
         /// <summary>
@@ -136,7 +160,7 @@ namespace Ralmetra.Droid.Renderers
         /// </summary>
         private void PublicationDownloadStateButtonClick(object sender, System.EventArgs e)
         {
-            PublicationModel.MatchSome(model => Command?.Execute(model));
+            ShownModel.MatchSome(model => Command?.Execute(model));
         }
 
         /// <summary>
@@ -167,17 +191,17 @@ namespace Ralmetra.Droid.Renderers
         {
             // The error state turns both the ring and the icon red. Clearing it restores the theme
             // colors.
-            PublicationModel.MatchSome(model =>
+            ShownModel.MatchSome(model =>
             {
                 if (model.HasError)
                 {
                     _donutProgress.FinishedStrokeColor = Colors.RalmetraRed.ToAndroid();
-                    _downloadStateIcon.TintColor = Colors.RalmetraRed;
+                    _downloadStateIcon.TintColor = Colors.RalmetraRed.ToFormsColor();
                 }
                 else
                 {
                     _donutProgress.FinishedStrokeColor = AppTheme.Current.DownloadButtonFinishedStrokeColor.ToAndroid();
-                    _downloadStateIcon.TintColor = AppTheme.Current.DownloadButtonTintColor;
+                    _downloadStateIcon.TintColor = AppTheme.Current.DownloadButtonTintColor.ToFormsColor();
                 }
             });
         }
@@ -187,7 +211,7 @@ namespace Ralmetra.Droid.Renderers
         /// </summary>
         private void OnPublicationModelShowDownloadProgressChanged()
         {
-            _donutProgress.Visibility = PublicationModel
+            _donutProgress.Visibility = ShownModel
                 .Map(x => x.ShowDownloadProgress).ValueOrDefault()
                     ? ViewStates.Visible
                     : ViewStates.Gone;
@@ -195,58 +219,66 @@ namespace Ralmetra.Droid.Renderers
 
         private void OnPublicationModelStateChanged()
         {
-            PublicationModel.MatchSome(model =>
+            ShownModel.MatchSome(model =>
             {
-                // Every state also sets the view Id to a matching UI id. Downloaded and Pending
-                // show no icon. A state value outside these cases throws.
+                // Every state also sets the view Id to a matching UI id. Downloaded and a download in
+                // progress show no icon. A state value outside these cases throws.
                 switch (model.State)
                 {
                     case DownloadableModelState.Downloaded:
+                    case DownloadableModelState.Done:
                     {
-                        Id = UiId.DownloadableModelStateDownloaded.ToAndroid();
+                        Id = UiId.DownloadedStateButton.ToAndroid();
                         _downloadStateIcon.SetImageDrawable(null);
                         break;
                     }
-                    case DownloadableModelState.Pending:
+                    case DownloadableModelState.Progress:
                     {
-                        Id = UiId.DownloadableModelStateDownloading.ToAndroid();
+                        Id = UiId.InDownloadQueueStateButton.ToAndroid();
                         _downloadStateIcon.SetImageDrawable(null);
                         break;
                     }
-                    case DownloadableModelState.Paused:
+                    case DownloadableModelState.NotFinishedDownload:
                     {
-                        Id = UiId.DownloadableModelStatePaused.ToAndroid();
+                        Id = UiId.NotFinishedDownloadStateButton.ToAndroid();
                         _downloadStateIcon.SetImageResource(Resource.Drawable.ic_indicator_pause);
                         break;
                     }
-                    case DownloadableModelState.Queued:
+                    case DownloadableModelState.InDownloadQueue:
+                    case DownloadableModelState.AddedToDownloadQueue:
                     {
-                        Id = UiId.DownloadableModelStateQueued.ToAndroid();
+                        Id = UiId.InDownloadQueueStateButton.ToAndroid();
                         _downloadStateIcon.SetImageResource(Resource.Drawable.ic_indicator_queued);
                         break;
                     }
                     case DownloadableModelState.NotDownloaded:
+                    case DownloadableModelState.NotPresent:
                     {
-                        Id = UiId.DownloadableModelStateNotDownloaded.ToAndroid();
+                        Id = UiId.NotDownloadedStateButton.ToAndroid();
                         _downloadStateIcon.SetImageResource(Resource.Drawable.ic_indicator_download);
                         break;
                     }
-                    case DownloadableModelState.Failed:
+                    case DownloadableModelState.Error:
                     {
-                        Id = UiId.DownloadableModelStateFailed.ToAndroid();
+                        Id = UiId.ErrorStateButton.ToAndroid();
                         _downloadStateIcon.SetImageResource(Resource.Drawable.ic_indicator_download);
-                        break;
-                    }
-                    case DownloadableModelState.Unknown:
-                    {
-                        Id = UiId.DownloadableModelStateUnknown.ToAndroid();
-                        _downloadStateIcon.SetImageResource(Resource.Drawable.ic_thumb_up);
                         break;
                     }
                     default:
                         throw new System.NotSupportedException(System.FormattableString.Invariant($"{model.State} is not supported"));
                 }
             });
+        }
+
+        internal void DownloadableModelPropertyChanged(PropertyChangedEventArgs e) => PublicationModelPropertyChanged(this, e);
+
+        /// <summary>A change of the chapter behind a downloadable model: its download progress moves the ring.</summary>
+        internal void AudioChapterPropertyChanged(PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(Mobile.Db.Audio.Models.IAudioChapter.DownloadProgress))
+            {
+                OnPublicationDownloadProgressChanged();
+            }
         }
 
         internal void PublicationPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -266,8 +298,8 @@ namespace Ralmetra.Droid.Renderers
         {
             try
             {
-                _donutProgress.Progress = PublicationModel
-                    .Map(x => x.Publication.DownloadProgress)
+                _donutProgress.Progress = ShownModel
+                    .Map(x => x.DownloadProgress)
                     .ValueOrFailure();
             }
             catch (System.ObjectDisposedException e)

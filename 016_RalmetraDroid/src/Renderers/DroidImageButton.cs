@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Ralmetra.Droid.Extensions;
 using Color = Xamarin.Forms.Color;
+using Optional;
 
 namespace Ralmetra.Droid.Renderers
 {
@@ -34,6 +35,7 @@ namespace Ralmetra.Droid.Renderers
         private bool _disablingChangesColor = true;
         private bool _isEnabled = true;
         private Color _tintColor = Color.Default;
+        private bool _disableRippleEffect;
 
         public DroidImageButton(Context context) : base(context)
         {
@@ -90,6 +92,33 @@ namespace Ralmetra.Droid.Renderers
             }
         }
 
+        /// <summary>
+        /// When set, a tap shows no ripple: the button has no background.
+        /// </summary>
+        public bool DisableRippleEffect
+        {
+            get => _disableRippleEffect;
+            set
+            {
+                _disableRippleEffect = value;
+                if (value)
+                {
+                    Background = null;
+                }
+                else
+                {
+                    SetBackgroundResource(Resource.Drawable.rounded_button);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The size asked for, in dp; where none (or none above 0) is asked for, the side is 48 dp.
+        /// </summary>
+        public Option<double> WidthRequest { get; set; }
+
+        public Option<double> HeightRequest { get; set; }
+
         public Color TintColor
         {
             get => _tintColor;
@@ -123,13 +152,14 @@ namespace Ralmetra.Droid.Renderers
         }
 
         /// <summary>
-        /// The base measure is skipped on purpose. The size is always 48x48 dp whatever the parent
-        /// requests.
+        /// The base measure is skipped on purpose. The size is the requested one, else 48x48 dp,
+        /// whatever the parent requests.
         /// </summary>
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            var imageButtonSize = Context.DpToPixels(DroidImageButtonSize);
-            SetMeasuredDimension(imageButtonSize, imageButtonSize);
+            var imageButtonWidth = Context.DpToPixels(WidthRequest.Filter(width => width > 0).ValueOr(DroidImageButtonSize));
+            var imageButtonHeight = Context.DpToPixels(HeightRequest.Filter(height => height > 0).ValueOr(DroidImageButtonSize));
+            SetMeasuredDimension(imageButtonWidth, imageButtonHeight);
         }
 
         /// <summary>

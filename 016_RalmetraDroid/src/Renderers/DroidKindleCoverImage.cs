@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Runtime;
 using Android.Util;
-using Ralmetra.Controls.ImageSource;
 using Ralmetra.Kindle.Common.Data;
 using Optional;
 

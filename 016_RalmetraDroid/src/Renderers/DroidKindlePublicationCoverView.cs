@@ -98,7 +98,7 @@ namespace Ralmetra.Droid.Renderers
                 .ValueOrFailure();
             // Replaces the id from the layout; the button later changes its own id again per
             // state.
-            _stateButton.Id = UiId.KindleStateButton.ToAndroid();
+            _stateButton.Id = UiId.KindlePublicationDownloadStateButton.ToAndroid();
         }
 
         protected override void Dispose(bool disposing)

@@ -108,13 +108,13 @@ namespace Ralmetra.Droid.Renderers
         private static void InitStateIcon(DroidTintedFastImage stateIcon)
         {
             stateIcon.IsTintEnabled = true;
-            stateIcon.TintColor = AppTheme.Current.DownloadButtonIconColor;
+            stateIcon.TintColor = AppTheme.Current.DownloadButtonIconColor.ToFormsColor();
         }
 
         private void InitStateButton(DroidRoundedButton stateButton)
         {
-            stateButton.BorderColor = AppTheme.Current.DownloadButtonBackgroundColor;
-            stateButton.BackgroundColor = AppTheme.Current.DownloadButtonBackgroundColor;
+            stateButton.BorderColor = AppTheme.Current.DownloadButtonBackgroundColor.ToFormsColor();
+            stateButton.BackgroundColor = AppTheme.Current.DownloadButtonBackgroundColor.ToFormsColor();
 
             // The click subscription goes into _subscriptions, so Dispose detaches the handler
             // from the button.
@@ -186,19 +186,20 @@ namespace Ralmetra.Droid.Renderers
                 if (model.HasError)
                 {
                     _progress.FinishedStrokeColor = Colors.RalmetraRed.ToAndroid();
-                    _stateIcon.TintColor = Colors.RalmetraRed;
+                    _stateIcon.TintColor = Colors.RalmetraRed.ToFormsColor();
                 }
                 else
                 {
                     _progress.FinishedStrokeColor = AppTheme.Current.DownloadButtonFinishedStrokeColor.ToAndroid();
-                    _stateIcon.TintColor = AppTheme.Current.DownloadButtonTintColor;
+                    _stateIcon.TintColor = AppTheme.Current.DownloadButtonTintColor.ToFormsColor();
                 }
             });
         }
 
         /// <summary>
-        /// Each state sets a distinct view id, so the current state can be found by id; the Read
-        /// state clears the icon.
+        /// Each state sets a distinct view id, so the current state can be found by id: a publication
+        /// not selected shows the send icon, a selected one the download icon, one that failed the
+        /// send icon again (in the error colour).
         /// </summary>
         private void OnPublicationModelStateChanged()
         {
@@ -206,17 +207,17 @@ namespace Ralmetra.Droid.Renderers
             {
                 switch (model.State)
                 {
-                    case KindlePublicationModelState.BuyToRead:
-                        Id = UiId.KindleStateButtonBuy.ToAndroid();
+                    case KindlePublicationModelState.NotSelected:
+                        Id = UiId.KindleNotSelectedStateButton.ToAndroid();
                         _stateIcon.SetImageResource(Resource.Drawable.ic_action_upload);
                         break;
-                    case KindlePublicationModelState.Read:
-                        Id = UiId.KindleStateButtonRead.ToAndroid();
-                        _stateIcon.SetImageDrawable(null);
-                        break;
-                    case KindlePublicationModelState.Download:
-                        Id = UiId.KindleStateButtonDownload.ToAndroid();
+                    case KindlePublicationModelState.Selected:
+                        Id = UiId.KindleSelectedStateButton.ToAndroid();
                         _stateIcon.SetImageResource(Resource.Drawable.ic_download);
+                        break;
+                    case KindlePublicationModelState.Error:
+                        Id = UiId.KindleErrorStateButton.ToAndroid();
+                        _stateIcon.SetImageResource(Resource.Drawable.ic_action_upload);
                         break;
                     default:
                         // Any state added to the enum later throws here until it gets a case.

@@ -164,10 +164,10 @@ namespace Ralmetra.Droid.Renderers
             _downloadStateButton = _containerView.FindViewById<DroidDownloadStateButton>(Resource.Id.downloadStateButton);
             // Ids are replaced with shared UI ids so the buttons can be found by those ids instead
             // of by the layout resource ids.
-            _downloadStateButton.Id = UiId.DownloadStateButton.ToAndroid();
+            _downloadStateButton.Id = UiId.PublicationDownloadStateButton.ToAndroid();
 
             var showOptionsButton = _containerView.FindViewById(Resource.Id.btn_show_options);
-            showOptionsButton.Id = UiId.CoverOptionsButton.ToAndroid();
+            showOptionsButton.Id = UiId.ShowPublicationOptionsButton.ToAndroid();
             showOptionsButton.Click += ShowOptionsButtonClick;
             _showOptionsButton = showOptionsButton.Some();
         }

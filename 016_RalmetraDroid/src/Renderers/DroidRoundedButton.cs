@@ -6,6 +6,8 @@ namespace Ralmetra.Droid.Renderers
     using Android.Util;
     using Android.Widget;
     using Optional;
+    using Ralmetra.Droid.Extensions;
+    using Microsoft.Maui.Platform;
 
     /// <summary>
     /// Button with a rounded background whose border shows the selected state.
@@ -14,6 +16,8 @@ namespace Ralmetra.Droid.Renderers
     {
         private Option<RoundedButtonImpl> _roundedButtonImpl;
         private bool _isSelected;
+        private int _borderWidth = 5;
+        private Option<Microsoft.Maui.Graphics.Color> _shadowMauiColor;
         private Xamarin.Forms.Color _backgroundColor = Xamarin.Forms.Color.White;
         private Xamarin.Forms.Color _borderColor = Xamarin.Forms.Color.White;
 
@@ -78,6 +82,45 @@ namespace Ralmetra.Droid.Renderers
             }
         }
 
+        /// <summary>
+        /// The border's width in pixels.
+        /// </summary>
+        public int BorderWidth
+        {
+            get => _borderWidth;
+            set
+            {
+                _borderWidth = value;
+                UpdateBackground();
+            }
+        }
+
+        /// <summary>
+        /// The shadow under the button's title, in this colour; with none the title has no shadow.
+        /// </summary>
+        public Option<Microsoft.Maui.Graphics.Color> ShadowMauiColor
+        {
+            get => _shadowMauiColor;
+            set
+            {
+                _shadowMauiColor = value;
+                value.Match(
+                    color => SetShadowLayer(2, 0, 1, color.ToPlatform()),
+                    () => SetShadowLayer(0, 0, 0, global::Android.Graphics.Color.Transparent));
+            }
+        }
+
+        /// <summary>
+        /// The button's icon, shown before its title (a round button with no title shows only it).
+        /// </summary>
+        public void SetImageDrawable(global::Android.Graphics.Drawables.Drawable drawable) =>
+            SetCompoundDrawablesWithIntrinsicBounds(drawable, null, null, null);
+
+        /// <summary>
+        /// Draws the background again, as its oval follows the button's size.
+        /// </summary>
+        public void UpdateBackground() => _roundedButtonImpl.MatchSome(rbi => rbi.UpdateBackground());
+
         public bool IsSelected
         {
             get => _isSelected;
@@ -87,7 +130,7 @@ namespace Ralmetra.Droid.Renderers
                 // Selection is shown only through the border colour; setting it replaces any
                 // BorderColor given earlier.
                 BorderColor = value
-                    ? Ralmetra.Constants.Colors.RalmetraLightGreen
+                    ? Ralmetra.Constants.Colors.RalmetraLightGreen.ToFormsColor()
                     : Xamarin.Forms.Color.White;
             }
         }
@@ -100,6 +143,7 @@ namespace Ralmetra.Droid.Renderers
             {
                 BackgroundColor = () => BackgroundColor,
                 BorderColor = () => BorderColor,
+                BorderWidth = () => BorderWidth,
             };
             roundedButtonImpl.UpdateBackground();
             _roundedButtonImpl = roundedButtonImpl.Some();

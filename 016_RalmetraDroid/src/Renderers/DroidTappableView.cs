@@ -20,6 +20,12 @@ namespace Ralmetra.Droid.Renderers
 
         public object CommandParameter { get; set; }
 
+        public bool DisableRippleEffect
+        {
+            get => _tappableViewImpl.DisableRippleEffect;
+            set => _tappableViewImpl.DisableRippleEffect = value;
+        }
+
         public bool BorderlessEffect
         {
             get => _tappableViewImpl.BorderlessEffect;

@@ -25,13 +25,13 @@ namespace Ralmetra.Droid.Renderers
 
             // Item animations are turned off.
             RecyclerView.SetItemAnimator(null);
-            RecyclerView.SetPaddingDp(Element.Padding);
+            RecyclerView.SetPaddingDp(Element.Padding.ToFormsThickness());
             RecyclerView.HorizontalScrollBarEnabled = false;
             RecyclerView.VerticalScrollBarEnabled = true;
 
             // The decoration is always created so that theme and column updates can reach it while
             // it is hidden.
-            _itemDecoration = new SeparatorDecoration(Context, SeparatorHeightForDecoration, Element.Padding, Element.Theme.GridSeparatorColor);
+            _itemDecoration = new SeparatorDecoration(Context, SeparatorHeightForDecoration, Element.Padding.ToFormsThickness(), Element.Theme.GridSeparatorColor.ToFormsColor());
 
             if (Element.ShowSeparator)
             {
@@ -87,7 +87,7 @@ namespace Ralmetra.Droid.Renderers
         {
             base.UpdateTheme();
 
-            _itemDecoration.UpdateTheme(Element.Theme.GridSeparatorColor);
+            _itemDecoration.UpdateTheme(Element.Theme.GridSeparatorColor.ToFormsColor());
 
             UpdateSeparator();
         }

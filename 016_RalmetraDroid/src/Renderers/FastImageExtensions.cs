@@ -23,6 +23,16 @@ namespace Ralmetra.Droid.Renderers
             }
         }
 
+        /// <summary>
+        /// The same for a MAUI Aspect (the app's images give those).
+        /// </summary>
+        public static ImageView.ScaleType ToScaleType(this Microsoft.Maui.Aspect aspect) => aspect switch
+        {
+            Microsoft.Maui.Aspect.Fill => Aspect.Fill.ToScaleType(),
+            Microsoft.Maui.Aspect.AspectFill => Aspect.AspectFill.ToScaleType(),
+            _ => Aspect.AspectFit.ToScaleType(),
+        };
+
         private static ImageView.ScaleType _sFill;
         private static ImageView.ScaleType _sAspectFill;
         private static ImageView.ScaleType _sAspectFit;

@@ -12,13 +12,12 @@ using Bumptech.Glide.Request;
 using Bumptech.Glide.Request.Target;
 using Java.Util.Concurrent;
 using Ralmetra.Controls;
-using Ralmetra.Controls.Extensions;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Optional;
 using Optional.Unsafe;
-using Xamarin.Forms;
-using Xamarin.Forms.Internals;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Internals;
 using Xamarin.Forms.Platform.Android;
 using IList = Java.Util.IList;
 using Priority = Bumptech.Glide.Priority;
@@ -395,7 +394,7 @@ namespace Ralmetra.Droid.Renderers
         }
 
         public static Option<int> GetResourceDrawable(
-            FileImageSource drawableFileSource)
+            this FileImageSource drawableFileSource)
         {
             var imageFile = drawableFileSource.File;
 

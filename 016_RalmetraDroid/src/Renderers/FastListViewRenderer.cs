@@ -144,7 +144,7 @@ namespace Ralmetra.Droid.Renderers
         /// </summary>
         protected virtual void UpdatePadding()
         {
-            RecyclerView.SetPaddingDp(Element.Padding);
+            RecyclerView.SetPaddingDp(Element.Padding.ToFormsThickness());
         }
 
         protected virtual void UpdateTheme()

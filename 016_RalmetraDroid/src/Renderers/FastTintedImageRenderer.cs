@@ -8,6 +8,7 @@ using Java.Util;
 using Ralmetra.Controls;
 using Optional;
 using Color=Xamarin.Forms.Color;
+using Ralmetra.Droid.Extensions;
 
 namespace Ralmetra.Droid.Renderers
 {
@@ -41,7 +42,7 @@ namespace Ralmetra.Droid.Renderers
         }
 
         /// <inheritdoc cref="OnElementChanged"/>
-        protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Xamarin.Forms.Image> e)
+        protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Microsoft.Maui.Controls.Image> e)
         {
             base.OnElementChanged(e);
 
@@ -103,7 +104,7 @@ namespace Ralmetra.Droid.Renderers
             this.ElementHandle.MatchSome(element =>
             {
                 this._tintedImageImpl.MatchSome(fii => 
-                    fii.UpdateTint(element.IsTintEnabled , element.TintColor));
+                    fii.UpdateTint(element.IsTintEnabled , element.TintColor?.ToFormsColor() ?? Color.Transparent));
             });
         }
     }

@@ -186,7 +186,7 @@ namespace Ralmetra.Droid.Renderers
             var x = (int)context.ToPixels(targetX);
             var y = (int)context.ToPixels(targetY);
             
-            var view = (ScrollView)Element;
+            var view = (Microsoft.Maui.Controls.ScrollView)Element;
             var currentX = _hScrollView.ScrollX;
             var currentY = _hScrollView.ScrollY;
             
@@ -203,10 +203,10 @@ namespace Ralmetra.Droid.Renderers
                 
                 switch (view.Orientation)
                 {
-                    case global::Xamarin.Forms.ScrollOrientation.Vertical:
+                    case Microsoft.Maui.ScrollOrientation.Vertical:
                         ScrollTo(distanceX, distanceY);
                         break;
-                    case global::Xamarin.Forms.ScrollOrientation.Horizontal:
+                    case Microsoft.Maui.ScrollOrientation.Horizontal:
                         _hScrollView.ScrollTo(distanceX, distanceY);
                         break;
                     default:

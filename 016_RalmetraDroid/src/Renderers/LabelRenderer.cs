@@ -4,7 +4,7 @@ using Android.Content;
 using Android.Util;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using XLabel = Xamarin.Forms.Label;
+using XLabel = Microsoft.Maui.Controls.Label;
 using XLabelRenderer = Xamarin.Forms.Platform.Android.LabelRenderer;
 
 namespace Ralmetra.Droid.Renderers
@@ -20,7 +20,7 @@ namespace Ralmetra.Droid.Renderers
         /// </summary>
         private static readonly List<string> PropertyNameTriggers = new List<string>
         {
-            XLabel.FontProperty.PropertyName,
+            XLabel.FontSizeProperty.PropertyName,
             XLabel.FormattedTextProperty.PropertyName,
             XLabel.TextProperty.PropertyName,
             XLabel.TextColorProperty.PropertyName
@@ -48,7 +48,7 @@ namespace Ralmetra.Droid.Renderers
             
             // ToScaledPixel's value is then applied as dip, not sp, so the system font scale is
             // not applied again.
-            float textSize = Element.Font.ToScaledPixel();
+            float textSize = ((Microsoft.Maui.ITextStyle)Element).Font.ToScaledPixel();
             
             Control.SetTextSize(ComplexUnitType.Dip, textSize);
         }

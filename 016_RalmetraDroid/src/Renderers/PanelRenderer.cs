@@ -2,7 +2,7 @@ using System.ComponentModel;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Ralmetra.Controls;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.FastRenderers;
 

@@ -10,7 +10,6 @@ using Ralmetra.Controls;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Droid.Controls;
 using Ralmetra.Droid.Extensions;
-using Ralmetra.Droid.Utils;
 using Ralmetra.Theme;
 using Ralmetra.Utils;
 using Optional;
@@ -18,9 +17,10 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Threading.Tasks;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
 using Xamarin.Forms.Platform.Android;
 using ResourceView = Ralmetra.Resource.Id;
+using DonutProgress = Com.Github.Lzyzsd.Circleprogress.DonutProgress;
 
 namespace Ralmetra.Droid.Renderers
     {
@@ -46,7 +46,7 @@ namespace Ralmetra.Droid.Renderers
             if (sourceDrawable != 0)
                 {
                 requestBuilder = request.AsBitmap()
-                                        .Load((Java.Lang.Object) sourceDrawable)
+                                        .Load(sourceDrawable)
                                         .SetPriority(Priority.Immediate);
                 }
             else
@@ -137,14 +137,14 @@ namespace Ralmetra.Droid.Renderers
             {
             _coverLayout.SleepModeContainer.SetBackgroundColor(theme.OverlayColor.ToAndroid());
 
-            _coverLayout.SleepModeContainer.FindViewById<DroidRoundedButton>(ResourceView.sleep_mode_pair_button)
+            _coverLayout.SleepModeContainer.FindViewById<DroidRoundedButton>(Resource.Id.cancelSleepModeButton)
                         .SomeNotNull()
                         .MatchSome((DroidRoundedButton roundedButton) => {
-                                       roundedButton.BackgroundColor = theme.BackgroundColor;
-                                       roundedButton.BorderColor = theme.BackgroundColor;
+                                       roundedButton.BackgroundColor = theme.BackgroundColor.ToFormsColor();
+                                       roundedButton.BorderColor = theme.BackgroundColor.ToFormsColor();
                                    });
 
-            _coverLayout.SleepModeContainer.FindViewById<DonutProgress>(ResourceView.sleep_mode_progress_bar)
+            _coverLayout.SleepModeContainer.FindViewById<DonutProgress>(Resource.Id.sleepDonutProgress)
                         .SomeNotNull()
                         .MatchSome((DonutProgress donutProgress) =>
                                    {
@@ -152,11 +152,11 @@ namespace Ralmetra.Droid.Renderers
                                                                                    .ToArgb();
                                    });
 
-            _coverLayout.SleepModeContainer.FindViewById<DroidFastImage>(ResourceView.sleep_mode_clock_image)
+            _coverLayout.SleepModeContainer.FindViewById<DroidFastImage>(Resource.Id.clockView)
                         .SomeNotNull()
                         .MatchSome((DroidFastImage clockImage) => clockImage.SetColorFilter(theme.ImageColor.ToAndroid()));
 
-            _coverLayout.SleepModeContainer.FindViewById<TextView>(ResourceView.time_left_text_view)
+            _coverLayout.SleepModeContainer.FindViewById<TextView>(Resource.Id.sleepWarningText)
                         .SomeNotNull()
                         .MatchSome((TextView textView) => textView.SetTextColor(theme.TextColor.ToAndroid()));
             }
@@ -218,7 +218,7 @@ namespace Ralmetra.Droid.Renderers
 
                     if (drawableId != 0)
                     {
-                        request.Load((Java.Lang.Object) drawableId)
+                        request.Load(drawableId)
                             .SetPriority(Priority.Immediate).Into(_coverLayout.CoverView);
                         return;
                     }

@@ -58,7 +58,7 @@ namespace Ralmetra.Droid.Renderers {
                 AuthorTextView.SetTextColor(AppTheme.Current.SecondaryLabelTextColor.ToAndroid());
                 TitleTextView.SetTypeface(typefaceManager.MontserratBold, TypefaceStyle.Bold);
                 TitleTextView.SetTextColor(AppTheme.Current.PrimaryLabelTextColor.ToAndroid());
-                OptionsButton.TintColor = AppTheme.Current.ImageButtonTintColor;
+                OptionsButton.TintColor = AppTheme.Current.ImageButtonTintColor.ToFormsColor();
                 OptionsButton.SetImageResource(Resource.Drawable.options_button);
 
                 var divider = viewGroup.FindViewById<View>(Resource.Id.divider_bottom);

@@ -11,7 +11,7 @@ using Ralmetra.Controls;
 using Optional;
 using Optional.Unsafe;
 using Rg.Plugins.Popup.Droid.Renderers;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
 using AWindow = Android.Views.Window;
 using Rect = Android.Graphics.Rect;
 using View = Android.Views.View;

@@ -35,7 +35,7 @@ namespace Ralmetra.Droid.Renderers
 
         #region fields
 
-        private Option<(Color, Color, Drawable)> _backgroundDrawable;
+        private Option<(Color, Color, int, Drawable)> _backgroundDrawable;
         private Option<global::Android.Widget.Button> _button;
         private bool _isDisposed;
 
@@ -68,30 +68,45 @@ namespace Ralmetra.Droid.Renderers
             }
         }
 
+        /// <summary>
+        /// The border's width in pixels.
+        /// </summary>
+        public Func<int> BorderWidth
+        {
+            get => _borderWidth;
+            set
+            {
+                this.SetFuncProperty(ref _borderWidth, value);
+            }
+        }
+
         #endregion
 
         private void InitProperties()
         {
             BackgroundColor = () => Color.White;
             BorderColor = () => Color.Black;
+            BorderWidth = () => ContentLayerStrokeWidth;
         }
 
         internal void UpdateBackground()
         {
             var bgColor = BackgroundColor();
             var borderColor = BorderColor();
+            var borderWidth = BorderWidth();
 
-            // The cached drawable is kept only while both colours match; any change builds a new
-            // one.
+            // The cached drawable is kept only while both colours and the border width match; any
+            // change builds a new one.
             _backgroundDrawable = _backgroundDrawable
-                    .Where(x => x.Item1 == bgColor && x.Item2 == borderColor)
+                    .Where(x => x.Item1 == bgColor && x.Item2 == borderColor && x.Item3 == borderWidth)
                     .Or(() => (
                             bgColor,
                             borderColor,
+                            borderWidth,
                             CreateBackgroundWithRippleEffect()));
 
             _backgroundDrawable
-                .Map(x => x.Item3)
+                .Map(x => x.Item4)
                 .MatchSome(drawable =>
                 {
                     _button.MatchSome(v => v.Background = drawable);
@@ -118,7 +133,7 @@ namespace Ralmetra.Droid.Renderers
             contentLayer.SetShape(ShapeType.Oval);
             contentLayer.SetSize(w, h);
             contentLayer.SetColor(BackgroundColor().AddLuminosity(-differenceInLuminosity).ToAndroid());
-            contentLayer.SetStroke(ContentLayerStrokeWidth, BorderColor().ToAndroid());
+            contentLayer.SetStroke(BorderWidth(), BorderColor().ToAndroid());
 
             LayerDrawable layerDrawable = new LayerDrawable(new Drawable[] { shadowLayer, contentLayer });
 
@@ -148,12 +163,13 @@ namespace Ralmetra.Droid.Renderers
 
             _isDisposed = true;
 
-            _backgroundDrawable.MatchSome(x => x.Item3.Dispose());
-            _backgroundDrawable = Option.None<(Color, Color, Drawable)>();
+            _backgroundDrawable.MatchSome(x => x.Item4.Dispose());
+            _backgroundDrawable = Option.None<(Color, Color, int, Drawable)>();
             _button = Option.None<global::Android.Widget.Button>();
         }
 
         private Func<Color> _backgroundColor;
         private Func<Color> _borderColor;
+        private Func<int> _borderWidth;
     }
 }

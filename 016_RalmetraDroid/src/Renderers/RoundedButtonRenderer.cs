@@ -4,8 +4,9 @@ using Ralmetra.Core.Utils.Client.Extensions;
 using Optional;
 using System.ComponentModel;
 using Optional.Linq;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
 using Xamarin.Forms.Platform.Android;
+using Ralmetra.Droid.Extensions;
 using Android.Widget;
 using AndroidX.Core.Content.Res;
 
@@ -23,7 +24,7 @@ namespace Ralmetra.Droid.Renderers
         {
         }
         
-        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Button> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<Microsoft.Maui.Controls.Button> e)
         {
             base.OnElementChanged(e);
 
@@ -31,8 +32,8 @@ namespace Ralmetra.Droid.Renderers
             // without being disposed here.
             _roundedButtonImpl = new RoundedButtonImpl(Control)
             {
-                BackgroundColor = () => Element.BackgroundColor,
-                BorderColor = () => Element.BorderColor
+                BackgroundColor = () => Element.BackgroundColor.ToFormsColor(),
+                BorderColor = () => Element.BorderColor.ToFormsColor()
             }.Some();
 
             // Only RoundedButton elements get the custom background; other buttons keep the
@@ -49,7 +50,7 @@ namespace Ralmetra.Droid.Renderers
 
             // Height is watched because the oval is sized from the button's measured width and
             // height.
-            if (e.PropertyName == Xamarin.Forms.Button.BorderColorProperty.PropertyName
+            if (e.PropertyName == Microsoft.Maui.Controls.Button.BorderColorProperty.PropertyName
                 || e.PropertyName == VisualElement.HeightProperty.PropertyName
                 || e.PropertyName == RoundedButton.ShadowColorProperty.PropertyName)
                 SetBackground();

@@ -21,11 +21,13 @@ using Xamarin.Forms.Platform.Android;
 using OptionExtensions = Optional.OptionExtensions;
 using SearchView = AndroidX.AppCompat.Widget.SearchView;
 using ViewExtensions = Xamarin.Forms.Platform.Android.ViewExtensions;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
 
 
 namespace Ralmetra.Droid.Renderers
 {
+    using Search = Ralmetra.Controls.Search;
+
     /// <summary>
     /// Renders the Forms Search element as an AppCompat SearchView, keeps its query and the
     /// element's Text in sync both ways, retints the inner parts on theme change and hides the
@@ -147,7 +149,7 @@ namespace Ralmetra.Droid.Renderers
                 // change after setup reruns UpdateTheme; DistinctUntilChanged drops repeated
                 // values of the same theme. Assigning to the SerialDisposable disposes the
                 // previous subscription when the element changes again.
-                _themeChangedSubscription.Disposable = EventsHub.EventsStream<OSAppTheme>()
+                _themeChangedSubscription.Disposable = EventsHub.EventsStream<Microsoft.Maui.ApplicationModel.AppTheme>()
                     .StartWith(Application.Current.UserAppTheme)
                     .DistinctUntilChanged()
                     .Skip(1)

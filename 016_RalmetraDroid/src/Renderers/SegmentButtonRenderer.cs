@@ -5,9 +5,9 @@ using Ralmetra.Controls;
 using Ralmetra.Droid.Extensions;
 using AndroidColor = Android.Graphics.Color;
 using Xamarin.Forms.Platform.Android;
-using FormsButton = Xamarin.Forms.Button;
+using FormsButton = Microsoft.Maui.Controls.Button;
 using AndroidColorStateList = Android.Content.Res.ColorStateList;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
 
 
 namespace Ralmetra.Droid.Renderers
@@ -58,7 +58,7 @@ namespace Ralmetra.Droid.Renderers
         private void UpdateBackground(SegmentButton segmentButton)
         {
             // With the default colour the base renderer's background is kept.
-            if (segmentButton.BackgroundColor == Color.Default)
+            if (segmentButton.BackgroundColor == null)
             {
                 return;
             }
@@ -77,7 +77,7 @@ namespace Ralmetra.Droid.Renderers
         private Drawable CreateBackgroundWithRippleEffect(SegmentButton segmentButton)
         {
             var drawable = new RippleDrawable(
-                AndroidColorStateList.ValueOf(segmentButton.BackgroundColor.AddLuminosity(-LuminosityDelta).ToAndroid()),
+                AndroidColorStateList.ValueOf(segmentButton.BackgroundColor.AddLuminosity((float)-LuminosityDelta).ToAndroid()),
                 CreateDrawableWithRoundedCorners(segmentButton, 0d),
                 null);
             return drawable;
@@ -93,7 +93,7 @@ namespace Ralmetra.Droid.Renderers
             // four corners.
             gradientDrawable.SetCornerRadii(new float[] { (float)radius.Left, (float)radius.Left, (float)radius.Top, (float)radius.Top, 
                 (float)radius.Right, (float)radius.Right, (float)radius.Bottom, (float)radius.Bottom });
-            gradientDrawable.SetColor((int)formsColor.AddLuminosity(-differenceInLuminosity).ToAndroid());
+            gradientDrawable.SetColor((int)formsColor.AddLuminosity((float)-differenceInLuminosity).ToAndroid());
 
             var borderColor = segmentButton.BorderColor;
             var gradientFrameDrawable = new GradientDrawable(GradientDrawable.Orientation.TopBottom,

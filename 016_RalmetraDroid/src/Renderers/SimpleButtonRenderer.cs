@@ -17,7 +17,7 @@ namespace Ralmetra.Droid.Renderers
         {
         }
 
-        protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Xamarin.Forms.Button> e)
+        protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Microsoft.Maui.Controls.Button> e)
         {
             base.OnElementChanged(e);
 
@@ -67,9 +67,8 @@ namespace Ralmetra.Droid.Renderers
 
             var button = (SimpleButton)Element;
             var androidColor = Element.BackgroundColor.ToAndroid();
-            // Color.Default means no disabled colour was set; the normal background is then used
-            // while disabled.
-            var disabledColor = button.DisabledBackgroundColor == Xamarin.Forms.Color.Default ? androidColor : button.DisabledBackgroundColor.ToAndroid();
+            // No disabled colour (None) means the normal background is used while disabled.
+            var disabledColor = button.DisabledBackgroundColor.Map(color => color.ToAndroid()).ValueOr(androidColor);
             var enabledColor = Element.IsEnabled ? androidColor : disabledColor;
 
             var backgroundDrawable = new PaintDrawable(enabledColor);
@@ -93,12 +92,12 @@ namespace Ralmetra.Droid.Renderers
             var button = (SimpleButton)Element;
             // Without a disabled text colour the text colour is left to the base renderer in both
             // states.
-            if (button.DisabledTextColor == Xamarin.Forms.Color.Default)
+            if (button.DisabledTextColor == null)
             {
                 return;
             }
 
-            Control.SetTextColor(button.IsEnabled ? ((Xamarin.Forms.Button)button).TextColor.ToAndroid() : button.DisabledTextColor.ToAndroid());
+            Control.SetTextColor(button.IsEnabled ? ((Microsoft.Maui.Controls.Button)button).TextColor.ToAndroid() : button.DisabledTextColor.ToAndroid());
             Control.SetIncludeFontPadding(false);
         }
 

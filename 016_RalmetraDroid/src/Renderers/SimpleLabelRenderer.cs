@@ -1,10 +1,11 @@
 using System.ComponentModel;
+using Android.Content;
 using Android.Widget;
 using Ralmetra.Controls;
 using Ralmetra.Droid.Extensions;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Optional;
-using Xamarin.Forms;
+using Label = Microsoft.Maui.Controls.Label;
 using Xamarin.Forms.Platform.Android;
 
 
@@ -15,6 +16,10 @@ namespace Ralmetra.Droid.Renderers
     /// </summary>
     public class SimpleLabelRenderer : LabelRenderer
     {
+        public SimpleLabelRenderer(Context context) : base(context)
+        {
+        }
+
         protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
         {
             base.OnElementChanged(e);

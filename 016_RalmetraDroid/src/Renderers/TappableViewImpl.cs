@@ -9,6 +9,7 @@ namespace Ralmetra.Droid.Renderers
 	 {
 		  private readonly View _view;
 		  private bool _borderlessEffect;
+		  private bool _disableRippleEffect;
 
 		  public bool BorderlessEffect
 		  {
@@ -16,6 +17,19 @@ namespace Ralmetra.Droid.Renderers
 			   set
 			   {
 					this._borderlessEffect = value;
+					this.UpdateBackground();
+			   }
+		  }
+
+		  /// <summary>
+		  /// When set, a tap shows no ripple: the view has no background.
+		  /// </summary>
+		  public bool DisableRippleEffect
+		  {
+			   get => this._disableRippleEffect;
+			   set
+			   {
+					this._disableRippleEffect = value;
 					this.UpdateBackground();
 			   }
 		  }
@@ -30,7 +44,15 @@ namespace Ralmetra.Droid.Renderers
 		  /// <summary>
 		  /// The same background is used whether or not BorderlessEffect is set.
 		  /// </summary>
-		  private void UpdateBackground() =>
+		  private void UpdateBackground()
+		  {
+				if (this._disableRippleEffect)
+				{
+					 this._view.Background = null;
+					 return;
+				}
+
 				this._view.SetBackgroundResource(Resource.Drawable.rounded_ripple_default);
+		  }
 	 }
 }

@@ -2,9 +2,9 @@ using System.ComponentModel;
 using Android.Content;
 using Android.Graphics;
 using Ralmetra.Controls;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
 using Xamarin.Forms.Platform.Android;
-using Color = Xamarin.Forms.Color;
 
 namespace Ralmetra.Droid.Renderers
 {
@@ -44,7 +44,7 @@ namespace Ralmetra.Droid.Renderers
 				// A plain Image that is not a TintedImage gives null here.
 				var element = Element as TintedImage;
 
-				if (!element.IsTintEnabled || element.TintColor.Equals(Color.Transparent))
+				if (!element.IsTintEnabled || element.TintColor.Equals(Colors.Transparent))
 				{
 					 if (Control.ColorFilter != null)
 					 {

@@ -11,7 +11,13 @@ public static class Accessibility
     public static readonly BindableProperty DescriptionProperty =
         BindableProperty.CreateAttached("Description", typeof(string), typeof(Accessibility), null, propertyChanged: OnDescriptionChanged);
 
+    /// <summary>What a screen reader on Android says when Description is blank.</summary>
+    public static readonly BindableProperty AndroidDescriptionProperty =
+        BindableProperty.CreateAttached("AndroidDescription", typeof(string), typeof(Accessibility), null);
+
     public static string GetDescription(BindableObject view) => (string)view.GetValue(DescriptionProperty);
+    public static string GetAndroidDescription(BindableObject view) => (string)view.GetValue(AndroidDescriptionProperty);
+    public static void SetAndroidDescription(BindableObject view, string value) => view.SetValue(AndroidDescriptionProperty, value);
 
     public static void SetDescription(BindableObject view, string value) => view.SetValue(DescriptionProperty, value);
 

@@ -7,5 +7,6 @@ public enum AutofillContentType
 {
     None,
     Username,
-    Password
+    Password,
+    Other
 }

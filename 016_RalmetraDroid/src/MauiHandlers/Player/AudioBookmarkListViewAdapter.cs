@@ -53,7 +53,7 @@ namespace Ralmetra.Droid.MauiHandlers.Player
             // Requests a new layout and redraw so the row adapts to the new title length.
             viewHolder.TitleView.RequestLayout();
             viewHolder.TitleView.PostInvalidate();
-            viewHolder.TitleView.Id = UiId.AudioBookmarkTitle.ToAndroid();
+            viewHolder.TitleView.Id = UiId.BookmarkNameLabel.ToAndroid();
 
             viewHolder.LocationInPublicationView.SetTextColor(_contentLabelColor);
             viewHolder.LocationInPublicationView.Text = model.LocationInPublication;

@@ -39,7 +39,7 @@ public class AudioChapterListViewAdapter : TocListViewAdapter<AudioChapterListVi
     var model = Items[position];
     // Setting Model on the holder also moves its property-change subscriptions to this item,
     // because recycled holders are bound again and again.
-    viewHolder.Model = Option.SomeNotNull(model);
+    viewHolder.Model = model.SomeNotNull();
 
     viewHolder.MainLayout.SetBackgroundColor(_cellBackgroundColor);
 
@@ -67,9 +67,9 @@ public class AudioChapterListViewAdapter : TocListViewAdapter<AudioChapterListVi
   /// </summary>
   public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
   {
-    return Option
-      .SomeNotNull(LayoutInflater.From(parent.Context))
-      .FlatMap(li => Option.SomeNotNull(li.Inflate(Resource.Layout.droid_audio_chapter_page, parent, false)))
+    return LayoutInflater.From(parent.Context)
+      .SomeNotNull()
+      .FlatMap(li => (li.Inflate(Resource.Layout.droid_audio_chapter_page, parent, false)).SomeNotNull())
       .Match(
         v => new AudioChapterListViewHolder(v, ElementHandle),
         () => throw new InflateException("Unable to create AudioChapterListViewHolder."));

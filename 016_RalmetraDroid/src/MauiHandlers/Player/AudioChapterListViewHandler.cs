@@ -53,8 +53,8 @@ public class AudioChapterListViewHandler : TocListViewHandler<AudioChapterListVi
     // Inflated once with no parent and never shown; it only serves as a measuring template, and it
     // fails hard if inflation or any lookup returns nothing.
     _audioChapterLayout = GetAudioChapterLayout().ValueOrFailure();
-    _titleTextView = Option.SomeNotNull(_audioChapterLayout.FindViewById<TextView>(Resource.Id.titleTextView)).ValueOrFailure();
-    _sizeLabelTextView = Option.SomeNotNull(_audioChapterLayout.FindViewById<TextView>(Resource.Id.sizeLabel)).ValueOrFailure();
+    _titleTextView = (_audioChapterLayout.FindViewById<TextView>(Resource.Id.titleTextView)).SomeNotNull().ValueOrFailure();
+    _sizeLabelTextView = (_audioChapterLayout.FindViewById<TextView>(Resource.Id.sizeLabel)).SomeNotNull().ValueOrFailure();
 
     this.VirtualControl().MatchSome(virtualControl =>
     {
@@ -133,9 +133,9 @@ public class AudioChapterListViewHandler : TocListViewHandler<AudioChapterListVi
   }
 
   private Option<View> GetAudioChapterLayout() =>
-    Option.SomeNotNull(RecyclerView.Context)
-      .FlatMap(context => Option.SomeNotNull(LayoutInflater.FromContext(context)))
-      .FlatMap(layoutInflater => Option.SomeNotNull(layoutInflater.Inflate(Resource.Layout.droid_audio_chapter_page, null)));
+    RecyclerView.Context.SomeNotNull()
+      .FlatMap(context => (LayoutInflater.FromContext(context)).SomeNotNull())
+      .FlatMap(layoutInflater => (layoutInflater.Inflate(Resource.Layout.droid_audio_chapter_page, null)).SomeNotNull());
 
   protected override void DisconnectHandler(RelativeLayout platformView)
   {

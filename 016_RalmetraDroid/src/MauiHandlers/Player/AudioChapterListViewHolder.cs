@@ -73,23 +73,23 @@ public class AudioChapterListViewHolder : TocViewHolderBase<AudioChapterListView
 
     var fontManager = Mobile.IoC.IoCContainer.Instance.Resolve<IDroidTypefaceManager>();
 
-    MainLayout = Option.SomeNotNull(group.FindViewById<FrameLayout>(Resource.Id.mainLayout)).ValueOrFailure();
-    TappableView = Option.SomeNotNull(group.FindViewById<DroidTappableView>(Resource.Id.tappableView)).ValueOrFailure();
+    MainLayout = (group.FindViewById<FrameLayout>(Resource.Id.mainLayout)).SomeNotNull().ValueOrFailure();
+    TappableView = (group.FindViewById<DroidTappableView>(Resource.Id.tappableView)).SomeNotNull().ValueOrFailure();
     // The ripple animation is turned off on e-ink screens.
     TappableView.DisableRippleEffect = Mobile.Common.DeviceSupportChecker.IsSupportedEink;
 
-    CurrentChapterIconView = Option.SomeNotNull(group.FindViewById<ImageView>(Resource.Id.currentChapterIconView)).ValueOrFailure();
+    CurrentChapterIconView = (group.FindViewById<ImageView>(Resource.Id.currentChapterIconView)).SomeNotNull().ValueOrFailure();
 
-    TitleView = Option.SomeNotNull(group.FindViewById<TextView>(Resource.Id.titleTextView)).ValueOrFailure();
+    TitleView = (group.FindViewById<TextView>(Resource.Id.titleTextView)).SomeNotNull().ValueOrFailure();
     TitleView.SetTypeface(fontManager.Roboto, TypefaceStyle.Normal);
 
-    SizeLabelView = Option.SomeNotNull(group.FindViewById<TextView>(Resource.Id.sizeLabel)).ValueOrFailure();
+    SizeLabelView = (group.FindViewById<TextView>(Resource.Id.sizeLabel)).SomeNotNull().ValueOrFailure();
     SizeLabelView.SetTypeface(fontManager.Roboto, TypefaceStyle.Normal);
     SizeLabelView.SetTextColor(LightColors.TocTimeLabel.ToPlatform());
 
-    DownloadStateButton = Option.SomeNotNull(group.FindViewById<DroidDownloadStateButton>(Resource.Id.downloadStateButton)).ValueOrFailure();
+    DownloadStateButton = (group.FindViewById<DroidDownloadStateButton>(Resource.Id.downloadStateButton)).SomeNotNull().ValueOrFailure();
 
-    SeparatorView = Option.SomeNotNull(group.FindViewById<View>(Resource.Id.separatorView)).ValueOrFailure();
+    SeparatorView = (group.FindViewById<View>(Resource.Id.separatorView)).SomeNotNull().ValueOrFailure();
   }
 
   private void OnModelPropertyChanged(PropertyChangedEventArgs e)
@@ -98,13 +98,13 @@ public class AudioChapterListViewHolder : TocViewHolderBase<AudioChapterListView
     {
       case nameof(IAudioChapterModel.FileInfo):
         Model
-          .FlatMap(m => Option.SomeNotNull(m.FileInfo))
+          .FlatMap(m => m.FileInfo.SomeNotNull())
           .MatchSome(fileInfo => SizeLabelView.Text = fileInfo);
         break;
       // IsPlayed is a bool, so SomeNotNull always holds a value here.
       case nameof(IAudioChapterModel.IsPlayed):
         Model
-          .FlatMap(m => Option.SomeNotNull(m.IsPlayed))
+          .FlatMap(m => m.IsPlayed.SomeNotNull())
           .MatchSome(isPlayed => CurrentChapterIconView.Visibility = isPlayed ? ViewStates.Visible : ViewStates.Invisible);
         break;
       // Every other property name is passed to the download button, which picks out the ones it

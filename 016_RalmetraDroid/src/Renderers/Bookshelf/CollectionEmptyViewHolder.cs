@@ -103,7 +103,7 @@ namespace Ralmetra.Droid.Renderers.Bookshelf
         /// </summary>
         internal void UpdateLayout()
         {
-            if (Device.Idiom.IsTablet())
+            if (Microsoft.Maui.Devices.DeviceInfo.Idiom == Microsoft.Maui.Devices.DeviceIdiom.Tablet)
             {
                 return;
             }

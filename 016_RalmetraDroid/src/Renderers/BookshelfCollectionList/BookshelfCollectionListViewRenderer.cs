@@ -11,8 +11,6 @@ using AndroidX.RecyclerView.Widget;
 using Ralmetra.Controls;
 using Ralmetra.Droid;
 using Ralmetra.Droid.Renderers.BookshelfCollectionList;
-using Ralmetra.Droid.Renderers.Common;
-using Ralmetra.Droid.Renderers.ViewHolders;
 using Ralmetra.Mobile.UI.Extensions;
 using Ralmetra.Shelf;
 using Ralmetra.Shelf.Collection;

@@ -8,9 +8,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Ralmetra.Controls;
-using Ralmetra.Droid.Renderers.Common;
 using Ralmetra.Droid.Renderers.Effects;
-using Ralmetra.Droid.Renderers.PublicationList;
 using Ralmetra.Extensions;
 using Ralmetra.Mobile.Common;
 using

@@ -17,7 +17,7 @@ namespace Ralmetra.Droid.Renderers.Effects
         /// </summary>
         private void UpdateViewId()
         {
-            var id = Controls.Effects.Automation.GetUiId(Element);
+            var id = Ralmetra.Controls.Effects.Automation.GetUiId(Element);
 
             var view = Control ?? Container;
 

@@ -18,10 +18,11 @@ using Ralmetra.Theme;
 using Optional;
 using Optional.Linq;
 using Optional.Unsafe;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
-using Color = Xamarin.Forms.Color;
+using Color = Microsoft.Maui.Graphics.Color;
 using Stream = System.IO.Stream;
 
 namespace Ralmetra.Droid.Renderers.Effects
@@ -89,11 +90,11 @@ namespace Ralmetra.Droid.Renderers.Effects
 
                     // An empty palette falls back to white.
                     var dominantColor = dominantColors.Any()
-                        ? Color.FromHex(dominantColors.First().Color.ToHexAlphaString())
-                        : Color.White;
+                        ? Color.FromArgb(dominantColors.First().Color.ToHexAlphaString())
+                        : Colors.White;
                     
-                    var backgroundStart = dominantColor.AddLuminosity(BackgroundLuminosityLevel);
-                    var backgroundEnd = dominantColor.AddLuminosity(-BackgroundLuminosityLevel);
+                    var backgroundStart = dominantColor.AddLuminosity((float)BackgroundLuminosityLevel);
+                    var backgroundEnd = dominantColor.AddLuminosity((float)-BackgroundLuminosityLevel);
 
                     var backgroundColors = new[] {(int)backgroundStart.ToAndroid(), (int)backgroundEnd.ToAndroid()};
                     GradientDrawable gradientDrawable = new GradientDrawable(

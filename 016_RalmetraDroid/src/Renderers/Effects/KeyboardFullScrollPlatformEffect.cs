@@ -10,6 +10,7 @@ using Ralmetra.Droid.Extensions;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Platform;
 using Optional;
 using Optional.Collections;

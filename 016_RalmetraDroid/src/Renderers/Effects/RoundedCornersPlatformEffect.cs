@@ -1,7 +1,8 @@
 using System.ComponentModel;
 using Android.Content;
 using Ralmetra.Controls.Effects;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
+using Ralmetra.Droid.Extensions;
 using Xamarin.Forms.Platform.Android;
 
 namespace Ralmetra.Droid.Renderers.Effects
@@ -19,8 +20,8 @@ namespace Ralmetra.Droid.Renderers.Effects
 
         private void UpdateCorners()
         {
-            var backgroundColor = (Xamarin.Forms.Color) Element.GetValue(VisualElement.BackgroundColorProperty);
-            var cornerRadius = Controls.Effects.RoundedCornersEffect.GetCornerRadius(Element);
+            var backgroundColor = ((Microsoft.Maui.Graphics.Color) Element.GetValue(VisualElement.BackgroundColorProperty)).ToFormsColor();
+            var cornerRadius = Ralmetra.Controls.Effects.RoundedCornersEffect.GetCornerRadius(Element).ToFormsThickness();
             var view = Control ?? Container;
 
             DroidRoundedCornersEffect.Attach(view, backgroundColor, cornerRadius);
@@ -36,7 +37,7 @@ namespace Ralmetra.Droid.Renderers.Effects
         /// </summary>
         protected override void OnElementPropertyChanged(PropertyChangedEventArgs args)
         {
-            if (args.PropertyName == Controls.Effects.RoundedCornersEffect.CornerRadiusProperty.PropertyName)
+            if (args.PropertyName == Ralmetra.Controls.Effects.RoundedCornersEffect.CornerRadiusProperty.PropertyName)
             {
                 UpdateCorners();
             }

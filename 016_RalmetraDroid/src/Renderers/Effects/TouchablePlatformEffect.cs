@@ -1,8 +1,9 @@
 using Android.Views;
 using Ralmetra.Controls.Effects;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
+using Ralmetra.Droid.Extensions;
 using Xamarin.Forms.Platform.Android;
-using Color = Xamarin.Forms.Color;
+using Color = Microsoft.Maui.Graphics.Color;
 
 namespace Ralmetra.Droid.Renderers.Effects
 {
@@ -23,7 +24,7 @@ namespace Ralmetra.Droid.Renderers.Effects
             var backgroundColor = (Color)Element.GetValue(VisualElement.BackgroundColorProperty);
             var touchableColor = (Color)Element.GetValue(Touchable.TouchableColorProperty);
 
-            DroidTouchableEffect.Attach(view, touchableColor, backgroundColor);
+            DroidTouchableEffect.Attach(view, touchableColor.ToFormsColor(), backgroundColor.ToFormsColor());
             _attached = true;
         }
 

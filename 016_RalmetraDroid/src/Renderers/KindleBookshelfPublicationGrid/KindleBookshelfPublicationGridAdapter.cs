@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using Android.Content;
 
 using Android.OS;
 using Android.Runtime;

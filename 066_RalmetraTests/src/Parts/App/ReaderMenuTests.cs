@@ -23,8 +23,8 @@ public partial class ReaderTests
         var elements = page.GetVisualTreeDescendants();
         var list = elements.OfType<CollectionView>().Single();
 
-        elements.OfType<Controls.ImageButton>().Single(b => b.StyleId == "SearchButton").Command.Execute(null);
-        elements.OfType<Controls.MaterialEntry>().Single().Text = "alę";
+        elements.OfType<Ralmetra.Controls.ImageButton>().Single(b => b.StyleId == "SearchButton").Command.Execute(null);
+        elements.OfType<Ralmetra.Controls.MaterialEntry>().Single().Text = "alę";
 
         Assert.That(() => list.ItemsSource.Cast<EpubTextSearchResult>().Select(r => (r.FoundPhrase, r.ChapterTitle)).ToList(),
             Is.EqualTo(new[] { ("Alę", "Koniec") }).After(5000, 20));

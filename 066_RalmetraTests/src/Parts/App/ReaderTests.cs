@@ -57,7 +57,7 @@ public partial class ReaderTests
             container.RegisterType<Mobile.Db.Font.IFontFileService>(() => new Mobile.Db.Font.FontFileService(container));
             container.RegisterConstant(Mock.Of<Ralmetra.Viewer.Font.TTF.ITtfPreviewImageGenerator>());
             // The reader's page (ReaderMenuTests.cs): its onboarding and the screen's size.
-            container.RegisterConstant(Mock.Of<Controls.OnBoarding.IOnBoardingService>());
+            container.RegisterConstant(Mock.Of<Ralmetra.Controls.OnBoarding.IOnBoardingService>());
             container.RegisterConstant(Mock.Of<Mobile.UI.IScreenInfo>(s => s.ScaledSize == new Microsoft.Maui.Graphics.Size(400, 800)));
         }
     }

@@ -404,9 +404,11 @@ namespace Android.Views
 
 		// Listeners and events
 
+		// As on Android, a view has one click listener: Click handlers stand in it (adding one
+		// replaces a listener set before), and a listener set later replaces them.
 		public event EventHandler Click
 		{
-			add { _click.Add(value); Clickable = true; }
+			add { _click.Add(value); _clickListener = null; Clickable = true; }
 			remove => _click.Remove(value);
 		}
 
@@ -421,6 +423,7 @@ namespace Android.Views
 		public void SetOnClickListener(IOnClickListener l)
 		{
 			_clickListener = l;
+			_click.Clear();
 			if (l != null)
 				Clickable = true;
 		}

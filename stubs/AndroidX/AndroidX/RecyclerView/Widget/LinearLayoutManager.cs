@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.AndroidX.RecyclerView's LinearLayoutManager: lays a list out in one direction
-// (only the direction is kept; nothing is measured); scrolling to a position goes to its list.
+// (only the direction is kept; nothing is measured); scrolling to a position goes to its list. The
+// list shows its items from the one scrolled to last through its last one.
 using Android.Content;
 
 namespace AndroidX.RecyclerView.Widget
@@ -21,5 +22,9 @@ namespace AndroidX.RecyclerView.Widget
 		public bool ReverseLayout { get; set; }
 
 		public void ScrollToPositionWithOffset(int position, int offset) => RecyclerView?.ScrollToPosition(position);
+
+		public int FindFirstVisibleItemPosition() => ItemCount == 0 ? -1 : System.Math.Min(RecyclerView.ScrolledToPosition, ItemCount - 1);
+
+		public int FindLastVisibleItemPosition() => ItemCount - 1;
 	}
 }

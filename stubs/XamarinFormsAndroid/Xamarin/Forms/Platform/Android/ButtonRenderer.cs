@@ -1,11 +1,15 @@
 // Stand-in for Xamarin.Forms.Platform.Android's (legacy) ButtonRenderer: an Android button standing
-// for a Forms Button, with its text and enabled state; a click sends the button's Clicked.
+// for a button (the app's are MAUI ones), with its text and enabled state; a click sends the
+// button's Clicked.
 using System.ComponentModel;
 using Android.Content;
 using AButton = Android.Widget.Button;
 
 namespace Xamarin.Forms.Platform.Android
 {
+	using Button = Microsoft.Maui.Controls.Button;
+	using IButtonController = Microsoft.Maui.Controls.IButtonController;
+
 	public class ButtonRenderer : ViewRenderer<Button, AButton>
 	{
 		public ButtonRenderer(Context context) : base(context)
@@ -19,7 +23,8 @@ namespace Xamarin.Forms.Platform.Android
 			if (e.NewElement != null && Control == null)
 			{
 				var button = CreateNativeControl();
-				button.Click += (sender, args) => ((IButtonController)Element)?.SendClicked();
+				// Forms sets the button's click listener (a Click handler added later replaces it, as on Android).
+				button.SetOnClickListener(new ClickListener(this));
 				SetNativeControl(button);
 			}
 
@@ -38,6 +43,15 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			if (Control != null && Element != null)
 				Control.Text = Element.Text;
+		}
+
+		sealed class ClickListener : Java.Lang.Object, global::Android.Views.View.IOnClickListener
+		{
+			readonly ButtonRenderer _renderer;
+
+			public ClickListener(ButtonRenderer renderer) => _renderer = renderer;
+
+			public void OnClick(global::Android.Views.View v) => ((IButtonController)_renderer.Element)?.SendClicked();
 		}
 	}
 }

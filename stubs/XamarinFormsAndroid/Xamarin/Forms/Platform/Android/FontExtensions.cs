@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Forms.Platform.Android's FontExtensions: a Forms font as an Android
-// typeface and a size in scaled pixels.
+// Stand-in for Xamarin.Forms.Platform.Android's FontExtensions: a Forms (or MAUI, as the app's
+// controls give) font as an Android typeface and a size in scaled pixels.
 using Android.Graphics;
 
 namespace Xamarin.Forms.Platform.Android
@@ -27,5 +27,18 @@ namespace Xamarin.Forms.Platform.Android
 				return (float)Device.GetNamedSize(self.NamedSize, typeof(Label), false);
 			return (float)self.FontSize;
 		}
+
+		public static Typeface ToTypeface(this Microsoft.Maui.Font self)
+		{
+			var bold = self.Weight >= Microsoft.Maui.FontWeight.Bold;
+			var italic = self.Slant != Microsoft.Maui.FontSlant.Default;
+			var style = bold ? (italic ? TypefaceStyle.BoldItalic : TypefaceStyle.Bold) : italic ? TypefaceStyle.Italic : TypefaceStyle.Normal;
+			if (string.IsNullOrEmpty(self.Family))
+				return style == TypefaceStyle.Normal ? Typeface.Default : Typeface.Create(Typeface.Default, style);
+			return Typeface.Create(self.Family, style);
+		}
+
+		// A MAUI font without a size (0) has the platform's default size.
+		public static float ToScaledPixel(this Microsoft.Maui.Font self) => self.Size > 0 ? (float)self.Size : 14;
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms.Platform.Android's IVisualElementRenderer: what the backend knows of
-// a renderer.
+// a renderer. Its element is one of the app's controls, which are MAUI elements.
 using System;
 using System.ComponentModel;
 using Android.Views;
@@ -9,7 +9,7 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public interface IVisualElementRenderer : IRegisterable, IDisposable
 	{
-		VisualElement Element { get; }
+		Microsoft.Maui.Controls.VisualElement Element { get; }
 
 		VisualElementTracker Tracker { get; }
 
@@ -23,7 +23,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint);
 
-		void SetElement(VisualElement element);
+		void SetElement(Microsoft.Maui.Controls.VisualElement element);
 
 		void SetLabelFor(int? id);
 

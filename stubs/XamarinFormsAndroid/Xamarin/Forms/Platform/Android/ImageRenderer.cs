@@ -1,11 +1,15 @@
 // Stand-in for Xamarin.Forms.Platform.Android's (legacy) ImageRenderer: an Android image view
-// standing for a Forms Image; a file source is looked up among the app's drawables.
+// standing for an image (the app's are MAUI ones); a file source is looked up among the app's
+// drawables.
 using System.ComponentModel;
 using Android.Content;
 using Android.Widget;
 
 namespace Xamarin.Forms.Platform.Android
 {
+	using FileImageSource = Microsoft.Maui.Controls.FileImageSource;
+	using Image = Microsoft.Maui.Controls.Image;
+
 	public class ImageRenderer : ViewRenderer<Image, ImageView>
 	{
 		public ImageRenderer(Context context) : base(context)

@@ -1,11 +1,13 @@
 // Stand-in for Xamarin.Forms.Platform.Android's (legacy) LabelRenderer: an Android text view
-// standing for a Forms Label, with its text, colour and size.
+// standing for a label (the app's are MAUI ones), with its text, colour and size.
 using System.ComponentModel;
 using Android.Content;
 using Android.Widget;
 
 namespace Xamarin.Forms.Platform.Android
 {
+	using Label = Microsoft.Maui.Controls.Label;
+
 	public class LabelRenderer : ViewRenderer<Label, TextView>
 	{
 		// The obsolete form (before contexts were passed): the activity Forms was started with.
@@ -51,7 +53,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		void UpdateTextColor()
 		{
-			if (Control != null && Element != null && Element.TextColor != Color.Default)
+			if (Control != null && Element != null && Element.TextColor != null)
 				Control.SetTextColor(Element.TextColor.ToAndroid());
 		}
 
@@ -59,7 +61,7 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			if (Control == null || Element == null)
 				return;
-			var font = Font.OfSize(Element.FontFamily, Element.FontSize).WithAttributes(Element.FontAttributes);
+			var font = ((Microsoft.Maui.ITextStyle)Element).Font;
 			Control.Typeface = font.ToTypeface();
 			Control.TextSize = font.ToScaledPixel();
 		}

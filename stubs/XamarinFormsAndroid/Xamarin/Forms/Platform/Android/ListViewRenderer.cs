@@ -1,10 +1,12 @@
 // Stand-in for Xamarin.Forms.Platform.Android's ListViewRenderer: an Android list view standing for
-// a Forms ListView.
+// a list view (the app's are MAUI ones).
 using Android.Content;
 using AListView = Android.Widget.ListView;
 
 namespace Xamarin.Forms.Platform.Android
 {
+	using ListView = Microsoft.Maui.Controls.ListView;
+
 	public class ListViewRenderer : ViewRenderer<ListView, AListView>
 	{
 		// The obsolete form (before contexts were passed): the activity Forms was started with.

@@ -1,9 +1,12 @@
-// Stand-in for Xamarin.Forms.Platform.Android's PageRenderer: a view group standing for a Forms
-// page; it tells the page when it appears and disappears.
+// Stand-in for Xamarin.Forms.Platform.Android's PageRenderer: a view group standing for a page
+// (the app's are MAUI ones); it tells the page when it appears and disappears.
 using Android.Content;
 
 namespace Xamarin.Forms.Platform.Android
 {
+	using IPageController = Microsoft.Maui.Controls.IPageController;
+	using Page = Microsoft.Maui.Controls.Page;
+
 	public class PageRenderer : VisualElementRenderer<Page>
 	{
 		public PageRenderer(Context context) : base(context)

@@ -1,5 +1,6 @@
-// Stand-in for Xamarin.Forms.Platform.Android's Platform: which renderer stands for an element,
-// and renderers made from the exported renderer types (ExportRenderer) or a plain default.
+// Stand-in for Xamarin.Forms.Platform.Android's Platform: which renderer stands for an element (the
+// app's MAUI controls, or Forms elements), and renderers made from the exported renderer types
+// (ExportRenderer) or a plain default.
 using System;
 using Android.Content;
 using Xamarin.Forms.Internals;
@@ -20,11 +21,11 @@ namespace Xamarin.Forms.Platform.Android
 		public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, Context context)
 		{
 			var rendererType = Registrar.Registered.GetHandlerTypeForObject(element);
-			var renderer = rendererType != null && typeof(IVisualElementRenderer).IsAssignableFrom(rendererType)
-				? (IVisualElementRenderer)Activator.CreateInstance(rendererType, context)
+			var renderer = rendererType != null && typeof(IFormsElementRenderer).IsAssignableFrom(rendererType)
+				? (IFormsElementRenderer)NewRenderer(rendererType, context)
 				: new DefaultRenderer(context);
-			renderer.SetElement(element);
-			return renderer;
+			renderer.SetFormsElement(element);
+			return (IVisualElementRenderer)renderer;
 		}
 
 		// The app's own controls are MAUI elements: their renderers are kept here, made the same way.
@@ -44,12 +45,19 @@ namespace Xamarin.Forms.Platform.Android
 		public static IVisualElementRenderer CreateRendererWithContext(Microsoft.Maui.Controls.VisualElement element, Context context)
 		{
 			var rendererType = Registrar.Registered.GetHandlerTypeForObject(element);
-			var renderer = rendererType != null && typeof(IMauiElementRenderer).IsAssignableFrom(rendererType)
-				? (IMauiElementRenderer)Activator.CreateInstance(rendererType, context)
+			var renderer = rendererType != null && typeof(IVisualElementRenderer).IsAssignableFrom(rendererType)
+				? (IVisualElementRenderer)NewRenderer(rendererType, context)
 				: new DefaultMauiRenderer(context);
-			renderer.SetMauiElement(element);
-			return (IVisualElementRenderer)renderer;
+			renderer.SetElement(element);
+			return renderer;
 		}
+
+		// A renderer made with the context, or (an older one, written before contexts were passed)
+		// without it, as Forms makes them.
+		static object NewRenderer(Type rendererType, Context context) =>
+			rendererType.GetConstructor(new[] { typeof(Context) }) != null
+				? Activator.CreateInstance(rendererType, context)
+				: Activator.CreateInstance(rendererType);
 
 		internal class DefaultMauiRenderer : VisualElementRenderer<Microsoft.Maui.Controls.VisualElement>
 		{

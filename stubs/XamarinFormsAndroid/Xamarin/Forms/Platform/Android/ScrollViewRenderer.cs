@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms.Platform.Android's ScrollViewRenderer: a nested scroll view standing
-// for a Forms ScrollView.
+// for a scroll view (the app's are MAUI ones).
 using System;
 using System.ComponentModel;
 using Android.Content;
@@ -9,6 +9,9 @@ using AndroidX.Core.Widget;
 
 namespace Xamarin.Forms.Platform.Android
 {
+	using VisualElement = Microsoft.Maui.Controls.VisualElement;
+	using IScrollViewController = Microsoft.Maui.Controls.IScrollViewController;
+
 	public class ScrollViewRenderer : NestedScrollView, IVisualElementRenderer, IEffectControlProvider
 	{
 		VisualElementTracker _tracker;

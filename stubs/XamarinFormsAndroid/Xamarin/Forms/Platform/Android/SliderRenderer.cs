@@ -1,11 +1,16 @@
 // Stand-in for Xamarin.Forms.Platform.Android's SliderRenderer: an Android seek bar standing for a
-// Forms Slider (progress 0..1000 over Minimum..Maximum); moving it sets the slider's Value.
+// slider (the app's are MAUI ones; progress 0..1000 over Minimum..Maximum); moving it sets the
+// slider's Value.
 using System.ComponentModel;
 using Android.Content;
 using Android.Widget;
 
 namespace Xamarin.Forms.Platform.Android
 {
+	using IElementController = Microsoft.Maui.Controls.IElementController;
+	using ISliderController = Microsoft.Maui.Controls.ISliderController;
+	using Slider = Microsoft.Maui.Controls.Slider;
+
 	public class SliderRenderer : ViewRenderer<Slider, SeekBar>, SeekBar.IOnSeekBarChangeListener
 	{
 		const int Steps = 1000;

@@ -15,6 +15,12 @@ namespace Xamarin.Forms.Platform.Android
 		{
 		}
 
+		// The obsolete form (before contexts were passed): the activity Forms was started with.
+		[System.Obsolete("Use ViewRenderer(Context)")]
+		protected ViewRenderer() : this(Forms.Context)
+		{
+		}
+
 		public TNativeView Control { get; private set; }
 
 		protected virtual TNativeView CreateNativeControl() => default(TNativeView);

@@ -9,13 +9,13 @@ using AView = Android.Views.View;
 
 namespace Xamarin.Forms.Platform.Android
 {
-	// A renderer that takes a MAUI element (the app's own controls).
-	internal interface IMauiElementRenderer
+	// A renderer that takes a Forms element (the backend's own kind; the app's controls are MAUI ones).
+	internal interface IFormsElementRenderer
 	{
-		void SetMauiElement(Microsoft.Maui.Controls.VisualElement element);
+		void SetFormsElement(VisualElement element);
 	}
 
-	public abstract class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer, IEffectControlProvider, IMauiElementRenderer
+	public abstract class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer, IEffectControlProvider, IFormsElementRenderer
 		where TElement : class
 	{
 		VisualElementTracker _tracker;
@@ -36,7 +36,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		public ViewGroup ViewGroup => this;
 
-		VisualElement IVisualElementRenderer.Element => Element as VisualElement;
+		Microsoft.Maui.Controls.VisualElement IVisualElementRenderer.Element => Element as Microsoft.Maui.Controls.VisualElement;
 
 		public event EventHandler<VisualElementChangedEventArgs> ElementChanged;
 
@@ -73,6 +73,20 @@ namespace Xamarin.Forms.Platform.Android
 					}
 				}
 			}
+			else if (AutoPackage && element is Microsoft.Maui.IVisualTreeElement tree)
+			{
+				// A MAUI element's children (a layout's views, a content view's or page's content)
+				// are shown by renderers of their own, as Forms packages an element's children.
+				foreach (var child in tree.GetVisualChildren())
+				{
+					if (child is Microsoft.Maui.Controls.VisualElement visualChild && Platform.GetRenderer(visualChild) == null)
+					{
+						var childRenderer = Platform.CreateRendererWithContext(visualChild, Context);
+						Platform.SetRenderer(visualChild, childRenderer);
+						AddView(childRenderer.View);
+					}
+				}
+			}
 
 			_tracker ??= new VisualElementTracker(this);
 
@@ -81,14 +95,14 @@ namespace Xamarin.Forms.Platform.Android
 			EffectControlProvider.Register(this, oldElement, element);
 		}
 
-		void IVisualElementRenderer.SetElement(VisualElement element)
+		void IFormsElementRenderer.SetFormsElement(VisualElement element)
 		{
 			if (!(element is TElement typed))
 				throw new ArgumentException($"Element is not of type {typeof(TElement)}", nameof(element));
 			SetElement(typed);
 		}
 
-		void IMauiElementRenderer.SetMauiElement(Microsoft.Maui.Controls.VisualElement element)
+		void IVisualElementRenderer.SetElement(Microsoft.Maui.Controls.VisualElement element)
 		{
 			if (!(element is TElement typed))
 				throw new ArgumentException($"Element is not of type {typeof(TElement)}", nameof(element));
@@ -135,7 +149,7 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			UpdateBackgroundColor();
 			UpdateBackground();
-			ElementChanged?.Invoke(this, new VisualElementChangedEventArgs(e.OldElement as VisualElement, e.NewElement as VisualElement));
+			ElementChanged?.Invoke(this, new VisualElementChangedEventArgs(e.OldElement as Microsoft.Maui.Controls.VisualElement, e.NewElement as Microsoft.Maui.Controls.VisualElement));
 		}
 
 		protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)

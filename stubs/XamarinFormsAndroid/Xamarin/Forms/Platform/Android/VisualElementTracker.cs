@@ -1,10 +1,12 @@
 // Stand-in for Xamarin.Forms.Platform.Android's VisualElementTracker: keeps a renderer's view at
-// the bounds, opacity and visibility its element has.
+// the bounds, opacity and visibility its element (a MAUI control) has.
 using System;
 using System.ComponentModel;
 
 namespace Xamarin.Forms.Platform.Android
 {
+	using VisualElement = Microsoft.Maui.Controls.VisualElement;
+
 	public class VisualElementTracker : IDisposable
 	{
 		readonly IVisualElementRenderer _renderer;

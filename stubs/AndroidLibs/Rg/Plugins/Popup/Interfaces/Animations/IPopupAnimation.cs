@@ -1,7 +1,7 @@
 // Stand-in for Rg.Plugins.Popup's IPopupAnimation: what a popup's animation does around its showing.
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
-using Xamarin.Forms;
+using View = Microsoft.Maui.Controls.View;
 
 namespace Rg.Plugins.Popup.Interfaces.Animations
 {

@@ -1,11 +1,15 @@
 // Stand-in for Xamarin.Forms.Platform.Android.AppCompat's ButtonRenderer: an AppCompat button
-// standing for a Forms Button, with its text, colours and enabled state; a click sends Clicked.
+// standing for a button (the app's are MAUI ones), with its text, colours and enabled state; a
+// click sends Clicked.
 using System.ComponentModel;
 using Android.Content;
 using AndroidX.AppCompat.Widget;
 
 namespace Xamarin.Forms.Platform.Android.AppCompat
 {
+	using Button = Microsoft.Maui.Controls.Button;
+	using IButtonController = Microsoft.Maui.Controls.IButtonController;
+
 	public class ButtonRenderer : ViewRenderer<Button, AppCompatButton>
 	{
 		public ButtonRenderer(Context context) : base(context)
@@ -39,7 +43,7 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 
 		protected override void UpdateBackgroundColor()
 		{
-			if (Control != null && Element != null && Element.BackgroundColor != Color.Default)
+			if (Control != null && Element != null && Element.BackgroundColor != null)
 				Control.SetBackgroundColor(Element.BackgroundColor.ToAndroid());
 		}
 
@@ -51,7 +55,7 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 
 		void UpdateTextColor()
 		{
-			if (Control != null && Element != null && Element.TextColor != Color.Default)
+			if (Control != null && Element != null && Element.TextColor != null)
 				Control.SetTextColor(Element.TextColor.ToAndroid());
 		}
 	}

@@ -12,5 +12,11 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 		protected ViewRenderer(Context context) : base(context)
 		{
 		}
+
+		// The obsolete form (before contexts were passed): the activity Forms was started with.
+		[System.Obsolete("Use ViewRenderer(Context)")]
+		protected ViewRenderer() : base(Forms.Context)
+		{
+		}
 	}
 }
