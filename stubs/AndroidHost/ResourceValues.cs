@@ -16,7 +16,7 @@ namespace AndroidHost
 			var resources = Path.Combine(Path.GetDirectoryName(app.Location) ?? ".", "Resources");
 			var folder = Path.Combine(resources, "values");
 			var resource = app.GetTypes().FirstOrDefault(t => t.Name == "Resource" && !t.IsNested);
-			RegisterLayoutRoots(resource, Path.Combine(resources, "layout"));
+			RegisterLayoutRoots(app, resource, Path.Combine(resources, "layout"));
 			if (resource == null || !Directory.Exists(folder))
 				return;
 			foreach (var element in Directory.GetFiles(folder, "*.xml").SelectMany(f => XDocument.Load(f).Root.Elements()))
@@ -30,9 +30,10 @@ namespace AndroidHost
 
 		/// <summary>
 		/// The root view type each of the app's layout files names (Resources/layout/*.xml), so an
-		/// inflated layout's views get the layout parameters of that root.
+		/// inflated layout's views get the layout parameters of that root: a framework view by its
+		/// name, another (a library's or the app's own) by its full class name.
 		/// </summary>
-		private static void RegisterLayoutRoots(Type resource, string folder)
+		private static void RegisterLayoutRoots(Assembly app, Type resource, string folder)
 		{
 			if (resource == null || !Directory.Exists(folder))
 				return;
@@ -41,7 +42,10 @@ namespace AndroidHost
 			{
 				var id = resource.GetNestedType("Layout")?.GetField(Path.GetFileNameWithoutExtension(file));
 				var name = XDocument.Load(file).Root.Name.LocalName;
-				var type = views.GetType("Android.Widget." + name) ?? views.GetType("Android.Views." + name);
+				var type = name.Contains('.')
+					? new[] { app }.Concat(app.GetReferencedAssemblies().Select(Assembly.Load))
+						.Select(assembly => assembly.GetType(name, false, true)).FirstOrDefault(t => t != null)
+					: views.GetType("Android.Widget." + name) ?? views.GetType("Android.Views." + name);
 				if (id != null && type != null)
 					Android.Views.LayoutInflater.RegisterLayoutRoot((int)id.GetValue(null), context => (Android.Views.View)Activator.CreateInstance(type, context));
 			}
