@@ -54,7 +54,7 @@ public class ViewerViewTests
     public void TouchesOnTheText_AndThePageScriptsMessages_ReachTheReader()
     {
         var page = new ViewerView { BindingContext = _viewModel.Object };
-        var webView = (Controls.ViewerWebView)WebViewOf(page);
+        var webView = (Ralmetra.Controls.ViewerWebView)WebViewOf(page);
 
         webView.OnTouchStarted(new Point(30, 40));
         webView.OnTouchFinished(new Point(35, 40));
