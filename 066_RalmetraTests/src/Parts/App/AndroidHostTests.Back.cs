@@ -17,6 +17,9 @@ public partial class AndroidHostTests
             var navigation = IoCContainer.Instance.Resolve<IAppNavigationService>();
             Do(() => navigation.ResetNavigationStack(Ralmetra.Constants.Views.MainView).Subscribe());
             var main = (MainView)_host.Screen.CurrentPage;
+            // The tabs' history stands from earlier tests: the dashboard is visited last before the test picks its tab.
+            Do(() => Control(i => i.Control == main.Children[(int)MainScreenTab.Catalogue]).Tap());
+            Do(() => Control(i => i.Control == main.Children[(int)MainScreenTab.Dashboard]).Tap());
             Do(() => Control(i => i.Control == main.Children[(int)MainScreenTab.Search]).Tap());
             IoCContainer.Instance.RegisterType<Page>(() => new PopupPage(), nameof(PopupPage));
             Do(() => navigation.NavigateTo(nameof(PopupPage)).Subscribe());

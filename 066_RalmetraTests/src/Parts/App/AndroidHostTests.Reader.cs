@@ -15,8 +15,14 @@ namespace Ralmetra.Tests.Parts.App;
 /// </summary>
 public partial class AndroidHostTests
 {
+    /// <summary>
+    /// The reader is used signed in, as the app's user is: its position and quotes are synced, and a
+    /// signed-out sync is refused with the wrong-password dialog.
+    /// </summary>
     private Screen.Item OpenBook(string name, params (string title, string text)[] chapters)
     {
+        if (!IoCContainer.Instance.Resolve<Mobile.Db.Settings.ISettingsReader>().GetSettings(config => config.IsUserLoggedIn))
+            SignIn();
         var path = ReaderTests.WriteEpub(Directory.CreateDirectory(Path.Combine(_folder, name)).FullName, chapters);
         _host.Looper.Dispatch(() => _host.Runtime.Deliver(AndroidRuntime.ViewIntent(path)));
         _host.Looper.RunPending(TimeSpan.FromSeconds(2));

@@ -193,9 +193,12 @@ public partial class AndroidHostTests
     private void SignIn(string storedPassword = "secret")
     {
         RuntimeHelpers.RunClassConstructor(typeof(SslCoreWrapper).TypeHandle);
-        _appsCertificateCheck = ServicePointManager.ServerCertificateValidationCallback;
-        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
-            _appsCertificateCheck(sender, certificate, chain, errors == SslPolicyErrors.RemoteCertificateChainErrors && UserTrusts(certificate) ? SslPolicyErrors.None : errors);
+        if (_appsCertificateCheck == null)
+        {
+            _appsCertificateCheck = ServicePointManager.ServerCertificateValidationCallback;
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                _appsCertificateCheck(sender, certificate, chain, errors == SslPolicyErrors.RemoteCertificateChainErrors && UserTrusts(certificate) ? SslPolicyErrors.None : errors);
+        }
         var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
         long deviceId = core.ActivateDevice(Encoding.UTF8.GetBytes("jan"), Encoding.UTF8.GetBytes("secret"), Encoding.UTF8.GetBytes("phone")).DeviceId;
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
@@ -206,7 +209,9 @@ public partial class AndroidHostTests
     {
         _host.Looper.Dispatch(() => new LogoutWorkflow(IoCContainer.Instance).Logout());
         _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
-        ServicePointManager.ServerCertificateValidationCallback = _appsCertificateCheck;
+        if (_appsCertificateCheck != null)
+            ServicePointManager.ServerCertificateValidationCallback = _appsCertificateCheck;
+        _appsCertificateCheck = null;
     }
 
     private static bool UserTrusts(X509Certificate certificate)
