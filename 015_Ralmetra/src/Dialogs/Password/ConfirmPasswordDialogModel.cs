@@ -1,6 +1,7 @@
 using System.Reactive.Linq;
 using Mopups.Interfaces;
 using Optional;
+using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Dialogs.Results;
 using Ralmetra.Mobile.Common.Requests;
@@ -69,7 +70,7 @@ public class ConfirmPasswordDialogModel : PasswordActionDialogModel
         IsRightActionInProgress = true;
         try
         {
-            var deleteError = await Task.Run(() => _connectionFactory.CreateCatalogue().TryToDeleteAccount());
+            var deleteError = await ObservableFactory.CreateSingle(() => _connectionFactory.CreateCatalogue().TryToDeleteAccount()).RunInTask();
             if (deleteError.HasValue)
             {
                 PasswordError = deleteError.ValueOr(StringResources.DeleteAccountUnknownError);

@@ -5,12 +5,11 @@ using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Dialogs.Password;
 using Ralmetra.Dialogs.Results;
-using Ralmetra.Events.UiEvents;
+using static Ralmetra.Events.UiEvents;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Data;
-using Ralmetra.Mobile.Common.Errors;
-using Ralmetra.Mobile.Common.Events.DomainEvents;
-using Ralmetra.Mobile.Common.Requests.AppRequests;
+using static Ralmetra.Mobile.Common.Events.DomainEvents;
+using static Ralmetra.Mobile.Common.Requests.AppRequests;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Sync;
@@ -51,13 +50,13 @@ public partial class ConfirmPasswordDialogModelTests
         var sut = CreateSut("123456", "123456");
         var wasPublished = false;
         sut.ResultStream
-           .Where(x => x == PasswordActionResult.LeftAction)
+           .Where(x => x == PasswordActionResult.LeftButtonAction)
            .Take(1)
            .Subscribe(_ => { wasPublished = true; });
 
         // Take(1) plus a synchronous Execute means the flag is set before the assert only if the
         // command publishes on the calling thread.
-        sut.LeftActionCommand.Execute();
+        sut.LeftActionCommand.Execute(null);
 
         Assert.IsTrue(wasPublished);
     }
@@ -80,7 +79,7 @@ public partial class ConfirmPasswordDialogModelTests
 
         // Executing the right action forces validation, so the empty password now fails the
         // six-character rule.
-        vm.RightActionCommand.Execute();
+        vm.RightActionCommand.Execute(null);
 
         Assert.IsTrue(vm.HasPasswordError);
     }
@@ -95,7 +94,7 @@ public partial class ConfirmPasswordDialogModelTests
         
         var vm = CreateSut("123456", "123456");
 
-        vm.RightActionCommand.Execute();
+        vm.RightActionCommand.Execute(null);
 
         Assert.IsTrue(vm.HasPasswordError);
     }
@@ -120,7 +119,7 @@ public partial class ConfirmPasswordDialogModelTests
 
         var sut = CreateSut("123456", "123456");
 
-        sut.RightActionCommand.Execute();
+        sut.RightActionCommand.Execute(null);
 
         _userManager.Verify(x => x.Logout());
     }
@@ -137,7 +136,7 @@ public partial class ConfirmPasswordDialogModelTests
 
         var wasResultPublished = false;
         sut.ResultStream
-           .Where(res => res == PasswordActionResult.RightAction)
+           .Where(res => res == PasswordActionResult.RightButtonAction)
            .Take(1)
            .Subscribe(_ => { wasResultPublished = true; });
 
@@ -156,7 +155,7 @@ public partial class ConfirmPasswordDialogModelTests
             .Subscribe(_ => { restartUiRequestEventWasPublished = true; })
             .DisposeWith(disposables);
 
-        sut.RightActionCommand.Execute();
+        sut.RightActionCommand.Execute(null);
 
         // Disposing before asserting is fine because Take(1) has already set the flags during
         // Execute.
@@ -181,7 +180,7 @@ public partial class ConfirmPasswordDialogModelTests
 
         var sut = CreateSut("123456", "123456");
 
-        sut.RightActionCommand.Execute();
+        sut.RightActionCommand.Execute(null);
 
         // The popups must be closed without animation; a call with true would not satisfy this
         // verify.

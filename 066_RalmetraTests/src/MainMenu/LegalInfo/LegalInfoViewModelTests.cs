@@ -17,6 +17,16 @@ public class LegalInfoViewModelTests
     private Mock<IAppConfig> _appConfig;
     private DryIocAdapter _container;
 
+    [SetUp]
+    public void SetUp()
+    {
+        _appConfig = new Mock<IAppConfig>();
+        _settingsReader = new Mock<Mobile.Db.Settings.ISettingsReader>();
+        _settingsReader.Setup(x => x.GetSettings(It.IsAny<Func<IAppConfig, bool>>())).Returns<Func<IAppConfig, bool>>(GetAppConfigValue);
+        _container = new DryIocAdapter();
+        _container.RegisterConstant(_settingsReader.Object);
+    }
+
     [Test]
     public void Construct_ThrowsNRE_ContainerIsNull()
     {
@@ -50,7 +60,7 @@ public class LegalInfoViewModelTests
 
         // Only the matching navigation value counts, and Take(1) ends the subscription after the
         // first match, so the flag shows that the command published synchronously during Execute.
-        sut.NavigationRequestStream.Where(x => x == LegalInfoNavigation.ShowRegulations)
+        sut.NavigationRequestStream.Where(x => x == LegalInfoNavigation.Regulations)
             .Take(1)
             .Subscribe(_ => { wasPublished = true; });
 
@@ -65,7 +75,7 @@ public class LegalInfoViewModelTests
         var sut = LegalInfoViewModel();
         var wasPublished = false;
 
-        sut.NavigationRequestStream.Where(x => x == LegalInfoNavigation.ShowPrivacyPolicy)
+        sut.NavigationRequestStream.Where(x => x == LegalInfoNavigation.PrivacyPolicy)
             .Take(1)
             .Subscribe(_ => { wasPublished = true; });
 
@@ -80,7 +90,7 @@ public class LegalInfoViewModelTests
         var sut = LegalInfoViewModel();
         var wasPublished = false;
 
-        sut.NavigationRequestStream.Where(x => x == LegalInfoNavigation.ShowSoftwareLicenses)
+        sut.NavigationRequestStream.Where(x => x == LegalInfoNavigation.SoftwareLicenses)
             .Take(1)
             .Subscribe(_ => { wasPublished = true; });
 
@@ -95,7 +105,7 @@ public class LegalInfoViewModelTests
         var sut = LegalInfoViewModel();
         var wasPublished = false;
 
-        sut.NavigationRequestStream.Where(x => x == LegalInfoNavigation.OpenDeleteAccountView)
+        sut.NavigationRequestStream.Where(x => x == LegalInfoNavigation.DeleteAccount)
             .Take(1)
             .Subscribe(_ => { wasPublished = true; });
 
