@@ -78,6 +78,7 @@ public class SyncErrorHandlerTest
         _container.RegisterConstant(_navigationService.Object);
         _container.RegisterConstant(_permissionHandler.Object);
         _container.RegisterConstant(_realmFactory.Object);
+        _container.RegisterConstant(Mock.Of<ISyncRequestService>(x => x.SyncRequestedStream == Observable.Never<SyncRequest>()));
         
         // The mocks are registered first and the container is configured afterwards, so the
         // handler resolves these mocks from it.
@@ -114,7 +115,7 @@ public class SyncErrorHandlerTest
     {
         _ralmetraDialogService
             .Setup(service => service.ShowWrongPasswordDialog())
-            .Returns(Observable.Return(PasswordActionResult.Update));
+            .Returns(Observable.Return(PasswordActionResult.LeftButtonAction));
         
         // RequestSyncAll is given a return value so the Update path has a Guid to work with and
         // does not get Moq's default.
@@ -134,7 +135,7 @@ public class SyncErrorHandlerTest
     {
         _ralmetraDialogService
             .Setup(service => service.ShowWrongPasswordDialog())
-            .Returns(Observable.Return(PasswordActionResult.Update));
+            .Returns(Observable.Return(PasswordActionResult.LeftButtonAction));
         
         _syncRequestController
             .Setup(service => service.RequestSyncAll())
@@ -152,7 +153,7 @@ public class SyncErrorHandlerTest
     {
         _ralmetraDialogService
             .Setup(service => service.ShowWrongPasswordDialog())
-            .Returns(Observable.Return(PasswordActionResult.Logout));
+            .Returns(Observable.Return(PasswordActionResult.RightButtonAction));
         
         _userManager
             .Setup(service => service.Logout())
@@ -170,7 +171,7 @@ public class SyncErrorHandlerTest
     {
         _ralmetraDialogService
             .Setup(service => service.ShowWrongPasswordDialog())
-            .Returns(Observable.Return(PasswordActionResult.Update));
+            .Returns(Observable.Return(PasswordActionResult.LeftButtonAction));
         
         _syncRequestController
             .Setup(service => service.RequestSyncAll())
@@ -190,7 +191,7 @@ public class SyncErrorHandlerTest
     {
         _ralmetraDialogService
             .Setup(service => service.ShowWrongPasswordDialog())
-            .Returns(Observable.Return(PasswordActionResult.Update));
+            .Returns(Observable.Return(PasswordActionResult.LeftButtonAction));
         
         _syncRequestController
             .Setup(service => service.RequestSyncAll())
@@ -208,7 +209,7 @@ public class SyncErrorHandlerTest
     {
         _ralmetraDialogService
             .Setup(service => service.ShowWrongPasswordDialog())
-            .Returns(Observable.Return(PasswordActionResult.Logout));
+            .Returns(Observable.Return(PasswordActionResult.RightButtonAction));
         
         _userManager
             .Setup(service => service.Logout())

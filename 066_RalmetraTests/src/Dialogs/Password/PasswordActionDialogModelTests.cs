@@ -38,7 +38,7 @@ public class PasswordActionDialogModelTests
         // construction.
         Assert.IsFalse(vm.IsAnyActionInProgress);
         
-        vm.LeftActionCommand.Execute();
+        vm.LeftActionCommand.Execute(null);
         
         Assert.IsTrue(vm.IsLeftActionInProgress);
         Assert.IsTrue(vm.IsAnyActionInProgress);
@@ -50,7 +50,7 @@ public class PasswordActionDialogModelTests
         var vm = new FakePasswordActionDialogModel(_noOp, m => m.UpdateRightActionInProgress(true));
         Assert.IsFalse(vm.IsAnyActionInProgress);
 
-        vm.RightActionCommand.Execute();
+        vm.RightActionCommand.Execute(null);
 
         Assert.IsTrue(vm.IsRightActionInProgress);
         Assert.IsTrue(vm.IsAnyActionInProgress);
@@ -67,21 +67,21 @@ public class PasswordActionDialogModelTests
     public void IsLeftActionInProgress_PropertyChangedEventIsRaised_Set()
     {
         var vm = new FakePasswordActionDialogModel(m => m.UpdateLeftActionInProgress(true), _noOp);
-        vm.AssertPropertyChangedWasRaised(s => s.IsLeftActionInProgress, s => s.LeftActionCommand.Execute());
+        vm.AssertPropertyChangedWasRaised(s => s.IsLeftActionInProgress, s => s.LeftActionCommand.Execute(null));
     }
 
     [Test]
     public void IsRightActionInProgress_PropertyChangedEventIsRaised_Set()
     {
         var vm = new FakePasswordActionDialogModel(_noOp, m => m.UpdateRightActionInProgress(true));
-        vm.AssertPropertyChangedWasRaised(s => s.IsRightActionInProgress, s => s.RightActionCommand.Execute());
+        vm.AssertPropertyChangedWasRaised(s => s.IsRightActionInProgress, s => s.RightActionCommand.Execute(null));
     }
 
     [Test]
     public void IsAnyActionInProgress_PropertyChangedEventIsRaised_Set()
     {
         var vm = new FakePasswordActionDialogModel(_noOp, m => m.UpdateRightActionInProgress(true));
-        vm.AssertPropertyChangedWasRaised(s => s.IsAnyActionInProgress, s => s.RightActionCommand.Execute());
+        vm.AssertPropertyChangedWasRaised(s => s.IsAnyActionInProgress, s => s.RightActionCommand.Execute(null));
     }
 
     [Test]
@@ -90,7 +90,7 @@ public class PasswordActionDialogModelTests
         var wasInvoked = false;
         var vm = new FakePasswordActionDialogModel(_ => wasInvoked = true, _noOp);
 
-        vm.LeftActionCommand.Execute();
+        vm.LeftActionCommand.Execute(null);
 
         Assert.IsTrue(wasInvoked);
     }
@@ -101,7 +101,7 @@ public class PasswordActionDialogModelTests
         var wasInvoked = false;
         var vm = new FakePasswordActionDialogModel(_noOp, _ => wasInvoked = true);
 
-        vm.RightActionCommand.Execute();
+        vm.RightActionCommand.Execute(null);
 
         Assert.IsTrue(wasInvoked);
     }
@@ -148,11 +148,11 @@ public class PasswordActionDialogModelTests
         var sut = new FakePasswordActionDialogModel(_noOp, _noOp);
         var wasPublished = false;
         sut.ResultStream
-           .Where(x => x == PasswordActionResult.ForgotPasswordAction)
+           .Where(x => x == PasswordActionResult.ResetPassword)
            .Take(1)
            .Subscribe(_ => { wasPublished = true; });
 
-        sut.ForgotPasswordCommand.Execute();
+        sut.ForgotPasswordCommand.Execute(null);
 
         Assert.IsTrue(wasPublished);
     }

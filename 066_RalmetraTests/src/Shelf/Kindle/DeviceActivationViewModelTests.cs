@@ -9,7 +9,6 @@ using Ralmetra.Kindle.Domain;
 using Ralmetra.Kindle.Sync;
 using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Mobile.Db.DataAccess;
-using Ralmetra.Mobile.Db.Realms.Kindle;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
@@ -84,7 +83,7 @@ public partial class DeviceActivationViewModelTests
         // Each subscription takes only the first event and is disposed at the end of the test, so
         // a flag stays false unless that event is published during this test.
         using var _ = CreateEventFiredSubscription<DeviceConfigured>(() => deviceConfigured = true);
-        using var __ = CreateEventFiredSubscription<CloseViewRequested>(() => closeViewRequested = true);
+        using var __ = CreateEventFiredSubscription<ConfigureKindleCloseRequested>(() => closeViewRequested = true);
 
         //Execute
         sut.ActivateDevice(new KindleDeviceInfo(_serialNumber, filePath));
@@ -127,7 +126,7 @@ public partial class DeviceActivationViewModelTests
     {
         //Setup
         ConfigureActivationPart(Option.None<ActivationUnlimitedResponse, DeviceActivationError>(
-            DeviceActivationError.ProtocolError(new((Errors)(int)KindleErrors.FailedUserAuth))));
+            DeviceActivationError.ProtocolError(new(Errors.ERR_WRONG_PASS))));
         _ralmetraDialogService.Setup(x => x.ShowWrongPasswordDialog()).Returns(
             Observable.Return(PasswordActionResult.LeftButtonAction));
         _userManager.Setup(x => x.Logout()).Returns(Observable.Return(Unit.Default.Some<Unit, LogoutError>()));
@@ -159,9 +158,9 @@ public partial class DeviceActivationViewModelTests
         var checkConnectionRequested = false;
         
         ConfigureActivationPart(Option.None<ActivationUnlimitedResponse, DeviceActivationError>(
-            DeviceActivationError.ProtocolError(new((Errors)(int)KindleErrors.FailedUserAuth))));
+            DeviceActivationError.ProtocolError(new(Errors.ERR_WRONG_PASS))));
         _ralmetraDialogService.Setup(x => x.ShowWrongPasswordDialog()).Returns(
-            Observable.Return(PasswordActionResult.ResetPasswordAction));
+            Observable.Return(PasswordActionResult.ResetPassword));
         // Navigation is stubbed to succeed for any target, so this test checks only the event
         // published after reset-password navigation, not the route used.
         _navigationService.Setup(x => x.NavigateTo(It.IsAny<string>(), It.IsAny<INavigationParameters>(),

@@ -17,12 +17,12 @@ public class TocListViewModelTests
     public void Ctor_ShouldInitializeProperties()
     {
         // Arrange & Act
-        var sut = new TocListViewModel(ViewerMode.Default, Option.None<ViewerTocItemModel>());
+        var sut = new TocListViewModel(ViewerMode.Day, Option.None<ViewerTocItemModel>());
 
         // Assert
         Assert.Multiple(() =>
         {
-            Assert.AreEqual(ViewerMode.Default, sut.Mode);
+            Assert.AreEqual(ViewerMode.Day, sut.Mode);
             Assert.IsFalse(sut.CurrentlyRead.HasValue);
             Assert.IsEmpty(sut.Items);
         });
@@ -35,7 +35,7 @@ public class TocListViewModelTests
         var init = CreateTocItemModel();
         
         // Act
-        var sut = new TocListViewModel(ViewerMode.Default, Option.None<ViewerTocItemModel>())
+        var sut = new TocListViewModel(ViewerMode.Day, Option.None<ViewerTocItemModel>())
         {
             CurrentlyRead = init
         };
@@ -50,7 +50,7 @@ public class TocListViewModelTests
         // Arrange
         var init = CreateTocItemModel();
         // With no items given, the list starts empty, which the Update assertion below depends on.
-        var sut = new TocListViewModel(ViewerMode.Default, Option.None<ViewerTocItemModel>());
+        var sut = new TocListViewModel(ViewerMode.Day, Option.None<ViewerTocItemModel>());
         
         // Act
         var initialItems = sut.Items.ToList();
@@ -70,7 +70,7 @@ public class TocListViewModelTests
         // Arrange
         var wasPublished = false;
         var initial = CreateTocItemModel();
-        var sut = new TocListViewModel(ViewerMode.Default, initial);
+        var sut = new TocListViewModel(ViewerMode.Day, initial);
         // Passing true as the second argument allows a notification even when CurrentlyRead is set
         // again to an equal value; the test expects one although the value is unchanged.
         using var _ = sut.ObserveForChange(x => x.CurrentlyRead, true)
@@ -93,7 +93,7 @@ public class TocListViewModelTests
     {
         var wasPublished = false;
         var initial = CreateTocItemModel();
-        var sut = new TocListViewModel(ViewerMode.Default, initial);
+        var sut = new TocListViewModel(ViewerMode.Day, initial);
 
         using var _ = sut.ItemSelectedStream.Subscribe(_ => wasPublished = true);
 
