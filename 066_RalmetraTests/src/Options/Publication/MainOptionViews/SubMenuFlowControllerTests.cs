@@ -4,7 +4,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Ralmetra.Core.Utils.Client;
-using Ralmetra.Events.Options.PublicationOptionEvents;
+using static Ralmetra.Events.Options.PublicationOptionEvents;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Settings;
@@ -74,6 +74,26 @@ namespace Ralmetra.Tests.Options.Publication.MainOptionViews
             _container.RegisterConstant(_ratingViewModel.Object);
             _container.RegisterConstant(_reviewViewModel.Object);
             _container.RegisterConstant(_sharingViewModel.Object);
+        }
+
+        [SetUp]
+        public void SetUp()
+        {
+            _schedule.Init(true);
+            _appConfig = new Mock<IAppConfig>();
+            _settingsReader = new Mock<ISettingsReader>();
+            _settingsReader.Setup(x => x.GetSettings(It.IsAny<Func<IAppConfig, bool>>())).Returns<Func<IAppConfig, bool>>(ReadAppConfig);
+            _unlimitedInfo = new Mock<IUnlimitedInfo>();
+            _unlimitedInfoRepository = new Mock<IUnlimitedInfoRepository>();
+            _unlimitedInfoRepository.Setup(x => x.GetCurrent()).Returns(_unlimitedInfo.Object);
+            _realmFactory = new Mock<IRealmFactory>();
+            _connectivity = new Mock<IConnectivity>();
+            _optionListViewModel = new Mock<IOptionListViewModel>();
+            _ratingViewModel = new Mock<IRatingViewModel>();
+            _reviewViewModel = new Mock<IReviewViewModel>();
+            _sharingViewModel = new Mock<ISharingViewModel>();
+            _container = new DryIocAdapter();
+            ConfigureContainer();
         }
 
         [Test]
@@ -222,7 +242,7 @@ namespace Ralmetra.Tests.Options.Publication.MainOptionViews
         /// </summary>
         [Test]
         [TestCase(PublicationSubMenuKind.Review)]
-        [TestCase(PublicationSubMenuKind.Sharing)]
+        [TestCase(PublicationSubMenuKind.Share)]
         public void CreateSubMenus_ProvideNoMenuVMs_InitialKind(PublicationSubMenuKind kind)
         {
             var model = CreateModel();
@@ -265,17 +285,17 @@ namespace Ralmetra.Tests.Options.Publication.MainOptionViews
         /// </summary>
         [Test]
         [TestCase(PublicationSubMenuKind.Main, true, 0, PublicationSubMenuKind.Main)]
-        [TestCase(PublicationSubMenuKind.Main, true, 1, PublicationSubMenuKind.Sharing)]
+        [TestCase(PublicationSubMenuKind.Main, true, 1, PublicationSubMenuKind.Share)]
         [TestCase(PublicationSubMenuKind.Main, true, 2, PublicationSubMenuKind.Rate)]
         [TestCase(PublicationSubMenuKind.Main, true, 3, PublicationSubMenuKind.Review)]
         [TestCase(PublicationSubMenuKind.Main, false, 0, PublicationSubMenuKind.Main)]
-        [TestCase(PublicationSubMenuKind.Main, false, 1, PublicationSubMenuKind.Sharing)]
+        [TestCase(PublicationSubMenuKind.Main, false, 1, PublicationSubMenuKind.Share)]
         [TestCase(PublicationSubMenuKind.Main, false, 2, PublicationSubMenuKind.Rate)]
         [TestCase(PublicationSubMenuKind.Rate, true, 0, PublicationSubMenuKind.Rate)]
         [TestCase(PublicationSubMenuKind.Rate, true, 1, PublicationSubMenuKind.Review)]
-        [TestCase(PublicationSubMenuKind.Rate, true, 2, PublicationSubMenuKind.Sharing)]
+        [TestCase(PublicationSubMenuKind.Rate, true, 2, PublicationSubMenuKind.Share)]
         [TestCase(PublicationSubMenuKind.Rate, false, 0, PublicationSubMenuKind.Rate)]
-        [TestCase(PublicationSubMenuKind.Rate, false, 1, PublicationSubMenuKind.Sharing)]
+        [TestCase(PublicationSubMenuKind.Rate, false, 1, PublicationSubMenuKind.Share)]
         public void IndexForSubMenu_ProvideIndexVM_VmWereCreated(PublicationSubMenuKind initialKind, bool isSignedIn, int expectedIndex, PublicationSubMenuKind kind)
         {
             var model = CreateModel();
@@ -354,14 +374,14 @@ namespace Ralmetra.Tests.Options.Publication.MainOptionViews
         /// example, signed off from Rate: Rate is followed by Sharing, because Review is skipped.
         /// </summary>
         [Test]
-        [TestCase(PublicationSubMenuKind.Main, true, PublicationSubMenuKind.Main, PublicationSubMenuKind.Sharing)]
-        [TestCase(PublicationSubMenuKind.Main, true, PublicationSubMenuKind.Sharing, PublicationSubMenuKind.Rate)]
+        [TestCase(PublicationSubMenuKind.Main, true, PublicationSubMenuKind.Main, PublicationSubMenuKind.Share)]
+        [TestCase(PublicationSubMenuKind.Main, true, PublicationSubMenuKind.Share, PublicationSubMenuKind.Rate)]
         [TestCase(PublicationSubMenuKind.Main, true, PublicationSubMenuKind.Rate, PublicationSubMenuKind.Review)]
-        [TestCase(PublicationSubMenuKind.Main, false, PublicationSubMenuKind.Main, PublicationSubMenuKind.Sharing)]
-        [TestCase(PublicationSubMenuKind.Main, false, PublicationSubMenuKind.Sharing, PublicationSubMenuKind.Rate)]
+        [TestCase(PublicationSubMenuKind.Main, false, PublicationSubMenuKind.Main, PublicationSubMenuKind.Share)]
+        [TestCase(PublicationSubMenuKind.Main, false, PublicationSubMenuKind.Share, PublicationSubMenuKind.Rate)]
         [TestCase(PublicationSubMenuKind.Rate, true, PublicationSubMenuKind.Rate, PublicationSubMenuKind.Review)]
-        [TestCase(PublicationSubMenuKind.Rate, true, PublicationSubMenuKind.Review, PublicationSubMenuKind.Sharing)]
-        [TestCase(PublicationSubMenuKind.Rate, false, PublicationSubMenuKind.Rate, PublicationSubMenuKind.Sharing)]
+        [TestCase(PublicationSubMenuKind.Rate, true, PublicationSubMenuKind.Review, PublicationSubMenuKind.Share)]
+        [TestCase(PublicationSubMenuKind.Rate, false, PublicationSubMenuKind.Rate, PublicationSubMenuKind.Share)]
         public void HasNextSubMenu_ProvideNexSubMenu_VmWereCreated(PublicationSubMenuKind initialKind, bool isSignedIn, PublicationSubMenuKind kind, PublicationSubMenuKind next)
         {
             var model = CreateModel();
@@ -397,8 +417,8 @@ namespace Ralmetra.Tests.Options.Publication.MainOptionViews
         [Test]
         [TestCase(PublicationSubMenuKind.Main, true, PublicationSubMenuKind.Review)]
         [TestCase(PublicationSubMenuKind.Main, false, PublicationSubMenuKind.Rate)]
-        [TestCase(PublicationSubMenuKind.Rate, true, PublicationSubMenuKind.Sharing)]
-        [TestCase(PublicationSubMenuKind.Rate, false, PublicationSubMenuKind.Sharing)]
+        [TestCase(PublicationSubMenuKind.Rate, true, PublicationSubMenuKind.Share)]
+        [TestCase(PublicationSubMenuKind.Rate, false, PublicationSubMenuKind.Share)]
         public void HasNextSubMenu_ReturnsNone_VmWereCreated(PublicationSubMenuKind initialKind, bool isSignedIn, PublicationSubMenuKind kind)
         {
             var model = CreateModel();
