@@ -131,6 +131,19 @@ namespace AndroidHost
 				Deliver(intent);
 				return;
 			}
+			// One on the back stack (single task, or asked for with ClearTop, as up navigation does) comes back: those above it finish and it takes the intent.
+			var below = _backStack.FirstOrDefault(a => a.GetType() == type);
+			if (below != null && (intent.Flags.HasFlag(ActivityFlags.ClearTop) || type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == Android.Content.PM.LaunchMode.SingleTask))
+			{
+				Destroy();
+				while ((Activity = _backStack.Pop()) != below)
+					Activity.HostDestroy();
+				Activity.Intent = intent;
+				Activity.HostNewIntent(intent);
+				Start();
+				Resume();
+				return;
+			}
 			if (IsResumed)
 				Pause();
 			Stop();

@@ -15,7 +15,7 @@ namespace AndroidHost
 			Looper = new MainLooper();
 			Runtime = new AndroidRuntime(app);
 			DataFolder = dataFolder;
-			Screen = new Screen(() => MauiApplication);
+			Screen = new Screen(() => MauiApplication, () => FragmentPage(Runtime.Activity));
 		}
 
 		public MainLooper Looper { get; }
@@ -32,6 +32,15 @@ namespace AndroidHost
 					.Where(p => typeof(Microsoft.Maui.Controls.Application).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0)
 					.Select(p => (Microsoft.Maui.Controls.Application)p.GetValue(Runtime.Activity))
 					.FirstOrDefault(a => a != null) ?? Microsoft.Maui.Controls.Application.Current;
+
+		/// <summary>The MAUI page the activity's last page fragment holds (the player's activity shows its page so), else null.</summary>
+		private static Microsoft.Maui.Controls.Page FragmentPage(object activity)
+		{
+			var fragments = activity?.GetType().GetProperty("SupportFragmentManager")?.GetValue(activity);
+			return (fragments?.GetType().GetProperty("Fragments")?.GetValue(fragments) as System.Collections.IEnumerable)?.Cast<object>()
+				.Select(fragment => fragment.GetType().GetProperty("Page")?.GetValue(fragment) as Microsoft.Maui.Controls.Page)
+				.LastOrDefault(page => page != null);
+		}
 
 		/// <summary>
 		/// The device comes up on the calling thread (its main thread), the app's process starts and the

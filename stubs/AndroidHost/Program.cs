@@ -7,7 +7,8 @@
 // (an app URL intent), "service <Name>" (starts the app's service of that manifest or class name),
 // "broadcast <action> [uri]" (a broadcast from outside the app), "query <uri>" (a content URI through
 // the app's providers: the rows, or the size of the file the provider opens), "push <json>" (a push
-// message with that JSON under its "json" key, handed to the app's Firebase messaging service),
+// message with that JSON under its "json" key, handed to the app's Firebase messaging service), "car [id]"
+// (Android Auto's media browser connects to the app's service and lists the children of the root or of the id),
 // "offer <product id> <price> <currency> <period>" (Play offers that subscription product from now on, as
 // the app's publisher sets it up in the store; nothing is paid), "notifications" (the status bar), "show",
 // "wait S", "quit".
@@ -20,6 +21,8 @@ namespace AndroidHost
 {
 	public static class Program
 	{
+		private static AndroidAuto _androidAuto;
+
 		public static int Main(string[] args)
 		{
 			string Option(string name) => args.SkipWhile(a => a != name).Skip(1).FirstOrDefault();
@@ -127,6 +130,9 @@ namespace AndroidHost
 				case "offer":
 					Offer((argument ?? string.Empty).Split(' '));
 					return;
+				case "car":
+					(_androidAuto ??= new AndroidAuto(runtime)).List(argument);
+					return;
 				case "notifications":
 					foreach (var (id, notification) in runtime.Notifications)
 						Console.WriteLine($"[{id}] {Field(notification, "ContentTitle")} {Field(notification, "ContentText")}".TrimEnd());
@@ -135,7 +141,7 @@ namespace AndroidHost
 
 			if (!int.TryParse(command, out var number))
 			{
-				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, offer <product id> <price> <currency> <period>, notifications, show, wait S, quit");
+				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, car [id], offer <product id> <price> <currency> <period>, notifications, show, wait S, quit");
 				return;
 			}
 

@@ -1,6 +1,6 @@
 // Part of the Android host stand-in: the terminal front end. It reads the page the app's MAUI
-// window shows (a popup first, then the modal page, the navigation stack's top, a tabbed page's
-// tab) and lists its title, texts, buttons, fields and tappable items with numbers; a command taps
+// window shows (a popup first, then the page of the front activity's fragment, the modal page, the
+// navigation stack's top, a tabbed page's tab) and lists its title, texts, buttons, fields and tappable items with numbers; a command taps
 // or types into one of them through the control's own events and commands.
 using System;
 using System.Collections;
@@ -18,10 +18,15 @@ namespace AndroidHost
 	public sealed class Screen
 	{
 		private readonly Func<Application> _application;
+		private readonly Func<Page> _activityPage;
 		private readonly List<Item> _items = new List<Item>();
 		private readonly ConditionalWeakTable<object, View> _itemViews = new ConditionalWeakTable<object, View>();
 
-		public Screen(Func<Application> application) => _application = application;
+		public Screen(Func<Application> application, Func<Page> activityPage = null)
+		{
+			_application = application;
+			_activityPage = activityPage;
+		}
 
 		/// <summary>One line of the screen; those with Tap or Type have a number.</summary>
 		public sealed class Item
@@ -35,7 +40,7 @@ namespace AndroidHost
 
 		public IReadOnlyList<Item> Items => _items;
 
-		/// <summary>The page in front: the top popup, else the window's modal or navigation top (a tabbed page's current tab inside).</summary>
+		/// <summary>The page in front: the top popup, else the page of the front activity's fragment, else the window's modal or navigation top (a tabbed page's current tab inside).</summary>
 		public Page CurrentPage
 		{
 			get
@@ -43,6 +48,9 @@ namespace AndroidHost
 				var popup = MopupService.Instance.PopupStack.LastOrDefault();
 				if (popup != null)
 					return popup;
+				var activityPage = _activityPage?.Invoke();
+				if (activityPage != null)
+					return Front(activityPage);
 				var app = _application();
 				var page = app?.Windows.FirstOrDefault()?.Page ?? app?.MainPage;
 				return Front(page);
@@ -145,6 +153,11 @@ namespace AndroidHost
 					return;
 				case ItemsView itemsView:
 					WalkItems(itemsView, depth);
+					return;
+				case ListView listView:
+					// A list view's rows: the view of each cell its template makes over an item.
+					foreach (var cell in ((ITemplatedItemsView<Cell>)listView).TemplatedItems.OfType<ViewCell>())
+						Walk(cell.View, depth + 1);
 					return;
 			}
 

@@ -22,6 +22,9 @@ namespace AndroidX.Fragment.App
 
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
+		/// <summary>The fragments added, in the order they were added.</summary>
+		public IList<Fragment> Fragments => _fragments;
+
 		/// <summary>The fragment added last to the container with this id (or whose view has this id).</summary>
 		public Fragment FindFragmentById(int id)
 			=> _fragments.LastOrDefault(fragment => fragment.ContainerId == id)
