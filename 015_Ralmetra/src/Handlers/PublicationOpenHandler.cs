@@ -16,7 +16,8 @@ namespace Ralmetra.Handlers
     /// A tap on a title on the shelf or the dashboard: a download error left on the row is shown
     /// first; a title whose licence has expired is not opened; otherwise the open workflow opens it,
     /// and a title with nothing on the device is queued for download (once, when the subscription and
-    /// the network allow it). Emits true when the title was opened (or the workflow answered with its
+    /// the network allow it). An audiobook opens in the player even with nothing on the device: its
+    /// chapters download from there. Emits true when the title was opened (or the workflow answered with its
     /// own error), false otherwise.
     /// </summary>
     public class PublicationOpenHandler : IPublicationOpenHandler
@@ -42,7 +43,8 @@ namespace Ralmetra.Handlers
                 return ShowError(StringResources.UnableToOpen, StringResources.BookLicenseExpiredOpeningIsImpossible);
             }
 
-            return _container.Resolve<IOpenWorkflow>().TryOpen(publication, unlimitedInfo, openNotDownloadedContent)
+            var isAudiobook = publication.IsAudio && !publication.IsSynchrobook;
+            return _container.Resolve<IOpenWorkflow>().TryOpen(publication, unlimitedInfo, openNotDownloadedContent || isAudiobook)
                 ? Observable.Return(true)
                 : Download(model, publication, licenseState);
         }

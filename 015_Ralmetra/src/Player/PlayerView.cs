@@ -4,6 +4,8 @@ using Ralmetra.Controls.Converters;
 using Microsoft.Maui.Controls;
 using Label = Microsoft.Maui.Controls.Label;
 using Optional;
+using Ralmetra.Mobile.Localization;
+using Ralmetra.Mobile.Sync.Errors;
 
 namespace Ralmetra.Player
 {
@@ -11,7 +13,8 @@ namespace Ralmetra.Player
 	/// The player page, built in code from the bindings of PlayerView.xaml.cs: the top bar (close,
 	/// table of contents, car view, reader, settings, bookmark), the cover, the sleep timer, the
 	/// jump-back bar, the transport row (previous chapter, jump back, play/pause or the download
-	/// state, jump forward, next chapter) and the playback speed.
+	/// state, jump forward, next chapter) and the playback speed; the table of contents in its place
+	/// while it is shown.
 	/// </summary>
 	public partial class PlayerView
 	{
@@ -27,9 +30,9 @@ namespace Ralmetra.Player
 			BindingContext = _viewModel = viewModel;
 
 			_leftToPlayLabel = new Label();
-			_leftToPlayLabel.SetBinding(Label.TextProperty, new Binding(nameof(PlayerViewModel.LeftToPlay)));
+			_leftToPlayLabel.SetBinding(Label.TextProperty, new Binding(nameof(PlayerViewModel.LeftToPlay), converter: new PlaybackPositionConverter()));
 			var positionLabel = new Label();
-			positionLabel.SetBinding(Label.TextProperty, new Binding(nameof(PlayerViewModel.CurrentPosition)));
+			positionLabel.SetBinding(Label.TextProperty, new Binding(nameof(PlayerViewModel.CurrentPosition), converter: new PlaybackPositionConverter()));
 			var titleLabel = new Label();
 			titleLabel.SetBinding(Label.TextProperty, new Binding(nameof(PlayerViewModel.AudiobookTitle)));
 			var chapterLabel = new Label();
@@ -67,17 +70,20 @@ namespace Ralmetra.Player
 			jumpBackward.SetBinding(Button.TextProperty, CreateSkipTimeBackBinding());
 			var jumpForward = CommandButton(string.Empty, CreateJumpForwardCommandBinding());
 			jumpForward.SetBinding(Button.TextProperty, CreateSkipTimeForwardBinding());
-			var toggle = CommandButton("Play", CreateTogglePlayerStateCommandBinding());
+			var toggle = CommandButton(string.Empty, CreateTogglePlayerStateCommandBinding());
 			toggle.SetBinding(IsVisibleProperty, CreateIsToggleVisibleBinding());
-			var playing = new Label();
-			playing.SetBinding(Label.TextProperty, CreateIsPlayingBinding());
+			var isPlaying = (Binding)CreateIsPlayingBinding();
+			isPlaying.Converter = new BoolToStringConverter { PositiveValue = StringResources.VoiceOverPlayerPause, NegativeValue = StringResources.VoiceOverPlayerPlay };
+			toggle.SetBinding(Button.TextProperty, isPlaying);
 			var download = CommandButton("Download", CreateToggleDownloadButtonCommandBinding());
 			download.SetBinding(IsVisibleProperty, CreateIsDownloadingBinding());
 			var downloadProgress = new Label();
 			downloadProgress.SetBinding(Label.TextProperty, CreateDownloadProgressBinding());
 			downloadProgress.SetBinding(IsVisibleProperty, CreateIsDownloadingBinding());
-			var downloadError = new Label();
-			downloadError.SetBinding(Label.TextProperty, CreateDownloadErrorBinding());
+			var downloadError = new Label { Text = StringResources.BookDownloadErrorTitle };
+			var hasError = (Binding)CreateDownloadErrorBinding();
+			hasError.Converter = new OptionToBoolConverter<AudioDownloadError>();
+			downloadError.SetBinding(IsVisibleProperty, hasError);
 			var loading = new ActivityIndicator();
 			loading.SetBinding(ActivityIndicator.IsRunningProperty, CreateIsLoadingBinding());
 			var transport = Row(
@@ -91,12 +97,18 @@ namespace Ralmetra.Player
 			var content = new VerticalStackLayout
 			{
 				topBar, titleLabel, cover, chapterLabel, Row(positionLabel, _leftToPlayLabel),
-				Row(sleepMode, sleepProgress, sleepTimeLeft), jumpBackBar, transport, playing, downloadError, speed
+				Row(sleepMode, sleepProgress, sleepTimeLeft), jumpBackBar, transport, downloadError, speed
 			};
 			content.SetBinding(IsVisibleProperty, new Binding(nameof(PlayerViewModel.IsCarViewShown), converter: new InvertedBooleanValueConverter()));
 			var carView = new CarMode.CarModeView();
 			carView.SetBinding(IsVisibleProperty, new Binding(nameof(PlayerViewModel.IsCarViewShown)));
-			Content = new Grid { background, content, carView };
+			var player = new Grid { content, carView };
+			player.SetBinding(IsVisibleProperty, new Binding(nameof(PlayerViewModel.ShowToc), converter: new InvertedBooleanValueConverter()));
+			var toc = new Toc.PlayerTocView();
+			toc.SetBinding(BindingContextProperty, new Binding(nameof(PlayerViewModel.PlayerTocViewModel), converter: new OptionToAnyValueConverter<Toc.IPlayerTocViewModel>()));
+			var tocShown = new ContentView { Content = toc };
+			tocShown.SetBinding(IsVisibleProperty, new Binding(nameof(PlayerViewModel.ShowToc)));
+			Content = new Grid { background, player, tocShown };
 		}
 
 		public Option<IViewWrapper> LeftToPlayView =>

@@ -268,6 +268,8 @@ namespace Ralmetra.Player
             RaisePropertyChanged(nameof(CanShowSwitchToReader));
 
             ObservePlayback();
+            // A chapter that playback reaches and the device lacks is downloaded from here on.
+            audiobook.MatchSome(a => _container.Resolve<IAudioAutoDownloadService>().StartAutoDownload(a.LocalId, a.RemoteId));
             _playback.StopOtherThan(_audiobookId);
             if (_playback.PlayingAudioId.Contains(_audiobookId) && _playback.CurrentAudioList.HasValue)
             {

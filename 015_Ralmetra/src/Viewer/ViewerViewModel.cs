@@ -421,6 +421,11 @@ namespace Ralmetra.Viewer
                 case MenuTargetNavigation.Viewer:
                     IsViewerMenuVisible = false;
                     break;
+                case MenuTargetNavigation.Player:
+                    // The book's audio takes over from the place read (the player's activity swaps for this one).
+                    SavePosition();
+                    LocalEbookId.MatchSome(id => Events.Viewer.ViewerEvents.SwitchToPlayerRequest.Publish(id, false));
+                    break;
             }
         }
 

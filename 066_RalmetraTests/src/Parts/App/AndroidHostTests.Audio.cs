@@ -10,7 +10,11 @@ using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.Audio.Models;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Localization;
 using Ralmetra.Player;
+using Ralmetra.Tests.Parts.Books;
+using Ralmetra.Views;
 using PublicationModel = Ralmetra.Mobile.Db.Publications.Models.Publication;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -83,6 +87,49 @@ public partial class AndroidHostTests
             Assert.IsTrue(WhilePlayingWaitFor(() => !Playback.IsPlaying()), "playback goes on");
         });
     }
+
+    /// <summary>
+    /// The book service's audiobook, synced to the signed-in phone with nothing of it on the device,
+    /// tapped on the shelf: it opens in the player (PlayerActivity's page in front), whose play
+    /// downloads the chapter through the app's audio download and plays it; the button then reads
+    /// pause, and the player's close brings the main screen back.
+    /// </summary>
+    [Test, Order(24)]
+    public void AudiobookNotOnTheDevice_TappedOnTheShelf_OpensThePlayer_WhosePlayDownloadsTheChapterAndPlaysIt()
+    {
+        TestAudiobook.Write(_folder, 300, "{ \"Title\": \"Nad Niemnem\", \"Chapters\": [\"Jeden\", \"Dwa\"] }", 120, 60);
+        _server.Library.Scan();
+        SignIn();
+        try
+        {
+            _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
+            Assert.IsTrue(WaitFor(() => Titles().Contains("Nad Niemnem")), "the audiobook is not synced");
+            var bookshelf = Do(() => IoCContainer.Instance.Resolve<Ralmetra.Shelf.IBookshelfViewModel>());
+            Do(bookshelf.OnBecomeActive);
+
+            Do(() => bookshelf.PublicationTappedCommand.Execute(bookshelf.Publications.Single(p => p.Publication.Title == "Nad Niemnem")));
+
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && Playback.CurrentAudioFile.HasValue), "the player is not shown");
+            _host.Looper.Dispatch(() => Control(i => i.Text == $"[{StringResources.VoiceOverPlayerPlay}]").Tap());
+            Assert.IsTrue(WhilePlayingWaitFor(() => Playback.IsPlaying() && FirstChapterIsDownloaded()), "the chapter is not downloaded and played");
+            string shown = null;
+            _host.Looper.Dispatch(() => shown = _host.Screen.Render());
+            Assert.IsTrue(WhilePlayingWaitFor(() => shown != null));
+            StringAssert.Contains($"[{StringResources.VoiceOverPlayerPause}]", shown);
+
+            _host.Looper.Dispatch(() => Control(i => i.Text == "[Close]").Tap());
+            Assert.IsTrue(WhilePlayingWaitFor(() => _host.Screen.CurrentPage is WelcomeView), "the main screen is not back");
+        }
+        finally
+        {
+            _host.Looper.Dispatch(() => Playback.StopAndClear());
+            SignOut();
+        }
+    }
+
+    private static bool FirstChapterIsDownloaded() =>
+        Realms().UseRepository<IPublicationRepository, bool>(r => r.GetAllPublications().OfType<Mobile.Db.Publications.Models.IAudiobook>()
+            .Single(a => a.Title == "Nad Niemnem").Chapters.Single(c => c.FileIndex == 0).IsDownloaded);
 
     /// <summary>The button of the notifications shown now whose intent carries the action.</summary>
     private NotificationCompat.Action NotificationButton(string action) =>

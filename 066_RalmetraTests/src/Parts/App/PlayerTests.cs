@@ -1,5 +1,7 @@
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
+using Microsoft.Maui;
+using IContainer = Ralmetra.Mobile.IoC.IContainer;
 using Microsoft.Maui.Controls;
 using Optional;
 using Prism;
@@ -25,6 +27,7 @@ using Ralmetra.Mobile.Db.TextFragments.Models;
 using Ralmetra.Mobile.Db.Unlimited;
 using Ralmetra.Mobile.Db.Unlimited.Models;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Sync.Download;
 using Ralmetra.Mobile.Sync.Download.Publication.Audio;
 using Ralmetra.Mobile.Sync.Errors;
@@ -89,6 +92,8 @@ public partial class PlayerTests
             container.RegisterConstant(Mock.Of<Core.AudioPlayer.Services.ILogService>());
             container.RegisterConstant<IAudioLibrary>(BassAudioLibrary.Instance);
             container.RegisterConstant(Mock.Of<INativeNavigationService>());
+            container.RegisterConstant(Mock.Of<Ralmetra.Dialogs.INativeDialogService>());
+            container.RegisterConstant(Mock.Of<Ralmetra.Handlers.IRevertActionHandler>());
             var playback = new Lazy<HeadPlaybackService>(() => new HeadPlaybackService(container));
             container.RegisterType<IRalmetraPlaybackService>(() => playback.Value);
             container.RegisterConstant(Mock.Of<IAudioDownloadService>(d =>
@@ -120,7 +125,7 @@ public partial class PlayerTests
         audiobook.Setup(a => a.RemoteId).Returns(7);
         audiobook.Setup(a => a.Bookmarks).Returns(_bookmarks);
         audiobook.Setup(a => a.Chapters).Returns(Enumerable.Range(0, 2).Select(i => Mock.Of<IAudioChapter>(c =>
-            c.FileIndex == i && c.Title == $"Chapter {i + 1}" && c.LocalFilePath == ChapterFile(i) && c.TotalSeconds == 10 && c.IsDownloaded)).ToList());
+            c.LocalId == Guid.NewGuid() && c.FileIndex == i && c.Title == $"Chapter {i + 1}" && c.LocalFilePath == ChapterFile(i) && c.TotalSeconds == 10 && c.IsDownloaded)).ToList());
         audiobook.Setup(a => a.IsSynchrobook).Returns(true);
         _ebook.Setup(e => e.LocalId).Returns(_ebookId);
         _ebook.Setup(e => e.IsEbook).Returns(true);
@@ -129,6 +134,7 @@ public partial class PlayerTests
         var publications = new Mock<IPublicationRepository>();
         publications.Setup(p => p.GetPublicationById(_audiobookId)).Returns(Option.Some<IPublication>(audiobook.Object));
         publications.Setup(p => p.GetPublicationById(_ebookId)).Returns(Option.Some<IPublication>(_ebook.Object));
+        publications.Setup(p => p.GetAudiobookById(_audiobookId)).Returns(Option.Some(audiobook.Object));
         var files = new Mock<IPublicationFileService>();
         files.Setup(f => f.OpenAudioMapping(audiobook.Object)).Returns(() => Option.Some(CreateMapping()));
         container.RegisterConstant(files.Object);
@@ -306,11 +312,67 @@ public partial class PlayerTests
         var player = await OpenPlayer();
         var navigation = ((NavigationPage)_app.GetWindow(_app).Page).Navigation;
         var page = (PlayerView)(navigation.ModalStack.LastOrDefault() ?? navigation.NavigationStack.Last());
-        var carView = ((Grid)page.Content).Children.OfType<Ralmetra.Player.CarMode.CarModeView>().Single();
+        var carView = page.GetVisualTreeDescendants().OfType<Ralmetra.Player.CarMode.CarModeView>().Single();
 
         Assert.IsFalse(carView.IsVisible);
         player.ChangeDisplayViewTypeCommand.Execute(null);
 
         Assert.IsTrue(carView.IsVisible);
+    }
+
+    /// <summary>The player's page, as its view model is shown.</summary>
+    private PlayerView Page()
+    {
+        var navigation = ((NavigationPage)_app.GetWindow(_app).Page).Navigation;
+        return (PlayerView)(navigation.ModalStack.LastOrDefault() ?? navigation.NavigationStack.Last());
+    }
+
+    [Test]
+    public async Task PlayerPage_ReadsPauseWhilePlaying_AndItsPlaceAndTheTimeLeftAsTimes()
+    {
+        var player = await OpenPlayer();
+        var page = Page();
+        var toggle = page.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Command == player.TogglePlayerStateCommand);
+        Assert.AreEqual(StringResources.VoiceOverPlayerPlay, toggle.Text);
+
+        player.TogglePlayerStateCommand.Execute(null);
+        Assert.That(() => toggle.Text, Is.EqualTo(StringResources.VoiceOverPlayerPause).After(2000, 50));
+        player.TogglePlayerStateCommand.Execute(null);
+        Assert.That(() => player.IsPlaying, Is.False.After(2000, 50));
+        player.CurrentAudioFile.CurrentPosition = 6;
+
+        var texts = page.GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text).ToList();
+        CollectionAssert.IsSubsetOf(new[] { "00:00:06", TimeSpan.FromSeconds(player.LeftToPlay).ToString(@"hh\:mm\:ss") }, texts);
+    }
+
+    /// <summary>
+    /// The contents, shown in the player's place: the chapters; on the bookmarks tab the bookmark
+    /// just added.
+    /// </summary>
+    [Test]
+    public async Task Contents_Shown_ListTheChapters_AndOnTheirTabTheBookmarkAdded()
+    {
+        var player = await OpenPlayer();
+        player.SeekStartedCommand.Execute(null);
+        player.CurrentAudioFile.CurrentPosition = 5;
+        player.SeekEndedCommand.Execute(null);
+        player.ToggleBookmarkCommand.Execute(null);
+
+        player.ShowTableOfContentCommand.Execute(null);
+
+        var page = Page();
+        var toc = page.GetVisualTreeDescendants().OfType<PlayerTocView>().Single();
+        Assert.IsTrue(((View)toc.Parent).IsVisible);
+        Assert.IsFalse(((View)page.GetVisualTreeDescendants().OfType<Ralmetra.Player.CarMode.CarModeView>().Single().Parent).IsVisible);
+        var chapters = toc.GetVisualTreeDescendants().OfType<Ralmetra.Controls.AudioChapterListView>().Single();
+        Assert.That(() => chapters.ItemsSource?.Cast<IAudioChapterModel>().Select(c => c.Title).ToList(), Is.EqualTo(new[] { "Chapter 1", "Chapter 2" }).After(2000, 50));
+
+        var tab = toc.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == StringResources.BookmarksTab);
+        tab.Command.Execute(tab.CommandParameter);
+
+        var bookmarks = toc.GetVisualTreeDescendants().OfType<Ralmetra.Controls.AudioBookmarkListView>().Single();
+        Assert.IsTrue(((View)bookmarks.Parent).IsVisible);
+        Assert.IsFalse(((View)chapters.Parent).IsVisible);
+        Assert.That(bookmarks.ItemsSource.Cast<IAudioBookmarkModel>().Select(b => (b.Title, b.LocationInPublication)), Does.Contain(("Chapter 1", " - 00:00:05")));
     }
 }

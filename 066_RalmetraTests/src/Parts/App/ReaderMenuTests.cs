@@ -1,5 +1,6 @@
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Optional;
 using Optional.Unsafe;
 using Ralmetra.Epub;
 using Ralmetra.Mobile.IoC;
@@ -61,6 +62,24 @@ public partial class ReaderTests
         var quote = quotes.Items.Single();
         Assert.AreEqual(("Ala ma kota.", Constants.Colors.RedQuoteColor.ToArgbHex()), (quote.Content, quote.Color.ToArgbHex()));
         Assert.IsFalse(((IViewerSelectionMenuViewModel)menu.BindingContext).CanSaveQuote);
+        page.Dispose();
+        viewer.Destroy();
+    }
+
+    /// <summary>The menu's switch to audio (a synchrobook's): the reader asks for the player of the book it reads.</summary>
+    [Test]
+    public async Task SwitchToAudioInTheMenu_AsksForThePlayerOfTheBookRead()
+    {
+        var (id, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>")));
+        var page = new ViewerView { BindingContext = viewer };
+        viewer.ToggleViewerMenuCommand.Execute(null);
+        var requested = Option.None<Guid>();
+        using var subscription = Core.Utils.Client.EventsHub.EventsStream<Events.Viewer.ViewerEvents.SwitchToPlayerRequest>().Subscribe(r => requested = r.EbookId.Some());
+
+        var switchToAudio = page.GetVisualTreeDescendants().OfType<Controls.ImageButton>().Single(b => b.StyleId == "SwitchToAudioButton");
+        switchToAudio.Command.Execute(switchToAudio.CommandParameter);
+
+        Assert.AreEqual(id.Some(), requested);
         page.Dispose();
         viewer.Destroy();
     }
