@@ -75,10 +75,12 @@ namespace Ralmetra.Player
 			var isPlaying = (Binding)CreateIsPlayingBinding();
 			isPlaying.Converter = new BoolToStringConverter { PositiveValue = StringResources.VoiceOverPlayerPause, NegativeValue = StringResources.VoiceOverPlayerPlay };
 			toggle.SetBinding(Button.TextProperty, isPlaying);
-			var download = CommandButton("Download", CreateToggleDownloadButtonCommandBinding());
+			var download = CommandButton(StringResources.Download, CreateToggleDownloadButtonCommandBinding());
 			download.SetBinding(IsVisibleProperty, CreateIsDownloadingBinding());
 			var downloadProgress = new Label();
-			downloadProgress.SetBinding(Label.TextProperty, CreateDownloadProgressBinding());
+			var progress = (Binding)CreateDownloadProgressBinding();
+			progress.StringFormat = "{0} %";
+			downloadProgress.SetBinding(Label.TextProperty, progress);
 			downloadProgress.SetBinding(IsVisibleProperty, CreateIsDownloadingBinding());
 			var downloadError = new Label { Text = StringResources.BookDownloadErrorTitle };
 			var hasError = (Binding)CreateDownloadErrorBinding();

@@ -124,6 +124,8 @@ public partial class AndroidHostTests
         {
             _host.Looper.Dispatch(() => Playback.StopAndClear());
             SignOut();
+            // The player's sleep timer (one for the app) listens to the process's events: it goes with this app, not into later fixtures.
+            IoCContainer.Instance.Resolve<ISleepModeService>().Dispose();
         }
     }
 

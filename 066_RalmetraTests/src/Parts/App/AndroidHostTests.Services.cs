@@ -58,6 +58,10 @@ public partial class AndroidHostTests
         {
             _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
             Assert.IsTrue(WaitFor(() => Titles().Contains(title)), "the synced book is not in Realm");
+            // The book's download syncs its content, which the sync manager refuses while the full sync still runs.
+            var syncing = true;
+            using (IoCContainer.Instance.Resolve<Mobile.Sync.ISyncManager>().IsSynchronizing.Subscribe(now => syncing = now))
+                Assert.IsTrue(WaitFor(() => !syncing), "the sync does not end");
             var remoteId = _server.Library.Books.Single(b => b.File == "download.epub").Id;
             var id = Realms().UseRepository<IPublicationRepository, Guid>(r => r.GetAllPublications().Single(p => p.RemoteId == remoteId).LocalId);
 
