@@ -162,14 +162,17 @@ namespace AndroidHost
 				Deliver(intent);
 				return;
 			}
-			var below = intent.Flags.HasFlag(ActivityFlags.ClearTop) ? _backStack.FirstOrDefault(a => a.GetType() == type) : null;
+			// One on the back stack comes back when asked for with ClearTop (as up navigation does) or when it is a single task:
+			// those above it finish; with SingleTop or as a single task it takes the intent, else it is made anew.
+			var singleTask = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == Android.Content.PM.LaunchMode.SingleTask;
+			var below = intent.Flags.HasFlag(ActivityFlags.ClearTop) || singleTask ? _backStack.FirstOrDefault(a => a.GetType() == type) : null;
 			if (below != null)
 			{
 				Destroy();
 				while (_backStack.Peek() != below)
 					_backStack.Pop().HostDestroy();
 				Activity = _backStack.Pop();
-				if (intent.Flags.HasFlag(ActivityFlags.SingleTop))
+				if (singleTask || intent.Flags.HasFlag(ActivityFlags.SingleTop))
 				{
 					Activity.Intent = intent;
 					Activity.HostNewIntent(intent);
