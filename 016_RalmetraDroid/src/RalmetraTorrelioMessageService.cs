@@ -13,6 +13,8 @@ using Ralmetra.Push;
 using Newtonsoft.Json;
 using Optional;
 using Optional.Collections;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 
 namespace Ralmetra.Droid;
 
@@ -21,18 +23,22 @@ namespace Ralmetra.Droid;
 public class RalmetraTorrelioMessageService : TorrelioMessageService
 {
     private const string JsonKey = "json";
+    private System.Threading.Tasks.Task _appInit;
 
     // The container is set up before the base runs, because the callbacks below resolve services
-    // from it.
+    // from it; the app is initialized (its database, the push properties) as the other services do,
+    // and each message waits for that.
     public override void OnCreate()
     {
         DroidContainerIniter.InitContainer();
+        _appInit = IoCContainer.Instance.Resolve<Mobile.Platform.IAppIniter>().Init().RunInTask().ToTask();
         base.OnCreate();
     }
 
     public override void OnMessageReceived(RemoteMessage msg)
     {
         this.LogDebug("OnMessageReceived started");
+        _appInit.Wait();
 
         // A missing data map or missing "json" key gives None, and the message is dropped without
         // tracking.
