@@ -76,7 +76,7 @@ public partial class ReaderTests
         var requested = Option.None<Guid>();
         using var subscription = Core.Utils.Client.EventsHub.EventsStream<Events.Viewer.ViewerEvents.SwitchToPlayerRequest>().Subscribe(r => requested = r.EbookId.Some());
 
-        var switchToAudio = page.GetVisualTreeDescendants().OfType<Controls.ImageButton>().Single(b => b.StyleId == "SwitchToAudioButton");
+        var switchToAudio = page.GetVisualTreeDescendants().OfType<Ralmetra.Controls.ImageButton>().Single(b => b.StyleId == "SwitchToAudioButton");
         switchToAudio.Command.Execute(switchToAudio.CommandParameter);
 
         Assert.AreEqual(id.Some(), requested);
