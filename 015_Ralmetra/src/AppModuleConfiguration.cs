@@ -58,6 +58,7 @@ namespace Ralmetra
             container.RegisterType<IAppStateNotificationService>(() => AppStateNotificationService.Instance);
             container.RegisterType<IAppStateNotificationController>(() => AppStateNotificationService.Instance);
             container.RegisterType<IAppInfoStorage>(() => new AppInfoStorage(container.Resolve<IAppInfoService>()));
+            container.RegisterType<Theme.IAppThemeProvider>(() => new Theme.AppThemeProvider());
             container.RegisterType<IWelcomeViewModel>(() => new WelcomeViewModel(container));
             container.RegisterType<Page>(() => new WelcomeView(container.Resolve<IWelcomeViewModel>()), Constants.Views.WelcomeView);
             container.RegisterType(() => new MainViewModel(container));
@@ -119,6 +120,7 @@ namespace Ralmetra
             container.RegisterType<ICollectionService>(() => collectionService.Value);
             container.RegisterType<ISyncRequestService>(() => SyncRequestService.Instance);
             container.RegisterType<ISyncRequestController>(() => SyncRequestService.Instance);
+            container.RegisterType<Sync.ISyncHandler>(() => new Sync.SyncHandler(container));
             container.RegisterType<ICoverService>(() => CoverService.Create(container));
             container.RegisterType<IPublicationMetaService>(() => PublicationMetaService.Create(container));
             container.RegisterType<IPublicationRatingService>(() => PublicationRatingService.Create(container));
@@ -167,6 +169,7 @@ namespace Ralmetra
             container.RegisterType<ILegalInfoViewModel>(() => new LegalInfoViewModel(container));
             container.RegisterType<IDeleteAccountViewModel>(() => new DeleteAccountViewModel(container.Resolve<IRalmetraDialogService>(), container.Resolve<ISettingsReader>()));
             container.RegisterType<Page>(() => new PasswordActionDialogView(new PasswordActionDialogViewModel()), Constants.Views.PasswordActionDialogView);
+            container.RegisterType<IPasswordActionDialogModel>(() => new WrongPasswordDialogModel(container));
             SingleEventHandler.Register<Mobile.Db.Events.AccountSettingsEvents.ThemeModeChanged>(() => new ThemeModeChangedHandler());
             container.RegisterType<IAppLegalInfoViewModel>(() => new AppLegalInfoViewModel(container));
             container.RegisterType<Page>(() => new AppLegalInfoView(container.Resolve<IAppLegalInfoViewModel>()), Constants.Views.AppLegalInfoView);
@@ -272,6 +275,7 @@ namespace Ralmetra
             container.RegisterType<Page>(() => new Shelf.Kindle.ConfigureKindleView(container.Resolve<Shelf.Kindle.IConfigureKindleViewModel>()), Constants.Views.ConfigureKindleView);
             container.RegisterType<Page>(() => new Shelf.KindleInformation.KindleShelfInformationView(new Shelf.KindleInformation.KindleShelfInformationViewModel()), Constants.Views.KindleShelfInformationView);
             container.RegisterType<Shelf.KindleFilters.IKindleFilterChipModel, Shelf.KindleFilters.KindleFilterChipModel>();
+            container.RegisterType<Shelf.KindleFilters.IKindleShelfFilterModel, Shelf.KindleFilters.KindleShelfFilterModel>();
             var kindleChipModelFactory = new System.Lazy<Shelf.KindleFilters.KindleFiltersChipModelFactory>(() => new Shelf.KindleFilters.KindleFiltersChipModelFactory());
             container.RegisterType<Shelf.KindleFilters.IKindleFiltersChipModelFactory>(() => kindleChipModelFactory.Value);
             container.RegisterType<View>(() => new Dashboard.DashboardTabView { BindingContext = container.Resolve<Dashboard.DashboardTabViewModel>() }, Constants.Views.DashboardView);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Android.Content;
 using Android.Widget;
+using Ralmetra.Fragments;
 
 namespace Ralmetra
 {

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 using Android.App;
 using Android.Content;
@@ -45,7 +46,9 @@ namespace AndroidHost
 
 		/// <summary>
 		/// The app's assembly at the path (or, when the host already holds it, that one); the assemblies
-		/// beside it are found there, as Android finds them in the APK.
+		/// beside it are found there, as Android finds them in the APK, and its native libraries in
+		/// runtimes/&lt;this machine's platform and architecture&gt;/native, as Android's loader takes them
+		/// from the APK's lib/&lt;ABI&gt; folder.
 		/// </summary>
 		public static Assembly LoadApp(string path)
 		{
@@ -59,7 +62,24 @@ namespace AndroidHost
 				var candidate = Path.Combine(folder, assemblyName.Name + ".dll");
 				return File.Exists(candidate) ? context.LoadFromAssemblyPath(candidate) : null;
 			};
+			AssemblyLoadContext.Default.ResolvingUnmanagedDll += (assembly, libraryName) => LoadNative(folder, libraryName);
 			return AssemblyLoadContext.Default.LoadFromAssemblyPath(Path.GetFullPath(path));
+		}
+
+		private static IntPtr LoadNative(string folder, string libraryName)
+		{
+			var os = OperatingSystem.IsWindows() ? "win" : OperatingSystem.IsMacOS() ? "osx" : "linux";
+			var architecture = RuntimeInformation.ProcessArchitecture.ToString().ToLowerInvariant();
+			foreach (var platform in new[] { RuntimeInformation.RuntimeIdentifier, $"{os}-{architecture}" })
+			{
+				var native = Path.Combine(folder, "runtimes", platform, "native");
+				foreach (var file in new[] { libraryName, $"lib{libraryName}.so", $"lib{libraryName}.dylib", $"{libraryName}.dll" })
+				{
+					if (File.Exists(Path.Combine(native, file)) && NativeLibrary.TryLoad(Path.Combine(native, file), out var handle))
+						return handle;
+				}
+			}
+			return IntPtr.Zero;
 		}
 
 		/// <summary>The process start: the manifest's Application class is created and its OnCreate runs.</summary>
@@ -88,7 +108,14 @@ namespace AndroidHost
 			Context.ServiceStartRequested += (context, intent) => _post(() => StartService(intent));
 			Context.ServiceStopRequested += (context, intent) => _post(() => StopService(intent.Component?.Type));
 			Service.StopSelfRequested += service => _post(() => StopService(service.GetType()));
-			Context.ActivityStartRequested += (context, intent) => _post(() => StartActivity(intent));
+			Context.ActivityStartRequested += (context, intent) =>
+			{
+				// This device has no app that takes a message to send (no mail or messaging app): as
+				// Android's, the start throws to the caller.
+				if (intent.Component == null && (intent.Action == Intent.ActionSend || intent.Action == Intent.ActionSendto))
+					throw new ActivityNotFoundException($"No Activity found to handle {intent.Action} {intent.Data}");
+				_post(() => StartActivity(intent));
+			};
 			Activity.ActivityForResultRequested += (caller, intent, requestCode) => _post(() => StartActivity(intent));
 			Activity.FinishRequested += activity => _post(() => Finish(activity));
 		}
@@ -120,7 +147,11 @@ namespace AndroidHost
 				service.HostDestroy();
 		}
 
-		/// <summary>Another activity of the app comes to the front; the one before waits paused and stopped on the back stack.</summary>
+		/// <summary>
+		/// Another activity of the app comes to the front; the one before waits paused and stopped on
+		/// the back stack. With ClearTop, an activity of that kind on the back stack comes back and
+		/// those above it finish: with SingleTop it gets the intent, else it is made anew.
+		/// </summary>
 		private void StartActivity(Intent intent)
 		{
 			var type = intent.Component?.Type;
@@ -131,10 +162,33 @@ namespace AndroidHost
 				Deliver(intent);
 				return;
 			}
-			if (IsResumed)
-				Pause();
-			Stop();
-			_backStack.Push(Activity);
+			// One on the back stack comes back when asked for with ClearTop (as up navigation does) or when it is a single task:
+			// those above it finish; with SingleTop or as a single task it takes the intent, else it is made anew.
+			var singleTask = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == Android.Content.PM.LaunchMode.SingleTask;
+			var below = intent.Flags.HasFlag(ActivityFlags.ClearTop) || singleTask ? _backStack.FirstOrDefault(a => a.GetType() == type) : null;
+			if (below != null)
+			{
+				Destroy();
+				while (_backStack.Peek() != below)
+					_backStack.Pop().HostDestroy();
+				Activity = _backStack.Pop();
+				if (singleTask || intent.Flags.HasFlag(ActivityFlags.SingleTop))
+				{
+					Activity.Intent = intent;
+					Activity.HostNewIntent(intent);
+					Start();
+					Resume();
+					return;
+				}
+				Activity.HostDestroy();
+			}
+			else
+			{
+				if (IsResumed)
+					Pause();
+				Stop();
+				_backStack.Push(Activity);
+			}
 			Activity = (Activity)Create(type);
 			Activity.HostAttach(Application, intent);
 			Activity.HostCreate(null);

@@ -3,7 +3,7 @@ using System;
 namespace Ralmetra.Controls;
 
 /// <summary>
-/// A scroll or touch move reported by platform code: how far it moved since the last report and where it is now.
+/// A scroll or touch move a platform reports: Delta moved since the last report, at CurrentY.
 /// </summary>
 public class ControlScrollEventArgs : EventArgs
 {

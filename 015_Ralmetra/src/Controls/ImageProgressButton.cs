@@ -16,7 +16,7 @@ namespace Ralmetra.Controls
     /// Image button that paints a left-to-right progress fill behind its image and keeps the
     /// progress value across state saves.
     /// </summary>
-    public class ImageProgressButton : ImageButton
+    public class ImageProgressButton : global::Android.Widget.ImageButton
     {
         public class SavedState : global::Android.Views.View.BaseSavedState
         {
@@ -75,14 +75,14 @@ namespace Ralmetra.Controls
                 int defaultBorderSize = Resources.GetDimensionPixelOffset(Resource.Dimension.apb_default_border_width);
                 _borderWidth = _attr.GetDimensionPixelOffset(Resource.Styleable.ImageProgressButton_apb_borderWidth, defaultBorderSize);
 
-                int defaultBorderColor = Android.Resource.Color.Black;
+                int defaultBorderColor = global::Android.Resource.Color.Black;
                 _borderColor = _attr.GetColor(Resource.Styleable.ImageProgressButton_apb_borderColor, defaultBorderColor);
 
                 float defaultRadiusSize = Resources.GetDimension(Resource.Dimension.apb_default_radius);
                 _cornerRadius = _attr.GetDimension(Resource.Styleable.ImageProgressButton_apb_borderRadius, defaultRadiusSize);
-                _fillColor = new Color(ContextCompat.GetColor(context, Android.Resource.Color.Transparent));
+                _fillColor = new Color(ContextCompat.GetColor(context, global::Android.Resource.Color.Transparent));
 
-                int defaultProgressColor = Android.Resource.Color.Black;
+                int defaultProgressColor = global::Android.Resource.Color.Black;
                 _progressColor = _attr.GetColor(Resource.Styleable.ImageProgressButton_apb_progressColor, defaultProgressColor);
 
                 ConstructNormalDrawable(_normalDrawable);
@@ -108,9 +108,9 @@ namespace Ralmetra.Controls
         /// </summary>
         protected void ConstructNormalDrawable(StateListDrawable list)
         {
-            list.AddState(new[] { Android.Resource.Attribute.StatePressed }, CreateNormalDrawable());
-            list.AddState(new[] { Android.Resource.Attribute.StateFocused }, CreateNormalDrawable());
-            list.AddState(new[] { Android.Resource.Attribute.StateSelected }, CreateNormalDrawable());
+            list.AddState(new[] { global::Android.Resource.Attribute.StatePressed }, CreateNormalDrawable());
+            list.AddState(new[] { global::Android.Resource.Attribute.StateFocused }, CreateNormalDrawable());
+            list.AddState(new[] { global::Android.Resource.Attribute.StateSelected }, CreateNormalDrawable());
             list.AddState(new int[] { }, CreateNormalDrawable());
         }
 

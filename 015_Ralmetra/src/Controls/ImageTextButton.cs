@@ -16,7 +16,7 @@ namespace Ralmetra.Controls
     /// <summary>
     /// Image button that draws a white text label (default "30") over its image.
     /// </summary>
-    public class ImageTextButton : ImageButton
+    public class ImageTextButton : global::Android.Widget.ImageButton
     {
         private TypedArray _attr;
         private string _text, _defaultText = "30";
@@ -67,7 +67,7 @@ namespace Ralmetra.Controls
         private void InitPaints()
         {
             _textPaint = new TextPaint();
-            _textPaint.Color = Android.Graphics.Color.White;
+            _textPaint.Color = global::Android.Graphics.Color.White;
             _textPaint.TextSize = _textSize;
             _textPaint.AntiAlias = true;
         }

@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Util;
-using Ralmetra.Droid.Controls;
 using Ralmetra.UI;
 
 namespace Ralmetra.Controls

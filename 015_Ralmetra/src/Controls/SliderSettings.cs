@@ -18,7 +18,7 @@ namespace Ralmetra.Controls
   /// A SeekBar whose integer Progress is the step index, so Value is always MinValue + Progress *
   /// Step and lies inside the range set by Setup.
   /// </summary>
-  public class SliderSettings : SeekBar
+  public class SliderSettings : global::Android.Widget.SeekBar
   {
     public event EventHandler<ValueChangedEventArgs> ValueChanged;
 
@@ -176,7 +176,7 @@ namespace Ralmetra.Controls
       ThumbOffset = 0;
     }
 
-    private void SliderSettings_ProgressChanged(object sender, ProgressChangedEventArgs e)
+    private void SliderSettings_ProgressChanged(object sender, global::Android.Widget.SeekBar.ProgressChangedEventArgs e)
     {
       Value = _minValue + _step * e.Progress;
     }

@@ -4,7 +4,7 @@ using Ralmetra.Controls;
 
 namespace Ralmetra.Droid.Renderers
 {
-    using Android.Content;
+    using global::Android.Content;
     
 
     public abstract class CollectionListViewRenderer<TAdapter> : FastListViewRenderer<FastListView, TAdapter>

@@ -3,11 +3,11 @@ namespace Ralmetra.Droid.Renderers
     using System;
     using System.ComponentModel;
     using System.Windows.Input;
-    using Android.Content;
-    using Android.Runtime;
-    using Android.Util;
-    using Android.Views;
-    using Android.Widget;
+    using global::Android.Content;
+    using global::Android.Runtime;
+    using global::Android.Util;
+    using global::Android.Views;
+    using global::Android.Widget;
     using Bumptech.Glide;
     using Bumptech.Glide.Request;
     using Ralmetra.Controls.Effects;
@@ -164,10 +164,10 @@ namespace Ralmetra.Droid.Renderers
             _downloadStateButton = _containerView.FindViewById<DroidDownloadStateButton>(Resource.Id.downloadStateButton);
             // Ids are replaced with shared UI ids so the buttons can be found by those ids instead
             // of by the layout resource ids.
-            _downloadStateButton.Id = UiId.DownloadStateButton.ToAndroid();
+            _downloadStateButton.Id = UiId.PublicationDownloadStateButton.ToAndroid();
 
             var showOptionsButton = _containerView.FindViewById(Resource.Id.btn_show_options);
-            showOptionsButton.Id = UiId.CoverOptionsButton.ToAndroid();
+            showOptionsButton.Id = UiId.ShowPublicationOptionsButton.ToAndroid();
             showOptionsButton.Click += ShowOptionsButtonClick;
             _showOptionsButton = showOptionsButton.Some();
         }

@@ -3,8 +3,8 @@ using System;
 namespace Ralmetra.Mobile.Common.Comm
 {
     /// <summary>
-    /// A change of the account's unlimited (subscription) state, as the sync manager tells it after an update: whether
-    /// the account had access before and has it now, and its brand before and after.
+    /// A change of the subscription state: whether the account had access before and has it now,
+    /// and the brand it belonged to before and belongs to now.
     /// </summary>
     public class UnlimitedAccessChangeEventArgs : EventArgs
     {

@@ -6,6 +6,7 @@ using Android.Views;
 using Android.Widget;
 using Ralmetra.Reader.Db.UserItems;
 using ImageButton = global::Android.Widget.ImageButton;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers.Adapters
 {
@@ -75,6 +76,44 @@ namespace Ralmetra.Helpers.Adapters
         {
             // Positions act as ids, so ids are not stable when the list is replaced.
             return position;
+        }
+
+        /// <summary>
+        /// One row of list_row_bookmarks per item: the adapter's icon, the item's text (UpdateControls), its
+        /// creation date and, when asked for, the book's title; the go-to and delete buttons carry the item for their
+        /// clicks. A recycled row keeps its holder and buttons.
+        /// </summary>
+        public override View GetView(int position, View convertView, ViewGroup parent)
+        {
+            var view = convertView;
+            var holder = view?.Tag as ViewHolder;
+            if (holder == null)
+            {
+                view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.list_row_bookmarks, parent, false);
+                holder = new ViewHolder
+                {
+                    Icon = view.FindViewById<ImageView>(Resource.Id.Icon),
+                    Content = view.FindViewById<CustomTextView>(Resource.Id.Content),
+                    Date = view.FindViewById<CustomTextView>(Resource.Id.Date),
+                    BookTitle = view.FindViewById<CustomTextView>(Resource.Id.BookTitle),
+                    DeleteButton = view.FindViewById<ImageButton>(Resource.Id.DeleteButton),
+                    GotoButton = view.FindViewById<ImageButton>(Resource.Id.GotoButton),
+                };
+                holder.GotoButton.Click += GotoButton_Click;
+                holder.DeleteButton.Click += DeleteButton_Click;
+                view.Tag = holder;
+            }
+
+            var item = _items[position].Item;
+            holder.Icon.SetImageResource(_iconResId);
+            holder.Date.Text = item.CreationDate.ToString("g");
+            holder.BookTitle.Visibility = _showBookTitle ? ViewStates.Visible : ViewStates.Gone;
+            holder.BookTitle.Text = item.DocTitle;
+            holder.Content.SetTextColor(DailyTextColor);
+            holder.GotoButton.SetTag(Resource.Layout.list_row_bookmarks, new ButtonViewHolder { Item = item });
+            holder.DeleteButton.SetTag(Resource.Layout.list_row_bookmarks, new ButtonViewHolder { Item = item });
+            UpdateControls(holder, item);
+            return view;
         }
 
         private void GotoButton_Click(object sender, EventArgs e)

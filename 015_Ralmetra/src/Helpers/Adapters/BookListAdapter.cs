@@ -166,6 +166,26 @@ namespace Ralmetra.Helpers.Adapters
                 handler(m);
         }
 
+        /// <summary>
+        /// The list asks nothing before an open starts or stops a download, and picks no content type, as the shelf
+        /// fragment's message box does.
+        /// </summary>
+        public bool AskDownloadStart(VersionInfo ver)
+        {
+            return false;
+        }
+
+        public bool AskDownloadCancel(VersionInfo ver)
+        {
+            return false;
+        }
+
+        public bool SelectContentType(VersionInfo ver, out ContentType type)
+        {
+            type = default(ContentType);
+            return false;
+        }
+
         protected override void Dispose(bool disposing)
         {
             OnShowOpenBookError = null;

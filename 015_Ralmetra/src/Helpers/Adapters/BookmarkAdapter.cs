@@ -33,7 +33,7 @@ namespace Ralmetra.Helpers.Adapters
             var bookmarks = (from b in UserItemSearch.search(new UserItemSearchArgument
                                                                                         {
                                                                                             VersionFilter = versionInfo,
-                                                                                            Sort = UserItemSortOrder.Date_Asc,
+                                                                                            Sort = UserItemSortOrder.DATE_CREATED_ASC,
                                                                                             Type = UserItemType.Bookmark
                                                                                         })
                              select (IBookmark)b).ToArray();

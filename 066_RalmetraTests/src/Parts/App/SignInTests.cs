@@ -106,8 +106,9 @@ public class SignInTests
         return ((IAppLoginViewModel)Shown.BindingContext).LoginViewModel;
     }
 
+    /// <summary>The stand-in's account is the app's own kind: its delete account asks for the password.</summary>
     [Test]
-    public async Task LoginWithTheAccount_ReachesTheMainScreen_AndStoresTheUser()
+    public async Task LoginWithTheAccount_ReachesTheMainScreen_AndStoresTheUser_WhoMayDeleteTheAccount()
     {
         var login = await OpenLoginPage();
 
@@ -119,6 +120,7 @@ public class SignInTests
         Assert.IsInstanceOf<MainView>(Shown);
         Assert.IsTrue(IsUserStored);
         Assert.AreEqual("jan", Settings.GetSettings(config => config.UserName.ValueOr(string.Empty)));
+        Assert.IsTrue(IoCContainer.Instance.Resolve<Ralmetra.MainMenu.LegalInfo.IDeleteAccountViewModel>().CanDeleteAccount);
     }
 
     [Test]
@@ -180,6 +182,28 @@ public class SignInTests
         Assert.AreEqual(Country.Germany, Settings.GetSettings((IAccountSettings settings) => settings.Country));
         Assert.AreEqual(_server.Address, Settings.GetSettings((IAppConfig config) => config.BaseAddress));
         Assert.AreEqual("de", CultureInfo.DefaultThreadCurrentUICulture?.TwoLetterISOLanguageName);
+    }
+
+    /// <summary>As DroidCountryService on a phone whose language names no country.</summary>
+    private sealed class NoCountryLanguage : CountryService
+    {
+        protected override string IsoLanguageCode => "en";
+    }
+
+    [Test]
+    public async Task FirstStartInALanguageOfNoCountry_TheChosenCountryOpensTheDatabase_AndOkLeadsToTheWelcomeScreen()
+    {
+        IoCContainer.Instance.RegisterConstant<ICountryService>(new NoCountryLanguage());
+        var initer = IoCContainer.Instance.Resolve<Mobile.Platform.IAppIniter>();
+        var choice = await ChooseGermany();
+        Assert.IsFalse(initer.IsDbInitialized);
+
+        choice.GoNextCommand.Execute(null);
+        await WaitFor(() => Shown is WelcomeView);
+
+        Assert.IsInstanceOf<WelcomeView>(Shown);
+        Assert.IsTrue(initer.IsDbInitialized);
+        Assert.AreEqual(Country.Germany, Settings.GetSettings((IAccountSettings settings) => settings.Country));
     }
 
     [Test]

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.AndroidX.Fragment's AndroidX.Fragment.App.FragmentManager (tags): the fragments shown under a tag
-// (a dialog fragment's Show, which puts the fragment in this manager), found again by it until taken out.
+// (a dialog fragment's Show), found again by it.
 using System.Collections.Generic;
 
 namespace AndroidX.Fragment.App
@@ -14,20 +14,21 @@ namespace AndroidX.Fragment.App
 			{
 				_tagged[tag] = fragment;
 			}
-			fragment.FragmentManager ??= this;
 		}
 
-		/// <summary>Takes a fragment shown under a tag out again (a dismissed dialog fragment).</summary>
 		internal void RemoveTagged(Fragment fragment)
 		{
-			foreach (var entry in new List<KeyValuePair<string, Fragment>>(_tagged))
+			foreach (var tagged in new List<KeyValuePair<string, Fragment>>(_tagged))
 			{
-				if (entry.Value == fragment)
+				if (tagged.Value == fragment)
 				{
-					_tagged.Remove(entry.Key);
+					_tagged.Remove(tagged.Key);
 				}
 			}
 		}
+
+		/// <summary>Fragment transactions here are carried out when committed, so none waits.</summary>
+		public bool ExecutePendingTransactions() => false;
 
 		/// <summary>The fragment last shown under the tag; null when none was.</summary>
 		public Fragment FindFragmentByTag(string tag) => tag != null && _tagged.TryGetValue(tag, out var fragment) ? fragment : null;

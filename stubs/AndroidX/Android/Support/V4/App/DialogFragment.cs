@@ -1,36 +1,17 @@
 // Stand-in for the Xamarin Android Support Library's Android.Support.V4.App.DialogFragment: a fragment that shows
-// the dialog its OnCreateDialog makes, until it is dismissed (then it is no longer found by its tag).
+// the dialog its OnCreateDialog makes.
 using System;
 using Android.OS;
 using Android.Runtime;
 
 namespace Android.Support.V4.App
 {
-	public class DialogFragment : Fragment
+	public partial class DialogFragment : Fragment
 	{
 		public DialogFragment() { }
 		protected DialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public Android.App.Dialog Dialog { get; private set; }
-
-		public bool Cancelable
-		{
-			get => Dialog?.Cancelable ?? _cancelable;
-			set
-			{
-				_cancelable = value;
-				Dialog?.SetCancelable(value);
-			}
-		}
-
-		bool _cancelable = true;
-
-		/// <summary>Closes the dialog and takes the fragment out of its manager.</summary>
-		public virtual void Dismiss()
-		{
-			Dialog?.Dismiss();
-			FragmentManager?.RemoveTagged(this);
-		}
 
 		public virtual Android.App.Dialog OnCreateDialog(Bundle savedInstanceState) => new Android.App.Dialog(Activity);
 
@@ -38,8 +19,8 @@ namespace Android.Support.V4.App
 		public void Show(AndroidX.Fragment.App.FragmentManager manager, string tag)
 		{
 			manager?.AddTagged(tag, this);
+			FragmentManager = manager;
 			Dialog = OnCreateDialog(null);
-			Dialog.SetCancelable(_cancelable);
 			OnCreateView(null, null, null);
 			Dialog.Show();
 		}
