@@ -616,7 +616,7 @@ namespace Ralmetra.Activities
             }
         }
 
-        internal void OpenProductPage(long itemId, CatalogueFormatFilter filter = CatalogueFormatFilter.Undefined)
+        internal void OpenProductPage(long itemId, CatalogueFormatFilter filter = CatalogueFormatFilter.All)
         {
             var productPageActivity = new Intent(this, typeof(ProductPageActivity));
             productPageActivity.SetFlags(ActivityFlags.SingleTop);

@@ -14,6 +14,7 @@ using Ralmetra.Mobile.Dialogs.Android;
 using Ralmetra.Mobile.I18n;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
+using Ralmetra.Mobile.UI;
 
 namespace Ralmetra.AudioServices
 {

@@ -6,6 +6,7 @@ using Android.Util;
 using Android.Views;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
 using Rect = global::Android.Graphics.Rect;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Controls
 {

@@ -95,7 +95,7 @@ namespace Ralmetra.Controls
             Width = Height = ViewGroup.LayoutParams.WrapContent;
 
             Focusable = true;
-            SetBackgroundDrawable(new Android.Graphics.Drawables.ColorDrawable(Android.Graphics.Color.Transparent));
+            SetBackgroundDrawable(new global::Android.Graphics.Drawables.ColorDrawable(global::Android.Graphics.Color.Transparent));
             _app = context.ApplicationContext as RalmetraApplication;
 
             Initialize(context);

@@ -17,6 +17,7 @@ using Java.IO;
 
 using ReactiveUI;
 
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Helpers;
 using Ralmetra.Mobile.Localization;
 using Paint = global::Android.Graphics.Paint;

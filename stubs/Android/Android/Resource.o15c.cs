@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Resource (the older app's): the platform's view states, list, spinner and tab ids and
-// layouts, and its info icon, with the platform's values.
+// layouts, its black and transparent colours, and its info icon, with the platform's values.
 namespace Android
 {
 	public partial class Resource
@@ -26,6 +26,12 @@ namespace Android
 			public const int SimpleListItem1 = 0x01090003;
 			public const int SimpleSpinnerItem = 0x01090008;
 			public const int SimpleSpinnerDropDownItem = 0x01090009;
+		}
+
+		public partial class Color
+		{
+			public const int Transparent = 0x01060000;
+			public const int Black = 0x0106000c;
 		}
 
 		public partial class Drawable

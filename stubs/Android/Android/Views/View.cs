@@ -228,8 +228,8 @@ namespace Android.Views
 		public int InvalidateCount { get; private set; }
 
 		public virtual void Invalidate() => InvalidateCount++;
-		public void PostInvalidate() => Invalidate();
-		public void Invalidate(Android.Graphics.Rect dirty) => Invalidate();
+		public virtual void PostInvalidate() => Invalidate();
+		public virtual void Invalidate(Android.Graphics.Rect dirty) => Invalidate();
 
 		public virtual void Draw(Canvas canvas)
 		{

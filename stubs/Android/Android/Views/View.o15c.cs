@@ -23,6 +23,8 @@ namespace Android.Views
 
 		public virtual void Invalidate(int l, int t, int r, int b) => Invalidate();
 
+		public virtual void PostInvalidate(int left, int top, int right, int bottom) => Invalidate(left, top, right, bottom);
+
 		public virtual void PostInvalidateOnAnimation() => Invalidate();
 
 		public virtual void PostInvalidateOnAnimation(int left, int top, int right, int bottom) => Invalidate(left, top, right, bottom);

@@ -22,7 +22,7 @@ namespace Android.Content.Res
 		public int GetInt(int index, int defValue) => Get(index, defValue);
 		public int GetInteger(int index, int defValue) => Get(index, defValue);
 		public float GetFloat(int index, float defValue) => Get(index, defValue);
-		public int GetColor(int index, int defValue) => Get(index, defValue);
+		public Android.Graphics.Color GetColor(int index, int defValue) => new Android.Graphics.Color(Get(index, defValue));
 		public int GetResourceId(int index, int defValue) => Get(index, defValue);
 		public int GetDimensionPixelSize(int index, int defValue) => Get(index, defValue);
 		public int GetDimensionPixelOffset(int index, int defValue) => Get(index, defValue);

@@ -12,5 +12,8 @@ namespace Android.Graphics.Drawables
 		public int InvalidateCount { get; private set; }
 
 		public void InvalidateSelf() => InvalidateCount++;
+
+		/// <summary>The drawable with a state of its own; a stand-in drawable shares none, so it is itself.</summary>
+		public virtual Drawable Mutate() => this;
 	}
 }
