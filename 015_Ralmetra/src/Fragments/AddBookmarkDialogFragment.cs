@@ -200,7 +200,7 @@ namespace Ralmetra.Fragments
 				}
 
 				_bookmark.Name = text;
-				UserItem.update(NotesTab.Bookmarks, _bookmark);
+				UserItem.update(NotesTab.BOOKMARKS, _bookmark);
 				FireOkPressed();
 			}
 			else

@@ -61,7 +61,7 @@ namespace Ralmetra.Fragments
 		{
 			try
 			{
-				prefetcher.StartFetchingData(null, string.Empty, Ralmetra.Core.Comm.Http.Catalogue.CategoryFilter.Any);
+				prefetcher.StartFetchingData(null, string.Empty, Ralmetra.Core.Comm.Http.Catalogue.CategoryFilter.Both);
 				var genres = new List<GenreCountData>(prefetcher.@get().Genres);
 				// Puts a synthetic genre with id -10 at the top of the list; it does not come from
 				// the server.

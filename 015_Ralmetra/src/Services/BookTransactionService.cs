@@ -295,7 +295,7 @@ namespace Ralmetra.Services
 
 			// After a successful purchase the metadata is fetched before the result is sent, so
 			// screens see the book once it is ready.
-			if (e == null && response != null && response.Status == BuyStatus.Ok)
+			if (e == null && response != null && response.Status == BuyStatus.OK)
 			{
 				var downloadHandler = new DownloadHandler();
 				downloadHandler.OnDownloadCompleted += DownloadHandlerOnDownloadCompleted;

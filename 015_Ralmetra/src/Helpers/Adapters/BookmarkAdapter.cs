@@ -34,7 +34,7 @@ namespace Ralmetra.Helpers.Adapters
                                                                                         {
                                                                                             VersionFilter = versionInfo,
                                                                                             Sort = UserItemSortOrder.DATE_CREATED_ASC,
-                                                                                            Type = UserItemType.Bookmark
+                                                                                            Type = UserItemType.BOOKMARK
                                                                                         })
                              select (IBookmark)b).ToArray();
 

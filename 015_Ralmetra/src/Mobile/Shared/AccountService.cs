@@ -26,7 +26,7 @@ namespace Ralmetra.Mobile.Shared
                 var playbackService = IoCContainer.Instance.Resolve<IRalmetraPlaybackService>();
                 // Playback is stopped first so the player no longer uses content that is cleared
                 // further down.
-                if (playbackService.State != PlayerState.Idle)
+                if (playbackService.State != PlayerState.NotInitialized)
                 {
                     playbackService.StopAndClear();
                 }

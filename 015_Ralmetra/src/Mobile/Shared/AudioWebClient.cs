@@ -73,7 +73,7 @@ namespace Ralmetra.Mobile.Shared
 			    {
 			        // A null response or any status other than Ok counts as failure; the exception
 			        // passed here is forwarded as is.
-			        if (response == null || response.Status != Core.Comm.Packets.Responses.Catalogue.BuyStatus.Ok)
+			        if (response == null || response.Status != Core.Comm.Packets.Responses.Catalogue.BuyStatus.OK)
 					{
 						success = false;
 						obs.OnError(exception);
@@ -82,7 +82,7 @@ namespace Ralmetra.Mobile.Shared
 					// Set on both success and failure so the waiting subscriber always resumes.
 					_buyEvent.Set();
 				};
-				buyHandler.StartTransaction(audioContent.AudioId,true, Core.Comm.Packets.Responses.Catalogue.BuyItemType.AudioBook);
+				buyHandler.StartTransaction(audioContent.AudioId,true);
 				// Blocks the subscribing thread until the buy handler raises OnBuyCompleted.
 				_buyEvent.WaitOne();
 				if (success)
@@ -225,11 +225,11 @@ namespace Ralmetra.Mobile.Shared
 				try
 				{
 					var result = conn.GenerateTtsRequest(ebookId);
-					// Any status other than Ok maps to NotSuccessful rather than an error; OnError
+					// Any status other than ReadyToDownload maps to InProgress rather than an error; OnError
 					// is used only for exceptions.
-					var genTtsResult = result == Core.Comm.Packets.Responses.Catalogue.New.GetTtsResultStatuses.Ok
-						? GenerteTtsResult.Successful
-						: GenerteTtsResult.NotSuccessful;
+					var genTtsResult = result == Core.Comm.Packets.Responses.Catalogue.New.GetTtsResultStatuses.ReadyToDownload
+						? GenerteTtsResult.IsReadyToDownload
+						: GenerteTtsResult.InProgress;
 					obs.OnNext(genTtsResult);
 					obs.OnCompleted();
 				}
