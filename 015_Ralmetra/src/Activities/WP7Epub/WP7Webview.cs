@@ -11,6 +11,7 @@ using Ralmetra.Reader.Native.Platforms.Monodroid;
 using Ralmetra.Reader.Utils;
 using Exception = System.Exception;
 using Point = global::Android.Graphics.Point;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities.WP7Epub
 {

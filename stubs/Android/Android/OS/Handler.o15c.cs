@@ -11,6 +11,7 @@ namespace Android.OS
 	{
 		readonly ICallback _callback;
 		readonly List<Timer> _pending = new List<Timer>();
+		readonly Dictionary<Timer, Action> _pendingActions = new Dictionary<Timer, Action>();
 
 		public Handler(ICallback callback) : this()
 		{
@@ -60,12 +61,16 @@ namespace Android.OS
 				{
 					if (!_pending.Remove(timer))
 						return;
+					_pendingActions.Remove(timer);
 				}
 				timer.Dispose();
 				Run();
 			});
 			lock (_pending)
+			{
 				_pending.Add(timer);
+				_pendingActions[timer] = action;
+			}
 			timer.Change(delayMillis, Timeout.Infinite);
 			return true;
 		}
@@ -78,6 +83,21 @@ namespace Android.OS
 				foreach (var timer in _pending)
 					timer.Dispose();
 				_pending.Clear();
+				_pendingActions.Clear();
+			}
+		}
+
+		/// <summary>Drops the posts of this runnable still waiting for their delay.</summary>
+		public void RemoveCallbacks(Action action)
+		{
+			lock (_pending)
+			{
+				foreach (var timer in _pending.FindAll(t => _pendingActions[t] == action))
+				{
+					timer.Dispose();
+					_pending.Remove(timer);
+					_pendingActions.Remove(timer);
+				}
 			}
 		}
 	}
