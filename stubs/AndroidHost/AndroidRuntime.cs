@@ -109,7 +109,7 @@ namespace AndroidHost
 			Context.ServiceStopRequested += (context, intent) => _post(() => StopService(intent.Component?.Type));
 			Service.StopSelfRequested += service => _post(() => StopService(service.GetType()));
 			Context.ActivityStartRequested += (context, intent) => _post(() => StartActivity(intent));
-			Activity.ActivityForResultRequested += (caller, intent, requestCode) => _post(() => StartActivity(intent));
+			Activity.ActivityForResultRequested += (caller, intent, requestCode) => _post(() => StartActivityForResult(caller, intent, requestCode));
 			Activity.FinishRequested += activity => _post(() => Finish(activity));
 		}
 
@@ -162,9 +162,10 @@ namespace AndroidHost
 			Resume();
 		}
 
-		/// <summary>A finished activity is destroyed and the one below it comes back; one finished behind the front one only leaves the back stack.</summary>
+		/// <summary>A finished activity is destroyed and the one below it comes back (its caller gets its result first); one finished behind the front one only leaves the back stack.</summary>
 		private void Finish(Activity activity)
 		{
+			var result = ResultOf(activity);
 			if (activity != Activity)
 			{
 				if (!_backStack.Contains(activity))
@@ -173,6 +174,7 @@ namespace AndroidHost
 				_backStack.Clear();
 				kept.ForEach(_backStack.Push);
 				activity.HostDestroy();
+				result();
 				return;
 			}
 			Destroy();
@@ -180,6 +182,7 @@ namespace AndroidHost
 				return;
 			Activity = _backStack.Pop();
 			Start();
+			result();
 			Resume();
 		}
 

@@ -10,7 +10,8 @@
 // message with that JSON under its "json" key, handed to the app's Firebase messaging service),
 // "offer <product id> <price> <currency> <period>" (Play offers that subscription product from now on, as
 // the app's publisher sets it up in the store; nothing is paid), "notifications" (the status bar), "show",
-// "wait S", "quit".
+// "wait S", "quit"; the phone's hardware and the system's screens as DeviceCommands says (USB devices
+// and their permission, storage volumes, the folder picker).
 using System;
 using System.IO;
 using System.Linq;
@@ -31,6 +32,7 @@ namespace AndroidHost
 			}
 
 			var host = new Host(AndroidRuntime.LoadApp(appPath), Option("--data") ?? Host.DefaultDataFolder());
+			DeviceCommands.Announce(host.Runtime);
 			string lastShown = null;
 			host.Looper.Failed += e => Console.Error.WriteLine($"! {e}");
 			host.Looper.Idle += () =>
@@ -133,9 +135,11 @@ namespace AndroidHost
 					return;
 			}
 
+			if (DeviceCommands.Run(runtime, command, argument))
+				return;
 			if (!int.TryParse(command, out var number))
 			{
-				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, offer <product id> <price> <currency> <period>, notifications, show, wait S, quit");
+				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, offer <product id> <price> <currency> <period>, notifications, {DeviceCommands.Help}, show, wait S, quit");
 				return;
 			}
 

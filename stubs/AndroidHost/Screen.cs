@@ -147,6 +147,10 @@ namespace AndroidHost
 				case ItemsView itemsView:
 					WalkItems(itemsView, depth);
 					return;
+				case RefreshView refresh when refresh.IsEnabled && !refresh.IsRefreshing:
+					// A pull: the view starts refreshing, which runs its command; its content follows.
+					Add(new Item { Text = "(pull to refresh)", Control = refresh, Tap = () => refresh.IsRefreshing = true });
+					break;
 			}
 
 			if (element is View view && HasTap(view))

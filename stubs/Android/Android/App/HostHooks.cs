@@ -42,6 +42,9 @@ namespace Android.App
 		internal void HostNewIntent(Intent intent) => OnNewIntent(intent);
 
 		internal void HostBackPressed() => OnBackPressed();
+
+		/// <summary>The result of an activity it started for one (or of the system's picker), as Android hands it back.</summary>
+		internal void HostActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 	}
 
 	public abstract partial class Service
