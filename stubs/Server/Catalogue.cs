@@ -1,8 +1,8 @@
 // Stand-in for the product's book service (stubs/Server): the catalogue's calls under
 // /svc/catalogue/. Nothing is ever paid: every purchase, deposit and subscription start or extension
 // is refused with the protocol's own error packet. The start packets' listing answers the service's
-// price list, an audiobook's chapter list (audio-toc/) is linked for the account, and the account
-// cannot be deleted.
+// price list, an audiobook's chapter list (audio-toc/) is linked for the account, a recycle gives a
+// Kindle over the account's limit a slot (see KindleService), and the account cannot be deleted.
 using System;
 using System.Collections.Specialized;
 using System.IO;
@@ -53,7 +53,7 @@ namespace StubServer
             }
             else if (call.StartsWith("unlimited/recycle/", StringComparison.OrdinalIgnoreCase))
             {
-                answer = new ErrorResponse(Errors.ERR_NO_UNLIMITED_FOR_DEVICE);
+                answer = IsAccount(arguments["user"], arguments["pass"]) ? Recycle(long.TryParse(arguments["dev"], out long device) ? device : 0) : new ErrorResponse(Errors.ERR_WRONG_PASS);
             }
             else if (call.Equals("audio-toc/", StringComparison.OrdinalIgnoreCase))
             {

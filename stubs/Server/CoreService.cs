@@ -71,7 +71,7 @@ namespace StubServer
                     return new Packet { Type = (short)Commands.LOGOUT_OK };
                 case DocListRequest list:
                     CheckSession(list.SessionId);
-                    return IsKindleSession(list.SessionId) ? ListKindleDocuments() : ListDocuments(list);
+                    return ListDocuments(list, IsKindleSession(list.SessionId));
                 case DocRequest doc:
                     CheckSession(doc.SessionId);
                     return Download(doc.DocumentId, doc.RequestedVersion, new[] { new KeyValuePair<long, long>(0, -1) });
@@ -113,6 +113,7 @@ namespace StubServer
                 if (device == null)
                 {
                     device = new Device { Id = State.NextDeviceId++, Code = code };
+                    PlaceKindle(device);
                     State.Devices.Add(device);
                     State.Save();
                 }
@@ -121,18 +122,17 @@ namespace StubServer
             // The account is the app's own kind (PLAY), whose users may delete it from the app.
             var response = new ActivationUnlimitedResponse { DeviceId = device.Id, UserId = UserId, UserLogin = _account, AccountDomain = Ralmetra.Core.Comm.Domain.PLAY };
             SetSubscription(response);
+            DescribeSlot(response, device);
             return response;
         }
 
         private Packet Login(LoginRequest request)
         {
             CheckAccount(request.User, request.Password);
+            Device device;
             lock (State)
             {
-                if (State.Devices.All(d => d.Id != request.DeviceId))
-                {
-                    throw new CoreError(Errors.ERR_DEVICE_NOT_ACTIVATED);
-                }
+                device = State.Devices.FirstOrDefault(d => d.Id == request.DeviceId) ?? throw new CoreError(Errors.ERR_DEVICE_NOT_ACTIVATED);
             }
 
             StoreReadingStats(request);
@@ -140,6 +140,7 @@ namespace StubServer
             _sessions[sessionId] = request.DeviceId;
             var response = new LoginUnlimitedResponse { SessionId = sessionId, RalmetraUserName = _account };
             SetSubscription(response);
+            DescribeSlot(response, device);
             return response;
         }
 
@@ -168,27 +169,27 @@ namespace StubServer
         }
 
         /// <summary>
-        /// A list asked with an options filter (the app's full sync) comes in pages of subscription
-        /// items, the last item of a page carrying the token of the next; the page after the last
-        /// is empty. Without one, the plain document list.
+        /// A list asked with an options filter (the app's full sync, a Kindle's sync on the phone) comes
+        /// in pages of subscription items, the last item of a page carrying the token of the next; the
+        /// page after the last is empty. Without one, the plain document list (a Kindle's: its books).
         /// </summary>
-        private Packet ListDocuments(DocListRequest request)
+        private Packet ListDocuments(DocListRequest request, bool kindle)
         {
             var reader = new BinaryReader(new MemoryStream(request.FilterData ?? Array.Empty<byte>()));
             var filters = Enumerable.Range(0, request.FilterCount).Select(_ => AbstractQueryFilter.readFilter(reader)).ToList();
             var options = filters.OfType<OptionsFilter>().FirstOrDefault();
             if (options == null)
             {
-                return ListDocuments();
+                return kindle ? ListKindleDocuments() : ListDocuments();
             }
 
             // A single item's list names the document by its id.
             var id = filters.FirstOrDefault(filter => filter.Type == (short)FilterTypes.ID)?.Argument as long?;
             var books = options.Options.NextPageToken == LastPageToken ? new List<Book>()
-                : Library.Books.Where(book => id == null || book.Id == id).ToList();
+                : Library.Books.Where(book => (id == null || book.Id == id) && (!kindle || book.IsMobi)).ToList();
             return DocumentList(books, book =>
             {
-                var item = SubscriptionItem(book);
+                var item = kindle ? KindleItem(book) : SubscriptionItem(book);
                 item.ContentType = book.IsAudio ? DocumentContentType.AUDIO : book.IsMobi ? DocumentContentType.MOBI : DocumentContentType.EPUB;
                 item.NextPageToken = LastPageToken;
                 DescribeAudio(item, book);

@@ -1,7 +1,8 @@
 // Stand-in for the product's book service (stubs/Server): what the Kindle desktop program's sessions get.
 // A device activated with a Kindle's device code ("Kindle||...") lists the MOBI books as subscription
 // items, gets a book as a link to its file (served at /kindle/content/<id>), and its reading stats are
-// kept in the state file.
+// kept in the state file. With a Kindle limit set, a Kindle activated beyond it holds no slot: its
+// activation and logins answer the device limit reached until a recycle frees one for it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +15,8 @@ using Ralmetra.Core.Comm.Enums;
 using Ralmetra.Core.Comm.Packets;
 using Ralmetra.Core.Comm.Packets.Requests;
 using Ralmetra.Core.Comm.Packets.Responses;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management;
 
 namespace StubServer
 {
@@ -24,6 +27,12 @@ namespace StubServer
         /// <summary>Words per byte of a book file, for the word count the server does not keep (about six bytes a word).</summary>
         private const int BytesPerWord = 6;
 
+        /// <summary>The recycles an account may make.</summary>
+        public const int RecyclesAllowed = 3;
+
+        /// <summary>The Kindles the account's subscription holds at once; null sets no limit.</summary>
+        public int? KindleLimit { get; set; }
+
         private bool IsKindleSession(string sessionId)
         {
             if (sessionId == null || !_sessions.TryGetValue(sessionId, out long deviceId))
@@ -33,20 +42,73 @@ namespace StubServer
 
             lock (State)
             {
-                var code = State.Devices.FirstOrDefault(d => d.Id == deviceId)?.Code;
-                return code != null && Encoding.UTF8.GetString(Convert.FromBase64String(code)).StartsWith("Kindle||", StringComparison.Ordinal);
+                return IsKindle(State.Devices.FirstOrDefault(d => d.Id == deviceId));
             }
         }
 
-        private Packet ListKindleDocuments()
+        private static bool IsKindle(Device device) =>
+            device?.Code != null && Encoding.UTF8.GetString(Convert.FromBase64String(device.Code)).StartsWith("Kindle||", StringComparison.Ordinal);
+
+        /// <summary>A new Kindle beyond the limit holds no slot. Callers hold the lock on State.</summary>
+        private void PlaceKindle(Device device) =>
+            device.OverLimit = IsKindle(device) && KindleLimit is int limit && State.Devices.Count(d => IsKindle(d) && !d.OverLimit) >= limit;
+
+        private int RecyclesLeft => Math.Max(0, RecyclesAllowed - State.RecyclesUsed);
+
+        /// <summary>A Kindle's answer tells the limit and the recycles left, and a Kindle without a slot the device limit reached.</summary>
+        private void DescribeSlot(AbstractUnlimitedResponse response, Device device)
         {
-            var books = Library.Books.Where(b => b.IsMobi).ToList();
-            return DocumentList(books, book =>
+            if (!IsKindle(device))
             {
-                var item = SubscriptionItem(book);
-                item.WordsCount = Math.Max(1, book.Length / BytesPerWord);
-                return item;
-            });
+                return;
+            }
+
+            lock (State)
+            {
+                response.UnlimitedRecyclesLeft = RecyclesLeft;
+                response.MaxAllowedKindle = KindleLimit ?? 0;
+                if (device.OverLimit)
+                {
+                    response.ErrorCode = UnlimitedError.DeviceLimitReached;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A recycle gives the Kindle over the limit the slot of the one that has held it longest
+        /// (the earliest activated), which from then on is over the limit; a Kindle with a slot needs
+        /// none, and the account's recycles run out.
+        /// </summary>
+        private Packet Recycle(long deviceId)
+        {
+            lock (State)
+            {
+                var device = State.Devices.FirstOrDefault(d => d.Id == deviceId);
+                var victim = State.Devices.Where(d => IsKindle(d) && !d.OverLimit).OrderBy(d => d.Id).FirstOrDefault();
+                var status = device == null ? RecycleRequestOutcome.DeviceNotFound
+                    : !device.OverLimit ? RecycleRequestOutcome.DeviceIsAlreadyUnlimited
+                    : RecyclesLeft == 0 ? RecycleRequestOutcome.NoRecycleAttemptsLeft
+                    : victim == null ? RecycleRequestOutcome.NoVictimFound
+                    : RecycleRequestOutcome.OK;
+                if (status == RecycleRequestOutcome.OK)
+                {
+                    victim.OverLimit = true;
+                    device.OverLimit = false;
+                    State.RecyclesUsed++;
+                    State.Save();
+                }
+
+                return new RecycleResponse { Status = status, RecyclesLeft = RecyclesLeft };
+            }
+        }
+
+        private Packet ListKindleDocuments() => DocumentList(Library.Books.Where(b => b.IsMobi).ToList(), KindleItem);
+
+        private static UnlimitedDocumentListItem KindleItem(Book book)
+        {
+            var item = SubscriptionItem(book);
+            item.WordsCount = Math.Max(1, book.Length / BytesPerWord);
+            return item;
         }
 
         /// <summary>

@@ -7,17 +7,19 @@ namespace StubServer
 {
     public static class Program
     {
-        private const string Usage = "usage: Server <port> <books folder> <account login> <account password>";
+        private const string Usage = "usage: Server <port> <books folder> <account login> <account password> [<Kindle limit>]";
 
         public static int Main(string[] args)
         {
-            if (args.Length != 4 || !int.TryParse(args[0], out int port) || !Directory.Exists(args[1]))
+            int kindleLimit = 0;
+            if (args.Length is < 4 or > 5 || !int.TryParse(args[0], out int port) || !Directory.Exists(args[1])
+                || (args.Length == 5 && (!int.TryParse(args[4], out kindleLimit) || kindleLimit < 0)))
             {
                 Console.Error.WriteLine(Usage);
                 return 2;
             }
 
-            using var server = new BookServer(port, args[1], args[2], args[3]);
+            using var server = new BookServer(port, args[1], args[2], args[3]) { KindleLimit = args.Length == 5 ? kindleLimit : null };
             server.Start();
             Console.WriteLine($"Serving {server.Library.Books.Count} books from {args[1]} on http://{server.Address}/ (Ctrl+C stops)");
 

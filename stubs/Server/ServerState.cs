@@ -11,6 +11,9 @@ namespace StubServer
     {
         public long Id { get; set; }
         public string Code { get; set; }
+
+        /// <summary>A Kindle activated when the account's Kindle limit was reached: it holds no slot of the subscription until a recycle gives it one.</summary>
+        public bool OverLimit { get; set; }
     }
 
     /// <summary>
@@ -37,6 +40,9 @@ namespace StubServer
         public long NextDeviceId { get; set; } = 1;
         public List<Book> Books { get; set; } = new List<Book>();
         public List<Device> Devices { get; set; } = new List<Device>();
+
+        /// <summary>The recycles the account has made (see BookServer.RecyclesAllowed).</summary>
+        public int RecyclesUsed { get; set; }
         public List<SyncRecord> SyncItems { get; set; } = new List<SyncRecord>();
         public List<long> Trash { get; set; } = new List<long>();
         public List<StoredReview> Reviews { get; set; } = new List<StoredReview>();

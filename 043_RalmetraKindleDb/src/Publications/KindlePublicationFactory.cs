@@ -8,7 +8,7 @@ namespace Ralmetra.Kindle.Db.Publications
 {
     /// <summary>
     /// Makes Kindle shelf records from the server's document list: a new publication (in the directory
-    /// made for it), its content file, and the changes of a newer version. Runs inside the caller's write.
+    /// made for it, New on the Kindle), its content file, and the changes of a newer version. Runs inside the caller's write.
     /// </summary>
     public class KindlePublicationFactory : IKindlePublicationFactory
     {
@@ -36,7 +36,9 @@ namespace Ralmetra.Kindle.Db.Publications
                 FileName = directoryName,
                 WordsCount = document.WordsCount,
                 FirstDownloadDate = DateTimeOffset.Now,
-                IsUnlimited = document.IsUnlimited
+                IsUnlimited = document.IsUnlimited,
+                // Not sent to the Kindle yet: the shelf's New filter and marker.
+                DeviceStatusValue = (int)KindleDevicePublicationStatus.New
             };
             ApplyUnlimitedInfo(publication, document);
             if (document is UnlimitedDocumentListItem { IsInTrash: true })

@@ -11,6 +11,7 @@ using Ralmetra.Kindle.Common.Platform;
 using Ralmetra.Kindle.Db;
 using Ralmetra.Kindle.Db.DataAccess;
 using Ralmetra.Kindle.Db.Publications.Model;
+using Ralmetra.Kindle.Domain;
 using Ralmetra.Kindle.Sync;
 using Ralmetra.Kindle.Sync.Connection;
 using Ralmetra.Kindle.Sync.Download.Cover;
@@ -87,6 +88,19 @@ public class KindlePublicationDownloadServiceTests
 
         Assert.That(File.ReadAllBytes(_app.BookPath(BookId)), Is.EqualTo(_book));
         Assert.That(_app.Read(realm => realm.All<KindlePublication>().Single().IsDownloaded), Is.True);
+    }
+
+    [Test]
+    public void KindleSync_PagesThroughTheServersBooks_AndShelvesANewOneAsNew()
+    {
+        File.WriteAllBytes(Path.Combine(_app.Folder, "server", "quo-vadis.mobi"), MobiBooks.RalmetraBook());
+        _server.Library.Scan();
+        var synced = new KindleSyncManager(_app.Container).Synchronize(KindleSyncRequest.SyncAll()).ToTask();
+
+        Assert.That(synced.Wait(TimeSpan.FromSeconds(20)), Is.True, "the sync never ended");
+        Assert.That(synced.Result.HasValue, Is.True);
+        Assert.That(_app.Read(realm => realm.All<KindlePublication>().ToList().Where(p => p.RemoteId != BookId).Select(p => p.DeviceStatus).ToList()),
+            Is.EqualTo(new[] { Ralmetra.Kindle.Common.Data.KindleDevicePublicationStatus.New }));
     }
 
     /// <summary>
