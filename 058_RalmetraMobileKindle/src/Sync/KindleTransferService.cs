@@ -450,8 +450,19 @@ public class KindleTransferService : Service
 			await HandleTransferRequest(transferRequest);
 		}
 
-		// When the loop ends because Any() is false, _isRunning stays true, and later queue
-		// signals return at the check above.
+		// The drained run ends, so a later request's signal starts a new one; a request queued while
+		// the last one ran (its signal found this run going) is taken now.
+		lock (_stateSync)
+		{
+			_isRunning = false;
+		}
+
+		if (_transferRequestQueue.Any())
+		{
+			await HandleTransferQueue();
+			return;
+		}
+
 		StopForeground();
 	}
 

@@ -86,9 +86,11 @@ namespace Ralmetra.Shelf.Kindle
             var notifications = container.Resolve<IKindlePublicationNotificationService>();
             notifications.PublicationAddedStream.Merge(notifications.PublicationRemovedStream)
                 .ObserveOnUI().Subscribe(_ => LoadPublications()).DisposeWith(_subscriptions);
+            // The wizard closes: a Kindle it paired is shown at once, the shelf in Kindle mode.
             EventsHub.EventsStream<ConfigureKindleCloseRequested>().ObserveOnUI().Subscribe(_ =>
             {
                 IsConfiguringDevice = false;
+                KindleModeEnabled = KindleModeEnabled || IsKindlePaired;
                 OnBecomeActive();
             }).DisposeWith(_subscriptions);
             EventsHub.EventsStream<KindleConnectionEvents.DeviceDetachedInKindleMode>().ObserveOnUI()

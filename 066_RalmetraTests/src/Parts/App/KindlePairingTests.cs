@@ -60,7 +60,7 @@ public class KindlePairingTests
     });
 
     /// <summary>
-    /// The head's Kindle parts: the core connection and the notifications (DroidContainerIniter
+    /// The head's Kindle parts: the core and catalogue connections and the notifications (DroidContainerIniter
     /// registers them) and Android's folder picker, where the user picks the Kindle's storage.
     /// </summary>
     private sealed class KindleHead : AppStartTests.AndroidHead
@@ -78,6 +78,9 @@ public class KindlePairingTests
         {
             base.RegisterTypes(containerRegistry);
             IoCContainer.Instance.RegisterType<IKindleCoreConnection>(() => new ServerConnection(_port));
+            IoCContainer.Instance.RegisterType<IKindleCatalogueConnection>(() => new Ralmetra.Mobile.Sync.Connection.ExtendedCatalogueConnection("127.0.0.1", _port, 30000));
+            // 047 keeps its connection factory once per process, bound to the first container: this test's own.
+            IoCContainer.Instance.RegisterType<IKindleConnectionFactory>(() => new KindleConnectionFactory(IoCContainer.Instance));
             IoCContainer.Instance.RegisterConstant(Mock.Of<IKindleDirectoryManager>(m => m.Pick() == Observable.Return(Option.Some(_kindle))));
             var notifications = new Mock<IKindleNotificationHelper>();
             notifications.Setup(n => n.CreateGeneralNotificationBuilder()).Returns(() => new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context));
@@ -106,6 +109,13 @@ public class KindlePairingTests
     [TearDown]
     public void TearDown()
     {
+        _wizardEnd.Dispose();
+        // The Kindle database (the head's, one for the test process) forgets the pairing and books.
+        IoCContainer.Instance.Resolve<IKindleRealmFactory>().WithRealm(realm => realm.Write(() =>
+        {
+            realm.RemoveAll<KindlePublication>();
+            realm.RemoveAll<Ralmetra.Kindle.Db.Settings.Models.KindleConfig>();
+        }));
         // The process ends: a transfer service still running goes with it.
         Android.App.Application.Context.StopService(new Android.Content.Intent(Android.App.Application.Context, typeof(KindleTransferService)));
         _mainThread = _ => { };
@@ -114,23 +124,42 @@ public class KindlePairingTests
 
     private static IActionButtonInfo Button => Mock.Of<IActionButtonInfo>();
 
-    [Test]
-    public void PairingAKindleBySerialNumber_StoresTheDevice_AndASentBookIsCopiedIntoItsFolder()
+    /// <summary>The app started and signed in with the stand-in's account, its Kindle sync service started.</summary>
+    private static void SignIn()
     {
         IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
         IoCContainer.Instance.Resolve<IKindleAutoSyncService>().Init();
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
             config.SaveSignUpConfig("jan", "secret", 7, Core.Comm.Domain.PLAY, Option.None<string>()));
-        var wizard = IoCContainer.Instance.Resolve<IConfigureKindleViewModel>();
-        var closed = 0;
-        using var close = EventsHub.EventsStream<KindleEvents.ConfigureKindleCloseRequested>().Subscribe(_ => closed++);
+    }
 
-        using var destroy = System.Reactive.Disposables.Disposable.Create(((Ralmetra.ViewModels.IViewModelBase)wizard).Destroy);
+    /// <summary>The wizard (whose end is counted in closed) taken through its folder and serial number steps.</summary>
+    private IConfigureKindleViewModel PairThroughTheWizard(Action closed)
+    {
+        var wizard = IoCContainer.Instance.Resolve<IConfigureKindleViewModel>();
+        _wizardEnd = new System.Reactive.Disposables.CompositeDisposable(
+            EventsHub.EventsStream<KindleEvents.ConfigureKindleCloseRequested>().Subscribe(_ => closed()),
+            System.Reactive.Disposables.Disposable.Create(((Ralmetra.ViewModels.IViewModelBase)wizard).Destroy));
 
         wizard.PickDirectoryViewModel.ButtonClickCommand.Execute(Button);
         Assert.AreEqual((int)KindleSubMenuKind.SerialNumber, wizard.ViewIndex);
         wizard.SerialNumberViewModel.SerialNumber = SerialNumber;
         wizard.SerialNumberViewModel.ButtonClickCommand.Execute(Button);
+        return wizard;
+    }
+
+    private IDisposable _wizardEnd = System.Reactive.Disposables.Disposable.Empty;
+
+    [Test]
+    public void PairingAKindleBySerialNumber_StoresTheDevice_AndTheShelfsKindleViewSendsAndRemovesAPickedBook()
+    {
+        SignIn();
+        // The bookshelf as the shelves tab shows it, open while the wizard runs.
+        using var bookshelf = IoCContainer.Instance.Resolve<Ralmetra.Shelf.IBookshelfViewModel>();
+        using var shelf = bookshelf.KindleBookshelfViewModel;
+        var closed = 0;
+
+        PairThroughTheWizard(() => closed++);
 
         var settings = IoCContainer.Instance.Resolve<IKindleSettingsReader>();
         Assert.Multiple(() =>
@@ -140,9 +169,10 @@ public class KindlePairingTests
             Assert.IsTrue(settings.GetSettings(config => config.DeviceId).Exists(id => id > 0));
             Assert.AreEqual(_kindle, settings.GetSettings(config => config.DeviceRootPath).ValueOr(string.Empty));
             Assert.AreEqual(SerialNumber, File.ReadAllText(Path.Combine(_kindle.Substring("file://".Length), "documents", "ralmetra_settings.dat")));
+            Assert.IsTrue(shelf.KindleModeEnabled, "the shelf is not in Kindle mode after the wizard");
         });
 
-        // A new book of the Kindle shelf, downloaded for this Kindle, is chosen on the shelf in Kindle mode and sent.
+        // A new book of the Kindle shelf, downloaded for this Kindle, is tapped on the shelf's Kindle view and sent.
         var book = MobiBooks.RalmetraBook();
         var bookFolder = Directory.CreateDirectory(Path.Combine(settings.GetSettings(config => config.DocumentFolder), BookId.ToString(), SerialNumber));
         File.WriteAllBytes(Path.Combine(bookFolder.FullName, BookId + ".mobi"), book);
@@ -156,18 +186,60 @@ public class KindlePairingTests
             ContentValue = new KindlePublicationContent { RemoteFileName = BookId + ".mobi", IsDownloaded = true }
         })));
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAccountSettings account) => account.RestoreDefaultKindleFilters());
-        using var shelf = IoCContainer.Instance.Resolve<IKindleBookshelfViewModel>();
+        var kindleView = (KindleView)new Ralmetra.Shelf.BookshelfView { BindingContext = bookshelf }.FindByName("KindleView");
         var results = new List<bool>();
         using var transferred = IoCContainer.Instance.Resolve<IKindleTransferHandler>().TransferResultStream.Subscribe(result => results.Add(result.HasValue));
+        var azw = Path.Combine(_kindle.Substring("file://".Length), "documents", BookId + ".azw");
 
-        shelf.ToggleKindleModeCommand.Execute(null);
-        shelf.PublicationTappedCommand.Execute(shelf.Publications.Single(p => p.Publication.RemoteId == BookId));
-        shelf.SynchronizeCommand.Execute(null);
+        shelf.OnBecomeActive();
+        Tap(kindleView, BookId);
+        Send(kindleView);
 
         Assert.AreEqual(new[] { true }, results);
-        Assert.IsTrue(File.Exists(Path.Combine(_kindle.Substring("file://".Length), "documents", BookId + ".azw")));
+        Assert.IsTrue(File.Exists(azw));
         Assert.AreEqual(new[] { BookId }, IoCContainer.Instance.Resolve<IKindleDevice>().ListRalmetraPublications(_kindle).Select(p => p.RemoteId));
         Assert.IsTrue(shelf.Publications.Single().IsLoadedOnDevice);
+
+        // Unpicked and sent again, it leaves the Kindle.
+        Tap(kindleView, BookId);
+        Send(kindleView);
+
+        Assert.AreEqual(new[] { true, true }, results);
+        Assert.IsFalse(File.Exists(azw));
+    }
+
+    /// <summary>A tap on the book's row of the Kindle view, as its item template makes it.</summary>
+    private static void Tap(KindleView view, long remoteId)
+    {
+        Assert.IsTrue(view.IsVisible && view.AreAnyPublications, "the Kindle view shows no books");
+        var list = Microsoft.Maui.VisualTreeElementExtensions.GetVisualTreeDescendants(view).OfType<Microsoft.Maui.Controls.CollectionView>().Single();
+        var row = (Microsoft.Maui.Controls.View)list.ItemTemplate.CreateContent();
+        row.BindingContext = view.Publications.Cast<Ralmetra.Shelf.Kindle.Publication.IKindlePublicationModel>().Single(p => p.Publication.RemoteId == remoteId);
+        row.Parent = list;
+        var tap = row.GestureRecognizers.OfType<Microsoft.Maui.Controls.TapGestureRecognizer>().Single();
+        tap.Command.Execute(tap.CommandParameter);
+    }
+
+    private static void Send(KindleView view) =>
+        ((Microsoft.Maui.Controls.IButtonController)Microsoft.Maui.VisualTreeElementExtensions.GetVisualTreeDescendants(view).OfType<Microsoft.Maui.Controls.Button>()
+            .Single(b => b.Text == Ralmetra.Mobile.Localization.StringResources.SettingsKindleSync)).SendClicked();
+
+    [Test]
+    public void AKindleBeyondTheAccountsKindleLimit_IsActivatedOnceTheRecycleStepFreesASlot()
+    {
+        // Another Kindle of the account holds its one slot.
+        _server.KindleLimit = 1;
+        new ServerConnection(_server.Port).ActivateDevice(System.Text.Encoding.UTF8.GetBytes("jan"), System.Text.Encoding.UTF8.GetBytes("secret"),
+            System.Text.Encoding.UTF8.GetBytes("Kindle||Kindle||G000K90000000000||Kindle"));
+        SignIn();
+        var closed = 0;
+
+        var wizard = PairThroughTheWizard(() => closed++);
+
+        Assert.AreEqual((int)KindleSubMenuKind.RecycleDevice, wizard.ViewIndex);
+        wizard.DeviceRecycleViewModel.RecycleDeviceCommand.Execute(Button);
+        Assert.AreEqual(1, closed);
+        Assert.IsTrue(IoCContainer.Instance.Resolve<IKindleSettingsReader>().GetSettings(config => config.DeviceId).Exists(id => id > 0));
     }
 
     [Test]

@@ -92,8 +92,8 @@ namespace Ralmetra.Shelf.Kindle.Activation
         private void OnActivated(ActivationUnlimitedResponse response, KindleDeviceInfo deviceInfo)
         {
             var payload = KindleActivationPayload.Create(response, deviceInfo.SerialNumber, deviceInfo.Path);
-            // The server answers a device id of -1 when the account has no slot left for it.
-            if (response.DeviceId <= 0)
+            // The server answers the device limit reached when the account has no slot left for it.
+            if (response.ErrorCode == UnlimitedError.DeviceLimitReached)
             {
                 RecycleDeviceRequested.Publish(payload);
                 return;
