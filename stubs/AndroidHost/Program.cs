@@ -11,7 +11,8 @@
 // (Android Auto's media browser connects to the app's service and lists the children of the root or of the id),
 // "offer <product id> <price> <currency> <period>" (Play offers that subscription product from now on, as
 // the app's publisher sets it up in the store; nothing is paid), "notifications" (the status bar), "show",
-// "wait S", "quit".
+// "wait S", "quit"; the phone's hardware and the system's screens as DeviceCommands says (USB devices
+// and their permission, storage volumes, the folder picker).
 using System;
 using System.IO;
 using System.Linq;
@@ -34,6 +35,7 @@ namespace AndroidHost
 			}
 
 			var host = new Host(AndroidRuntime.LoadApp(appPath), Option("--data") ?? Host.DefaultDataFolder());
+			DeviceCommands.Announce(host.Runtime);
 			string lastShown = null;
 			host.Looper.Failed += e => Console.Error.WriteLine($"! {e}");
 			Android.Widget.Toast.Shown += (_, toast) => Console.WriteLine($"(toast) {toast.Text}");
@@ -140,9 +142,11 @@ namespace AndroidHost
 					return;
 			}
 
+			if (DeviceCommands.Run(runtime, command, argument))
+				return;
 			if (!int.TryParse(command, out var number))
 			{
-				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, car [id], offer <product id> <price> <currency> <period>, notifications, show, wait S, quit");
+				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, car [id], offer <product id> <price> <currency> <period>, notifications, {DeviceCommands.Help}, show, wait S, quit");
 				return;
 			}
 
