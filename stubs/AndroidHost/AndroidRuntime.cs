@@ -93,6 +93,7 @@ namespace AndroidHost
 			           ?? typeof(Application);
 			Application = (Application)Create(type);
 			Application.Context = Application;
+			ResourceValues.RegisterIdentifiers(_app, Application.PackageName);
 			InstallProviders();
 			RegisterReceivers();
 			Application.HostCreate();
@@ -149,6 +150,23 @@ namespace AndroidHost
 			if (type == Activity.GetType())
 			{
 				Deliver(intent);
+				return;
+			}
+			// One of the task's activities below the front one comes back for an intent that clears the top
+			// (or to a single-task activity): those above it are destroyed and it gets the intent in
+			// OnNewIntent, as Android's activity manager does.
+			var below = _backStack.FirstOrDefault(a => a.GetType() == type);
+			if (below != null && (intent.Flags.HasFlag(ActivityFlags.ClearTop)
+			                      || type.GetCustomAttributes(false).OfType<ActivityAttribute>().Any(a => a.LaunchMode == Android.Content.PM.LaunchMode.SingleTask)))
+			{
+				while (Activity != below)
+				{
+					Destroy();
+					Activity = _backStack.Pop();
+				}
+				Deliver(intent);
+				Start();
+				Resume();
 				return;
 			}
 			if (IsResumed)

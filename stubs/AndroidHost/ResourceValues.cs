@@ -1,5 +1,6 @@
 // Stand-in for Android's resource table: the values the app's Resources/values/*.xml give (bool,
-// integer, color, string, dimen), set for the ids of the app's Resource class as aapt would.
+// integer, color, string, dimen), set for the ids of the app's Resource class as aapt would, and
+// the names of those ids, which Resources.GetIdentifier finds.
 using System;
 using System.Globalization;
 using System.IO;
@@ -25,6 +26,29 @@ namespace AndroidHost
 				var id = resource.GetNestedType(typeName)?.GetField((string)element.Attribute("name"));
 				if (id != null)
 					Android.Content.Res.Resources.SetValue((int)id.GetValue(null), value);
+			}
+		}
+
+		/// <summary>
+		/// Each id of the app's Resource class by its type and name in the app's package (the nested
+		/// class Id as "id", Layout as "layout", Dimension as "dimen"...); the styleable attribute
+		/// indexes are no ids.
+		/// </summary>
+		public static void RegisterIdentifiers(Assembly app, string package)
+		{
+			var resource = app.GetTypes().FirstOrDefault(t => t.Name == "Resource" && !t.IsNested);
+			foreach (var type in resource?.GetNestedTypes().Where(t => t.Name != "Styleable") ?? Enumerable.Empty<Type>())
+			{
+				var typeName = type.Name switch
+				{
+					"Attribute" => "attr",
+					"Animation" => "anim",
+					"Boolean" => "bool",
+					"Dimension" => "dimen",
+					_ => type.Name.ToLowerInvariant()
+				};
+				foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
+					Android.Content.Res.Resources.SetIdentifier(typeName, field.Name, package, (int)field.GetValue(null));
 			}
 		}
 

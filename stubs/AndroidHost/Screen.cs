@@ -131,6 +131,9 @@ namespace AndroidHost
 						Type = text => entry.Text = text,
 						Tap = () => entry.SendCompleted()
 					});
+					// An entry that shows an error (the app's material entry, as Android's text input layout) has it under the field.
+					if (entry.GetType().GetProperty("ShowError")?.GetValue(entry) is true)
+						Add(new Item { Text = $"! {entry.GetType().GetProperty("ErrorText")?.GetValue(entry)}", Control = entry });
 					return;
 				case SearchBar searchBar:
 					Add(new Item { Text = $"<search {searchBar.Placeholder}: {searchBar.Text}>", Control = searchBar, Type = text => searchBar.Text = text, Tap = () => searchBar.OnSearchButtonPressed() });
@@ -146,6 +149,11 @@ namespace AndroidHost
 					return;
 				case ItemsView itemsView:
 					WalkItems(itemsView, depth);
+					return;
+				// A list view of the app's that its platform handler draws from ItemsSource (no template): a line per item, its title.
+				case View list when ((IVisualTreeElement)list).GetVisualChildren().Count == 0 && list.GetType().GetProperty("ItemsSource")?.GetValue(list) is IEnumerable items:
+					foreach (var item in items.Cast<object>().ToList())
+						Add(new Item { Text = $"(item) {item?.GetType().GetProperty("Title")?.GetValue(item) ?? item}" });
 					return;
 			}
 

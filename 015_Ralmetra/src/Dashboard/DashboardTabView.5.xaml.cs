@@ -226,17 +226,6 @@ public partial class DashboardTabView : MainScreenTabPage
         return root;
     }
 
-    /// <summary>
-    /// Looks up the page's own resources first, then the application's; returns null when neither
-    /// has the key, so callers using "as" get a null converter or style rather than an exception.
-    /// </summary>
-    private object FindStaticResource(string key)
-    {
-        if (Resources.TryGetValue(key, out var value))
-            return value;
-        return Application.Current != null && Application.Current.Resources.TryGetValue(key, out value) ? value : null;
-    }
-
     private static string Localize(string key)
     {
         // ProvideValue is called with a null service provider, so this works only as long as the

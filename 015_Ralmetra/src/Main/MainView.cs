@@ -39,7 +39,7 @@ namespace Ralmetra.Main
         {
             foreach (var tabView in tabViews)
             {
-                Children.Add(new ContentPage { Content = tabView, Title = LocalizedText.Get($"MainTab{(MainScreenTab)Children.Count}") });
+                Children.Add(new ContentPage { Content = tabView, Title = LocalizedTextExtension.Get($"MainTab{(MainScreenTab)Children.Count}") });
             }
         }
 

@@ -51,7 +51,6 @@ namespace Ralmetra.Shelf
         private readonly IPublicationModelFactory _publicationModelFactory;
         private readonly IFiltersChipModelFactory _chipModelFactory;
         private readonly ICoverService _coverService;
-        private readonly IAppNavigationService _navigationService;
         private readonly ISettingsWriter _settingsWriter;
         private readonly Subject<Guid> _collectionSelected = new Subject<Guid>();
         private readonly Subject<Unit> _trashSelected = new Subject<Unit>();
@@ -72,7 +71,6 @@ namespace Ralmetra.Shelf
             _publicationModelFactory = container.Resolve<IPublicationModelFactory>();
             _chipModelFactory = container.Resolve<IFiltersChipModelFactory>();
             _coverService = container.Resolve<ICoverService>();
-            _navigationService = container.Resolve<IAppNavigationService>();
             _settingsWriter = container.Resolve<ISettingsWriter>();
             KindleBookshelfViewModel = container.Resolve<IKindleBookshelfViewModel>();
 
@@ -330,9 +328,7 @@ namespace Ralmetra.Shelf
         /// </summary>
         private void AddCollection()
         {
-            var nameModel = _container.Resolve<ICollectionNameEditModel>();
-            _subscriptions.Add(nameModel.ResultStream
-                .Take(1)
+            _subscriptions.Add(_container.Resolve<IRalmetraDialogService>().ShowInputCollectionDialog()
                 .Where(result => result.HasResult)
                 .Subscribe(result =>
                 {
@@ -340,13 +336,6 @@ namespace Ralmetra.Shelf
                     LoadCollections();
                     _selectPublicationToCollection.OnNext(collectionId);
                 }));
-            Navigate(Constants.Views.InputCollectionDialogView, new NavigationParameters { { "model", nameModel } });
-        }
-
-        private void Navigate(string view, INavigationParameters parameters)
-        {
-            _subscriptions.Add(_navigationService.NavigateTo(view, parameters)
-                .Subscribe(result => result.MatchNone(error => this.LogError($"{nameof(Navigate)} {view}", error))));
         }
 
         private void RaiseShelfTypeDependents()

@@ -20,7 +20,7 @@ public class ReportErrorDialogView : RalmetraPopupPage
 
         var actions = new DialogActionStack { Orientation = StackOrientation.Vertical, HorizontalOptions = LayoutOptions.End, Spacing = 8 };
         actions.Children.Add(Action(StringResources.ContactSupportAction, nameof(IReportErrorDialogModel.SendMessageCommand)));
-        actions.Children.Add(Action(LocalizedText.Get("SendReport"), nameof(IReportErrorDialogModel.SendReportCommand)));
+        actions.Children.Add(Action(LocalizedTextExtension.Get("SendReport"), nameof(IReportErrorDialogModel.SendReportCommand)));
         actions.Children.Add(Action(StringResources.Cancel, nameof(IReportErrorDialogModel.CancelCommand)));
 
         Content = new DialogFrame

@@ -17,12 +17,12 @@ public class RecommendToFriendsView : ContentPage
     public RecommendToFriendsView(IRecommendToFriendsViewModel viewModel)
     {
         BindingContext = _viewModel = viewModel;
-        Title = LocalizedText.Get("RecommendToFriends");
+        Title = LocalizedTextExtension.Get("RecommendToFriends");
 
         var link = new Label { FontSize = 16 };
         link.SetBinding(Label.TextProperty, nameof(IRecommendToFriendsViewModel.ReferralUrl));
 
-        var howItWorks = new Label { Text = LocalizedText.Get("RecommendToFriendsHowItWorksMessage"), FontSize = 14 };
+        var howItWorks = new Label { Text = LocalizedTextExtension.Get("RecommendToFriendsHowItWorksMessage"), FontSize = 14 };
         howItWorks.SetBinding(IsVisibleProperty, nameof(IRecommendToFriendsViewModel.ShowHowItWorksMessage));
 
         Content = new ScrollView
@@ -35,9 +35,9 @@ public class RecommendToFriendsView : ContentPage
                 {
                     new Label { Text = Title, FontSize = 20 },
                     link,
-                    Action(LocalizedText.Get("RecommendToFriendsCopy"), nameof(IRecommendToFriendsViewModel.CopyToClipboardCommand)),
-                    Action(LocalizedText.Get("RecommendToFriendsInvite"), nameof(IRecommendToFriendsViewModel.InviteFriendsCommand)),
-                    Action(LocalizedText.Get("RecommendToFriendsHowItWorks"), nameof(IRecommendToFriendsViewModel.ToggleHowItWorksCommand)),
+                    Action(LocalizedTextExtension.Get("RecommendToFriendsCopy"), nameof(IRecommendToFriendsViewModel.CopyToClipboardCommand)),
+                    Action(LocalizedTextExtension.Get("RecommendToFriendsInvite"), nameof(IRecommendToFriendsViewModel.InviteFriendsCommand)),
+                    Action(LocalizedTextExtension.Get("RecommendToFriendsHowItWorks"), nameof(IRecommendToFriendsViewModel.ToggleHowItWorksCommand)),
                     howItWorks,
                     Action(StringResources.close, nameof(IRecommendToFriendsViewModel.CloseViewCommand)),
                 }

@@ -46,9 +46,9 @@ public class AppSettingsView : ContentView, IDisposable
                     Toggle("SettingsVolumeButtons", nameof(IAppSettingsViewModel.ReaderVolumeButtons), vm => vm.ReaderVolumeButtons, vm => vm.SwitchVolumeButtonsSettingCommand),
                     Toggle("SettingsTwoColumnsInLandscape", nameof(IAppSettingsViewModel.ReaderTwoColumnsInLandscape), vm => vm.ReaderTwoColumnsInLandscape, vm => vm.SwitchColumnNumbersInLandscapeCommand),
                     Toggle("SettingsHyphenation", nameof(IAppSettingsViewModel.ReaderUseHyphenation), vm => vm.ReaderUseHyphenation, vm => vm.SwitchHyphenationCommand),
-                    Choice(LocalizedText.Get("SettingsBookPosition"), $"{nameof(IAppSettingsViewModel.ReaderSettings)}.{nameof(IReaderSettings.BookPositionDisplayMode)}", nameof(IAppSettingsViewModel.ChangePositionDisplayModeCommand)),
+                    Choice(LocalizedTextExtension.Get("SettingsBookPosition"), $"{nameof(IAppSettingsViewModel.ReaderSettings)}.{nameof(IReaderSettings.BookPositionDisplayMode)}", nameof(IAppSettingsViewModel.ChangePositionDisplayModeCommand)),
                     Choice(null, $"{nameof(IAppSettingsViewModel.ReaderSettings)}.{nameof(IReaderSettings.ChapterLeftDisplayMode)}", nameof(IAppSettingsViewModel.ChangeChapterLeftDisplayModeCommand), StringResources.SettingsRemainingPages),
-                    Choice(LocalizedText.Get("SettingsAudioLeftToPlay"), $"{nameof(IAppSettingsViewModel.AudioSettings)}.{nameof(IAudioSettings.PositionDisplayMode)}", nameof(IAppSettingsViewModel.ToggleAudioLeftToPlayDisplayModeCommand)),
+                    Choice(LocalizedTextExtension.Get("SettingsAudioLeftToPlay"), $"{nameof(IAppSettingsViewModel.AudioSettings)}.{nameof(IAudioSettings.PositionDisplayMode)}", nameof(IAppSettingsViewModel.ToggleAudioLeftToPlayDisplayModeCommand)),
                     Toggle("SettingsAutomaticCarView", nameof(IAppSettingsViewModel.TurnCarModeWhenBtDetected), vm => vm.TurnCarModeWhenBtDetected, vm => vm.ToggleAutomaticCarViewCommand),
                     Toggle("SettingsAllowDownloadOnGsm", nameof(IAppSettingsViewModel.AllowDownloadOnGsm), vm => vm.AllowDownloadOnGsm, vm => vm.ToggleAllowDownloadOnGsmCommand),
                     kindleSync,
@@ -114,7 +114,7 @@ public class AppSettingsView : ContentView, IDisposable
                 command(vm).Execute(null);
             }
         });
-        return Row(new Label { Text = LocalizedText.Get(titleKey), FontSize = 16, VerticalOptions = LayoutOptions.Center }, toggle);
+        return Row(new Label { Text = LocalizedTextExtension.Get(titleKey), FontSize = 16, VerticalOptions = LayoutOptions.Center }, toggle);
     }
 
     private static View Row(View title, View action)

@@ -199,10 +199,19 @@ public class PublicationOptionsView : RalmetraPopupPage, IPublicationOptionsOnBo
             var row = new Button { Command = collections.CollectionTappedCommand };
             row.SetBinding(Button.TextProperty, new Binding("Shelf.Name"));
             row.SetBinding(Button.CommandParameterProperty, new Binding("."));
-            return row;
+            // The collections holding the title are marked.
+            var chosen = new Label { Text = "\u2713", VerticalOptions = LayoutOptions.Center };
+            chosen.SetBinding(IsVisibleProperty, new Binding(nameof(Shelf.Collection.ICollectionModel.IsSelected)));
+            return new HorizontalStackLayout { Spacing = 8, Children = { chosen, row } };
         }));
         BindableLayout.SetItemsSource(list, collections.Collections);
         rows.Add(list);
+        // The new collection's name, with the reason it is refused.
+        var name = new MaterialEntry { BindingContext = collections.NewCollectionModel, Placeholder = collections.NewCollectionModel.Placeholder };
+        name.SetBinding(Entry.TextProperty, new Binding(nameof(Dialogs.ICollectionNameEditModel.CollectionName), BindingMode.TwoWay));
+        name.SetBinding(MaterialEntry.ErrorTextProperty, new Binding(nameof(Dialogs.ICollectionNameEditModel.CollectionNameErrorText)));
+        name.SetBinding(MaterialEntry.ShowErrorProperty, new Binding(nameof(Dialogs.ICollectionNameEditModel.HasCollectionNameError)));
+        rows.Add(name);
         rows.Add(CommandButton(StringResources.AddNewCollection, nameof(ICollectionChooseViewModel.AddCollectionCommand)));
         rows.Add(CommandButton(StringResources.close, nameof(ICollectionChooseViewModel.OnCloseCommand)));
         return rows;

@@ -149,6 +149,21 @@ public partial class AndroidHostTests
         }
     }
 
+    /// <summary>
+    /// The undo snack bar of a removal (DroidDialogService's, its text view found by the app's
+    /// snackbar_text id), shown over the main screen, goes after its time and confirms the removal.
+    /// </summary>
+    [Test, Order(18)]
+    public void TheRemovalsSnackBar_OnceItGoes_ConfirmsTheRemoval()
+    {
+        var confirmed = false;
+
+        _host.Looper.Dispatch(() => IoCContainer.Instance.Resolve<Ralmetra.Dialogs.ISnackBarService>()
+            .ShowSnackBar(Ralmetra.Mobile.Localization.StringResources.RemovedFiles, () => { }, () => confirmed = true));
+
+        Assert.IsTrue(WaitFor(() => confirmed), "the removal is not confirmed");
+    }
+
     private string AddServerBook(string file)
     {
         File.WriteAllBytes(Path.Combine(_folder, file), TestEpub.Create().ToArray());

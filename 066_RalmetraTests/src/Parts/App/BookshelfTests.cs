@@ -145,7 +145,6 @@ public partial class BookshelfTests
         _container.RegisterType<ITrashSyncService, TrashSyncService>();
         _container.RegisterConstant(new Mock<IRemoveFileWorkflow>().Object);
         _container.RegisterType<ITrashWorkflow, TrashWorkflow>();
-        _container.RegisterType<Page>(() => new ContentPage(), Ralmetra.Constants.Views.InputCollectionDialogView);
     }
 
     private void Sync()
@@ -201,14 +200,18 @@ public partial class BookshelfTests
     [Test]
     public void NewCollection_NamedInItsDialog_HoldsTheBookPickedForIt()
     {
-        var nameModel = _container.Resolve<ICollectionNameEditModel>();
-        _container.RegisterConstant(nameModel);
+        _container.RegisterConstant<IRalmetraDialogService>(Ralmetra.Droid.Dialogs.DroidDialogService.Instance);
         var tab = _container.Resolve<IBookshelfTabViewModel>();
         tab.Bookshelf.OnBecomeActive();
 
         tab.Bookshelf.AddCollectionCommand.Execute(null);
+        var popups = _container.Resolve<Mopups.Interfaces.IPopupNavigation>();
+        Assert.IsTrue(System.Threading.SpinWait.SpinUntil(() => popups.PopupStack.OfType<InputCollectionDialogView>().Any(), TimeSpan.FromSeconds(20)));
+        var dialog = popups.PopupStack.OfType<InputCollectionDialogView>().Single();
+        var nameModel = ((InputCollectionDialogViewModel)dialog.BindingContext).Model;
         nameModel.CollectionName = "Favourites";
         nameModel.ValidateInputCommand.Execute(null);
+        Assert.IsTrue(System.Threading.SpinWait.SpinUntil(() => popups.PopupStack.Count == 0, TimeSpan.FromSeconds(20)), "the name dialog closes on Ok");
         Assert.IsTrue(tab.ShowCollectionDetailsView);
         var picked = tab.CollectionDetails.Publications.First();
         tab.CollectionDetails.PublicationTappedCommand.Execute(picked);

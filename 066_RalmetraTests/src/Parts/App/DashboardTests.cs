@@ -97,6 +97,12 @@ public class DashboardTests
             string[] Listed() => ((IEnumerable<Ralmetra.Mobile.Db.PersonalizedLists.Models.PersonalizedPublicationListDto>)lists.ItemsSource)
                 .SelectMany(list => list.Publications).Select(publication => publication.Title).ToArray();
             var listed = StoreSearchTests.WaitFor(Listed, titles => titles.Length > 0);
+            // The unpaid account's panel, as its code-built template shows it: its texts, and its button asks for its action.
+            var requested = new List<PanelAction>();
+            using var panelActions = EventsHub.EventsStream<DashboardViewEvents.PanelActionRequested>().Subscribe(e => requested.Add(e.Kind));
+            var offer = Microsoft.Maui.VisualTreeElementExtensions.GetVisualTreeDescendants(page).OfType<Button>()
+                .Single(button => Ralmetra.Controls.Effects.Automation.GetUiId(button) == Ralmetra.Controls.Effects.UiId.SubscriptionInfoActionButton);
+            offer.Command.Execute(null);
 
             Assert.Multiple(() =>
             {
@@ -106,6 +112,9 @@ public class DashboardTests
                 Assert.AreEqual(new[] { book.Title },
                     page.FindByName<Ralmetra.Controls.FastListView>("LastReadList").ItemsSource.Cast<IPublicationModel>().Select(model => model.Title).ToArray());
                 Assert.IsTrue(page.FindByName<VisualElement>("LastReadGrid").IsVisible);
+                Assert.AreEqual((StringResources.AbonamentChooseThousandsEbooks, StringResources.AbonamentReadWithoutLimitsRalmetra, StringResources.AbonamentPlayTrial),
+                    (Shown(Ralmetra.Controls.Effects.UiId.SubscriptionInfoTitleLabel), Shown(Ralmetra.Controls.Effects.UiId.SubscriptionInfoDescriptionLabel), offer.Text));
+                Assert.AreEqual(new[] { PanelAction.PriceList }, requested);
                 Assert.AreEqual(new[] { PanelAction.OpenCatalogue, PanelAction.PriceList },
                     Actions(page.FindByName<Ralmetra.Controls.ItemsStack>("PanelsStack").Children.Select(panel => (IDashboardPanelModel)((BindableObject)panel).BindingContext)));
             });

@@ -103,12 +103,12 @@ public partial class MenuTests
         IoCContainer.Instance.Resolve<IReferralUrlManager>().ProcessReferralUrl(link.Some());
         var menu = ShowMenu();
 
-        Click(menu, new LocalizedText { Text = "RecommendToFriends" }.ProvideValue(null));
+        Click(menu, new LocalizedTextExtension { Text = "RecommendToFriends" }.ProvideValue(null));
         var navigation = _app.GetWindow(_app).Page.Navigation;
         var page = navigation.ModalStack.LastOrDefault();
         Assert.IsInstanceOf<RecommendToFriendsView>(page);
         Assert.IsTrue(Descendants(page).OfType<Label>().Any(l => l.Text == link));
-        Click(page, new LocalizedText { Text = "RecommendToFriendsCopy" }.ProvideValue(null));
+        Click(page, new LocalizedTextExtension { Text = "RecommendToFriendsCopy" }.ProvideValue(null));
         Click(page, StringResources.close);
 
         _clipboard.Verify(c => c.StoreText(link));
@@ -122,7 +122,7 @@ public partial class MenuTests
         _app.NavigateToInitialPage();
         var menu = ShowMenu();
 
-        Click(menu, new LocalizedText { Text = "ReportError" }.ProvideValue(null));
+        Click(menu, new LocalizedTextExtension { Text = "ReportError" }.ProvideValue(null));
         var dialog = Popups.PopupStack.LastOrDefault();
         Assert.IsInstanceOf<ReportErrorDialogView>(dialog);
         Click(dialog, StringResources.ContactSupportAction);

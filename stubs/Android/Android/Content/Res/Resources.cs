@@ -1,7 +1,8 @@
 // Stand-in for Mono.Android's Android.Content.Res.Resources: the app's assets, the screen and
 // configuration of a plain phone (portrait, day mode), and resource values by id: the system's
 // own few (status and navigation bar sizes) and those the host registers for the app's ids
-// (values/*.xml); an id with no value throws NotFoundException as Android does.
+// (values/*.xml); an id with no value throws NotFoundException as Android does. GetIdentifier finds
+// the system's names and the app's (the names of its Resource ids, as the host registers them).
 using System.Collections.Generic;
 
 namespace Android.Content.Res
@@ -37,6 +38,15 @@ namespace Android.Content.Res
 			var id = ++_lastSystemId;
 			Identifiers[(type, name, "android")] = id;
 			Values[id] = value;
+		}
+
+		/// <summary>The host names one of the app's resource ids, as aapt's table names it (type, name, the app's package).</summary>
+		internal static void SetIdentifier(string type, string name, string package, int id)
+		{
+			lock (Values)
+			{
+				Identifiers[(type, name, package)] = id;
+			}
 		}
 
 		/// <summary>The host sets the value of one of the app's resource ids (a bool, int, dimension in pixels, string...).</summary>

@@ -11,7 +11,7 @@ namespace Ralmetra.I18n
     /// </summary>
     [ContentProperty(nameof(Text))]
     [AcceptEmptyServiceProvider]
-    public class LocalizedText : IMarkupExtension<string>
+    public class LocalizedTextExtension : IMarkupExtension<string>
     {
         public string Text { get; set; }
 
@@ -23,6 +23,6 @@ namespace Ralmetra.I18n
         /// <summary>
         /// The text of a key, as the markup extension gives it to XAML, for views built in code.
         /// </summary>
-        public static string Get(string key) => new LocalizedText { Text = key }.ProvideValue(null);
+        public static string Get(string key) => new LocalizedTextExtension { Text = key }.ProvideValue(null);
     }
 }
