@@ -109,7 +109,14 @@ namespace AndroidHost
 			Context.ServiceStartRequested += (context, intent) => _post(() => StartService(intent));
 			Context.ServiceStopRequested += (context, intent) => _post(() => StopService(intent.Component?.Type));
 			Service.StopSelfRequested += service => _post(() => StopService(service.GetType()));
-			Context.ActivityStartRequested += (context, intent) => _post(() => StartActivity(intent));
+			Context.ActivityStartRequested += (context, intent) =>
+			{
+				// This device has no app that takes a message to send (no mail or messaging app): as
+				// Android's, the start throws to the caller.
+				if (intent.Component == null && (intent.Action == Intent.ActionSend || intent.Action == Intent.ActionSendto))
+					throw new ActivityNotFoundException($"No Activity found to handle {intent.Action} {intent.Data}");
+				_post(() => StartActivity(intent));
+			};
 			Activity.ActivityForResultRequested += (caller, intent, requestCode) => _post(() => StartActivity(intent));
 			Activity.FinishRequested += activity => _post(() => Finish(activity));
 		}
@@ -141,7 +148,11 @@ namespace AndroidHost
 				service.HostDestroy();
 		}
 
-		/// <summary>Another activity of the app comes to the front; the one before waits paused and stopped on the back stack.</summary>
+		/// <summary>
+		/// Another activity of the app comes to the front; the one before waits paused and stopped on
+		/// the back stack. With ClearTop, an activity of that kind on the back stack comes back and
+		/// those above it finish: with SingleTop it gets the intent, else it is made anew.
+		/// </summary>
 		private void StartActivity(Intent intent)
 		{
 			var type = intent.Component?.Type;
@@ -152,27 +163,33 @@ namespace AndroidHost
 				Deliver(intent);
 				return;
 			}
-			// One of the task's activities below the front one comes back for an intent that clears the top
-			// (or to a single-task activity): those above it are destroyed and it gets the intent in
-			// OnNewIntent, as Android's activity manager does.
-			var below = _backStack.FirstOrDefault(a => a.GetType() == type);
-			if (below != null && (intent.Flags.HasFlag(ActivityFlags.ClearTop)
-			                      || type.GetCustomAttributes(false).OfType<ActivityAttribute>().Any(a => a.LaunchMode == Android.Content.PM.LaunchMode.SingleTask)))
+			// One on the back stack comes back when asked for with ClearTop (as up navigation does) or when it is a single task:
+			// those above it finish; with SingleTop or as a single task it takes the intent, else it is made anew.
+			var singleTask = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == Android.Content.PM.LaunchMode.SingleTask;
+			var below = intent.Flags.HasFlag(ActivityFlags.ClearTop) || singleTask ? _backStack.FirstOrDefault(a => a.GetType() == type) : null;
+			if (below != null)
 			{
-				while (Activity != below)
+				Destroy();
+				while (_backStack.Peek() != below)
+					_backStack.Pop().HostDestroy();
+				Activity = _backStack.Pop();
+				if (singleTask || intent.Flags.HasFlag(ActivityFlags.SingleTop))
 				{
-					Destroy();
-					Activity = _backStack.Pop();
+					Activity.Intent = intent;
+					Activity.HostNewIntent(intent);
+					Start();
+					Resume();
+					return;
 				}
-				Deliver(intent);
-				Start();
-				Resume();
-				return;
+				Activity.HostDestroy();
 			}
-			if (IsResumed)
-				Pause();
-			Stop();
-			_backStack.Push(Activity);
+			else
+			{
+				if (IsResumed)
+					Pause();
+				Stop();
+				_backStack.Push(Activity);
+			}
 			Activity = (Activity)Create(type);
 			Activity.HostAttach(Application, intent);
 			Activity.HostCreate(null);

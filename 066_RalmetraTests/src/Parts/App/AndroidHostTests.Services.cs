@@ -21,6 +21,8 @@ using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Kindle.Events;
 using Ralmetra.Mobile.Sync.Download.Publication;
 using Ralmetra.Core.Utils.Client;
+using Ralmetra.Dialogs.Password;
+using Ralmetra.Mobile.Localization;
 using Ralmetra.Tests.Parts.Books;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -58,6 +60,10 @@ public partial class AndroidHostTests
         {
             _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
             Assert.IsTrue(WaitFor(() => Titles().Contains(title)), "the synced book is not in Realm");
+            // The book's download syncs its content, which the sync manager refuses while the full sync still runs.
+            var syncing = true;
+            using (IoCContainer.Instance.Resolve<Mobile.Sync.ISyncManager>().IsSynchronizing.Subscribe(now => syncing = now))
+                Assert.IsTrue(WaitFor(() => !syncing), "the sync does not end");
             var remoteId = _server.Library.Books.Single(b => b.File == "download.epub").Id;
             var id = Realms().UseRepository<IPublicationRepository, Guid>(r => r.GetAllPublications().Single(p => p.RemoteId == remoteId).LocalId);
 
@@ -66,6 +72,29 @@ public partial class AndroidHostTests
 
             Assert.IsTrue(WaitFor(() => _host.Runtime.Services.Any(s => s is Ralmetra.Droid.Download.DownloadService)), "DownloadService is not started");
             Assert.IsTrue(WaitFor(() => Realms().GetById<Ralmetra.Mobile.Db.Publications.Models.IPublication, bool>(id, p => p.IsDownloaded).ValueOr(false)), "the book file is not downloaded");
+        }
+        finally
+        {
+            SignOut();
+        }
+    }
+
+    [Test, Order(17)]
+    public void ASyncRefusedForThePasswordChangedOnTheServer_AsksForTheNewOne_AndSyncsWithIt()
+    {
+        AddServerBook("password.epub");
+        var remoteId = _server.Library.Books.Single(b => b.File == "password.epub").Id;
+        SignIn(storedPassword: "old-secret");
+        try
+        {
+            _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PasswordActionDialogView), "the password dialog is not shown");
+
+            Do(() => Control(i => i.Type != null).Type("secret"));
+            Do(() => Control(i => i.Text == $"[{StringResources.Update}]").Tap());
+
+            Assert.IsTrue(WaitFor(() => Realms().UseRepository<IPublicationRepository, bool>(r => r.GetAllPublications().Any(p => p.RemoteId == remoteId))),
+                "the sync with the new password brought no book");
         }
         finally
         {
@@ -174,28 +203,34 @@ public partial class AndroidHostTests
     private RemoteCertificateValidationCallback _appsCertificateCheck;
 
     /// <summary>
-    /// The account is activated on the server and stored as the app's signed-in user. The server's TLS
+    /// The account is activated on the server and stored as the app's signed-in user, with the password
+    /// given (another than the server's stands for one changed on the server since). The server's TLS
     /// certificate is among the user's trusted roots, but .NET on Linux reads that store once per
     /// process, before this process's server put it there: the app's own check is given what the
     /// store says now.
     /// </summary>
-    private void SignIn()
+    private void SignIn(string storedPassword = "secret")
     {
         RuntimeHelpers.RunClassConstructor(typeof(SslCoreWrapper).TypeHandle);
-        _appsCertificateCheck = ServicePointManager.ServerCertificateValidationCallback;
-        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
-            _appsCertificateCheck(sender, certificate, chain, errors == SslPolicyErrors.RemoteCertificateChainErrors && UserTrusts(certificate) ? SslPolicyErrors.None : errors);
+        if (_appsCertificateCheck == null)
+        {
+            _appsCertificateCheck = ServicePointManager.ServerCertificateValidationCallback;
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                _appsCertificateCheck(sender, certificate, chain, errors == SslPolicyErrors.RemoteCertificateChainErrors && UserTrusts(certificate) ? SslPolicyErrors.None : errors);
+        }
         var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
         long deviceId = core.ActivateDevice(Encoding.UTF8.GetBytes("jan"), Encoding.UTF8.GetBytes("secret"), Encoding.UTF8.GetBytes("phone")).DeviceId;
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAppConfig config) =>
-            config.SaveSignUpConfig("jan", "secret", deviceId, Domain.Ralmetra, Option.None<string>()));
+            config.SaveSignUpConfig("jan", storedPassword, deviceId, Domain.Ralmetra, Option.None<string>()));
     }
 
     private void SignOut()
     {
         _host.Looper.Dispatch(() => new LogoutWorkflow(IoCContainer.Instance).Logout());
         _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
-        ServicePointManager.ServerCertificateValidationCallback = _appsCertificateCheck;
+        if (_appsCertificateCheck != null)
+            ServicePointManager.ServerCertificateValidationCallback = _appsCertificateCheck;
+        _appsCertificateCheck = null;
     }
 
     private static bool UserTrusts(X509Certificate certificate)
