@@ -64,7 +64,8 @@ namespace Ralmetra.Mobile.Db.Shelves
         }
 
         /// <summary>
-        /// Runs in one write. It first deletes the shelves the server dropped, then marks every
+        /// Runs in one write. It first deletes the shelves the server dropped (by the id they were sent
+        /// under: a renamed one's name before the rename), then marks every
         /// remaining shelf as synced. Clearing IsRemoved here restores any hidden shelf that was
         /// not in shelvesToRemove.
         /// </summary>
@@ -73,8 +74,8 @@ namespace Ralmetra.Mobile.Db.Shelves
             Write(() =>
             {
                 foreach (var shelfName in shelvesToRemove)
-                    Realm.All<Shelf>()
-                        .Where(x => x.Name == shelfName)
+                    Realm.All<Shelf>().AsEnumerable()
+                        .Where(x => x.UniqueId == shelfName)
                         .FirstOrNone()
                         .MatchSome(Realm.Remove);
 

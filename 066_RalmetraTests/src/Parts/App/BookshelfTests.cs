@@ -239,6 +239,21 @@ public partial class BookshelfTests
         Assert.AreEqual("Read later", _realmFactory.UseRepository((IShelfRepository shelves) => shelves.GetShelfById(collectionId)).ValueOrFailure().Name);
     }
 
+    /// <summary>A synced collection renamed, then removed before the next sync, is gone after it.</summary>
+    [Test]
+    public void RenamedCollection_RemovedBeforeTheSync_StaysRemovedAfterIt()
+    {
+        var collections = _container.Resolve<Ralmetra.Mobile.Domain.Collections.ICollectionService>();
+        var collectionId = collections.CreateCollection("Favourites");
+        Sync();
+        collections.RenameCollection(collectionId, "Read later");
+        collections.RemoveCollection(collectionId);
+
+        Sync();
+
+        Assert.IsFalse(_realmFactory.UseRepository((IShelfRepository shelves) => shelves.GetAllShelves().Any()));
+    }
+
     [Test]
     public void EmptyCollectionName_IsRefusedWithItsMessage_AndNoCollectionIsCreated()
     {
