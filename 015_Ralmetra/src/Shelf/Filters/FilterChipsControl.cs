@@ -8,7 +8,7 @@ using Microsoft.Maui.Controls;
 namespace Ralmetra.Shelf.Filters
 {
     /// <summary>
-    /// The row of active filter chips over the shelf: one chip per filter (with its filter's text) and
+    /// The row of active filter chips over the shelf: one chip per filter (named after its kind) and
     /// the reset chip (no kind). A tapped chip goes to TappedCommand, then to Tapped.
     /// </summary>
     public class FilterChipsControl : ContentView
@@ -51,7 +51,7 @@ namespace Ralmetra.Shelf.Filters
             {
                 var button = new Button
                 {
-                    Text = chip.FilterKind.Match(kind => ShelfFiltersView.Title(kind), () => ResetChipText),
+                    Text = chip.FilterKind.Match(kind => kind.ToString(), () => ResetChipText),
                     CornerRadius = 16,
                     Padding = new Thickness(12, 4),
                     BindingContext = chip,

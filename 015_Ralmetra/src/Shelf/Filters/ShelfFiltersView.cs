@@ -21,9 +21,9 @@ public class ShelfFiltersView : RalmetraPopupPage
     {
         var rows = new List<View>
         {
-            FilterRow(Title(ShelfFilterKind.Read), viewModel.ReadFilter),
-            FilterRow(Title(ShelfFilterKind.Unread), viewModel.UnreadFilter),
-            FilterRow(Title(ShelfFilterKind.OnlyDownloaded), viewModel.OnlyDownloadedFilter),
+            FilterRow(nameof(ShelfFilterKind.Read), viewModel.ReadFilter),
+            FilterRow(nameof(ShelfFilterKind.Unread), viewModel.UnreadFilter),
+            FilterRow(nameof(ShelfFilterKind.OnlyDownloaded), viewModel.OnlyDownloadedFilter),
         };
         rows.AddRange(viewModel.SortOrderItems.Select(item =>
             Row(item.Title, nameof(SelectableItem<ShelfSortOrder>.IsSelected), viewModel.SortOrderSelectedCommand, item, item)));
@@ -53,12 +53,6 @@ public class ShelfFiltersView : RalmetraPopupPage
         stack.Add(close);
         page.Content = stack;
     }
-
-    /// <summary>
-    /// A filter's text: the resources' text of its kind (e.g. ShelfFilterKindRead), else its name.
-    /// </summary>
-    internal static string Title(Enum kind) =>
-        StringResources.ResourceManager.GetString($"{kind.GetType().Name}{kind}") ?? kind.ToString();
 
     private static View FilterRow(string title, IShelfFilterModel filter) =>
         Row(title, nameof(IShelfFilterModel.IsActive), filter.IsActiveChangedCommand, null, filter);

@@ -17,10 +17,10 @@ public class KindleShelfFiltersView : RalmetraPopupPage
     {
         ShelfFiltersView.Fill(this, viewModel, nameof(IKindleShelfFiltersViewModel.CloseCommand), new[]
         {
-            FilterRow(ShelfFiltersView.Title(KindleShelfFilterKind.New), viewModel.NewFilter),
-            FilterRow(ShelfFiltersView.Title(KindleShelfFilterKind.RemovedFromDevice), viewModel.RemovedFromDeviceFilter),
-            FilterRow(ShelfFiltersView.Title(KindleShelfFilterKind.LoadedOnDevice), viewModel.LoadedOnDeviceFilter),
-            FilterRow(ShelfFiltersView.Title(KindleShelfFilterKind.InPreparing), viewModel.InPreparingFilter),
+            FilterRow(nameof(KindleShelfFilterKind.New), viewModel.NewFilter),
+            FilterRow(nameof(KindleShelfFilterKind.RemovedFromDevice), viewModel.RemovedFromDeviceFilter),
+            FilterRow(nameof(KindleShelfFilterKind.LoadedOnDevice), viewModel.LoadedOnDeviceFilter),
+            FilterRow(nameof(KindleShelfFilterKind.InPreparing), viewModel.InPreparingFilter),
         });
     }
 

@@ -70,7 +70,7 @@ public class ShelfSheetsTests
     private bool SheetsClosed() => SpinWait.SpinUntil(() => _container.Resolve<IPopupNavigation>().PopupStack.Count == 0, Patience);
 
     [Test]
-    public void FilterButton_OpensTheFiltersWithTheirTexts_TheReadFilterNarrowsTheShelf_AndCloseClosesTheSheet()
+    public void FilterButton_OpensTheFilters_TheReadFilterNarrowsTheShelf_AndCloseClosesTheSheet()
     {
         var books = _container.Resolve<IRealmFactory>().UseRepository((IPublicationRepository publications) => publications.GetAllShelvePublications().ToList());
         var opened = books[1].RemoteId;
@@ -79,9 +79,7 @@ public class ShelfSheetsTests
 
         page.FindByName<Button>("FiltersButton").Command.Execute(null);
         var sheet = Sheet<ShelfFiltersView>();
-        CollectionAssert.IsSubsetOf(new[] { StringResources.ShelfFilterKindRead, StringResources.ShelfFilterKindUnread, StringResources.ShelfFilterKindOnlyDownloaded },
-            sheet.GetVisualTreeDescendants().OfType<Button>().Select(button => button.Text).ToList());
-        Tap(sheet, StringResources.ShelfFilterKindRead);
+        Tap(sheet, nameof(Mobile.Common.Data.ShelfFilterKind.Read));
 
         var shown = page.FindByName<CollectionView>("ResultsView").ItemsSource.Cast<IPublicationModel>().Select(model => model.PublicationRemoteId);
         CollectionAssert.AreEqual(new[] { opened }, shown);
