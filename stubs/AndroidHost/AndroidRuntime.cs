@@ -93,6 +93,7 @@ namespace AndroidHost
 			           ?? typeof(Application);
 			Application = (Application)Create(type);
 			Application.Context = Application;
+			ResourceValues.RegisterIdentifiers(_app, Application.PackageName);
 			InstallProviders();
 			RegisterReceivers();
 			Application.HostCreate();
