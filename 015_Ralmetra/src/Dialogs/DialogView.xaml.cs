@@ -14,14 +14,21 @@ using Mopups.Pages;
 using CheckBox = Ralmetra.Controls.CheckBox;
 using Colors = Ralmetra.Constants.Colors;
 using Label = Microsoft.Maui.Controls.Label;
+using System.Diagnostics.CodeAnalysis;
+using Microsoft.Maui.Controls.Platform;
+using Prism.Navigation;
 
 namespace Ralmetra.Dialogs;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class DialogView : DialogPage
 {
+    /// <summary>
+    /// Layout, bindings and per-platform checkbox variants come from the paired XAML.
+    /// </summary>
     public DialogView()
     {
+        // Must run first, because it builds the XAML-declared controls.
         InitializeComponent();
     }
 

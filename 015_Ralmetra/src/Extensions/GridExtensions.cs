@@ -1,6 +1,6 @@
 using System;
 using Ralmetra.Controls.Behavior.BasedOnOrientation;
-using Xamarin.Forms;
+using Microsoft.Maui;
 
 namespace Ralmetra.Extensions
 {

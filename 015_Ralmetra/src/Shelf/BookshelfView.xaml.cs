@@ -5,6 +5,17 @@ using Ralmetra.Controls;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Shelf.Filters;
+using System;
+using Ralmetra.Mobile.Domain;
+using Ralmetra.Mobile.Sync.Download;
+using Microsoft.Maui.Controls;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using Ralmetra.Core.Utils;
+using Ralmetra.Core.Utils.Encryption;
+using Ralmetra.Utils;
+using Mopups.Pages;
+using Mopups.Services;
 
 namespace Ralmetra.Shelf;
 
@@ -13,6 +24,10 @@ namespace Ralmetra.Shelf;
 /// toolbar, the filter chips, the titles as tiles or as a list (as the account's shelf view type
 /// says), the empty-shelf text, and the shelf in Kindle mode.
 /// </summary>
+/// <remarks>
+/// This class encapsulates the functionality required for a user interface
+/// responsible for presenting and interacting with a collection of book items.
+/// </remarks>
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class BookshelfView : ContentView, IBookshelfOnBoardingTarget, IDisposable
 {
@@ -83,4 +98,15 @@ public partial class BookshelfView : ContentView, IBookshelfOnBoardingTarget, ID
     }
 
     public void Dispose() => _viewTypeSubscription.Dispose();
+
+    private sealed partial class ViewState
+    {
+        /// <summary>
+        /// The constructor does no work of its own, so any field initializers are the only setup a
+        /// new instance receives.
+        /// </summary>
+        public ViewState()
+        {
+        }
+    }
 }

@@ -44,6 +44,11 @@ public partial class LoginView
         var inProgress = new ActivityIndicator();
         inProgress.SetBinding(ActivityIndicator.IsRunningProperty, nameof(ILoginViewModel.InProgress));
 
+        var signInOptions = new VerticalStackLayout { Spacing = 8 };
+        BindableLayout.SetItemTemplate(signInOptions, CreateSignInOptionTemplate());
+        signInOptions.SetBinding(BindableLayout.ItemsSourceProperty, nameof(ILoginViewModel.SignInOptions));
+        signInOptions.SetBinding(IsVisibleProperty, nameof(ILoginViewModel.CanShowExternalLogin));
+
         LoginFormGrid = new Grid { Padding = new Thickness(20), RowSpacing = 8 };
         var rows = new View[]
         {
@@ -55,7 +60,8 @@ public partial class LoginView
             inProgress,
             forgotPasswordButton,
             signUpButton,
-            operatorChooseButton
+            operatorChooseButton,
+            signInOptions
         };
         for (var row = 0; row < rows.Length; row++)
         {

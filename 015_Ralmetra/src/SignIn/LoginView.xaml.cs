@@ -43,6 +43,33 @@ public partial class LoginView : ContentView, IDisposable
         });
     }
 
+    public async Task<bool> CanLoginAsync() {
+        if (string.IsNullOrEmpty(LoginEntry.Text)) {
+            return false;
+        }
+        if (string.IsNullOrEmpty(PasswordEntry.Text)) {
+            return false;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// A button per external sign-in option (the view model's SignInOptions); tapping it runs the
+    /// view model's SingInOptionSelectedCommand with its option.
+    /// </summary>
+    private static DataTemplate CreateSignInOptionTemplate() {
+        return new DataTemplate(() => {
+            var button = new Button();
+            button.SetBinding(Button.TextProperty, nameof(SignInOptionModel.Option));
+            button.SetBinding(Button.ImageSourceProperty, nameof(SignInOptionModel.Icon));
+            button.SetBinding(VisualElement.BackgroundColorProperty, nameof(SignInOptionModel.BrandColor));
+            button.SetBinding(Button.CommandParameterProperty, ".");
+            button.SetBinding(Button.CommandProperty, new Binding($"{nameof(BindingContext)}.{nameof(ILoginViewModel.SingInOptionSelectedCommand)}",
+                source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(LoginView))));
+            return button;
+        });
+    }
+
     public void Dispose()
     {
         CustomScrollView.TearDown();

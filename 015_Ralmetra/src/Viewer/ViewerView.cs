@@ -19,7 +19,7 @@ namespace Ralmetra.Viewer
     /// The reader's page, bound to an IViewerViewModel: the book's text in a web view that runs the
     /// view model's scripts and reports its size, the touches on it and its script's messages back, a loading indicator, the bottom bar
     /// (the position in the book and what is left of the chapter; the bar of a search result gone
-    /// to), and the reader's menu while it is open (the top menu with its search and the places it
+    /// to), a sample's download progress and its retry (while the view model has a sample), and the reader's menu while it is open (the top menu with its search and the places it
     /// found; the book position slider); the popup over the text selected; the contents panel over
     /// the page while it is open.
     /// </summary>
@@ -110,7 +110,10 @@ namespace Ralmetra.Viewer
                 }
             };
 
-            Content = new Grid { _webView, loading, topMenu, bottomMenu, selectionMenu, _toc };
+            var sample = new ViewerSampleView();
+            sample.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.SampleModel), converter: new NullToBoolConverter()));
+
+            Content = new Grid { _webView, loading, sample, topMenu, bottomMenu, selectionMenu, _toc };
         }
 
         /// <summary>

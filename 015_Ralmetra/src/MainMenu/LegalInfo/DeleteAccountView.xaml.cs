@@ -4,6 +4,11 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Devices;
 using Ralmetra.Extensions;
+using Ralmetra.Constants;
+using Ralmetra.Controls;
+using Ralmetra.Controls.Converters;
+using Ralmetra.Controls.Effects;
+using Ralmetra.I18n;
 
 namespace Ralmetra.MainMenu.LegalInfo
 {
@@ -12,6 +17,7 @@ namespace Ralmetra.MainMenu.LegalInfo
     {
         public DeleteAccountView()
         {
+            // Builds the XAML layout; bindings expect an IDeleteAccountViewModel as BindingContext.
             InitializeComponent();
 
             if (DeviceInfo.Idiom == DeviceIdiom.Phone && DeviceInfo.Platform == DevicePlatform.iOS)

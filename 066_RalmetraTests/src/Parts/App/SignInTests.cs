@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Reactive.Linq;
+using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
 using Optional;
@@ -152,6 +153,27 @@ public class SignInTests
         // A sign-in sent to the user manager would be in progress until the service answers.
         Assert.IsFalse(login.InProgress);
         Assert.IsFalse(IsUserStored);
+    }
+
+    /// <summary>
+    /// The login form's external sign-in buttons show while the view model allows them; a tap
+    /// opens the operator's login page for that option.
+    /// </summary>
+    [Test]
+    public async Task ExternalSignInOptions_ShowWhenAllowed_AndATapOpensTheOperatorLogin()
+    {
+        var login = await OpenLoginPage();
+        var view = Shown.GetVisualTreeDescendants().OfType<LoginView>().Single();
+        var options = view.GetVisualTreeDescendants().OfType<Button>().Where(b => b.CommandParameter is SignInOptionModel).ToList();
+        Assert.AreEqual(login.SignInOptions.Count, options.Count);
+        Assert.IsFalse(((VisualElement)options[0].Parent).IsVisible);
+
+        login.SetCanSignInWithExternalAccount(true);
+        Assert.IsTrue(((VisualElement)options[0].Parent).IsVisible);
+        options[0].Command.Execute(options[0].CommandParameter);
+        await WaitFor(() => Shown is OperatorLoginView);
+
+        Assert.IsInstanceOf<OperatorLoginView>(Shown);
     }
 
     /// <summary>

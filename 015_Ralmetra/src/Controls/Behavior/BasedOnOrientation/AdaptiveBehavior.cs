@@ -90,3 +90,19 @@ public class AdaptiveMarginBehavior : AdaptiveBehavior<Microsoft.Maui.Thickness>
         }
     }
 }
+
+/// <summary>
+/// A layout's padding: PhoneValue on a phone, else the value of the orientation.
+/// </summary>
+public class AdaptivePaddingBehavior : AdaptiveBehavior<Microsoft.Maui.Thickness>
+{
+    public Microsoft.Maui.Thickness PhoneValue { get; set; }
+
+    protected override void SetValue(VisualElement element, Microsoft.Maui.Thickness value)
+    {
+        if (element is Layout layout)
+        {
+            layout.Padding = Microsoft.Maui.Devices.DeviceInfo.Idiom == Microsoft.Maui.Devices.DeviceIdiom.Phone ? PhoneValue : value;
+        }
+    }
+}
