@@ -3,22 +3,22 @@ using System.Threading.Tasks;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Optional;
 using Optional.Linq;
-using Rg.Plugins.Popup.Pages;
-using Xamarin.Forms;
+using Mopups.Pages;
+using Ralmetra.Navigation;
 
 namespace Ralmetra.Extensions
 {
     public static class RalmetraPageNavigationServiceExtensions
     {
         private static readonly TimeSpan CurrentPageAwaitDelay = TimeSpan.FromMilliseconds(500);
-        private static string Tag => nameof(RalmetraPageNavigationService);
+        private static string Tag => nameof(AppNavigationService);
 
         /// <summary>
         /// Logs the current page. Then, unless waiting is turned off, it waits until no popup is on
         /// top.
         /// </summary>
-        public static async Task CheckForOpenPopups(this RalmetraPageNavigationService service,
-            Func<RalmetraPageNavigationService> createFun, bool waitForPopupsToClose = true)
+        public static async Task CheckForOpenPopups(this AppNavigationService service,
+            Func<AppNavigationService> createFun, bool waitForPopupsToClose = true)
         {
             if (service == null)
                 throw new ArgumentNullException(nameof(service));
@@ -37,7 +37,7 @@ namespace Ralmetra.Extensions
                 await WaitToRemoveAllPopups(createFun);
         }
 
-        private static async Task WaitToRemoveAllPopups(Func<RalmetraPageNavigationService> createFun)
+        private static async Task WaitToRemoveAllPopups(Func<AppNavigationService> createFun)
         {
             var service = createFun.Invoke();
 

@@ -206,6 +206,11 @@ namespace Ralmetra.Navigation
 
         public bool IsPopupOfTypeOnTop<T>() where T : PopupPage => Popups.PopupStack.LastOrDefault() is T;
 
+        /// <summary>
+        /// The page the user sees (a popup on top of the others), or null before the first page.
+        /// </summary>
+        public Page Current() => CurrentPage().ValueOr((Page)null);
+
         public void Dispose() => _subscriptions.Dispose();
 
         private IObservable<Option<Unit, Exception>> Run(Func<Task> navigation)
