@@ -11,12 +11,13 @@ using Ralmetra.Mobile.I18n;
 using Optional;
 using Sentry;
 using Java.Util;
+using Microsoft.Maui.ApplicationModel;
 using Ralmetra.Mobile.UITests.Common.Utils;
 
 namespace Ralmetra.Droid
 {
     [Application(LargeHeap = true, ResizeableActivity = false, AllowBackup = false)]
-    public class RalmetraApplication : Application, Application.IActivityLifecycleCallbacks
+    public class RalmetraApplication : Application, Application.IActivityLifecycleCallbacks, Microsoft.Maui.IPlatformApplication
     {
         private int _activeActivities;
         private bool _isActivityChangingConfiguration;
@@ -28,9 +29,19 @@ namespace Ralmetra.Droid
         {
         }
 
+        /// <summary>
+        /// The services of the app's MAUI program (its handlers), made when the process starts.
+        /// </summary>
+        public IServiceProvider Services { get; private set; }
+
+        public Microsoft.Maui.IApplication Application => Microsoft.Maui.Controls.Application.Current;
+
         public override void OnCreate()
         {
             base.OnCreate();
+            Services = MauiProgram.CreateMauiApp().Services;
+            Microsoft.Maui.IPlatformApplication.Current = this;
+            Platform.Init(this);
 
 
             RegisterActivityLifecycleCallbacks(this);

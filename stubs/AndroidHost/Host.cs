@@ -15,7 +15,7 @@ namespace AndroidHost
 			Looper = new MainLooper();
 			Runtime = new AndroidRuntime(app);
 			DataFolder = dataFolder;
-			Screen = new Screen(() => MauiApplication, FrontActivityPage);
+			Screen = new Screen(() => MauiApplication, FrontActivityPage, () => Runtime.Activity);
 		}
 
 		public MainLooper Looper { get; }

@@ -3,7 +3,8 @@
 // the modal page, the navigation stack's top, a tabbed page's tab) and lists its title, texts,
 // buttons, fields and tappable items with numbers; a command taps or types into one of them through
 // the control's own events and commands. A web view shows the text of the document its platform
-// view was last given; its taps reach that platform view as touches.
+// view was last given; its taps reach that platform view as touches. A list whose handler the app
+// registers draws its own rows: they are read from its platform view.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,13 +24,15 @@ namespace AndroidHost
 	{
 		private readonly Func<Application> _application;
 		private readonly Func<Page> _activityPage;
+		private readonly Func<Android.Content.Context> _context;
 		private readonly List<Item> _items = new List<Item>();
 		private readonly ConditionalWeakTable<object, View> _itemViews = new ConditionalWeakTable<object, View>();
 
-		public Screen(Func<Application> application, Func<Page> activityPage = null)
+		public Screen(Func<Application> application, Func<Page> activityPage = null, Func<Android.Content.Context> context = null)
 		{
 			_application = application;
 			_activityPage = activityPage ?? (() => null);
+			_context = context ?? (() => null);
 		}
 
 		/// <summary>One line of the screen; those with Tap or Type have a number.</summary>
@@ -162,6 +165,9 @@ namespace AndroidHost
 				case ItemsView itemsView:
 					WalkItems(itemsView, depth);
 					return;
+				case ListView listView when PlatformView(listView) is { } platformView:
+					AddPlatformRows(platformView);
+					return;
 				case ListView listView when listView.ItemsSource is IEnumerable rows && listView.ItemTemplate != null:
 					// A list's rows as its item template makes them (a list whose handler draws its own rows has none).
 					foreach (var rowView in rows.Cast<object>().ToList().Select(row => ItemView(listView.ItemTemplate, listView, row)).Where(view => view != null))
@@ -256,6 +262,76 @@ namespace AndroidHost
 		}
 
 		/// <summary>
+		/// The Android view of an element whose handler the app registers (the handlers of the app's
+		/// IPlatformApplication), made as MAUI makes a shown element's and laid out on the whole
+		/// screen; null for other elements.
+		/// </summary>
+		private Android.Views.View PlatformView(View element)
+		{
+			var services = IPlatformApplication.Current?.Services;
+			var context = _context();
+			if (element.Handler == null && (context == null || (services?.GetService(typeof(IMauiHandlersFactory)) as IMauiHandlersFactory)?.GetHandlerType(element.GetType()) == null))
+				return null;
+			if (element.Handler == null)
+			{
+				var mauiContext = new MauiContext(new ContextServices(services, context));
+				var handler = mauiContext.Handlers.GetHandler(element.GetType());
+				handler.SetMauiContext(mauiContext);
+				handler.SetVirtualView(element);
+			}
+			var view = (Android.Views.View)element.Handler.PlatformView;
+			var screen = view.Context.Resources.DisplayMetrics;
+			view.Measure(Android.Views.View.MeasureSpec.MakeMeasureSpec(screen.WidthPixels, Android.Views.MeasureSpecMode.Exactly),
+				Android.Views.View.MeasureSpec.MakeMeasureSpec(screen.HeightPixels, Android.Views.MeasureSpecMode.Exactly));
+			view.Layout(0, 0, screen.WidthPixels, screen.HeightPixels);
+			return view;
+		}
+
+		/// <summary>The rows of a platform list (its recycler view's children): their texts; a tap clicks the row's first clickable view.</summary>
+		private void AddPlatformRows(Android.Views.View view)
+		{
+			if (view is AndroidX.RecyclerView.Widget.RecyclerView list)
+			{
+				for (var i = 0; i < list.ChildCount; i++)
+				{
+					var row = list.GetChildAt(i);
+					var text = string.Join(" ", Descendants(row).OfType<Android.Widget.TextView>()
+						.Where(t => t.Visibility == Android.Views.ViewStates.Visible && !string.IsNullOrWhiteSpace(t.Text)).Select(t => t.Text.Trim()));
+					var clickable = Descendants(row).FirstOrDefault(v => v.HasOnClickListeners);
+					Add(clickable != null
+						? new Item { Text = $"({text})", Tap = () => clickable.PerformClick() }
+						: new Item { Text = text });
+				}
+			}
+			else if (view is Android.Views.ViewGroup group)
+			{
+				for (var i = 0; i < group.ChildCount; i++)
+					AddPlatformRows(group.GetChildAt(i));
+			}
+		}
+
+		private static IEnumerable<Android.Views.View> Descendants(Android.Views.View view) =>
+			new[] { view }.Concat(view is Android.Views.ViewGroup group
+				? Enumerable.Range(0, group.ChildCount).SelectMany(i => Descendants(group.GetChildAt(i)))
+				: Enumerable.Empty<Android.Views.View>());
+
+		/// <summary>The MAUI context's services: the app's, and the front activity as its Android context.</summary>
+		private sealed class ContextServices : IServiceProvider
+		{
+			private readonly IServiceProvider _services;
+			private readonly Android.Content.Context _context;
+
+			public ContextServices(IServiceProvider services, Android.Content.Context context)
+			{
+				_services = services;
+				_context = context;
+			}
+
+			public object GetService(Type serviceType) =>
+				serviceType == typeof(Android.Content.Context) ? _context : _services?.GetService(serviceType);
+		}
+
+		/// <summary>
 		/// A web view: the text of the document its platform view shows; a tap touches the page's
 		/// middle, "left", "middle" or "right" typed into it touches the page there, and
 		/// "Name.method text" calls the page's JavaScript interface of that name as its script would.
@@ -341,3 +417,4 @@ namespace AndroidHost
 		}
 	}
 }
+

@@ -1,5 +1,3 @@
-using System;
-
 namespace Ralmetra.Controls;
 
 /// <summary>
@@ -7,9 +5,4 @@ namespace Ralmetra.Controls;
 /// </summary>
 public class AudioBookmarkListView : SwappableListView
 {
-    /// <summary>Asks the list to show its next page (a page key of an e-ink reader).</summary>
-    public event EventHandler PageDownRequested;
-
-    /// <summary>Asks the list to show its previous page.</summary>
-    public event EventHandler PageUpRequested;
 }

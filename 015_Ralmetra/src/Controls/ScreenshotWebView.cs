@@ -10,7 +10,8 @@ namespace Ralmetra.Controls;
 /// <summary>
 /// A hidden image over a web view: AnimateSnapshot shows a snapshot of the web view and slides it
 /// off to the right by its width (after 200 ms, over 200 ms), so a page change reads as a swipe,
-/// then hides it again. Where no snapshot can be taken (no platform view), nothing is shown.
+/// then hides it again. Where no snapshot can be taken (no platform view), nothing is shown. A
+/// platform renderer that subscribes to AnimateSnapshotRequested takes the snapshot itself.
 /// </summary>
 public class ScreenshotWebView : Image
 {
@@ -19,8 +20,16 @@ public class ScreenshotWebView : Image
         IsVisible = false;
     }
 
+    public event EventHandler<AnimateSnapshotEventsArgs> AnimateSnapshotRequested;
+
     public async void AnimateSnapshot(VisualElement view)
     {
+        if (AnimateSnapshotRequested != null)
+        {
+            AnimateSnapshotRequested(this, new AnimateSnapshotEventsArgs(view));
+            return;
+        }
+
         try
         {
             var snapshot = await view.CaptureAsync();
@@ -47,4 +56,17 @@ public class ScreenshotWebView : Image
         Source = null;
         TranslationX = 0;
     }
+}
+
+/// <summary>
+/// The view whose snapshot ScreenshotWebView is asked to show.
+/// </summary>
+public class AnimateSnapshotEventsArgs : EventArgs
+{
+    public AnimateSnapshotEventsArgs(VisualElement view)
+    {
+        View = view;
+    }
+
+    public VisualElement View { get; }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
 
@@ -27,4 +28,10 @@ public class ViewerListView : ListView
         get => (ICommand)GetValue(TapItemCommandProperty);
         set => SetValue(TapItemCommandProperty, value);
     }
+
+    /// <summary>Asks the list to show its next page (a page key of an e-ink reader).</summary>
+    public event EventHandler PageDownRequested;
+
+    /// <summary>Asks the list to show its previous page.</summary>
+    public event EventHandler PageUpRequested;
 }

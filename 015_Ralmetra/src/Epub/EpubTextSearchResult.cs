@@ -13,5 +13,10 @@ public class EpubTextSearchResult : EpubSearchResult
 
     public Guid Id { get; } = Guid.NewGuid();
 
+    /// <summary>
+    /// Where in the book the place stands, in percent (as the reader's position: "42%").
+    /// </summary>
+    public string PositionText => $"{Math.Round(Percent).ToString(System.Globalization.CultureInfo.InvariantCulture)}%";
+
     public Core.Epub.EpubPosition Position => new Core.Epub.EpubPosition { chapterIndex = (short)Chapter.SpineIndex, position = FilePosition };
 }

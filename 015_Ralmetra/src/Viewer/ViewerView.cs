@@ -53,14 +53,7 @@ namespace Ralmetra.Viewer
 
             _topMenu = new ViewerTopMenuView();
             _topMenu.SetBinding(BindingContextProperty, new Binding(nameof(IViewerViewModel.Menu)));
-            var results = new ViewerSearchCollectionView { SelectionMode = SelectionMode.Single, ItemTemplate = new DataTemplate(SearchResultItem) };
-            results.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(IViewerMenuViewModel.Results)));
-            results.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerMenuViewModel.IsSearchActive)));
-            results.SelectionChanged += OnSearchResultSelected;
-            var noResults = new Label();
-            noResults.SetBinding(Label.TextProperty, new Binding(nameof(IViewerMenuViewModel.NoSearchResultText)));
-            noResults.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerMenuViewModel.HasNoSearchResults)));
-            var searchList = new VerticalStackLayout { noResults, results };
+            var searchList = new ViewerSearchView();
             searchList.SetBinding(BindingContextProperty, new Binding(nameof(IViewerViewModel.Menu)));
             var topMenu = new VerticalStackLayout { _topMenu, searchList };
             topMenu.VerticalOptions = LayoutOptions.Start;
@@ -111,27 +104,6 @@ namespace Ralmetra.Viewer
             };
 
             Content = new Grid { _webView, loading, topMenu, bottomMenu, selectionMenu, _toc };
-        }
-
-        /// <summary>
-        /// A found place in the menu's search list: the phrase and its chapter.
-        /// </summary>
-        private static object SearchResultItem()
-        {
-            var phrase = new Label();
-            phrase.SetBinding(Label.TextProperty, new Binding(nameof(EpubTextSearchResult.FoundPhrase)));
-            var chapter = new Label();
-            chapter.SetBinding(Label.TextProperty, new Binding(nameof(EpubTextSearchResult.ChapterTitle)));
-            return new VerticalStackLayout { phrase, chapter };
-        }
-
-        private void OnSearchResultSelected(object sender, SelectionChangedEventArgs e)
-        {
-            if (e.CurrentSelection.FirstOrDefault() is EpubTextSearchResult result && ((CollectionView)sender).BindingContext is IViewerMenuViewModel menu)
-            {
-                menu.RequestJumpToSearchResultCommand.Execute(result);
-                ((CollectionView)sender).SelectedItem = null;
-            }
         }
 
         private Option<IViewerViewModel> ViewModel => (BindingContext as IViewerViewModel).SomeNotNull();

@@ -33,6 +33,7 @@ using Xamarin.Forms;
 [assembly: ExportRenderer(typeof(SimpleButton), typeof(SimpleButtonRenderer))]
 [assembly: ExportRenderer(typeof(DialogButton), typeof(DialogButtonRenderer))]
 [assembly: ExportRenderer(typeof(SimpleLabel), typeof(SimpleLabelRenderer))]
+[assembly: ExportRenderer(typeof(ScreenshotWebView), typeof(ScreenshotWebViewRenderer))]
 [assembly: ExportRenderer(typeof(DonutProgress), typeof(DonutProgressRenderer))]
 [assembly: ExportRenderer(typeof(RalmetraPopupPage), typeof(RalmetraPopupPageRenderer))]
 [assembly: ExportRenderer(typeof(DashboardLastReadPublicationHorizontalListView), typeof(DashboardLastReadPublicationHorizontalListViewRenderer))]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -57,7 +58,10 @@ namespace Ralmetra.Viewer.Toc
             Reload();
         }
 
-        protected void Reload() => Items = ReadItems().OrderBy(i => i.Position).ToList();
+        /// <summary>
+        /// The items in a new observable collection, as the platform's list takes them.
+        /// </summary>
+        protected void Reload() => Items = new ObservableCollection<TItem>(ReadItems().OrderBy(i => i.Position));
 
         /// <summary>
         /// This book's fragments of the tab's kind that are not marked removed.

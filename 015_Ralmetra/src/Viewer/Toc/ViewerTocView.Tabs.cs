@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using Microsoft.Maui.Controls;
+using Optional;
 using Ralmetra.Controls;
+using Ralmetra.Events.Viewer;
 using Ralmetra.Mobile.Common.Data;
 using Label = Microsoft.Maui.Controls.Label;
 
@@ -18,6 +20,12 @@ public partial class ViewerTocView
     private Ralmetra.Controls.ImageButton BackButton;
     private TabHostView HostView;
     private ParallaxView Parallax;
+
+    /// <summary>
+    /// The styles the panel took last (none before the first panel is bound): the platform's lists
+    /// start from them, and follow each ViewerTocThemeUpdated after.
+    /// </summary>
+    public static Option<ViewerViewEvents.ViewerTocThemeUpdated> CurrentTheme { get; private set; }
 
     /// <summary>
     /// Makes a tab's header (ViewerTabHostViewDataTemplate) from LoadDataTemplate.
@@ -48,6 +56,13 @@ public partial class ViewerTocView
         {
             Resources[key.Substring(prefix.Length)] = Resources[key];
         }
+
+        var theme = new ViewerViewEvents.ViewerTocThemeUpdated(
+            (Style)Resources[Constants.Styles.TocGridStyle], (Style)Resources[Constants.Styles.TocContentLabelStyle],
+            (Style)Resources[Constants.Styles.TocTimeLabelStyle], (Style)Resources[Constants.Styles.TocSeparatorStyle],
+            (Style)Resources[Constants.Styles.ChapterLabelStyle]);
+        CurrentTheme = theme.Some();
+        ViewerViewEvents.ViewerTocThemeUpdated.Publish(theme);
 
         Parallax.ItemTemplate ??= new TabListSelector();
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -16,6 +17,7 @@ using Microsoft.Maui.Platform;
 using Optional;
 using Object = Java.Lang.Object;
 using View = Android.Views.View;
+using Label = Microsoft.Maui.Controls.Label;
 using REventsViewer = Ralmetra.Events.Viewer.ViewerViewEvents;
 
 namespace Ralmetra.Droid.MauiHandlers.Viewer;
@@ -38,7 +40,7 @@ public class EbookBookmarkListViewAdapter : TocSwipeableListViewAdapter<Bookmark
         // seed when no theme is set yet, so colours stay unset until a theme arrives.
         _themeChangedSubscription.Disposable = EventsHub.EventsStream<REventsViewer.ViewerTocThemeUpdated>()
             .ObserveOnUI()
-            .StartWith([ViewerTocView.CurrentTheme.ValueOr(null!)])
+            .StartWith([ViewerTocView.CurrentTheme.ValueOr((REventsViewer.ViewerTocThemeUpdated)null!)])
             .Where(themeUpdateEvent => themeUpdateEvent.SomeNotNull().HasValue)
             .Subscribe(UpdateStyleColors);
     }

@@ -81,7 +81,7 @@ public class EbookQuoteListViewHandler : TocSwipeableListViewHandler<EbookQuoteL
         _titleTextView = _quoteLayout.FindViewById<TextView>(Resource.Id.title).SomeNotNull().ValueOrFailure();
         _timestampTextView = _quoteLayout.FindViewById<TextView>(Resource.Id.timestampView).SomeNotNull().ValueOrFailure();
 
-        VirtualControl().MatchSome(virtualControl =>
+        this.VirtualControl().MatchSome(virtualControl =>
         {
             Observable.FromEventPattern(h => virtualControl.PageDownRequested += h, h => virtualControl.PageDownRequested -= h)
                 .ObserveOnUI()
@@ -107,7 +107,7 @@ public class EbookQuoteListViewHandler : TocSwipeableListViewHandler<EbookQuoteL
 
     private void HandlePageDownRequested()
     {
-        VirtualControl()
+        this.VirtualControl()
             .Map(x => (ObservableCollection<QuoteItemModel>)x.ItemsSource)
             .MatchSome(itemsSource =>
             {
@@ -149,7 +149,7 @@ public class EbookQuoteListViewHandler : TocSwipeableListViewHandler<EbookQuoteL
 
     private void HandlePageUpRequested()
     {
-        VirtualControl()
+        this.VirtualControl()
             .Map(x => (ObservableCollection<QuoteItemModel>)x.ItemsSource)
             .MatchSome(itemsSource =>
             {

@@ -99,6 +99,21 @@ public partial class AndroidHostTests
         CloseReader();
     }
 
+    [Test, Order(6)]
+    public void ReaderSearch_ListsThePlaceFoundInTheHeadsList_WhoseRowGoesThere()
+    {
+        var page = OpenBook("search", ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Pies ma Alę.</p>"));
+        Do(() => page.Type("middle"));
+        Do(() => Control(i => i.Text == "[SearchButton]").Tap());
+        Do(() => Control(i => i.Control is Ralmetra.Controls.MaterialEntry).Type("alę"));
+        _host.Looper.RunPending(TimeSpan.FromSeconds(2));
+
+        Do(() => Control(i => i.Text.StartsWith("(Alę · Koniec", StringComparison.Ordinal)).Tap());
+
+        StringAssert.Contains("Pies ma Alę.", PageText());
+        CloseReader();
+    }
+
     [Test, Order(7)]
     public void BrokenEpub_IsToldInAToast_AndTheReaderCloses()
     {

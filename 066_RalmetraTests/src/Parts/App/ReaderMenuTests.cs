@@ -21,7 +21,7 @@ public partial class ReaderTests
         var page = new ViewerView { BindingContext = viewer };
         viewer.ToggleViewerMenuCommand.Execute(null);
         var elements = page.GetVisualTreeDescendants();
-        var list = elements.OfType<CollectionView>().Single();
+        var list = elements.OfType<ViewerSearchView>().Single().GetVisualTreeDescendants().OfType<Ralmetra.Controls.ViewerListView>().Single();
 
         elements.OfType<Ralmetra.Controls.ImageButton>().Single(b => b.StyleId == "SearchButton").Command.Execute(null);
         elements.OfType<Ralmetra.Controls.MaterialEntry>().Single().Text = "alę";
@@ -30,7 +30,7 @@ public partial class ReaderTests
             Is.EqualTo(new[] { ("Alę", "Koniec") }).After(5000, 20));
         Assert.IsTrue(list.IsVisible);
 
-        list.SelectedItem = list.ItemsSource.Cast<EpubTextSearchResult>().Single();
+        list.TapItemCommand.Execute(list.ItemsSource.Cast<EpubTextSearchResult>().Single());
 
         Assert.That(() => viewer.CurrentChapter.ValueOrFailure().SourceChapter.Title, Is.EqualTo("Koniec").After(5000, 20));
         var bar = page.GetVisualTreeDescendants().OfType<ViewerSearchResultsView>().Single();

@@ -29,6 +29,9 @@ namespace Android.App
 
 		public bool IsLowRamDevice => false;
 
+		/// <summary>The app's heap limit in megabytes: a phone's large heap.</summary>
+		public int MemoryClass => 512;
+
 		/// <summary>The newest exits first (as Android's), at most maxNum (0: all).</summary>
 		public IList<ApplicationExitInfo> GetHistoricalProcessExitReasons(string packageName, int pid, int maxNum)
 		{
