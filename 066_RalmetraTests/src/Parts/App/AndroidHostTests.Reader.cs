@@ -100,6 +100,25 @@ public partial class AndroidHostTests
     }
 
     [Test, Order(6)]
+    public void BookmarkToggledInTheMenu_IsListedInTheHeadsBookmarkList_WhoseRowGoesThere()
+    {
+        var page = OpenBook("bookmark", ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Pies ma Alę.</p>"));
+        Do(() => page.Type("right"));
+        Do(() => Control(i => i.Control is WebView).Type("middle"));
+        Do(() => Control(i => i.Text == "[BookmarkButton]").Tap());
+        Do(() => Control(i => i.Text == "[TableOfContentButton]").Tap());
+        Do(() => Control(i => i.Text == "(Początek)").Tap());
+        StringAssert.Contains("Ala ma kota.", PageText());
+
+        Do(() => Control(i => i.Text == "[TableOfContentButton]").Tap());
+        Do(() => Control(i => i.Text.StartsWith("(Bookmarks", StringComparison.Ordinal)).Tap());
+        Do(() => Control(i => i.Text.StartsWith("(Koniec ", StringComparison.Ordinal)).Tap());
+
+        StringAssert.Contains("Pies ma Alę.", PageText());
+        CloseReader();
+    }
+
+    [Test, Order(6)]
     public void ReaderSearch_ListsThePlaceFoundInTheHeadsList_WhoseRowGoesThere()
     {
         var page = OpenBook("search", ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Pies ma Alę.</p>"));
