@@ -1,9 +1,11 @@
 // Stand-in for the product's book service (stubs/Server): what the Kindle desktop program's sessions get.
 // A device activated with a Kindle's device code ("Kindle||...") lists the MOBI books as subscription
-// items, gets a book as a link to its file (served at /kindle/content/<id>), and its reading stats are
-// kept in the state file. With a Kindle limit set, a Kindle activated beyond it holds no slot: its
-// activation and logins answer the device limit reached until a recycle frees one for it.
+// items, gets a book as a link to its file (served at /kindle/content/<id>, a MOBI stamped with its id
+// and the account's watermark), and its reading stats are kept in the state file. With a Kindle limit
+// set, a Kindle activated beyond it holds no slot: its activation and logins answer the device limit
+// reached until a recycle frees one for it.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -17,6 +19,7 @@ using Ralmetra.Core.Comm.Packets.Requests;
 using Ralmetra.Core.Comm.Packets.Responses;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management;
+using Ralmetra.Core.MobiSlim;
 
 namespace StubServer
 {
@@ -173,6 +176,11 @@ namespace StubServer
             }
 
             byte[] file = File.ReadAllBytes(Library.PathOf(book));
+            if (book.IsMobi)
+            {
+                file = ForKindle(file, book.Id, _account);
+            }
+
             long from = 0;
             string range = request.Headers["Range"];
             if (range != null && range.StartsWith("bytes=", StringComparison.Ordinal))
@@ -185,6 +193,79 @@ namespace StubServer
             response.ContentLength64 = file.Length - from;
             response.OutputStream.Write(file, (int)from, (int)(file.Length - from));
             return true;
+        }
+
+        /// <summary>
+        /// The MOBI book as the service makes it for a Kindle: its first record's EXTH carries the book's
+        /// id (113) and a watermark (208, the account's where the file has none), by which the app knows
+        /// its books on the Kindle; the records after it move by what the first record grew. A file that
+        /// carries both already is served as it is.
+        /// </summary>
+        private static byte[] ForKindle(byte[] file, long id, string watermark)
+        {
+            var header = SlimMobiFile.Load(new MemoryStream(file)).PrimaryHeader;
+            if (header.RalmetraBookId == id && header.HasRalmetraWmTag)
+            {
+                return file;
+            }
+
+            int records = BinaryPrimitives.ReadUInt16BigEndian(file.AsSpan(76));
+            int start = (int)BinaryPrimitives.ReadUInt32BigEndian(file.AsSpan(78));
+            int end = records > 1 ? (int)BinaryPrimitives.ReadUInt32BigEndian(file.AsSpan(86)) : file.Length;
+            byte[] first = file[start..end];
+            uint U32(int at) => BinaryPrimitives.ReadUInt32BigEndian(first.AsSpan(at));
+            int exth = 16 + (int)U32(20);
+            var entries = new List<(uint Type, byte[] Data)>();
+            for (int i = 0, at = exth + 12, count = (U32(128) & 0x40) != 0 ? (int)U32(exth + 8) : 0; i < count; i++, at += (int)U32(at + 4))
+            {
+                entries.Add((U32(at), first[(at + 8)..(at + (int)U32(at + 4))]));
+            }
+
+            entries.RemoveAll(entry => entry.Type == 113 || (entry.Type == 208 && !header.HasRalmetraWmTag));
+            entries.Add((113, Encoding.ASCII.GetBytes(id.ToString())));
+            if (!header.HasRalmetraWmTag)
+            {
+                entries.Add((208, Encoding.UTF8.GetBytes(watermark)));
+            }
+
+            byte[] name = first[(int)U32(84)..(int)(U32(84) + U32(88))];
+
+            var record = new MemoryStream();
+            record.Write(first, 0, exth);
+            void Write(uint value)
+            {
+                Span<byte> bytes = stackalloc byte[4];
+                BinaryPrimitives.WriteUInt32BigEndian(bytes, value);
+                record.Write(bytes);
+            }
+
+            record.Write(Encoding.ASCII.GetBytes("EXTH"));
+            Write((uint)(12 + entries.Sum(entry => 8 + entry.Data.Length)));
+            Write((uint)entries.Count);
+            foreach (var (type, data) in entries)
+            {
+                Write(type);
+                Write((uint)(8 + data.Length));
+                record.Write(data);
+            }
+
+            record.SetLength((record.Length + 3) / 4 * 4);
+            record.Position = record.Length;
+            long nameAt = record.Length;
+            record.Write(name);
+            record.SetLength((record.Length + 2 + 3) / 4 * 4);
+            byte[] made = record.ToArray();
+            BinaryPrimitives.WriteUInt32BigEndian(made.AsSpan(128), U32(128) | 0x40);
+            BinaryPrimitives.WriteUInt32BigEndian(made.AsSpan(84), (uint)nameAt);
+
+            byte[] stamped = [.. file[..start], .. made, .. file[end..]];
+            for (int i = 1; i < records; i++)
+            {
+                var offset = stamped.AsSpan(78 + 8 * i);
+                BinaryPrimitives.WriteUInt32BigEndian(offset, (uint)(BinaryPrimitives.ReadUInt32BigEndian(offset) + made.Length - first.Length));
+            }
+
+            return stamped;
         }
     }
 }

@@ -36,7 +36,8 @@ namespace Ralmetra.Tests.Parts.App;
 public class KindlePairingTests
 {
     private const string SerialNumber = "G000K91234567890";
-    private const long BookId = 12345;
+    /// <summary>The stand-in's id of its first book.</summary>
+    private const long BookId = 1;
 
     private string _folder;
     private string _kindle;
@@ -60,8 +61,8 @@ public class KindlePairingTests
     });
 
     /// <summary>
-    /// The head's Kindle parts: the core and catalogue connections and the notifications (DroidContainerIniter
-    /// registers them) and Android's folder picker, where the user picks the Kindle's storage.
+    /// The head's Kindle parts: the core and catalogue connections, the notifications, the cover converter and
+    /// the HTTP handlers (DroidContainerIniter registers them) and Android's folder picker, where the user picks the Kindle's storage.
     /// </summary>
     private sealed class KindleHead : AppStartTests.AndroidHead
     {
@@ -85,6 +86,8 @@ public class KindlePairingTests
             var notifications = new Mock<IKindleNotificationHelper>();
             notifications.Setup(n => n.CreateGeneralNotificationBuilder()).Returns(() => new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context));
             IoCContainer.Instance.RegisterConstant(notifications.Object);
+            IoCContainer.Instance.RegisterConstant<Ralmetra.Kindle.Sync.Download.Cover.IKindleCoverConverter>(new Ralmetra.Droid.DroidCoverConverter());
+            IoCContainer.Instance.RegisterConstant<Ralmetra.Kindle.Common.IKindleHttpHandlerFactory>(new Ralmetra.Droid.Native.DroidHttpHandlerFactory());
         }
     }
 
@@ -172,33 +175,24 @@ public class KindlePairingTests
             Assert.IsTrue(shelf.KindleModeEnabled, "the shelf is not in Kindle mode after the wizard");
         });
 
-        // A new book of the Kindle shelf, downloaded for this Kindle, is tapped on the shelf's Kindle view and sent.
-        var book = MobiBooks.RalmetraBook();
-        var bookFolder = Directory.CreateDirectory(Path.Combine(settings.GetSettings(config => config.DocumentFolder), BookId.ToString(), SerialNumber));
-        File.WriteAllBytes(Path.Combine(bookFolder.FullName, BookId + ".mobi"), book);
-        IoCContainer.Instance.Resolve<IKindleRealmFactory>().WithRealm(realm => realm.Write(() => realm.Add(new KindlePublication
-        {
-            RemoteId = BookId,
-            Title = "Lalka",
-            FileName = BookId.ToString(),
-            IsDownloaded = true,
-            DeviceStatusValue = (int)KindleDevicePublicationStatus.New,
-            ContentValue = new KindlePublicationContent { RemoteFileName = BookId + ".mobi", IsDownloaded = true }
-        })));
+        // A new book of the stand-in's Kindle list (a MOBI file carrying another id), brought to the Kindle shelf by its pull,
+        // is tapped on the shelf's Kindle view and sent.
+        File.WriteAllBytes(Path.Combine(_folder, "server", "lalka.mobi"), MobiBooks.RalmetraBook());
+        _server.Library.Scan();
         IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAccountSettings account) => account.RestoreDefaultKindleFilters());
         var kindleView = (KindleView)new Ralmetra.Shelf.BookshelfView { BindingContext = bookshelf }.FindByName("KindleView");
         var results = new List<bool>();
         using var transferred = IoCContainer.Instance.Resolve<IKindleTransferHandler>().TransferResultStream.Subscribe(result => results.Add(result.HasValue));
         var azw = Path.Combine(_kindle.Substring("file://".Length), "documents", BookId + ".azw");
 
-        shelf.OnBecomeActive();
+        kindleView.RefreshCommand.Execute(null);
         Tap(kindleView, BookId);
         Send(kindleView);
 
         Assert.AreEqual(new[] { true }, results);
         Assert.IsTrue(File.Exists(azw));
         Assert.AreEqual(new[] { BookId }, IoCContainer.Instance.Resolve<IKindleDevice>().ListRalmetraPublications(_kindle).Select(p => p.RemoteId));
-        Assert.IsTrue(shelf.Publications.Single().IsLoadedOnDevice);
+        Assert.AreEqual(KindlePublicationModelState.Selected, shelf.Publications.Single().State, "the sent book is not shown on the Kindle");
 
         // Unpicked and sent again, it leaves the Kindle.
         Tap(kindleView, BookId);
