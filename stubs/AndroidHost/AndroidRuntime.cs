@@ -93,6 +93,7 @@ namespace AndroidHost
 			           ?? typeof(Application);
 			Application = (Application)Create(type);
 			Application.Context = Application;
+			ResourceValues.RegisterIdentifiers(_app, Application.PackageName);
 			InstallProviders();
 			RegisterReceivers();
 			Application.HostCreate();
@@ -116,7 +117,7 @@ namespace AndroidHost
 					throw new ActivityNotFoundException($"No Activity found to handle {intent.Action} {intent.Data}");
 				_post(() => StartActivity(intent));
 			};
-			Activity.ActivityForResultRequested += (caller, intent, requestCode) => _post(() => StartActivity(intent));
+			Activity.ActivityForResultRequested += (caller, intent, requestCode) => _post(() => StartActivityForResult(caller, intent, requestCode));
 			Activity.FinishRequested += activity => _post(() => Finish(activity));
 		}
 
@@ -196,9 +197,10 @@ namespace AndroidHost
 			Resume();
 		}
 
-		/// <summary>A finished activity is destroyed and the one below it comes back; one finished behind the front one only leaves the back stack.</summary>
+		/// <summary>A finished activity is destroyed and the one below it comes back (its caller gets its result first); one finished behind the front one only leaves the back stack.</summary>
 		private void Finish(Activity activity)
 		{
+			var result = ResultOf(activity);
 			if (activity != Activity)
 			{
 				if (!_backStack.Contains(activity))
@@ -207,6 +209,7 @@ namespace AndroidHost
 				_backStack.Clear();
 				kept.ForEach(_backStack.Push);
 				activity.HostDestroy();
+				result();
 				return;
 			}
 			Destroy();
@@ -214,6 +217,7 @@ namespace AndroidHost
 				return;
 			Activity = _backStack.Pop();
 			Start();
+			result();
 			Resume();
 		}
 

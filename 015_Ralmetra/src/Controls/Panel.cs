@@ -7,7 +7,7 @@ namespace Ralmetra.Controls;
 /// BackgroundSource (clipped to the frame's corners) and whose shadow spreads ShadowSpread device
 /// units around it.
 /// </summary>
-public class Panel : Frame
+public class Panel : RawPanel
 {
     public static readonly BindableProperty BackgroundSourceProperty =
         BindableProperty.Create(nameof(BackgroundSource), typeof(string), typeof(Panel), null);

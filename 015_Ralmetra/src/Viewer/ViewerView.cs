@@ -19,7 +19,7 @@ namespace Ralmetra.Viewer
     /// The reader's page, bound to an IViewerViewModel: the book's text in a web view that runs the
     /// view model's scripts and reports its size, the touches on it and its script's messages back, a loading indicator, the bottom bar
     /// (the position in the book and what is left of the chapter; the bar of a search result gone
-    /// to), and the reader's menu while it is open (the top menu with its search and the places it
+    /// to), a sample's download progress and its retry (while the view model has a sample), and the reader's menu while it is open (the top menu with its search and the places it
     /// found; the book position slider); the popup over the text selected; the contents panel over
     /// the page while it is open.
     /// </summary>
@@ -53,14 +53,7 @@ namespace Ralmetra.Viewer
 
             _topMenu = new ViewerTopMenuView();
             _topMenu.SetBinding(BindingContextProperty, new Binding(nameof(IViewerViewModel.Menu)));
-            var results = new ViewerSearchCollectionView { SelectionMode = SelectionMode.Single, ItemTemplate = new DataTemplate(SearchResultItem) };
-            results.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(IViewerMenuViewModel.Results)));
-            results.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerMenuViewModel.IsSearchActive)));
-            results.SelectionChanged += OnSearchResultSelected;
-            var noResults = new Label();
-            noResults.SetBinding(Label.TextProperty, new Binding(nameof(IViewerMenuViewModel.NoSearchResultText)));
-            noResults.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerMenuViewModel.HasNoSearchResults)));
-            var searchList = new VerticalStackLayout { noResults, results };
+            var searchList = new ViewerSearchView();
             searchList.SetBinding(BindingContextProperty, new Binding(nameof(IViewerViewModel.Menu)));
             var topMenu = new VerticalStackLayout { _topMenu, searchList };
             topMenu.VerticalOptions = LayoutOptions.Start;
@@ -110,28 +103,10 @@ namespace Ralmetra.Viewer
                 }
             };
 
-            Content = new Grid { _webView, loading, topMenu, bottomMenu, selectionMenu, _toc };
-        }
+            var sample = new ViewerSampleView();
+            sample.SetBinding(IsVisibleProperty, new Binding(nameof(IViewerViewModel.SampleModel), converter: new NullToBoolConverter()));
 
-        /// <summary>
-        /// A found place in the menu's search list: the phrase and its chapter.
-        /// </summary>
-        private static object SearchResultItem()
-        {
-            var phrase = new Label();
-            phrase.SetBinding(Label.TextProperty, new Binding(nameof(EpubTextSearchResult.FoundPhrase)));
-            var chapter = new Label();
-            chapter.SetBinding(Label.TextProperty, new Binding(nameof(EpubTextSearchResult.ChapterTitle)));
-            return new VerticalStackLayout { phrase, chapter };
-        }
-
-        private void OnSearchResultSelected(object sender, SelectionChangedEventArgs e)
-        {
-            if (e.CurrentSelection.FirstOrDefault() is EpubTextSearchResult result && ((CollectionView)sender).BindingContext is IViewerMenuViewModel menu)
-            {
-                menu.RequestJumpToSearchResultCommand.Execute(result);
-                ((CollectionView)sender).SelectedItem = null;
-            }
+            Content = new Grid { _webView, loading, sample, topMenu, bottomMenu, selectionMenu, _toc };
         }
 
         private Option<IViewerViewModel> ViewModel => (BindingContext as IViewerViewModel).SomeNotNull();

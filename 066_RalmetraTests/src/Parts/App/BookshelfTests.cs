@@ -145,7 +145,6 @@ public partial class BookshelfTests
         _container.RegisterType<ITrashSyncService, TrashSyncService>();
         _container.RegisterConstant(new Mock<IRemoveFileWorkflow>().Object);
         _container.RegisterType<ITrashWorkflow, TrashWorkflow>();
-        _container.RegisterType<Page>(() => new ContentPage(), Ralmetra.Constants.Views.InputCollectionDialogView);
     }
 
     private void Sync()
@@ -201,14 +200,18 @@ public partial class BookshelfTests
     [Test]
     public void NewCollection_NamedInItsDialog_HoldsTheBookPickedForIt()
     {
-        var nameModel = _container.Resolve<ICollectionNameEditModel>();
-        _container.RegisterConstant(nameModel);
+        _container.RegisterConstant<IRalmetraDialogService>(Ralmetra.Droid.Dialogs.DroidDialogService.Instance);
         var tab = _container.Resolve<IBookshelfTabViewModel>();
         tab.Bookshelf.OnBecomeActive();
 
         tab.Bookshelf.AddCollectionCommand.Execute(null);
+        var popups = _container.Resolve<Mopups.Interfaces.IPopupNavigation>();
+        Assert.IsTrue(System.Threading.SpinWait.SpinUntil(() => popups.PopupStack.OfType<InputCollectionDialogView>().Any(), TimeSpan.FromSeconds(20)));
+        var dialog = popups.PopupStack.OfType<InputCollectionDialogView>().Single();
+        var nameModel = ((InputCollectionDialogViewModel)dialog.BindingContext).Model;
         nameModel.CollectionName = "Favourites";
         nameModel.ValidateInputCommand.Execute(null);
+        Assert.IsTrue(System.Threading.SpinWait.SpinUntil(() => popups.PopupStack.Count == 0, TimeSpan.FromSeconds(20)), "the name dialog closes on Ok");
         Assert.IsTrue(tab.ShowCollectionDetailsView);
         var picked = tab.CollectionDetails.Publications.First();
         tab.CollectionDetails.PublicationTappedCommand.Execute(picked);
@@ -234,6 +237,21 @@ public partial class BookshelfTests
 
         Assert.IsTrue(options.IsChangingName);
         Assert.AreEqual("Read later", _realmFactory.UseRepository((IShelfRepository shelves) => shelves.GetShelfById(collectionId)).ValueOrFailure().Name);
+    }
+
+    /// <summary>A synced collection renamed, then removed before the next sync, is gone after it.</summary>
+    [Test]
+    public void RenamedCollection_RemovedBeforeTheSync_StaysRemovedAfterIt()
+    {
+        var collections = _container.Resolve<Ralmetra.Mobile.Domain.Collections.ICollectionService>();
+        var collectionId = collections.CreateCollection("Favourites");
+        Sync();
+        collections.RenameCollection(collectionId, "Read later");
+        collections.RemoveCollection(collectionId);
+
+        Sync();
+
+        Assert.IsFalse(_realmFactory.UseRepository((IShelfRepository shelves) => shelves.GetAllShelves().Any()));
     }
 
     [Test]
