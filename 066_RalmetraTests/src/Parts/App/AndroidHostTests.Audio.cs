@@ -118,7 +118,7 @@ public partial class AndroidHostTests
             StringAssert.Contains($"[{StringResources.VoiceOverPlayerPause}]", shown);
 
             _host.Looper.Dispatch(() => Control(i => i.Text == "[Close]").Tap());
-            Assert.IsTrue(WhilePlayingWaitFor(() => _host.Screen.CurrentPage is WelcomeView), "the main screen is not back");
+            Assert.IsTrue(WhilePlayingWaitFor(() => _host.Runtime.Activity is Ralmetra.Droid.MainActivity && _host.Screen.CurrentPage is WelcomeView or Ralmetra.Main.MainView), "the main screen is not back");
         }
         finally
         {
