@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Android.Content;
 using Android.Widget;
+using Ralmetra.Fragments;
 
 namespace Ralmetra
 {
@@ -33,7 +34,7 @@ namespace Ralmetra
 			}
 		}
 
-		public override Android.Views.View GetView (int position, Android.Views.View convertView, Android.Views.ViewGroup parent)
+		public override global::Android.Views.View GetView (int position, global::Android.Views.View convertView, global::Android.Views.ViewGroup parent)
 		{
 			Android.Views.View row = convertView;
 			ViewHolder holder = null;

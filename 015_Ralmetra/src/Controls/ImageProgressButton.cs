@@ -8,6 +8,7 @@ using Android.Util;
 using Android.Widget;
 using Android.Support.V4.Content;
 using System;
+using Color = global::Android.Graphics.Color;
 
 namespace Ralmetra.Controls
 {
@@ -15,9 +16,9 @@ namespace Ralmetra.Controls
     /// Image button that paints a left-to-right progress fill behind its image and keeps the
     /// progress value across state saves.
     /// </summary>
-    public class ImageProgressButton : ImageButton
+    public class ImageProgressButton : global::Android.Widget.ImageButton
     {
-        public class SavedState : Android.Views.View.BaseSavedState
+        public class SavedState : global::Android.Views.View.BaseSavedState
         {
             public SavedState(IParcelable parcel) : base(parcel) { }
             /// <summary>
@@ -74,14 +75,14 @@ namespace Ralmetra.Controls
                 int defaultBorderSize = Resources.GetDimensionPixelOffset(Resource.Dimension.apb_default_border_width);
                 _borderWidth = _attr.GetDimensionPixelOffset(Resource.Styleable.ImageProgressButton_apb_borderWidth, defaultBorderSize);
 
-                int defaultBorderColor = Android.Resource.Color.Black;
+                int defaultBorderColor = global::Android.Resource.Color.Black;
                 _borderColor = _attr.GetColor(Resource.Styleable.ImageProgressButton_apb_borderColor, defaultBorderColor);
 
                 float defaultRadiusSize = Resources.GetDimension(Resource.Dimension.apb_default_radius);
                 _cornerRadius = _attr.GetDimension(Resource.Styleable.ImageProgressButton_apb_borderRadius, defaultRadiusSize);
-                _fillColor = new Color(ContextCompat.GetColor(context, Android.Resource.Color.Transparent));
+                _fillColor = new Color(ContextCompat.GetColor(context, global::Android.Resource.Color.Transparent));
 
-                int defaultProgressColor = Android.Resource.Color.Black;
+                int defaultProgressColor = global::Android.Resource.Color.Black;
                 _progressColor = _attr.GetColor(Resource.Styleable.ImageProgressButton_apb_progressColor, defaultProgressColor);
 
                 ConstructNormalDrawable(_normalDrawable);
@@ -107,9 +108,9 @@ namespace Ralmetra.Controls
         /// </summary>
         protected void ConstructNormalDrawable(StateListDrawable list)
         {
-            list.AddState(new[] { Android.Resource.Attribute.StatePressed }, CreateNormalDrawable());
-            list.AddState(new[] { Android.Resource.Attribute.StateFocused }, CreateNormalDrawable());
-            list.AddState(new[] { Android.Resource.Attribute.StateSelected }, CreateNormalDrawable());
+            list.AddState(new[] { global::Android.Resource.Attribute.StatePressed }, CreateNormalDrawable());
+            list.AddState(new[] { global::Android.Resource.Attribute.StateFocused }, CreateNormalDrawable());
+            list.AddState(new[] { global::Android.Resource.Attribute.StateSelected }, CreateNormalDrawable());
             list.AddState(new int[] { }, CreateNormalDrawable());
         }
 
@@ -144,7 +145,7 @@ namespace Ralmetra.Controls
             return context.ObtainStyledAttributes(attributeSet, attr, 0, 0);
         }
 
-        protected override void OnDraw(Android.Graphics.Canvas canvas)
+        protected override void OnDraw(global::Android.Graphics.Canvas canvas)
         {
             // Progress is drawn only strictly between min and max, so 0 and 100 show no fill. It
             // is drawn before the image so the image stays on top.
@@ -155,7 +156,7 @@ namespace Ralmetra.Controls
             base.OnDraw(canvas);
         }
 
-        private void DrawProgress(Android.Graphics.Canvas canvas)
+        private void DrawProgress(global::Android.Graphics.Canvas canvas)
         {
             // For example, progress 25 on a 200px-wide button gives a 50px fill.
             float percent = (float)_progress / (float)_maxProgress;

@@ -17,9 +17,10 @@ using Java.IO;
 
 using ReactiveUI;
 
-using Ralmetra.Droid.Helpers;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Helpers;
 using Ralmetra.Mobile.Localization;
+using Paint = global::Android.Graphics.Paint;
 
 namespace Ralmetra.Model
 {
@@ -527,7 +528,7 @@ namespace Ralmetra.Model
 
                 // Only direct children of external storage named "fonts" in any case are searched,
                 // without recursion.
-                new DirectoryInfo(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath)
+                new DirectoryInfo(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath)
                     .EnumerateDirectories()
                     .Where(di => di.Name.ToLower() == "fonts")
                     .Select(di =>
@@ -689,14 +690,14 @@ namespace Ralmetra.Model
         /// </summary>
         private static CachedPreview GenerateCachedPreview(Font font)
         {
-            var context = Android.App.Application.Context;
+            var context = global::Android.App.Application.Context;
             var tf = TypefaceManager.Load(font.File);
 
             var paint = new TextPaint();
             paint.TextSize = context.Resources.GetDimensionPixelSize(Resource.Dimension.loginTextFooter);
             paint.AntiAlias = true;
             paint.TextAlign = Paint.Align.Left;
-            paint.Color = new Android.Graphics.Color(ContextCompat.GetColor(context, Resource.Color.MoreLightBlue));
+            paint.Color = new global::Android.Graphics.Color(ContextCompat.GetColor(context, Resource.Color.MoreLightBlue));
             paint.SetTypeface(tf);
             // Ascent is negative, so the baseline sits that far down and the text's top touches
             // the bitmap top.
@@ -711,7 +712,7 @@ namespace Ralmetra.Model
                 canvas.DrawText(font.Name, 0, baseline, paint);
             }
 
-            paint.Color = new Android.Graphics.Color(ContextCompat.GetColor(context, Resource.Color.LightBlue));
+            paint.Color = new global::Android.Graphics.Color(ContextCompat.GetColor(context, Resource.Color.LightBlue));
             paint.Flags = paint.Flags | PaintFlags.UnderlineText;
             var selectedBitmap = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
             using (var canvas = new Canvas(selectedBitmap))

@@ -3,11 +3,11 @@ namespace Ralmetra.Droid.Renderers
     using System;
     using System.ComponentModel;
     using System.Windows.Input;
-    using Android.Content;
-    using Android.Runtime;
-    using Android.Util;
-    using Android.Views;
-    using Android.Widget;
+    using global::Android.Content;
+    using global::Android.Runtime;
+    using global::Android.Util;
+    using global::Android.Views;
+    using global::Android.Widget;
     using Bumptech.Glide;
     using Bumptech.Glide.Request;
     using Ralmetra.Controls.Effects;

@@ -6,13 +6,13 @@ namespace Ralmetra.Droid.Renderers
     using System.Linq;
     using System.Net;
     using System.Text;
-    using Android.Content;
-    using Android.OS;
-    using Android.Runtime;
-    using Android.Util;
-    using Android.Views;
-    using Android.Webkit;
-    using Android.Widget;
+    using global::Android.Content;
+    using global::Android.OS;
+    using global::Android.Runtime;
+    using global::Android.Util;
+    using global::Android.Views;
+    using global::Android.Webkit;
+    using global::Android.Widget;
     using AndroidX.AppCompat.View;
     using Ralmetra.Controls;
     using Ralmetra.Droid.Extensions;
@@ -22,12 +22,12 @@ namespace Ralmetra.Droid.Renderers
     using Xamarin.Forms;
     using Xamarin.Forms.Internals;
     using Xamarin.Forms.Platform.Android;
-    using AbsoluteLayout = Android.Widget.AbsoluteLayout;
-    using Color = Android.Graphics.Color;
+    using AbsoluteLayout = global::Android.Widget.AbsoluteLayout;
+    using Color = global::Android.Graphics.Color;
     using EvalRequested = Microsoft.Maui.Controls.Internals.EvalRequested;
     using ContextThemeWrapper = AndroidX.AppCompat.View.ContextThemeWrapper;
-    using View = Android.Views.View;
-    using WebView = Android.Webkit.WebView;
+    using View = global::Android.Views.View;
+    using WebView = global::Android.Webkit.WebView;
 
     /// <summary>
     /// Hosts a WebView for a HybridWebView element, relaying script messages, navigation, loading

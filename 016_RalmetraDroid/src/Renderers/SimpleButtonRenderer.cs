@@ -9,7 +9,7 @@ using ButtonRenderer = Xamarin.Forms.Platform.Android.AppCompat.ButtonRenderer;
 
 namespace Ralmetra.Droid.Renderers
 {
-    using Android.Content;
+    using global::Android.Content;
 
     public class SimpleButtonRenderer : ButtonRenderer
     {

@@ -8,11 +8,11 @@ using Android.Graphics;
 using Android.Support.V4.Content;
 using Android.Views;
 using Ralmetra.Controls;
-using Ralmetra.Droid;
-using Ralmetra.Helpers.Mvvm;
 using Ralmetra.Mobile.AudioPlayer.TableOfContent;
 using Ralmetra.Mobile.UI;
 using ReactiveUI;
+using View = global::Android.Views.View;
+using Color = global::Android.Graphics.Color;
 
 namespace Ralmetra.Helpers.Adapters
 {

@@ -14,7 +14,8 @@ using Ralmetra.Reader.Sync.Content;
 using Java.IO;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Activities;
-using Com.Squareup.Picasso;
+using Square.Picasso;
+using View = global::Android.Views.View;
 
 namespace Ralmetra.Helpers.Adapters
 {
@@ -163,6 +164,26 @@ namespace Ralmetra.Helpers.Adapters
             var handler = OnShowOpenBookError;
             if (handler != null)
                 handler(m);
+        }
+
+        /// <summary>
+        /// The list asks nothing before an open starts or stops a download, and picks no content type, as the shelf
+        /// fragment's message box does.
+        /// </summary>
+        public bool AskDownloadStart(VersionInfo ver)
+        {
+            return false;
+        }
+
+        public bool AskDownloadCancel(VersionInfo ver)
+        {
+            return false;
+        }
+
+        public bool SelectContentType(VersionInfo ver, out ContentType type)
+        {
+            type = default(ContentType);
+            return false;
         }
 
         protected override void Dispose(bool disposing)

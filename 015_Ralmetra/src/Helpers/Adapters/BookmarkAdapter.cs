@@ -33,8 +33,8 @@ namespace Ralmetra.Helpers.Adapters
             var bookmarks = (from b in UserItemSearch.search(new UserItemSearchArgument
                                                                                         {
                                                                                             VersionFilter = versionInfo,
-                                                                                            Sort = UserItemSortOrder.Date_Asc,
-                                                                                            Type = UserItemType.Bookmark
+                                                                                            Sort = UserItemSortOrder.DATE_CREATED_ASC,
+                                                                                            Type = UserItemType.BOOKMARK
                                                                                         })
                              select (IBookmark)b).ToArray();
 

@@ -7,7 +7,6 @@ using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Download;
 using Ralmetra.Mobile.Common.Sync;
 using Ralmetra.Mobile.IoC;
-using Ralmetra.Mobile.UI.Extenstions;
 using Ralmetra.Reader.Utils;
 using System;
 using Ralmetra.Core.AudioPlayer.Services;
@@ -27,7 +26,7 @@ namespace Ralmetra.Mobile.Shared
                 var playbackService = IoCContainer.Instance.Resolve<IRalmetraPlaybackService>();
                 // Playback is stopped first so the player no longer uses content that is cleared
                 // further down.
-                if (playbackService.State != PlayerState.Idle)
+                if (playbackService.State != PlayerState.NotInitialized)
                 {
                     playbackService.StopAndClear();
                 }

@@ -17,11 +17,11 @@ public partial class AndroidHostTests
     public void TheKindleWizard_TakesTheFolderPickedInTheSystemsPicker_AndTheSerialThatTheUsbGrantLetsItRead()
     {
         var kindle = Directory.CreateDirectory(Path.Combine(_folder, "kindle", "documents")).Parent!.FullName;
-        Android.Hardware.Usb.UsbDevice device = null;
+        global::Android.Hardware.Usb.UsbDevice device = null;
         string uuid = null;
         IConfigureKindleViewModel wizard = null;
         var picked = new List<string>();
-        void Grant(Android.Hardware.Usb.UsbDevice asked) => _host.Looper.Dispatch(() => _host.Runtime.AnswerUsbPermission(asked, true));
+        void Grant(global::Android.Hardware.Usb.UsbDevice asked) => _host.Looper.Dispatch(() => _host.Runtime.AnswerUsbPermission(asked, true));
         _host.Runtime.UsbPermissionRequested += Grant;
         try
         {

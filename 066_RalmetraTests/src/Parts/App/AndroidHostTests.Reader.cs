@@ -142,7 +142,7 @@ public partial class AndroidHostTests
         _host.Looper.Dispatch(() => _host.Runtime.Deliver(AndroidRuntime.ViewIntent(path)));
         _host.Looper.RunPending(TimeSpan.FromSeconds(2));
 
-        Assert.AreEqual(Mobile.Localization.StringResources.err_invalid_epub, Android.Widget.Toast.ShownToasts.Last().Text);
+        Assert.AreEqual(Mobile.Localization.StringResources.err_invalid_epub, global::Android.Widget.Toast.ShownToasts.Last().Text);
         Assert.IsNotInstanceOf<Ralmetra.Droid.ViewerActivity>(_host.Runtime.Activity);
     }
 

@@ -84,7 +84,7 @@ public class KindlePairingTests
             IoCContainer.Instance.RegisterType<IKindleConnectionFactory>(() => new KindleConnectionFactory(IoCContainer.Instance));
             IoCContainer.Instance.RegisterConstant(Mock.Of<IKindleDirectoryManager>(m => m.Pick() == Observable.Return(Option.Some(_kindle))));
             var notifications = new Mock<IKindleNotificationHelper>();
-            notifications.Setup(n => n.CreateGeneralNotificationBuilder()).Returns(() => new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context));
+            notifications.Setup(n => n.CreateGeneralNotificationBuilder()).Returns(() => new AndroidX.Core.App.NotificationCompat.Builder(global::Android.App.Application.Context));
             IoCContainer.Instance.RegisterConstant(notifications.Object);
             IoCContainer.Instance.RegisterConstant<Ralmetra.Kindle.Sync.Download.Cover.IKindleCoverConverter>(new Ralmetra.Droid.DroidCoverConverter());
             IoCContainer.Instance.RegisterConstant<Ralmetra.Kindle.Common.IKindleHttpHandlerFactory>(new Ralmetra.Droid.Native.DroidHttpHandlerFactory());
@@ -120,7 +120,7 @@ public class KindlePairingTests
             realm.RemoveAll<Ralmetra.Kindle.Db.Settings.Models.KindleConfig>();
         }));
         // The process ends: a transfer service still running goes with it.
-        Android.App.Application.Context.StopService(new Android.Content.Intent(Android.App.Application.Context, typeof(KindleTransferService)));
+        global::Android.App.Application.Context.StopService(new global::Android.Content.Intent(global::Android.App.Application.Context, typeof(KindleTransferService)));
         _mainThread = _ => { };
         AppStartTests.Stop(_server, _folder);
     }

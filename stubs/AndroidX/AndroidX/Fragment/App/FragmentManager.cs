@@ -40,6 +40,7 @@ namespace AndroidX.Fragment.App
 			fragment.ContainerId = containerViewId;
 			fragment.IsRemoving = false;
 			_fragments.Add(fragment);
+			fragment.DispatchCreate();
 
 			var container = Container(containerViewId);
 			fragment.View = fragment.OnCreateView(LayoutInflater.From(Activity), container, null);
@@ -47,6 +48,7 @@ namespace AndroidX.Fragment.App
 			{
 				container?.AddView(fragment.View);
 			}
+			fragment.DispatchActivityCreated();
 		}
 
 		internal void Remove(Fragment fragment)
@@ -57,6 +59,7 @@ namespace AndroidX.Fragment.App
 			}
 
 			fragment.IsRemoving = true;
+			fragment.DispatchStop();
 			var childManager = fragment.ChildFragmentManagerIfMade;
 			if (childManager != null)
 			{
@@ -74,6 +77,7 @@ namespace AndroidX.Fragment.App
 			}
 
 			fragment.OnDestroy();
+			fragment.DispatchDetach();
 			fragment.FragmentManager = null;
 		}
 
