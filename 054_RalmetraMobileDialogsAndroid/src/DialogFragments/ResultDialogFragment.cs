@@ -31,7 +31,10 @@ namespace Ralmetra.Mobile.Dialogs.Android.DialogFragments
             Show(activity.SupportFragmentManager, DialogTag);
         }
 
-        public override Dialog OnCreateDialog(Bundle savedInstanceState) => Build(new AlertDialog.Builder(DialogContext)).Create();
+        /// <summary>
+        /// Shown through the fragment manager alone (not Show(target)), the dialog is built on the fragment's activity.
+        /// </summary>
+        public override Dialog OnCreateDialog(Bundle savedInstanceState) => Build(new AlertDialog.Builder(DialogContext ?? Activity)).Create();
 
         protected abstract AlertDialog.Builder Build(AlertDialog.Builder builder);
 
