@@ -138,7 +138,7 @@ namespace Ralmetra.AudioServices
             // acknowledged, so callers waiting on Ok continue instead of hanging.
             if (BaseActivity.CurrentActivity?.RalmetraApplication == null)
             {
-                return Observable.Return(Mobile.Dialogs.DialogResult.Ok);
+                return Observable.Return(Mobile.Dialogs.DialogResult.Positive);
             }
 
             // Materialised once so the count checks and the lambdas below all see the same list.
@@ -146,7 +146,7 @@ namespace Ralmetra.AudioServices
 
             if (!dialogs.Any())
             {
-                return Observable.Return(Mobile.Dialogs.DialogResult.Ok);
+                return Observable.Return(Mobile.Dialogs.DialogResult.Positive);
             }
 
             // One page uses a plain message dialog; two or more use the paged dialog, both

@@ -21,6 +21,7 @@ namespace Android.Support.V4.App
 			manager?.AddTagged(tag, this);
 			FragmentManager = manager;
 			Dialog = OnCreateDialog(null);
+			Dialog.SetOnDismissListener(this);
 			OnCreateView(null, null, null);
 			Dialog.Show();
 		}
