@@ -69,7 +69,7 @@ namespace Ralmetra.Activities
             get { return false; }
         }
 
-        protected override bool TryLoginWithPolkomtel
+        protected override bool TryLoginWithBralelor
         {
             get { return false; }
         }

@@ -9,6 +9,7 @@ using Android.Widget;
 
 using Ralmetra.Reader.Db;
 using Ralmetra.Helpers;
+using Ralmetra.Extensions;
 using Button = global::Android.Widget.Button;
 
 namespace Ralmetra.Activities
@@ -48,57 +49,57 @@ namespace Ralmetra.Activities
 
         protected CustomTextView HeaderTextView
         {
-            get { return GetView<CustomTextView> (Resource.Id.header_text, ref headerTextView); }
+            get { return this.FindById<CustomTextView> (Resource.Id.header_text, ref headerTextView); }
         }
 
         protected CustomTextView Step1TextView
         {
-            get { return GetView<CustomTextView>(Resource.Id.step1_text, ref _step1TextView); }
+            get { return this.FindById<CustomTextView>(Resource.Id.step1_text, ref _step1TextView); }
         }
 
         protected CustomTextView Step2TextView
         {
-            get { return GetView<CustomTextView>(Resource.Id.step2_text, ref _step2TextView); }
+            get { return this.FindById<CustomTextView>(Resource.Id.step2_text, ref _step2TextView); }
         }
 
         protected CustomTextView OneTextView
         {
-            get { return GetView<CustomTextView>(Resource.Id.one_text, ref _oneTextView); }
+            get { return this.FindById<CustomTextView>(Resource.Id.one_text, ref _oneTextView); }
         }
 
         protected CustomTextView TwoTextView
         {
-            get { return GetView<CustomTextView>(Resource.Id.two_text, ref _twoTextView); }
+            get { return this.FindById<CustomTextView>(Resource.Id.two_text, ref _twoTextView); }
         }
 
         protected ViewGroup TopBar
         {
-            get { return GetView<ViewGroup>(Resource.Id.top_bar, ref _topBar); }
+            get { return this.FindById<ViewGroup>(Resource.Id.top_bar, ref _topBar); }
         }
 
         protected CustomTextView ActivatedTextView
         {
-            get { return GetView<CustomTextView> (Resource.Id.activated_text, ref _activatedTextView); }
+            get { return this.FindById<CustomTextView> (Resource.Id.activated_text, ref _activatedTextView); }
         }
 
         protected CustomTextView ConfigTextView
         {
-            get { return GetView<CustomTextView> (Resource.Id.config_text, ref _configTextView); }
+            get { return this.FindById<CustomTextView> (Resource.Id.config_text, ref _configTextView); }
         }
 
         protected CustomTextView WWWTextView
         {
-            get { return GetView<CustomTextView> (Resource.Id.www_text, ref _wwwTextView); }
+            get { return this.FindById<CustomTextView> (Resource.Id.www_text, ref _wwwTextView); }
         }
 
         protected Button YesButton
         {
-            get { return GetView<Button> (Resource.Id.yes_button, ref _yesButton); }
+            get { return this.FindById<Button> (Resource.Id.yes_button, ref _yesButton); }
         }
 
         protected Button NoButton
         {
-          get { return GetView<Button>(Resource.Id.no_button, ref _noButton); }
+          get { return this.FindById<Button>(Resource.Id.no_button, ref _noButton); }
         }
 
         #region Callbacks

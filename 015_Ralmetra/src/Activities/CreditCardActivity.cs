@@ -64,7 +64,7 @@ namespace Ralmetra.Activities
 
             // Stops when the base class reports it is not initialized, so no payment request is
             // sent.
-            if (!initialized)
+            if (!_initialized)
                 return;
 
             // A missing extra yields -1 for the ids and for the expiry fields.

@@ -333,7 +333,7 @@ namespace Ralmetra.Activities
 
         void PlusLoginButton_Click(object sender, EventArgs e)
         {
-            LoginWithPolkomtel(true);
+            LoginWithBralelor(true);
         }
 
         /// <summary>

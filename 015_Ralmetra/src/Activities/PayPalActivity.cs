@@ -88,7 +88,7 @@ namespace Ralmetra.Activities
         {
             base.OnCreate (bundle);
 
-            if (!initialized)
+            if (!_initialized)
                 return;
 
             _dialogHandler = new Handler (this);

@@ -60,7 +60,7 @@ namespace Ralmetra.Activities
         {
             get
             {
-                return GetFragment<SignUpTopBar>("SignUpTopBarFragment", ref _topBarFragment);
+                return _topBarFragment ??= SupportFragmentManager.FindFragmentByTag("SignUpTopBarFragment") as SignUpTopBar;
             }
         }
 
@@ -68,7 +68,7 @@ namespace Ralmetra.Activities
         {
             get
             {
-                return GetView(Resource.Id.webview_frame, ref _webViewFrame);
+                return this.FindById(Resource.Id.webview_frame, ref _webViewFrame);
             }
         }
 
@@ -76,7 +76,7 @@ namespace Ralmetra.Activities
         {
             get
             {
-                return GetView(Resource.Id.web_view_progress, ref _progressBar);
+                return this.FindById(Resource.Id.web_view_progress, ref _progressBar);
             }
         }
 

@@ -103,7 +103,7 @@ namespace Ralmetra.Activities
             }
         }
 
-        protected override bool TryLoginWithPolkomtel
+        protected override bool TryLoginWithBralelor
         {
             get { return false; }
         }

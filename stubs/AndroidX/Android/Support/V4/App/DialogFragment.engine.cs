@@ -4,7 +4,7 @@ namespace Android.Support.V4.App
 {
 	public partial class DialogFragment
 	{
-		public void Dismiss()
+		public virtual void Dismiss()
 		{
 			Dialog?.Dismiss();
 			FragmentManager?.RemoveTagged(this);

@@ -1,0 +1,16 @@
+using Ralmetra.Mobile.UI.ViewModel;
+
+namespace Ralmetra.Mobile.AudioPlayer.Settings
+{
+    /// <summary>
+    /// View model of the audiobook settings page (AudiobookSettingsFragment): the page reads and
+    /// writes the audio settings itself, its model carries the view link of every Rx view model.
+    /// </summary>
+    public interface IAudiobookSettingsViewModel : IRxViewModel
+    {
+    }
+
+    public class AudiobookSettingsViewModel : RxViewModel, IAudiobookSettingsViewModel
+    {
+    }
+}
