@@ -6,6 +6,7 @@ using Optional;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls.Xaml;
+using static Ralmetra.Events.UiEvents;
 using ObservableFactory = Ralmetra.Core.Utils.Client.ObservableFactory;
 
 namespace Ralmetra.Viewer.Toc;
@@ -16,5 +17,7 @@ public partial class ViewerTocView : ContentView, IDisposable
     public ViewerTocView()
     {
         InitializeComponent();
+        InitializeBindings();
+        _swipeViewCloseAllSubscription = EventsHub.EventsStream<SwipeViewCloseAllRequest>().Subscribe(CloseSwipeListRequested);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Maui.Controls;
 using Optional;
@@ -20,6 +21,13 @@ public partial class ViewerTocView
     private Ralmetra.Controls.ImageButton BackButton;
     private TabHostView HostView;
     private ParallaxView Parallax;
+    private Label TitleLabel;
+    private readonly IDisposable _swipeViewCloseAllSubscription;
+
+    /// <summary>
+    /// The bookmarks' and quotes' rows made so far, closed on each SwipeViewCloseAllRequest.
+    /// </summary>
+    private readonly List<ViewerTocListItemView> _viewerTocListViewItems = new();
 
     /// <summary>
     /// The styles the panel took last (none before the first panel is bound): the platform's lists
@@ -64,19 +72,24 @@ public partial class ViewerTocView
         CurrentTheme = theme.Some();
         ViewerViewEvents.ViewerTocThemeUpdated.Publish(theme);
 
-        Parallax.ItemTemplate ??= new TabListSelector();
+        Parallax.ItemTemplate ??= new TabListSelector(this);
     }
 
-    public void Dispose() => BindingContext = null;
+    public void Dispose()
+    {
+        OnDispose();
+        BindingContext = null;
+    }
 
     /// <summary>
     /// The list of a tab's view model: the chapters, the bookmarks or the quotes, each row's tap
-    /// running the list's TapItemCommand with its item (the platform's list draws its own rows).
+    /// running the list's TapItemCommand with its item (the platform's list draws its own rows); a
+    /// bookmark's or quote's row swipes aside to its removal, the list's RemoveTextFragmentCommand.
     /// </summary>
-    private sealed class TabListSelector : DataTemplateSelector
+    private sealed class TabListSelector(ViewerTocView owner) : DataTemplateSelector
     {
         private readonly DataTemplate _chapters = new DataTemplate(() =>
-            List(new EbookChapterListView(), "ViewerTocListViewStyle", () =>
+            List(owner, new EbookChapterListView(), "ViewerTocListViewStyle", () =>
             {
                 var title = new EbookChapterLabel();
                 title.SetDynamicResource(StyleProperty, "ChapterLabelStyle");
@@ -86,11 +99,11 @@ public partial class ViewerTocView
             }));
 
         private readonly DataTemplate _bookmarks = new DataTemplate(() =>
-            List(new EbookBookmarkListView(), "SwappableListViewStyle", () => Row(
+            List(owner, new EbookBookmarkListView(), "SwappableListViewStyle", () => Row(
                 nameof(BookmarkItemModel.Title), nameof(BookmarkItemModel.LocationInPublication), nameof(BookmarkItemModel.FormattedTime))));
 
         private readonly DataTemplate _quotes = new DataTemplate(() =>
-            List(new EbookQuoteListView(), "SwappableListViewStyle", () => Row(
+            List(owner, new EbookQuoteListView(), "SwappableListViewStyle", () => Row(
                 nameof(QuoteItemModel.Content), nameof(QuoteItemModel.FormattedTime))));
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container) => item switch
@@ -100,9 +113,14 @@ public partial class ViewerTocView
             _ => _chapters
         };
 
-        private static ViewerListView List(ViewerListView list, string style, Func<View> row)
+        private static ViewerListView List(ViewerTocView owner, ViewerListView list, string style, Func<View> row)
         {
             list.SetDynamicResource(StyleProperty, style);
+            if (list is SwappableListView)
+            {
+                list.SetBinding(SwappableListView.ExtendedSideCommandProperty, nameof(IBookmarkListViewModel.RemoveTextFragmentCommand));
+            }
+
             list.SetBinding(ItemsView<Cell>.ItemsSourceProperty, nameof(TocListViewModel.Items));
             list.SetBinding(ViewerListView.TapItemCommandProperty, nameof(TocListViewModel.ItemSelectedCommand));
             list.ItemTemplate = new DataTemplate(() =>
@@ -112,6 +130,13 @@ public partial class ViewerTocView
                 tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(ViewerListView.TapItemCommand), source: list));
                 tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                 view.GestureRecognizers.Add(tap);
+                if (list is SwappableListView swappable)
+                {
+                    var item = new ViewerTocListItemView(view, swappable);
+                    owner._viewerTocListViewItems.Add(item);
+                    view = item;
+                }
+
                 return new ViewCell { View = view };
             });
             return list;

@@ -792,6 +792,7 @@ namespace Ralmetra.Viewer.Toc
 			titleLabel.SetDynamicResource(global::Microsoft.Maui.Controls.VisualElement.StyleProperty, "TocLabelStyle");
 			titleLabel.FontFamily = Ralmetra.Constants.Fonts.MontserratSemiBold;
 			titleLabel.SetBinding(global::Microsoft.Maui.Controls.Label.TextProperty, new global::Microsoft.Maui.Controls.Binding("Title"));
+			TitleLabel = titleLabel;
 			titleGrid.Children.Add(titleLabel);
 			headerGrid.Children.Add(titleGrid);
 

@@ -1,10 +1,10 @@
 using System;
 using System.Globalization;
 using Microsoft.Maui.Controls;
-using Prism.Events;
+using Ralmetra.Controls;
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Events.Comm;
-using Ralmetra.Events.ViewerEvents;
+using static Ralmetra.Events.UiEvents;
+using Label = Microsoft.Maui.Controls.Label;
 
 namespace Ralmetra.Viewer.Toc;
 
@@ -18,15 +18,15 @@ public partial class ViewerTocView : ContentView, IDisposable
         BackButton.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(IViewerTocViewModel.GoBackCommand), converter: new IsNotNullConverter()));
         TitleLabel.SetBinding(Label.TextProperty, new Binding(nameof(IViewerTocViewModel.Title)));
 
-        TocTabsCollectionView.SetBinding(CarouselView.PositionChangedCommandProperty, new Binding(nameof(IViewerTocViewModel.SwitchTabCommand)));
-        TocTabsCollectionView.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(IViewerTocViewModel.TocTabs)));
-        // Both carousels bind Position to the same view-model value, so scrolling the header row
+        HostView.SetBinding(TabHostView.TabSelectedCommandProperty, new Binding(nameof(IViewerTocViewModel.SwitchTabCommand)));
+        HostView.SetBinding(TabHostView.TabsProperty, new Binding(nameof(IViewerTocViewModel.TocTabs)));
+        // The tab row and the tab pages bind Position to the same view-model value, so scrolling the header row
         // and the page set keeps them on one index; the view model must expose Position as a
         // two-way settable value for this to hold.
-        TocTabsCollectionView.SetBinding(CarouselView.PositionProperty, new Binding(nameof(IViewerTocViewModel.Position)));
+        HostView.SetBinding(TabHostView.SelectedIndexProperty, new Binding(nameof(IViewerTocViewModel.Position)));
 
-        Tabs.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(IViewerTocViewModel.Tabs)));
-        Tabs.SetBinding(CarouselView.PositionProperty, new Binding(nameof(IViewerTocViewModel.Position)));
+        Parallax.SetBinding(ParallaxView.ItemsSourceProperty, new Binding(nameof(IViewerTocViewModel.Tabs)));
+        Parallax.SetBinding(ParallaxView.CurrentIndexProperty, new Binding(nameof(IViewerTocViewModel.Position)));
     }
 
     private sealed class IsNotNullConverter : IValueConverter
@@ -51,7 +51,7 @@ public partial class ViewerTocView : ContentView, IDisposable
     /// </summary>
     private void OnDispose()
     {
-        TocVM.SwipeViewCloseAllRequestHandler -= CloseSwipeListRequested;
+        _swipeViewCloseAllSubscription.Dispose();
     }
 
     /// <summary>
