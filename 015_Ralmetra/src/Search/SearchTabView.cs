@@ -40,9 +40,9 @@ namespace Ralmetra.Search
             search.Add(searching, 0, 1);
             search.Add(noResult, 0, 1);
             search.Add(ResultsList, 0, 2);
-            search.SetBinding(IsVisibleProperty, nameof(ISearchTabViewModel.ShowSearchDetailsView), converter: new Controls.Converters.InvertedBooleanValueConverter());
+            search.SetBinding(IsVisibleProperty, nameof(ISearchTabViewModel.ShowSearchDetailsView), converter: new Ralmetra.Controls.Converters.InvertedBooleanValueConverter());
 
-            var back = new Controls.ImageButton { ImageSource = "icon_darkgrey_arrowleft" };
+            var back = new Ralmetra.Controls.ImageButton { ImageSource = "icon_darkgrey_arrowleft" };
             back.SetDynamicResource(StyleProperty, "ToolbarImageButton");
             back.SetBinding(Button.CommandProperty, DetailsPath + nameof(ISearchDetailsViewModel.GoBackCommand));
             var header = new Label { VerticalOptions = LayoutOptions.Center };

@@ -1,9 +1,6 @@
 using System.Runtime.CompilerServices;
 using Ralmetra.Core.Utils.Client.Extensions;
-using Ralmetra.Core.Utils.Client.Utils;
-using Ralmetra.Core.Utils.Client.View;
 using Ralmetra.Exceptions;
-using Ralmetra.Mobile.IoC.Interfaces;
 using Ralmetra.Search.Items;
 using Microsoft.Maui.Controls;
 

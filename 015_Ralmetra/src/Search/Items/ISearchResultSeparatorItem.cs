@@ -1,0 +1,9 @@
+namespace Ralmetra.Search.Items
+{
+    /// <summary>
+    /// A line between two groups of results.
+    /// </summary>
+    public interface ISearchResultSeparatorItem : ISearchItem
+    {
+    }
+}
