@@ -71,7 +71,7 @@ namespace Ralmetra
 
         protected bool TryExecuteApplicationContext(Action<Context> action)
         {
-            return TryExecuteActivity<Android.App.Activity>(activity =>
+            return TryExecuteActivity<global::Android.App.Activity>(activity =>
             {
                 action(activity.ApplicationContext);
             });

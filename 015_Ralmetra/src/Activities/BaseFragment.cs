@@ -77,13 +77,13 @@ namespace Ralmetra.Activities
 
 		public override void OnCreate(Bundle savedInstanceState)
 		{
-			Android.Util.Log.Verbose(GetType().Name, "OnCreate");
+			global::Android.Util.Log.Verbose(GetType().Name, "OnCreate");
 			base.OnCreate(savedInstanceState);
 		}
 
 		public override void OnActivityCreated(Bundle p0)
 		{
-			Android.Util.Log.Verbose(GetType().Name, "OnActivityCreated");
+			global::Android.Util.Log.Verbose(GetType().Name, "OnActivityCreated");
 			base.OnActivityCreated(p0);
 
 			// Cleared here because a recreated fragment may still hold true from an earlier save.
@@ -102,7 +102,7 @@ namespace Ralmetra.Activities
 
 		public override void OnAttach(Activity activity)
 		{
-			Android.Util.Log.Verbose(GetType().Name, "OnAttach");
+			global::Android.Util.Log.Verbose(GetType().Name, "OnAttach");
 			base.OnAttach(activity);
 
 			_isAttached = true;
@@ -110,7 +110,7 @@ namespace Ralmetra.Activities
 
 		public override void OnDetach()
 		{
-			Android.Util.Log.Verbose(GetType().Name, "OnDetach");
+			global::Android.Util.Log.Verbose(GetType().Name, "OnDetach");
 			base.OnDetach();
 
 			_isAttached = false;
@@ -125,7 +125,7 @@ namespace Ralmetra.Activities
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			Android.Util.Log.Verbose(GetType().Name, "OnCreateView");
+			global::Android.Util.Log.Verbose(GetType().Name, "OnCreateView");
 			// Cleared before the base call so it is false again when a view is recreated after
 			// OnDestroyView.
 			_isViewDestroyed = false;
@@ -134,38 +134,38 @@ namespace Ralmetra.Activities
 
 		public override void OnDestroyView()
 		{
-			Android.Util.Log.Verbose(GetType().Name, "OnDestroyView");
+			global::Android.Util.Log.Verbose(GetType().Name, "OnDestroyView");
 			_isViewDestroyed = true;
 			base.OnDestroyView();
 		}
 
 		public override void OnHiddenChanged(bool hidden)
 		{
-			Android.Util.Log.Verbose(GetType().Name, $"OnHiddenChanged {hidden}");
+			global::Android.Util.Log.Verbose(GetType().Name, $"OnHiddenChanged {hidden}");
 			base.OnHiddenChanged(hidden);
 		}
 
 		public override void OnResume()
 		{
-			Android.Util.Log.Verbose(GetType().Name, $"OnResume");
+			global::Android.Util.Log.Verbose(GetType().Name, $"OnResume");
 			base.OnResume();
 		}
 
 		public override void OnPause()
 		{
-			Android.Util.Log.Verbose(GetType().Name, $"OnPause");
+			global::Android.Util.Log.Verbose(GetType().Name, $"OnPause");
 			base.OnPause();
 		}
 
 		public override void OnStop()
 		{
-			Android.Util.Log.Verbose(GetType().Name, $"OnStop");
+			global::Android.Util.Log.Verbose(GetType().Name, $"OnStop");
 			base.OnStop();
 		}
 
 		public override void OnStart()
 		{
-			Android.Util.Log.Verbose(GetType().Name, $"OnStart");
+			global::Android.Util.Log.Verbose(GetType().Name, $"OnStart");
 			base.OnStart();
 		}
 	}

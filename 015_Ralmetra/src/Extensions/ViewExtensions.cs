@@ -1,9 +1,14 @@
+using global::Android.Graphics;
+using global::Android.Graphics.Drawables;
+using ImageView = global::Android.Widget.ImageView;
 using View = global::Android.Views.View;
+using ViewGroup = global::Android.Views.ViewGroup;
 
 namespace Ralmetra.Extensions
 {
 	/// <summary>
-	/// The view lookups of the older app's fragments and dialogs, as ActivityExtensions does for activities.
+	/// The view lookups of the older app's fragments and dialogs, as ActivityExtensions does for activities,
+	/// and what they do to a whole view tree.
 	/// </summary>
 	public static class ViewExtensions
 	{
@@ -19,6 +24,55 @@ namespace Ralmetra.Extensions
 			}
 
 			return field;
+		}
+
+		/// <summary>
+		/// Makes the view and every view under it unfocusable, so that a touch screen shows no focus.
+		/// </summary>
+		public static void RemoveFocusableAttributes(this View view)
+		{
+			view.ForEachInTree(v =>
+			{
+				v.Focusable = false;
+				v.FocusableInTouchMode = false;
+			});
+		}
+
+		/// <summary>
+		/// Lets go of the images and backgrounds of the view and every view under it, when its
+		/// screen's view is destroyed.
+		/// </summary>
+		public static void DisposeGraphicObjects(this View view)
+		{
+			view?.ForEachInTree(v =>
+			{
+				(v as ImageView)?.SetImageDrawable(null);
+				v.Background = null;
+			});
+		}
+
+		/// <summary>
+		/// The top bar's tiled pattern, as BaseActivity.SetTopBarBackground draws it behind its bars.
+		/// </summary>
+		public static void SetTopBarBackground(this ViewGroup view)
+		{
+			var resources = view.Resources;
+			using var pattern = new BitmapDrawable(resources, BitmapFactory.DecodeResource(resources, Resource.Drawable.pattern_topbar));
+			pattern.TileModeX = Shader.TileMode.Repeat;
+			pattern.TileModeY = Shader.TileMode.Mirror;
+			view.Background = pattern;
+		}
+
+		private static void ForEachInTree(this View view, System.Action<View> action)
+		{
+			action(view);
+			if (view is ViewGroup group)
+			{
+				for (int i = 0; i < group.ChildCount; i++)
+				{
+					group.GetChildAt(i).ForEachInTree(action);
+				}
+			}
 		}
 	}
 }

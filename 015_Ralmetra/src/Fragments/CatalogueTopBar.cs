@@ -25,6 +25,8 @@ using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {
+    using Log = Ralmetra.Core.Utils.Diag.Log;
+
     /// <summary>
     /// Top bar with back, categories, settings and an expandable search box; clicks are forwarded
     /// to the hosting activity when it implements ICatalogueTopBarHandler.

@@ -7,7 +7,7 @@ using ReactiveUI;
 
 namespace Ralmetra.Activities.Audio
 {
-    public class RxBaseFragment<T> : BaseFragment, IViewFor<T>, IActivatable where T : class, IRxViewModel
+    public class RxBaseFragment<T> : BaseFragment, IViewFor<T>, IActivatableView where T : class, IRxViewModel
     {
         CompositeDisposable _subscriptions;
 

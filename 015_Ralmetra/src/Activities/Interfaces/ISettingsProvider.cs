@@ -1,10 +1,11 @@
 namespace Ralmetra.Activities.Interfaces
 {
 	/// <summary>
-	/// Marks the older app's activities (BaseActivity) as the owners of its settings screens; nothing asks it
-	/// for members.
+	/// The older app's activities (BaseActivity) as the owners of its settings screen: the top bars'
+	/// settings buttons open it through their activity.
 	/// </summary>
 	public interface ISettingsProvider
 	{
+		void ShowSettings();
 	}
 }
