@@ -22,9 +22,12 @@ using Ralmetra.Activities;
 using Ralmetra.Reader.Db.Sql;
 using Ralmetra.Android.Eink;
 using ControlFlow = Ralmetra.Reader.ControlFlow;
+using Environment = System.Environment;
 
 namespace Ralmetra.Activities
 {
+  using Log = Ralmetra.Core.Utils.Diag.Log;
+
   class CountrySettings {
     public string ServerName { get; set; }
     public string Country { get; set; }
@@ -52,6 +55,17 @@ namespace Ralmetra.Activities
     {
       ConfDb = isConfDb;
     }
+  }
+
+  /// <summary>
+  /// Why initialization failed; SplashActivity shows a dialog for each.
+  /// </summary>
+  enum InitError
+  {
+    InvalidDevice,
+    Initialization,
+    SDCard,
+    Update,
   }
 
   class InitLoaderResult : Java.Lang.Object
@@ -209,9 +223,9 @@ namespace Ralmetra.Activities
 				// A server name in CountrySettings overrides the address stored in the config
 				// database.
 				if( !string.IsNullOrEmpty( _countrySettings.ServerName ) ) {
-					Configurator.SetServerConfig( new ServerSettings( ServerConfigType.Default, _countrySettings.ServerName ) );
+					Configurator.SetServerConfig( new ServerSettings( ServerConfigType.RalmetraRelease, _countrySettings.ServerName ) );
 				} else {
-					Configurator.SetServerConfig( new ServerSettings( ServerConfigType.Default, Config.Instance.ServerAddress ) );
+					Configurator.SetServerConfig( new ServerSettings( ServerConfigType.RalmetraRelease, Config.Instance.ServerAddress ) );
 				}
 				
 				if( _countrySettings.RemoveAllFragments ) {
@@ -318,7 +332,7 @@ namespace Ralmetra.Activities
       Config.Instance.SyncSettings.SyncTimeData = true;
       Config.Instance.SyncSettings.SyncShelves = true;
       Config.Instance.SyncSettings.SyncDocumentsMeta = true;
-      Config.Instance.ViewerSettings.Orientation = ViewerOrientation.Portrait;
+      Config.Instance.ViewerSettings.Orientation = ViewerOrientation.PORTRAIT;
 
       // The settings above are applied on every start; those below only on the first run, so user
       // choices made later are not overwritten.

@@ -21,6 +21,7 @@ using Ralmetra.Reader.Utils.Db;
 using Ralmetra.Core.Epub.Reader.Container;
 using Ralmetra.Core.Epub;
 using Ralmetra.Mobile.Shared;
+using Ralmetra.Core.Utils.Client.Extensions;
 
 namespace Ralmetra.AudioServices
 {
@@ -67,7 +68,7 @@ namespace Ralmetra.AudioServices
             {
                 // Reads the table of contents without the page cache. Chapter sizes are turned
                 // into page counts here.
-                using (var epubContainer = new Core.Epub.Reader.Container.EpubContainer(new Reader.Utils.Book.ReaderBook(document.VersionInfo as VersionInfo), PageEstimation.NoCache))
+                using (var epubContainer = new Core.Epub.Reader.Container.EpubContainer(new Reader.Utils.Book.ReaderBook(document.VersionInfo as VersionInfo), PageEstimation.Consts))
                 {
                     _chapters = epubContainer.GetToc().Select(c => new ChapterBookmark()
                     {
@@ -104,13 +105,13 @@ namespace Ralmetra.AudioServices
 
             // For an e-book the position is the spine index and offset. For MP3 it is the file
             // index and seconds offset. Any other content type leaves the default position.
-            if (verInfo.ContentType == ContentType.EBOOK)
+            if (verInfo.ContentType == ContentType.EPUB)
             {
                 pos.chapterIndex = documentPosition.chapterIndex;
                 pos.position = documentPosition.position;
             }
 
-            if (verInfo.ContentType == ContentType.MP3)
+            if (verInfo.ContentType == ContentType.AUDIO)
             {
                 pos.chapterIndex = (short) audioPosition.Mp3FileIndex;
                 pos.position = audioPosition.SecondsOffset;
@@ -201,7 +202,7 @@ namespace Ralmetra.AudioServices
             var bookmarks = UserItemSearch.search(new UserItemSearchArgument
             {
                 VersionFilter = document.VersionInfo as VersionInfo,
-                Sort = UserItemSortOrder.BY_POS,
+                Sort = UserItemSortOrder.POSITION_ASC,
                 Type = UserItemType.BOOKMARK
             }).Cast<IBookmark>();
 
@@ -212,7 +213,7 @@ namespace Ralmetra.AudioServices
                 var mp3Bookmarks = UserItemSearch.search(new UserItemSearchArgument
                 {
                     VersionFilter = audio.VersionInfo as VersionInfo,
-                    Sort = UserItemSortOrder.BY_POS,
+                    Sort = UserItemSortOrder.POSITION_ASC,
                     Type = UserItemType.BOOKMARK
                 }).Cast<IBookmark>();
 
@@ -221,7 +222,7 @@ namespace Ralmetra.AudioServices
                 list.AddRange(mp3List);
             }
 
-            // The combined list is sorted by creation date, newest first. The BY_POS order from
+            // The combined list is sorted by creation date, newest first. The POSITION_ASC order from
             // each search does not survive this sort.
             return list.OrderByDescending(x => x.CreationDate);
         }
@@ -231,7 +232,7 @@ namespace Ralmetra.AudioServices
             var bookmarks = UserItemSearch.search(new UserItemSearchArgument
             {
                 VersionFilter = document.VersionInfo as VersionInfo,
-                Sort = UserItemSortOrder.BY_POS,
+                Sort = UserItemSortOrder.POSITION_ASC,
                 Type = UserItemType.BOOKMARK
             }).Cast<IBookmark>();
 

@@ -31,7 +31,7 @@ namespace Ralmetra.Services
 
         private void OnAudioSleepModeStatusChanged(SleepModeState sleepModeState)
         {
-            if (sleepModeState == SleepModeState.Finished)
+            if (sleepModeState == SleepModeState.Stopped)
             {
                 DisableSleepModeInSettings();
             }

@@ -404,7 +404,7 @@ namespace Ralmetra.Services
 
                 // A purchase is tried only when unlimited access is available or the offer is
                 // free. Otherwise the request fails at once.
-                if (Config.Instance.GetUnlimitedAccess() == UnlimitedAccess.Available
+                if (Config.Instance.GetUnlimitedAccess() == UnlimitedAccess.FULL
                     || isFreeOfCharge)
                 {
                     NotifyStarted();
@@ -544,7 +544,7 @@ namespace Ralmetra.Services
             if (item.IsAudio)
             {
                 // Audio items are not downloaded here. They are reported as installed right away.
-                SetDownloadEnded(item, ContentDownloadState.Installed, null);
+                SetDownloadEnded(item, ContentDownloadState.SUCCEED, null);
                 return;
             }
 
@@ -751,7 +751,7 @@ namespace Ralmetra.Services
 
             RemoveBookFromQueue();
 
-            var succeed = state == ContentDownloadState.Installed;
+            var succeed = state == ContentDownloadState.SUCCEED;
 
             // An ObjectDisposedException does not count as an error, so no message is shown for
             // it.

@@ -310,7 +310,7 @@ namespace Ralmetra.Services
 			switch (state)
 			{
 				// Only the end of the database stage counts as the time of the last sync.
-				case Ralmetra.Core.Comm.SyncState.END_DATABASE_SYNC:
+				case Ralmetra.Core.Comm.SyncState.SyncDone:
 
 					_lastSyncDate = DateTime.Now;
 					break;

@@ -56,7 +56,7 @@ namespace Ralmetra.Reader.Sync.Catalogue
 			return GetDetails(itemId, version, getSampleData, false, 0);
 		}
 
-		public DetailedItemNewResponse GetDetails(long itemId, long? version, bool getSampleData, bool isSample, int minCoverWidth)
+		public DetailedItemNewResponse GetDetails(long itemId, long? version, bool getSampleData, bool isSample, int minCoverWidth = 0)
 		{
 			lock (buffer)
 			{
@@ -101,7 +101,7 @@ namespace Ralmetra.Reader.Sync.Catalogue
 			}
 		}
 
-		public DetailedItemNewResponse GetDetails(long itemId, long? version, int minCoverWidth = 0)
+		public DetailedItemNewResponse GetDetails(long itemId, long? version = null, int minCoverWidth = 0)
 		{
 			return GetDetails(itemId, version, true, false, minCoverWidth);
 		}

@@ -25,5 +25,9 @@ namespace Ralmetra.Mobile.AudioPlayer.Download
         AudioFileDownloadItem CreateDownloadItem(AudioTocDto dto, int priority = 0);
         bool HasItemInQueue(AudioTocDto dto);
         AudioFileDownloadItem GetItemFromQueue(long audiobookId, int fileIndex);
+        /// <summary>
+        /// The item being downloaded, null when none.
+        /// </summary>
+        AudioFileDownloadItem CurrentItem { get; }
     }
 }

@@ -8,6 +8,7 @@ using Android.App;
 using Ralmetra.Mobile.Dialogs;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Common.Publication;
+using PresentationMode = Ralmetra.Mobile.Common.Publication.PresentationMode;
 
 namespace Ralmetra.Android.Eink
 {
@@ -84,7 +85,7 @@ namespace Ralmetra.Android.Eink
       // the audio viewer. Application-category items use the app launcher instead.
       if (!ver.DocumentCategory.IsApplication)
         activity = ver.PresentationMode != null ? (
-          ver.PresentationMode == PresentationMode.Text ?
+          ver.PresentationMode == PresentationMode.Ebook ?
           this.typeProvider.GetEpubViewerType() :
           this.typeProvider.GetAudioViewerType()
         ) : this.typeProvider.GetEpubViewerType();
@@ -97,7 +98,7 @@ namespace Ralmetra.Android.Eink
       {
         var linkedAudiobook = ver.LinkedAudiobook;
         if (linkedAudiobook != null && linkedAudiobook.IsTrashed)
-          ver.PresentationMode = PresentationMode.Text;
+          ver.PresentationMode = PresentationMode.Ebook;
       }
 
       Intent intent = GetOpenIntent(ver, pos, activity);

@@ -131,19 +131,19 @@ namespace Ralmetra.Mobile.Shared
 			var searchArgument = new SearchArgument()
 				{
 					Limit = -1,
-					Order = Reader.Db.ItemSortOrder.ByLastIssueClose,
+					Order = Reader.Db.ItemSortOrder.LastUse,
 					AllowEbooks = true,
 					AllowPapers = false,
 					IncludeSamples = true,
 					OmitManuals = !DeviceHardwareUtils.IsInkBook,
 					OmitPlatformExtension = true,
-					AllowedContent = ContentType.Book,
+					AllowedContent = ContentType.Epub,
 					IncludeTrashedItems = true
 				};
 			var versionInfos = ItemSearch.FindBooks(searchArgument);
 			var manuals = versionInfos.Where(vi => vi.IsManual).ToList();
 			var localize = IoCContainer.Instance.Resolve<ILocalize>();
-			if(CountryConvert.FromISOCode(Config.Instance.Country) == Country.POL && localize.IsPolishLanguage())
+			if(CountryConvert.FromISOCode(Config.Instance.Country) == Country.Poland && localize.IsPolishLanguage())
 				manuals = manuals.Where(vi => vi.FileName != @"manual-pl").ToList();
 			// Removing from versionInfos assumes FindBooks returns a mutable list.
 			manuals.ForEach(vi => versionInfos.Remove(vi));
@@ -178,7 +178,7 @@ namespace Ralmetra.Mobile.Shared
 					OmitManuals = true,
 					OmitPlatformExtension = true,
 					OnlyWithAudioSynchronized = false,
-					AllowedContent = ContentType.Book,
+					AllowedContent = ContentType.Epub,
 					IncludeTrashedItems = true,
 				};
 
@@ -210,7 +210,7 @@ namespace Ralmetra.Mobile.Shared
 			{
 				AllowEbooks = true,
 				IncludeSamples = true,
-				AllowedContent = ContentType.Book
+				AllowedContent = ContentType.Epub
 			};
 
 			var versionInfos = ItemSearch.FindBooks(searchArgument);
@@ -226,13 +226,13 @@ namespace Ralmetra.Mobile.Shared
 			var searchArgument = new SearchArgument
 			{
 				Limit = -1,
-				Order = Reader.Db.ItemSortOrder.ByLastIssueClose,
+				Order = Reader.Db.ItemSortOrder.LastUse,
 				AllowEbooks = true,
 				AllowPapers = false,
 				IncludeSamples = true,
 				OmitManuals = !DeviceHardwareUtils.IsInkBook,
 				OmitPlatformExtension = true,
-				AllowedContent = ContentType.Book,
+				AllowedContent = ContentType.Epub,
 				IncludeTrashedItems = true
 			};
 			var versionInfos = ItemSearch.FindAll(searchArgument);

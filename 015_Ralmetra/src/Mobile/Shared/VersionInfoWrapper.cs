@@ -14,7 +14,6 @@ using Ralmetra.Mobile.IoC;
 using Ralmetra.Reader.Db.Configuration;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Sync;
-using UpdateCollectionResult = Ralmetra.Reader.Sync.UpdateCollectionResult;
 using VersionInfo = Ralmetra.Reader.Db.Documents.VersionInfo;
 using PresentationMode = global::Ralmetra.Mobile.Common.Publication.PresentationMode;
 
@@ -262,7 +261,7 @@ namespace Ralmetra.Mobile.Shared
                         switch (PresentationMode)
                         {
                             case null:
-                            case Common.Publication.PresentationMode.Classic:
+                            case Common.Publication.PresentationMode.Ebook:
                                 return ebookExists();
                             case Common.Publication.PresentationMode.Audio:
                                 return audioExists();

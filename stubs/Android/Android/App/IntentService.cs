@@ -19,6 +19,9 @@ namespace Android.App
 
 		protected abstract void OnHandleIntent(Intent intent);
 
+		/// <summary>Started services only: none binds.</summary>
+		public override Android.OS.IBinder OnBind(Intent intent) => null;
+
 		public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
 		{
 			lock (_queue)

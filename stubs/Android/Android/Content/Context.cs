@@ -221,6 +221,12 @@ namespace Android.Content
 			}
 		}
 
+		/// <summary>The stand-in grants every permission and delivers in SendBroadcast's order.</summary>
+		public virtual void SendOrderedBroadcast(Intent intent, string receiverPermission)
+		{
+			SendBroadcast(intent);
+		}
+
 		public virtual void StartActivity(Intent intent)
 		{
 			lock (Sync)
