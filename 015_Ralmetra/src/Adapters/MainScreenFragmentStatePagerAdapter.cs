@@ -6,6 +6,8 @@ using Android.Views;
 using Exception = System.Exception;
 using Object = Java.Lang.Object;
 using View = global::Android.Views.View;
+using FragmentManager = AndroidX.Fragment.App.FragmentManager;
+using FragmentTransaction = AndroidX.Fragment.App.FragmentTransaction;
 
 namespace Ralmetra.Adapters
 {
@@ -223,7 +225,7 @@ namespace Ralmetra.Adapters
                     if (key.StartsWith("f", System.StringComparison.Ordinal))
                     {
                         var position = int.Parse(key.Substring(1));
-                        var f = _fragmentManager.GetFragment(bundle, key);
+                        var f = (Fragment)_fragmentManager.GetFragment(bundle, key);
                         if (f != null)
                         {
                             while (_fragments.Count <= position)

@@ -6,6 +6,7 @@ using Android.Support.V4.App;
 using Android.Views;
 
 using Java.Lang;
+using FragmentManager = AndroidX.Fragment.App.FragmentManager;
 
 namespace Ralmetra.Adapters
 {
@@ -49,7 +50,7 @@ namespace Ralmetra.Adapters
             // past its end. The index is into the manager's fragment list, not Tabs.
             return     _fragmentManager == null || _fragmentManager.Fragments == null || position >= _fragmentManager.Fragments.Count
                     ? null
-                    : _fragmentManager.Fragments[position];
+                    : _fragmentManager.Fragments[position] as Fragment;
         }
 
         public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)

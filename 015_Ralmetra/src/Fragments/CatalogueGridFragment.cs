@@ -397,7 +397,7 @@ namespace Ralmetra.Fragments
             _isScrolling = state != ScrollState.Idle && state != ScrollState.TouchScroll;
         }
 
-        public bool BindData(SortType sortType, CatalogueFormatFilter formatFilter, bool unlimitedOnly, string searchText = null, long? genreId = null, bool force = false, AudioContentFilter audioContentFilter = AudioContentFilter.None)
+        public bool BindData(SortType sortType, CatalogueFormatFilter formatFilter, bool unlimitedOnly, string searchText = null, long? genreId = null, bool force = false, AudioContentFilter audioContentFilter = AudioContentFilter.Any)
         {
             Log.Verbose(Tag, $"BindData isActivityCreated={_isActivityCreated}");
 

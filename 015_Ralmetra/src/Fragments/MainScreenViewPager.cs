@@ -13,6 +13,7 @@ using System.Reactive.Disposables;
 using Ralmetra.Mobile.Common.Comm;
 using System.Reactive.Linq;
 using System.Reactive;
+using FragmentManager = AndroidX.Fragment.App.FragmentManager;
 
 namespace Ralmetra.Fragments
 {
@@ -108,7 +109,7 @@ namespace Ralmetra.Fragments
             _unlimitedStateChangeDisposable.Disposable = Disposable.Empty;
         }
 
-        private void PageSelected(object sender, PageSelectedEventArgs args)
+        private void PageSelected(object sender, ViewPager.PageSelectedEventArgs args)
         {
             _selectedPage = args.Position;
 

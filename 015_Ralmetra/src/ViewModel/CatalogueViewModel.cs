@@ -20,7 +20,7 @@ namespace Ralmetra.ViewModel
 
 			BookList = new List<CatalogueItem>();
 
-			AudioContentFilter = AudioContentFilter.AllAudio;
+			AudioContentFilter = AudioContentFilter.Any;
 			FormatFilter = CatalogueFormatFilter.All;
 		}
 

@@ -16,9 +16,14 @@ using Ralmetra.Mobile.UI;
 using Square.Picasso;
 using Ralmetra.Core.Utils.Diag;
 using View = global::Android.Views.View;
+using DonutProgress = Com.Github.Lzyzsd.Circleprogress.DonutProgress;
+using ImageButton = global::Android.Widget.ImageButton;
+using ProgressBar = global::Android.Widget.ProgressBar;
 
 namespace Ralmetra.Helpers.Adapters
 {
+    using Log = Ralmetra.Core.Utils.Diag.Log;
+
     /// <summary>
     /// Adapter for a shelf list where each list row holds one to three tiles; a row is a list of
     /// BookshelfItem, and the row count is the shelf item count divided by NumColumns, rounded up.

@@ -50,6 +50,7 @@ namespace Android.Graphics
 		public void DrawRect(RectF rect, Paint paint) => DrawCallCount++;
 		public void DrawRect(float left, float top, float right, float bottom, Paint paint) => DrawCallCount++;
 		public void DrawRoundRect(RectF rect, float rx, float ry, Paint paint) => DrawCallCount++;
+		public void DrawArc(RectF oval, float startAngle, float sweepAngle, bool useCenter, Paint paint) => DrawCallCount++;
 		public void DrawText(string text, float x, float y, Paint paint) => DrawCallCount++;
 		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) => DrawCallCount++;
 		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) => DrawCallCount++;

@@ -43,7 +43,7 @@ namespace AndroidX.Fragment.App
 			fragment.DispatchCreate();
 
 			var container = Container(containerViewId);
-			fragment.View = fragment.OnCreateView(LayoutInflater.From(Activity), container, null);
+			fragment.View = fragment.OnCreateView(LayoutInflater.From(Activity), container, fragment.InitialSavedState);
 			if (fragment.View != null)
 			{
 				container?.AddView(fragment.View);

@@ -61,14 +61,14 @@ namespace Android.Support.V4.App
 		{
 			IsAdded = true;
 			OnAttach(Activity);
-			OnCreate(null);
+			OnCreate(InitialSavedState);
 		}
 
 		internal override void DispatchActivityCreated()
 		{
 			if (View != null)
-				OnViewCreated(View, null);
-			OnActivityCreated(null);
+				OnViewCreated(View, InitialSavedState);
+			OnActivityCreated(InitialSavedState);
 			OnStart();
 			IsResumed = true;
 			OnResume();
