@@ -66,10 +66,10 @@ namespace Ralmetra.Activities
 		/// </summary>
 		private readonly IDictionary<CatalogueFormatFilter, int> _filterIcons = new Dictionary<CatalogueFormatFilter, int>
 		{
-			{CatalogueFormatFilter.Both, Ralmetra.Resource.Drawable.icon_filter_all},
-			{CatalogueFormatFilter.EpubsOnly, Ralmetra.Resource.Drawable.icon_filter_epubs},
-			{CatalogueFormatFilter.AudiobooksOnly, Ralmetra.Resource.Drawable.icon_filter_audio},
-			{CatalogueFormatFilter.EarlyAccess, Ralmetra.Resource.Drawable.icon_filter_beta}
+			{CatalogueFormatFilter.All, Ralmetra.Resource.Drawable.icon_filter_all},
+			{CatalogueFormatFilter.Ebooks, Ralmetra.Resource.Drawable.icon_filter_epubs},
+			{CatalogueFormatFilter.Audiobooks, Ralmetra.Resource.Drawable.icon_filter_audio},
+			{CatalogueFormatFilter.Synchrobooks, Ralmetra.Resource.Drawable.icon_filter_beta}
 		};
 
 		private IDisposable _formatFilterDialogSubscription;
@@ -239,7 +239,7 @@ namespace Ralmetra.Activities
 			{
 				// The format filter goes back to Both on a country change, and the icon is updated
 				// to match before the grid reloads.
-				ViewModel.FormatFilter = CatalogueFormatFilter.Both;
+				ViewModel.FormatFilter = CatalogueFormatFilter.All;
 				UpdateFormatFilterIcon(ViewModel.FormatFilter, false);
 				Activity.RunOnUiThread(() =>
 				{
@@ -329,7 +329,7 @@ namespace Ralmetra.Activities
 					Content = StringResources.FormatOption_Ebooks,
 					Index = 0,
 					IconResource = Ralmetra.Resource.Drawable.icon_filter_options_all,
-					ContentItem = CatalogueFormatFilter.EpubsOnly
+					ContentItem = CatalogueFormatFilter.Ebooks
 				},
 				};
 
@@ -600,30 +600,30 @@ namespace Ralmetra.Activities
 			{
 				case BooksType.Bestsellers:
 					if (model != null)
-						return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.TextsAndAudios);
+						return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.Any);
 
 					if (!string.IsNullOrEmpty(ViewModel.SearchText))
 						return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly,
-							ViewModel.SearchText, null, force, AudioContentFilter.TextsAndAudios);
-					return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.TextsAndAudios);
+							ViewModel.SearchText, null, force, AudioContentFilter.Any);
+					return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.Any);
 				case BooksType.News:
 					if (model != null)
-						return grid.BindData(SortType.HitList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.TextsAndAudios);
+						return grid.BindData(SortType.HitList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.Any);
 
 					if (!string.IsNullOrEmpty(ViewModel.SearchText))
 						return grid.BindData(SortType.HitList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly,
-							ViewModel.SearchText, null, force, AudioContentFilter.TextsAndAudios);
-					return grid.BindData(SortType.HitList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.TextsAndAudios);
+							ViewModel.SearchText, null, force, AudioContentFilter.Any);
+					return grid.BindData(SortType.HitList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.Any);
 				// Audiobooks use the bestseller sort with an audio content filter; News uses the
 				// hit list and Bestsellers the bestseller list, both with texts and audios.
 				case BooksType.Audiobooks:
 					if (model != null)
-						return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.AudioWithText);
+						return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.TtsOrLector);
 
 					if (!string.IsNullOrEmpty(ViewModel.SearchText))
 						return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly,
-							ViewModel.SearchText, null, force, AudioContentFilter.AudioWithText);
-					return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.AudioWithText);
+							ViewModel.SearchText, null, force, AudioContentFilter.TtsOrLector);
+					return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.TtsOrLector);
 				// Any other books type binds nothing and reports false.
 				default:
 					return false;

@@ -279,14 +279,14 @@ namespace Ralmetra.Activities
                         app.ConfirmAdultContent = !dialogResult.DoNotAskAgain;
                         if (dialogResult.DialogResult == Mobile.Dialogs.DialogResult.Ok)
                         {
-                            baseActivity.OpenProductPage(item.DocId, CatalogueFormatFilter.Any);
+                            baseActivity.OpenProductPage(item.DocId, CatalogueFormatFilter.All);
                         }
                     });
                     // The product page opens only from the dialog callback, and only on OK.
                     return;
                 }
 
-                baseActivity?.OpenProductPage(item.DocId, CatalogueFormatFilter.Any);
+                baseActivity?.OpenProductPage(item.DocId, CatalogueFormatFilter.All);
             }
         }
 

@@ -134,8 +134,8 @@ namespace Ralmetra.Fragments
         {
             if (SearchResultsNoItems != null)
             {
-                // NM mode uses the night colour; every other viewer mode uses the day colour.
-                Color textColor = Config.Instance.ViewerSettings.Mode == ViewerMode.NM ? _nightTextColor : _dayTextColor;
+                // Night mode uses the night colour; every other viewer mode uses the day colour.
+                Color textColor = Config.Instance.ViewerSettings.Mode == ViewerMode.NIGHT ? _nightTextColor : _dayTextColor;
                 SearchResultsNoItems.SetTextColor(textColor);
             }
         }
@@ -289,7 +289,7 @@ namespace Ralmetra.Fragments
 
         private void SearchQueryEditText_EditorAction(object sender, TextView.EditorActionEventArgs e)
         {
-            if (e.ActionId == Android.Views.InputMethods.ImeAction.Search)
+            if (e.ActionId == global::Android.Views.InputMethods.ImeAction.Search)
             {
                 BeginSearchButton_Click(null, EventArgs.Empty);
             }

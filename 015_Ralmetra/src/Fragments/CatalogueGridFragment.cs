@@ -550,17 +550,17 @@ namespace Ralmetra.Fragments
                     case CatalogueFormatFilter.All:
                     case CatalogueFormatFilter.Ebooks:
                         request.Formats = Core.Comm.Enums.FileFormat.Epub;
-                        request.AudioFilter = AudioContentFilter.None;
+                        request.AudioFilter = AudioContentFilter.Any;
                         break;
 
                     case CatalogueFormatFilter.Audiobooks:
                         request.AcceptedFormats = Core.Comm.Enums.FileFormat.M4a;
-                        request.AudioFilter = AudioContentFilter.None;
+                        request.AudioFilter = AudioContentFilter.Any;
                         break;
 
-                    case CatalogueFormatFilter.TextToSpeech:
+                    case CatalogueFormatFilter.Synchrobooks:
                         request.AcceptedFormats = Core.Comm.Enums.FileFormat.Epub;
-                        request.AudioFilter = AudioContentFilter.AudioOnly;
+                        request.AudioFilter = AudioContentFilter.TtsOnly;
                         break;
                 }
             }
@@ -648,7 +648,7 @@ namespace Ralmetra.Fragments
                         // An empty audio-only listing with no genre and no search text is reported
                         // as audiobooks not being available in the country. Other empty results
                         // use the generic message.
-                        NoItems.Text = _bindParams.GenreId == null && _bindParams.AudioContentFilter == AudioContentFilter.AudioOnly && string.IsNullOrEmpty(_bindParams.SearchText) ? StringResources.CatalogueAudiobooksNotAvailableInYourCountry : StringResources.CatalogueNoItemsToDisplay;
+                        NoItems.Text = _bindParams.GenreId == null && _bindParams.AudioContentFilter == AudioContentFilter.TtsOnly && string.IsNullOrEmpty(_bindParams.SearchText) ? StringResources.CatalogueAudiobooksNotAvailableInYourCountry : StringResources.CatalogueNoItemsToDisplay;
                         // The footer stays visible only to show the "no items" text. It is hidden
                         // when the search returned at least one item.
                         NoItems.Visibility = ViewModel.TotalItems.HasValue && ViewModel.TotalItems != 0 ? ViewStates.Gone : ViewStates.Visible;
