@@ -18,7 +18,10 @@ namespace Ralmetra.Mobile.Dialogs.Android.DialogFragments
     {
         private readonly ReplaySubject<T> _result = new ReplaySubject<T>(1);
 
-        public virtual string DialogTag => GetType().Name;
+        /// <summary>
+        /// The type's name without a generic arity (CustomDialogWithResult, as the services hide it by).
+        /// </summary>
+        public virtual string DialogTag => GetType().Name.Split('`')[0];
 
         public IObservable<T> ResultStream => _result.AsObservable();
 
