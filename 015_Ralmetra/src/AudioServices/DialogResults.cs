@@ -1,7 +1,3 @@
-// TEMPORARY: the dialog result classes of RalmetraDialogService.cs, copied so that IAndroidDialogService
-// compiles before BaseActivity does; removed once RalmetraDialogService.cs is in the build.
-using System;
-using System.Collections.Generic;
 using Ralmetra.Mobile.Dialogs;
 using Ralmetra.Mobile.I18n;
 
@@ -102,5 +98,4 @@ namespace Ralmetra.AudioServices
             PhoneNumber = phoneNumber;
         }
     }
-
 }
