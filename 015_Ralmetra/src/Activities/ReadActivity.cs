@@ -34,6 +34,7 @@ namespace Ralmetra.Activities
     using Color = global::Android.Graphics.Color;
     using Font = global::Ralmetra.Model.Font;
     using ImageButton = global::Android.Widget.ImageButton;
+    using SeekBar = global::Android.Widget.SeekBar;
     using View = global::Android.Views.View;
     
     /// <summary>
@@ -386,6 +387,16 @@ namespace Ralmetra.Activities
         public abstract List<TableOfContentsItem> GetToc();
 
         public abstract Bitmap GetCover();
+
+        public abstract VersionInfo GetVersionInfo();
+
+        public abstract void GoToPosition(long position);
+
+        public abstract void HideToc();
+
+        public abstract void DeleteBookmark(IBookmark bookmark);
+
+        public abstract void DeleteQuote(IQuote quote);
 
         protected virtual void OnSeekProgressVisibilityChanged(bool visible)
         {
