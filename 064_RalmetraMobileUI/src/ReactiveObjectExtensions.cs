@@ -13,9 +13,10 @@ public static class ReactiveObjectExtensions
 {
     /// <summary>
     /// The values of a property (or a chain of them) of a model as they change: ReactiveUI's
-    /// ObservableForProperty with its beforeChange and skipInitial, giving the values themselves.
+    /// ObservableForProperty with its beforeChange and skipInitial (as ReactiveUI's: after the change,
+    /// skipping the initial value), giving the values themselves.
     /// </summary>
-    public static IObservable<TValue> ObservableFor<TSender, TValue>(this TSender sender, Expression<Func<TSender, TValue>> property, bool beforeChange, bool skipInitial)
+    public static IObservable<TValue> ObservableFor<TSender, TValue>(this TSender sender, Expression<Func<TSender, TValue>> property, bool beforeChange = false, bool skipInitial = true)
         where TSender : class =>
         sender.ObservableForProperty(property, beforeChange, skipInitial).Select(change => change.Value);
 

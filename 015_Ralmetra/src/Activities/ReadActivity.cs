@@ -33,7 +33,9 @@ namespace Ralmetra.Activities
     using global::Android.Support.V7.App;
     using Color = global::Android.Graphics.Color;
     using Font = global::Ralmetra.Model.Font;
+    using Animation = global::Android.Views.Animations.Animation;
     using ImageButton = global::Android.Widget.ImageButton;
+    using Log = global::Ralmetra.Core.Utils.Diag.Log;
     using SeekBar = global::Android.Widget.SeekBar;
     using View = global::Android.Views.View;
     
@@ -181,7 +183,7 @@ namespace Ralmetra.Activities
             {
                 if (SupportFragmentManager == null)
                     return false;
-                Fragment frag = SupportFragmentManager.FindFragmentByTag("BookTocFragment");
+                var frag = SupportFragmentManager.FindFragmentByTag("BookTocFragment");
                 // A detached fragment still exists in the manager but counts as hidden. Attach and
                 // Detach toggle the panel without recreating it.
                 return frag != null && !frag.IsDetached;
@@ -276,7 +278,7 @@ namespace Ralmetra.Activities
             
             // The stored viewer mode is applied first, then the menu starts hidden, so the book
             // opens full screen.
-            NightMode(Config.Instance.ViewerSettings.Mode == ViewerMode.Night);
+            NightMode(Config.Instance.ViewerSettings.Mode == ViewerMode.NIGHT);
             HideBookMenu();
         }
 
@@ -362,7 +364,7 @@ namespace Ralmetra.Activities
             BookTocFragment frag = TocFragment;
             // This toggles between three states: no fragment (add it), detached (attach) and
             // attached (detach).
-            FragmentTransaction trans = SupportFragmentManager.BeginTransaction();
+            var trans = SupportFragmentManager.BeginTransaction();
             if (frag == null)
             {
                 frag = new BookTocFragment();
@@ -584,7 +586,7 @@ namespace Ralmetra.Activities
             bool nightMode = data.GetBooleanExtra("settingsNightMode", false);
             if (nightMode)
             {
-                ChangeViewerMode(nightMode ? ViewerMode.Night : ViewerMode.Normal);
+                ChangeViewerMode(nightMode ? ViewerMode.NIGHT : ViewerMode.DAY);
             }
 
             // Each flag returned by the settings screen triggers only its own update, so unchanged
@@ -628,7 +630,7 @@ namespace Ralmetra.Activities
 
         protected virtual bool ChangeViewerMode(ViewerMode newMode)
         {
-            NightMode(newMode == ViewerMode.Night);
+            NightMode(newMode == ViewerMode.NIGHT);
             return true;
         }
 
@@ -659,7 +661,7 @@ namespace Ralmetra.Activities
             // This returns true when the requested orientation differs from the one the resources
             // currently use, meaning a configuration change and recreation will follow. Undefined
             // releases the lock and never needs a restart.
-            if (Config.Instance.ViewerSettings.Orientation != ViewerOrientation.Undefined)
+            if (Config.Instance.ViewerSettings.Orientation != ViewerOrientation.AUTO)
             {
                 // The field is static, so the last requested orientation is shared by every
                 // instance of this screen.

@@ -20,5 +20,21 @@ namespace Ralmetra.Extensions
 
 			return field;
 		}
+
+		/// <summary>
+		/// Enables or disables the group and every view below it, so a hidden bar takes no touches.
+		/// </summary>
+		public static void SetParentAndChildrenEnabled(this global::Android.Views.ViewGroup group, bool enabled)
+		{
+			group.Enabled = enabled;
+			for (var i = 0; i < group.ChildCount; i++)
+			{
+				var child = group.GetChildAt(i);
+				if (child is global::Android.Views.ViewGroup childGroup)
+					childGroup.SetParentAndChildrenEnabled(enabled);
+				else
+					child.Enabled = enabled;
+			}
+		}
 	}
 }

@@ -26,9 +26,9 @@ namespace Ralmetra.Fragments
         private IAudiobookSettingsNotificationController _settingsNotificationController;
         private IScheduleProvider _scheduleProvider;
         private IAudiobookSettingsNotificationService _audiobookSettingsService;
-        private global::Android.Widget.ToggleButton SleepModeSwtich => View?.FindViewById<Android.Widget.ToggleButton>(Resource.Id.sleeo_mode_switch);
+        private global::Android.Widget.ToggleButton SleepModeSwtich => View?.FindViewById<global::Android.Widget.ToggleButton>(Resource.Id.sleeo_mode_switch);
         private SliderSettings SleepModeSlider => View?.FindViewById<SliderSettings>(Resource.Id.sleep_mode_slider);
-        private global::Android.Widget.ToggleButton DownloadWhenWifi => View?.FindViewById<Android.Widget.ToggleButton>(Resource.Id.download_when_wifi);
+        private global::Android.Widget.ToggleButton DownloadWhenWifi => View?.FindViewById<global::Android.Widget.ToggleButton>(Resource.Id.download_when_wifi);
         private SliderSettings AudioSpeed => View?.FindViewById<SliderSettings>(Resource.Id.audio_speed_settings);
         private SliderSettings SkipBack => View?.FindViewById<SliderSettings>(Resource.Id.skip_back_time_settings);
         private SliderSettings SkipForward => View?.FindViewById<SliderSettings>(Resource.Id.skip_forward_time_settings);
@@ -52,7 +52,7 @@ namespace Ralmetra.Fragments
 
             // Marshalled onto the UI scheduler because the handler changes a view. Only the
             // Expired state unchecks the switch.
-            _audiobookSettingsService.AudioSleepModeStatus.Where( s => s == SleepModeState.Expired ).ObserveOn( _scheduleProvider.UiScheduler ).Subscribe(_ => OnAudioSleepModeStoppped() );
+            _audiobookSettingsService.AudioSleepModeStatus.Where( s => s == SleepModeState.Stopped ).ObserveOn( _scheduleProvider.UiScheduler ).Subscribe(_ => OnAudioSleepModeStoppped() );
         }
 
         /// <summary>

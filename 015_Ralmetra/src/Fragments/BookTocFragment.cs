@@ -310,7 +310,7 @@ namespace Ralmetra.Fragments
         private void UpdateNoItemsTextColor()
         {
             // Chosen at each count change from the viewer's current night or day mode.
-            NoItemsText.SetTextColor(Config.Instance.ViewerSettings.Mode == ViewerMode.Night ? _nightTextColor : _dayTextColor);
+            NoItemsText.SetTextColor(Config.Instance.ViewerSettings.Mode == ViewerMode.NIGHT ? _nightTextColor : _dayTextColor);
         }
 
         /// <summary>
@@ -342,9 +342,9 @@ namespace Ralmetra.Fragments
         {
             if (_quoteAdapter != null)
             {
-                // Quotes for the open document, in the order set for NotesTab.Quotes in
+                // Quotes for the open document, in the order set for NotesTab.QUOTES in
                 // CreateSearchArgs.
-                var quotes = UserItemQuery.search(this.CreateSearchArgs(NotesTab.Quotes)).Cast<IQuote>();
+                var quotes = UserItemQuery.search(this.CreateSearchArgs(NotesTab.QUOTES)).Cast<IQuote>();
                 _quoteAdapter.SetItems(quotes);
             }
         }
@@ -519,17 +519,17 @@ namespace Ralmetra.Fragments
             var args = new UserItemSearchArgument { VersionFilter = _listener.GetVersionInfo() };
             switch (current)
             {
-                case NotesTab.Highlights:
-                    args.Sort = UserItemSortOrder.ByContextCreated;
-                    args.Type = UserItemType.Highlight;
+                case NotesTab.BOOKMARKS:
+                    args.Sort = UserItemSortOrder.DATE_CREATED_ASC;
+                    args.Type = UserItemType.BOOKMARK;
                     break;
-                case NotesTab.Notes:
-                    args.Sort = UserItemSortOrder.ByContextCreated;
-                    args.Type = UserItemType.Note;
+                case NotesTab.NOTES:
+                    args.Sort = UserItemSortOrder.DATE_CREATED_ASC;
+                    args.Type = UserItemType.NOTE;
                     break;
-                case NotesTab.Quotes:
-                    args.Sort = UserItemSortOrder.ByContextCreated;
-                    args.Type = UserItemType.Quote;
+                case NotesTab.QUOTES:
+                    args.Sort = UserItemSortOrder.DATE_CREATED_ASC;
+                    args.Type = UserItemType.QUOTE;
                     break;
             }
             return args;

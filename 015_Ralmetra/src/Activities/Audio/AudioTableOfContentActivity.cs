@@ -15,10 +15,10 @@ using Ralmetra.Mobile.AudioPlayer.TableOfContent;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Shared;
+using Ralmetra.Mobile.UI;
 using Ralmetra.Mobile.UI.ViewModel;
 using Ralmetra.Reader.Db.UserItems;
 using ReactiveUI;
-using Xplat.Linq;
 using Button = global::Android.Widget.Button;
 using ImageButton = global::Android.Widget.ImageButton;
 using ListView = global::Android.Widget.ListView;
@@ -94,12 +94,12 @@ namespace Ralmetra.Activities.Audio
 
 			_tocList.ItemClick += TocList_ItemClick;
 
-			_switchButtons.AddButton(StringResources.SwitchButtonTableOfContents, (o, args) => ViewModel.CurrentTab = AudioTocTab.TableOfContents, true);
+			_switchButtons.AddButton(StringResources.SwitchButtonTableOfContents, (o, args) => ViewModel.CurrentTab = AudioTocTab.Toc, true);
 			_switchButtons.AddButton(StringResources.SwitchButtonBookmarks, (o, args) => ViewModel.CurrentTab = AudioTocTab.Bookmarks, true);
 			// The third tab exists only when an update is offered, so Buttons[2] in OnResume is
 			// guarded by the same flag.
 			if (ViewModel.IsUpdateAvailable)
-				_switchButtons.AddButton(StringResources.SwichButtonUpdateAudio, (o, args) => ViewModel.CurrentTab = AudioTocTab.UpdateAudio, true);
+				_switchButtons.AddButton(StringResources.SwichButtonUpdateAudio, (o, args) => ViewModel.CurrentTab = AudioTocTab.UpdateToLector, true);
 
 
 			AddSubscription(this.BindCommand(ViewModel,
@@ -144,7 +144,7 @@ namespace Ralmetra.Activities.Audio
 			}
 			else
 			{
-				ViewModel.CurrentTab = AudioTocTab.TableOfContents;
+				ViewModel.CurrentTab = AudioTocTab.Toc;
 			}
 
 			// Done last so the switch highlights whichever tab was chosen just above, restored or
@@ -156,13 +156,13 @@ namespace Ralmetra.Activities.Audio
         {
 			// The chapter position means nothing in the bookmark list, so scrolling happens only
 			// while the chapter tab is showing.
-			if(ViewModel.CurrentTab == AudioTocTab.TableOfContents)
+			if(ViewModel.CurrentTab == AudioTocTab.Toc)
 				_tocList.SetSelection(index);
         }
 		
 		public void OnPlaybackStateChanged(bool isPlaying)
         {
-			Android.Graphics.Drawables.Drawable img = ResourcesCompat.GetDrawable(Resources, isPlaying ? Resource.Drawable.book_detail_audiobook_pause : Resource.Drawable.book_detal_audiobook_play, null);
+			global::Android.Graphics.Drawables.Drawable img = ResourcesCompat.GetDrawable(Resources, isPlaying ? Resource.Drawable.book_detail_audiobook_pause : Resource.Drawable.book_detal_audiobook_play, null);
 			img.SetBounds(0, 0, img.IntrinsicWidth, img.IntrinsicHeight);
 			AudioFragmentToggleButton.SetCompoundDrawables(null, null, img, null);
 		}
@@ -239,13 +239,13 @@ namespace Ralmetra.Activities.Audio
 		{
 			switch (ViewModel.CurrentTab)
 			{
-				case AudioTocTab.TableOfContents:
+				case AudioTocTab.Toc:
 					ShowAudioTocList();
 					break;
 				case AudioTocTab.Bookmarks:
 					ShowBookmarkList();
 					break;
-				case AudioTocTab.UpdateAudio:
+				case AudioTocTab.UpdateToLector:
 					ShowUpdateAudioTab();
 					break;
 			}

@@ -34,6 +34,7 @@ using System.Reactive;
 using Android.Animation;
 using DonutProgress = global::Com.Github.Lzyzsd.Circleprogress.DonutProgress;
 using ImageButton = global::Android.Widget.ImageButton;
+using SeekBar = global::Android.Widget.SeekBar;
 using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities.Audio

@@ -121,6 +121,9 @@ namespace Android.App
 		public T FindViewById<T>(int id) where T : Android.Views.View => Window.DecorView.FindViewById<T>(id);
 
 		public bool IsFinishing { get; private set; }
+
+		/// <summary>Whether the activity is the first of its task (the host stand-in sets it for the one it launches).</summary>
+		public bool IsTaskRoot { get; internal set; }
 		public bool IsDestroyed { get; internal set; }
 		public virtual bool IsChangingConfigurations => false;
 

@@ -4,6 +4,7 @@ namespace Android.OS
 	public enum BuildVersionCodes
 	{
 		Base = 1,
+		JellyBeanMr1 = 17,
 		Kitkat = 19,
 		Lollipop = 21,
 		LollipopMr1 = 22,

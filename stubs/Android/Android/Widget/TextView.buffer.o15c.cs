@@ -10,6 +10,8 @@ namespace Android.Widget
 
 		public void SetText(Java.Lang.ICharSequence text, BufferType type) => TextFormatted = text;
 
+		public void SetText(string text, BufferType type) => SetText(text);
+
 		public enum BufferType
 		{
 			Normal,

@@ -215,6 +215,9 @@ namespace Android.Widget
 		public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) =>
 			CompoundDrawables = new[] { left, top, right, bottom };
 
+		public void SetCompoundDrawables(Drawable left, Drawable top, Drawable right, Drawable bottom) =>
+			CompoundDrawables = new[] { left, top, right, bottom };
+
 		/// <summary>What TextView.EditorAction's handlers get.</summary>
 		public class EditorActionEventArgs : EventArgs
 		{

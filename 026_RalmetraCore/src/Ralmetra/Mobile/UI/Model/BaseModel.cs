@@ -3,8 +3,8 @@ using ReactiveUI;
 
 namespace Ralmetra.Mobile.UI.Model
 {
-    /// <summary>A model the UI binds to: it raises property changes through ReactiveUI.</summary>
-    public interface IBaseModel : IReactiveObject
+    /// <summary>A model the UI binds to: it raises property changes through ReactiveUI, and its errors.</summary>
+    public interface IBaseModel : IReactiveObject, IHandleObservableErrors
     {
     }
 
