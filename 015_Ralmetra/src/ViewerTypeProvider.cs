@@ -16,7 +16,9 @@ namespace Ralmetra
 
 		public Type GetEpubViewerType()
 		{
-			return typeof(WP7EpubReader);
+			// The EPUB viewer (WP7EpubReader) needs the older reader engine, which is not in this
+			// build (README); like PDF, EPUB then has no viewer here.
+			throw new NotSupportedException();
 		}
 
 		public Type GetPdfViewerType()

@@ -1,11 +1,12 @@
 using System;
 using Android.OS;
-using Ralmetra.Core.Utils.Diag;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Utils.Import;
 
 namespace Ralmetra.Activities
 {
+    using Log = global::Ralmetra.Core.Utils.Diag.Log;
+
     /// <summary>
     /// A screen that can take a book file from outside (an ACTION_VIEW intent) into the library
     /// before it shows it. ImportFile starts the library's Importer on its own thread; a book that

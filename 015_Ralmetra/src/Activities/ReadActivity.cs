@@ -183,7 +183,7 @@ namespace Ralmetra.Activities
             {
                 if (SupportFragmentManager == null)
                     return false;
-                var frag = SupportFragmentManager.FindFragmentByTag("BookTocFragment");
+                Fragment frag = SupportFragmentManager.FindFragmentByTag("BookTocFragment") as Fragment;
                 // A detached fragment still exists in the manager but counts as hidden. Attach and
                 // Detach toggle the panel without recreating it.
                 return frag != null && !frag.IsDetached;
