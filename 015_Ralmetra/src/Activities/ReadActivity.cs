@@ -33,7 +33,10 @@ namespace Ralmetra.Activities
     using global::Android.Support.V7.App;
     using Color = global::Android.Graphics.Color;
     using Font = global::Ralmetra.Model.Font;
+    using Animation = global::Android.Views.Animations.Animation;
     using ImageButton = global::Android.Widget.ImageButton;
+    using Log = global::Ralmetra.Core.Utils.Diag.Log;
+    using SeekBar = global::Android.Widget.SeekBar;
     using View = global::Android.Views.View;
     
     /// <summary>
@@ -180,7 +183,7 @@ namespace Ralmetra.Activities
             {
                 if (SupportFragmentManager == null)
                     return false;
-                Fragment frag = SupportFragmentManager.FindFragmentByTag("BookTocFragment");
+                Fragment frag = SupportFragmentManager.FindFragmentByTag("BookTocFragment") as Fragment;
                 // A detached fragment still exists in the manager but counts as hidden. Attach and
                 // Detach toggle the panel without recreating it.
                 return frag != null && !frag.IsDetached;
@@ -275,7 +278,7 @@ namespace Ralmetra.Activities
             
             // The stored viewer mode is applied first, then the menu starts hidden, so the book
             // opens full screen.
-            NightMode(Config.Instance.ViewerSettings.Mode == ViewerMode.Night);
+            NightMode(Config.Instance.ViewerSettings.Mode == ViewerMode.NIGHT);
             HideBookMenu();
         }
 
@@ -361,7 +364,7 @@ namespace Ralmetra.Activities
             BookTocFragment frag = TocFragment;
             // This toggles between three states: no fragment (add it), detached (attach) and
             // attached (detach).
-            FragmentTransaction trans = SupportFragmentManager.BeginTransaction();
+            var trans = SupportFragmentManager.BeginTransaction();
             if (frag == null)
             {
                 frag = new BookTocFragment();
@@ -386,6 +389,16 @@ namespace Ralmetra.Activities
         public abstract List<TableOfContentsItem> GetToc();
 
         public abstract Bitmap GetCover();
+
+        public abstract VersionInfo GetVersionInfo();
+
+        public abstract void GoToPosition(long position);
+
+        public abstract void HideToc();
+
+        public abstract void DeleteBookmark(IBookmark bookmark);
+
+        public abstract void DeleteQuote(IQuote quote);
 
         protected virtual void OnSeekProgressVisibilityChanged(bool visible)
         {
@@ -573,7 +586,7 @@ namespace Ralmetra.Activities
             bool nightMode = data.GetBooleanExtra("settingsNightMode", false);
             if (nightMode)
             {
-                ChangeViewerMode(nightMode ? ViewerMode.Night : ViewerMode.Normal);
+                ChangeViewerMode(nightMode ? ViewerMode.NIGHT : ViewerMode.DAY);
             }
 
             // Each flag returned by the settings screen triggers only its own update, so unchanged
@@ -617,7 +630,7 @@ namespace Ralmetra.Activities
 
         protected virtual bool ChangeViewerMode(ViewerMode newMode)
         {
-            NightMode(newMode == ViewerMode.Night);
+            NightMode(newMode == ViewerMode.NIGHT);
             return true;
         }
 
@@ -648,7 +661,7 @@ namespace Ralmetra.Activities
             // This returns true when the requested orientation differs from the one the resources
             // currently use, meaning a configuration change and recreation will follow. Undefined
             // releases the lock and never needs a restart.
-            if (Config.Instance.ViewerSettings.Orientation != ViewerOrientation.Undefined)
+            if (Config.Instance.ViewerSettings.Orientation != ViewerOrientation.AUTO)
             {
                 // The field is static, so the last requested orientation is shared by every
                 // instance of this screen.

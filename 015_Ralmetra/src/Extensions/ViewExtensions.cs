@@ -27,6 +27,14 @@ namespace Ralmetra.Extensions
 		}
 
 		/// <summary>
+		/// Enables or disables the group and every view below it, so a hidden bar takes no touches.
+		/// </summary>
+		public static void SetParentAndChildrenEnabled(this ViewGroup group, bool enabled)
+		{
+			group.ForEachInTree(v => v.Enabled = enabled);
+		}
+
+		/// <summary>
 		/// Makes the view and every view under it unfocusable, so that a touch screen shows no focus.
 		/// </summary>
 		public static void RemoveFocusableAttributes(this View view)
