@@ -20,5 +20,21 @@ namespace Ralmetra.Extensions
 
 			return field;
 		}
+
+		/// <summary>
+		/// Makes the view visible.
+		/// </summary>
+		public static void Show(this View view)
+		{
+			view.Visibility = global::Android.Views.ViewStates.Visible;
+		}
+
+		/// <summary>
+		/// Takes the view out of the layout (gone, leaving no space).
+		/// </summary>
+		public static void Hide(this View view)
+		{
+			view.Visibility = global::Android.Views.ViewStates.Gone;
+		}
 	}
 }

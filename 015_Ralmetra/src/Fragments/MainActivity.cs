@@ -28,6 +28,7 @@ using Ralmetra.Activities.Interfaces;
 using System.Threading;
 using Ralmetra.AudioServices;
 using Ralmetra.Extensions;
+using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Reader.Native.Platforms.Monodroid;
 using Ralmetra.Reader.Sync.Catalogue;
 using Button = global::Android.Widget.Button;
@@ -246,8 +247,8 @@ namespace Ralmetra.Fragments
                 try
                 {
                     var fetcher = new GenreInfoPrefetcher(CatalogueConsts.CatalogueHost);
-                    fetcher.StartFetchingData(null, string.Empty, CategoryFilter.Ebooks);
-                    genres = fetcher.Get();
+                    fetcher.StartFetchingData(null, string.Empty, CategoryFilter.Books);
+                    genres = fetcher.get();
                 }
                 catch (System.Exception) { }
 
@@ -344,7 +345,7 @@ namespace Ralmetra.Fragments
                 }
                 else
                 {
-                    Android.Net.Wifi.WifiManager wifiManager = Context.GetSystemService(Android.Content.Context.WifiService) as Android.Net.Wifi.WifiManager;
+                    global::Android.Net.Wifi.WifiManager wifiManager = Context.GetSystemService(global::Android.Content.Context.WifiService) as global::Android.Net.Wifi.WifiManager;
                     // The choice depends only on whether Wi-Fi is switched on, not on whether a
                     // network is actually reachable.
                     string retryText = (wifiManager != null && wifiManager.IsWifiEnabled) ? Ralmetra.Mobile.Localization.StringResources.CannotDownloadCategories : Ralmetra.Mobile.Localization.StringResources.CountryChangeResolveCommonError;
@@ -463,8 +464,8 @@ namespace Ralmetra.Fragments
 
                 public CustomViewHolder(View itemView, CustomAdapter adapter) : base(itemView)
                 {
-                    Icon = ItemView.FindViewById<ImageView>(Android.Resource.Id.Icon);
-                    Title = ItemView.FindViewById<TextView>(Android.Resource.Id.Title);
+                    Icon = ItemView.FindViewById<ImageView>(global::Android.Resource.Id.Icon);
+                    Title = ItemView.FindViewById<TextView>(global::Android.Resource.Id.Title);
 
                     Adapter = adapter;
 
@@ -508,8 +509,8 @@ namespace Ralmetra.Fragments
                     var h = holder as CustomViewHolder;
                     var item = _items[position];
                     // The icon view is hidden because these rows show text only.
-                    h.Icon.Visibility = Android.Views.ViewStates.Gone;
-                    h.Title.SetTextColor(Color.Black);
+                    h.Icon.Visibility = global::Android.Views.ViewStates.Gone;
+                    h.Title.SetTextColor(global::Android.Graphics.Color.Black);
                     h.Title.Text = item.Content;
 
                     // Applies the dialog builder's regular font so the rows match the rest of the

@@ -7,5 +7,10 @@ namespace Android.Support.V7.Widget
 	{
 		public LinearLayoutManager(Context context) : base(context) { }
 		public LinearLayoutManager(Context context, int orientation, bool reverseLayout) : base(context, orientation, reverseLayout) { }
+
+		// Nothing is measured: every row laid out counts as wholly visible.
+		public int FindFirstCompletelyVisibleItemPosition() => FindFirstVisibleItemPosition();
+
+		public int FindLastCompletelyVisibleItemPosition() => FindLastVisibleItemPosition();
 	}
 }
