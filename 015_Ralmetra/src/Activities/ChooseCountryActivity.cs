@@ -34,8 +34,8 @@ namespace Ralmetra.Activities
         /// </summary>
         private readonly List<CountryItem> _countries = new List<CountryItem>
             {
-                new CountryItem{Name =StringResources.CountryNameNotLocalizedGermany, Country = Country.De},
-                new CountryItem{Name =StringResources.CountryNameNotLocalizedPoland, Country = Country.Pl}
+                new CountryItem{Name =StringResources.CountryNameNotLocalizedGermany, Country = Country.Germany},
+                new CountryItem{Name =StringResources.CountryNameNotLocalizedPoland, Country = Country.Poland}
             };
 
         private CountriesAdapter _countriesAdapter;
@@ -132,7 +132,7 @@ namespace Ralmetra.Activities
             /// _items, so the two must stay the same instance.
             /// </summary>
             public CountriesAdapter(Context context, List<CountryItem> objects) : base(context,
-              Android.Resource.Layout.SimpleSpinnerDropDownItem, objects)
+              global::Android.Resource.Layout.SimpleSpinnerDropDownItem, objects)
             {
                 _context = context;
                 _items = objects;
@@ -164,7 +164,7 @@ namespace Ralmetra.Activities
                 // A new view is inflated on every call and convertView is ignored. This is fine
                 // for two rows.
                 View view = (_context.GetSystemService(Context.LayoutInflaterService) as LayoutInflater).Inflate(
-                  Android.Resource.Layout.SimpleSpinnerItem, parent, false);
+                  global::Android.Resource.Layout.SimpleSpinnerItem, parent, false);
                 (view as TextView).Text = _items[position].Name;
                 (view as TextView).SetTypeface(DefaultFont, TypefaceStyle.Normal);
                 (view as TextView).SetTextColor(Color.Black);
@@ -174,7 +174,7 @@ namespace Ralmetra.Activities
             public override View GetDropDownView(int position, View convertView, ViewGroup parent)
             {
                 View view = (_context.GetSystemService(Context.LayoutInflaterService) as LayoutInflater).Inflate(
-                  Android.Resource.Layout.SimpleSpinnerDropDownItem, parent, false);
+                  global::Android.Resource.Layout.SimpleSpinnerDropDownItem, parent, false);
                 (view as TextView).Text = _items[position].Name;
                 (view as TextView).SetTypeface(DefaultFont, TypefaceStyle.Normal);
                 (view as TextView).SetTextColor(Color.Black);

@@ -135,12 +135,12 @@ namespace Ralmetra.Activities
 
             SetContentView(Resource.Layout.create_account_prompt);
 
-            Android.Graphics.Typeface typeface = TypefaceManager.Get("DroidSerif-Bold.ttf");
+            global::Android.Graphics.Typeface typeface = TypefaceManager.Get("DroidSerif-Bold.ttf");
 
             // The Play login changes the colours, the button style and the texts below.
             bool playMode = Config.Instance.IsLoggedInPlay;
 
-            Android.Graphics.Color cc = this.Resources.GetColor (playMode? Resource.Color.baby_bear : Resource.Color.light_blue_5);
+            global::Android.Graphics.Color cc = this.Resources.GetColor (playMode? Resource.Color.baby_bear : Resource.Color.light_blue_5);
 
             HeaderTextView.SetTextColor(cc);
             OneTextView.SetTextColor(cc);
@@ -166,8 +166,8 @@ namespace Ralmetra.Activities
                 ConfigTextView.Text = GetString (Resource.String.conf_device);
             }
 
-            YesButton.SetTypeface(typeface, Android.Graphics.TypefaceStyle.Bold);
-            NoButton.SetTypeface(typeface, Android.Graphics.TypefaceStyle.Bold);
+            YesButton.SetTypeface(typeface, global::Android.Graphics.TypefaceStyle.Bold);
+            NoButton.SetTypeface(typeface, global::Android.Graphics.TypefaceStyle.Bold);
 
             YesButton.Click += new EventHandler(YesButton_Click);
             NoButton.Click += new EventHandler(NoButton_Click);

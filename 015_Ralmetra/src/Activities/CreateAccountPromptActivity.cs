@@ -87,7 +87,7 @@ namespace Ralmetra.Activities
 
             // The accent color depends on whether the login went through Play. Every other login
             // path gets the alternative color and texts.
-            Android.Graphics.Color headerColor = new Android.Graphics.Color(Android.Support.V4.Content.Res.ResourcesCompat.GetColor(Resources, playLogin ? Resource.Color.greencolor : Resource.Color.samsungcolor, null));
+            global::Android.Graphics.Color headerColor = new global::Android.Graphics.Color(global::Android.Support.V4.Content.Res.ResourcesCompat.GetColor(Resources, playLogin ? Resource.Color.greencolor : Resource.Color.samsungcolor, null));
 
             HeaderTextView.SetTextColor(headerColor);
             OneTextView.SetTextColor(headerColor);

@@ -102,7 +102,7 @@ namespace Ralmetra.Activities
             {
                 // Users who are not paying yet start a trial; everyone else starts recurring
                 // billing directly.
-                bool needTrial = Config.Instance.GetCurrentUnlimitedState ().State == UnlimitedState.NotPaying;
+                bool needTrial = Config.Instance.GetCurrentUnlimitedState ().State == UnlimitedState.NEW_USER;
                 UnlimitedSvcClient client = new UnlimitedSvcClient (CatalogueConsts.CatalogueHost, CatalogueConsts.CataloguePort);
 
                 bool succeed = false;
@@ -124,7 +124,7 @@ namespace Ralmetra.Activities
                     // fragment then can throw; the activity then stays open with no dialog.
                     if(!_isInstanceStateSaved)
                     {
-                        OkDialogFragment dialog = new OkDialogFragment (GetString (Resource.String.send_error), null, Android.Resource.Drawable.IcDialogAlert, Android.Resource.String.Ok);
+                        OkDialogFragment dialog = new OkDialogFragment (GetString (Resource.String.send_error), null, global::Android.Resource.Drawable.IcDialogAlert, global::Android.Resource.String.Ok);
                         // The dialog sends this message back when it is dismissed; Arg1 carries
                         // the dialog Type, which HandleMessage checks to decide how to finish.
                         dialog.SetCallback (_handler.ObtainMessage ());
@@ -135,12 +135,12 @@ namespace Ralmetra.Activities
             }
             catch (Exception e)
             {
-                Log.Error ("CreditCardActivity: {0} {1}", e.Message, e.StackTrace);
+                Core.Utils.Diag.Log.Error("CreditCardActivity: {0} {1}", e.Message, e.StackTrace);
 
                 // Unlike the failure branch, this path does not check the saved-state flag before
                 // showing the dialog.
                 RunOnUiThread (() => {
-                    OkDialogFragment dialog = new OkDialogFragment (Locale.getExceptionMessage (e), null, Android.Resource.Drawable.IcDialogAlert, Android.Resource.String.Ok);
+                    OkDialogFragment dialog = new OkDialogFragment (Reader.I10n.Locale.getExceptionMessage (e), null, global::Android.Resource.Drawable.IcDialogAlert, global::Android.Resource.String.Ok);
                     dialog.SetCallback (_handler.ObtainMessage ());
                     dialog.Type = ErrorDialogId;
                     dialog.Show (SupportFragmentManager, ErrorDialogTag);
@@ -158,7 +158,7 @@ namespace Ralmetra.Activities
             // transaction. Dialog callbacks are recognised by Arg1 instead.
             if (msg.What == SuccessDialogId)
             {
-                OkDialogFragment dialog = new OkDialogFragment (GetString (Resource.String.card_added), GetString (Resource.String.card_activation_info), Android.Resource.Drawable.IcDialogInfo, Android.Resource.String.Ok);
+                OkDialogFragment dialog = new OkDialogFragment (GetString (Resource.String.card_added), GetString (Resource.String.card_activation_info), global::Android.Resource.Drawable.IcDialogInfo, global::Android.Resource.String.Ok);
                 dialog.SetCallback (_handler.ObtainMessage ());
                 dialog.Type = SuccessDialogId;
                 dialog.Show (SupportFragmentManager, SuccessDialogTag);

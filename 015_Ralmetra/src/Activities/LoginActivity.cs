@@ -342,7 +342,7 @@ namespace Ralmetra.Activities
         /// </summary>
         public override void OnPlusLoginDialogDismissed(DialogResult result)
         {
-            if (result == DialogResult.Yes && Config.Instance.IsLoggedInRalmetra)
+            if (result == DialogResult.Positive && Config.Instance.IsLoggedInRalmetra)
             {
                 SetResult(Result.Ok);
                 Finish();
@@ -356,7 +356,7 @@ namespace Ralmetra.Activities
             var country = CountryConvert.FromISOCode(Config.Instance.Country);
 
             var forgotPasswordAddress = "konto/reset-hasla/?rwd=1";
-            if (country == Country.DE)
+            if (country == Country.Germany)
             {
                 forgotPasswordAddress = "konto/passwort-zuruecksetzen/?rwd=1";
             }

@@ -152,7 +152,7 @@ namespace Ralmetra.Activities
 
             try
             {
-                bool needTrial = Config.Instance.GetCurrentUnlimitedState().State == Core.Comm.Packets.Responses.Unlimited.UnlimitedState.NotPaying;
+                bool needTrial = Config.Instance.GetCurrentUnlimitedState().State == Core.Comm.Packets.Responses.Unlimited.UnlimitedState.NEW_USER;
                 UnlimitedSvcClient client = new UnlimitedSvcClient(CatalogueConsts.CatalogueHost, CatalogueConsts.CataloguePort);
 
                 bool succeed = false;
@@ -171,7 +171,7 @@ namespace Ralmetra.Activities
 
                     if (!_isInstanceStateSaved)
                     {
-                        OkDialogFragment dialog = new OkDialogFragment(GetString(Resource.String.send_error), null, Android.Resource.Drawable.IcDialogAlert, Android.Resource.String.Ok);
+                        OkDialogFragment dialog = new OkDialogFragment(GetString(Resource.String.send_error), null, global::Android.Resource.Drawable.IcDialogAlert, global::Android.Resource.String.Ok);
                         dialog.SetCallback(_dialogHandler.ObtainMessage());
                         dialog.Type = ErrorDialogId;
                         dialog.Show(SupportFragmentManager, ErrorDialogTag);
@@ -180,7 +180,7 @@ namespace Ralmetra.Activities
             }
             catch (Exception e)
             {
-                Log.Error("PayPalActivity: {0} {1}", e.Message, e.StackTrace);
+                Core.Utils.Diag.Log.Error("PayPalActivity: {0} {1}", e.Message, e.StackTrace);
 
                 // Releases a thread still waiting in HandlePaypalRedirect, so it cannot stay
                 // blocked after a failure.
@@ -190,7 +190,7 @@ namespace Ralmetra.Activities
 
                     if (!_isInstanceStateSaved)
                     {
-                        OkDialogFragment dialog = new OkDialogFragment(Locale.getExceptionMessage(e), null, Android.Resource.Drawable.IcDialogAlert, Android.Resource.String.Ok);
+                        OkDialogFragment dialog = new OkDialogFragment(Reader.I10n.Locale.getExceptionMessage(e), null, global::Android.Resource.Drawable.IcDialogAlert, global::Android.Resource.String.Ok);
                         dialog.SetCallback(_dialogHandler.ObtainMessage());
                         dialog.Type = ErrorDialogId;
                         dialog.Show(SupportFragmentManager, ErrorDialogTag);

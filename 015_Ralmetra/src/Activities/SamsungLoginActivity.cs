@@ -223,7 +223,7 @@ namespace Ralmetra.Activities
 
         internal void ShowError(string errorMsg)
         {
-            OkDialogFragment dialog = new OkDialogFragment(errorMsg, null, Android.Resource.Drawable.IcDialogAlert, Android.Resource.String.Ok);
+            OkDialogFragment dialog = new OkDialogFragment(errorMsg, null, global::Android.Resource.Drawable.IcDialogAlert, global::Android.Resource.String.Ok);
             // The dialog's callback message reaches HandleMessage with the dialog's Type in Arg1,
             // which is how dismissing the error closes the activity.
             dialog.SetCallback(_handler.ObtainMessage());
@@ -308,11 +308,11 @@ namespace Ralmetra.Activities
                 }
                 if (ex != null)
                 {
-                    errorText = Locale.getExceptionMessage(ex);
+                    errorText = Reader.I10n.Locale.getExceptionMessage(ex);
                 }
                 else
                 {
-                    errorText = Locale.getText("unl_mobile_page_failed");
+                    errorText = Reader.I10n.Locale.getText("unl_mobile_page_failed");
                 }
 
                 _errorOccured = true;
@@ -354,7 +354,7 @@ namespace Ralmetra.Activities
                 }
                 else if (url.StartsWith("http"))
                 {
-                    Android.Net.Uri uri = Android.Net.Uri.Parse(url);
+                    global::Android.Net.Uri uri = global::Android.Net.Uri.Parse(url);
                     string close = uri.GetQueryParameter("close");
                     string code = uri.GetQueryParameter("code");
                     string codeExpiresIn = uri.GetQueryParameter("code_expires_in");
@@ -492,7 +492,7 @@ namespace Ralmetra.Activities
                 {
                     // Connection failures add the "check connection" hint on a second line below
                     // the protocol message.
-                    var error = string.Format("{0}\n{1}", Locale.getProtocolExceptionMessage(ex.Message), Context.Resources.GetString(Resource.String.checkConnection));
+                    var error = string.Format("{0}\n{1}", Reader.I10n.Locale.getProtocolExceptionMessage(ex.Message), Context.Resources.GetString(Resource.String.checkConnection));
                     _result = new SamsungActivationLoaderResult(false, error, ex.ErrorCode);
                     return _result;
                 }

@@ -312,7 +312,7 @@ namespace Ralmetra.Activities
                 }
                 catch (System.Exception e)
                 {
-                    Log.Warning(this, $"Unable to resolve country : {e}");
+                    Core.Utils.Diag.Log.Warning(this, $"Unable to resolve country : {e}");
                     error = true;
                 }
                 finally

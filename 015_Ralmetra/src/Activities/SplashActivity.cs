@@ -388,7 +388,7 @@ namespace Ralmetra.Activities
                 {
                     // Declining throws away the chosen country by resetting the settings, so the
                     // loader runs with the previous configuration.
-                    if (dlgResult != DialogResult.Ok)
+                    if (dlgResult != DialogResult.Positive)
                     {
                         // Assigning a new instance matters because InitLoader receives this object
                         // when it is created in OnCreateLoader.
@@ -471,7 +471,7 @@ namespace Ralmetra.Activities
                         global::Android.OS.Process.KillProcess(global::Android.OS.Process.MyPid());
                     }
 
-                    return res == DialogResult.Ok;
+                    return res == DialogResult.Positive;
                 });
         }
 
@@ -782,7 +782,7 @@ namespace Ralmetra.Activities
                     StringResources.log_out)
                 .SubscribeOn(ScheduleProvider.UiScheduler).ObserveOn(ScheduleProvider.UiScheduler).Subscribe(res =>
                 {
-                    if (res == DialogResult.Ok)
+                    if (res == DialogResult.Positive)
                     {
                         TryRestoreDevice();
                     }

@@ -178,7 +178,7 @@ namespace Ralmetra.Activities
             if (savedInstanceState == null)
             {
                 _navigatedBackFromAppActivity = false;
-                Android.Util.Log.Verbose(Tag, $"OnCreate: _navigatedBackFromAppActivity {_navigatedBackFromAppActivity}");
+                global::Android.Util.Log.Verbose(Tag, $"OnCreate: _navigatedBackFromAppActivity {_navigatedBackFromAppActivity}");
             }
 
             // After a configuration change, the view models and pending purchase flags come back
@@ -208,7 +208,7 @@ namespace Ralmetra.Activities
 
             SetContentView(Resource.Layout.TabsFragmentActivity);
 
-            _tabWidget = FindViewById<TabWidget>(Android.Resource.Id.Tabs);
+            _tabWidget = FindViewById<TabWidget>(global::Android.Resource.Id.Tabs);
 
             var drawable = new BitmapDrawable(BitmapFactory.DecodeResource(Resources, Resource.Drawable.navigation_bg));
             drawable.SetTileModeXY(Shader.TileMode.Repeat, Shader.TileMode.Mirror);
@@ -221,7 +221,7 @@ namespace Ralmetra.Activities
             // widget background.
             drawable.Dispose();
 
-            _tabHost = FindViewById<CustomFragmentTabHost>(Android.Resource.Id.TabHost);
+            _tabHost = FindViewById<CustomFragmentTabHost>(global::Android.Resource.Id.TabHost);
             _tabHost.Setup(this, SupportFragmentManager, Resource.Id.RealTabContent);
             _tabHost.SetOnTabChangedListener(this);
 
@@ -271,7 +271,7 @@ namespace Ralmetra.Activities
                 {
                     Intent.RemoveExtra(INTENT_AFTER_INIT);
                     if (intent.Component == null || intent.Component.PackageName != PackageName)
-                        Android.Util.Log.Warn(Tag, "OnCreate: ignoring after-init intent outside of application package");
+                        global::Android.Util.Log.Warn(Tag, "OnCreate: ignoring after-init intent outside of application package");
                     else if (intent.Component.ClassName.EndsWith("UnlimitedPurchaseActivity"))
                         StartActivityForResult(intent, RequestCodes.BuyTab);
                     else
@@ -474,7 +474,7 @@ namespace Ralmetra.Activities
 
         protected override void OnNewIntent(Intent intent)
         {
-            Android.Util.Log.Verbose(Tag, $"OnNewIntent: _navigatedBackFromAppActivity {_navigatedBackFromAppActivity}");
+            global::Android.Util.Log.Verbose(Tag, $"OnNewIntent: _navigatedBackFromAppActivity {_navigatedBackFromAppActivity}");
             base.OnNewIntent(intent);
         }
 
@@ -511,11 +511,11 @@ namespace Ralmetra.Activities
             textView.SetTextColor(Color.Black);
             if (Reader.Native.Platforms.Monodroid.DeviceHardwareUtils.IsInkBook)
             {
-                textView.SetTextSize(Android.Util.ComplexUnitType.Sp, 11);
+                textView.SetTextSize(global::Android.Util.ComplexUnitType.Sp, 11);
             }
             else
             {
-                textView.SetTextSize(Android.Util.ComplexUnitType.Dip, Resources.GetDimension(Resource.Dimension.tabs_text_size));
+                textView.SetTextSize(global::Android.Util.ComplexUnitType.Dip, Resources.GetDimension(Resource.Dimension.tabs_text_size));
             }
             textView.Typeface = Typeface.DefaultBold;
             textView.Dispose();
@@ -526,7 +526,7 @@ namespace Ralmetra.Activities
 
         protected override void OnSaveInstanceState(Bundle outState)
         {
-            Android.Util.Log.Verbose(Tag, $"OnSaveInstanceState: _navigatedBackFromAppActivity {_navigatedBackFromAppActivity}");
+            global::Android.Util.Log.Verbose(Tag, $"OnSaveInstanceState: _navigatedBackFromAppActivity {_navigatedBackFromAppActivity}");
             base.OnSaveInstanceState(outState);
         }
 
@@ -657,7 +657,7 @@ namespace Ralmetra.Activities
 
         public override void OnPlusLoginDialogDismissed(DialogResult result)
         {
-            if (result == DialogResult.Ok)
+            if (result == DialogResult.Positive)
             {
                 if (ReaderConfig.Instance.IsLoggedInRalmetra)
                 {
@@ -681,14 +681,14 @@ namespace Ralmetra.Activities
             // Every launch of a child activity goes through this override, so OnResume can tell
             // that it is a return from inside the app and skip auto-sync.
             _navigatedBackFromAppActivity = true;
-            Android.Util.Log.Verbose(Tag, $"StartActivity: _navigatedBackFromAppActivity {_navigatedBackFromAppActivity}");
+            global::Android.Util.Log.Verbose(Tag, $"StartActivity: _navigatedBackFromAppActivity {_navigatedBackFromAppActivity}");
             base.StartActivity(intent);
         }
 
         public override void StartActivityForResult(Intent intent, int requestCode)
         {
             _navigatedBackFromAppActivity = true;
-            Android.Util.Log.Verbose(Tag, $"StartActivityForResult: _navigatedBackFromAppActivity {_navigatedBackFromAppActivity}");
+            global::Android.Util.Log.Verbose(Tag, $"StartActivityForResult: _navigatedBackFromAppActivity {_navigatedBackFromAppActivity}");
             base.StartActivityForResult(intent, requestCode);
         }
 
@@ -869,7 +869,7 @@ namespace Ralmetra.Activities
             DialogService.ShowMessageDialog(title, StringResources.Yes, StringResources.No)
                 .Subscribe(result =>
                 {
-                    if (result == DialogResult.Ok)
+                    if (result == DialogResult.Positive)
                     {
                         UserItem.remove(NotesTab.Bookmarks, bookmark);
                         NotepadFragment?.UpdateBookmarks();
@@ -891,7 +891,7 @@ namespace Ralmetra.Activities
             DialogService.ShowMessageDialog(title, StringResources.Yes, StringResources.No)
                 .Subscribe(result =>
                 {
-                    if (result == DialogResult.Ok)
+                    if (result == DialogResult.Positive)
                     {
                         UserItem.remove(NotesTab.Quotes, quote);
                         NotepadFragment?.UpdateQuotes();
@@ -922,7 +922,7 @@ namespace Ralmetra.Activities
                     DialogService.ShowMessageDialog(title, StringResources.Yes, StringResources.No)
                         .Subscribe(result =>
                         {
-                            if (result == DialogResult.Ok)
+                            if (result == DialogResult.Positive)
                             {
                                 // The version is read again after confirmation, because it may
                                 // have been deleted while the dialog was open. When it is gone,

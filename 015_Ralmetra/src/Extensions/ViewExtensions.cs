@@ -22,6 +22,25 @@ namespace Ralmetra.Extensions
 		}
 
 		/// <summary>
+		/// Tiled bitmaps in a layered background can lose their repeat (an old platform fault): each bitmap layer is
+		/// set to repeat again, on its own copy of the drawable state.
+		/// </summary>
+		public static void FixRepeatsInLayerBackground(this View view)
+		{
+			if (view?.Background is global::Android.Graphics.Drawables.LayerDrawable layers)
+			{
+				for (var i = 0; i < layers.NumberOfLayers; i++)
+				{
+					if (layers.GetDrawable(i) is global::Android.Graphics.Drawables.BitmapDrawable bitmap)
+					{
+						bitmap.Mutate();
+						bitmap.SetTileModeXY(global::Android.Graphics.Shader.TileMode.Repeat, global::Android.Graphics.Shader.TileMode.Repeat);
+					}
+				}
+			}
+		}
+
+		/// <summary>
 		/// Makes the view visible.
 		/// </summary>
 		public static void Show(this View view)

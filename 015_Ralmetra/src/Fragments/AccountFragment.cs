@@ -352,7 +352,7 @@ namespace Ralmetra.Fragments
 		{
 			DialogService.ShowChooseCountryDialog().Subscribe(result =>
 			{
-				if (result.DialogResult != DialogResult.OK)
+				if (result.DialogResult != DialogResult.Positive)
 				{
 					return;
 				}
@@ -371,7 +371,7 @@ namespace Ralmetra.Fragments
 						DialogService.ShowMessageDialog(StringResources.CountryChangeSettingsFragmentRemovalWarning,
 							StringResources.Yes, StringResources.No).Subscribe(dlgResult =>
 							{
-								if (dlgResult != DialogResult.OK)
+								if (dlgResult != DialogResult.Positive)
 								{
 									return;
 								}
@@ -410,7 +410,7 @@ namespace Ralmetra.Fragments
 			DialogService.ShowMessageDialog(StringResources.deactivate_question, StringResources.Yes, StringResources.No)
 				.SubscribeOn(ScheduleProvider.UiScheduler).ObserveOn(ScheduleProvider.UiScheduler).Subscribe(result =>
 				{
-					if (result == DialogResult.OK)
+					if (result == DialogResult.Positive)
 					{
 						Deactivate();
 					}
@@ -473,7 +473,7 @@ namespace Ralmetra.Fragments
 
 				logoutResult.OnError(e =>
 				{
-					Log.Warning(this, "failed to deactivate: {0}", e);
+					Core.Utils.Diag.Log.Warning(this, "failed to deactivate: {0}", e);
 					Activity?.RunOnUiThread(HideDeactivateProgress);
 				});
 
@@ -510,7 +510,7 @@ namespace Ralmetra.Fragments
 			}
 			catch (Exception e)
 			{
-				Log.Warning(this, "failed to deactivate: {0}", e);
+				Core.Utils.Diag.Log.Warning(this, "failed to deactivate: {0}", e);
 				Activity?.RunOnUiThread(HideDeactivateProgress);
 			}
 		}

@@ -37,31 +37,31 @@ namespace Ralmetra.Fragments
 		protected Spinner _expYear;
 		protected ImageButton NextButton
 		{
-			get { return ViewExtensions.FindById (View, Resource.Id.nextButton, ref _nextButton); }
+			get { return Extensions.ViewExtensions.FindById (View, Resource.Id.nextButton, ref _nextButton); }
 		}
 		protected EditText FirstName
 		{
-			get { return ViewExtensions.FindById (View, Resource.Id.firstName, ref _firstName); }
+			get { return Extensions.ViewExtensions.FindById (View, Resource.Id.firstName, ref _firstName); }
 		}
 		protected EditText Surname
 		{
-			get { return ViewExtensions.FindById (View, Resource.Id.surname, ref _surname); }
+			get { return Extensions.ViewExtensions.FindById (View, Resource.Id.surname, ref _surname); }
 		}
 		protected EditText CardNumber
 		{
-			get { return ViewExtensions.FindById (View, Resource.Id.cardNumber, ref _cardNumber); }
+			get { return Extensions.ViewExtensions.FindById (View, Resource.Id.cardNumber, ref _cardNumber); }
 		}
 		protected EditText CVV
 		{
-			get { return ViewExtensions.FindById (View, Resource.Id.cvv, ref _cvv); }
+			get { return Extensions.ViewExtensions.FindById (View, Resource.Id.cvv, ref _cvv); }
 		}
 		protected Spinner ExpMonth
 		{
-			get { return ViewExtensions.FindById (View, Resource.Id.expMonth, ref _expMonth); }
+			get { return Extensions.ViewExtensions.FindById (View, Resource.Id.expMonth, ref _expMonth); }
 		}
 		protected Spinner ExpYear
 		{
-			get { return ViewExtensions.FindById (View, Resource.Id.expYear, ref _expYear); }
+			get { return Extensions.ViewExtensions.FindById (View, Resource.Id.expYear, ref _expYear); }
 		}
 		
 		public CreditCardDetailsFragment ()
@@ -92,8 +92,8 @@ namespace Ralmetra.Fragments
 			ExpYear.ItemSelected += new EventHandler<AdapterView.ItemSelectedEventArgs> (ExpYear_ItemSelected);
 			ExpMonth.ItemSelected += new EventHandler<AdapterView.ItemSelectedEventArgs> (ExpMonth_ItemSelected);
 			
-			var monthAdapter = new Android.Widget.ArrayAdapter (Activity, Android.Resource.Layout.SimpleSpinnerItem, _monthsArray);
-			monthAdapter.SetDropDownViewResource (Android.Resource.Layout.SimpleSpinnerDropDownItem);
+			var monthAdapter = new global::Android.Widget.ArrayAdapter (Activity, global::Android.Resource.Layout.SimpleSpinnerItem, _monthsArray);
+			monthAdapter.SetDropDownViewResource (global::Android.Resource.Layout.SimpleSpinnerDropDownItem);
 			ExpMonth.Adapter = monthAdapter;
 			
 			// Lists 20 years starting with the current one; for example, in 2024 the spinner
@@ -107,8 +107,8 @@ namespace Ralmetra.Fragments
 				years[i] = (now + i).ToString ();
 			}
 			
-			var yearAdapter = new Android.Widget.ArrayAdapter (Activity, Android.Resource.Layout.SimpleSpinnerItem, years);
-			yearAdapter.SetDropDownViewResource (Android.Resource.Layout.SimpleSpinnerDropDownItem);
+			var yearAdapter = new global::Android.Widget.ArrayAdapter (Activity, global::Android.Resource.Layout.SimpleSpinnerItem, years);
+			yearAdapter.SetDropDownViewResource (global::Android.Resource.Layout.SimpleSpinnerDropDownItem);
 			ExpYear.Adapter = yearAdapter;
 		}
 
@@ -124,7 +124,7 @@ namespace Ralmetra.Fragments
 
 		private void ExpMonth_ItemSelected (object sender, AdapterView.ItemSelectedEventArgs e)
 		{
-			var monthStr = (string) ((Android.Widget.ArrayAdapter) ExpMonth.Adapter).GetItem (e.Position);
+			var monthStr = (string) ((global::Android.Widget.ArrayAdapter) ExpMonth.Adapter).GetItem (e.Position);
 			// Gives a 1-based month number (January is 1) from the position in the months
 			// resource.
 			_month = Array.IndexOf (_monthsArray, monthStr) + 1;
@@ -132,7 +132,7 @@ namespace Ralmetra.Fragments
 		
 		private void ExpYear_ItemSelected (object sender, AdapterView.ItemSelectedEventArgs e)
 		{
-			var yearStr = (string) ((Android.Widget.ArrayAdapter) ExpYear.Adapter).GetItem (e.Position);
+			var yearStr = (string) ((global::Android.Widget.ArrayAdapter) ExpYear.Adapter).GetItem (e.Position);
 			_year = Int32.Parse (yearStr);
 
 			// When the current year is picked, a month earlier than the current month is moved

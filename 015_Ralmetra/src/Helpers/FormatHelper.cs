@@ -15,6 +15,14 @@ namespace Ralmetra.Helpers
 			return Html.FromHtml(html ?? string.Empty);
 		}
 
+		/// <summary>
+		/// An HTML format string filled with its arguments, as styled text.
+		/// </summary>
+		public static ISpanned GetFormattedHtml(string htmlFormat, params object[] args)
+		{
+			return GetFormattedHtml(string.Format(htmlFormat ?? string.Empty, args));
+		}
+
 		public static ISpanned GetFormattedHtmlFromResource(Context context, int resId)
 		{
 			return GetFormattedHtml(context.GetString(resId));

@@ -139,6 +139,11 @@ namespace Ralmetra.Core.Comm.Enums
         ContentNotFound = ERR_AUDIO_FILE_NOT_FOUND,
         ServerInternalError = ERR_GENERAL_ERROR,
         UnlimitedStateRefreshRequired = ERR_UNLIMITED_REFRESH_REQUIRED,
-        ContentBoughtBuyAttributeTimeOut = ERR_DUPLICATE_SUBSCRIPTION
+        ContentBoughtBuyAttributeTimeOut = ERR_DUPLICATE_SUBSCRIPTION,
+        // Errors the client finds itself (a page or an answer it cannot load or read), which no
+        // server sends; the older app's web sign-in reports them.
+        ERROR_CONNECT_BASE = 0x10001,
+        ENCODING_NULL = 0x10003,
+        PARSE_ERROR_CODE = 0x10005
     }
 }

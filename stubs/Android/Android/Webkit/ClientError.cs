@@ -8,5 +8,11 @@ namespace Android.Webkit
 		Connect = -6,
 		Timeout = -8,
 		FileNotFound = -14,
+		UnsupportedAuthScheme = -3,
+		Authentication = -4,
+		ProxyAuthentication = -5,
+		Io = -7,
+		RedirectLoop = -9,
+		FailedSslHandshake = -11,
 	}
 }
