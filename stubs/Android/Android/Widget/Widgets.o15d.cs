@@ -93,9 +93,6 @@ namespace Android.Graphics.Drawables
 {
 	public partial class BitmapDrawable
 	{
-		public Android.Graphics.Shader.TileMode TileModeX { get; private set; } = Android.Graphics.Shader.TileMode.Clamp;
-		public Android.Graphics.Shader.TileMode TileModeY { get; private set; } = Android.Graphics.Shader.TileMode.Clamp;
-
 		public void SetTileModeXY(Android.Graphics.Shader.TileMode xmode, Android.Graphics.Shader.TileMode ymode)
 		{
 			TileModeX = xmode;
