@@ -167,7 +167,7 @@ namespace Ralmetra.Activities
                   global::Android.Resource.Layout.SimpleSpinnerItem, parent, false);
                 (view as TextView).Text = _items[position].Name;
                 (view as TextView).SetTypeface(DefaultFont, TypefaceStyle.Normal);
-                (view as TextView).SetTextColor(Color.Black);
+                (view as TextView).SetTextColor(global::Android.Graphics.Color.Black);
                 return view;
             }
 
@@ -177,7 +177,7 @@ namespace Ralmetra.Activities
                   global::Android.Resource.Layout.SimpleSpinnerDropDownItem, parent, false);
                 (view as TextView).Text = _items[position].Name;
                 (view as TextView).SetTypeface(DefaultFont, TypefaceStyle.Normal);
-                (view as TextView).SetTextColor(Color.Black);
+                (view as TextView).SetTextColor(global::Android.Graphics.Color.Black);
                 return view;
             }
         }

@@ -140,7 +140,7 @@ namespace Ralmetra.Activities
             // The Play login changes the colours, the button style and the texts below.
             bool playMode = Config.Instance.IsLoggedInPlay;
 
-            global::Android.Graphics.Color cc = this.Resources.GetColor (playMode? Resource.Color.baby_bear : Resource.Color.light_blue_5);
+            global::Android.Graphics.Color cc = new global::Android.Graphics.Color(this.Resources.GetColor (playMode? Resource.Color.baby_bear : Resource.Color.light_blue_5));
 
             HeaderTextView.SetTextColor(cc);
             OneTextView.SetTextColor(cc);

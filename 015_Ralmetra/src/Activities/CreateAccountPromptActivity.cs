@@ -7,6 +7,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Ralmetra.Helpers;
+using Ralmetra.Reader.Db;
 using Ralmetra.Mobile.Localization;
 using Android.Content.Res;
 using Button = global::Android.Widget.Button;

@@ -431,7 +431,7 @@ namespace Ralmetra.Fragments
 			// Remaining pages are shown only when a count exists, the unlimited state is not OK,
 			// and some unlimited access is present. Otherwise the count and the buy button are
 			// both hidden.
-			if (Config.Instance.RalmetraPagesLeft.HasValue && currentState.State != Core.Comm.Data.UnlimitedState.OK && unlimitedAccess != Reader.Db.UnlimitedAccess.None)
+			if (Config.Instance.RalmetraPagesLeft.HasValue && currentState.State != Core.Comm.Packets.Responses.Unlimited.UnlimitedState.Ok && unlimitedAccess != Reader.Db.UnlimitedAccess.NONE)
 			{
 				// The page count can be fractional and is rounded up. For example, 12.1 shows as
 				// 13.

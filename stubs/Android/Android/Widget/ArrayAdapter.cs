@@ -27,7 +27,8 @@ namespace Android.Widget
 
 		public override int Count => _objects.Count;
 
-		public override Java.Lang.Object GetItem(int position) => _objects[position] as Java.Lang.Object;
+		// A plain string item comes back wrapped, as Java's adapter hands out a java.lang.String.
+		public override Java.Lang.Object GetItem(int position) => _objects[position] as Java.Lang.Object ?? (_objects[position] is string text ? new Java.Lang.String(text) : null);
 
 		public override long GetItemId(int position) => position;
 

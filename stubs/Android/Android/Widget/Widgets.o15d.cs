@@ -1,7 +1,7 @@
 // Stand-in for Mono.Android members the older app's sign-in and payment screens call: a text view's length and
 // maximum width, focus from a touch, a spinner's selection with its animation flag (nothing animates), a toast
 // from a string resource, a web view's saved state (its address), an intent's data as text, a resource string array,
-// the configuration's locale, an activity started for a result by its class, a bitmap drawable's tile modes.
+// the configuration's locale, an activity started for a result by its class, a bitmap drawable's tile modes, an array adapter's drop-down rows.
 namespace Android.Widget
 {
 	public partial class TextView
@@ -99,5 +99,18 @@ namespace Android.Graphics.Drawables
 			TileModeY = ymode;
 			InvalidateSelf();
 		}
+	}
+}
+
+namespace Android.Widget
+{
+	public partial class ArrayAdapter
+	{
+		int _dropDownResource;
+
+		public void SetDropDownViewResource(int resource) => _dropDownResource = resource;
+
+		public override Android.Views.View GetDropDownView(int position, Android.Views.View convertView, Android.Views.ViewGroup parent) =>
+			ArrayAdapterRows.Row(Context, _dropDownResource != 0 ? _dropDownResource : _resource, convertView, parent, _objects[position]);
 	}
 }
