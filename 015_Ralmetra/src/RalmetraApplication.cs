@@ -45,6 +45,11 @@ namespace Ralmetra
 
 		public AppSettings Settings => _settings ??= new AppSettings(SharedPreferences);
 
+		/// <summary>The screen's diagonal in inches, as the start screen measured it.</summary>
+		public double Diagonal { get; private set; }
+
+		public void SetDiagonal(double diagonal) => Diagonal = diagonal;
+
 		/// <summary>True until the first start has initialized the databases (InitLoader clears it).</summary>
 		public bool FirstRun
 		{

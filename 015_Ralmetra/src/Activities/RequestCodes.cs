@@ -14,4 +14,14 @@ namespace Ralmetra.Activities
 		BuyTab = 22,
 		ChooseCountryRequestCode = 23,
 	}
+
+	/// <summary>
+	/// Request codes of the start screen's runtime permission check and of the system's app-details page it sends
+	/// the user to when a permission was refused for good.
+	/// </summary>
+	public enum RequestPermissionCodes
+	{
+		PermissionsCheck = 24,
+		GotoDevicePermissionSettings = 25,
+	}
 }

@@ -293,15 +293,15 @@ namespace Ralmetra.Activities
                 bool error = false;
                 try
                 {
-                    var response = await new Ralmetra.Api.Auth.Client.ResolverClient(ResolverClientUrl)
-                        .WithBasicAuthentication(ResolverClientUserName, ResolverClientPassword)
+                    var response = await ((Ralmetra.Api.Auth.Interfaces.IResolverApi)new Ralmetra.Api.Auth.Client.ResolverClient(ResolverClientUrl)
+                        .WithBasicAuthentication(ResolverClientUserName, ResolverClientPassword))
                         .ResolveCountry(CountryConvert.ToISOCode(country));
                     if (response != null)
                     {
                         // Shelf fragments are removed before the server switches, so that no shelf
                         // keeps showing data from the old server.
                         ShelfManager.RemoveAllFragments();
-                        Configurator.SetServerConfig(new ServerSettings(ServerConfigType.Country, response.BaseAddress));
+                        Configurator.SetServerConfig(new ServerSettings(ServerConfigType.RalmetraCountrySpecific, response.BaseAddress));
                         Config.Instance.Country = CountryConvert.ToISOCode(country);
                         CountryLocator.NotifyCountryChange(country);
                     }

@@ -53,6 +53,7 @@ namespace Ralmetra.Activities
 
         private const int LoaderFinishedMsg = Resource.Id.loaderFinished;
         private const int InitLoaderId = Resource.Id.initLoader;
+        private const int PermissionsCheckRequestCode = (int)RequestPermissionCodes.PermissionsCheck;
 
         private static CountrySettings _countrySettings = new CountrySettings();
         private static bool _permissionsAlreadyRequested = false;
@@ -149,7 +150,7 @@ namespace Ralmetra.Activities
                 // used without a null check.
                 Country country = (Country) data.GetIntExtra("selected_country", (int) Country.Unknown);
 
-                _countrySettings.Country = country.ToISOCode();
+                _countrySettings.Country = CountryConvert.ToISOCode(country);
 
                 using (var h = new Handler())
                 {
@@ -348,7 +349,7 @@ namespace Ralmetra.Activities
             }
             else
             {
-                _countrySettings.Country = detectedCountry.ToISOCode();
+                _countrySettings.Country = CountryConvert.ToISOCode(detectedCountry);
                 CheckCountryChange(_countrySettings.Country);
             }
         }
@@ -463,7 +464,7 @@ namespace Ralmetra.Activities
                 {
                     // Cancel ends every activity in the task and then kills the process, so the
                     // false returned below is never acted on in that case.
-                    if (res == DialogResult.Cancel)
+                    if (res == DialogResult.Negative)
                     {
                         // finish affinity
                         ActivityCompat.FinishAffinity(this);
@@ -490,8 +491,8 @@ namespace Ralmetra.Activities
                     DialogService.ShowProgressDialog(string.Empty, StringResources.please_wait);
 
                     var resolveResponse =
-                        await new ResolverClient(ResolverClientUrl).WithBasicAuthentication(ResolverClientUserName,
-                            ResolverClientPassword).ResolveCountry(_countrySettings.Country);
+                        await ((Ralmetra.Api.Auth.Interfaces.IResolverApi)new ResolverClient(ResolverClientUrl).WithBasicAuthentication(ResolverClientUserName,
+                            ResolverClientPassword)).ResolveCountry(_countrySettings.Country);
 
                     if (resolveResponse != null)
                     {
@@ -887,11 +888,11 @@ namespace Ralmetra.Activities
         {
             // Progress messages update the bar as they arrive. The finish message is rebuilt into
             // an InitLoaderResult.
-            if (msg.What == ProgressUpdateMsg)
+            if (msg.What == InitLoader.ProgressMessageId)
             {
                 if (ProgressBar != null)
                 {
-                    ProgressBar.Progress = msg.Data.GetInt(Progress);
+                    ProgressBar.Progress = msg.Data.GetInt("progress");
                 }
             }
             else if (msg.What == LoaderFinishedMsg)

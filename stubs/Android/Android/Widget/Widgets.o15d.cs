@@ -1,7 +1,7 @@
 // Stand-in for Mono.Android members the older app's sign-in and payment screens call: a text view's length and
 // maximum width, focus from a touch, a spinner's selection with its animation flag (nothing animates), a toast
 // from a string resource, a web view's saved state (its address), an intent's data as text, a resource string array,
-// the configuration's locale, an activity started for a result by its class, a bitmap drawable's tile modes, an array adapter's drop-down rows.
+// the configuration's locale, an activity started for a result by its class, a bitmap drawable's tile modes, an array adapter's drop-down rows, the app-details settings action, window features, finishing a task.
 namespace Android.Widget
 {
 	public partial class TextView
@@ -112,5 +112,39 @@ namespace Android.Widget
 
 		public override Android.Views.View GetDropDownView(int position, Android.Views.View convertView, Android.Views.ViewGroup parent) =>
 			ArrayAdapterRows.Row(Context, _dropDownResource != 0 ? _dropDownResource : _resource, convertView, parent, _objects[position]);
+	}
+}
+
+namespace Android.Provider
+{
+	public sealed partial class Settings
+	{
+		public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
+	}
+}
+
+namespace Android.Views
+{
+	public enum WindowFeatures
+	{
+		NoTitle = 1,
+	}
+}
+
+namespace Android.App
+{
+	public partial class Activity
+	{
+		/// <summary>The window's features asked for before its content is set (nothing is drawn here).</summary>
+		public System.Collections.Generic.List<Android.Views.WindowFeatures> RequestedWindowFeatures { get; } = new System.Collections.Generic.List<Android.Views.WindowFeatures>();
+
+		public bool RequestWindowFeature(Android.Views.WindowFeatures featureId)
+		{
+			RequestedWindowFeatures.Add(featureId);
+			return true;
+		}
+
+		/// <summary>Finishes this activity (the activities below it in its task are the host's to close).</summary>
+		public void FinishAffinity() => Finish();
 	}
 }
