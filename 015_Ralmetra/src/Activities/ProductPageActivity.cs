@@ -30,6 +30,7 @@ using Ralmetra.Mobile.AudioPlayer.Playback;
 using Ralmetra.Mobile.AudioPlayer.Synchrobooks;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Common.Publication;
+using PresentationMode = Ralmetra.Mobile.Common.Publication.PresentationMode;
 using Ralmetra.Mobile.Common.Settings.Network;
 using Ralmetra.Mobile.Dialogs;
 using Ralmetra.Mobile.I18n;
@@ -558,7 +559,7 @@ namespace Ralmetra.Activities
 
         public void ShowTransactionProgressDialog()
         {
-            DialogService.ShowProgressDialog(message: StringResources.TransactionInProgress);
+            DialogService.ShowProgressDialog(null, StringResources.TransactionInProgress);
         }
 
         /// <summary>
@@ -1418,7 +1419,7 @@ namespace Ralmetra.Activities
                     return;
                 }
 
-                DialogService.ShowProgressDialog(message: StringResources.CheckingAccountBalance);
+                DialogService.ShowProgressDialog(null, StringResources.CheckingAccountBalance);
             }
         }
 

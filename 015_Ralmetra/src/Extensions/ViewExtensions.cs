@@ -46,6 +46,14 @@ namespace Ralmetra.Extensions
 		}
 
 		/// <summary>
+		/// Shows the view when the condition holds, else takes it out of the layout.
+		/// </summary>
+		public static void SetVisibility(this View view, System.Func<bool> isVisible)
+		{
+			view.Visibility = isVisible() ? global::Android.Views.ViewStates.Visible : global::Android.Views.ViewStates.Gone;
+		}
+
+		/// <summary>
 		/// Makes the view visible.
 		/// </summary>
 		public static void Show(this View view)

@@ -16,11 +16,11 @@ namespace Ralmetra.Helpers
 		}
 
 		/// <summary>
-		/// An HTML format string filled with its arguments, as styled text.
+		/// An HTML format string filled with its arguments (a text with none is taken as it is), as styled text.
 		/// </summary>
-		public static ISpanned GetFormattedHtml(string htmlFormat, params object[] args)
+		public static ISpanned GetFormattedHtml(this string htmlFormat, params object[] args)
 		{
-			return GetFormattedHtml(string.Format(htmlFormat ?? string.Empty, args));
+			return GetFormattedHtml(args.Length == 0 ? htmlFormat : string.Format(htmlFormat ?? string.Empty, args));
 		}
 
 		public static ISpanned GetFormattedHtmlFromResource(Context context, int resId)
