@@ -1,14 +1,22 @@
-// Stand-in for the subscription (unlimited) management service's client: payment and device
-// management are a billing service that is not rebuilt here. Every call is refused: a card or
-// PayPal payment answers false (nothing is paid), a device recycle or a promo image request ends
-// in the client's error events.
+// The subscription service's client: a device recycle goes to the catalogue service for real;
+// payments and the promo image belong to the billing service, which is not rebuilt: a card or
+// PayPal payment answers false (nothing is paid) and a promo image request ends in OnError.
 using System;
 using System.Threading.Tasks;
+using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Core.Comm.Exceptions;
+using Ralmetra.Core.Comm.Http.Unlimited;
 using Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management;
 using Ralmetra.Core.Comm.Unlimited;
+using Ralmetra.Reader.Sync.Catalogue;
+using Config = Ralmetra.Reader.Db.Config;
 
 namespace Ralmetra.Reader.Sync.UnlimitedMgmt
 {
+	/// <summary>
+	/// Unlimited management calls of the catalogue service, run in the background; each outcome
+	/// is reported through one of the events.
+	/// </summary>
 	public class UnlimitedSvcClient
 	{
 		private readonly string _host;
@@ -16,18 +24,15 @@ namespace Ralmetra.Reader.Sync.UnlimitedMgmt
 
 		public event Action<RecycleResponse> OnDeviceRecycled;
 		public event Action<PromoImageResponse> OnGotPromoImage;
+		/// <summary>A refusal (RecycleException) or any other failure.</summary>
 		public event Action<Exception> OnError;
+		/// <summary>The server answered with an error packet.</summary>
 		public event Action<Exception> OnServerError;
 
 		public UnlimitedSvcClient(string host, int port)
 		{
 			_host = host;
 			_port = port;
-		}
-
-		private Exception Refusal(string call)
-		{
-			return new NotSupportedException(string.Format("{0}:{1} refuses {2}: the subscription service is not available", _host, _port, call));
 		}
 
 		public bool StartCreditCardTrial(long packetPeriodId, long packetTrialId, CreditCardData card)
@@ -50,17 +55,47 @@ namespace Ralmetra.Reader.Sync.UnlimitedMgmt
 			return false;
 		}
 
-		/// <summary>
-		/// Answers on the thread pool, as the service's reply would come: the server refuses.
-		/// </summary>
-		public void BeginRecycleDevice()
-		{
-			Task.Run(() => OnServerError?.Invoke(Refusal("recycle")));
-		}
-
 		public void BeginGetPromoImage(IHardwareData hardwareData, int width, int height)
 		{
-			Task.Run(() => OnError?.Invoke(Refusal("promo image")));
+			Task.Run(() => OnError?.Invoke(new NotSupportedException(string.Format("{0}:{1} refuses the promo image: the billing service is not available", _host, _port))));
+		}
+
+		public void BeginRecycleDevice()
+		{
+			Task.Run(() => RecycleDevice());
+		}
+
+		private void RecycleDevice()
+		{
+			try
+			{
+				if (!Config.Instance.IsActivated)
+				{
+					throw new RecycleException(RecycleRequestOutcome.DeviceNotFound, true);
+				}
+
+				var req = new RecycleDeviceReq(_host)
+				{
+					DeviceId = Config.Instance.DeviceId,
+					UserName = Config.Instance.UserName,
+					Password = Config.Instance.Password,
+				};
+				var resp = CatalogueConnectionFactory.Create(_host, _port).SendNew<RecycleResponse>(req, CatalogueConnection.UseSsl);
+				if (resp.Status != RecycleRequestOutcome.OK)
+				{
+					throw new RecycleException(resp.Status);
+				}
+
+				OnDeviceRecycled?.Invoke(resp);
+			}
+			catch (ProtocolException e)
+			{
+				OnServerError?.Invoke(e);
+			}
+			catch (Exception e)
+			{
+				OnError?.Invoke(e);
+			}
 		}
 	}
 }
