@@ -293,15 +293,15 @@ namespace Ralmetra.Activities
                 bool error = false;
                 try
                 {
-                    var response = await new Ralmetra.Api.Auth.Client.ResolverClient(ResolverClientUrl)
-                        .WithBasicAuthentication(ResolverClientUserName, ResolverClientPassword)
+                    var response = await ((Ralmetra.Api.Auth.Interfaces.IResolverApi)new Ralmetra.Api.Auth.Client.ResolverClient(ResolverClientUrl)
+                        .WithBasicAuthentication(ResolverClientUserName, ResolverClientPassword))
                         .ResolveCountry(CountryConvert.ToISOCode(country));
                     if (response != null)
                     {
                         // Shelf fragments are removed before the server switches, so that no shelf
                         // keeps showing data from the old server.
                         ShelfManager.RemoveAllFragments();
-                        Configurator.SetServerConfig(new ServerSettings(ServerConfigType.Country, response.BaseAddress));
+                        Configurator.SetServerConfig(new ServerSettings(ServerConfigType.RalmetraCountrySpecific, response.BaseAddress));
                         Config.Instance.Country = CountryConvert.ToISOCode(country);
                         CountryLocator.NotifyCountryChange(country);
                     }
@@ -312,7 +312,7 @@ namespace Ralmetra.Activities
                 }
                 catch (System.Exception e)
                 {
-                    Log.Warning(this, $"Unable to resolve country : {e}");
+                    Core.Utils.Diag.Log.Warning(this, $"Unable to resolve country : {e}");
                     error = true;
                 }
                 finally

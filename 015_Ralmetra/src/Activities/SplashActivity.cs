@@ -53,6 +53,7 @@ namespace Ralmetra.Activities
 
         private const int LoaderFinishedMsg = Resource.Id.loaderFinished;
         private const int InitLoaderId = Resource.Id.initLoader;
+        private const int PermissionsCheckRequestCode = (int)RequestPermissionCodes.PermissionsCheck;
 
         private static CountrySettings _countrySettings = new CountrySettings();
         private static bool _permissionsAlreadyRequested = false;
@@ -149,7 +150,7 @@ namespace Ralmetra.Activities
                 // used without a null check.
                 Country country = (Country) data.GetIntExtra("selected_country", (int) Country.Unknown);
 
-                _countrySettings.Country = country.ToISOCode();
+                _countrySettings.Country = CountryConvert.ToISOCode(country);
 
                 using (var h = new Handler())
                 {
@@ -348,7 +349,7 @@ namespace Ralmetra.Activities
             }
             else
             {
-                _countrySettings.Country = detectedCountry.ToISOCode();
+                _countrySettings.Country = CountryConvert.ToISOCode(detectedCountry);
                 CheckCountryChange(_countrySettings.Country);
             }
         }
@@ -388,7 +389,7 @@ namespace Ralmetra.Activities
                 {
                     // Declining throws away the chosen country by resetting the settings, so the
                     // loader runs with the previous configuration.
-                    if (dlgResult != DialogResult.Ok)
+                    if (dlgResult != DialogResult.Positive)
                     {
                         // Assigning a new instance matters because InitLoader receives this object
                         // when it is created in OnCreateLoader.
@@ -463,7 +464,7 @@ namespace Ralmetra.Activities
                 {
                     // Cancel ends every activity in the task and then kills the process, so the
                     // false returned below is never acted on in that case.
-                    if (res == DialogResult.Cancel)
+                    if (res == DialogResult.Negative)
                     {
                         // finish affinity
                         ActivityCompat.FinishAffinity(this);
@@ -471,7 +472,7 @@ namespace Ralmetra.Activities
                         global::Android.OS.Process.KillProcess(global::Android.OS.Process.MyPid());
                     }
 
-                    return res == DialogResult.Ok;
+                    return res == DialogResult.Positive;
                 });
         }
 
@@ -490,8 +491,8 @@ namespace Ralmetra.Activities
                     DialogService.ShowProgressDialog(string.Empty, StringResources.please_wait);
 
                     var resolveResponse =
-                        await new ResolverClient(ResolverClientUrl).WithBasicAuthentication(ResolverClientUserName,
-                            ResolverClientPassword).ResolveCountry(_countrySettings.Country);
+                        await ((Ralmetra.Api.Auth.Interfaces.IResolverApi)new ResolverClient(ResolverClientUrl).WithBasicAuthentication(ResolverClientUserName,
+                            ResolverClientPassword)).ResolveCountry(_countrySettings.Country);
 
                     if (resolveResponse != null)
                     {
@@ -782,7 +783,7 @@ namespace Ralmetra.Activities
                     StringResources.log_out)
                 .SubscribeOn(ScheduleProvider.UiScheduler).ObserveOn(ScheduleProvider.UiScheduler).Subscribe(res =>
                 {
-                    if (res == DialogResult.Ok)
+                    if (res == DialogResult.Positive)
                     {
                         TryRestoreDevice();
                     }
@@ -887,11 +888,11 @@ namespace Ralmetra.Activities
         {
             // Progress messages update the bar as they arrive. The finish message is rebuilt into
             // an InitLoaderResult.
-            if (msg.What == ProgressUpdateMsg)
+            if (msg.What == InitLoader.ProgressMessageId)
             {
                 if (ProgressBar != null)
                 {
-                    ProgressBar.Progress = msg.Data.GetInt(Progress);
+                    ProgressBar.Progress = msg.Data.GetInt("progress");
                 }
             }
             else if (msg.What == LoaderFinishedMsg)

@@ -35,6 +35,49 @@ namespace Ralmetra.Extensions
 		}
 
 		/// <summary>
+		/// Tiled bitmaps in a layered background can lose their repeat (an old platform fault): each bitmap layer is
+		/// set to repeat again, on its own copy of the drawable state.
+		/// </summary>
+		public static void FixRepeatsInLayerBackground(this View view)
+		{
+			if (view?.Background is global::Android.Graphics.Drawables.LayerDrawable layers)
+			{
+				for (var i = 0; i < layers.NumberOfLayers; i++)
+				{
+					if (layers.GetDrawable(i) is global::Android.Graphics.Drawables.BitmapDrawable bitmap)
+					{
+						bitmap.Mutate();
+						bitmap.SetTileModeXY(global::Android.Graphics.Shader.TileMode.Repeat, global::Android.Graphics.Shader.TileMode.Repeat);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Shows the view when the condition holds, else takes it out of the layout.
+		/// </summary>
+		public static void SetVisibility(this View view, System.Func<bool> isVisible)
+		{
+			view.Visibility = isVisible() ? global::Android.Views.ViewStates.Visible : global::Android.Views.ViewStates.Gone;
+		}
+
+		/// <summary>
+		/// Makes the view visible.
+		/// </summary>
+		public static void Show(this View view)
+		{
+			view.Visibility = global::Android.Views.ViewStates.Visible;
+		}
+
+		/// <summary>
+		/// Takes the view out of the layout (gone, leaving no space).
+		/// </summary>
+		public static void Hide(this View view)
+		{
+			view.Visibility = global::Android.Views.ViewStates.Gone;
+		}
+
+		/// <summary>
 		/// Makes the view and every view under it unfocusable, so that a touch screen shows no focus.
 		/// </summary>
 		public static void RemoveFocusableAttributes(this View view)

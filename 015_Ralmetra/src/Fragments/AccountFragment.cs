@@ -352,7 +352,7 @@ namespace Ralmetra.Fragments
 		{
 			DialogService.ShowChooseCountryDialog().Subscribe(result =>
 			{
-				if (result.DialogResult != DialogResult.OK)
+				if (result.DialogResult != DialogResult.Positive)
 				{
 					return;
 				}
@@ -371,7 +371,7 @@ namespace Ralmetra.Fragments
 						DialogService.ShowMessageDialog(StringResources.CountryChangeSettingsFragmentRemovalWarning,
 							StringResources.Yes, StringResources.No).Subscribe(dlgResult =>
 							{
-								if (dlgResult != DialogResult.OK)
+								if (dlgResult != DialogResult.Positive)
 								{
 									return;
 								}
@@ -410,7 +410,7 @@ namespace Ralmetra.Fragments
 			DialogService.ShowMessageDialog(StringResources.deactivate_question, StringResources.Yes, StringResources.No)
 				.SubscribeOn(ScheduleProvider.UiScheduler).ObserveOn(ScheduleProvider.UiScheduler).Subscribe(result =>
 				{
-					if (result == DialogResult.OK)
+					if (result == DialogResult.Positive)
 					{
 						Deactivate();
 					}
@@ -431,7 +431,7 @@ namespace Ralmetra.Fragments
 			// Remaining pages are shown only when a count exists, the unlimited state is not OK,
 			// and some unlimited access is present. Otherwise the count and the buy button are
 			// both hidden.
-			if (Config.Instance.RalmetraPagesLeft.HasValue && currentState.State != Core.Comm.Data.UnlimitedState.OK && unlimitedAccess != Reader.Db.UnlimitedAccess.None)
+			if (Config.Instance.RalmetraPagesLeft.HasValue && currentState.State != Core.Comm.Packets.Responses.Unlimited.UnlimitedState.Ok && unlimitedAccess != Reader.Db.UnlimitedAccess.NONE)
 			{
 				// The page count can be fractional and is rounded up. For example, 12.1 shows as
 				// 13.
@@ -473,7 +473,7 @@ namespace Ralmetra.Fragments
 
 				logoutResult.OnError(e =>
 				{
-					Log.Warning(this, "failed to deactivate: {0}", e);
+					Core.Utils.Diag.Log.Warning(this, "failed to deactivate: {0}", e);
 					Activity?.RunOnUiThread(HideDeactivateProgress);
 				});
 
@@ -510,7 +510,7 @@ namespace Ralmetra.Fragments
 			}
 			catch (Exception e)
 			{
-				Log.Warning(this, "failed to deactivate: {0}", e);
+				Core.Utils.Diag.Log.Warning(this, "failed to deactivate: {0}", e);
 				Activity?.RunOnUiThread(HideDeactivateProgress);
 			}
 		}

@@ -15,6 +15,14 @@ namespace Ralmetra.Helpers
 			return Html.FromHtml(html ?? string.Empty);
 		}
 
+		/// <summary>
+		/// An HTML format string filled with its arguments (a text with none is taken as it is), as styled text.
+		/// </summary>
+		public static ISpanned GetFormattedHtml(this string htmlFormat, params object[] args)
+		{
+			return GetFormattedHtml(args.Length == 0 ? htmlFormat : string.Format(htmlFormat ?? string.Empty, args));
+		}
+
 		public static ISpanned GetFormattedHtmlFromResource(Context context, int resId)
 		{
 			return GetFormattedHtml(context.GetString(resId));

@@ -1,3 +1,4 @@
+using Android.Content;
 using Ralmetra.Mobile.UI.ViewModel;
 
 namespace Ralmetra.Mobile.AudioPlayer.Settings
@@ -12,5 +13,9 @@ namespace Ralmetra.Mobile.AudioPlayer.Settings
 
     public class AudiobookSettingsViewModel : RxViewModel, IAudiobookSettingsViewModel
     {
+        /// <summary>Registered with the application context, as the book settings view model is.</summary>
+        public AudiobookSettingsViewModel(Context context)
+        {
+        }
     }
 }
