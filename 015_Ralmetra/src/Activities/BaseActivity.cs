@@ -47,6 +47,8 @@ using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {
+    using Log = Ralmetra.Core.Utils.Diag.Log;
+
     public abstract class BaseActivity : AppCompatActivity, ISettingsProvider, Handler.ICallback, IRalmetraActivity,
         IBaseActivity, IUIMessageBox
     {
@@ -308,7 +310,7 @@ namespace Ralmetra.Activities
 
             _signInResultSubscription = ActivationService.ObserveSignInResult().Subscribe(result => 
             {
-                OnLoginFinished(this, new LoginFinishedEventArgs(result.Success, result.ErrorMessage));
+                OnLoginFinished(this, new LoginFinishedEventArgs(result.Success, result.Message));
             });
 
             if(!ActivationService.IsSigningIn)
@@ -477,12 +479,12 @@ namespace Ralmetra.Activities
             DialogService.ShowPlusAcceptTermsDialog().Subscribe(dialogResult =>
             {
                 RalmetraApplication.TryAutoLoginWithBralelor = false;
-                if (dialogResult.DialogResult == DialogResult.Ok && dialogResult.TermsAccepted)
+                if (dialogResult.DialogResult == DialogResult.Positive && dialogResult.TermsAccepted)
                 {
                     DialogService.ShowPlusLoginDialog(dialogResult.PhoneNumber)
                         .Subscribe(loginDialogResult =>
                         {
-                            if (loginDialogResult == DialogResult.Ok)
+                            if (loginDialogResult == DialogResult.Positive)
                             {
                                 if (!Config.Instance.IsLoggedInRalmetra)
                                 {
@@ -763,9 +765,9 @@ namespace Ralmetra.Activities
                 {
                     try
                     {
-                        var response = await new ResolverClient(ResolverClientUrl)
-                            .WithBasicAuthentication(ResolverClientUserName, ResolverClientPassword)
-                            .ResolveUser(userName, password);
+                        var response = await ((Api.Auth.Interfaces.IResolverApi)new ResolverClient(ResolverClientUrl)
+                            .WithBasicAuthentication(ResolverClientUserName, ResolverClientPassword))
+                            .ResolveUser(userName, password, Api.Auth.Model.Enums.MobileOperatingSystem.Android);
 
                         if(response != null)
                         {
@@ -775,7 +777,7 @@ namespace Ralmetra.Activities
                                 {
                                     DialogService.ShowMessageDialog(StringResources.CountryChangeLoginFragmentRemovalWarning, StringResources.Yes, StringResources.No).Subscribe(dlgResult =>
                                     {
-                                        if (dlgResult != DialogResult.Ok)
+                                        if (dlgResult != DialogResult.Positive)
                                         {
                                             HideLoginProgress();
                                             return;
@@ -835,7 +837,7 @@ namespace Ralmetra.Activities
 
         private void ChangeCountry(Api.Auth.Model.Models.ResolverResponse response)
         {
-            Configurator.SetServerConfig(new ServerSettings(ServerConfigType.ESDK, response.BaseAddress));
+            Configurator.SetServerConfig(new ServerSettings(ServerConfigType.RalmetraCountrySpecific, response.BaseAddress));
             Config.Instance.Country = response.CountryIsoCode;
 
             Country newCountry = CountryConvert.FromISOCode(response.CountryIsoCode);
@@ -857,7 +859,7 @@ namespace Ralmetra.Activities
             HideLoginProgress();
             if (!e.Succeeded)
             {
-                if (e.Error.StartsWith(ProtocolException.getMessageFromErrorCode(ProtocolErrorCode.VaultClientVer)))
+                if (e.Error.StartsWith(ProtocolException.GetMessageFromErrorCode((int)Core.Comm.Enums.Errors.ERR_CORE_TOO_OLD)))
                 {
                     ActivityHelper.ShowAppUpdateRequiredDialog(this);
                 }
@@ -880,7 +882,7 @@ namespace Ralmetra.Activities
         {
             DialogService.ShowMessageDialog(e.Error, StringResources.Retry, StringResources.Cancel).Subscribe((DialogResult result) =>
             {
-                if (result == DialogResult.Ok)
+                if (result == DialogResult.Positive)
                 {
                     LoginAsync(RalmetraApplication.Settings.LastLoginUserName, RalmetraApplication.Settings.LastLoginPassword);
                 }
@@ -918,7 +920,7 @@ namespace Ralmetra.Activities
                     IoCContainer.Instance.Resolve<ILocalize>().GetInfectionText("unl_recycle_", unlimState.RecyclesLeft));
             DialogService.ShowMessageDialog(questionText, StringResources.Ok, StringResources.Cancel).Subscribe((DialogResult result) =>
             {
-                if (result == DialogResult.Ok)
+                if (result == DialogResult.Positive)
                 {
                     DialogService.ShowProgressDialog(null, StringResources.DeviceChangeInProgress);
 
