@@ -67,6 +67,18 @@ namespace Ralmetra.Activities
 			}
 		}
 
+		/// <summary>
+		/// Runs the action with the application context that OnActivityCreated keeps, while it is
+		/// still there and is a TContext.
+		/// </summary>
+		protected void UseApplicationContext<TContext>(Action<TContext> action) where TContext : Context
+		{
+			if (_appContext != null && _appContext.TryGetTarget(out var context) && context is TContext applicationContext)
+			{
+				action(applicationContext);
+			}
+		}
+
 		protected void ExecuteIfViewExists<T>(T view, Action<T> action) where T : View
 		{
 			if (view != null)
