@@ -36,30 +36,30 @@ namespace Ralmetra
 
 		public override global::Android.Views.View GetView (int position, global::Android.Views.View convertView, global::Android.Views.ViewGroup parent)
 		{
-			Android.Views.View row = convertView;
+			global::Android.Views.View row = convertView;
 			ViewHolder holder = null;
 			
 			if (row ==null)
 			{
 				// Assumes the context passed in is an Activity; any other context makes this null.
-				Android.Views.LayoutInflater inflater =  (_context as Android.App.Activity).LayoutInflater;
+				global::Android.Views.LayoutInflater inflater =  (_context as global::Android.App.Activity).LayoutInflater;
 				row = inflater.Inflate (_layoutResourceId, parent, false);
 				holder = new ViewHolder ();
-				holder.Name = row.FindViewById<TextView> (Android.Resource.Id.Text1);
+				holder.Name = row.FindViewById<TextView> (global::Android.Resource.Id.Text1);
 				
 				// Sets the text colour only when a row is first inflated; recycled rows keep the
 				// colour they already have.
 				if (Ralmetra.Reader.Native.Platforms.Monodroid.DeviceHardwareUtils.IsOnyx
 					&& Ralmetra.Reader.Native.Platforms.Monodroid.DeviceHardwareUtils.HasModel)
 				{
-					string model = Android.OS.Build.Model.ToUpper ();
+					string model = global::Android.OS.Build.Model.ToUpper ();
 					if (model.Contains ("ARTATECH_C67ML"))	
 					{
-						holder.Name.SetTextColor (_context.Resources.GetColor(Resource.Color.onyx_text_color));
+						holder.Name.SetTextColor (new global::Android.Graphics.Color(_context.Resources.GetColor(Resource.Color.onyx_text_color)));
 					}
 					else if (model.Contains ("T68LYNX"))
 					{
-						holder.Name.SetTextColor (_context.Resources.GetColor(Resource.Color.onyx_text_color_2));
+						holder.Name.SetTextColor (new global::Android.Graphics.Color(_context.Resources.GetColor(Resource.Color.onyx_text_color_2)));
 					}
 				}
 

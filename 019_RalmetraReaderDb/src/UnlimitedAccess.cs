@@ -10,6 +10,14 @@ namespace Ralmetra.Reader.Db
         NEEDS_RESTART,
         READ_ONLY,
         DOWNLOAD_ONLY,
-        FULL
+        FULL,
+        // Spellings the older app's screens (015) use, and two states they check that
+        // GetUnlimitedAccess gives none of.
+        None = NONE,
+        NoData = NONE,
+        SyncRequired = NEED_SYNC,
+        MaybeInvalid = READ_ONLY,
+        WordLimitExceed,
+        AccountDataIncorrect
     }
 }

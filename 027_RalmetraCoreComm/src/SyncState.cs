@@ -82,6 +82,13 @@ namespace Ralmetra.Core.Comm
         DocumentDownloadError = ItemDownloadFailed,
         SingleDocDownloadFinished = DoneloadItem,
         LOGIN_ERROR = Failed,
-        LOGGED_OUT = Finally
+        LOGGED_OUT = Finally,
+        // The older app's screens' (015) names for the same states, and the two full-download
+        // states they follow, which no sync raises now.
+        Completed = Finished,
+        sync_end = Finished,
+        EndCorrupted = ENDED_WITH_ERRORS,
+        ToDownloadAllContent,
+        DownloadAllContent
     }
 }

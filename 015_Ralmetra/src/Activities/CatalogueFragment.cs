@@ -32,6 +32,7 @@ using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {
+	using Log = Ralmetra.Core.Utils.Diag.Log;
 	public class CatalogueFragment : BaseFragment, CatalogueGridFragment.ICatalogueGridAttachDeattachHandler,
 		CatalogueTopBar.ICatalogueTopBarHandler, IScrollableFragment
 	{
@@ -346,7 +347,7 @@ namespace Ralmetra.Activities
 		{
 			Log.Verbose(this, $"OnCatalogueFiltersChanged dialog result{result.DialogResult}");
 			ViewModel.FormatSelectionInProgress = false;
-			if (result.DialogResult != DialogResult.OK)
+			if (result.DialogResult != DialogResult.Positive)
 			{
 				UpdateFormatFilterIcon(ViewModel.FormatFilter, false);
 				if (!result.UnlimitedOnlyChanged)
@@ -600,30 +601,30 @@ namespace Ralmetra.Activities
 			{
 				case BooksType.Bestsellers:
 					if (model != null)
-						return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.Any);
+						return grid.BindData(SortType.Popularity, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.Any);
 
 					if (!string.IsNullOrEmpty(ViewModel.SearchText))
-						return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly,
+						return grid.BindData(SortType.Popularity, ViewModel.FormatFilter, ViewModel.UnlimitedOnly,
 							ViewModel.SearchText, null, force, AudioContentFilter.Any);
-					return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.Any);
+					return grid.BindData(SortType.Popularity, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.Any);
 				case BooksType.News:
 					if (model != null)
-						return grid.BindData(SortType.HitList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.Any);
+						return grid.BindData(SortType.Date, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.Any);
 
 					if (!string.IsNullOrEmpty(ViewModel.SearchText))
-						return grid.BindData(SortType.HitList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly,
+						return grid.BindData(SortType.Date, ViewModel.FormatFilter, ViewModel.UnlimitedOnly,
 							ViewModel.SearchText, null, force, AudioContentFilter.Any);
-					return grid.BindData(SortType.HitList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.Any);
+					return grid.BindData(SortType.Date, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.Any);
 				// Audiobooks use the bestseller sort with an audio content filter; News uses the
 				// hit list and Bestsellers the bestseller list, both with texts and audios.
 				case BooksType.Audiobooks:
 					if (model != null)
-						return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.TtsOrLector);
+						return grid.BindData(SortType.Popularity, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, model.Id, force, AudioContentFilter.TtsOrLector);
 
 					if (!string.IsNullOrEmpty(ViewModel.SearchText))
-						return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly,
+						return grid.BindData(SortType.Popularity, ViewModel.FormatFilter, ViewModel.UnlimitedOnly,
 							ViewModel.SearchText, null, force, AudioContentFilter.TtsOrLector);
-					return grid.BindData(SortType.BestsellersList, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.TtsOrLector);
+					return grid.BindData(SortType.Popularity, ViewModel.FormatFilter, ViewModel.UnlimitedOnly, null, null, force, AudioContentFilter.TtsOrLector);
 				// Any other books type binds nothing and reports false.
 				default:
 					return false;

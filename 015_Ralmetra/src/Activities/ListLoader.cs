@@ -40,10 +40,10 @@ namespace Ralmetra.Activities
             _shelf = shelf;
             // Both catalogue requests share the same count and icon size. Larger icons are
             // requested when the device needs the biggest image.
-            _newSearchRequest = context.Create(SortType.New, count: BooksOnShelf);
+            _newSearchRequest = context.Create(SortType.Date, count: BooksOnShelf);
             _newSearchRequest.IconSize = context.NeedsBiggestImage() ? IconSize.XXLarge : IconSize.Large;
 
-		    _bestsellersSearchRequest = context.Create(SortType.Bestseller, count: BooksOnShelf);
+		    _bestsellersSearchRequest = context.Create(SortType.Popularity, count: BooksOnShelf);
             _bestsellersSearchRequest.IconSize = context.NeedsBiggestImage() ? IconSize.XXLarge : IconSize.Large;
 
             if (RalmetraApplication.ShowOnlyFreeBooks)
@@ -132,7 +132,7 @@ namespace Ralmetra.Activities
 			SearchArgument currentlyReadSearchArgument = new SearchArgument
 			{
                 Limit = BooksOnShelf,
-				Order = ItemSortOrder.LastAccessedFirst,
+				Order = ItemSortOrder.DATE_READ_DESC,
 				AllowEbooks = true,
 				AllowPapers = false,
 				OnlyDownloaded = true,
@@ -152,7 +152,7 @@ namespace Ralmetra.Activities
                 // filtered out. For example, with 1 read book, up to 8 are fetched and the first 3
                 // not already shown are added.
                 currentlyReadSearchArgument.Limit = 2 * BooksOnShelf;
-                currentlyReadSearchArgument.Order = ItemSortOrder.DownloadedFirst;
+                currentlyReadSearchArgument.Order = ItemSortOrder.DATE_DOWNLOAD_DESC;
                 currentlyReadSearchArgument.OnlyNeverAccessed = true;
 				
                 var notRead = from book in ItemSearch.FindBooks(currentlyReadSearchArgument) where !readIndices.Contains(book.Id) select book;

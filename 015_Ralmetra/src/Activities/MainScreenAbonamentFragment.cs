@@ -708,7 +708,7 @@ namespace Ralmetra.Activities
 		private void DisableDeviceButton_Click(object sender, EventArgs e)
 		{
 			var baseActivity = (Activity as BaseActivity);
-			baseActivity.RecycleDevice();
+			baseActivity.RecycleDevice(null);
 		}
 
 		private void BuyPagesButton_Click(object sender, EventArgs e)
@@ -727,7 +727,7 @@ namespace Ralmetra.Activities
 			// Request code 3 is the login started by StartLoginActivityForResult. After a
 			// successful result the purchase flow continues, but only once the device is
 			// activated, no sync is running and the stored state has no error.
-			if((requestCode == 2 || requestCode == 3) && (resultCode == (int)Result.Ok))
+			if((requestCode == 2 || requestCode == 3) && (resultCode == (int)global::Android.App.Result.Ok))
 			{
 				var currentState = Config.Instance.GetCurrentUnlimitedState();
 				if(Config.Instance.IsActivated && !SyncManager.Instance.IsInProgress && currentState.ErrorCode == UnlimitedError.NoError)

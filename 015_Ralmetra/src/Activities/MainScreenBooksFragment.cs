@@ -162,9 +162,9 @@ namespace Ralmetra.Activities
                 minCoverWidth = Math.Min(500, Math.Min(metrics.WidthPixels, metrics.HeightPixels) / 2);
             }
 
-            _newSearchRequest = Context.Create(SortType.New, null, null, BooksOnShelf);
+            _newSearchRequest = Context.Create(SortType.Date, null, null, BooksOnShelf);
             _newSearchRequest.MinCoverWidth = minCoverWidth;
-            _bestsellersSearchRequest = Context.Create(SortType.Bestseller, null, null, BooksOnShelf);
+            _bestsellersSearchRequest = Context.Create(SortType.Popularity, null, null, BooksOnShelf);
             _bestsellersSearchRequest.MinCoverWidth = minCoverWidth;
 
             if (RalmetraApplication.ShowOnlyFreeBooks)
@@ -277,7 +277,7 @@ namespace Ralmetra.Activities
                     {
                         // "Do not ask again" clears the prompt even when the dialog is cancelled.
                         app.ConfirmAdultContent = !dialogResult.DoNotAskAgain;
-                        if (dialogResult.DialogResult == Mobile.Dialogs.DialogResult.Ok)
+                        if (dialogResult.DialogResult == Mobile.Dialogs.DialogResult.Positive)
                         {
                             baseActivity.OpenProductPage(item.DocId, CatalogueFormatFilter.All);
                         }
@@ -556,7 +556,7 @@ namespace Ralmetra.Activities
 
                     // The update prompt appears only for loads the user started, such as a tab tap
                     // or a retry. Background reloads fail without a dialog.
-                    if (protocolException != null && protocolException.Error == ErrorCode.TooOldApplication && requestedByUser)
+                    if (protocolException != null && protocolException.Error == Core.Comm.Enums.Errors.ERR_CORE_TOO_OLD && requestedByUser)
                     {
                         ActivityHelper.ShowAppUpdateRequiredDialog(this.Activity);
                     }
@@ -574,12 +574,12 @@ namespace Ralmetra.Activities
         {
             var searchArgument = new SearchArgument
             {
-                Order = ItemSortOrder.ByLastAccessDesc,
+                Order = ItemSortOrder.DATE_READ_DESC,
                 AllowEbooks = true,
                 AllowPapers = false,
                 OmitManuals = true,
                 OmitPlatformExtension = true,
-                AllowedContent = ContentType.Br
+                AllowedContent = ContentType.EPUB | ContentType.PDF
             };
 
             var getAll = ItemSearch.FindAll(searchArgument);

@@ -372,9 +372,9 @@ namespace Ralmetra.Activities
                         }
                         else
                         {
-                            if (item.PresentationMode != PresentationMode.Epub)
+                            if (item.PresentationMode != PresentationMode.Ebook)
                             {
-                                item.PresentationMode = PresentationMode.Epub;
+                                item.PresentationMode = PresentationMode.Ebook;
                                 item.save();
                             }
 
@@ -425,7 +425,7 @@ namespace Ralmetra.Activities
                 // Retail access follows the switch: the retail ebook always opens as text.
                 if (SwitchRetailEbookButton.Selected)
                 {
-                    item.PresentationMode = PresentationMode.Epub;
+                    item.PresentationMode = PresentationMode.Ebook;
                     item.save();
                     OpenContent(item);
                 }
@@ -542,7 +542,7 @@ namespace Ralmetra.Activities
                                 DocumentId = documentId,
                                 Title = detailedItem.Title,
                                 Version = version
-                            }, result.Points ?? 0, result.ChargeFromUnlimitedPaymentMethod);
+                            }, result.Points ?? 0, result.ChargeFromUnlimitedPaymentMethod, false);
                             ShowTransactionProgressDialog();
                         }
                         else
@@ -917,7 +917,7 @@ namespace Ralmetra.Activities
             {
                 switch (_defaultCatalogueFilter ?? CatalogueFormatFilter.All)
                 {
-                    case CatalogueFormatFilter.Ebook:
+                    case CatalogueFormatFilter.Ebooks:
                         if (isAudiobookSaleSaleAvailable)
                         {
                             selectedBuyOption = BuyOptions.Subscription;
@@ -928,7 +928,7 @@ namespace Ralmetra.Activities
                         }
 
                         break;
-                    case CatalogueFormatFilter.Audiobook:
+                    case CatalogueFormatFilter.Audiobooks:
                         if (isLibrarySaleAvailable)
                         {
                             selectedBuyOption = BuyOptions.Subscription;
@@ -1029,7 +1029,7 @@ namespace Ralmetra.Activities
         {
             base.OnResume();
             UpdateUnavailableInSubscriptionText();
-            if (Config.Instance.GetCurrentUnlimitedState().State == UnlimitedState.ProbablyNotActive)
+            if (Config.Instance.GetCurrentUnlimitedState().State == Core.Comm.Packets.Responses.Unlimited.UnlimitedState.ProbablyNotActive)
             {
                 TryForFree.Text = StringResources.ActivateAccess;
                 SwitchAbonamentButton.TextFormatted = StringResources.AvailableInSubscription.GetFormattedHtml();
@@ -1683,7 +1683,7 @@ namespace Ralmetra.Activities
 
             // Only a local record with full audio content counts. Sample-only audio gives null.
             var audioItem = VersionInfo.getLatestVersion(_detailedItem.GetAudioDocumentId());
-            if (audioItem == null || !audioItem.ContentType.HasFlag(ContentType.FullAudio))
+            if (audioItem == null || !audioItem.ContentType.HasFlag(ContentType.Audio))
             {
                 return null;
             }
@@ -1757,7 +1757,7 @@ namespace Ralmetra.Activities
             // selected.
             var forFree = _detailedItem.IsUnlimitedSaleAvailable()
                           && !Config.Instance.CanPurchaseUnlimited
-                          && unlimitedState != UnlimitedState.NotPurchased
+                          && unlimitedState != Core.Comm.Packets.Responses.Unlimited.UnlimitedState.NotPurchased
                           && SwitchAbonamentButton.Selected;
             var isLoggedInRalmetraButNotPlay = Config.Instance.IsLoggedInRalmetra && !Config.Instance.IsLoggedInPlay;
             // The plain and the 30-day trial buttons exclude each other. The 30-day one needs the

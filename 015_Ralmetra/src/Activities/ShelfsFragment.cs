@@ -14,6 +14,7 @@ using Ralmetra.Android.Eink.Screens.Dialogs;
 using Ralmetra.Api;
 using Ralmetra.Controls;
 using Ralmetra.Dialogs;
+using Ralmetra.Extensions;
 using Ralmetra.Fragments;
 using Ralmetra.Helpers.Adapters;
 using Ralmetra.Model.Shelf;
@@ -65,9 +66,9 @@ namespace Ralmetra.Activities
         private int lastSelectedItem = -1;
 
 
-        protected ShelfView ShelfView { get { return GetView (Resource.Id.shelfViewShelfs, ref _shelfView); } }
-        protected ShelfListView ShelfListView { get { return GetView (Resource.Id.shelfListView, ref _shelfListView); } }
-        protected RelativeLayout ProgressLayout { get { return GetView (Resource.Id.layoutLoading, ref _progressLayout); } }
+        protected ShelfView ShelfView { get { return this.FindViewById (Resource.Id.shelfViewShelfs, ref _shelfView); } }
+        protected ShelfListView ShelfListView { get { return this.FindViewById (Resource.Id.shelfListView, ref _shelfListView); } }
+        protected RelativeLayout ProgressLayout { get { return this.FindViewById (Resource.Id.layoutLoading, ref _progressLayout); } }
         protected ShelfsTopBar TopBar { get { return ChildFragmentManager.FindFragmentByTag ("ShelfsTopBarFragment") as ShelfsTopBar; } }
         TabsFragmentActivity Activity { get { return base.Activity as TabsFragmentActivity; } }
 
@@ -316,7 +317,7 @@ namespace Ralmetra.Activities
         {
             var args = new SearchArgument {
                     Limit = -1,
-                    Order = ItemSortOrder.CreationDateNewestFirst,
+                    Order = ItemSortOrder.DATE_DOWNLOAD_DESC,
                     AllowEbooks = true,
                     AllowPapers = false,
                     IncludeSamples = true,

@@ -41,6 +41,7 @@ using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {
+    using Log = Ralmetra.Core.Utils.Diag.Log;
     public class ShelvesFragment : BaseFragment, IScrollableFragment
     {
         public const string Tag = "ShelvesFragment";
@@ -146,7 +147,7 @@ namespace Ralmetra.Activities
         {
             DialogService.ShowTutorialDialog().Subscribe(result =>
             {
-                if (result == TutorialDialogResult.DontShowAgain)
+                if (result == TutorialDialogResult.Close)
                 {
                     Config.Instance.WasBookshelvesTutorialDialogShown = true;
                 }
@@ -166,7 +167,7 @@ namespace Ralmetra.Activities
             DialogService.ShowUserRatingTutorialDialog()
                 .Subscribe(result =>
                 {
-                    if (result == TutorialDialogResult.DontShowAgain)
+                    if (result == TutorialDialogResult.Close)
                     {
                         Config.Instance.WasUserRatingTutorialDialogShown = true;
                     }
@@ -190,7 +191,7 @@ namespace Ralmetra.Activities
             if (!isTablet)
             {
                 var display = Activity.GetSystemService(Context.WindowService).JavaCast<IWindowManager>().DefaultDisplay;
-                var point = new Point();
+                var point = new global::Android.Graphics.Point();
                 display.GetSize(point);
                 var deviceWidth = point.X;
 
@@ -226,7 +227,7 @@ namespace Ralmetra.Activities
 
             var shelfListView = view.FindViewById<ShelfListView>(Resource.Id.shelfs_list_view);
 
-            _adapter = new ShelvesAdapter(Activity, rowHeight, columnWidth);
+            _adapter = new ShelvesAdapter(Activity, rowHeight ?? 0, columnWidth ?? 0);
             _adapter.AfterNotifyDataSetChanged += AdapterAfterNotifyDataSetChanged;
             shelfView.Adapter = _adapter;
 

@@ -752,24 +752,25 @@ namespace Ralmetra.Activities
             LogService.Debug(Tag, string.Format("OnRestoreDeviceResult res:{0}", res));
             switch (res)
             {
-                case RestoreDeviceResult.Success:
+                case RestoreDeviceResult.RestoreSuccess:
+                case RestoreDeviceResult.NoNeedToReEncrypt:
                     NavigateToMainScreen();
                     break;
-                case RestoreDeviceResult.WaitForPlayServices:
+                case RestoreDeviceResult.RequireReEncryption:
+                case RestoreDeviceResult.ReEncryptionInProgress:
                     // This result keeps the dialog visible and does not navigate. A later result
                     // from the same stream is expected to move on.
                     DialogService.ShowProgressDialog(null, StringResources.please_wait);
                     break;
-                case RestoreDeviceResult.UnknownError:
+                case RestoreDeviceResult.EncryptionError:
                     DialogService.HideProgressDialog();
                     NavigateToMainScreen();
                     break;
-                case RestoreDeviceResult.NotLoggedIn:
-                case RestoreDeviceResult.NotLoggedInOffline:
+                case RestoreDeviceResult.NoValidCodeError:
                     DialogService.HideProgressDialog();
                     UserMustBeLoggedOut();
                     break;
-                case RestoreDeviceResult.ServerException:
+                case RestoreDeviceResult.NetworkError:
                     DialogService.HideProgressDialog();
                     AskIfUserWantsToRetry();
                     break;

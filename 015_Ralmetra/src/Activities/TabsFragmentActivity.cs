@@ -42,6 +42,7 @@ using View = global::Android.Views.View;
 
 namespace Ralmetra.Activities
 {
+    using Log = Ralmetra.Core.Utils.Diag.Log;
     [Activity(Name = "ralmetra.activities.TabsFragmentActivity", Exported = true, WindowSoftInputMode = SoftInput.AdjustPan)]
     public class TabsFragmentActivity : BaseActivity,
         IShelfCommandHandler, ICategoryListCommandHandler,
@@ -123,6 +124,11 @@ namespace Ralmetra.Activities
         private CategoryListFragment CategoryListFragment => SupportFragmentManager.FindFragmentByTag("CategoryListFragment") as CategoryListFragment;
 
         internal bool StartUnlimitedPurchaseActivityAfterPlusLogin { get; set; }
+
+        // The shelf tab's list and view type, which ShelfsFragment keeps here across its views.
+        internal ShelfViewModel ShelfViewModel { get; } = new ShelfViewModel();
+
+        internal Handler Handler { get; } = new Handler();
 
         internal CatalogueViewModel CatalogueViewModel { get; set; }
 
@@ -273,7 +279,7 @@ namespace Ralmetra.Activities
                     if (intent.Component == null || intent.Component.PackageName != PackageName)
                         global::Android.Util.Log.Warn(Tag, "OnCreate: ignoring after-init intent outside of application package");
                     else if (intent.Component.ClassName.EndsWith("UnlimitedPurchaseActivity"))
-                        StartActivityForResult(intent, RequestCodes.BuyTab);
+                        StartActivityForResult(intent, (int)RequestCodes.BuyTab);
                     else
                         StartActivity(intent);
                 }
@@ -288,7 +294,7 @@ namespace Ralmetra.Activities
             var subRequest = requestCode & 0xffff;
             switch (subRequest)
             {
-                case RequestCodes.UnlimitedPurchase:
+                case (int)RequestCodes.UnlimitedPurchase:
                     {
                         if (_startUnlimitedPurchaseActivityAfterAccountMerge)
                         {
@@ -300,7 +306,7 @@ namespace Ralmetra.Activities
                         base.OnActivityResult(requestCode, resultCode, data);
                         break;
                     }
-                case RequestCodes.BuyTab:
+                case (int)RequestCodes.BuyTab:
                     if (resultCode == Result.Ok)
                     {
                         using var handler = new Handler();
@@ -508,7 +514,7 @@ namespace Ralmetra.Activities
 
             TextView textView = view.FindViewById<TextView>(Resource.Id.tabText);
             textView.Text = label;
-            textView.SetTextColor(Color.Black);
+            textView.SetTextColor(global::Android.Graphics.Color.Black);
             if (Reader.Native.Platforms.Monodroid.DeviceHardwareUtils.IsInkBook)
             {
                 textView.SetTextSize(global::Android.Util.ComplexUnitType.Sp, 11);
@@ -871,7 +877,7 @@ namespace Ralmetra.Activities
                 {
                     if (result == DialogResult.Positive)
                     {
-                        UserItem.remove(NotesTab.Bookmarks, bookmark);
+                        UserItem.remove(NotesTab.BOOKMARKS, bookmark);
                         NotepadFragment?.UpdateBookmarks();
                     }
                 });
@@ -893,7 +899,7 @@ namespace Ralmetra.Activities
                 {
                     if (result == DialogResult.Positive)
                     {
-                        UserItem.remove(NotesTab.Quotes, quote);
+                        UserItem.remove(NotesTab.QUOTES, quote);
                         NotepadFragment?.UpdateQuotes();
                     }
                 });

@@ -146,7 +146,7 @@ namespace Ralmetra.AudioServices
             var context = BaseActivity.CurrentActivity.Context;
             if (context == null) return false;
 
-            return new AndroidContentOpenWF(context as Activity, new ViewerTypeProvider(), new CommonUIMessageBox()).Open(version.Id);
+            return new AndroidContentOpenWF(context as Activity, new ViewerTypeProvider(), new CommonUIMessageBox()).Open(version.Id, AndroidContentOpenWF.DEFAULT_POSITION);
         }
 
         /// <summary>

@@ -70,6 +70,19 @@ namespace Ralmetra.Extensions
 		}
 
 		/// <summary>
+		/// Lets what lies under the web view show through its page (the product page's description).
+		/// </summary>
+		public static void FixTransparency(this global::Android.Webkit.WebView webView)
+		{
+			webView.SetBackgroundColor(global::Android.Graphics.Color.Transparent);
+		}
+
+		public static bool IsVisible(this View view)
+		{
+			return view.Visibility == global::Android.Views.ViewStates.Visible;
+		}
+
+		/// <summary>
 		/// Takes the view out of the layout (gone, leaving no space).
 		/// </summary>
 		public static void Hide(this View view)

@@ -41,6 +41,7 @@ using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {
+    using Log = Ralmetra.Core.Utils.Diag.Log;
     public class CatalogueGridFragment : BaseFragment
     {
         public interface ICatalogueGridAttachDeattachHandler
@@ -301,7 +302,7 @@ namespace Ralmetra.Fragments
                             // Unticking "do not ask again" is what keeps the confirmation for
                             // later adult titles.
                             app.ConfirmAdultContent = !dialogResult.DoNotAskAgain;
-                            if (dialogResult.DialogResult == Mobile.Dialogs.DialogResult.Ok)
+                            if (dialogResult.DialogResult == Mobile.Dialogs.DialogResult.Positive)
                             {
                                 activity?.OpenProductPage(e.ItemId);
                             }
@@ -515,7 +516,7 @@ namespace Ralmetra.Fragments
             {
                 freeOnly = true;
             }
-            else if (!bindParams.GenreId.HasValue && bindParams.SortType == SortType.New && string.IsNullOrWhiteSpace(bindParams.SearchText))
+            else if (!bindParams.GenreId.HasValue && bindParams.SortType == SortType.Date && string.IsNullOrWhiteSpace(bindParams.SearchText))
             {
                 freeOnly = false;
             }
@@ -524,7 +525,7 @@ namespace Ralmetra.Fragments
             this.UseApplicationContext<RalmetraApplication>(app => {
                 request = new SearchRequest(CatalogueConsts.CatalogueHost)
                 {
-                    Category = CategoryFilter.Store,
+                    Category = CategoryFilter.Both,
                     IsColor = true,
                     LanFilter = Config.Instance.Country,
                     LanLocale = Config.Instance.LanLocale,
@@ -532,8 +533,8 @@ namespace Ralmetra.Fragments
                     Sort = bindParams.SortType,
                     Pattern = bindParams.SearchText,
                     GenreId = isFreeCategory ? null : bindParams.GenreId,
-                    AcceptedFormats = Platform.Instance.NativeLib.SupportedFormats,
-                    AcceptsHybrid = Platform.Instance.NativeLib.SupportsHybridIssues,
+                    AcceptedFormats = Reader.Native.Platform.Instance.NativeLib.SupportedFormats,
+                    AcceptsHybrid = Reader.Native.Platform.Instance.NativeLib.SupportsHybridIssues,
                     Limit = 18,
                     Offset = 0,
                     FreeOnly = freeOnly,
@@ -549,17 +550,17 @@ namespace Ralmetra.Fragments
 
                     case CatalogueFormatFilter.All:
                     case CatalogueFormatFilter.Ebooks:
-                        request.Formats = Core.Comm.Enums.FileFormat.Epub;
+                        request.AcceptedFormats = Core.Comm.Enums.FileFormat.EPUB;
                         request.AudioFilter = AudioContentFilter.Any;
                         break;
 
                     case CatalogueFormatFilter.Audiobooks:
-                        request.AcceptedFormats = Core.Comm.Enums.FileFormat.M4a;
+                        request.AcceptedFormats = Core.Comm.Enums.FileFormat.AUDIO;
                         request.AudioFilter = AudioContentFilter.Any;
                         break;
 
                     case CatalogueFormatFilter.Synchrobooks:
-                        request.AcceptedFormats = Core.Comm.Enums.FileFormat.Epub;
+                        request.AcceptedFormats = Core.Comm.Enums.FileFormat.EPUB;
                         request.AudioFilter = AudioContentFilter.TtsOnly;
                         break;
                 }

@@ -31,6 +31,7 @@ using View = global::Android.Views.View;
 
 namespace Ralmetra.Fragments
 {
+    using Log = Ralmetra.Core.Utils.Diag.Log;
     /// <summary>
     /// Category list screen for the catalogue. Shows the last downloaded genres at once, then
     /// refreshes them from the service on resume, on retry and on every unlimited-access change.
@@ -302,7 +303,7 @@ namespace Ralmetra.Fragments
                     });
 
                     GenreInfoPrefetcher prefetcher = new GenreInfoPrefetcher(CatalogueConsts.CatalogueHost);
-                    prefetcher.StartFetchingData(categoryFilter: CategoryFilter.CategoryWithNew);
+                    prefetcher.StartFetchingData(null, null, CategoryFilter.Both);
                     // Blocks this worker thread until the response arrives or the fetch throws.
                     GenreCountResponse genreResponse = prefetcher.get();
 
@@ -332,7 +333,7 @@ namespace Ralmetra.Fragments
                     var pe = e as ProtocolException;
                     // The update dialog appears only when the user pressed Retry. Automatic
                     // reloads just log the error.
-                    if (pe?.Error == ProtocolException.ErrorCode.AppVersionOutdated && requestedByUser)
+                    if (pe?.Error == Core.Comm.Enums.Errors.ERR_CORE_TOO_OLD && requestedByUser)
                     {
                         ActivityHelper.ShowAppUpdateRequiredDialog(Activity);
                     }

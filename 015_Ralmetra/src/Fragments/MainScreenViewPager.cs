@@ -17,6 +17,7 @@ using FragmentManager = AndroidX.Fragment.App.FragmentManager;
 
 namespace Ralmetra.Fragments
 {
+    using Log = Ralmetra.Core.Utils.Diag.Log;
     /// <summary>
     /// Swipeable main screen with four pages. The page order depends on unlimited access: the
     /// subscription page (creator 0) comes first in the regular order and last otherwise.

@@ -12,6 +12,8 @@ namespace Ralmetra.Core.Comm.Enums
         EPUB = 0x01,
         PDF = 0x02,
         AUDIO = 0x04,
-        MOBI = 0x08
+        MOBI = 0x08,
+        // The older app's screens' (015) name for an e-book in either format.
+        PdfEpub = EPUB | PDF
     }
 }

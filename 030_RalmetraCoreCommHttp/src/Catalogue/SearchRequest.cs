@@ -88,5 +88,64 @@ namespace Ralmetra.Core.Comm.Http.Catalogue
             set { SetQueryArg(CATALOGUE_ARG_HYBRID, value); }
         }
 
+        // The older app's catalogue screens (015) also narrow the search by these.
+        public const string CATALOGUE_ARG_FREE = "free";
+        public const string CATALOGUE_ARG_IGNORE_UNLIMITED = "ignoreunl";
+        public const string CATALOGUE_ARG_AUDIO = "audio";
+        public const string CATALOGUE_ARG_ICON = "icon";
+
+        public bool? FreeOnly
+        {
+            get { return GetQueryArg<bool?>(CATALOGUE_ARG_FREE); }
+            set { SetQueryArg(CATALOGUE_ARG_FREE, value); }
+        }
+
+        public int? MinCoverWidth
+        {
+            get { return GetQueryArg<int?>(DetailsRequest.CATALOGUE_ARG_COVER_WIDTH); }
+            set { SetQueryArg(DetailsRequest.CATALOGUE_ARG_COVER_WIDTH, value); }
+        }
+
+        public bool OnlyUnlimited
+        {
+            get { return GetQueryArg<bool>(CATALOGUE_ARG_UNLIMITED); }
+            set { SetQueryArg(CATALOGUE_ARG_UNLIMITED, value); }
+        }
+
+        public bool IgnoreUnlimitedState
+        {
+            get { return GetQueryArg<bool>(CATALOGUE_ARG_IGNORE_UNLIMITED); }
+            set { SetQueryArg(CATALOGUE_ARG_IGNORE_UNLIMITED, value); }
+        }
+
+        public AudioContentFilter AudioFilter
+        {
+            get { return (AudioContentFilter)GetQueryArg<Int32>(CATALOGUE_ARG_AUDIO); }
+            set { SetQueryArg(CATALOGUE_ARG_AUDIO, (Int32)value); }
+        }
+
+        public string LanLocale
+        {
+            get { return GetQueryArg<string>(CATALOGUE_ARG_LOCALE); }
+            set { SetQueryArg(CATALOGUE_ARG_LOCALE, value); }
+        }
+
+        public IconSize IconSize
+        {
+            get { return (IconSize)GetQueryArg<Int32>(CATALOGUE_ARG_ICON); }
+            set { SetQueryArg(CATALOGUE_ARG_ICON, (Int32)value); }
+        }
+    }
+
+    /// <summary>
+    /// The size of the covers a search lists.
+    /// </summary>
+    public enum IconSize
+    {
+        Small,
+        Medium,
+        Large,
+        XLarge,
+        XXLarge
     }
 }

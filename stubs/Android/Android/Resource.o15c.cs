@@ -14,6 +14,7 @@ namespace Android
 		public partial class Id
 		{
 			public const int Icon = 0x01020006;
+			public const int List = 0x0102000a;
 			public const int TabContent = 0x01020011;
 			public const int TabHost = 0x01020012;
 			public const int Tabs = 0x01020013;

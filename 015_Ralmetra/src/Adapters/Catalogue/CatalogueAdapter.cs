@@ -218,7 +218,7 @@ namespace Ralmetra.Adapters.Catalogue
             // first; otherwise it goes through the unlimited download by catalogue id.
             if (versionInfo != null)
             {
-                Activity.TryRestoreFromTrash(versionInfo);
+                ShelfUtils.TryRestoreFromTrash(Activity, versionInfo);
                 BookDownloadService.DownloadBook(Activity, versionInfo.Id);
             }
             else

@@ -136,8 +136,8 @@ namespace Ralmetra.Helpers.Adapters
             var boldPath = "DroidSerif-Bold.ttf";
             var semiBoldTypeface = TypefaceManager.Get(semiBoldPath);
             var boldTypeface = TypefaceManager.Get(boldPath);
-            cellHolder.Author.SetTypeface(semiBoldTypeface, Android.Graphics.TypefaceStyle.Normal);
-            cellHolder.Title.SetTypeface(boldTypeface, Android.Graphics.TypefaceStyle.Normal);
+            cellHolder.Author.SetTypeface(semiBoldTypeface, global::Android.Graphics.TypefaceStyle.Normal);
+            cellHolder.Title.SetTypeface(boldTypeface, global::Android.Graphics.TypefaceStyle.Normal);
 
             return cellHolder;
         }

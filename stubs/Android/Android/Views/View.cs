@@ -154,6 +154,9 @@ namespace Android.Views
 		public void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
 		public void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
 
+		/// <summary>Places the view's top at y in its parent, through its translation.</summary>
+		public void SetY(float y) => TranslationY = y - Top;
+
 		public int Left { get; private set; }
 		public int Top { get; private set; }
 		public int Right { get; private set; }

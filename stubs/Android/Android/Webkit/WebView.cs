@@ -28,6 +28,22 @@ namespace Android.Webkit
 
 		public WebSettings Settings { get; } = new WebSettings();
 
+		/// <summary>Scrolls up half a page, or to the top; false when already there.</summary>
+		public bool PageUp(bool top)
+		{
+			if (ScrollY == 0)
+				return false;
+			ScrollTo(ScrollX, top ? 0 : Math.Max(0, ScrollY - Height / 2));
+			return true;
+		}
+
+		/// <summary>Scrolls down half a page (the page's length is not known here, so bottom goes as far).</summary>
+		public bool PageDown(bool bottom)
+		{
+			ScrollBy(0, Height / 2);
+			return true;
+		}
+
 		/// <summary>The address of the page shown (null before any load).</summary>
 		public string Url { get; private set; }
 		public string OriginalUrl { get; private set; }

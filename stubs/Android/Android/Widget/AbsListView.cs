@@ -39,6 +39,13 @@ namespace Android.Widget
 			OnScrollStateChanged(ScrollState.Idle);
 		}
 
+		public void SmoothScrollToPosition(int position) => ScrollToPosition(position);
+
+		/// <summary>Scrolls the list's content by y pixels (nothing is animated here).</summary>
+		public void ScrollListBy(int y) => ScrollBy(0, y);
+
+		public void SmoothScrollBy(int distance, int duration) => ScrollListBy(distance);
+
 		partial void OnScrolled(int firstVisibleItem, int visibleItemCount, int totalItemCount);
 
 		partial void OnScrollStateChanged(ScrollState scrollState);

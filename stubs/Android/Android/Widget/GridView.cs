@@ -20,5 +20,9 @@ namespace Android.Widget
 		public int NumColumns { get; private set; } = AutoFit;
 
 		public void SetNumColumns(int numColumns) => NumColumns = numColumns;
+
+		public int ColumnWidth { get; private set; }
+
+		public void SetColumnWidth(int columnWidth) => ColumnWidth = columnWidth;
 	}
 }

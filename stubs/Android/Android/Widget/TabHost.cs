@@ -20,7 +20,9 @@ namespace Android.Widget
 		public TabHost(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		protected TabHost(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-		public int CurrentTab { get; private set; } = -1;
+		int _currentTab = -1;
+
+		public int CurrentTab { get => _currentTab; set => SetCurrentTab(value); }
 
 		public string CurrentTabTag => CurrentTab >= 0 && CurrentTab < _tabs.Count ? _tabs[CurrentTab].Tag : null;
 
@@ -49,7 +51,7 @@ namespace Android.Widget
 		{
 			if (index < 0 || index >= _tabs.Count || index == CurrentTab)
 				return;
-			CurrentTab = index;
+			_currentTab = index;
 			_listener?.OnTabChanged(CurrentTabTag);
 		}
 

@@ -119,6 +119,13 @@ namespace Android.Widget
 
 		public void SetHintTextColor(Color color) => CurrentHintTextColor = color;
 
+		public Color LinkTextColor { get; private set; } = Color.Blue;
+
+		public void SetLinkTextColor(Color color) => LinkTextColor = color;
+
+		/// <summary>Makes the text field exactly this many pixels tall.</summary>
+		public void SetHeight(int pixels) => SetMinimumHeight(pixels);
+
 		public float ShadowRadius { get; private set; }
 		public float ShadowDx { get; private set; }
 		public float ShadowDy { get; private set; }

@@ -76,5 +76,8 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
         DeviceLimitReached = DEVICE_COUNT,
         // An error the current server does not name.
         Unknown = -1,
+        // Spellings the older app's screens (015) use for the device limit.
+        MaxEinksReached = DEVICE_COUNT,
+        InvalidDeviceId = DEVICE_COUNT,
     }
 }

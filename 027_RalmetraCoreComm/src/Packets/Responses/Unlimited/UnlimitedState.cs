@@ -84,6 +84,17 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		Disabled = 23,
 		// The state the older reader engine (022) checks before sending reading stats: the
 		// device's key was revoked.
-		KeyWasRevoked = 24
+		KeyWasRevoked = 24,
+		// Spellings the older app's screens (015) use for the states above, and the state they
+		// show before any is known or when the plan is probably not active, which the current server
+		// sends none of.
+		Trial = TRIAL,
+		OneTime = PERIOD,
+		Subscription = RECURRING,
+		Terminated = TERMINATED,
+		Ended = EXPIRED,
+		NotPurchased = NEW_USER,
+		Unknown = 25,
+		ProbablyNotActive = 26
 	}
 }

@@ -9,6 +9,7 @@ namespace Android.Graphics.Drawables
 
 		public Bitmap Bitmap { get; }
 		public Paint Paint { get; } = new Paint();
+		public Android.Views.GravityFlags Gravity { get; set; }
 
 		protected override int GetIntrinsicWidth() => Bitmap?.Width ?? -1;
 		protected override int GetIntrinsicHeight() => Bitmap?.Height ?? -1;

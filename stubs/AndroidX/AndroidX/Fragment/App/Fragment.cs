@@ -15,7 +15,7 @@ namespace AndroidX.Fragment.App
 		public Fragment() { }
 		protected Fragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-		internal FragmentManager FragmentManager { get; set; }
+		public FragmentManager FragmentManager { get; internal set; }
 
 		/// <summary>The id of the container the fragment was added to.</summary>
 		internal int ContainerId { get; set; }

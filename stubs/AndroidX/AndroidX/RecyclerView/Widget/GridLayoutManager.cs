@@ -11,6 +11,11 @@ namespace AndroidX.RecyclerView.Widget
 			SpanCount = spanCount;
 		}
 
+		public GridLayoutManager(Context context, int spanCount, int orientation, bool reverseLayout) : base(context, orientation, reverseLayout)
+		{
+			SpanCount = spanCount;
+		}
+
 		public int SpanCount { get; set; }
 
 		SpanSizeLookup _spanSizeLookup;

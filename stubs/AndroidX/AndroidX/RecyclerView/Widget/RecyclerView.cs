@@ -208,6 +208,9 @@ namespace AndroidX.RecyclerView.Widget
 			public int ItemCount => RecyclerView?.GetAdapter()?.ItemCount ?? 0;
 
 			public int Height => RecyclerView?.Height ?? 0;
+
+			/// <summary>Whether the list it lays out scrolls vertically.</summary>
+			public virtual bool CanScrollVertically() => true;
 		}
 
 		public abstract partial class ItemDecoration : Java.Lang.Object
