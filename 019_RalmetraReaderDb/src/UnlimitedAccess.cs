@@ -17,7 +17,7 @@ namespace Ralmetra.Reader.Db
         NoData = NONE,
         SyncRequired = NEED_SYNC,
         MaybeInvalid = READ_ONLY,
-        WordLimitExceed,
-        AccountDataIncorrect
+        WordLimitExceed = FULL + 1,
+        AccountDataIncorrect = FULL + 2
     }
 }

@@ -83,12 +83,13 @@ namespace Ralmetra.Core.Comm
         SingleDocDownloadFinished = DoneloadItem,
         LOGIN_ERROR = Failed,
         LOGGED_OUT = Finally,
-        // The older app's screens' (015) names for the same states, and the two full-download
+        // The older app's screens' (015) names for the end of a sync (Finally, raised at the end of each),
+        // the end with errors, and the two full-download
         // states they follow, which no sync raises now.
-        Completed = Finished,
-        sync_end = Finished,
+        Completed = Finally,
+        sync_end = Finally,
         EndCorrupted = ENDED_WITH_ERRORS,
-        ToDownloadAllContent,
-        DownloadAllContent
+        ToDownloadAllContent = StepCallServerSyncListDone + 1,
+        DownloadAllContent = StepCallServerSyncListDone + 2
     }
 }
