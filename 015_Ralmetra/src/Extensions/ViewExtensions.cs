@@ -1,7 +1,9 @@
+using System;
 using global::Android.Graphics;
 using global::Android.Graphics.Drawables;
 using ImageView = global::Android.Widget.ImageView;
 using View = global::Android.Views.View;
+using ViewStates = global::Android.Views.ViewStates;
 using ViewGroup = global::Android.Views.ViewGroup;
 
 namespace Ralmetra.Extensions
@@ -54,11 +56,14 @@ namespace Ralmetra.Extensions
 		}
 
 		/// <summary>
-		/// Shows the view when the condition holds, else takes it out of the layout.
+		/// Applies computed visibility state based on the predicate
 		/// </summary>
-		public static void SetVisibility(this View view, System.Func<bool> isVisible)
+		/// <param name="view">The view to apply teh state to</param>
+		/// <param name="predicate">Predicate to determine what should be the state</param>
+		public static void SetVisibility(this View view, Func<bool> predicate)
 		{
-			view.Visibility = isVisible() ? global::Android.Views.ViewStates.Visible : global::Android.Views.ViewStates.Gone;
+			// A false predicate gives Gone, not Invisible, so the view stops taking layout space.
+			view.Visibility = predicate() ? ViewStates.Visible : ViewStates.Gone;
 		}
 
 		/// <summary>

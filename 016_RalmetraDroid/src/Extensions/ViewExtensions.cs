@@ -47,17 +47,6 @@ public static class ViewExtensions
     }
 
     /// <summary>
-    /// Applies computed visibility state based on the predicate
-    /// </summary>
-    /// <param name="view">The view to apply teh state to</param>
-    /// <param name="predicate">Predicate to determine what should be the state</param>
-    public static void SetVisibility(this View view, Func<bool> predicate)
-    {
-        // A false predicate gives Gone, not Invisible, so the view stops taking layout space.
-        view.Visibility = predicate() ? ViewStates.Visible : ViewStates.Gone;
-    }
-    
-    /// <summary>
     /// Apply default bookshelf effect on the view
     /// </summary>
     /// <param name="view">The view to apply effect to</param>

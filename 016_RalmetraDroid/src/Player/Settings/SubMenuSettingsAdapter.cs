@@ -10,6 +10,7 @@ using Java.Lang;
 using Ralmetra.Controls;
 using Ralmetra.Droid.Controls;
 using Ralmetra.Droid.Extensions;
+using Ralmetra.Extensions;
 using Optional.Collections;
 using Xamarin.Forms.Platform.Android;
 using AndroidX.RecyclerView.Widget;
