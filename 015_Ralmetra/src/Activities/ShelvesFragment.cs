@@ -302,12 +302,7 @@ namespace Ralmetra.Activities
 
         public static int ConvertDpToPixels(int dp, Context context)
         {
-            var resources = context.Resources;
-            return (int)global::Android.Util.TypedValue.ApplyDimension(
-                global::Android.Util.ComplexUnitType.Dip,
-                dp,
-                resources.DisplayMetrics
-            );
+            return (int)ContextHelper.DpToPixels(context, dp);
         }
 
         public override  void OnViewCreated(View view, Bundle savedInstanceState)
