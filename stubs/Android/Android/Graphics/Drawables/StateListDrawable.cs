@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Android.Graphics.Drawables
 {
-	public class StateListDrawable : Drawable
+	public class StateListDrawable : DrawableContainer
 	{
 		readonly List<(int[] States, Drawable Drawable)> _states = new List<(int[], Drawable)>();
 
@@ -14,23 +14,8 @@ namespace Android.Graphics.Drawables
 		public int StateCount => _states.Count;
 
 		/// <summary>The drawable for the current state.</summary>
-		public Drawable Current => _states.FirstOrDefault(entry => entry.States.All(state => State.Contains(state))).Drawable;
+		public override Drawable Current => _states.FirstOrDefault(entry => entry.States.All(state => State.Contains(state))).Drawable;
 
-		public override void Draw(Canvas canvas) => Current?.Draw(canvas);
-
-		public override void SetAlpha(int alpha)
-		{
-			Alpha = alpha;
-			foreach (var entry in _states)
-				entry.Drawable?.SetAlpha(alpha);
-		}
-
-		public override void SetColorFilter(ColorFilter colorFilter)
-		{
-			foreach (var entry in _states)
-				entry.Drawable?.SetColorFilter(colorFilter);
-		}
-
-		public override int Opacity => Current?.Opacity ?? (int)Format.Transparent;
+		protected override IEnumerable<Drawable> Children => _states.Select(entry => entry.Drawable);
 	}
 }
