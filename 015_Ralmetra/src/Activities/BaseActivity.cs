@@ -691,19 +691,7 @@ namespace Ralmetra.Activities
 
         protected void SetTopBarBackground(ViewGroup viewContainer)
         {
-            var shelfTopbarImgDeco = global::Android.Graphics.BitmapFactory.DecodeResource(Resources, Resource.Drawable.pattern_topbar);
-            var topbarPattern = new global::Android.Graphics.Drawables.BitmapDrawable(Resources, shelfTopbarImgDeco);
-            topbarPattern.TileModeX = global::Android.Graphics.Shader.TileMode.Repeat;
-            topbarPattern.TileModeY = global::Android.Graphics.Shader.TileMode.Mirror;
-            if ((int) global::Android.OS.Build.VERSION.SdkInt >= 16)
-            {
-                viewContainer.Background = topbarPattern;
-            }
-            else
-            {
-                viewContainer.SetBackgroundDrawable(topbarPattern);
-            }
-            topbarPattern.Dispose();
+            viewContainer.SetTopBarBackground();
         }
 
         public void ShowMessage(string m)

@@ -1,6 +1,4 @@
 using System;
-using global::Android.Graphics;
-using global::Android.Graphics.Drawables;
 using ImageView = global::Android.Widget.ImageView;
 using View = global::Android.Views.View;
 using ViewStates = global::Android.Views.ViewStates;
@@ -121,15 +119,23 @@ namespace Ralmetra.Extensions
 		}
 
 		/// <summary>
-		/// The top bar's tiled pattern, as BaseActivity.SetTopBarBackground draws it behind its bars.
+		/// The top bar's tiled pattern behind the bars of the older app's screens (BaseActivity.SetTopBarBackground's).
 		/// </summary>
-		public static void SetTopBarBackground(this ViewGroup view)
+		public static void SetTopBarBackground(this ViewGroup viewContainer)
 		{
-			var resources = view.Resources;
-			using var pattern = new BitmapDrawable(resources, BitmapFactory.DecodeResource(resources, Resource.Drawable.pattern_topbar));
-			pattern.TileModeX = Shader.TileMode.Repeat;
-			pattern.TileModeY = Shader.TileMode.Mirror;
-			view.Background = pattern;
+			var shelfTopbarImgDeco = global::Android.Graphics.BitmapFactory.DecodeResource(viewContainer.Resources, Resource.Drawable.pattern_topbar);
+			var topbarPattern = new global::Android.Graphics.Drawables.BitmapDrawable(viewContainer.Resources, shelfTopbarImgDeco);
+			topbarPattern.TileModeX = global::Android.Graphics.Shader.TileMode.Repeat;
+			topbarPattern.TileModeY = global::Android.Graphics.Shader.TileMode.Mirror;
+			if ((int) global::Android.OS.Build.VERSION.SdkInt >= 16)
+			{
+				viewContainer.Background = topbarPattern;
+			}
+			else
+			{
+				viewContainer.SetBackgroundDrawable(topbarPattern);
+			}
+			topbarPattern.Dispose();
 		}
 
 		private static void ForEachInTree(this View view, System.Action<View> action)
