@@ -71,8 +71,8 @@ namespace Ralmetra.Mobile.AudioPlayer.AudioContent
                 var result = _container.Resolve<IAudioContentInfo>();
                 var defaultAudio = _audioContentRepository.GetDefaultAudioContentForEbook(epub.DocumentId);
                 var lectorInfo = _versionInfoRepository.GetAudioVersionInfoForEbook(epub);
-                // A narrator version known only from version info is promoted to default without
-                // demoting the current default, so the web list is not queried.
+                // A narrator version known only from version info is promoted to default (there is
+                // no current default to demote), so the web list is not queried.
                 if (defaultAudio == null && lectorInfo != null)
                     defaultAudio = CreateDefaultAudioContent(lectorInfo);
 
@@ -205,7 +205,7 @@ namespace Ralmetra.Mobile.AudioPlayer.AudioContent
         private AudioContentDto CreateDefaultAudioContent(IVersionInfo doc)
         {
             var audioContentDto = _audioContentRepository.CreateAudioContentFromVersion(doc);
-            audioContentDto = _audioContentRepository.MakeAudioContentDefault(audioContentDto, makeCurrentAudioNotDefault: false);
+            audioContentDto = _audioContentRepository.MakeAudioContentDefault(audioContentDto);
             return audioContentDto;
         }
         
@@ -219,7 +219,7 @@ namespace Ralmetra.Mobile.AudioPlayer.AudioContent
             {
                 // This never calls OnCompleted and never forwards errors, so subscribers must not
                 // wait for completion. The mapping is opened once for every message emission.
-                audio.OpenMessages()
+                DownloadMapping(audio, audio.LinkedEbook)
                     .Subscribe(_ => obs.OnNext(audio.OpenAudioMapping()));
 
                 return Disposable.Empty;
@@ -232,9 +232,9 @@ namespace Ralmetra.Mobile.AudioPlayer.AudioContent
         {
             return Observable.Create<Unit>(obs =>
             {
-                // This emits once per message emission and never completes. Errors from
-                // RetrieveMessages are not forwarded.
-                audio.RetrieveMessages(document)
+                // A stored mapping is not fetched again, and only an ebook has one to fetch. This
+                // emits once and never completes. Errors from the download are not forwarded.
+                (audio.AudioMappingIsStored || document?.IsEpub != true ? Observable.Return(Unit.Default) : _audioWebClient.DownloadMappingFile(audio))
                     .Subscribe(_ => obs.OnNext(Unit.Default));
 
                 return Disposable.Empty;
@@ -245,11 +245,9 @@ namespace Ralmetra.Mobile.AudioPlayer.AudioContent
         {
             return Observable.Create<IAudioListModel>(obs =>
             {
-                var audioList = epubInfo == null
-                    ? _container.Resolve<IAudioListModel>()
-                    : _container.Resolve<IAudioWithEpubListModel>(new Parameter("epubInfo", epubInfo));
+                var audioList = _container.Resolve<IAudioListModel>(new Parameter("id", (epubInfo ?? audioInfo).Id), new Parameter("audioId", audioInfo.DocumentId));
                 // epubInfo may be null here, which is the audio-only case, and it is passed
-                // through to RetrieveMessages as the document.
+                // through to DownloadMapping as the document.
                 DownloadMapping(audioInfo, epubInfo)
                     .Subscribe(e =>
                     {
@@ -491,9 +489,9 @@ namespace Ralmetra.Mobile.AudioPlayer.AudioContent
             {
                 try
                 {
-                    // The current default is not demoted here. Every other version of the ebook is
+                    // The current default is demoted here. Every other version of the ebook is
                     // deleted below, so only the narrator version is left as default.
-                    lector.AudioContentDto = _audioContentRepository.MakeAudioContentDefault(lector.AudioContentDto, makeCurrentAudioNotDefault: false);
+                    lector.AudioContentDto = _audioContentRepository.MakeAudioContentDefault(lector.AudioContentDto);
                     if (lector.AudioContentDto.EbookId.HasValue)
                     {
                         var availableAudios = _audioContentRepository.GetAllAudioForEbook(lector.AudioContentDto.EbookId.Value).ToList();
