@@ -173,8 +173,7 @@ namespace AndroidHost
 					return;
 				case ListView listView when listView.ItemsSource is IEnumerable rows && listView.ItemTemplate != null:
 					// A list's rows as its item template makes them (a list whose handler draws its own rows has none).
-					foreach (var rowView in rows.Cast<object>().ToList().Select(row => ItemView(listView.ItemTemplate, listView, row)).Where(view => view != null))
-						Walk(rowView, depth + 1);
+					WalkRows(listView, rows, depth);
 					return;
 				case WebView webView:
 					AddPage(webView);
@@ -248,6 +247,32 @@ namespace AndroidHost
 			}
 		}
 
+		/// <summary>
+		/// A list view's rows: each made from the item template over the row; the texts of a row whose
+		/// cell is enabled make one line that taps the row (the list's ItemTapped), as Android's list
+		/// does; its own buttons and fields stay.
+		/// </summary>
+		private void WalkRows(ListView listView, IEnumerable rows, int depth)
+		{
+			var index = 0;
+			foreach (var row in rows.Cast<object>().ToList())
+			{
+				var rowIndex = index++;
+				var before = _items.Count;
+				var view = ItemView(listView.ItemTemplate, listView, row);
+				if (view == null)
+					continue;
+				Walk(view, depth + 1);
+				if (view.Parent is not Cell { IsEnabled: true } cell)
+					continue;
+				var lines = _items.Skip(before).ToList();
+				_items.RemoveRange(before, lines.Count);
+				var texts = string.Join(" | ", lines.Where(i => i.Tap == null && i.Type == null).Select(i => i.Text));
+				_items.Add(new Item { Text = $"(row) {texts}", Control = listView, Tap = () => listView.NotifyRowTapped(rowIndex, cell) });
+				_items.AddRange(lines.Where(i => i.Tap != null || i.Type != null));
+			}
+		}
+
 		private static void Select(SelectableItemsView view, object item)
 		{
 			if (view.SelectionMode == SelectionMode.Multiple)
@@ -267,8 +292,10 @@ namespace AndroidHost
 			var view = content as View ?? (content as ViewCell)?.View;
 			if (view == null)
 				return null;
-			view.BindingContext = item;
-			view.Parent = itemsView;
+			// A cell stays the parent of its view, the list the cell's.
+			var element = content as Element ?? view;
+			element.BindingContext = item;
+			element.Parent = itemsView;
 			_itemViews.AddOrUpdate(item, view);
 			return view;
 		}

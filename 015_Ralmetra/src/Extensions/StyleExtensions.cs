@@ -23,4 +23,18 @@ public static class StyleExtensions
 
         return Option.None<T>();
     }
+
+    /// <summary>
+    /// The application's keyed styles (App.xaml) that code-built views take.
+    /// </summary>
+    public static Style PrimaryLabelStyle(this Application application) => (Style)application.Resources["PrimaryLabel"];
+
+    public static Style SecondaryLabelStyle(this Application application) => (Style)application.Resources["SecondaryLabel"];
+
+    public static Style VeryLightLabelStyle(this Application application) => (Style)application.Resources["VeryLightLabel"];
+
+    public static Style ThemedSeparatorStyle(this Application application) => (Style)application.Resources["ThemedBox"];
+
+    public static Style ThemedNoConnectionSearchStackLayoutStyle(this Application application) =>
+        (Style)application.Resources["ThemedNoConnectionSearchStackLayout"];
 }

@@ -17,7 +17,8 @@ namespace Ralmetra.Search;
 
 /// <summary>
 /// Searches the catalogue through the multi-search client. The first page shows up to
-/// <see cref="FirstPageLimit"/> results of each kind, with a see-more item for a kind that has more.
+/// <see cref="FirstPageLimit"/> results of each kind under its name, with a see-more item under a kind
+/// that has more.
 /// </summary>
 public class SearchService : ISearchService
 {
@@ -148,12 +149,19 @@ public class SearchService : ISearchService
             return;
         }
 
+        // A line between kinds, the kind's name over its results and, when it has more, the row
+        // that opens all of them under them.
+        if (items.Count > 0)
+        {
+            items.Add(new SearchResultSeparatorItem());
+        }
+
+        items.Add(new SearchResultGroupHeaderItem(header));
+        items.AddRange(found);
         if (total > FirstPageLimit)
         {
             items.Add(new SearchResultSeeMoreRemoteItem(header, searchText, itemType, total));
         }
-
-        items.AddRange(found);
     }
 
     private static IEnumerable<ISearchItem> ItemsOfType(SearchResult result, ItemType itemType, int limit)

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Windows.Input;
 using Microsoft.Maui;
@@ -8,6 +7,7 @@ using Label = Microsoft.Maui.Controls.Label;
 using Ralmetra.Controls;
 using Ralmetra.Controls.Effects;
 using Ralmetra.Mobile.Localization;
+using Ralmetra.Search.Controls;
 using Ralmetra.Search.Items;
 
 namespace Ralmetra.Search
@@ -15,8 +15,9 @@ namespace Ralmetra.Search
     /// <summary>
     /// The search tab, built in code over the search tab's view model: the phrase, the progress
     /// while it is searched, the results (or that nothing was found), and, over them, the details
-    /// of a see-more group with its header, back and the next results as the list nears its end. A
-    /// tapped row goes to the tapped-item command of the list it stands in.
+    /// of a see-more group with its header, back and the next results as the list nears its end; both
+    /// lists are search lists over their view models. A tapped row goes to the tapped-item command of
+    /// the list it stands in.
     /// </summary>
     public class SearchTabView : MainScreenTabPage
     {
@@ -33,7 +34,7 @@ namespace Ralmetra.Search
             var noResult = new Label();
             noResult.SetBinding(Label.TextProperty, SearchPath + nameof(ISearchViewModel.NoSearchResultText));
             noResult.SetBinding(IsVisibleProperty, SearchPath + nameof(ISearchViewModel.NoSearchResult));
-            ResultsList = ItemsList(SearchPath, viewModel.Search);
+            ResultsList = ItemsList(viewModel.Search);
             Automation.SetUiId(ResultsList, UiId.SearchResultListView);
             var search = new Grid { RowDefinitions = { new(GridLength.Auto), new(GridLength.Auto), new(GridLength.Star) } };
             search.Add(PhraseEntry, 0, 0);
@@ -48,9 +49,15 @@ namespace Ralmetra.Search
             var header = new Label { VerticalOptions = LayoutOptions.Center };
             header.SetDynamicResource(StyleProperty, "ToolbarHeaderLabel");
             header.SetBinding(Label.TextProperty, DetailsPath + nameof(ISearchDetailsViewModel.Header));
-            DetailsList = ItemsList(DetailsPath, viewModel.SearchDetails as ISearchViewModelCommands);
-            DetailsList.RemainingItemsThreshold = 2;
-            DetailsList.SetBinding(ItemsView.RemainingItemsThresholdReachedCommandProperty, DetailsPath + nameof(ISearchDetailsViewModel.LoadMoreCommand));
+            DetailsList = ItemsList(viewModel.SearchDetails as ISearchViewModelCommands);
+            // The next results as one of the last two rows comes into view.
+            DetailsList.ItemAppearing += (_, e) =>
+            {
+                if (e.ItemIndex >= viewModel.SearchDetails.Items.Count - 2 && viewModel.SearchDetails.LoadMoreCommand.CanExecute(null))
+                {
+                    viewModel.SearchDetails.LoadMoreCommand.Execute(null);
+                }
+            };
             var details = new Grid { RowDefinitions = { new(GridLength.Auto), new(GridLength.Star) } };
             details.Add(new HorizontalStackLayout { Children = { back, header } }, 0, 0);
             details.Add(DetailsList, 0, 1);
@@ -62,68 +69,32 @@ namespace Ralmetra.Search
 
         public Entry PhraseEntry { get; }
 
-        public CollectionView ResultsList { get; }
+        public SearchListView ResultsList { get; }
 
-        public CollectionView DetailsList { get; }
+        public SearchListView DetailsList { get; }
 
         /// <summary>
-        /// The rows of the view model at path (Items), each its text and, for a book, its author; a
-        /// picked row is handed to that view model's SearchItemTappedCommand and unpicked.
+        /// The rows of the view model (its Items) in the search list's templates; a tapped row is
+        /// handed to that view model's SearchItemTappedCommand and unselected.
         /// </summary>
-        private static CollectionView ItemsList(string path, ISearchViewModelCommands commands)
+        private static SearchListView ItemsList(ISearchViewModelCommands viewModel)
         {
-            var list = new CollectionView
+            var list = new SearchListView
             {
-                SelectionMode = SelectionMode.Single,
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    var text = new Label();
-                    text.SetBinding(Label.TextProperty, ".", converter: new SearchItemTextConverter(false));
-                    var author = new Label { FontSize = 12 };
-                    author.SetBinding(Label.TextProperty, ".", converter: new SearchItemTextConverter(true));
-                    return new VerticalStackLayout { Padding = new(20, 10), Children = { text, author } };
-                })
+                BindingContext = viewModel,
+                HasUnevenRows = true,
+                SeparatorVisibility = SeparatorVisibility.None
             };
-            list.SetBinding(ItemsView.ItemsSourceProperty, path + nameof(ISearchViewModel.Items));
-            list.SelectionChanged += (_, e) =>
+            list.SetBinding(ItemsView<Cell>.ItemsSourceProperty, nameof(ISearchViewModel.Items));
+            list.ItemTapped += (_, e) =>
             {
-                if (e.CurrentSelection.FirstOrDefault() is not ISearchItem item)
-                {
-                    return;
-                }
-
                 list.SelectedItem = null;
-                if (commands?.SearchItemTappedCommand is ICommand command && command.CanExecute(item))
+                if (e.Item is ISearchItem item && viewModel?.SearchItemTappedCommand is ICommand command && command.CanExecute(item))
                 {
                     command.Execute(item);
                 }
             };
             return list;
-        }
-
-        /// <summary>
-        /// A row's text (a book's title, a group's name, an error's message...), or with
-        /// author set, a book's author.
-        /// </summary>
-        private class SearchItemTextConverter : IValueConverter
-        {
-            private readonly bool _author;
-
-            public SearchItemTextConverter(bool author) => _author = author;
-
-            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
-                _author ? (value as ISearchResultBookItem)?.Author ?? string.Empty : value switch
-                {
-                    ISearchResultBookItem book => book.Title,
-                    ISearchResultCollectionItem collection => collection.DisplayText,
-                    ISearchResultSeeMoreItem seeMore => seeMore.Header,
-                    ISearchResultSearchInCatalogueItem catalogue => catalogue.Title,
-                    ISearchResultRemoteErrorItem error => error.MessageText,
-                    ISearchTextItem phrase => phrase.Text,
-                    _ => string.Empty
-                };
-
-            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Binding.DoNothing;
         }
     }
 }

@@ -28,6 +28,7 @@ using Xamarin.Forms;
 [assembly: ExportRenderer(typeof(Search), typeof(SearchRenderer))]
 [assembly: ExportRenderer(typeof(ExtendedListView), typeof(ExtendedListViewRenderer))]
 [assembly: ExportRenderer(typeof(ColoredListView), typeof(ColoredListViewRenderer))]
+[assembly: ExportRenderer(typeof(TouchableViewCell), typeof(TouchableViewCellRenderer))]
 [assembly: ExportRenderer(typeof(RoundedButton), typeof(RoundedButtonRenderer))]
 [assembly: ExportRenderer(typeof(SegmentButton), typeof(SegmentButtonRenderer))]
 [assembly: ExportRenderer(typeof(SimpleButton), typeof(SimpleButtonRenderer))]

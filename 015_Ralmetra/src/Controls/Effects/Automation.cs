@@ -13,7 +13,7 @@ public static class Automation
 
     public static UiId GetUiId(BindableObject view) => (UiId)view.GetValue(UiIdProperty);
 
-    public static void SetUiId(BindableObject view, UiId value) => view.SetValue(UiIdProperty, value);
+    public static void SetUiId(this BindableObject view, UiId value) => view.SetValue(UiIdProperty, value);
 
     private static void OnUiIdChanged(BindableObject bindable, object oldValue, object newValue)
     {

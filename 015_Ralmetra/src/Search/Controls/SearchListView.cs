@@ -5,8 +5,9 @@ using Ralmetra.Extensions;
 using Ralmetra.Mobile.UI.Extensions;
 using Ralmetra.Search.Items;
 using ContextMenu.Views;
-using Xamarin.Forms;
+using Microsoft.Maui;
 using Label = Ralmetra.Controls.Label;
+using Colors = Ralmetra.Constants.Colors;
 
 namespace Ralmetra.Search.Controls
 {
@@ -79,7 +80,7 @@ namespace Ralmetra.Search.Controls
             };
 
             ItemTemplate = selector;
-            BackgroundColor = Color.Transparent;
+            BackgroundColor = Colors.Transparent;
         }
 
         private double RecentlySearchedDecorationFontSize { get; }
@@ -249,7 +250,7 @@ namespace Ralmetra.Search.Controls
                 var button = new TintedFastImage
                 {
                     Source = TrashImageSource,
-                    TintColor = Color.White,
+                    TintColor = Microsoft.Maui.Graphics.Colors.White,
                     IsTintEnabled = true,
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.Center,

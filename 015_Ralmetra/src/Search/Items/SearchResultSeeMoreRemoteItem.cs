@@ -1,28 +1,25 @@
 using Ralmetra.Controls.Effects;
 using Ralmetra.Core.Api3.Common;
-using Prism.Mvvm;
+using Ralmetra.Mobile.Localization;
 
 namespace Ralmetra.Search.Items
 {
     /// <summary>
-    /// The header of one kind of remote results; tapping it opens all results of that kind.
+    /// The see-more row of one kind of remote results; tapping it opens all results of that kind.
     /// </summary>
-    public class SearchResultSeeMoreRemoteItem : BindableBase, ISearchResultSeeMoreRemoteItem
+    public class SearchResultSeeMoreRemoteItem : SearchResultSeeMoreItem, ISearchResultSeeMoreRemoteItem
     {
         public SearchResultSeeMoreRemoteItem(string header, string searchText, ItemType itemType, int count)
+            : base(header, searchText, $"{StringResources.Search_SeeMore} ({count})")
         {
-            Header = header;
-            SearchText = searchText;
             ItemType = itemType;
             Count = count;
         }
 
-        public string Header { get; }
-        public string SearchText { get; }
         public int Count { get; }
         public ItemType ItemType { get; }
 
-        public UiId Id => ItemType switch
+        public override UiId Id => ItemType switch
         {
             ItemType.Book => UiId.BookResultSeeMore,
             ItemType.Author => UiId.AuthorResultSeeMore,

@@ -118,14 +118,20 @@ public class StorePagesTests
     }
 
     [Test]
-    public void SearchTab_APhraseTypedShowsTheBooks_AndTheirSeeMoreRowOpensTheDetails()
+    public void SearchTab_APhraseTypedShowsItsRowsInTheSearchListsCells_AndTheSeeMoreRowOpensTheDetails()
     {
         var tab = (SearchTabView)IoCContainer.Instance.Resolve<View>(Constants.Views.SearchView);
 
         tab.PhraseEntry.Text = "book";
-        var rows = StoreSearchTests.WaitFor(() => tab.ResultsList.ItemsSource?.Cast<ISearchItem>().ToList(), x => x?.Count > 0);
-        Assert.That(rows.OfType<ISearchResultRemoteBookItem>().Select(b => b.Title), Is.EqualTo(new[] { "Test Book", "Test Book", "Test Book" }));
-        tab.ResultsList.SelectedItem = rows.OfType<ISearchResultSeeMoreRemoteItem>().Single();
+        StoreSearchTests.WaitFor(() => tab.ResultsList.ItemsSource?.Cast<ISearchItem>().Count(), x => x > 0);
+        // The cells as the list makes them from its template selector, bound to their rows.
+        var cells = ((ITemplatedItemsView<Cell>)tab.ResultsList).TemplatedItems.ToList();
+        string Texts(Cell cell) => string.Join(" | ", ((ViewCell)cell).View.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Label>().Select(l => l.Text));
+        Assert.AreEqual("Books", Texts(cells[0]));
+        Assert.That(cells.OfType<Ralmetra.Search.Controls.RemoteBookViewCell>().Select(Texts), Is.EqualTo(Enumerable.Repeat("Test Book | Ann Author | Ebook", 3)));
+        var seeMore = cells.Single(c => c.BindingContext is ISearchResultSeeMoreRemoteItem);
+        Assert.AreEqual("See more (4)", Texts(seeMore));
+        tab.ResultsList.NotifyRowTapped(cells.IndexOf(seeMore), seeMore);
 
         Assert.IsNull(tab.ResultsList.SelectedItem);
         Assert.IsTrue(tab.DetailsList.Parent is VisualElement { IsVisible: true });
