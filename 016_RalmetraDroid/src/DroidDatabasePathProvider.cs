@@ -11,22 +11,19 @@ namespace Ralmetra.Droid {
     /// Database file in the app's private "db" directory. Android creates that directory if it is
     /// missing.
     /// </summary>
-    public class DroidDatabasePathProvider : IDatabasePathProvider {
+    public class DroidDatabasePathProvider : Ralmetra.AudioServices.DatabasePathProvider, IDatabasePathProvider {
         private const string DbFileName = "lgm.realm";
-        private const string DatabaseDirectory = "db";
         private static bool _databaseExists;
         public static IDatabasePathProvider Instance => LazyInstance.Value;
-        private readonly string _dirPath;
 
         private static readonly Lazy<IDatabasePathProvider> LazyInstance = new Lazy<IDatabasePathProvider>(
             () => new DroidDatabasePathProvider());
 
-        private DroidDatabasePathProvider() {
-            _dirPath = global::Android.App.Application.Context.GetDir(DatabaseDirectory, FileCreationMode.Private).AbsolutePath;
+        private DroidDatabasePathProvider() : base(global::Android.App.Application.Context) {
         }
 
         public string ProvideDbPath() {
-            return Path.Combine(_dirPath, DbFileName);
+            return Path.Combine(DirPath, DbFileName);
         }
 
         /// <summary>

@@ -416,6 +416,38 @@ namespace Ralmetra.Reader.Sync
 
 
         /// <summary>
+        /// Imports the server's reading data of one version (its position, rating and read
+        /// state) over a connection of its own, as a downloaded catalogue item's are, and gives
+        /// the position the version then has; null when it has none. Errors are reported as a
+        /// sync's are and rethrown.
+        /// </summary>
+        public long? ImportRemotePosition(VersionInfo version)
+        {
+            lock (synLock)
+            {
+                ICoreConnection conn = null;
+
+                try
+                {
+                    conn = connect();
+                    login(conn);
+                    new CustomSynchronizer(this, false).importOnly(conn, version);
+                    FireEvent(SyncState.Finally);
+                    return VersionInfo.getById(version.Id)?.LastAccessPosition;
+                }
+                catch (Exception e)
+                {
+                    ExceptionCaught(e, conn);
+                    throw;
+                }
+                finally
+                {
+                    DoFinally(conn);
+                }
+            }
+        }
+
+        /// <summary>
         /// Cancels ongoing synchronization and returns immediatelly
         /// </summary>
         /// <returns>True if within sync. False if no sync was in progress.</returns>

@@ -28,6 +28,8 @@ using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Shared;
 using Ralmetra.Model.Settings;
 using Ralmetra.Services;
+using SQLite.Net.Interop;
+using SQLite.Net.Platform.XamarinAndroid;
 
 namespace Ralmetra.AudioServices
 {

@@ -50,30 +50,37 @@ namespace Ralmetra.Reader.Sync.Catalogue
 				return;
 			}
 
+			new Thread(() => UpdateAccountData()).Start();
+		}
+
+		/// <summary>
+		/// Asks the catalogue for the account's balance and subscription state on the caller's
+		/// thread and keeps them. Failures are only logged here and give false; no completion
+		/// event is raised, so callers get no error notification from this path.
+		/// </summary>
+		public bool UpdateAccountData()
+		{
 			var req = new BalanceRequest(CatalogueConsts.CatalogueHost);
 			// Id -1 asks for the account balance alone, not tied to any document.
 			req.Id = -1;
 			req.Login = Config.Instance.UserName;
 			req.Password = Config.Instance.Password;
 
-			// Failures are only logged here; no completion event is raised, so callers get no
-			// error notification from this path.
-			new Thread(() =>
-				{
-					try
-					{
-						var resp = CatalogueConnectionFactory
-							.Create(CatalogueConsts.CatalogueHost, CatalogueConsts.CataloguePort)
-							.SendNew<AccountInfoNewResponse>(req, CatalogueConnection.UseSsl);
+			try
+			{
+				var resp = CatalogueConnectionFactory
+					.Create(CatalogueConsts.CatalogueHost, CatalogueConsts.CataloguePort)
+					.SendNew<AccountInfoNewResponse>(req, CatalogueConnection.UseSsl);
 
-						SyncManager.Instance.ProcessUnlimitedUpdate(resp.UnlimitedDetails);
-						FireAccountDataReceived(resp);
-					}
-					catch
-					{
-						Log.Warning(this, "failed to get account info");
-					}
-				}).Start();
+				SyncManager.Instance.ProcessUnlimitedUpdate(resp.UnlimitedDetails);
+				FireAccountDataReceived(resp);
+				return true;
+			}
+			catch
+			{
+				Log.Warning(this, "failed to get account info");
+				return false;
+			}
 		}
 
 		private void FireAccountDataReceived(AccountInfoNewResponse resp)

@@ -329,7 +329,7 @@ namespace Ralmetra.Reader.Sync.CustomSync.Auto
         }
        
 
-        private static bool IsAutoSyncEnabled
+        public static bool IsAutoSyncEnabled
         {
             // All three must hold: the app is activated, the native library supports auto sync,
             // and the user has turned auto sync on.
