@@ -14,6 +14,9 @@ using Ralmetra.Mobile.Common.Reporting;
 using Ralmetra.Mobile.Common.Sync;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.IoC.DryIoc;
+using Ralmetra.Core.Comm.Packets.Responses.Unlimited;
+using Ralmetra.Reader.Sync;
+using Ralmetra.Tests.Parts.Engine;
 using ILogService = Ralmetra.Core.AudioPlayer.Services.ILogService;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -21,7 +24,7 @@ namespace Ralmetra.Tests.Parts.App;
 /// <summary>
 /// The older app's module on a fresh container: what its screens resolve comes through it, the
 /// services registered under two names are one object, and its playback keeps and sends the
-/// audiobook's position when paused.
+/// audiobook's position when paused; its sync tells the screens each change of subscription access.
 /// </summary>
 public class OlderAppModuleTests
 {
@@ -61,5 +64,29 @@ public class OlderAppModuleTests
         Assert.IsNull(playback.EncodedDocumentPosition, "an audiobook alone maps to no ebook position");
         versions.Verify(r => r.Save(audiobook), Times.AtLeastOnce);
         positions.Verify(p => p.SendPosition(40, playback.BookPositionRequestOwnerId, true), Times.Once);
+    }
+
+    [Test]
+    public void SyncManagerWrapper_SubscriptionUpdates_EachSubscriberIsToldTheAccessItHadAndHasNow()
+    {
+        EngineHost.Start();
+        void Update(UnlimitedState state) => SyncManager.Instance.ProcessUnlimitedUpdate(new ActivationUnlimitedResponse
+        {
+            State = state, ServerTimestampUtc = DateTime.UtcNow, StateExpiresUtc = DateTime.UtcNow.AddDays(30)
+        });
+        Update(UnlimitedState.NONE);
+        var changes = new List<UnlimitedAccessChangeEventArgs>();
+        using var subscription = new SyncManagerWrapper().ObserveUnlimitedAccessChange().Subscribe(changes.Add);
+        try
+        {
+            Update(UnlimitedState.ACTIVE);
+            Update(UnlimitedState.EXPIRED);
+
+            Assert.That(changes.Select(c => (c.HadAccessBefore, c.HasAccess)), Is.EqualTo(new[] { (false, true), (true, false) }));
+        }
+        finally
+        {
+            Update(UnlimitedState.NONE);
+        }
     }
 }
