@@ -1,4 +1,5 @@
 using Ralmetra.Extensions;
+using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.IoC.DryIoc;
 using Ralmetra.Mobile.Platform;
 using Moq;
@@ -13,6 +14,16 @@ namespace Ralmetra.Tests.Extensions
         private Mock<ICommand> _command = null!;
         private Mock<IHapticFeedbackService> _hapticFeedbackService = null!;
         private DryIocAdapter _container = null!;
+
+        [SetUp]
+        public void SetUp()
+        {
+            _command = new Mock<ICommand>();
+            _hapticFeedbackService = new Mock<IHapticFeedbackService>();
+            _container = new DryIocAdapter();
+            _container.RegisterConstant(_hapticFeedbackService.Object);
+            IoCContainer.ConfigureContainer(_container);
+        }
 
         [TearDown]
         public void TearDown() =>
