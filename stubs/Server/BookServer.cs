@@ -2,6 +2,7 @@
 // the programs' own client calls from a folder of books and a JSON state file.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
@@ -46,7 +47,14 @@ namespace StubServer
 
         private bool IsPaid => _paidUntil.HasValue && _paidUntil.Value > DateTime.UtcNow;
 
-        private bool IsAccount(string login, string password) => login == _account && password == _password;
+        /// <summary>The command line's account or one registered through the service.</summary>
+        private bool IsAccount(string login, string password)
+        {
+            lock (State)
+            {
+                return (login == _account && password == _password) || State.Accounts.Any(a => a.Login == login && a.Password == password);
+            }
+        }
 
         public void Start()
         {
@@ -124,6 +132,11 @@ namespace StubServer
             if (path.StartsWith(AudioPath, StringComparison.OrdinalIgnoreCase))
             {
                 return HandleAudioFile(request, response, path);
+            }
+
+            if (path.StartsWith(BannerPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return HandleBanner(request, response, path);
             }
 
             if (path.StartsWith(CataloguePath, StringComparison.OrdinalIgnoreCase))

@@ -2,7 +2,8 @@
 // /svc/catalogue/. Nothing is ever paid: every purchase, deposit and subscription start or extension
 // is refused with the protocol's own error packet. The start packets' listing answers the service's
 // price list, an audiobook's chapter list (audio-toc/) is linked for the account, a recycle gives a
-// Kindle over the account's limit a slot (see KindleService), and the account cannot be deleted.
+// Kindle over the account's limit a slot (see KindleService), the account cannot be deleted, and the
+// Kindle desktop program's banner (unlimited/promo/kindle/) is a plain picture of this service.
 using System;
 using System.Collections.Specialized;
 using System.IO;
@@ -55,6 +56,18 @@ namespace StubServer
             {
                 answer = IsAccount(arguments["user"], arguments["pass"]) ? Recycle(long.TryParse(arguments["dev"], out long device) ? device : 0) : new ErrorResponse(Errors.ERR_WRONG_PASS);
             }
+            else if (call.Equals("unlimited/promo/kindle/", StringComparison.OrdinalIgnoreCase))
+            {
+                var banners = new BannerImageListResponse();
+                banners.Add(new BannerImageData
+                {
+                    ImageUrl = $"http://{Address}{BannerPath}.bmp",
+                    ImageWidth = BannerWidth,
+                    ImageHeight = BannerHeight,
+                    TargetUrl = $"http://{Address}{BannerPath}",
+                });
+                answer = banners;
+            }
             else if (call.Equals("audio-toc/", StringComparison.OrdinalIgnoreCase))
             {
                 answer = ForAccount(arguments, () => AudioTocLink(long.Parse(arguments["id"] ?? "0")));
@@ -80,6 +93,43 @@ namespace StubServer
 
             response.ContentType = "application/octet-stream";
             response.OutputStream.Write(body.ToArray());
+            return true;
+        }
+
+        private const string BannerPath = "/promo/kindle";
+
+        /// <summary>The size of the banner the Kindle desktop program asks for.</summary>
+        private const int BannerWidth = 290, BannerHeight = 243;
+
+        /// <summary>
+        /// The banner's picture: an uncompressed 24-bit BMP of one colour (file and info headers written as
+        /// 32-bit fields, the planes and bits a pixel sharing one), its rows padded to 4 bytes.
+        /// </summary>
+        private static readonly Lazy<byte[]> Banner = new Lazy<byte[]>(() =>
+        {
+            int row = (BannerWidth * 3 + 3) / 4 * 4;
+            var bytes = new MemoryStream();
+            using var writer = new BinaryWriter(bytes);
+            writer.Write(Encoding.ASCII.GetBytes("BM"));
+            foreach (int value in new[] { 54 + row * BannerHeight, 0, 54, 40, BannerWidth, BannerHeight, 1 | (24 << 16), 0, row * BannerHeight, 2835, 2835, 0, 0 })
+            {
+                writer.Write(value);
+            }
+
+            byte[] colour = { 0x30, 0x80, 0xE0 };
+            writer.Write(Enumerable.Range(0, row * BannerHeight).Select(i => i % row < BannerWidth * 3 ? colour[i % row % 3] : (byte)0).ToArray());
+            return bytes.ToArray();
+        });
+
+        private bool HandleBanner(HttpListenerRequest request, HttpListenerResponse response, string path)
+        {
+            if (request.HttpMethod != "GET" || !path.Equals(BannerPath + ".bmp", StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+
+            response.ContentType = "image/bmp";
+            response.OutputStream.Write(Banner.Value);
             return true;
         }
 

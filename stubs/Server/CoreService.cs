@@ -57,13 +57,14 @@ namespace StubServer
         {
             switch (packet)
             {
+                case RegistrationRequestExt registration:
+                    return Register(registration);
                 case ActivateRequest activate:
                     return Activate(activate);
                 case LoginRequest login:
                     return Login(login);
                 case LoginWithoutDeviceRequest check:
-                    CheckAccount(Encoding.UTF8.GetBytes(check.User ?? string.Empty), Encoding.UTF8.GetBytes(check.Password ?? string.Empty));
-                    var checkedLogin = new LoginUnlimitedResponse { RalmetraUserName = _account };
+                    var checkedLogin = new LoginUnlimitedResponse { RalmetraUserName = CheckAccount(Encoding.UTF8.GetBytes(check.User ?? string.Empty), Encoding.UTF8.GetBytes(check.Password ?? string.Empty)) };
                     SetSubscription(checkedLogin);
                     return checkedLogin;
                 case LogoutRequestNew logout:
@@ -96,15 +97,42 @@ namespace StubServer
                 case Ralmetra.Core.Comm.Packets.Requests.Audio.AudioMappingRequest mapping:
                     CheckSession(mapping.SessionId);
                     return AudioMapping(mapping);
+                case GetReferralUrlRequest referral:
+                    lock (State)
+                    {
+                        var owner = State.Devices.FirstOrDefault(d => d.Id == referral.DeviceId) ?? throw new CoreError(Errors.ERR_DEVICE_NOT_ACTIVATED);
+                        return new GetReferralUrlResponse { Url = ReferralUrl(owner.Login ?? _account) };
+                    }
                 default:
                     throw new CoreError(Errors.ERR_UNIMPLEMENTED);
             }
         }
 
-        /// <summary>Activation registers the device code under a device id; only the account may activate.</summary>
+        /// <summary>A referral link of the account: an address on this service.</summary>
+        private string ReferralUrl(string login) => $"http://{Address}/invite/{Uri.EscapeDataString(login)}";
+
+        /// <summary>Registration keeps a new account of the request's login and password and activates the device for it; a login taken is refused.</summary>
+        private Packet Register(RegistrationRequestExt request)
+        {
+            string login = Encoding.UTF8.GetString(request.User ?? Array.Empty<byte>());
+            lock (State)
+            {
+                if (login == _account || State.Accounts.Any(a => a.Login == login))
+                {
+                    throw new CoreError(Errors.ERR_REGISTER_LOGIN_NOT_UNIQUE);
+                }
+
+                State.Accounts.Add(new Account { Login = login, Password = Encoding.UTF8.GetString(request.Password ?? Array.Empty<byte>()), Email = request.Email });
+                State.Save();
+            }
+
+            return Activate(request);
+        }
+
+        /// <summary>Activation registers the device code under a device id, for the account that activates it; only an account may activate.</summary>
         private Packet Activate(ActivateRequest request)
         {
-            CheckAccount(request.User, request.Password);
+            string login = CheckAccount(request.User, request.Password);
             string code = Convert.ToBase64String(request.DeviceCode ?? Array.Empty<byte>());
             Device device;
             lock (State)
@@ -115,12 +143,14 @@ namespace StubServer
                     device = new Device { Id = State.NextDeviceId++, Code = code };
                     PlaceKindle(device);
                     State.Devices.Add(device);
-                    State.Save();
                 }
+
+                device.Login = login;
+                State.Save();
             }
 
             // The account is the app's own kind (PLAY), whose users may delete it from the app.
-            var response = new ActivationUnlimitedResponse { DeviceId = device.Id, UserId = UserId, UserLogin = _account, AccountDomain = Ralmetra.Core.Comm.Domain.PLAY };
+            var response = new ActivationUnlimitedResponse { DeviceId = device.Id, UserId = UserId, UserLogin = login, AccountDomain = Ralmetra.Core.Comm.Domain.PLAY, UserReferralUrl = ReferralUrl(login) };
             SetSubscription(response);
             DescribeSlot(response, device);
             return response;
@@ -128,7 +158,7 @@ namespace StubServer
 
         private Packet Login(LoginRequest request)
         {
-            CheckAccount(request.User, request.Password);
+            string login = CheckAccount(request.User, request.Password);
             Device device;
             lock (State)
             {
@@ -138,7 +168,7 @@ namespace StubServer
             StoreReadingStats(request);
             string sessionId = Guid.NewGuid().ToString("N");
             _sessions[sessionId] = request.DeviceId;
-            var response = new LoginUnlimitedResponse { SessionId = sessionId, RalmetraUserName = _account };
+            var response = new LoginUnlimitedResponse { SessionId = sessionId, RalmetraUserName = login };
             SetSubscription(response);
             DescribeSlot(response, device);
             return response;
@@ -152,12 +182,11 @@ namespace StubServer
             response.StateExpiresUtc = IsPaid ? _paidUntil.Value : DateTime.UtcNow;
         }
 
-        private void CheckAccount(byte[] user, byte[] password)
+        /// <summary>The account's login, when the password is its own.</summary>
+        private string CheckAccount(byte[] user, byte[] password)
         {
-            if (!IsAccount(Encoding.UTF8.GetString(user ?? Array.Empty<byte>()), Encoding.UTF8.GetString(password ?? Array.Empty<byte>())))
-            {
-                throw new CoreError(Errors.ERR_WRONG_PASS);
-            }
+            string login = Encoding.UTF8.GetString(user ?? Array.Empty<byte>());
+            return IsAccount(login, Encoding.UTF8.GetString(password ?? Array.Empty<byte>())) ? login : throw new CoreError(Errors.ERR_WRONG_PASS);
         }
 
         private void CheckSession(string sessionId)
@@ -178,15 +207,17 @@ namespace StubServer
             var reader = new BinaryReader(new MemoryStream(request.FilterData ?? Array.Empty<byte>()));
             var filters = Enumerable.Range(0, request.FilterCount).Select(_ => AbstractQueryFilter.readFilter(reader)).ToList();
             var options = filters.OfType<OptionsFilter>().FirstOrDefault();
-            if (options == null)
-            {
-                return kindle ? ListKindleDocuments() : ListDocuments();
-            }
 
             // A single item's list names the document by its id.
             var id = filters.FirstOrDefault(filter => filter.Type == (short)FilterTypes.ID)?.Argument as long?;
+            var named = Library.Books.Where(book => id == null || book.Id == id).ToList();
+            if (options == null)
+            {
+                return kindle ? ListKindleDocuments(named) : ListDocuments(named);
+            }
+
             var books = options.Options.NextPageToken == LastPageToken ? new List<Book>()
-                : Library.Books.Where(book => (id == null || book.Id == id) && (!kindle || book.IsMobi)).ToList();
+                : named.Where(book => !kindle || book.IsMobi).ToList();
             return DocumentList(books, book =>
             {
                 var item = kindle ? KindleItem(book) : SubscriptionItem(book);
@@ -223,9 +254,9 @@ namespace StubServer
         /// <summary>The category of books in the plain list (the older engine's category ids: 1 applications, 2 books, 3 papers).</summary>
         private const long BookCategory = 2;
 
-        private Packet ListDocuments()
+        private static Packet ListDocuments(IReadOnlyCollection<Book> books)
         {
-            return DocumentList(Library.Books, book =>
+            return DocumentList(books, book =>
             {
                 var item = new DocumentListItem { Id = book.Id, Name = book.Title, Description = book.Author, Size = (int)book.Length, Version = book.Version };
                 item.encodeCategoryAndFileType(BookCategory, book.IsAudio, book.IsEpub, false, book.IsMobi);

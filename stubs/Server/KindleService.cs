@@ -69,7 +69,8 @@ namespace StubServer
             lock (State)
             {
                 response.UnlimitedRecyclesLeft = RecyclesLeft;
-                response.MaxAllowedKindle = KindleLimit ?? 0;
+                // A paid account holds one Kindle where no limit is given.
+                response.MaxAllowedKindle = KindleLimit ?? (IsPaid ? 1 : 0);
                 if (device.OverLimit)
                 {
                     response.ErrorCode = UnlimitedError.DeviceLimitReached;
@@ -105,7 +106,7 @@ namespace StubServer
             }
         }
 
-        private Packet ListKindleDocuments() => DocumentList(Library.Books.Where(b => b.IsMobi).ToList(), KindleItem);
+        private static Packet ListKindleDocuments(IEnumerable<Book> books) => DocumentList(books.Where(b => b.IsMobi).ToList(), KindleItem);
 
         private static UnlimitedDocumentListItem KindleItem(Book book)
         {

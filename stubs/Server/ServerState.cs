@@ -1,5 +1,5 @@
 // Stand-in for the product's book service (stubs/Server): the service's state (books, devices,
-// the user's synced items and reviews), kept as a JSON file beside the books.
+// registered accounts, the user's synced items and reviews), kept as a JSON file beside the books.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +14,17 @@ namespace StubServer
 
         /// <summary>A Kindle activated when the account's Kindle limit was reached: it holds no slot of the subscription until a recycle gives it one.</summary>
         public bool OverLimit { get; set; }
+
+        /// <summary>The account that activated the device last.</summary>
+        public string Login { get; set; }
+    }
+
+    /// <summary>An account registered through the service (the command line's account is not kept here).</summary>
+    public sealed class Account
+    {
+        public string Login { get; set; }
+        public string Password { get; set; }
+        public string Email { get; set; }
     }
 
     /// <summary>
@@ -40,6 +51,7 @@ namespace StubServer
         public long NextDeviceId { get; set; } = 1;
         public List<Book> Books { get; set; } = new List<Book>();
         public List<Device> Devices { get; set; } = new List<Device>();
+        public List<Account> Accounts { get; set; } = new List<Account>();
 
         /// <summary>The recycles the account has made (see BookServer.RecyclesAllowed).</summary>
         public int RecyclesUsed { get; set; }

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Reactive.Linq;
+using System.Text;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
@@ -137,6 +138,31 @@ public class SignInTests
         Assert.AreEqual(StringResources.LoginInvalidErrorOrPassword, login.PasswordErrorText);
         Assert.IsInstanceOf<AppLoginView>(Shown);
         Assert.IsFalse(IsUserStored);
+    }
+
+    /// <summary>The registration form: a login the service has is refused; a new one is registered, the app goes on as after a login, and the account logs in.</summary>
+    [Test]
+    public async Task Registration_OfATakenLoginIsRefused_AndOfANewOneReachesTheMainScreen_AndTheAccountLogsIn()
+    {
+        await OpenLoginPage();
+        var register = ((IAppLoginViewModel)Shown.BindingContext).RegisterViewModel;
+
+        register.UserName = "jan";
+        register.EmailAddress = "ewa@example.com";
+        register.Password = "tajne1";
+        register.SignUpCommand.Execute(null);
+        await WaitFor(() => register.PasswordHasError);
+        Assert.IsFalse(IsUserStored);
+
+        register.UserName = "ewa";
+        register.SignUpCommand.Execute(null);
+        await WaitFor(() => Shown is MainView);
+
+        Assert.IsInstanceOf<MainView>(Shown);
+        Assert.AreEqual("ewa", Settings.GetSettings(config => config.UserName.ValueOr(string.Empty)));
+        var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
+        var login = core.Login(Encoding.UTF8.GetBytes("ewa"), Encoding.UTF8.GetBytes("tajne1"), Settings.GetSettings(config => config.DeviceIdOrDefault), "1", 0, 0);
+        Assert.AreEqual("ewa", login.RalmetraUserName);
     }
 
     [Test]

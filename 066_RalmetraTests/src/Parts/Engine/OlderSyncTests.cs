@@ -35,6 +35,8 @@ namespace Ralmetra.Tests.Parts.Engine
             string dir = EngineHost.Start();
             _books = Directory.CreateDirectory(Path.Combine(dir, "server-books")).FullName;
             File.WriteAllBytes(Path.Combine(_books, "book.epub"), TestEpub.Create().ToArray());
+            // Another book: the download on demand asks the service for its one document by id.
+            File.WriteAllBytes(Path.Combine(_books, "other.epub"), TestEpub.Create(title: "Other").ToArray());
             _server = new BookServer(LocalHttpServer.FreePort(), _books, "jan", "secret");
             _server.Start();
             Config.Instance.ServerAddress = "127.0.0.1";
@@ -80,7 +82,7 @@ namespace Ralmetra.Tests.Parts.Engine
             Assert.That(states.Last().progress, Is.EqualTo(100));
             Assert.That(SyncManager.Instance.IsInProgress, Is.False);
 
-            var book = _server.Library.Books.Single();
+            var book = _server.Library.Books.Single(b => b.File == "book.epub");
             VersionInfo stored = DocumentInfo.getById(book.Id).LatestVersion;
             Assert.That(stored.Version, Is.EqualTo(book.Version));
             ContentInfo content = stored.GetContent().Single();

@@ -1,12 +1,16 @@
 using System.Net.Http;
 using Ralmetra.Core.Comm.Client.Http;
+using Ralmetra.Kindle.Common;
 using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Common.Db;
 using Ralmetra.Kindle.Common.Download;
 using Ralmetra.Kindle.Common.Helpers;
+using Ralmetra.Kindle.Common.Storage;
 using Ralmetra.Kindle.Common.Sync;
 using Ralmetra.Kindle.FileSystem;
 using Ralmetra.Kindle.Sync;
+using Ralmetra.Kindle.Update;
+using Ralmetra.Kindle.UsbCommon;
 using StubServer;
 
 namespace Ralmetra.Tests.Parts.Kindle
@@ -56,6 +60,26 @@ namespace Ralmetra.Tests.Parts.Kindle
 
             Assert.That(await sync.SignInAsync("jan", "secret"), Is.Not.Null);
             Assert.That(db.App.ServerAddress, Is.EqualTo($"127.0.0.1:{_server.Port}"));
+        }
+
+        /// <summary>The main window of a signed-in user, as the program's controller shows it: the service's banner, whose click opens its link.</summary>
+        [Test, Platform("Linux")]
+        public async Task MainWindow_ShowsTheServicesBanner_AndItsClickOpensTheBannersLink()
+        {
+            var (sync, db) = Create();
+            await sync.SignInAsync("jan", "secret");
+            var settings = new ConnectionSettings(db);
+            var dispatcher = new Mock<IUIDispatcher>();
+            dispatcher.Setup(d => d.RunOnUIThread(It.IsAny<Action<object>>(), It.IsAny<object>()))
+                .Callback((Action<object> action, object state) => Xwt.Application.Invoke(() => action(state)));
+            // The controller is made once the toolkit runs, as the program's start makes it.
+            Action show = () => new Controller(Mock.Of<IUsbHandler>(), sync, new ConnectionFactory(settings), Mock.Of<IBooksStorage>(), db, new DummySecurity(),
+                Mock.Of<IMobiTextLengthRetriever>(), dispatcher.Object, Mock.Of<UpdateChecker>(), settings, Mock.Of<ICountryService>(), Mock.Of<ICoverDownloadService>()).ShowMainWindow();
+
+            string output = null;
+            string opened = LoginViewTests.OpenedThroughTheShell(() => output = LoginViewTests.RunWindows(show, "wait 2\n2\nwait 1\nquit\n"));
+
+            Assert.That(opened, Is.EqualTo($"http://{_server.Address}/promo/kindle\n"), output);
         }
 
         [Test]

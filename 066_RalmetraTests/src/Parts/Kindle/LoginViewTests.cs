@@ -11,7 +11,11 @@ namespace Ralmetra.Tests.Parts.Kindle
     public class LoginViewTests
     {
         /// <summary>Shows the login window in the terminal, types the input lines and returns what was printed.</summary>
-        private static string RunLoginWindow(ISyncManager sync, string input)
+        private static string RunLoginWindow(ISyncManager sync, string input) =>
+            RunWindows(() => new LoginView(sync, Xwt.Drawing.Image.FromStream(ImagesReciever.GetEmbeddedImage("favicon32.png"))).ShowLoginWindow("http://localhost:5000/"), input);
+
+        /// <summary>Shows the program's windows in the terminal, types the input lines and returns what was printed.</summary>
+        internal static string RunWindows(Action show, string input)
         {
             var output = new StringWriter();
             Console.SetIn(new StringReader(input));
@@ -19,8 +23,7 @@ namespace Ralmetra.Tests.Parts.Kindle
             try
             {
                 Xwt.Application.Initialize(Xwt.ToolkitType.XamMac);
-                var icon = Xwt.Drawing.Image.FromStream(ImagesReciever.GetEmbeddedImage("favicon32.png"));
-                Xwt.Application.Invoke(() => new LoginView(sync, icon).ShowLoginWindow("http://localhost:5000/"));
+                Xwt.Application.Invoke(show);
                 Xwt.Application.Run();
             }
             finally
@@ -46,6 +49,12 @@ namespace Ralmetra.Tests.Parts.Kindle
         [Test, Platform("Linux")]
         public void RegisterLink_OpensItsAddressThroughTheShell()
         {
+            Assert.That(OpenedThroughTheShell(() => RunLoginWindow(Mock.Of<ISyncManager>(), "6\nwait 1\nquit\n")), Is.EqualTo("http://localhost:5000/register\n"));
+        }
+
+        /// <summary>The address that the shell's URL opener (xdg-open, first on the PATH) is given while the action runs.</summary>
+        internal static string OpenedThroughTheShell(Action run)
+        {
             string opener = Path.Combine(Directory.CreateTempSubdirectory("opener").FullName, "xdg-open");
             File.WriteAllText(opener, "#!/bin/sh\necho \"$1\" > \"$0.url\"\n");
             File.SetUnixFileMode(opener, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
@@ -53,15 +62,21 @@ namespace Ralmetra.Tests.Parts.Kindle
             Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(opener) + ":" + path);
             try
             {
-                RunLoginWindow(Mock.Of<ISyncManager>(), "6\nwait 1\nquit\n");
+                run();
             }
             finally
             {
                 Environment.SetEnvironmentVariable("PATH", path);
             }
 
-            Assert.That(() => File.Exists(opener + ".url") ? File.ReadAllText(opener + ".url") : null, Is.EqualTo("http://localhost:5000/register\n").After(5000, 100));
+            for (int waited = 0; waited < 50 && new FileInfo(opener + ".url") is not { Exists: true, Length: > 0 }; waited++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+
+            string opened = File.Exists(opener + ".url") ? File.ReadAllText(opener + ".url") : null;
             Directory.Delete(Path.GetDirectoryName(opener), true);
+            return opened;
         }
     }
 }

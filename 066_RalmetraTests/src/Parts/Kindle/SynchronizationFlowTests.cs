@@ -9,6 +9,7 @@ using Ralmetra.Kindle.Common.Sync;
 using Ralmetra.Kindle.FileSystem;
 using Ralmetra.Kindle.Sync;
 using Ralmetra.Kindle.UsbCommon;
+using Ralmetra.Core.MobiSlim;
 using Ralmetra.Tests.Parts.Mobi;
 using StubServer;
 
@@ -54,7 +55,8 @@ namespace Ralmetra.Tests.Parts.Kindle
         [Test]
         public async Task PaidPlan_BooksPickedAreCopiedToTheKindle_AndTheNextSyncSendsTheirReadingStats()
         {
-            _server.SetPaidUntil(DateTime.UtcNow.AddDays(30));
+            var paidUntil = DateTime.UtcNow.AddDays(30);
+            _server.SetPaidUntil(paidUntil);
             var (flow, db, sync) = Create();
             await sync.LoginAsync("jan", "secret");
 
@@ -70,6 +72,8 @@ namespace Ralmetra.Tests.Parts.Kindle
 
             await flow.SyncAsync();
             Assert.That(_server.State.WordsRead.GetValueOrDefault(12345), Is.GreaterThan(0));
+            using var copied = File.OpenRead(Path.Combine(docs, "12345.azw"));
+            Assert.That((await SlimMobiFile.LoadAsync(copied)).PrimaryHeader.EndLicenseDate, Is.EqualTo(paidUntil).Within(TimeSpan.FromMinutes(1)), "the licence end of the paid period");
         }
 
         [Test]
