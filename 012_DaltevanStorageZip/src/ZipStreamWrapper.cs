@@ -24,6 +24,11 @@ namespace Daltevan.Storage.Zip
                 this.file.UpdateRawLength(Math.Max(this.maxPosWritten, this.file.UncompressedLength));
             }
 
+            if (disposing)
+            {
+                this.streamImplementation.Dispose();
+            }
+
             base.Dispose(disposing);
         }
 

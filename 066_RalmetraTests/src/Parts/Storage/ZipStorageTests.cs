@@ -9,7 +9,7 @@ namespace Ralmetra.Tests.Parts.Storage
     [TestFixture]
     public class ZipStorageTests
     {
-        private static ZipArchive Epub()
+        private static ZipArchive Epub(ZipArchiveMode mode = ZipArchiveMode.Read)
         {
             var bytes = new MemoryStream();
             using (var zip = new ZipArchive(bytes, ZipArchiveMode.Create, true))
@@ -21,7 +21,7 @@ namespace Ralmetra.Tests.Parts.Storage
                 }
             }
             bytes.Position = 0;
-            return new ZipArchive(bytes, ZipArchiveMode.Read);
+            return new ZipArchive(bytes, mode);
         }
 
         [Test]
@@ -37,6 +37,25 @@ namespace Ralmetra.Tests.Parts.Storage
             Assert.That(file.Extension, Is.EqualTo("html"));
             Assert.That(storage.FileExists("OEBPS/ch2.html"), Is.False);
             Assert.That(storage.ListFiles("").Select(f => f.Path), Is.EqualTo(new[] { "mimetype" }));
+        }
+
+        [Test]
+        public void ReadWriteStorage_ReadsAnEntryTwice_AndAfterAWrite()
+        {
+            using IStorageProvider storage = new ZipStorage(Epub(ZipArchiveMode.Update), true);
+            IStorageFile file = storage.GetFile("OEBPS/ch1.html");
+            string Read()
+            {
+                using var reader = new StreamReader(file.OpenRead());
+                return reader.ReadToEnd();
+            }
+
+            Assert.That(Read(), Is.EqualTo("<p>Lalka</p>"));
+            Assert.That(Read(), Is.EqualTo("<p>Lalka</p>"));
+            using (var writer = new StreamWriter(file.OpenWrite()))
+                writer.Write("<p>Potop!</p>");
+            Assert.That(Read(), Is.EqualTo("<p>Potop!</p>"));
+            Assert.That(file.Size, Is.EqualTo(13));
         }
 
         [Test]
