@@ -116,12 +116,20 @@ namespace Ralmetra.MainMenu
         private void Logout()
         {
             LogoutRequested.Publish();
-            _container.Resolve<IUserManager>().Logout()
-                .ObserveOnUI()
-                .Subscribe(result => result.Match(
-                    _ => _navigationService.ResetNavigationStack(ViewNames.WelcomeView).Subscribe(),
-                    _ => _dialogService.ShowToast(StringResources.LogoutError)));
+            LogoutToWelcomeView(_container).Subscribe();
         }
+
+        /// <summary>
+        /// Logs the user out, then shows the welcome page; a failed logout is told in a toast. The
+        /// wrong-password dialog's log out takes the same way.
+        /// </summary>
+        public static IObservable<Unit> LogoutToWelcomeView(IContainer container) =>
+            container.Resolve<IUserManager>().Logout()
+                .ObserveOnUI()
+                .Do(result => result.Match(
+                    _ => container.Resolve<IAppNavigationService>().ResetNavigationStack(ViewNames.WelcomeView).Subscribe(),
+                    _ => container.Resolve<IRalmetraDialogService>().ShowToast(StringResources.LogoutError)))
+                .Select(_ => Unit.Default);
 
         private void ReportError()
         {

@@ -91,7 +91,7 @@ namespace Ralmetra.Sync
                     _container.Resolve<ISyncRequestController>().RequestSyncAll();
                     break;
                 case PasswordActionResult.RightButtonAction:
-                    await _container.Resolve<IUserManager>().Logout();
+                    await MainMenu.MainMenuModel.LogoutToWelcomeView(_container);
                     break;
             }
         }

@@ -58,6 +58,8 @@ public class SyncErrorHandlerTest
         
         _navigationService = new Mock<IAppNavigationService>();
         _navigationService.SetupAllProperties();
+        // The log out goes back to the welcome page.
+        _navigationService.Setup(n => n.ResetNavigationStack(It.IsAny<string>())).Returns(Observable.Return(Option.Some<Unit, Exception>(Unit.Default)));
         
         _permissionHandler = new Mock<IPermissionHandler>();
         _permissionHandler.SetupAllProperties();

@@ -212,6 +212,20 @@ public partial class MenuTests
     }
 
     [Test]
+    public void WrongPasswordDialogOfTheSync_ItsLogOut_ReturnsToTheWelcomePage()
+    {
+        SignIn();
+        _app.NavigateToInitialPage();
+        using var syncErrors = new Ralmetra.Sync.SyncErrorHandler(IoCContainer.Instance);
+        Mobile.Common.Events.SynchronizeEvents.WrongPasswordError.Publish();
+        var dialog = (PasswordActionDialogViewModel)IoCContainer.Instance.Resolve<IPopupNavigation>().PopupStack.Last().BindingContext;
+
+        dialog.Model.RightActionCommand.Execute(null);
+
+        Assert.IsInstanceOf<WelcomeView>(Shown);
+    }
+
+    [Test]
     public void DeletingTheAccount_AsksForThePassword_AndRefusesAnEmptyOne()
     {
         SignIn();
