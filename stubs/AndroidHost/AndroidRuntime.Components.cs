@@ -1,7 +1,7 @@
 // Stand-in for Android's package manager and activity manager as they route requests from outside
 // the app to its manifest's components: the content providers ([ContentProvider], created when the
 // process starts, before Application.OnCreate, highest InitOrder first, and published under their
-// authorities), the broadcast receivers ([BroadcastReceiver] with [IntentFilter]), and the services
+// authorities), the broadcast receivers ([BroadcastReceiver] with [IntentFilter]; a media button's press), and the services
 // (by class, by [Service] name, or by an [IntentFilter] action, as the system resolves the intent
 // it sends a service, e.g. a push message); USB devices plugged in and out, as the USB service
 // announces them.
@@ -97,6 +97,13 @@ namespace AndroidHost
 
 		/// <summary>A broadcast from outside the app (the system's, another app's): the app's receivers whose filters match get it.</summary>
 		public void SendBroadcast(Intent intent) => Application.SendBroadcast(intent);
+
+		/// <summary>A headset's play/pause button pressed: its key going down and up, each in the media button broadcast Android sends.</summary>
+		public void PressMediaButton()
+		{
+			foreach (var action in new[] { Android.Views.KeyEventActions.Down, Android.Views.KeyEventActions.Up })
+				SendBroadcast(new Intent(Intent.ActionMediaButton).PutExtra(Intent.ExtraKeyEvent, new Android.Views.KeyEvent(action, Android.Views.Keycode.MediaPlayPause)));
+		}
 
 		/// <summary>A query of a content URI, as another app (a car's media browser) makes it through its content resolver.</summary>
 		public ICursor Query(Android.Net.Uri uri) => Application.ContentResolver.Query(uri, null, null, null, null);

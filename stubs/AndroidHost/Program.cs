@@ -5,7 +5,7 @@
 // "N" taps control N (on a field: its Return key), "N text" types text into field N, "back", "pause",
 // "resume", "stop", "start", "destroy", "view <file>" (a VIEW intent with the file), "url <address>"
 // (an app URL intent), "service <Name>" (starts the app's service of that manifest or class name),
-// "broadcast <action> [uri]" (a broadcast from outside the app), "query <uri>" (a content URI through
+// "broadcast <action> [uri]" (a broadcast from outside the app; a media button's carries a play/pause press), "query <uri>" (a content URI through
 // the app's providers: the rows, or the size of the file the provider opens), "push <json>" (a push
 // message with that JSON under its "json" key, handed to the app's Firebase messaging service), "car [id]"
 // (Android Auto's media browser connects to the app's service and lists the children of the root or of the id),
@@ -122,6 +122,11 @@ namespace AndroidHost
 					return;
 				case "broadcast":
 					var words = (argument ?? string.Empty).Split(' ', 2);
+					if (words[0] == Android.Content.Intent.ActionMediaButton)
+					{
+						runtime.PressMediaButton();
+						return;
+					}
 					runtime.SendBroadcast(new Android.Content.Intent(words[0], words.Length > 1 ? Android.Net.Uri.Parse(words[1]) : null));
 					return;
 				case "query": Console.WriteLine(Query(runtime, Android.Net.Uri.Parse(argument))); return;

@@ -268,6 +268,9 @@ namespace Ralmetra.Player
             RaisePropertyChanged(nameof(CanShowSwitchToReader));
 
             ObservePlayback();
+            // The platform's audio service follows the playback from here on (its media session, which
+            // media buttons and a car reach, and its notification), as the older player started it.
+            _playback.StartAudioService();
             // A chapter that playback reaches and the device lacks is downloaded from here on.
             audiobook.MatchSome(a => _container.Resolve<IAudioAutoDownloadService>().StartAutoDownload(a.LocalId, a.RemoteId));
             _playback.StopOtherThan(_audiobookId);

@@ -89,6 +89,28 @@ public partial class AndroidHostTests
     }
 
     /// <summary>
+    /// A headset's play/pause button while the audiobook plays: its media button broadcast reaches the
+    /// receiver the app declares, which hands the key to AudioService's session: playback pauses, and
+    /// the next press plays it again.
+    /// </summary>
+    [Test, Order(25)]
+    public void MediaButton_PressedWhilePlaying_PausesPlayback_AndPressedAgainPlays()
+    {
+        InTheCar((car, audiobookId) =>
+        {
+            car.Play(audiobookId);
+            // The button toggles by the state the session tells.
+            Assert.IsTrue(WhilePlayingWaitFor(() => Playback.IsPlaying() && car.SessionPlays), "the audiobook does not play");
+
+            _host.Looper.Dispatch(_host.Runtime.PressMediaButton);
+            Assert.IsTrue(WhilePlayingWaitFor(() => !Playback.IsPlaying() && !car.SessionPlays), "playback goes on");
+
+            _host.Looper.Dispatch(_host.Runtime.PressMediaButton);
+            Assert.IsTrue(WhilePlayingWaitFor(Playback.IsPlaying), "playback does not go on again");
+        });
+    }
+
+    /// <summary>
     /// The book service's audiobook, synced to the signed-in phone with nothing of it on the device,
     /// tapped on the shelf: it opens in the player (PlayerActivity's page in front), whose play
     /// downloads the chapter through the app's audio download and plays it; the button then reads
@@ -228,6 +250,8 @@ public partial class AndroidHostTests
             _host.Looper.Dispatch(() => new MediaControllerCompat(_context, _browser.SessionToken).GetTransportControls().PlayFromMediaId(mediaId.ToString(), null));
 
         public void Disconnect() => _browser?.Disconnect();
+
+        public bool SessionPlays => new MediaControllerCompat(_context, _browser.SessionToken).PlaybackState?.State == PlaybackStateCompat.StatePlaying;
 
         private sealed class Children : MediaBrowserCompat.SubscriptionCallback
         {

@@ -21,9 +21,6 @@ namespace AndroidX.Media
 		readonly List<MediaBrowserCompat> _connections = new List<MediaBrowserCompat>();
 		readonly List<MediaBrowserCompat> _waitingForToken = new List<MediaBrowserCompat>();
 
-		/// <summary>The service whose session took media buttons last (the MediaButtonReceiver stand-in hands them here).</summary>
-		internal static MediaBrowserServiceCompat Current { get; private set; }
-
 		/// <summary>Setting it lets in the browsers that connected before the service had a session.</summary>
 		public MediaSessionCompat.Token SessionToken
 		{
@@ -31,7 +28,6 @@ namespace AndroidX.Media
 			set
 			{
 				_sessionToken = value;
-				Current = value == null ? (Current == this ? null : Current) : this;
 				if (value == null)
 				{
 					return;
@@ -109,11 +105,6 @@ namespace AndroidX.Media
 			{
 				browser.ChildrenLoaded(parentId, LoadChildren(parentId));
 			}
-		}
-
-		internal void DeliverMediaButton(Intent mediaButtonIntent)
-		{
-			SessionToken?.Session.DispatchMediaButton(mediaButtonIntent);
 		}
 
 		/// <summary>What a bound browser holds of the service.</summary>
