@@ -39,6 +39,7 @@ public class PublicationOptionsView : RalmetraPopupPage, IPublicationOptionsOnBo
     private readonly ContentView _sheet = new ContentView();
     private INotifyPropertyChanged _viewModel;
     private INotifyPropertyChanged _mainOptions;
+    private INotifyPropertyChanged _subMenu;
     private readonly Dictionary<MenuOptionKind, View> _optionRows = new Dictionary<MenuOptionKind, View>();
 
     public PublicationOptionsView()
@@ -127,7 +128,8 @@ public class PublicationOptionsView : RalmetraPopupPage, IPublicationOptionsOnBo
     private void OnShownChanged(object sender, PropertyChangedEventArgs e)
     {
         if (e.PropertyName is nameof(IPublicationOptionsViewModel.MainOptions) or nameof(IPublicationOptionsViewModel.ViewType)
-            or nameof(IPublicationOptionsViewModel.CollectionChoose) or nameof(IMainPublicationOptionsViewModel.CurrentSubMenuIndex))
+            or nameof(IPublicationOptionsViewModel.CollectionChoose) or nameof(IMainPublicationOptionsViewModel.CurrentSubMenuIndex)
+            or nameof(IOptionListViewModel.Options))
         {
             ShowSheet();
         }
@@ -138,13 +140,17 @@ public class PublicationOptionsView : RalmetraPopupPage, IPublicationOptionsOnBo
         var viewModel = BindingContext as IPublicationOptionsViewModel;
         Listen(ref _mainOptions, viewModel?.MainOptions, OnShownChanged);
         _optionRows.Clear();
-        if (viewModel?.ViewType == PublicationOptionsViewType.ShelvesSelection && viewModel.CollectionChoose != null)
+        var showsCollections = viewModel?.ViewType == PublicationOptionsViewType.ShelvesSelection && viewModel.CollectionChoose != null;
+        // The sub-menu shown is followed: its options change with the title (e.g. once it is marked as read).
+        var subMenu = showsCollections ? null : viewModel?.MainOptions?.SubMenus?.ElementAt(viewModel.MainOptions.CurrentSubMenuIndex);
+        Listen(ref _subMenu, subMenu as INotifyPropertyChanged, OnShownChanged);
+        if (showsCollections)
         {
             _sheet.Content = CollectionsSheet(viewModel.CollectionChoose);
         }
-        else if (viewModel?.MainOptions?.SubMenus != null)
+        else if (subMenu != null)
         {
-            _sheet.Content = SubMenuSheet(viewModel.MainOptions.SubMenus.ElementAt(viewModel.MainOptions.CurrentSubMenuIndex));
+            _sheet.Content = SubMenuSheet(subMenu);
         }
         else
         {

@@ -96,6 +96,22 @@ public class PublicationOptionsTests
         Assert.IsTrue(SpinWait.SpinUntil(() => fetched.ViewState.CanEdit, Patience));
         Assert.AreEqual("Worth it", fetched.ReviewText);
     }
+
+    /// <summary>"Mark as read" tapped on the sheet: the sheet follows the book and offers it no more.</summary>
+    [Test]
+    public void MarkAsRead_TappedOnTheSheet_IsOfferedNoMore()
+    {
+        var bookshelf = _container.Resolve<IBookshelfViewModel>();
+        bookshelf.OnBecomeActive();
+        OpenOptions(bookshelf.Publications.First());
+        var sheet = _container.Resolve<IPopupNavigation>().PopupStack.OfType<PublicationOptionsView>().Single();
+        Microsoft.Maui.Controls.Button MarkAsRead() => ((Microsoft.Maui.Controls.Layout)((Microsoft.Maui.Controls.ContentView)sheet.Content).Content)
+            .Children.OfType<Microsoft.Maui.Controls.Button>().SingleOrDefault(b => b.Text == Mobile.Localization.StringResources.OptionsMarkAsRead);
+
+        MarkAsRead().Command.Execute(MarkAsRead().CommandParameter);
+
+        Assert.IsNull(MarkAsRead());
+    }
 }
 
 /// <summary>
