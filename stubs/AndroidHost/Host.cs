@@ -1,6 +1,7 @@
 // Stand-in for an Android device running one app: the main thread, MAUI's platform services, the
 // app's process with its start activity, and the window that shows the activity's MAUI app.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -15,7 +16,7 @@ namespace AndroidHost
 			Looper = new MainLooper();
 			Runtime = new AndroidRuntime(app);
 			DataFolder = dataFolder;
-			Screen = new Screen(() => MauiApplication, FrontActivityPage, () => Runtime.Activity);
+			Screen = new Screen(() => MauiApplication, FrontActivityPage, () => Runtime.Activity, FrontNativeFragment);
 		}
 
 		public MainLooper Looper { get; }
@@ -34,10 +35,20 @@ namespace AndroidHost
 					.FirstOrDefault(a => a != null) ?? Microsoft.Maui.Controls.Application.Current;
 
 		/// <summary>The page of the front activity's fragment added last (a reader's page, a panel over it), or null.</summary>
-		public Microsoft.Maui.Controls.Page FrontActivityPage() =>
-			(Runtime.Activity as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager.Fragments
-				.Select(fragment => fragment.GetType().GetProperty("Page")?.GetValue(fragment) as Microsoft.Maui.Controls.Page)
-				.LastOrDefault(page => page != null);
+		public Microsoft.Maui.Controls.Page FrontActivityPage() => FrontActivityFragments().Select(PageOf).LastOrDefault(page => page != null);
+
+		/// <summary>The front activity's fragment shown last when it holds no MAUI page (a native panel over the page), or null.</summary>
+		public AndroidX.Fragment.App.Fragment FrontNativeFragment()
+		{
+			var front = FrontActivityFragments().LastOrDefault(fragment => fragment.View != null);
+			return front != null && PageOf(front) == null ? front : null;
+		}
+
+		private IEnumerable<AndroidX.Fragment.App.Fragment> FrontActivityFragments() =>
+			(Runtime.Activity as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager.Fragments ?? Enumerable.Empty<AndroidX.Fragment.App.Fragment>();
+
+		private static Microsoft.Maui.Controls.Page PageOf(AndroidX.Fragment.App.Fragment fragment) =>
+			fragment.GetType().GetProperty("Page")?.GetValue(fragment) as Microsoft.Maui.Controls.Page;
 
 		/// <summary>
 		/// The device comes up on the calling thread (its main thread), the app's process starts and the

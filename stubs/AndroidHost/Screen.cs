@@ -4,7 +4,10 @@
 // buttons, fields and tappable items with numbers; a command taps or types into one of them through
 // the control's own events and commands. A web view shows the text of the document its platform
 // view was last given; its taps reach that platform view as touches. A list whose handler the app
-// registers draws its own rows: they are read from its platform view.
+// registers draws its own rows: they are read from its platform view. A native fragment shown last
+// in the front activity (a panel of Android views over the page) is read from its views: texts,
+// buttons and clickable views, switches, lists. Views laid over the screen (an onboarding hint on the
+// window) follow the page.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,14 +28,18 @@ namespace AndroidHost
 		private readonly Func<Application> _application;
 		private readonly Func<Page> _activityPage;
 		private readonly Func<Android.Content.Context> _context;
+		private readonly Func<AndroidX.Fragment.App.Fragment> _nativeFragment;
+		private readonly List<Android.Views.ViewGroup> _windowRoots = new List<Android.Views.ViewGroup>();
 		private readonly List<Item> _items = new List<Item>();
 		private readonly ConditionalWeakTable<object, View> _itemViews = new ConditionalWeakTable<object, View>();
 
-		public Screen(Func<Application> application, Func<Page> activityPage = null, Func<Android.Content.Context> context = null)
+		public Screen(Func<Application> application, Func<Page> activityPage = null, Func<Android.Content.Context> context = null,
+			Func<AndroidX.Fragment.App.Fragment> nativeFragment = null)
 		{
 			_application = application;
 			_activityPage = activityPage ?? (() => null);
 			_context = context ?? (() => null);
+			_nativeFragment = nativeFragment ?? (() => null);
 		}
 
 		/// <summary>One line of the screen; those with Tap or Type have a number.</summary>
@@ -85,12 +92,15 @@ namespace AndroidHost
 		public string Render()
 		{
 			_items.Clear();
-			var page = CurrentPage;
-			if (page == null)
+			_windowRoots.Clear();
+			// A native panel shown over the front activity's page is read in the page's place.
+			var fragment = MopupService.Instance.PopupStack.Count == 0 ? _nativeFragment() : null;
+			var page = fragment == null ? CurrentPage : null;
+			if (page == null && fragment == null)
 				return "(no page shown)";
 			var text = new StringBuilder();
-			text.AppendLine($"== {page.Title ?? string.Empty} [{page.GetType().Name}]");
-			foreach (var toolbarItem in page.ToolbarItems)
+			text.AppendLine(fragment != null ? $"== [{fragment.GetType().Name}]" : $"== {page.Title ?? string.Empty} [{page.GetType().Name}]");
+			foreach (var toolbarItem in page?.ToolbarItems ?? Enumerable.Empty<ToolbarItem>())
 				Add(new Item { Text = $"[{toolbarItem.Text}]", Control = toolbarItem, Tap = () => ((IMenuItemController)toolbarItem).Activate() });
 			if (page is TabbedPage tabs)
 			{
@@ -102,10 +112,15 @@ namespace AndroidHost
 				if (tabs.CurrentPage != null)
 					Walk(Front(tabs.CurrentPage), 1);
 			}
+			else if (fragment != null)
+			{
+				WalkNative(LaidOut(fragment.View));
+			}
 			else
 			{
 				Walk(page, 1);
 			}
+			AddOverlays();
 
 			var number = 0;
 			foreach (var item in _items)
@@ -125,6 +140,9 @@ namespace AndroidHost
 				return;
 			if (depth > 60)
 				return;
+			// A renderer made for the element in no window (one an onboarding hint points at) stands for the window it is shown in.
+			if (element is VisualElement rendered && Xamarin.Forms.Platform.Android.Platform.GetRenderer(rendered)?.View is Android.Views.ViewGroup { Parent: null } root)
+				_windowRoots.Add(root);
 			switch (element)
 			{
 				case Page page when depth > 1 && page is not ContentPage:
@@ -318,7 +336,12 @@ namespace AndroidHost
 				handler.SetMauiContext(mauiContext);
 				handler.SetVirtualView(element);
 			}
-			var view = (Android.Views.View)element.Handler.PlatformView;
+			return LaidOut((Android.Views.View)element.Handler.PlatformView);
+		}
+
+		/// <summary>The view laid out on the whole screen, as the device lays out a shown view.</summary>
+		private static Android.Views.View LaidOut(Android.Views.View view)
+		{
 			var screen = view.Context.Resources.DisplayMetrics;
 			view.Measure(Android.Views.View.MeasureSpec.MakeMeasureSpec(screen.WidthPixels, Android.Views.MeasureSpecMode.Exactly),
 				Android.Views.View.MeasureSpec.MakeMeasureSpec(screen.HeightPixels, Android.Views.MeasureSpecMode.Exactly));
@@ -334,8 +357,7 @@ namespace AndroidHost
 				for (var i = 0; i < list.ChildCount; i++)
 				{
 					var row = list.GetChildAt(i);
-					var text = string.Join(" ", Descendants(row).OfType<Android.Widget.TextView>()
-						.Where(t => t.Visibility == Android.Views.ViewStates.Visible && !string.IsNullOrWhiteSpace(t.Text)).Select(t => t.Text.Trim()));
+					var text = Texts(row);
 					var clickable = Descendants(row).FirstOrDefault(v => v.HasOnClickListeners);
 					Add(clickable != null
 						? new Item { Text = $"({text})", Tap = () => clickable.PerformClick() }
@@ -346,6 +368,81 @@ namespace AndroidHost
 			{
 				for (var i = 0; i < group.ChildCount; i++)
 					AddPlatformRows(group.GetChildAt(i));
+			}
+		}
+
+		private static string Texts(Android.Views.View view) =>
+			string.Join(" ", Descendants(view).OfType<Android.Widget.TextView>()
+				.Where(t => t.Visibility == Android.Views.ViewStates.Visible && !string.IsNullOrWhiteSpace(t.Text)).Select(t => t.Text.Trim()));
+
+		/// <summary>
+		/// An Android view as the screen shows it: a text view's text; a switch or check box, and a
+		/// button or other clickable view (its texts make its line, else its description or id names
+		/// it), which a tap clicks; a recycler view's rows (as it lays them out); a group's children in turn.
+		/// </summary>
+		private void WalkNative(Android.Views.View view)
+		{
+			if (view.Visibility != Android.Views.ViewStates.Visible)
+				return;
+			switch (view)
+			{
+				case AndroidX.RecyclerView.Widget.RecyclerView:
+					AddPlatformRows(LaidOut(view));
+					return;
+				case Android.Widget.CompoundButton toggle:
+					Add(new Item { Text = $"(switch {(toggle.Checked ? "on" : "off")}) {toggle.Text}".TrimEnd(), Tap = () => toggle.PerformClick() });
+					return;
+				case { HasOnClickListeners: true }:
+					var text = Texts(view);
+					Add(new Item { Text = $"({(text.Length > 0 ? text : "tap " + Name(view))})", Tap = () => view.PerformClick() });
+					return;
+				case Android.Widget.TextView label when !string.IsNullOrWhiteSpace(label.Text):
+					Add(new Item { Text = label.Text.Trim() });
+					return;
+				case Android.Views.ViewGroup group:
+					for (var i = 0; i < group.ChildCount; i++)
+						WalkNative(group.GetChildAt(i));
+					return;
+			}
+		}
+
+		/// <summary>A view with no text: its description, else the name of its id, else its type.</summary>
+		private static string Name(Android.Views.View view)
+		{
+			if (!string.IsNullOrEmpty(view.ContentDescription))
+				return view.ContentDescription;
+			try
+			{
+				return view.Context.Resources.GetResourceEntryName(view.Id);
+			}
+			catch (Android.Content.Res.Resources.NotFoundException)
+			{
+				return view.GetType().Name;
+			}
+		}
+
+		/// <summary>
+		/// The views laid over the screen: those on the front activity's window beside its content, and
+		/// those on a renderer's view that stands for a window (an onboarding hint is laid on the root of
+		/// its target's window); the views that show the element itself (its children's renderers, its
+		/// native control) are no overlay.
+		/// </summary>
+		private void AddOverlays()
+		{
+			var window = (_context() as Android.App.Activity)?.Window?.DecorView as Android.Views.ViewGroup;
+			foreach (var root in _windowRoots.Prepend(window).Where(root => root != null).Distinct())
+			{
+				var control = root.GetType().GetProperty("Control")?.GetValue(root);
+				for (var i = 0; i < root.ChildCount; i++)
+				{
+					var view = root.GetChildAt(i);
+					if (view.Id == Android.Resource.Id.Content || view is Xamarin.Forms.Platform.Android.IVisualElementRenderer || view == control)
+						continue;
+					var before = _items.Count;
+					WalkNative(view);
+					if (_items.Count > before)
+						_items.Insert(before, new Item { Text = "(over the screen)" });
+				}
 			}
 		}
 

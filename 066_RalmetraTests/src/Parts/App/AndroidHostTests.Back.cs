@@ -38,4 +38,33 @@ public partial class AndroidHostTests
             SignOut();
         }
     }
+
+    /// <summary>
+    /// A moment after the shelf's options sheet of a book opens, its hint shows over the screen: the
+    /// first back puts the hint away, as the sheet asks, and the next closes the sheet.
+    /// </summary>
+    [Test, Order(31)]
+    public void Back_OnTheShelfsOptionsSheet_PutsItsHintAwayFirst_ThenClosesTheSheet()
+    {
+        SignIn();
+        AddAudiobook();
+        try
+        {
+            Do(() => IoCContainer.Instance.Resolve<IAppNavigationService>().ResetNavigationStack(Ralmetra.Constants.Views.MainView).Subscribe());
+            var main = (MainView)_host.Screen.CurrentPage;
+            Do(() => Control(i => i.Control == main.Children[(int)MainScreenTab.Shelves]).Tap());
+            Do(() => Control(i => i.Text == "[⋮]").Tap());
+            Assert.IsTrue(WaitFor(() => _host.Screen.Render().Contains("(over the screen)")), _host.Screen.Render());
+
+            Do(() => _host.Runtime.Back());
+            Assert.IsInstanceOf<Ralmetra.Options.Publication.PublicationOptionsView>(_host.Screen.CurrentPage);
+            StringAssert.DoesNotContain("(over the screen)", _host.Screen.Render());
+            Do(() => _host.Runtime.Back());
+            Assert.AreSame(main, _host.Screen.CurrentPage, _host.Screen.Render());
+        }
+        finally
+        {
+            SignOut();
+        }
+    }
 }

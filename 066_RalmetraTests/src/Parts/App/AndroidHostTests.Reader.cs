@@ -84,18 +84,31 @@ public partial class AndroidHostTests
         StringAssert.Contains("(Ala ma kota.", shown);
     }
 
+    /// <summary>
+    /// The panel in its fragment appears and disappears as it is shown and closed: a margin picked in
+    /// its list shows in the main list's row, and after back the panel opens again on the main list.
+    /// </summary>
     [Test, Order(6)]
-    public void ReaderSettingsPanel_IsClosedByBack_AndTheReaderStays()
+    public void ReaderSettingsPanel_MarginPickedShowsInItsRow_BackClosesIt_AndItReopensOnTheMainList()
     {
+        var margins = $"[{Mobile.Localization.StringResources.MainReaderSettingsViewMargins}]";
+        string MarginsRow() => Do(() => _host.Screen.Items.SkipWhile(i => i.Text != margins).ElementAt(1).Text);
         OpenBook("settings", ("Początek", "<p>Ala ma kota.</p>"));
         Do(() => Control(i => i.Control is WebView).Type("middle"));
 
         Do(() => Control(i => i.Text == "[SettingsButton]").Tap());
         Assert.IsInstanceOf<ReaderSettingsView>(_host.Screen.CurrentPage, _host.Screen.Render());
+        Do(() => Control(i => i.Text == margins).Tap());
+        Do(() => Control(i => i.Text == "(item) 8").Tap());
+        Assert.AreEqual("8", MarginsRow(), _host.Screen.Render());
         Do(() => _host.Runtime.Back());
 
         Assert.IsInstanceOf<ViewerView>(_host.Screen.CurrentPage, _host.Screen.Render());
         Assert.IsInstanceOf<Ralmetra.Droid.ViewerActivity>(_host.Runtime.Activity);
+        Do(() => Control(i => i.Text == "[SettingsButton]").Tap());
+        Assert.IsFalse(Do(() => _host.Screen.Items.Any(i => i.Text.StartsWith("(item)", StringComparison.Ordinal))), _host.Screen.Render());
+        Assert.AreEqual("8", MarginsRow());
+        Do(() => _host.Runtime.Back());
         CloseReader();
     }
 

@@ -2,7 +2,8 @@
 // configuration of a plain phone (portrait, day mode), and resource values by id: the system's
 // own few (status and navigation bar sizes) and those the host registers for the app's ids
 // (values/*.xml); an id with no value throws NotFoundException as Android does. GetIdentifier finds
-// the system's names and the app's (the names of its Resource ids, as the host registers them).
+// the system's names and the app's (the names of its Resource ids, as the host registers them), and
+// GetResourceEntryName the name of an id.
 using System.Collections.Generic;
 
 namespace Android.Content.Res
@@ -77,6 +78,21 @@ namespace Android.Content.Res
 			{
 				return Identifiers.TryGetValue((defType, name, defPackage), out var id) ? id : 0;
 			}
+		}
+
+		/// <summary>The name of a resource id, without its type and package, as aapt's table names it.</summary>
+		public string GetResourceEntryName(int resid)
+		{
+			lock (Values)
+			{
+				foreach (var identifier in Identifiers)
+				{
+					if (identifier.Value == resid)
+						return identifier.Key.Name;
+				}
+			}
+
+			throw new NotFoundException("Unable to find resource ID #0x" + resid.ToString("x"));
 		}
 
 		public bool GetBoolean(int id) => Value<bool>(id);

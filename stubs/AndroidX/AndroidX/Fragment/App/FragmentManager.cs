@@ -9,6 +9,7 @@ namespace AndroidX.Fragment.App
 	public partial class FragmentManager : Java.Lang.Object
 	{
 		readonly List<Fragment> _fragments = new List<Fragment>();
+		readonly List<Fragment> _waitingForParentView = new List<Fragment>();
 
 		internal FragmentManager(FragmentActivity activity, Fragment parentFragment)
 		{
@@ -30,9 +31,15 @@ namespace AndroidX.Fragment.App
 			=> _fragments.LastOrDefault(fragment => fragment.ContainerId == id)
 			?? _fragments.LastOrDefault(fragment => fragment.View != null && fragment.View.Id == id);
 
-		/// <summary>The container view: in the parent fragment's view, or in the activity's content view.</summary>
+		/// <summary>
+		/// The container view: in the parent fragment's view, or in the activity's window; one that the
+		/// layout names but nobody made yet is made now, a frame as fragment containers are.
+		/// </summary>
 		ViewGroup Container(int containerViewId)
-			=> (ParentFragment != null ? ParentFragment.View?.FindViewById(containerViewId) : Activity?.FindViewById(containerViewId)) as ViewGroup;
+		{
+			var root = ParentFragment != null ? ParentFragment.View : Activity?.Window.DecorView;
+			return (root?.FindViewTraversal(containerViewId) ?? root?.FindViewById<Android.Widget.FrameLayout>(containerViewId)) as ViewGroup;
+		}
 
 		internal void Add(int containerViewId, Fragment fragment)
 		{
@@ -42,13 +49,33 @@ namespace AndroidX.Fragment.App
 			_fragments.Add(fragment);
 			fragment.DispatchCreate();
 
-			var container = Container(containerViewId);
+			// A child added while its parent makes its view gets its own view once the parent's is made.
+			if (ParentFragment != null && ParentFragment.View == null)
+			{
+				_waitingForParentView.Add(fragment);
+				return;
+			}
+
+			CreateView(fragment);
+		}
+
+		void CreateView(Fragment fragment)
+		{
+			var container = Container(fragment.ContainerId);
 			fragment.View = fragment.OnCreateView(LayoutInflater.From(Activity), container, fragment.InitialSavedState);
 			if (fragment.View != null)
 			{
 				container?.AddView(fragment.View);
 			}
 			fragment.DispatchActivityCreated();
+
+			var children = fragment.ChildFragmentManagerIfMade;
+			while (children?._waitingForParentView.Count > 0)
+			{
+				var child = children._waitingForParentView[0];
+				children._waitingForParentView.RemoveAt(0);
+				children.CreateView(child);
+			}
 		}
 
 		internal void Remove(Fragment fragment)
@@ -57,6 +84,8 @@ namespace AndroidX.Fragment.App
 			{
 				return;
 			}
+
+			_waitingForParentView.Remove(fragment);
 
 			fragment.IsRemoving = true;
 			fragment.DispatchStop();

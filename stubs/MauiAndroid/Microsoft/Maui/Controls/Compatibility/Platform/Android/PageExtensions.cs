@@ -2,7 +2,10 @@
 // fragment. The fragment holds the page (for the host's front end, which shows MAUI pages itself);
 // its Android view is a frame of the renderers that the app exports for the page's elements (as
 // MAUI's compatibility layer makes them those elements' platform views); no MAUI handler draws the
-// other elements on this machine.
+// other elements on this machine. The page is shown in a window of the app (MAUI raises a page's
+// appearing only there): it appears when the fragment's view is made (the fragment shown) and
+// disappears when that view is destroyed (the fragment removed), as its renderer tells it when it is
+// attached to and detached from the activity's window.
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
@@ -41,7 +44,16 @@ namespace Microsoft.Maui.Controls.Compatibility.Platform.Android
 					Xamarin.Forms.Platform.Android.Platform.SetRenderer(element, renderer);
 					frame.AddView(renderer.View);
 				}
+				if (Page.Window == null && Application.Current != null)
+					new Window(Page).Parent = Application.Current;
+				((IPageController)Page).SendAppearing();
 				return frame;
+			}
+
+			public override void OnDestroyView()
+			{
+				((IPageController)Page).SendDisappearing();
+				base.OnDestroyView();
 			}
 
 			/// <summary>The page's elements that have an exported renderer, outside those of other such elements.</summary>
