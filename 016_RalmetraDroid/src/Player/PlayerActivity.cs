@@ -318,6 +318,14 @@ namespace Ralmetra.Droid.Player
 
         public override void OnBackPressed()
         {
+            // While the settings panel is open, back closes it and the player stays.
+            var playerNavigation = IoCContainer.Instance.Resolve<IPlayerNavigationService>();
+            if (playerNavigation.CanGoBack)
+            {
+                _ = playerNavigation.NavigateBack();
+                return;
+            }
+
             // Returns false when onboarding consumed the back press; with no view or no onboarding
             // service the press goes through.
             bool IsOnBoardingHandled()

@@ -15,13 +15,15 @@ namespace Ralmetra.Player.Settings
     /// <summary>
     /// The player's settings: the main list (speed, jump intervals, sleep timer) and the sub-menu
     /// opened from it. A value picked in a sub-menu is stored in the audio settings and the list
-    /// shows again; back leaves the sub-menu unchanged.
+    /// shows again; back leaves the sub-menu unchanged. The panel shows each through the player's
+    /// navigation, and a tap beside it closes it.
     /// </summary>
     public class PlayerSettingsViewModel : ViewModelBase, IPlayerSettingsViewModel
     {
         /// <summary>Jump intervals offered, in seconds.</summary>
         private static readonly int[] JumpIntervals = { 10, 15, 30, 45, 60 };
 
+        private readonly IContainer _container;
         private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
         private Option<ISubMenuViewModel> _currentSubMenu;
 
@@ -31,6 +33,7 @@ namespace Ralmetra.Player.Settings
             {
                 throw new ArgumentNullException(nameof(container));
             }
+            _container = container;
             Settings = container.Resolve<IRealmFactory>().GetRealmRepository<ISettingsRepository>(RealmHolder.Instance).Audio;
             SleepModeState = container.Resolve<ISleepModeStateModel>();
             _subscriptions.Add(EventsHub.EventsStream<PlaybackSettingUiEvent>().Subscribe(OnUiEvent));
@@ -65,8 +68,12 @@ namespace Ralmetra.Player.Settings
                     Open(new SleepModeSubMenuViewModel(Settings));
                     break;
                 case PlaybackSettingUiEvent.BackButtonTapped:
+                    CurrentSubMenu = Option.None<ISubMenuViewModel>();
+                    Navigation.CloseSubMenu();
+                    break;
                 case PlaybackSettingUiEvent.BackgroundTapped:
                     CurrentSubMenu = Option.None<ISubMenuViewModel>();
+                    Navigation.HideSettings();
                     break;
             }
         }
@@ -90,10 +97,24 @@ namespace Ralmetra.Player.Settings
                         return;
                 }
                 CurrentSubMenu = Option.None<ISubMenuViewModel>();
+                Navigation.CloseSubMenu();
             });
         }
 
-        private void Open(ISubMenuViewModel menu) => CurrentSubMenu = menu.Some();
+        private IPlayerNavigationService Navigation => _container.Resolve<IPlayerNavigationService>();
+
+        private void Open(ISubMenuViewModel menu)
+        {
+            CurrentSubMenu = menu.Some();
+            if (menu is ISleepModeSubMenuViewModel)
+            {
+                Navigation.ShowSleepModeSubMenu();
+            }
+            else
+            {
+                Navigation.ShowSettingsSubMenu();
+            }
+        }
 
         private static ListSubMenuViewModel JumpMenu(AudioSubMenuKind kind, string title, int current) =>
             new ListSubMenuViewModel(kind, title, JumpIntervals.Select(seconds => Item(seconds, $"{seconds} s", seconds == current)));

@@ -129,6 +129,42 @@ public partial class AndroidHostTests
         }
     }
 
+    /// <summary>
+    /// The player's Settings shows its panel, a native fragment over the player: the speed row opens
+    /// the list of speeds, whose 1,5x the device then plays at; back closes the panel, not the player.
+    /// </summary>
+    [Test, Order(25)]
+    public void PlayerSettingsPanel_SpeedPickedInItsList_TheDevicePlaysAtIt_AndBackClosesOnlyThePanel()
+    {
+        SignIn();
+        AddAudiobook();
+        try
+        {
+            var bookshelf = Do(() => IoCContainer.Instance.Resolve<Ralmetra.Shelf.IBookshelfViewModel>());
+            Do(bookshelf.OnBecomeActive);
+            Do(() => bookshelf.PublicationTappedCommand.Execute(bookshelf.Publications.Single(p => p.Publication.Title == "Diuna")));
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView), "the player is not shown");
+
+            Do(() => Control(i => i.Text == "[Settings]").Tap());
+            Do(() => Control(i => i.Text == "(tap rlPlaybackSpeedChanger)").Tap());
+            Do(() => Control(i => i.Text == "(1,5x)").Tap());
+
+            var device = IoCContainer.Instance.Resolve<Core.AudioPlayer.Services.Player.IAudioPlayerService>();
+            Assert.IsTrue(WaitFor(() => device.PlaybackSpeed == 1.5f), _host.Screen.Render());
+            Do(() => _host.Runtime.Back());
+            Assert.IsNull(_host.FrontNativeFragment(), _host.Screen.Render());
+            Assert.IsInstanceOf<PlayerActivity>(_host.Runtime.Activity);
+        }
+        finally
+        {
+            _host.Looper.Dispatch(() => Control(i => i.Text == "[Close]").Tap());
+            _host.Looper.Dispatch(() => Playback.StopAndClear());
+            WaitFor(() => _host.Runtime.Activity is Ralmetra.Droid.MainActivity);
+            SignOut();
+            IoCContainer.Instance.Resolve<ISleepModeService>().Dispose();
+        }
+    }
+
     private static bool FirstChapterIsDownloaded() =>
         Realms().UseRepository<IPublicationRepository, bool>(r => r.GetAllPublications().OfType<Mobile.Db.Publications.Models.IAudiobook>()
             .Single(a => a.Title == "Nad Niemnem").Chapters.Single(c => c.FileIndex == 0).IsDownloaded);

@@ -92,6 +92,7 @@ public partial class PlayerTests
             container.RegisterConstant(Mock.Of<Core.AudioPlayer.Services.ILogService>());
             container.RegisterConstant<IAudioLibrary>(BassAudioLibrary.Instance);
             container.RegisterConstant(Mock.Of<INativeNavigationService>());
+            container.RegisterConstant(Mock.Of<IPlayerNavigationService>());
             container.RegisterConstant(Mock.Of<Ralmetra.Dialogs.INativeDialogService>());
             container.RegisterConstant(Mock.Of<Ralmetra.Handlers.IRevertActionHandler>());
             var playback = new Lazy<HeadPlaybackService>(() => new HeadPlaybackService(container));
