@@ -48,10 +48,11 @@ public partial class AndroidHostTests
     {
         SignIn();
         AddAudiobook();
+        MainView main = null;
         try
         {
             Do(() => IoCContainer.Instance.Resolve<IAppNavigationService>().ResetNavigationStack(Ralmetra.Constants.Views.MainView).Subscribe());
-            var main = (MainView)_host.Screen.CurrentPage;
+            main = (MainView)_host.Screen.CurrentPage;
             Do(() => Control(i => i.Control == main.Children[(int)MainScreenTab.Shelves]).Tap());
             Do(() => Control(i => i.Text == "[⋮]").Tap());
             Assert.IsTrue(WaitFor(() => _host.Screen.Render().Contains("(over the screen)")), _host.Screen.Render());
@@ -64,6 +65,9 @@ public partial class AndroidHostTests
         }
         finally
         {
+            // Back on the dashboard, as the earlier tests leave it: the shelf's view model would take the app's later events.
+            if (main != null)
+                Do(() => main.CurrentPage = main.Children[(int)MainScreenTab.Dashboard]);
             SignOut();
         }
     }
