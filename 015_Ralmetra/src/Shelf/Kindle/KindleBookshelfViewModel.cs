@@ -228,12 +228,12 @@ namespace Ralmetra.Shelf.Kindle
 
         /// <summary>
         /// A book is shown when the filter of its state on the Kindle is active; a book sent to
-        /// the Kindle counts as loaded on it.
+        /// the Kindle counts as loaded on it, one taken off it (once downloaded) as removed from it.
         /// </summary>
         private static bool IsShown(KindleDevicePublicationStatus status, KindleShelfFilterKind filters) => status switch
         {
             KindleDevicePublicationStatus.New => filters.HasFlag(KindleShelfFilterKind.New),
-            KindleDevicePublicationStatus.RemovedFromDevice => filters.HasFlag(KindleShelfFilterKind.RemovedFromDevice),
+            KindleDevicePublicationStatus.RemovedFromDevice or KindleDevicePublicationStatus.WasAlreadyDownloadedInUnlimited => filters.HasFlag(KindleShelfFilterKind.RemovedFromDevice),
             KindleDevicePublicationStatus.LoadedOnDevice or KindleDevicePublicationStatus.PublicationAtDevice => filters.HasFlag(KindleShelfFilterKind.LoadedOnDevice),
             KindleDevicePublicationStatus.InPreparing => filters.HasFlag(KindleShelfFilterKind.InPreparing),
             _ => true

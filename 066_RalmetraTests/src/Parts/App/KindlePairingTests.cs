@@ -200,6 +200,11 @@ public class KindlePairingTests
 
         Assert.AreEqual(new[] { true, true }, results);
         Assert.IsFalse(File.Exists(azw));
+
+        // Taken off the Kindle, it is a book removed from it: that filter turned off hides it.
+        Assert.AreEqual(1, shelf.Publications.Count);
+        IoCContainer.Instance.Resolve<ISettingsWriter>().WriteSettings((IAccountSettings account) => account.ToggleKindleFilter(Ralmetra.Mobile.Common.Data.KindleShelfFilterKind.RemovedFromDevice));
+        Assert.IsEmpty(shelf.Publications, "the book removed from the Kindle is shown");
     }
 
     /// <summary>A tap on the book's row of the Kindle view, as its item template makes it.</summary>
