@@ -11,10 +11,13 @@ using Ralmetra.Mobile.Db.Audio.Models;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Db.Publications;
+using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Player;
 using Ralmetra.Tests.Parts.Books;
 using Ralmetra.Views;
+using Ralmetra.Viewer;
+using Optional.Unsafe;
 using PublicationModel = Ralmetra.Mobile.Db.Publications.Models.Publication;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -125,6 +128,51 @@ public partial class AndroidHostTests
             _host.Looper.Dispatch(() => Playback.StopAndClear());
             SignOut();
             // The player's sleep timer (one for the app) listens to the process's events: it goes with this app, not into later fixtures.
+            IoCContainer.Instance.Resolve<ISleepModeService>().Dispose();
+        }
+    }
+
+    /// <summary>
+    /// A synchrobook of the book service synced to the phone, its e-book opened from the shelf in the
+    /// reader: the reader's switch to the audio opens the player on the synchrobook's audiobook, whose
+    /// play plays it, and the player's switch to the reader brings the e-book back.
+    /// </summary>
+    [Test, Order(25)]
+    public void SynchrobooksReader_SwitchedToTheAudio_PlaysItsAudiobook_AndThePlayerSwitchesBackToTheReader()
+    {
+        AddServerBook("synchrobook.epub");
+        TestAudiobook.Write(_folder, 400, "{ \"Ebook\": \"synchrobook.epub\" }", 120);
+        _server.Library.Scan();
+        var ebookId = _server.Library.Books.Single(b => b.File == "synchrobook.epub").Id;
+        T Stored<T>(long remoteId, Func<IPublication, T> read) => Realms().UseRepository<IPublicationRepository, T>(r => r.GetPublicationByRemoteId(remoteId).Map(read).ValueOrDefault());
+        SignIn();
+        try
+        {
+            _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
+            Assert.IsTrue(WaitFor(() => Stored(400, _ => true)), "the synchrobook is not synced");
+            var bookshelf = Do(() => IoCContainer.Instance.Resolve<Ralmetra.Shelf.IBookshelfViewModel>());
+            Do(bookshelf.OnBecomeActive);
+            void TapTheEbook() => Do(() => bookshelf.PublicationTappedCommand.Execute(bookshelf.Publications.Single(p => p.Publication.RemoteId == ebookId)));
+            TapTheEbook();
+            Assert.IsTrue(WaitFor(() => Stored(ebookId, p => p.IsDownloaded)), "the e-book is not downloaded");
+            TapTheEbook();
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is ViewerView), "the reader is not shown");
+
+            Do(() => Control(i => i.Control is Microsoft.Maui.Controls.WebView).Type("middle"));
+            Do(() => Control(i => i.Text == "[SwitchToAudioButton]").Tap());
+
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && Playback.CurrentAudioFile.HasValue), "the player has no audio");
+            _host.Looper.Dispatch(() => Control(i => i.Text == $"[{StringResources.VoiceOverPlayerPlay}]").Tap());
+            var audiobookId = Stored(400, a => a.LocalId);
+            Assert.IsTrue(WhilePlayingWaitFor(() => Playback.IsPlaying() && Playback.PlayingAudioId.Contains(audiobookId)), "the synchrobook's audiobook does not play");
+            _host.Looper.Dispatch(() => Control(i => i.Text == "[Reader]").Tap());
+            Assert.IsTrue(WhilePlayingWaitFor(() => _host.Screen.CurrentPage is ViewerView), "the reader is not back");
+        }
+        finally
+        {
+            _host.Looper.Dispatch(() => Playback.StopAndClear());
+            CloseReader();
+            SignOut();
             IoCContainer.Instance.Resolve<ISleepModeService>().Dispose();
         }
     }
