@@ -42,8 +42,11 @@ namespace Ralmetra.Mobile.Domain.Publications
                 throw new ArgumentNullException(nameof(publication));
             }
 
+            // An audiobook's files are its chapters.
+            var chapters = publication.IsAudio ? ((IAudiobook)publication).Chapters.ToList() : new List<IAudioChapter>();
             var results = publication.ContentList.ToList()
                 .Select(content => DeleteContent(content).Map(_ => content.LocalId))
+                .Concat(chapters.Select(chapter => DeleteAudioContent(chapter).Map(_ => chapter.LocalId)))
                 .ToList();
 
             // The publication counts as not downloaded only when every file went.

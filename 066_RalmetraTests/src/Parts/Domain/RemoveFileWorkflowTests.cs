@@ -31,6 +31,8 @@ public class RemoveFileWorkflowTests
         MobileDbModuleConfiguration.ConfigureContainer(IoCContainer.Instance);
         _realms = RealmFactory.Create(Mock.Of<IRealmConfig>(c => c.RealmConfiguration == _config));
         IoCContainer.Instance.RegisterConstant(_realms);
+        // The app's file service (the publication repository's factory takes it once per process).
+        IoCContainer.Instance.RegisterConstant<IPublicationFileService>(new PublicationFileService());
         _content = new Mock<IPublicationContentService>();
         _content.Setup(c => c.DeletePublicationContent(It.IsAny<IPublication>()))
             .Returns<IPublication>(p => new[] { p.LocalId.Some<Guid, Exception>() });
@@ -94,5 +96,25 @@ public class RemoveFileWorkflowTests
 
         Assert.That(_workflow.CurrentlyRemoving, Is.Empty);
         _content.Verify(c => c.DeletePublicationContent(It.Is<IPublication>(p => p.LocalId == audiobook)));
+    }
+
+    /// <summary>
+    /// An audiobook's files are its chapters: through the app's content and file services their
+    /// files go, and the chapters and the audiobook count as not downloaded.
+    /// </summary>
+    [Test]
+    public void RemoveAnAudiobooksFiles_DeletesItsChapterFiles()
+    {
+        IoCContainer.Instance.RegisterConstant<IPublicationContentService>(new PublicationContentService(IoCContainer.Instance));
+        var path = Path.GetTempFileName();
+        var audiobook = new Publication { Title = "Dune", RemoteId = 12, ContentTypeValue = (int)ContentType.Audio, DownloadProgress = 100 };
+        var chapter = new Ralmetra.Mobile.Db.Audio.Models.AudioChapter { PublicationValue = audiobook, LocalFilePath = path, IsDownloaded = true, DownloadProgress = 100 };
+        _realms.WithRealm(realm => realm.Write(() => { realm.Add(audiobook); realm.Add(chapter); }));
+
+        new RemoveFileWorkflow(IoCContainer.Instance).RemovePublicationContent(audiobook.LocalId);
+
+        Assert.IsFalse(File.Exists(path), "the chapter's file stays");
+        Assert.IsFalse(_realms.WithRealm(realm => realm.All<Ralmetra.Mobile.Db.Audio.Models.AudioChapter>().Single().IsDownloaded));
+        Assert.AreEqual(0, _realms.WithRealm(realm => realm.Find<Publication>(audiobook.LocalIdValue).DownloadProgress));
     }
 }
