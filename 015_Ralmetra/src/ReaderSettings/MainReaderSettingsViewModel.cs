@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows.Input;
+using Optional;
 using Prism.Commands;
 using Prism.Mvvm;
 using Ralmetra.Mobile.Common;
@@ -107,7 +108,12 @@ namespace Ralmetra.ReaderSettings
 
         public string Margins => Settings.Margins.ToString(CultureInfo.CurrentCulture);
 
-        public string LineSpacing => Settings.LineSpacing.Map(spacing => spacing.ToString(CultureInfo.CurrentCulture)).ValueOr(string.Empty);
+        public string LineSpacing => LineSpacingText(Settings.LineSpacing);
+
+        /// <summary>
+        /// A line spacing's number; the book's own spacing (None) shows nothing.
+        /// </summary>
+        internal static string LineSpacingText(Option<double> lineSpacing) => lineSpacing.Map(spacing => spacing.ToString(CultureInfo.CurrentCulture)).ValueOr(string.Empty);
 
         public string TextAlignment => Settings.TextAlignment.ToString();
 

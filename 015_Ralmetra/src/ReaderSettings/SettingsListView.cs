@@ -33,7 +33,7 @@ namespace Ralmetra.ReaderSettings
                 ItemTemplate = new DataTemplate(() =>
                 {
                     var value = TextLabel();
-                    value.SetBinding(Label.TextProperty, new Binding("Value"));
+                    value.SetBinding(Label.TextProperty, new Binding("Text"));
                     var chosen = TextLabel();
                     chosen.Text = "✓";
                     chosen.SetBinding(IsVisibleProperty, new Binding("IsSelected"));

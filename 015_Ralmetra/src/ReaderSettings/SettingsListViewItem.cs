@@ -1,3 +1,5 @@
+using System.Globalization;
+using Optional;
 using Prism.Mvvm;
 
 namespace Ralmetra.ReaderSettings
@@ -15,6 +17,13 @@ namespace Ralmetra.ReaderSettings
         }
 
         public T Value { get; }
+
+        /// <summary>
+        /// The value as the main reader settings show it.
+        /// </summary>
+        public string Text => Value is Option<double> lineSpacing
+            ? MainReaderSettingsViewModel.LineSpacingText(lineSpacing)
+            : Convert.ToString(Value, CultureInfo.CurrentCulture);
 
         public bool IsSelected
         {

@@ -99,6 +99,23 @@ public partial class AndroidHostTests
         CloseReader();
     }
 
+    /// <summary>The settings panel's line spacing list shows its values as the panel's own row does: plain numbers.</summary>
+    [Test, Order(6)]
+    public void ReaderSettingsLineSpacingList_ShowsItsValuesAsPlainNumbers()
+    {
+        OpenBook("spacing", ("Początek", "<p>Ala ma kota.</p>"));
+        Do(() => Control(i => i.Control is WebView).Type("middle"));
+        Do(() => Control(i => i.Text == "[SettingsButton]").Tap());
+
+        Do(() => Control(i => i.Text == $"[{Mobile.Localization.StringResources.MainReaderSettingsViewLineSpacing}]").Tap());
+
+        var shown = _host.Screen.Render();
+        Do(() => _host.Runtime.Back());
+        CloseReader();
+        StringAssert.Contains($"(item) {1.2.ToString(System.Globalization.CultureInfo.CurrentCulture)}", shown);
+        StringAssert.DoesNotContain("Some(", shown);
+    }
+
     [Test, Order(6)]
     public void BookmarkToggledInTheMenu_IsListedInTheHeadsBookmarkList_WhoseRowGoesThere()
     {
