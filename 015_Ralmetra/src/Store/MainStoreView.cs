@@ -36,7 +36,9 @@ namespace Ralmetra.Store
             title.SetBinding(Label.TextProperty, nameof(IMainStoreViewModel.Title));
 
             var package = new Label();
-            package.SetBinding(Label.TextProperty, store + nameof(IStoreViewModel.Package), converter: new PackageConverter(p => p.Map(x => $"{x.Title}\n{x.MainDescription}").ValueOr(string.Empty)));
+            package.SetBinding(Label.TextProperty, store + nameof(IStoreViewModel.Package), converter: new PackageConverter(p => p.Map(x => $"{x.Title}\n{x.MainDescription}\n{x.SecondaryDescription}").ValueOr(string.Empty)));
+            var rows = new Label();
+            rows.SetBinding(Label.FormattedTextProperty, store + nameof(IStoreViewModel.Package), converter: new PackageConverter(DescriptionRows));
             var buy = new Button { Text = StringResources.Buy };
             buy.SetBinding(Button.CommandProperty, store + nameof(IStoreViewModel.BuyPackageCommand));
             buy.SetBinding(IsVisibleProperty, store + nameof(IStoreViewModel.Package), converter: new PackageConverter(p => p.HasValue));
@@ -60,7 +62,7 @@ namespace Ralmetra.Store
 
             var content = new Grid { RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Star) } };
             content.Add(new HorizontalStackLayout { Children = { back, title } }, 0, 0);
-            content.Add(new VerticalStackLayout { Padding = 20, Spacing = 12, Children = { loading, package, buy, error, retry, regulations, processing } }, 0, 1);
+            content.Add(new VerticalStackLayout { Padding = 20, Spacing = 12, Children = { loading, package, rows, buy, error, retry, regulations, processing } }, 0, 1);
             content.Add(RegulationsView, 0, 1);
             Content = content;
             BindingContext = viewModel;
@@ -80,6 +82,25 @@ namespace Ralmetra.Store
         {
             _evals.Dispose();
             RegulationsView.DisposeHandler();
+        }
+
+        /// <summary>
+        /// The package's description, a line for each row in the row's style.
+        /// </summary>
+        private static FormattedString DescriptionRows(Option<StorePackage> package)
+        {
+            var rows = new FormattedString();
+            foreach (var row in package.Map(p => p.Description).ValueOr(Array.Empty<StorePackageRowInfo>()))
+            {
+                rows.Spans.Add(new Span
+                {
+                    Text = (rows.Spans.Count > 0 ? "\n" : string.Empty) + row.Text,
+                    FontAttributes = row.Attribute switch { StorePackageTextAttribute.Bold => FontAttributes.Bold, StorePackageTextAttribute.Italic => FontAttributes.Italic, _ => FontAttributes.None },
+                    TextDecorations = row.Attribute == StorePackageTextAttribute.Strike ? TextDecorations.Strikethrough : TextDecorations.None
+                });
+            }
+
+            return rows;
         }
 
         /// <summary>

@@ -193,6 +193,31 @@ public partial class AndroidHostTests
         Assert.IsTrue(WaitFor(() => confirmed), "the removal is not confirmed");
     }
 
+    /// <summary>
+    /// The price list of the signed-in user (the app is Play's): the store page shows the plan that Play
+    /// offers with the book service's texts, its price among them.
+    /// </summary>
+    [Test, Order(26)]
+    public void PriceList_OnTheStorePage_ShowsThePlansPriceAndDescription()
+    {
+        global::Android.BillingClient.Api.BillingClient.Offer(new global::Android.BillingClient.Api.SkuDetails("monthly", 39_990_000, "PLN", "P1M", null));
+        SignIn();
+        try
+        {
+            Do(() => IoCContainer.Instance.Resolve<Ralmetra.Store.IStoreNavigationService>().OpenPriceList("MainMenuView"));
+
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is Ralmetra.Store.MainStoreView && _host.Screen.Render().Contains("Unlimited, one month")), "no plan is shown");
+            StringAssert.Contains($"{39.99m} pln", _host.Screen.Render());
+            StringAssert.Contains("Every book of the service", _host.Screen.Render());
+        }
+        finally
+        {
+            Do(() => _host.Runtime.Back());
+            global::Android.BillingClient.Api.BillingClient.Reset();
+            SignOut();
+        }
+    }
+
     private string AddServerBook(string file)
     {
         File.WriteAllBytes(Path.Combine(_folder, file), TestEpub.Create().ToArray());
