@@ -390,7 +390,9 @@ namespace AndroidHost
 				var screen = page.Context.Resources.DisplayMetrics;
 				platformView.Layout(0, 0, screen.WidthPixels, screen.HeightPixels);
 			}
-			Add(new Item { Text = "(page) " + DocumentText(page), Control = webView, Tap = () => Touch(page, "middle"), Type = text => PageInput(page, text) });
+			// The text size the app's script set on the page last, as the page shows its text in it.
+			var textSize = page.Scripts.Select(script => Regex.Match(script, @"document\.body\.style\.fontSize='([^']+)'")).LastOrDefault(match => match.Success);
+			Add(new Item { Text = (textSize == null ? "(page) " : $"(page, text {textSize.Groups[1].Value}) ") + DocumentText(page), Control = webView, Tap = () => Touch(page, "middle"), Type = text => PageInput(page, text) });
 		}
 
 		private static Android.Webkit.WebView PlatformWebView(Android.Views.View view)
@@ -441,18 +443,44 @@ namespace AndroidHost
 				method.Invoke(bridge, new object[] { call.Groups[3].Value });
 		}
 
-		/// <summary>A finger down and up on the page, at the middle of its height: left, middle or right of its width.</summary>
+		/// <summary>A finger down and up on the page, at the middle of its height: left, middle or right of its width; or a pinch there.</summary>
 		private static void Touch(Android.Webkit.WebView page, string where)
 		{
+			if (where is "pinch in" or "pinch out")
+			{
+				Pinch(page, where == "pinch out");
+				return;
+			}
 			var part = where switch { "left" => 1 / 6f, "right" => 5 / 6f, "middle" => 1 / 2f, _ => float.NaN };
 			if (float.IsNaN(part))
 			{
-				Console.WriteLine("? left, middle, right or Name.method text");
+				Console.WriteLine("? left, middle, right, pinch in, pinch out or Name.method text");
 				return;
 			}
 			var time = Environment.TickCount64;
 			page.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(time, time, Android.Views.MotionEventActions.Down, page.Width * part, page.Height / 2f, 0));
 			page.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(time, time + 50, Android.Views.MotionEventActions.Up, page.Width * part, page.Height / 2f, 0));
+		}
+
+		/// <summary>
+		/// Two fingers on the page's middle, the second put down beside the first, drawn apart (out)
+		/// or together (in) in steps, the second lifted, then the first: what Android reports of a pinch.
+		/// </summary>
+		private static void Pinch(Android.Webkit.WebView page, bool apart)
+		{
+			var halfSpans = apart ? new[] { 0.1f, 0.2f, 0.3f, 0.4f } : new[] { 0.4f, 0.3f, 0.2f, 0.1f };
+			var (x, y, time) = (page.Width / 2f, page.Height / 2f, Environment.TickCount64);
+			void Fingers(Android.Views.MotionEventActions action, float halfSpan, bool both = true) =>
+				page.DispatchTouchEvent(both
+					? Android.Views.MotionEvent.Obtain(time, time, action, (x - halfSpan * page.Width, y), (x + halfSpan * page.Width, y))
+					: Android.Views.MotionEvent.Obtain(time, time, action, x - halfSpan * page.Width, y, 0));
+			Fingers(Android.Views.MotionEventActions.Down, halfSpans[0], false);
+			// The second finger (index 1) in the action's second byte, as Android sets it.
+			Fingers(Android.Views.MotionEventActions.PointerDown | (Android.Views.MotionEventActions)(1 << 8), halfSpans[0]);
+			foreach (var halfSpan in halfSpans.Skip(1))
+				Fingers(Android.Views.MotionEventActions.Move, halfSpan);
+			Fingers(Android.Views.MotionEventActions.PointerUp | (Android.Views.MotionEventActions)(1 << 8), halfSpans[^1]);
+			Fingers(Android.Views.MotionEventActions.Up, halfSpans[^1], false);
 		}
 	}
 }
