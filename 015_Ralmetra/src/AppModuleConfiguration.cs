@@ -84,6 +84,10 @@ namespace Ralmetra
             container.RegisterType<IHandleEvent>(() => pushToMainScreenHandler.Value, nameof(PushToMainScreenHandler));
             var countdownFinishedHandler = new System.Lazy<CountdownFinishedHandler>(() => new CountdownFinishedHandler(container));
             container.RegisterType<IHandleEvent>(() => countdownFinishedHandler.Value, nameof(CountdownFinishedHandler));
+            var increaseFontSizeHandler = new System.Lazy<Handlers.Viewer.IncreaseFortSizeHandler>(() => new Handlers.Viewer.IncreaseFortSizeHandler(container));
+            container.RegisterType<IHandleEvent>(() => increaseFontSizeHandler.Value, nameof(Handlers.Viewer.IncreaseFortSizeHandler));
+            var decreaseFontSizeHandler = new System.Lazy<Handlers.Viewer.DecreaseFontSizeHandler>(() => new Handlers.Viewer.DecreaseFontSizeHandler(container));
+            container.RegisterType<IHandleEvent>(() => decreaseFontSizeHandler.Value, nameof(Handlers.Viewer.DecreaseFontSizeHandler));
             container.RegisterType<Sync.IPreparingContentErrorService>(() => Sync.PreparingContentErrorService.Instance);
             container.RegisterType<IHandleEvent>(() => Sync.PreparingContentErrorService.Instance, nameof(Sync.PreparingContentErrorService));
             var kindleSyncRequests = new System.Lazy<Kindle.Domain.KindleSyncRequestService>(() => new Kindle.Domain.KindleSyncRequestService());

@@ -89,7 +89,7 @@ namespace Ralmetra.Tests.Handlers.Viewer
             
             // The handler is never referenced again; creating it before Publish is what subscribes
             // it to the event.
-            var handler = new DecreaseFontSizeHandler(_container);
+            using var handler = new DecreaseFontSizeHandler(_container);
 
             // act
             ViewerEvents.DecreaseFontSize.Publish();
@@ -111,7 +111,7 @@ namespace Ralmetra.Tests.Handlers.Viewer
 
             _settingsRepository.Setup(x => x.Reader).Returns(_readerSettings.Object);
             
-            var handler = new DecreaseFontSizeHandler(_container);
+            using var handler = new DecreaseFontSizeHandler(_container);
 
             // act
             ViewerEvents.DecreaseFontSize.Publish();

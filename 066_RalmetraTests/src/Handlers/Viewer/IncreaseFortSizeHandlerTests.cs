@@ -87,7 +87,7 @@ namespace Ralmetra.Tests.Handlers.Viewer
             _settingsRepository.Setup(x => x.Reader).Returns(_readerSettings.Object);
             
             // Constructing the handler subscribes it; the instance itself is not used afterwards.
-            var handler = new IncreaseFortSizeHandler(_container);
+            using var handler = new IncreaseFortSizeHandler(_container);
 
             // act
             ViewerEvents.IncreaseFontSize.Publish();
@@ -108,7 +108,7 @@ namespace Ralmetra.Tests.Handlers.Viewer
 
             _settingsRepository.Setup(x => x.Reader).Returns(_readerSettings.Object);
             
-            var handler = new IncreaseFortSizeHandler(_container);
+            using var handler = new IncreaseFortSizeHandler(_container);
 
             // act
             ViewerEvents.IncreaseFontSize.Publish();

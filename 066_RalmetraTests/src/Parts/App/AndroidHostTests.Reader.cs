@@ -119,6 +119,24 @@ public partial class AndroidHostTests
     }
 
     [Test, Order(6)]
+    public void PinchOnThePage_GrowsOrShrinksTheReadersText()
+    {
+        var page = OpenBook("pinch", ("Początek", "<p>Ala ma kota.</p>"));
+        var settings = ((IViewerViewModel)_host.Screen.CurrentPage.BindingContext).ReaderSettings;
+        var size = settings.FontSize;
+        string Shown() => $"(page, text {settings.FontScale.ToString(System.Globalization.CultureInfo.InvariantCulture)}%)";
+
+        Do(() => page.Type("pinch out"));
+        Assert.AreEqual(size + 1, settings.FontSize);
+        StringAssert.StartsWith(Shown(), PageText());
+        Do(() => page.Type("pinch in"));
+        Assert.AreEqual(size, settings.FontSize);
+        StringAssert.StartsWith(Shown(), PageText());
+        StringAssert.DoesNotContain("[SettingsButton]", _host.Screen.Render(), "a pinch is no tap: the menu stays shut");
+        CloseReader();
+    }
+
+    [Test, Order(6)]
     public void ReaderSearch_ListsThePlaceFoundInTheHeadsList_WhoseRowGoesThere()
     {
         var page = OpenBook("search", ("Początek", "<p>Ala ma kota.</p>"), ("Koniec", "<p>Pies ma Alę.</p>"));
