@@ -34,6 +34,10 @@ namespace Ralmetra.Droid {
         public partial class Color {
             public const int transparent = 0x7f040000;
         }
+        public partial class Dimension {
+            public const int dashboard_cover_height = 0x7f060152;
+            public const int dashboard_cover_width = 0x7f060153;
+        }
         public partial class Drawable {
             public const int background_rounded_ripple = 0x7f050000;
             public const int bg_grad_box_black_hatched = 0x7f050001;

@@ -15,13 +15,17 @@ public class DashboardPersonalizedListsView : ItemsStack
         ItemTemplate = new DataTemplate(CreateList);
     }
 
-    private static View CreateList()
+    private View CreateList()
     {
         var title = new Label { Style = FindStyle("PrimaryLabel") };
         title.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, nameof(PersonalizedPublicationListDto.Title));
         var publications = new DashboardPersonalizedPublicationListView();
-        publications.SetBinding(FastListView.ItemsSourceProperty, nameof(PersonalizedPublicationListDto.Publications));
-        return new VerticalStackLayout { Children = { title, publications } };
+        var list = new VerticalStackLayout { Children = { title, publications } };
+        // The row's items are the list's publications; its binding context stays the dashboard's
+        // (the view model whose commands open a tapped publication).
+        publications.SetBinding(FastListView.ItemsSourceProperty, new Binding($"{nameof(BindingContext)}.{nameof(PersonalizedPublicationListDto.Publications)}", source: list));
+        publications.SetBinding(BindingContextProperty, new Binding(nameof(BindingContext), source: this));
+        return list;
     }
 
     private static Style FindStyle(string key) =>

@@ -17,7 +17,7 @@ using ResourceManager = Microsoft.Maui.Controls.Compatibility.Platform.Android.R
 namespace Ralmetra.Droid.MauiHandlers;
 
 /// <summary>
-/// Maps a RoundedButton to a DroidRoundedButton, forwarding its icon, colours, border, shadow and
+/// Maps a RoundedButton to a DroidRoundedButton, forwarding its text, icon, colours, border, shadow and
 /// height, and raising Clicked, Pressed and Released from native taps.
 /// </summary>
 public sealed class RoundedButtonHandler : ViewHandler<RoundedButton, DroidRoundedButton>
@@ -32,7 +32,8 @@ public sealed class RoundedButtonHandler : ViewHandler<RoundedButton, DroidRound
 		[nameof(RoundedButton.BorderColor)] = MapBorderColor,
 		[nameof(RoundedButton.BorderWidth)] = MapBorderWidth,
 		[nameof(RoundedButton.BackgroundColor)] = MapBackgroundColor,
-		[nameof(RoundedButton.ImageSource)] = UpdateImageButton
+		[nameof(RoundedButton.ImageSource)] = UpdateImageButton,
+		[nameof(RoundedButton.Text)] = MapText
 	};
 
 	private readonly ButtonClickListener _clickListener;
@@ -134,6 +135,11 @@ public sealed class RoundedButtonHandler : ViewHandler<RoundedButton, DroidRound
 	{
 		MapHeight(handler, view);
 		handler.SetBackground();
+	}
+
+	private static void MapText(RoundedButtonHandler handler, RoundedButton view)
+	{
+		handler.PlatformView.Text = view.Text;
 	}
 
 	private static void MapShadowColor(RoundedButtonHandler handler, RoundedButton view)

@@ -35,9 +35,9 @@ public class TintedImageHandler : ImageHandler
                 if (image is not TintedImage tintedImage)
                     return;
                 
-                // A transparent tint counts as no tint and removes the filter rather than making
-                // the image invisible.
-                if (!tintedImage.IsTintEnabled || tintedImage.TintColor.Equals(Microsoft.Maui.Graphics.Colors.Transparent))
+                // A missing or transparent tint counts as no tint and removes the filter rather
+                // than making the image invisible.
+                if (!tintedImage.IsTintEnabled || tintedImage.TintColor == null || tintedImage.TintColor.Equals(Microsoft.Maui.Graphics.Colors.Transparent))
                 {
                     if (nativeControl.ColorFilter.SomeNotNull().HasValue)
                         nativeControl.ClearColorFilter();

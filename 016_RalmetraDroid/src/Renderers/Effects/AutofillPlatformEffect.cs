@@ -63,6 +63,11 @@ namespace Ralmetra.Droid.Renderers.Effects
                                 editText.ImportantForAutofill = global::Android.Views.ImportantForAutofill.No;
                                 break;
 
+                            // None asks for no autofill: the field keeps its hints and nothing is
+                            // requested.
+                            case AutofillContentType.None:
+                                return;
+
                             // Each new AutofillContentType needs a case here, because an unknown
                             // value throws during attach.
                             default:
