@@ -3,8 +3,10 @@
 // the modal page, the navigation stack's top, a tabbed page's tab) and lists its title, texts,
 // buttons, fields and tappable items with numbers; a command taps or types into one of them through
 // the control's own events and commands. A web view shows the text of the document its platform
-// view was last given; its taps reach that platform view as touches. A list whose handler the app
-// registers draws its own rows: they are read from its platform view. A native fragment shown last
+// view was last given; its taps reach that platform view as touches. An element whose handler the
+// app registers (a list, a button, a tinted image...) is read from the platform view its handler
+// makes: its texts, buttons, fields, images and rows; the MAUI elements inside it (a tappable view's
+// content) stand in it as views that MAUI's own handlers would make, read from the elements. A native fragment shown last
 // in the front activity (a panel of Android views over the page) is read from its views: texts,
 // buttons and clickable views, switches, lists. Views laid over the screen (an onboarding hint on the
 // window) follow the page.
@@ -32,6 +34,7 @@ namespace AndroidHost
 		private readonly List<Android.Views.ViewGroup> _windowRoots = new List<Android.Views.ViewGroup>();
 		private readonly List<Item> _items = new List<Item>();
 		private readonly ConditionalWeakTable<object, View> _itemViews = new ConditionalWeakTable<object, View>();
+		private readonly ConditionalWeakTable<Android.Views.View, View> _handledElements = new ConditionalWeakTable<Android.Views.View, View>();
 
 		public Screen(Func<Application> application, Func<Page> activityPage = null, Func<Android.Content.Context> context = null,
 			Func<AndroidX.Fragment.App.Fragment> nativeFragment = null)
@@ -46,7 +49,7 @@ namespace AndroidHost
 		public sealed class Item
 		{
 			public string Text { get; init; }
-			public Element Control { get; init; }
+			public Element Control { get; set; }
 			public Action Tap { get; init; }
 			public Action<string> Type { get; init; }
 			public int Number { get; set; }
@@ -143,6 +146,11 @@ namespace AndroidHost
 			// A renderer made for the element in no window (one an onboarding hint points at) stands for the window it is shown in.
 			if (element is VisualElement rendered && Xamarin.Forms.Platform.Android.Platform.GetRenderer(rendered)?.View is Android.Views.ViewGroup { Parent: null } root)
 				_windowRoots.Add(root);
+			if (element is View handled && PlatformView(handled) is { } platformView)
+			{
+				WalkHandled(handled, platformView);
+				return;
+			}
 			switch (element)
 			{
 				case Page page when depth > 1 && page is not ContentPage:
@@ -186,9 +194,6 @@ namespace AndroidHost
 				case ItemsView itemsView:
 					WalkItems(itemsView, depth);
 					return;
-				case ListView listView when PlatformView(listView) is { } platformView:
-					AddPlatformRows(platformView);
-					return;
 				case ListView listView when listView.ItemsSource is IEnumerable rows && listView.ItemTemplate != null:
 					// A list's rows as its item template makes them (a list whose handler draws its own rows has none).
 					WalkRows(listView, rows, depth);
@@ -200,11 +205,6 @@ namespace AndroidHost
 					// A pull: the view starts refreshing, which runs its command; its content follows.
 					Add(new Item { Text = "(pull to refresh)", Control = refresh, Tap = () => refresh.IsRefreshing = true });
 					break;
-				// A list view of the app's that its platform handler draws from ItemsSource (no template): a line per item, its title.
-				case View list when ((IVisualTreeElement)list).GetVisualChildren().Count == 0 && list.GetType().GetProperty("ItemsSource")?.GetValue(list) is IEnumerable items:
-					foreach (var item in items.Cast<object>().ToList())
-						Add(new Item { Text = $"(item) {item?.GetType().GetProperty("Title")?.GetValue(item) ?? item}" });
-					return;
 			}
 
 			if (element is View view && HasTap(view))
@@ -327,16 +327,30 @@ namespace AndroidHost
 		{
 			var services = IPlatformApplication.Current?.Services;
 			var context = _context();
-			if (element.Handler == null && (context == null || (services?.GetService(typeof(IMauiHandlersFactory)) as IMauiHandlersFactory)?.GetHandlerType(element.GetType()) == null))
+			if (context == null || (services?.GetService(typeof(IMauiHandlersFactory)) as IMauiHandlersFactory)?.GetHandlerType(element.GetType()) == null)
 				return null;
-			if (element.Handler == null)
+			var view = Microsoft.Maui.Platform.AndroidElementExtensions.ToPlatform(element, new MauiContext(new ContextServices(services, context)));
+			_handledElements.AddOrUpdate(view, element);
+			return LaidOut(view);
+		}
+
+		/// <summary>
+		/// An element drawn by its handler: what its platform view shows; MAUI hands the element's
+		/// gestures to that view, so where the view takes no tap of its own, a tap runs them.
+		/// </summary>
+		private void WalkHandled(View element, Android.Views.View platformView)
+		{
+			var before = _items.Count;
+			WalkNative(platformView);
+			var lines = _items.Skip(before).ToList();
+			if (HasTap(element) && !lines.Any(i => i.Tap != null || i.Type != null))
 			{
-				var mauiContext = new MauiContext(new ContextServices(services, context));
-				var handler = mauiContext.Handlers.GetHandler(element.GetType());
-				handler.SetMauiContext(mauiContext);
-				handler.SetVirtualView(element);
+				_items.RemoveRange(before, lines.Count);
+				var text = string.Join(" ", lines.Select(i => i.Text));
+				Add(new Item { Text = $"({(text.Length > 0 ? text : "tap " + Name(platformView))})", Control = element, Tap = () => Tapped(element) });
 			}
-			return LaidOut((Android.Views.View)element.Handler.PlatformView);
+			foreach (var line in lines)
+				line.Control ??= element;
 		}
 
 		/// <summary>The view laid out on the whole screen, as the device lays out a shown view.</summary>
@@ -386,8 +400,22 @@ namespace AndroidHost
 				return;
 			switch (view)
 			{
+				case ElementView stand:
+					Walk(stand.Element, 2);
+					return;
 				case AndroidX.RecyclerView.Widget.RecyclerView:
 					AddPlatformRows(LaidOut(view));
+					return;
+				case AndroidX.AppCompat.Widget.SearchView search:
+					Add(new Item { Text = $"<search: {search.Query}>", Type = query => search.SetQuery(query, false), Tap = () => search.SetQuery(search.Query, true) });
+					return;
+				case Android.Widget.Button or Android.Widget.ImageButton when view.HasOnClickListeners:
+					// A disabled button takes no tap.
+					var caption = Texts(view);
+					Add(new Item { Text = $"[{(caption.Length > 0 ? caption : Name(view))}]", Tap = view.Enabled ? () => view.PerformClick() : null });
+					return;
+				case Android.Widget.ImageView { ColorFilter: Android.Graphics.PorterDuffColorFilter tint }:
+					Add(new Item { Text = $"(image {Name(view)}, tinted #{tint.Color.ToArgb():X8})" });
 					return;
 				case Android.Widget.CompoundButton toggle:
 					Add(new Item { Text = $"(switch {(toggle.Checked ? "on" : "off")}) {toggle.Text}".TrimEnd(), Tap = () => toggle.PerformClick() });
@@ -395,6 +423,9 @@ namespace AndroidHost
 				case { HasOnClickListeners: true }:
 					var text = Texts(view);
 					Add(new Item { Text = $"({(text.Length > 0 ? text : "tap " + Name(view))})", Tap = () => view.PerformClick() });
+					// The MAUI content it holds (a tappable view's) follows.
+					foreach (var content in Descendants(view).OfType<ElementView>())
+						Walk(content.Element, 2);
 					return;
 				case Android.Widget.TextView label when !string.IsNullOrWhiteSpace(label.Text):
 					Add(new Item { Text = label.Text.Trim() });
@@ -406,11 +437,17 @@ namespace AndroidHost
 			}
 		}
 
-		/// <summary>A view with no text: its description, else the name of its id, else its type.</summary>
-		private static string Name(Android.Views.View view)
+		/// <summary>
+		/// A view with no text: its description; a view a handler made for an element: the element's
+		/// automation id (MAUI names the view by it), else its image, else its type; else the name of
+		/// the view's id, else its type.
+		/// </summary>
+		private string Name(Android.Views.View view)
 		{
 			if (!string.IsNullOrEmpty(view.ContentDescription))
 				return view.ContentDescription;
+			if (_handledElements.TryGetValue(view, out var element))
+				return element.AutomationId ?? (element as IImageSourcePart)?.Source?.ToString() ?? element.GetType().Name;
 			try
 			{
 				return view.Context.Resources.GetResourceEntryName(view.Id);
@@ -464,7 +501,47 @@ namespace AndroidHost
 			}
 
 			public object GetService(Type serviceType) =>
-				serviceType == typeof(Android.Content.Context) ? _context : _services?.GetService(serviceType);
+				serviceType == typeof(Android.Content.Context) ? _context
+				: serviceType == typeof(IMauiHandlersFactory) ? new HandlersWithMauiDefaults((IMauiHandlersFactory)_services.GetService(serviceType))
+				: _services?.GetService(serviceType);
+		}
+
+		/// <summary>
+		/// The app's handlers; an element the app registers none for gets the handler MAUI gives its
+		/// own controls, which here makes a view standing for the element.
+		/// </summary>
+		private sealed class HandlersWithMauiDefaults : IMauiHandlersFactory
+		{
+			private readonly IMauiHandlersFactory _app;
+
+			public HandlersWithMauiDefaults(IMauiHandlersFactory app) => _app = app;
+
+			public Type GetHandlerType(Type iview) => _app.GetHandlerType(iview) ?? typeof(ElementHandler);
+
+			public IElementHandler GetHandler(Type type) => _app.GetHandlerType(type) != null ? _app.GetHandler(type) : new ElementHandler();
+
+			public IElementHandler GetHandler<T>() where T : IElement => GetHandler(typeof(T));
+
+			public Microsoft.Maui.Hosting.IMauiHandlersCollection GetCollection() => _app.GetCollection();
+
+			public object GetService(Type serviceType) => _app.GetService(serviceType);
+		}
+
+		private sealed class ElementHandler : ViewHandler<IView, ElementView>
+		{
+			public ElementHandler() : base(Microsoft.Maui.Handlers.ViewHandler.ViewMapper)
+			{
+			}
+
+			protected override ElementView CreatePlatformView() => new ElementView(Context, (View)VirtualView);
+		}
+
+		/// <summary>The view of a MAUI element drawn by MAUI's own handler: the screen reads the element.</summary>
+		private sealed class ElementView : Android.Views.ViewGroup
+		{
+			public ElementView(Android.Content.Context context, View element) : base(context) => Element = element;
+
+			public View Element { get; }
 		}
 
 		/// <summary>

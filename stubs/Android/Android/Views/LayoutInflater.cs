@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's Android.Views.LayoutInflater: there are no compiled layout files here,
 // so inflating a layout id gives a view group that stands for the layout (or the root type the host
-// registered for that id); the layout's views are made as the code looks them up by id and type.
+// registered for that id, also when it is inflated into a parent); the layout's views are made as
+// the code looks them up by id and type.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -33,16 +34,23 @@ namespace Android.Views
 		/// returned; otherwise the layout's own root view is returned.</summary>
 		public virtual View Inflate(int resource, ViewGroup root, bool attachToRoot)
 		{
-			if (attachToRoot && root != null)
-			{
-				root.HoldsInflatedLayout = true;
-				root.InflatedLayouts.Add(resource);
-				return root;
-			}
-
 			Func<Context, View> createRoot;
 			lock (LayoutRoots)
 				LayoutRoots.TryGetValue(resource, out createRoot);
+			if (attachToRoot && root != null)
+			{
+				// A layout whose root view is known is that view added to root, holding the layout's views.
+				var holder = root;
+				if (createRoot?.Invoke(Context) is ViewGroup layoutRoot)
+				{
+					root.AddView(layoutRoot);
+					holder = layoutRoot;
+				}
+				holder.HoldsInflatedLayout = true;
+				holder.InflatedLayouts.Add(resource);
+				return root;
+			}
+
 			var view = createRoot != null ? createRoot(Context) : new LayoutRootView(Context);
 			if (view is ViewGroup group)
 			{
