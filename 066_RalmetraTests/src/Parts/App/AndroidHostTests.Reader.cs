@@ -146,6 +146,25 @@ public partial class AndroidHostTests
         CloseReader();
     }
 
+    /// <summary>
+    /// The dashboard's last-read row, drawn by the handler MauiProgram registers for it: the book
+    /// read last leads it, and a tap on it opens the book in the reader again.
+    /// </summary>
+    [Test, Order(7)]
+    public void DashboardsLastReadRow_ItsBooksTap_OpensTheBookInTheReader()
+    {
+        OpenBook("last-read", ("Początek", "<p>Kot czyta ostatni.</p>"));
+        CloseReader();
+        Do(() => IoCContainer.Instance.Resolve<Ralmetra.Navigation.IAppNavigationService>().ResetNavigationStack(Ralmetra.Constants.Views.MainView).Subscribe());
+        bool LastRead(Screen.Item item) => item.Control is Ralmetra.Controls.DashboardLastReadPublicationHorizontalListView && item.Tap != null;
+        Assert.IsTrue(WaitFor(() => Do(() => _host.Screen.Items.Any(LastRead))), _host.Screen.Render());
+
+        Do(() => Control(LastRead).Tap());
+
+        Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is ViewerView && PageText().Contains("Kot czyta ostatni.")), _host.Screen.Render());
+        CloseReader();
+    }
+
     [Test, Order(7)]
     public void BrokenEpub_IsToldInAToast_AndTheReaderCloses()
     {
