@@ -11,33 +11,26 @@ using Ralmetra.Droid.Renderers.KindleBookshelfPublicationList;
 using Xamarin.Forms;
 
 // The renderers of the app's own controls: Forms.Init registers them, and each control the app
-// shows is drawn by its renderer.
+// shows is drawn by its renderer, but for those the MAUI program gives a handler (MauiProgram),
+// which a MAUI app draws with.
 [assembly: ExportRenderer(typeof(Ralmetra.Controls.TabBar), typeof(TabBarRenderer))]
 [assembly: ExportRenderer(typeof(Panel), typeof(PanelRenderer))]
 [assembly: ExportRenderer(typeof(CoverImage), typeof(CoverImageRenderer))]
 [assembly: ExportRenderer(typeof(FastImage), typeof(FastImageRenderer))]
-[assembly: ExportRenderer(typeof(TintedImage), typeof(TintedImageRenderer))]
-[assembly: ExportRenderer(typeof(TintedFastImage), typeof(FastTintedImageRenderer))]
 [assembly: ExportRenderer(typeof(CustomSlider), typeof(CustomSliderRenderer))]
 [assembly: ExportRenderer(typeof(BookPositionSlider), typeof(BookPositionSliderRenderer))]
 [assembly: ExportRenderer(typeof(Ralmetra.Controls.SeekBar), typeof(SeekBarRenderer))]
 [assembly: ExportRenderer(typeof(FontPreviewLabel), typeof(FontPreviewLabelRenderer))]
-[assembly: ExportRenderer(typeof(TappableView), typeof(TappableViewRenderer))]
 [assembly: ExportRenderer(typeof(StaticTappableView), typeof(StaticTappableViewRenderer))]
-[assembly: ExportRenderer(typeof(PlaybackCover), typeof(PlaybackCoverRenderer))]
-[assembly: ExportRenderer(typeof(Search), typeof(SearchRenderer))]
 [assembly: ExportRenderer(typeof(ExtendedListView), typeof(ExtendedListViewRenderer))]
 [assembly: ExportRenderer(typeof(ColoredListView), typeof(ColoredListViewRenderer))]
 [assembly: ExportRenderer(typeof(TouchableViewCell), typeof(TouchableViewCellRenderer))]
-[assembly: ExportRenderer(typeof(RoundedButton), typeof(RoundedButtonRenderer))]
 [assembly: ExportRenderer(typeof(SegmentButton), typeof(SegmentButtonRenderer))]
 [assembly: ExportRenderer(typeof(SimpleButton), typeof(SimpleButtonRenderer))]
 [assembly: ExportRenderer(typeof(DialogButton), typeof(DialogButtonRenderer))]
-[assembly: ExportRenderer(typeof(SimpleLabel), typeof(SimpleLabelRenderer))]
 [assembly: ExportRenderer(typeof(ScreenshotWebView), typeof(ScreenshotWebViewRenderer))]
 [assembly: ExportRenderer(typeof(DonutProgress), typeof(DonutProgressRenderer))]
 [assembly: ExportRenderer(typeof(RalmetraPopupPage), typeof(RalmetraPopupPageRenderer))]
-[assembly: ExportRenderer(typeof(DashboardLastReadPublicationHorizontalListView), typeof(DashboardLastReadPublicationHorizontalListViewRenderer))]
 [assembly: ExportRenderer(typeof(BookshelfCollectionListView), typeof(BookshelfCollectionListViewRenderer))]
 [assembly: ExportRenderer(typeof(BookshelfCollectionGridView), typeof(BookshelfCollectionGridViewRenderer))]
 [assembly: ExportRenderer(typeof(BookshelfPublicationListView), typeof(BookshelfPublicationListViewRenderer))]

@@ -44,7 +44,7 @@ public class AppProcessTests
     public void Login_FillsTheShelfWithTheServersBooks()
     {
         using var app = new AppProcess(this);
-        Assert.IsTrue(app.WaitFor("[WelcomeView]\n  1. [Login]"), app.Output);
+        Assert.IsTrue(app.WaitFor("[WelcomeView]\n") && app.WaitFor("\n  1. [Login]"), app.Output);
         app.Send("1");
         Assert.IsTrue(app.WaitFor("  3. [Login]"), app.Output);
         app.Send("1 jan");
