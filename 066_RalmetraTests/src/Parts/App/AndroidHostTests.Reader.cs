@@ -38,6 +38,8 @@ public partial class AndroidHostTests
     /// <summary>Back until the reader is closed: a back may first put away the reader's onboarding hint.</summary>
     private void CloseReader()
     {
+        if (_host.Runtime.Activity is Ralmetra.Droid.ViewerActivity)
+            _readersMetaSync = "queued";
         for (var presses = 0; presses < 3 && _host.Runtime.Activity is Ralmetra.Droid.ViewerActivity; presses++)
             Do(() => _host.Runtime.Back());
     }

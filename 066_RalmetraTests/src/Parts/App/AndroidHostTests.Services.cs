@@ -251,6 +251,7 @@ public partial class AndroidHostTests
 
     private void SignOut()
     {
+        WaitFor(() => _readersMetaSync == null);
         _host.Looper.Dispatch(() => new LogoutWorkflow(IoCContainer.Instance).Logout());
         _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
         if (_appsCertificateCheck != null)
