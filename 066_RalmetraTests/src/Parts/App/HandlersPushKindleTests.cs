@@ -45,6 +45,9 @@ public class HandlersPushKindleTests
 
     private readonly Mock<IRalmetraDialogService> _dialogs = new();
 
+    /// <summary>The results of the app's sync manager, given before its handlers start (a throttled sync request may arrive at any time).</summary>
+    private readonly System.Reactive.Subjects.Subject<SyncOutcome> _syncResults = new();
+
     /// <summary>
     /// The head's part: platform facts, the database, and the notification of a push message,
     /// which the user opens at once (as MainActivity takes an opened in-app link).
@@ -91,6 +94,7 @@ public class HandlersPushKindleTests
         _ = new Ralmetra.App(new AndroidHead(_tabs.Object, _dialogs.Object));
         Mobile.Db.Settings.Models.AccountSettings.DefaultCountry = Mobile.I18n.Country.Poland;
         ConfigIniter.InitConfig(IoCContainer.Instance.Resolve<IRealmFactory>(), IoCContainer.Instance.Resolve<IPlatformInfo>());
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.ISyncManager>(m => m.SyncResultStream == _syncResults));
         EventHandlers.Init();
     }
 
@@ -222,28 +226,25 @@ public class HandlersPushKindleTests
     public void WrongPasswordOfTheSync_ShowsTheWrongPasswordDialog_WhoseLeftButtonSyncsAgain()
     {
         _dialogs.Setup(d => d.ShowWrongPasswordDialog()).Returns(Observable.Return(PasswordActionResult.LeftButtonAction));
-        IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.ISyncManager>(m => m.SyncResultStream == Observable.Never<SyncOutcome>()));
         var requests = new List<SyncRequest>();
         using var requested = IoCContainer.Instance.Resolve<ISyncRequestService>().SyncRequestedStream.Subscribe(requests.Add);
 
         SynchronizeEvents.WrongPasswordError.Publish();
 
         _dialogs.Verify(d => d.ShowWrongPasswordDialog(), Times.Once);
-        Assert.AreEqual(1, requests.Count);
+        Assert.AreEqual(1, requests.Count(r => r.SyncType == SyncType.All));
     }
 
     [Test]
     public void MaintenanceOnTheServer_DuringASync_ShowsTheServersMessageOnce()
     {
-        var results = new System.Reactive.Subjects.Subject<SyncOutcome>();
-        IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.ISyncManager>(m => m.SyncResultStream == results));
         _dialogs.Setup(d => d.ShowMessage(It.IsAny<IMessageDialogModel>())).Returns(Observable.Never<DialogResult>());
         IoCContainer.Instance.Resolve<ISyncRequestController>().RequestSyncAll();
         var maintenance = new Ralmetra.Core.Comm.Exceptions.HttpException(555, "Back at six");
         SyncOutcome Failed() => Option.None<Guid, Ralmetra.Mobile.Sync.Errors.SynchronizationError>(Ralmetra.Mobile.Sync.Errors.SynchronizationError.GeneralError(maintenance, Guid.NewGuid()));
 
-        results.OnNext(Failed());
-        results.OnNext(Failed());
+        _syncResults.OnNext(Failed());
+        _syncResults.OnNext(Failed());
 
         _dialogs.Verify(d => d.ShowMessage(It.Is<IMessageDialogModel>(m => m.Message == "Back at six")), Times.Once);
     }
