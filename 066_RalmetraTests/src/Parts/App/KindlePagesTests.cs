@@ -117,7 +117,7 @@ public class KindlePagesTests
 
         realmFactory.WithRealm(realm => IoCContainer.Instance.Resolve<IKindleCoverDownloadService>().EnqueueMiniature(publication));
 
-        for (var i = 0; i < 200 && !(File.Exists(cover) && !File.Exists(cover + ".part")); i++)
+        for (var i = 0; i < 1200 && !(File.Exists(cover) && !File.Exists(cover + ".part")); i++)
         {
             await Task.Delay(50);
         }

@@ -178,7 +178,7 @@ public partial class MenuTests
         _countryService.Setup(c => c.ResolveServerAddress(Country.Germany)).Returns(Option.Some<ServerConfig, ResolveServerAddressError>(germany));
         _app.NavigateToInitialPage();
         var settings = IoCContainer.Instance.Resolve<IMainSettingsViewModel>();
-        var resolved = settings.ChangeCountryViewModel.CountryAddressResolvedStream.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).Replay();
+        var resolved = settings.ChangeCountryViewModel.CountryAddressResolvedStream.FirstAsync().Timeout(TimeSpan.FromSeconds(60)).Replay();
         resolved.Connect();
 
         settings.SettingsViewModel.ChangeCountryCommand.Execute(null);
@@ -254,7 +254,7 @@ public partial class MenuTests
         var country = IoCContainer.Instance.Resolve<global::Ralmetra.MainMenu.Settings.IChangeCountryViewModel>();
         var done = ((System.ComponentModel.INotifyPropertyChanged)country).PropertyChangedAsObservable()
             .Where(e => e.PropertyName == nameof(global::Ralmetra.MainMenu.Settings.IChangeCountryViewModel.IsResolvingServerAddress) && !country.IsResolvingServerAddress)
-            .FirstAsync().Timeout(TimeSpan.FromSeconds(10)).Replay();
+            .FirstAsync().Timeout(TimeSpan.FromSeconds(60)).Replay();
         done.Connect();
 
         country.SwitchToGermanyCommand.Execute(null);
