@@ -23,6 +23,8 @@ public class EventHandlersTests
         ContainerIniter.Setup();
         ContainerIniter.RegisterCommonDependencies();
         IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Common.IPlatformInfo>());
+        // The sync error handler follows the sync manager from the first sync request, which an earlier test's throttled one may be.
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.ISyncManager>(m => m.SyncResultStream == System.Reactive.Linq.Observable.Never<Optional.Option<Guid, Ralmetra.Mobile.Sync.Errors.SynchronizationError>>()));
         var recorder = new Lazy<Recorder>();
         IoCContainer.Instance.RegisterType<IHandleEvent>(() => recorder.Value, nameof(Recorder));
 
