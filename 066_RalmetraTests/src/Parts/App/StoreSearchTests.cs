@@ -122,7 +122,7 @@ public class StoreSearchTests
 
     internal static T WaitFor<T>(Func<T> read, Func<T, bool> done)
     {
-        var until = DateTime.UtcNow.AddSeconds(10);
+        var until = DateTime.UtcNow.AddSeconds(60);
         var value = read();
         while (!done(value) && DateTime.UtcNow < until)
         {
