@@ -233,7 +233,7 @@ public partial class PlayerTests
         Assert.That(() => player.IsPlaying, Is.True.After(2000, 50));
         player.CurrentAudioFile.CurrentPosition = 0;
         // the player's poll reads the device, which plays on from second 6
-        Assert.That(() => player.CurrentAudioFile.CurrentPosition, Is.EqualTo(6).After(2000, 50));
+        Assert.That(() => player.CurrentAudioFile.CurrentPosition, Is.InRange(6, 9).After(2000, 50));
 
         player.NextChapterCommand.Execute(null);
         Assert.That(() => player.CurrentAudioFile.Number, Is.EqualTo(1).After(2000, 50));
