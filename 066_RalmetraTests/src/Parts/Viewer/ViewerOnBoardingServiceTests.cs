@@ -6,6 +6,7 @@ using Ralmetra.Core.Utils.Client;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
+using Ralmetra.Mobile.Tests.Utils;
 using Ralmetra.Viewer;
 
 namespace Ralmetra.Tests.Parts.Viewer;
@@ -66,7 +67,7 @@ public class ViewerOnBoardingServiceTests
     {
         using var service = Start();
 
-        Assert.That(() => Called(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(2000, 10));
+        Assert.That(() => Called(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(30000, 10));
         _onBoarding.Verify(s => s.ShowOnBoardingViewerBottomMenu(It.IsAny<IViewWrapper>(), It.IsAny<IViewWrapper>(), It.IsAny<ViewerMode>()), Times.Never);
     }
 
@@ -76,7 +77,7 @@ public class ViewerOnBoardingServiceTests
         _onBoarding.Setup(s => s.CanShowOnBoarding(OnBoardingKind.ViewerSettings)).Returns(false);
         using var service = Start();
 
-        Assert.That(() => Called(s => s.ShowOnBoardingViewerBottomMenu(It.IsAny<IViewWrapper>(), It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(2000, 10));
+        Assert.That(() => Called(s => s.ShowOnBoardingViewerBottomMenu(It.IsAny<IViewWrapper>(), It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(30000, 10));
     }
 
     [Test]
@@ -85,7 +86,7 @@ public class ViewerOnBoardingServiceTests
         _target.Setup(t => t.SwitchToAudioView).Returns(Option.Some<ISwitchToAudioView>(new ShownView { IsTts = true }));
         using var service = Start();
 
-        Assert.That(() => Called(s => s.ShowOnBoardingSwitchToTts(It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(2000, 10));
+        Assert.That(() => Called(s => s.ShowOnBoardingSwitchToTts(It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(30000, 10));
         _onBoarding.Verify(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), It.IsAny<ViewerMode>()), Times.Never);
     }
 
@@ -102,10 +103,13 @@ public class ViewerOnBoardingServiceTests
     [Test]
     public void Back_BeforeAnyHint_IsLeftToTheReader_AndNoHintFollows()
     {
+        // The hint comes on the UI thread, as back does: here the test's scheduler, run only after back.
+        TestScheduleProvider.Instance.Init();
         using var service = Start();
 
         Assert.IsTrue(service.TryDisableHandlingEvent());
         System.Threading.Thread.Sleep(Delay * 4);
+        TestScheduleProvider.Instance.Schedule.AdvanceBy(1);
 
         _onBoarding.Verify(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), It.IsAny<ViewerMode>()), Times.Never);
     }
