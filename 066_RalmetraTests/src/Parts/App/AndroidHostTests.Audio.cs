@@ -134,7 +134,8 @@ public partial class AndroidHostTests
 
             Do(() => bookshelf.PublicationTappedCommand.Execute(bookshelf.Publications.Single(p => p.Publication.Title == "Nad Niemnem")));
 
-            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && Playback.CurrentAudioFile.HasValue), "the player is not shown");
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && Playback.CurrentAudioFile.HasValue
+                && _host.Screen.Render().Contains($"[{StringResources.VoiceOverPlayerPlay}]")), "the player is not shown");
             _host.Looper.Dispatch(() => Control(i => i.Text == $"[{StringResources.VoiceOverPlayerPlay}]").Tap());
             Assert.IsTrue(WhilePlayingWaitFor(() => Playback.IsPlaying() && FirstChapterIsDownloaded()), "the chapter is not downloaded and played");
             string shown = null;
@@ -217,9 +218,11 @@ public partial class AndroidHostTests
             Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is ViewerView), "the reader is not shown");
 
             Do(() => Control(i => i.Control is Microsoft.Maui.Controls.WebView).Type("middle"));
+            Assert.IsTrue(WaitFor(() => _host.Screen.Render().Contains("[SwitchToAudioButton]")), "the reader's menu has no switch to the audio");
             Do(() => Control(i => i.Text == "[SwitchToAudioButton]").Tap());
 
-            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && Playback.CurrentAudioFile.HasValue), "the player has no audio");
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && Playback.CurrentAudioFile.HasValue
+                && _host.Screen.Render().Contains($"[{StringResources.VoiceOverPlayerPlay}]")), "the player has no audio");
             _host.Looper.Dispatch(() => Control(i => i.Text == $"[{StringResources.VoiceOverPlayerPlay}]").Tap());
             var audiobookId = Stored(400, a => a.LocalId);
             Assert.IsTrue(WhilePlayingWaitFor(() => Playback.IsPlaying() && Playback.PlayingAudioId.Contains(audiobookId)), "the synchrobook's audiobook does not play");
