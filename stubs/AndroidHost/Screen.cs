@@ -347,7 +347,7 @@ namespace AndroidHost
 			{
 				_items.RemoveRange(before, lines.Count);
 				var text = string.Join(" ", lines.Select(i => i.Text));
-				Add(new Item { Text = $"({(text.Length > 0 ? text : "tap " + Name(platformView))})", Control = element, Tap = () => Tapped(element) });
+				Add(new Item { Text = TapText(text, platformView), Control = element, Tap = () => Tapped(element) });
 			}
 			foreach (var line in lines)
 				line.Control ??= element;
@@ -422,7 +422,7 @@ namespace AndroidHost
 					return;
 				case { HasOnClickListeners: true }:
 					var text = Texts(view);
-					Add(new Item { Text = $"({(text.Length > 0 ? text : "tap " + Name(view))})", Tap = () => view.PerformClick() });
+					Add(new Item { Text = TapText(text, view), Tap = () => view.PerformClick() });
 					// The MAUI content it holds (a tappable view's) follows.
 					foreach (var content in Descendants(view).OfType<ElementView>())
 						Walk(content.Element, 2);
@@ -436,6 +436,9 @@ namespace AndroidHost
 					return;
 			}
 		}
+
+		/// <summary>A tappable view's line: its texts, else its name.</summary>
+		private string TapText(string text, Android.Views.View view) => $"({(text.Length > 0 ? text : "tap " + Name(view))})";
 
 		/// <summary>
 		/// A view with no text: its description; a view a handler made for an element: the element's
