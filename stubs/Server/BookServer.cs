@@ -124,6 +124,12 @@ namespace StubServer
                 return true;
             }
 
+            // The desktop program's analytics hits (its RALMETRA_KINDLE_ANALYTICS address): taken and dropped.
+            if (path.Equals("/collect", StringComparison.OrdinalIgnoreCase) && request.HttpMethod == "POST")
+            {
+                return true;
+            }
+
             if (path.StartsWith(KindleContentPath, StringComparison.OrdinalIgnoreCase))
             {
                 return HandleKindleContent(request, response, path);

@@ -66,6 +66,11 @@ namespace StubServer
                 case LoginWithoutDeviceRequest check:
                     var checkedLogin = new LoginUnlimitedResponse { RalmetraUserName = CheckAccount(Encoding.UTF8.GetBytes(check.User ?? string.Empty), Encoding.UTF8.GetBytes(check.Password ?? string.Empty)) };
                     SetSubscription(checkedLogin);
+                    lock (State)
+                    {
+                        DescribeKindles(checkedLogin);
+                    }
+
                     return checkedLogin;
                 case LogoutRequestNew logout:
                     _sessions.TryRemove(logout.SessionId ?? string.Empty, out _);
@@ -174,12 +179,16 @@ namespace StubServer
             return response;
         }
 
-        /// <summary>No subscription unless an in-process caller set a paid period (see SetPaidUntil).</summary>
+        /// <summary>No subscription unless an in-process caller set a paid period (see SetPaidUntil), which is the price list's first plan.</summary>
         private void SetSubscription(AbstractUnlimitedResponse response)
         {
             response.ServerTimestampUtc = DateTime.UtcNow;
             response.State = IsPaid ? UnlimitedState.PERIOD : UnlimitedState.NEW_USER;
             response.StateExpiresUtc = IsPaid ? _paidUntil.Value : DateTime.UtcNow;
+            if (IsPaid)
+            {
+                response.UnlimitedPacketName = Plans[0].Name;
+            }
         }
 
         /// <summary>The account's login, when the password is its own.</summary>
@@ -228,12 +237,12 @@ namespace StubServer
             });
         }
 
-        private static UnlimitedDocumentListItem SubscriptionItem(Book book) => new UnlimitedDocumentListItem
+        private UnlimitedDocumentListItem SubscriptionItem(Book book) => new UnlimitedDocumentListItem
         {
             Id = book.Id,
             Name = book.Title,
             Publisher = book.Author,
-            Size = (int)book.Length,
+            Size = (int)ServedLength(book),
             Version = book.Version,
         };
 

@@ -68,14 +68,20 @@ namespace StubServer
 
             lock (State)
             {
-                response.UnlimitedRecyclesLeft = RecyclesLeft;
-                // A paid account holds one Kindle where no limit is given.
-                response.MaxAllowedKindle = KindleLimit ?? (IsPaid ? 1 : 0);
+                DescribeKindles(response);
                 if (device.OverLimit)
                 {
                     response.ErrorCode = UnlimitedError.DeviceLimitReached;
                 }
             }
+        }
+
+        /// <summary>The account's Kindle count and recycles left. Callers hold the lock on State.</summary>
+        private void DescribeKindles(AbstractUnlimitedResponse response)
+        {
+            response.UnlimitedRecyclesLeft = RecyclesLeft;
+            // A paid account holds one Kindle where no limit is given.
+            response.MaxAllowedKindle = KindleLimit ?? (IsPaid ? 1 : 0);
         }
 
         /// <summary>
@@ -106,9 +112,9 @@ namespace StubServer
             }
         }
 
-        private static Packet ListKindleDocuments(IEnumerable<Book> books) => DocumentList(books.Where(b => b.IsMobi).ToList(), KindleItem);
+        private Packet ListKindleDocuments(IEnumerable<Book> books) => DocumentList(books.Where(b => b.IsMobi).ToList(), KindleItem);
 
-        private static UnlimitedDocumentListItem KindleItem(Book book)
+        private UnlimitedDocumentListItem KindleItem(Book book)
         {
             var item = SubscriptionItem(book);
             item.WordsCount = Math.Max(1, book.Length / BytesPerWord);
@@ -127,12 +133,13 @@ namespace StubServer
                 throw new CoreError(Errors.ERR_INVALID_DOC_VERSION);
             }
 
+            long length = ServedLength(book);
             var link = new UrlContentRef
             {
                 Url = $"http://{Address}{KindleContentPath}{book.Id}",
                 FileName = book.File,
-                DownloadSize = book.Length,
-                FileMeta = new FileMetadata(book.File, (int)book.Length)
+                DownloadSize = length,
+                FileMeta = new FileMetadata(book.File, (int)length)
                 {
                     FileType = kindle ? DocumentContentType.BOOK_SOURCE : book.IsMobi ? DocumentContentType.MOBI : DocumentContentType.EPUB,
                 },
@@ -176,12 +183,7 @@ namespace StubServer
                 return false;
             }
 
-            byte[] file = File.ReadAllBytes(Library.PathOf(book));
-            if (book.IsMobi)
-            {
-                file = ForKindle(file, book.Id, _account);
-            }
-
+            byte[] file = Served(book);
             long from = 0;
             string range = request.Headers["Range"];
             if (range != null && range.StartsWith("bytes=", StringComparison.Ordinal))
@@ -195,6 +197,16 @@ namespace StubServer
             response.OutputStream.Write(file, (int)from, (int)(file.Length - from));
             return true;
         }
+
+        /// <summary>The book's file as /kindle/content/&lt;id&gt; serves it: a MOBI stamped for the Kindle.</summary>
+        private byte[] Served(Book book)
+        {
+            byte[] file = File.ReadAllBytes(Library.PathOf(book));
+            return book.IsMobi ? ForKindle(file, book.Id, _account) : file;
+        }
+
+        /// <summary>The length announced for the book's file: what is served of it.</summary>
+        private long ServedLength(Book book) => book.IsMobi ? Served(book).Length : book.Length;
 
         /// <summary>
         /// The MOBI book as the service makes it for a Kindle: its first record's EXTH carries the book's

@@ -58,7 +58,8 @@ namespace Ralmetra.Tests.Parts.Kindle
             var paidUntil = DateTime.UtcNow.AddDays(30);
             _server.SetPaidUntil(paidUntil);
             var (flow, db, sync) = Create();
-            await sync.LoginAsync("jan", "secret");
+            var unlimited = await sync.LoginAsync("jan", "secret");
+            Assert.That((unlimited.PacketName, unlimited.MaxKindleCount), Is.EqualTo(("Unlimited, one month", 1)), "the account check's plan and Kindle count");
 
             Assert.That(await flow.SyncAsync(), Is.EqualTo(Option.Some<SyncFlowState, string>(SyncFlowState.BookSelectionRequired)));
             Assert.That(db.User.AvailableBooks.Select(b => b.DeviceStatus), Is.EqualTo(new[] { DeviceBookStatus.New }));
@@ -74,6 +75,22 @@ namespace Ralmetra.Tests.Parts.Kindle
             Assert.That(_server.State.WordsRead.GetValueOrDefault(12345), Is.GreaterThan(0));
             using var copied = File.OpenRead(Path.Combine(docs, "12345.azw"));
             Assert.That((await SlimMobiFile.LoadAsync(copied)).PrimaryHeader.EndLicenseDate, Is.EqualTo(paidUntil).Within(TimeSpan.FromMinutes(1)), "the licence end of the paid period");
+        }
+
+        [Test]
+        public async Task PaidPlan_AMobiWithoutItsIdAndWatermark_LandsOnTheKindleAsTheServerServesIt()
+        {
+            File.WriteAllBytes(Path.Combine(_root, "books", "lalka.mobi"), MobiBooks.Pdb("Lalka", MobiBooks.Record0(6, 4, "Lalka"), MobiBooks.Ascii("text")));
+            _server.Library.Scan();
+            _server.SetPaidUntil(DateTime.UtcNow.AddDays(30));
+            var (flow, db, sync) = Create();
+            await sync.LoginAsync("jan", "secret");
+            await flow.SyncAsync();
+            await flow.TransferBooks(Array.Empty<BookMeta>(), db.User.AvailableBooks.ToArray());
+
+            using var client = new System.Net.Http.HttpClient();
+            byte[] served = await client.GetByteArrayAsync($"http://{_server.Address}/kindle/content/12345");
+            Assert.That(File.ReadAllBytes(Path.Combine(_root, "kindle", "documents", "12345.azw")), Is.EqualTo(served));
         }
 
         [Test]
