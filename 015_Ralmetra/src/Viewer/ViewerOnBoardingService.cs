@@ -1,6 +1,7 @@
 using System.Reactive.Linq;
 using Ralmetra.Controls.OnBoarding;
 using Ralmetra.Core.Utils.Client.Extensions;
+using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.IoC;
 using Optional;
@@ -11,7 +12,8 @@ namespace Ralmetra.Viewer
     /// A while after the reader shows, points the user once at one of its items not pointed at
     /// before (as the platform's onboarding service keeps them) whose view is on screen: the switch
     /// to audio (audiobook or text-to-speech), else the reader settings, else the bottom bar (book
-    /// position and what is left of the chapter); in the colours of the reader's mode.
+    /// position and what is left of the chapter); in the colours of the reader's mode (Sepia's are
+    /// the light ones).
     /// </summary>
     public class ViewerOnBoardingService : ViewOnBoardingService, IViewerOnBoardingService
     {
@@ -32,6 +34,8 @@ namespace Ralmetra.Viewer
         private void ShowNext()
         {
             var mode = _settingsReader.GetSettings(settings => settings.Mode);
+            // The hints come in the light or the dark colours: Sepia's page is a light one.
+            mode = mode == ViewerMode.Sepia ? ViewerMode.Light : mode;
             var switchToAudio = _onBoardingTarget.SwitchToAudioView.Filter(view => view.IsVisible
                 && OnBoardingService.CanShowOnBoarding(view.IsTts ? OnBoardingKind.SwitchToTts : OnBoardingKind.SwitchToAudiobook));
             if (switchToAudio.HasValue)

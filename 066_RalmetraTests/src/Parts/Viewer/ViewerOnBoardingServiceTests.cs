@@ -62,12 +62,13 @@ public class ViewerOnBoardingServiceTests
         }
     }
 
+    /// <summary>The hints take the light and the dark colours: the reader's Sepia gets the light ones.</summary>
     [Test]
-    public void AfterAWhile_PointsAtTheSettingsOnScreen_InTheReadersMode()
+    public void AfterAWhile_PointsAtTheSettingsOnScreen_InTheReadersSepiaAsLight()
     {
         using var service = Start();
 
-        Assert.That(() => Called(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(30000, 10));
+        Assert.That(() => Called(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), ViewerMode.Light)), Is.True.After(30000, 10));
         _onBoarding.Verify(s => s.ShowOnBoardingViewerBottomMenu(It.IsAny<IViewWrapper>(), It.IsAny<IViewWrapper>(), It.IsAny<ViewerMode>()), Times.Never);
     }
 
@@ -77,7 +78,7 @@ public class ViewerOnBoardingServiceTests
         _onBoarding.Setup(s => s.CanShowOnBoarding(OnBoardingKind.ViewerSettings)).Returns(false);
         using var service = Start();
 
-        Assert.That(() => Called(s => s.ShowOnBoardingViewerBottomMenu(It.IsAny<IViewWrapper>(), It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(30000, 10));
+        Assert.That(() => Called(s => s.ShowOnBoardingViewerBottomMenu(It.IsAny<IViewWrapper>(), It.IsAny<IViewWrapper>(), ViewerMode.Light)), Is.True.After(30000, 10));
     }
 
     [Test]
@@ -86,7 +87,7 @@ public class ViewerOnBoardingServiceTests
         _target.Setup(t => t.SwitchToAudioView).Returns(Option.Some<ISwitchToAudioView>(new ShownView { IsTts = true }));
         using var service = Start();
 
-        Assert.That(() => Called(s => s.ShowOnBoardingSwitchToTts(It.IsAny<IViewWrapper>(), ViewerMode.Sepia)), Is.True.After(30000, 10));
+        Assert.That(() => Called(s => s.ShowOnBoardingSwitchToTts(It.IsAny<IViewWrapper>(), ViewerMode.Light)), Is.True.After(30000, 10));
         _onBoarding.Verify(s => s.ShowOnBoardingViewerSettings(It.IsAny<IViewWrapper>(), It.IsAny<ViewerMode>()), Times.Never);
     }
 
