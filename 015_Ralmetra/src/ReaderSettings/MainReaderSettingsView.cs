@@ -1,5 +1,6 @@
 using Microsoft.Maui.Controls;
 using Ralmetra.Mobile.Localization;
+using Ralmetra.Viewer.Font;
 using Button = Microsoft.Maui.Controls.Button;
 using Label = Microsoft.Maui.Controls.Label;
 using Switch = Microsoft.Maui.Controls.Switch;
@@ -43,7 +44,7 @@ namespace Ralmetra.ReaderSettings
             {
                 modes,
                 fontSize,
-                ListRow(StringResources.MainReaderSettingsViewFont, nameof(IBasicReaderSettingsViewModel.NavigateToFontListCommand), null),
+                ListRow(StringResources.MainReaderSettingsViewFont, nameof(IBasicReaderSettingsViewModel.NavigateToFontListCommand), $"{nameof(IBasicReaderSettingsViewModel.FontSettings)}.{nameof(IViewerFontSettings.CurrentFont)}.{nameof(ViewerFont.DisplayName)}"),
                 ListRow(StringResources.MainReaderSettingsViewMargins, nameof(IBasicReaderSettingsViewModel.NavigateToMarginListCommand), nameof(IBasicReaderSettingsViewModel.Margins)),
                 ListRow(StringResources.MainReaderSettingsViewLineSpacing, nameof(IBasicReaderSettingsViewModel.NavigateToLineSpacingListCommand), nameof(IBasicReaderSettingsViewModel.LineSpacing)),
                 ListRow(StringResources.MainReaderSettingsViewTextAlignment, nameof(IBasicReaderSettingsViewModel.NavigateToTextAlignmentListCommand), nameof(IBasicReaderSettingsViewModel.TextAlignment)),

@@ -49,7 +49,7 @@ namespace Ralmetra.Viewer.Font
 
         public override int GetHashCode() => HashCode.Combine(Kind, FamilyName, RegularPath);
 
-        public override string ToString() => $"{Kind} {FamilyName}";
+        public override string ToString() => DisplayName;
 
         /// <summary>
         /// Collects a font's names and file before Create makes it.

@@ -131,6 +131,28 @@ public partial class AndroidHostTests
         StringAssert.DoesNotContain("Some(", shown);
     }
 
+    /// <summary>The font list and the panel's font row show the fonts' names; the one picked shows in the row.</summary>
+    [Test, Order(6)]
+    public void ReaderSettingsFontList_ShowsTheFontsNames_AndThePickedOneInItsRow()
+    {
+        var font = $"[{Mobile.Localization.StringResources.MainReaderSettingsViewFont}]";
+        string FontRow() => Do(() => _host.Screen.Items.SkipWhile(i => i.Text != font).ElementAt(1).Text);
+        var fonts = Do(() => IoCContainer.Instance.Resolve<Ralmetra.Viewer.Font.IViewerFontSettings>());
+        var before = Do(() => fonts.CurrentFont);
+        OpenBook("fonts", ("Początek", "<p>Ala ma kota.</p>"));
+        Do(() => Control(i => i.Control is WebView).Type("middle"));
+        Do(() => Control(i => i.Text == "[SettingsButton]").Tap());
+        Assert.AreEqual(before.DisplayName, FontRow(), _host.Screen.Render());
+
+        Do(() => Control(i => i.Text == font).Tap());
+        Do(() => Control(i => i.Text == "(item) Roboto").Tap());
+
+        Assert.AreEqual("Roboto", FontRow(), _host.Screen.Render());
+        Do(() => _host.Runtime.Back());
+        CloseReader();
+        Do(() => fonts.CurrentFont = before);
+    }
+
     [Test, Order(6)]
     public void BookmarkToggledInTheMenu_IsListedInTheHeadsBookmarkList_WhoseRowGoesThere()
     {
