@@ -4,6 +4,7 @@ using System.Reactive.Linq;
 using Optional;
 using Prism.Navigation;
 using Ralmetra.Controls;
+using Ralmetra.Core.Comm.Exceptions;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
@@ -64,13 +65,18 @@ public abstract class SignInFormViewModel : ViewModelBase, IParallaxScreen, IDis
     }
 
     /// <summary>
-    /// The resolver and the core service refuse unknown accounts and wrong passwords alike.
+    /// The resolver and the core service refuse unknown accounts and wrong passwords alike; a
+    /// protocol error whose code's message the app has a text for (e.g. a login taken) shows that
+    /// text (the exception's Message carries the request id too).
     /// </summary>
     private static string ErrorText(SingInError error) => error.ErrorCode switch
     {
         SingInError.SingInErrorCode.NoNetworkAvailable => StringResources.err_network,
         SingInError.SingInErrorCode.AlreadyInProgress => StringResources.LoginInProgress,
         SingInError.SingInErrorCode.IncorrectCountryConfig => StringResources.CountryChangeResolveCommonError,
+        SingInError.SingInErrorCode.ProtocolError => error.ProtocolException
+            .Map(e => Localize.Instance.GetProtocolExceptionMessage(ProtocolException.GetMessageFromErrorCode(e.ErrorCode), StringResources.LoginInvalidErrorOrPassword, out _))
+            .ValueOr(StringResources.LoginInvalidErrorOrPassword),
         _ => StringResources.LoginInvalidErrorOrPassword
     };
 

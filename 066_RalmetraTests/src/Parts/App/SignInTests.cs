@@ -63,6 +63,7 @@ public class SignInTests
             container.RegisterConstant(Dialogs.Object);
             container.RegisterConstant(Mock.Of<IPreactivationCleanupWorkflow>());
             container.RegisterConstant(Mock.Of<IReferralUrlManager>());
+            container.RegisterConstant(Mock.Of<INativeErrorTranslator>(t => t.Translate(It.IsAny<Exception>()) == Option.None<string>()));
             container.RegisterType(() =>
                 (IExtendedCoreConnection)new Mock<CoreWrapper>("127.0.0.1", _port, "/svc/sync/core.aspx") { CallBase = true }.As<IExtendedCoreConnection>().Object);
         }
@@ -140,7 +141,7 @@ public class SignInTests
         Assert.IsFalse(IsUserStored);
     }
 
-    /// <summary>The registration form: a login the service has is refused; a new one is registered, the app goes on as after a login, and the account logs in.</summary>
+    /// <summary>The registration form: a login the service has is refused, as taken; a new one is registered, the app goes on as after a login, and the account logs in.</summary>
     [Test]
     public async Task Registration_OfATakenLoginIsRefused_AndOfANewOneReachesTheMainScreen_AndTheAccountLogsIn()
     {
@@ -152,6 +153,7 @@ public class SignInTests
         register.Password = "tajne1";
         register.SignUpCommand.Execute(null);
         await WaitFor(() => register.PasswordHasError);
+        Assert.AreEqual(StringResources.protocol_this_login_is_already_used_by_someone_else, register.PasswordErrorText);
         Assert.IsFalse(IsUserStored);
 
         register.UserName = "ewa";
