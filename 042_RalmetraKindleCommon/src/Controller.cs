@@ -1060,7 +1060,9 @@ namespace Ralmetra.Kindle.Common
             this.CloseErrorMessageView();
 
             handler.SetIsAskForId(true);
-            var detectResult = await handler.TryDetectKindle();
+            // This flow syncs the Kindle itself below, so the detection raises no detected event
+            // (queued on the loop, it would run after the attach view is closed).
+            var detectResult = await handler.TryDetectKindle(cancelSync: true);
             handler.SetIsAskForId(false);
 
             await detectResult.MatchSomeAsync(async info =>

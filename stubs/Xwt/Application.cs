@@ -9,8 +9,9 @@ namespace Xwt
 {
     public sealed class UILoop
     {
-        internal UILoop(Thread thread) => Thread = thread;
-        internal Thread Thread { get; }
+        internal UILoop()
+        {
+        }
     }
 
     public sealed class Toolkit
@@ -38,19 +39,13 @@ namespace Xwt
 
         public static void Initialize(ToolkitType type) => Toolkit.Set(type);
 
-        public static void Invoke(Action action)
-        {
-            if (MainLoop != null && Thread.CurrentThread == MainLoop.Thread)
-                action();
-            else
-                Queue.Add(action);
-        }
+        public static void Invoke(Action action) => Queue.Add(action);
 
         /// <summary>Runs the UI loop until Exit: queued actions, then the terminal's input lines.</summary>
         public static void Run()
         {
             _exit = false;
-            MainLoop = new UILoop(Thread.CurrentThread);
+            MainLoop = new UILoop();
             SynchronizationContext.SetSynchronizationContext(new LoopContext());
             Terminal.StartInput(line => Queue.Add(() => Terminal.Handle(line)), () => Queue.Add(Exit));
             Queue.Add(() => EngineStart?.Invoke());

@@ -15,11 +15,15 @@ namespace Ralmetra.Tests.Parts.Kindle
             RunWindows(() => new LoginView(sync, Xwt.Drawing.Image.FromStream(ImagesReciever.GetEmbeddedImage("favicon32.png"))).ShowLoginWindow("http://localhost:5000/"), input);
 
         /// <summary>Shows the program's windows in the terminal, types the input lines and returns what was printed.</summary>
-        internal static string RunWindows(Action show, string input)
+        internal static string RunWindows(Action show, string input) => RunWindows(show, _ => new StringReader(input));
+
+        /// <summary>As above, with the input made from a reader of what was printed so far.</summary>
+        internal static string RunWindows(Action show, Func<Func<string>, TextReader> input)
         {
             var output = new StringWriter();
-            Console.SetIn(new StringReader(input));
             Console.SetOut(output);
+            // Console.Out writes under a lock on itself, so the printed text is read whole.
+            Console.SetIn(input(() => { lock (Console.Out) return output.ToString(); }));
             try
             {
                 Xwt.Application.Initialize(Xwt.ToolkitType.XamMac);

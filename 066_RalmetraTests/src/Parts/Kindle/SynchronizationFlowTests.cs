@@ -7,11 +7,16 @@ using Ralmetra.Kindle.Common.Download;
 using Ralmetra.Kindle.Common.Models;
 using Ralmetra.Kindle.Common.Sync;
 using Ralmetra.Kindle.FileSystem;
+using Ralmetra.Kindle.MacUsb;
+using Ralmetra.Kindle.Resources;
 using Ralmetra.Kindle.Sync;
+using Ralmetra.Kindle.Update;
 using Ralmetra.Kindle.UsbCommon;
 using Ralmetra.Core.MobiSlim;
 using Ralmetra.Tests.Parts.Mobi;
 using StubServer;
+using System.Text.RegularExpressions;
+using System.Threading;
 
 namespace Ralmetra.Tests.Parts.Kindle
 {
@@ -20,6 +25,8 @@ namespace Ralmetra.Tests.Parts.Kindle
     {
         private string _root;
         private BookServer _server;
+        private IConnectionFactory _factory;
+        private BookStorage _storage;
 
         [SetUp]
         public void SetUp()
@@ -44,12 +51,13 @@ namespace Ralmetra.Tests.Parts.Kindle
         {
             var factory = new Mock<IConnectionFactory>();
             factory.Setup(f => f.CreateCore()).Returns(() => new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx"));
-            var storage = new BookStorage(Directory.CreateDirectory(Path.Combine(_root, "cache")).FullName);
+            _factory = factory.Object;
+            _storage = new BookStorage(Directory.CreateDirectory(Path.Combine(_root, "cache")).FullName);
             IKindleDatabase db = new JsonDb(new PlainSerializer(), Path.Combine(_root, "db.json"));
-            ISyncManager sync = new SyncManager(storage, db, new DummySecurity(), Platform.MacOs, factory.Object,
+            ISyncManager sync = new SyncManager(_storage, db, new DummySecurity(), Platform.MacOs, _factory,
                 Mock.Of<IConnectionSettings>(), Mock.Of<ICountryService>(), Mock.Of<ICoverDownloadService>());
             var kindle = new MountedDevice(new GenericUsbDevice("B00E1234567890AB", Directory.CreateDirectory(Path.Combine(_root, "kindle")).FullName));
-            return (new SynchronizationFlow(db, sync, storage, new DefaultLengthRetriever(), kindle), db, sync);
+            return (new SynchronizationFlow(db, sync, _storage, new DefaultLengthRetriever(), kindle), db, sync);
         }
 
         [Test]
@@ -74,6 +82,72 @@ namespace Ralmetra.Tests.Parts.Kindle
             Assert.That(_server.State.WordsRead.GetValueOrDefault(12345), Is.GreaterThan(0));
             using var copied = File.OpenRead(Path.Combine(docs, "12345.azw"));
             Assert.That((await SlimMobiFile.LoadAsync(copied)).PrimaryHeader.EndLicenseDate, Is.EqualTo(paidUntil).Within(TimeSpan.FromMinutes(1)), "the licence end of the paid period");
+        }
+
+        /// <summary>
+        /// The program's start (its controller on the toolkit's loop, the folder's Kindle handler) with auto sync on and
+        /// the account's Kindle attached: the detected Kindle's sync shows the book selection, and the book picked there
+        /// is copied to the Kindle.
+        /// </summary>
+        [Test]
+        public async Task ProgramStart_WithAutoSyncAndTheAccountsKindleAttached_ShowsTheSelection_AndCopiesThePick()
+        {
+            _server.SetPaidUntil(DateTime.UtcNow.AddDays(30));
+            var (flow, db, sync) = Create();
+            await sync.LoginAsync("jan", "secret");
+            await flow.SyncAsync();
+            flow.Dispose();
+            db.App.IsAutoSync = true;
+            string kindle = Path.Combine(_root, "kindle");
+            new MountedDevice(new GenericUsbDevice(kindle)).SaveKindleIdToFile("B00E1234567890AB");
+            using var handler = new MacUsbHandler(new XwtDispatcher()) { MountedKindleFolder = kindle };
+            Controller controller = null;
+            Action start = () =>
+            {
+                // The program's grid and search field on the toolkit's engine, as its Main registers them.
+                var engine = Xwt.Backends.ToolkitEngineBackend.GetToolkitBackend<Xwt.Mac.MacEngine>();
+                engine.RegisterBackend<Ralmetra.Kindle.Common.Widgets.IBooksGridViewBackend, Ralmetra.Kindle.OSX.Widgets.BooksGridViewBackend>();
+                engine.RegisterBackend<Ralmetra.Kindle.Common.Widgets.ISearchEntryBackend, Ralmetra.Kindle.OSX.Widgets.SearchEntry.SearchEntryBackend>();
+                controller = new Controller(handler, sync, _factory, _storage, db, new DummySecurity(), new DefaultLengthRetriever(), new XwtDispatcher(),
+                    Mock.Of<UpdateChecker>(), Mock.Of<IConnectionSettings>(), Mock.Of<ICountryService>(),
+                    Mock.Of<ICoverDownloadService>(c => c.CoverDownloadedStream == System.Reactive.Linq.Observable.Never<CoverDownloadItem>()));
+                controller.OnShowNotification += (title, text, isError) => Task.CompletedTask;
+                _ = controller.Loaded(false);
+            };
+
+            string book = Path.Combine(kindle, "documents", "12345.azw");
+            string Item(string printed, string text) => Regex.Matches(printed, @"(\d+)\) <[^\n]*" + Regex.Escape(text)).LastOrDefault()?.Groups[1].Value;
+            string output = LoginViewTests.RunWindows(start, printed => new InputOnceShown(printed,
+                p => Item(p, "Lalka"),
+                p => p.Contains("[x] | Lalka") ? Item(p, TextResources.Synchronize + ">") : null,
+                _ => File.Exists(book) ? "quit" : null));
+            controller?.Dispose();
+
+            Assert.That(File.Exists(book), output);
+        }
+
+        /// <summary>Standard input whose next line each step makes from what was printed, once it can (60 s at most, then "quit").</summary>
+        private sealed class InputOnceShown(Func<string> printed, params Func<string, string>[] steps) : TextReader
+        {
+            private int _step;
+
+            public override string ReadLine()
+            {
+                if (_step >= steps.Length)
+                {
+                    return null;
+                }
+
+                var deadline = DateTime.UtcNow.AddSeconds(60);
+                string line;
+                while ((line = steps[_step](printed())) == null && DateTime.UtcNow < deadline)
+                {
+                    Thread.Sleep(100);
+                }
+
+                _step = line == null ? steps.Length : _step + 1;
+                return line ?? "quit";
+            }
         }
 
         [Test]
