@@ -33,12 +33,14 @@ namespace Ralmetra.Tests.Parts.Kindle
             _setting = Environment.GetEnvironmentVariable(AppConstants.ServerSetting);
             _catalogueSsl = CatalogueConnection.UseSsl;
             Environment.SetEnvironmentVariable(AppConstants.ServerSetting, $"http://127.0.0.1:{_server.Port}/");
+            Environment.SetEnvironmentVariable("RALMETRA_KINDLE_ANALYTICS", $"http://127.0.0.1:{_server.Port}/collect");
         }
 
         [TearDown]
         public void TearDown()
         {
             Environment.SetEnvironmentVariable(AppConstants.ServerSetting, _setting);
+            Environment.SetEnvironmentVariable("RALMETRA_KINDLE_ANALYTICS", null);
             CatalogueConnection.UseSsl = _catalogueSsl;
             _server.Dispose();
             Directory.Delete(_root, true);

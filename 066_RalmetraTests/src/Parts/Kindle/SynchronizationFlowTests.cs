@@ -38,11 +38,13 @@ namespace Ralmetra.Tests.Parts.Kindle
             File.WriteAllBytes(Path.Combine(books, "lalka.mobi"), MobiBooks.RalmetraBook());
             _server = new BookServer(LocalHttpServer.FreePort(), books, "jan", "secret");
             _server.Start();
+            Environment.SetEnvironmentVariable("RALMETRA_KINDLE_ANALYTICS", $"http://127.0.0.1:{_server.Port}/collect");
         }
 
         [TearDown]
         public void TearDown()
         {
+            Environment.SetEnvironmentVariable("RALMETRA_KINDLE_ANALYTICS", null);
             _server.Dispose();
             Directory.Delete(_root, true);
         }
