@@ -267,6 +267,14 @@ namespace Ralmetra.Player
             CoverUrl = publication.FlatMap(p => p.PlaybackCoverUrl.Else(p.CoverUrl)).ValueOrDefault();
             RaisePropertyChanged(nameof(CanShowSwitchToReader));
 
+            // After Remove files the playback's list still counts the removed files as ready: it goes
+            // (the audio service stays), and the list is loaded anew below, so they download again.
+            if (_playback.PlayingAudioId.Contains(_audiobookId) && _playback.CurrentAudioList.Exists(list => list.AudioFiles.Any(file =>
+                    file.IsReadyToPlayback && !audiobook.Exists(a => a.Chapters.Any(chapter => chapter.FileIndex == file.Number && chapter.IsDownloaded)))))
+            {
+                _playback.Stop();
+                _container.Resolve<IAudioPlayerService>().StopAndClear();
+            }
             ObservePlayback();
             // The platform's audio service follows the playback from here on (its media session, which
             // media buttons and a car reach, and its notification), as the older player started it.

@@ -819,6 +819,10 @@ public class AudioDownloadService : ReactiveDownloadService<AudioDownloadError, 
                     this.LogDebug($"Downloading for item with id = {item} has been finished");
 
                 HandleDownloadFinished(downloadEvent.LocalId, false);
+
+                // The run ends when its queue empties.
+                if (_downloadList.IsEmpty)
+                    OnDownloadFinished();
                 break;
 
             case DownloadManagerEventType.DownloadProgress:
