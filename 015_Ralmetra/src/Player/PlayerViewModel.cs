@@ -311,22 +311,24 @@ namespace Ralmetra.Player
             PlayerViewState = PlayerViewState.WithLoading(true);
             _subscriptions.Add(_container.Resolve<IAudioContentService>().CreateAudioList(_documentId, _audiobookId)
                 .SelectMany(list => _playback.InitializeBooksInfo(_documentId, _audiobookId).Select(_ => list))
+                .Do(list => RestorePosition(audiobook, list))
                 .SelectMany(list => _playback.InitializeAudioList(list).Select(_ => list))
-                .Subscribe(list =>
-                {
-                    RestorePosition(audiobook, list);
-                    OnAudioListReady(list);
-                }, OnError));
+                .Subscribe(OnAudioListReady, OnError));
         }
 
-        /// <summary>The saved position is the audio file index and the second in it, encoded.</summary>
+        /// <summary>
+        /// The saved position is the audio file index and the second in it, encoded. It is set on
+        /// the list before the player takes it, so the file the player finds missing (and has
+        /// downloaded first) is that one.
+        /// </summary>
         private void RestorePosition(Option<IAudiobook> audiobook, IAudioListModel list)
         {
             audiobook.FlatMap(a => a.LastLocalPosition.Else(a.LastAccessPosition))
                 .Filter(EpubPosition.isPositionEncoded)
                 .Map(EpubPosition.decodePosition)
-                .Filter(position => list.AudioFiles.Any(file => file.Number == position.chapterIndex))
-                .MatchSome(position => _playback.ChangePosition(position.chapterIndex, position.position).Subscribe());
+                .FlatMap(position => list.AudioFiles.FirstOrDefault(file => file.Number == position.chapterIndex).SomeNotNull()
+                    .Map(file => { file.CurrentPosition = position.position; return file; }))
+                .MatchSome(list.ChangeAudioFile);
         }
 
         private void OnAudioListReady(IAudioListModel list)

@@ -156,6 +156,58 @@ public partial class AndroidHostTests
     }
 
     /// <summary>
+    /// An audiobook of the book service standing at its second chapter opens in the player: its
+    /// chapters download from that one to the last, and the download notification goes when they
+    /// are in; after Remove files the player opened again in the session downloads it anew and plays.
+    /// </summary>
+    [Test, Order(24)]
+    public void AudiobookAtItsSecondChapter_Opened_DownloadsFromThere_TheRunEnds_AndAfterRemoveFilesReopenedDownloadsAndPlays()
+    {
+        TestAudiobook.Write(_folder, 302, "{ \"Title\": \"Potop\" }", 30, 30, 30);
+        _server.Library.Scan();
+        IAudiobook Potop(IPublicationRepository r) => r.GetAllPublications().OfType<IAudiobook>().Single(a => a.Title == "Potop");
+        string Downloaded() => Realms().UseRepository<IPublicationRepository, string>(r =>
+            string.Concat(Potop(r).Chapters.Where(c => c.IsDownloaded).Select(c => c.FileIndex).OrderBy(i => i)));
+        bool Notified() => _host.Runtime.Notifications.Values.Any(n => n.Fields.TryGetValue("ContentTitle", out var title)
+            && title?.ToString() == string.Format(StringResources.DownloadingBookTitle, "Potop"));
+        SignIn();
+        try
+        {
+            _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
+            Assert.IsTrue(WaitFor(() => Titles().Contains("Potop"), seconds: 60), "the audiobook is not synced");
+            var id = Realms().UseRepository<IPublicationRepository, Guid>(r => Potop(r).LocalId);
+            Do(() => Realms().UseRepository<IPublicationRepository>(r => Potop(r).SaveLocalPosition(Core.Epub.EpubPosition.encodeLastPos(1, 0))));
+            var bookshelf = Do(() => IoCContainer.Instance.Resolve<Ralmetra.Shelf.IBookshelfViewModel>());
+            Do(bookshelf.OnBecomeActive);
+            void Open()
+            {
+                Do(() => bookshelf.PublicationTappedCommand.Execute(bookshelf.Publications.Single(p => p.Publication.LocalId == id)));
+                Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && Playback.CurrentAudioFile.HasValue
+                    && _host.Screen.Render().Contains($"[{StringResources.VoiceOverPlayerPlay}]"), seconds: 60), "the player is not shown");
+            }
+
+            Open();
+            Assert.IsTrue(WaitFor(() => Downloaded() == "12" && !Notified(), seconds: 60), $"downloaded: {Downloaded()}, notified: {Notified()}");
+            Do(() => Control(i => i.Text == "[Close]").Tap());
+            Assert.IsTrue(WaitFor(() => _host.Runtime.Activity is Ralmetra.Droid.MainActivity, seconds: 60), "the main screen is not back");
+            Do(() => IoCContainer.Instance.Resolve<Mobile.Domain.Publications.IRemoveFileWorkflow>().RemovePublicationContent(id));
+            Assert.AreEqual("", Downloaded());
+
+            Open();
+            _host.Looper.Dispatch(() => Control(i => i.Text == $"[{StringResources.VoiceOverPlayerPlay}]").Tap());
+            Assert.IsTrue(WaitFor(() => Playback.IsPlaying() && Downloaded() == "12", quietSeconds: 0.05, seconds: 60), $"plays: {Playback.IsPlaying()}, downloaded: {Downloaded()}");
+        }
+        finally
+        {
+            _host.Looper.Dispatch(() => Playback.StopAndClear());
+            _host.Looper.Dispatch(() => Control(i => i.Text == "[Close]").Tap());
+            WaitFor(() => _host.Runtime.Activity is Ralmetra.Droid.MainActivity);
+            SignOut();
+            IoCContainer.Instance.Resolve<ISleepModeService>().Dispose();
+        }
+    }
+
+    /// <summary>
     /// The player's Settings shows its panel, a native fragment over the player: the speed row opens
     /// the list of speeds, whose 1,5x the device then plays at; back closes the panel, not the player.
     /// </summary>
