@@ -267,6 +267,14 @@ namespace Ralmetra.Player
             CoverUrl = publication.FlatMap(p => p.PlaybackCoverUrl.Else(p.CoverUrl)).ValueOrDefault();
             RaisePropertyChanged(nameof(CanShowSwitchToReader));
 
+            // After Remove files the playback's list still counts the removed files as ready: it goes
+            // (the audio service stays), and the list is loaded anew below, so they download again.
+            if (_playback.PlayingAudioId.Contains(_audiobookId) && _playback.CurrentAudioList.Exists(list => list.AudioFiles.Any(file =>
+                    file.IsReadyToPlayback && !audiobook.Exists(a => a.Chapters.Any(chapter => chapter.FileIndex == file.Number && chapter.IsDownloaded)))))
+            {
+                _playback.Stop();
+                _container.Resolve<IAudioPlayerService>().StopAndClear();
+            }
             ObservePlayback();
             // The platform's audio service follows the playback from here on (its media session, which
             // media buttons and a car reach, and its notification), as the older player started it.
@@ -303,22 +311,24 @@ namespace Ralmetra.Player
             PlayerViewState = PlayerViewState.WithLoading(true);
             _subscriptions.Add(_container.Resolve<IAudioContentService>().CreateAudioList(_documentId, _audiobookId)
                 .SelectMany(list => _playback.InitializeBooksInfo(_documentId, _audiobookId).Select(_ => list))
+                .Do(list => RestorePosition(audiobook, list))
                 .SelectMany(list => _playback.InitializeAudioList(list).Select(_ => list))
-                .Subscribe(list =>
-                {
-                    RestorePosition(audiobook, list);
-                    OnAudioListReady(list);
-                }, OnError));
+                .Subscribe(OnAudioListReady, OnError));
         }
 
-        /// <summary>The saved position is the audio file index and the second in it, encoded.</summary>
+        /// <summary>
+        /// The saved position is the audio file index and the second in it, encoded. It is set on
+        /// the list before the player takes it, so the file the player finds missing (and has
+        /// downloaded first) is that one.
+        /// </summary>
         private void RestorePosition(Option<IAudiobook> audiobook, IAudioListModel list)
         {
             audiobook.FlatMap(a => a.LastLocalPosition.Else(a.LastAccessPosition))
                 .Filter(EpubPosition.isPositionEncoded)
                 .Map(EpubPosition.decodePosition)
-                .Filter(position => list.AudioFiles.Any(file => file.Number == position.chapterIndex))
-                .MatchSome(position => _playback.ChangePosition(position.chapterIndex, position.position).Subscribe());
+                .FlatMap(position => list.AudioFiles.FirstOrDefault(file => file.Number == position.chapterIndex).SomeNotNull()
+                    .Map(file => { file.CurrentPosition = position.position; return file; }))
+                .MatchSome(list.ChangeAudioFile);
         }
 
         private void OnAudioListReady(IAudioListModel list)
