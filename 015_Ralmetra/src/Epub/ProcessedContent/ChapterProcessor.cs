@@ -104,7 +104,7 @@ public class ChapterProcessor : StandardChapterProcessor<ProcessedChapter>, ICha
         var builder = new ProcessedChapterChunk.Builder(content,
             state.ChunkAnchors,
             startOffset,
-            Math.Max(startOffset, endFileOffset),
+            Math.Max(startOffset, endFileOffset - 1),
             state.ChunkStartWordNo,
             state.TotalFilePositionCount - state.ChunkStartWordNo);
         state.ChunkBuilders.Add((builder, content.Length));

@@ -270,6 +270,22 @@ public partial class ReaderTests
     }
 
     [Test]
+    public async Task ChaptersSecondPage_IsWhereTheBookReopens()
+    {
+        var text = string.Concat(Enumerable.Repeat("<p>Ala ma kota, a kot ma psa.</p>", 1500));
+        var (id, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", text)));
+
+        viewer.RequestNextPageCommand.Execute(null);
+        Assert.That(() => viewer.CurrentChapter.ValueOrFailure().CurrentChunkIndex, Is.EqualTo(1).After(5000, 20));
+        viewer.GoBackCommand.Execute(null);
+        viewer.Destroy();
+        var reopened = Read(id);
+
+        Assert.AreEqual(1, reopened.CurrentChapter.ValueOrFailure().CurrentChunkIndex);
+        reopened.Destroy();
+    }
+
+    [Test]
     public async Task BookmarkToggledOnThePage_AndQuoteAdded_AreListedInTheReadersContents()
     {
         var (id, viewer, _) = await ImportAndRead(WriteEpub(_folder, ("Początek", "<p>Ala ma kota.</p>")));
