@@ -151,6 +151,12 @@ public abstract class BaseSyncManager : IBaseSyncManager
                         return Option.None<Guid, SynchronizationError>(SynchronizationError.NoNetwork(requestId));
                     }
 
+                    // With nobody signed in there is no account to sync: nothing is asked of the server.
+                    if (!Container.Resolve<ISettingsReader>().GetSettings(config => config.IsUserLoggedIn))
+                    {
+                        return Option.Some<Guid, SynchronizationError>(requestId);
+                    }
+
                     var connection = _connectionFactory.CreateCore();
 
                     // Start empty so the logout in finally has non-null lists even when login or

@@ -16,8 +16,7 @@ namespace Ralmetra.Tests.Parts.App;
 public partial class AndroidHostTests
 {
     /// <summary>
-    /// The reader is used signed in, as the app's user is: its position and quotes are synced, and a
-    /// signed-out sync is refused with the wrong-password dialog.
+    /// The reader is used signed in, as the app's user is: its position and quotes are synced.
     /// </summary>
     private Screen.Item OpenBook(string name, params (string title, string text)[] chapters)
     {
@@ -38,8 +37,6 @@ public partial class AndroidHostTests
     /// <summary>Back until the reader is closed: a back may first put away the reader's onboarding hint.</summary>
     private void CloseReader()
     {
-        if (_host.Runtime.Activity is Ralmetra.Droid.ViewerActivity)
-            _readersMetaSync = "queued";
         for (var presses = 0; presses < 3 && _host.Runtime.Activity is Ralmetra.Droid.ViewerActivity; presses++)
             Do(() => _host.Runtime.Back());
     }

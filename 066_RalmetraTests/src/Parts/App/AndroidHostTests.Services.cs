@@ -249,9 +249,12 @@ public partial class AndroidHostTests
             config.SaveSignUpConfig("jan", storedPassword, deviceId, Domain.Ralmetra, Option.None<string>()));
     }
 
+    /// <summary>Signs out as the app's log out does: once the sync that runs has ended.</summary>
     private void SignOut()
     {
-        WaitFor(() => _readersMetaSync == null);
+        var syncing = true;
+        using (IoCContainer.Instance.Resolve<Mobile.Sync.ISyncManager>().IsSynchronizing.Subscribe(now => syncing = now))
+            WaitFor(() => !syncing);
         _host.Looper.Dispatch(() => new LogoutWorkflow(IoCContainer.Instance).Logout());
         _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
         if (_appsCertificateCheck != null)

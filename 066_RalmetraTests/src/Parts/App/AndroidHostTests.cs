@@ -2,9 +2,7 @@ using AndroidHost;
 using Microsoft.Maui.Dispatching;
 using System.Globalization;
 using System.Threading;
-using System.Reactive.Linq;
 using Ralmetra.Mobile.Common.Helpers;
-using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Views;
 using StubServer;
@@ -27,13 +25,6 @@ public partial class AndroidHostTests
     private IDispatcherProvider _dispatcher;
     private CultureInfo _culture;
     private readonly List<Exception> _failures = new();
-    /// <summary>
-    /// The sync of the books' meta that closing a reader queues (sent after SyncRequestService's 10 s quiet):
-    /// "queued" until it is sent, then its request id until its result comes, else null. Sent once the
-    /// account is signed out, it fails and its password dialog covers a later test's screen.
-    /// </summary>
-    private volatile object _readersMetaSync;
-    private IDisposable _metaSyncs;
 
     [OneTimeSetUp]
     public void StartTheApp()
@@ -53,16 +44,11 @@ public partial class AndroidHostTests
 
         _host.Start(AndroidRuntime.MainIntent());
         _host.Looper.RunPending(TimeSpan.FromSeconds(1));
-        _metaSyncs = new System.Reactive.Disposables.CompositeDisposable(
-            SyncRequestService.Instance.SyncRequestedStream.Where(r => r.SyncType == SyncType.PublicationsMeta).Subscribe(r => _readersMetaSync = r.RequestId),
-            IoCContainer.Instance.Resolve<Mobile.Sync.ISyncManager>().SyncResultStream
-                .Where(r => Equals(r.Match(id => id, e => e.RequestId), _readersMetaSync)).Subscribe(_ => _readersMetaSync = null));
     }
 
     [OneTimeTearDown]
     public void StopTheApp()
     {
-        _metaSyncs?.Dispose();
         CultureInfo.CurrentCulture = _culture;
         _host.Runtime.Destroy();
         _host.Looper.RunPending(TimeSpan.FromMilliseconds(200));

@@ -31,6 +31,7 @@ namespace Ralmetra.Tests.Parts.Sync
         private Mock<IConnectivity> connectivity;
         private Mock<IConnectionFactory> connectionFactory;
         private Mock<IPublicationRatingSyncService> ratingSync;
+        private Mock<IAppConfig> appConfig;
         private LoginRequest sentLogin;
 
         [SetUp]
@@ -47,13 +48,16 @@ namespace Ralmetra.Tests.Parts.Sync
             connectionFactory.Setup(f => f.CreateCore()).Returns(connection.Object);
             ratingSync = new Mock<IPublicationRatingSyncService>();
 
-            var appConfig = new Mock<IAppConfig>();
+            appConfig = new Mock<IAppConfig>();
+            appConfig.Setup(c => c.IsUserLoggedIn).Returns(true);
             appConfig.Setup(c => c.UserName).Returns("reader".Some());
             appConfig.Setup(c => c.Password).Returns("secret".Some());
             appConfig.Setup(c => c.DeviceIdOrDefault).Returns(42L);
             var settings = new Mock<ISettingsReader>();
             settings.Setup(s => s.GetSettings(It.IsAny<Func<IAppConfig, LoginRequest>>()))
                 .Returns((Func<IAppConfig, LoginRequest> select) => select(appConfig.Object));
+            settings.Setup(s => s.GetSettings(It.IsAny<Func<IAppConfig, bool>>()))
+                .Returns((Func<IAppConfig, bool> select) => select(appConfig.Object));
             var realmFactory = new Mock<IRealmFactory>();
             realmFactory.Setup(r => r.WithRealm(It.IsAny<Action<Realm>>())).Callback<Action<Realm>>(action => action(null));
             var timeStats = new Mock<ITimeStatsService>();
@@ -111,6 +115,18 @@ namespace Ralmetra.Tests.Parts.Sync
             var result = Sync(SyncRequest.SyncRatingsRequest(Guid.NewGuid()));
 
             Assert.IsTrue(result.Match(_ => false, e => e.IsNoNetworkError));
+            connectionFactory.Verify(f => f.CreateCore(), Times.Never);
+        }
+
+        [Test]
+        public void NobodySignedIn_SyncsNothing_WithoutConnecting()
+        {
+            appConfig.Setup(c => c.IsUserLoggedIn).Returns(false);
+            var requestId = Guid.NewGuid();
+
+            var result = Sync(SyncRequest.SyncRatingsRequest(requestId));
+
+            Assert.AreEqual(requestId, result.ValueOrFailure());
             connectionFactory.Verify(f => f.CreateCore(), Times.Never);
         }
     }
