@@ -90,7 +90,7 @@ namespace AndroidHost
 					case "quit":
 						host.Looper.Quit();
 						return;
-					case "wait" when double.TryParse(argument, out var seconds):
+					case "wait" when double.TryParse(argument, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds):
 						Thread.Sleep(TimeSpan.FromSeconds(seconds));
 						continue;
 					case "":

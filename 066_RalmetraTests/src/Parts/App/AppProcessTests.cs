@@ -80,6 +80,17 @@ public class AppProcessTests
         Assert.IsTrue(app.WaitFor("] Nowa książka Czytaj teraz", repeat: "notifications"), app.Output);
     }
 
+    [Test, Order(4)]
+    public void WaitWithAFraction_OnAPolishPhone_IsTaken()
+    {
+        using var app = new AppProcess(this);
+        app.Send("wait 1.5");
+        app.Send("what");
+
+        Assert.IsTrue(app.WaitFor("? what:"), app.Output);
+        StringAssert.DoesNotContain("? wait", app.Output);
+    }
+
     /// <summary>`dotnet Ralmetra.AndroidHost.dll --data &lt;folder&gt; [options]` beside the tests, with the README's settings.</summary>
     private sealed class AppProcess : IDisposable
     {
