@@ -112,13 +112,30 @@ namespace AndroidHost
 			Context.ActivityStartRequested += (context, intent) =>
 			{
 				// This device has no app that takes a message to send (no mail or messaging app): as
-				// Android's, the start throws to the caller.
-				if (intent.Component == null && (intent.Action == Intent.ActionSend || intent.Action == Intent.ActionSendto))
+				// Android's, the start throws to the caller; a chooser over such a message finds no app to list.
+				if (NoAppTakes(intent))
 					throw new ActivityNotFoundException($"No Activity found to handle {intent.Action} {intent.Data}");
-				_post(() => StartActivity(intent));
+				if (intent.Component == null && intent.Action == Intent.ActionChooser && intent.GetParcelableExtra(Intent.ExtraIntent) is Intent inner && NoAppTakes(inner))
+					_post(() => OpenChooser(intent));
+				else
+					_post(() => StartActivity(intent));
 			};
 			Activity.ActivityForResultRequested += (caller, intent, requestCode) => _post(() => StartActivityForResult(caller, intent, requestCode));
 			Activity.FinishRequested += activity => _post(() => Finish(activity));
+		}
+
+		private static bool NoAppTakes(Intent intent) =>
+			intent.Component == null && (intent.Action == Intent.ActionSend || intent.Action == Intent.ActionSendto);
+
+		/// <summary>The system's chooser open over the app (its sheet finding no app for the request it carries), or null.</summary>
+		public Intent Chooser { get; private set; }
+
+		/// <summary>The chooser's sheet comes over its caller, which pauses under it until the user backs out.</summary>
+		private void OpenChooser(Intent chooser)
+		{
+			Chooser = chooser;
+			if (IsResumed)
+				Pause();
 		}
 
 		/// <summary>A service of the app: created and OnCreate on its first start, then OnStartCommand for each.</summary>
@@ -270,7 +287,17 @@ namespace AndroidHost
 			Activity.HostDestroy();
 		}
 
-		public void Back() => Activity.HostBackPressed();
+		/// <summary>Back: out of the chooser when it is open (the app resumes), else to the front activity.</summary>
+		public void Back()
+		{
+			if (Chooser == null)
+			{
+				Activity.HostBackPressed();
+				return;
+			}
+			Chooser = null;
+			Resume();
+		}
 
 		public static Intent ViewIntent(string file) =>
 			new Intent(Intent.ActionView, Android.Net.Uri.Parse("file://" + Path.GetFullPath(file)));

@@ -16,7 +16,7 @@ namespace AndroidHost
 			Looper = new MainLooper();
 			Runtime = new AndroidRuntime(app);
 			DataFolder = dataFolder;
-			Screen = new Screen(() => MauiApplication, FrontActivityPage, () => Runtime.Activity, FrontNativeFragment);
+			Screen = new Screen(() => MauiApplication, FrontActivityPage, () => Runtime.Activity, FrontNativeFragment, () => Runtime.Chooser);
 		}
 
 		public MainLooper Looper { get; }

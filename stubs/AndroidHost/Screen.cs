@@ -9,7 +9,8 @@
 // content) stand in it as views that MAUI's own handlers would make, read from the elements. A native fragment shown last
 // in the front activity (a panel of Android views over the page) is read from its views: texts,
 // buttons and clickable views, switches, lists. Views laid over the screen (an onboarding hint on the
-// window) follow the page.
+// window, a snack bar) follow the page. A view the app marks input-transparent gets no number. The
+// system's chooser, while open over the app, is shown in the page's place.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,18 +32,20 @@ namespace AndroidHost
 		private readonly Func<Page> _activityPage;
 		private readonly Func<Android.Content.Context> _context;
 		private readonly Func<AndroidX.Fragment.App.Fragment> _nativeFragment;
+		private readonly Func<Android.Content.Intent> _chooser;
 		private readonly List<Android.Views.ViewGroup> _windowRoots = new List<Android.Views.ViewGroup>();
 		private readonly List<Item> _items = new List<Item>();
 		private readonly ConditionalWeakTable<object, View> _itemViews = new ConditionalWeakTable<object, View>();
 		private readonly ConditionalWeakTable<Android.Views.View, View> _handledElements = new ConditionalWeakTable<Android.Views.View, View>();
 
 		public Screen(Func<Application> application, Func<Page> activityPage = null, Func<Android.Content.Context> context = null,
-			Func<AndroidX.Fragment.App.Fragment> nativeFragment = null)
+			Func<AndroidX.Fragment.App.Fragment> nativeFragment = null, Func<Android.Content.Intent> chooser = null)
 		{
 			_application = application;
 			_activityPage = activityPage ?? (() => null);
 			_context = context ?? (() => null);
 			_nativeFragment = nativeFragment ?? (() => null);
+			_chooser = chooser ?? (() => null);
 		}
 
 		/// <summary>One line of the screen; those with Tap or Type have a number.</summary>
@@ -96,6 +99,8 @@ namespace AndroidHost
 		{
 			_items.Clear();
 			_windowRoots.Clear();
+			if (_chooser() is { } chooser)
+				return Chooser(chooser);
 			// A native panel shown over the front activity's page is read in the page's place.
 			var fragment = MopupService.Instance.PopupStack.Count == 0 ? _nativeFragment() : null;
 			var page = fragment == null ? CurrentPage : null;
@@ -135,7 +140,16 @@ namespace AndroidHost
 			return text.ToString().TrimEnd();
 		}
 
-		private void Add(Item item) => _items.Add(item);
+		/// <summary>A view the app marks input-transparent takes no tap: a phone's touch passes through it (a web page's line keeps its script's calls).</summary>
+		private void Add(Item item) => _items.Add(item.Control is Element control and not WebView && TakesNoInput(control) ? new Item { Text = item.Text, Control = control } : item);
+
+		/// <summary>Input-transparent itself, or in a layout that is and cascades it to its children.</summary>
+		private static bool TakesNoInput(Element element) =>
+			element is VisualElement { InputTransparent: true } || element?.Parent is Layout { CascadeInputTransparent: true } layout && TakesNoInput(layout);
+
+		/// <summary>The system's chooser over the app, as Android's shows it when no app takes its request: its title, the text it shares, and that no app can.</summary>
+		private static string Chooser(Android.Content.Intent chooser) =>
+			$"== {chooser.GetStringExtra(Android.Content.Intent.ExtraTitle)} [chooser]\n  {(chooser.GetParcelableExtra(Android.Content.Intent.ExtraIntent) as Android.Content.Intent)?.GetStringExtra(Android.Content.Intent.ExtraText)}\n  No apps can perform this action.";
 
 		private void Walk(Element element, int depth)
 		{
@@ -462,7 +476,7 @@ namespace AndroidHost
 		}
 
 		/// <summary>
-		/// The views laid over the screen: those on the front activity's window beside its content, and
+		/// The views laid over the screen: those on the front activity's window beside its content, a bar on its content, and
 		/// those on a renderer's view that stands for a window (an onboarding hint is laid on the root of
 		/// its target's window); the views that show the element itself (its children's renderers, its
 		/// native control) are no overlay.
@@ -476,14 +490,24 @@ namespace AndroidHost
 				for (var i = 0; i < root.ChildCount; i++)
 				{
 					var view = root.GetChildAt(i);
-					if (view.Id == Android.Resource.Id.Content || view is Xamarin.Forms.Platform.Android.IVisualElementRenderer || view == control)
+					if (view is Xamarin.Forms.Platform.Android.IVisualElementRenderer || view == control)
 						continue;
-					var before = _items.Count;
-					WalkNative(view);
-					if (_items.Count > before)
-						_items.Insert(before, new Item { Text = "(over the screen)" });
+					if (view is not Android.Views.ViewGroup { Id: Android.Resource.Id.Content } content)
+						AddOverlay(view);
+					else
+						// The content frame holds the activity's own views; a bar put on it (a snack bar) lies over them.
+						foreach (var bar in Descendants(content).OfType<Google.Android.Material.Snackbar.BaseTransientBottomBar.SnackbarBaseLayout>())
+							AddOverlay(bar);
 				}
 			}
+		}
+
+		private void AddOverlay(Android.Views.View view)
+		{
+			var before = _items.Count;
+			WalkNative(view);
+			if (_items.Count > before)
+				_items.Insert(before, new Item { Text = "(over the screen)" });
 		}
 
 		private static IEnumerable<Android.Views.View> Descendants(Android.Views.View view) =>

@@ -46,14 +46,8 @@ public partial class AndroidHostTests
     [Test, Order(31)]
     public void Back_OnTheShelfsOptionsSheet_PutsItsHintAwayFirst_ThenClosesTheSheet()
     {
-        SignIn();
-        AddAudiobook();
-        MainView main = null;
-        try
+        OnTheShelvesTab(main =>
         {
-            Do(() => IoCContainer.Instance.Resolve<IAppNavigationService>().ResetNavigationStack(Ralmetra.Constants.Views.MainView).Subscribe());
-            main = (MainView)_host.Screen.CurrentPage;
-            Do(() => Control(i => i.Control == main.Children[(int)MainScreenTab.Shelves]).Tap());
             Do(() => Control(i => i.Text == "[⋮]").Tap());
             Assert.IsTrue(WaitFor(() => _host.Screen.Render().Contains("(over the screen)")), _host.Screen.Render());
 
@@ -62,13 +56,6 @@ public partial class AndroidHostTests
             StringAssert.DoesNotContain("(over the screen)", _host.Screen.Render());
             Do(() => _host.Runtime.Back());
             Assert.AreSame(main, _host.Screen.CurrentPage, _host.Screen.Render());
-        }
-        finally
-        {
-            // Back on the dashboard, as the earlier tests leave it: the shelf's view model would take the app's later events.
-            if (main != null)
-                Do(() => main.CurrentPage = main.Children[(int)MainScreenTab.Dashboard]);
-            SignOut();
-        }
+        });
     }
 }

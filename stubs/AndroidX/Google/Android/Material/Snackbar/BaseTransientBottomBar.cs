@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Google.Android.Material's BaseTransientBottomBar: a bar shown at the bottom of a
-// view for a while, telling its callbacks when it is shown and dismissed (and why).
+// view for a while (its view a SnackbarBaseLayout), telling its callbacks when it is shown and dismissed
+// (and why); a timed bar goes on the thread that showed it (the main thread).
 using System.Collections.Generic;
 using System.Threading;
 using Android.Views;
@@ -35,7 +36,7 @@ namespace Google.Android.Material.Snackbar
 
 		public void AddCallback(BaseCallback callback) => _callbacks.Add(callback);
 
-		/// <summary>Puts the bar's view in its parent; a timed bar (2.75 s long, 1.5 s short) dismisses itself.</summary>
+		/// <summary>Puts the bar's view in its parent; a timed bar (2.75 s long, 1.5 s short) dismisses itself on the showing thread's loop.</summary>
 		public void Show()
 		{
 			if (_shown)
@@ -52,7 +53,14 @@ namespace Google.Android.Material.Snackbar
 
 			if (_duration != LengthIndefinite)
 			{
-				_timer = new Timer(_ => Dismiss(DismissEventTimeout), null, _duration == LengthShort ? 1500 : 2750, Timeout.Infinite);
+				var loop = SynchronizationContext.Current;
+				_timer = new Timer(_ =>
+				{
+					if (loop == null)
+						Dismiss(DismissEventTimeout);
+					else
+						loop.Post(__ => Dismiss(DismissEventTimeout), null);
+				}, null, _duration == LengthShort ? 1500 : 2750, Timeout.Infinite);
 			}
 		}
 
@@ -78,6 +86,12 @@ namespace Google.Android.Material.Snackbar
 			{
 				callback.OnDismissed(this, dismissEvent);
 			}
+		}
+
+		/// <summary>The view of a bar.</summary>
+		public partial class SnackbarBaseLayout : global::Android.Widget.FrameLayout
+		{
+			public SnackbarBaseLayout(global::Android.Content.Context context) : base(context) { }
 		}
 
 		public abstract partial class BaseCallback : Java.Lang.Object

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Google.Android.Material's Snackbar: a bar with a message (a text view whose id is
+// Stand-in for Xamarin.Google.Android.Material's Snackbar: a bar (a SnackbarLayout) with a message (a text view whose id is
 // the app's "snackbar_text" resource id) and at most one action button; tapping the action runs it and
 // dismisses the bar.
 using System;
@@ -16,7 +16,7 @@ namespace Google.Android.Material.Snackbar
 		public static Snackbar Make(View view, string text, int duration)
 		{
 			var context = view.Context;
-			var content = new LinearLayout(context);
+			var content = new SnackbarLayout(context);
 			var message = new TextView(context) { Text = text };
 			message.Id = context.Resources.GetIdentifier("snackbar_text", "id", context.PackageName);
 			content.AddView(message);
@@ -52,5 +52,10 @@ namespace Google.Android.Material.Snackbar
 		}
 
 		Action<View> ActionClick { get; set; }
+
+		public partial class SnackbarLayout : SnackbarBaseLayout
+		{
+			public SnackbarLayout(global::Android.Content.Context context) : base(context) { }
+		}
 	}
 }

@@ -1,0 +1,86 @@
+using AndroidHost;
+using Microsoft.Maui.Controls;
+using Ralmetra.Main;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Navigation;
+using Ralmetra.Sharing;
+using Ralmetra.Shelf.Filters;
+
+namespace Ralmetra.Tests.Parts.App;
+
+/// <summary>What the app shows over its page, and what of it takes taps: a snack bar, the system's share chooser, input-transparent switches.</summary>
+public partial class AndroidHostTests
+{
+    [Test, Order(32)]
+    public void MoveToTrash_ShowsItsSnackBar_WhoseRevertKeepsTheBookOnTheShelf()
+    {
+        OnTheShelvesTab(_ =>
+        {
+            Do(() => Control(i => i.Text == "[⋮]").Tap());
+            Do(() => Control(i => i.Text == "[Bookshelves remove to trash]").Tap());
+
+            // Seen and tapped in one spell of the main thread, while the bar is up.
+            var reverted = false;
+            WaitFor(() => reverted = reverted || Do(() => _host.Screen.Items.FirstOrDefault(i => i.Text == "[Revert]") is { } revert && Tap(revert)), quietSeconds: 0.05);
+            Assert.IsTrue(reverted, _host.Screen.Render());
+            Assert.IsTrue(WaitFor(() => !_host.Screen.Render().Contains("[Revert]")), _host.Screen.Render());
+            StringAssert.Contains("\n  Diuna\n", _host.Screen.Render());
+        });
+    }
+
+    [Test, Order(33)]
+    public void ShareMessage_WithNoAppToSendIt_ShowsTheChoosersNoAppAnswerWithTheText_UntilBack()
+    {
+        var page = _host.Screen.CurrentPage;
+        var link = $"http://{_server.Address}/invite/jan";
+        Do(() => IoCContainer.Instance.Resolve<IShareService>().ShareMessage(link));
+
+        StringAssert.Contains($"\n  {link}\n  No apps can perform this action.", _host.Screen.Render());
+        Assert.IsFalse(_host.Runtime.IsResumed);
+        Do(() => _host.Runtime.Back());
+        Assert.AreSame(page, _host.Screen.CurrentPage, _host.Screen.Render());
+        Assert.IsTrue(_host.Runtime.IsResumed);
+    }
+
+    [Test, Order(34)]
+    public void ShelfFilters_TheirInputTransparentSwitches_TakeNoTap()
+    {
+        OnTheShelvesTab(_ =>
+        {
+            Do(() => Control(i => i.Text == "[File: filter.png]").Tap());
+            Assert.IsInstanceOf<ShelfFiltersView>(_host.Screen.CurrentPage, _host.Screen.Render());
+
+            var switches = Do(() => _host.Screen.Items.Where(i => i.Control is Switch).ToList());
+            Assert.AreEqual(_host.Screen.Items.Count(i => i.Control is Button) - 1, switches.Count, _host.Screen.Render());
+            Assert.IsTrue(switches.All(i => i.Number == 0 && i.Tap == null), _host.Screen.Render());
+            Do(() => Control(i => i.Text == "[Close]").Tap());
+        });
+    }
+
+    private static bool Tap(Screen.Item item)
+    {
+        item.Tap();
+        return true;
+    }
+
+    /// <summary>Signed in with an audiobook on the shelf, on the main screen's shelves tab; back on the dashboard after, as the earlier tests leave it: the shelf's view model would take the app's later events.</summary>
+    private void OnTheShelvesTab(Action<MainView> test)
+    {
+        SignIn();
+        AddAudiobook();
+        MainView main = null;
+        try
+        {
+            Do(() => IoCContainer.Instance.Resolve<IAppNavigationService>().ResetNavigationStack(Ralmetra.Constants.Views.MainView).Subscribe());
+            main = (MainView)_host.Screen.CurrentPage;
+            Do(() => Control(i => i.Control == main.Children[(int)MainScreenTab.Shelves]).Tap());
+            test(main);
+        }
+        finally
+        {
+            if (main != null)
+                Do(() => main.CurrentPage = main.Children[(int)MainScreenTab.Dashboard]);
+            SignOut();
+        }
+    }
+}
