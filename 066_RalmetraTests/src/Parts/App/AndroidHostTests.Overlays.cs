@@ -2,6 +2,7 @@ using AndroidHost;
 using Microsoft.Maui.Controls;
 using Ralmetra.Main;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Localization;
 using Ralmetra.Navigation;
 using Ralmetra.Sharing;
 using Ralmetra.Shelf.Filters;
@@ -11,21 +12,23 @@ namespace Ralmetra.Tests.Parts.App;
 /// <summary>What the app shows over its page, and what of it takes taps: a snack bar, the system's share chooser, input-transparent switches.</summary>
 public partial class AndroidHostTests
 {
+    /// <summary>
+    /// The bar the app's dialog service puts on the activity's content (a removal's, e.g. Remove files);
+    /// not through the app's revert handler, which keeps the snack bar service it is first given.
+    /// </summary>
     [Test, Order(32)]
-    public void MoveToTrash_ShowsItsSnackBar_WhoseRevertKeepsTheBookOnTheShelf()
+    public void ASnackBarsRevert_ShowsOverTheScreen_AndItsTapReachesTheApp()
     {
-        OnTheShelvesTab(_ =>
-        {
-            Do(() => Control(i => i.Text == "[⋮]").Tap());
-            Do(() => Control(i => i.Text == "[Bookshelves remove to trash]").Tap());
+        var undone = false;
+        Do(() => Ralmetra.Droid.Dialogs.DroidDialogService.Instance.ShowSnackBar(StringResources.RemovedFiles, () => undone = true, () => { }));
 
-            // Seen and tapped in one spell of the main thread, while the bar is up.
-            var reverted = false;
-            WaitFor(() => reverted = reverted || Do(() => _host.Screen.Items.FirstOrDefault(i => i.Text == "[Revert]") is { } revert && Tap(revert)), quietSeconds: 0.05);
-            Assert.IsTrue(reverted, _host.Screen.Render());
-            Assert.IsTrue(WaitFor(() => !_host.Screen.Render().Contains("[Revert]")), _host.Screen.Render());
-            StringAssert.Contains("\n  Diuna\n", _host.Screen.Render());
-        });
+        // Seen and tapped in one spell of the main thread, while the bar is up.
+        var tapped = false;
+        WaitFor(() => tapped = tapped || Do(() => _host.Screen.Render().Contains($"(over the screen)\n  {StringResources.RemovedFiles}\n")
+                                                  && _host.Screen.Items.FirstOrDefault(i => i.Text == $"[{StringResources.Revert}]") is { } revert && Tap(revert)), quietSeconds: 0.05);
+        Assert.IsTrue(tapped, _host.Screen.Render());
+        Assert.IsTrue(undone);
+        StringAssert.DoesNotContain(StringResources.RemovedFiles, _host.Screen.Render());
     }
 
     [Test, Order(33)]
