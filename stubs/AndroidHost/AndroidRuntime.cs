@@ -197,7 +197,7 @@ namespace AndroidHost
 			Resume();
 		}
 
-		/// <summary>A finished activity is destroyed and the one below it comes back (its caller gets its result first); one finished behind the front one only leaves the back stack.</summary>
+		/// <summary>A finished activity is destroyed and the one below it comes back (its caller gets its result first), else none runs; one finished behind the front one only leaves the back stack.</summary>
 		private void Finish(Activity activity)
 		{
 			var result = ResultOf(activity);
@@ -213,9 +213,10 @@ namespace AndroidHost
 				return;
 			}
 			Destroy();
-			if (_backStack.Count == 0)
+			// The last one finished: no activity of the app runs (the home screen is in front).
+			Activity = _backStack.Count == 0 ? null : _backStack.Pop();
+			if (Activity == null)
 				return;
-			Activity = _backStack.Pop();
 			Start();
 			result();
 			Resume();

@@ -57,7 +57,21 @@ namespace AndroidHost
 		public void Start(Intent launchIntent)
 		{
 			StartProcess();
-			Runtime.Launch(launchIntent);
+			Open(launchIntent);
+		}
+
+		/// <summary>
+		/// An intent from outside (the launcher, a VIEW from another app): the running activity gets it,
+		/// else (none runs: the app was backed out of, or runs without its UI) the start activity is launched with it.
+		/// </summary>
+		public void Open(Intent intent)
+		{
+			if (Runtime.Activity != null)
+			{
+				Runtime.Deliver(intent);
+				return;
+			}
+			Runtime.Launch(intent);
 			// The start activity may hand on to another (a splash screen does): the window opens once that has run.
 			Looper.Dispatch(OpenWindow);
 		}

@@ -105,6 +105,11 @@ namespace AndroidHost
 		private static void Run(Host host, string command, string argument, Action reprint)
 		{
 			var runtime = host.Runtime;
+			if (runtime.Activity == null && command is "back" or "pause" or "resume" or "stop" or "start" or "destroy")
+			{
+				Console.WriteLine($"? {command}: no activity of the app runs (view <file> or url <address> starts one)");
+				return;
+			}
 			switch (command)
 			{
 				case "back": runtime.Back(); return;
@@ -113,8 +118,8 @@ namespace AndroidHost
 				case "stop": runtime.Stop(); return;
 				case "start": runtime.Start(); return;
 				case "destroy": runtime.Destroy(); return;
-				case "view": runtime.Deliver(AndroidRuntime.ViewIntent(argument)); return;
-				case "url": runtime.Deliver(AndroidRuntime.AppUrlIntent(argument)); return;
+				case "view": host.Open(AndroidRuntime.ViewIntent(argument)); return;
+				case "url": host.Open(AndroidRuntime.AppUrlIntent(argument)); return;
 				case "show": reprint(); return;
 				case "service":
 					if (!runtime.StartService(argument))

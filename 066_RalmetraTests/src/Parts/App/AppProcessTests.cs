@@ -40,6 +40,24 @@ public class AppProcessTests
     private void AddServerBook(string file, string title) =>
         File.WriteAllBytes(Path.Combine(_folder, file), TestEpub.Create(title: title).ToArray());
 
+    /// <summary>
+    /// Back on the welcome screen backs out of the app (its activity finishes, as on a phone); an .epub
+    /// handed to the app then starts its activity anew and the reader opens.
+    /// </summary>
+    [Test, Order(0)]
+    public void AnEpubViewedAfterBackingOutOfTheWelcomeScreen_OpensTheReader()
+    {
+        var epub = Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "Download")).FullName, "viewed.epub");
+        File.WriteAllBytes(epub, TestEpub.Create(title: "Wybrana książka").ToArray());
+        using var app = new AppProcess(this);
+        Assert.IsTrue(app.WaitFor("\n  1. [Login]"), app.Output);
+
+        Assert.IsTrue(app.WaitFor("? back: no activity of the app runs", repeat: "back"), app.Output);
+        app.Send("view " + epub);
+
+        Assert.IsTrue(app.WaitFor("[ViewerView]"), app.Output);
+    }
+
     [Test, Order(1)]
     public void Login_FillsTheShelfWithTheServersBooks()
     {
