@@ -176,6 +176,7 @@ namespace Ralmetra.Droid.Native
             container.RegisterType<ITelephonyManager>(() => Common.DroidTelephonyManager.Instance);
             container.RegisterType<IDeviceInfo>(() => Common.DroidDeviceInfo.Instance);
             container.RegisterType<INativeErrorTranslator, DroidErrorTranslator>();
+            container.RegisterType<ILocalize>(() => Localize.Instance);
             container.RegisterType<IKeyProvider, DroidKeyProvider>();
             container.RegisterType<IKindleKeyProvider, DroidKeyProvider>();
             // The lambda resolves the connection settings each time a connection is resolved. That

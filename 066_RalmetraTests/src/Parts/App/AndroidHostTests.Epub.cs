@@ -2,6 +2,8 @@ using AndroidHost;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Localization;
+using Ralmetra.Mobile.Sync.Errors;
 
 namespace Ralmetra.Tests.Parts.App;
 
@@ -28,5 +30,13 @@ public partial class AndroidHostTests
         // The reader closes and the app's main screen is back: the fixture's end closes MainActivity as it opened it.
         _host.Looper.Dispatch(_host.Runtime.Activity.Finish);
         _host.Looper.RunPending(TimeSpan.FromMilliseconds(500));
+    }
+
+    /// <summary>A book download that fails to connect tells its reader so: its message comes from the app's localizer.</summary>
+    [Test, Order(41)]
+    public void DownloadError_OfAFailedConnection_ReadsAsANetworkError()
+    {
+        Assert.AreEqual(StringResources.err_network,
+            Do(() => PublicationDownloadError.GeneralError(new Exception("failed to connect to 127.0.0.1")).ErrorMessage()));
     }
 }
