@@ -9,7 +9,6 @@ using Ralmetra.Browser;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Extensions;
 using Ralmetra.Events.SignIn;
-using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Sync;
 using Ralmetra.Mobile.Sync.Errors;
@@ -30,7 +29,6 @@ public class AppLoginViewModel : ViewModelBase, IAppLoginViewModel
 
     private readonly IAppNavigationService _navigationService;
     private readonly IUserManager _userManager;
-    private readonly ISyncRequestController _syncRequestController;
     private readonly SerialDisposable _subscriptions = new();
 
     private int _currentIndex;
@@ -44,7 +42,6 @@ public class AppLoginViewModel : ViewModelBase, IAppLoginViewModel
 
         _navigationService = container.Resolve<IAppNavigationService>();
         _userManager = container.Resolve<IUserManager>();
-        _syncRequestController = container.Resolve<ISyncRequestController>();
         LoginViewModel = container.Resolve<ILoginViewModel>();
         RegisterViewModel = container.Resolve<IRegisterViewModel>();
         OperatorChooseViewModel = container.Resolve<IOperatorChooseViewModel>();
@@ -156,7 +153,7 @@ public class AppLoginViewModel : ViewModelBase, IAppLoginViewModel
     }
 
     /// <summary>
-    /// The forms show their own errors; a success asks for a sync of everything and leaves sign-in for good.
+    /// The forms show their own errors; a success leaves sign-in for good.
     /// </summary>
     private void OnSignInResult(Option<SignInData, SingInError> result)
     {
@@ -164,7 +161,6 @@ public class AppLoginViewModel : ViewModelBase, IAppLoginViewModel
         {
             HasNavigatedFromSignIn = true;
             AppLoginEvents.AppLoginSuccessful.Publish();
-            _syncRequestController.RequestSyncAll();
             _navigationService.ResetNavigationStack(signInData.TargetView.ValueOr(Constants.Views.MainView))
                 .Subscribe();
         });

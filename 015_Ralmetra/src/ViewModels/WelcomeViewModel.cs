@@ -9,6 +9,7 @@ using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Platform;
+using Ralmetra.Mobile.Sync;
 using Ralmetra.Navigation;
 using Ralmetra.ViewModels.OnBoarding;
 using Prism.Commands;
@@ -101,6 +102,8 @@ namespace Ralmetra.ViewModels
             base.OnNavigatedTo(parameters);
             InitInProgress = true;
             _appIniter.Init()
+                // A sign-in whose resolver changed the country restarts the UI first: its user is stored when it ends.
+                .SelectMany(_ => _container.Resolve<IUserManager>().OperationInProgress.FirstAsync(inProgress => !inProgress))
                 .Select(_ =>
                 {
                     _notificationController.OnAppInitialized();

@@ -85,6 +85,7 @@ public partial class MenuTests
             container.RegisterConstant(Mock.Of<Kindle.Sync.IKindleSyncManager>(m => m.IsSynchronizing == Observable.Return(false)));
             container.RegisterConstant(Mock.Of<Kindle.Sync.IKindleTransferManager>(m => m.IsTransferring == Observable.Return(false)));
             var userManager = new Mock<IUserManager>();
+            userManager.Setup(u => u.OperationInProgress).Returns(Observable.Return(false));
             userManager.Setup(u => u.Logout()).Returns(Observable.Defer(() =>
             {
                 new LogoutWorkflow(IoCContainer.Instance).Logout();

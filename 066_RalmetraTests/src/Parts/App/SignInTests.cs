@@ -109,18 +109,24 @@ public class SignInTests
         return ((IAppLoginViewModel)Shown.BindingContext).LoginViewModel;
     }
 
-    /// <summary>The stand-in's account is the app's own kind: its delete account asks for the password.</summary>
-    [Test]
-    public async Task LoginWithTheAccount_ReachesTheMainScreen_AndStoresTheUser_WhoMayDeleteTheAccount()
+    /// <summary>The stand-in's account signed in on the login page; it reaches the main screen.</summary>
+    private async Task SignInOnTheLoginPage()
     {
         var login = await OpenLoginPage();
-
         login.Login = "jan";
         login.Password = "secret";
         login.SignInCommand.Execute(null);
         await WaitFor(() => Shown is MainView);
 
         Assert.IsInstanceOf<MainView>(Shown);
+    }
+
+    /// <summary>The stand-in's account is the app's own kind: its delete account asks for the password.</summary>
+    [Test]
+    public async Task LoginWithTheAccount_ReachesTheMainScreen_AndStoresTheUser_WhoMayDeleteTheAccount()
+    {
+        await SignInOnTheLoginPage();
+
         Assert.IsTrue(IsUserStored);
         Assert.AreEqual("jan", Settings.GetSettings(config => config.UserName.ValueOr(string.Empty)));
         Assert.IsTrue(IoCContainer.Instance.Resolve<Ralmetra.MainMenu.LegalInfo.IDeleteAccountViewModel>().CanDeleteAccount);
@@ -232,6 +238,18 @@ public class SignInTests
         Assert.AreEqual(Country.Germany, Settings.GetSettings((IAccountSettings settings) => settings.Country));
         Assert.AreEqual(_server.Address, Settings.GetSettings((IAppConfig config) => config.BaseAddress));
         Assert.AreEqual("de", CultureInfo.DefaultThreadCurrentUICulture?.TwoLetterISOLanguageName);
+    }
+
+    /// <summary>The resolver answers the account's country, Poland: the sign-in restarts the UI before it ends, and still ends on the main screen.</summary>
+    [Test]
+    public async Task LoginWithGermanyChosen_EndsOnTheMainScreenInTheResolversCountry()
+    {
+        (await ChooseGermany()).GoNextCommand.Execute(null);
+        await WaitFor(() => Shown is WelcomeView);
+        await SignInOnTheLoginPage();
+
+        Assert.AreEqual(Country.Poland, Settings.GetSettings((IAccountSettings settings) => settings.Country));
+        Assert.AreEqual("pl", CultureInfo.DefaultThreadCurrentUICulture?.TwoLetterISOLanguageName);
     }
 
     /// <summary>As DroidCountryService on a phone whose language names no country.</summary>
