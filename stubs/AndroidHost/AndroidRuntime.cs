@@ -112,11 +112,13 @@ namespace AndroidHost
 			Context.ActivityStartRequested += (context, intent) =>
 			{
 				// This device has no app that takes a message to send (no mail or messaging app): as
-				// Android's, the start throws to the caller; a chooser over such a message finds no app to list.
+				// Android's, the start throws to the caller; a chooser over such a message finds no app to list;
+				// its browser takes a web address to view.
 				if (NoAppTakes(intent))
 					throw new ActivityNotFoundException($"No Activity found to handle {intent.Action} {intent.Data}");
-				if (intent.Component == null && intent.Action == Intent.ActionChooser && intent.GetParcelableExtra(Intent.ExtraIntent) is Intent inner && NoAppTakes(inner))
-					_post(() => OpenChooser(intent));
+				if (intent.Component == null && intent.Action == Intent.ActionChooser && intent.GetParcelableExtra(Intent.ExtraIntent) is Intent inner && NoAppTakes(inner)
+				    || intent.Component == null && intent.Action == Intent.ActionView && intent.Data?.Scheme is "http" or "https")
+					_post(() => OpenOverApp(intent));
 				else
 					_post(() => StartActivity(intent));
 			};
@@ -127,13 +129,16 @@ namespace AndroidHost
 		private static bool NoAppTakes(Intent intent) =>
 			intent.Component == null && (intent.Action == Intent.ActionSend || intent.Action == Intent.ActionSendto);
 
-		/// <summary>The system's chooser open over the app (its sheet finding no app for the request it carries), or null.</summary>
-		public Intent Chooser { get; private set; }
+		/// <summary>
+		/// What the system or another app shows over the app, by the intent that opened it, or null: the system's chooser
+		/// (its sheet finding no app for the request it carries), the browser (the address it views).
+		/// </summary>
+		public Intent OverApp { get; private set; }
 
-		/// <summary>The chooser's sheet comes over its caller, which pauses under it until the user backs out.</summary>
-		private void OpenChooser(Intent chooser)
+		/// <summary>The chooser's sheet or the browser comes over its caller, which pauses under it until the user backs out.</summary>
+		private void OpenOverApp(Intent intent)
 		{
-			Chooser = chooser;
+			OverApp = intent;
 			if (IsResumed)
 				Pause();
 		}
@@ -239,12 +244,20 @@ namespace AndroidHost
 			Resume();
 		}
 
-		/// <summary>The launcher's tap (or a VIEW intent from another app): the start activity is created with the intent, then OnCreate, OnStart, OnResume.</summary>
+		/// <summary>
+		/// The launcher's tap (or a VIEW intent from another app): the start activity is created with the intent, then OnCreate, OnStart, OnResume;
+		/// while activities of the app run it is started over them as the app's own starts go (by its launch mode).
+		/// </summary>
 		public void Launch(Intent intent)
 		{
 			var activities = _app.GetTypes().Where(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract).ToList();
 			var type = activities.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
 			           ?? activities.Single(t => t.Name == _startActivity);
+			if (Activity != null)
+			{
+				StartActivity(intent.SetComponent(new ComponentName(Application, type)));
+				return;
+			}
 			Activity = (Activity)Create(type);
 			Activity.HostAttach(Application, intent);
 			Activity.HostCreate(null);
@@ -288,15 +301,15 @@ namespace AndroidHost
 			Activity.HostDestroy();
 		}
 
-		/// <summary>Back: out of the chooser when it is open (the app resumes), else to the front activity.</summary>
+		/// <summary>Back: out of the chooser or the browser when it is open (the app resumes), else to the front activity.</summary>
 		public void Back()
 		{
-			if (Chooser == null)
+			if (OverApp == null)
 			{
 				Activity.HostBackPressed();
 				return;
 			}
-			Chooser = null;
+			OverApp = null;
 			Resume();
 		}
 

@@ -16,7 +16,7 @@ namespace AndroidHost
 			Looper = new MainLooper();
 			Runtime = new AndroidRuntime(app);
 			DataFolder = dataFolder;
-			Screen = new Screen(() => MauiApplication, FrontActivityPage, () => Runtime.Activity, FrontNativeFragment, () => Runtime.Chooser);
+			Screen = new Screen(() => MauiApplication, FrontActivityPage, () => Runtime.Activity, FrontNativeFragment, () => Runtime.OverApp);
 		}
 
 		public MainLooper Looper { get; }
@@ -61,16 +61,11 @@ namespace AndroidHost
 		}
 
 		/// <summary>
-		/// An intent from outside (the launcher, a VIEW from another app): the running activity gets it,
-		/// else (none runs: the app was backed out of, or runs without its UI) the start activity is launched with it.
+		/// An intent from outside (the launcher, a VIEW from another app): the start activity is launched with it,
+		/// over the running ones when some run (it hands on by the launch modes), else (the app was backed out of, or runs without its UI) anew.
 		/// </summary>
 		public void Open(Intent intent)
 		{
-			if (Runtime.Activity != null)
-			{
-				Runtime.Deliver(intent);
-				return;
-			}
 			Runtime.Launch(intent);
 			// The start activity may hand on to another (a splash screen does): the window opens once that has run.
 			Looper.Dispatch(OpenWindow);

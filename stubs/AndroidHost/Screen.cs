@@ -10,7 +10,7 @@
 // in the front activity (a panel of Android views over the page) is read from its views: texts,
 // buttons and clickable views, switches, lists. Views laid over the screen (an onboarding hint on the
 // window, a snack bar) follow the page. A view the app marks input-transparent gets no number. The
-// system's chooser, while open over the app, is shown in the page's place.
+// system's chooser or the browser, while open over the app, is shown in the page's place.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,20 +32,20 @@ namespace AndroidHost
 		private readonly Func<Page> _activityPage;
 		private readonly Func<Android.Content.Context> _context;
 		private readonly Func<AndroidX.Fragment.App.Fragment> _nativeFragment;
-		private readonly Func<Android.Content.Intent> _chooser;
+		private readonly Func<Android.Content.Intent> _overApp;
 		private readonly List<Android.Views.ViewGroup> _windowRoots = new List<Android.Views.ViewGroup>();
 		private readonly List<Item> _items = new List<Item>();
 		private readonly ConditionalWeakTable<object, View> _itemViews = new ConditionalWeakTable<object, View>();
 		private readonly ConditionalWeakTable<Android.Views.View, View> _handledElements = new ConditionalWeakTable<Android.Views.View, View>();
 
 		public Screen(Func<Application> application, Func<Page> activityPage = null, Func<Android.Content.Context> context = null,
-			Func<AndroidX.Fragment.App.Fragment> nativeFragment = null, Func<Android.Content.Intent> chooser = null)
+			Func<AndroidX.Fragment.App.Fragment> nativeFragment = null, Func<Android.Content.Intent> overApp = null)
 		{
 			_application = application;
 			_activityPage = activityPage ?? (() => null);
 			_context = context ?? (() => null);
 			_nativeFragment = nativeFragment ?? (() => null);
-			_chooser = chooser ?? (() => null);
+			_overApp = overApp ?? (() => null);
 		}
 
 		/// <summary>One line of the screen; those with Tap or Type have a number.</summary>
@@ -99,8 +99,8 @@ namespace AndroidHost
 		{
 			_items.Clear();
 			_windowRoots.Clear();
-			if (_chooser() is { } chooser)
-				return Chooser(chooser);
+			if (_overApp() is { } overApp)
+				return overApp.Action == Android.Content.Intent.ActionView ? $"== {overApp.Data.Host} [browser]\n  {overApp.Data}" : Chooser(overApp);
 			// A native panel shown over the front activity's page is read in the page's place.
 			var fragment = MopupService.Instance.PopupStack.Count == 0 ? _nativeFragment() : null;
 			var page = fragment == null ? CurrentPage : null;

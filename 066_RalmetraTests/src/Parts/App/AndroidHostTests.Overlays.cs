@@ -9,7 +9,7 @@ using Ralmetra.Shelf.Filters;
 
 namespace Ralmetra.Tests.Parts.App;
 
-/// <summary>What the app shows over its page, and what of it takes taps: a snack bar, the system's share chooser, input-transparent switches.</summary>
+/// <summary>What the app shows over its page, and what of it takes taps: a snack bar, the system's share chooser, the browser, input-transparent switches.</summary>
 public partial class AndroidHostTests
 {
     /// <summary>
@@ -43,6 +43,17 @@ public partial class AndroidHostTests
         Do(() => _host.Runtime.Back());
         Assert.AreSame(page, _host.Screen.CurrentPage, _host.Screen.Render());
         Assert.IsTrue(_host.Runtime.IsResumed);
+    }
+
+    [Test, Order(33)]
+    public void RateNow_WithNoStoreApp_ShowsTheStoresAddressInTheBrowser_UntilBack()
+    {
+        var page = _host.Screen.CurrentPage;
+        Do(() => IoCContainer.Instance.Resolve<Ralmetra.RateApp.IRateAppService>().RateApp());
+
+        StringAssert.Contains("\n  https://play.google.com/store/apps/details?id=", _host.Screen.Render());
+        Do(() => _host.Runtime.Back());
+        Assert.AreSame(page, _host.Screen.CurrentPage, _host.Screen.Render());
     }
 
     [Test, Order(34)]

@@ -23,7 +23,7 @@ public partial class AndroidHostTests
         if (!IoCContainer.Instance.Resolve<Mobile.Db.Settings.ISettingsReader>().GetSettings(config => config.IsUserLoggedIn))
             SignIn();
         var path = ReaderTests.WriteEpub(Directory.CreateDirectory(Path.Combine(_folder, name)).FullName, chapters);
-        _host.Looper.Dispatch(() => _host.Runtime.Deliver(AndroidRuntime.ViewIntent(path)));
+        _host.Looper.Dispatch(() => _host.Open(AndroidRuntime.ViewIntent(path)));
         _host.Looper.RunPending(TimeSpan.FromSeconds(2));
         Assert.IsInstanceOf<ViewerView>(_host.Screen.CurrentPage, _host.Screen.Render());
         return Control(i => i.Control is WebView);
@@ -200,6 +200,16 @@ public partial class AndroidHostTests
 
         StringAssert.Contains("Pies ma Alę.", PageText());
         CloseReader();
+    }
+
+    /// <summary>A second book viewed over the reader: MainActivity, a single task, comes back with it (the first book's reader finishes) and opens it.</summary>
+    [Test, Order(6)]
+    public void ViewIntent_OfASecondBook_OverTheReader_OpensIt()
+    {
+        OpenBook("first", ("Początek", "<p>Ala ma kota.</p>"));
+        StringAssert.Contains("Kot ma psa.", OpenBook("second", ("Początek", "<p>Kot ma psa.</p>")).Text);
+        CloseReader();
+        Assert.IsInstanceOf<Ralmetra.Droid.MainActivity>(_host.Runtime.Activity);
     }
 
     /// <summary>
