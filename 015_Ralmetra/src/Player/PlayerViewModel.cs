@@ -276,12 +276,13 @@ namespace Ralmetra.Player
                 _container.Resolve<IAudioPlayerService>().StopAndClear();
             }
             ObservePlayback();
+            // Another book stops first (its stop ends the audio service; this book's play starts it again).
+            _playback.StopOtherThan(_audiobookId);
             // The platform's audio service follows the playback from here on (its media session, which
             // media buttons and a car reach, and its notification), as the older player started it.
             _playback.StartAudioService();
             // A chapter that playback reaches and the device lacks is downloaded from here on.
             audiobook.MatchSome(a => _container.Resolve<IAudioAutoDownloadService>().StartAutoDownload(a.LocalId, a.RemoteId));
-            _playback.StopOtherThan(_audiobookId);
             if (_playback.PlayingAudioId.Contains(_audiobookId) && _playback.CurrentAudioList.HasValue)
             {
                 OnAudioListReady(_playback.CurrentAudioList.ValueOrFailure());

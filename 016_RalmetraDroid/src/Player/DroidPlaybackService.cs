@@ -55,6 +55,8 @@ namespace Ralmetra.Droid.Player
             // resumes directly instead of re-evaluating state.
             return CreateUnit(() =>
             {
+                // As PlayFromPosition: the service stopped with another book starts for this one.
+                StartAudioService();
                 PlayOnFocusGain = true;
                 TryToGetAudioFocus();
                 RegisterAudioNoisyReceiver();

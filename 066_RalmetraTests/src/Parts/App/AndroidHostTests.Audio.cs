@@ -114,6 +114,46 @@ public partial class AndroidHostTests
     }
 
     /// <summary>
+    /// An audiobook played in the player, which is closed, and another opened from the shelf while it
+    /// plays: the second plays with the audio service following it (its notification's pause button),
+    /// and a media button pauses it.
+    /// </summary>
+    [Test, Order(25)]
+    public void SecondAudiobookOpened_WhileTheFirstPlays_HasItsNotification_AndAMediaButtonPausesIt()
+    {
+        SignIn();
+        AddAudiobook();
+        var second = AddAudiobook("Solaris", 902);
+        try
+        {
+            var bookshelf = Do(() => IoCContainer.Instance.Resolve<Ralmetra.Shelf.IBookshelfViewModel>());
+            Do(bookshelf.OnBecomeActive);
+            void Play(string title)
+            {
+                Do(() => bookshelf.PublicationTappedCommand.Execute(bookshelf.Publications.Single(p => p.Publication.Title == title)));
+                Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && _host.Screen.Render().Contains($"[{StringResources.VoiceOverPlayerPlay}]")), $"{title} is not in the player");
+                _host.Looper.Dispatch(() => Control(i => i.Text == $"[{StringResources.VoiceOverPlayerPlay}]").Tap());
+            }
+            Play("Diuna");
+            Assert.IsTrue(WhilePlayingWaitFor(Playback.IsPlaying), "the first does not play");
+            _host.Looper.Dispatch(() => Control(i => i.Text == "[Close]").Tap());
+            Assert.IsTrue(WhilePlayingWaitFor(() => _host.Runtime.Activity is Ralmetra.Droid.MainActivity), "the main screen is not back");
+
+            Play("Solaris");
+            // The notification's media session tells that it plays (the button toggles by it).
+            bool SessionPlays() => _host.Runtime.Notifications.Values.Select(n => n.Fields.TryGetValue("Style", out var style) ? (style as AndroidX.Media.App.NotificationCompat.MediaStyle)?.MediaSessionToken : null)
+                .Any(token => token != null && new MediaControllerCompat(_host.Runtime.Application, token).PlaybackState?.State == PlaybackStateCompat.StatePlaying);
+            Assert.IsTrue(WhilePlayingWaitFor(() => Playback.PlayingAudioId.Contains(second) && SessionPlays() && NotificationButton(AudioService.ActionPause) != null), "no notification while the second plays");
+            _host.Looper.Dispatch(_host.Runtime.PressMediaButton);
+            Assert.IsTrue(WhilePlayingWaitFor(() => !Playback.IsPlaying()), "playback goes on");
+        }
+        finally
+        {
+            StopClosePlayerAndSignOut();
+        }
+    }
+
+    /// <summary>
     /// The book service's audiobook, synced to the signed-in phone with nothing of it on the device,
     /// tapped on the shelf: it opens in the player (PlayerActivity's page in front), whose play
     /// downloads the chapter through the app's audio download and plays it; the button then reads
@@ -199,11 +239,7 @@ public partial class AndroidHostTests
         }
         finally
         {
-            _host.Looper.Dispatch(() => Playback.StopAndClear());
-            _host.Looper.Dispatch(() => Control(i => i.Text == "[Close]").Tap());
-            WaitFor(() => _host.Runtime.Activity is Ralmetra.Droid.MainActivity);
-            SignOut();
-            IoCContainer.Instance.Resolve<ISleepModeService>().Dispose();
+            StopClosePlayerAndSignOut();
         }
     }
 
@@ -300,6 +336,16 @@ public partial class AndroidHostTests
             .SelectMany(n => n.Fields.TryGetValue("Actions", out var buttons) ? (IEnumerable<NotificationCompat.Action>)buttons : Array.Empty<NotificationCompat.Action>())
             .FirstOrDefault(button => button.ActionIntent?.Intent?.Action == action);
 
+    /// <summary>Playback stops, the player closes and the user signs out; the player's sleep timer goes with this app.</summary>
+    private void StopClosePlayerAndSignOut()
+    {
+        _host.Looper.Dispatch(() => Playback.StopAndClear());
+        _host.Looper.Dispatch(() => Control(i => i.Text == "[Close]").Tap());
+        WaitFor(() => _host.Runtime.Activity is Ralmetra.Droid.MainActivity);
+        SignOut();
+        IoCContainer.Instance.Resolve<ISleepModeService>().Dispose();
+    }
+
     private static IRalmetraPlaybackService Playback => IoCContainer.Instance.Resolve<IRalmetraPlaybackService>();
 
     /// <summary>
@@ -333,7 +379,7 @@ public partial class AndroidHostTests
     /// </summary>
     private bool WhilePlayingWaitFor(Func<bool> condition) => WaitFor(condition, quietSeconds: 0.05, seconds: 10);
 
-    private Guid AddAudiobook()
+    private Guid AddAudiobook(string title = "Diuna", long remoteId = 901)
     {
         var path = Path.Combine(_folder, "audio", "chapter0.mp3");
         Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -341,7 +387,7 @@ public partial class AndroidHostTests
         var data = new byte[480000];
         new byte[] { 0xFF, 0xFB, 0x10, 0x44 }.CopyTo(data, 0);
         File.WriteAllBytes(path, data);
-        var audiobook = new PublicationModel { RemoteId = 901, Version = 1, Title = "Diuna", Author = "Frank Herbert",
+        var audiobook = new PublicationModel { RemoteId = remoteId, Version = 1, Title = title, Author = "Frank Herbert",
             ContentTypeValue = (int)ContentType.Audio, DownloadProgress = 100, FirstDownloadDate = DateTimeOffset.Now };
         var chapter = new AudioChapter { PublicationValue = audiobook, FileIndex = 0, Title = "Rozdział 1", LocalFilePath = path,
             TotalSeconds = 120, Size = data.Length, IsDownloaded = true };
