@@ -121,8 +121,8 @@ namespace StubServer
 
         /// <summary>
         /// The mapping in 026's stored form (OptimizedAudioMeta): the audio read at an even pace over the
-        /// text of the EPUB's spine, each chapter anchored at its first second and where it reaches each
-        /// next spine file.
+        /// text of the EPUB's spine, each chapter anchored at its first second, where it reaches each
+        /// next spine file and at each second between.
         /// </summary>
         private byte[] Mapping(Book ebook, Book audiobook)
         {
@@ -146,12 +146,16 @@ namespace StubServer
             {
                 double to = from + chapter.Duration.TotalSeconds;
                 var anchors = new List<MappedEpubPosition> { At(from, 0) };
-                foreach (double start in starts.Skip(1).Select(start => start * total / textLength).Where(second => second > from && second < to))
+                var times = new HashSet<int> { 0 };
+                var places = new HashSet<(short, int)> { (anchors[0].Position.chapterIndex, anchors[0].Position.position) };
+                // The spine files' starts first, then each second of the chapter whose time and text are not taken.
+                foreach (double start in starts.Skip(1).Select(start => start * total / textLength).Where(second => second > from && second < to)
+                    .Concat(Enumerable.Range(1, (int)Math.Ceiling(to - from) - 1).Select(second => from + second)))
                 {
-                    int time = (int)Math.Round(start - from);
-                    if (anchors.All(anchor => anchor.Time != time))
+                    var anchor = At(start, (int)Math.Round(start - from));
+                    if (times.Add(anchor.Time) && places.Add((anchor.Position.chapterIndex, anchor.Position.position)))
                     {
-                        anchors.Add(At(start, time));
+                        anchors.Add(anchor);
                     }
                 }
 

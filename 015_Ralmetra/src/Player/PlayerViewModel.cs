@@ -55,6 +55,7 @@ namespace Ralmetra.Player
         private Guid _audiobookId;
         private Guid _documentId;
         private bool _openReaderOnFailure = true;
+        private Option<EpubPosition> _placeRead;
         private bool _isClosed;
         private IAudioFileModel _currentAudioFile;
         private bool _isPlaying;
@@ -266,6 +267,11 @@ namespace Ralmetra.Player
             AudiobookTitle = publication.Map(p => p.Title).ValueOrDefault();
             CoverUrl = publication.FlatMap(p => p.PlaybackCoverUrl.Else(p.CoverUrl)).ValueOrDefault();
             RaisePropertyChanged(nameof(CanShowSwitchToReader));
+            // The reader's switch (the opening that asks for no sync) hands over the place read, which the audio plays from.
+            if (parameters.TryGetValue<bool>(Constants.NavigationParams.DontSyncOnOpen, out var fromReader) && fromReader)
+            {
+                _placeRead = publication.Filter(p => p.IsEbook).FlatMap(p => p.OpenPosition).Map(EpubPosition.decodePosition);
+            }
 
             // After Remove files the playback's list still counts the removed files as ready: it goes
             // (the audio service stays), and the list is loaded anew below, so they download again.
@@ -341,6 +347,8 @@ namespace Ralmetra.Player
             CurrentAudioFile = list.CurrentAudioFile;
             IsPlaying = _playback.IsPlaying();
             PlayerViewState = PlayerViewState.WithLoading(false);
+            _placeRead.MatchSome(_playback.PlayFromDocumentPosition);
+            _placeRead = Option.None<EpubPosition>();
         }
 
         private void OnDownloadEvent(DownloadInfo<AudioDownloadError, AudioFileDownloadItem> info)

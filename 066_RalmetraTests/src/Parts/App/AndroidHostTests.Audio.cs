@@ -281,11 +281,12 @@ public partial class AndroidHostTests
 
     /// <summary>
     /// A synchrobook of the book service synced to the phone, its e-book opened from the shelf in the
-    /// reader: the reader's switch to the audio opens the player on the synchrobook's audiobook, whose
-    /// play plays it, and the player's switch to the reader brings the e-book back.
+    /// reader at its third chapter's text: the reader's switch to the audio opens the player on the
+    /// synchrobook's audiobook, which plays from the place that its mapping gives for the place read,
+    /// and the player's switch to the reader brings the e-book back at that place.
     /// </summary>
     [Test, Order(25)]
-    public void SynchrobooksReader_SwitchedToTheAudio_PlaysItsAudiobook_AndThePlayerSwitchesBackToTheReader()
+    public void SynchrobooksReader_SwitchedToTheAudio_PlaysItsAudiobookFromThePlaceRead_AndThePlayerSwitchesBackToTheReaderThere()
     {
         AddServerBook("synchrobook.epub");
         TestAudiobook.Write(_folder, 400, "{ \"Ebook\": \"synchrobook.epub\" }", 120);
@@ -302,6 +303,7 @@ public partial class AndroidHostTests
             void TapTheEbook() => Do(() => bookshelf.PublicationTappedCommand.Execute(bookshelf.Publications.Single(p => p.Publication.RemoteId == ebookId)));
             TapTheEbook();
             Assert.IsTrue(WaitFor(() => Stored(ebookId, p => p.IsDownloaded)), "the e-book is not downloaded");
+            Stored(ebookId, p => { p.SaveLocalPosition(Core.Epub.EpubPosition.encodeLastPos(2, 132)); return true; });
             TapTheEbook();
             Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is ViewerView), "the reader is not shown");
 
@@ -309,13 +311,17 @@ public partial class AndroidHostTests
             Assert.IsTrue(WaitFor(() => _host.Screen.Render().Contains("[SwitchToAudioButton]")), "the reader's menu has no switch to the audio");
             Do(() => Control(i => i.Text == "[SwitchToAudioButton]").Tap());
 
-            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && Playback.CurrentAudioFile.HasValue
-                && _host.Screen.Render().Contains($"[{StringResources.VoiceOverPlayerPlay}]")), "the player has no audio");
+            // Its chapter, not on the device, downloads first: the play then plays it from there.
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && Playback.IsAudioReadyToPlay() && Playback.CurrentDocumentPosition.Exists(p => p.chapterIndex == 2)
+                && _host.Screen.Render().Contains($"[{StringResources.VoiceOverPlayerPlay}]")), "the player does not stand at the place read");
             _host.Looper.Dispatch(() => Control(i => i.Text == $"[{StringResources.VoiceOverPlayerPlay}]").Tap());
             var audiobookId = Stored(400, a => a.LocalId);
-            Assert.IsTrue(WhilePlayingWaitFor(() => Playback.IsPlaying() && Playback.PlayingAudioId.Contains(audiobookId)), "the synchrobook's audiobook does not play");
+            Assert.IsTrue(WhilePlayingWaitFor(() => Playback.IsPlaying() && Playback.PlayingAudioId.Contains(audiobookId) && Playback.CurrentDocumentPosition.Exists(p => p.chapterIndex == 2)), "the synchrobook's audiobook does not play from the place read");
             _host.Looper.Dispatch(() => Control(i => i.Text == "[Reader]").Tap());
             Assert.IsTrue(WhilePlayingWaitFor(() => _host.Screen.CurrentPage is ViewerView), "the reader is not back");
+            var place = Core.Epub.EpubPosition.decodePosition(Stored(ebookId, p => p.OpenPosition.ValueOr(0)));
+            Assert.AreEqual(2, place.chapterIndex);
+            Assert.That(place.position, Is.InRange(124, 140), "the place read is lost");
         }
         finally
         {
