@@ -55,6 +55,7 @@ namespace Ralmetra.Player
         private Guid _audiobookId;
         private Guid _documentId;
         private bool _openReaderOnFailure = true;
+        private Option<EpubPosition> _placeRead;
         private bool _isClosed;
         private IAudioFileModel _currentAudioFile;
         private bool _isPlaying;
@@ -266,6 +267,11 @@ namespace Ralmetra.Player
             AudiobookTitle = publication.Map(p => p.Title).ValueOrDefault();
             CoverUrl = publication.FlatMap(p => p.PlaybackCoverUrl.Else(p.CoverUrl)).ValueOrDefault();
             RaisePropertyChanged(nameof(CanShowSwitchToReader));
+            // The reader's switch (the opening that asks for no sync) hands over the place read, which the audio plays from.
+            if (parameters.TryGetValue<bool>(Constants.NavigationParams.DontSyncOnOpen, out var fromReader) && fromReader)
+            {
+                _placeRead = publication.Filter(p => p.IsEbook).FlatMap(p => p.OpenPosition).Map(EpubPosition.decodePosition);
+            }
 
             // After Remove files the playback's list still counts the removed files as ready: it goes
             // (the audio service stays), and the list is loaded anew below, so they download again.
@@ -276,12 +282,13 @@ namespace Ralmetra.Player
                 _container.Resolve<IAudioPlayerService>().StopAndClear();
             }
             ObservePlayback();
+            // Another book stops first (its stop ends the audio service; this book's play starts it again).
+            _playback.StopOtherThan(_audiobookId);
             // The platform's audio service follows the playback from here on (its media session, which
             // media buttons and a car reach, and its notification), as the older player started it.
             _playback.StartAudioService();
             // A chapter that playback reaches and the device lacks is downloaded from here on.
             audiobook.MatchSome(a => _container.Resolve<IAudioAutoDownloadService>().StartAutoDownload(a.LocalId, a.RemoteId));
-            _playback.StopOtherThan(_audiobookId);
             if (_playback.PlayingAudioId.Contains(_audiobookId) && _playback.CurrentAudioList.HasValue)
             {
                 OnAudioListReady(_playback.CurrentAudioList.ValueOrFailure());
@@ -340,6 +347,8 @@ namespace Ralmetra.Player
             CurrentAudioFile = list.CurrentAudioFile;
             IsPlaying = _playback.IsPlaying();
             PlayerViewState = PlayerViewState.WithLoading(false);
+            _placeRead.MatchSome(_playback.PlayFromDocumentPosition);
+            _placeRead = Option.None<EpubPosition>();
         }
 
         private void OnDownloadEvent(DownloadInfo<AudioDownloadError, AudioFileDownloadItem> info)
