@@ -267,7 +267,7 @@ namespace StubServer
         {
             return DocumentList(books, book =>
             {
-                var item = new DocumentListItem { Id = book.Id, Name = book.Title, Description = book.Author, Size = (int)book.Length, Version = book.Version };
+                var item = new DocumentListItem { Id = book.Id, Name = book.Title, Publisher = book.Author, Size = (int)book.Length, Version = book.Version };
                 item.encodeCategoryAndFileType(BookCategory, book.IsAudio, book.IsEpub, false, book.IsMobi);
                 return item;
             });
@@ -301,7 +301,8 @@ namespace StubServer
 
         /// <summary>
         /// Compares the client's items of one kind with the stored ones: the client imports what the
-        /// server holds newer or only, and exports what it holds newer or only.
+        /// server holds newer or only, and exports what it holds newer or only. Every item named
+        /// either way counts as synced with the device now.
         /// </summary>
         private Packet CompareSyncList(SyncCustomListReq request)
         {
@@ -309,15 +310,19 @@ namespace StubServer
             var response = new SyncCustomListResp();
             lock (State)
             {
+                var synced = SyncedBy(request.SessionId);
+                long now = Now;
                 var stored = State.SyncItems.Where(r => r.Kind == kind).ToDictionary(r => r.Key);
                 foreach (var item in request.Items)
                 {
                     string key = Convert.ToBase64String(item.Id);
-                    if (!stored.Remove(key, out var record) || record.Modified < item.TimeStamp)
+                    long edited = Edited(item.TimeStamp, synced, kind + "/" + key, now);
+                    synced[kind + "/" + key] = now;
+                    if (!stored.Remove(key, out var record) || record.Modified < edited)
                     {
                         response.addExportItem(item);
                     }
-                    else if (record.Modified > item.TimeStamp)
+                    else if (record.Modified > edited)
                     {
                         response.addImportItem(new SyncItemId(item.Id, record.Modified));
                     }
@@ -330,17 +335,37 @@ namespace StubServer
                 foreach (var record in stored.Values)
                 {
                     response.addImportItem(new SyncItemId(Convert.FromBase64String(record.Key), record.Modified));
+                    synced[kind + "/" + record.Key] = now;
                 }
+
+                State.Save();
             }
 
             return response;
         }
+
+        /// <summary>The server's clock, in milliseconds: the time a stored item was written, and a device last synced one.</summary>
+        private static long Now => DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
+
+        /// <summary>The items the session's device synced, each with the time it last did.</summary>
+        private Dictionary<string, long> SyncedBy(string sessionId) => State.Devices.First(d => d.Id == _sessions[sessionId]).Synced;
+
+        /// <summary>
+        /// When, in the server's clock, the device edited an item: the apps stamp an edit with the
+        /// milliseconds since their last sync of the item (1 never synced, 0 unchanged), which is read
+        /// from when the device last synced it here (now if it never did); 0 and 1 stay older than
+        /// anything stored.
+        /// </summary>
+        private static long Edited(long stamp, Dictionary<string, long> synced, string id, long now) =>
+            stamp <= 1 ? stamp : (synced.TryGetValue(id, out long last) ? last : now) + stamp;
 
         private Packet StoreSyncItems(ExportRequest request, bool withDictionary)
         {
             var response = new ExportResponse();
             lock (State)
             {
+                var synced = SyncedBy(request.SessionId);
+                long now = Now;
                 foreach (var item in request.Items)
                 {
                     var id = item.SynchronizationId;
@@ -352,7 +377,7 @@ namespace StubServer
                         State.SyncItems.Add(record);
                     }
 
-                    if (record.Modified <= item.ModificationTimestamp)
+                    if (record.Modified <= Edited(item.ModificationTimestamp, synced, kind + "/" + key, now))
                     {
                         using var bytes = new MemoryStream();
                         using (var writer = new BinaryWriter(bytes, Encoding.UTF8, true))
@@ -360,10 +385,12 @@ namespace StubServer
                             item.toStream(writer);
                         }
 
-                        record.Modified = item.ModificationTimestamp;
+                        record.Modified = now;
                         record.WithDictionary = withDictionary;
                         record.Data = bytes.ToArray();
                     }
+
+                    synced[kind + "/" + key] = now;
 
                     if (item is AbstractBookSyncItem bookItem)
                     {

@@ -17,6 +17,9 @@ namespace StubServer
 
         /// <summary>The account that activated the device last.</summary>
         public string Login { get; set; }
+
+        /// <summary>Kind/key of each synced item the device synced -> when it last did, in the server's clock (ms).</summary>
+        public Dictionary<string, long> Synced { get; set; } = new Dictionary<string, long>();
     }
 
     /// <summary>An account registered through the service (the command line's account is not kept here).</summary>
@@ -29,7 +32,7 @@ namespace StubServer
 
     /// <summary>
     /// One synced item of the user (position, bookmark, quote, note, shelf, rating...): its kind, its
-    /// sync id, its modification stamp and its bytes as the client sent them.
+    /// sync id, when it was last written (the server's clock, ms) and its bytes as the client sent them.
     /// </summary>
     public sealed class SyncRecord
     {

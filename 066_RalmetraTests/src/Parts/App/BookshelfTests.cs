@@ -254,6 +254,26 @@ public partial class BookshelfTests
         Assert.IsFalse(_realmFactory.UseRepository((IShelfRepository shelves) => shelves.GetAllShelves().Any()));
     }
 
+    /// <summary>
+    /// A collection given a book a while after its first sync, then removed right after the second,
+    /// is gone after the next sync (the app stamps an edit with the time since its last sync).
+    /// </summary>
+    [Test]
+    public void Collection_RemovedRightAfterASync_StaysRemovedAfterTheNext()
+    {
+        var collections = _container.Resolve<Ralmetra.Mobile.Domain.Collections.ICollectionService>();
+        var collectionId = collections.CreateCollection("Favourites");
+        Sync();
+        System.Threading.Thread.Sleep(500);
+        collections.AddPublicationToCollection(collectionId, StoredBook(ServerBookIds[0]).LocalId);
+        Sync();
+        collections.RemoveCollection(collectionId);
+
+        Sync();
+
+        Assert.IsFalse(_realmFactory.UseRepository((IShelfRepository shelves) => shelves.GetAllShelves().Any()));
+    }
+
     [Test]
     public void EmptyCollectionName_IsRefusedWithItsMessage_AndNoCollectionIsCreated()
     {

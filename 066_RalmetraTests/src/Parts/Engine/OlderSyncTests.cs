@@ -85,6 +85,7 @@ namespace Ralmetra.Tests.Parts.Engine
             var book = _server.Library.Books.Single(b => b.File == "book.epub");
             VersionInfo stored = DocumentInfo.getById(book.Id).LatestVersion;
             Assert.That(stored.Version, Is.EqualTo(book.Version));
+            Assert.That(DocumentInfo.getById(book.Id).Author, Is.EqualTo("Ann Author"));
             ContentInfo content = stored.GetContent().Single();
             Assert.That(content.IsNotDownloaded, Is.True, "EPUB content is downloaded when it is opened (lazy)");
 

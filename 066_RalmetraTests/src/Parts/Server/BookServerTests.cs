@@ -71,7 +71,7 @@ namespace Ralmetra.Tests.Parts.Server
             var document = _core.ListDocuments(new List<AbstractQueryFilter>()).Single();
             var download = _core.GetDocument(document.Id, document.Version);
 
-            Assert.That((document.Name, document.Description), Is.EqualTo(("Lalka", "B. Prus")));
+            Assert.That((document.Name, document.Publisher), Is.EqualTo(("Lalka", "B. Prus")));
             var bytes = new MemoryStream();
             download.DataStream.CopyTo(bytes);
             Assert.That(bytes.ToArray(), Is.EqualTo(File.ReadAllBytes(Path.Combine(_folder, "lalka.epub"))));
