@@ -66,7 +66,7 @@ public partial class AndroidHostTests
     }
 
     [Test, Order(5)]
-    public void Reader_SelectionThePageScriptPosts_OpensTheSelectionMenu_WhoseQuoteIsListedInTheContents()
+    public void Reader_SelectionThePageScriptPosts_OpensTheSelectionMenu_WhoseQuoteColoursShow_AndWhoseQuoteIsListedInTheContents()
     {
         var page = OpenBook("selection", ("Początek", "<p>Ala ma kota.</p>"));
         var html = ((IViewerViewModel)_host.Screen.CurrentPage.BindingContext).CurrentChapter.ValueOrFailure().SourceChapter.GetRawContent();
@@ -74,6 +74,8 @@ public partial class AndroidHostTests
 
         Do(() => page.Type("HybridWebViewJavaScriptBridge.postMessage {\"selection\":true,\"selectionText\":\"Ala ma kota.\",\"selectionFp\":" + fp + ",\"startX\":20,\"startY\":100,\"endX\":120,\"endY\":120}"));
         Do(() => Control(i => i.Text == "(tap QuoteToggleButton)").Tap());
+        Do(() => Control(i => i.Text == "[ShowQuoteColorsButton]").Tap());
+        StringAssert.Contains("GreenQuoteButton", _host.Screen.Render(), "the quote colours show");
         Do(() => Control(i => i.Control is WebView).Type("middle"));
         Do(() => Control(i => i.Text == "[TableOfContentButton]").Tap());
         Do(() => Control(i => i.Text.StartsWith("(Quotes", StringComparison.Ordinal)).Tap());

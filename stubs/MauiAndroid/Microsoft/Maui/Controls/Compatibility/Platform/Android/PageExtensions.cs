@@ -5,13 +5,19 @@
 // other elements on this machine. The page is shown in a window of the app (MAUI raises a page's
 // appearing only there): it appears when the fragment's view is made (the fragment shown) and
 // disappears when that view is destroyed (the fragment removed), as its renderer tells it when it is
-// attached to and detached from the activity's window.
+// attached to and detached from the activity's window. The window's handler holds its MAUI context, as
+// MAUI's Android platform gives a window: the app's services, the activity, and the window's animation
+// manager, whose ticker ticks on the main thread.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using Microsoft.Maui.Animations;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Handlers;
 using AView = Android.Views.View;
 
 namespace Microsoft.Maui.Controls.Compatibility.Platform.Android
@@ -45,7 +51,7 @@ namespace Microsoft.Maui.Controls.Compatibility.Platform.Android
 					frame.AddView(renderer.View);
 				}
 				if (Page.Window == null && Application.Current != null)
-					new Window(Page).Parent = Application.Current;
+					new Window(Page) { Handler = new ActivityWindowHandler(_context) }.Parent = Application.Current;
 				((IPageController)Page).SendAppearing();
 				return frame;
 			}
@@ -60,6 +66,52 @@ namespace Microsoft.Maui.Controls.Compatibility.Platform.Android
 			static IEnumerable<VisualElement> Rendered(Element element) =>
 				((IVisualTreeElement)element).GetVisualChildren().OfType<VisualElement>().SelectMany(child =>
 					Xamarin.Forms.Internals.Registrar.Registered.GetHandlerTypeForObject(child) != null ? new[] { child } : Rendered(child));
+		}
+
+		/// <summary>A window's handler on Android: the activity is its platform view.</summary>
+		class ActivityWindowHandler : ElementHandler<IWindow, Context>
+		{
+			public ActivityWindowHandler(Context context) : base(ElementMapper) =>
+				SetMauiContext(new MauiContext(new WindowServices(IPlatformApplication.Current.Services, context)));
+
+			protected override Context CreatePlatformElement() => (Context)MauiContext.Services.GetService(typeof(Context));
+		}
+
+		/// <summary>The window's scope of the app's services.</summary>
+		class WindowServices : IServiceProvider
+		{
+			readonly IServiceProvider _services;
+			readonly Context _context;
+			readonly IAnimationManager _animations = new AnimationManager(new MainThreadTicker());
+
+			public WindowServices(IServiceProvider services, Context context)
+			{
+				_services = services;
+				_context = context;
+			}
+
+			public object GetService(Type serviceType) =>
+				serviceType == typeof(Context) ? _context
+				: serviceType == typeof(IAnimationManager) ? _animations
+				: _services.GetService(serviceType);
+		}
+
+		/// <summary>MAUI's ticker, ticking on the main thread (the dispatcher's timer) as Android's frames do.</summary>
+		class MainThreadTicker : Ticker
+		{
+			readonly IDispatcherTimer _timer = Dispatcher.GetForCurrentThread().CreateTimer();
+
+			public MainThreadTicker()
+			{
+				_timer.Interval = TimeSpan.FromMilliseconds(1000.0 / MaxFps);
+				_timer.Tick += (_, _) => Fire?.Invoke();
+			}
+
+			public override bool IsRunning => _timer.IsRunning;
+
+			public override void Start() => _timer.Start();
+
+			public override void Stop() => _timer.Stop();
 		}
 	}
 }
