@@ -45,6 +45,23 @@ public partial class AndroidHostTests
         });
     }
 
+    /// <summary>
+    /// A car connects while AudioService already holds its media session (as while the player is open,
+    /// or another car is in): it is let in with its root, and opens it.
+    /// </summary>
+    [Test, Order(20)]
+    public void AndroidAuto_ConnectingWhileTheSessionIsUp_OpensItsRoot()
+    {
+        InTheCar((_, _) =>
+        {
+            var car = new Car(_host, _host.Runtime.InstallAndroidAuto());
+            Assert.IsTrue(car.Connect(_host.Runtime.FindService(AndroidX.Media.MediaBrowserServiceCompat.ServiceInterface)), "the car is not let in");
+
+            Assert.IsTrue(car.Open(car.Root).Any(i => i.MediaId == AudioBrowseTree.AudiobooksTabId), "the root is not listed");
+            _host.Looper.Dispatch(car.Disconnect);
+        });
+    }
+
     /// <summary>The car's play command for the listed audiobook reaches the media session: its chapter plays on the BASS stand-in.</summary>
     [Test, Order(21)]
     public void AndroidAuto_PlaysTheAudiobookThroughTheMediaSession_ItPlays()
@@ -364,9 +381,14 @@ public partial class AndroidHostTests
             _context = context;
         }
 
-        public override void OnConnected() => _connected = true;
+        /// <summary>The root the car knows when it is let in (its screen opens it then).</summary>
+        public override void OnConnected()
+        {
+            _connected = true;
+            Root = _browser.Root;
+        }
 
-        public string Root => _browser.Root;
+        public string Root { get; private set; }
 
         public bool Connect(ComponentName service)
         {

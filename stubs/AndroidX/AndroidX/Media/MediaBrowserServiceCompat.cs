@@ -71,7 +71,7 @@ namespace AndroidX.Media
 			return result.Sent;
 		}
 
-		/// <summary>A browser's connect: refused when OnGetRoot gives no root; let in at once when the session's token is set, else when it is.</summary>
+		/// <summary>A browser's connect: refused when OnGetRoot gives no root; else the browser holds the root and is let in at once when the session's token is set, else when it is.</summary>
 		internal BrowserRoot Connect(MediaBrowserCompat browser, string clientPackageName, int clientUid, Bundle rootHints)
 		{
 			var root = OnGetRoot(clientPackageName, clientUid, rootHints);
@@ -80,6 +80,7 @@ namespace AndroidX.Media
 				return null;
 			}
 
+			browser.Root = root.RootId;
 			if (SessionToken == null)
 			{
 				_waitingForToken.Add(browser);

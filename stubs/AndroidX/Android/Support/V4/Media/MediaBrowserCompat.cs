@@ -31,7 +31,7 @@ namespace Android.Support.V4.Media
 		public bool IsConnected { get; private set; }
 
 		/// <summary>The root id the service gave this browser.</summary>
-		public string Root { get; private set; }
+		public string Root { get; internal set; }
 
 		public Session.MediaSessionCompat.Token SessionToken { get; private set; }
 
@@ -80,10 +80,7 @@ namespace Android.Support.V4.Media
 			{
 				_service = null;
 				_callback.OnConnectionFailed();
-				return;
 			}
-
-			Root = root.RootId;
 		}
 
 		/// <summary>The service let the browser in with its session's token.</summary>
