@@ -34,7 +34,7 @@ public class SleepModeService : ISleepModeService
         _subscriptions.Add(EventsHub.EventsStream<SleepModeEvents.StopCountdownRequest>()
             .Subscribe(_ => StopCountdown()));
         _subscriptions.Add(EventsHub.EventsStream<AudioPositionEvents.AudioEnded>()
-            .Subscribe(_ => FinishCountdown()));
+            .Subscribe(_ => StopCountdown()));
         _subscriptions.Add(EventsHub.EventsStream<PlaybackEvents.PlaybackCleared>()
             .Subscribe(_ => StopCountdown()));
         _subscriptions.Add(_countdown);
@@ -65,12 +65,6 @@ public class SleepModeService : ISleepModeService
                 }
                 SleepModeEvents.CountdownFinished.Publish();
             });
-    }
-
-    private void FinishCountdown()
-    {
-        StopCountdown();
-        SleepModeEvents.CountdownFinished.Publish();
     }
 
     private void StopCountdown()

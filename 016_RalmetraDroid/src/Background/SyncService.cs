@@ -140,7 +140,7 @@ namespace Ralmetra.Droid.Background
                 _isRunning = true;
             }
 
-            while (!_syncRequestQueue.IsEmpty)
+            while (true)
             {
                 this.LogDebug("HandleSyncQueue");
                 if (!_syncRequestQueue.TryDequeue(out var syncRequest))

@@ -51,6 +51,28 @@ public partial class AndroidHostTests
         }
     }
 
+    /// <summary>A sync signed out ends its run (its notification goes) while the service still lives: the login's sync asked for next runs.</summary>
+    [Test, Order(10)]
+    public void SyncService_AskedAgainAfterASyncSignedOut_RunsTheLoginsSync()
+    {
+        var title = AddServerBook("later.epub");
+        _host.Looper.Dispatch(() =>
+        {
+            _host.Runtime.StartService("ralmetra.services.SyncService");
+            System.Threading.SpinWait.SpinUntil(() => !_host.Runtime.Notifications.ContainsKey(5), TimeSpan.FromSeconds(10));
+            SignIn();
+            _host.Runtime.StartService("ralmetra.services.SyncService");
+        });
+        try
+        {
+            Assert.IsTrue(WaitFor(() => Titles().Contains(title)), "the login's sync brought no book");
+        }
+        finally
+        {
+            SignOut();
+        }
+    }
+
     [Test, Order(11)]
     public void TheAppsDownload_RunsUnderDownloadService_AndBringsTheBookFile()
     {

@@ -2,6 +2,7 @@ using Optional;
 using Ralmetra.Core.AudioPlayer.Events;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Events.Player;
+using Ralmetra.Mobile.IoC;
 
 namespace Ralmetra.Tests.Parts.App;
 
@@ -12,10 +13,12 @@ namespace Ralmetra.Tests.Parts.App;
 public partial class PlayerTests
 {
     [Test]
-    public async Task PlayerEnd_LastChapterPlaysOut_AudioEndedNamesTheEbookAndAudiobookAndTheSleepTimerStops()
+    public async Task PlayerEnd_LastChapterPlaysOut_AudioEndedNamesTheEbookAndAudiobookAndTheSleepTimerStops_AndThePlayerPlaysItAgain()
     {
         _ebook.Setup(e => e.RemoteId).Returns(5);
         var player = await OpenPlayer();
+        // The app's handler of a finished countdown, as EventHandlers.Init starts it.
+        using var countdownFinished = new Ralmetra.Handlers.CountdownFinishedHandler(IoCContainer.Instance);
         var ended = Option.None<(long Publication, long Audiobook)>();
         using var subscription = EventsHub.EventsStream<AudioPositionEvents.AudioEnded>()
             .Subscribe(e => ended = (e.PublicationRemoteId, e.AudiobookRemoteId).Some());
@@ -31,5 +34,9 @@ public partial class PlayerTests
         Assert.That(() => ended, Is.EqualTo((5L, 7L).Some()).After(6000, 50));
         Assert.IsFalse(player.SleepModeState.IsSleepModeActive);
         Assert.That(() => player.IsPlaying, Is.False.After(2000, 50));
+
+        player.PreviousChapterCommand.Execute(null);
+        player.TogglePlayerStateCommand.Execute(null);
+        Assert.That(() => player.IsPlaying, Is.True.After(2000, 50));
     }
 }
