@@ -239,9 +239,10 @@ public abstract class RalmetraPlaybackService : IRalmetraPlaybackService
 
     public void StopAndClearPosition()
     {
-        var audiobookId = PlayingAudioId;
-        StopAndClear();
-        audiobookId.FlatMap(GetPublication)
+        StopAudioService();
+        Stop();
+        AudioPlayer.ChangePosition(0, 0);
+        PlayingAudioId.FlatMap(GetPublication)
             .MatchSome(publication => publication.SaveLocalPosition(EpubPosition.encodeLastPos(0, 0)));
     }
 

@@ -12,8 +12,9 @@ namespace Ralmetra.Player;
 
 /// <summary>
 /// The sleep timer: a start request counts the given time down second by second; at zero the
-/// playback pauses and CountdownFinished is published. A stop request, the end of the audiobook
-/// or a cleared playback stop the count. Every subscriber gets the latest state first.
+/// playback pauses and CountdownFinished is published. The end of the audiobook finishes the
+/// count the same way (CountdownFinished, even with no count running); a stop request or a
+/// cleared playback stop it. Every subscriber gets the latest state first.
 /// </summary>
 public class SleepModeService : ISleepModeService
 {
@@ -34,7 +35,7 @@ public class SleepModeService : ISleepModeService
         _subscriptions.Add(EventsHub.EventsStream<SleepModeEvents.StopCountdownRequest>()
             .Subscribe(_ => StopCountdown()));
         _subscriptions.Add(EventsHub.EventsStream<AudioPositionEvents.AudioEnded>()
-            .Subscribe(_ => StopCountdown()));
+            .Subscribe(_ => FinishCountdown()));
         _subscriptions.Add(EventsHub.EventsStream<PlaybackEvents.PlaybackCleared>()
             .Subscribe(_ => StopCountdown()));
         _subscriptions.Add(_countdown);
@@ -65,6 +66,12 @@ public class SleepModeService : ISleepModeService
                 }
                 SleepModeEvents.CountdownFinished.Publish();
             });
+    }
+
+    private void FinishCountdown()
+    {
+        StopCountdown();
+        SleepModeEvents.CountdownFinished.Publish();
     }
 
     private void StopCountdown()

@@ -112,7 +112,7 @@ namespace Ralmetra.Tests.Player
         }
 
         [Test]
-        public void Service_Should_Publish_Value_With_Stopped_Status_On_Stream_And_No_CountdownFinished_Event_When_AudioEnded()
+        public void Service_Should_Publish_Value_With_Stopped_Status_On_Stream_And_CountdownFinished_Event()
         {
             // Arrange
             var wasPublished = false;
@@ -129,8 +129,8 @@ namespace Ralmetra.Tests.Player
                 .Take(1)
                 .Subscribe(notification => Assert.AreEqual(SleepModeStatus.Stopped, notification.Status));
 
-            // The end of the audiobook stops the count; only a countdown that runs out finishes it.
-            Assert.IsFalse(wasPublished);
+            // The flag is already set here only because delivery is synchronous.
+            Assert.IsTrue(wasPublished);
         }
 
         [Test]

@@ -35,8 +35,8 @@ public partial class PlayerTests
         Assert.IsFalse(player.SleepModeState.IsSleepModeActive);
         Assert.That(() => player.IsPlaying, Is.False.After(2000, 50));
 
-        player.PreviousChapterCommand.Execute(null);
         player.TogglePlayerStateCommand.Execute(null);
         Assert.That(() => player.IsPlaying, Is.True.After(2000, 50));
+        Assert.AreEqual(0, player.CurrentAudioFile.Number);
     }
 }

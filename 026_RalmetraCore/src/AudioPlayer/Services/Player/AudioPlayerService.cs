@@ -671,6 +671,10 @@ namespace Ralmetra.Core.AudioPlayer.Services.Player
 
         private void GoToEnd()
         {
+            // Parking at the full length marks the last file as finished, before the end is
+            // reported, so a listener that moves the place keeps its move.
+            CurrentAudioList.CurrentAudioFile.CurrentPosition = CurrentAudioList.CurrentAudioFile.LengthInSeconds;
+            ChangePosition(CurrentAudioList.CurrentAudioFile.CurrentPosition);
             if (IsPlaying())
             {
                 Pause();
@@ -678,9 +682,6 @@ namespace Ralmetra.Core.AudioPlayer.Services.Player
                 // ran out.
                 _audioEndedSubject.OnNext(CurrentAudioList.Id);
             }
-            // Parking at the full length marks the last file as finished.
-            CurrentAudioList.CurrentAudioFile.CurrentPosition = CurrentAudioList.CurrentAudioFile.LengthInSeconds;
-            ChangePosition(CurrentAudioList.CurrentAudioFile.CurrentPosition);
         }
 
         private void GoToStart()
