@@ -12,8 +12,9 @@ namespace Ralmetra.Player;
 
 /// <summary>
 /// The sleep timer: a start request counts the given time down second by second; at zero the
-/// playback pauses and CountdownFinished is published. A stop request, the end of the audiobook
-/// or a cleared playback stop the count. Every subscriber gets the latest state first.
+/// playback pauses and CountdownFinished is published. The end of the audiobook finishes the
+/// count the same way (CountdownFinished, even with no count running); a stop request or a
+/// cleared playback stop it. Every subscriber gets the latest state first.
 /// </summary>
 public class SleepModeService : ISleepModeService
 {
