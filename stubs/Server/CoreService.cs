@@ -315,9 +315,9 @@ namespace StubServer
                 var stored = State.SyncItems.Where(r => r.Kind == kind).ToDictionary(r => r.Key);
                 foreach (var item in request.Items)
                 {
-                    string key = Convert.ToBase64String(item.Id);
-                    long edited = Edited(item.TimeStamp, synced, kind + "/" + key, now);
-                    synced[kind + "/" + key] = now;
+                    string key = Convert.ToBase64String(item.Id), syncedId = kind + "/" + key;
+                    long edited = Edited(item.TimeStamp, synced, syncedId, now);
+                    synced[syncedId] = now;
                     if (!stored.Remove(key, out var record) || record.Modified < edited)
                     {
                         response.addExportItem(item);
@@ -369,7 +369,7 @@ namespace StubServer
                 foreach (var item in request.Items)
                 {
                     var id = item.SynchronizationId;
-                    string kind = item.Type.ToString(), key = Convert.ToBase64String(id.Id);
+                    string kind = item.Type.ToString(), key = Convert.ToBase64String(id.Id), syncedId = kind + "/" + key;
                     var record = State.SyncItems.FirstOrDefault(r => r.Kind == kind && r.Key == key);
                     if (record == null)
                     {
@@ -377,7 +377,7 @@ namespace StubServer
                         State.SyncItems.Add(record);
                     }
 
-                    if (record.Modified <= Edited(item.ModificationTimestamp, synced, kind + "/" + key, now))
+                    if (record.Modified <= Edited(item.ModificationTimestamp, synced, syncedId, now))
                     {
                         using var bytes = new MemoryStream();
                         using (var writer = new BinaryWriter(bytes, Encoding.UTF8, true))
@@ -390,7 +390,7 @@ namespace StubServer
                         record.Data = bytes.ToArray();
                     }
 
-                    synced[kind + "/" + key] = now;
+                    synced[syncedId] = now;
 
                     if (item is AbstractBookSyncItem bookItem)
                     {
