@@ -572,13 +572,13 @@ namespace AndroidHost
 		}
 
 		/// <summary>
-		/// A web view: the text of the document its platform view shows; a tap touches the page's
+		/// A web view: the text of the document its platform view shows, else its address; a tap touches the page's
 		/// middle, "left", "middle" or "right" typed into it touches the page there, and
 		/// "Name.method text" calls the page's JavaScript interface of that name as its script would.
 		/// </summary>
 		private void AddPage(WebView webView)
 		{
-			var platformView = Xamarin.Forms.Platform.Android.Platform.GetRenderer(webView)?.View;
+			var platformView = Renderer(webView)?.View;
 			var page = PlatformWebView(platformView);
 			if (page == null)
 			{
@@ -593,7 +593,27 @@ namespace AndroidHost
 			}
 			// The text size the app's script set on the page last, as the page shows its text in it.
 			var textSize = page.Scripts.Select(script => Regex.Match(script, @"document\.body\.style\.fontSize='([^']+)'")).LastOrDefault(match => match.Success);
-			Add(new Item { Text = (textSize == null ? "(page) " : $"(page, text {textSize.Groups[1].Value}) ") + DocumentText(page), Control = webView, Tap = () => Touch(page, "middle"), Type = text => PageInput(page, text) });
+			var document = DocumentText(page);
+			Add(new Item
+			{
+				Text = document.Length == 0 ? $"(web page {webView.Source})" : (textSize == null ? "(page) " : $"(page, text {textSize.Groups[1].Value}) ") + document,
+				Control = webView, Tap = () => Touch(page, "middle"), Type = text => PageInput(page, text)
+			});
+		}
+
+		/// <summary>
+		/// The renderer of a web view: the one made for it (in its page's fragment), else one made now, with the
+		/// front activity, of the type the app exports for it (ExportRenderer), as MAUI's compatibility layer makes
+		/// a shown element's on a phone; none for a web view of no such type.
+		/// </summary>
+		private Xamarin.Forms.Platform.Android.IVisualElementRenderer Renderer(WebView webView)
+		{
+			var renderer = Xamarin.Forms.Platform.Android.Platform.GetRenderer(webView);
+			if (renderer != null || _context() is not { } context || Xamarin.Forms.Internals.Registrar.Registered.GetHandlerTypeForObject(webView) == null)
+				return renderer;
+			renderer = Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(webView, context);
+			Xamarin.Forms.Platform.Android.Platform.SetRenderer(webView, renderer);
+			return renderer;
 		}
 
 		private static Android.Webkit.WebView PlatformWebView(Android.Views.View view)
