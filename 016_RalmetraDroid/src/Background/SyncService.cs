@@ -125,6 +125,12 @@ namespace Ralmetra.Droid.Background
             {
                 _isHandlingIntent = false;
             }
+
+            // A run that ended while the intent was handled left the foreground to this start command.
+            if (!_isRunning && _syncRequestQueue.IsEmpty)
+            {
+                StopForeground();
+            }
             return StartCommandResult.NotSticky;
         }
 

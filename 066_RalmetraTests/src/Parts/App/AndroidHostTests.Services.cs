@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Security;
+using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -71,6 +72,33 @@ public partial class AndroidHostTests
         {
             SignOut();
         }
+    }
+
+    /// <summary>
+    /// A quick sync (signed out) whose run ends inside the start command that asked for it (the service's
+    /// task pool runs it at once here): its notification goes all the same, and the service with it.
+    /// </summary>
+    [Test, Order(10)]
+    public void SyncService_AQuickSyncEndingInsideItsStartCommand_TakesItsNotificationAway()
+    {
+        bool SyncServiceRuns() => _host.Runtime.Services.Any(s => s is Ralmetra.Droid.Background.SyncService);
+        Assert.IsTrue(WaitFor(() => !SyncServiceRuns()), "an earlier sync service still runs");
+        var started = false;
+        _host.Looper.Dispatch(() =>
+        {
+            ImmediateScheduleProvider.Instance.Init(true);
+            try
+            {
+                started = _host.Runtime.StartService("ralmetra.services.SyncService");
+            }
+            finally
+            {
+                ScheduleProvider.Instance.Init(false);
+            }
+        });
+
+        Assert.IsTrue(WaitFor(() => started && !_host.Runtime.Notifications.ContainsKey(5), seconds: 5), "the notification stays");
+        Assert.IsTrue(WaitFor(() => !SyncServiceRuns()), "the service stays");
     }
 
     [Test, Order(11)]
