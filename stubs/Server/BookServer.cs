@@ -47,12 +47,13 @@ namespace StubServer
 
         private bool IsPaid => _paidUntil.HasValue && _paidUntil.Value > DateTime.UtcNow;
 
-        /// <summary>The command line's account or one registered through the service.</summary>
+        /// <summary>The command line's account or one registered through the service; an operator's token (OperatorLogin) stands for its account's password.</summary>
         private bool IsAccount(string login, string password)
         {
             lock (State)
             {
-                return (login == _account && password == _password) || State.Accounts.Any(a => a.Login == login && a.Password == password);
+                return (login == _account && password == _password) || State.Accounts.Any(a => a.Login == login && a.Password == password)
+                    || (password != null && State.OperatorTokens.TryGetValue(password, out string owner) && owner == login);
             }
         }
 
@@ -127,6 +128,12 @@ namespace StubServer
             // The desktop program's analytics hits (its RALMETRA_KINDLE_ANALYTICS address): taken and dropped.
             if (path.Equals("/collect", StringComparison.OrdinalIgnoreCase) && request.HttpMethod == "POST")
             {
+                return true;
+            }
+
+            if (OperatorOf(path) is { } domain)
+            {
+                HandleOperatorLogin(request, response, domain);
                 return true;
             }
 

@@ -61,6 +61,8 @@ namespace StubServer
                     return Register(registration);
                 case ActivateRequest activate:
                     return Activate(activate);
+                case ExtAuthRequest { Command: ExtAuthRequest.AuthCommand.Activate } withToken:
+                    return ActivateWithToken(withToken);
                 case LoginRequest login:
                     return Login(login);
                 case LoginWithoutDeviceRequest check:
@@ -135,10 +137,28 @@ namespace StubServer
         }
 
         /// <summary>Activation registers the device code under a device id, for the account that activates it; only an account may activate.</summary>
-        private Packet Activate(ActivateRequest request)
+        private Packet Activate(ActivateRequest request) => Activate(CheckAccount(request.User, request.Password), request.DeviceCode);
+
+        /// <summary>Activation with a token the operator sign-in page issued (OperatorLogin) activates the device for the account it was issued to, the token standing for its password; an unknown token is refused.</summary>
+        private Packet ActivateWithToken(ExtAuthRequest request)
         {
-            string login = CheckAccount(request.User, request.Password);
-            string code = Convert.ToBase64String(request.DeviceCode ?? Array.Empty<byte>());
+            string login;
+            lock (State)
+            {
+                if (request.Token == null || !State.OperatorTokens.TryGetValue(request.Token, out login))
+                {
+                    throw new CoreError(Errors.ERR_INVALID_TOKEN);
+                }
+            }
+
+            var response = Activate(login, request.DeviceCode);
+            response.Token = request.Token;
+            return response;
+        }
+
+        private ActivationUnlimitedResponse Activate(string login, byte[] deviceCode)
+        {
+            string code = Convert.ToBase64String(deviceCode ?? Array.Empty<byte>());
             Device device;
             lock (State)
             {

@@ -62,6 +62,9 @@ namespace StubServer
         public List<long> Trash { get; set; } = new List<long>();
         public List<StoredReview> Reviews { get; set; } = new List<StoredReview>();
 
+        /// <summary>Token the operator sign-in page issued -> the account it was issued to.</summary>
+        public Dictionary<string, string> OperatorTokens { get; set; } = new Dictionary<string, string>();
+
         /// <summary>Book id -> the furthest word a Kindle's reading stats reported.</summary>
         public Dictionary<long, long> WordsRead { get; set; } = new Dictionary<long, long>();
 

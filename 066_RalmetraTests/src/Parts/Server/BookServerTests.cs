@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using System.Net;
+using System.Net.Http;
 using System.Text;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Comm.Data.Enums;
@@ -18,6 +19,7 @@ namespace Ralmetra.Tests.Parts.Server
         private string _folder;
         private BookServer _server;
         private CoreWrapper _core;
+        private int _port;
 
         [SetUp]
         public void SetUp()
@@ -32,10 +34,10 @@ namespace Ralmetra.Tests.Parts.Server
                 Write(zip, "t.html", "<html/>");
             }
 
-            int port = LocalHttpServer.FreePort();
-            _server = new BookServer(port, _folder, "jan", "secret");
+            _port = LocalHttpServer.FreePort();
+            _server = new BookServer(_port, _folder, "jan", "secret");
             _server.Start();
-            _core = new CoreWrapper("127.0.0.1", port, "/svc/sync/core.aspx");
+            _core = new CoreWrapper("127.0.0.1", _port, "/svc/sync/core.aspx");
         }
 
         [TearDown]
@@ -91,6 +93,32 @@ namespace Ralmetra.Tests.Parts.Server
             var imported = (SimpleBookSync)_core.Import(import).Single();
 
             Assert.That(imported.Value, Is.EqualTo(4242));
+        }
+
+        [Test]
+        public async Task OperatorPage_GivesATokenThatActivatesTheDeviceForTheAccount()
+        {
+            using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{_port}/") };
+            Assert.That(await http.GetStringAsync("talvozo/login/?appMode=true"), Does.Contain("<form"));
+            var answer = await http.PostAsync("talvozo/login/?appMode=true", new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = "jan", ["password"] = "secret" }));
+            string page = await answer.Content.ReadAsStringAsync();
+            var message = Newtonsoft.Json.Linq.JObject.Parse(WebUtility.HtmlDecode(page.Split("<pre id=\"message\">")[1].Split("</pre>")[0]));
+            Assert.That((string)message["type"], Is.EqualTo("APPPROXY:GSM_SSO_LOGIN"));
+            string token = (string)message["data"]["token"];
+
+            var activation = _core.ActivateDevice(Bytes("device-1"), token, Enum.Parse<Core.Comm.Domain>((string)message["data"]["domain"]), (string)message["data"]["login"]);
+            _core.Login(Bytes("jan"), Bytes(activation.Token), activation.DeviceId, "1", 0, 0);
+
+            Assert.That(activation.UserLogin, Is.EqualTo("jan"));
+            Assert.That(_core.IsAuthenticated, Is.True);
+        }
+
+        [Test]
+        public void TokenActivation_WithUnknownToken_IsRefused()
+        {
+            var refusal = Assert.Throws<ProtocolException>(() => _core.ActivateDevice(Bytes("device-1"), "unknown", Core.Comm.Domain.PLAY));
+
+            Assert.That(refusal.ErrorCode, Is.EqualTo((int)Core.Comm.Enums.Errors.ERR_INVALID_TOKEN));
         }
 
         private LoginUnlimitedResponse LogIn() => _core.Login(Bytes("jan"), Bytes("secret"), Activate(), "1", 0, 0);
