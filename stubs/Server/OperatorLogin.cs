@@ -44,9 +44,11 @@ namespace StubServer
                 State.Save();
             }
 
-            string message = JsonConvert.SerializeObject(new { type = "APPPROXY:GSM_SSO_LOGIN", data = new { domain = domain.ToString(), login, token } });
-            WriteHtml(response, 200, $"<p>Token: <code id=\"token\">{token}</code></p><pre id=\"message\">{HttpUtility.HtmlEncode(message)}</pre>"
-                + $"<script>if (window.HybridWebViewJavaScriptBridge) HybridWebViewJavaScriptBridge.postMessage({JsonConvert.SerializeObject(message)});</script>");
+            // Its strings' HTML characters escaped, the message reads as typed in the page and its script alike.
+            string message = JsonConvert.SerializeObject(new { type = "APPPROXY:GSM_SSO_LOGIN", data = new { domain = domain.ToString(), login, token } },
+                new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml });
+            WriteHtml(response, 200, $"<p>Token: <code id=\"token\">{token}</code></p><pre id=\"message\">{message}</pre>"
+                + $"<script>if (window.HybridWebViewJavaScriptBridge) HybridWebViewJavaScriptBridge.postMessage(JSON.stringify({message}));</script>");
         }
 
         private static void WriteHtml(HttpListenerResponse response, int status, string body)
