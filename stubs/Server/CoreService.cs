@@ -302,29 +302,40 @@ namespace StubServer
         /// <summary>
         /// Compares the client's items of one kind with the stored ones: the client imports what the
         /// server holds newer or only, and exports what it holds newer or only. Every item named
-        /// either way counts as synced with the device now.
+        /// either way counts as synced with the device now. The app asks for a book's bookmarks and
+        /// quotes together (text fragments): the book's id first, then those of its fragments.
         /// </summary>
         private Packet CompareSyncList(SyncCustomListReq request)
         {
-            string kind = request.ItemType.ToString();
+            bool fragments = request.ItemType == CustomSyncType.TextFragments;
+            var kinds = fragments ? new[] { CustomSyncType.Bookmark.ToString(), CustomSyncType.Quote.ToString() } : new[] { request.ItemType.ToString() };
             var response = new SyncCustomListResp();
             lock (State)
             {
                 var synced = SyncedBy(request.SessionId);
                 long now = Now;
-                var stored = State.SyncItems.Where(r => r.Kind == kind).ToDictionary(r => r.Key);
-                foreach (var item in request.Items)
+                var stored = State.SyncItems.Where(r => kinds.Contains(r.Kind)).ToDictionary(r => r.Key);
+                long? book = fragments ? AbstractBookSyncItem.InterpretId(request.Items[0].Id).Id : null;
+                foreach (var item in request.Items.Skip(fragments ? 1 : 0))
                 {
-                    string key = Convert.ToBase64String(item.Id), syncedId = kind + "/" + key;
+                    string key = Convert.ToBase64String(item.Id);
+                    if (!stored.Remove(key, out var record))
+                    {
+                        // New here (a new bookmark's or quote's kind shows only in its export).
+                        response.addExportItem(item);
+                        continue;
+                    }
+
+                    string syncedId = record.Kind + "/" + key;
                     long edited = Edited(item.TimeStamp, synced, syncedId, now);
                     synced[syncedId] = now;
-                    if (!stored.Remove(key, out var record) || record.Modified < edited)
+                    if (record.Modified < edited)
                     {
                         response.addExportItem(item);
                     }
                     else if (record.Modified > edited)
                     {
-                        response.addImportItem(new SyncItemId(item.Id, record.Modified));
+                        AddImport(response, record, fragments);
                     }
                     else
                     {
@@ -332,10 +343,10 @@ namespace StubServer
                     }
                 }
 
-                foreach (var record in stored.Values)
+                foreach (var record in stored.Values.Where(r => book == null || ((BookmarkSyncItem)Read(r)).BookId == book))
                 {
-                    response.addImportItem(new SyncItemId(Convert.FromBase64String(record.Key), record.Modified));
-                    synced[kind + "/" + record.Key] = now;
+                    AddImport(response, record, fragments);
+                    synced[record.Kind + "/" + record.Key] = now;
                 }
 
                 State.Save();
@@ -343,6 +354,22 @@ namespace StubServer
 
             return response;
         }
+
+        /// <summary>A stored item to import; a bookmark's or quote's id carries its kind's prefix when asked together, as the app reads them.</summary>
+        private static void AddImport(SyncCustomListResp response, SyncRecord record, bool fragments)
+        {
+            var id = new SyncItemId(Convert.FromBase64String(record.Key), record.Modified);
+            if (fragments)
+            {
+                response.AddImportItem(id, Enum.Parse<CustomSyncType>(record.Kind));
+            }
+            else
+            {
+                response.addImportItem(id);
+            }
+        }
+
+        private static AbstractSyncItem Read(SyncRecord record) => AbstractSyncItem.read(new BinaryReader(new MemoryStream(record.Data)), record.WithDictionary);
 
         /// <summary>The server's clock, in milliseconds: the time a stored item was written, and a device last synced one.</summary>
         private static long Now => DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
@@ -366,7 +393,7 @@ namespace StubServer
             {
                 var synced = SyncedBy(request.SessionId);
                 long now = Now;
-                foreach (var item in request.Items)
+                foreach (var item in request.Items.SelectMany(AsStored))
                 {
                     var id = item.SynchronizationId;
                     string kind = item.Type.ToString(), key = Convert.ToBase64String(id.Id), syncedId = kind + "/" + key;
@@ -404,6 +431,27 @@ namespace StubServer
             return response;
         }
 
+        /// <summary>
+        /// A renamed collection is kept under its new name, the one the apps know it by once synced,
+        /// and its old name as removed, so the devices that still hold that name drop it (a new one
+        /// comes with its name as both).
+        /// </summary>
+        private static IEnumerable<AbstractSyncItem> AsStored(AbstractSyncItem item)
+        {
+            if (item is not ShelfSyncItem { IsRenamed: true, Removed: false } renamed || renamed.NewName == renamed.UniqueName)
+            {
+                return new[] { item };
+            }
+
+            var current = new ShelfSyncItem(renamed.NewName) { ModificationTimestamp = renamed.ModificationTimestamp };
+            foreach (var book in renamed.Items)
+            {
+                current.addItem(book);
+            }
+
+            return new AbstractSyncItem[] { new ShelfSyncItem(renamed.UniqueName) { Removed = true, ModificationTimestamp = renamed.ModificationTimestamp }, current };
+        }
+
         private Packet LoadSyncItems(ImportRequest request)
         {
             var response = new ImportResp();
@@ -414,7 +462,7 @@ namespace StubServer
                     string kind = type.ToString(), key = Convert.ToBase64String(id.Id);
                     var record = State.SyncItems.FirstOrDefault(r => r.Kind == kind && r.Key == key)
                         ?? throw new CoreError(Errors.ERR_NO_SUCH_USER_ITEM);
-                    response.add(AbstractSyncItem.read(new BinaryReader(new MemoryStream(record.Data)), record.WithDictionary));
+                    response.add(Read(record));
                 }
             }
 

@@ -10,6 +10,7 @@ using Ralmetra.Core.Api3.AvailableFormats.Client;
 using Ralmetra.Core.Comm;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Comm.Data.Enums;
+using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
 using Ralmetra.Core.Utils.Client;
 using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Dialogs;
@@ -22,6 +23,7 @@ using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.Db.Shelves;
+using Ralmetra.Mobile.Db.TextFragments;
 using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.Domain.Publications;
 using Ralmetra.Mobile.I18n;
@@ -272,6 +274,90 @@ public partial class BookshelfTests
         Sync();
 
         Assert.IsFalse(_realmFactory.UseRepository((IShelfRepository shelves) => shelves.GetAllShelves().Any()));
+    }
+
+    /// <summary>A synced collection renamed here is listed once, under its new name with its book, after the next syncs.</summary>
+    [Test]
+    public void CollectionRenamedHere_IsListedOnceUnderItsNewName_AfterTheNextSyncs()
+    {
+        var collectionId = SyncedCollectionWithABook("Favourites");
+        _container.Resolve<Ralmetra.Mobile.Domain.Collections.ICollectionService>().RenameCollection(collectionId, "Read later");
+
+        Sync();
+        Sync();
+
+        AssertTheOnlyCollection("Read later");
+    }
+
+    /// <summary>One renamed on another install (as the app sends it: its old name, the new one) is too.</summary>
+    [Test]
+    public void CollectionRenamedOnAnotherInstall_IsListedOnceUnderItsNewName_AfterTheNextSyncs()
+    {
+        SyncedCollectionWithABook("Favourites");
+        var renamed = new ShelfSyncItem("Favourites") { NewName = "Read later", ModificationTimestamp = 1000 };
+        renamed.addItem(ServerBookIds[0], StoredBook(ServerBookIds[0]).Version);
+        AnotherInstall().Export(new List<AbstractSyncItem> { renamed });
+
+        Sync();
+        Sync();
+
+        AssertTheOnlyCollection("Read later");
+    }
+
+    /// <summary>A new collection with a book, kept through the sync that sends it and the next.</summary>
+    private Guid SyncedCollectionWithABook(string name)
+    {
+        var collections = _container.Resolve<Ralmetra.Mobile.Domain.Collections.ICollectionService>();
+        var collectionId = collections.CreateCollection(name);
+        collections.AddPublicationToCollection(collectionId, StoredBook(ServerBookIds[0]).LocalId);
+        Sync();
+        Sync();
+        return collectionId;
+    }
+
+    private void AssertTheOnlyCollection(string name)
+    {
+        var shelf = _realmFactory.UseRepository((IShelfRepository shelves) => shelves.GetAllShelves().ToList()).Single();
+        Assert.AreEqual(name, shelf.Name);
+        CollectionAssert.AreEqual(new[] { ServerBookIds[0] }, shelf.Publications.Select(p => p.RemoteId));
+    }
+
+    /// <summary>The same account signed in on another device, through the core protocol.</summary>
+    private CoreWrapper AnotherInstall()
+    {
+        var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
+        byte[] login = Encoding.UTF8.GetBytes("jan"), password = Encoding.UTF8.GetBytes("secret");
+        core.Login(login, password, core.ActivateDevice(login, password, Encoding.UTF8.GetBytes("tablet")).DeviceId, "1", 0, 0);
+        return core;
+    }
+
+    /// <summary>
+    /// A book's text fragments' sync sends its new bookmark and brings the bookmark and quote
+    /// another install made in it; that install is then offered the bookmark made here.
+    /// </summary>
+    [Test]
+    public void BookmarksAndQuotes_ReachTheOtherInstall_BothWays()
+    {
+        var book = StoredBook(ServerBookIds[0]);
+        _realmFactory.WithRealm(realm => _realmFactory.UseRepository<ITextFragmentWriteRepository>(realm, fragments =>
+            fragments.AddBookmark(_realmFactory.UseRepository<IPublicationRepository, IPublication>(realm, r => r.GetPublicationById(book.LocalId).ValueOrFailure()), 5, "here")));
+        var other = AnotherInstall();
+        other.Export(new List<AbstractSyncItem>
+        {
+            new BookmarkSyncItem(Guid.NewGuid().ToString()) { BookId = book.RemoteId, BookVersion = book.Version, PositionInText = 10, BookmarkName = "there", ModificationTimestamp = 1 },
+            new QuoteSyncItem(Guid.NewGuid().ToString()) { BookId = book.RemoteId, BookVersion = book.Version, PositionInText = 20, Text = "a quote", ModificationTimestamp = 1 },
+        });
+
+        var requestId = Guid.NewGuid();
+        var result = SyncManager.Create(_container).Synchronize(SyncRequest.SyncTextFragmentsRequest(book.LocalId, requestId)).Wait();
+
+        Assert.AreEqual(requestId, result.ValueOrFailure());
+        book = StoredBook(ServerBookIds[0]);
+        CollectionAssert.AreEquivalent(new[] { "here", "there" }, book.Bookmarks.Select(b => b.Name.ValueOrFailure()));
+        Assert.AreEqual("a quote", ((IEbook)book).Quotes.Single().Content.ValueOrFailure());
+        var offered = other.GetSyncList(new[] { new BookSync(book.RemoteId).SynchronizationId }, CustomSyncType.TextFragments);
+        var here = book.Bookmarks.Single(b => b.Name.ValueOrFailure() == "here").RemoteId.ToString();
+        CollectionAssert.Contains(offered.GetEncodedImportBookmarks().Select(id => new BookmarkSyncItem(id).UniqueName), here);
     }
 
     [Test]
