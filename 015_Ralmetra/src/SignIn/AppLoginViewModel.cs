@@ -30,6 +30,7 @@ public class AppLoginViewModel : ViewModelBase, IAppLoginViewModel
     private readonly IAppNavigationService _navigationService;
     private readonly IUserManager _userManager;
     private readonly SerialDisposable _subscriptions = new();
+    private readonly SerialDisposable _results = new();
 
     private int _currentIndex;
     private bool _canNavigate = true;
@@ -93,6 +94,12 @@ public class AppLoginViewModel : ViewModelBase, IAppLoginViewModel
     {
         base.Initialize(parameters);
         ShowTargetScreen(parameters);
+
+        // Kept while a page opened from here covers this one: the operator's sign-in ends on its page.
+        _results.Disposable = _userManager.LoginResultStream
+            .Merge(_userManager.RegisterResultStream)
+            .ObserveOnUI()
+            .Subscribe(OnSignInResult);
     }
 
     /// <summary>
@@ -117,11 +124,7 @@ public class AppLoginViewModel : ViewModelBase, IAppLoginViewModel
                 .Subscribe(OpenBrowser),
             _userManager.OperationInProgress
                 .ObserveOnUI()
-                .Subscribe(inProgress => CanNavigate = !inProgress),
-            _userManager.LoginResultStream
-                .Merge(_userManager.RegisterResultStream)
-                .ObserveOnUI()
-                .Subscribe(OnSignInResult));
+                .Subscribe(inProgress => CanNavigate = !inProgress));
 
         IsLoaded = true;
         AppLoginEvents.AppLoginViewAppeared.Publish();
@@ -139,6 +142,7 @@ public class AppLoginViewModel : ViewModelBase, IAppLoginViewModel
     public override void Destroy()
     {
         _subscriptions.Dispose();
+        _results.Dispose();
         LoginViewModel.Dispose();
         RegisterViewModel.Dispose();
         base.Destroy();

@@ -130,7 +130,7 @@ public class OperatorLoginViewModel : ApplicationLifecycleAwareViewModel, IOpera
     {
         _userManager.LoginResultStream
             .ObserveOnUI()
-            .Subscribe(async _ => await HandleLoginResult())
+            .Subscribe(async result => await HandleLoginResult(result))
             .DisposeWith(_subscriptions);
 
         // InProgress is computed, so its change has to be raised whenever either input changes.
@@ -177,8 +177,8 @@ public class OperatorLoginViewModel : ApplicationLifecycleAwareViewModel, IOpera
             { "SourceView", nameof(OperatorLoginView) }
         };
 
-        // An activated app closes this screen by popping all popups. Otherwise it navigates back
-        // and passes SourceView.
+        // An activated app has signed in: the sign-in screen under this page leaves for the main
+        // screen, so only popups are closed here. Otherwise it navigates back and passes SourceView.
         if (_settingsReader.GetSettings(x => x.IsActivated))
         {
             await _navigationService.PopAllPopups();
@@ -358,14 +358,19 @@ public class OperatorLoginViewModel : ApplicationLifecycleAwareViewModel, IOpera
         _syncHandler.HandleSync();
     }
 
-    private async Task HandleLoginResult()
+    private async Task HandleLoginResult(Option<SignInData, SingInError> result)
     {
         IsActivating = false;
         // This is a plain field with no change notification, so CanRefresh has to be raised by
-        // hand below. The screen closes only when sign-in succeeded; otherwise it stays open.
+        // hand below. The screen closes only when sign-in succeeded; otherwise it stays open and
+        // tells why.
         _isSignedInWithRalmetra = _settingsReader.GetSettings(x => x.IsSignedInWithRalmetra);
 
         RaisePropertyChanged(nameof(CanRefresh));
+
+        result.MatchNone(error => _dialogService
+            .ShowMessage(MessageDialogModel.Error(StringResources.LoginErrorTitle, SignInFormViewModel.ErrorText(error), StringResources.Ok))
+            .Subscribe());
 
         if (_isSignedInWithRalmetra)
         {

@@ -69,7 +69,7 @@ public abstract class SignInFormViewModel : ViewModelBase, IParallaxScreen, IDis
     /// protocol error whose code's message the app has a text for (e.g. a login taken) shows that
     /// text (the exception's Message carries the request id too).
     /// </summary>
-    private static string ErrorText(SingInError error) => error.ErrorCode switch
+    internal static string ErrorText(SingInError error) => error.ErrorCode switch
     {
         SingInError.SingInErrorCode.NoNetworkAvailable => StringResources.err_network,
         SingInError.SingInErrorCode.AlreadyInProgress => StringResources.LoginInProgress,

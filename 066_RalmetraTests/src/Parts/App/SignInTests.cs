@@ -1,4 +1,6 @@
 using System.Globalization;
+using System.Net;
+using System.Net.Http;
 using System.Reactive.Linq;
 using System.Text;
 using Microsoft.Maui;
@@ -11,6 +13,7 @@ using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Dialogs;
 using Ralmetra.Dialogs.ChooseCountry;
+using Ralmetra.Dialogs.Results;
 using Ralmetra.Main;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Db.Settings;
@@ -51,7 +54,11 @@ public class SignInTests
     {
         private readonly int _port;
 
-        public Head(int port) => _port = port;
+        public Head(int port)
+        {
+            _port = port;
+            Dialogs.Setup(d => d.ShowMessage(It.IsAny<IMessageDialogModel>())).Returns(Observable.Return(DialogResult.Positive));
+        }
 
         public Mock<IDialogService> Dialogs { get; } = new();
 
@@ -116,9 +123,15 @@ public class SignInTests
         login.Login = "jan";
         login.Password = "secret";
         login.SignInCommand.Execute(null);
-        await WaitFor(() => Shown is MainView);
+        await ReachTheMainScreen();
+    }
 
+    /// <summary>The main screen shows; its lists are stored before the test ends (stored later, they would reach the next test's database).</summary>
+    private async Task ReachTheMainScreen()
+    {
+        await WaitFor(() => Shown is MainView);
         Assert.IsInstanceOf<MainView>(Shown);
+        await IoCContainer.Instance.Resolve<Ralmetra.Dashboard.IPersonalizedListsService>().Refresh();
     }
 
     /// <summary>The stand-in's account is the app's own kind: its delete account asks for the password.</summary>
@@ -164,9 +177,8 @@ public class SignInTests
 
         register.UserName = "ewa";
         register.SignUpCommand.Execute(null);
-        await WaitFor(() => Shown is MainView);
+        await ReachTheMainScreen();
 
-        Assert.IsInstanceOf<MainView>(Shown);
         Assert.AreEqual("ewa", Settings.GetSettings(config => config.UserName.ValueOr(string.Empty)));
         var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
         var login = core.Login(Encoding.UTF8.GetBytes("ewa"), Encoding.UTF8.GetBytes("tajne1"), Settings.GetSettings(config => config.DeviceIdOrDefault), "1", 0, 0);
@@ -208,6 +220,45 @@ public class SignInTests
         await WaitFor(() => Shown is OperatorLoginView);
 
         Assert.IsInstanceOf<OperatorLoginView>(Shown);
+    }
+
+    /// <summary>The sign-in screen's operator choice opens the operator's page; its view model.</summary>
+    private async Task<IOperatorLoginViewModel> OpenOperatorLogin(SignInOptionModel option)
+    {
+        await OpenLoginPage();
+        ((IAppLoginViewModel)Shown.BindingContext).OperatorChooseViewModel.SignInCommand.Execute(option);
+        await WaitFor(() => Shown is OperatorLoginView);
+        return (IOperatorLoginViewModel)Shown.BindingContext;
+    }
+
+    /// <summary>The page posts the message of the stand-in's operator form, signed in as jan: the sign-in ends on the main screen.</summary>
+    [TestCase("play"), TestCase("talvozo")]
+    public async Task OperatorPage_TheFormsTokenMessage_EndsOnTheMainScreen(string operatorName)
+    {
+        var page = await OpenOperatorLogin(operatorName == "play" ? SignInOptionModel.Play : SignInOptionModel.TalvoZo);
+        using var http = new HttpClient();
+        var answer = await http.PostAsync($"http://{_server.Address}/{operatorName}/login/",
+            new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = "jan", ["password"] = "secret" }));
+        var html = await answer.Content.ReadAsStringAsync();
+
+        page.JavaScriptMessageReceivedCommand.Execute(WebUtility.HtmlDecode(html.Split("<pre id=\"message\">")[1].Split("</pre>")[0]));
+        await ReachTheMainScreen();
+
+        Assert.AreEqual("jan", Settings.GetSettings(config => config.UserName.ValueOr(string.Empty)));
+    }
+
+    [Test]
+    public async Task OperatorPage_AWrongToken_IsTold_AndThePageStays()
+    {
+        var page = await OpenOperatorLogin(SignInOptionModel.Play);
+
+        page.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:GSM_SSO_LOGIN\",\"data\":{\"domain\":\"PLAY\",\"login\":\"jan\",\"token\":\"wrong\"}}");
+        await WaitFor(() => _head.Dialogs.Invocations.Any(i => i.Method.Name == nameof(IDialogService.ShowMessage)));
+
+        _head.Dialogs.Verify(d => d.ShowMessage(It.Is<IMessageDialogModel>(m => m.Message == StringResources.protocol_invalid_token)));
+        Assert.IsInstanceOf<OperatorLoginView>(Shown);
+        Assert.IsFalse(page.InProgress);
+        Assert.IsFalse(IsUserStored);
     }
 
     /// <summary>
