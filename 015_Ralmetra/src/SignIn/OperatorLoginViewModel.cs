@@ -368,9 +368,8 @@ public class OperatorLoginViewModel : ApplicationLifecycleAwareViewModel, IOpera
 
         RaisePropertyChanged(nameof(CanRefresh));
 
-        result.MatchNone(error => _dialogService
-            .ShowMessage(MessageDialogModel.Error(StringResources.LoginErrorTitle, SignInFormViewModel.ErrorText(error), StringResources.Ok))
-            .Subscribe());
+        // A toast: a dialog, a popup page, would take this page's navigation (OnNavigatedFrom clears it).
+        result.MatchNone(error => _dialogService.ShowToast(SignInFormViewModel.ErrorText(error)));
 
         if (_isSignedInWithRalmetra)
         {

@@ -1,5 +1,12 @@
+using System.Net;
+using System.Net.Http;
 using AndroidHost;
 using Ralmetra.Main;
+using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.Localization;
+using Ralmetra.Navigation;
+using Ralmetra.SignIn;
+using Ralmetra.ViewModels;
 
 namespace Ralmetra.Tests.Parts.App;
 
@@ -19,6 +26,41 @@ public partial class AndroidHostTests
         for (var waited = 0; waited < 30 && _host.Screen.CurrentPage is not MainView; waited++)
             _host.Looper.RunPending(TimeSpan.FromSeconds(1));
         Assert.IsInstanceOf<MainView>(_host.Screen.CurrentPage, _host.Screen.Render());
+    }
+
+    /// <summary>
+    /// The operator's page (Login, Choose operator, Play) takes what its script posts: a wrong token
+    /// is told and the page stays; the token message of the stand-in's form ends on the main screen
+    /// with the account's book.
+    /// </summary>
+    [Test, Order(37)]
+    public void OperatorPage_AWrongTokenIsTold_AndTheFormsTokenEndsOnTheMainScreenWithTheAccountsBook()
+    {
+        var title = AddServerBook("operator.epub");
+        var navigation = IoCContainer.Instance.Resolve<IAppNavigationService>();
+        try
+        {
+            Do(() => navigation.ResetNavigationStack(Ralmetra.Constants.Views.WelcomeView).Subscribe());
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage?.BindingContext is IWelcomeViewModel { InitInProgress: false }), _host.Screen.Render());
+            foreach (var text in new[] { "Login", "Choose operator", "signin_play" })
+                Do(() => Control(i => i.Tap != null && i.Text.Contains(text)).Tap());
+            Assert.IsInstanceOf<OperatorLoginView>(_host.Screen.CurrentPage, _host.Screen.Render());
+
+            PostMessage("{\"type\":\"APPPROXY:GSM_SSO_LOGIN\",\"data\":{\"domain\":\"PLAY\",\"login\":\"jan\",\"token\":\"wrong\"}}");
+            Assert.IsTrue(WaitFor(() => global::Android.Widget.Toast.ShownToasts.LastOrDefault()?.Text == StringResources.protocol_invalid_token));
+            Assert.IsInstanceOf<OperatorLoginView>(_host.Screen.CurrentPage, _host.Screen.Render());
+
+            using var http = new HttpClient();
+            var form = http.PostAsync($"http://{_server.Address}/play/login/",
+                new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = "jan", ["password"] = "secret" })).Result.Content.ReadAsStringAsync().Result;
+            PostMessage(WebUtility.HtmlDecode(form.Split("<pre id=\"message\">")[1].Split("</pre>")[0]));
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is MainView && _host.Screen.Render().Contains(title)), _host.Screen.Render());
+        }
+        finally
+        {
+            Do(() => navigation.ResetNavigationStack(Ralmetra.Constants.Views.MainView).Subscribe());
+            SignOut();
+        }
     }
 
     private Screen.Item Control(Func<Screen.Item, bool> which)

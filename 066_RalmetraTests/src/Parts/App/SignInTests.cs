@@ -13,7 +13,6 @@ using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Utils.Client.Log;
 using Ralmetra.Dialogs;
 using Ralmetra.Dialogs.ChooseCountry;
-using Ralmetra.Dialogs.Results;
 using Ralmetra.Main;
 using Ralmetra.Mobile.Common;
 using Ralmetra.Mobile.Db.Settings;
@@ -54,11 +53,7 @@ public class SignInTests
     {
         private readonly int _port;
 
-        public Head(int port)
-        {
-            _port = port;
-            Dialogs.Setup(d => d.ShowMessage(It.IsAny<IMessageDialogModel>())).Returns(Observable.Return(DialogResult.Positive));
-        }
+        public Head(int port) => _port = port;
 
         public Mock<IDialogService> Dialogs { get; } = new();
 
@@ -253,9 +248,9 @@ public class SignInTests
         var page = await OpenOperatorLogin(SignInOptionModel.Play);
 
         page.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:GSM_SSO_LOGIN\",\"data\":{\"domain\":\"PLAY\",\"login\":\"jan\",\"token\":\"wrong\"}}");
-        await WaitFor(() => _head.Dialogs.Invocations.Any(i => i.Method.Name == nameof(IDialogService.ShowMessage)));
+        await WaitFor(() => _head.Dialogs.Invocations.Any(i => i.Method.Name == nameof(IDialogService.ShowToast)));
 
-        _head.Dialogs.Verify(d => d.ShowMessage(It.Is<IMessageDialogModel>(m => m.Message == StringResources.protocol_invalid_token)));
+        _head.Dialogs.Verify(d => d.ShowToast(StringResources.protocol_invalid_token));
         Assert.IsInstanceOf<OperatorLoginView>(Shown);
         Assert.IsFalse(page.InProgress);
         Assert.IsFalse(IsUserStored);
