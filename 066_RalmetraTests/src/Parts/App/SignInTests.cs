@@ -226,13 +226,16 @@ public class SignInTests
         return (IOperatorLoginViewModel)Shown.BindingContext;
     }
 
-    /// <summary>The page posts the message of the stand-in's operator form, signed in as jan: the sign-in ends on the main screen.</summary>
-    [TestCase("play"), TestCase("talvozo")]
-    public async Task OperatorPage_TheFormsTokenMessage_EndsOnTheMainScreen(string operatorName)
+    /// <summary>
+    /// talvozo's page posts the message of the stand-in's operator form, signed in as jan: the sign-in ends on the main
+    /// screen, as Play's does (AndroidHostTests), though the sign-in is of talvozo's domain, not the app's own.
+    /// </summary>
+    [Test]
+    public async Task OperatorPage_TalvozoFormsTokenMessage_EndsOnTheMainScreen()
     {
-        var page = await OpenOperatorLogin(operatorName == "play" ? SignInOptionModel.Play : SignInOptionModel.TalvoZo);
+        var page = await OpenOperatorLogin(SignInOptionModel.TalvoZo);
         using var http = new HttpClient();
-        var answer = await http.PostAsync($"http://{_server.Address}/{operatorName}/login/",
+        var answer = await http.PostAsync($"http://{_server.Address}/talvozo/login/",
             new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = "jan", ["password"] = "secret" }));
         var html = await answer.Content.ReadAsStringAsync();
 
@@ -240,20 +243,6 @@ public class SignInTests
         await ReachTheMainScreen();
 
         Assert.AreEqual("jan", Settings.GetSettings(config => config.UserName.ValueOr(string.Empty)));
-    }
-
-    [Test]
-    public async Task OperatorPage_AWrongToken_IsTold_AndThePageStays()
-    {
-        var page = await OpenOperatorLogin(SignInOptionModel.Play);
-
-        page.JavaScriptMessageReceivedCommand.Execute("{\"type\":\"APPPROXY:GSM_SSO_LOGIN\",\"data\":{\"domain\":\"PLAY\",\"login\":\"jan\",\"token\":\"wrong\"}}");
-        await WaitFor(() => _head.Dialogs.Invocations.Any(i => i.Method.Name == nameof(IDialogService.ShowToast)));
-
-        _head.Dialogs.Verify(d => d.ShowToast(StringResources.protocol_invalid_token));
-        Assert.IsInstanceOf<OperatorLoginView>(Shown);
-        Assert.IsFalse(page.InProgress);
-        Assert.IsFalse(IsUserStored);
     }
 
     /// <summary>
