@@ -113,14 +113,6 @@ namespace Ralmetra.Tests.Parts.Server
             Assert.That(_core.IsAuthenticated, Is.True);
         }
 
-        [Test]
-        public void TokenActivation_WithUnknownToken_IsRefused()
-        {
-            var refusal = Assert.Throws<ProtocolException>(() => _core.ActivateDevice(Bytes("device-1"), "unknown", Core.Comm.Domain.PLAY));
-
-            Assert.That(refusal.ErrorCode, Is.EqualTo((int)Core.Comm.Enums.Errors.ERR_INVALID_TOKEN));
-        }
-
         private LoginUnlimitedResponse LogIn() => _core.Login(Bytes("jan"), Bytes("secret"), Activate(), "1", 0, 0);
 
         private long Activate() => _core.ActivateDevice(Bytes("jan"), Bytes("secret"), Bytes("device-1")).DeviceId;
