@@ -180,10 +180,10 @@ namespace StubServer
             return false;
         }
 
-        private static void WriteText(HttpListenerResponse response, int status, string text)
+        private static void WriteText(HttpListenerResponse response, int status, string text, string type = "text/plain")
         {
             response.StatusCode = status;
-            response.ContentType = "text/plain; charset=utf-8";
+            response.ContentType = type + "; charset=utf-8";
             byte[] body = Encoding.UTF8.GetBytes(text);
             response.OutputStream.Write(body, 0, body.Length);
         }

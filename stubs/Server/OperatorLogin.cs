@@ -4,7 +4,6 @@
 // to the app (APPPROXY:GSM_SSO_LOGIN), which the core's token activation (CoreService) takes.
 using System;
 using System.Net;
-using System.Text;
 using System.Web;
 using Newtonsoft.Json;
 using Ralmetra.Core.Comm;
@@ -51,12 +50,7 @@ namespace StubServer
                 + $"<script>if (window.HybridWebViewJavaScriptBridge) HybridWebViewJavaScriptBridge.postMessage(JSON.stringify({message}));</script>");
         }
 
-        private static void WriteHtml(HttpListenerResponse response, int status, string body)
-        {
-            response.StatusCode = status;
-            response.ContentType = "text/html; charset=utf-8";
-            byte[] bytes = Encoding.UTF8.GetBytes("<html><body>" + body + "</body></html>");
-            response.OutputStream.Write(bytes, 0, bytes.Length);
-        }
+        private static void WriteHtml(HttpListenerResponse response, int status, string body) =>
+            WriteText(response, status, "<html><body>" + body + "</body></html>", "text/html");
     }
 }
