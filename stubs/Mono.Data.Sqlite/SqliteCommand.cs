@@ -1,5 +1,6 @@
 // Stands in for Mono.Data.Sqlite.SqliteCommand (Mono's ADO.NET provider), over Microsoft.Data.Sqlite:
-// its readers and scalars give the values Mono gave (see SqliteDataReader).
+// its readers and scalars give the values Mono gave (see SqliteDataReader); as in Mono, Prepare on a command whose
+// connection is not open yet leaves the statement to be prepared when it runs.
 using System;
 using System.Data;
 using System.Data.Common;
@@ -25,6 +26,14 @@ namespace Mono.Data.Sqlite
         public new SqliteDataReader ExecuteReader(CommandBehavior behavior) => new SqliteDataReader(base.ExecuteReader(behavior));
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => ExecuteReader(behavior);
+
+        public override void Prepare()
+        {
+            if (Connection?.State == ConnectionState.Open)
+            {
+                base.Prepare();
+            }
+        }
 
         public override object ExecuteScalar()
         {
