@@ -9,6 +9,7 @@ using Ralmetra.Mobile.IoC.DryIoc;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Reader.Db;
 using Ralmetra.Reader.Db.Documents;
+using Ralmetra.Reader.Db.UserItems;
 using Ralmetra.Reader.IO;
 using Ralmetra.Reader.Sync;
 using Ralmetra.Reader.Sync.Content;
@@ -47,7 +48,7 @@ namespace Ralmetra.Tests.Parts.Engine
         [OneTimeTearDown]
         public void StopServer() => _server.Dispose();
 
-        [Test]
+        [Test, Order(1)]
         public void ActivatesTheDeviceThenSyncsTheShelfAndDownloadsABookOnDemand()
         {
             var container = new DryIocAdapter();
@@ -97,6 +98,26 @@ namespace Ralmetra.Tests.Parts.Engine
             Assert.That(content.IsDownloaded, Is.True);
             string path = Docs.GetContentAbsolutePath(stored.FileName, content.Filename);
             Assert.That(File.ReadAllBytes(path), Is.EqualTo(File.ReadAllBytes(Path.Combine(_books, "book.epub"))));
+        }
+
+        /// <summary>
+        /// On the device activated above, a collection of both books, saved and synced, is read back
+        /// with both from the engine's database (a reopened engine loads it from there).
+        /// </summary>
+        [Test, Order(2)]
+        public void ACollectionIsSavedWithItsBooks()
+        {
+            long[] versions = _server.Library.Books.Select(b => DocumentInfo.getById(b.Id).LatestVersion.Id).ToArray();
+            IBookShelf shelf = UserItemFactory.Bookshelves.create("Ulubione");
+            foreach (long id in versions)
+            {
+                shelf.addDocument(VersionInfo.getById(id));
+            }
+            shelf.save();
+            SyncManager.Instance.updateAll();
+
+            long stored = UserItemFactory.Bookshelves.getByName("Ulubione").Id;
+            CollectionAssert.AreEquivalent(versions, UserItemFactory.Bookshelves.GetAllDocumentIdsInCollection(stored));
         }
     }
 }
