@@ -62,6 +62,9 @@ namespace Ralmetra.Viewer
         private readonly IContainer _container;
         private readonly ViewerJavaScriptProxy _javaScriptProxy = new ViewerJavaScriptProxy();
 
+        /// <summary>How long the book's page shows before its bookmarks and quotes are synced.</summary>
+        private static readonly TimeSpan TextFragmentSyncDelay = TimeSpan.FromSeconds(2);
+
         private Option<ViewerTocViewModel> _toc;
         private IViewerMenuViewModel _menu;
         private IViewerSearchResultsViewModel _searchResults;
@@ -343,7 +346,8 @@ namespace Ralmetra.Viewer
 
         /// <summary>
         /// Opens the ebook's EPUB, lists its contents and loads the chapter at the ebook's open
-        /// position (the first chapter when it has none).
+        /// position (the first chapter when it has none); once shown, the book's bookmarks and
+        /// quotes are synced (those made on another install come into its contents).
         /// </summary>
         private async Task OpenBook()
         {
@@ -390,6 +394,7 @@ namespace Ralmetra.Viewer
                 position => JumpTo(position, ViewerChapterLoadSource.LoadEpub, rememberCurrent: false),
                 () => Load(new ChapterLoadParameters(_chapters.First(), ViewerChapterLoadSource.LoadEpub), false));
             IsLoading = false;
+            _container.Resolve<ISyncRequestController>().RequestSyncPublicationTextFragments(id, TextFragmentSyncDelay);
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using Optional;
 using Ralmetra.Core.Comm;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Comm.Client.Http.Security;
+using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
 using Ralmetra.Core.Comm.Push;
 using Ralmetra.Core.Comm.Push.Content;
 using Ralmetra.Mobile.Db.DataAccess;
@@ -101,8 +102,12 @@ public partial class AndroidHostTests
         Assert.IsTrue(WaitFor(() => !SyncServiceRuns()), "the service stays");
     }
 
+    /// <summary>
+    /// The book downloaded, a bookmark and a quote that another install of the account then makes in it
+    /// come into the reader's contents when the book is opened.
+    /// </summary>
     [Test, Order(11)]
-    public void TheAppsDownload_RunsUnderDownloadService_AndBringsTheBookFile()
+    public void TheAppsDownload_RunsUnderDownloadService_AndBringsTheBookFile_WhoseReaderListsAnotherInstallsBookmarkAndQuote()
     {
         var title = AddServerBook("download.epub");
         SignIn();
@@ -122,9 +127,27 @@ public partial class AndroidHostTests
 
             Assert.IsTrue(WaitFor(() => _host.Runtime.Services.Any(s => s is Ralmetra.Droid.Download.DownloadService)), "DownloadService is not started");
             Assert.IsTrue(WaitFor(() => Realms().GetById<Ralmetra.Mobile.Db.Publications.Models.IPublication, bool>(id, p => p.IsDownloaded).ValueOr(false)), "the book file is not downloaded");
+
+            var other = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
+            byte[] login = Encoding.UTF8.GetBytes("jan"), password = Encoding.UTF8.GetBytes("secret");
+            other.Login(login, password, other.ActivateDevice(login, password, Encoding.UTF8.GetBytes("tablet")).DeviceId, "1", 0, 0);
+            other.Export(new List<AbstractSyncItem>
+            {
+                new BookmarkSyncItem(Guid.NewGuid().ToString()) { BookId = remoteId, BookVersion = 1, PositionInText = 10, BookmarkName = "there 2", ModificationTimestamp = 1 },
+                new QuoteSyncItem(Guid.NewGuid().ToString()) { BookId = remoteId, BookVersion = 1, PositionInText = 20, Text = "a quote", ModificationTimestamp = 1 },
+            });
+            _host.Looper.Dispatch(() => IoCContainer.Instance.Resolve<Mobile.UI.INativeNavigationService>().NavigateToViewer(id));
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is Ralmetra.Viewer.ViewerView), "the reader is not shown");
+            Do(() => Control(i => i.Control is Microsoft.Maui.Controls.WebView).Type("middle"));
+            Do(() => Control(i => i.Text == "[TableOfContentButton]").Tap());
+            Do(() => Control(i => i.Text.StartsWith("(Bookmarks", StringComparison.Ordinal)).Tap());
+            Assert.IsTrue(WaitFor(() => _host.Screen.Render().Contains("(there S.2 - ")), _host.Screen.Render());
+            Do(() => Control(i => i.Text.StartsWith("(Quotes", StringComparison.Ordinal)).Tap());
+            StringAssert.Contains("(a quote ", _host.Screen.Render());
         }
         finally
         {
+            CloseReader();
             SignOut();
         }
     }
