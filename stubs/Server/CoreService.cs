@@ -363,7 +363,9 @@ namespace StubServer
                     }
                 }
 
-                foreach (var record in stored.Values.Where(r => book == null || ((BookmarkSyncItem)Read(r)).BookId == book))
+                // A removed bookmark or quote names no book: it is offered to each device that has not synced it since.
+                foreach (var record in stored.Values.Where(r => book == null || Read(r) is BookmarkSyncItem item
+                             && (item.Removed ? !(synced.TryGetValue(r.Kind + "/" + r.Key, out long last) && last >= r.Modified) : item.BookId == book)))
                 {
                     AddImport(response, record, fragments);
                     synced[record.Kind + "/" + record.Key] = now;

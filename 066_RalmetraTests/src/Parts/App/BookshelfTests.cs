@@ -360,6 +360,26 @@ public partial class BookshelfTests
         CollectionAssert.Contains(offered.GetEncodedImportBookmarks().Select(id => new BookmarkSyncItem(id).UniqueName), here);
     }
 
+    /// <summary>A bookmark removed on another install, which names no book, is gone here after the book's next sync.</summary>
+    [Test]
+    public void BookmarkRemovedOnAnotherInstall_IsGoneHere_AfterTheBooksNextSync()
+    {
+        var book = StoredBook(ServerBookIds[0]);
+        var other = AnotherInstall();
+        var id = Guid.NewGuid().ToString();
+        other.Export(new List<AbstractSyncItem> { new BookmarkSyncItem(id) { BookId = book.RemoteId, BookVersion = book.Version, PositionInText = 10, BookmarkName = "there", ModificationTimestamp = 1 } });
+        SyncTextFragments(book.LocalId);
+        Assert.AreEqual(1, StoredBook(ServerBookIds[0]).Bookmarks.Count());
+
+        other.Export(new List<AbstractSyncItem> { new BookmarkSyncItem(id) { Removed = true, ModificationTimestamp = 20 } });
+        SyncTextFragments(book.LocalId);
+
+        CollectionAssert.IsEmpty(StoredBook(ServerBookIds[0]).Bookmarks);
+    }
+
+    private void SyncTextFragments(Guid localId) =>
+        Assert.IsTrue(SyncManager.Create(_container).Synchronize(SyncRequest.SyncTextFragmentsRequest(localId, Guid.NewGuid())).Wait().HasValue);
+
     [Test]
     public void EmptyCollectionName_IsRefusedWithItsMessage_AndNoCollectionIsCreated()
     {
