@@ -128,10 +128,7 @@ public partial class AndroidHostTests
             Assert.IsTrue(WaitFor(() => _host.Runtime.Services.Any(s => s is Ralmetra.Droid.Download.DownloadService)), "DownloadService is not started");
             Assert.IsTrue(WaitFor(() => Realms().GetById<Ralmetra.Mobile.Db.Publications.Models.IPublication, bool>(id, p => p.IsDownloaded).ValueOr(false)), "the book file is not downloaded");
 
-            var other = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
-            byte[] login = Encoding.UTF8.GetBytes("jan"), password = Encoding.UTF8.GetBytes("secret");
-            other.Login(login, password, other.ActivateDevice(login, password, Encoding.UTF8.GetBytes("tablet")).DeviceId, "1", 0, 0);
-            other.Export(new List<AbstractSyncItem>
+            BookshelfTests.AnotherInstall(_server.Port).Export(new List<AbstractSyncItem>
             {
                 new BookmarkSyncItem(Guid.NewGuid().ToString()) { BookId = remoteId, BookVersion = 1, PositionInText = 10, BookmarkName = "there 2", ModificationTimestamp = 1 },
                 new QuoteSyncItem(Guid.NewGuid().ToString()) { BookId = remoteId, BookVersion = 1, PositionInText = 20, Text = "a quote", ModificationTimestamp = 1 },

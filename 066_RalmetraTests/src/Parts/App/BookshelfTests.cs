@@ -149,11 +149,12 @@ public partial class BookshelfTests
         _container.RegisterType<ITrashWorkflow, TrashWorkflow>();
     }
 
-    private void Sync()
+    private void Sync() => Sync(SyncRequest.SyncAllRequest(Guid.NewGuid()));
+
+    private void Sync(SyncRequest request)
     {
-        var requestId = Guid.NewGuid();
-        var result = SyncManager.Create(_container).Synchronize(SyncRequest.SyncAllRequest(requestId)).Wait();
-        Assert.That(result.Match(id => id.ToString(), e => e.ToString()), Is.EqualTo(requestId.ToString()));
+        var result = SyncManager.Create(_container).Synchronize(request).Wait();
+        Assert.That(result.Match(id => id.ToString(), e => e.ToString()), Is.EqualTo(request.RequestId.ToString()));
     }
 
     private IBookshelfViewModel OpenBookshelf()
@@ -296,7 +297,7 @@ public partial class BookshelfTests
         SyncedCollectionWithABook("Favourites");
         var renamed = new ShelfSyncItem("Favourites") { NewName = "Read later", ModificationTimestamp = 1000 };
         renamed.addItem(ServerBookIds[0], StoredBook(ServerBookIds[0]).Version);
-        AnotherInstall().Export(new List<AbstractSyncItem> { renamed });
+        AnotherInstall(_server.Port).Export(new List<AbstractSyncItem> { renamed });
 
         Sync();
         Sync();
@@ -323,9 +324,9 @@ public partial class BookshelfTests
     }
 
     /// <summary>The same account signed in on another device, through the core protocol.</summary>
-    private CoreWrapper AnotherInstall()
+    internal static CoreWrapper AnotherInstall(int port)
     {
-        var core = new CoreWrapper("127.0.0.1", _server.Port, "/svc/sync/core.aspx");
+        var core = new CoreWrapper("127.0.0.1", port, "/svc/sync/core.aspx");
         byte[] login = Encoding.UTF8.GetBytes("jan"), password = Encoding.UTF8.GetBytes("secret");
         core.Login(login, password, core.ActivateDevice(login, password, Encoding.UTF8.GetBytes("tablet")).DeviceId, "1", 0, 0);
         return core;
@@ -341,17 +342,15 @@ public partial class BookshelfTests
         var book = StoredBook(ServerBookIds[0]);
         _realmFactory.WithRealm(realm => _realmFactory.UseRepository<ITextFragmentWriteRepository>(realm, fragments =>
             fragments.AddBookmark(_realmFactory.UseRepository<IPublicationRepository, IPublication>(realm, r => r.GetPublicationById(book.LocalId).ValueOrFailure()), 5, "here")));
-        var other = AnotherInstall();
+        var other = AnotherInstall(_server.Port);
         other.Export(new List<AbstractSyncItem>
         {
             new BookmarkSyncItem(Guid.NewGuid().ToString()) { BookId = book.RemoteId, BookVersion = book.Version, PositionInText = 10, BookmarkName = "there", ModificationTimestamp = 1 },
             new QuoteSyncItem(Guid.NewGuid().ToString()) { BookId = book.RemoteId, BookVersion = book.Version, PositionInText = 20, Text = "a quote", ModificationTimestamp = 1 },
         });
 
-        var requestId = Guid.NewGuid();
-        var result = SyncManager.Create(_container).Synchronize(SyncRequest.SyncTextFragmentsRequest(book.LocalId, requestId)).Wait();
+        Sync(SyncRequest.SyncTextFragmentsRequest(book.LocalId, Guid.NewGuid()));
 
-        Assert.AreEqual(requestId, result.ValueOrFailure());
         book = StoredBook(ServerBookIds[0]);
         CollectionAssert.AreEquivalent(new[] { "here", "there" }, book.Bookmarks.Select(b => b.Name.ValueOrFailure()));
         Assert.AreEqual("a quote", ((IEbook)book).Quotes.Single().Content.ValueOrFailure());
@@ -365,20 +364,17 @@ public partial class BookshelfTests
     public void BookmarkRemovedOnAnotherInstall_IsGoneHere_AfterTheBooksNextSync()
     {
         var book = StoredBook(ServerBookIds[0]);
-        var other = AnotherInstall();
+        var other = AnotherInstall(_server.Port);
         var id = Guid.NewGuid().ToString();
         other.Export(new List<AbstractSyncItem> { new BookmarkSyncItem(id) { BookId = book.RemoteId, BookVersion = book.Version, PositionInText = 10, BookmarkName = "there", ModificationTimestamp = 1 } });
-        SyncTextFragments(book.LocalId);
+        Sync(SyncRequest.SyncTextFragmentsRequest(book.LocalId, Guid.NewGuid()));
         Assert.AreEqual(1, StoredBook(ServerBookIds[0]).Bookmarks.Count());
 
         other.Export(new List<AbstractSyncItem> { new BookmarkSyncItem(id) { Removed = true, ModificationTimestamp = 20 } });
-        SyncTextFragments(book.LocalId);
+        Sync(SyncRequest.SyncTextFragmentsRequest(book.LocalId, Guid.NewGuid()));
 
         CollectionAssert.IsEmpty(StoredBook(ServerBookIds[0]).Bookmarks);
     }
-
-    private void SyncTextFragments(Guid localId) =>
-        Assert.IsTrue(SyncManager.Create(_container).Synchronize(SyncRequest.SyncTextFragmentsRequest(localId, Guid.NewGuid())).Wait().HasValue);
 
     [Test]
     public void EmptyCollectionName_IsRefusedWithItsMessage_AndNoCollectionIsCreated()
