@@ -4,6 +4,7 @@ using System.Linq;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.TextFragments;
+using Ralmetra.TextFragment;
 
 namespace Ralmetra.Viewer.Toc
 {
@@ -12,8 +13,8 @@ namespace Ralmetra.Viewer.Toc
     /// </summary>
     public class BookmarkListViewModel : TextFragmentListViewModel<BookmarkItemModel>, IBookmarkListViewModel
     {
-        public BookmarkListViewModel(Guid publicationId, IPublicationNotificationService notificationService, IRealmFactory realmFactory)
-            : base(publicationId, notificationService, realmFactory)
+        public BookmarkListViewModel(Guid publicationId, IPublicationNotificationService notificationService, IRealmFactory realmFactory, ITextFragmentService textFragmentService)
+            : base(publicationId, notificationService, realmFactory, textFragmentService)
         {
         }
 

@@ -10,7 +10,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Publications;
-using Ralmetra.Mobile.Db.TextFragments;
+using Ralmetra.TextFragment;
 
 namespace Ralmetra.Viewer.Toc
 {
@@ -27,7 +27,7 @@ namespace Ralmetra.Viewer.Toc
         private readonly ISubject<TItem> _itemSelectedStream = new Subject<TItem>();
         private readonly SerialDisposable _changes = new SerialDisposable();
 
-        protected TextFragmentListViewModel(Guid publicationId, IPublicationNotificationService notificationService, IRealmFactory realmFactory)
+        protected TextFragmentListViewModel(Guid publicationId, IPublicationNotificationService notificationService, IRealmFactory realmFactory, ITextFragmentService textFragmentService)
         {
             PublicationId = publicationId;
             _notificationService = notificationService ?? throw new ArgumentNullException(nameof(notificationService));
@@ -35,7 +35,7 @@ namespace Ralmetra.Viewer.Toc
             ItemSelectedCommand = new DelegateCommand<TItem>(_itemSelectedStream.OnNext);
             RemoveTextFragmentCommand = new DelegateCommand<TItem>(item =>
             {
-                RealmFactory.UseRepository<ITextFragmentWriteRepository>(r => r.MarkAsRemoved(item.LocalId));
+                textFragmentService.MarkTextFragmentAsRemoved(PublicationId, item.LocalId);
                 Reload();
             });
         }

@@ -1,5 +1,6 @@
 using System.Net.Http;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Text;
 using Microsoft.Maui.Controls;
 using Optional;
@@ -374,6 +375,37 @@ public partial class BookshelfTests
         Sync(SyncRequest.SyncTextFragmentsRequest(book.LocalId, Guid.NewGuid()));
 
         CollectionAssert.IsEmpty(StoredBook(ServerBookIds[0]).Bookmarks);
+    }
+
+    /// <summary>
+    /// A bookmark removed from the reader's contents list, whose sync runs as the app queues it, stays removed on
+    /// another install after another book is opened here (its text fragment sync deletes the removed fragments).
+    /// </summary>
+    [Test]
+    public void BookmarkRemovedFromTheReadersContents_ThenAnotherBookOpened_IsGoneOnTheOtherInstall()
+    {
+        var book = StoredBook(ServerBookIds[0]);
+        _realmFactory.WithRealm(realm => _realmFactory.UseRepository<ITextFragmentWriteRepository>(realm, fragments =>
+            fragments.AddBookmark(_realmFactory.UseRepository<IPublicationRepository, IPublication>(realm, r => r.GetPublicationById(book.LocalId).ValueOrFailure()), 5, "here")));
+        Sync(SyncRequest.SyncTextFragmentsRequest(book.LocalId, Guid.NewGuid()));
+        var queued = _container.Resolve<ISyncRequestService>().SyncRequestedStream
+            .FirstAsync(r => r.LocalId.Contains(book.LocalId)).Timeout(TimeSpan.FromSeconds(20)).ToTask();
+        using var bookmarks = _container.Resolve<Ralmetra.Viewer.Toc.IBookmarkListViewModel, Guid>(book.LocalId);
+        bookmarks.Init();
+
+        bookmarks.RemoveTextFragmentCommand.Execute(bookmarks.Items.Single());
+        Sync(queued.Result);
+        Sync(SyncRequest.SyncTextFragmentsRequest(StoredBook(ServerBookIds[1]).LocalId, Guid.NewGuid()));
+
+        var other = AnotherInstall(_server.Port);
+        var offered = other.GetSyncList(new[] { new BookSync(book.RemoteId).SynchronizationId }, CustomSyncType.TextFragments);
+        var import = new Ralmetra.Core.Comm.Packets.Requests.ImportRequest();
+        foreach (var id in offered.GetEncodedImportBookmarks())
+        {
+            import.add(new BookmarkSyncItem(id, supportDictionaryInSyncItems: true).UniqueName, CustomSyncType.Bookmark);
+        }
+
+        Assert.IsTrue(other.Import(import).OfType<BookmarkSyncItem>().Single().Removed);
     }
 
     [Test]
