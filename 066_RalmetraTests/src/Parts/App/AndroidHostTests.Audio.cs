@@ -6,6 +6,8 @@ using AndroidHost;
 using AndroidX.Core.App;
 using Ralmetra.Droid.Player;
 using Ralmetra.Droid.AudioBrowser;
+using Ralmetra.Core.Comm.Data.Enums;
+using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.Audio.Models;
 using Ralmetra.Mobile.Db.DataAccess;
@@ -253,6 +255,51 @@ public partial class AndroidHostTests
             Open();
             _host.Looper.Dispatch(() => Control(i => i.Text == $"[{StringResources.VoiceOverPlayerPlay}]").Tap());
             Assert.IsTrue(WaitFor(() => Playback.IsPlaying() && Downloaded() == "12", quietSeconds: 0.05, seconds: 60), $"plays: {Playback.IsPlaying()}, downloaded: {Downloaded()}");
+        }
+        finally
+        {
+            StopClosePlayerAndSignOut();
+        }
+    }
+
+    /// <summary>
+    /// An audiobook's bookmark that another install of the account made shows in the player's
+    /// bookmarks once the player opens it; one made with the player's bookmark button reaches the
+    /// other install named "title, h:mm:ss", and the button on that place again removes it there.
+    /// </summary>
+    [Test, Order(24)]
+    public void PlayersBookmarks_ListAnotherInstallsBookmark_AndItsButtonsBookmarkReachesThatInstall_UntilTheButtonRemovesIt()
+    {
+        TestAudiobook.Write(_folder, 304, "{ \"Title\": \"Chłopi\", \"Chapters\": [\"Jesień\"] }", 60);
+        _server.Library.Scan();
+        SignIn();
+        var other = BookshelfTests.AnotherInstall(_server.Port);
+        string[] OtherInstallsBookmarks()
+        {
+            var import = new Core.Comm.Packets.Requests.ImportRequest();
+            other.GetSyncList(new[] { new BookSync(304).SynchronizationId }, CustomSyncType.TextFragments).GetEncodedImportBookmarks()
+                .ForEach(id => import.add(new BookmarkSyncItem(id).UniqueName, CustomSyncType.Bookmark));
+            return other.Import(import).OfType<BookmarkSyncItem>().Where(b => !b.Removed).Select(b => b.BookmarkName).ToArray();
+        }
+        try
+        {
+            _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
+            Assert.IsTrue(WaitFor(() => Titles().Contains("Chłopi")), "the audiobook is not synced");
+            other.Export(new List<AbstractSyncItem> { new BookmarkSyncItem(Guid.NewGuid().ToString())
+                { BookId = 304, BookVersion = 1, PositionInText = Core.Epub.EpubPosition.encodeLastPos(0, 7), BookmarkName = "Jesień, 0:00:07", ModificationTimestamp = 1 } });
+            var bookshelf = Do(() => IoCContainer.Instance.Resolve<Ralmetra.Shelf.IBookshelfViewModel>());
+            Do(bookshelf.OnBecomeActive);
+            Do(() => bookshelf.PublicationTappedCommand.Execute(bookshelf.Publications.Single(p => p.Publication.Title == "Chłopi")));
+            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is PlayerView && Playback.CurrentAudioFile.HasValue), "the player is not shown");
+
+            Do(() => Control(i => i.Text == "[Contents]").Tap());
+            Do(() => Control(i => i.Text == "[Bookmarks tab]").Tap());
+            Assert.IsTrue(WaitFor(() => _host.Screen.Render().Contains("(Jesień - 0:00:07 ")), _host.Screen.Render());
+            Do(() => Control(i => i.Text == "[Voice over player back]").Tap());
+            Do(() => Control(i => i.Text == "[Bookmark]").Tap());
+            Assert.IsTrue(WaitFor(() => OtherInstallsBookmarks().Contains("Jesień, 0:00:00")), string.Join(" | ", OtherInstallsBookmarks()));
+            Do(() => Control(i => i.Text == "[Bookmark]").Tap());
+            Assert.IsTrue(WaitFor(() => !OtherInstallsBookmarks().Contains("Jesień, 0:00:00")), "the other install keeps the bookmark");
         }
         finally
         {
