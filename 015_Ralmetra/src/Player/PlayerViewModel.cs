@@ -12,8 +12,8 @@ using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.Settings;
 using Ralmetra.Mobile.Db.Settings.Models;
-using Ralmetra.Mobile.Db.TextFragments;
 using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.IoC;
 using IContainer = Ralmetra.Mobile.IoC.IContainer;
 using Ralmetra.Mobile.Sync.Download;
@@ -21,6 +21,8 @@ using Ralmetra.Mobile.Sync.Download.Publication.Audio;
 using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Player.Toc;
+using Ralmetra.TextFragment;
+using Ralmetra.Viewer;
 using Ralmetra.ViewModels;
 using Optional;
 using Optional.Unsafe;
@@ -349,6 +351,7 @@ namespace Ralmetra.Player
             PlayerViewState = PlayerViewState.WithLoading(false);
             _placeRead.MatchSome(_playback.PlayFromDocumentPosition);
             _placeRead = Option.None<EpubPosition>();
+            _container.Resolve<ISyncRequestController>().RequestSyncPublicationTextFragments(_audiobookId, ViewerViewModel.TextFragmentSyncDelay);
         }
 
         private void OnDownloadEvent(DownloadInfo<AudioDownloadError, AudioFileDownloadItem> info)
@@ -390,29 +393,18 @@ namespace Ralmetra.Player
         }
 
         /// <summary>
-        /// Bookmarks the current place of the audiobook, named "file title, hh:mm:ss"; a bookmark
+        /// Bookmarks the current place of the audiobook, named "file title, h:mm:ss"; a bookmark
         /// already standing at that place is removed instead.
         /// </summary>
         private void ToggleBookmark()
         {
             var file = CurrentAudioFile;
-            var audiobook = _publicationRepository.GetPublicationById(_audiobookId);
-            if (file == null || !audiobook.HasValue)
+            if (file == null || !_publicationRepository.GetPublicationById(_audiobookId).HasValue)
             {
                 return;
             }
-            var position = EpubPosition.encodeLastPos((short)file.Number, file.CurrentPosition);
-            var bookmarks = _container.Resolve<IRealmFactory>().GetRealmRepository<IBookmarkRepository>(RealmHolder.Instance);
-            var existing = audiobook.ValueOrFailure().Bookmarks
-                .Where(bookmark => !bookmark.IsRemoved && bookmark.TextStart == position)
-                .ToList();
-            if (existing.Any())
-            {
-                bookmarks.MarkBookmarksAsRemoved(existing);
-                return;
-            }
-            var time = TimeSpan.FromSeconds(file.CurrentPosition).ToString(@"hh\:mm\:ss");
-            bookmarks.AddBookmark(audiobook.ValueOrFailure(), position, $"{file.Title ?? AudiobookTitle}, {time}");
+            _container.Resolve<ITextFragmentService>().ToggleBookmark(new AudioBookmarkDescription(
+                _audiobookId, new Core.Audio.AudioPosition(file.Number, file.CurrentPosition), file.Title ?? AudiobookTitle));
         }
 
         /// <summary>A chapter picked in the table of contents plays from its start.</summary>

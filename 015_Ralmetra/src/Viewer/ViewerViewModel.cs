@@ -63,7 +63,7 @@ namespace Ralmetra.Viewer
         private readonly ViewerJavaScriptProxy _javaScriptProxy = new ViewerJavaScriptProxy();
 
         /// <summary>How long the book's page shows before its bookmarks and quotes are synced.</summary>
-        private static readonly TimeSpan TextFragmentSyncDelay = TimeSpan.FromSeconds(2);
+        internal static readonly TimeSpan TextFragmentSyncDelay = TimeSpan.FromSeconds(2);
 
         private Option<ViewerTocViewModel> _toc;
         private IViewerMenuViewModel _menu;

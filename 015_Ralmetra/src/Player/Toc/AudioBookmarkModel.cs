@@ -4,8 +4,8 @@ using Optional;
 namespace Ralmetra.Player.Toc
 {
     /// <summary>
-    /// An audio bookmark's row. Its name is "title, hh:mm:ss" (the file's title and the time in
-    /// it): the title is shown on one line, the time as " - hh:mm:ss".
+    /// An audio bookmark's row. Its name is "title, h:mm:ss" (the file's title and the time in
+    /// it): the title is shown on one line, the time as " - h:mm:ss".
     /// </summary>
     public class AudioBookmarkModel : IAudioBookmarkModel
     {

@@ -1,10 +1,12 @@
 using System.Collections.ObjectModel;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Windows.Input;
 using Ralmetra.Core.Epub;
 using Ralmetra.Mobile.Db.Publications;
-using Ralmetra.Mobile.Db.TextFragments;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.TextFragment;
 using Prism.Commands;
 using Prism.Mvvm;
 using Optional;
@@ -14,12 +16,13 @@ namespace Ralmetra.Player.Toc
 {
     /// <summary>
     /// The bookmarks tab of the player: the audiobook's bookmarks that are not removed, newest
-    /// last; a picked one plays from its place, a removed one leaves the list. Null until
-    /// LoadBookmarks.
+    /// last, read again whenever text fragments change; a picked one plays from its place, a
+    /// removed one leaves the list. Null until LoadBookmarks.
     /// </summary>
     public class AudioBookmarksViewModel : BindableBase, IAudioBookmarksViewModel
     {
         private readonly IContainer _container;
+        private readonly SerialDisposable _changes = new SerialDisposable();
         private ObservableCollection<IAudioBookmarkModel> _bookmarks;
         private Guid _audiobookId;
 
@@ -39,7 +42,15 @@ namespace Ralmetra.Player.Toc
         public void LoadBookmarks(Guid audiobookId)
         {
             _audiobookId = audiobookId;
-            var bookmarks = _container.Resolve<IRealmFactory>().GetRealmRepository<IPublicationRepository>(RealmHolder.Instance).GetPublicationById(audiobookId)
+            _changes.Disposable = _container.Resolve<IPublicationNotificationService>().TextFragmentsChangedStream
+                .ObserveOnUI()
+                .Subscribe(_ => ReadBookmarks());
+            ReadBookmarks();
+        }
+
+        private void ReadBookmarks()
+        {
+            var bookmarks = _container.Resolve<IRealmFactory>().GetRealmRepository<IPublicationRepository>(RealmHolder.Instance).GetPublicationById(_audiobookId)
                 .Map(audiobook => audiobook.Bookmarks
                     .Where(bookmark => !bookmark.IsRemoved)
                     .OrderBy(bookmark => bookmark.CreatedDate)
@@ -56,7 +67,7 @@ namespace Ralmetra.Player.Toc
             {
                 return;
             }
-            _container.Resolve<IRealmFactory>().GetRealmRepository<IBookmarkRepository>(RealmHolder.Instance).MarkAsRemoved(bookmark.LocalId);
+            _container.Resolve<ITextFragmentService>().MarkTextFragmentAsRemoved(_audiobookId, bookmark.LocalId);
             _bookmarks?.Remove(bookmark);
         }
 
@@ -74,6 +85,7 @@ namespace Ralmetra.Player.Toc
         public void Dispose()
         {
             _bookmarks?.Clear();
+            _changes.Dispose();
         }
     }
 }

@@ -15,7 +15,6 @@ public partial class PlayerTests
     [Test]
     public async Task PlayerEnd_LastChapterPlaysOut_AudioEndedNamesTheEbookAndAudiobookAndTheSleepTimerStops_AndThePlayerPlaysItAgain()
     {
-        _ebook.Setup(e => e.RemoteId).Returns(5);
         var player = await OpenPlayer();
         // The app's handler of a finished countdown, as EventHandlers.Init starts it.
         using var countdownFinished = new Ralmetra.Handlers.CountdownFinishedHandler(IoCContainer.Instance);

@@ -16,6 +16,7 @@ using Ralmetra.Core.Utils.Client;
 using ILogService = Ralmetra.Core.Utils.Client.Log.ILogService;
 using Ralmetra.Events.Player;
 using Ralmetra.Mobile.Common;
+using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db;
 using Ralmetra.Mobile.Db.DataAccess;
 using Ralmetra.Mobile.Db.Settings;
@@ -23,37 +24,36 @@ using Ralmetra.Mobile.Db.Audio.Models;
 using Ralmetra.Mobile.Db.Publications;
 using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.Db.TextFragments;
-using Ralmetra.Mobile.Db.TextFragments.Models;
-using Ralmetra.Mobile.Db.Unlimited;
-using Ralmetra.Mobile.Db.Unlimited.Models;
+using Ralmetra.Mobile.Domain;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Localization;
 using Ralmetra.Mobile.Sync.Download;
 using Ralmetra.Mobile.Sync.Download.Publication.Audio;
 using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.Mobile.Sync.Position;
+using Ralmetra.Mobile.Tests.Utils;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Navigation;
 using Ralmetra.Player;
 using Ralmetra.Player.Toc;
-using Realms;
+using PublicationModel = Ralmetra.Mobile.Db.Publications.Models.Publication;
 
 namespace Ralmetra.Tests.Parts.App;
 
 /// <summary>
 /// The audiobook player in the app as the Android head starts it: the app's container and
 /// navigation, the player page and view model, the app's playback over the audio player on the
-/// BASS stand-in. The audiobook (two 10-second chapter files), its audio list and the audio
-/// downloads and position sync are given by mocks: the audio content service and 062's downloads
-/// and position sync are not in the app yet.
+/// BASS stand-in, the app's database (one per process, as ReaderTests'), which holds the audiobook
+/// (two 10-second chapter files) and its e-book. The audio mapping, the audio downloads, the
+/// position sync and the sync requests are given by mocks.
 /// </summary>
 public partial class PlayerTests
 {
     private static readonly string Folder = Directory.CreateTempSubdirectory("player").FullName;
-    private readonly Guid _audiobookId = Guid.NewGuid();
-    private readonly Guid _ebookId = Guid.NewGuid();
-    private readonly List<IBookmark> _bookmarks = new();
-    private readonly Mock<IEbook> _ebook = new();
+    private static readonly IRealmConfig Database = new FakeRealmConfig();
+    private readonly Mock<ISyncRequestController> _syncRequests = new();
+    private Guid _audiobookId;
+    private Guid _ebookId;
     private Ralmetra.App _app;
 
     /// <summary>The head's playback: no audio focus, foreground service or Bluetooth on this host.</summary>
@@ -103,7 +103,11 @@ public partial class PlayerTests
             container.RegisterConstant(Mock.Of<Ralmetra.Controls.OnBoarding.IOnBoardingService>());
             container.RegisterConstant(Mock.Of<IScreenInfo>(s => s.ScaledSize == new Microsoft.Maui.Graphics.Size(400, 800)));
             container.RegisterConstant(Mock.Of<IAppOrientationService>(o => o.OrientationStream == Observable.Never<ViewportOrientation>()));
-            _test.RegisterAudiobook(container);
+            container.RegisterConstant(Database);
+            container.RegisterConstant(_test._syncRequests.Object);
+            var files = new Mock<IPublicationFileService>();
+            files.Setup(f => f.OpenAudioMapping(It.IsAny<IAudiobook>())).Returns(() => Option.Some(CreateMapping()));
+            container.RegisterConstant(files.Object);
         }
     }
 
@@ -117,48 +121,17 @@ public partial class PlayerTests
         return path;
     }
 
-    private void RegisterAudiobook(IContainer container)
+    /// <summary>The audiobook, its chapters and its e-book (a synchrobook's), stored as the app's downloads leave them.</summary>
+    private void StoreAudiobook()
     {
-        var audiobook = new Mock<IAudiobook>();
-        audiobook.Setup(a => a.LocalId).Returns(_audiobookId);
-        audiobook.Setup(a => a.IsAudio).Returns(true);
-        audiobook.Setup(a => a.Title).Returns("Dune");
-        audiobook.Setup(a => a.RemoteId).Returns(7);
-        audiobook.Setup(a => a.Bookmarks).Returns(_bookmarks);
-        audiobook.Setup(a => a.Chapters).Returns(Enumerable.Range(0, 2).Select(i => Mock.Of<IAudioChapter>(c =>
-            c.LocalId == Guid.NewGuid() && c.FileIndex == i && c.Title == $"Chapter {i + 1}" && c.LocalFilePath == ChapterFile(i) && c.TotalSeconds == 10 && c.IsDownloaded)).ToList());
-        audiobook.Setup(a => a.IsSynchrobook).Returns(true);
-        _ebook.Setup(e => e.LocalId).Returns(_ebookId);
-        _ebook.Setup(e => e.IsEbook).Returns(true);
-        _ebook.Setup(e => e.HasEbookContentDownloaded).Returns(true);
-        audiobook.Setup(a => a.LinkedEbook).Returns(Option.Some(_ebook.Object));
-        var publications = new Mock<IPublicationRepository>();
-        publications.Setup(p => p.GetPublicationById(_audiobookId)).Returns(Option.Some<IPublication>(audiobook.Object));
-        publications.Setup(p => p.GetPublicationById(_ebookId)).Returns(Option.Some<IPublication>(_ebook.Object));
-        publications.Setup(p => p.GetAudiobookById(_audiobookId)).Returns(Option.Some(audiobook.Object));
-        var files = new Mock<IPublicationFileService>();
-        files.Setup(f => f.OpenAudioMapping(audiobook.Object)).Returns(() => Option.Some(CreateMapping()));
-        container.RegisterConstant(files.Object);
-
-        var bookmarks = new Mock<IBookmarkRepository>();
-        bookmarks.Setup(b => b.AddBookmark(audiobook.Object, It.IsAny<long>(), It.IsAny<string>()))
-            .Callback((IPublication publication, long position, string name) => _bookmarks.Add(Mock.Of<IBookmark>(b =>
-                b.Publication == publication && b.TextStart == position && b.Name == Option.Some(name) && b.LocalId == Guid.NewGuid())));
-
-        // the app's settings in a database of this test; the audiobook and its bookmarks mocked
-        var realm = Realm.GetInstance(new InMemoryConfiguration($"player-{Guid.NewGuid()}"));
-        var settings = container.ResolveWithRealm<ISettingsRepository>(realm);
-        var realms = new Mock<IRealmFactory>();
-        realms.Setup(r => r.GetInstance()).Returns(realm);
-        realms.Setup(r => r.WithRealm(It.IsAny<Action<Realm>>())).Callback<Action<Realm>>(action => action(realm));
-        realms.Setup(r => r.WithRealm(It.IsAny<Func<Realm, Option<SwitchToReaderResult, string>>>()))
-            .Returns<Func<Realm, Option<SwitchToReaderResult, string>>>(action => action(realm));
-        realms.Setup(r => r.GetRealmRepository<ISettingsRepository>(It.IsAny<Realm>())).Returns(settings);
-        realms.Setup(r => r.GetRealmRepository<IPublicationRepository>(It.IsAny<Realm>())).Returns(publications.Object);
-        realms.Setup(r => r.GetRealmRepository<IBookmarkRepository>(It.IsAny<Realm>())).Returns(bookmarks.Object);
-        realms.Setup(r => r.GetRealmRepository<IUnlimitedInfoRepository>(It.IsAny<Realm>())).Returns(Mock.Of<IUnlimitedInfoRepository>(u => u.GetCurrent() == Mock.Of<IUnlimitedInfo>()));
-        container.RegisterConstant(realms.Object);
-
+        var ebook = new PublicationModel { RemoteId = 5, ContentTypeValue = (int)ContentType.Ebook, DownloadProgress = 100 };
+        var audiobook = new PublicationModel { RemoteId = 7, Title = "Dune", ContentTypeValue = (int)ContentType.Audio, DownloadProgress = 100, LinkedEbookValue = ebook };
+        ebook.LinkedAudiobookValue = audiobook;
+        var chapters = Enumerable.Range(0, 2).Select(i => new AudioChapter { PublicationValue = audiobook, FileIndex = i, Title = $"Chapter {i + 1}",
+            LocalFilePath = ChapterFile(i), TotalSeconds = 10, IsDownloaded = true }).ToList();
+        IoCContainer.Instance.Resolve<IRealmFactory>().WithRealm(realm => realm.Write(() => chapters.ForEach(chapter => realm.Add(chapter))));
+        _audiobookId = audiobook.LocalId;
+        _ebookId = ebook.LocalId;
     }
 
     private static EpubPosition At(short chapter, int position) => new EpubPosition { chapterIndex = chapter, position = position };
@@ -191,6 +164,7 @@ public partial class PlayerTests
         RealmHolder.Init();
         RealmHolder.WaitForInit();
         ConfigIniter.InitConfig(IoCContainer.Instance.Resolve<IRealmFactory>(), IoCContainer.Instance.Resolve<IPlatformInfo>());
+        StoreAudiobook();
         IoCContainer.Instance.RegisterType<Page>(() => new ContentPage(), Ralmetra.Constants.Views.WelcomeView);
         _app.NavigateToInitialPage();
     }
@@ -254,10 +228,16 @@ public partial class PlayerTests
         Assert.IsFalse(player.SleepModeState.IsSleepModeActive);
     }
 
+    /// <summary>
+    /// The player shown asks its book's text fragment sync, as the reader does; its bookmark button
+    /// bookmarks the current place through the app's text fragment service, named "file title,
+    /// h:mm:ss", and pressed again there removes it, each asking the book's sync.
+    /// </summary>
     [Test]
-    public async Task Bookmark_AddedAtTheCurrentPlace_IsListedWithItsTime()
+    public async Task Bookmark_ToggledAtTheCurrentPlace_IsListedWithItsTime_AndToggledAgainGoes_EachAskingTheBooksSync()
     {
         var player = await OpenPlayer();
+        _syncRequests.Verify(s => s.RequestSyncPublicationTextFragments(_audiobookId, TimeSpan.FromSeconds(2)));
         player.CurrentAudioFile.CurrentPosition = 75;
 
         player.ToggleBookmarkCommand.Execute(null);
@@ -265,8 +245,33 @@ public partial class PlayerTests
         var list = IoCContainer.Instance.Resolve<IAudioBookmarksViewModel>();
         list.LoadBookmarks(_audiobookId);
         var bookmark = list.Bookmarks.Single();
-        Assert.AreEqual("Chapter 1", bookmark.Title);
-        Assert.AreEqual(" - 00:01:15", bookmark.LocationInPublication);
+        Assert.AreEqual(("Chapter 1", " - 0:01:15"), (bookmark.Title, bookmark.LocationInPublication));
+        player.ToggleBookmarkCommand.Execute(null);
+        list.LoadBookmarks(_audiobookId);
+        Assert.IsEmpty(list.Bookmarks);
+        _syncRequests.Verify(s => s.RequestSyncPublicationTextFragments(_audiobookId), Times.Exactly(2));
+    }
+
+    /// <summary>
+    /// The contents' bookmarks list is read again when the sync tells of changed text fragments (a
+    /// bookmark made on another install); one removed from it asks the book's sync.
+    /// </summary>
+    [Test]
+    public async Task ContentsBookmarks_ReadAgainWhenTextFragmentsChange_AndOneRemovedAsksTheBooksSync()
+    {
+        var player = await OpenPlayer();
+        player.ShowTableOfContentCommand.Execute(null);
+        var list = player.PlayerTocViewModel.ValueOr(() => null).BookmarksList;
+        var realms = IoCContainer.Instance.Resolve<IRealmFactory>();
+        realms.WithRealm(realm => realms.UseRepository<ITextFragmentWriteRepository>(realm, r =>
+            r.AddBookmark(realms.GetById<IPublication>(realm, _audiobookId).ValueOr(() => null), EpubPosition.encodeLastPos(1, 3), "Chapter 2, 0:00:03")));
+
+        IoCContainer.Instance.Resolve<IPublicationNotificationController>().NotifyTextFragmentsChanged();
+
+        var bookmark = list.Bookmarks.Single();
+        list.RemoveTextFragmentCommand.Execute(bookmark);
+        Assert.IsEmpty(list.Bookmarks);
+        _syncRequests.Verify(s => s.RequestSyncPublicationTextFragments(_audiobookId));
     }
 
     [Test]
@@ -292,7 +297,7 @@ public partial class PlayerTests
         player.SwitchToReaderCommand.Execute(null);
 
         // the reader opens the ebook at its saved position: second 8 of chapter 1 is text offset 50 of chapter 1
-        _ebook.Verify(e => e.SaveLocalPosition(EpubPosition.encodeLastPos(0, 50)));
+        Assert.AreEqual(EpubPosition.encodeLastPos(0, 50).Some(), IoCContainer.Instance.Resolve<IRealmFactory>().GetById<IPublication, long>(_ebookId, ebook => ebook.LastLocalPosition));
     }
 
     [Test]
@@ -376,6 +381,6 @@ public partial class PlayerTests
         var bookmarks = toc.GetVisualTreeDescendants().OfType<Ralmetra.Controls.AudioBookmarkListView>().Single();
         Assert.IsTrue(((View)bookmarks.Parent).IsVisible);
         Assert.IsFalse(((View)chapters.Parent).IsVisible);
-        Assert.That(bookmarks.ItemsSource.Cast<IAudioBookmarkModel>().Select(b => (b.Title, b.LocationInPublication)), Does.Contain(("Chapter 1", " - 00:00:05")));
+        Assert.That(bookmarks.ItemsSource.Cast<IAudioBookmarkModel>().Select(b => (b.Title, b.LocationInPublication)), Does.Contain(("Chapter 1", " - 0:00:05")));
     }
 }
