@@ -6,7 +6,6 @@ using AndroidHost;
 using AndroidX.Core.App;
 using Ralmetra.Droid.Player;
 using Ralmetra.Droid.AudioBrowser;
-using Ralmetra.Core.Comm.Data.Enums;
 using Ralmetra.Core.Comm.Data.ListItems.CustomSync;
 using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.Audio.Models;
@@ -274,13 +273,7 @@ public partial class AndroidHostTests
         _server.Library.Scan();
         SignIn();
         var other = BookshelfTests.AnotherInstall(_server.Port);
-        string[] OtherInstallsBookmarks()
-        {
-            var import = new Core.Comm.Packets.Requests.ImportRequest();
-            other.GetSyncList(new[] { new BookSync(304).SynchronizationId }, CustomSyncType.TextFragments).GetEncodedImportBookmarks()
-                .ForEach(id => import.add(new BookmarkSyncItem(id).UniqueName, CustomSyncType.Bookmark));
-            return other.Import(import).OfType<BookmarkSyncItem>().Where(b => !b.Removed).Select(b => b.BookmarkName).ToArray();
-        }
+        string[] OtherInstallsBookmarks() => BookshelfTests.OfferedBookmarks(other, 304).Where(b => !b.Removed).Select(b => b.BookmarkName).ToArray();
         try
         {
             _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));

@@ -397,15 +397,19 @@ public partial class BookshelfTests
         Sync(queued.Result);
         Sync(SyncRequest.SyncTextFragmentsRequest(StoredBook(ServerBookIds[1]).LocalId, Guid.NewGuid()));
 
-        var other = AnotherInstall(_server.Port);
-        var offered = other.GetSyncList(new[] { new BookSync(book.RemoteId).SynchronizationId }, CustomSyncType.TextFragments);
+        Assert.IsTrue(OfferedBookmarks(AnotherInstall(_server.Port), book.RemoteId).Single().Removed);
+    }
+
+    /// <summary>The bookmarks that the book's text fragment sync list offers the install, as it imports them.</summary>
+    internal static BookmarkSyncItem[] OfferedBookmarks(CoreWrapper install, long bookId)
+    {
         var import = new Ralmetra.Core.Comm.Packets.Requests.ImportRequest();
-        foreach (var id in offered.GetEncodedImportBookmarks())
+        foreach (var id in install.GetSyncList(new[] { new BookSync(bookId).SynchronizationId }, CustomSyncType.TextFragments).GetEncodedImportBookmarks())
         {
-            import.add(new BookmarkSyncItem(id, supportDictionaryInSyncItems: true).UniqueName, CustomSyncType.Bookmark);
+            import.add(new BookmarkSyncItem(id).UniqueName, CustomSyncType.Bookmark);
         }
 
-        Assert.IsTrue(other.Import(import).OfType<BookmarkSyncItem>().Single().Removed);
+        return install.Import(import).OfType<BookmarkSyncItem>().ToArray();
     }
 
     [Test]
