@@ -36,6 +36,7 @@ using Ralmetra.Mobile.UI;
 using Ralmetra.Navigation;
 using Ralmetra.Player;
 using Ralmetra.Player.Toc;
+using System.Reflection;
 using PublicationModel = Ralmetra.Mobile.Db.Publications.Models.Publication;
 
 namespace Ralmetra.Tests.Parts.App;
@@ -50,8 +51,10 @@ namespace Ralmetra.Tests.Parts.App;
 public partial class PlayerTests
 {
     private static readonly string Folder = Directory.CreateTempSubdirectory("player").FullName;
+    private static readonly FieldInfo HeldRealm = typeof(RealmHolder).GetField("_instanceOrNone", BindingFlags.NonPublic | BindingFlags.Static);
     private static readonly IRealmConfig Database = new FakeRealmConfig();
-    private readonly Mock<ISyncRequestController> _syncRequests = new();
+    private object _heldRealm;
+    private Mock<ISyncRequestController> _syncRequests;
     private Guid _audiobookId;
     private Guid _ebookId;
     private Ralmetra.App _app;
@@ -159,10 +162,13 @@ public partial class PlayerTests
         Mobile.Db.Settings.Models.AccountSettings.DefaultCountry = Mobile.I18n.Country.Poland;
         ContainerIniter.Setup();
         ContainerIniter.RegisterCommonDependencies();
+        _syncRequests = new Mock<ISyncRequestController>();
         _app = new Ralmetra.App(new Head(this));
         Application.Current = _app;
-        RealmHolder.Init();
-        RealmHolder.WaitForInit();
+        // The UI thread's realm (RealmHolder), which the app's start opens, is one of the app's database: RealmHolder
+        // keeps the process's first, which an earlier test's end may have left on a deleted database (AppStartTests.Stop).
+        _heldRealm = HeldRealm.GetValue(null);
+        HeldRealm.SetValue(null, IoCContainer.Instance.Resolve<IRealmFactory>().GetInstance().Some());
         ConfigIniter.InitConfig(IoCContainer.Instance.Resolve<IRealmFactory>(), IoCContainer.Instance.Resolve<IPlatformInfo>());
         StoreAudiobook();
         IoCContainer.Instance.RegisterType<Page>(() => new ContentPage(), Ralmetra.Constants.Views.WelcomeView);
@@ -174,6 +180,7 @@ public partial class PlayerTests
     {
         IoCContainer.Instance.Resolve<IRalmetraPlaybackService>().StopAndClear();
         Application.Current = null;
+        HeldRealm.SetValue(null, _heldRealm);
     }
 
     private async Task<IPlayerViewModel> OpenPlayer()
