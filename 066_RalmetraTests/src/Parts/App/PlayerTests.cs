@@ -179,6 +179,8 @@ public partial class PlayerTests
     public void TearDown()
     {
         IoCContainer.Instance.Resolve<IRalmetraPlaybackService>().StopAndClear();
+        // The sleep timer listens to the process's playback events, with this test's database.
+        IoCContainer.Instance.Resolve<ISleepModeService>().Dispose();
         Application.Current = null;
         HeldRealm.SetValue(null, _heldRealm);
     }

@@ -1,8 +1,10 @@
+using System.Reflection;
 using System.Threading;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Interfaces;
 using Ralmetra.Dialogs;
+using Ralmetra.Handlers;
 using Ralmetra.Main;
 using Ralmetra.Mobile.Domain.Collections;
 using Ralmetra.Mobile.IoC;
@@ -22,7 +24,8 @@ public class RevertActionTests
     private static readonly TimeSpan Patience = TimeSpan.FromSeconds(20);
 
     /// <summary>
-    /// One for the process: the revert handler keeps the snack bar service it is first given.
+    /// The snack bars of each test's own revert handler: the app's, one for the process, keeps the
+    /// snack bar service it is first given (the host's, once its player contents are shown).
     /// </summary>
     private static readonly SnackBars Snacks = new SnackBars();
 
@@ -55,6 +58,8 @@ public class RevertActionTests
         _container = IoCContainer.Instance;
         _container.RegisterConstant<IRalmetraDialogService>(Ralmetra.Droid.Dialogs.DroidDialogService.Instance);
         _container.RegisterConstant<ISnackBarService>(Snacks);
+        _container.RegisterConstant((IRevertActionHandler)Activator.CreateInstance(typeof(RevertActionHandler),
+            BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { _container }, null));
         Snacks.Message = null;
     }
 
