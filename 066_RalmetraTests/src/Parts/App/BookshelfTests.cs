@@ -324,6 +324,11 @@ public partial class BookshelfTests
         CollectionAssert.AreEqual(new[] { ServerBookIds[0] }, shelf.Publications.Select(p => p.RemoteId));
     }
 
+    /// <summary>A bookmark named "here" at position 5 of the stored book, made on this install.</summary>
+    private void AddBookmarkHere(Guid localId) =>
+        _realmFactory.WithRealm(realm => _realmFactory.UseRepository<ITextFragmentWriteRepository>(realm, fragments =>
+            fragments.AddBookmark(_realmFactory.UseRepository<IPublicationRepository, IPublication>(realm, r => r.GetPublicationById(localId).ValueOrFailure()), 5, "here")));
+
     /// <summary>The same account signed in on another device, through the core protocol.</summary>
     internal static CoreWrapper AnotherInstall(int port)
     {
@@ -341,8 +346,7 @@ public partial class BookshelfTests
     public void BookmarksAndQuotes_ReachTheOtherInstall_BothWays()
     {
         var book = StoredBook(ServerBookIds[0]);
-        _realmFactory.WithRealm(realm => _realmFactory.UseRepository<ITextFragmentWriteRepository>(realm, fragments =>
-            fragments.AddBookmark(_realmFactory.UseRepository<IPublicationRepository, IPublication>(realm, r => r.GetPublicationById(book.LocalId).ValueOrFailure()), 5, "here")));
+        AddBookmarkHere(book.LocalId);
         var other = AnotherInstall(_server.Port);
         other.Export(new List<AbstractSyncItem>
         {
@@ -385,8 +389,7 @@ public partial class BookshelfTests
     public void BookmarkRemovedFromTheReadersContents_ThenAnotherBookOpened_IsGoneOnTheOtherInstall()
     {
         var book = StoredBook(ServerBookIds[0]);
-        _realmFactory.WithRealm(realm => _realmFactory.UseRepository<ITextFragmentWriteRepository>(realm, fragments =>
-            fragments.AddBookmark(_realmFactory.UseRepository<IPublicationRepository, IPublication>(realm, r => r.GetPublicationById(book.LocalId).ValueOrFailure()), 5, "here")));
+        AddBookmarkHere(book.LocalId);
         Sync(SyncRequest.SyncTextFragmentsRequest(book.LocalId, Guid.NewGuid()));
         var queued = _container.Resolve<ISyncRequestService>().SyncRequestedStream
             .FirstAsync(r => r.LocalId.Contains(book.LocalId)).Timeout(TimeSpan.FromSeconds(20)).ToTask();
