@@ -283,9 +283,10 @@ namespace Ralmetra.Player
                 _playback.Stop();
                 _container.Resolve<IAudioPlayerService>().StopAndClear();
             }
-            ObservePlayback();
-            // Another book stops first (its stop ends the audio service; this book's play starts it again).
+            // Another book stops first (its stop ends the audio service; this book's play starts it again),
+            // so the playback observed from here on shows none of its chapter or place.
             _playback.StopOtherThan(_audiobookId);
+            ObservePlayback();
             // The platform's audio service follows the playback from here on (its media session, which
             // media buttons and a car reach, and its notification), as the older player started it.
             _playback.StartAudioService();

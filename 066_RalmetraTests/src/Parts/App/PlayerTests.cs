@@ -187,14 +187,20 @@ public partial class PlayerTests
 
     private async Task<IPlayerViewModel> OpenPlayer()
     {
+        var player = await ShowPlayer();
+        Assert.That(() => player.CurrentAudioFile, Is.Not.Null.After(2000, 50));
+        return player;
+    }
+
+    /// <summary>The player shown for the audiobook, whether its list loads or not.</summary>
+    private async Task<IPlayerViewModel> ShowPlayer()
+    {
         var parameters = new NavigationParameters { { PlayerViewModel.AudiobookIdParameter, _audiobookId.ToString() } };
         Assert.IsTrue((await IoCContainer.Instance.Resolve<IAppNavigationService>().NavigateTo(Ralmetra.Constants.Views.PlayerView, parameters)).HasValue);
         var navigation = ((NavigationPage)_app.GetWindow(_app).Page).Navigation;
         var shown = navigation.ModalStack.LastOrDefault() ?? navigation.NavigationStack.Last();
         Assert.IsInstanceOf<PlayerView>(shown);
-        var player = (IPlayerViewModel)shown.BindingContext;
-        Assert.That(() => player.CurrentAudioFile, Is.Not.Null.After(2000, 50));
-        return player;
+        return (IPlayerViewModel)shown.BindingContext;
     }
 
     [Test]
@@ -259,6 +265,30 @@ public partial class PlayerTests
         list.LoadBookmarks(_audiobookId);
         Assert.IsEmpty(list.Bookmarks);
         _syncRequests.Verify(s => s.RequestSyncPublicationTextFragments(_audiobookId), Times.Exactly(2));
+    }
+
+    /// <summary>
+    /// Another audiobook opened after this one, its chapter list failing to load (the book service
+    /// refuses): its player shows none of this one's chapter or place, and its bookmark button adds
+    /// no bookmark to it.
+    /// </summary>
+    [Test]
+    public async Task OtherAudiobook_ItsListFailsToLoad_ItsPlayerShowsNoneOfThisOnesPlace_AndItsBookmarkAddsNothing()
+    {
+        (await OpenPlayer()).CurrentAudioFile.CurrentPosition = 18;
+        var other = new PublicationModel { RemoteId = 8, Title = "Sleep", ContentTypeValue = (int)ContentType.Audio };
+        IoCContainer.Instance.Resolve<IRealmFactory>().WithRealm(realm => realm.Write(() => realm.Add(other)));
+        _audiobookId = other.LocalId;
+        IoCContainer.Instance.RegisterConstant(Mock.Of<Mobile.Sync.Publications.Audio.IAudioWebClient>(c => c.RetrieveAndStoreAudioToc(other.LocalId, It.IsAny<Option<Guid>>())
+            == Observable.Throw<System.Reactive.Unit>(new System.Net.Http.HttpRequestException("Connection refused"))));
+
+        var player = await ShowPlayer();
+        player.ToggleBookmarkCommand.Execute(null);
+
+        Assert.That(Page().GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text), Has.None.EqualTo("Chapter 1").And.None.EqualTo("00:00:18"));
+        var list = IoCContainer.Instance.Resolve<IAudioBookmarksViewModel>();
+        list.LoadBookmarks(other.LocalId);
+        Assert.IsEmpty(list.Bookmarks);
     }
 
     /// <summary>
