@@ -68,7 +68,7 @@ namespace Ralmetra.Player.Toc
                 return;
             }
             _container.Resolve<ITextFragmentService>().MarkTextFragmentAsRemoved(_audiobookId, bookmark.LocalId);
-            _bookmarks?.Remove(bookmark);
+            ReadBookmarks();
         }
 
         private void PlayFromBookmark(IAudioBookmarkModel bookmark)
