@@ -118,9 +118,10 @@ namespace Ralmetra.Mobile.Db.TextFragments
             {
                 Write(() =>
                 {
-                    // Removed fragments are deleted across every publication, not just this one,
-                    // before the remaining ones for this publication are marked synchronized.
-                    RemoveMarkedAsRemoved();
+                    // This publication's removed fragments, just offered by its sync, are deleted
+                    // before its remaining ones are marked synchronized; other publications' wait
+                    // for their own sync.
+                    RemoveMarkedAsRemoved(persistedPublication);
                     SetAsSynchronizedForPublication(persistedPublication);
                 });
 
@@ -138,9 +139,9 @@ namespace Ralmetra.Mobile.Db.TextFragments
             }
         }
 
-        private void RemoveMarkedAsRemoved()
+        private void RemoveMarkedAsRemoved(Publication publication)
         {
-            IQueryable<TextFragment> textFragmentsToRemove = Realm.All<TextFragment>().Where(x => x.IsRemoved);
+            IQueryable<TextFragment> textFragmentsToRemove = publication.TextFragments.Where(x => x.IsRemoved);
             Realm.RemoveRange(textFragmentsToRemove);
         }
 

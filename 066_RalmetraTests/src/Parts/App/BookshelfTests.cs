@@ -382,8 +382,8 @@ public partial class BookshelfTests
     }
 
     /// <summary>
-    /// A bookmark removed from the reader's contents list, whose sync runs as the app queues it, stays removed on
-    /// another install after another book is opened here (its text fragment sync deletes the removed fragments).
+    /// A bookmark removed from the reader's contents list, then another book opened here before the removal's
+    /// queued sync runs (the other book's sync first), is offered removed to another install after that sync.
     /// </summary>
     [Test]
     public void BookmarkRemovedFromTheReadersContents_ThenAnotherBookOpened_IsGoneOnTheOtherInstall()
@@ -397,8 +397,8 @@ public partial class BookshelfTests
         bookmarks.Init();
 
         bookmarks.RemoveTextFragmentCommand.Execute(bookmarks.Items.Single());
-        Sync(queued.Result);
         Sync(SyncRequest.SyncTextFragmentsRequest(StoredBook(ServerBookIds[1]).LocalId, Guid.NewGuid()));
+        Sync(queued.Result);
 
         Assert.IsTrue(OfferedBookmarks(AnotherInstall(_server.Port), book.RemoteId).Single().Removed);
     }
