@@ -52,7 +52,7 @@ namespace Ralmetra.Handlers
         private IObservable<bool> Download(IPublicationModel model, IPublication publication, PublicationLicenseState licenseState)
         {
             var downloadService = _container.Resolve<IPublicationDownloadService>();
-            if (downloadService.GetProcessingQueue().Contains(publication.LocalId) || downloadService.DownloadQueue.Contains(publication.LocalId))
+            if (model.IsInDownloadQueue() || downloadService.DownloadQueue.Contains(publication.LocalId))
             {
                 return Observable.Return(false);
             }

@@ -41,7 +41,8 @@ namespace Ralmetra.Shelf
     /// The bookshelf tab: the books on the shelf (narrowed by the active filters, in the chosen sort
     /// order) or the collections, the filter chips, and the commands that add a collection, open
     /// the filters, a title's or a collection's options and the trash. The lists are read again
-    /// when the filters, the sort order or the stored publications and collections change.
+    /// when the filters, the sort order or the stored publications and collections change, or a
+    /// title is refreshed (its files removed); the rows follow their titles' downloads.
     /// </summary>
     public class BookshelfViewModel : BindableBase, IBookshelfViewModel
     {
@@ -104,7 +105,9 @@ namespace Ralmetra.Shelf
                 .Merge(notifications.PublicationRemovedStream)
                 .Merge(notifications.TrashesChangeStream)
                 .Merge(notifications.SynchrobookCreatedStream)
+                .Merge(notifications.PublicationForceRefreshStream.Select(_ => Unit.Default).ObserveOnUI())
                 .Subscribe(_ => LoadPublications()));
+            _subscriptions.Add(ShelfPublicationActions.FollowDownloads(container, Publications));
             _subscriptions.Add(notifications.CollectionAddedStream
                 .Merge(notifications.CollectionRemovedStream)
                 .Merge(notifications.CollectionPublicationsChangeStream.Select(_ => Unit.Default))

@@ -13,7 +13,8 @@ namespace Ralmetra.Mobile.Domain.Publications
     /// <summary>
     /// Deletes the downloaded files of publications (by local or remote id), with the linked part of
     /// a synchrobook when asked. A publication marked as file-removed is held in CurrentlyRemoving
-    /// until its removal runs or is reverted, so the shelf shows it as not downloaded meanwhile.
+    /// until its removal runs or is reverted, so the shelf shows it as not downloaded meanwhile; a
+    /// removal by local id ends with the publication's refresh, so the lists read it again.
     /// </summary>
     public class RemoveFileWorkflow : IRemoveFileWorkflow
     {
@@ -21,6 +22,7 @@ namespace Ralmetra.Mobile.Domain.Publications
 
         private readonly IRealmFactory _realmFactory;
         private readonly IPublicationContentService _contentService;
+        private readonly IPublicationNotificationController _notificationController;
         private readonly HashSet<Guid> _currentlyRemoving = new();
 
         public RemoveFileWorkflow(IContainer container)
@@ -29,6 +31,7 @@ namespace Ralmetra.Mobile.Domain.Publications
 
             _realmFactory = container.Resolve<IRealmFactory>();
             _contentService = container.Resolve<IPublicationContentService>();
+            _notificationController = container.Resolve<IPublicationNotificationController>();
         }
 
         public static RemoveFileWorkflow Instance => LazyInstance.Value;
@@ -70,6 +73,7 @@ namespace Ralmetra.Mobile.Domain.Publications
                 _realmFactory.GetById<IPublication>(realm, publicationId)
                     .MatchSome(publication => RemoveContent(publication, handleBothPartsOfSynchrobook)));
             RevertRemovingFiles(publicationId);
+            _notificationController.PublicationForceRefresh(publicationId);
         }
 
         /// <summary>

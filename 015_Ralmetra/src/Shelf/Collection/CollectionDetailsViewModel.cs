@@ -54,6 +54,7 @@ namespace Ralmetra.Shelf.Collection
             PublicationTappedCommand = new DelegateCommand<IPublicationModel>(OnPublicationTapped);
             ShowPublicationOptionsCommand = new DelegateCommand<IPublicationModel>(model =>
                 _subscriptions.Add(ShelfPublicationActions.ShowOptions(container, model)));
+            _subscriptions.Add(ShelfPublicationActions.FollowDownloads(container, Publications));
         }
 
         public IAccountSettings AccountSettings { get; }

@@ -105,7 +105,8 @@ namespace Ralmetra.Shelf.Publication
         {
             currentModel.MatchSome(current =>
             {
-                State = current.State;
+                // A queued download is live; the other states are the store's, read by this row.
+                State = current.IsInDownloadQueue() ? current.State : State;
                 _error = current.Error;
                 IsSelected = current.IsSelected;
                 RaiseStateDependents();

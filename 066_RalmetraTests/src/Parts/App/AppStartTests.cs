@@ -22,6 +22,9 @@ using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.Platform;
 using Ralmetra.Mobile.Sync;
+using Ralmetra.Mobile.Sync.Download;
+using Ralmetra.Mobile.Sync.Download.Publication;
+using Ralmetra.Mobile.Sync.Errors;
 using Ralmetra.Mobile.UI;
 using Ralmetra.Navigation;
 using Ralmetra.ViewModels;
@@ -71,6 +74,9 @@ public class AppStartTests
             container.RegisterConstant(Mock.Of<IAppOrientationService>(o => o.OrientationStream == Observable.Never<ViewportOrientation>()));
             container.RegisterConstant<Ralmetra.Mobile.Db.Publications.IPublicationFileService>(new Ralmetra.Mobile.Db.Publications.PublicationFileService());
             container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Sync.Download.Cover.ICoverConverter>());
+            // The e-book downloads, which the shelves' rows follow (none here).
+            container.RegisterConstant(Mock.Of<IPublicationDownloadService>(s =>
+                s.DownloadEventStream == Observable.Never<DownloadInfo<PublicationDownloadError, PublicationDownloadItem>>()));
             container.RegisterConstant(new Mock<Ralmetra.Core.Utils.Client.Log.ILogService>().Object);
             // The dialogs, and the Kindle detection every main screen tab asks for (no Kindle attached).
             container.RegisterConstant(Mock.Of<IRalmetraDialogService>());
