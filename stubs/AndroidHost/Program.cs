@@ -2,7 +2,8 @@
 // [--data <folder>] [--view <file.epub> | --service <Name> | --push <json>]]` (the last two start the
 // app's process without its UI, for that service or push message, as Android does). It stands in for Android's part only (see AndroidRuntime);
 // the screen is shown in the terminal and commands are read from standard input:
-// "N" taps control N (on a field: its Return key), "N text" types text into field N, "back", "pause",
+// "N" taps control N (on a field: its Return key), "N text" types text into field N, "N swipe" swipes
+// list row N left as a finger does (an open row then lists what it uncovers), "back", "pause",
 // "resume", "stop", "start", "destroy", "view <file>" (a VIEW intent with the file), "url <address>"
 // (an app URL intent), "service <Name>" (starts the app's service of that manifest or class name),
 // "broadcast <action> [uri]" (a broadcast from outside the app; a media button's carries a play/pause press), "query <uri>" (a content URI through
@@ -156,7 +157,7 @@ namespace AndroidHost
 				return;
 			if (!int.TryParse(command, out var number))
 			{
-				Console.WriteLine($"? {command}: N, N text, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, car [id], offer <product id> <price> <currency> <period>, notifications, {DeviceCommands.Help}, show, wait S, quit");
+				Console.WriteLine($"? {command}: N, N text, N swipe, back, pause, resume, stop, start, destroy, view <file>, url <address>, service <Name>, broadcast <action> [uri], query <uri>, push <json>, car [id], offer <product id> <price> <currency> <period>, notifications, {DeviceCommands.Help}, show, wait S, quit");
 				return;
 			}
 
@@ -164,6 +165,8 @@ namespace AndroidHost
 			var item = host.Screen.Items.FirstOrDefault(i => i.Number == number);
 			if (item == null)
 				Console.WriteLine($"? no control {number}");
+			else if (argument == "swipe" && item.Swipe != null)
+				item.Swipe();
 			else if (argument != null && item.Type != null)
 				item.Type(argument);
 			else if (item.Tap != null)

@@ -2,8 +2,9 @@
 // first, then the page of the front activity's fragment added last, else the app's MAUI window:
 // the modal page, the navigation stack's top, a tabbed page's tab) and lists its title, texts,
 // buttons, fields and tappable items with numbers; a command taps or types into one of them through
-// the control's own events and commands. A web view shows the text of the document its platform
-// view was last given; its taps reach that platform view as touches. An element whose handler the
+// the control's own events and commands, or swipes a list's row through the list's touch helper. A
+// web view shows the text of the document its platform view was last given; its taps reach that
+// platform view as touches. An element whose handler the
 // app registers (a list, a button, a tinted image...) is read from the platform view its handler
 // makes: its texts, buttons, fields, images and rows; the MAUI elements inside it (a tappable view's
 // content) stand in it as views that MAUI's own handlers would make, read from the elements. A native fragment shown last
@@ -55,6 +56,7 @@ namespace AndroidHost
 			public Element Control { get; set; }
 			public Action Tap { get; init; }
 			public Action<string> Type { get; init; }
+			public Action Swipe { get; init; }
 			public int Number { get; set; }
 		}
 
@@ -133,7 +135,7 @@ namespace AndroidHost
 			var number = 0;
 			foreach (var item in _items)
 			{
-				if (item.Tap != null || item.Type != null)
+				if (item.Tap != null || item.Type != null || item.Swipe != null)
 					item.Number = ++number;
 				text.AppendLine(item.Number > 0 ? $"  {item.Number}. {item.Text}" : $"  {item.Text}");
 			}
@@ -377,19 +379,30 @@ namespace AndroidHost
 			return view;
 		}
 
-		/// <summary>The rows of a platform list (its recycler view's children): their texts; a tap clicks the row's first clickable view.</summary>
+		/// <summary>
+		/// The rows of a platform list (its recycler view's children): their texts; a tap clicks the row's first
+		/// clickable view, a swipe swipes the row left through the list's item touch helper. A row drawn aside
+		/// (swiped open) shows its other clickable views (the delete it uncovers) under it.
+		/// </summary>
 		private void AddPlatformRows(Android.Views.View view)
 		{
 			if (view is AndroidX.RecyclerView.Widget.RecyclerView list)
 			{
+				var touchHelper = Enumerable.Range(0, list.ItemDecorationCount).Select(list.GetItemDecorationAt)
+					.OfType<AndroidX.RecyclerView.Widget.ItemTouchHelper>().FirstOrDefault();
 				for (var i = 0; i < list.ChildCount; i++)
 				{
 					var row = list.GetChildAt(i);
 					var text = Texts(row);
-					var clickable = Descendants(row).FirstOrDefault(v => v.HasOnClickListeners);
-					Add(clickable != null
-						? new Item { Text = $"({text})", Tap = () => clickable.PerformClick() }
-						: new Item { Text = text });
+					var clickables = Descendants(row).Where(v => v.HasOnClickListeners).ToList();
+					var holder = list.GetChildViewHolder(row);
+					var swipe = touchHelper != null ? () => touchHelper.Swipe(holder, AndroidX.RecyclerView.Widget.ItemTouchHelper.Left) : (Action)null;
+					Add(clickables.Count > 0
+						? new Item { Text = $"({text})", Tap = () => clickables[0].PerformClick(), Swipe = swipe }
+						: new Item { Text = text, Swipe = swipe });
+					if (Descendants(row).Any(v => v.TranslationX != 0))
+						foreach (var uncovered in clickables.Skip(1))
+							Add(new Item { Text = TapText(Texts(uncovered), uncovered), Tap = () => uncovered.PerformClick() });
 				}
 			}
 			else if (view is Android.Views.ViewGroup group)

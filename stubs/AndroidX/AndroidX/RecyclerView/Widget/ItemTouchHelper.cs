@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.AndroidX.RecyclerView's ItemTouchHelper: swipe and drag of a list's items. There
-// is no touch here, so its callback is only called by whoever swipes an item through Swipe.
+// is no touch here, so its callback is only called by whoever swipes an item through Swipe (the host's
+// swipe of a listed row), in the order the library calls it for a finger's swipe.
 using Android.Graphics;
 using Android.Views;
 
@@ -9,6 +10,8 @@ namespace AndroidX.RecyclerView.Widget
 	{
 		public const int Left = 4;
 		public const int Right = 8;
+		public const int ActionStateIdle = 0;
+		public const int ActionStateSwipe = 1;
 
 		readonly Callback _callback;
 		RecyclerView _recyclerView;
@@ -25,12 +28,28 @@ namespace AndroidX.RecyclerView.Widget
 			_recyclerView?.AddItemDecoration(this);
 		}
 
-		/// <summary>A finished swipe of an item's view holder in a direction (Left or Right), as the callback sees one.</summary>
+		/// <summary>
+		/// A finger's swipe of an item's view holder across the list in a direction (Left or Right), as the
+		/// library calls the callback: the holder is selected, drawn moved with the finger while it is down,
+		/// the selection ends as it is lifted past the swipe threshold, the view is drawn on to the list's
+		/// edge, then it is swiped.
+		/// </summary>
 		public void Swipe(RecyclerView.ViewHolder viewHolder, int direction)
 		{
-			_callback.OnSelectedChanged(viewHolder, 1);
+			var edge = direction == Left ? -_recyclerView.Width : _recyclerView.Width;
+			void Draw(float dX, bool isCurrentlyActive)
+			{
+				var canvas = new Canvas();
+				_callback.OnChildDraw(canvas, _recyclerView, viewHolder, dX, 0f, ActionStateSwipe, isCurrentlyActive);
+				_callback.OnChildDrawOver(canvas, _recyclerView, viewHolder, dX, 0f, ActionStateSwipe, isCurrentlyActive);
+			}
+
+			_callback.OnSelectedChanged(viewHolder, ActionStateSwipe);
+			Draw(edge / 4f, true);
+			Draw(edge / 2f, true);
+			_callback.OnSelectedChanged(null, ActionStateIdle);
+			Draw(edge, false);
 			_callback.OnSwiped(viewHolder, direction);
-			_callback.ClearView(_recyclerView, viewHolder);
 		}
 
 		public abstract partial class Callback : Java.Lang.Object

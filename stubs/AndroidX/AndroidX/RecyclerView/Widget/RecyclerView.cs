@@ -70,6 +70,8 @@ namespace AndroidX.RecyclerView.Widget
 
 		public void RemoveItemDecoration(ItemDecoration decor) => _decorations.Remove(decor);
 
+		public int ItemDecorationCount => _decorations.Count;
+
 		public ItemDecoration GetItemDecorationAt(int index)
 		{
 			if (index < 0 || index >= _decorations.Count)
