@@ -264,10 +264,13 @@ public partial class AndroidHostTests
     /// <summary>
     /// An audiobook's bookmark that another install of the account made shows in the player's
     /// bookmarks once the player opens it; one made with the player's bookmark button reaches the
-    /// other install named "title, h:mm:ss", and the button on that place again removes it there.
+    /// other install named "title, h:mm:ss"; the other one swiped aside in the bookmarks (the list read
+    /// again since it was first shown) and deleted leaves the list at once, and after its sync is
+    /// gone on the other install and stays out of the list; the button on its place again removes its
+    /// bookmark there.
     /// </summary>
     [Test, Order(24)]
-    public void PlayersBookmarks_ListAnotherInstallsBookmark_AndItsButtonsBookmarkReachesThatInstall_UntilTheButtonRemovesIt()
+    public void PlayersBookmarks_ListAnotherInstallsBookmark_AndItsButtonsBookmarkReachesThatInstall_UntilTheButtonRemovesIt_AndOneDeletedInTheListLeavesItAndThatInstall()
     {
         TestAudiobook.Write(_folder, 304, "{ \"Title\": \"Chłopi\", \"Chapters\": [\"Jesień\"] }", 60);
         _server.Library.Scan();
@@ -291,6 +294,14 @@ public partial class AndroidHostTests
             Do(() => Control(i => i.Text == "[Voice over player back]").Tap());
             Do(() => Control(i => i.Text == "[Bookmark]").Tap());
             Assert.IsTrue(WaitFor(() => OtherInstallsBookmarks().Contains("Jesień, 0:00:00")), string.Join(" | ", OtherInstallsBookmarks()));
+            Do(() => Control(i => i.Text == "[Contents]").Tap());
+            Do(() => Control(i => i.Text == "[Bookmarks tab]").Tap());
+            Do(() => Control(i => i.Text.StartsWith("(Jesień - 0:00:07 ", StringComparison.Ordinal)).Swipe());
+            Do(() => Control(i => i.Text == "(tap toc_Item_DeleteButton)").Tap());
+            StringAssert.DoesNotContain("(Jesień - 0:00:07 ", _host.Screen.Render(), "the deleted row stays");
+            Assert.IsTrue(WaitFor(() => OtherInstallsBookmarks().SequenceEqual(new[] { "Jesień, 0:00:00" })), string.Join(" | ", OtherInstallsBookmarks()));
+            StringAssert.DoesNotContain("(Jesień - 0:00:07 ", _host.Screen.Render(), "the deleted row is back after the sync");
+            Do(() => Control(i => i.Text == "[Voice over player back]").Tap());
             Do(() => Control(i => i.Text == "[Bookmark]").Tap());
             Assert.IsTrue(WaitFor(() => !OtherInstallsBookmarks().Contains("Jesień, 0:00:00")), "the other install keeps the bookmark");
         }

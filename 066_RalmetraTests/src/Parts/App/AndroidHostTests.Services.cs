@@ -109,35 +109,22 @@ public partial class AndroidHostTests
     [Test, Order(11)]
     public void TheAppsDownload_RunsUnderDownloadService_AndBringsTheBookFile_WhoseReaderListsAnotherInstallsBookmarkAndQuote()
     {
-        var title = AddServerBook("download.epub");
         SignIn();
         try
         {
-            _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
-            Assert.IsTrue(WaitFor(() => Titles().Contains(title)), "the synced book is not in Realm");
-            // The book's download syncs its content, which the sync manager refuses while the full sync still runs.
-            var syncing = true;
-            using (IoCContainer.Instance.Resolve<Mobile.Sync.ISyncManager>().IsSynchronizing.Subscribe(now => syncing = now))
-                Assert.IsTrue(WaitFor(() => !syncing), "the sync does not end");
-            var remoteId = _server.Library.Books.Single(b => b.File == "download.epub").Id;
-            var id = Realms().UseRepository<IPublicationRepository, Guid>(r => r.GetAllPublications().Single(p => p.RemoteId == remoteId).LocalId);
+            var (remoteId, id) = SyncedServerBooks("download.epub").Single();
 
-            _host.Looper.Dispatch(() => Realms().UseRepository<IPublicationRepository>(r =>
-                r.GetPublicationById(id).MatchSome(IoCContainer.Instance.Resolve<IPublicationDownloadService>().RequestDownload)));
+            Download(id);
 
             Assert.IsTrue(WaitFor(() => _host.Runtime.Services.Any(s => s is Ralmetra.Droid.Download.DownloadService)), "DownloadService is not started");
-            Assert.IsTrue(WaitFor(() => Realms().GetById<Ralmetra.Mobile.Db.Publications.Models.IPublication, bool>(id, p => p.IsDownloaded).ValueOr(false)), "the book file is not downloaded");
+            Assert.IsTrue(WaitFor(() => Downloaded(id)), "the book file is not downloaded");
 
             BookshelfTests.AnotherInstall(_server.Port).Export(new List<AbstractSyncItem>
             {
                 new BookmarkSyncItem(Guid.NewGuid().ToString()) { BookId = remoteId, BookVersion = 1, PositionInText = 10, BookmarkName = "there 2", ModificationTimestamp = 1 },
                 new QuoteSyncItem(Guid.NewGuid().ToString()) { BookId = remoteId, BookVersion = 1, PositionInText = 20, Text = "a quote", ModificationTimestamp = 1 },
             });
-            _host.Looper.Dispatch(() => IoCContainer.Instance.Resolve<Mobile.UI.INativeNavigationService>().NavigateToViewer(id));
-            Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is Ralmetra.Viewer.ViewerView), "the reader is not shown");
-            Do(() => Control(i => i.Control is Microsoft.Maui.Controls.WebView).Type("middle"));
-            Do(() => Control(i => i.Text == "[TableOfContentButton]").Tap());
-            Do(() => Control(i => i.Text.StartsWith("(Bookmarks", StringComparison.Ordinal)).Tap());
+            OpenTheReadersBookmarks(id);
             Assert.IsTrue(WaitFor(() => _host.Screen.Render().Contains("(there S.2 - ")), _host.Screen.Render());
             Do(() => Control(i => i.Text.StartsWith("(Quotes", StringComparison.Ordinal)).Tap());
             StringAssert.Contains("(a quote ", _host.Screen.Render());
@@ -147,6 +134,78 @@ public partial class AndroidHostTests
             CloseReader();
             SignOut();
         }
+    }
+
+    /// <summary>
+    /// Another install's bookmark swiped aside in the reader's contents and deleted, then another book
+    /// opened at once (its open-time sync runs before the first book's removal sync): the book service
+    /// stores the bookmark removed, so the other install does not list it.
+    /// </summary>
+    [Test, Order(11)]
+    public void BookmarkDeletedInTheReadersContents_ThenAnotherBookOpened_IsStoredRemoved()
+    {
+        SignIn();
+        try
+        {
+            var books = SyncedServerBooks("kept.epub", "opened.epub");
+            var (remoteId, id) = books[0];
+            Array.ForEach(books, book => Download(book.Id));
+            Assert.IsTrue(WaitFor(() => books.All(book => Downloaded(book.Id))), "the book files are not downloaded");
+            var tablet = BookshelfTests.AnotherInstall(_server.Port);
+            tablet.Export(new List<AbstractSyncItem> { new BookmarkSyncItem(Guid.NewGuid().ToString()) { BookId = remoteId, BookVersion = 1, PositionInText = 10, BookmarkName = "gone 3", ModificationTimestamp = 1 } });
+            OpenTheReadersBookmarks(id);
+            Assert.IsTrue(WaitFor(() => _host.Screen.Render().Contains("(gone S.3 - ")), _host.Screen.Render());
+
+            Do(() => Control(i => i.Text.StartsWith("(gone S.3 - ", StringComparison.Ordinal)).Swipe());
+            Do(() => Control(i => i.Text == "(tap toc_Item_DeleteButton)").Tap());
+            StringAssert.DoesNotContain("(gone S.3 - ", _host.Screen.Render());
+            CloseReader();
+            OpenInTheReader(books[1].Id);
+
+            Assert.IsTrue(WaitFor(() => BookshelfTests.OfferedBookmarks(tablet, remoteId).Single().Removed), "the book service keeps the bookmark");
+        }
+        finally
+        {
+            CloseReader();
+            SignOut();
+        }
+    }
+
+    /// <summary>The server's books of the files, brought to the signed-in phone by its sync (which then ends): their server and local ids.</summary>
+    private (long RemoteId, Guid Id)[] SyncedServerBooks(params string[] files)
+    {
+        var titles = files.Select(AddServerBook).ToList();
+        _host.Looper.Dispatch(() => _host.Runtime.StartService("ralmetra.services.SyncService"));
+        Assert.IsTrue(WaitFor(() => titles.All(Titles().Contains)), "the synced book is not in Realm");
+        // The book's download syncs its content, which the sync manager refuses while the full sync still runs.
+        var syncing = true;
+        using (IoCContainer.Instance.Resolve<Mobile.Sync.ISyncManager>().IsSynchronizing.Subscribe(now => syncing = now))
+            Assert.IsTrue(WaitFor(() => !syncing), "the sync does not end");
+        return files.Select(file => _server.Library.Books.Single(b => b.File == file).Id)
+            .Select(remoteId => (remoteId, Realms().UseRepository<IPublicationRepository, Guid>(r => r.GetAllPublications().Single(p => p.RemoteId == remoteId).LocalId)))
+            .ToArray();
+    }
+
+    private void Download(Guid id) =>
+        _host.Looper.Dispatch(() => Realms().UseRepository<IPublicationRepository>(r =>
+            r.GetPublicationById(id).MatchSome(IoCContainer.Instance.Resolve<IPublicationDownloadService>().RequestDownload)));
+
+    private static bool Downloaded(Guid id) =>
+        Realms().GetById<Ralmetra.Mobile.Db.Publications.Models.IPublication, bool>(id, p => p.IsDownloaded).ValueOr(false);
+
+    private void OpenInTheReader(Guid id)
+    {
+        _host.Looper.Dispatch(() => IoCContainer.Instance.Resolve<Mobile.UI.INativeNavigationService>().NavigateToViewer(id));
+        Assert.IsTrue(WaitFor(() => _host.Screen.CurrentPage is Ralmetra.Viewer.ViewerView), "the reader is not shown");
+    }
+
+    /// <summary>The book opened in the reader, whose menu opens the contents on its Bookmarks tab.</summary>
+    private void OpenTheReadersBookmarks(Guid id)
+    {
+        OpenInTheReader(id);
+        Do(() => Control(i => i.Control is Microsoft.Maui.Controls.WebView).Type("middle"));
+        Do(() => Control(i => i.Text == "[TableOfContentButton]").Tap());
+        Do(() => Control(i => i.Text.StartsWith("(Bookmarks", StringComparison.Ordinal)).Tap());
     }
 
     [Test, Order(17)]
