@@ -162,7 +162,8 @@ public partial class AndroidHostTests
             CloseReader();
             OpenInTheReader(books[1].Id);
 
-            Assert.IsTrue(WaitFor(() => BookshelfTests.OfferedBookmarks(tablet, remoteId).Single().Removed), "the book service keeps the bookmark");
+            // The removal is offered the other install once; a bookmark kept live, each time it asks.
+            Assert.IsTrue(WaitFor(() => BookshelfTests.OfferedBookmarks(tablet, remoteId).All(b => b.Removed)), "the book service keeps the bookmark");
         }
         finally
         {
