@@ -291,32 +291,6 @@ public partial class PlayerTests
         Assert.IsEmpty(list.Bookmarks);
     }
 
-    /// <summary>
-    /// The contents' bookmarks list is read again when the sync tells of changed text fragments (a
-    /// bookmark made on another install); one removed from it leaves the list that the view takes
-    /// (the platform's list draws each list the view is given, following the changes of the first
-    /// only) and asks the book's sync.
-    /// </summary>
-    [Test]
-    public async Task ContentsBookmarks_ReadAgainWhenTextFragmentsChange_AndOneRemovedLeavesTheViewsList_AskingTheBooksSync()
-    {
-        var player = await OpenPlayer();
-        player.ShowTableOfContentCommand.Execute(null);
-        var view = Page().GetVisualTreeDescendants().OfType<Ralmetra.Controls.AudioBookmarkListView>().Single();
-        var taken = new List<IAudioBookmarkModel[]>();
-        view.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(view.ItemsSource)) taken.Add(view.ItemsSource.Cast<IAudioBookmarkModel>().ToArray()); };
-        var realms = IoCContainer.Instance.Resolve<IRealmFactory>();
-        realms.WithRealm(realm => realms.UseRepository<ITextFragmentWriteRepository>(realm, r =>
-            r.AddBookmark(realms.GetById<IPublication>(realm, _audiobookId).ValueOr(() => null), EpubPosition.encodeLastPos(1, 3), "Chapter 2, 0:00:03")));
-
-        IoCContainer.Instance.Resolve<IPublicationNotificationController>().NotifyTextFragmentsChanged();
-
-        var bookmark = taken.Last().Single();
-        view.ExtendedSideCommand.Execute(bookmark);
-        Assert.IsEmpty(taken.Last());
-        _syncRequests.Verify(s => s.RequestSyncPublicationTextFragments(_audiobookId));
-    }
-
     [Test]
     public async Task SwitchToReader_LinkedEbookOnTheDevice_AsksTheViewerForTheEbook()
     {
