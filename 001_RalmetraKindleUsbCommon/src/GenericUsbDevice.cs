@@ -132,9 +132,9 @@ namespace Ralmetra.Kindle.UsbCommon
                 throw new ArgumentNullException(nameof(filePath));
 
             // A writable FileStream already open on exactly this path needs no copy. The name is
-            // compared before AdjustPath, so a relative filePath never matches it.
+            // compared as a full path after AdjustPath.
             var fstream = stream as FileStream;
-            if (fstream != null && fstream.Name == filePath && fstream.CanWrite)
+            if (fstream != null && Path.GetFullPath(fstream.Name) == Path.GetFullPath(AdjustPath(filePath)) && fstream.CanWrite)
                 return;
 
             // File.Create truncates any existing file before the copy.
