@@ -523,6 +523,7 @@ namespace Ralmetra.Kindle.OSX.Widgets
         private void SetModel(Option<IReadOnlyBookViewModel> model)
         {
             _model = model;
+            ClearPropertyChangedSubscriptions();
             model.Match(book =>
             {
                 UpdateViews(book);
