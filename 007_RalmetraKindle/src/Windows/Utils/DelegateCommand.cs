@@ -18,9 +18,13 @@ namespace Ralmetra.Kindle.Windows.Utils
         }
 
         /// <summary>
-        /// Never raised, so a bound control checks CanExecute only when WPF re-queries on its own.
+        /// Tied to CommandManager.RequerySuggested, so a bound control re-checks CanExecute whenever WPF re-queries.
         /// </summary>
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter)
         {
