@@ -329,13 +329,12 @@ namespace Ralmetra.Kindle.Windows.Widgets
 
         private void HandleClick(object sender, RoutedEventArgs e)
         {
-            if (sender is Button button && button.DataContext is BookViewModel book)
+            if (sender is Button button && button.DataContext is IReadOnlyBookViewModel book)
             {
-                // Clicks are reported only when ItemsSource is a List<BookViewModel>; any other
-                // sequence passed to SetSource shows items but raises no clicks.
-                if (GridView.ItemsSource is List<BookViewModel> list)
+                // Clicks are reported by the book's position among the items bound through SetSource.
+                if (GridView.ItemsSource != null)
                 {
-                    int index = list.IndexOf(book);
+                    int index = GridView.Items.IndexOf(book);
 
                     // A book no longer in the list yields -1, and no index is published for it.
                     if (index == -1)
