@@ -22,7 +22,7 @@ namespace Daltevan.DownloadManager.Android
                 }
             }
 
-            directoryInfo.Delete(recursive: true);
+            directoryInfo.Delete(recursive);
         }
 
         public bool DirectoryExists(string path)
