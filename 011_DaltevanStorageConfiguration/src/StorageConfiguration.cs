@@ -237,10 +237,11 @@ namespace Daltevan.Storage.Configuration
                 var storagePrefix = $"{prefix}{storageData.Name}.";
                 // Keys are matched against the storage prefix ignoring case, but grouping is
                 // case-sensitive. Groups "Main" and "main" would therefore each collect the keys
-                // of both.
+                // of both; only a group's own keys lose the prefix.
                 var storageConfig = config
                     .Where(kvp => kvp.Key.StartsWith(storagePrefix, true, CultureInfo.InvariantCulture))
-                    .ToDictionary(kvp => kvp.Key.Replace(storagePrefix, string.Empty), kvp => kvp.Value);
+                    .GroupBy(kvp => storageData.ConfigKeys.Contains(kvp.Key) ? kvp.Key.Substring(storagePrefix.Length) : kvp.Key)
+                    .ToDictionary(g => g.Key, g => g.First().Value);
 
                 // A count different from the group size signals that the keys matched here do not
                 // line up with the group, such as names that differ only in casing.
