@@ -95,7 +95,7 @@ namespace Daltevan.Storage.Zip.Configuration
 
         public override string ToString()
         {
-            return this.BaseUri.ToString();
+            return this.BaseUri != null ? this.BaseUri.ToString() : base.ToString();
         }
     }
 }
