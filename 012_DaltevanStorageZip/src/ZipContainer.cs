@@ -84,7 +84,7 @@ namespace Daltevan.Storage.Zip
             foreach (var implicitLevel in implicits)
             {
                 var dirs = from l in implicitLevel
-                           group l by ResolveDirectoryName(l.FullName) into g
+                           group l by ResolveDirectoryName(l.FullName).Replace(Path.DirectorySeparatorChar, '/') into g
                            select g.Key;
 
                 foreach (string d in dirs.ToArray())
@@ -260,7 +260,10 @@ namespace Daltevan.Storage.Zip
         {
             return (from e in zip.Entries
                     where e.IsDirectory() && dir.Path == Path.GetDirectoryName(e.FullName.TrimEnd('/')).Replace(Path.DirectorySeparatorChar, '/')
-                    select ConvertToDir(e, e.FullName)).ToList<IStorageDirectory>();
+                    select ConvertToDir(e, e.FullName))
+                    .Concat(from p in implicitDirs
+                            where dir.Path == Path.GetDirectoryName(p).Replace(Path.DirectorySeparatorChar, '/')
+                            select ConvertToDir(null, p)).ToList<IStorageDirectory>();
         }
 
         private void CheckIsNotReadOnly()
@@ -417,7 +420,7 @@ namespace Daltevan.Storage.Zip
             if (dir == null) throw new ArgumentException($"Directory {path} does not exist", nameof(path));
             // The entries are copied to an array first, because deleting an entry changes
             // zip.Entries during the loop.
-            foreach (var entry in zip.Entries.Where(e => e.FullName.StartsWith(dir.Path)).ToArray())
+            foreach (var entry in zip.Entries.Where(e => e.FullName.StartsWith(dir.Path.TrimEnd('/') + "/")).ToArray())
             { //copy to avoid concurrent updates
                 entry.Delete();
             }
@@ -427,9 +430,9 @@ namespace Daltevan.Storage.Zip
         {
             var dir = GetDirectory(oldPath, out var _);
             if (dir == null) throw new ArgumentException($"Directory {oldPath} does not exist", nameof(oldPath));
-            if (GetDirectory(newPath, out var _) != null) throw new ArgumentException($"Directory {newPath} already exists", nameof(newPath));
-            var newEntry = Rename(dir.Dir, newPath);
-            return GetDirectory(newEntry.FullName, out _);
+            if (GetDirectory(newPath, out var newProperPath) != null) throw new ArgumentException($"Directory {newPath} already exists", nameof(newPath));
+            var newEntry = Rename(dir.Dir, newProperPath);
+            return ConvertToDir(newEntry, newEntry.FullName);
         }
 
         void IStorageContainer.DeleteFile(string path)
@@ -441,9 +444,9 @@ namespace Daltevan.Storage.Zip
         private ZipArchiveEntry Rename(ZipArchiveEntry old, string newPath)
         {
             //move single file or dir and its content:
-            foreach (var entry in zip.Entries.Where(e => e.FullName.StartsWith(old.FullName)).ToArray())
+            foreach (var entry in zip.Entries.Where(e => e.FullName == old.FullName || (old.IsDirectory() && e.FullName.StartsWith(old.FullName))).ToArray())
             {
-                var next = entry.FullName.Replace(old.FullName, newPath);
+                var next = newPath + entry.FullName.Substring(old.FullName.Length);
                 var tgt = zip.CreateEntry(next);
                 using (var stream = tgt.Open())
                 {

@@ -70,6 +70,32 @@ namespace Ralmetra.Tests.Parts.Storage
         }
 
         [Test]
+        public void DeleteDirectory_KeepsASiblingWhoseNameStartsTheSame()
+        {
+            using IStorageProvider storage = new ZipStorage(Epub(ZipArchiveMode.Update), true);
+            storage.SaveStream("OEBPS2/ch2.html", new MemoryStream(Encoding.UTF8.GetBytes("<p>Potop</p>")));
+
+            storage.DeleteDirectory("OEBPS");
+
+            Assert.That(storage.FileExists("OEBPS/ch1.html"), Is.False);
+            Assert.That(storage.FileExists("OEBPS2/ch2.html"), Is.True);
+        }
+
+        [Test]
+        public void RenameDirectory_MovesItsFilesUnderTheNewName()
+        {
+            using IStorageProvider storage = new ZipStorage(Epub(ZipArchiveMode.Update), true);
+            storage.CreateDirectory("Text");
+            storage.SaveStream("Text/ch2.html", new MemoryStream(Encoding.UTF8.GetBytes("<p>Potop</p>")));
+
+            IStorageDirectory dir = storage.RenameDirectory("Text", "Chapters");
+
+            Assert.That(dir.Path, Is.EqualTo("Chapters"));
+            Assert.That(storage.FileExists("Chapters/ch2.html"), Is.True);
+            Assert.That(storage.DirectoryExists("Text"), Is.False);
+        }
+
+        [Test]
         public void StorageFromSettings_WritesIntoTheZip_UnlessReadOnly()
         {
             var path = Path.Combine(Directory.CreateTempSubdirectory("zip").FullName, "books.zip");
