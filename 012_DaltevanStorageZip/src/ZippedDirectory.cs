@@ -40,9 +40,15 @@ namespace Daltevan.Storage.Zip
            
             get
             {
-               // This creates a folder object for the current path itself, sharing the same
-               // sizeMap.
-               if (currentFileName != null) return new ZippedDirectory(zip, currentFileName, readOnly, lastUpdate) { sizeMap = sizeMap };
+               // This creates a folder object for the parent path, sharing the same
+               // sizeMap; a top-level folder's parent is the archive root, so it gets null.
+               if (currentFileName != null)
+               {
+                  string trimmed = currentFileName.TrimEnd('/');
+                  int idx = trimmed.LastIndexOf('/');
+                  string parentName = idx < 0 ? null : trimmed.Substring(0, idx + (currentFileName.EndsWith("/") ? 1 : 0));
+                  return parentName == null ? null : new ZippedDirectory(zip, parentName, readOnly, lastUpdate) { sizeMap = sizeMap };
+               }
                return null;
             }
         }
