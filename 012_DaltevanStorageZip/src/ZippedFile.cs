@@ -9,8 +9,7 @@ namespace Daltevan.Storage.Zip
     public sealed class ZippedFile : IStorageFile
     {
         /// <summary>
-        /// The parent is kept so that size updates reach the container's sizeMap and so that a copy
-        /// can tell when both files are in the same archive.
+        /// The parent is kept so that size updates reach the container's sizeMap.
         /// </summary>
         private readonly ZipContainer parent;
         private ZipArchiveEntry file;
@@ -80,6 +79,7 @@ namespace Daltevan.Storage.Zip
 
         private Stream Open(bool allowWrite)
         {
+            if (allowWrite) md5Hash = null;
             Stream source = file.Open();
             // The wrapper is given this file and the write flag, so it can check write access and
             // report the final length back.
@@ -108,6 +108,7 @@ namespace Daltevan.Storage.Zip
             {
                 throw new InvalidOperationException("zip was opened in readonly mode");
             }
+            md5Hash = null;
             return file.Open();
         }
 
@@ -156,16 +157,23 @@ namespace Daltevan.Storage.Zip
             {
                 // Within one archive the data is copied directly into a new entry named after the
                 // destination.
-                if (ReferenceEquals(z.parent, parent)) //optimisation for same archive
+                if (ReferenceEquals(z.file.Archive, file.Archive)) //optimisation for same archive
                 {
                     if (readOnly) throw new InvalidOperationException("zip was opened in read only mode, cannot copy entry");
-                    using (Stream dest = file.Archive.CreateEntry(z.file.FullName).Open())
+                    if (ReferenceEquals(z.file, file)) return;
+                    // The old entry goes first, or the archive's name lookup loses the new one.
+                    z.file.Delete();
+                    ZipArchiveEntry newEntry = file.Archive.CreateEntry(z.file.FullName);
+                    using (Stream dest = newEntry.Open())
                     {
                         using (Stream source = file.Open())
                         {
                             source.CopyTo(dest);
                         }
                     }
+                    z.Entry = newEntry;
+                    z.UpdateRawLength(UncompressedLength);
+                    z.md5Hash = md5Hash;
                     return;
                 }
             }

@@ -96,6 +96,19 @@ namespace Ralmetra.Tests.Parts.Storage
         }
 
         [Test]
+        public void CopyTo_AnExistingFileOfTheSameZip_ReplacesItsContent()
+        {
+            using IStorageProvider storage = new ZipStorage(Epub(ZipArchiveMode.Update), true);
+            IStorageFile target = storage.SaveStream("OEBPS/ch2.html", new MemoryStream(Encoding.UTF8.GetBytes("<p>Potop</p>")));
+
+            storage.GetFile("OEBPS/ch1.html").CopyTo(target);
+
+            using var reader = new StreamReader(storage.GetFile("OEBPS/ch2.html").OpenRead());
+            Assert.That(reader.ReadToEnd(), Is.EqualTo("<p>Lalka</p>"));
+            Assert.That(target.Size, Is.EqualTo(12));
+        }
+
+        [Test]
         public void StorageFromSettings_WritesIntoTheZip_UnlessReadOnly()
         {
             var path = Path.Combine(Directory.CreateTempSubdirectory("zip").FullName, "books.zip");
