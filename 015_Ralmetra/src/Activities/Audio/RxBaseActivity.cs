@@ -40,9 +40,10 @@ namespace Ralmetra.Activities.Audio
 
         protected override void OnCreate(Bundle bundle)
         {
-            // A new set is created on every OnCreate because OnDestroy disposes the old one and
-            // sets it to null.
-            _subscriptions = new CompositeDisposable();
+            // A new set is created in OnCreate unless one already exists, because OnDestroy
+            // disposes the old one and sets it to null.
+            if (_subscriptions == null)
+                _subscriptions = new CompositeDisposable();
             BlackBox.LogEvent("{0} OnCreate", GetType().ToString());
             base.OnCreate(bundle);
         }
