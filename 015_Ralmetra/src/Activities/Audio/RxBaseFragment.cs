@@ -15,7 +15,7 @@ namespace Ralmetra.Activities.Audio
         {
             // The set is created before base.OnCreate so that anything the base class subscribes
             // during creation already has a place to go.
-            _subscriptions = new CompositeDisposable();
+            if (_subscriptions == null) _subscriptions = new CompositeDisposable();
 
             base.OnCreate(bundle);
         }
