@@ -15,9 +15,9 @@ using Button = global::Android.Widget.Button;
 namespace Ralmetra.Activities
 {
     /// <summary>
-    /// NoHistory removes the prompt from the back stack once the user leaves it.
+    /// The prompt stays on the back stack while sign-up runs, so the sign-up result can return to it.
     /// </summary>
-    [Activity (NoHistory = true)]
+    [Activity (NoHistory = false)]
     public class CreateAccountPrompt : BaseActivity
     {
         /// <summary>

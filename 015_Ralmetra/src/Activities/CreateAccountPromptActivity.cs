@@ -15,10 +15,11 @@ using Button = global::Android.Widget.Button;
 namespace Ralmetra.Activities
 {
     /// <summary>
-    /// Asks a user logged in through an operator to create an account. NoHistory drops it from the
-    /// back stack once it is left, and Back is swallowed so the user must answer.
+    /// Asks a user logged in through an operator to create an account. It stays on the back stack
+    /// while sign-up runs, so the sign-up result can return to it, and Back is swallowed so the
+    /// user must answer.
     /// </summary>
-    [Activity(Name="ralmetra.activities.CreateAccountPromptActivity", NoHistory=true)]
+    [Activity(Name="ralmetra.activities.CreateAccountPromptActivity", NoHistory=false)]
     public class CreateAccountPromptActivity : BaseActivity
     {
         public CreateAccountPromptActivity()
