@@ -205,6 +205,7 @@ namespace Ralmetra.Activities
         // always recreated together and stay consistent with each other.
         if (InitializeDocDb (_ralmetraApp, updatedConf)) {
           InitializeDbConfig (_ralmetraApp, true);
+          Config.Instance.DocDbVersion = 2063001;
         }
 
         PublishProgress(55);
