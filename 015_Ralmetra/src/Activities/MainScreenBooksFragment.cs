@@ -133,7 +133,8 @@ namespace Ralmetra.Activities
 
             // Must be set before InitializePrefetcher, because BooksOnShelf and the cover width
             // depend on it.
-            IsTablet = true;
+            IsTablet = (Resources.Configuration.ScreenLayout & global::Android.Content.Res.ScreenLayout.SizeMask)
+                >= global::Android.Content.Res.ScreenLayout.SizeLarge;
 
             this.InitializePrefetcher();
         }

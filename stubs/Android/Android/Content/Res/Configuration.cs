@@ -14,6 +14,7 @@ namespace Android.Content.Res
 			SmallestScreenWidthDp = other.SmallestScreenWidthDp;
 			FontScale = other.FontScale;
 			DensityDpi = other.DensityDpi;
+			ScreenLayout = other.ScreenLayout;
 		}
 
 		public Orientation Orientation { get; set; } = Orientation.Portrait;
@@ -23,6 +24,7 @@ namespace Android.Content.Res
 		public int SmallestScreenWidthDp { get; set; } = 411;
 		public float FontScale { get; set; } = 1f;
 		public int DensityDpi { get; set; } = 420;
+		public ScreenLayout ScreenLayout { get; set; } = ScreenLayout.SizeNormal;
 
 		public override string ToString() => $"{{orientation={Orientation} uiMode={UiMode} w{ScreenWidthDp}dp h{ScreenHeightDp}dp sw{SmallestScreenWidthDp}dp}}";
 	}
