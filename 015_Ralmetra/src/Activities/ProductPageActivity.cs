@@ -78,6 +78,7 @@ namespace Ralmetra.Activities
         private BuyHandler _buyHandler;
 
         private IDisposable _retailBuyDialogSubscription;
+        private IDisposable _playerStateSubscription;
         private DetailedItemNewResponse _detailedItem;
         private DetailedItemNewResponse _linkedDetailedItem;
         private bool _isCheckingBalance;
@@ -274,7 +275,7 @@ namespace Ralmetra.Activities
 
             // DistinctUntilChanged skips repeated states, so the toggle icon is rebuilt only when
             // play or pause really changes.
-            _fragmentPlaybackService.StateChangeStream.DistinctUntilChanged().Subscribe(playerState =>
+            _playerStateSubscription = _fragmentPlaybackService.StateChangeStream.DistinctUntilChanged().Subscribe(playerState =>
             {
                 var image = Resources.GetDrawable(playerState.HasFlag(PlayerState.Playing) ? Resource.Drawable.custom_button_pause : Resource.Drawable.custom_button_play_enabled);
                 // SetCompoundDrawables draws nothing unless bounds are set, so they are set from
@@ -1022,6 +1023,7 @@ namespace Ralmetra.Activities
                 ProductPageTopBarFragment.RemoveBackButtonAction(BackButtonClick);
             }
 
+            _playerStateSubscription?.Dispose();
             _loadDetailsCancellationTokenSrc?.Cancel();
         }
 
