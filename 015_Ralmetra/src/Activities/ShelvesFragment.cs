@@ -480,14 +480,15 @@ namespace Ralmetra.Activities
                                 if (succeed)
                                 {
                                     DialogService.ShowToast(string.Format(StringResources.BookDownloadedWithName, title), 2000);
-									 // The refresh and scroll run off the UI thread. The target is
-									 // found by title, not id, so with duplicate titles the first
-									 // match wins.
+									 // The refresh runs off the UI thread and the scroll is posted
+									 // back to it. The target is found by title, not id, so with
+									 // duplicate titles the first match wins.
+									 var scrollAfterDownload = fragment.ViewModel.ScrollAfterDownload;
 									 Task.Factory.StartNew(() =>
                                     {
                                         fragment.ViewModel.RequestItemsRefresh(true);
 
-                                        if (!fragment.ViewModel.ScrollAfterDownload)
+                                        if (!scrollAfterDownload)
                                         {
                                             return;
                                         }
@@ -503,7 +504,7 @@ namespace Ralmetra.Activities
 
                                         // This scrolls only the grid view, whichever view mode is
                                         // active.
-                                        fragment.ShelfView.SmoothScrollToPosition(position);
+                                        fragment.Activity?.RunOnUiThread(() => fragment.ShelfView.SmoothScrollToPosition(position));
                                     });
                                 }
                                 else if (!string.IsNullOrEmpty(error))
