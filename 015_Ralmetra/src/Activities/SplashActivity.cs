@@ -146,9 +146,11 @@ namespace Ralmetra.Activities
         {
             if (requestCode == (int) RequestCodes.ChooseCountryRequestCode)
             {
-                // The extra falls back to Unknown when it is missing. Note that data itself is
-                // used without a null check.
-                Country country = (Country) data.GetIntExtra("selected_country", (int) Country.Unknown);
+                // The extra falls back to Unknown when it is missing, and so does a result that
+                // carries no data.
+                Country country = data != null
+                    ? (Country) data.GetIntExtra("selected_country", (int) Country.Unknown)
+                    : Country.Unknown;
 
                 _countrySettings.Country = CountryConvert.ToISOCode(country);
 
