@@ -148,7 +148,7 @@ namespace Ralmetra.Activities
 
         private void FullRefresh()
         {
-            if (!Reader.Native.Platforms.Monodroid.DeviceHardwareUtils.IsTouchScreen)
+            if (Reader.Native.Platforms.Monodroid.DeviceHardwareUtils.IsTouchScreen)
                 return;
 
             // The panel is shown, held for 200 ms and then hidden, all on a pool thread so the UI
@@ -568,7 +568,7 @@ namespace Ralmetra.Activities
                         if (e.Action == KeyEventActions.Down)
                         {
                             ShelvesFragment shelvesFragment = ((ShelvesFragment)SupportFragmentManager.FindFragmentByTag("ShelvesFragment"));
-                            shelvesFragment.FocusOnTopBar();
+                            shelvesFragment?.FocusOnTopBar();
                         }
                         // Button15 is consumed on both down and up, but the shelves top bar is
                         // focused only on the down event.
