@@ -38,11 +38,30 @@ namespace Ralmetra.Activities.WP7Epub
 			}
 			var options = new BitmapFactory.Options() { InSampleSize = sampleSize };
 			var img = BitmapFactory.DecodeByteArray(imgBytes, 0, imgBytes.Length, options);
-			// The sampled bitmap is only approximately sized, so it is scaled to exactly w by h
-			// here.
-			var scaled = Bitmap.CreateScaledBitmap(img, w, h, true);
-			if(!scaled.Compress(Bitmap.CompressFormat.Jpeg, quality, output))
-				throw new Exception("failed to save jpeg");
+			try
+			{
+				// The sampled bitmap is only approximately sized, so it is scaled to exactly w by h
+				// here.
+				var scaled = Bitmap.CreateScaledBitmap(img, w, h, true);
+				try
+				{
+					if(!scaled.Compress(Bitmap.CompressFormat.Jpeg, quality, output))
+						throw new Exception("failed to save jpeg");
+				}
+				finally
+				{
+					if (!scaled.Equals(img))
+					{
+						scaled.Recycle();
+						scaled.Dispose();
+					}
+				}
+			}
+			finally
+			{
+				img.Recycle();
+				img.Dispose();
+			}
 		}
 		#endregion
 
