@@ -33,7 +33,7 @@ namespace Ralmetra.Activities.WP7Epub
 		}
 		public int GetPagingScriptLength()
 		{
-			return Paging.android_paging.Length;
+			return GetPagingScript().Length;
 		}
 		public string GetPagingStyle(string uniqueClassName)
 		{
