@@ -97,12 +97,11 @@ namespace Ralmetra.Activities.WP7Epub
             // or repeated show request replaces the dialog while the user chooses.
             _remotePositionStreamDisposable.Disposable = Disposable.Empty;
             _showPositionChooseDialogSubscription.Disposable = Disposable.Empty;
-            // The item texts read localPage.Value, remoteCh.Title and remotePage.Value directly.
-            // Those chapter and page lookups must succeed by the time this point is reached.
+            // A chapter missing from the table of contents leaves its title and page text empty.
             DialogService.ShowPositionChooseDialog(StringResources.PositionChooseDialog_Content_Reader, new List<PositionChooseDialogItem>()
             {
-                new PositionChooseDialogItem(StringResources.PositionChooseDialog_LocalPosition, localCh?.Title, string.Format(StringResources.PositionChooseDialog_ReaderPage, localPage.Value)),
-                new PositionChooseDialogItem(StringResources.PositionChooseDialog_RemotePosition, remoteCh.Title, string.Format(StringResources.PositionChooseDialog_ReaderPage, remotePage.Value))
+                new PositionChooseDialogItem(StringResources.PositionChooseDialog_LocalPosition, localCh?.Title, localPage.HasValue ? string.Format(StringResources.PositionChooseDialog_ReaderPage, localPage.Value) : string.Empty),
+                new PositionChooseDialogItem(StringResources.PositionChooseDialog_RemotePosition, remoteCh?.Title, remotePage.HasValue ? string.Format(StringResources.PositionChooseDialog_ReaderPage, remotePage.Value) : string.Empty)
             }).Subscribe(result =>
             {
                 // Index 0 is the local item and index 1 the remote item, matching the order of the
