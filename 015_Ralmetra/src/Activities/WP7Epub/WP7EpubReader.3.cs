@@ -284,6 +284,8 @@ namespace Ralmetra.Activities.WP7Epub
 				{
 					_searchState.TextFinder = new EpubTextFinder(_epub);
 				}
+				_searchState.TextFinder.OnSearchHit -= TextFinder_OnSearchHit;
+				_searchState.TextFinder.OnSearchEnd -= TextFinder_OnSearchEnd;
 				_searchState.TextFinder.OnSearchHit += TextFinder_OnSearchHit;
 				_searchState.TextFinder.OnSearchEnd += TextFinder_OnSearchEnd;
 
