@@ -245,11 +245,11 @@ namespace Ralmetra.Activities.WP7Epub
         private void Webview_OnNextPage()
         {
             // Page turns are ignored while a link is being processed. In one-hand mode this
-            // forward gesture turns back instead, matching the key handling above.
+            // forward gesture turns forward, matching the key handling above.
             if (!_processingLink)
             {
                 if (Config.Instance.ViewerSettings.OneHandPageChange)
-                    JsPrevPage();
+                    JsNextPage();
                 else
                     JsNextPage();
             }
