@@ -612,15 +612,15 @@ namespace Ralmetra.Activities.WP7Epub {
         }
 
         /// <summary>
-        /// Entries are formatted with string.Format, so a line holding braces and no parameters can
-        /// throw. Only the newest MAX_ACTIONS entries are kept; older ones are dropped from the
-        /// front.
+        /// Entries with parameters are formatted with string.Format; a line without parameters is
+        /// stored as it is. Only the newest MAX_ACTIONS entries are kept; older ones are dropped
+        /// from the front.
         /// </summary>
         private void AddToActionsLog(string line, params object[] lineParams)
         {
             lock(_actionLog)
             {
-                _actionLog.Add(string.Format(line, lineParams));
+                _actionLog.Add(lineParams == null || lineParams.Length == 0 ? line : string.Format(line, lineParams));
                 while(_actionLog.Count > MAX_ACTIONS)
                 {
                     _actionLog.RemoveAt(0);
@@ -909,7 +909,7 @@ namespace Ralmetra.Activities.WP7Epub {
             _bookmarkManager.AddBookmark(item);
             _bookmarkManager.Commit();
             UserItem.update( NotesTab.Bookmarks, item );
-            _currentPageBookmarks.Add(item);
+            _currentPageBookmarks?.Add(item);
             (ApplicationContext as RalmetraApplication).GASendEvent("Book", "SaveBookmark", _openedEpub.DocumentName, 0);
             RunOnUiThread(() => AddBookmarkButton.Selected = true);
             DialogService.ShowToast(StringResources.BookmarkAdded, 2000);
