@@ -114,12 +114,12 @@ namespace Ralmetra.Adapters
                 _curTransaction = _fragmentManager.BeginTransaction();
             }
 
-            // Padding uses the displayed position, but the slot written is the fragment's list
-            // index. These can differ once an order is set.
-            while (_savedState.Count <= position)
+            var pos = _fragments.IndexOf(fragment);
+            // Padding uses the fragment's list index, which is the slot written; it can differ
+            // from the displayed position once an order is set.
+            while (_savedState.Count <= pos)
                 _savedState.Add(null);
 
-            var pos = _fragments.IndexOf(fragment);
             // State must be saved before the removal is queued, while the fragment is still
             // attached.
             _savedState[pos] = _fragmentManager.SaveFragmentInstanceState(fragment);

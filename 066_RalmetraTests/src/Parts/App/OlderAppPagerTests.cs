@@ -46,4 +46,22 @@ public class OlderAppPagerTests
         Assert.That(again, Is.Not.SameAs(first));
         Assert.That(again.Note, Is.EqualTo("page one, scrolled to the end"));
     }
+
+    [Test]
+    public void APageAnOrderShowsFirst_ComesBackWithTheStateItLeft()
+    {
+        var activity = new FragmentActivity();
+        var pager = new ViewPager(activity) { Id = 7 };
+        var pages = new Pages(activity.SupportFragmentManager);
+        pages.ChangePagesOrder(new[] { 1, 2, 0 });
+        pager.Adapter = pages;
+        var first = (NotePage)pages.InstantiateItem(pager, 0);
+        first.Note = "the last page, shown first";
+
+        pager.SetCurrentItem(2);
+        pager.SetCurrentItem(0);
+        var again = (NotePage)pages.InstantiateItem(pager, 0);
+        Assert.That(again, Is.Not.SameAs(first));
+        Assert.That(again.Note, Is.EqualTo("the last page, shown first"));
+    }
 }
