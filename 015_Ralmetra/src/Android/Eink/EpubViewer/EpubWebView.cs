@@ -233,6 +233,7 @@ namespace Ralmetra.Android.Eink.EpubViewer
             // Only the newest tap keeps a pending timer. After 150 ms it runs BookTap unless
             // UrlClicked kills it first.
             KillTapTimer();
+            _cancelTap = false;
             NativeTap(args.Event, false);
             // The id lets a callback already posted from an older timer see that it is stale and
             // do nothing.
