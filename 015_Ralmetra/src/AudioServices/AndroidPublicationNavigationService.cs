@@ -127,9 +127,9 @@ namespace Ralmetra.AudioServices
 
         public override void NavigateToAudioSettings()
         {
-            // CurrentActivity is dereferenced without a null check here, unlike the navigation
+            // CurrentActivity is null-checked here, like the navigation
             // methods above.
-            var context = BaseActivity.CurrentActivity.Context;
+            var context = BaseActivity.CurrentActivity?.Context;
             if (context == null) return;
 
             var intent = new Intent(context, typeof(SettingsActivity));
@@ -143,7 +143,7 @@ namespace Ralmetra.AudioServices
         
         protected override bool NavigateToView(IVersionInfo version)
         {
-            var context = BaseActivity.CurrentActivity.Context;
+            var context = BaseActivity.CurrentActivity?.Context;
             if (context == null) return false;
 
             return new AndroidContentOpenWF(context as Activity, new ViewerTypeProvider(), new CommonUIMessageBox()).Open(version.Id, AndroidContentOpenWF.DEFAULT_POSITION);
