@@ -135,7 +135,7 @@ namespace Ralmetra.AudioServices
                     // e.g. 90 s played gives base now − 90000, so it displays 1:30 and keeps
                     // counting.
                     notificationBuilder
-                        .SetWhen(Java.Lang.JavaSystem.CurrentTimeMillis() - (audioList.CurrentAudioFile.CurrentPosition * 1000))
+                        .SetWhen(Java.Lang.JavaSystem.CurrentTimeMillis() - ((audioList.CurrentAudioFile?.CurrentPosition ?? 0) * 1000))
                         .SetShowWhen(true).SetUsesChronometer(true);
                 }
             }
