@@ -53,7 +53,7 @@ namespace Ralmetra.AudioServices
             // the stack are either added on or reduced by one, depending on
             // if they are on the right or on the left side of the stack.
 
-            var bitmap = Bitmap.CreateBitmap(scaledSentBitmap);
+            var bitmap = scaledSentBitmap.Copy(Bitmap.Config.Argb8888, true);
 
             // A radius below 1 gives null rather than a bitmap, so callers must handle that.
             if (radius < 1)
