@@ -59,10 +59,10 @@ namespace Ralmetra.Controls
             // In matrix mode the image is scaled to the full width. If it is taller than the ratio
             // allows, the vertical scale is reduced so the image fits. For example, with a ratio
             // of 1.5 and an image ratio of 2, the vertical scale becomes 0.75.
-            if (GetScaleType() == ScaleType.Matrix)
+            if (GetScaleType() == ScaleType.Matrix && Drawable != null)
             {
                 var matrix = ImageMatrix;
-                var scaleHorizontal = Width / (float)Drawable.IntrinsicWidth;
+                var scaleHorizontal = (r - l) / (float)Drawable.IntrinsicWidth;
                 var scaleVertical = scaleHorizontal;
                 var imageRatio = Drawable.IntrinsicHeight / (float)Drawable.IntrinsicWidth;
                 if (AspectRatio != null)
@@ -79,7 +79,7 @@ namespace Ralmetra.Controls
             if (AspectRatio != null)
             {
                 // Forces the frame height to match the ratio, whatever the parent assigned.
-                b = (int)((r - l) * AspectRatio.Value);
+                b = t + (int)((r - l) * AspectRatio.Value);
             }
 
             return base.SetFrame(l, t, r, b);
