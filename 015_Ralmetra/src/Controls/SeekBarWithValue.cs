@@ -41,9 +41,9 @@ namespace Ralmetra.Controls
 			base.OnDraw(canvas);
 
 			// Thumb left x: the progress fraction times the track width minus the thumb width,
-			// plus Left. Example: Progress 50, Max 100, a 500px-wide view, 40px thumb, Left 0
+			// in the view's own coordinates. Example: Progress 50, Max 100, a 500px-wide view, 40px thumb, Left 0
 			// gives 230.
-			int scale = (int)((double)Progress / (double)Max * ((Right - Left - d.IntrinsicWidth)) + Left);
+			int scale = (int)((double)Progress / (double)Max * ((Right - Left - d.IntrinsicWidth)));
 
 			// The text baseline is placed below the thumb, a further 1.3 text-heights down.
 			int fontHeight = (int)(d.IntrinsicHeight + p.TextSize * 1.3);
