@@ -156,13 +156,19 @@ namespace Ralmetra.Controls
     {
       base.OnAttachedToWindow();
 
+      if (_afterSetup)
+      {
+        ProgressChanged -= SliderSettings_ProgressChanged;
+        ProgressChanged += SliderSettings_ProgressChanged;
+      }
+
       Initialize(Context);
     }
 
     protected override void OnDetachedFromWindow()
     {
-      // After detach the slider no longer reacts to progress changes. Nothing in this class
-      // reattaches the handler.
+      // After detach the slider no longer reacts to progress changes until it is attached
+      // again.
       ProgressChanged -= SliderSettings_ProgressChanged;
 
       base.OnDetachedFromWindow();
