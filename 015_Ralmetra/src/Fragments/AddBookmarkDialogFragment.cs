@@ -98,12 +98,12 @@ namespace Ralmetra.Fragments
 		{
 			// Back sends cancel at once. Clearing _clicked makes the dismiss handler return early,
 			// so cancel is not sent a second time.
-			if (e.KeyCode == Keycode.Back)
+			if (e.KeyCode == Keycode.Back && e.Event.Action == KeyEventActions.Up)
 			{
 				_clicked = false;
 				FireCancelPressed();
 
-				Dispose();
+				Dismiss();
 			}
 		}
 
