@@ -191,11 +191,12 @@ namespace Ralmetra.Fragments
         /// </summary>
         private void TextFinder_OnSearchEnd(bool obj)
         {
-            if (Activity.IsFinishing)
+            var activity = Activity;
+            if (activity == null || activity.IsFinishing)
             {
                 return;
             }
-            Activity?.RunOnUiThread(() =>
+            activity.RunOnUiThread(() =>
             {
                 WP7SearchState searchState = _listener?.GetSearchState();
                 if (SearchResultsProgress != null)
@@ -217,11 +218,12 @@ namespace Ralmetra.Fragments
         /// </summary>
         private void TextFinder_OnSearchHit(FoundMatch obj)
         {
-            if (Activity.IsFinishing)
+            var activity = Activity;
+            if (activity == null || activity.IsFinishing)
             {
                 return;
             }
-            Activity?.RunOnUiThread(() =>
+            activity.RunOnUiThread(() =>
             {
                 _searchResultsAdapter?.AddItem(obj);
             });
