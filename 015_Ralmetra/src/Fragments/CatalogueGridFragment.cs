@@ -260,14 +260,21 @@ namespace Ralmetra.Fragments
         {
             return Observable.Create<Unit>(obs =>
               {
-                  var versionDictionary = _versionInfoRepository.GetByIds(ViewModel.BookList.Select(x => x.Description.Id).ToList()).ToList();
-                  foreach (var item in versionDictionary)
+                  lock (ViewModel.BookList)
                   {
-                      // Each record came from a lookup by these ids, so the index is expected to
-                      // be found.
-                      var currentBookIndex = ViewModel.BookList.FindIndex(x => x.Description.Id == item.DocumentId);
-                      ViewModel.BookList[currentBookIndex].Progress = item.Progress;
-                      ViewModel.BookList[currentBookIndex].MarkedAsRead = item.EndDate.HasValue;
+                      var versionDictionary = _versionInfoRepository.GetByIds(ViewModel.BookList.Select(x => x.Description.Id).ToList()).ToList();
+                      foreach (var item in versionDictionary)
+                      {
+                          // Each record came from a lookup by these ids, so the index is expected to
+                          // be found.
+                          var currentBookIndex = ViewModel.BookList.FindIndex(x => x.Description.Id == item.DocumentId);
+                          if (currentBookIndex < 0)
+                          {
+                              continue;
+                          }
+                          ViewModel.BookList[currentBookIndex].Progress = item.Progress;
+                          ViewModel.BookList[currentBookIndex].MarkedAsRead = item.EndDate.HasValue;
+                      }
                   }
                   obs.OnNext(Unit.Default);
                   obs.OnCompleted();
