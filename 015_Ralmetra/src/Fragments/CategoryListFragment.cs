@@ -355,8 +355,8 @@ namespace Ralmetra.Fragments
                     {
                         // On failure the app-wide genres and the static cache are both emptied, so
                         // the next load shows the spinner and not stale data.
-                        UseApplicationContext<RalmetraApplication>(app => app.Genres.Clear());
-                        Items.Clear();
+                        UseApplicationContext<RalmetraApplication>(app => app.Genres = new List<GenreCountData>());
+                        Items = new List<GenreCountData>();
                         Activity?.RunOnUiThread(() => _adapter?.SetList(null));
                     }
 
