@@ -127,7 +127,7 @@ namespace Ralmetra.Fragments
 		{
 			_canceled = true;
 
-			if (onPressedMessage == null)
+			if (onPressedMessage == null || onPressedMessage.Target == null)
 				return;
 
 			Message message = Message.Obtain(onPressedMessage);
@@ -141,7 +141,7 @@ namespace Ralmetra.Fragments
 
 		protected override void FireOkPressed()
 		{
-			if (onPressedMessage == null)
+			if (onPressedMessage == null || onPressedMessage.Target == null)
 			{
 				return;
 			}

@@ -40,7 +40,7 @@ namespace Ralmetra.Fragments
 
 		protected void FireCancelPressed()
 		{
-			if (null == onPressedMessage)
+			if (null == onPressedMessage || null == onPressedMessage.Target)
 			{
 				return;
 			}

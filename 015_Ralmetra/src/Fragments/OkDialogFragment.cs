@@ -132,7 +132,7 @@ namespace Ralmetra.Fragments
 		/// </summary>
 		protected virtual void FireOkPressed()
 		{
-			if (null == onPressedMessage)
+			if (null == onPressedMessage || null == onPressedMessage.Target)
 			{
 				return;
 			}
