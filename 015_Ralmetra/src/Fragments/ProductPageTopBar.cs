@@ -19,8 +19,7 @@ namespace Ralmetra.Fragments
         private ImageButton _settingsButton;
 
         /// <summary>
-        /// Cached after the first lookup and never cleared, so after the view is recreated this
-        /// still returns the button from the first view.
+        /// Cached after the first lookup; the cache is cleared whenever the view is recreated.
         /// </summary>
         protected ImageButton BackButton
         {
@@ -48,6 +47,8 @@ namespace Ralmetra.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, global::Android.OS.Bundle savedInstanceState)
         {
+            _backButton = null;
+            _settingsButton = null;
             var view = inflater.Inflate(Resource.Layout.ProductPageTopBar, container, false);
 
             SetBackground(view as ViewGroup);
