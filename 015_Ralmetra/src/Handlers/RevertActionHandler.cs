@@ -331,7 +331,7 @@ namespace Ralmetra.Handlers
 
         private bool OnRevertAction(ReversibleAction action)
         {
-            lock (_reversibleActions)
+            lock (_actionSync)
             {
                 // Same rule as OnConfirm: only a still-pending action is reverted.
                 if (_reversibleActions.Remove(action))
