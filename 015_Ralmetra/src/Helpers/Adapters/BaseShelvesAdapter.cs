@@ -266,6 +266,7 @@ namespace Ralmetra.Helpers.Adapters
             /// </summary>
             protected virtual void UpdateAddBookShelfItem(Context context)
             {
+                Picasso.With(context).CancelRequest(Cover);
                 Cover.SetImageResource(Resource.Drawable.AddPicture);
                 CollectionCover.Visibility = ViewStates.Invisible;
                 CollectionTop.Visibility = ViewStates.Gone;
@@ -287,6 +288,7 @@ namespace Ralmetra.Helpers.Adapters
 
             protected virtual void UpdateAddCollectionBookShelfItem(Context context)
             {
+                Picasso.With(context).CancelRequest(Cover);
                 Cover.SetImageResource(Resource.Drawable.AddPicture);
                 CollectionCover.Visibility = ViewStates.Invisible;
                 CollectionTop.Visibility = ViewStates.Visible;
@@ -328,6 +330,7 @@ namespace Ralmetra.Helpers.Adapters
                     }
                     else
                     {
+                        Picasso.With(context).CancelRequest(Cover);
                         Cover.SetImageResource(Resource.Drawable.DefaultCoverNormal);
                         // Downloads are not queued while a sync runs; the placeholder stays until
                         // a later rebind finds the file or no sync is running.
@@ -339,6 +342,7 @@ namespace Ralmetra.Helpers.Adapters
                 }
                 else
                 {
+                    Picasso.With(context).CancelRequest(Cover);
                     Cover.SetImageResource(Resource.Drawable.DefaultCoverNormal);
                 }
 
@@ -357,6 +361,7 @@ namespace Ralmetra.Helpers.Adapters
                 // Collections always show the delete action, whereas books switch to restore when
                 // they can be restored.
                 Remove.SetImageResource(Resource.Drawable.DeleteAction);
+                ReadingProgressBar.Visibility = ViewStates.Gone;
                 MarkAsRead.Visibility = ViewStates.Gone;
                 UserRating.Visibility = ViewStates.Gone;
                 Picked.Selected = item.IsSelected;
@@ -385,6 +390,7 @@ namespace Ralmetra.Helpers.Adapters
                     }
                     else
                     {
+                        Picasso.With(context).CancelRequest(Cover);
                         Cover.SetImageResource(Resource.Drawable.DefaultCoverNormal);
                         // Same rule as for collections: a missing cover is queued only when a
                         // remote URL exists and no sync is running.
@@ -396,6 +402,7 @@ namespace Ralmetra.Helpers.Adapters
                 }
                 else
                 {
+                    Picasso.With(context).CancelRequest(Cover);
                     Cover.SetImageResource(Resource.Drawable.DefaultCoverNormal);
                 }
 
