@@ -52,12 +52,17 @@ namespace Ralmetra.Helpers
                 // Layout is null before the view is measured, so line breaks come from the current
                 // width minus compound padding.
                 var avaW = Width - CompoundPaddingLeft - CompoundPaddingRight;
+                if (avaW <= 0)
+                {
+                    // Not laid out yet, so the requested line width stands in for the view width.
+                    avaW = avail;
+                }
                 layout = new StaticLayout(text, 0, text.Length, Paint, avaW, global::Android.Text.Layout.Alignment.AlignNormal, 1, 0, false);
             }
 
             // Start of the last allowed line. Text before it stays whole, and everything from here
-            // on is squeezed into that one line. Needs SetMaxLines with a positive count first.
-            var lineEndIndex = layout.GetLineStart(_maxLines - 1);
+            // on is squeezed into that one line. Without a positive max-lines count every line is allowed.
+            var lineEndIndex = layout.GetLineStart((_maxLines > 0 ? Math.Min(_maxLines, layout.LineCount) : layout.LineCount) - 1);
 
             var line = TextUtils.Ellipsize(text.Substring(lineEndIndex), Paint, avail, TextUtils.TruncateAt.End);
 
