@@ -76,11 +76,18 @@ namespace Ralmetra.Mobile.Shared
                     // call reports success with no message.
                     if (!Config.Instance.IsLoggedInRalmetra)
                     {
-                        result = Activation.Activate(login, password, out message);
+                        try
+                        {
+                            result = Activation.Activate(login, password, out message);
+                        }
+                        finally
+                        {
+                            IsSigningIn = false;
+                        }
                     }
 
-                    // If Activate throws, the flag stays true and no result is published; the
-                    // returned task carries the exception.
+                    // If Activate throws, no result is published; the returned task carries the
+                    // exception.
                     IsSigningIn = false;
 
                     var activationResult = new Mobile.Common.Sync.ActivationResult(result, message);
@@ -113,7 +120,14 @@ namespace Ralmetra.Mobile.Shared
                     // reports success.
                     if (!Config.Instance.IsLoggedInRalmetra)
                     {
-                        result = Activation.Register(login, password, email, acceptBookMole, acceptNewsletter, out message);
+                        try
+                        {
+                            result = Activation.Register(login, password, email, acceptBookMole, acceptNewsletter, out message);
+                        }
+                        finally
+                        {
+                            IsSigningUp = false;
+                        }
                     }
 
                     IsSigningUp = false;
