@@ -23,11 +23,6 @@ namespace Ralmetra.Mobile.Shared
 		readonly IVersionInfoRepository _versionInfoRepository;
 		readonly IAudioTocService _audioTocService;
 		readonly ILogService _logService;
-		/// <summary>
-		/// Shared by every buy call on this instance; the completion handler sets it, so each
-		/// subscription blocks until its own transaction reports back.
-		/// </summary>
-		readonly AutoResetEvent _buyEvent = new AutoResetEvent(false);
 
 		string Tag => GetType().Name;
 
@@ -69,22 +64,23 @@ namespace Ralmetra.Mobile.Shared
 				// Init buy handler
 				var buyHandler = new BuyHandler(new ItemDetailsRetriever(2, CatalogueConsts.CatalogueHost));
 				bool success = true;
+				var buyEvent = new AutoResetEvent(false);
 				buyHandler.OnBuyCompleted += delegate(Exception exception, Core.Comm.Packets.Responses.Catalogue.New.BuyStatusNewResponse response)
 			    {
 			        // A null response or any status other than Ok counts as failure; the exception
-			        // passed here is forwarded as is.
+			        // passed here is forwarded, or a new one when none is given.
 			        if (response == null || response.Status != Core.Comm.Packets.Responses.Catalogue.BuyStatus.OK)
 					{
 						success = false;
-						obs.OnError(exception);
+						obs.OnError(exception ?? new InvalidOperationException($"Buy failed with status {response?.Status.ToString() ?? "no response"}"));
 					}
 
 					// Set on both success and failure so the waiting subscriber always resumes.
-					_buyEvent.Set();
+					buyEvent.Set();
 				};
 				buyHandler.StartTransaction(audioContent.AudioId,true);
 				// Blocks the subscribing thread until the buy handler raises OnBuyCompleted.
-				_buyEvent.WaitOne();
+				buyEvent.WaitOne();
 				if (success)
 				{
 					// After a successful buy the download result is piped into the same observer,
