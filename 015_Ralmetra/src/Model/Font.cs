@@ -486,7 +486,7 @@ namespace Ralmetra.Model
         /// <summary>
         /// Bundled fonts are keyed by name, custom fonts by full path of their regular file.
         /// </summary>
-        public static List<Font> All { get { return _allFonts.Values.ToList(); } }
+        public static List<Font> All { get { lock (_allFonts) { return _allFonts.Values.ToList(); } } }
 
         /// <summary>
         /// Unknown names fall back to the default font; custom fonts are only found by their path
@@ -638,7 +638,10 @@ namespace Ralmetra.Model
                     };
 
                     // Keyed by path, so two folders holding the same family give two entries.
-                    _allFonts.Add(regularPath, font);
+                    lock (_allFonts)
+                    {
+                        _allFonts.Add(regularPath, font);
+                    }
                 }
             }
             catch (Exception)
