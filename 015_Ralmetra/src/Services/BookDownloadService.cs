@@ -259,6 +259,8 @@ namespace Ralmetra.Services
         {
             Task.Factory.StartNew(() =>
                 {
+                    lock (_downloadLock)
+                    {
                     try
                     {
                         LogService.LogEvent(Tag, "HandleIntent started");
@@ -295,8 +297,8 @@ namespace Ralmetra.Services
 
                         // The per-download fields (_id, _catalogueId, _title, _isSample and
                         // others) are instance fields shared by every queued intent. This lock and
-                        // the wait inside it keep one download using them at a time, but the
-                        // fields are written before the lock is taken.
+                        // the wait inside it keep one download using them at a time; the outer
+                        // lock on the same object also covers the writes above and the cleanup.
                         lock (_downloadLock)
                         {
                             _downloadCompletedEvent = new ManualResetEvent(false);
@@ -370,10 +372,16 @@ namespace Ralmetra.Services
                             // For a book, DownloadBook sets it to the DocumentId. For unlimited or
                             // free offers it is the catalogue id itself.
                             _processQueue.Remove(_catalogueId);
-                        }
 
-                        StopForeground(true);
-                        StopSelf();
+                            // Other queued workers still hold keys here, so the service stays in
+                            // the foreground until the last one ends.
+                            if (_processQueue.Count == 0)
+                            {
+                                StopForeground(true);
+                                StopSelf();
+                            }
+                        }
+                    }
                     }
                 });
         }
@@ -568,6 +576,7 @@ namespace Ralmetra.Services
             try
             {
                 LogService.LogEvent(Tag, "DownloadSample started");
+                _catalogueId = detailsItem.Id;
                 var itemDetailsRetriever = new ItemDetailsRetriever(2, CatalogueConsts.CatalogueHost);
 
                 LogService.LogEvent(Tag, $"DownloadSample itemDetailsRetriever==null ? {itemDetailsRetriever == null}");
