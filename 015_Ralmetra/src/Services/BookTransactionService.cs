@@ -62,8 +62,8 @@ namespace Ralmetra.Services
 		private static int NotificationId => NotificationIdProvider.BookTransactionNotification;
 
 		/// <summary>
-		/// Starts signalled, so a wait on it after a login request or a finished purchase returns
-		/// at once.
+		/// Reset before each transaction and set by the login request or buy completion handler,
+		/// so a buy wait blocks until one of them runs.
 		/// </summary>
 		private readonly ManualResetEvent _buyCompletedEvent = new ManualResetEvent(true);
 		/// <summary>
@@ -79,10 +79,18 @@ namespace Ralmetra.Services
 		private static HashSet<long> _queue = new HashSet<long>();
 
 		/// <summary>
-		/// Instance state: a second start overwrites this item while the first is still running, so
-		/// handlers report the latest item.
+		/// Instance state for the start being processed; starts run one at a time, so handlers
+		/// report this item.
 		/// </summary>
 		private TransactionItem _detailedItem;
+
+		private readonly object _workLock = new object();
+
+		private readonly object _startLock = new object();
+
+		private int _pendingStarts;
+
+		private int _lastStartId;
 
 		private bool _isSilent;
 
@@ -101,6 +109,11 @@ namespace Ralmetra.Services
 
 		public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
 		{
+			lock (_startLock)
+			{
+				_lastStartId = startId;
+				_pendingStarts++;
+			}
 			HandleIntent(intent);
 			// The intent is redelivered if the process dies before StopSelf, so a purchase may be
 			// started again after a restart.
@@ -171,6 +184,7 @@ namespace Ralmetra.Services
 			// their callbacks fire.
 			Task.Factory.StartNew(() =>
 			{
+				Monitor.Enter(_workLock);
 				try
 				{
 					var serializedData = intent.GetStringExtra(DetailsExtra);
@@ -209,6 +223,7 @@ namespace Ralmetra.Services
 						buyHandler.OnBuyCompleted += BuyHandlerOnBuyCompleted;
 						buyHandler.OnUserLoginRequested += BuyHandlerOnUserLoginRequested;
 						LogService.LogEvent(Tag, $"HandleIntent before transaction start");
+						_buyCompletedEvent.Reset();
 						buyHandler.StartTransaction(_detailedItem.DocumentId, points, chargeFromUnlimitedPaymentMethod, forceStandardPurchase);
 
 						LogService.LogEvent(Tag, $"HandleIntent transaction started, waiting for completion");
@@ -229,6 +244,7 @@ namespace Ralmetra.Services
 
 						var downloadHandler = new DownloadHandler();
 						downloadHandler.OnDownloadCompleted += DownloadHandlerOnDownloadCompleted;
+						_metadataDownloadedEvent.Reset();
 						downloadHandler.Start(_detailedItem.DocumentId, _detailedItem.Version);
 
 						LogService.LogEvent(Tag, $"HandleIntent download metadata started");
@@ -242,10 +258,17 @@ namespace Ralmetra.Services
 				finally
 				{
 					// Runs even on failure so the id never stays in the queue and the service
-					// always stops.
+					// stops once no start is pending.
 					RemoveItemFromQueue();
-					StopForeground(true);
-					StopSelf();
+					lock (_startLock)
+					{
+						if (--_pendingStarts == 0)
+						{
+							StopForeground(true);
+							StopSelf(_lastStartId);
+						}
+					}
+					Monitor.Exit(_workLock);
 				}
 			});
 		}
@@ -299,6 +322,7 @@ namespace Ralmetra.Services
 			{
 				var downloadHandler = new DownloadHandler();
 				downloadHandler.OnDownloadCompleted += DownloadHandlerOnDownloadCompleted;
+				_metadataDownloadedEvent.Reset();
 				downloadHandler.Start(_detailedItem.DocumentId, _detailedItem.Version);
 				_metadataDownloadedEvent.WaitOne();
 				intent.PutExtra(SucceedExtra, true);
@@ -358,6 +382,8 @@ namespace Ralmetra.Services
 
 		private void DownloadHandlerOnDownloadCompleted(Exception downloadError, bool isSample, long id)
 		{
+			// Taken before the wait is released, as the next start then replaces it.
+			var item = _detailedItem;
 			// Signalled first so the waiting task resumes even if building the broadcast below
 			// throws.
 			_metadataDownloadedEvent.Set();
@@ -368,7 +394,7 @@ namespace Ralmetra.Services
 			var intent = new Intent(MetadataDownloadCompletedAction);
 			intent.PutExtra(SucceedExtra, downloadError == null);
 			intent.PutExtra(ErrorExtra, error);
-			intent.PutExtra(IdExtra, _detailedItem.DocumentId);
+			intent.PutExtra(IdExtra, item.DocumentId);
 
 			SendBroadcast(intent);
 		}
