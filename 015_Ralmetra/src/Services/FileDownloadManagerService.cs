@@ -47,8 +47,11 @@ namespace Ralmetra.Services
 		public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
 		{
 			// Goes foreground on every start; each start also adds new subscriptions, and the
-			// earlier ones are replaced without being disposed.
+			// earlier ones are disposed before being replaced.
 			StartForeground(NotificationId, BuildNotification());
+
+			_downloadNotificationSubscription?.Dispose();
+			_queueEmptySubscription?.Dispose();
 
 			_downloadNotificationSubscription = 
 				FileNotificationService.AudioFilesDownloadNotificationStream
