@@ -64,6 +64,10 @@ namespace Ralmetra.Services
 
 		private static int NotificationId => NotificationIdProvider.SyncNotification;
 
+		private readonly object _tasksLock = new object();
+		private int _runningTasks;
+		private int _lastStartId;
+
 		public static void Sync(Context context, bool force = false)
 		{
 			var isActivated = global::Ralmetra.Reader.Db.Config.Instance.IsActivated;
@@ -113,6 +117,11 @@ namespace Ralmetra.Services
 
 		public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
 		{
+			lock (_tasksLock)
+			{
+				_runningTasks++;
+				_lastStartId = startId;
+			}
 			HandleIntent(intent);
 			return StartCommandResult.RedeliverIntent;
 		}
@@ -192,8 +201,14 @@ namespace Ralmetra.Services
 				}
 				finally
 				{
-					StopForeground(true);
-					StopSelf();
+					lock (_tasksLock)
+					{
+						if (--_runningTasks == 0)
+						{
+							StopForeground(true);
+							StopSelf(_lastStartId);
+						}
+					}
 					LogService.LogEvent(Tag, $"HandleIntent finished");
 				}
 			});
