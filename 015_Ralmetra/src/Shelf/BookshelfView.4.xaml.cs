@@ -85,10 +85,11 @@ public partial class BookshelfView : ContentView, IBookshelfOnBoardingTarget, ID
             _viewModel.ClearSortingOrFilterCommand.Execute(null);
             _viewModel.RemoveActiveFiltersCommand.Execute(new(removedFilter, removedCommand));
             
-            return;
+            if (sortCommand is { HasValue: false })
+                return;
         }
 
-        // Only runs when nothing was deselected; if no current chip has a filter kind, sortCommand
+        // Also runs after a removal when another chip was selected; if no current chip has a filter kind, sortCommand
         // is the default Option and no sort command is sent.
         if (sortCommand is { HasValue: true })
             _viewModel.SortBooksCommand.Execute(sortCommand.Match(
