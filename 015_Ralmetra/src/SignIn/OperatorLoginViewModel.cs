@@ -263,9 +263,11 @@ public class OperatorLoginViewModel : ApplicationLifecycleAwareViewModel, IOpera
             return;
         }
 
-        // The query string is stripped first, so a URL that only mentions the catalogue host in a
-        // parameter does not get the app proxy injected.
-        if (url.WithoutQueryString().Contains(_baseUrl))
+        // The host is parsed from the URL and compared whole, so a URL that only mentions the
+        // catalogue host in its host name, path or query does not get the app proxy injected.
+        if (Uri.TryCreate(url, UriKind.Absolute, out var pageUri)
+            && Uri.TryCreate(GetBaseUrl(), UriKind.Absolute, out var baseUri)
+            && string.Equals(pageUri.Host, baseUri.Host, StringComparison.OrdinalIgnoreCase))
         {
             JavaScriptProxy.InjectAppProxy(GetBaseUrl());
         }
