@@ -140,9 +140,10 @@ public partial class ViewerSelectionMenuView
 
   private void ShowTools()
   {
-    // Always uses the narrower width, even when the update button is visible.
-    WidthRequest = ToolsWidthNoUpdate;
-    ViewModel.MatchSome(vm => vm.UpdatePopupSize(ToolsWidthNoUpdate, PopupHeight));
+    // Uses the wider width when the update button is visible.
+    int width = ViewModel.Map(vm => vm.CanUpdateQuote).ValueOr(false) ? ToolsWidthWithUpdate : ToolsWidthNoUpdate;
+    WidthRequest = width;
+    ViewModel.MatchSome(vm => vm.UpdatePopupSize(width, PopupHeight));
     ColorsLayout.IsVisible = false;
     ToolsLayout.IsVisible  = true;
   }
