@@ -19,9 +19,25 @@ namespace Ralmetra.Droid.AudioBrowser
                 .Filter(path => path != Consts.PlaceholderSource)
                 .Map(path => new Java.IO.File(path))
                 .Filter(file => file.Exists())
+                .Filter(file => !IsInPrivateStorage(file))
                 .ValueOr(() => throw new FileNotFoundException($"Cannot open file {uri}"));
 
             return ParcelFileDescriptor.Open(file, ParcelFileMode.ReadOnly);
+        }
+
+        private bool IsInPrivateStorage(Java.IO.File file)
+        {
+            var path = file.CanonicalPath;
+            // Shared storage, where the covers lie, is never private.
+            return IsUnder(path, Context.ApplicationInfo.DataDir)
+                && !IsUnder(path, global::Android.OS.Environment.ExternalStorageDirectory.Path);
+        }
+
+        private static bool IsUnder(string path, string folder)
+        {
+            var root = new Java.IO.File(folder).CanonicalPath;
+            return path == root
+                || path.StartsWith(root + Java.IO.File.Separator, System.StringComparison.Ordinal);
         }
 
         public override int Delete(global::Android.Net.Uri uri, string selection, string[] selectionArgs)

@@ -1,6 +1,6 @@
 // Part of the Mono.Android stand-in for Android.Content.Context (added by audio): binding to a
 // service (the host stand-in creates it if asked, calls its OnBind and hands the binder to the
-// connection on the main thread), and the context's application info (its package and user id).
+// connection on the main thread), and the context's application info (its package, data folder and user id).
 using System;
 
 namespace Android.Content
@@ -12,7 +12,7 @@ namespace Android.Content
 		internal static event Action<Context, IServiceConnection> ServiceUnbindRequested;
 
 		public virtual Android.Content.PM.ApplicationInfo ApplicationInfo
-			=> new Android.Content.PM.ApplicationInfo { PackageName = PackageName, Uid = Android.OS.Process.MyUid() };
+			=> new Android.Content.PM.ApplicationInfo { PackageName = PackageName, DataDir = DataDir.AbsolutePath, Uid = Android.OS.Process.MyUid() };
 
 		public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags)
 			=> ServiceBindRequested?.Invoke(this, service, conn, flags) ?? false;

@@ -11,6 +11,8 @@ namespace Java.IO
 		public File(File parent, string child) : this(System.IO.Path.Combine(parent.Path, child)) { }
 		public File(string parent, string child) : this(System.IO.Path.Combine(parent, child)) { }
 
+		public static readonly string Separator = System.IO.Path.DirectorySeparatorChar.ToString();
+
 		public string Path { get; }
 		public string AbsolutePath => System.IO.Path.GetFullPath(Path);
 		public string CanonicalPath => AbsolutePath;
