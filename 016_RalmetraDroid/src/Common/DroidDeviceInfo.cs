@@ -86,7 +86,7 @@ namespace Ralmetra.Droid.Common
 
 					if (isEmulator)
 					{
-						var deviceId = readPhoneStatePermissionGranted ? GetDeviceId(telephonyManager) : Option.None<string>();
+						var deviceId = readPhoneStatePermissionGranted && canCheckCountryIso ? GetDeviceId(telephonyManager) : Option.None<string>();
 						this.LogReport(new Exception("Emulator detected"), $"Emulator detected with deviceId {deviceId}");
 					}
 					
