@@ -87,7 +87,7 @@ namespace Ralmetra.Droid.Controls.OnBoardingListeners
             int layoutAbsoluteTop = _viewCenter.Y + _androidViewHeight / 2;
             // The right margin is taken from the screen width, which is in the same units as the
             // Android view measurements, unlike the dp-based listeners below.
-            double rightMargin = screenWidth - _viewCenter.X - _androidViewWidth;
+            double rightMargin = screenWidth - _viewCenter.X - _androidViewWidth / 2;
 
             return new Thickness(0, layoutAbsoluteTop, rightMargin, 0);
         }
