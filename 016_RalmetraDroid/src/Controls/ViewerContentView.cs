@@ -84,9 +84,8 @@ public class ViewerContentView : ContentViewGroup
             return;
         }
 
-        // The rects are built once, from the size at the first layout after API 29, and reused;
-        // later size changes do not rebuild them.
-        _exclusionRects.MatchNone(FillExclusionRects);
+        // The rects are rebuilt on each layout so they follow the current size.
+        FillExclusionRects();
 
         Platform.CurrentActivity.SomeNotNull()
             .FlatMap(activity => activity.Window.SomeNotNull())
