@@ -187,22 +187,29 @@ namespace Ralmetra.Droid.Dialogs
 
             // Hiding is awaited before each result is emitted. Completion does not hide the
             // dialog.
-            model.ResultStream.Subscribe(async result =>
+            Task pendingForward = Task.CompletedTask;
+            model.ResultStream.Subscribe(result =>
             {
-                await DoHideDialog();
-                overlayShape.OnNext(result);
+                pendingForward = ForwardAfterHide(() => overlayShape.OnNext(result));
             }, async error =>
             {
                 await DoHideDialog();
                 overlayShape.OnError(error);
-            }, () =>
+            }, async () =>
             {
+                await pendingForward;
                 overlayShape.OnCompleted();
             });
 
             // Throttle holds each result for 200 ms and drops it if another arrives within that
             // window. It also delays delivery after the hide.
             return overlayShape.AsObservable().Throttle(DelayToHideDialogBeforeResult);
+        }
+
+        private async Task ForwardAfterHide(Action forward)
+        {
+            await DoHideDialog();
+            forward();
         }
 
         public override void ShowToast(string message)
@@ -244,7 +251,7 @@ namespace Ralmetra.Droid.Dialogs
                             // A 10 ms pause before the appear animation.
                             await Task.Delay(DelayBeforeDialogAppear);
 
-                            await dialogView.Animation?.Appearing(dialogView.Content, dialogView);
+                            await (dialogView.Animation?.Appearing(dialogView.Content, dialogView) ?? Task.CompletedTask);
                         }
                         finally
                         {
@@ -396,9 +403,9 @@ namespace Ralmetra.Droid.Dialogs
             var shouldHideDialog = false;
             _currentPage.MatchSome((currPage =>
             {
-                // Throws InvalidCastException if the tracked page's model is not an
-                // IMessageDialogModel, for example while the options sheet is shown.
-                shouldHideDialog = ((IMessageDialogModel)currPage.viewModel).Tag == "ChoosePositionDialog";
+                // Skipped if the tracked page's model is not an IMessageDialogModel, for example
+                // while the options sheet is shown.
+                shouldHideDialog = currPage.viewModel is IMessageDialogModel messageModel && messageModel.Tag == "ChoosePositionDialog";
             }));
 
             if (shouldHideDialog)
