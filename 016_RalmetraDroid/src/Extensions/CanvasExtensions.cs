@@ -46,12 +46,13 @@ namespace Ralmetra.Droid.Extensions
             }
 
             // The layout draws at the origin, so the canvas is moved to the target point first.
+            canvas.Save();
             canvas.Translate(x, y);
 
             layout.Draw(canvas);
 
-            // Restoring undoes the translation, which relies on an earlier Save, for example from
-            // DrawImage; Save then pushes a fresh state for the next call.
+            // Restoring undoes the translation, which relies on the Save made above; Save then
+            // pushes a fresh state for the next call.
             canvas.Restore();
             canvas.Save();
         }
