@@ -108,8 +108,11 @@ public class HorizontalPanScrollViewHandler : ScrollViewHandler
             // detector.
             if (ev.Action == MotionEventActions.Up)
             {
+                if (!_skipScroll)
+                {
+                    OnFling(_currentScrollDirection);
+                }
                 _skipScroll = true;
-                OnFling(_currentScrollDirection);
             }
             _detector.OnTouchEvent(ev);
         });
@@ -156,9 +159,9 @@ public class HorizontalPanScrollViewHandler : ScrollViewHandler
         var offsetPx = Context.FromPixels(_hScrollView.ScrollX);
         var itemWidthPx = layoutInfo.DashboardPanelMaxWidth;
         var itemSpacingPx = layoutInfo.DashboardPanelSpacing;
-        // Example: offset 700, width 300 gives index 2; right targets 3, left targets 1. Width is
-        // divided without spacing, but targets include spacing.
-        var currentIndex = (int)Math.Round(offsetPx / itemWidthPx);
+        // Example: offset 700, width 300, spacing 20 gives index 2; right targets 3, left targets 1.
+        // Width and spacing are used together for both the index and the targets.
+        var currentIndex = (int)Math.Round(offsetPx / (itemWidthPx + itemSpacingPx));
         var currentIndexWithoutEmptyItem = currentIndex + 1;
         if (direction == Direction.Right)
         {
@@ -197,12 +200,18 @@ public class HorizontalPanScrollViewHandler : ScrollViewHandler
             await Task.Delay(TimeSpan.FromMilliseconds(1));
         }
 
+        var optVirtualView = this.VirtualControl();
+        if (!_isAttached || !optVirtualView.HasValue)
+        {
+            return;
+        }
+
         var context = Context;
         var x = (int)context.ToPixels(targetX);
         var y = (int)context.ToPixels(targetY);
 
-        // Throws when no virtual view is attached.
-        var view = this.VirtualControl().ValueOrFailure();
+        // A virtual view is present here; the check above returns otherwise.
+        var view = optVirtualView.ValueOrFailure();
         
         // Start positions are read once; each frame interpolates from them to the target.
         var currentX = _hScrollView.ScrollX;
