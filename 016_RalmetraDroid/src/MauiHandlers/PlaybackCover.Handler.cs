@@ -49,9 +49,9 @@ public sealed class PlaybackCoverHandler : ViewHandler<PlaybackCover, DroidPlayb
 
     private static void UpdateSource(PlaybackCoverHandler handler, PlaybackCover view)
     {
-        // The mapper callback is synchronous, so the load is awaited by blocking; for a stream
-        // source this blocks until the stream has been read.
-        handler.LoadViaGlide(view.Source).GetAwaiter().GetResult();
+        // The mapper callback is synchronous, so the load is started without waiting; it logs
+        // its own exceptions.
+        _ = handler.LoadViaGlide(view.Source);
     }
 
     private static void UpdateIsSampleVisible(PlaybackCoverHandler handler, PlaybackCover view)
@@ -160,9 +160,9 @@ public sealed class PlaybackCoverHandler : ViewHandler<PlaybackCover, DroidPlayb
         UpdateSleepMode(VirtualView);
         UpdateTheme(VirtualView.SleepModeTheme);
         
-        // Blocks like UpdateSource so the initial cover is requested before the handler finishes
-        // connecting.
-        LoadViaGlide(VirtualView.Source).GetAwaiter().GetResult();
+        // Started like UpdateSource so the initial cover is requested while the handler
+        // connects.
+        _ = LoadViaGlide(VirtualView.Source);
 
         // Both the cancel button and the whole overlay run the cancel command; DisconnectHandler
         // removes the same two handlers.
