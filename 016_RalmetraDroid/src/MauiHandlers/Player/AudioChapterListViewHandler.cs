@@ -76,10 +76,10 @@ public class AudioChapterListViewHandler : TocListViewHandler<AudioChapterListVi
 
   private void HandlePageDownRequested()
   {
-    // The cast throws if ItemsSource is not a chapter collection; UpdateItemsSource frees the
+    // Requests are ignored if ItemsSource is not a chapter collection; UpdateItemsSource frees the
     // adapter in that case, but the page events stay subscribed.
     this.VirtualControl()
-      .Map(x => (System.Collections.ObjectModel.ObservableCollection<Ralmetra.Player.Toc.IAudioChapterModel>)x.ItemsSource)
+      .FlatMap(x => (x.ItemsSource as System.Collections.ObjectModel.ObservableCollection<Ralmetra.Player.Toc.IAudioChapterModel>).SomeNotNull())
       .MatchSome(itemsSource =>
       {
         if (RecyclerView.GetLayoutManager() is not LinearLayoutManager linearLayoutManager ||
@@ -118,7 +118,7 @@ public class AudioChapterListViewHandler : TocListViewHandler<AudioChapterListVi
   private void HandlePageUpRequested()
   {
     this.VirtualControl()
-      .Map(x => (System.Collections.ObjectModel.ObservableCollection<Ralmetra.Player.Toc.IAudioChapterModel>)x.ItemsSource)
+      .FlatMap(x => (x.ItemsSource as System.Collections.ObjectModel.ObservableCollection<Ralmetra.Player.Toc.IAudioChapterModel>).SomeNotNull())
       .MatchSome(itemsSource =>
       {
         if (RecyclerView.GetLayoutManager() is not LinearLayoutManager linearLayoutManager ||
