@@ -39,10 +39,14 @@ public class ResponsiveContentViewHandler : ContentViewHandler
 
         if (newContent != null)
         {
-            // If the content changes twice before the post runs, both posted views are added,
-            // since the second removal happens before either is added.
+            // If the content changes again before the post runs, only the view that is still
+            // the presented content is added, replacing anything already in the container.
             handler.PlatformView.Post(new Runnable(() =>
             {
+                if (!object.ReferenceEquals(handler.VirtualView?.PresentedContent, newContent))
+                    return;
+
+                handler.PlatformView.RemoveAllViews();
                 handler.PlatformView.AddView(newContent.ToPlatform(handler.MauiContext));
             }));
         }
