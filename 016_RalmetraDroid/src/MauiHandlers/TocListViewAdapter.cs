@@ -35,9 +35,11 @@ public abstract class TocListViewAdapter<TLv, TTocItem> : RecyclerView.Adapter
 
     public virtual void UpdateItems(ObservableCollection<TTocItem> items)
     {
-        // The handler stays subscribed to the first collection only, so changes to a replacing
-        // collection do not refresh the list by themselves.
+        // The handler moves from the previous collection to the replacing one, so changes to the
+        // replacing collection refresh the list by themselves.
+        Items.CollectionChanged -= ItemsCollectionChanged;
         Items = items;
+        Items.CollectionChanged += ItemsCollectionChanged;
         MainThread.BeginInvokeOnMainThread(NotifyDataSetChanged);
     }
 
