@@ -76,11 +76,10 @@ public class EbookChapterListViewAdapter : TocListViewAdapter<EbookChapterListVi
         }
 
         ViewerTocItemModel item     = Items[position];
-        // These defaults (16 and no indent) stay in place when there is no default UI culture,
-        // because the converters are then never called.
+        // These defaults (16 and no indent) are replaced by the converter results below.
         int                fontSize = ZeroDepthFontSize;
         Thickness          margins  = Thickness.Zero;
-        CultureInfo.DefaultThreadCurrentUICulture.SomeNotNull().MatchSome(cc =>
+        CultureInfo.CurrentUICulture.SomeNotNull().MatchSome(cc =>
                                                                           {
                                                                               margins  = (Thickness)MarginConverter.Convert(item.Depth, null, null, cc)!;
                                                                               fontSize = (int)FontSizeConverter.Convert(item.Depth, null, null, cc)!;
