@@ -76,7 +76,16 @@ namespace Ralmetra.Droid.Native
 
             this.LogDebug("ReadAccessKey read key");
             byte[] buffer = File.ReadAllBytes(Configuration.AccessKeyPath);
-            Option<string> decryptedKey = Decrypt(buffer);
+            Option<string> decryptedKey;
+            try
+            {
+                decryptedKey = Decrypt(buffer);
+            }
+            catch (Exception e)
+            {
+                this.LogError("ReadAccessKey - decrypt failed", e);
+                decryptedKey = Option.None<string>();
+            }
 
             return decryptedKey.Match<byte[]>(
                 key => key.Sha512(),
