@@ -1247,13 +1247,20 @@ namespace Ralmetra.Droid.Player
                 .FlatMap(
                     session => _audioNotificationBuilder.BuildAudioNotification(
                         session.SessionToken, _smallAlbumArt.Else(_albumArt), _playbackService))
+                .Map(notification =>
+                {
+                    // A real notification replaces the placeholder, so its closing timer ends.
+                    _closeNotificationSubscription.Disposable = Disposable.Empty;
+                    return notification;
+                })
                 .ValueOr(
                     () =>
                     {
                         this.LogDebug($"{nameof(BuildNotification)} - starting closing timer");
-                        // The placeholder is removed after 5 s unless a start command arrived in
-                        // the meantime. OnStartCommand disposes this timer and sets
-                        // _actionWasReceived.
+                        _actionWasReceived = false;
+                        // The placeholder is removed after 5 s unless a start command or a real
+                        // notification arrived in the meantime. OnStartCommand disposes this timer
+                        // and sets _actionWasReceived.
                         _closeNotificationSubscription.Disposable =
                             Observable.Timer(CloseNotificationTimer)
                                 .Where(_ => !_actionWasReceived)
@@ -1310,21 +1317,27 @@ namespace Ralmetra.Droid.Player
             base.OnTaskRemoved(rootIntent);
             DisposeSubscriptionsInAudioService();
             // Before PostAppInit there is no playback service, so the service stops itself
-            // directly. Otherwise StopAndClear is called and teardown follows from the resulting
-            // state.
+            // directly. Otherwise StopAndClear is called and the service is then torn down
+            // through StopObserve.
             _playbackService.SomeNotNull().Match(
-                service => service.StopAndClear(),
+                service =>
+                {
+                    service.StopAndClear();
+                    StopObserve();
+                },
                 StopObserve);
         }
 
         private void DisposeSubscriptionsInAudioService()
         {
             // Clearing the composite leaves it reusable, so observation can start again later.
-            // _loadCoverSubscription is also cancelled here, so a pending cover retry ends.
+            // _loadCoverSubscription is also cancelled here, so a pending cover retry ends, and so
+            // is the placeholder's closing timer.
             _playbackSubscriptions.Clear();
             _shutdownTimerSubscription.Disposable = Disposable.Empty;
             _loadCoverSubscription.Disposable = Disposable.Empty;
             _playbackSpeedSubscription.Disposable = Disposable.Empty;
+            _closeNotificationSubscription.Disposable = Disposable.Empty;
         }
 
         private void BeforeSwitchingAudioContent()
