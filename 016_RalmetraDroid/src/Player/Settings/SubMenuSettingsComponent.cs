@@ -145,9 +145,10 @@ namespace Ralmetra.Droid.Player.Settings
                 throw new System.ArgumentNullException(nameof(options));
             }
             
-            // Items are replaced without NotifyDataSetChanged, so rows that are already drawn are
-            // not redrawn here.
+            // Items are replaced and NotifyDataSetChanged is called, so rows that are already drawn
+            // are redrawn here.
             _adapter.SetItems(options);
+            _adapter.NotifyDataSetChanged();
 
             _recycler.MatchSome(recycler =>
             {
