@@ -138,9 +138,10 @@ namespace Ralmetra.Droid.Push
 
                 if (!string.IsNullOrEmpty(message.IconUrl))
                 {
-                    // On this path the notification is posted after the icon load ends, and
-                    // TrackNotificationIsShown is not called.
+                    // On this path the notification is posted after the icon load ends.
                     ShowWhenIconIsLoaded(message, builder);
+
+                    TrackNotificationIsShown(message, tokenType);
                 }
                 else
                 {
