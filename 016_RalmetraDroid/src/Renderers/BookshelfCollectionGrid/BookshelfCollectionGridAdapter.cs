@@ -29,6 +29,11 @@ namespace Ralmetra.Droid.Renderers.BookshelfCollectionGrid
         /// </summary>
         public override int GetItemViewType(int position)
         {
+            if (Element is BookshelfCollectionGridView onlyEmptyView && onlyEmptyView.ShowOnlyEmptyTemplate)
+            {
+                return 0;
+            }
+
             if (!ShouldShowNoCollectionTemplate())
             {
                 return position < Items.Count ? 1 : 2;
@@ -47,8 +52,7 @@ namespace Ralmetra.Droid.Renderers.BookshelfCollectionGrid
 
         private int CalculateItemCount()
         {
-            // In this mode only position 0 exists, and GetItemViewType gives it type 0 only when
-            // Items is empty.
+            // In this mode only position 0 exists, and GetItemViewType gives it type 0.
             if (Element is BookshelfCollectionGridView view && view.ShowOnlyEmptyTemplate)
             {
                 return 1;
