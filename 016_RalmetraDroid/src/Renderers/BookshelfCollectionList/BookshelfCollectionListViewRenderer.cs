@@ -98,8 +98,8 @@ namespace Ralmetra.Droid.Renderers.BookshelfCollectionList
         public override int ItemCount => CalculateItemCount();
 
         /// <summary>
-        /// If ShowOnlyEmptyTemplate is set, only one row is counted. GetItemViewType does not check
-        /// that flag, so with items present that row is typed as a collection.
+        /// If ShowOnlyEmptyTemplate is set, only one row is counted. That row is typed as the
+        /// empty row, even with items present.
         /// </summary>
         private int CalculateItemCount()
         {
@@ -158,7 +158,7 @@ namespace Ralmetra.Droid.Renderers.BookshelfCollectionList
 
         private bool ShouldShowNoCollectionTemplate()
         {
-            return Items.Count == 0;
+            return Items.Count == 0 || Element is BookshelfCollectionListView { ShowOnlyEmptyTemplate: true };
         }
     }
 }
