@@ -117,9 +117,9 @@ namespace Ralmetra.Droid.Renderers
                     // Progress is tracked as a float so small slowed steps add up instead of being
                     // truncated on every move.
                     _newProgFloat = Control.Progress;
-                    // Starts from the thumb's pixel position, not the finger's, so the thumb moves
-                    // by relative drag and does not jump to the touch point.
-                    _lastX = ((float)Control.Progress / Control.Max * (Width - PaddingLeft - PaddingRight)) + PaddingLeft;
+                    // Starts from the finger's position, so the first track adds no delta; the thumb
+                    // moves by relative drag and does not jump to the touch point.
+                    _lastX = e.Event.GetX();
                     _initialY = e.Event.GetY();
 
                     OnStartTrackingTouch();
@@ -214,10 +214,20 @@ namespace Ralmetra.Droid.Renderers
                 // Past the padded edges the slider snaps to its end only at full speed; in slow
                 // mode it holds still.
                 Control.Progress = _factor == 1f ? 0 : Control.Progress;
+                if (_factor == 1f)
+                {
+                    _newProgFloat = Control.Progress;
+                    _lastX = PaddingLeft;
+                }
             }
             else if (x > Width - PaddingRight)
             {
                 Control.Progress = _factor == 1f ? Control.Max : Control.Progress;
+                if (_factor == 1f)
+                {
+                    _newProgFloat = Control.Progress;
+                    _lastX = Width - PaddingRight;
+                }
             }
             else
             {
@@ -226,7 +236,7 @@ namespace Ralmetra.Droid.Renderers
                 // On a 1000 px wide track with Max 1000 and factor 0.25, moving 40 px adds 10 to
                 // progress.
                 var du = (distance * Control.Max / width * _factor);
-                _newProgFloat = newProg + du;
+                _newProgFloat = Math.Max(0f, Math.Min(Control.Max, newProg + du));
 
                 Control.Progress = (int)Math.Floor(_newProgFloat);
                 _lastX = x;
