@@ -85,10 +85,9 @@ namespace Ralmetra.Droid.Renderers
           }
 
           _newProgFloat = Progress;
-          // The last x is placed at the thumb's current position rather than at the touch point.
-          // Movement is then applied as a delta from the thumb, so the thumb does not jump to the
-          // finger.
-          _lastX = Progress / (float)Max * (Width - PaddingLeft - PaddingRight) + PaddingLeft;
+          // The last x is placed at the touch point, so the first track adds no delta. Movement is
+          // then applied as a delta from the thumb, so the thumb does not jump to the finger.
+          _lastX = e.GetX();
           _initialY = e.GetY();
           OnStartTrackingTouch();
           TrackTouchEvent(e);
@@ -199,10 +198,14 @@ namespace Ralmetra.Droid.Renderers
         // Touching past either end snaps to 0 or Max only at full speed. In a slowed mode the
         // progress is left unchanged.
         Progress = _factor == 1.0f ? 0 : Progress;
+        _newProgFloat = Progress;
+        _lastX = _factor == 1.0f ? PaddingLeft : _lastX;
       }
       else if (x > Width - PaddingRight)
       {
         Progress = _factor == 1.0f ? Max : Progress;
+        _newProgFloat = Progress;
+        _lastX = _factor == 1.0f ? Width - PaddingRight : _lastX;
       }
       else
       {
@@ -211,7 +214,7 @@ namespace Ralmetra.Droid.Renderers
         // The fractional progress is accumulated in a float, so slow moves that add less than one
         // step are not lost. For example, width 400, Max 100, 8 px at 0.25 adds 0.5.
         var ff = (float)((ss * Max) / width * _factor);
-        _newProgFloat = ii + ff;
+        _newProgFloat = Math.Max(0f, Math.Min((float)Max, ii + ff));
         Progress = (int)Math.Floor(_newProgFloat);
         _lastX = x;
       }
