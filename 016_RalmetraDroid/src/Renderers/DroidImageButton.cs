@@ -210,6 +210,10 @@ namespace Ralmetra.Droid.Renderers
                 {
                     SetColorFilter(GetColorFilter(Color.Black, AlphaMultiplier, PorterDuff.Mode.Multiply));
                 }
+                else
+                {
+                    this.ClearColorFilter();
+                }
 
                 return;
             }
