@@ -111,6 +111,11 @@ namespace Ralmetra.Droid.Renderers
         /// </summary>
         public void RequestUpdate()
         {
+            if (ItemsSource == null)
+            {
+                return;
+            }
+
             var i = 0;
             foreach (var item in ItemsSource)
             {
