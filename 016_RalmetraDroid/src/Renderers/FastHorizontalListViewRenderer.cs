@@ -34,6 +34,11 @@ namespace Ralmetra.Droid.Renderers
         {
             base.OnElementChanged(e);
 
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
             // The control is created only once; padding and items are reapplied for every new
             // element.
             if (Control == null)
