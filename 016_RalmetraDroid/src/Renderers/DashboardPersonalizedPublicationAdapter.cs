@@ -128,8 +128,8 @@ namespace Ralmetra.Droid.Renderers
             _requestOptions.MatchSome(requestOptions =>
             {
                 Glide.With(context)
-                    .ApplyDefaultRequestOptions(requestOptions)
                     .Load(coverUrl)
+                    .Apply(requestOptions)
                     .Into(coverImage);
             });
         }

@@ -232,17 +232,16 @@ namespace Ralmetra.Droid.Renderers
                 requestOptions.Override(_coverWidthInPx, _collectionHeightInPx);
             }
 
-            var requestManager = Glide.With(coverImage)
-                .ApplyDefaultRequestOptions(requestOptions);
+            var requestManager = Glide.With(coverImage);
 
             // The placeholder marker loads the bundled books drawable instead of a URL.
             if (coverUrl == Consts.PlaceholderSource)
             {
-                requestManager.Load(Resource.Drawable.books).Into(coverImage);
+                requestManager.Load(Resource.Drawable.books).Apply(requestOptions).Into(coverImage);
             }
             else
             {
-                requestManager.Load(coverUrl).Into(coverImage);
+                requestManager.Load(coverUrl).Apply(requestOptions).Into(coverImage);
             }
         }
     }

@@ -166,8 +166,8 @@ namespace Ralmetra.Droid.Renderers
             _publicationModel.Map(x => x.CoverUrl)
                 .MatchSome(coverUrl =>
                 {
-                    _coverViewParameters.Map(CreateRequestManager)
-                        .MatchSome(requestManager => { LoadImage(requestManager, coverUrl); });
+                    _coverViewParameters
+                        .MatchSome(parameters => { LoadImage(parameters.RequestOptions, coverUrl); });
                 });
         }
 
@@ -198,22 +198,18 @@ namespace Ralmetra.Droid.Renderers
                 PlaceholderDrawableId);
         }
 
-        private RequestManager CreateRequestManager(CoverViewParameters coverViewParameters)
+        private void LoadImage(RequestOptions requestOptions, string coverUrl)
         {
-            return Glide.With(_coverImage).ApplyDefaultRequestOptions(coverViewParameters.RequestOptions);
-        }
-
-        private void LoadImage(RequestManager requestManager, string coverUrl)
-        {
+            var requestManager = Glide.With(_coverImage);
             // A placeholder marker URL loads the local drawable rather than making a network
             // request.
             if (coverUrl == Consts.PlaceholderSource)
             {
-                requestManager.Load(PlaceholderDrawableId).Into(_coverImage);
+                requestManager.Load(PlaceholderDrawableId).Apply(requestOptions).Into(_coverImage);
             }
             else
             {
-                requestManager.Load(coverUrl).Into(_coverImage);
+                requestManager.Load(coverUrl).Apply(requestOptions).Into(_coverImage);
             }
         }
         public void SetCoverMargin(Xamarin.Forms.Thickness coverMargin)

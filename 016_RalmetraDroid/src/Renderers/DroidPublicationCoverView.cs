@@ -346,9 +346,8 @@ namespace Ralmetra.Droid.Renderers
                         PlaceholderDrawableId);
                 });
 
-            var requestManager = Glide
-                .With(_coverImage)
-                .ApplyDefaultRequestOptions(_coverViewParameters.Map(x => x.RequestOptions).ValueOrFailure());
+            var requestManager = Glide.With(_coverImage);
+            var requestOptions = _coverViewParameters.Map(x => x.RequestOptions).ValueOrFailure();
 
             PublicationModel
                 .Map(x => x.CoverUrl)
@@ -357,11 +356,11 @@ namespace Ralmetra.Droid.Renderers
                     // requested as a URL.
                     if (coverUrl == Consts.PlaceholderSource)
                     {
-                        requestManager.Load(PlaceholderDrawableId).Into(_coverImage);
+                        requestManager.Load(PlaceholderDrawableId).Apply(requestOptions).Into(_coverImage);
                     }
                     else
                     {
-                        requestManager.Load(coverUrl).Into(_coverImage);
+                        requestManager.Load(coverUrl).Apply(requestOptions).Into(_coverImage);
                     }
                 });
         }

@@ -252,8 +252,8 @@ namespace Ralmetra.Droid.Renderers
 
                 Glide
                     .With(imageView)
-                    .ApplyDefaultRequestOptions(requestOptions)
                     .Load(EmptyPlaceholder)
+                    .Apply(requestOptions)
                     .Into(imageView);
             }
 

@@ -109,8 +109,8 @@ namespace Ralmetra.Droid.Renderers
                     return;
                 }
 
-                // Default options set below are applied to this activity-scoped request manager,
-                // not only to this one request.
+                // The request manager is activity-scoped, so the options set below are applied to
+                // this one request's builder rather than to the manager.
                 var requestManager = Glide.With(imageView.Context);
                 var requestOptions = new RequestOptions();
 
@@ -131,9 +131,7 @@ namespace Ralmetra.Droid.Renderers
                 ApplySizeOverride(requestOptions, widthRequest, heightRequest);
                 ApplyErrorPlaceholder(requestOptions, image.Error);
                 ApplyPlaceholder(requestOptions, image.Placeholder);
-                // Must come after the options are filled in, because the builders created below
-                // pick up the defaults.
-                requestManager.ApplyDefaultRequestOptions(requestOptions);
+                // The filled-in options are applied to the builder created below.
 
                 // Build the request
                 var builderOption = await GetRequestBuilder(image, (int) sourceDrawable, requestManager);
@@ -144,6 +142,7 @@ namespace Ralmetra.Droid.Renderers
                     {
                         try
                         {
+                            builder = builder.Apply(requestOptions);
                             builder = ApplyCircleCrop(builder, image.IsCircleCrop);
                             await LoadImage(imageView, image, (int)sourceDrawable, widthRequest, heightRequest, builder);
                         }
