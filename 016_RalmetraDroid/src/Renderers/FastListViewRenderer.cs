@@ -66,6 +66,11 @@ namespace Ralmetra.Droid.Renderers
         {
             base.OnElementChanged(e);
 
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
             // The native control is created once. Later element changes reuse it and only re-apply
             // the properties below.
             if (Control == null)
