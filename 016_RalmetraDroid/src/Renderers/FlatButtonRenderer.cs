@@ -65,7 +65,7 @@ namespace Ralmetra.Droid.Renderers
             UpdateText(view);
             UpdateFont(view);
             UpdateShadow(view);
-            
+            UpdateFontSize(view);
             UpdateFontColor(view);
         }
 
