@@ -102,9 +102,13 @@ namespace Ralmetra.Droid.Renderers
             if (motionEvent.Action == MotionEventActions.Up)
             {
                 // Re-arms the skip so the first scroll of the next drag is ignored, then snaps in
-                // the last drag direction.
+                // the last drag direction if this touch dragged.
+                var dragged = !_skipScroll;
                 _skipScroll = true;
-                OnFling(_currentScrollDirection);
+                if (dragged)
+                {
+                    OnFling(_currentScrollDirection);
+                }
             }
             _detector?.OnTouchEvent(e.Event);
         }
@@ -237,9 +241,9 @@ namespace Ralmetra.Droid.Renderers
             var panelMaxWidth = layoutInfo.DashboardPanelMaxWidth;
             var panelSpacing = layoutInfo.DashboardPanelSpacing;
 
-            // Panel index is rounded from the offset divided by panel width, ignoring spacing,
-            // e.g. 620 / 300 rounds to 2.
-            var currentIndex = (int)Math.Round(currentX / panelMaxWidth);
+            // Panel index is rounded from the offset divided by panel width plus spacing,
+            // e.g. 620 / 320 rounds to 2.
+            var currentIndex = (int)Math.Round(currentX / (panelMaxWidth + panelSpacing));
             var nextIndex = currentIndex + 1;
 
             if (direction == Direction.Right)
