@@ -79,14 +79,11 @@ namespace Ralmetra.Droid.Renderers
 
             if (e.HasOldElement())
             {
-                // Detaches the old element's handlers and clients and blanks the page so the old
-                // element is no longer driven by this view.
+                // Detaches the old element's handlers and blanks the page so the old element is no
+                // longer driven by this view. The clients stay: they report to the current element.
                 e.OldElement.EvalRequested -= HandleEvalRequested;
                 e.OldElement.GoBackRequested -= HandleGoBackRequested;
                 Control.Touch -= HandleTouch;
-
-                Control.SetWebChromeClient(null);
-                Control.SetWebViewClient(null);
 
                 // The bridge name must match the one page scripts call and the one added below.
                 Control.RemoveJavascriptInterface("HybridWebViewJavaScriptBridge");
@@ -98,6 +95,9 @@ namespace Ralmetra.Droid.Renderers
             {
                 e.NewElement.EvalRequested += HandleEvalRequested;
                 e.NewElement.GoBackRequested += HandleGoBackRequested;
+
+                Control.Touch -= HandleTouch;
+                Control.Touch += HandleTouch;
 
                 var jsInterface = new HybridWebViewJSInterface();
 
