@@ -32,8 +32,8 @@ public sealed class PanelRenderer : FrameRenderer
         // rebuild the background.
         if (e.PropertyName == Panel.BackgroundSourceProperty.PropertyName)
             UpdateBackgroundSource((Panel) Element);
-        else if (e.PropertyName == Frame.CornerRadiusProperty.PropertyName)
-            UpdateBackgroundSource((Panel) Element);
+        else if (e.PropertyName == Frame.CornerRadiusProperty.PropertyName && Element is Panel panel)
+            UpdateBackgroundSource(panel);
         else if (e.PropertyName == Panel.ShadowSpreadProperty.PropertyName)
             UpdateBackgroundSource((Panel) Element);
     }
