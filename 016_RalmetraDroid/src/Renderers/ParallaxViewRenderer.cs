@@ -25,6 +25,9 @@ public sealed class ParallaxViewRenderer : VisualElementRenderer<ParallaxView>
     private void OnTouch(object sender, TouchEventArgs e)
     {
         _detector.OnTouchEvent(e.Event);
+        // The renderer's own handling runs too, so tap and pan recognizers fire; the touch stays
+        // handled, so the detector keeps getting the rest of a fling.
+        OnTouchEvent(e.Event);
     }
 
     private void ParallaxRenderer_GenericMotion(object sender, GenericMotionEventArgs e)
