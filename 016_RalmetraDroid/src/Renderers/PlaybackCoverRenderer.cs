@@ -118,10 +118,10 @@ namespace Ralmetra.Droid.Renderers
                                                                                                            : ViewStates.Gone;
                                                              UpdateSleepMode(newElement);
                                                              UpdateTheme(element.SleepModeTheme);
-                                                             // Blocks the UI thread until the load is queued; for
-                                                             // stream sources this includes reading the whole
-                                                             // stream.
-                                                             LoadViaGlide(newElement.Source).GetAwaiter().GetResult();
+                                                             // Starts the load without blocking the UI thread; for
+                                                             // stream sources the stream is read before the load
+                                                             // is queued.
+                                                             _ = LoadViaGlide(newElement.Source);
                                                              // Both the button and the whole overlay cancel sleep
                                                              // mode, so a tap anywhere on the overlay counts.
                                                              _coverLayout.CancelSleepModeButton.Click += CancelSleepModeClick;
@@ -271,7 +271,7 @@ namespace Ralmetra.Droid.Renderers
             switch (e.PropertyName)
                 {
                     case nameof(PlaybackCover.Source):
-                        LoadViaGlide(Element.Source).GetAwaiter().GetResult();
+                        _ = LoadViaGlide(Element.Source);
                         break;
                     case nameof(PlaybackCover.IsSampleVisible):
                         _coverLayout.FragmentTextView.Visibility = Element.IsSampleVisible
