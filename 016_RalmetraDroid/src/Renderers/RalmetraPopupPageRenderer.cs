@@ -51,9 +51,9 @@ namespace Ralmetra.Droid.Renderers
         
         protected override void OnDetachedFromWindow()
         {
-            // Disposing the SerialDisposable also disposes any later assignment, so a second
-            // attach after detach gets no subscription.
-            _globalLayoutSubscription.Dispose();
+            // Replacing the inner subscription disposes it while keeping the SerialDisposable
+            // usable, so a second attach after detach gets a new subscription.
+            _globalLayoutSubscription.Disposable = Disposable.Empty;
             base.OnDetachedFromWindow();
         }
         
