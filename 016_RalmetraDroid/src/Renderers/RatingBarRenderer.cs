@@ -28,19 +28,28 @@ public class RatingBarRenderer : Xamarin.Forms.Platform.Android.ViewRenderer<Rat
         {
             base.OnElementChanged(e);
 
-            // A new native bar is made on every element change, and e.NewElement is assumed
-            // non-null.
-            var ratingBar = new AndroidRatingBar(Context);
-            SetNativeControl(ratingBar);
+            // The native bar is made once and reused; nothing is done when there is no new element.
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
+            if (Control == null)
+            {
+                var ratingBar = new AndroidRatingBar(Context);
+                SetNativeControl(ratingBar);
+            }
 
             Control.NumStars = e.NewElement.NumStarts;
             Control.StepSize = e.NewElement.StepSize;
             Control.Rating = e.NewElement.Rating;
+            Control.RatingBarChange -= OnRatingBarChange;
             Control.RatingBarChange += OnRatingBarChange;
 
             // Only on Android 7.0 is the rating also set from the touch position by hand.
             if (Build.VERSION.SdkInt == BuildVersionCodes.N)
             {
+                Control.Touch -= OnRatingBarTouch;
                 Control.Touch += OnRatingBarTouch;
             }
         }
