@@ -126,6 +126,11 @@ namespace Ralmetra.Droid.Renderers
         {
             base.OnElementChanged(e);
 
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
             // A fresh SearchView is built on every element change; SetIconifiedByDefault(false)
             // and Iconified = false keep it expanded, and ClearFocus stops it opening the keyboard
             // on first layout.
