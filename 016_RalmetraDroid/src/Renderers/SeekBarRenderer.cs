@@ -41,7 +41,7 @@ namespace Ralmetra.Droid.Renderers
             set
             {
                 // Marks that progress has been set from the element at least once; until then
-                // OnProgressChanged ignores all callbacks.
+                // OnProgressChanged ignores callbacks not made by the user.
                 _valueWasSet = true;
                 Control.Progress = value;
             }
@@ -76,6 +76,8 @@ namespace Ralmetra.Droid.Renderers
                 return;
 
             Control.Max = Element.Maximum;
+
+            Value = e.NewElement.Value;
 
             SetCustomPadding(e);
 
@@ -174,7 +176,7 @@ namespace Ralmetra.Droid.Renderers
             // The first callback after a value is set is swallowed, then every later change is
             // written to the element. A value set before any progress callback has fired is
             // therefore never reported back.
-            if (!_valueWasSet)
+            if (!_valueWasSet && !fromUser)
             {
                 return;
             }
