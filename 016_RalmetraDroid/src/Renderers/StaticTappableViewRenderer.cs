@@ -20,7 +20,7 @@ namespace Ralmetra.Droid.Renderers
 	public class StaticTappableViewRenderer : ViewRenderer<StaticTappableView, View>, View.IOnTouchListener
 	{
 		/// <summary>
-		/// Compared directly against raw MotionEvent coordinates, which are pixels.
+		/// Converted to pixels before being compared against raw MotionEvent coordinates.
 		/// </summary>
 		private const int TouchTapMoveThresholdDp = 10;
 
@@ -79,10 +79,11 @@ namespace Ralmetra.Droid.Renderers
 				{
 					var touchUpLocationX = e.GetX();
 					var touchUpLocationY = e.GetY();
+					var touchTapMoveThresholdPx = Context!.ToPixels(TouchTapMoveThresholdDp);
 					// Moves of less than 10 on both axes count as a tap; larger moves are treated
 					// as scrolls.
-					if (Math.Abs(touchUpLocationX - initTouchLocation.Item1) < TouchTapMoveThresholdDp &&
-						Math.Abs(touchUpLocationY - initTouchLocation.Item2) < TouchTapMoveThresholdDp)
+					if (Math.Abs(touchUpLocationX - initTouchLocation.Item1) < touchTapMoveThresholdPx &&
+						Math.Abs(touchUpLocationY - initTouchLocation.Item2) < touchTapMoveThresholdPx)
 					{
 						Element!.Command.SomeNotNull()
 							.Where(cmd => cmd.CanExecute(Element.CommandParameter))
