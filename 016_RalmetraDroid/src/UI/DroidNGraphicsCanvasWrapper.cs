@@ -46,8 +46,8 @@ namespace Ralmetra.Droid.UI
                 {
                     TextPaint paint = GetFontPaint(font, alignment);
                 // Each alignment takes a point on the frame's top edge (left corner, middle or
-                // right corner) to match the paint's TextAlign. That point is passed as the
-                // baseline y, so glyphs rise above the frame top.
+                // right corner) to match the paint's TextAlign. The baseline sits below that point
+                // by the font ascent, so glyphs start at the frame top.
                 NGraphics.Point point = alignment switch
                 {
                     TextAlignment.Left => frame.TopLeft,
@@ -56,7 +56,7 @@ namespace Ralmetra.Droid.UI
                 };
                 AddBrushPaint(paint, brush);
 
-                    graphics.DrawText(text, (float)point.X, (float)point.Y, paint);
+                    graphics.DrawText(text, (float)point.X, (float)point.Y - paint.GetFontMetrics().Ascent, paint);
                 });
         }
 
