@@ -42,8 +42,9 @@ namespace Ralmetra.Droid.UI
         private Option<ReaderSettingsView> _readerSettingsView;
 
         /// <summary>
-        /// Allows one open or close at a time. The semaphore is released only inside the UI-thread
-        /// callback, so the next navigation waits until that callback has finished.
+        /// Allows one open or close at a time. The semaphore is released inside the UI-thread
+        /// callback, or at once when there is no viewer activity, so the next navigation waits
+        /// until that callback has finished.
         /// </summary>
         private readonly SemaphoreSlim _navigationSemaphore = new SemaphoreSlim(1, 1);
 
@@ -62,7 +63,7 @@ namespace Ralmetra.Droid.UI
 
         /// <summary>
         /// If the current activity is not a ViewerActivity, the callback never runs and the
-        /// semaphore is never released, so every later navigation would wait forever.
+        /// semaphore is released at once, so later navigations do not wait forever.
         /// </summary>
         public async Task NavigateToSettingsPopupAsync()
         {
@@ -70,7 +71,7 @@ namespace Ralmetra.Droid.UI
             await _navigationSemaphore.WaitAsync();
             this.LogDebug("NavigateToSettingsPopupAsync navigation semaphore acquired");
 
-            ViewerActivity.MatchSome(activity => activity.RunOnUiThread(async () =>
+            ViewerActivity.Match(activity => activity.RunOnUiThread(async () =>
             {
                 try
                 {
@@ -111,7 +112,7 @@ namespace Ralmetra.Droid.UI
                     _navigationSemaphore.Release();
                     this.LogDebug("NavigateToSettingsPopupAsync navigation semaphore released");
                 }
-            }));
+            }), () => _navigationSemaphore.Release());
 
             // Logged as soon as the UI work is posted, so this can appear before the animation has
             // finished.
@@ -180,7 +181,7 @@ namespace Ralmetra.Droid.UI
         private async Task DoGoBack()
         {
             await _navigationSemaphore.WaitAsync();
-            ViewerActivity.MatchSome(activity => activity.RunOnUiThread(async () =>
+            ViewerActivity.Match(activity => activity.RunOnUiThread(async () =>
             {
                 try
                 {
@@ -219,7 +220,7 @@ namespace Ralmetra.Droid.UI
                     RaisePropertyChanged(nameof(CanGoBack));
                     _navigationSemaphore.Release();
                 }
-            }));
+            }), () => _navigationSemaphore.Release());
         }
 
         /// <summary>

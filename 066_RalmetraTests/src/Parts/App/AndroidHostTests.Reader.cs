@@ -113,6 +113,20 @@ public partial class AndroidHostTests
         CloseReader();
     }
 
+    /// <summary>A back asked for while no reader is open (as a closed panel's late back is) leaves the panel free to open.</summary>
+    [Test, Order(6)]
+    public void ReaderSettingsPanel_OpensAfterABackAskedForOutsideTheReader()
+    {
+        Do(() => _ = IoCContainer.Instance.Resolve<Ralmetra.Mobile.UI.IViewerNavigationService>().GoBackAsync());
+        OpenBook("late-back", ("Początek", "<p>Ala ma kota.</p>"));
+        Do(() => Control(i => i.Control is WebView).Type("middle"));
+
+        Do(() => Control(i => i.Text == "[SettingsButton]").Tap());
+        Assert.IsInstanceOf<ReaderSettingsView>(_host.Screen.CurrentPage, _host.Screen.Render());
+        Do(() => _host.Runtime.Back());
+        CloseReader();
+    }
+
     /// <summary>The settings panel's line spacing list shows its values as the panel's own row does: plain numbers.</summary>
     [Test, Order(6)]
     public void ReaderSettingsLineSpacingList_ShowsItsValuesAsPlainNumbers()
