@@ -53,6 +53,7 @@ namespace Ralmetra.Android.AudioPlayer
                 else
                 {
                     TryToRemoveBassTmpFile();
+                    return true;
                 }
             }
             catch (Exception ex)
@@ -60,7 +61,7 @@ namespace Ralmetra.Android.AudioPlayer
                 _logService.BlackBox(ex, "Unable to init bass lib");
                 Console.WriteLine(ex);
             }
-            // Always false, even when BASS_Init succeeds.
+            // False when BASS_Init fails or throws.
             return false;
         }
 
