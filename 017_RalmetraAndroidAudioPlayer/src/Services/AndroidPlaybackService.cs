@@ -294,6 +294,8 @@ namespace Ralmetra.Android.AudioPlayer.Services
                     // If we were playing when we lost focus, we need to resume playing.
                     if (PlayOnFocusGain && !AudioPlayer.IsPlaying())
                     {
+                        RegisterAudioNoisyReceiver();
+                        AquireWifiLock();
                         AudioPlayer.Play();
                         PlayOnFocusGain = false;
                     }
