@@ -16,8 +16,7 @@ namespace Ralmetra.Reader.ControlFlow
             evTypeDescr.Type = ev.Type;
 
             List<IEventHandler> selected = new List<IEventHandler>();
-            // ContainsKey uses EventTypeDescriptor.Equals, so a descriptor with Any can match a
-            // stored key of another type.
+            // Handlers for Any are stored under every type's key, so one lookup finds them too.
             if (handlers.ContainsKey(evTypeDescr)) selected.AddRange(handlers[evTypeDescr]);
             else Log.Verbose(this, "no event handlers found for event type {0}, scope {1}", ev.Type, ev.Scope);
             

@@ -3,8 +3,8 @@ using System;
 namespace Ralmetra.Reader.ControlFlow
 {
     /// <summary>
-    /// Key for the handler table. Equals treats Any as matching every type, but the hash differs
-    /// per type, so an Any match works only when the hashes also collide.
+    /// Key for the handler table. A handler for Any is stored under every type's key, so Equals
+    /// and the hash take Type and Scope as they are.
     /// </summary>
     class EventTypeDescriptor
     {
@@ -19,7 +19,7 @@ namespace Ralmetra.Reader.ControlFlow
         {
             EventTypeDescriptor d = obj as EventTypeDescriptor;
             if (d == null) return false;
-            if (this.Type == d.Type && this.Scope == d.Scope || (Type == EventType.Any || d.Type == EventType.Any)) return true;
+            if (this.Type == d.Type && this.Scope == d.Scope) return true;
             return false;
         }
 

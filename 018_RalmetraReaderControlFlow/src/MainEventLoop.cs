@@ -411,7 +411,7 @@ namespace Ralmetra.Reader.ControlFlow
                         EventType eType = (EventType)eventTypes.GetValue(typeIndex);
                         // A handler is added once for each type and scope it accepts; a handler
                         // for Any appears in many lists.
-                        if (!handler.handlesType(eType)) continue;
+                        if (!handler.handlesType(eType) && !handler.handlesType(EventType.Any)) continue;
 
                         for (int scopeIndex = 0; scopeIndex < eventScopes.Length; scopeIndex++)
                         {
@@ -428,8 +428,6 @@ namespace Ralmetra.Reader.ControlFlow
                             else
                             {
                                 handlers = new List<IEventHandler>();
-                                // Looking a key up with Any matches any existing key whose hash is
-                                // equal.
                                 handlersByTypeScope.Add(descr, handlers);
                             }
 
@@ -458,7 +456,7 @@ namespace Ralmetra.Reader.ControlFlow
                     for (int typeIndex = 0; typeIndex < eventTypes.Length; typeIndex++)
                     {
                         EventType eType = (EventType)eventTypes.GetValue(typeIndex);
-                        if (!handler.handlesType(eType)) continue;
+                        if (!handler.handlesType(eType) && !handler.handlesType(EventType.Any)) continue;
 
                         for (int scopeIndex = 0; scopeIndex < eventScopes.Length; scopeIndex++)
                         {
