@@ -130,7 +130,7 @@ namespace Ralmetra.Reader.ControlFlow
 				{
 					rcd.Arg = state.LastSearchRequestUrl;
 				}
-				else if (state.VisibleScreenType == ApplicationScreen.RECENTLY_USED)
+				else if (dest == ApplicationScreen.RECENTLY_USED)
 				{
 					rcd.Arg = ItemSortOrder.LastUse;
 				}
