@@ -32,7 +32,7 @@ namespace Ralmetra.Reader.Db.Cache
 
 
         /// <summary>
-        /// Only positive ids count as custom documents. This enumerates without taking the
+        /// Only positive ids count as custom documents. This enumerates while holding the
         /// Documents lock.
         /// </summary>
         public List<DocumentInfo> AllCustom
@@ -41,10 +41,13 @@ namespace Ralmetra.Reader.Db.Cache
             {
                 List<DocumentInfo> toret = new List<DocumentInfo>();
 
-                foreach (var v in DocumentCache.Documents)
+                lock (DocumentCache.Documents)
                 {
-                    if (v.Value.Id > 0)
-                        toret.Add(v.Value);
+                    foreach (var v in DocumentCache.Documents)
+                    {
+                        if (v.Value.Id > 0)
+                            toret.Add(v.Value);
+                    }
                 }
                 return toret;
             }
