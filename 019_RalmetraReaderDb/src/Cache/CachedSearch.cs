@@ -241,6 +241,7 @@ namespace Ralmetra.Reader.Db.Cache
             {
                 var argc = new SearchArgument(arg);
 
+                argc.OmitManuals = argc.OmitPlatformExtension = true;
                 return TotalMatchingItems(argc, type);
             }
             else if (arg.BookShelfId == UserItemFactory.Bookshelves.Trash.Id)
@@ -258,8 +259,16 @@ namespace Ralmetra.Reader.Db.Cache
             lock (DocumentCache.Shelves)
                 lock (DocumentCache.Versions)
                 {
-                    var x = findOnShelf(arg, type);
-                    return x.Count;
+                    int itemsSelected = 0;
+                    if (DocumentCache.Shelves.ContainsKey(arg.BookShelfId))
+                    {
+                        foreach (VersionInfo v in DocumentCache.Shelves[arg.BookShelfId])
+                        {
+                            if (filterVersionList(v, arg, type, false))
+                                itemsSelected++;
+                        }
+                    }
+                    return itemsSelected;
                 }
 
         }
