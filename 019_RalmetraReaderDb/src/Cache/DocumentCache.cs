@@ -194,7 +194,7 @@ namespace Ralmetra.Reader.Db.Cache
             {
                 foreach (KeyValuePair<long, VersionInfo> item in DocumentCache.Versions)
                 {
-                    if (item.Value.IsIndexed && item.Value.DocumentId > 100)
+                    if (!item.Value.IsIndexed && item.Value.DocumentId > 100)
                     {
                         noinds.Add(item.Value);
                     }
@@ -530,7 +530,7 @@ namespace Ralmetra.Reader.Db.Cache
                 // dequeues the marker, and Monitor.Wait releases the lock on updates so the worker
                 // can get there.
                 QueueDbUpdate(null); // marker, signalled back when reached
-                Monitor.Wait(updates);
+                do Monitor.Wait(updates); while (updates.Contains(null));
             }
             // The marker is reached before the action ahead of it has finished, because the worker
             // runs actions outside the lock on updates. Taking the invoke lock once waits out that
@@ -555,7 +555,7 @@ namespace Ralmetra.Reader.Db.Cache
             {
                 updates.Enqueue(action);
                 // Wakes the worker if it is waiting on an empty queue.
-                Monitor.Pulse(updates);
+                Monitor.PulseAll(updates);
             }
         }
 
@@ -578,7 +578,7 @@ namespace Ralmetra.Reader.Db.Cache
                     // A marker is not run. Pulsing wakes the thread waiting in FinishUpdater.
                     if (action == null)
                     {
-                        Monitor.Pulse(updates); // info, ze dotarto do znacznika
+                        Monitor.PulseAll(updates); // info, ze dotarto do znacznika
                         continue;
                     }
                 }
@@ -759,8 +759,9 @@ namespace Ralmetra.Reader.Db.Cache
                 case ItemSortOrder.DATE_PUBLISH_DESC:
                     return -1 * one.LatestVersion.PublishDate.CompareTo(two.LatestVersion.PublishDate);
                 case ItemSortOrder.USER_RATING_DESC:
-                case ItemSortOrder.USER_RATING_ASC:
                     return -1 * one.AverageVersionRating.CompareTo(two.AverageVersionRating);
+                case ItemSortOrder.USER_RATING_ASC:
+                    return one.AverageVersionRating.CompareTo(two.AverageVersionRating);
                 case ItemSortOrder.NONE: 
                     return 0;
                 default: Log.Warning(null, "not supported paper sort = {0}", order);
@@ -827,13 +828,13 @@ namespace Ralmetra.Reader.Db.Cache
             {
                 // A null author is placed after non-null authors and is equal to another null
                 // author.
-                return -1 * (x.DocumentAuthor!=null ?x.DocumentAuthor.CompareTo(y.DocumentAuthor) : y.DocumentAuthor==null?0:1);
+                return -1 * (x.DocumentAuthor!=null ?x.DocumentAuthor.CompareTo(y.DocumentAuthor) : y.DocumentAuthor==null?0:-1);
             }
             else if ((so & ItemSortOrder.AUTHOR_ASC) != 0)
             {
                 if (x.DocumentAuthor == null)
                 {
-                    if (y.DocumentAuthor != null) return 1;
+                    if (y.DocumentAuthor != null) return -1;
                     else return 0;
                 }
                 return x.DocumentAuthor.CompareTo(y.DocumentAuthor);
