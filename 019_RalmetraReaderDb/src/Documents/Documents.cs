@@ -452,6 +452,8 @@ namespace Ralmetra.Reader.Db.Documents
                 if (ReferenceEquals(vi, latestVersion))
                     latestVersion = null;
             }
+            else if (versionsAdded.Remove(vi.Version) && latestVersion != null && latestVersion.Version == vi.Version)
+                latestVersion = null;
         }
 
         public abstract bool hasVersion(long version);
