@@ -68,9 +68,9 @@ namespace Ralmetra.Reader.Db.Sql.Configuration
                 {
                     throw new ArgumentOutOfRangeException();
                 }
-                // The cast truncates, so 12.34 is stored as 1234 and anything finer than a
-                // hundredth is dropped.
-                updateProperty(KEY_MONEY, (long)(value * 100), false);
+                // The amount is rounded to whole hundredths, so 12.34 is stored as 1234 and
+                // anything finer than a hundredth is rounded away.
+                updateProperty(KEY_MONEY, (long)Math.Round(value * 100), false);
                 money = value;
                 // Every money-related setter stamps this date, which NeedsMoneyStatusRefresh
                 // compares against.
