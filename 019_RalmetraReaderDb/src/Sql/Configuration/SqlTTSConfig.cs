@@ -59,7 +59,7 @@ namespace Ralmetra.Reader.Db.Sql.Configuration
 			{
 				// Takes the first two characters of the voice, with "gb" mapped to "en". The voice
 				// must be at least two characters long. For example, "gb_x" gives "en".
-				var lan =SpeechVoice.Substring(0, 2);
+				var lan =(SpeechVoice ?? DEFAULT_LAN).Substring(0, 2);
 				if (lan == "gb")
 					return "en";
 				return lan;
@@ -74,14 +74,14 @@ namespace Ralmetra.Reader.Db.Sql.Configuration
 
 		/// <summary>
 		/// Returns the part after the underscore only when the voice contains exactly one '_'. For
-		/// example, "pl_anna" gives "anna". The getter reads the field directly, so it sees only a
-		/// voice already loaded or set.
+		/// example, "pl_anna" gives "anna". The getter loads the stored voice if it is not yet
+		/// cached.
 		/// </summary>
 		public string SpeechLectorName
 		{
 			get
 			{
-				string[] voiceparts = speechVoice.Split('_');
+				string[] voiceparts = (SpeechVoice ?? string.Empty).Split('_');
 				if (voiceparts.Length == 2)
 				{
 					return voiceparts[1];
