@@ -234,7 +234,7 @@ namespace Ralmetra.Reader.Db.Sql.Configuration
                 || copy.BottomMargin != bottomMargin
                 || copy.IsBottomMarginAdjusted != bottomMarginSet
                 || copy.Brightness != brightness
-                || copy.Brightness != brightness
+                || copy.BrightnessNight != brightnessNight
                 || copy.IsBrightnessAdjusted != brightnessSet
                 || copy.LeftMargin != leftMargin
                 || copy.IsLeftMarginAdjusted != leftMarginSet
