@@ -22,13 +22,14 @@ namespace Ralmetra.Reader.Db.Sql.Documents
         {
             using (IDbCommand command = SqlDocDb.Instance.getCommand())
             {
-                // REPLACE overwrites any existing row with the same key. to_del is not written, so
-                // a replaced row gets the column default.
-                command.CommandText = @"REPLACE INTO Dll(id_plugin, file, temp_file)
-                                 VALUES(:plugin, :file, :temp);";
+                // REPLACE overwrites any existing row with the same key. to_del is written from
+                // the Delete flag, so a replaced row keeps its deletion mark.
+                command.CommandText = @"REPLACE INTO Dll(id_plugin, file, temp_file, to_del)
+                                 VALUES(:plugin, :file, :temp, :todel);";
                 command.Parameters.Add(SqlDocDb.Instance.getParameter(":plugin", PluginId));
                 command.Parameters.Add(SqlDocDb.Instance.getParameter(":file", File));
                 command.Parameters.Add(SqlDocDb.Instance.getParameter(":temp", TempFile));
+                command.Parameters.Add(SqlDocDb.Instance.getParameter(":todel", Delete ? 1 : 0));
                 command.ExecuteNonQuery();
             }
         }
