@@ -25,6 +25,7 @@ namespace Ralmetra.Reader.Db.Sql.Documents
             // The prepared command is shared between calls and never disposed; only its :id
             // parameter is added here.
             IDbCommand comm = getSelectByIdComm();
+            comm.Parameters.Clear();
             comm.Parameters.Add(SqlDocDb.Instance.getParameter(":id", id));
             using (IDataReader reader = comm.ExecuteReader(CommandBehavior.SingleRow))
             {
