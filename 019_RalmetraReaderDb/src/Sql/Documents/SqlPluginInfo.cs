@@ -72,7 +72,7 @@ namespace Ralmetra.Reader.Db.Sql.Documents
 								 FROM Plugin_Type
 								 WHERE id = :id;";
 
-                    comm.Parameters.Add(SqlDocDb.Instance.getParameter(":id", Id));
+                    comm.Parameters.Add(SqlDocDb.Instance.getParameter(":id", PluginType));
 
                     Object val = comm.ExecuteScalar();
                     if (val == null || val.Equals(DBNull.Value))
