@@ -26,8 +26,8 @@ namespace Ralmetra.Reader.Db.Sql.Documents
 
                 comm.Parameters.Add(SqlDocDb.Instance.getParameter(":doc", id));
 
-                // True only when the count is exactly 1.
-                return (SqlDatabase.getValue<Int32>(comm.ExecuteScalar()) == 1);
+                // True when at least one matching sample is stored.
+                return (SqlDatabase.getValue<Int32>(comm.ExecuteScalar()) > 0);
             }
         }
 
