@@ -327,7 +327,7 @@ namespace Ralmetra.Reader.Db.Sql.Documents
                                                 and local_start_time + length * {0} > :end)
                                             --sum stats which end in range but start before it
                                            + (SELECT IFNULL(
-                                                     Sum(local_start_time + (length) * {0} - :end) / {0}, 0)
+                                                     Sum(local_start_time + (length) * {0} - :start) / {0}, 0)
                                               From TimeStats
                                               WHERE local_start_time < :start
                                                 and local_start_time + length * {0} > :start)
