@@ -1225,10 +1225,10 @@ namespace Ralmetra.Reader.Db.Sql.Documents
 			set
 			{
 				// If no key exists yet, a new SqlDocumentKey is created here, with DocumentId set
-				// from this version's Id.
+				// from this version's document id.
 				if (drmKey == null)
 				{
-					drmKey = new SqlDocumentKey { DocumentId = Id };
+					drmKey = new SqlDocumentKey { DocumentId = documentId };
 				}
 
 				drmKey.Key = value;
