@@ -92,6 +92,7 @@ namespace Ralmetra.Reader.Db.Sql.Documents
             // Uses the ordering by version_number DESC with LIMIT 1, so the highest version number
             // wins. Returns null when the document has no versions.
             IDbCommand comm = getLatestVerCommand();
+            comm.Parameters.Clear();
             comm.Parameters.Add(SqlDocDb.Instance.getParameter(":id", docId));      
             return getOne(comm, Retrieval.DEFAULT);
         }
