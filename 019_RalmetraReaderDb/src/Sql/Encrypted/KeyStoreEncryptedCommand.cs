@@ -43,8 +43,8 @@ namespace Ralmetra.Reader.Db.Sql.Encrypted
         }
 
         /// <summary>
-        /// IndexOf finds only the first occurrence of each name, so a name that appears twice is
-        /// rewritten just once. Names that are prefixes of others, such as "id_doc" and "drm", can
+        /// Every occurrence of each name is rewritten. Names that are prefixes of others, such as
+        /// "id_doc" and "drm", can
         /// match inside longer words.
         /// </summary>
         protected void doCommandNamesReplace()
@@ -67,9 +67,9 @@ namespace Ralmetra.Reader.Db.Sql.Encrypted
             // order cols/tables by index of start in command text
             foreach (KeyValuePair<string, int> e in _tables)
             {
-                if (e.Value > -1)
+                for (int i = e.Value; i > -1; i = this.CommandText.IndexOf(e.Key, i + e.Key.Length))
                 {
-                    positions[e.Value] = e.Key;
+                    positions[i] = e.Key;
                 }
             }
 
