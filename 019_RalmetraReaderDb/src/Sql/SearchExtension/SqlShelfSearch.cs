@@ -186,6 +186,8 @@ namespace Ralmetra.Reader.Db.Sql.SearchExtension
             else if (arg.BookShelfId == UserItemFactory.Bookshelves.RecentlyDownloaded.Id)
             {
                 SearchArgument sa = new SearchArgument(arg);
+                sa.OmitPlatformExtension = true;
+                sa.OmitManuals = true;
                 return ItemSearch.TotalMatchingItems(sa);
             }//else if
 
@@ -225,8 +227,7 @@ namespace Ralmetra.Reader.Db.Sql.SearchExtension
                 throw new Exception("specified both sort by shelf order asc and desc");
             }
 
-            // With neither shelf-order flag the result is a bare "ORDER BY", which the query then
-            // holds with no column.
+            // With neither shelf-order flag the result is empty and the query holds no ORDER BY.
             StringBuilder byStatement = new StringBuilder("ORDER BY");
 
             if ((sort & ItemSortOrder.SHELF_ORDER_DESC) != 0)
@@ -237,6 +238,10 @@ namespace Ralmetra.Reader.Db.Sql.SearchExtension
             {
                 byStatement.Append(" shelf_order ASC");
             }//else if
+            else
+            {
+                return string.Empty;
+            }//else
             return byStatement.ToString();
         }
 
