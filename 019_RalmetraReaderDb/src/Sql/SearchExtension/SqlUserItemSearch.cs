@@ -44,7 +44,7 @@ namespace Ralmetra.Reader.Db.Sql.SearchExtension
             ";
 
         private const string SQL_COUNT_NOTE = @"SELECT Count(id)
-              FROM Note
+              FROM Note tf
               WHERE removed = 0
               {0}
             ";
@@ -57,7 +57,7 @@ namespace Ralmetra.Reader.Db.Sql.SearchExtension
 
         private const string PARAM_PATTERN = ":pattern";
 
-        private const string LIKE_FORMAT = "(name LIKE :pattern OR content LIKE :pattern)";
+        private const string LIKE_FORMAT = "(tf.name LIKE :pattern OR tf.content LIKE :pattern)";
 
         /// <summary>
         /// search in user-places items
@@ -164,7 +164,7 @@ namespace Ralmetra.Reader.Db.Sql.SearchExtension
             {
                 IDbCommand comms = SqlDocDb.Instance.getCommand();
                 string sCondition = getCondition(arg, comms, UserItemType.NOTE);
-                string sTmp = string.Format(SQL_SEARCH_NOTE, sCondition, sOrderBy);
+                string sTmp = string.Format(SQL_SEARCH_NOTE, sCondition, getOrderByStatement(arg.Sort & ~(UserItemSortOrder.BOOK_TITLE_ASC | UserItemSortOrder.BOOK_TITLE_DESC), UserItemType.NOTE));
                 comms.CommandText = string.Format(QUERY_FORMAT, sTmp, arg.Limit, arg.Offset);
                 comms.Parameters.Add(SqlDocDb.Instance.getParameter(":type", (int)UserItemType.NOTE));
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using NUnit.Framework;
 using Ralmetra.Reader.Db.Documents;
+using Ralmetra.Reader.Db.SearchExtension.UserItems;
 using Ralmetra.Reader.Db.Sql;
 using Ralmetra.Reader.Db.UserItems;
 
@@ -41,6 +42,36 @@ namespace Ralmetra.Tests.Parts.Engine
             Assert.That(stored.Name, Is.EqualTo("Inwokacja"));
             Assert.That(stored.TextStart, Is.EqualTo(120));
             Assert.That(stored.DocVersionId, Is.EqualTo(ver.Id));
+        }
+
+        [Test]
+        public void FindsABookmarkByItsName()
+        {
+            EngineHost.Start();
+            VersionInfo ver = SaveVersion(4244, "szukanie.epub");
+            string guid = Guid.NewGuid().ToString();
+            IBookmark bookmark = UserItemFactory.CreateBookmark(ver, guid);
+            bookmark.Name = "Zakladka 4244";
+            bookmark.save();
+
+            var found = UserItemSearch.search(new UserItemSearchArgument { Type = UserItemType.BOOKMARK, Pattern = "Zakladka 4244" });
+
+            Assert.That(found, Has.Count.EqualTo(1));
+            Assert.That(((IBookmark)found[0]).Guid, Is.EqualTo(guid));
+        }
+
+        private static VersionInfo SaveVersion(long docId, string fileName)
+        {
+            DocumentInfo doc = DocObjectsFactory.CreateDocumentInfo(docId);
+            doc.Name = fileName;
+            doc.Category = CategoryInfo.Book;
+            VersionInfo ver = DocObjectsFactory.CreateVersionInfo();
+            ver.Version = 1;
+            ver.FileName = fileName;
+            ver.DownloadDate = ver.PublishDate = new DateTime(2020, 1, 2);
+            doc.addVersion(ver);
+            doc.save();
+            return ver;
         }
     }
 }
