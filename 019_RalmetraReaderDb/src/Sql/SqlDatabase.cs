@@ -425,12 +425,14 @@ namespace Ralmetra.Reader.Db.Sql
         {
             try
             {
-                // This command is never disposed, so release does not run and the thread keeps
-                // owning the database after the script.
-                IDbCommand cmd = getCommand();
-                string sql = File.ReadAllText(pathToScript);
-                cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
+                // The command is disposed after the script, so release runs and the thread gives
+                // up the database.
+                using (IDbCommand cmd = getCommand())
+                {
+                    string sql = File.ReadAllText(pathToScript);
+                    cmd.CommandText = sql;
+                    cmd.ExecuteNonQuery();
+                }
             }
             catch (Exception ex)
             {
