@@ -44,13 +44,13 @@ namespace Ralmetra.Reader.Db.Sql
                 "                            )";
 
         /// <summary>
-        /// Adds one column taken from the first version by version_number ascending; the numeric
+        /// Adds one column taken from the latest version by version_number descending; the numeric
         /// suffix gives each subquery its own alias so several can be used in one SELECT.
         /// </summary>
         const string QUERY_LATEST_VERSION_INFO =
             ",(SELECT v{0}.{1}\r\n" +
             "                FROM Version v{0} WHERE v{0}.id_document = d.id\r\n" +
-            "                ORDER BY version_number LIMIT 1) as {2}\r\n            ";
+            "                ORDER BY version_number DESC LIMIT 1) as {2}\r\n            ";
 
         internal const String CONDITION_FORMAT = "AND {0} {1} {2} ";
         internal const String FIRST_CONDITION_FORMAT = " {0} {1} {2} ";
@@ -572,7 +572,7 @@ namespace Ralmetra.Reader.Db.Sql
             // again; the LIKE clause that may follow starts with AND and is only appended when a
             // pattern is set.
             if (count == 0)
-                sb.Remove(sb.Length - WHERE_BEGIN.Length, WHERE_BEGIN.Length);
+                sb.Remove(sb.Length - WHERE_BEGIN.Length, WHERE_BEGIN.Length).Append(" ");
 
             return count;
         }
@@ -596,11 +596,12 @@ namespace Ralmetra.Reader.Db.Sql
             if (String.IsNullOrEmpty(pattern) || pattern == STRING_WILDCARD)
                 return;
 
-            // Plain EXACT binds only :pattern, although the appended clause also refers to
+            // Plain EXACT binds :pattern and its capital-letter variant
             // :patternCapitalLetter.
             if (sm == SearchMatch.EXACT)
             {
                 comm.Parameters.Add(SqlDocDb.Instance.getParameter(PATTERN_PARAM, pattern));
+                comm.Parameters.Add(SqlDocDb.Instance.getParameter(PATTERN_CATIPAL_LETTER_PARAM, Char.ToUpper(pattern[0]) + pattern.Substring(1)));
                 sb.Append(LIKE_STATEMENT);
                 return;
             }
@@ -622,10 +623,9 @@ namespace Ralmetra.Reader.Db.Sql
             // Index of the first real character, skipping a leading "%"; for "%ab%" it is 1, and
             // the upper-cased variant "%Ab%" is bound as the second pattern.
             int index = (((sm & SearchMatch.PREFIX) == 0) ? 0 : 1);
-            // The capital-letter parameter is bound only when the index is below the last
-            // position, so a one-character pattern with no wildcard skips it even though the
-            // clause still refers to it.
-            if (index < sbParam.Length - 1)
+            // The capital-letter parameter is bound whenever the index points at a character
+            // of the parameter, which holds for every non-empty pattern.
+            if (index < sbParam.Length)
             {
                 sbParam[index] = Char.ToUpper(sbParam[index]);
                 
