@@ -24,7 +24,7 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
             EditTime = SqlDatabase.getValue<long>(row[3]);
             CreationDate = SqlDatabase.getValue<DateTime>(row[4]);
             LastSyncMillis = SqlDatabase.getValueNullable<long>(row[5]);
-            Name = SqlDatabase.getValue<string>(row[6]);
+            name = SqlDatabase.getValue<string>(row[6]);
 
             // Assigned to the field so the IsRemoved setter does not change the edit time.
             removed = SqlDatabase.getValue<bool>(row[7]);

@@ -60,6 +60,20 @@ namespace Ralmetra.Tests.Parts.Engine
             Assert.That(((IBookmark)found[0]).Guid, Is.EqualTo(guid));
         }
 
+        [Test]
+        public void ASyncedBookmarkIsReadBackUnedited()
+        {
+            EngineHost.Start();
+            VersionInfo ver = SaveVersion(4245, "synchronizacja.epub");
+            string guid = Guid.NewGuid().ToString();
+            IBookmark bookmark = UserItemFactory.CreateBookmark(ver, guid);
+            bookmark.Name = "Po synchronizacji";
+            bookmark.setUpToDate(DateTime.Now.AddMinutes(-1));
+            bookmark.save();
+
+            Assert.That(UserItemFactory.Bookmarks.getByGuid(guid).IsEdited, Is.False);
+        }
+
         private static VersionInfo SaveVersion(long docId, string fileName)
         {
             DocumentInfo doc = DocObjectsFactory.CreateDocumentInfo(docId);
