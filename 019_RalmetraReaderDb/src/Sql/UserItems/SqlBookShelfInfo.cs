@@ -279,7 +279,7 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
 		private void moveToOrder(int destOrder, bool up)
 		{
 			SqlBookShelfInfo other = getByShelfOrder(destOrder, !up);
-			if (other != null)
+			if (other != null && other.Order < REMOVE_SHELVES_ORDER)
 			{
 				swapWith(other);
 			}
@@ -423,12 +423,11 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
 		{
 			if (other == null)
 				return;
-			// Other must be a SqlBookShelfInfo or the cast throws. Other's name field is set
-			// directly, bypassing rename tracking, while this shelf goes through Name and records
-			// the rename.
+			// Other must be a SqlBookShelfInfo or the cast throws. Both shelves go through Name
+			// and record the rename.
 			SqlBookShelfInfo sqlOther = (SqlBookShelfInfo)other;
 			string otherName = other.Name;
-			sqlOther.name = name;
+			sqlOther.Name = name;
 			sqlOther.save();
 			Name = otherName;
 		}
