@@ -188,13 +188,13 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
 		}
 
 		/// <summary>
-		/// Ids from 100 upward are treated as custom shelves; lower ids are kept.
+		/// Ids above 4 are treated as custom shelves; the built-in ids 1 to 4 are kept.
 		/// </summary>
 		public void deleteAllCustom()
 		{
 			IDbCommand comm = SqlDocDb.Instance.getCommand();
-			comm.CommandText = @"DELETE FROM BookShelf WHERE id >= :min";
-			comm.Parameters.Add(SqlDocDb.Instance.getParameter(":min", 100));
+			comm.CommandText = @"DELETE FROM BookShelf WHERE id > :min";
+			comm.Parameters.Add(SqlDocDb.Instance.getParameter(":min", 4));
 			comm.ExecuteNonQuery();
 		}
 
