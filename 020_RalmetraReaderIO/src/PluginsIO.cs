@@ -23,7 +23,7 @@ namespace Ralmetra.Reader.IO
 
 		public static string createFile (string dir, string name)
 		{
-			FileWorker.combinePaths (Config.Instance.DocumentFolder, dir);
+			dir = FileWorker.combinePaths (Config.Instance.DocumentFolder, dir);
 			return FileWorker.createFile (dir, name, false);
 		}
 
@@ -59,14 +59,14 @@ namespace Ralmetra.Reader.IO
 		}
 
 		/// <summary>
-		/// Creates a directory named fileName if none exists, then opens fileName and copies
+		/// Creates the directory that holds fileName if none exists, then opens fileName and copies
 		/// streamLen bytes from input into it. The opened stream goes to saveStream and is not
 		/// disposed here.
 		/// </summary>
 		public static void savePlugin (String fileName, Stream input, uint streamLen)
 		{
-			if (!FileWorker.dirExists (Config.Instance.PluginFolder, fileName)) {
-				FileWorker.createDirectory (Config.Instance.PluginFolder, fileName);
+			if (!FileWorker.dirExists (Config.Instance.PluginFolder, Path.GetDirectoryName (fileName))) {
+				FileWorker.createDirectory (Config.Instance.PluginFolder, Path.GetDirectoryName (fileName));
 			}
 
 			FileStream output = open (fileName);
@@ -221,7 +221,7 @@ namespace Ralmetra.Reader.IO
 		public static bool resourceExists (long pluginId, String name, bool isDir)
 		{
 			string p = FileWorker.combinePaths (Config.Instance.PluginResourceFolder, pluginId.ToString ());
-			if (!FileWorker.dirExists (Config.Instance.PluginResourceFolder, pluginId.ToString ()) && !isDir) {
+			if (FileWorker.dirExists (Config.Instance.PluginResourceFolder, pluginId.ToString ()) && !isDir) {
 				return FileWorker.fileExists (p, name);
 			} else {
 				return FileWorker.dirExists (p, name);
