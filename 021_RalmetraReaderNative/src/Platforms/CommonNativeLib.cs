@@ -22,6 +22,7 @@ namespace Ralmetra.Reader.Native.Platforms {
 		
 		protected onURLRequested_func_type onURLRequested_func ;
 		protected static string lastCharArg;
+		private static string lastCharArg_w;
 		
 		#region native methods imports
 		[DllImport(BROWSERLIB)] protected static extern int BeginStartBrowser(int argc, string[] argv);
@@ -228,6 +229,7 @@ namespace Ralmetra.Reader.Native.Platforms {
 				// Clears the per-event cache. EventReceived and processEvent then see the same
 				// argument string, read once from native code.
 				lastCharArg=null;
+				lastCharArg_w=null;
 				if (EventReceived!=null)
 					EventReceived(evt, GetIntArg(), GetCharArg());
 				processEvent(evt);
@@ -326,16 +328,16 @@ namespace Ralmetra.Reader.Native.Platforms {
 		}
 		
 		protected static string GetCharArg_w() {
-			if (lastCharArg!=null)
-				return lastCharArg;
+			if (lastCharArg_w!=null)
+				return lastCharArg_w;
 				
 			int len=GetCharArgLen();
 			if (len==0) 
 				return "";
 			
 			
-			lastCharArg=Marshal.PtrToStringAuto(GetCharArg_w(len));
-			return lastCharArg;
+			lastCharArg_w=Marshal.PtrToStringAuto(GetCharArg_w(len));
+			return lastCharArg_w;
 		}
 		
 		public Func<string,MemHttpResponse> OnURLRequested {
@@ -392,6 +394,7 @@ namespace Ralmetra.Reader.Native.Platforms {
 				
 				// Throws if no result arrives within 1000 ms.
 				if (!Monitor.Wait(evalLock, 1000)) {
+					ExpressionEvaluted -= callback;
 					Log.Warning(this, "Evaluation of expression: "+str+" has timed out");
 					throw new Exception("Evaluation of expression: "+str+" has timed out");
 				}
