@@ -203,7 +203,7 @@ namespace Ralmetra.Reader.Sync.Catalogue
                         // Always cleared in finally so waiters in initPrefetch and startPrefetch
                         // wake even after an exception.
                         downloadInProgress = false;
-                        Monitor.Pulse(downloadLock); //finished
+                        Monitor.PulseAll(downloadLock); //finished
                     }
                 }
             }) { Name = "ArchivePrefetcher" };

@@ -145,7 +145,7 @@ namespace Ralmetra.Reader.Sync.Catalogue
 					// Always cleared and pulsed, even on failure, so waiting readers are never
 					// left blocked.
 					downloadInProgress = false;
-					Monitor.Pulse(downloadLock);
+					Monitor.PulseAll(downloadLock);
 				}
 			}
 		}
