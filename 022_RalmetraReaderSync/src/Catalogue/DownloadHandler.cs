@@ -17,6 +17,7 @@ namespace Ralmetra.Reader.Sync.Catalogue
 	{
 		DetailedItemNewResponse details;
 		readonly bool isSample;
+		readonly bool detailsGiven;
 		readonly object downloadLock = new object();
 		public event System.Action<Exception, bool, long> OnDownloadCompleted;
 
@@ -36,6 +37,7 @@ namespace Ralmetra.Reader.Sync.Catalogue
 
 			this.details = details;
 			this.isSample = isSample;
+			this.detailsGiven = true;
 		}
 
 		bool finished;
@@ -63,20 +65,24 @@ namespace Ralmetra.Reader.Sync.Catalogue
 			{
 				try
 				{
-					// Built without details, the handler fetches them on the first Start and keeps
-					// them for later calls.
-					if (details == null)
+					// Built without details, the handler fetches them on every Start for the
+					// requested id.
+					if (!detailsGiven)
 					{
 						var retriever = new ItemDetailsRetriever(2, CatalogueConsts.CatalogueHost);
 						details = retriever.GetDetails(id, null);
 
 					}
-					// If the details still cannot be found, nothing downloads and no error is set,
-					// so the status reads SUCCESS.
+					// If the details still cannot be found, nothing downloads and an error is set,
+					// so the status reads FAILED.
 					if (details != null)
 					{
 						Log.Verbose(this, "starting download of new item, id = {0}", details.Id);
 						SyncManager.Instance.downloadFromCatalogue(details, isSample, id, ver);
+					}
+					else
+					{
+						throw new InvalidOperationException("Item details not found, id = " + id);
 					}
 				}
 				catch (Exception e)
