@@ -25,6 +25,7 @@ namespace Ralmetra.Reader.Sync.Catalogue
 		string lastPattern;
 		CategoryFilter lastCategory = CategoryFilter.Both;
 		string lastLanFilters;
+		int generation;
 
 		public GenreInfoPrefetcher(string host)
 		{
@@ -39,41 +40,47 @@ namespace Ralmetra.Reader.Sync.Catalogue
 
 		public void StartFetchingData(long? top, string phrase, CategoryFilter category)
 		{
+			GenreCountResponse hit = null;
 			lock (downloadLock)
 			{
 				downloadException = null;
-			}
+				generation++;
 
-			// A new phrase, category or country makes every cached count stale, so both caches are
-			// dropped.
-			if (lastPattern != phrase || lastCategory != category || lastLanFilters != Config.Instance.Country)
-			{
-				root = null;
-				buffer.Clear();
-			}
-			
-			// A null top means the root genres; a cache hit raises the event at once on the
-			// caller's thread.
-			if (top == null)
-			{
-				if (root != null)
+				// A new phrase, category or country makes every cached count stale, so both caches are
+				// dropped.
+				if (lastPattern != phrase || lastCategory != category || lastLanFilters != Config.Instance.Country)
 				{
+					root = null;
 					buffer.Clear();
-					selected = root;
-					Notify(null, selected);
-					return;
+				}
+
+				// A null top means the root genres; a cache hit raises the event at once on the
+				// caller's thread.
+				if (top == null)
+				{
+					if (root != null)
+					{
+						buffer.Clear();
+						selected = hit = root;
+					}
+				}
+				else
+				{
+					if (buffer.ContainsKey(top.Value))
+					{
+						selected = hit = buffer[top.Value];
+					}
+					else
+					{
+						// Only one top genre is kept at a time, so a miss drops the others.
+						buffer.Clear();
+					}
 				}
 			}
-			else
+			if (hit != null)
 			{
-				if (buffer.ContainsKey(top.Value))
-				{
-					selected = buffer[top.Value];
-					Notify(null, selected);
-					return;
-				}
-				// Only one top genre is kept at a time, so a miss drops the others.
-				buffer.Clear();
+				Notify(null, hit);
+				return;
 			}
 			DownloadAsync(top, phrase, category);
 		}
@@ -101,6 +108,7 @@ namespace Ralmetra.Reader.Sync.Catalogue
 			req.AllowHybrids = Platform.Instance.NativeLib.SupportsHybridIssues;
 			req.Formats = Platform.Instance.NativeLib.SupportedFormats;
 			lastPattern = phrase;
+			var gen = generation;
 			var t = new Thread(() =>
 			{
 				try
@@ -108,14 +116,20 @@ namespace Ralmetra.Reader.Sync.Catalogue
 					var conn = CatalogueConnectionFactory.Create(CatalogueConsts.CatalogueHost, CatalogueConsts.CataloguePort);
 					selected = conn.send<GenreCountResponse>(req, CatalogueConnection.UseSsl);
 
-					if (top == null)
+					lock (downloadLock)
 					{
-						root = selected;
-					}
-					else
-					{
-						// The cache is written on this thread, outside the lock.
-						buffer[top.Value] = selected;
+						if (gen == generation)
+						{
+							if (top == null)
+							{
+								root = selected;
+							}
+							else
+							{
+								// The cache is written on this thread, under the lock.
+								buffer[top.Value] = selected;
+							}
+						}
 					}
 				}
 				catch (Exception e)
@@ -148,7 +162,7 @@ namespace Ralmetra.Reader.Sync.Catalogue
 			}
 		}
 
-		bool downloadEnded;
+		bool downloadEnded = true;
 		Exception downloadException;
 		
 		/// <summary>
