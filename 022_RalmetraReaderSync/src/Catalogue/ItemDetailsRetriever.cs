@@ -169,14 +169,17 @@ namespace Ralmetra.Reader.Sync.Catalogue
 				{
 					// Removes whichever key the dictionary enumerates first, which is not
 					// guaranteed to be the oldest.
-					if (BufferSize == linkedItemsBuffer.Count)
+					if (BufferSize == linkedItemsBuffer.Count && linkedItemsBuffer.Count > 0)
 					{
 						var list = new long[BufferSize];
 						linkedItemsBuffer.Keys.CopyTo(list, 0);
 						linkedItemsBuffer.Remove(list[0]);
 					}
 				
-					linkedItemsBuffer[item.Id] = response;
+					if (linkedItemsBuffer.Count < BufferSize)
+					{
+						linkedItemsBuffer[item.Id] = response;
+					}
 				}
 				
 				return response;
