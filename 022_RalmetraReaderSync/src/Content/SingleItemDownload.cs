@@ -35,7 +35,8 @@ namespace Ralmetra.Reader.Sync.Content
             if (!update && alreadyDownloaded)
             {
                 //no update
-                downloadContentForCurrentVersion(info);
+                lock (eventLock)
+                    downloadContentForCurrentVersion(info);
             }
             else
             {
@@ -71,13 +72,14 @@ namespace Ralmetra.Reader.Sync.Content
             // Existing content keeps the current version id after the refresh; a first download
             // takes whatever is latest.
             var newVersion = alreadyDownloaded ? doc[currentVersionId] : doc.LatestVersion;
-            // This ends the download with an error but does not return, so content for the
-            // fallback version below is still started.
+            // This ends the download with an error and returns, so no content is started for
+            // the fallback version below.
             if ((alreadyDownloaded && doc[currentVersionId] == null) ||
                 (!alreadyDownloaded && updateException != null))
             {
                 var reason = updateException != null ? updateException : new Exception(StringResources.update_not_found);
                 onDownloadEnded(reason);
+                return;
             }
             if (newVersion == null)
                 newVersion = version; //failed to update, use present version
@@ -294,6 +296,10 @@ namespace Ralmetra.Reader.Sync.Content
                             // cancel re-enters eventLock, which is allowed because Monitor locks
                             // are reentrant.
                             cancel();
+                            lock (tasks)
+                                for (int i = tasks.Count - 1; i > currTaskIdx; i--)
+                                    if (tasks[i].State == ContentDownloadState.NEW || tasks[i].State == ContentDownloadState.ENQUEUED || tasks[i].State == ContentDownloadState.DOWNLOADING)
+                                        tasks[i].Cancel();
                             break;
                         case ContentDownloadState.SUCCEED:
                             // Moving the index on after success lets State tell a finished item
