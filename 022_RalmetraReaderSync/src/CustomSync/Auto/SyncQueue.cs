@@ -131,6 +131,11 @@ namespace Ralmetra.Reader.Sync.CustomSync.Auto
       {
         this.IsRunning = false;
         this.autoSyncThread = null;
+        if (this.tasks.Count > 0 && !this.finishing)
+        {
+          this.start();
+          this.IsRunning = true;
+        }
         Monitor.Pulse(this.taskLock);
       }
     }
