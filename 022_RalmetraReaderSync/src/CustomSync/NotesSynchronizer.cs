@@ -236,6 +236,7 @@ namespace Ralmetra.Reader.Sync.CustomSync
 			if (!item.Removed) {
 				nt.Text = item.Text;
 				nt.Name = item.Title;
+				noteGuids.Add(nt.Guid);
 			}
 			nt.save();
 		}
