@@ -304,7 +304,7 @@ namespace Ralmetra.Reader.Sync
 						return syncItemInfo;
 					}
 					syncItemInfo = filePartDownloader.downloadMetadata(d, localDoc, conn, isSample: false, null, forceContentUpdate: false);
-					if (d.ContentType.HasFlag(DocumentContentType.Audio) && HasStoredAudioMapping(syncItemInfo))
+					if (d.ContentType.HasFlag(DocumentContentType.Audio) && !HasStoredAudioMapping(syncItemInfo))
 					{
 						versionInfo = EnsureAudioMapping(syncItemInfo);
 					}
@@ -639,7 +639,7 @@ namespace Ralmetra.Reader.Sync
 				// Paper documents pass no current version, so the metadata is not compared with
 				// the local version.
 				syncItemInfo = filePartDownloader.downloadMetadata(doc, document, conn, isSample: false, (!document.Category.IsPaper) ? new long?(current.Version) : ((long?)null), forceContentUpdate);
-				if (doc.ContentType.HasFlag(DocumentContentType.Audio) && HasStoredAudioMapping(syncItemInfo))
+				if (doc.ContentType.HasFlag(DocumentContentType.Audio) && !HasStoredAudioMapping(syncItemInfo))
 				{
 					EnsureAudioMapping(syncItemInfo);
 				}
@@ -667,7 +667,7 @@ namespace Ralmetra.Reader.Sync
 
 		private void handleDownloadException(Exception e, SyncItemInfo si, string outDir, bool update, bool sample)
 		{
-			Log.Warning(this, "downloadDocument {1} ({2}) error: {0}", e.Message, si.ItemId, (si.DocumentVersion != null) ? si.DocumentVersion.DocumentName : "?");
+			Log.Warning(this, "downloadDocument {1} ({2}) error: {0}", e.Message, si?.ItemId, (si?.DocumentVersion != null) ? si.DocumentVersion.DocumentName : "?");
 			if (si != null)
 			{
 				si.Status = SyncItemStatus.FAILED;
