@@ -781,13 +781,13 @@ namespace Ralmetra.Reader.Sync
         private bool initSync()
         {
 
-            // Started is raised before the Wi-Fi check, so a previous NoWifi state is overwritten
-            // first.
+            // The NoWifi flag is read before Started is raised, because Started overwrites the
+            // stored state.
+            bool noWifi = NoWifi;
             FireEvent(SyncState.Started);
 
-            // After Started has been stored, NoWifi reads the new state, so this check is false
-            // unless FireEvent(Started) failed inside its catch path.
-            if (NoWifi)
+            // The flag read above decides whether the sync may go on.
+            if (noWifi)
             {
                 FireEvent(SyncState.NoWifi);
                 Log.Verbose(this, "No wifi connection found, end sync");
@@ -888,7 +888,7 @@ namespace Ralmetra.Reader.Sync
 
 				// Custom data import failures only log a warning, so a downloaded book is kept
 				// even if its reading data cannot be imported.
-				if (!item.IsSample)
+				if (!item.IsSample && pId != null)
 				{
 					try
 					{
