@@ -86,6 +86,7 @@ namespace Ralmetra.Reader.Sync
 				catch (Exception e)
 				{
 					Log.Warning(this, "Exception while storing temp file: {0}\r\n{1}", e.Message, e.StackTrace);
+					throw;
 				}
 				finally
 				{
