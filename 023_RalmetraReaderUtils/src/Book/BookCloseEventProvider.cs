@@ -92,10 +92,11 @@ namespace Ralmetra.Reader.Utils.Book
             // firing and waiting.
             lock (this.eventLock)
             {
+                this.eventHandled = false;
                 fireEvent(ev);
 
-                // Loops to guard against spurious wakeups. eventHandled is never reset, so later
-                // calls on the same instance do not wait.
+                // Loops to guard against spurious wakeups. eventHandled is reset before each
+                // firing, so every call on the same instance waits for its own event.
                 while (!eventHandled)
                 {
                     System.Threading.Monitor.Wait(eventLock);
