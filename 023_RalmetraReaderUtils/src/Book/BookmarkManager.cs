@@ -190,7 +190,7 @@ namespace Ralmetra.Reader.Utils.Book
             // Locks the passed collection, not this manager's lists.
             lock (bookmarks)
             {
-                foreach (var s in bookmarks)
+                foreach (var s in bookmarks.ToList())
                 {   
                     DeleteBookmark(s);
                 }
