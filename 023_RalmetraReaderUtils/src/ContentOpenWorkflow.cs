@@ -258,9 +258,10 @@ namespace Ralmetra.Reader.Utils
 			}
 
 			INativeWrapper nativeLib = Platform.Instance.NativeLib;
-			// This error does not return, so opening continues after the message has been shown.
+			// Opening stops once this error has been shown.
 			if (!nativeLib.SupportsHybridIssues && ver.IsHybrid || ver.IsMultiType && (ver.ContentType & ContentType.Epub) != 0) {
 				showFormatNotSupportedErr(ver.ContentType);
+				return;
 			}
 			if (ver.IsUnlimited && !Config.Instance.CanReadUnlimited) {
 				// May swap the version for its linked non-unlimited ebook or audiobook, whose
