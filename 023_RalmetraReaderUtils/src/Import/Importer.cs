@@ -28,6 +28,7 @@ namespace Ralmetra.Reader.Utils.Import
         private int fileSize;
         private readonly object stateLock = new object();
         private ImportEventArgs lastArgs = new ImportEventArgs();
+        private bool updatingExisting;
 
         public Importer()
         {
@@ -175,6 +176,7 @@ namespace Ralmetra.Reader.Utils.Import
                 // check if such content already exists
                 VersionInfo vi = null;
                 var updating = false;
+                updatingExisting = false;
 
                 // With ADD_NEW no duplicate is looked for, so the same book can be imported again
                 // as a separate document.
@@ -204,6 +206,7 @@ namespace Ralmetra.Reader.Utils.Import
 
                         case DuplicateDetectedAction.UPDATE:
                             updating = true;
+                            updatingExisting = true;
                             d = vi.Document;
                             break;
 
@@ -567,6 +570,11 @@ namespace Ralmetra.Reader.Utils.Import
                 if (args.State == ImportState.STARTED)
                 {
                     Log.Verbose(this, "nothing to rollback");
+                    return;
+                }
+                if (updatingExisting)
+                {
+                    Log.Verbose(this, "existing document kept");
                     return;
                 }
                 // Removing the version also removes its content directory. Otherwise only the

@@ -48,5 +48,25 @@ namespace Ralmetra.Tests.Parts.Engine
 
             Assert.That(result.EndStatus, Is.EqualTo(ImportState.FAILED_ON_DUPLICATE));
         }
+
+        [Test]
+        public void KeepsTheExistingBookWhenAnUpdateFails()
+        {
+            string path = Path.Combine(EngineHost.Start(), "book-" + Guid.NewGuid().ToString("N") + ".epub");
+            using (var epub = TestEpub.Create(Cover, "Kept " + Guid.NewGuid().ToString("N")))
+                File.WriteAllBytes(path, epub.ToArray());
+            VersionInfo existing = new Importer { DuplicateAction = DuplicateDetectedAction.ADD_NEW }.Import(path, ContentType.Epub).Imported;
+            ContentInfo second = existing.CreateContent();
+            second.ContentType = ContentType.Epub;
+            second.Filename = "second.epub";
+            second.Order = 1;
+            second.save();
+
+            var result = new Importer { DuplicateAction = DuplicateDetectedAction.UPDATE }.Import(path, ContentType.Epub);
+
+            Assert.That(result.EndStatus, Is.EqualTo(ImportState.FAILED));
+            Assert.That(VersionInfo.getById(existing.Id), Is.Not.Null);
+            Assert.That(File.Exists(Docs.GetContentAbsolutePath(existing.FileName, Path.GetFileName(path))), Is.True);
+        }
     }
 }
