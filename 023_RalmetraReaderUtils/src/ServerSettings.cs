@@ -155,7 +155,7 @@ namespace Ralmetra.Reader.Utils
 
 	public static class ServerSettingsExtensions {
 		/// <summary>
-		/// Maps a config type to its shared preset; AlphaDE maps to the Alpha preset, and AlphaPL
+		/// Maps a config type to its shared preset; AlphaDE maps to the German alpha preset, and AlphaPL
 		/// or any unlisted type returns null.
 		/// </summary>
 		public static ServerSettings ToServerSettings (this ServerConfigType cfg) {
@@ -175,7 +175,7 @@ namespace Ralmetra.Reader.Utils
 			case ServerConfigType.RalmetraAlpha:
 				return ServerSettings.RalmetraAlpha;
 			case ServerConfigType.AlphaDE: 
-				return ServerSettings.RalmetraAlpha;
+				return ServerSettings.RalmetraAlfaDe;
 			default:
 				return null;
 			}
