@@ -111,22 +111,23 @@ namespace Ralmetra.Core.Audio {
 			if(AudioFileCount==0) throw new InvalidOperationException("no audio files were added.");
 			if(time<TimeSpan.Zero) throw new ArgumentOutOfRangeException($"{nameof(time)}",time,"must not be negative");
 			if(time>Duration) throw new ArgumentOutOfRangeException(nameof(time),time,$"time exceeds entire audiobook duration: {Duration}");
-			var seconds=(int)time.TotalSeconds;
+			var start=TimeSpan.Zero;
 			var localTimeSec=0;
 			AudioFileMeta file=null;
 			for(var i=0;i<audioFilesTime.Count;i++) {
-				var cs=audioFilesTime[i];
+				var cs=start;
 				// Start times ascend, so the scan can stop at the first file beginning after the
 				// target.
-				if(cs>seconds) break;
+				if(cs>time) break;
 				var f=GetAudioMeta(i);
 				// The comparison is inclusive. A time on a file boundary resolves to the earlier
 				// file, at its end.
-				if(cs+f.Duration.TotalSeconds>=seconds) {
+				if(cs+f.Duration>=time) {
 					file=f;
-					localTimeSec=seconds-cs;
+					localTimeSec=(int)(time-cs).TotalSeconds;
 					break;
 				}
+				start+=f.Duration;
 			}
 			if(file==null) throw new InvalidOperationException("failed to find file meta. Looks like a bug");
 			return file.MapSeconds(localTimeSec,estimate);

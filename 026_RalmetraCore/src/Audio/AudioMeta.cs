@@ -245,28 +245,28 @@ namespace Ralmetra.Core.Audio
 			if (time > Duration)
 				throw new ArgumentOutOfRangeException("time", time, string.Format("time exceeds entire audiobook duration: {0}", Duration));
 
-			// Fractions are truncated: 99.9 s is treated as 99.
-			var seconds = (int)time.TotalSeconds;
+			var fileStart = TimeSpan.Zero;
 			var idx = 0;
 			AudioFileMeta file = null;
 
 			for (int i = 0; i < audioFilesTime.Count; i++)
 			{
-				var fileStart = audioFilesTime[i];
-
-				if (fileStart > seconds)
+				if (fileStart > time)
 					break;
 
 				var current = GetAudioMeta(i);
 
 				// The end bound is inclusive, so a time exactly on a boundary maps to the earlier
 				// file. Example: with starts [0, 100], 100 s gives file 0 at offset 100.
-				if ((fileStart + current.Duration.TotalSeconds) >= seconds)
+				if ((fileStart + current.Duration) >= time)
 				{
 					file = current;
-					idx = seconds - fileStart;
+					// Fractions are truncated: 99.9 s is treated as 99.
+					idx = (int)(time - fileStart).TotalSeconds;
 					break;
 				}
+
+				fileStart += current.Duration;
 			}
 
 			if (file == null)
