@@ -31,11 +31,11 @@ namespace Ralmetra.Core.Audio.Pronunciation
         {
             if (wordMap == null) throw new ArgumentNullException("wordMap");
 
-            // Keys that differ only in case collide here, so ToDictionary throws on such
-            // duplicates.
-            this.wordMap = wordMap.ToDictionary(
-                kvp => new StringBuilder(kvp.Key.ToLowerInvariant()),
-                kvp => kvp.Value,
+            // Keys that differ only in case collide here, so they are grouped and the first
+            // entry of each group is kept.
+            this.wordMap = wordMap.GroupBy(kvp => kvp.Key.ToLowerInvariant()).ToDictionary(
+                g => new StringBuilder(g.Key),
+                g => g.First().Value,
                 new WordComparer()
             );
         }

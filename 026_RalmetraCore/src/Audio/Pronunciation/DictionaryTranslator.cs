@@ -22,8 +22,8 @@ namespace Ralmetra.Core.Audio.Pronunciation
                 throw new ArgumentNullException(nameof(wordMap));
 
             // Keys become lowercased builders so lookups can reuse one builder without allocating
-            // a string per word.
-            this.wordMap = new Dictionary<StringBuilder, string>(wordMap.ToDictionary(kvp => new StringBuilder(kvp.Key.ToLowerInvariant()), kvp => kvp.Value), new WordComparer());
+            // a string per word; of keys that differ only in case, the first entry is kept.
+            this.wordMap = new Dictionary<StringBuilder, string>(wordMap.GroupBy(kvp => kvp.Key.ToLowerInvariant()).ToDictionary(g => new StringBuilder(g.Key), g => g.First().Value), new WordComparer());
         }
 
         string IPhoneticTranslator.GetTranslation(string word)
