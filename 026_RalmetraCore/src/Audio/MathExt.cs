@@ -9,7 +9,7 @@ namespace Ralmetra.Core.Audio
 			var mod = value % 1;
 
 			if (mod != 0.5)
-				return (double)Math.Floor(value);
+				return (double)Math.Round(value, MidpointRounding.AwayFromZero);
 
 			return (double)Math.Ceiling(value);
 		}

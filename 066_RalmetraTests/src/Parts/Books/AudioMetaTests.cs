@@ -42,5 +42,15 @@ namespace Ralmetra.Tests.Parts.Books
 
             Assert.That((audio.Mp3FileIndex, audio.SecondsOffset), Is.EqualTo((1, 7)), "6 s at offset 50 scales to 7.2 s at offset 60");
         }
+
+        [Test]
+        public void MapEpubPosition_ScaledTimePastAHalfSecond_RoundsUp()
+        {
+            using var meta = CreateMetaFile();
+
+            var audio = meta.MapEpubPosition(At(1, 55));
+
+            Assert.That((audio.Mp3FileIndex, audio.SecondsOffset), Is.EqualTo((1, 7)), "6 s at offset 50 scales to 6.6 s at offset 55");
+        }
     }
 }
