@@ -584,6 +584,10 @@ namespace Ralmetra.Core.AudioPlayer.Services.Player
 
         private void PlayPreviousFileIfPossible()
         {
+            if (CurrentAudioList == null)
+            {
+                return;
+            }
             if (CurrentAudioList.HasPreviousFile())
             {
                 PreviousFile(CurrentAudioList.GetPreviousFile());
