@@ -267,9 +267,9 @@ namespace Ralmetra.Core.Comm.Packets
             {
                 string propname = (string)propertyNames.GetValue(i);
 
-                // Unlike GetPropertyInfo, this lookup has no DeclaredOnly retry, so a hidden
-                // property throws AmbiguousMatchException here.
-                var prop = GetType().GetProperty(propname, BindingFlags.Instance | BindingFlags.Public);
+                // Same lookup as serialization, so a hidden property resolves to the one declared
+                // on the most derived type.
+                var prop = GetPropertyInfo(propname);
 
                 if (prop == null)
                 {
@@ -341,7 +341,7 @@ namespace Ralmetra.Core.Comm.Packets
             {
                 string propname = (string)propertyNames.GetValue(i);
 
-                var prop = GetType().GetProperty(propname, BindingFlags.Instance | BindingFlags.Public);
+                var prop = GetPropertyInfo(propname);
 
                 if (prop == null)
                 {
