@@ -63,8 +63,11 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 			writer.Write((short)(deviceCode?.Length ?? 0));
 			if (deviceCode != null) writer.Write(deviceCode, 0, deviceCode.Length);
 
-			writer.Write((short)(locale?.Length ?? 0));
-			if (locale != null) writer.Write(locale, 0, locale.Length);
+			if (PacketVersion >= Versions.V16)
+			{
+				writer.Write((short)(locale?.Length ?? 0));
+				if (locale != null) writer.Write(locale, 0, locale.Length);
+			}
 			writer.Flush();
 		}
 	}
