@@ -80,7 +80,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 			while (read < passLen)
 			{
 				int b = reader.Read(pass, read, pass.Length - read);
-				if (b == -1)
+				if (b <= 0)
 				{
 					throw new Exception("Unexpected EOF after " + read + " password bytes");
 				}
