@@ -57,7 +57,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		}
 		public PluginListRequest()
 		{
-			base.Length = 10u;
+			base.Length = 18u;
 			this.Type = 54;
 		}
 		/// <summary>
@@ -100,8 +100,8 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 			writer.Write(this.coreVer);
 			writer.Write(this.updaterVer);
 			writer.Write(this.filterCount);
-			// Filter bytes are written only when FilterCount is positive.
-			if (this.filterCount > 0)
+			// Filter bytes are written whenever FilterData is set.
+			if (this.filterData != null)
 			{
 				writer.Write(this.filterData);
 			}
