@@ -223,6 +223,9 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue
         public override void ToStream(BinaryWriter writer)
         {
             // encoding into format and pointsToEarn
+            int rating = Rating;
+            int reviewCount = ReviewCount;
+            string genreName = GenreName;
             Rating += PointsToEarn << 8;
 
             if (IsAlreadyBought)
@@ -254,11 +257,14 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue
             }
 
             base.ToStream(writer);
+            Rating = rating;
+            ReviewCount = reviewCount;
 
             // The base fields must be written before the packed GenreName, which is the trailing
             // field the reader expects last.
             encodeGenreAndMinPrice();
             writeString(writer, GenreName);
+            GenreName = genreName;
 
             writer.Flush();
         }
