@@ -244,15 +244,10 @@ namespace Ralmetra.Activities.WP7Epub
 
         private void Webview_OnNextPage()
         {
-            // Page turns are ignored while a link is being processed. In one-hand mode this
+            // Page turns are ignored while a link is being processed. In one-hand mode too this
             // forward gesture turns forward, matching the key handling above.
             if (!_processingLink)
-            {
-                if (Config.Instance.ViewerSettings.OneHandPageChange)
-                    JsNextPage();
-                else
-                    JsNextPage();
-            }
+                JsNextPage();
         }
 
         private void Webview_OnTap()
