@@ -214,7 +214,7 @@ namespace Ralmetra.Core.Comm.Unlimited
       {
         lastWord = _wordCount.Value - 1;
       }
-      if (firstWord == lastWord - 1)
+      if (lastWord < firstWord)
       {
         return 0;
       }
@@ -371,10 +371,11 @@ namespace Ralmetra.Core.Comm.Unlimited
               break;
             }
 
+            var gapStart = notexact == null ? my_reg.FirstWord : notexact.LastWord + 1;
             notexact = read_reg;
-            if (read_reg.FirstWord > my_reg.FirstWord)
+            if (read_reg.FirstWord > gapStart)
             {
-              events.Add(new TextRegion(my_reg.FirstWord, read_reg.FirstWord - 1));
+              events.Add(new TextRegion(gapStart, read_reg.FirstWord - 1));
             }
           }
         }

@@ -36,5 +36,26 @@ namespace Ralmetra.Tests.Parts.Comm
             var region = diff.GetPartialChapters().Single().GetRegions().Single();
             Assert.That((region.FirstWord, region.LastWord), Is.EqualTo((15, 19)));
         }
+
+        [Test]
+        public void TwoWordsReadAreCounted()
+        {
+            var regions = new ReadRegions();
+            regions.EnteredChapter(1, 100);
+
+            Assert.That(regions.ReadWords(10, 11), Is.EqualTo(2));
+        }
+
+        [Test]
+        public void DiffLeavesOutEachRegionTheOtherHasRead()
+        {
+            var other = Read(1, 100, 12, 14);
+            other.ReadWords(20, 22);
+
+            var diff = Read(1, 100, 10, 29).Diff(other);
+
+            var regions = diff.GetPartialChapters().Single().GetRegions().Select(r => (r.FirstWord, r.LastWord));
+            Assert.That(regions, Is.EqualTo(new[] { (10, 11), (15, 19), (23, 29) }));
+        }
     }
 }
