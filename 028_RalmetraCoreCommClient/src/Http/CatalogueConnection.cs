@@ -130,17 +130,33 @@ namespace Ralmetra.Core.Comm.Client.Http
                     }
                 }
 
-                using (var resp = httpReq.GetResponse())
+                WebResponse webResp;
+                try
+                {
+                    webResp = httpReq.GetResponse();
+                }
+                catch (WebException we)
+                {
+                    var errResp = we.Response as HttpWebResponse;
+                    if (errResp == null || errResp.StatusCode != (HttpStatusCode)MaintenanceStatusCode)
+                    {
+                        throw;
+                    }
+                    webResp = errResp;
+                }
+                using (var resp = webResp)
                 {
                     using (Stream ns = resp.GetResponseStream())
                     {
                         // The maintenance check must come before buffering, since the body is text
-                        // and is returned in place of a packet.
+                        // and is reported as the maintenance error.
                         if (((HttpWebResponse)resp).StatusCode == (HttpStatusCode)MaintenanceStatusCode)
                         {
                             using (var sr = new StreamReader(ns))
                             {
-                                return ResponseFactory.ReadMaintenanceResponse(sr.ReadToEnd());
+                                packet = ResponseFactory.ReadMaintenanceResponse(sr.ReadToEnd());
+                                CheckErrors(req, packet);
+                                return packet;
                             }
                         }
                         // The whole body is buffered first, so the packet parser never reads from

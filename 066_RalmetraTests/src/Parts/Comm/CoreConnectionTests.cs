@@ -131,5 +131,17 @@ namespace Ralmetra.Tests.Parts.Comm
 
             Assert.That(error.Error, Is.EqualTo(Errors.ERR_WRONG_PASS));
         }
+
+        [Test]
+        public void CatalogueMaintenanceReplyBecomesTheMaintenanceError()
+        {
+            using var server = new LocalHttpServer(request => (555, "Back soon"));
+            var request = new RecycleDeviceReq("127.0.0.1/svc/catalogue") { UserName = "anna", Password = "secret", DeviceId = 42 };
+
+            var error = Assert.Catch<ProtocolException>(() =>
+                new CatalogueConnectionNew("127.0.0.1", new Uri(server.BaseUrl).Port).SendNew<RecycleResponse>(request, false));
+
+            Assert.That(error.Error, Is.EqualTo(Errors.ERR_MAINTENANCE));
+        }
     }
 }
