@@ -170,7 +170,11 @@ namespace Ralmetra.Core.Comm.Client.Http
 				HttpWebResponse hwr;
 				// The response is kept in lastResp, so IsConnected stays true until Disconnect,
 				// even after it is disposed below.
-				lastResp = hwr = (HttpWebResponse) lastReq.GetResponse ();
+				try {
+					lastResp = hwr = (HttpWebResponse) lastReq.GetResponse ();
+				} catch (WebException we) when ((we.Response as HttpWebResponse)?.StatusCode == (HttpStatusCode)MaintenanceStatusCode) {
+					lastResp = hwr = (HttpWebResponse) we.Response;
+				}
 				
 				try {
 					// Built before the status check, so it is created even for maintenance

@@ -133,6 +133,16 @@ namespace Ralmetra.Tests.Parts.Comm
         }
 
         [Test]
+        public void MaintenanceReplyBecomesTheMaintenanceError()
+        {
+            using var server = new LocalHttpServer(request => (555, "Back soon"));
+
+            var error = Assert.Catch<ProtocolException>(() => Login(new CoreWrapper("127.0.0.1", new Uri(server.BaseUrl).Port, CorePath)));
+
+            Assert.That(error.Error, Is.EqualTo(Errors.ERR_MAINTENANCE));
+        }
+
+        [Test]
         public void CatalogueMaintenanceReplyBecomesTheMaintenanceError()
         {
             using var server = new LocalHttpServer(request => (555, "Back soon"));
