@@ -65,6 +65,7 @@ namespace Ralmetra.Core.Comm.Client.Http.Security
                 return true;
             }
             return chain != null && certificate != null &&
+                  (sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) == 0 &&
                   (sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateNameMismatch) == SslPolicyErrors.None &&
                   (certificate.Subject.StartsWith("CN=" + CertificateServerName)
                   || certificate.Subject.StartsWith("CN=www.bookservice.example")
