@@ -258,6 +258,8 @@ namespace Ralmetra.Core.Comm.Data.Filters
                     return new DateTime(reader.ReadInt64());
 
                 case (int)FilterTypes.INT:
+                    if (len == 8)
+                        return reader.ReadInt64();
                     return reader.ReadInt32();
                 case (int)FilterTypes.INCLUDE_TRASH_DATA:
                 case (int)FilterTypes.BOOL:
