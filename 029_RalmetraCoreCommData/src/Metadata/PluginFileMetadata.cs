@@ -14,9 +14,8 @@ namespace Ralmetra.Core.Comm.Data.Metadata
         {
             get
             {
-                // Length adds only the enum byte, while toStream also writes the 4-byte plugin
-                // type.
-                return base.Length + 1; //(enum byte)
+                // Length adds the enum byte and the 4-byte plugin type, matching toStream.
+                return base.Length + 1 + 4; //(enum byte + int32 plugin type)
             }
         }
 

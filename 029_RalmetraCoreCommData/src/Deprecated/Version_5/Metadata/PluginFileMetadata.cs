@@ -11,13 +11,12 @@ namespace Ralmetra.Core.Comm.Data.Deprecated.Version_5.Metadata
         protected PluginFileType fileType;
         protected int pluginType;
         /// <summary>
-        /// Adds 1 byte for the file type. The 4-byte plugin type written by toStream is not
-        /// counted.
+        /// Adds 1 byte for the file type and the 4-byte plugin type written by toStream.
         /// </summary>
         public override int Length {
             get
             {
-                return base.Length + 1;
+                return base.Length + 1 + 4;
             }
         }
         public PluginFileType FileType { get { return fileType; } set { fileType = value; } }
