@@ -42,9 +42,9 @@ namespace Ralmetra.Core.Comm.Data.Metadata
                 {
                     permsLen += ppm.Length;
                 }
-                // The 12 is the 4-byte string length prefix plus the 8-byte max core version. The
-                // 4-byte permission count is not included.
-                return base.Length + 12 + (pluginClass != null ? Encoding.UTF8.GetByteCount(pluginClass) : 0) + permsLen;
+                // The 16 is the 4-byte string length prefix plus the 8-byte max core version plus the
+                // 4-byte permission count.
+                return base.Length + 16 + (pluginClass != null ? Encoding.UTF8.GetByteCount(pluginClass) : 0) + permsLen;
             }
         }
 
