@@ -80,7 +80,7 @@ namespace Ralmetra.Core.Documents.Css
             foreach (var part in parts)
             {
                 if (!part.Contains(":")) continue;
-                var p = part.Split(':');
+                var p = part.Split(new[] { ':' }, 2);
                 var name = p[0].Trim().ToLower(); // do not allow properties duplicity
                 if (Attributes.ContainsKey(name))
                 {
