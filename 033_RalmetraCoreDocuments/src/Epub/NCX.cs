@@ -267,8 +267,8 @@ namespace Ralmetra.Core.Documents.Epub {
         public NavPoint[] FindFile(string f){
             for(int i=0;i<navMap.Length;i++){
                 var src = navMap[i].content.src;
- 							 // The anchor is removed before comparing top-level points, but
- 							 // children are compared with their full src.
+ 							 // The anchor is removed before comparing top-level points and
+ 							 // their children.
  							 if (src.Contains("#")) {
                         int anchorPos = src.LastIndexOf('#');
                         src = src.Substring(0, anchorPos);
@@ -278,7 +278,11 @@ namespace Ralmetra.Core.Documents.Epub {
                 }
                 if(navMap[i].navPoints != null) {
                     for (int j = 0; j < navMap[i].navPoints.Length; j++) {
-                        if (navMap[i].navPoints[j].content.src == f) {
+                        var childSrc = navMap[i].navPoints[j].content.src;
+                        if (childSrc != null && childSrc.Contains("#")) {
+                            childSrc = childSrc.Substring(0, childSrc.LastIndexOf('#'));
+                        }
+                        if (childSrc == f) {
                             return new NavPoint[] { navMap[i], navMap[i].navPoints[j] };
                         }
                     }
