@@ -27,7 +27,7 @@ namespace Ralmetra.Core.Documents.Epub.OPF
         {
             using (new TimeTrace("packageLoader.Load"))
             {
-                using (FileStream f = new FileStream(filename, FileMode.Open))
+                using (FileStream f = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     Log.Verbose("packageLoader", "[Load] serializer.Deserialize(fs)");
                     package o = (package) serializer.Deserialize(f);
