@@ -240,7 +240,7 @@ namespace Ralmetra.Core.Documents.Epub
 			string originalName = (string)filename.Clone();
 			string filenameSrc = filename;
 			bool toSrc = false;
-			if ((BaseDir != null) || ((!string.IsNullOrEmpty(BaseDir)) && (!filename.StartsWith(BaseDir))))
+			if ((BaseDir != null) && ((BaseDir.Length == 0) || (!filename.StartsWith(BaseDir))))
 			{
 				// A relative name is resolved against the current file's directory; each leading
 				// "../" strips one directory level, so "../a.html" from "ops/text/c1.html" becomes
@@ -352,9 +352,8 @@ namespace Ralmetra.Core.Documents.Epub
 				return false;
 
 
-			// The chapter now current is not counted in PagesBeforeEst; chapter 0 is skipped
-			// because nothing precedes it.
-			if ((position > 0) && (position < items.Length))
+			// The chapter now current is no longer counted in PagesBeforeEst.
+			if ((position >= 0) && (position < items.Length))
 			{
 				PagesBeforeEst -= items[position].PagesCountEst;
 			}
@@ -363,9 +362,8 @@ namespace Ralmetra.Core.Documents.Epub
 
 		public bool Next()
 		{
-			// Pages are added even when already at the last chapter and Next returns false, so
-			// estimates drift until UpdatePagesEst is called.
-			if ((position >= 0) && (position < items.Length))
+			// Pages are added only when a move to a following chapter happens.
+			if ((position >= 0) && (position < items.Length - 1))
 			{
 				PagesBeforeEst += items[position].PagesCountEst;
 			}
@@ -383,9 +381,8 @@ namespace Ralmetra.Core.Documents.Epub
 				return false;
 			}
 
-			// The last chapter is skipped because PagesAfterEst never included it once it becomes
-			// current.
-			if ((position >= 0) && (position < items.Length - 1))
+			// The chapter now current is no longer counted in PagesAfterEst.
+			if ((position >= 0) && (position < items.Length))
 			{
 				PagesAfterEst -= items[position].PagesCountEst;
 			}
