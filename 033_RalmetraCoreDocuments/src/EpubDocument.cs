@@ -139,7 +139,10 @@ namespace Ralmetra.Core.Documents
 		/// </summary>
 		public Stream OpenTocFile(string path)
 		{
-			using (StreamReader stream = new StreamReader (getFileStream.Invoke (path), Encoding.UTF8)) {
+			Stream raw = getFileStream.Invoke (path);
+			if (raw == null)
+				return null;
+			using (StreamReader stream = new StreamReader (raw, Encoding.UTF8)) {
 				IEnumerable<string> result = stream.ReadToEnd ().Trim ().Replace ("\r\n", "").Replace ("\n", "").Split ('>').Select (x => x.Trim ());
 				MemoryStream ms = new MemoryStream ();
 				foreach (string x in result) {
