@@ -239,7 +239,7 @@ namespace Ralmetra.Core.Documents.Serializers.Ncx
 					if (base.Reader.LocalName == "text" && base.Reader.NamespaceURI == "http://www.daisy.org/z3986/2005/ncx/" && !array[1])
 					{
 						array[1] = true;
-						string text = base.Reader.ReadInnerXml();
+						string text = base.Reader.ReadElementString();
 						result.title = text;
 					}
 					else
@@ -464,7 +464,7 @@ namespace Ralmetra.Core.Documents.Serializers.Ncx
 					if (base.Reader.LocalName == "text" && base.Reader.NamespaceURI == "http://www.daisy.org/z3986/2005/ncx/" && !array[1])
 					{
 						array[1] = true;
-						string text = base.Reader.ReadInnerXml();
+						string text = base.Reader.ReadElementString();
 						result.label = text;
 					}
 					else
