@@ -24,7 +24,7 @@ namespace Ralmetra.Core.Documents
 			int length = ts.Read (buffer, 0, buffer.Length);
 			var res = HTMLparser.ParseTextWithEntities (buffer, length, charOffset);
 
-			return new TextPosition (filePos + res.iChunkOffset + res.iChunkLength);
+			return new TextPosition (filePos + ts.CurrentEncoding.GetByteCount (buffer, 0, res.iChunkOffset + res.iChunkLength));
 		}
 
 		/// <summary>
