@@ -116,8 +116,8 @@ namespace Ralmetra.Core.Epub
 			else
 			{
 				string parent = Path.GetDirectoryName(top);
-				// A "../" beyond the archive root leaves parent empty or null, so Path.Combine
-				// then sees whatever remains.
+				// A "../" beyond the archive root is warned about and stops at the root, so
+				// Path.Combine then sees whatever remains.
 				while (path.StartsWith("."))
 				{
 					if (path.StartsWith("./") || path.StartsWith(".\\"))
@@ -128,11 +128,17 @@ namespace Ralmetra.Core.Epub
 					{
 						path = path.Substring(3);
 
+						if (String.IsNullOrEmpty(parent))
+						{
+							FireParserWarning("WARN: relative path " + path + " climbs above the archive root");
+							parent = string.Empty;
+							continue;
+						}
 						if (parent.EndsWith("\\") || parent.EndsWith("/"))
 						{
 							parent = parent.Substring(0, parent.Length - 1);
 						}
-						parent = Path.GetDirectoryName(parent);
+						parent = Path.GetDirectoryName(parent) ?? string.Empty;
 
 					}
 					else
