@@ -68,6 +68,7 @@ namespace Ralmetra.Core.Epub.Reader
                 if (result != null)
                     return result;
                 result = base.GetContent(src);
+                alreadyParsedCss.Remove(src);
                 contentCache.Put(src, result);
                 return result;
             }
