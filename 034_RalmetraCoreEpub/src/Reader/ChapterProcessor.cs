@@ -16,6 +16,7 @@ namespace Ralmetra.Core.Epub.Reader
 
     public abstract class ChapterProcessor<T> : IChapterHtmlWrapper, IDisposable
     {
+        [ThreadStatic]
         private static HTMLparser parserSingleton;
         private static readonly object parserLock = new object();
         private static readonly char[] TrimChars = { ' ', '\t', '\n', '\r', '\u00A0' };
@@ -342,6 +343,8 @@ namespace Ralmetra.Core.Epub.Reader
                 }
 
                 this.config.NightMode = night;
+                this.CssOptions.RemoveBackgroundRules = this.config.NightMode ||
+                    (this.epubColors != null && !this.epubColors.UseDefault);
                 this.FireConfigChangedEvent(ConfigChageType.NightMode);
                 return true;
             }
@@ -600,9 +603,8 @@ namespace Ralmetra.Core.Epub.Reader
             string fp_start = "<" + (this.OptimizeMemory ? "w" : "span") + " class='lgm-fp' fp='";
             string fp_end = "</" + (this.OptimizeMemory ? "w" : "span") + ">";
             bool isHtmlStartFound = false;
-            // The parser is a shared static instance, so this loop reads it to the end before
-            // CleanUp; Process holds the processedCache lock and ParseHead takes no lock, so two
-            // processors or a ParseHead running beside Process share the same parser state.
+            // The parser is a per-thread static instance, so this loop reads it to the end before
+            // CleanUp; processors or a ParseHead running on other threads use their own parser.
             while (cont && (chunk = p.ParseNext()) != null)
             {
                 // Default for every chunk: copy its raw HTML unless parse-only, before the html
@@ -680,7 +682,7 @@ namespace Ralmetra.Core.Epub.Reader
                                     break;
                                 }
 
-                                string link = chunk.GetParamValue("src");
+                                string link = chunk.GetParamValue("href");
                                 if (string.IsNullOrEmpty(link))
                                 {
                                     break;
