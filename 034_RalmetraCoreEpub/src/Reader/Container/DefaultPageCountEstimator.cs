@@ -216,7 +216,7 @@ namespace Ralmetra.Core.Epub.Reader.Container
             float chapterPercent = (float)percent / 100.0f - p.StartPercent;
             float chpterPortionSize = chapterPercent * totalChapterSize;
 
-            var chapterPos = (int)(chpterPortionSize / bytesPerPage);
+            var chapterPos = (int)chpterPortionSize;
             return new EpubPosition
             {
                 chapterIndex = (short)idx,
@@ -249,9 +249,9 @@ namespace Ralmetra.Core.Epub.Reader.Container
         ChapterPageData GetByPage(int page, out int idx)
         {
             idx = 0;
-            // Finds the first chapter starting at or after page, then steps back one to the
+            // Finds the first chapter starting after page, then steps back one to the
             // chapter containing it.
-            while (idx < pages.Count && pages[idx].StartPage < page)
+            while (idx < pages.Count && pages[idx].StartPage <= page)
                 idx++;
 
             if (idx > 0)
