@@ -197,12 +197,12 @@ namespace Ralmetra.Core.Epub.Reader.Container
 
 		#region Chapter Serialization
 		/// <summary>
-		/// The read order must mirror SerializeChapter field by field. A missing file silently
-		/// leaves res unchanged and is not reported as an error.
+		/// The read order must mirror SerializeChapter field by field. A missing file leaves res
+		/// unchanged and throws, so ReadCachedChapter reports failure.
 		/// </summary>
 		void DeserializeChapter(Chapter res, string path, IBookData book)
 		{
-			if (!io.FileExists(path)) return;
+			if (!io.FileExists(path)) throw new PersistentCacheException("cache file not found: " + path);
 
 			Stream stream = null;
 			try

@@ -190,20 +190,22 @@ namespace Ralmetra.Core.Epub.Reader.Container
 
         private void DeserializeChapter(Chapter res, string path, IBookData book)
         {
-            // A missing file returns without setting the parsed flags, yet ReadCachedChapter still
-            // reports success.
+            // A missing file throws without setting the parsed flags, so ReadCachedChapter
+            // reports failure.
             if (!FileWorker.Exists(path))
             {
-                return;
+                throw new PersistentCacheException("cache file not found: " + path);
             }
+            object pathLock;
             lock (_chapterPathLocks)
             {
                 if (!_chapterPathLocks.ContainsKey(path))
                 {
                     _chapterPathLocks[path] = new object();
                 }
+                pathLock = _chapterPathLocks[path];
             }
-            lock (_chapterPathLocks[path])
+            lock (pathLock)
             {
                 using (Stream stream = book.OpenReadStream(path))
                 {
@@ -298,14 +300,16 @@ namespace Ralmetra.Core.Epub.Reader.Container
         private void SerializeChapter(Chapter chapter, string path, IBookData book, bool forceOverwrite)
         {
             bool exists = FileWorker.Exists(path);
+            object pathLock;
             lock (_chapterPathLocks)
             {
                 if (!_chapterPathLocks.ContainsKey(path))
                 {
                     _chapterPathLocks[path] = new object();
                 }
+                pathLock = _chapterPathLocks[path];
             }
-            lock (_chapterPathLocks[path])
+            lock (pathLock)
             {
                 // exists was sampled before taking the lock, so another writer may have changed
                 // the file in between.
@@ -385,14 +389,16 @@ namespace Ralmetra.Core.Epub.Reader.Container
             {
                 return null;
             }
+            object pathLock;
             lock (_chapterPathLocks)
             {
                 if (!_chapterPathLocks.ContainsKey(path))
                 {
                     _chapterPathLocks[path] = new object();
                 }
+                pathLock = _chapterPathLocks[path];
             }
-            lock (_chapterPathLocks[path])
+            lock (pathLock)
             {
                 using (Stream stream = book.OpenReadStream(path))
                 {
@@ -475,14 +481,16 @@ namespace Ralmetra.Core.Epub.Reader.Container
             // loop below aborts and the partial file is deleted by the caller.
             int origW = chapter.ProcessedWidth;
             int origH = chapter.ProcessedHeight;
+            object pathLock;
             lock (_chapterPathLocks)
             {
                 if (!_chapterPathLocks.ContainsKey(path))
                 {
                     _chapterPathLocks[path] = new object();
                 }
+                pathLock = _chapterPathLocks[path];
             }
-            lock (_chapterPathLocks[path])
+            lock (pathLock)
             {
                 using (Stream stream = book.OpenWriteStream(path))
                 {
