@@ -74,7 +74,7 @@ namespace Ralmetra.Core.Epub.Reader.Container
         private static readonly Regex tableRegex = new Regex("<table[^\\\\>]+");
         private static readonly Regex tableStyleRegex = new Regex("table-style-old='(?<STYLE>[^']+)'");
 
-        private static readonly Regex imgRegex = new Regex("<img[^\\\\,]+");
+        private static readonly Regex imgRegex = new Regex("<img[^\\\\>]+");
         private static readonly Regex epubSrcRegex = new Regex("epub-src='(?<SRC>[^\\']+)'");
 
         private static readonly Regex styleRegex = new Regex("style='(?<STYLE>[^']+)'");
