@@ -50,17 +50,20 @@ namespace Ralmetra.Core.Epub.Reader.Fonts
         }
 
         /// <summary>
-        /// Reads the list without taking the lock, so a font added or removed meanwhile can break
-        /// the enumeration.
+        /// Reads the list under the lock, so a font added or removed meanwhile waits for the
+        /// enumeration.
         /// </summary>
         internal void AddFontDeclarations(StringBuilder sb)
         {
-            // With no fonts, nothing is written to sb.
-            if (fonts.Count == 0)
-                return;
-            foreach (AbstractCustomFont font in fonts)
+            lock (fonts)
             {
-                font.InlineFontFace(sb);
+                // With no fonts, nothing is written to sb.
+                if (fonts.Count == 0)
+                    return;
+                foreach (AbstractCustomFont font in fonts)
+                {
+                    font.InlineFontFace(sb);
+                }
             }
         }
     }

@@ -50,13 +50,16 @@ namespace Ralmetra.Core.Epub.Reader.Fonts
 
         internal void AddFontDeclarations(StringBuilder sb)
         {
-            // fonts is read here without the lock, so adding fonts at the same time may throw
-            // during the loop.
-            if (fonts.Count == 0) return;
-
-            foreach (var font in fonts)
+            // fonts is read here under the lock, so fonts added at the same time wait for the
+            // loop.
+            lock (fonts)
             {
-                font.InlineFontFace(sb);
+                if (fonts.Count == 0) return;
+
+                foreach (var font in fonts)
+                {
+                    font.InlineFontFace(sb);
+                }
             }
         }
 	}
