@@ -25,6 +25,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
         private string phrase;
         private int hitsToFind;
         private bool reachedEpubEnd, shouldStop;
+        private int resetCount;
         private volatile bool isDisposed;
         private readonly object searchLock = new object();
 
@@ -39,11 +40,12 @@ namespace Ralmetra.Core.Epub.Reader.Search
         /// <summary>Usuwa cache'owane trafienia z wyszukiwania.</summary>
         public void Reset()
         {
-            // StopSearch only sets a flag, so a running thread may still write its end position
+            // StopSearch only sets a flag, so a running thread does not write its end position
             // back after Reset.
             lock (searchLock)
             {
                 StopSearch();
+                resetCount++;
                 searchStartChapter = firstEverStartPoint;
                 searchStartOffset = firstEverStartOffset;
                 reachedEpubEnd = false;
@@ -114,6 +116,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
             bool currReachedEpubEnd;
             Container.Chapter currFirstEverStartPoint;
             int currFirstEverStartOffset;
+            int currResetCount;
 
             // inicjalizuj kopie zmiennych (w bloku lock)
             lock (searchLock)
@@ -127,6 +130,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
                 currFirstEverStartPoint = firstEverStartPoint;
                 currFirstEverStartOffset = firstEverStartOffset;
                 currReachedEpubEnd = reachedEpubEnd;
+                currResetCount = resetCount;
             }
             #endregion
 
@@ -203,8 +207,9 @@ namespace Ralmetra.Core.Epub.Reader.Search
                 {
                     FoundMatch[] matches = worker.GetPrevTagMatches();
                     lock (searchLock)
-                        foreach (FoundMatch m in matches)
-                            cachedMatches.Add(m);
+                        if (currResetCount == resetCount)
+                            foreach (FoundMatch m in matches)
+                                cachedMatches.Add(m);
                 }
             }
             catch (ThreadAbortException)
@@ -223,9 +228,12 @@ namespace Ralmetra.Core.Epub.Reader.Search
                     // Clearing this lets the next Search start a thread. It always runs, even
                     // after an exception.
                     searchThread = null;
-                    searchStartChapter = currSearchStartChapter;
-                    searchStartOffset = currSearchStartOffset;
-                    reachedEpubEnd = currReachedEpubEnd;
+                    if (currResetCount == resetCount)
+                    {
+                        searchStartChapter = currSearchStartChapter;
+                        searchStartOffset = currSearchStartOffset;
+                        reachedEpubEnd = currReachedEpubEnd;
+                    }
                 }
                 // The end event fires on every exit, including a stop or an error.
                 reachedEnd = currReachedEpubEnd && currSearchStartChapter == currFirstEverStartPoint && currSearchStartOffset >= currFirstEverStartOffset;
