@@ -49,6 +49,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
         int position;
         bool ignoreBeforePos;
         string currChapterContent;
+        HTMLparser ownParser;
 
         List<FoundMatch> prevTagMatches = new List<FoundMatch>(8);
 
@@ -86,7 +87,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
         /// <returns>FoundMatch object, or null</returns>
         public FoundMatch FindNextMatch(string phrase)
         {
-            HTMLparser mojParser = ParserInstance;
+            HTMLparser mojParser = ownParser ?? (ownParser = CreateParser());
 
             #region match from prev dataset
             // Hits left over from the previous text chunk are returned before any further parsing.
@@ -184,9 +185,9 @@ namespace Ralmetra.Core.Epub.Reader.Search
                                             }
                                         }
 
-                                        // The offset is computed on the raw HTML, so entities
-                                        // decoded in txt can make it differ from txt positions.
-                                        int posInHtml = GetOffsetInOriginalHtml(chunk.oHTML.Trim(), txt, phrase, firstHit);
+                                        // The offset is computed on the raw HTML, mapping txt
+                                        // positions back past leading whitespace and entities.
+                                        int posInHtml = GetOffsetInOriginalHtml(chunk.oHTML, txt, phrase, firstHit);
                                         var match = new FoundMatch()
                                         {
                                             FoundPhrase = txt.Substring(firstHit, hitLen).RemoveShy(),
@@ -227,12 +228,45 @@ namespace Ralmetra.Core.Epub.Reader.Search
 
         private int GetOffsetInOriginalHtml(string html, string text, string phrase, int foundInTextIdx)
         {
-            var htmlCodedLengthBeforhit = Encoding.UTF8.GetByteCount(html.Substring(0, foundInTextIdx));
+            int rawIdx = html.Length - html.TrimStart().Length;
+            int textIdx = 0;
+            while (textIdx < foundInTextIdx && rawIdx < html.Length)
+            {
+                Match ent = html[rawIdx] == '&' ? HtmlEntityRegex.Match(html, rawIdx) : Match.Empty;
+                if (ent.Success)
+                {
+                    textIdx += UrlUtils.DecodeHtml(ent.Value).Length;
+                    rawIdx += ent.Length;
+                }
+                else
+                {
+                    textIdx++;
+                    rawIdx++;
+                }
+            }
+            var htmlCodedLengthBeforhit = Encoding.UTF8.GetByteCount(html.Substring(0, rawIdx));
             return htmlCodedLengthBeforhit;
         }
 
+        private static HTMLparser CreateParser()
+        {
+            var p = new HTMLparser()
+            {
+                bAutoExtractBetweenTagsOnly = false,
+                bAutoKeepComments = false,
+                bAutoKeepScripts = false,
+                bCompressWhiteSpaceBeforeTag = true,
+                bKeepRawHTML = true,
+                bDecodeEntities = true,
+                bDecodeMiniEntities = true
+            };
+            p.SetChunkHashMode(false);
+            p.SetEncoding(Encoding.UTF8);
+            return p;
+        }
+
         #region Matching stuff
-        private static readonly Regex HtmlEntityRegex = new Regex("&#?[&#<>]+;");
+        private static readonly Regex HtmlEntityRegex = new Regex("\\G&#?[0-9A-Za-z]+;");
         #endregion
     }
 }
