@@ -29,7 +29,7 @@ namespace Ralmetra.Core.Epub.Reader
         public ZipFile OpenZip() { return stream == null ? ZipFile.Read(path) : ZipFile.Read(stream, false); }
 
         /// <inheritdoc />
-        public string FileName { get { return stream == null ? Directory.GetCurrentDirectory() : Path.GetDirectoryName(path); } }
+        public string FileName { get { return stream == null ? Path.GetDirectoryName(path) : Directory.GetCurrentDirectory(); } }
 
         /// <inheritdoc />
         public long Version { get { return 1L; } }
@@ -43,7 +43,7 @@ namespace Ralmetra.Core.Epub.Reader
         /// <inheritdoc />
         public Stream OpenWriteStream(string path)
         {
-            return File.OpenWrite(path);
+            return File.Create(path);
         }
 
         /// <inheritdoc />
