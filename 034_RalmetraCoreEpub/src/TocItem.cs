@@ -119,7 +119,7 @@ namespace Ralmetra.Core.Epub
 							// tag, before this loop continues.
 							TocItem child = new TocItem(epub, chunk, parser, true);
 							child.Parent = this;
-							child.Depth = Depth + 1;
+							child.SetDepth(Depth + 1);
 							children.Add(child);
 						}
 						break;
@@ -137,6 +137,15 @@ namespace Ralmetra.Core.Epub
 						parsing = !chunk.sTag.Equals("navpoint");
 						break;
 				}
+			}
+		}
+
+		private void SetDepth(int depth)
+		{
+			Depth = depth;
+			foreach (TocItem child in children)
+			{
+				child.SetDepth(depth + 1);
 			}
 		}
 
@@ -266,7 +275,7 @@ namespace Ralmetra.Core.Epub
 			{
 				MakeIndent(sb, indentLevel + 1);
 				sb.AppendFormat("<{0}>", "text");
-				sb.Append(Text);
+				sb.Append(Text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;"));
 				sb.AppendFormat("</{0}>", "text");
 				sb.AppendLine();
 			}

@@ -31,5 +31,26 @@ namespace Ralmetra.Tests.Parts.Books
 
             Assert.Throws<EpubStructureException>(() => new EpubStructure(zip));
         }
+
+        [Test]
+        public void Open_NestedToc_GrandchildIsDepthThree()
+        {
+            var ms = TestEpub.Create();
+            using (var a = new ZipArchive(ms, ZipArchiveMode.Update, true))
+            {
+                a.GetEntry("OEBPS/toc.ncx").Delete();
+                using var w = new StreamWriter(a.CreateEntry("OEBPS/toc.ncx").Open());
+                w.Write("<?xml version=\"1.0\"?><ncx xmlns=\"http://www.daisy.org/z3986/2005/ncx/\" version=\"2005-1\"><navMap>" +
+                    "<navPoint id=\"n0\" playOrder=\"1\"><navLabel><text>Part</text></navLabel><content src=\"c0.xhtml\"/>" +
+                    "<navPoint id=\"n1\" playOrder=\"2\"><navLabel><text>Chapter</text></navLabel><content src=\"c1.xhtml\"/>" +
+                    "<navPoint id=\"n2\" playOrder=\"3\"><navLabel><text>Section</text></navLabel><content src=\"c2.xhtml\"/></navPoint></navPoint></navPoint></navMap></ncx>");
+            }
+            ms.Position = 0;
+            using var zip = new ZipStorage(new ZipArchive(ms), true, true);
+
+            var section = new EpubStructure(zip).GetNcx()[0].Children[0].Children[0];
+
+            Assert.That(section.Depth, Is.EqualTo(3));
+        }
     }
 }
