@@ -79,6 +79,7 @@ namespace Ralmetra.Core.Epub.Reader
                 if (res != null)
                     return res;
                 res = base.GetContent(src);
+                alreadyParsedCss.Remove(src);
                 contentCache.Put(src, res);
                 return res;
             }
