@@ -186,8 +186,8 @@ namespace Ralmetra.Core.Epub.Reader
             get
             {
                 // The parser is created once per process under a lock. The getter hands out the
-                // shared instance without holding the lock during use, so concurrent parses would
-                // share its state.
+                // shared instance without holding the lock; its callers hold parserLock while they
+                // use it.
                 lock (parserLock)
                 {
                     if (parserSingleton == null)
@@ -436,7 +436,7 @@ namespace Ralmetra.Core.Epub.Reader
             // try to find in the cover in the epub doc.
             if (coverFinder != null)
             {
-                coverFinder.FindCoverHtml(out this.coverImage);
+                this.coverHtml = coverFinder.FindCoverHtml(out this.coverImage);
 
                 // prevent re-checking.
                 this.coverHtmlFound = true;
@@ -701,6 +701,9 @@ namespace Ralmetra.Core.Epub.Reader
                     return false;
                 }
                 config.NightMode = night;
+                CssOptions.RemoveBackgroundRules =
+                    config.NightMode
+                    || epubColors != null && !epubColors.UseDefault;
                 FireConfigChangedEvent(ConfigChageType.NightMode);
 
                 return true;
@@ -771,7 +774,11 @@ namespace Ralmetra.Core.Epub.Reader
                 }
 
                 string content = GetChapterContent(c);
-                var result = WrapHtml(c, content, false, false);
+                ProcessedChapter result;
+                lock (parserLock)
+                {
+                    result = WrapHtml(c, content, false, false);
+                }
 
                 if (EnableMemoryCache)
                 {
@@ -831,6 +838,7 @@ namespace Ralmetra.Core.Epub.Reader
             }
             catch (Exception)
             {
+                res = null;
             }
 
             // Any exception or missing processed data clears the chapter's disk cache, so the next
@@ -890,7 +898,10 @@ namespace Ralmetra.Core.Epub.Reader
 
             string content = GetChapterContent(c);
             // this is quite fast operation
-            WrapHtml(c, content, true, true);
+            lock (parserLock)
+            {
+                WrapHtml(c, content, true, true);
+            }
         }
 
         /// <summary>
@@ -1136,7 +1147,7 @@ namespace Ralmetra.Core.Epub.Reader
                                 {
                                     break;
                                 }
-                                imgUrl = chunk.GetParamValue(HTML_PARAM_SRC);
+                                imgUrl = chunk.GetParamValue(HTML_PARAM_HREF);
                                 if (string.IsNullOrEmpty(imgUrl))
                                 {
                                     break;
@@ -1823,7 +1834,7 @@ namespace Ralmetra.Core.Epub.Reader
                     }
                     else
                     {
-                        sb.AppendFormat("src='{0}'", mediaType);
+                        sb.AppendFormat("src='{0}", mediaType);
                     }
                     // temp hack
                     if (originalData == null)
@@ -2231,7 +2242,7 @@ namespace Ralmetra.Core.Epub.Reader
             }
             // When default colors are not in use, the same rules apply with foreground and
             // background swapped relative to night mode.
-            if (config.NightMode || !this.epubColors.UseDefault)
+            if (config.NightMode || (this.epubColors != null && !this.epubColors.UseDefault))
             {
                 AppendNightModeCss(sb, config, textSelector, hTextSelector, config.NightMode);
             }
