@@ -148,7 +148,8 @@ namespace Ralmetra.Core.Epub.Reader.Container
                 }
             }
 
-            bytesPerPage = totalActualLenght / totalActualPageCount;
+            if (totalActualPageCount > 0)
+                bytesPerPage = totalActualLenght / totalActualPageCount;
 
             Initialize();
 
@@ -242,9 +243,9 @@ namespace Ralmetra.Core.Epub.Reader.Container
                 return GetLastPage();
             }
 
-            // Example: percent 50, StartPercent 0.4, total size 10000, 1000 bytes per page: 0.1 *
-            // 10000 / 1000 = 1.
-            var r = (int)((((float)percent / 100) - x.StartPercent) * totalChapterSize / bytesPerPage);
+            // Example: percent 50, StartPercent 0.4, total size 10000: 0.1 *
+            // 10000 = 1000.
+            var r = (int)((((float)percent / 100) - x.StartPercent) * totalChapterSize);
 
             return new EpubPosition() { chapterIndex = (short)cIdx, position = r };
         }
@@ -274,7 +275,7 @@ namespace Ralmetra.Core.Epub.Reader.Container
         }
 
         /// <summary>
-        /// Stops at the first chapter whose StartPage is at least page, then steps back one. A page
+        /// Stops at the first chapter whose StartPage is greater than page, then steps back one. A page
         /// past every start resolves to the last chapter. The result is null only when the list is
         /// empty, in which case it throws instead.
         /// </summary>
@@ -283,7 +284,7 @@ namespace Ralmetra.Core.Epub.Reader.Container
             idx = 0;
             while (idx < pages.Count) //сдвигаем главу пока у нее не появится страница, более высокая чем нам требуется
             {
-                if (pages[idx].StartPage >= page)
+                if (pages[idx].StartPage > page)
                     break;
                 idx++;
             }

@@ -29,6 +29,17 @@ namespace Ralmetra.Tests.Parts.Books
         }
 
         [Test]
+        public void GoToPage_FirstPageOfAChapter_OpensThatChapter()
+        {
+            using var epub = new EpubContainer(new SimpleReaderBook(TestEpub.Create()), PageEstimation.Dynamic);
+            var second = epub.GetToc()[1];
+
+            var chapter = epub.Estimator.GetChapterForPage(epub.Estimator.GetChapterStartPage(second));
+
+            Assert.That(chapter.ZipPath, Is.EqualTo(second.ZipPath));
+        }
+
+        [Test]
         public void Search_Phrase_FindsItInItsChapterAtItsOffset()
         {
             using var epub = new EpubContainer(new SimpleReaderBook(TestEpub.Create()));
