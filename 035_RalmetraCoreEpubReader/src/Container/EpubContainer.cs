@@ -69,6 +69,8 @@ namespace Ralmetra.Core.Epub.Reader.Container
             }
             catch (Exception lexp)
             {
+                ZipFs?.Dispose();
+                ZipFs = null;
                 throw new InvalidEpubException(lexp);
             }
         }
@@ -440,6 +442,7 @@ namespace Ralmetra.Core.Epub.Reader.Container
             // Assigned last, so Structure remains null until the chapter list and the estimator
             // are complete.
             Structure = epubStructure;
+            InitContentDirs();
         }
 
         /// <summary>
@@ -516,6 +519,9 @@ namespace Ralmetra.Core.Epub.Reader.Container
         public IChapter GetChapterByRelativePath(IChapter chapter, String relPath)
         {
             if (chapter == null) throw new ArgumentNullException("chapter");
+            int anchorIdx = relPath.IndexOf("#", StringComparison.Ordinal);
+            if (anchorIdx != -1)
+                relPath = relPath.Substring(0, anchorIdx);
             String absPath = GetAbsolutePath(chapter, relPath);
             if (absPath == null) return null;
             return GetChapterByZipPath(absPath);
@@ -530,8 +536,8 @@ namespace Ralmetra.Core.Epub.Reader.Container
         private String GetAbsolutePath(IChapter chapter, String relPath)
         {
             String curDir = Path.GetDirectoryName(chapter.ZipPath);
-            // Each loop pass trims all leading dots and slashes, so "../../a" climbs only one
-            // directory.
+            // Each loop pass removes one leading dot segment and its slashes, so "../../a" climbs
+            // two directories.
             while (relPath.StartsWith("."))
             {
                 if (relPath.StartsWith(".."))
@@ -546,10 +552,10 @@ namespace Ralmetra.Core.Epub.Reader.Container
                         throw new InvalidOperationException("cannot go up");
                     }
                 }
-                relPath = relPath.Trim('.', '/', '\\');
+                relPath = relPath.Substring(relPath.StartsWith("..") ? 2 : 1).TrimStart('/', '\\');
             }
-            // Files at the archive root have an empty directory and always resolve to null.
-            if (String.IsNullOrWhiteSpace(curDir)) return null;
+            // Files at the archive root have an empty directory and resolve against the root.
+            if (String.IsNullOrWhiteSpace(curDir)) curDir = String.Empty;
             
             // Archive paths use forward slashes, whatever separator Path.Combine uses on the
             // platform.

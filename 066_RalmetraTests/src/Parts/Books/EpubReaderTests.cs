@@ -29,6 +29,16 @@ namespace Ralmetra.Tests.Parts.Books
         }
 
         [Test]
+        public void Link_WithAnAnchor_LeadsToItsChapter()
+        {
+            using var epub = new EpubContainer(new SimpleReaderBook(TestEpub.Create()));
+
+            var target = epub.GetChapterByRelativePath(epub.GetToc()[0], "c2.xhtml#end");
+
+            Assert.That(target?.ZipPath, Is.EqualTo("OEBPS/c2.xhtml"));
+        }
+
+        [Test]
         public void GoToPage_FirstPageOfAChapter_OpensThatChapter()
         {
             using var epub = new EpubContainer(new SimpleReaderBook(TestEpub.Create()), PageEstimation.Dynamic);
