@@ -24,7 +24,7 @@ namespace Ralmetra.Core.Epub.Reader.Container
         /// </summary>
         private static readonly Regex tableStyleRegex = new Regex(TABLE_MARKER + "='(?<STYLE>[^']+)'");
 
-        private static readonly Regex imgRegex = new Regex("<img[^\\\\,]+");
+        private static readonly Regex imgRegex = new Regex("<img[^\\\\>]+");
         internal const string ATR_IMG_SRC_ORIGINAL = "epub-src";
         private static readonly Regex epubSrcRegex = new Regex(ATR_IMG_SRC_ORIGINAL + "='(?<SRC>[^\\']+)'");
         private static readonly Regex styleRegex = new Regex("style='(?<STYLE>[^']+)'");
@@ -197,14 +197,14 @@ namespace Ralmetra.Core.Epub.Reader.Container
 
         public string GetHead()
         {
-            var sb = new StringBuilder(inlinedPaginationStuffLen + this.InlinedHeadContent.Length * 2);
+            var sb = new StringBuilder(inlinedPaginationStuffLen + (this.InlinedHeadContent != null ? this.InlinedHeadContent.Length * 2 : 0));
             WriteHead(sb);
             return sb.ToString();
         }
 
         public string GetWholeHtml()
         {
-            var sb = new StringBuilder(inlinedPaginationStuffLen + this.InlinedHeadContent.Length * 2 + TotalBodyBytes);
+            var sb = new StringBuilder(inlinedPaginationStuffLen + (this.InlinedHeadContent != null ? this.InlinedHeadContent.Length * 2 : 0) + TotalBodyBytes);
             WriteHtmlHead(sb);
             WriteHtmlBodyStart(sb);
             //now dump chunks
@@ -250,18 +250,21 @@ namespace Ralmetra.Core.Epub.Reader.Container
                 if (this.currChunkIdx == i) continue;
                 var chunk = chunks[i];
                 if (!chunk.PageCountIsKnown) continue;
-                knownPages += chunk.ActualPageCount;
+                knownPages += chunk.ActualPageCount - chunk.ImagePageCount;
                 knownTextLen += chunk.TextLength;
             }
-            bytesPerPage = knownTextLen / knownPages;
-            // Once every chunk's text has been measured, the sum of known pages is used directly.
+            if (knownPages > 0)
+            {
+                bytesPerPage = knownTextLen / knownPages;
+            }
+            // Once every chunk's text has been measured, the sum of known text pages plus all image pages is used directly.
             if (knownTextLen < this.TotalTextBytes)
             {
                 TotalPages = (int)Math.Max(1, TotalImagePages + Math.Round(TotalTextBytes / bytesPerPage));
             }
             else
             {
-                TotalPages = (int)Math.Max(1, knownPages);
+                TotalPages = (int)Math.Max(1, knownPages + TotalImagePages);
             }
             UpdatePageOffsets();
         }
@@ -492,13 +495,13 @@ namespace Ralmetra.Core.Epub.Reader.Container
         }
 
         /// <summary>
-        /// Returns the chunk before the first one whose offset is at least pos. For example,
-        /// offsets 0, 1000, 2000 map pos 1500 to 1, pos 1000 to 0, and pos 0 to 0.
+        /// Returns the chunk before the first one whose offset is greater than pos. For example,
+        /// offsets 0, 1000, 2000 map pos 1500 to 1, pos 1000 to 1, and pos 0 to 0.
         /// </summary>
         public int GetChunkIndexForPosition(int pos)
         {
             int i = 0;
-            for (; i < this.chunks.Count && this.chunks[i].OffsetInChapter < pos; i++)
+            for (; i < this.chunks.Count && this.chunks[i].OffsetInChapter <= pos; i++)
             {
             }
             if (i > 0) --i;
