@@ -118,7 +118,7 @@ namespace Ralmetra.Core.Epub.Reader.Fonts
                 InlineFontFaceStart(sb);
                 InlineItalicObliqueFontSource(sb);
                 // The font-style value is written exactly as given here.
-                sb.AppendLine("\tfont-style: italic, oblique;");
+                sb.AppendLine("\tfont-style: oblique;");
                 sb.AppendLine("}");
             }
         }
