@@ -34,6 +34,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
         private int hitsToFind;
         private bool reachedEpubEnd;
         private bool shouldStop;
+        private int resetCount;
         private volatile bool isDisposed;
 
         public EpubTextFinder(EpubContainer epub)
@@ -46,11 +47,12 @@ namespace Ralmetra.Core.Epub.Reader.Search
         /// </summary>
         public void Reset()
         {
-            // Only asks a running task to stop. The task may still write its final position
-            // afterwards and overwrite this reset.
+            // Only asks a running task to stop. A task started before this reset does not write
+            // its final position back.
             lock (searchLock)
             {
                 StopSearch();
+                resetCount++;
                 searchStartChapter = firstEverStartPoint;
                 searchStartOffset = firstEverStartOffset;
                 reachedEpubEnd = false;
@@ -162,8 +164,10 @@ namespace Ralmetra.Core.Epub.Reader.Search
             bool searchedWholeBook;
             IChapter startChapter;
             int startOffset;
+            int generation;
             lock (searchLock)
             {
+                generation = resetCount;
                 seachPhrase = phrase;
                 searchChapter = searchStartChapter;
                 searchOffset = searchStartOffset;
@@ -194,12 +198,9 @@ namespace Ralmetra.Core.Epub.Reader.Search
 
                 foreach (FoundMatch match in foundMatches)
                 {
-                    // Without an estimator the cached hits are skipped. They were already taken
-                    // out of the cache, so they are not delivered.
-                    if (epub.Estimator == null)
-                        break;
-
-                    match.PercentInBook = epub.Estimator.GetPercentForPosition(match.FoundIn, match.Offset);
+                    // Without an estimator the cached hits are delivered without a percentage.
+                    if (epub.Estimator != null)
+                        match.PercentInBook = epub.Estimator.GetPercentForPosition(match.FoundIn, match.Offset);
 
                     FireSearchHit(match);
                     // Each delivered hit moves the resume point just past the phrase, so the next
@@ -266,8 +267,9 @@ namespace Ralmetra.Core.Epub.Reader.Search
                     FoundMatch[] prevTagMatches = sw.GetPrevTagMatches();
                     lock (searchLock)
                     {
-                        foreach (var fm in prevTagMatches)
-                            cachedMatches.Add(fm);
+                        if (generation == resetCount)
+                            foreach (var fm in prevTagMatches)
+                                cachedMatches.Add(fm);
                     }
                 }
 
@@ -284,10 +286,13 @@ namespace Ralmetra.Core.Epub.Reader.Search
                 {
                     searchThread = null;
                     // The current position is saved even after a stop or an error, so the next
-                    // Search resumes from here.
-                    searchStartChapter = searchChapter;
-                    searchStartOffset = searchOffset;
-                    reachedEpubEnd = reachedFileEnd;
+                    // Search resumes from here, unless a reset happened meanwhile.
+                    if (generation == resetCount)
+                    {
+                        searchStartChapter = searchChapter;
+                        searchStartOffset = searchOffset;
+                        reachedEpubEnd = reachedFileEnd;
+                    }
                 }
                 searchedWholeBook = reachedFileEnd && searchChapter == startChapter && searchOffset >= startOffset;
                 FireSearchEndEvent(searchedWholeBook);
