@@ -38,13 +38,12 @@ namespace Ralmetra.Core.Epub.Reader.Search
         /// </summary>
         private static HTMLparser ParserInstance
         {
-            // A single parser is shared by all workers. The lock covers only its creation, not its
-            // use, so two searches running at once would share the parser's state.
+            // Each call creates a new parser. Every worker keeps its own, so searches running at
+            // once do not share the parser's state.
             get
             {
                 lock (parserLock)
                 {
-                    if (parserSingleton == null)
                     {
                         parserSingleton = new HTMLparser
                         {
@@ -65,6 +64,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
         }
 
         private IChapter start;
+        private HTMLparser parser;
         private int position;
         private List<FoundMatch> prevTagMatches = new List<FoundMatch>(8);
         private bool ignoreBeforePos;
@@ -112,7 +112,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
         /// <returns></returns>
         public FoundMatch FindNextMatch(string phrase)
         {
-            HTMLparser p = ParserInstance;
+            HTMLparser p = parser ?? (parser = ParserInstance);
             // Extra hits from the last matched chunk are returned before any more parsing.
             if (prevTagMatches.Count > 0)
             {
