@@ -67,16 +67,16 @@ namespace Ralmetra.Core.Epub.Reader {
 		}
 
         public Stream OpenWriteStream( String path ) {
-			return File.OpenWrite( path );
+			return File.Create( path );
 		}
 
         /// <summary>
-        /// Returns the name unchanged, so it resolves against the process's current directory, not
-        /// the book's folder.
+        /// Returns the name combined with the book's folder, or with the current directory for
+        /// stream-backed books.
         /// </summary>
         public String GetPathToFileInSameDir(String fileName)
         {
-             return fileName;
+             return Path.Combine(FileName, fileName);
         }
 
 		public long GetCacheSize( string suffix ) {

@@ -77,7 +77,7 @@ namespace Ralmetra.Reader.Utils.Book
         /// </summary>
         public Stream OpenWriteStream(string path)
         {
-            Stream originalStream = Ralmetra.Reader.IO.FileWorker.OpenWrite(path);
+            Stream originalStream = Ralmetra.Reader.IO.FileWorker.Open(path, FileMode.Create);
             if(issue.DrmKey != null)
             {
                 byte[] iv = issue.DrmKey.iv;
