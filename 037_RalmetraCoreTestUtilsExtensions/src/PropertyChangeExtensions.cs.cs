@@ -30,7 +30,7 @@ namespace Ralmetra.Core.TestUtils.Extensions
                 .FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(
                     handler => handler.Invoke, h => sut.PropertyChanged += h, h => sut.PropertyChanged -= h)
                 .Select(e => e.EventArgs.PropertyName)
-                .Where(p => p.Equals(propertyName))
+                .Where(p => string.Equals(p, propertyName))
                 .ObserveOn(Scheduler.Immediate)
                 .Subscribe(e => { wasRaised = true; }))
             {
@@ -53,7 +53,7 @@ namespace Ralmetra.Core.TestUtils.Extensions
                 .FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(
                     handler => handler.Invoke, h => sut.PropertyChanged += h, h => sut.PropertyChanged -= h)
                 .Select(e => e.EventArgs.PropertyName)
-                .Where(p => p.Equals(propertyName))
+                .Where(p => string.Equals(p, propertyName))
                 .ObserveOn(Scheduler.Immediate)
                 .Subscribe(e => { wasRaised = true; }))
             {
