@@ -884,9 +884,9 @@ namespace Ralmetra.Core.Utils.Client.Extensions
         /// <param name="option">Option to cast.</param>
         public static Option<TR> Cast<T, TR>(this Option<T> option)
         {
-            // Both branches of this match produce None of the target type, so the value held by
-            // the option never reaches the result.
-            return option.Match(c => Option.None<TR>(), () => Option.None<TR>());
+            // A present value is cast to the target type and wrapped in Some; None stays None of
+            // the target type.
+            return option.Match(c => Option.Some((TR)(object)c), () => Option.None<TR>());
         }
 
         /// <summary>

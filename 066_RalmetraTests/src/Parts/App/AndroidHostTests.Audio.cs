@@ -423,6 +423,22 @@ public partial class AndroidHostTests
     private static IRalmetraPlaybackService Playback => IoCContainer.Instance.Resolve<IRalmetraPlaybackService>();
 
     /// <summary>
+    /// A row of the player's chapter list on the Android head: its download button is handed the
+    /// row's chapter, so it shows that chapter's state (and passes that chapter on a tap).
+    /// </summary>
+    [Test, Order(40)]
+    public void AudioChapterRow_ItsDownloadButtonHoldsTheRowsChapter()
+    {
+        var chapter = Mock.Of<Ralmetra.Player.Toc.IAudioChapterModel>(c => c.AudioChapter == Mock.Of<IAudioChapter>(a => a.Title == "Jeden") && c.FileInfo == "1 MB");
+        var adapter = Do(() => new Ralmetra.Droid.MauiHandlers.Player.AudioChapterListViewAdapter(new Ralmetra.Controls.AudioChapterListView(),
+            new System.Collections.ObjectModel.ObservableCollection<Ralmetra.Player.Toc.IAudioChapterModel> { chapter }));
+        var row = Do(() => (Ralmetra.Droid.MauiHandlers.Player.AudioChapterListViewHolder)adapter.OnCreateViewHolder(new global::Android.Widget.FrameLayout(_host.Runtime.Activity), 0));
+        Do(() => adapter.OnBindViewHolder(row, 0));
+
+        Assert.AreSame(chapter, row.DownloadStateButton.DownloadableModel.ValueOrDefault());
+    }
+
+    /// <summary>
     /// The stand-in's user signed in on the phone, an audiobook downloaded to it (one 2-minute
     /// chapter) and Android Auto connected to the app's media browser service; afterwards playback
     /// stops, the car disconnects and the user signs out (the audiobook goes with the sign-out).
