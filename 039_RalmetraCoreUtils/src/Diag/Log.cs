@@ -53,9 +53,15 @@ namespace Ralmetra.Core.Utils.Diag
             // DefaultEnable false.
             if (config == null)
                 config = new LogConfig();
-            // Throws an unknown-level exception if the config names a level outside the four known
-            // names.
-            Level = new LogLevel(config.Level);
+            // A level outside the four known names is reported and the default threshold is kept.
+            try
+            {
+                Level = new LogLevel(config.Level);
+            }
+            catch (Exception ex)
+            {
+                logToConsole(string.Format("[Log] Unknown log level {0}: {1}", config.Level, ex.Message), ConsoleColor.Red);
+            }
         }
 
         /// <summary>
