@@ -17,10 +17,10 @@ namespace Ralmetra.Core.Utils.Diag
         {
             // The getters throw if the property was never set on this thread, because ToString is
             // called on a null value.
-            get { return ThreadContext.Properties[USERNAME].ToString(); }
+            get { return LogicalThreadContext.Properties[USERNAME].ToString(); }
             set {
-                // Username goes into the logical context, which flows to async work, while the
-                // getter reads ThreadContext, so the getter sees only the "thread" key set here.
+                // Username goes into the logical context, which flows to async work, and the
+                // getter reads it from that same context.
                 LogicalThreadContext.Properties[USERNAME] = value;
                 // The "thread" property combines the managed thread id with the user name, so each
                 // output line can be traced to both.
