@@ -43,7 +43,7 @@ namespace Ralmetra.Core.Utils.Encryption
             int restToSkip = (int)(DecryptedPosition % decryptor.InputBlockSize);
 
             bool moveBlockBack = false;
-            long offsetToSeek = blocksToSkip * decryptor.InputBlockSize;
+            long offsetToSeek = (long)blocksToSkip * decryptor.InputBlockSize;
 
             if (blocksToSkip > 0)
             {
