@@ -27,6 +27,11 @@ namespace Ralmetra.Kindle.Publication
 
         public bool Equals(KindlePublicationCover? other)
         {
+            if (ReferenceEquals(null, other))
+            {
+                return false;
+            }
+
             return CoverType == other.CoverType && string.Equals(Path, other.Path);
         }
 
@@ -48,7 +53,8 @@ namespace Ralmetra.Kindle.Publication
             }
         }
 
-        public static bool operator ==(KindlePublicationCover x, KindlePublicationCover y) => x.Equals(y);
+        public static bool operator ==(KindlePublicationCover x, KindlePublicationCover y) =>
+            ReferenceEquals(x, null) ? ReferenceEquals(y, null) : x.Equals(y);
 
         public static bool operator !=(KindlePublicationCover x, KindlePublicationCover y) => !(x == y);
 
