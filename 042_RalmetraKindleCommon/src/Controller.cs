@@ -1306,6 +1306,7 @@ namespace Ralmetra.Kindle.Common
                         await ShowBookSelection();
                         break;
                     case SyncFlowState.IOError:
+                    case SyncFlowState.SyncError:
                         var msg = Ralmetra.Kindle.Resources.Errors.ResourceManager.GetString(state.ToString(), Ralmetra.Kindle.Resources.Errors.Culture);
                         ShowError(msg);
                         break;
@@ -1381,8 +1382,8 @@ namespace Ralmetra.Kindle.Common
                         }
                         break;
                     default:
-                        // Any state not listed here, for example SyncError, throws out of
-                        // RunSynchronizationAsync to its caller.
+                        // Any state not listed here throws out of RunSynchronizationAsync to its
+                        // caller.
                         throw new ArgumentOutOfRangeException();
                 }
             }
