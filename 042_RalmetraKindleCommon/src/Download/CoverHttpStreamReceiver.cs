@@ -26,8 +26,9 @@ namespace Ralmetra.Kindle.Common.Download
 		public async Task<Stream> ReceiveStream(CoverDownloadItem source)
 		{
 			// ResponseHeadersRead returns as soon as headers arrive so the body can be streamed;
-			// the status code is not checked, so an error body would be saved as the cover.
+			// a non-success status code raises an exception instead of returning the body.
 			var response = await HttpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, source.SourceUri), HttpCompletionOption.ResponseHeadersRead);
+			response.EnsureSuccessStatusCode();
 			return await response.Content.ReadAsStreamAsync();
 		}
 	}
