@@ -123,8 +123,8 @@ namespace Ralmetra.Kindle.Common.Views
 
             container.PackEnd(pane);
 
-            // Closing the window by any means raises OnCancelClicked, including the Close done by
-            // Skip.
+            // Closing the window by any means raises OnCancelClicked; Skip detaches this handler
+            // and raises it once itself.
             Window.Closed += Window_Closed;
             Window.Content = container;
             Window.Show();
@@ -152,8 +152,9 @@ namespace Ralmetra.Kindle.Common.Views
         {
             if (e.Button == PointerButton.Left)
             {
-                // Close raises Window_Closed, which already raises OnCancelClicked, so the call
-                // below makes subscribers get it twice on Skip.
+                // Close would raise Window_Closed, which raises OnCancelClicked, so the handler is
+                // detached first and the call below raises it once on Skip.
+                Window.Closed -= Window_Closed;
                 Close();
                 OnCancelClicked?.Invoke();
             }
