@@ -662,15 +662,15 @@ namespace Ralmetra.Kindle.Common.Views
             if (e.Button == PointerButton.Left)
             {
                 // Books that are selected, or still preparing, go into the send list, and every
-                // other book in _books goes into the remove list. Grouping by the same key twice
+                // other book in _allBooks goes into the remove list. Grouping by the same key twice
                 // gives two disjoint arrays. If a group is empty, its key is missing from the
                 // dictionary and an empty array is used instead of throwing.
-                var booksToSend = _books
+                var booksToSend = _allBooks
                     .GroupBy(b => b.IsSelected || b.IsPreparing())
                     .ToDictionary(group => group.Key,
                         group => @group.Select(x => x.Id).ToArray())
                     .GetValueOrDefault(true, () => Array.Empty<long>());
-                var booksToRemove = _books
+                var booksToRemove = _allBooks
                     .GroupBy(b => b.IsSelected || b.IsPreparing())
                     .ToDictionary(group => group.Key,
                         group => @group.Select(x => x.Id).ToArray())
@@ -687,7 +687,7 @@ namespace Ralmetra.Kindle.Common.Views
 
         private void UpdateBooksLeft()
         {
-            int selectedNewBooksCount = CountSelectedNewBooks(_books);
+            int selectedNewBooksCount = CountSelectedNewBooks(_allBooks);
             // For example, with a limit of 5 and 2 new books selected, the label gets 3 and 5 for
             // the BooksLeft format.
             int booksLeft = _maxNewBooksToSelect - selectedNewBooksCount;
@@ -708,7 +708,7 @@ namespace Ralmetra.Kindle.Common.Views
 
             // A new, unselected book can be picked only while fewer than the limit are already
             // selected. Deselecting is always allowed, so the count can fall back under the limit.
-            if (selectedBook.IsNewAndUnselected() && CountSelectedNewBooks(_books) >= _maxNewBooksToSelect)
+            if (selectedBook.IsNewAndUnselected() && CountSelectedNewBooks(_allBooks) >= _maxNewBooksToSelect)
             {
                 return;
             }
