@@ -20,6 +20,7 @@ namespace Ralmetra.Kindle.Common.Views
     public class LoginView : ViewBase
     {
         private readonly ISyncManager sync;
+        private bool loading;
 
         #region Widgets
 
@@ -209,6 +210,7 @@ namespace Ralmetra.Kindle.Common.Views
         /// </summary>
         private void ShowLoading(bool isLoading)
         {
+            loading = isLoading;
             loadingBtnPanel.Visible = isLoading;
             loginBtnPanel.Visible = !isLoading;
             btnLoader.IsActive = isLoading;
@@ -230,6 +232,11 @@ namespace Ralmetra.Kindle.Common.Views
         /// </summary>
         private async void TryLogin()
         {
+            if (loading)
+            {
+                return;
+            }
+
             try
             {
                 ShowLoading(true);
