@@ -1009,8 +1009,8 @@ namespace Ralmetra.Kindle.Common.Views
 					// A missing count reads as 0. DownloadsLeft equal to int.MaxValue means there
 					// is no limit. Otherwise downloaded = max − left; for example, max 10 with 3
 					// left shows 7 of 10.
-					var left = db.User.Unlimited.DownloadsLeft ?? 0;
-					var max = db.User.Unlimited.MaxDownloadsPerMonth ?? 0;
+					var left = db.User?.Unlimited?.DownloadsLeft ?? 0;
+					var max = db.User?.Unlimited?.MaxDownloadsPerMonth ?? 0;
 					var booksInfoLabel = CreateBottomInfoLabel((left == int.MaxValue)
 						? TextResources.UnlimitedBooksDownloaded
 						: string.Format(TextResources.BooksDownloaded, max - left, max));
