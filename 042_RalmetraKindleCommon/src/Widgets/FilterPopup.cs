@@ -186,7 +186,7 @@ namespace Ralmetra.Kindle.Common.Widgets
 
     /// <summary>
     /// Maps the flags onto the boxes, e.g. New | LoadedOnDevice checks only those two. Setting
-    /// State may fire Checked handlers, and enabled states follow from those handlers only.
+    /// State may fire Checked handlers; enabled states are then set so a sole checked box stays locked.
     /// </summary>
     public void SetInitState(DeviceBookStatus status)
     {
@@ -194,6 +194,13 @@ namespace Ralmetra.Kindle.Common.Widgets
       _inPreparingCheckbox.State = (status & DeviceBookStatus.InPreparing) != 0;
       _onDeviceCheckbox.State = (status & DeviceBookStatus.LoadedOnDevice) != 0;
       _removedCheckbox.State = (status & DeviceBookStatus.RemovedFromDevice) != 0;
+
+      int checkedCount = (_newCheckbox.State ? 1 : 0) + (_inPreparingCheckbox.State ? 1 : 0)
+        + (_onDeviceCheckbox.State ? 1 : 0) + (_removedCheckbox.State ? 1 : 0);
+      _newCheckbox.IsEnabled = checkedCount != 1 || !_newCheckbox.State;
+      _inPreparingCheckbox.IsEnabled = checkedCount != 1 || !_inPreparingCheckbox.State;
+      _onDeviceCheckbox.IsEnabled = checkedCount != 1 || !_onDeviceCheckbox.State;
+      _removedCheckbox.IsEnabled = checkedCount != 1 || !_removedCheckbox.State;
     }
 
     /// <summary>
