@@ -228,8 +228,8 @@ namespace Ralmetra.Kindle.FileSystem
                 }
             }
 
-            // Create truncates an existing file. OpenOrCreate keeps the bytes already stored.
-            FileMode mode = force ? FileMode.Create : FileMode.OpenOrCreate;
+            // Create truncates an existing file. Append keeps the bytes already stored and writes after them.
+            FileMode mode = force ? FileMode.Create : FileMode.Append;
             // When resuming, the source skips the bytes already on disk. For example, with 3000 of
             // 10000 bytes stored, copying restarts at source position 3000.
             if (!force && currentSize > 0L)

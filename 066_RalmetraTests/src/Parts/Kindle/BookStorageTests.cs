@@ -31,6 +31,26 @@ namespace Ralmetra.Tests.Parts.Kindle
         }
 
         [Test]
+        public async Task InterruptedDownload_ResumesAfterTheStoredBytes()
+        {
+            var root = Directory.CreateTempSubdirectory("cache").FullName;
+            IBooksStorage storage = new BookStorage(root);
+            var kindle = new KindleDevice { Serial = "B00E1234567890AB" };
+            byte[] content = MobiBooks.RalmetraBook();
+            await storage.StoreBookContentAsync(12345, kindle, new MemoryStream(content, 0, content.Length / 2), false);
+
+            await storage.StoreBookContentAsync(12345, kindle, new MemoryStream(content), false);
+
+            using (var book = await storage.OpenBookAsync(12345, kindle))
+            using (var stored = new MemoryStream())
+            {
+                await book.CopyToAsync(stored);
+                Assert.That(stored.ToArray(), Is.EqualTo(content));
+            }
+            Directory.Delete(root, true);
+        }
+
+        [Test]
         public async Task Clearing_KeepsTheDatabaseAndTheLogs()
         {
             var root = Directory.CreateTempSubdirectory("cache").FullName;
