@@ -55,6 +55,12 @@ namespace Ralmetra.Kindle.MacUsb
         private static extern void CFRelease(IntPtr cf);
 
         [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+        private static extern IntPtr CFRetain(IntPtr cf);
+
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+        private static extern void CFRunLoopStop(IntPtr runLoop);
+
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
         private static extern IntPtr CFRunLoopGetCurrent();
 
         // ReSharper disable once UnusedMember.Local
@@ -167,6 +173,8 @@ namespace Ralmetra.Kindle.MacUsb
         }
 
         private IntPtr connectFsEventStream = IntPtr.Zero;
+
+        private IntPtr connectRunLoopRef = IntPtr.Zero;
 
         private System.IO.FileSystemWatcher _folderWatcher;
 
@@ -307,12 +315,15 @@ namespace Ralmetra.Kindle.MacUsb
             this.LogTrace("StartLoop creating thread");
             // The run loop thread only schedules, starts and then blocks in CFRunLoopRun;
             // FSEventStream callbacks are delivered on this thread, not on the caller's thread.
+            var scheduled = new ManualResetEventSlim(false);
             loop = new Thread(() =>
             {
                 this.LogTrace("StartLoop thread start");
-                FSEventStreamScheduleWithRunLoop(fsEventStream, CFRunLoopGetCurrent(), kCFRunLoopDefaultMode);
+                connectRunLoopRef = CFRetain(CFRunLoopGetCurrent());
+                FSEventStreamScheduleWithRunLoop(fsEventStream, connectRunLoopRef, kCFRunLoopDefaultMode);
                 this.LogTrace("StartLoop thread FSEventStreamStart");
                 FSEventStreamStart(fsEventStream);
+                scheduled.Set();
                 this.LogTrace("StartLoop thread CFRunLoopRun");
                 CFRunLoopRun();
                 this.LogTrace("StartLoop thread finish");
@@ -320,6 +331,8 @@ namespace Ralmetra.Kindle.MacUsb
             loop.Name = name;
             this.LogTrace("StartLoop starting thread");
             loop.Start();
+            scheduled.Wait();
+            scheduled.Dispose();
             this.LogTrace("StartLoop thread started");
             return fsEventStream;
         }
@@ -331,7 +344,7 @@ namespace Ralmetra.Kindle.MacUsb
             // StopWatch run more than once.
             if (fsEventStream != IntPtr.Zero)
             {
-                FSEventStreamUnscheduleFromRunLoop(fsEventStream, CFRunLoopGetCurrent(), kCFRunLoopDefaultMode);
+                FSEventStreamUnscheduleFromRunLoop(fsEventStream, connectRunLoopRef, kCFRunLoopDefaultMode);
                 FSEventStreamStop(fsEventStream);
                 FSEventStreamRelease(fsEventStream);
                 // The zeroed handle is returned so the caller's field reflects that the stream has
@@ -340,8 +353,14 @@ namespace Ralmetra.Kindle.MacUsb
             }
             if (loop != null)
             {
-                this.LogTrace("StopLoop aborting thread");
-                loop.Abort();
+                this.LogTrace("StopLoop stopping thread");
+                if (connectRunLoopRef != IntPtr.Zero)
+                {
+                    CFRunLoopStop(connectRunLoopRef);
+                    loop.Join();
+                    CFRelease(connectRunLoopRef);
+                    connectRunLoopRef = IntPtr.Zero;
+                }
                 loop = null;
             }
             return fsEventStream;
