@@ -286,6 +286,7 @@ namespace Ralmetra.Kindle.MacUsb
                 using (FileStream tempStream = new FileStream(tempFilePath, FileMode.Create, FileAccess.ReadWrite))
                 {
                     stream.CopyTo(tempStream);
+                    tempStream.Dispose();
                     parentId.Match(
                         id => _openedMtpDevice.CopyFileToDevice(tempFilePath, Path.GetFileNameWithoutExtension(filePath) + Path.GetExtension(filePath), _storageId, id),
                         () => _openedMtpDevice.CopyFileToDevice(tempFilePath, Path.GetFileNameWithoutExtension(filePath) + Path.GetExtension(filePath), _storageId, UInt32.MaxValue));
@@ -293,9 +294,9 @@ namespace Ralmetra.Kindle.MacUsb
             }
             catch (Exception e)
             {
-                // Failures here are logged and swallowed, so SaveFile returns normally even when
-                // the copy did not happen.
+                // Failures here are logged and rethrown to the caller.
                 this.LogReport(e, e.Message);
+                throw;
             }
             finally
             {
