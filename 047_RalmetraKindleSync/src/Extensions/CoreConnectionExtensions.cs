@@ -22,7 +22,7 @@ namespace Ralmetra.Kindle.Sync.Extensions
         private const int ListDocumentsChunkSize = 500;
 
         /// <summary>
-        /// Pages until the server returns an empty page; the token from each page's last entry is
+        /// Pages until the server returns an empty page or a page without a token; the token from each page's last entry is
         /// sent with the next request.
         /// </summary>
         public static List<AbstractListItem> ListDocuments(this ICoreConnection connection)
@@ -46,11 +46,16 @@ namespace Ralmetra.Kindle.Sync.Extensions
                 }
 
                 var nextPageToken = GetNextPageToken(res);
-                // When the last entry has no token, the token is reset to null for the next
-                // request.
-                optionsFilter.Options.NextPageToken = nextPageToken.ValueOrDefault();
 
                 items.AddRange(res);
+
+                // When the last entry has no token, there is no further page to request.
+                if (!nextPageToken.HasValue)
+                {
+                    break;
+                }
+
+                optionsFilter.Options.NextPageToken = nextPageToken.ValueOrDefault();
             }
 
             return items;
