@@ -34,6 +34,7 @@ namespace Ralmetra.Kindle.Sync
         private readonly IKindleRealmFactory _kindleRealmFactory;
 
         private readonly object _syncLock = new();
+        private readonly object _connectionLock = new();
         /// <summary>
         /// BehaviorSubject so new subscribers get the current state at once, starting with false.
         /// </summary>
@@ -111,9 +112,9 @@ namespace Ralmetra.Kindle.Sync
                 .HandleProtocolError(
                     () =>
                     {
-                        // Held for the whole login, sync and logout; the same lock guards the
-                        // in-progress flag, so its waiters block for the full sync.
-                        lock (_syncLock)
+                        // Held for the whole login, sync and logout; kept apart from the lock
+                        // that guards the in-progress flag, so those checks do not wait on the sync.
+                        lock (_connectionLock)
                         {
                             if (!_connectivity.IsConnected)
                             {

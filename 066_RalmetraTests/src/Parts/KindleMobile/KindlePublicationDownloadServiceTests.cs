@@ -103,6 +103,32 @@ public class KindlePublicationDownloadServiceTests
             Is.EqualTo(new[] { Ralmetra.Kindle.Common.Data.KindleDevicePublicationStatus.New }));
     }
 
+    [Test]
+    public void BookSync_AskedWhileAFullSyncRuns_IsRefusedAtOnce()
+    {
+        var started = new System.Threading.ManualResetEventSlim();
+        var release = new System.Threading.ManualResetEventSlim();
+        var publications = new Mock<IKindlePublicationSyncService>();
+        publications.Setup(s => s.SynchronizePublications(It.IsAny<Ralmetra.Core.Comm.Client.ICoreConnection>())).Returns(() =>
+        {
+            started.Set();
+            release.Wait(20000);
+            return Enumerable.Empty<Ralmetra.Core.Comm.Packets.Requests.PublicationId>();
+        });
+        _app.Container.RegisterType(() => publications.Object);
+        var manager = new KindleSyncManager(_app.Container);
+        var full = Task.Run(() => manager.Synchronize(KindleSyncRequest.SyncAll()).Wait());
+        started.Wait(20000);
+
+        var book = Task.Run(() => manager.SyncPublicationContent(Guid.NewGuid(), Guid.NewGuid()).Wait());
+        bool answered = book.Wait(TimeSpan.FromSeconds(5));
+        release.Set();
+        full.Wait();
+
+        Assert.That(answered, Is.True, "the book sync waited for the full sync");
+        Assert.That(book.Result.HasValue, Is.False);
+    }
+
     /// <summary>
     /// The app's core connection to the book service on this machine.
     /// </summary>
