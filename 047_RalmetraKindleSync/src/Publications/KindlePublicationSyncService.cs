@@ -91,18 +91,22 @@ namespace Ralmetra.Kindle.Sync.Publications
                 // The same filter list is sent on every call; only the page token inside the
                 // options filter changes between pages.
                 List<AbstractListItem> items = connection.ListDocuments(filterData);
-                // An empty page is the only exit from the loop, so the server must eventually
-                // return zero items.
+                // An empty page, or a page whose last item carries no next-page token, ends the
+                // loop.
                 if (items.Count == 0)
                 {
                     break;
                 }
 
                 var nextPageToken = GetNextPageToken(items);
-                // When the last item carries no token, the option's default (null) is written, and
-                // the next request runs without a token.
-                optionsFilter.Options.NextPageToken = nextPageToken.ValueOrDefault();
                 documents.AddRange(items);
+                // When the last item carries no token, this page was the final one.
+                if (!nextPageToken.HasValue)
+                {
+                    break;
+                }
+
+                optionsFilter.Options.NextPageToken = nextPageToken.ValueOrDefault();
             }
 
             return documents;

@@ -154,8 +154,8 @@ namespace Ralmetra.Mobile.Sync.Publications
                     // page.
                     var items = connection.ListDocuments(contentFilters);
                     count = items.Count;
-                    // An empty page ends paging. This is the only exit, because count is never
-                    // zero when the loop condition is checked.
+                    // An empty page ends paging, and so does a page whose last item carries no
+                    // token (checked by the loop condition).
                     if (count == 0)
                     {
                         break;
@@ -173,7 +173,7 @@ namespace Ralmetra.Mobile.Sync.Publications
                     // Waits 100 ms between page requests and blocks the calling thread for that
                     // time.
                     Task.Delay(TimeSpan.FromMilliseconds(100)).GetAwaiter().GetResult();
-                } while (count > 0);
+                } while (options.Options.NextPageToken != null);
 
                 return results;
             }, () => connection.ListDocuments(contentFilters));
