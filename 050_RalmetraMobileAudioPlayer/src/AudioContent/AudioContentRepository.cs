@@ -120,9 +120,9 @@ namespace Ralmetra.Mobile.AudioPlayer.AudioContent
 
             InsertAudioContent(toInsert);
 
-            // The row is read back by AudioId to get the stored row with its generated Id. If an
-            // older row has the same AudioId, that older row may be returned instead.
-            return GetAudioContentDto(audio.DocumentId);
+            // The row is read back by AudioId to get the stored row with its generated Id. The
+            // last matching row read is the one just inserted.
+            return _repository.Get(connection => connection.Table<AudioContentDto>().AsEnumerable().LastOrDefault(x => x.AudioId == audio.DocumentId));
         }
     }
 }

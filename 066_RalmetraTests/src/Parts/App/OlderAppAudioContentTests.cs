@@ -99,6 +99,19 @@ public class OlderAppAudioContentTests
     }
 
     [Test]
+    public void CreateAudioContentFromVersion_AudioWithAnOlderRow_GivesTheRowJustInserted()
+    {
+        var ebook = Store(5321, ContentType.EPUB);
+        var audio = Store(5322, ContentType.AUDIO);
+        var repository = _container.Resolve<IAudioContentRepository>();
+        repository.InsertAudioContent(new AudioContentDto { AudioId = 5322 });
+
+        var created = repository.CreateAudioContentFromVersion(audio, ebook);
+
+        Assert.That(created.EbookId, Is.EqualTo(5321L));
+    }
+
+    [Test]
     public void CreateAudioList_AudiobookAloneWithoutChapters_FetchesNoMappingAndReportsTheEmptyToc()
     {
         var audio = Store(5311, ContentType.AUDIO);
