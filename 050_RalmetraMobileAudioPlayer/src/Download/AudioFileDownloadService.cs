@@ -388,7 +388,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Download
 
         public IEnumerable<AudioFileDownloadItem> GetDownloadQueue(long audioBookId)
         {
-            return _audioFilesDownloadManager.GetQueue();
+            return _audioFilesDownloadManager.GetQueue().Where(x => x.AudioBookId == audioBookId);
         }
 
         public IObservable<Unit> StopDownloadAudio(long audioBookId)
