@@ -392,6 +392,10 @@ namespace Ralmetra.Mobile.AudioPlayer.Download
         public void Enqueue(long audioId, IAudioFileModel item, AudioDownloadPriority priority)
         {
             var localTocItem = _repository.GetAudioToc(audioId, item.Number);
+            if (localTocItem == null)
+            {
+                return;
+            }
             Enqueue(CreateDownloadItem(localTocItem, priority));
         }
 
