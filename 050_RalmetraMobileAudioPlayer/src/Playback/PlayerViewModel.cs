@@ -2066,6 +2066,11 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                 return;
 
             var remoteFile = AudioList.AudioFiles.FirstOrDefault(x => x.Number == remoteAudioPosition.Mp3FileIndex);
+            if (remoteFile == null)
+            {
+                RemotePosition = null;
+                return;
+            }
             var remoteTitle = remoteFile.Title;
 
             // A remote position in the same file and within JumpPeriod (30 s) of the local one
@@ -2170,12 +2175,13 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
 
             // The rating hint is sent only after progress of at least 95 % and less than 120 s
             // left, as computed below.
+            var documentId = CurrentDocument.Id;
             CanProgressAchievedNotificationBeSend().SubscribeOn(_scheduleProvider.TaskPool)
                                         .ObserveOn(_scheduleProvider.TaskPool)
                                         .Where(result => result).Subscribe(_=>
                                         {
-                                            _bookRatingController.NotifyProgressToRateAchieved(CurrentDocument.Id);
-                                        });
+                                            _bookRatingController.NotifyProgressToRateAchieved(documentId);
+                                        }, e => _logService.BlackBox(e));
 
             // Leaving the screen while audio plays keeps playback, downloads and state. Everything
             // below runs only when paused.
@@ -2187,7 +2193,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                 .Subscribe(_ => StopDownloadService(), e => StopDownloadService());
                 _playback.Stop();
                 _playback.StopAudioService();
-                CreateLocalSubscriptions();
+                ClearLocalSubscriptions();
                 ClearNetworkSubscription();
                 ClearSleepModeTimerSubscription();
 
@@ -2406,18 +2412,26 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
 
          private IObservable<bool> CanProgressAchievedNotificationBeSend()
          {
+            var documentId = CurrentDocument.Id;
             return Observable.Create<bool>(obs =>
             {
-                // The database copy is read instead of the in-memory document, so the check uses
-                // the stored progress and the stored rating flags.
-                int progressAchievedValueInPercentage = 95;
-                var dbVersionInfo = _versionInfoRepository.GetById(CurrentDocument.Id);
-                obs.OnNext(dbVersionInfo != null &&
-                           !dbVersionInfo.RatingDialogShown &&
-                           dbVersionInfo.Progress >= progressAchievedValueInPercentage &&
-                           dbVersionInfo.CanUserRatingDialogBeShown &&
-                           IsProgressAchievedInSeconds());
-                obs.OnCompleted();
+                try
+                {
+                    // The database copy is read instead of the in-memory document, so the check uses
+                    // the stored progress and the stored rating flags.
+                    int progressAchievedValueInPercentage = 95;
+                    var dbVersionInfo = _versionInfoRepository.GetById(documentId);
+                    obs.OnNext(dbVersionInfo != null &&
+                               !dbVersionInfo.RatingDialogShown &&
+                               dbVersionInfo.Progress >= progressAchievedValueInPercentage &&
+                               dbVersionInfo.CanUserRatingDialogBeShown &&
+                               IsProgressAchievedInSeconds());
+                    obs.OnCompleted();
+                }
+                catch (Exception e)
+                {
+                    obs.OnError(e);
+                }
                 return Disposable.Empty;
             });
          }
