@@ -91,7 +91,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Reporting
         /// <summary>
         /// Stats are saved only when a session started and both word count and listened time are
         /// non-zero; otherwise the early return also skips the clearing below, leaving counters as
-        /// they were.
+        /// they were, unless publication data is being cleared.
         /// </summary>
         public void StopAndSaveStats(bool clearLastSaveTime = false, bool clearPublicationData = false)
         {
@@ -109,12 +109,16 @@ namespace Ralmetra.Mobile.AudioPlayer.Reporting
                 {
                     if (StartListenTime.HasValue)
                     {
-                        // This return leaves the method inside the lock, so clearLastSaveTime,
-                        // clearPublicationData and ClearStats are not applied for an empty
-                        // session.
+                        // This return leaves the method inside the lock, so clearLastSaveTime
+                        // and ClearStats are not applied for an empty session unless
+                        // publication data is being cleared.
                         if (_wordCount == 0 || _totalListenMilliseconds == 0 || _currentSessionRegions == null)
-                            return;
-
+                        {
+                            if (!clearPublicationData)
+                                return;
+                        }
+                        else
+                        {
                         _lastSaveTime = DateTime.Now;
                         if (_audio.IsArtificialVoice)
                         {
@@ -135,6 +139,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Reporting
                         SaveStats(StartListenTime.Value, _audio.IsArtificialVoice ? _document : _audio, _audio, clearPublicationData);
                         Log($"StopAndSaveStats - wordCount = {_wordCount}");
                         Log($"StopAndSaveStats - _currentSessionRegions = {_currentSessionRegions.TotalWordsRead}");
+                        }
                     }
                 }                
 
