@@ -484,7 +484,12 @@ namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
             _audioTocService.GetAudioToc(Audio)
                 .SubscribeOn(_scheduleProvider.TaskPool)
                 .ObserveOn(_scheduleProvider.UiScheduler)
-                .Subscribe(OnTocItemsLoaded);
+                .Subscribe(OnTocItemsLoaded,
+                    e =>
+                    {
+                        _logService.Warning(Tag, "LoadTocs " + e);
+                        _dataLoading = false;
+                    });
         }
 
         private void OnTocItemsLoaded(IEnumerable<IAudioTocItemModel> items)
