@@ -523,6 +523,7 @@ namespace Ralmetra.Mobile.Common.Bookshelves
                     }
 
                     results.Add(result);
+                    continue;
                 }
 
                 // A version that is neither e-book nor audio adds no result, so the result list
