@@ -148,11 +148,11 @@ namespace Ralmetra.Mobile.Db.Publications
 		public void ImportSynchrobooks(IEnumerable<VersionInfoDto> legacyPublications, IReadOnlyDictionary<long, Guid> idMap)
 		{
 			// The anonymous fields take their names from the lookups: EbookId holds the
-			// audiobook's own Id and AudiobookId holds its LinkedEbookId. Only audiobook rows that
+			// audiobook's LinkedEbookId and AudiobookId holds its own Id. Only audiobook rows that
 			// carry a link produce a pair.
 			var synchrobooks = legacyPublications
 				.Where(x => x.ContentType == ContentType.Audiobook && x.LinkedEbookId.HasValue)
-				.Select(x => new { EbookId = x.Id, AudiobookId = x.LinkedEbookId.Value })
+				.Select(x => new { EbookId = x.LinkedEbookId.Value, AudiobookId = x.Id })
 				.ToList();
 
 			if (synchrobooks.IsEmpty())

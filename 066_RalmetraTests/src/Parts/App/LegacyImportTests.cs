@@ -77,6 +77,28 @@ public class LegacyImportTests
         Assert.AreEqual(ChapterLeftDisplayMode.BookPercentsCount, Settings.GetSettings((IReaderSettings reader) => reader.ChapterLeftDisplayMode));
     }
 
+    /// <summary>An audiobook of the older version synced with one of its ebooks (its linked_ebook_ver_id) stays that ebook's synchrobook.</summary>
+    [Test]
+    public void TheOlderVersionsSynchrobook_IsLinkedToItsEbook_AfterTheFirstStart()
+    {
+        LegacyDatabases.Write(_folder);
+        using (var conn = new Mono.Data.Sqlite.SqliteConnection($"Data Source={Path.Combine(_folder, "doc.db3")};"))
+        {
+            conn.Open();
+            var cmd = new Mono.Data.Sqlite.SqliteCommand(@"ALTER TABLE Version ADD COLUMN linked_ebook_ver_id bigint NULL;
+                INSERT INTO Document(id, name, author, id_category) VALUES (80, 'Lalka', 'B. Prus', 3);
+                INSERT INTO Version(id, size, id_document, version_number, download_date, publish_date, file_name, content_type, linked_ebook_ver_id)
+                VALUES (7, 600, 80, 1, @t, @t, 'lalka-audio', 4, 4);", conn);
+            cmd.Parameters.Add(new Mono.Data.Sqlite.SqliteParameter("@t", LegacyDatabases.Stamp));
+            cmd.ExecuteNonQuery();
+        }
+
+        _app.NavigateToInitialPage();
+
+        IoCContainer.Instance.Resolve<IRealmFactory>().WithRealm(realm => Assert.AreEqual((long?)80,
+            realm.All<Mobile.Db.Publications.Models.Publication>().ToList().Single(b => b.RemoteId == 77).LinkedAudiobookValue?.RemoteId));
+    }
+
     [Test]
     public void OlderDatabasesThatCannotBeRead_TheAppStartsAsAFreshInstall()
     {
