@@ -245,7 +245,7 @@ namespace Ralmetra.Mobile.Db.Publications.Models
         public long? LastLocalPositionValue { get; set; }
 
         public Option<long> LastLocalPosition =>
-           LastAccessPositionValue.ToOption();
+           LastLocalPositionValue.ToOption();
 
         [PropertyChanged.DoNotNotify]
         [Preserve]
