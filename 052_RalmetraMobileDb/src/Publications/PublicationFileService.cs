@@ -404,13 +404,14 @@ namespace Ralmetra.Mobile.Db.Publications
             if (File.Exists(pathToTempMapping))
             {
                 // The map is opened with write access and OpenOrCreate, which does not truncate,
-                // so an older, longer map would keep its trailing bytes past the copied data.
+                // so the stream is cut to the end of the copied data.
                 OpenAudioMapping(audiobook, true).Using(output =>
                 {
                     using (var pathToTempMappingStream = File.OpenRead(pathToTempMapping))
                     {
                         pathToTempMappingStream.CopyTo(output);
                     }
+                    output.SetLength(output.Position);
                 });
             }
         }
