@@ -40,7 +40,7 @@ namespace Ralmetra.Mobile.Db.Publications.Stats
 
         /// <summary>
         /// Each call raises the access count again, even for a stat that is already finished. A
-        /// stat with no publication throws here.
+        /// stat with no publication is marked finished without raising any count.
         /// </summary>
         public void MarkStatsAsFinished(IEnumerable<ITimeStats> stats)
         {
@@ -48,7 +48,7 @@ namespace Ralmetra.Mobile.Db.Publications.Stats
             {
                 foreach (var stat in stats)
                 {
-                    stat.Publication.IncreaseAccessCount();
+                    stat.Publication?.IncreaseAccessCount();
                     stat.UpdateIsFinished(true);
                 }
             });
