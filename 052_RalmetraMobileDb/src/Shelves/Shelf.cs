@@ -273,7 +273,7 @@ namespace Ralmetra.Mobile.Db.Shelves
         /// </summary>
         public string UniqueId => IsRenamed ? LastSyncName.ValueOr(() => Name) : Name;
 
-        public bool IsRenamed => LastSyncName.Where(string.IsNullOrEmpty).Map(_ => false).ValueOr(() => true);
+        public bool IsRenamed => LastSyncName.Map(name => !string.IsNullOrEmpty(name)).ValueOr(() => false);
 
         [Realms.Preserve]
         public Shelf()
