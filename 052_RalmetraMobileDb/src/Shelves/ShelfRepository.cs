@@ -194,11 +194,11 @@ namespace Ralmetra.Mobile.Db.Shelves
                             () => Realm.Add(
                                 new Shelf
                                 {
-                                    Name = syncItem.UniqueName
+                                    Name = string.IsNullOrEmpty(syncItem.NewName) ? syncItem.UniqueName : syncItem.NewName
                                 })
                         );
                         // A rename is applied only to a shelf that already existed; a shelf
-                        // created just now already has the server's UniqueName.
+                        // created just now already has the server's current name.
                         if (!isNewShelf && !string.IsNullOrEmpty(syncItem.NewName))
                         {
                             shelf.Rename(syncItem.NewName);
