@@ -231,7 +231,7 @@ namespace Ralmetra.Mobile.Dialogs.Android
                 {
                     // The new dialog is built only after the previous one has gone or the waiting
                     // attempts have run out.
-                    return WaitForDialogToDissappear(CurrentDialogTag).SelectMany(_ => ShowDialogWithResult(dialogFactory));
+                    return WaitForDialogToDissappear(CurrentDialogTag).ObserveOn(ScheduleProvider.UiScheduler).SelectMany(_ => ShowDialogWithResult(dialogFactory));
                 }
                 return ShowDialogWithResult(dialogFactory);
             }
