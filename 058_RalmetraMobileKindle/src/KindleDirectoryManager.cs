@@ -67,7 +67,7 @@ namespace Ralmetra.Mobile.Kindle
             {
                 this.LogDebug($"Error has occured in { nameof(HasAccessToDirectory) } : {ex}");
 
-                return true;
+                return false;
             }
         }
 
