@@ -15,8 +15,9 @@ internal class CoverHttpStreamReceiver : IDownloadStreamReceiver<CoverDownloadIt
 
 	public async Task<Stream> ReceiveStream(CoverDownloadItem source)
 	{
-		// The response status is not checked, so an error body is streamed like image data.
+		// A non-success response status fails the request, so an error body is never streamed like image data.
 		var result = await HttpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, source.SourceUri), HttpCompletionOption.ResponseHeadersRead);
+		result.EnsureSuccessStatusCode();
 		return await result.Content.ReadAsStreamAsync();
 	}
 
