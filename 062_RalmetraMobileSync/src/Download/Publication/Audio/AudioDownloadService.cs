@@ -909,7 +909,9 @@ public class AudioDownloadService : ReactiveDownloadService<AudioDownloadError, 
             _realmFactory.WhenExists<IPublication>(localId, publication => publication.UpdateDownloadProgress(100));
         }).RunInUIObserveOnUI().Subscribe(_ =>
         {
-            HandleDownloadFinished(localId, true);
+            _lastFinishedDownloadSource
+                .Where(source => source.AudiobookLocalId == localId)
+                .MatchSome(source => HandleDownloadFinished(source.LocalId, true));
             _lastFinishedDownloadSource = Option.None<AudioFileDownloadItem>();
         }, e =>
         {
