@@ -332,8 +332,8 @@ public class SampleDownloadService : ReactiveDownloadService<SampleDownloadError
     private void HandleDownload(SampleQueueItem queueItem)
     {
         this.LogDebug();
-        // Items that are not ebooks are neither handled nor dequeued, so the loop would keep
-        // returning to the same item.
+        // Items that are not ebooks are not handled; they are dequeued so the loop moves on to
+        // the next item.
         if (queueItem.IsEbook)
         {
             HandleEbook(queueItem)
@@ -376,6 +376,10 @@ public class SampleDownloadService : ReactiveDownloadService<SampleDownloadError
                         }
                     }
                   );
+        }
+        else
+        {
+            _samplesToDownloadQueue.TryDequeue(out _);
         }
     }
 
