@@ -33,7 +33,10 @@ namespace Ralmetra.Mobile.Sync.Extensions
                 byte[] computedHash;
                 using (var fsInput = storageManager.OpenFileRead(filePath))
                 {
-                    computedHash = Hash.ComputeHash(fsInput);
+                    lock (Hash)
+                    {
+                        computedHash = Hash.ComputeHash(fsInput);
+                    }
                 }
 
                 // The length is compared first so the per-byte comparison below never indexes past
