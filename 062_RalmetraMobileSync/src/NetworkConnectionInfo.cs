@@ -60,7 +60,10 @@ public readonly struct NetworkConnectionInfo : IEquatable<NetworkConnectionInfo>
 
    public bool Equals(NetworkConnectionInfo other)
    {
-      return Equals(ConnectionTypes, other.ConnectionTypes) && IsConnected == other.IsConnected;
+      return (ConnectionTypes == null
+                 ? other.ConnectionTypes == null
+                 : other.ConnectionTypes != null && ConnectionTypes.SequenceEqual(other.ConnectionTypes))
+             && IsConnected == other.IsConnected;
    }
 
    public override bool Equals(object? obj)
@@ -74,7 +77,7 @@ public readonly struct NetworkConnectionInfo : IEquatable<NetworkConnectionInfo>
    public override int GetHashCode()
    {
       // The null check covers the default instance, whose list is never set.
-      return (ConnectionTypes != null ? ConnectionTypes.GetHashCode() : 0) * HashFactor ^ IsConnected.GetHashCode();
+      return (ConnectionTypes != null ? ConnectionTypes.Aggregate(0, (h, x) => h * HashFactor ^ x.GetHashCode()) : 0) * HashFactor ^ IsConnected.GetHashCode();
    }
 
    public static bool operator ==(NetworkConnectionInfo x, NetworkConnectionInfo y) => x.Equals(y);
