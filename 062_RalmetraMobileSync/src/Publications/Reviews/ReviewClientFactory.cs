@@ -42,7 +42,7 @@ namespace Ralmetra.Mobile.Sync.Publications.Reviews
             {
                 var config = IoCContainer.Instance.ResolveWithRealm<ISettingsRepository>(realm).AppConfig;
                 return new Func<string, string, string, IReviewApi>(CreateClient).Some()
-                    .Apply(config.ServerAddress.Some())
+                    .Apply(config.ServerAddress.SomeNotNull())
                     .Apply(config.UserName)
                     .Apply(config.Password);
             });
