@@ -109,12 +109,18 @@ namespace Ralmetra.Mobile.Tests.Utils {
                     parameterValues[index] = null;
 
                     Console.WriteLine("testing parameter: " + parameterInfo.Name + " for null guard");
-                    // A method returning Task<T> may throw inside the task; awaiting it with
-                    // GetResult rethrows the ArgumentNullException unwrapped. Methods returning a
-                    // non-generic Task take the other branch.
-                    if (method.ReturnType.IsGenericType && method.ReturnType.GetGenericTypeDefinition() == typeof(Task<>))  {
+                    // A method returning a Task may throw inside the task; awaiting it with
+                    // GetResult rethrows the ArgumentNullException unwrapped. A synchronous throw
+                    // is unwrapped from TargetInvocationException. Other methods take the other branch.
+                    if (typeof(Task).IsAssignableFrom(method.ReturnType))  {
                         Assert.That(() => {
-                            if (method.Invoke(instance, parameterValues.ToArray()) is Task t) {
+                            object result;
+                            try {
+                                result = method.Invoke(instance, parameterValues.ToArray());
+                            } catch (TargetInvocationException e) {
+                                throw e.InnerException;
+                            }
+                            if (result is Task t) {
                                 t.GetAwaiter().GetResult();
                             }
                         }, Throws.ArgumentNullException);
