@@ -88,6 +88,7 @@ public class PersonalizedListsServiceTests
         _container.RegisterConstant(_settingsReader.Object);
         _container.RegisterConstant(_connectivity.Object);
         _container.RegisterConstant(_personalizedListsRepository.Object);
+        _container.RegisterConstant(_appConfig.Object);
 
         // Called after every registration, so the service sees all the mocks when it resolves from
         // the container.
