@@ -69,7 +69,6 @@ namespace Ralmetra.Tests.Extensions
         [TestCase(DialogResult.No)]
         [TestCase(DialogResult.ButtonOneSelected)]
         [TestCase(DialogResult.ButtonTwoSelected)]
-        [TestCase(DialogResult.Yes)]
         public void AskQuestion_InvokesOtherAction_DialogResultIsNotPositive(DialogResult res)
         {
             var dialogService = new Mock<IDialogService>(MockBehavior.Strict);
@@ -95,13 +94,14 @@ namespace Ralmetra.Tests.Extensions
             Assert.IsTrue(other);
         }
 
-        [Test]
-        public void AskQuestion_InvokesPositiveAction_DialogResultIsPositive()
+        [TestCase(DialogResult.Ok)]
+        [TestCase(DialogResult.Yes)]
+        public void AskQuestion_InvokesPositiveAction_DialogResultIsPositive(DialogResult res)
         {
             var dialogService = new Mock<IDialogService>(MockBehavior.Strict);
             dialogService
                 .Setup(x => x.ShowMessage(It.IsAny<IMessageDialogModel>()))
-                .Returns(Observable.Return(DialogResult.Ok));
+                .Returns(Observable.Return(res));
 
             var positive = false;
             var other = false;
