@@ -351,7 +351,7 @@ internal static class MobileProcessStateExtensionsSampleData
                                    "<w fp=\'23\'>pi&#281;&#263;.</w>" +
                                    "</p>" +
                                    "</div>",
-                    BodyContent = String.Empty,
+                    BodyContent = "<div>",
                     TagOpenInBodyCount = 1,
                     ChunkCount = 1,
                     TotalFilePositionCountSet = 1
@@ -616,7 +616,7 @@ internal class StoreChunkBuilderExpectedState
     /// <summary>
     /// Expected size of the open-tag list after the split. It matches the setup size except when
     /// the split closes every listed tag and leaves nothing behind: the ninth case drops to 0. In
-    /// the seventh case the remainder is empty yet the count stays 1.
+    /// the seventh case the remainder is only the reopened "&lt;div&gt;" and the count stays 1.
     /// </summary>
     public int TagOpenInBodyCount
     {
