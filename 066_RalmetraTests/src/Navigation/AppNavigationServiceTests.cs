@@ -812,7 +812,7 @@ public partial class AppNavigationServiceTests
         // (see line 232).
         _appWindowManager.Setup(x => x.GetWindow(Application.Current)).Returns(testWindow);
 
-        await _navPage.PushAsync(testWindow.Page);
+        await _navPage.PopToRootAsync();
 
         // Waits for the popup navigation's pending interaction, so tests start with no push still
         // in progress.
