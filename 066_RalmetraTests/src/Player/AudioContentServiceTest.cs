@@ -591,12 +591,14 @@ namespace Ralmetra.Tests.Player
             var ttsVoiceId = Guid.NewGuid();
             var publicationId = Guid.NewGuid();
 
-            // Only RequireNotification and ClearRequireManualUpdate are set up. A read of
-            // RequireManualUpdate on this Strict voice would throw, so the service must not reach
-            // it here.
+            // RequireNotification, RequireManualUpdate and ClearRequireManualUpdate are set up.
+            // Reading any other member of this Strict voice would throw.
             var audioVoice = new Mock<IAudioVoice>(MockBehavior.Strict);
             audioVoice
                 .Setup(x => x.RequireNotification)
+                .Returns(false);
+            audioVoice
+                .Setup(x => x.RequireManualUpdate)
                 .Returns(false);
             // The service may clear the manual update flag once the user counts as notified.
             audioVoice
