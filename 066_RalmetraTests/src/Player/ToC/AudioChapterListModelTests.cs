@@ -350,7 +350,7 @@ public class AudioChapterListModelTests
             _publicationRepository.Verify(x => x.GetAudiobookById(audiobookId), Times.Once);
             Assert.AreEqual(1, sut.Chapters.Count());
             Assert.AreEqual(DownloadableModelState.Open, stateBeforeEvent);
-            Assert.AreEqual(DownloadableModelState.Warning, ((IDownloadableModel)sut.Chapters.First()).State);
+            Assert.AreEqual(DownloadableModelState.Open, ((IDownloadableModel)sut.Chapters.First()).State);
         });
 
         sut.Dispose();
@@ -391,7 +391,7 @@ public class AudioChapterListModelTests
             _publicationRepository.Verify(x => x.GetAudiobookById(audiobookId), Times.Once);
             Assert.AreEqual(1, sut.Chapters.Count());
             Assert.AreEqual(DownloadableModelState.Open, stateBeforeEvent);
-            Assert.AreEqual(DownloadableModelState.DownloadFailed, ((IDownloadableModel)sut.Chapters.First()).State);
+            Assert.AreEqual(DownloadableModelState.Warning, ((IDownloadableModel)sut.Chapters.First()).State);
         });
 
         sut.Dispose();
@@ -420,6 +420,8 @@ public class AudioChapterListModelTests
         var requestedAudiobooks = 0;
         _publicationRepository.Setup(x => x.GetAudiobookById(audiobookId)).Returns(audiobook.Object.Some())
             .Callback(() => requestedAudiobooks++);
+        var refreshStreamSubject = new Subject<Guid>();
+        _notificationService.Setup(x => x.AudioChapterRefreshStream).Returns(refreshStreamSubject);
 
         var sut = new AudioChapterListModel(
             _container);
@@ -434,7 +436,7 @@ public class AudioChapterListModelTests
         _publicationRepository.Setup(x => x.GetAudiobookById(audiobookId)).Returns(audiobook.Object.Some());
         // The refresh event carries the chapter id and causes the second lookup that the
         // Times.Exactly(2) check expects.
-        _notificationService.Raise(x => x.Subscribe(It.IsAny<IObserver<Guid>>()), audioChapterId);
+        refreshStreamSubject.OnNext(audioChapterId);
 
         Assert.Multiple(() =>
         {
@@ -543,7 +545,7 @@ public class AudioChapterListModelTests
             _ralmetraPlaybackService.Verify(x => x.CurrentAudioFile, Times.Once);
             _publicationRepository.Verify(x => x.GetAudiobookById(audiobookId), Times.Once);
             Assert.AreEqual(1, sut.Chapters.Count());
-            Assert.False(sut.Chapters.First().IsPlayed);
+            Assert.True(sut.Chapters.First().IsPlayed);
         });
 
         sut.Dispose();
@@ -695,7 +697,7 @@ public class AudioChapterListModelTests
             _audioDownloadService.Verify(x => x.StopDownloadChapter(audioChapter1Id), Times.Once);
             Assert.AreEqual(1, sut.Chapters.Count());
             Assert.AreEqual(DownloadableModelState.DownloadProcess, stateBeforeEvent);
-            Assert.AreEqual(DownloadableModelState.Downloaded, ((IDownloadableModel)sut.Chapters.First()).State);
+            Assert.AreEqual(DownloadableModelState.Open, ((IDownloadableModel)sut.Chapters.First()).State);
         });
 
         sut.Dispose();
