@@ -70,9 +70,9 @@ namespace Ralmetra.Tests.Search
         [TearDown]
         public void TearDown()
         {
-            ((IDisposable)_container).Dispose();
-            _realm.Dispose();
-            _fakeRealmConfig.Dispose();
+            ((IDisposable)_container)?.Dispose();
+            _realm?.Dispose();
+            _fakeRealmConfig?.Dispose();
         }
 
         /// <summary>
