@@ -88,6 +88,7 @@ public class MainScreenItemViewModelTests
         _container.RegisterType<IRalmetraDialogService>(() => _dialogService.Object);
         _container.RegisterType<IAppNavigationService>(() => _navigationService.Object);
         _container.RegisterType<IRealmFactory>(() => _realmFactory.Object);
+        _container.RegisterType<ISettingsRepository>(() => _settingsRepository.Object);
 
         // The view model resolves its dependencies from the global container, so the mocks must be
         // registered here before any CreateSut call.
@@ -230,9 +231,10 @@ public class MainScreenItemViewModelTests
     [Test]
     public void DeviceAttachedEvent_ShouldNotSetTryToShowKindleAlertDialogAsFalse_WhenAccountSettingsSettingsIsDisabledKindleDeviceNUllAccountSettings()
     {
-        // Account settings are left unconfigured here, so the handler takes the path that reads
+        // Account settings are null here, so the handler takes the path that reads
         // TryToShowKindleAlertDialog instead of writing it.
         SetupDb();
+        SetupAccountSettings(hasAccountSettings: false);
 
         _dialogService
             .Setup(x => x.CanConfigureKindleDialogBeOpened())
@@ -355,7 +357,7 @@ public class MainScreenItemViewModelTests
             _dialogService.Verify(x => x.CanConfigureKindleDialogBeOpened(), Times.Once);
             // When the dialog cannot open, popups are never awaited, so the navigation mock needs
             // no setup in this test.
-            _navigationService.Verify(x => x.WaitToRemoveAllPopups(), Times.Never);
+            _navigationService.Verify(x => x.WaitToRemoveAllPopups(It.IsAny<CancellationToken>()), Times.Never);
         });
     }
 
