@@ -79,9 +79,9 @@ namespace Ralmetra.Tests.Viewer.Toc
         {
             var book = new Mock<IEbook>();
             book.Setup(x => x.Bookmarks).Returns(bookmark.Object.AsEnumerable());
-            // Returns is given a method group, so each read of LocalId produces a new Guid; code
-            // that reads the id twice gets two different values.
-            book.Setup(x => x.LocalId).Returns(Guid.NewGuid);
+            // The same Guid comes back on every read, so the id passed to the notification matches
+            // the stored publication.
+            book.Setup(x => x.LocalId).Returns(Guid.NewGuid());
             book.Setup(x => x.IsEbook).Returns(true);
             return book;
         }

@@ -79,9 +79,9 @@ namespace Ralmetra.Tests.Viewer.Toc
         {
             var book = new Mock<IEbook>();
             book.Setup(x => x.Quotes).Returns(quote.Object.AsEnumerable());
-            // A new Guid comes back on every read, so the id passed to the notification is the one
-            // read at that moment.
-            book.Setup(x => x.LocalId).Returns(Guid.NewGuid);
+            // The same Guid comes back on every read, so the id passed to the notification matches
+            // the stored publication.
+            book.Setup(x => x.LocalId).Returns(Guid.NewGuid());
             book.Setup(x => x.IsEbook).Returns(true);
             return book;
         }
