@@ -35,9 +35,9 @@ public class ViewerTocViewModelTests
     private Mock<INativeDialogService> _dialogService;
 
     /// <summary>
-    /// The mocks above and this container are never assigned in this class, so the view model does
-    /// not get them through its constructor; IsShowingDialog setups only count if they reach the
-    /// same instance the view model resolves.
+    /// Apart from the dialog service mock, the mocks above and this container are never assigned in
+    /// this class, and the view model does not get any of them through its constructor;
+    /// IsShowingDialog setups only count if they reach the same instance the view model resolves.
     /// </summary>
     private IContainer _container;
     /// <summary>
@@ -45,6 +45,12 @@ public class ViewerTocViewModelTests
     /// assert straight after publishing.
     /// </summary>
     private readonly IScheduleProvider _scheduleProvider = ImmediateScheduleProvider.Instance;
+
+    [SetUp]
+    public void SetUp()
+    {
+        _dialogService = new Mock<INativeDialogService>();
+    }
 
     [Test]
     public void CtorHasNullGuards()
