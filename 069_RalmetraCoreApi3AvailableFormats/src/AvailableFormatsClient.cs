@@ -108,6 +108,7 @@ namespace Ralmetra.Core.Api3.AvailableFormats.Client
                 );
 
                 HttpResponseMessage response = await http.PostAsync(url, stringContent).ConfigureAwait(false);
+                response.EnsureSuccessStatusCode();
                 return JsonConvert.DeserializeObject<AvailableFormatsResponseDTO>(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
             }
             catch (Exception ex)
