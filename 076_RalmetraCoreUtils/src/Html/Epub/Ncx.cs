@@ -59,7 +59,7 @@ namespace Ralmetra.Core.Utils.Html.Epub {
 			foreach (var navPoint in navMap) {
 				var link = new HtmlLink {
 					InnerText = HtmlEncode(navPoint.navLabel.label),
-					Href = HtmlEncode(navPoint.content.href)
+					Href = HtmlEncode(navPoint.content.href ?? navPoint.content.src)
 				};
 
 				var heading = new HtmlHeading() {
