@@ -8,6 +8,9 @@ namespace Ralmetra.Core.Utils.Html.HtmlTags.Container {
 		protected override bool fillTag(System.Text.StringBuilder sb) {
 			if (innerTags.Count == 0) {
 				innerTags.Add(emptyListItem);
+				bool filled = base.fillTag(sb);
+				innerTags.Remove(emptyListItem);
+				return filled;
 			}
 
 			return base.fillTag(sb);
