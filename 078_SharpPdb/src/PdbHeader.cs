@@ -61,12 +61,12 @@ namespace SharpPdb
             }
             set
             {
-                // Shorter values are stored as given, so a short code writes fewer than four chars
-                // and shifts every later header field.
+                // Shorter values are padded with zero chars, so exactly four chars are written and
+                // later header fields keep their offsets.
                 if (value.Length > 4)
                     throw new System.ApplicationException("String too long - can only be up to 4 chars");
 
-                m_creator = value.ToCharArray();
+                m_creator = value.PadRight(4, '\0').ToCharArray();
             }
         }
 
@@ -82,12 +82,12 @@ namespace SharpPdb
             }
             set
             {
-                // Same length rule as Creator, where anything under four chars also shifts the
-                // layout on write.
+                // Same length rule as Creator, where anything under four chars is also padded with
+                // zero chars.
                 if (value.Length > 4)
                     throw new System.ApplicationException("String too long - can only be up to 4 chars");
 
-                m_type = value.ToCharArray();
+                m_type = value.PadRight(4, '\0').ToCharArray();
             }
         }
 
