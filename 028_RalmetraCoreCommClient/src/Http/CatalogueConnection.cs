@@ -135,14 +135,9 @@ namespace Ralmetra.Core.Comm.Client.Http
                 {
                     webResp = httpReq.GetResponse();
                 }
-                catch (WebException we)
+                catch (WebException we) when ((we.Response as HttpWebResponse)?.StatusCode == (HttpStatusCode)MaintenanceStatusCode)
                 {
-                    var errResp = we.Response as HttpWebResponse;
-                    if (errResp == null || errResp.StatusCode != (HttpStatusCode)MaintenanceStatusCode)
-                    {
-                        throw;
-                    }
-                    webResp = errResp;
+                    webResp = we.Response;
                 }
                 using (var resp = webResp)
                 {

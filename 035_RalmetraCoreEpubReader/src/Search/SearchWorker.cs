@@ -19,49 +19,9 @@ namespace Ralmetra.Core.Epub.Reader.Search
         private const int MAX_SURRONDING_CHARS = 100;
 
         /// <summary>
-        /// 锁。
-        /// </summary>
-        private static readonly object parserLock = new object();
-
-        /// <summary>
-        /// HTML解析器
-        /// </summary>
-        private static HTMLparser parserSingleton;
-
-        /// <summary>
         /// HTMl实体正则
         /// </summary>
         private static readonly Regex HtmlEntityRegex = new Regex("&#?[&#<>]+;");
-
-        /// <summary>
-        /// 当前的实例。
-        /// </summary>
-        private static HTMLparser ParserInstance
-        {
-            // Each call creates a new parser. Every worker keeps its own, so searches running at
-            // once do not share the parser's state.
-            get
-            {
-                lock (parserLock)
-                {
-                    {
-                        parserSingleton = new HTMLparser
-                        {
-                            bAutoExtractBetweenTagsOnly = false,
-                            bAutoKeepComments = false,
-                            bAutoKeepScripts = false,
-                            bCompressWhiteSpaceBeforeTag = true,
-                            bKeepRawHTML = true,
-                            bDecodeEntities = true,
-                            bDecodeMiniEntities = true
-                        };
-                        parserSingleton.SetChunkHashMode(false);
-                        parserSingleton.SetEncoding(Encoding.UTF8);
-                    }
-                    return parserSingleton;
-                }
-            }
-        }
 
         private IChapter start;
         private HTMLparser parser;
@@ -112,7 +72,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
         /// <returns></returns>
         public FoundMatch FindNextMatch(string phrase)
         {
-            HTMLparser p = parser ?? (parser = ParserInstance);
+            HTMLparser p = parser ?? (parser = new HTMLParserFactory().Create());
             // Extra hits from the last matched chunk are returned before any more parsing.
             if (prevTagMatches.Count > 0)
             {

@@ -2176,7 +2176,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
             // The rating hint is sent only after progress of at least 95 % and less than 120 s
             // left, as computed below.
             var documentId = CurrentDocument.Id;
-            CanProgressAchievedNotificationBeSend().SubscribeOn(_scheduleProvider.TaskPool)
+            CanProgressAchievedNotificationBeSend(documentId).SubscribeOn(_scheduleProvider.TaskPool)
                                         .ObserveOn(_scheduleProvider.TaskPool)
                                         .Where(result => result).Subscribe(_=>
                                         {
@@ -2410,9 +2410,8 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
                                    - _playback.CurrentAudioPosition.SecondsOffset < progressAchievedSecondsValue;
         }
 
-         private IObservable<bool> CanProgressAchievedNotificationBeSend()
+         private IObservable<bool> CanProgressAchievedNotificationBeSend(long documentId)
          {
-            var documentId = CurrentDocument.Id;
             return Observable.Create<bool>(obs =>
             {
                 try

@@ -11,40 +11,6 @@ namespace Ralmetra.Core.Epub.Reader.Search
     {
         private const int MaxTextInContextLenth = 100;
 
-        /// <summary>
-        /// A single parser is shared by every worker. The lock guards only its creation, not its
-        /// use.
-        /// </summary>
-        private static readonly object parserLock = new object();
-        private static HTMLparser parserSingleton;
-        private static HTMLparser ParserInstance
-        {
-            get
-            {
-                lock (parserLock)
-                {
-                    if (parserSingleton == null)
-                    {
-                        parserSingleton = new HTMLparser()
-                        {
-                            bAutoExtractBetweenTagsOnly = false,
-                            bAutoKeepComments = false,
-                            bAutoKeepScripts = false,
-                            bCompressWhiteSpaceBeforeTag = true,
-                            bKeepRawHTML = true,
-                            bDecodeEntities = true,
-                            bDecodeMiniEntities = true
-                        };
-                        // The parser reads UTF-8, which matches the byte offsets used by
-                        // FoundMatch.
-                        parserSingleton.SetChunkHashMode(false);
-                        parserSingleton.SetEncoding(Encoding.UTF8);
-                    }
-                    return parserSingleton;
-                }
-            }
-        }
-
         Container.Chapter start;
         int position;
         bool ignoreBeforePos;
@@ -260,6 +226,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
                 bDecodeEntities = true,
                 bDecodeMiniEntities = true
             };
+            // The parser reads UTF-8, which matches the byte offsets used by FoundMatch.
             p.SetChunkHashMode(false);
             p.SetEncoding(Encoding.UTF8);
             return p;
