@@ -194,7 +194,7 @@ namespace Ralmetra.Kindle.Common
             });
         }
 
-        private void Sync_OnUnlimitedStateUpdate(AbstractUnlimitedResponse obj)
+        private void Sync_OnUnlimitedStateUpdate(AbstractUnlimitedResponse response)
         {
             this._dispatcher.RunOnUIThread(delegate
             {
@@ -996,7 +996,7 @@ namespace Ralmetra.Kindle.Common
             await this.db.SaveAsync();
         }
 
-        private void LoginView_OnLoginSucceded(Views.LoginView view, string arg2)
+        private void LoginView_OnLoginSucceded(Views.LoginView view, string login)
         {
             view.Dispose();
             startView?.Close();
@@ -1009,12 +1009,12 @@ namespace Ralmetra.Kindle.Common
                 db.App.LastSyncDate = DateTime.Now;
                 this.db.SaveAsync();
 
-                var view2 = new Views.EmptyBooksSelectionView(FavImage);
-                _userViews.Add(view2);
+                var emptySelectionView = new Views.EmptyBooksSelectionView(FavImage);
+                _userViews.Add(emptySelectionView);
 
                 this.LogTrace("empty selection view is showing");
-                view2.OnOptionChanged += async () => { await db.SaveAsync(); };
-                view2.OnNextClicked += () =>
+                emptySelectionView.OnOptionChanged += async () => { await db.SaveAsync(); };
+                emptySelectionView.OnNextClicked += () =>
                 {
                     _attachView.MatchSome(v => { v.Close(); });
 
@@ -1043,7 +1043,7 @@ namespace Ralmetra.Kindle.Common
                     });
                 };
 
-                view2.Show(db.App.BaseAddress);
+                emptySelectionView.Show(db.App.BaseAddress);
                 OnLogin?.Invoke();
             }
             catch (Exception ex)
@@ -1996,9 +1996,9 @@ namespace Ralmetra.Kindle.Common
             }
         }
 
-        private async void Notification_UserDataUpdated(string obj)
+        private async void Notification_UserDataUpdated(string message)
         {
-            await OnShowNotification.Invoke(TextResources.SyncEndTitle, obj, false);
+            await OnShowNotification.Invoke(TextResources.SyncEndTitle, message, false);
         }
 
         private async void Notification_BookContentDownloadFailed(BookMeta book, Db.KindleDevice device, string error)

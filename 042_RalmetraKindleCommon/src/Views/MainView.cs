@@ -325,20 +325,20 @@ namespace Ralmetra.Kindle.Common.Views
 			MarkInteraction();
 		}
 
-		private void ShowBannerByNumber(int num)
+		private void ShowBannerByNumber(int bannerNumber)
 		{
 			try
 			{
 				// Wraps an index left over from a longer banner list. For example, 5 with 3 dots
 				// becomes 2.
-				if (num >= bannerButtons.Count)
+				if (bannerNumber >= bannerButtons.Count)
 				{
-					num %= bannerButtons.Count;
+					bannerNumber %= bannerButtons.Count;
 				}
 
 				foreach (var btn in bannerButtons)
 				{
-					if (((int) btn.Tag) != num)
+					if (((int) btn.Tag) != bannerNumber)
 					{
 						btn.Image = Image.FromStream(ImagesReciever.GetEmbeddedImage("dot_g.png"));
 					}
