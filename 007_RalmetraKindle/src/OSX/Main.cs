@@ -458,7 +458,7 @@ namespace Ralmetra.Kindle.OSX
             Dispose();
         }
 
-        private void Sync_OnUnlimitedStateUpdate(AbstractUnlimitedResponse obj)
+        private void Sync_OnUnlimitedStateUpdate(AbstractUnlimitedResponse response)
         {
             UpdateTrayMenu();
         }
