@@ -76,12 +76,12 @@ namespace Ralmetra.Kindle.UsbCommon
 							{
 								// With no AskForKindleId subscriber, serialId stays None and the
 								// result is ManualIdNotProvided.
-								await AskForKindleId.SomeNotNull().MatchSomeAsync(async _ =>
+								await AskForKindleId.SomeNotNull().MatchSomeAsync(async askForKindleId =>
 								{
 									// AttachingKindle is set only while the prompt is awaited,
 									// which blocks concurrent prompts.
 									AttachingKindle = info.Some();
-									serialId = (await _(info)).SomeNotNull();
+									serialId = (await askForKindleId(info)).SomeNotNull();
 									AttachingKindle = Option.None<IMountedDevice>();
 								});
 							}
