@@ -97,7 +97,7 @@ namespace Ralmetra.Kindle.Reporting
                 // Builds "k1=v1&k2=v2..." with each value percent-escaped; the seed "" leaves a
                 // leading '&' that Trim removes. Keys are not escaped, so they must stay plain
                 // protocol names.
-                string queryParams = data.Aggregate("", (data_, next) => string.Format("{0}&{1}={2}", data_, next.Key, Uri.EscapeDataString(next.Value))).Trim('&');
+                string queryParams = data.Aggregate("", (query, next) => string.Format("{0}&{1}={2}", query, next.Key, Uri.EscapeDataString(next.Value))).Trim('&');
                 var content = new StringContent("");
                 using (var result = await AnalyticsClient.PostAsync(CollectUrl + "?" + queryParams, content))
                 {
