@@ -1870,7 +1870,7 @@ namespace Ralmetra.Kindle.Common
             {
                 case ProtocolException protocol:
                     // Protocol error 133 is silenced by number.
-                    return (int) (protocol as ProtocolException).Error == 133;
+                    return (int) protocol.Error == 133;
                 case HttpRequestException httpRequestException:
                     // These HTTP failures are matched on message text, so a different runtime
                     // message would make them visible.

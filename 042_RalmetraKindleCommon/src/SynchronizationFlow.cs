@@ -320,7 +320,7 @@ namespace Ralmetra.Kindle.Common
 				// null.
 				var mobiLength = kindle.Type.SupportsKf8
 					? bookMeta.Kf8TextLength ?? bookMeta.Mobi6TextLength
-					: (long)bookMeta.Mobi6TextLength;
+					: bookMeta.Mobi6TextLength;
 
 				// A zero length would make the percentage undefined. The book is still counted in
 				// BooksOnDevice, but no progress is sent for it.

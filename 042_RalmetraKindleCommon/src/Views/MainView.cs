@@ -692,7 +692,7 @@ namespace Ralmetra.Kindle.Common.Views
 			{
 				Margin = new WidgetSpacing(0, 5, 0, 0),
 				Text = TextResources.Pack,
-				MinHeight = (double) (IsMac ? 45 : 36),
+				MinHeight = IsMac ? 45 : 36,
 				HorizontalPlacement = WidgetPlacement.Start,
 				VerticalPlacement = WidgetPlacement.Center,
 				Font = Resources.FontMontserrat24,
