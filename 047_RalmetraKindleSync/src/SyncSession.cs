@@ -197,7 +197,7 @@ namespace Ralmetra.Kindle.Sync
         void IDisposable.Dispose()
         {
             _connection.Disconnect();
-            ((IDisposable)_connection).Dispose();
+            _connection.Dispose();
         }
     }
 

@@ -214,7 +214,7 @@ namespace Ralmetra.Kindle.OSX
                 var resolverProperties = new ResolverProperties(db);
                 var resolverSynchronizer = new ResolverSynchronizer(connectionFactory, resolverProperties, db);
                 var resolverHandler = new SyncResolverHandler(resolverSynchronizer);
-                ((IResolverSynchronizer)resolverSynchronizer).Init();
+                resolverSynchronizer.Init();
 
                 _countryService = new MacCountryService(connectionFactory, db);
                 _coverDownloadManager = new CoverDownloadManager();
