@@ -1869,8 +1869,8 @@ namespace Ralmetra.Kindle.Common
             switch (ex)
             {
                 case ProtocolException protocol:
-                    // Protocol error 133 is silenced by number.
-                    return (int) protocol.Error == 133;
+                    // A wrong-password protocol error is silenced.
+                    return protocol.Error == Ralmetra.Core.Comm.Enums.Errors.ERR_WRONG_PASS;
                 case HttpRequestException httpRequestException:
                     // These HTTP failures are matched on message text, so a different runtime
                     // message would make them visible.

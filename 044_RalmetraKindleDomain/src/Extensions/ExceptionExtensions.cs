@@ -1,3 +1,4 @@
+using Ralmetra.Core.Comm.Enums;
 using Ralmetra.Core.Comm.Exceptions;
 using System.Net;
 
@@ -23,7 +24,7 @@ public static class ExceptionExtensions
     {
         if (e == null) throw new ArgumentNullException(nameof(e));
 
-        const int contentPreparingErrorCode = 295;
+        const int contentPreparingErrorCode = (int)Errors.ERR_PURCHASED_ITEM_PREPARING;
         return e is ProtocolException protocolException && (int)protocolException.Error == contentPreparingErrorCode;
     }
 
@@ -34,7 +35,7 @@ public static class ExceptionExtensions
     {
         if (e == null) throw new ArgumentNullException(nameof(e));
 
-        const int wrongPasswordErrorCode = 133;
+        const int wrongPasswordErrorCode = (int)Errors.ERR_WRONG_PASS;
         return e is ProtocolException protocolException && (int)protocolException.Error == wrongPasswordErrorCode;
     }
 }
