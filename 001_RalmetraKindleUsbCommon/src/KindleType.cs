@@ -248,7 +248,7 @@ namespace Ralmetra.Kindle.UsbCommon
 
             Regex regex = new Regex(PATTERN);
 
-            if (kindleId != null && kindleId.Length == 16 && regex.IsMatch(kindleId))
+            if (kindleId != null && kindleId.Length == UsbConstants.ExpectedKindleIdLength && regex.IsMatch(kindleId))
                 return true;
 
             return false;

@@ -387,7 +387,7 @@ namespace Ralmetra.Kindle.Common
             // An id read from file is used only if it has exactly 16 characters; anything else
             // falls back to asking the user.
             return kindleIdOption
-                .Filter(id => id.Length == 16)
+                .Filter(id => id.Length == UsbConstants.ExpectedKindleIdLength)
                 .Match<Task<string>>(
                     (id) =>
                     {

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using Ralmetra.Kindle.Common.Db;
 using Ralmetra.Kindle.Common.Widgets;
 using Ralmetra.Kindle.Resources;
+using Ralmetra.Kindle.UsbCommon;
 using Xwt;
 using Xwt.Drawing;
 
@@ -171,7 +172,7 @@ namespace Ralmetra.Kindle.Common.Views
 
             // The format error is checked first, so "ABC-1" reports wrong format rather than wrong
             // length.
-            if (id.Length != 16)
+            if (id.Length != UsbConstants.ExpectedKindleIdLength)
             {
                 this.errorLabel.Visible = true;
                 this.errorLabel.Text = TextResources.KindleIdLengthWrong;
