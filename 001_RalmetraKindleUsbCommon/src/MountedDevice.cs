@@ -108,8 +108,8 @@ namespace Ralmetra.Kindle.UsbCommon
 
 		private bool DoesBooksDirectoryExists()
 		{
-			bool result = _usbDevice.CheckDirectoryExists("documents");
-			this.LogDebug($"{nameof(DoesBooksDirectoryExists)} returns {result} for \"{"documents"}\"");
+			bool result = _usbDevice.CheckDirectoryExists(UsbConstants.KindleDocumentsDir);
+			this.LogDebug($"{nameof(DoesBooksDirectoryExists)} returns {result} for \"{UsbConstants.KindleDocumentsDir}\"");
 			return result;
 		}
 
@@ -117,7 +117,7 @@ namespace Ralmetra.Kindle.UsbCommon
 		{
 			// Files are enumerated before filtering, and each one is checked in turn because the
 			// filter is async.
-			var files = _usbDevice.EnumerateFiles("documents");
+			var files = _usbDevice.EnumerateFiles(UsbConstants.KindleDocumentsDir);
 			var filteredFiles = await FilterFiles(files, _bookFileFilter);
 			this.LogDebug($"{nameof(ListFilteredBookFiles)} found {filteredFiles.Count} file(s)");
 			return filteredFiles;
@@ -437,7 +437,7 @@ namespace Ralmetra.Kindle.UsbCommon
 			// DoesBooksDirectoryExists checks is created by name.
 			if (!DoesBooksDirectoryExists())
 			{
-				_usbDevice.CreateDirectory("documents");
+				_usbDevice.CreateDirectory(UsbConstants.KindleDocumentsDir);
 			}
 
 			string path = GetIdFilePath();
@@ -454,7 +454,7 @@ namespace Ralmetra.Kindle.UsbCommon
 
 		private static string GetIdFilePath()
 		{
-			return Path.Combine("documents", "ralmetra_settings.dat");
+			return Path.Combine(UsbConstants.KindleDocumentsDir, UsbConstants.KindleIdFile);
 		}
 
 		#endregion 

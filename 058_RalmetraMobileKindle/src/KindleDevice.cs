@@ -370,7 +370,7 @@ namespace Ralmetra.Mobile.Kindle
                     uri =>
                     {
                         var documentsDirectory = DocumentFile.FromTreeUri(EssentialsPlatform.AppContext, uri)
-                            .FindFile("documents")
+                            .FindFile(DocumentsDirectoryName)
                             .SomeNotNull();
 
                         return documentsDirectory.FlatMap(

@@ -194,7 +194,7 @@ namespace Ralmetra.Mobile.Kindle
             // The broadcast action here must match the one the receiver turns into
             // PermissionResponse events. Immutable is needed on newer Android targets.
             var permissionIntent = PendingIntent.GetBroadcast(Platform.AppContext, 0,
-                 new Intent("com.ralmetra.ACTION_USB_PERMISSION"),
+                 new Intent(UsbBroadcastReceiver.ActionUsbPermission),
                  PendingIntentFlags.Immutable);
 
             manager.RequestPermission(device, permissionIntent);
