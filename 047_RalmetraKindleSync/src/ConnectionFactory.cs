@@ -38,8 +38,7 @@ namespace Ralmetra.Kindle.Sync
 
         public ICatalogueConnection CreateCatalogue()
         {
-            var catalogue = new CatalogueConnectionNew(_connectionSettings.CatalogueServiceUrl, SplitAddress(_connectionSettings.ServerAddress, DefaultCataloguePort).Port);
-            return catalogue;
+            return new CatalogueConnectionNew(_connectionSettings.CatalogueServiceUrl, SplitAddress(_connectionSettings.ServerAddress, DefaultCataloguePort).Port);
         }
 
         public ICoreConnection CreateCore()
@@ -47,8 +46,7 @@ namespace Ralmetra.Kindle.Sync
             // Reads ServerAddress on each call, so a changed address in the database applies to
             // the next connection.
             var (host, port) = SplitAddress(_connectionSettings.ServerAddress, DefaultSyncPort);
-            var connection = AppConstants.UseSsl ? new SslCoreWrapper(host, port) : new CoreWrapper(host, port);
-            return connection;
+            return AppConstants.UseSsl ? new SslCoreWrapper(host, port) : new CoreWrapper(host, port);
         }
 
         /// <summary>

@@ -187,9 +187,8 @@ namespace Ralmetra.Kindle.Sync
             var metadata = (DocMetadata)MetadataReader.read(reader, 9);
 #pragma warning restore S3246 // Generic type parameter variance should be used when possible
             var listPart = metadata.Items.OfType<UrlContentRef>().Single(c => c.FileMeta.FileType == DocumentContentType.BOOK_SOURCE);
-            var stream = new RemoteResourceStream(listPart.Url, listPart.DownloadSize);
 
-            return stream;
+            return new RemoteResourceStream(listPart.Url, listPart.DownloadSize);
         }
 
         #endregion

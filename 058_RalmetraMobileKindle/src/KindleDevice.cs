@@ -209,9 +209,7 @@ namespace Ralmetra.Mobile.Kindle
                 DeletePublicationFile(documentsDirectory, fileName);
 
                 // create file
-                Option<DocumentFile> mobiFile = CreatePublicationFile(documentsDirectory, fileName);
-
-                return mobiFile;
+                return CreatePublicationFile(documentsDirectory, fileName);
             });
 
             // After the FlatMap this option holds the new publication file, not the directory; if

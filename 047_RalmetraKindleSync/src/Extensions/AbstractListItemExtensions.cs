@@ -17,8 +17,7 @@ namespace Ralmetra.Kindle.Sync.Extensions
             // to the same directory.
             byte[] dataToHash = BitConverter.GetBytes(listItem.Id);
             // Gives 32 lowercase hex characters without separators.
-            string stringHash = BitConverter.ToString(MD5.Create().ComputeHash(dataToHash)).Replace("-", string.Empty).ToLower();
-            return stringHash;
+            return BitConverter.ToString(MD5.Create().ComputeHash(dataToHash)).Replace("-", string.Empty).ToLower();
         }
     }
 }

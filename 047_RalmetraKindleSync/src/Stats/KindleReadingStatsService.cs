@@ -121,7 +121,6 @@ public class KindleReadingStatsService : IKindleReadingStatsService
     /// </summary>
     private static int ToPercentOf(long readingPoint, long totalLength)
     {
-        var percent = (int)Math.Round(100.0 * readingPoint / totalLength, MidpointRounding.AwayFromZero);
-        return percent;
+        return (int)Math.Round(100.0 * readingPoint / totalLength, MidpointRounding.AwayFromZero);
     }
 }
