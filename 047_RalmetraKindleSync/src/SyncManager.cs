@@ -431,10 +431,10 @@ namespace Ralmetra.Kindle.Sync
 					long furthestReadWord = data.FurthestPercent * data.WordCount / 100;
 					IReadRegions readRegions = new ReadRegions();
 					readRegions.EnteredChapter(0, (int)data.WordCount);
-					int prevPercent = 0;
+					int previousReadWord = 0;
 					if (data.PreviousPercent != null)
 					{
-						prevPercent = (int)(data.PreviousPercent * data.WordCount / 100);
+						previousReadWord = (int)(data.PreviousPercent * data.WordCount / 100);
 					}
 
 					// Clamped to the word count and made inclusive by subtracting one, so the
@@ -442,9 +442,9 @@ namespace Ralmetra.Kindle.Sync
 					int upWord = (int)Math.Min(furthestReadWord, data.WordCount) - 1;
 					// Only forward progress is reported; when the furthest point is at or before
 					// the previous point, no read session is added for this book.
-					if (upWord > prevPercent)
+					if (upWord > previousReadWord)
 					{
-						readRegions.ReadWords(prevPercent, upWord);
+						readRegions.ReadWords(previousReadWord, upWord);
 						var session = new BookReadSessions
 						{
 							BookId = data.BookId,
