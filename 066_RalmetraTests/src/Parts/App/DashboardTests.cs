@@ -129,7 +129,7 @@ public class DashboardTests
     /// <summary>
     /// What the app's start does not register yet: the connection to the stand-in (plain HTTP), the
     /// sync's services and the host's services it asks for, and the shelf's recently-read filter and
-    /// publication models (issue 14), here reduced to what the dashboard asks of them.
+    /// publication models, here reduced to what the dashboard asks of them.
     /// </summary>
     private void RegisterWhatTheStartLacks(IContainer container)
     {

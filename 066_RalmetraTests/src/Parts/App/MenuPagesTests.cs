@@ -19,8 +19,8 @@ using Label = Microsoft.Maui.Controls.Label;
 namespace Ralmetra.Tests.Parts.App;
 
 /// <summary>
-/// The menu's pages from their XAML on MenuTests' app (its head: its dialog service, the services
-/// of other issues as mocks), a user signed in.
+/// The menu's pages from their XAML on MenuTests' app (its head: its dialog service, other services
+/// as mocks), a user signed in.
 /// </summary>
 public partial class MenuTests
 {

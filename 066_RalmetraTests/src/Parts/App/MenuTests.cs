@@ -42,8 +42,8 @@ using Realms;
 namespace Ralmetra.Tests.Parts.App;
 
 /// <summary>
-/// The main menu and settings on the app started as the Android head starts it. The parts that
-/// other issues bring (the tabs controller, the user manager, the connection and country
+/// The main menu and settings on the app started as the Android head starts it. The other parts
+/// (the tabs controller, the user manager, the connection and country
 /// services) are mocks registered as the head would register them.
 /// </summary>
 public partial class MenuTests
@@ -56,7 +56,7 @@ public partial class MenuTests
 
     /// <summary>
     /// The Android head's part: the platform, the database, its dialog service (toasts and snack
-    /// bars are the platform's) and the services of other issues.
+    /// bars are the platform's) and other services.
     /// </summary>
     private class AndroidHead : AppStartTests.AndroidHead
     {
