@@ -357,8 +357,7 @@ namespace Ralmetra.Tests.Shelf
                 _audiobookInRetail.Object
             });
 
-            var sut = new PublicationAvailabilityService(_platform.Object);
-            return sut;
+            return new PublicationAvailabilityService(_platform.Object);
         }
 
         [Test]
@@ -771,8 +770,7 @@ namespace Ralmetra.Tests.Shelf
             _ebookInRetail.SetupGet(x => x.Author).Returns("b");
             _ebookInRetail.SetupGet(x => x.ReadingProgress).Returns(0);
 
-            var sut = new PublicationAvailabilityService(_platform.Object);
-            return sut;
+            return new PublicationAvailabilityService(_platform.Object);
         }
     }
 }

@@ -321,8 +321,7 @@ namespace Ralmetra.Tests.Shelf.Kindle
             // The strict button mock allows only PublishClickedEvent, so the command may call that
             // and nothing else on the button.
             buttonInfoMock.Setup(x => x.PublishClickedEvent());
-            var actionButtonInfo = buttonInfoMock.Object;
-            return actionButtonInfo;
+            return buttonInfoMock.Object;
         }
 
         #endregion

@@ -291,7 +291,6 @@ public class SynchrobookModelTests
     {
         // The state the tests assert comes from the handler being called, not from the
         // constructor.
-        var sut = new Ralmetra.Shelf.Publication.SynchrobookModel(publication.Object, Mock.Of<Ralmetra.Publication.ICoverService>());
-        return sut;
+        return new Ralmetra.Shelf.Publication.SynchrobookModel(publication.Object, Mock.Of<Ralmetra.Publication.ICoverService>());
     }
 }
