@@ -75,7 +75,7 @@ namespace Ralmetra.Tests.Dashboard
             var viewModel = new DashboardTabViewModel(IoCContainer.Instance);
 
             // Act
-            ((MainScreenItemViewModel)viewModel).OnBackButtonPressed();
+            viewModel.OnBackButtonPressed();
 
             // Assert
             _tabsController.Verify(x => x.GoBack());

@@ -114,7 +114,7 @@ public partial class BookshelfTests
     {
         var connection = new Mock<CoreWrapper>("127.0.0.1", _server.Port, "/svc/sync/core.aspx") { CallBase = true };
         var connectionFactory = new Mock<IConnectionFactory>();
-        connectionFactory.Setup(f => f.CreateCore()).Returns(() => (IExtendedCoreConnection)connection.As<IExtendedCoreConnection>().Object);
+        connectionFactory.Setup(f => f.CreateCore()).Returns(() => connection.As<IExtendedCoreConnection>().Object);
         var formats = new Mock<IAvailableFormatsClientFactory>();
         formats.Setup(f => f.CreateClient()).Returns(() => new AvailableFormatsClient(new HttpClient(), new AvailableFormatsClientOptions($"http://127.0.0.1:{_server.Port}")));
         var timeStats = new Mock<ITimeStatsService>();

@@ -67,7 +67,7 @@ public class SignInTests
             container.RegisterConstant(Mock.Of<IReferralUrlManager>());
             container.RegisterConstant(Mock.Of<INativeErrorTranslator>(t => t.Translate(It.IsAny<Exception>()) == Option.None<string>()));
             container.RegisterType(() =>
-                (IExtendedCoreConnection)new Mock<CoreWrapper>("127.0.0.1", _port, "/svc/sync/core.aspx") { CallBase = true }.As<IExtendedCoreConnection>().Object);
+                new Mock<CoreWrapper>("127.0.0.1", _port, "/svc/sync/core.aspx") { CallBase = true }.As<IExtendedCoreConnection>().Object);
         }
     }
 

@@ -83,7 +83,7 @@ namespace Ralmetra.Tests.Parts.Sync
         private Mock<IConnectionFactory> NewConnectionFactory()
         {
             var factory = new Mock<IConnectionFactory>();
-            factory.Setup(f => f.CreateCore()).Returns(() => (IExtendedCoreConnection)new Mock<CoreWrapper>("127.0.0.1", Server.Port, "/svc/sync/core.aspx") { CallBase = true }.As<IExtendedCoreConnection>().Object);
+            factory.Setup(f => f.CreateCore()).Returns(() => new Mock<CoreWrapper>("127.0.0.1", Server.Port, "/svc/sync/core.aspx") { CallBase = true }.As<IExtendedCoreConnection>().Object);
             factory.Setup(f => f.AsLoggedUser(It.IsAny<Action<ICoreConnection>>(), It.IsAny<bool>()))
                 .Callback((Action<ICoreConnection> action, bool stats) => LoggedIn(c => { action(c); return 0; }, stats));
             factory.Setup(f => f.AsLoggedUser(It.IsAny<Func<ICoreConnection, Ralmetra.Core.Comm.Packets.Responses.Audio.AudioFileResponse>>(), It.IsAny<bool>()))
