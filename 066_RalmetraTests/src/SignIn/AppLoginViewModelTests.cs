@@ -131,7 +131,7 @@ public class AppLoginViewModelTests
     }
     
     [Test]
-    public void WhenPageUpKeyPressedOnActiveLoginViewAndIsShowingDialog_PublishesLoginViewPageUpKeyPressedEvent()
+    public void WhenPageUpKeyPressedOnActiveLoginViewAndIsShowingDialog_DoesNotPublishLoginViewPageUpKeyPressedEvent()
     {
         InitUserManagerEmptyStreams();
         InitLoginViewModelEmptyStreams();
@@ -189,7 +189,7 @@ public class AppLoginViewModelTests
     }
     
     [Test]
-    public void WhenPageDownKeyPressedOnActiveRegisterViewAndIsShowingDialog_PublishesRegisterViewPageDownKeyPressedEvent()
+    public void WhenPageDownKeyPressedOnActiveLoginViewAndIsShowingDialog_DoesNotPublishLoginViewPageDownKeyPressedEvent()
     {
         InitUserManagerEmptyStreams();
         InitLoginViewModelEmptyStreams();
@@ -248,7 +248,7 @@ public class AppLoginViewModelTests
     }
     
     [Test]
-    public void WhenPageUpKeyPressedOnActiveRegisterViewAndIsShowingDialog_PublishesRegisterViewPageUpKeyPressedEvent()
+    public void WhenPageUpKeyPressedOnActiveRegisterViewAndIsShowingDialog_DoesNotPublishRegisterViewPageUpKeyPressedEvent()
     {
         InitUserManagerEmptyStreams();
         InitLoginViewModelEmptyStreams();
