@@ -178,12 +178,11 @@ namespace Ralmetra.Tests.Player
         private static NavigationParameters CreateAudiobookNavigationParameters(
             Guid localPublicationId, bool openReaderOnFailure = true)
         {
-            var navigationParams = new NavigationParameters
+            return new NavigationParameters
             {
                 { "AudiobookId", localPublicationId.ToString() },
                 { "OpenReaderOnFailure", openReaderOnFailure }
             };
-            return navigationParams;
         }
 
         [Test]
