@@ -231,7 +231,7 @@ public partial class AppNavigationServiceTests
         var task = sut.NavigateTo(ExceptionTestPage);
         _ = await _container.Resolve<IPopupNavigation>().WaitOneInteractionCompletedAsync();
 
-        _ = _daiNavErrorEvent.Received(1).Publish(Arg.Any<NavigationErrorEventArgs>());
+        _ = _navErrorEvent.Received(1).Publish(Arg.Any<NavigationErrorEventArgs>());
     }
 
     [Test]
@@ -245,7 +245,7 @@ public partial class AppNavigationServiceTests
         var task = sut.NavigateTo(string.Empty);
         _ = await _container.Resolve<IPopupNavigation>().WaitOneInteractionCompletedAsync();
 
-        _ = _daiNavErrorEvent.Received(1).Publish(Arg.Any<NavigationErrorEventArgs>());
+        _ = _navErrorEvent.Received(1).Publish(Arg.Any<NavigationErrorEventArgs>());
     }
 
     [Test]
@@ -378,7 +378,7 @@ public partial class AppNavigationServiceTests
         // error event instead of throwing.
         await sut.GoBack();
 
-        _ = _daiNavErrorEvent.Received(1).Publish(Arg.Any<NavigationErrorEventArgs>());
+        _ = _navErrorEvent.Received(1).Publish(Arg.Any<NavigationErrorEventArgs>());
     }
 
     [Test]
@@ -614,7 +614,7 @@ public partial class AppNavigationServiceTests
         _ = sut.ResetNavigationStack(newRootPage);
         await _container.Resolve<IPopupNavigation>().WaitOneInteractionCompletedAsync();
 
-        _ = _daiNavErrorEvent.Received(1).Publish(Arg.Any<NavigationErrorEventArgs>());
+        _ = _navErrorEvent.Received(1).Publish(Arg.Any<NavigationErrorEventArgs>());
     }
 
     #endregion
@@ -644,7 +644,7 @@ public partial class AppNavigationServiceTests
 
         Assert.AreEqual(NavigationResult.None, result.Item1);
         Assert.AreEqual(1, _container.Resolve<IPopupNavigation>().PopupStack.Count);
-        _ = _daiNavErrorEvent.Received(1).Publish(Arg.Is<NavigationErrorEventArgs>(a => a.Exception == NavigationException.PopupNotFoundInStack));
+        _ = _navErrorEvent.Received(1).Publish(Arg.Is<NavigationErrorEventArgs>(a => a.Exception == NavigationException.PopupNotFoundInStack));
     }
 
     [Test]
@@ -698,13 +698,13 @@ public partial class AppNavigationServiceTests
         _ = await _container.Resolve<IPopupNavigation>().WaitOneInteractionCompletedAsync();
 
         // Ignore event from NavigateTo
-        _ = _daiNavErrorEvent.ClearReceivedCalls();
+        _ = _navErrorEvent.ClearReceivedCalls();
 
         // After the received calls are cleared, the single expected publish can only come from
         // this call.
         _ = sut.ClosePopup("NonExistentPopupName");
 
-        _ = _daiNavErrorEvent.Received(1).Publish(Arg.Any<NavigationErrorEventArgs>());
+        _ = _navErrorEvent.Received(1).Publish(Arg.Any<NavigationErrorEventArgs>());
     }
 
     #endregion
