@@ -1,5 +1,5 @@
 // Stands in for NGraphics (cross-platform 2D drawing library): the canvas interface, geometry,
-// colour, brush and text alignment that Ralmetra.Mobile.UI (064) and the Android head (016) use.
+// colour, brush and text alignment that Ralmetra.Mobile.UI and the Android head use.
 namespace NGraphics
 {
     /// <summary>

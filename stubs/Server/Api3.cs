@@ -1,5 +1,5 @@
 // Stand-in for the product's book service (stubs/Server): the Api3 JSON calls (search, available
-// formats, personalization, reviews) that 069/071/073/075 make, answered from the books folder, at
+// formats, personalization, reviews) that the Api3 clients make, answered from the books folder, at
 // /v1/… and under /svc/app3/v1/…, where the app reaches them.
 using System;
 using System.Linq;

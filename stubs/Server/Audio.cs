@@ -4,7 +4,7 @@
 // the books folder's audio/<audiobook id>/<file index>.mp3, and a synchrobook's audio mapping with a
 // link to /audio/<audiobook id>/mapping; the catalogue's audio-toc/ call links /audio/<audiobook id>/toc.
 // Both are zip files of one entry: the chapter list as JSON (title, size, duration), and the mapping
-// in 026's stored form, the audio read at an even pace over the EPUB's spine.
+// in Ralmetra.Core's stored form, the audio read at an even pace over the EPUB's spine.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -103,7 +103,7 @@ namespace StubServer
             };
         }
 
-        /// <summary>The chapters as 026 takes them: index, title (audiobook.json's, else its number), size, playing time.</summary>
+        /// <summary>The chapters as Ralmetra.Core takes them: index, title (audiobook.json's, else its number), size, playing time.</summary>
         private List<Mp3Data> Chapters(Book audiobook)
         {
             var titles = Library.InfoOf(audiobook).Chapters ?? Array.Empty<string>();
@@ -120,7 +120,7 @@ namespace StubServer
             Chapters(audiobook).Select(chapter => new { t = chapter.Title, s = chapter.Size, d = chapter.Duration }))));
 
         /// <summary>
-        /// The mapping in 026's stored form (OptimizedAudioMeta): the audio read at an even pace over the
+        /// The mapping in Ralmetra.Core's stored form (OptimizedAudioMeta): the audio read at an even pace over the
         /// text of the EPUB's spine, each chapter anchored at its first second, where it reaches each
         /// next spine file and at each second between.
         /// </summary>

@@ -1,5 +1,5 @@
 // Stand-in for the product's book service (stubs/Server): the auth v2 REST calls (/v2/Resolver,
-// /v2/User, /v2/Auth) that 005's clients make. The command line's account is known (the resolver's sign-in
+// /v2/User, /v2/Auth) that Ralmetra.Api.Auth.Client's clients make. The command line's account is known (the resolver's sign-in
 // also knows those registered through the core); registration here is closed.
 using System;
 using System.Collections.Specialized;

@@ -1,5 +1,5 @@
 // Stand-in for the product's book service (stubs/Server): the binary core protocol at
-// /svc/sync/core.aspx, packets read and written with 027's own packet classes.
+// /svc/sync/core.aspx, packets read and written with Ralmetra.Core.Comm's own packet classes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

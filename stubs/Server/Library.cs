@@ -237,7 +237,7 @@ namespace StubServer
             return (header.ReadTitle(), header.ReadAuthor());
         }
 
-        /// <summary>Title and authors from the book's OPF, read by 034's EpubStructure.</summary>
+        /// <summary>Title and authors from the book's OPF, read by Ralmetra.Core.Epub's EpubStructure.</summary>
         private static (string, string) ReadEpub(string path)
         {
             using var zip = ZipFile.OpenRead(path);

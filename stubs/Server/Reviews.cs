@@ -1,4 +1,4 @@
-// Stand-in for the product's book service (stubs/Server): the reviews calls (/v1/reviews) that 073
+// Stand-in for the product's book service (stubs/Server): the reviews calls (/v1/reviews) that Ralmetra.Core.Api3.Reviews.Client
 // makes, also under /svc/reviews where the app's client has them; the account's reviews are kept in the state file.
 using System;
 using System.Linq;
@@ -22,7 +22,7 @@ namespace StubServer
     {
         private const string ReviewsPath = "/v1/reviews";
 
-        /// <summary>Where the app's review client (062 ReviewClientFactory) has the service: /svc/reviews/v1/reviews.</summary>
+        /// <summary>Where the app's review client (Ralmetra.Mobile.Sync's ReviewClientFactory) has the service: /svc/reviews/v1/reviews.</summary>
         private const string ReviewsServicePath = "/svc/reviews";
 
         private bool HandleReviews(HttpListenerRequest request, HttpListenerResponse response, string path)

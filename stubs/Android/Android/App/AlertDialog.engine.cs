@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.App.AlertDialog (the members 054's dialog fragments use): a content view or
+// Stand-in for Mono.Android's Android.App.AlertDialog (the members Ralmetra.Mobile.Dialogs.Android's dialog fragments use): a content view or
 // a list of items in place of the message, whether Back cancels it, and a press of one of its buttons or items (the
 // host's tap), which runs what the dialog was given for it and closes the dialog.
 using Android.Content;

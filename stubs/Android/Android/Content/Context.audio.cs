@@ -1,4 +1,4 @@
-// Part of the Mono.Android stand-in for Android.Content.Context (added by audio): binding to a
+// Part of the Mono.Android stand-in for Android.Content.Context: binding to a
 // service (the host stand-in creates it if asked, calls its OnBind and hands the binder to the
 // connection on the main thread), and the context's application info (its package, data folder and user id).
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Content.Context (members added by droid-svc): a system service asked for by its class.
+// Stand-in for Mono.Android's Android.Content.Context: a system service asked for by its class.
 namespace Android.Content
 {
 	public abstract partial class Context

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Views.View (members added by droid-svc): whether the view keeps clear of the system bars.
+// Stand-in for Mono.Android's Android.Views.View: whether the view keeps clear of the system bars.
 namespace Android.Views
 {
 	public partial class View

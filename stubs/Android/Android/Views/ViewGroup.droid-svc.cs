@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Views.ViewGroup (members added by droid-svc): the setter form of ClipChildren.
+// Stand-in for Mono.Android's Android.Views.ViewGroup: the setter form of ClipChildren.
 namespace Android.Views
 {
 	public abstract partial class ViewGroup

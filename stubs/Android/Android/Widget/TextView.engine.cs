@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Widget.TextView (the input filters 054's input dialog sets): each text put
+// Stand-in for Mono.Android's Android.Widget.TextView (the input filters Ralmetra.Mobile.Dialogs.Android's input dialog sets): each text put
 // into the view passes its filters first, in their order.
 using Android.Text;
 

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Java.Lang.Math (016 names it in an alias only, so no members).
+// Stand-in for Mono.Android's Java.Lang.Math (the Android head names it in an alias only, so no members).
 namespace Java.Lang
 {
 	public sealed partial class Math : Object

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Java.Util.IList (016 names it in an alias only, so no members).
+// Stand-in for Mono.Android's Java.Util.IList (the Android head names it in an alias only, so no members).
 namespace Java.Util
 {
 	public partial interface IList : Android.Runtime.IJavaObject

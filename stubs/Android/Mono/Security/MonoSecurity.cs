@@ -1,5 +1,5 @@
 // Stand-in for Mono.Security (shipped with the Android runtime, not served): the hex conversion
-// and the X.509 certificate's SHA-1 hash that the older engine's certificate installer (021) reads.
+// and the X.509 certificate's SHA-1 hash that the older engine's certificate installer reads.
 using System;
 using System.Security.Cryptography;
 

@@ -1,4 +1,4 @@
-// Part of the Mono.Android stand-in for Android.Content.PM.ApplicationInfo (added by audio): the application's user id.
+// Part of the Mono.Android stand-in for Android.Content.PM.ApplicationInfo: the application's user id.
 namespace Android.Content.PM
 {
 	public partial class ApplicationInfo

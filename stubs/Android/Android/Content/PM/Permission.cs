@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Content.PM.Permission (minimal, written by droid-libs for the
+// Stand-in for Mono.Android's Android.Content.PM.Permission (minimal, for the
 // Xamarin.Essentials stand-in): whether a permission is granted.
 namespace Android.Content.PM
 {

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Content.PM.ResolveInfo (members added by droid-svc): the activity that takes the intent.
+// Stand-in for Mono.Android's Android.Content.PM.ResolveInfo: the activity that takes the intent.
 namespace Android.Content.PM
 {
 	public partial class ResolveInfo

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Content.Res.ColorStateList (written by droid-ui for the
+// Stand-in for Mono.Android's Android.Content.Res.ColorStateList (for the
 // widgets' tint and text colours): colours per view state, with a default.
 using System.Collections.Generic;
 using Android.Graphics;

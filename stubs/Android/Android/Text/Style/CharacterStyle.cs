@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Text.Style.CharacterStyle: the base of text spans (016
+// Stand-in for Mono.Android's Android.Text.Style.CharacterStyle: the base of text spans (the Android head
 // imports the namespace; no span is made there).
 namespace Android.Text.Style
 {

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Java.Util.Concurrent.TimeUnit (016 imports the namespace only, so no members).
+// Stand-in for Mono.Android's Java.Util.Concurrent.TimeUnit (the Android head imports the namespace only, so no members).
 namespace Java.Util.Concurrent
 {
 	public sealed partial class TimeUnit : Java.Lang.Object

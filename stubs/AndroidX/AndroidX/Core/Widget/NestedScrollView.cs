@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.AndroidX.Core's AndroidX.Core.Widget.NestedScrollView (minimal, written by
-// droid-forms for MAUI's MauiScrollView and Forms' ScrollViewRenderer until droid-libs' own): a
+// Stand-in for Xamarin.AndroidX.Core's AndroidX.Core.Widget.NestedScrollView (minimal, for
+// MAUI's MauiScrollView and Forms' ScrollViewRenderer): a
 // frame whose one child scrolls up and down; it keeps its scroll position.
 using System;
 using Android.Content;

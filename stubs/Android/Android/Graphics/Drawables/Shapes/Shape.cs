@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Graphics.Drawables.Shapes.Shape: the base of drawable shapes
-// (016 imports the namespace; no shape is made there).
+// (the Android head imports the namespace; no shape is made there).
 namespace Android.Graphics.Drawables.Shapes
 {
 	public abstract partial class Shape : Java.Lang.Object

@@ -1,5 +1,5 @@
 // Stand-in for the GravitySnapHelper binding's Com.Github.Lordavel.Gravitysnaphelper.GravitySnapHelper
-// (continued): the constructor its binding subclasses (077's GravityPagerSnapHelper) chain to, and the
+// (continued): the constructor its binding subclasses (the bindings' GravityPagerSnapHelper) chain to, and the
 // snap listener type they take.
 using System;
 using Android.Runtime;
