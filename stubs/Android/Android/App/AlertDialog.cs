@@ -47,19 +47,19 @@ namespace Android.App
 				return this;
 			}
 
-			public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => SetButton(-1, text, (d, w) => listener?.OnClick(d, w));
+			public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => SetButton((int)DialogButtonType.Positive, text, (d, w) => listener?.OnClick(d, w));
 
 			public Builder SetPositiveButton(int textId, IDialogInterfaceOnClickListener listener) => SetPositiveButton(Text(textId), listener);
 
-			public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetButton(-1, Text(textId), (d, w) => handler?.Invoke(d, new DialogClickEventArgs(w)));
+			public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Positive, Text(textId), (d, w) => handler?.Invoke(d, new DialogClickEventArgs(w)));
 
-			public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) => SetButton(-2, text, (d, w) => listener?.OnClick(d, w));
+			public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) => SetButton((int)DialogButtonType.Negative, text, (d, w) => listener?.OnClick(d, w));
 
 			public Builder SetNegativeButton(int textId, IDialogInterfaceOnClickListener listener) => SetNegativeButton(Text(textId), listener);
 
-			public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetButton(-2, Text(textId), (d, w) => handler?.Invoke(d, new DialogClickEventArgs(w)));
+			public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Negative, Text(textId), (d, w) => handler?.Invoke(d, new DialogClickEventArgs(w)));
 
-			public Builder SetNeutralButton(string text, IDialogInterfaceOnClickListener listener) => SetButton(-3, text, (d, w) => listener?.OnClick(d, w));
+			public Builder SetNeutralButton(string text, IDialogInterfaceOnClickListener listener) => SetButton((int)DialogButtonType.Neutral, text, (d, w) => listener?.OnClick(d, w));
 
 			public Builder SetNeutralButton(int textId, IDialogInterfaceOnClickListener listener) => SetNeutralButton(Text(textId), listener);
 

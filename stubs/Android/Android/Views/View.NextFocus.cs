@@ -4,14 +4,14 @@ namespace Android.Views
 {
 	public partial class View
 	{
-		public int NextFocusDownId { get; set; } = -1;
+		public int NextFocusDownId { get; set; } = NoId;
 
-		public int NextFocusForwardId { get; set; } = -1;
+		public int NextFocusForwardId { get; set; } = NoId;
 
-		public int NextFocusLeftId { get; set; } = -1;
+		public int NextFocusLeftId { get; set; } = NoId;
 
-		public int NextFocusRightId { get; set; } = -1;
+		public int NextFocusRightId { get; set; } = NoId;
 
-		public int NextFocusUpId { get; set; } = -1;
+		public int NextFocusUpId { get; set; } = NoId;
 	}
 }
