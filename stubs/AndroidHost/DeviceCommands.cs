@@ -20,7 +20,7 @@ namespace AndroidHost
 		private static readonly Dictionary<string, UsbDevice> Plugged = new Dictionary<string, UsbDevice>();
 
 		private static UsbDevice _asked;
-		private static int _bus;
+		private static int _lastDeviceNumber;
 
 		/// <summary>The system's prompts that wait for the user: a USB permission request and the folder picker.</summary>
 		public static void Announce(AndroidRuntime runtime)
@@ -68,7 +68,7 @@ namespace AndroidHost
 				                                   && int.TryParse(ids[0], NumberStyles.HexNumber, null, out var vendor)
 				                                   && int.TryParse(ids[1], NumberStyles.HexNumber, null, out var product):
 					var name = words.Length > 2 ? string.Join(' ', words.Skip(2)) : null;
-					Plugged[words[1]] = runtime.AttachUsbDevice($"/dev/bus/usb/001/{++_bus:D3}", vendor, product, words[1], name, null);
+					Plugged[words[1]] = runtime.AttachUsbDevice($"/dev/bus/usb/001/{++_lastDeviceNumber:D3}", vendor, product, words[1], name, null);
 					return;
 				case "unplug":
 					var device = Device(words.FirstOrDefault());
