@@ -26,7 +26,7 @@ namespace Ralmetra.Mobile.LegacyDB
                     if (!reader.Read())
                         return null;
 
-                    var info = new GuiDto
+                    return new GuiDto
                     {
                         RestoreFromTrashWithoutPrompt = reader.GetValueIfColumnExists(fieldNamesToIndices, "restore_from_trash_without_prompt", false),
                         ShowOnlyUnlimitedContentInCatalogue = reader.GetValueOrNullIfColumnExists<bool>(fieldNamesToIndices, "show_only_unlimited_content_in_catalogue"),
@@ -35,8 +35,6 @@ namespace Ralmetra.Mobile.LegacyDB
                         FontSize = reader.GetValueIfColumnExists(fieldNamesToIndices, "font_size", GuiDto.DefaultFontSize),
                         ShelfView = (Common.Data.ShelfViewType) reader.GetValueIfColumnExists(fieldNamesToIndices, "shelf_view", 1),
                     };
-
-                    return info;
                 }
             }
         }

@@ -21,8 +21,7 @@ namespace Ralmetra.Mobile.LegacyDB
 
 		public IDisposable OpenDatabase(string dbPath)
 		{
-			var dbConnection = SqliteHelpers.OpenDb(dbPath);
-			return dbConnection;
+			return SqliteHelpers.OpenDb(dbPath);
 		}
 
 		public bool TableExists(IDisposable connection, string tableName) => SqliteHelpers.TableExists(connection, tableName);

@@ -156,7 +156,7 @@ namespace Ralmetra.Mobile.Db.DataAccess
     private static RealmConfigurationBase GetRealmConfiguration(byte[] key)
     {
       var dbPath = IoCContainer.Instance.Resolve<IDatabasePathProvider>().ProvideDbPath();
-      var realmConfiguration = new RealmConfiguration(dbPath)
+      return new RealmConfiguration(dbPath)
       {
         SchemaVersion = DbVersion,
         EncryptionKey = key,
@@ -192,7 +192,6 @@ namespace Ralmetra.Mobile.Db.DataAccess
                   typeof(AudioVoice),
                 }
       };
-      return realmConfiguration;
     }
 
     private const int TenMb = 10 * 1024 * 1024;

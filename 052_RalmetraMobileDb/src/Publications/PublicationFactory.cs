@@ -206,7 +206,7 @@ namespace Ralmetra.Mobile.Db.Publications
 
             var date = DateTimeOffset.Now;
 
-            var publication = new Publication()
+            return new Publication()
             {
                 Title = info.Title,
                 Author = info.Author,
@@ -220,8 +220,6 @@ namespace Ralmetra.Mobile.Db.Publications
                 DownloadProgress = 100,
                 FileName = Guid.NewGuid().ToString(),
             };
-
-            return publication;
         }
 
         public IPublicationContent CreatePublicationContent(ImportEpubInfo info, IPublication publication)
@@ -236,7 +234,7 @@ namespace Ralmetra.Mobile.Db.Publications
                 throw new ArgumentNullException(nameof(publication));
             }
 
-            var content = new PublicationContent()
+            return new PublicationContent()
             {
                 PublicationValue = (Publication)publication,
                 ContentTypeValue = (int)(ContentType.Ebook),
@@ -245,8 +243,6 @@ namespace Ralmetra.Mobile.Db.Publications
                 IsDownloaded = true,
                 Size = (int)info.FileLength
             };
-
-            return content;
         }
     }
 }

@@ -253,10 +253,8 @@ namespace Ralmetra.Mobile.Db.Publications
         public IEnumerable<IPublicationContent> GetPublicationContentsByHash(byte[] hash)
         {
             var items = Realm.All<PublicationContent>().ToList();
-            var result = items.Where(x => x.Hash.HasValue && hash?.SequenceEqual(x.HashValue) == true)
+            return items.Where(x => x.Hash.HasValue && hash?.SequenceEqual(x.HashValue) == true)
                               .Select(pc => (IPublicationContent)pc);
-
-            return result;
         }
 
         /// <summary>

@@ -42,9 +42,7 @@ public class ConnectionFactory : IConnectionFactory
 
 		this.LogDebug($"CreateCatalogue host={_connectionSettings.CatalogueServiceUrl} port={_connectionSettings.ServerPort}");
 
-		var catalogueConnection = IoCContainer.Instance.Resolve<IExtendedCatalogueConnection>();
-
-		return catalogueConnection;
+		return IoCContainer.Instance.Resolve<IExtendedCatalogueConnection>();
 	}
 
 	public IExtendedCoreConnection CreateCore()
@@ -65,12 +63,9 @@ public class ConnectionFactory : IConnectionFactory
 	{
 		this.LogDebug("CreateResolver started");
 
-		var resolverConnection =
-			new ResolverClient(_connectionSettings.ResolverClientUrl,
+		return new ResolverClient(_connectionSettings.ResolverClientUrl,
 				HttpHandlerFactory.CreateClient(HttpHandlerKind.ResolverApi))
 				.WithBasicAuthentication(_connectionSettings.ResolverClientAParam, _connectionSettings.ResolverClientBParam);
-
-		return resolverConnection;
 	}
 
 	/// <summary>
@@ -135,9 +130,7 @@ public class ConnectionFactory : IConnectionFactory
 				loginHandler.LoginWithoutStats(connection);
 			}
 			
-			var result = doAction(connection);
-
-			return result;
+			return doAction(connection);
 		}
 		finally
 		{

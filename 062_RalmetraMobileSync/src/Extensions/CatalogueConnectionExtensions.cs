@@ -244,8 +244,7 @@ namespace Ralmetra.Mobile.Sync.Extensions
                 return client;
             });
 
-            var response = conn.SendNew<ManagementTransactionResponse>(req, CatalogueConnection.UseSsl);
-            return response;
+            return conn.SendNew<ManagementTransactionResponse>(req, CatalogueConnection.UseSsl);
         }
 
         /// <summary>

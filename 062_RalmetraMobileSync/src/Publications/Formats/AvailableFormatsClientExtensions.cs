@@ -46,8 +46,7 @@ namespace Ralmetra.Mobile.Sync.Publications.Formats
                 {
                     // Returns from inside the loop on the first response, even when that response
                     // gives None; later responses are not read.
-                    var remoteId = ExtractRemoteId(resp, salesChannel);
-                    return remoteId;
+                    return ExtractRemoteId(resp, salesChannel);
                 }
             }
             catch (Exception ex)
