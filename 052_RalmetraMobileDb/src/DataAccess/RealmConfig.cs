@@ -288,7 +288,7 @@ namespace Ralmetra.Mobile.Db.DataAccess
     /// </summary>
     private static void UpdateReferralUrl(Migration migration)
     {
-      var unlimitedInfo = migration.NewRealm.FindOrNone<UnlimitedInfo>(1);
+      var unlimitedInfo = migration.NewRealm.FindOrNone<UnlimitedInfo>(UnlimitedInfo.UnlimitedInfoId);
       unlimitedInfo.MatchSome(info => info.ReferralUrlValue = string.Empty);
 
       var fontItems = migration.NewRealm
@@ -308,24 +308,24 @@ namespace Ralmetra.Mobile.Db.DataAccess
     /// </summary>
     private static void UpdateToResolvingCountrySchema(Migration migration)
     {
-      var accountSettings = migration.NewRealm.FindOrNone<AccountSettings>(1);
+      var accountSettings = migration.NewRealm.FindOrNone<AccountSettings>(AccountSettings.AccountSettingsId);
       accountSettings.MatchSome(settings => settings.CountryValue = Country.Poland.ToIsoCode());
 
-      var appConfig = migration.NewRealm.FindOrNone<AppConfig>(1);
+      var appConfig = migration.NewRealm.FindOrNone<AppConfig>(AppConfig.AppConfigId);
       appConfig.MatchSome(settings => settings.CatalogueAddress = AppConstants.FallbackCatalogueUrl(Country.Poland));
     }
 
     private static void UpdateToReaderColumnsInLandscapeSchema(Migration migration)
     {
       var platform = IoCContainer.Instance.Resolve<IPlatformInfo>();
-      var readerSettings = migration.NewRealm.FindOrNone<ReaderSettings>(1);
+      var readerSettings = migration.NewRealm.FindOrNone<ReaderSettings>(ReaderSettings.ReaderSettingsId);
       readerSettings.MatchSome(settings => settings.ShowTwoColumnsInLandscape = platform.IsTablet);
     }
 
     private static void UpdateSleepModeSchema(Migration migration)
     {
-      var audioSettings = migration.NewRealm.FindOrNone<AudioSettings>(1);
-      audioSettings.MatchSome(settings => settings.TimeToSleepValue = 1800);
+      var audioSettings = migration.NewRealm.FindOrNone<AudioSettings>(AudioSettings.AudioSettingsId);
+      audioSettings.MatchSome(settings => settings.TimeToSleepValue = AudioSettings.DefaultTimeToSleep);
     }
 
     /// <summary>
@@ -345,7 +345,7 @@ namespace Ralmetra.Mobile.Db.DataAccess
       var os = IoCContainer.Instance.Resolve<IPlatformInfo>().Os;
       if (os == OsType.iOS)
       {
-        var readerSettings = migration.NewRealm.FindOrNone<ReaderSettings>(1);
+        var readerSettings = migration.NewRealm.FindOrNone<ReaderSettings>(ReaderSettings.ReaderSettingsId);
         readerSettings.MatchSome(settings => settings.ChangePagesByVolumeControls = false);
       }
     }
@@ -543,14 +543,14 @@ namespace Ralmetra.Mobile.Db.DataAccess
       var platform = IoCContainer.Instance.Resolve<IPlatformInfo>();
       if (platform.IsGooglePlayDistribution)
       {
-        var accountSettings = migration.NewRealm.FindOrNone<AccountSettings>(1);
+        var accountSettings = migration.NewRealm.FindOrNone<AccountSettings>(AccountSettings.AccountSettingsId);
         accountSettings
           .Map(settings => settings.Country)
           .MatchSome(country =>
             {
               var defaultAddress = AppConstants.FallbackCatalogueUrl(country);
 
-              var appConfig = migration.NewRealm.FindOrNone<AppConfig>(1);
+              var appConfig = migration.NewRealm.FindOrNone<AppConfig>(AppConfig.AppConfigId);
               appConfig.MatchSome(settings => settings.CatalogueAddress = defaultAddress);
             });
 

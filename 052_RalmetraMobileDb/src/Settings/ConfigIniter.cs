@@ -30,28 +30,28 @@ namespace Ralmetra.Mobile.Db.Settings
             realmFactory.WithRealm(realm => realm.RunInTransaction(() =>
                 {
 #pragma warning disable RealmDB
-                    CreateDefaultSettings<AccountInfo>(realm, 1);
-                    CreateDefaultSettings<AccountSettings>(realm, 1);
+                    CreateDefaultSettings<AccountInfo>(realm, AccountInfo.AccountInfoId);
+                    CreateDefaultSettings<AccountSettings>(realm, AccountSettings.AccountSettingsId);
 
                     // Audio settings and AppConfig depend on the platform, so they are built
                     // through CreateDefault instead of a parameterless constructor.
-                    var audio = realm.FindOrNone<AudioSettings>(1);
+                    var audio = realm.FindOrNone<AudioSettings>(AudioSettings.AudioSettingsId);
                     audio.MatchNone(() =>
                         {
                             var newItem = AudioSettings.CreateDefault(platformInfo);
                             realm.Add(newItem);
                         });
 
-                    var auth = realm.FindOrNone<AppConfig>(1);
+                    var auth = realm.FindOrNone<AppConfig>(AppConfig.AppConfigId);
                     auth.MatchNone(() =>
                         {
                             var newItem = AppConfig.CreateDefault(platformInfo);
                             realm.Add(newItem);
                         });
-                    CreateDefaultSettings<CommonSettings>(realm, 1);
-                    CreateDefaultSettings<ReaderSettings>(realm, 1);
-                    CreateDefaultSettings<SyncDates>(realm, 1);
-                    CreateDefaultSettings<UnlimitedInfo>(realm, 1);
+                    CreateDefaultSettings<CommonSettings>(realm, CommonSettings.CommonSettingsId);
+                    CreateDefaultSettings<ReaderSettings>(realm, ReaderSettings.ReaderSettingsId);
+                    CreateDefaultSettings<SyncDates>(realm, SyncDates.SyncDatesId);
+                    CreateDefaultSettings<UnlimitedInfo>(realm, UnlimitedInfo.UnlimitedInfoId);
 #pragma warning restore RealmDB
                 }));
         }

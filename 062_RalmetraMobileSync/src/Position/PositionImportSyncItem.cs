@@ -55,8 +55,8 @@ public class PositionImportSyncItem
     /// Uses the same three fields as Equals, so equal items always get equal hashes.
     /// </summary>
     public override int GetHashCode() =>
-        (RemoteId.GetHashCode() * 397 ^
-         LocalId.GetHashCode()) * 397 ^
+        (RemoteId.GetHashCode() * HashFactor ^
+         LocalId.GetHashCode()) * HashFactor ^
         Version.GetHashCode();
 
     private const int HashFactor = 397;
