@@ -234,22 +234,22 @@ public class AudioWebClient : IAudioWebClient
 
             // Two distinct temp names: one holds the downloaded zip, the other the unpacked
             // mapping.
-            var collectionName = Guid.NewGuid().ToString();
-            var collectionName2 = Guid.NewGuid().ToString();
+            var zipTempFileName = Guid.NewGuid().ToString();
+            var mappingTempFileName = Guid.NewGuid().ToString();
 
             using (var httpClient = HttpHandlerFactory.CreateClient(HttpHandlerKind.General))
             {
                 try
                 {
-                    using (var stream = _fileService.CreateTempFileStream(collectionName))
+                    using (var stream = _fileService.CreateTempFileStream(zipTempFileName))
                     using (var data = httpClient.GetStreamAsync(response.Url).GetAwaiter().GetResult())
                     {
                         data.CopyTo(stream);
                     }
 
-                    var unpackedTempPath = _fileService.GetPathToTempFile(collectionName2);
+                    var unpackedTempPath = _fileService.GetPathToTempFile(mappingTempFileName);
 
-                    using (var zipFile = System.IO.Compression.ZipFile.OpenRead(_fileService.GetPathToTempFile(collectionName)))
+                    using (var zipFile = System.IO.Compression.ZipFile.OpenRead(_fileService.GetPathToTempFile(zipTempFileName)))
                     {
                         // Single() throws unless the archive holds exactly one entry.
                         var entry = zipFile.Entries.Single();
@@ -264,7 +264,7 @@ public class AudioWebClient : IAudioWebClient
                             zipFileStream.CopyTo(tempMappingFileStream);
                         }
                     }
-                    this.LogDebug($"StoreAudioMapping this stored mapping in temporary file {collectionName2}");
+                    this.LogDebug($"StoreAudioMapping this stored mapping in temporary file {mappingTempFileName}");
 
                     // Copies the unpacked file into the book's storage while the temp file still
                     // exists; the finally block below removes it afterwards.
@@ -282,8 +282,8 @@ public class AudioWebClient : IAudioWebClient
                 {
                     // Both temp files are removed whether the download, unzip or store step
                     // succeeded or threw.
-                    _fileService.RemoveTempFile(collectionName);
-                    _fileService.RemoveTempFile(collectionName2);
+                    _fileService.RemoveTempFile(zipTempFileName);
+                    _fileService.RemoveTempFile(mappingTempFileName);
                 }
             }
             this.LogDebug($"StoreAudioMapping audio.Id={synchrobook.AudioRemoteId} finished");
