@@ -560,7 +560,6 @@ namespace Ralmetra.Mobile.AudioPlayer.TableOfContent
                 return _playback?.CurrentAudioList?.ObservableForProperty(x => x.CurrentAudioFile)
                          .Select(x => x.Value.Number)
                          .Merge(_currentAudioIndex)
-                         as IObservable<int>
                        ?? _currentAudioIndex;
             }
         }

@@ -184,7 +184,7 @@ namespace Ralmetra.Mobile.Db.Shelves
                     {
                         if (shelfOption.HasValue)
                         {
-                            Realm.Remove((Shelf)shelfOption.ValueOrFailure());
+                            Realm.Remove(shelfOption.ValueOrFailure());
                         }
                     }
                     else

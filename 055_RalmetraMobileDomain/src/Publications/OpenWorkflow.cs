@@ -97,12 +97,12 @@ namespace Ralmetra.Mobile.Domain.Publications
         /// </summary>
         private static Option<IPublication> PrepareOpenInAvailablePresentationMode(IEbook ebook, IUnlimitedInfo unlimitedInfo)
         {
-            var requestedPresentationMode = ((IPublication)ebook).PresentationMode;
-            var canReadEbookInRetailMode = !((IPublication)ebook).IsUnlimited;
+            var requestedPresentationMode = ebook.PresentationMode;
+            var canReadEbookInRetailMode = !ebook.IsUnlimited;
 
             return ebook.LinkedAudiobook.Match(audioVersion =>
             {
-                var canReadAudioInRetailMode = !((IPublication)audioVersion).IsUnlimited;
+                var canReadAudioInRetailMode = !audioVersion.IsUnlimited;
 
                 if (requestedPresentationMode == PresentationMode.Audio && canReadAudioInRetailMode)
                 {
@@ -112,7 +112,7 @@ namespace Ralmetra.Mobile.Domain.Publications
                 // The audio version is outside the library subscription but the ebook is inside
                 // it, so the reader is forced and the ebook is handed back.
                 if (requestedPresentationMode == PresentationMode.Audio && unlimitedInfo.CanReadLibraryUnlimited() &&
-                    !((IPublication)audioVersion).IsLibraryUnlimitedOrDefault() && ((IPublication)ebook).IsLibraryUnlimitedOrDefault())
+                    !audioVersion.IsLibraryUnlimitedOrDefault() && ebook.IsLibraryUnlimitedOrDefault())
                 {
                     ((IPublication)ebook).UpdatePresentationMode(PresentationMode.Ebook);
                     return Option.Some<IPublication>(ebook);
