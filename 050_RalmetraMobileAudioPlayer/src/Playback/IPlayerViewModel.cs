@@ -75,11 +75,7 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
         bool IsInitializedWithAudio(IVersionInfo audio);
         void OnBackFromBackground();
         void OnEnterBackground();
-        /// <summary>
-        /// Takes a flag and a DateTime; the parameter is named as a span but its type is a point in
-        /// time.
-        /// </summary>
-        void DontSyncAfterLoad(bool mustSyncAfterLoad, DateTime dontSyncTimeSpan);
+        void DontSyncAfterLoad(bool dontSyncAfterLoad, DateTime dontSyncValidUntil);
         TimeSpan TimeToSleep { get; }
         bool SleepModeEnabled { get;}
     }

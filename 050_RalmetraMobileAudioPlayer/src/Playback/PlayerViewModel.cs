@@ -2374,13 +2374,12 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
         }
 
         /// <summary>
-        /// The second argument is a point in time, not a span. The flag expires once DateTime.Now
-        /// passes it.
+        /// The flag expires once DateTime.Now passes dontSyncValidUntil.
         /// </summary>
-        public void DontSyncAfterLoad(bool dontSyncAfterLoad, DateTime dontSyncTimeSpan)
+        public void DontSyncAfterLoad(bool dontSyncAfterLoad, DateTime dontSyncValidUntil)
         {
             _dontSyncAfterLoad = dontSyncAfterLoad;
-            _dontSyncValidUntil = dontSyncTimeSpan;
+            _dontSyncValidUntil = dontSyncValidUntil;
         }
 
         private void DisableSleepMode()

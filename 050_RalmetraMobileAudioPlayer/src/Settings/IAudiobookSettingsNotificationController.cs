@@ -9,8 +9,8 @@ namespace Ralmetra.Mobile.AudioPlayer.Settings
         /// </summary>
         void NotifyAudioSettingsChanged(IAudioConfigWrapper audioConfig);
         /// <summary>
-        /// Publishes to AudioSleepModeStatus; the parameter is a SleepModeState despite its name.
+        /// Publishes to AudioSleepModeStatus.
         /// </summary>
-        void NotifyAudioSleepModeStatusChanged(SleepModeState playerState);
+        void NotifyAudioSleepModeStatusChanged(SleepModeState sleepModeState);
     }
 }
