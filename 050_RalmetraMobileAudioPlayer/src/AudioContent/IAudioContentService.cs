@@ -44,6 +44,6 @@ namespace Ralmetra.Mobile.AudioPlayer.AudioContent
         /// </summary>
         IObservable<GenerteTtsResult> RequestTtsGeneration(long documentId);
         IObservable<Unit> OnSynchrobookMergedMessageShown(AudioContentDto audioContent);
-        IObservable<Unit> OnSynchrobookConflictSolved(AudioContentDto audioContentAudioContentDto);
+        IObservable<Unit> OnSynchrobookConflictSolved(AudioContentDto audioContent);
     }
 }

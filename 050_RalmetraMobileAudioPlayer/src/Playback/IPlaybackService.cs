@@ -27,14 +27,14 @@ namespace Ralmetra.Mobile.AudioPlayer.Playback
         void FastForward();
         void FastRewind();
         /// <summary>
-        /// Both jumps take a TimeSpan; the parameter names differ, but each is a period to move by.
+        /// Both jumps take a TimeSpan, the period to move by.
         /// </summary>
         void JumpBackward(TimeSpan period);
-        void JumpForward(TimeSpan fromSeconds);
+        void JumpForward(TimeSpan period);
         /// <summary>
         /// Nullable float: callers may start a seek without a target value.
         /// </summary>
-        void SeekStarted(float? f);
+        void SeekStarted(float? value);
         void SeekToPosition();
         /// <summary>
         /// Pairs with JumpElementAddedStream and JumpListEmptyStream, which report when that list

@@ -90,7 +90,7 @@ namespace Ralmetra.Mobile.Common.ViewModels
 
 		Task RemoveFromShelf(long versionInfoId, bool moveToTrash);
 
-		void MarkAsRead(long item, string imageUrl, bool isLocal);
+		void MarkAsRead(long itemId, string imageUrl, bool isLocal);
 		void ShowUserRatingDialog(long itemId, string imageUrl, int previousUserRating);
 	}
 }

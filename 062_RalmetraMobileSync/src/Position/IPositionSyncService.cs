@@ -29,12 +29,12 @@ public interface IPositionSyncService
     /// <summary>
     /// Sends publications position to remote end.
     /// </summary>
-    /// <param name="local">Publication's local id.</param>
+    /// <param name="localId">Publication's local id.</param>
     /// <param name="ownerId">Device id.</param>
     /// <param name="forceSend">If <param>forceSend</param> is <c>true</c> sends position in any case;
-    /// otherwise sends only if current timestamp is after (interval between last successful sync and <paramref name="local"/> )
+    /// otherwise sends only if current timestamp is after (interval between last successful sync and <paramref name="localId"/> )
     /// and current timestamp before the end of current day</param>
-    Task SendPosition(Guid local, Guid ownerId, bool forceSend = false);
+    Task SendPosition(Guid localId, Guid ownerId, bool forceSend = false);
 
     /// <summary>
     /// Sends position with delay.
