@@ -45,8 +45,8 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		{
 			base.ReadSessionId(reader);
 			// The count is a signed 16-bit value, so a negative count reads no items.
-			int num = (int)reader.ReadInt16();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt16();
+			for (int i = 0; i < count; i++)
 			{
 				PublicationId publicationId = new PublicationId
 				{

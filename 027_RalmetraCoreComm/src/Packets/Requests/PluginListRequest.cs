@@ -78,18 +78,18 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 				// Copies in chunks of at most 81920 bytes, so a large declared length does not
 				// allocate its full size before the data arrives.
 				byte[] buffer = new byte[(int)Math.Min(count, 81920L)];
-				long num = 0L;
-				while (num < count)
+				long copied = 0L;
+				while (copied < count)
 				{
-					int num2 = reader.Read(buffer, 0, (int)Math.Min((long)buffer.Length, count - num));
+					int read = reader.Read(buffer, 0, (int)Math.Min((long)buffer.Length, count - copied));
 					// A stream that ends before len is reached throws instead of returning a short
 					// filter.
-					if (num2 <= 0)
+					if (read <= 0)
 					{
-						throw new Exception("Unexpected EOF after " + num + " filter bytes");
+						throw new Exception("Unexpected EOF after " + copied + " filter bytes");
 					}
-					memoryStream.Write(buffer, 0, num2);
-					num += (long)num2;
+					memoryStream.Write(buffer, 0, read);
+					copied += read;
 				}
 				this.filterData = memoryStream.ToArray();
 			}

@@ -19,13 +19,13 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		{
 			get
 			{
-				int num = 0;
+				int extraDataLength = 0;
 				if (this.ExtraData != null)
 				{
-					num = base.GetEncodedStringLength(this.ExtraData.ToString());
+					extraDataLength = base.GetEncodedStringLength(this.ExtraData.ToString());
 				}
 				// Adds 1 byte for the JoinLoyalty bool; a null ExtraData adds no string bytes.
-				return base.Length + (uint)num + 1u;
+				return base.Length + (uint)extraDataLength + 1u;
 			}
 		}
 		public RegistrationRequestExt()

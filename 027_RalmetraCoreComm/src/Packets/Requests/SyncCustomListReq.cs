@@ -49,12 +49,12 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 			get
 			{
 				// 35 fixed bytes plus each item's own encoded length.
-				int num = 35;
+				int length = 35;
 				foreach (SyncItemId current in this.items)
 				{
-					num += current.Length;
+					length += current.Length;
 				}
-				return (uint)num;
+				return (uint)length;
 			}
 		}
 		public SyncCustomListReq()
@@ -80,8 +80,8 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 				this.ItemType &= ~CustomSyncType.AutoreSyncFlag;
 			}
 			// The item count is a signed short; a negative count reads no items.
-			short num = reader.ReadInt16();
-			for (int i = 0; i < (int)num; i++)
+			short count = reader.ReadInt16();
+			for (int i = 0; i < count; i++)
 			{
 				SyncItemId item = new SyncItemId(reader);
 				this.items.Add(item);
