@@ -39,7 +39,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		}
 		public LogoutConfirmRequest()
 		{
-			base.Type = 74;
+			base.Type = (short)Enums.Commands.LOGOUT_CONFIRM;
 		}
 		internal LogoutConfirmRequest(BinaryReader reader)
 		{

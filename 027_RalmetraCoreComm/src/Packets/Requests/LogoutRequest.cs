@@ -6,7 +6,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 	{
 		public LogoutRequest()
 		{
-			this.Type = 14;
+			this.Type = (short)Enums.Commands.LOGOUT;
 			// 32 bytes, which is the session id alone.
 			base.Length = 32u;
 		}

@@ -26,7 +26,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 
         public LogoutRequestNew()
         {
-            Type = 82;
+            Type = (short)Enums.Commands.LOGOUT_CONFIRM_NEW;
         }
 
         internal LogoutRequestNew(BinaryReader reader) : base(reader)

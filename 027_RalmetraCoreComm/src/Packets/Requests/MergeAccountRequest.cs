@@ -100,7 +100,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		}
 		public MergeAccountRequest()
 		{
-			this.Type = 78;
+			this.Type = (short)Enums.Commands.MERGE_ACCOUNTS_REQ;
 		}
 		internal MergeAccountRequest(BinaryReader reader) : base(reader)
 		{

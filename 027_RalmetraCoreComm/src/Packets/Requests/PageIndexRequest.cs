@@ -20,7 +20,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		public PageIndexRequest()
 		{
 			base.Length = 48u;
-			this.Type = 196;
+			this.Type = (short)Enums.Commands.PAGE_INDEX_REQ;
 		}
 		/// <summary>
 		/// The read order, document, version, then session id, must match ToStream.

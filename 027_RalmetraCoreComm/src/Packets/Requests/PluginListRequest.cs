@@ -58,7 +58,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		public PluginListRequest()
 		{
 			base.Length = 18u;
-			this.Type = 54;
+			this.Type = (short)Enums.Commands.LIST_PLUGINS;
 		}
 		/// <summary>
 		/// len counts the 18 fixed bytes too; everything past them is filter data.

@@ -47,7 +47,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		{
 			// 24 bytes: 3 × 8.
 			base.Length = 24u;
-			this.Type = 46;
+			this.Type = (short)Enums.Commands.PLUGIN_UPD_REQ;
 		}
 		/// <summary>
 		/// The read order must stay the same as in ToStream.

@@ -39,7 +39,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		}
 		public RegistrationRequest()
 		{
-			this.Type = 70;
+			this.Type = (short)Commands.REGISTER_REQ;
 		}
 		/// <summary>
 		/// After the base fields, the read order is email, domain, then locale, matching ToStream.

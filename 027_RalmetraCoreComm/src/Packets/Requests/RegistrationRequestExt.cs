@@ -30,7 +30,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		}
 		public RegistrationRequestExt()
 		{
-			this.Type = 76;
+			this.Type = (short)Commands.REGISTER_REQ_EXT;
 		}
 		internal RegistrationRequestExt(BinaryReader reader, Versions ver) : base(reader, ver)
 		{

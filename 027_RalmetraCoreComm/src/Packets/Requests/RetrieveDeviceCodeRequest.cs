@@ -60,7 +60,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		}
 		public RetrieveDeviceCodeRequest()
 		{
-			this.Type = 16406;
+			this.Type = (short)Enums.Commands.RETRIEVE_DEVICE_CODE;
 		}
 		internal RetrieveDeviceCodeRequest(BinaryReader reader) : base(reader)
 		{

@@ -59,7 +59,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		}
 		public SyncCustomListReq()
 		{
-			this.Type = 256;
+			this.Type = (short)Enums.Commands.SYNC_LIST_REQ;
 		}
 		public SyncCustomListReq(BinaryReader reader)
 		{

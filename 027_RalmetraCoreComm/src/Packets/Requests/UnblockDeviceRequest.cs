@@ -38,7 +38,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		}
 		public UnblockDeviceRequest()
 		{
-			this.Type = 16398;
+			this.Type = (short)Enums.Commands.UNBLOCK_DEVICE;
 		}
 		internal UnblockDeviceRequest(BinaryReader reader) : base(reader)
 		{

@@ -16,7 +16,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		{
 			// 24 bytes: 3 × 8.
 			base.Length = 24u;
-			this.Type = 6;
+			this.Type = (short)Enums.Commands.UPD_GET;
 		}
 		/// <summary>
 		/// The read order, requested, current, then device id, must match ToStream.

@@ -16,7 +16,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		{
 			// 24 bytes: 3 × 8.
 			base.Length = 24u;
-			this.Type = 2;
+			this.Type = (short)Enums.Commands.UPD_REQ;
 		}
 		/// <summary>
 		/// The read order, core, updater, then device id, must match ToStream.

@@ -31,7 +31,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses
         ///</summary>
         public RegisterResponse()
         {
-            Type = 72;
+            Type = (short)Enums.Commands.REGISTER_OK;
         }
 
         /// <summary>

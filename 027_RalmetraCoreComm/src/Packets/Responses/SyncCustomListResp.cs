@@ -82,7 +82,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses
         
         public SyncCustomListResp()
         {
-            Type = 258;
+            Type = (short)Commands.SYNC_LIST_REQ_OK;
         }
 
         /// <summary>

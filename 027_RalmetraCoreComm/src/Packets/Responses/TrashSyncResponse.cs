@@ -30,7 +30,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses
 
         public TrashSyncResponse()
         {
-            Type = 16586;
+            Type = (short)Enums.Commands.TRASH_SYNC_OK;
         }
 
         internal TrashSyncResponse(BinaryReader reader)

@@ -9,7 +9,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses
     {
         public UnblockDeviceResponse()
         {
-            Type = 16398;
+            Type = (short)Enums.Commands.UNBLOCK_DEVICE;
         }
 
         internal UnblockDeviceResponse(BinaryReader reader)

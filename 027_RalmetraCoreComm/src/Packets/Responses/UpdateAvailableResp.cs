@@ -30,7 +30,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses
         {
             // Length is set to the fixed 8-byte payload before any serialization.
             Length = 8;
-            Type = 4;
+            Type = (short)Enums.Commands.UPD_AVAIL;
         }
 
         /// <summary>

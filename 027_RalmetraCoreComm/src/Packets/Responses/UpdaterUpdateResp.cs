@@ -46,7 +46,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses
         {
             // 1 is the compression-mode byte. The getter adds 8 on top of it.
             Length = 1;
-            Type = 8;
+            Type = (short)Enums.Commands.UPD;
         }
 
         internal UpdaterUpdateResp(BinaryReader reader)

@@ -55,7 +55,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests.Trash
 		}
 		public TrashSyncRequest()
 		{
-			this.Type = 16584;
+			this.Type = (short)Enums.Commands.TRASH_SYNC_REQ;
 		}
 		internal TrashSyncRequest(BinaryReader reader) : base(reader)
 		{

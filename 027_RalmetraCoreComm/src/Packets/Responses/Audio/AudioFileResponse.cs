@@ -15,7 +15,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Audio {
 
         public AudioFileResponse() {
             // Type 16486 tells the reader which class decodes the packet.
-            Type = 16486;
+            Type = (short)Enums.Commands.AUDIO_FILE_OK;
         }
 
         internal AudioFileResponse(BinaryReader reader) : base(reader) {

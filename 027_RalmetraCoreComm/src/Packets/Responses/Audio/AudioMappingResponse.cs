@@ -22,7 +22,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Audio {
         }
 
         public AudioMappingResponse() {
-            Type = 16484;
+            Type = (short)Enums.Commands.AUDIO_MAPPING_OK;
         }
 
         internal AudioMappingResponse(BinaryReader reader) : base(reader) {

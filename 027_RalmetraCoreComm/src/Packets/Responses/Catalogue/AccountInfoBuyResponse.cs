@@ -32,7 +32,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue {
         }
 
         public AccountInfoBuyResponse() {
-            Type = 2066;
+            Type = (short)Enums.Commands.CATALOGUE_BUY_WITH_ACCOUNT_INFO;
         }
 
         internal AccountInfoBuyResponse(BinaryReader reader) : base(reader) {

@@ -175,7 +175,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue {
         }
 
         public AccountInfoResponse() {
-            Type = 2064;
+            Type = (short)Enums.Commands.CATALOGUE_ACCOUNT_INFO;
         }
 
         internal AccountInfoResponse(BinaryReader reader) : base(reader) {

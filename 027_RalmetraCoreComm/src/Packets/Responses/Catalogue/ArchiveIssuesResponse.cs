@@ -60,7 +60,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue {
         }
 
         public ArchiveIssuesResponse() {
-            Type = 2060;
+            Type = (short)Enums.Commands.CATALOGUE_ARCHIVE_ISSUES;
         }
 
         /// <summary>

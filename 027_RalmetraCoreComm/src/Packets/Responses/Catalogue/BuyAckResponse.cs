@@ -43,7 +43,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue {
         }
 
         public BuyAckResponse() {
-            Type = 2050;
+            Type = (short)Enums.Commands.CATALOGUE_DOWNLOAD_GET;
         }
 
         internal BuyAckResponse(BinaryReader reader) {

@@ -22,7 +22,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue {
         }
 
         public BuyStatusResponse() {
-            Type = 2052;
+            Type = (short)Enums.Commands.CATALOGUE_DOWNLOAD_POST;
         }
 
         public BuyStatusResponse(BinaryReader reader) {

@@ -58,7 +58,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue {
         }
 
         public DetailedItemResponseOld() {
-            Type = 2048;
+            Type = (short)Enums.Commands.CATALOGUE_LITE_ITEM;
         }
 
         public DetailedItemResponseOld(BinaryReader reader) {

@@ -58,7 +58,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue
 
         public GenreCountResponse()
         {
-            Type = 2056;
+            Type = (short)Enums.Commands.CATALOGUE_GENRES;
         }
         public GenreCountResponse(BinaryReader reader)
             : base()

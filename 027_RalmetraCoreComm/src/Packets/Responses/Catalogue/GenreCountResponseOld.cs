@@ -44,7 +44,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue
 
         public GenreCountResponseOld()
         {
-            Type = 2056;
+            Type = (short)Enums.Commands.CATALOGUE_GENRES;
         }
         public GenreCountResponseOld(BinaryReader reader)
             : base()

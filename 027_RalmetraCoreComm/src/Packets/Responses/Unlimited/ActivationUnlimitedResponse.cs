@@ -62,7 +62,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited
         {
             // Reply code 16384 identifies this packet. The reader constructor gets its type from
             // the stream instead.
-            Type = 16384;
+            Type = (short)Enums.Commands.UNLIMITED_ACTIVATION_OK;
         }
 
         internal ActivationUnlimitedResponse(BinaryReader reader)

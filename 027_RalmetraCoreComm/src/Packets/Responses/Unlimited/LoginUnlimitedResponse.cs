@@ -30,7 +30,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited
         {
             // Reply code 16386 identifies this packet. The other subscription fields come from the
             // base class.
-            Type = 16386;
+            Type = (short)Enums.Commands.UNLIMITED_LOGIN_OK;
         }
 
         internal LoginUnlimitedResponse(BinaryReader reader)

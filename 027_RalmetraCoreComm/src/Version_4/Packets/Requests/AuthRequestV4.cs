@@ -47,7 +47,7 @@ namespace Ralmetra.Core.Comm.Version_4.Packets.Requests
 
     public AuthRequestV4()
     {
-      this.Type = 10;
+      this.Type = (short)Enums.Commands.AUTH;
     }
 
     internal protected AuthRequestV4(BinaryReader reader)

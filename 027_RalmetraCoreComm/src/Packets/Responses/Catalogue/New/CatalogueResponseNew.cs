@@ -210,7 +210,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Catalogue.New
         public ItemResponseNew()
         {
             // Packet type code identifying this response on the wire.
-            Type = 2078;
+            Type = (short)Commands.CATALOGUE_NEW_LITE;
         }
 
         public ItemResponseNew(BinaryReader input)

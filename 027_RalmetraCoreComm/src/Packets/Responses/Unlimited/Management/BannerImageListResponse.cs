@@ -14,7 +14,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
         private List<BannerImageData> banners = new List<BannerImageData>();
 
         public BannerImageListResponse() {
-            Type = 4106;
+            Type = (short)Enums.Commands.CATALOGUE_UNLMGMT_BANNER_IMAGE_LIST;
         }
 
         public BannerImageListResponse(BinaryReader reader) : base(reader) {

@@ -15,7 +15,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
         }
 
         public ManagementTransactionResponse() {
-            Type = 4100;
+            Type = (short)Enums.Commands.CATALOGUE_UNLMGMT_TRANSACTION;
         }
 
         public ManagementTransactionResponse(BinaryReader reader) : base(reader) {

@@ -17,7 +17,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
         }
 
         public NewUserOfferResponse() {
-            Type = 4096;
+            Type = (short)Enums.Commands.CATALOGUE_UNLMGMT_NEW_USER;
         }
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
         /// default constructor.
         /// </summary>
         public NewUserOfferResponse(int ver) : base(ver) {
-            Type = 4096;
+            Type = (short)Enums.Commands.CATALOGUE_UNLMGMT_NEW_USER;
         }
 
         public NewUserOfferResponse(BinaryReader reader) : base(reader) {

@@ -21,7 +21,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
         private List<UnlPacketData> packets = new List<UnlPacketData>();
 
         public PacketListResponse() {
-            Type = 4098;
+            Type = (short)Enums.Commands.CATALOGUE_UNLMGMT_PACKET_LIST;
         }
 
         public PacketListResponse(BinaryReader reader) : base(reader) {

@@ -18,7 +18,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
         }
 
         public PromoImageResponse() {
-            Type = 4104;
+            Type = (short)Enums.Commands.CATALOGUE_UNLMGMT_PROMO_IMAGE;
         }
 
         public PromoImageResponse(BinaryReader reader) : base(reader) {

@@ -13,7 +13,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
         }
 
         public RecycleResponse() {
-            Type = 4102;
+            Type = (short)Enums.Commands.CATALOGUE_UNLMGMT_RECYCLE;
         }
 
         public RecycleResponse(BinaryReader reader) : base(reader) {
