@@ -107,7 +107,7 @@ public class CoreConnection : Connection, ICoreConnection{
 
 		Packet s = ReadResponse( reader );
 		CheckErrors( s, p );
-		CheckResponseType( s, 4 );
+		CheckResponseType( s, (short)Commands.UPD_AVAIL );
 
 		if( OnUpdaterUpdateReceived != null ) {
 			OnUpdaterUpdateReceived( new ResponseEventArgs( this, s ) );
@@ -132,7 +132,7 @@ public class CoreConnection : Connection, ICoreConnection{
 
 		Packet s = ReadResponse( reader );
 		CheckErrors( s, p );
-		CheckResponseType( s, 8 );
+		CheckResponseType( s, (short)Commands.UPD );
 
 		ResponseEventArgs ar = new ResponseEventArgs( this, s );
 
@@ -166,7 +166,7 @@ public class CoreConnection : Connection, ICoreConnection{
 		var ar = new ResponseEventArgs(this, s);
 
 		CheckErrors( s, p );
-		CheckResponseType( s, 68 );
+		CheckResponseType( s, (short)Commands.ACTIVATE_OK );
 
 		if(OnActivateReceived != null)
 		{
@@ -192,7 +192,7 @@ public class CoreConnection : Connection, ICoreConnection{
 
         Packet response = ReadResponse(reader);
         CheckErrors(response, p);
-        CheckResponseType(response, 16390);
+        CheckResponseType(response, (short)Commands.EXT_AUTH_TOKEN_OK);
 
         // A response of the checked type that is not a TokenResponse is returned as null rather
         // than throwing.
@@ -218,7 +218,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var ar = new ResponseEventArgs(this, s);
 
         CheckErrors(s, p);
-        CheckResponseType(s, 16384);
+        CheckResponseType(s, (short)Commands.UNLIMITED_ACTIVATION_OK);
 
         if (OnActivateReceived != null)
         {
@@ -247,7 +247,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var ar = new ResponseEventArgs(this, s);
 
         CheckErrors(s, p);
-        CheckResponseType(s, 16384);       
+        CheckResponseType(s, (short)Commands.UNLIMITED_ACTIVATION_OK);       
 
         if (OnActivateReceived != null)
         {
@@ -265,7 +265,7 @@ public class CoreConnection : Connection, ICoreConnection{
 
         var ar = new ResponseEventArgs(this, s);
         CheckErrors(s, p);
-        CheckResponseType(s, 16386);
+        CheckResponseType(s, (short)Commands.UNLIMITED_LOGIN_OK);
 
         // Session state is dropped only after the server confirms deactivation with type 16386; on
         // error the connection stays authenticated.
@@ -350,7 +350,7 @@ public class CoreConnection : Connection, ICoreConnection{
             throw new SecurityException((int) s.Type);
         }
 
-        CheckResponseType(s, 16386);
+        CheckResponseType(s, (short)Commands.UNLIMITED_LOGIN_OK);
 
         return (LoginUnlimitedResponse) s;
     }
@@ -380,7 +380,7 @@ public class CoreConnection : Connection, ICoreConnection{
         // otherwise a type 12 response sets up the session and the method returns null.
         if (ProtocolVersions.HandlesUnlimited)
         {
-            CheckResponseType(s, 16386);
+            CheckResponseType(s, (short)Commands.UNLIMITED_LOGIN_OK);
 
             if (OnAuthReceived != null)
             {
@@ -397,7 +397,7 @@ public class CoreConnection : Connection, ICoreConnection{
             return resp;
         }
 
-        CheckResponseType(s, 12);
+        CheckResponseType(s, (short)Commands.AUTH_OK);
 
         if (OnAuthReceived != null)
         {
@@ -434,7 +434,7 @@ public class CoreConnection : Connection, ICoreConnection{
 		Packet s = ReadResponse(reader);
 		var ar = new ResponseEventArgs(this, s);
 		CheckErrors( s, p );
-		CheckResponseType( s, 16 );
+		CheckResponseType( s, (short)Commands.LOGOUT_OK );
 
 		if(OnLogoutReceived != null)
 		{
@@ -466,7 +466,7 @@ public class CoreConnection : Connection, ICoreConnection{
         Packet s = ReadResponse(reader);
         var ar = new ResponseEventArgs(this, s);
         CheckErrors(s, p);
-        CheckResponseType(s, 16);
+        CheckResponseType(s, (short)Commands.LOGOUT_OK);
 
         if (OnLogoutReceived != null)
         {
@@ -486,7 +486,7 @@ public class CoreConnection : Connection, ICoreConnection{
 
         CheckErrors(s, req);
 
-        CheckResponseType(s, 16384);
+        CheckResponseType(s, (short)Commands.UNLIMITED_ACTIVATION_OK);
 
         return (ActivationUnlimitedResponse)s;
     }
@@ -562,7 +562,7 @@ public class CoreConnection : Connection, ICoreConnection{
         // Passes no request, so any error here becomes a ProtocolException, never a
         // SecurityException.
         CheckErrors(resp, null);
-        CheckResponseType(resp, 20);
+        CheckResponseType(resp, (short)Commands.DOC_UPD_OK);
 
         if (OnDocUpdateReceived != null)
         {
@@ -649,7 +649,7 @@ public class CoreConnection : Connection, ICoreConnection{
     {
         var ar = new ResponseEventArgs(this, resp);
         CheckErrors(resp, null);
-        CheckResponseType(resp, 24);
+        CheckResponseType(resp, (short)Commands.DOC_REQ_OK);
 
         if (OnDocReceived != null)
         {
@@ -723,7 +723,7 @@ public class CoreConnection : Connection, ICoreConnection{
             var s = ReadResponse(reader);
             var ar = new ResponseEventArgs(this, s);
             CheckErrors(s, p);
-            CheckResponseType(s, 28);
+            CheckResponseType(s, (short)Commands.LIST_DOCS_OK);
 
             if (OnDocListReceived != null)
             {
@@ -767,7 +767,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var s = ReadResponse(reader);
         var ar = new ResponseEventArgs(this, s);
         CheckErrors(s, p);
-        CheckResponseType(s, 198);
+        CheckResponseType(s, (short)Commands.PAGE_INDEX_OK);
 
         var ds = (PageIndexResp)s;
         return new DataStreamInfo(ds.CompressionMode, ds.DataStream, ds.StreamLength);
@@ -797,7 +797,7 @@ public class CoreConnection : Connection, ICoreConnection{
         Packet s = ReadResponse(reader);
         var ar = new ResponseEventArgs(this, s);
         CheckErrors(s, p);
-        CheckResponseType(s, 134);
+        CheckResponseType(s, (short)Commands.EXPORT_USER_FILE_OK);
 
         if(OnExportReceived != null)
         {
@@ -835,7 +835,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var ar = new ResponseEventArgs(this, s);
 
         CheckErrors(s, p);
-        CheckResponseType(s, 138);
+        CheckResponseType(s, (short)Commands.IMPORT_USER_FILE_OK);
 
         if (OnImportReceived != null)
         {
@@ -872,7 +872,7 @@ public class CoreConnection : Connection, ICoreConnection{
             var ar = new ResponseEventArgs(this, s);
 
             CheckErrors(s, req);
-            CheckResponseType(s, 36);
+            CheckResponseType(s, (short)Commands.IMPORT_REQ_OK);
 
             if (OnImportReceived != null)
             {
@@ -909,7 +909,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var ar = new ResponseEventArgs(this, s);
 
         CheckErrors(s, p);
-        CheckResponseType(s, 32);
+        CheckResponseType(s, (short)Commands.EXPORT_REQ_OK);
 
         if(OnExportReceived != null)
         {
@@ -948,7 +948,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var ar = new ResponseEventArgs(this, s);
 
         CheckErrors(s, p);
-        CheckResponseType(s, 258);
+        CheckResponseType(s, (short)Commands.SYNC_LIST_REQ_OK);
 
         if(OnCustomSyncListReceived != null)
         {
@@ -979,7 +979,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var resp = ReadResponse(reader);
 
         CheckErrors(resp, req);
-        CheckResponseType(resp, 8194);
+        CheckResponseType(resp, (short)Commands.CRASH_REPORT_OK);
 
         // A response of the checked type that is not a BugReportResp becomes null here and throws
         // a NullReferenceException.
@@ -994,7 +994,7 @@ public class CoreConnection : Connection, ICoreConnection{
     {
         var ar = new ResponseEventArgs(this, resp);
         CheckErrors(resp, null);
-        CheckResponseType(resp, 16484);
+        CheckResponseType(resp, (short)Commands.AUDIO_MAPPING_OK);
         return (AudioMappingResponse)resp;
     }
 
@@ -1085,7 +1085,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var s = ReadResponse(reader);
         var ar = new ResponseEventArgs(this, s);
         CheckErrors(s, p);
-        CheckResponseType(s, 16486);
+        CheckResponseType(s, (short)Commands.AUDIO_FILE_OK);
 
         return (AudioFileResponse) s;
     }
@@ -1109,7 +1109,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var s = ReadResponse(reader);
         var ar = new ResponseEventArgs(this, s);
         CheckErrors(s, p);
-        CheckResponseType(s, 16586);
+        CheckResponseType(s, (short)Commands.TRASH_SYNC_OK);
 
         return (TrashSyncResponse) s;
     }
@@ -1131,7 +1131,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var ar = new ResponseEventArgs(this, response);
 
         CheckErrors(response, req);
-        CheckResponseType(response, 16394);
+        CheckResponseType(response, (short)Commands.RECOVER_DEVICE_CODE_OK);
 
         if (OnActivateReceived != null)
         {
@@ -1180,7 +1180,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var s = ReadResponse(reader);
         var ar = new ResponseEventArgs(this, s);
         CheckErrors(s, p);
-        CheckResponseType(s, 16396);
+        CheckResponseType(s, (short)Commands.BLOCK_DEVICE);
 
         return (BlockDeviceResponse)s;
     }
@@ -1209,7 +1209,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var s = ReadResponse(reader);
         var ar = new ResponseEventArgs(this, s);
         CheckErrors(s, p);
-        CheckResponseType(s, 16398);
+        CheckResponseType(s, (short)Commands.UNBLOCK_DEVICE);
 
         return (UnblockDeviceResponse)s;
     }
@@ -1229,7 +1229,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var s = ReadResponse(reader);
         var ar = new ResponseEventArgs(this, s);
         CheckErrors(s, p);
-        CheckResponseType(s, 16402);
+        CheckResponseType(s, (short)Commands.KEEP_ALIVE_OK);
     }
 
     public virtual string[] RetrieveDeviceCode(string userName, string password, string manufacturer, string model)
@@ -1264,7 +1264,7 @@ public class CoreConnection : Connection, ICoreConnection{
 
         Packet resp = ReadResponse(reader);
         CheckErrors(resp, req);
-        CheckResponseType(resp, 16408);
+        CheckResponseType(resp, (short)Commands.RETRIEVE_DEVICE_CODE_OK);
 
         // Returns the serial numbers the server matched for these credentials and device.
         return ((RetrieveDeviceCodeResponse) resp).MatchedSerials;
@@ -1303,7 +1303,7 @@ public class CoreConnection : Connection, ICoreConnection{
 
         Packet resp = ReadResponse(reader);
         CheckErrors(resp, request);
-        CheckResponseType(resp, 16406);
+        CheckResponseType(resp, (short)Commands.CHANGE_DEVICE_CODE_OK);
         
     }
 
@@ -1320,7 +1320,7 @@ public class CoreConnection : Connection, ICoreConnection{
 
         Packet resp = ReadResponse(reader);
         CheckErrors(resp, req);
-        CheckResponseType(resp, 16410);
+        CheckResponseType(resp, (short)Commands.RETRIEVE_REFERRAL_URL_OK);
 
         return ((GetReferralUrlResponse) resp).Url;
     }
@@ -1335,7 +1335,7 @@ public class CoreConnection : Connection, ICoreConnection{
         var s = ReadResponse(reader);
         var ar = new ResponseEventArgs(this, s);
         CheckErrors(s, req);
-        CheckResponseType(s, 16416);
+        CheckResponseType(s, (short)Commands.GET_BOOKS_TO_DELETE_OK);
 
         return (BooksToDeleteResponse)s;
     }
