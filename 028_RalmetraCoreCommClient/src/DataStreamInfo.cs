@@ -6,7 +6,7 @@ using Ralmetra.Core.Comm.Packets.Responses;
 namespace Ralmetra.Core.Comm.Client
 {
 	/// <summary>
-	/// Start at TV1-958: this class holds information neccessary for Client to receive information on uploaded file.
+	/// This class holds information neccessary for Client to receive information on uploaded file.
 	/// </summary>
 	public class DataStreamInfo
 	{

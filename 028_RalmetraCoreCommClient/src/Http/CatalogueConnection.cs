@@ -34,7 +34,7 @@ namespace Ralmetra.Core.Comm.Client.Http
         /// <summary>
         /// HTTP status 555 marks a maintenance reply whose body is text, not a binary packet.
         /// </summary>
-        private const int MaintenanceStatusCode = 555; // TV1-6083
+        private const int MaintenanceStatusCode = 555;
 
         public abstract T SendNew<T>(AbstractHttpRestRequest req) where T : ACatalogueNewResponse;
 
@@ -61,7 +61,6 @@ namespace Ralmetra.Core.Comm.Client.Http
             ConnectionTimeout = timeout;
         }
 
-        //TV1-9331 tasks
         public async Task<T> SendAsync<T>(AbstractHttpRestRequest req, bool secure = true, int timeout = 60000)
             where T : ACatalogueNewResponse
         {

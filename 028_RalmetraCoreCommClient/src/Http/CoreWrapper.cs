@@ -50,10 +50,10 @@ namespace Ralmetra.Core.Comm.Client.Http
         /// Status 555 marks a maintenance reply with a text body; it is checked before the body is
         /// treated as a packet.
         /// </summary>
-        private const int MaintenanceStatusCode = 555; // TV1-6083
+        private const int MaintenanceStatusCode = 555;
 
         /// <summary>
-        /// TV-202 Allows to change server URL on fly
+        /// Allows to change server URL on fly
         /// </summary>
         /// <value>The core URL.</value>
         public static string CoreUrl
