@@ -85,14 +85,14 @@ namespace Ralmetra.Core.Comm.Client.Http
             // the type check runs.
             if (packet is ErrorResponse)
             {
-                throw new ProtocolException((int)((ErrorResponse)(object)packet).Reason);
+                throw new ProtocolException((int)((ErrorResponse)packet).Reason);
             }
             if (!(packet is DocResp))
             {
                 throw new Exception("invalid response type");
             }
 			
-			return (DocResp)(object)packet;
+			return (DocResp)packet;
 			
         }
 

@@ -134,7 +134,7 @@ namespace Ralmetra.Core.AudioPlayer.Model
             if (obj == null)
                 return false;
             AudioFileModel other = obj as AudioFileModel;
-            if ((object)other == null)
+            if (other == null)
                 return false;
             // Identity is path plus Number, so two instances for the same file compare equal.
             return LocalFilePath == other.LocalFilePath && Number == other.Number;
