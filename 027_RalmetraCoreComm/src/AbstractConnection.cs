@@ -97,8 +97,7 @@ namespace Ralmetra.Core.Comm
     protected virtual Packet ReadResponse(BinaryReader reader)
     {
       String requestID = reader.ReadString();
-      Packet p = ResponseFactory.ReadResponse(reader);
-      return p;
+      return ResponseFactory.ReadResponse(reader);
     }
 
     protected virtual Packet ReadRequest(BinaryReader reader)

@@ -68,9 +68,7 @@ namespace Ralmetra.Core.Comm.Push.Client
             var content = new StringContent(json, Encoding.UTF8, "application/json");
             using (var response = await client.PostAsync("v1/register", content))
             {
-                var result = await GetResponse(response);
-
-                return result;
+                return await GetResponse(response);
             }
         }
 

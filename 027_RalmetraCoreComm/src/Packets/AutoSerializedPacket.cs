@@ -241,8 +241,7 @@ namespace Ralmetra.Core.Comm.Packets
 
         protected virtual bool TypeEquals(AutoSerializedPacket other)
         {
-            bool ret = Type == other.Type;
-            return ret;
+            return Type == other.Type;
         }
 
         public override bool Equals(object obj)

@@ -68,8 +68,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 
                 // Splits the blob into 8-byte groups and decodes each as a long. For example, 16
                 // bytes give 2 ids.
-                var res = b.Select((byte v, int idx) => new { Byte = v, Index = idx }).GroupBy(x => x.Index / 8).Select(g => BitConverter.ToInt64(g.Select(x => x.Byte).ToArray(), 0)).ToArray();
-                return res;
+                return b.Select((byte v, int idx) => new { Byte = v, Index = idx }).GroupBy(x => x.Index / 8).Select(g => BitConverter.ToInt64(g.Select(x => x.Byte).ToArray(), 0)).ToArray();
             }
             set
             {

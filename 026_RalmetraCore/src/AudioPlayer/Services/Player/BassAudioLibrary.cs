@@ -91,14 +91,12 @@ public class BassAudioLibrary : IAudioLibrary
     {
         Bass.BASS_ChannelPlay(stream, restart);
         // Success is judged by the last BASS error code rather than the call's return value.
-        var result = Bass.BASS_ErrorGetCode() == BASSError.BASS_OK;
-        return result;
+        return Bass.BASS_ErrorGetCode() == BASSError.BASS_OK;
     }
 
     public int CreateStreamFromUrl(string url)
     {
-        int result = Bass.BASS_StreamCreateURL(url, 0, BASSFlag.BASS_DEFAULT, null, IntPtr.Zero);
-        return result;
+        return Bass.BASS_StreamCreateURL(url, 0, BASSFlag.BASS_DEFAULT, null, IntPtr.Zero);
     }
 
     /// <summary>
@@ -111,8 +109,7 @@ public class BassAudioLibrary : IAudioLibrary
         _fs = decoder.Open(filePath);
         // The decode flag makes this a decoding channel, so it has to be wrapped, for example by
         // the tempo stream, before it can be heard.
-        var result = Bass.BASS_StreamCreateFileUser(BASSStreamSystem.STREAMFILE_NOBUFFER, BASSFlag.BASS_STREAM_DECODE, procs, IntPtr.Zero);
-        return result;
+        return Bass.BASS_StreamCreateFileUser(BASSStreamSystem.STREAMFILE_NOBUFFER, BASSFlag.BASS_STREAM_DECODE, procs, IntPtr.Zero);
     }
 
     private static bool OnSeekStream(long offset, nint user)
