@@ -18,44 +18,44 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		{
 			get
 			{
-				return base.GetString(0);
+				return base.GetString((ushort)Fields.Manufacturer);
 			}
 			set
 			{
-				base.PutString(0, value);
+				base.PutString((ushort)Fields.Manufacturer, value);
 			}
 		}
 		public string Model
 		{
 			get
 			{
-				return base.GetString(1);
+				return base.GetString((ushort)Fields.Model);
 			}
 			set
 			{
-				base.PutString(1, value);
+				base.PutString((ushort)Fields.Model, value);
 			}
 		}
 		public string UserName
 		{
 			get
 			{
-				return base.GetString(2);
+				return base.GetString((ushort)Fields.UserName);
 			}
 			set
 			{
-				base.PutString(2, value);
+				base.PutString((ushort)Fields.UserName, value);
 			}
 		}
 		public string Password
 		{
 			get
 			{
-				return base.GetString(3);
+				return base.GetString((ushort)Fields.Pass);
 			}
 			set
 			{
-				base.PutString(3, value);
+				base.PutString((ushort)Fields.Pass, value);
 			}
 		}
 		public RetrieveDeviceCodeRequest()

@@ -7,7 +7,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 	public sealed class UnblockDeviceRequest : AbstractDictionaryPacket
 	{
 		/// <summary>
-		/// Keys 0 and 1 must stay in step with the getters' literal keys.
+		/// Keys 0 and 1, used by the properties below.
 		/// </summary>
 		private enum UnblockDeviceReqFields : ushort
 		{
@@ -18,22 +18,22 @@ namespace Ralmetra.Core.Comm.Packets.Requests
 		{
 			get
 			{
-				return base.GetLong(0);
+				return base.GetLong((ushort)UnblockDeviceReqFields.DeviceId);
 			}
 			set
 			{
-				base.PutLong(0, value);
+				base.PutLong((ushort)UnblockDeviceReqFields.DeviceId, value);
 			}
 		}
 		public long AdminUserId
 		{
 			get
 			{
-				return base.GetLong(1);
+				return base.GetLong((ushort)UnblockDeviceReqFields.AdminUserId);
 			}
 			set
 			{
-				base.PutLong(1, value);
+				base.PutLong((ushort)UnblockDeviceReqFields.AdminUserId, value);
 			}
 		}
 		public UnblockDeviceRequest()

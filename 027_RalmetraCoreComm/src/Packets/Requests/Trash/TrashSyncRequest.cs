@@ -6,7 +6,7 @@ namespace Ralmetra.Core.Comm.Packets.Requests.Trash
 	public sealed class TrashSyncRequest : AbstractDictionaryPacket, ISessionRequest
 	{
 		/// <summary>
-		/// Keys 0 to 2 match the literals used by the properties below.
+		/// Keys 0 to 2, used by the properties below.
 		/// </summary>
 		private enum TrashSyncFields : ushort
 		{
@@ -21,11 +21,11 @@ namespace Ralmetra.Core.Comm.Packets.Requests.Trash
 		{
 			get
 			{
-				return Utils.UnpackArray(base.GetItem(1));
+				return Utils.UnpackArray(base.GetItem((ushort)TrashSyncFields.NewTrashedItems));
 			}
 			set
 			{
-				base.PutItem(1, Utils.PackArray(value));
+				base.PutItem((ushort)TrashSyncFields.NewTrashedItems, Utils.PackArray(value));
 			}
 		}
 		/// <summary>
@@ -35,22 +35,22 @@ namespace Ralmetra.Core.Comm.Packets.Requests.Trash
 		{
 			get
 			{
-				return Utils.UnpackArray(base.GetItem(2));
+				return Utils.UnpackArray(base.GetItem((ushort)TrashSyncFields.NewRestoredItems));
 			}
 			set
 			{
-				base.PutItem(2, Utils.PackArray(value));
+				base.PutItem((ushort)TrashSyncFields.NewRestoredItems, Utils.PackArray(value));
 			}
 		}
 		public string SessionId
 		{
 			get
 			{
-				return base.GetString(0);
+				return base.GetString((ushort)TrashSyncFields.SessionId);
 			}
 			set
 			{
-				base.PutString(0, value);
+				base.PutString((ushort)TrashSyncFields.SessionId, value);
 			}
 		}
 		public TrashSyncRequest()

@@ -54,7 +54,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
             get {
                 // Null means the item was never set or was cleared, and the property then returns
                 // null.
-                var itemBytes = GetItem(1044);
+                var itemBytes = GetItem((ushort)ManagementData.STATE_DATA);
 
                 if (itemBytes == null)
                     return null;
@@ -72,9 +72,9 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
             set {
                 // Setting null clears key 1044 rather than storing an empty packet.
                 if (value == null)
-                    PutItem(1044, null);
+                    PutItem((ushort)ManagementData.STATE_DATA, null);
                 else
-                    PutItem(1044, value.ToByteArray());
+                    PutItem((ushort)ManagementData.STATE_DATA, value.ToByteArray());
             }
         }
 

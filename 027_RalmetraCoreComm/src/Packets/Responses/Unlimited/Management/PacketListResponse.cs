@@ -26,7 +26,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
 
         public PacketListResponse(BinaryReader reader) : base(reader) {
             // Without item 1038 the plan list stays empty.
-            byte[] rawItemsData = GetItem(1038);
+            byte[] rawItemsData = GetItem((ushort)ManagementData.PACKET_LIST);
             if (rawItemsData != null) {
                 DeserializeItems(rawItemsData);
             }
@@ -35,7 +35,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited.Management {
         public override void ToStream(BinaryWriter writer) {
             // Plans are packed before the base writes, so edits made after ToStream are not sent
             // until the next call.
-            PutItem(1038, SerializeItems());
+            PutItem((ushort)ManagementData.PACKET_LIST, SerializeItems());
 
             base.ToStream(writer);
         }
