@@ -104,7 +104,7 @@ namespace Ralmetra.Core.Comm.Exceptions
         {
             // For type 3 the default text gets both versions appended. Example: request version 5
             // and server version 4 give the code's text followed by ": 5. Supported=4".
-            if (response.Type == 3)
+            if (response.Type == (short)Errors.ERR_UNSUPPORTED_PROTOCOL_VER)
                 _message = GetMessageFromErrorCode(response.Type) + String.Format(": {0}. Supported={1}", request.ProtocolVersion, response.ProtocolVersion);
         }
 

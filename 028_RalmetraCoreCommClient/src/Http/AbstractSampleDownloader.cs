@@ -64,9 +64,7 @@ namespace Ralmetra.Core.Comm.Client.Http
             downloadRequest.FileType = type;
             // The limit is fixed at 1 for every sample request.
             downloadRequest.Limit = 1;
-            // 43,200,000 ms is 12 hours, the same value as
-            // SampleDownloaderFactory.ACCESS_TIMEOUT_MILLIS.
-            downloadRequest.ValidTimeMillis = 43200000L;
+            downloadRequest.ValidTimeMillis = SampleDownloaderFactory.ACCESS_TIMEOUT_MILLIS;
             downloadRequest.FileName = $"{id}.epub";
             downloadRequest.SerializationType = SerializerType.OPTIMIZED;
             downloadRequest.SynIndex = id.ToString();
