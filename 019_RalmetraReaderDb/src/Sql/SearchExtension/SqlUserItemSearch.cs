@@ -319,7 +319,7 @@ namespace Ralmetra.Reader.Db.Sql.SearchExtension
             // Version and bookmark filters exist only on Text_Fragment, so notes skip them.
             if (type != UserItemType.NOTE)
             {
-                if (arg.VersionFilter != null)//#67, #68
+                if (arg.VersionFilter != null)
                 {
                     // The version id is written into the text; "AND" is added only when a
                     // condition comes before it.
