@@ -146,7 +146,7 @@ namespace Ralmetra.Reader.Db.Sql
             using (IDbCommand cmd = getCommand())
             {
                 cmd.CommandText = sql;
-                cmd.Parameters.Add(getParameter("@tableName", (object)tableName));
+                cmd.Parameters.Add(getParameter("@tableName", tableName));
                 int val = getValue<int>(cmd.ExecuteScalar());
                 Log.Verbose(this, string.Format("tableExists tableName={0} result={1}", tableName, val));
                 return (val > 0);

@@ -107,17 +107,17 @@ namespace Ralmetra.Reader.Sync.Content
 
         private void downloadContentForCurrentVersion(VersionInfo version)
         {
-            Log.Verbose((object)this, "downloadContentForCurrentVersion id={0}", (object)version.Id);
+            Log.Verbose(this, "downloadContentForCurrentVersion id={0}", version.Id);
             List<ContentInfo> content = version.GetContent();
             // TotalSize is summed before any task starts so CurrentProgress has its denominator
             // before the first bytes arrive.
             TotalSize = 0;
             foreach (ContentInfo item in content)
             {
-                Log.Verbose((object)this, "downloadContentForCurrentVersion contentInfo ContentType={0} DownloadedSize={1} Filename={2} IsDownloaded={3} IsNotDownloaded={4} IsPartiallyDownloaded={5} Size={6}", (object)item.ContentType, (object)item.DownloadedSize, (object)item.Filename, (object)item.IsDownloaded, (object)item.IsNotDownloaded, (object)item.IsPartiallyDownloaded, (object)item.Size);
+                Log.Verbose(this, "downloadContentForCurrentVersion contentInfo ContentType={0} DownloadedSize={1} Filename={2} IsDownloaded={3} IsNotDownloaded={4} IsPartiallyDownloaded={5} Size={6}", item.ContentType, item.DownloadedSize, item.Filename, item.IsDownloaded, item.IsNotDownloaded, item.IsPartiallyDownloaded, item.Size);
                 TotalSize += item.Size;
             }
-            Log.Verbose((object)this, "downloadContentForCurrentVersion TotalSize={0}", (object)TotalSize);
+            Log.Verbose(this, "downloadContentForCurrentVersion TotalSize={0}", TotalSize);
             foreach (ContentInfo item2 in content)
             {
                 // Every part is handed to SyncManager at once; onDownloadStarted assumes they

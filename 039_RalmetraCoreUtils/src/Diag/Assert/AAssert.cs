@@ -24,9 +24,9 @@ namespace Ralmetra.Core.Utils.Diag.Assert
 
         public static void AreEqual(object a, object b, string message)
         {
-            // Null check via a cast to object so that a null on either side is handled before
+            // Null check first, so that a null on either side is handled before
             // Equals is called.
-            if ((object)a == null || (object)b == null)
+            if (a == null || b == null)
             {
                 // Here != compares references, so two nulls pass and one null fails.
                 if (a != b)
@@ -41,7 +41,7 @@ namespace Ralmetra.Core.Utils.Diag.Assert
 
         public static void AreEqual(object a, object b)
         {
-            if ((object)a == null || (object)b == null)
+            if (a == null || b == null)
             {
                 if (a != b)
                     throw new Exception(string.Format("expected {0} == {1}", a ?? "null", b ?? "null"));
