@@ -406,9 +406,9 @@ namespace Ralmetra.Reader.Native.Platforms {
 			return res;
 		}
 
-		void CommonNativeLib_ExpressionEvaluted(string arg1) {
+		void CommonNativeLib_ExpressionEvaluted(string result) {
 			lock (evalLock) {
-				evalResult = arg1;
+				evalResult = result;
 				Monitor.Pulse(evalLock);
 			}
 		}

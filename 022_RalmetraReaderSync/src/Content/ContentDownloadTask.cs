@@ -104,10 +104,10 @@ namespace Ralmetra.Reader.Sync.Content
     {
       this.writtenSoFar = currLen;
       this.updateProgress();
-      bool flag = this.checkIfCancelled();
+      bool cancelled = this.checkIfCancelled();
       if (this.OnBytesDownloaded != null)
-        this.OnBytesDownloaded(currLen, flag);
-      return flag;
+        this.OnBytesDownloaded(currLen, cancelled);
+      return cancelled;
     }
 
     /// <summary>
@@ -117,12 +117,12 @@ namespace Ralmetra.Reader.Sync.Content
     public override bool OnBytesWritten(int count)
     {
       this.writtenSoFar += count;
-      bool flag = this.checkIfCancelled();
-      if (!flag)
+      bool cancelled = this.checkIfCancelled();
+      if (!cancelled)
         this.updateProgress();
       if (this.OnBytesDownloaded != null)
-        this.OnBytesDownloaded(count, flag);
-      return flag;
+        this.OnBytesDownloaded(count, cancelled);
+      return cancelled;
     }
 
     public void WaitForEnd()
@@ -144,10 +144,10 @@ namespace Ralmetra.Reader.Sync.Content
     {
       // Percentage of Content.Size written, truncated; for example 2500 of 10000 bytes gives 25.
       // The int count limits sizes to int range.
-      int num = (int) (100.0 * ((double) this.writtenSoFar / (double) this.Content.Size));
-      if (num != this.Progress && this.OnProgressChanged != null)
-        this.OnProgressChanged(num);
-      this.Progress = num;
+      int progress = (int) (100.0 * ((double) this.writtenSoFar / (double) this.Content.Size));
+      if (progress != this.Progress && this.OnProgressChanged != null)
+        this.OnProgressChanged(progress);
+      this.Progress = progress;
     }
 
     public override void OnWriteFailure(Exception reason)

@@ -24,9 +24,9 @@ namespace Ralmetra.Reader.Sync.Content
 
     public static event Action<string> OnContentDownloadError;
 
-    private static void Instance_OnContentDownloadQueueError(Exception obj)
+    private static void Instance_OnContentDownloadQueueError(Exception error)
     {
-      string message = string.Format(StringResources.lazy_download_queue_err, IoCContainer.Instance.Resolve<ILocalize>().GetExceptionMessage(obj));
+      string message = string.Format(StringResources.lazy_download_queue_err, IoCContainer.Instance.Resolve<ILocalize>().GetExceptionMessage(error));
       Action<string> handler = LazyDownloadWorkflow.OnContentDownloadError;
       if (handler == null)
         return;

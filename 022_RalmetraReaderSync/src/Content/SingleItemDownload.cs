@@ -118,11 +118,11 @@ namespace Ralmetra.Reader.Sync.Content
                 TotalSize += item.Size;
             }
             Log.Verbose(this, "downloadContentForCurrentVersion TotalSize={0}", TotalSize);
-            foreach (ContentInfo item2 in content)
+            foreach (ContentInfo item in content)
             {
                 // Every part is handed to SyncManager at once; onDownloadStarted assumes they
                 // start in list order, since it takes tasks[currTaskIdx].
-                ContentDownloadTask contentDownloadTask = SyncManager.Instance.StartDownloadContent(item2, onDownloadStarted);
+                ContentDownloadTask contentDownloadTask = SyncManager.Instance.StartDownloadContent(item, onDownloadStarted);
                 contentDownloadTask.OnBytesDownloaded += onBytesDownloaded;
                 // Cancellation is reported as an exception so the UI sees a non-null reason for an
                 // unfinished download.

@@ -968,31 +968,30 @@ namespace Ralmetra.Core.Epub.Reader
                                     if (unmatchedContentLen == 0 && divContent != null)
                                     {
                                         sb.Remove(divStartPos, sb.Length - divStartPos);
-                                        bool flag;
+                                        bool isDivProbablyEmpty;
                                         // The body-relative test: output since the last emitted
                                         // empty div that is empty or at most 10 whitespace chars
                                         // counts as "probably empty".
                                         if (sb.Length == bodyLen)
                                         {
-                                            flag = true;
+                                            isDivProbablyEmpty = true;
                                         }
                                         else if (sb.Length - bodyLen > 10)
                                         {
-                                            flag = false;
+                                            isDivProbablyEmpty = false;
                                         }
                                         else
                                         {
-                                            flag = true;
+                                            isDivProbablyEmpty = true;
                                             for (int divPosInChapter = bodyLen; divPosInChapter < sb.Length; divPosInChapter++)
                                             {
                                                 if (!char.IsWhiteSpace(sb[divPosInChapter]))
                                                 {
-                                                    flag = false;
+                                                    isDivProbablyEmpty = false;
                                                     break;
                                                 }
                                             }
                                         }
-                                        bool isDivProbablyEmpty = flag;
 
                                         // Repeated identical empty divs are collapsed to one when
                                         // CompressEmptyDivs is on; a different div or an empty

@@ -676,7 +676,7 @@ namespace Ralmetra.Core.Epub.Reader.Container
 
         #endregion Public functions
 
-        private void epubStructure_OnParserWarning(string arg1)
+        private void epubStructure_OnParserWarning(string warning)
         {
         }
 

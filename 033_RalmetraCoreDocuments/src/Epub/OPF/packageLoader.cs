@@ -108,8 +108,8 @@ namespace Ralmetra.Core.Documents.Epub.OPF
         {
             if (pkg == null)
                 throw new Exception("package == null in GetToc!");
-            int num = pkg.spine.itemref.Length;
-            List<SpineEntry> list = new List<SpineEntry>(num);
+            int count = pkg.spine.itemref.Length;
+            List<SpineEntry> list = new List<SpineEntry>(count);
             int idx = -1;
             string name = null;
             string path = null;
@@ -132,7 +132,7 @@ namespace Ralmetra.Core.Documents.Epub.OPF
                 }
             }
 
-            for (int i = 0; i < num; ++i)
+            for (int i = 0; i < count; ++i)
             {
                 try
                 {

@@ -425,7 +425,7 @@ namespace Ralmetra.Core.Epub.Reader.Container {
 			return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
 		}
 
-		private void epubStructure_OnParserWarning(string arg1) {}
+		private void epubStructure_OnParserWarning(string warning) {}
 
 		/// <summary>
 		/// Sets the flag first so the background loader and lookups stop before resources are
