@@ -134,8 +134,7 @@ namespace Ralmetra.Core.Audio {
 		    }
 			// Linear scale from the start of the chapter, capped at the file duration. With entry
 			// time 100 s at offset 500, offset 250 gives 50 s.
-			var secs=Math.Min((int)MathExt.RoundAwayFromZero(((double)result.Time*position.position)/result.Position.position),(int)Duration.TotalSeconds);
-			return secs;
+			return Math.Min((int)MathExt.RoundAwayFromZero(((double)result.Time*position.position)/result.Position.position),(int)Duration.TotalSeconds);
 		}
 
 		/// <summary>

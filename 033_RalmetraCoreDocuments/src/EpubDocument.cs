@@ -128,8 +128,7 @@ namespace Ralmetra.Core.Documents
 			if (!String.IsNullOrEmpty(OpsDir) && !path.Contains(OpsDir) && !Path.IsPathRooted(path))
 				path = Path.Combine (OpsDir, path);
 			path = path.TrimStart ('/');
-			Stream s = getFileStream.Invoke (path);
-			return s;
+			return getFileStream.Invoke (path);
 		}
 
 		/// <summary>

@@ -90,8 +90,7 @@ namespace Ralmetra.Core.Epub
 			// "../Images/b.png".
 			Uri referenceUri = new Uri("file:///" + ArchivePath.TrimStart(new char [] { '/', '\\' }));
 			Uri ciUri = new Uri("file:///" + item.ArchivePath.TrimStart(new char[] { '/', '\\' }));
-			string urlPath = Uri.UnescapeDataString(referenceUri.MakeRelativeUri(ciUri).ToString());
-			return urlPath;
+			return Uri.UnescapeDataString(referenceUri.MakeRelativeUri(ciUri).ToString());
 		}
 
 		internal void Save(StringBuilder sb)

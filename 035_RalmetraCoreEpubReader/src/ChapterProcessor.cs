@@ -2106,8 +2106,7 @@ namespace Ralmetra.Core.Epub.Reader
         private string GetEpubTextResource(IChapter c, string src)
         {
             var res = GetEpubData(c, src);
-            string text = Encoding.UTF8.GetString(res, 0, res.Length);
-            return text;
+            return Encoding.UTF8.GetString(res, 0, res.Length);
         }
 
         private byte[] GetEpubData(IChapter c, string src)

@@ -34,8 +34,7 @@ namespace SharpPdb
             TimeSpan timeSpan = value.Subtract((Settings.Default.BasicStartDate));
             // A date before 1970 gives a negative span, and the cast to uint does not yield a
             // meaningful count.
-            uint ret = (uint)timeSpan.TotalSeconds;
-            return ret;
+            return (uint)timeSpan.TotalSeconds;
         }
 
         /// <summary>
@@ -51,8 +50,7 @@ namespace SharpPdb
                 {
                     Array.Reverse(byteArray, index, 8);
                 }
-                long ret = BitConverter.ToInt64(byteArray, index);
-                return ret;
+                return BitConverter.ToInt64(byteArray, index);
             }
             finally
             {
@@ -74,8 +72,7 @@ namespace SharpPdb
                     Array.Reverse(byteArray, index, 4);
                 }
 
-                int res = BitConverter.ToInt32(byteArray, index);
-                return res;
+                return BitConverter.ToInt32(byteArray, index);
             }
             finally
             {
@@ -136,8 +133,7 @@ namespace SharpPdb
                 {
                     Array.Reverse(byteArray, index, 4);
                 }
-                uint res = BitConverter.ToUInt32(byteArray, index);
-                return res;
+                return BitConverter.ToUInt32(byteArray, index);
             }
             finally
             {
@@ -156,8 +152,7 @@ namespace SharpPdb
                 {
                     Array.Reverse(byteArray, index, 8);
                 }
-                ulong res = BitConverter.ToUInt64(byteArray, index);
-                return res;
+                return BitConverter.ToUInt64(byteArray, index);
             }
             finally
             {
@@ -177,16 +172,14 @@ namespace SharpPdb
             {
                 Array.Reverse(byteArray);
             }
-            uint ret = BitConverter.ToUInt32(byteArray, 0);
-            return ret;
+            return BitConverter.ToUInt32(byteArray, 0);
         }
 
         [System.CLSCompliant(false)]
         public static uint ReadUInt32(BinaryReader br)
         {
             // ReadBytes returns fewer than four bytes at end of stream, and ToUInt32 then throws.
-            uint ret = ReadUInt32(br.ReadBytes(4));
-            return ret;
+            return ReadUInt32(br.ReadBytes(4));
         }
 
         public static void WriteInt16(byte[] byteArray, int offset, Int16 value)
@@ -221,8 +214,7 @@ namespace SharpPdb
                 {
                     Array.Reverse(byteArray, index, 2);
                 }
-                Int16 res = BitConverter.ToInt16(byteArray, index);
-                return res;
+                return BitConverter.ToInt16(byteArray, index);
             }
             finally
             {
@@ -239,8 +231,7 @@ namespace SharpPdb
         {
             byte[] byteArr = new byte[2];
             Array.Copy(byteArray, index, byteArr, 0, 2);
-            ushort ret = ReadUInt16(byteArr);
-            return ret;
+            return ReadUInt16(byteArr);
         }
 
         [System.CLSCompliant(false)]
@@ -302,15 +293,13 @@ namespace SharpPdb
             {
                 Array.Reverse(byteArray);
             }
-            ushort ret = BitConverter.ToUInt16(byteArray, 0);
-            return ret;
+            return BitConverter.ToUInt16(byteArray, 0);
         }
 
         [System.CLSCompliant(false)]
         public static ushort ReadUInt16(BinaryReader br)
         {
-            ushort ret = ReadUInt16(br.ReadBytes(2));
-            return ret;
+            return ReadUInt16(br.ReadBytes(2));
         }
 
         /// <summary>

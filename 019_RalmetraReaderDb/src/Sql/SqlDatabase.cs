@@ -68,8 +68,7 @@ namespace Ralmetra.Reader.Db.Sql
 
         internal IDataParameter getParameter(string p, DbType type)
         {
-            SqliteParameter par = new SqliteParameter(p, type);
-            return par;
+            return new SqliteParameter(p, type);
         }
 
         internal IDataParameter getParameter(string p, object val)
@@ -78,12 +77,10 @@ namespace Ralmetra.Reader.Db.Sql
             // getValue<bool>, which maps "1" and "0" back.
             if (val != null && val is bool)
             {
-                SqliteParameter par = new SqliteParameter(p, (bool)val ? 1 : 0);
-                return par;
+                return new SqliteParameter(p, (bool)val ? 1 : 0);
             }
 
-            SqliteParameter parSimple = new SqliteParameter(p, val);
-            return parSimple;
+            return new SqliteParameter(p, val);
         }
         
         protected void clearTable(string tableName)

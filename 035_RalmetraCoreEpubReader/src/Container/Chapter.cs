@@ -429,8 +429,7 @@ namespace Ralmetra.Core.Epub.Reader.Container
 				throw new ArgumentNullException(nameof(wholeHtml));
 			}
 
-			var result = Processor.StripContent(wholeHtml);
-			return result;
+			return Processor.StripContent(wholeHtml);
 		}
 
 		public string GetRawContent()

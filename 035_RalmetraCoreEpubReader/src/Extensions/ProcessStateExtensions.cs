@@ -123,8 +123,7 @@ namespace Ralmetra.Core.Epub.Reader.Extensions
 
             if (!currChunk.IsInstantCloseTag())
             {
-                var processed = processState.DefaultTagOpenHandler(processState, currChunk, args);
-                return processed;
+                return processState.DefaultTagOpenHandler(processState, currChunk, args);
             }
 
             // A self-closing heading is written out as an open and close pair and bypasses the
@@ -149,8 +148,7 @@ namespace Ralmetra.Core.Epub.Reader.Extensions
             currChunk.GenerateHTML(processState.HtmlAndHeadContent);
             processState.RawCopyCurrentChunk = false;
 
-            var processed = processState.DefaultTagOpenHandler(processState, currChunk, args);
-            return processed;
+            return processState.DefaultTagOpenHandler(processState, currChunk, args);
         }
 
         /// <summary>

@@ -13,8 +13,7 @@ namespace Ralmetra.Core.Utils.Client.Extensions
         {
             using var sha512 = SHA512.Create();
             var inputBytes = Encoding.UTF8.GetBytes(input);
-            var hash = sha512.ComputeHash(inputBytes);
-            return hash;
+            return sha512.ComputeHash(inputBytes);
         }
         
         /// <summary>

@@ -45,8 +45,7 @@ namespace Ralmetra.Reader.Db.Sql.Configuration
         {
             try
             {
-                var font = (FontNames)Enum.Parse(typeof(FontNames), name.Replace(" ", "_"), true);
-                return font;
+                return (FontNames)Enum.Parse(typeof(FontNames), name.Replace(" ", "_"), true);
             }
             catch
             {

@@ -97,8 +97,7 @@ namespace Ralmetra.Core.Epub.Reader.Container {
 		}
 
 		protected virtual EpubStructure LoadEpub(ZipFile zip, Action<string> onWarning) {
-			var s = new EpubStructure(zip, onWarning, false);
-			return s;
+			return new EpubStructure(zip, onWarning, false);
 		}
 
 		protected void LoadContainer(PageEstimation estimation) {

@@ -210,8 +210,7 @@ namespace Ralmetra.Core.Epub.Reader.Search
                     rawIdx++;
                 }
             }
-            var htmlCodedLengthBeforhit = Encoding.UTF8.GetByteCount(html.Substring(0, rawIdx));
-            return htmlCodedLengthBeforhit;
+            return Encoding.UTF8.GetByteCount(html.Substring(0, rawIdx));
         }
 
         private static HTMLparser CreateParser()

@@ -223,8 +223,7 @@ namespace Ralmetra.Core.Utils.Html.Epub {
 			}
 
 			public static Head FromStream(BinaryReader r) {
-				var ret = new Head();
-				return ret;
+				return new Head();
 			}
 		}
 
