@@ -34,7 +34,7 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
         {
             // There are 10,000 ticks per millisecond. For example, 1 second (10,000,000 ticks)
             // becomes 1000.
-            LastSyncMillis = syncDate.Ticks / 10000;
+            LastSyncMillis = syncDate.Ticks / TimeSpan.TicksPerMillisecond;
             EditTime = 0;
         }
 
@@ -54,7 +54,7 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
             {
                 return 1;
             }
-            return (DateTime.Now.Ticks / 10000) - LastSyncMillis.Value;
+            return (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - LastSyncMillis.Value;
         }
 
         [ContractVerification(false)]
@@ -65,7 +65,7 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
                 return 1;
             }
 
-            return (DateTime.Now.Ticks - last.Value.Ticks) / 10000;
+            return (DateTime.Now.Ticks - last.Value.Ticks) / TimeSpan.TicksPerMillisecond;
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
             // time in milliseconds.
             comm.CommandText = String.Format("UPDATE {0} SET removed = 0, {1} = 0, last_sync_version = :date", 
                 TableName, EditTimeColumnName);
-            comm.Parameters.Add(SqlDocDb.Instance.getParameter(":date", syncDate.Ticks / 10000));
+            comm.Parameters.Add(SqlDocDb.Instance.getParameter(":date", syncDate.Ticks / TimeSpan.TicksPerMillisecond));
             return comm;
         }
 
