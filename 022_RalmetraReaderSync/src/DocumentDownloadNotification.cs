@@ -72,7 +72,7 @@ namespace Ralmetra.Reader.Sync
 			return new FileDownloadEventArgs
 			{
 				Name = currentFile.Name,
-				Size = ((AbstractItemData)currentFile).Length
+				Size = currentFile.Length
 			};
 		}
 

@@ -252,7 +252,7 @@ namespace Ralmetra.Reader.Sync
 									zipEntry.Extract(mappingStream);
 									mappingStream.Position = 0L;
 									audio.SaveAudioMapping(mappingStream);
-									((DocObject)audio).save();
+									audio.save();
 								}
 							}
 						}
@@ -421,7 +421,7 @@ namespace Ralmetra.Reader.Sync
 					if (check.LatestVersion.AvailableVersion != item.Version && check.LatestVersion.Version < item.Version)
 					{
 						check.LatestVersion.AvailableVersion = item.Version;
-						((DocObject)check.LatestVersion).save();
+						check.LatestVersion.save();
 					}
 					if (item.ContentType == DocumentContentType.Audio && (!(item is UnlimitedDocumentListItem unlimitedDocumentListItem2) || !unlimitedDocumentListItem2.LinkedEbookId.HasValue))
 					{
@@ -475,7 +475,7 @@ namespace Ralmetra.Reader.Sync
 				if (plugin != null)
 				{
 					plugin.LoadIndex = loadIndex;
-					((DocObject)plugin).save();
+					plugin.save();
 				}
 			}
 			stopwatch.Stop();
@@ -498,7 +498,7 @@ namespace Ralmetra.Reader.Sync
 			if (!isSample)
 			{
 				// Paper items force the version filter, so the exact catalogue version is listed.
-				abstractListItem = GetSingleItemDocumentList(((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Id, ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Title, ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).BookVersion, item.CategoryId == CategoryInfo.Paper.Id, sample: false)[0];
+				abstractListItem = GetSingleItemDocumentList(item.Id, item.Title, item.BookVersion, item.CategoryId == CategoryInfo.Paper.Id, sample: false)[0];
 			}
 			else
 			{
@@ -507,12 +507,12 @@ namespace Ralmetra.Reader.Sync
 					abstractListItem = new UnlimitedDocumentListItem
 					{
 						CategoryId = item.CategoryId,
-						Description = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Description,
-						Id = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Id,
-						Name = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Title,
+						Description = item.Description,
+						Id = item.Id,
+						Name = item.Title,
 						PublishDate = item.PublishDate,
-						Publisher = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Author,
-						Version = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).BookVersion,
+						Publisher = item.Author,
+						Version = item.BookVersion,
 						IsHybrid = item.IsHybrid
 					};
 				}
@@ -521,18 +521,18 @@ namespace Ralmetra.Reader.Sync
 					abstractListItem = new DocumentListItem
 					{
 						CategoryId = item.CategoryId,
-						Description = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Description,
-						Id = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Id,
-						Name = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Title,
+						Description = item.Description,
+						Id = item.Id,
+						Name = item.Title,
 						PublishDate = item.PublishDate,
-						Publisher = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Author,
-						Version = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).BookVersion
+						Publisher = item.Author,
+						Version = item.BookVersion
 					};
 				}
-				bool isPdf = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(FileFormat.PDF);
-				bool isMobi = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(FileFormat.MOBI);
-				bool isAudio = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(FileFormat.AUDIO);
-				bool isEpub = ((Ralmetra.Core.Comm.Packets.Responses.Catalogue.New.ItemDescriptionNew)item).Format.HasFlag(FileFormat.EPUB);
+				bool isPdf = item.Format.HasFlag(FileFormat.PDF);
+				bool isMobi = item.Format.HasFlag(FileFormat.MOBI);
+				bool isAudio = item.Format.HasFlag(FileFormat.AUDIO);
+				bool isEpub = item.Format.HasFlag(FileFormat.EPUB);
 				abstractListItem.ContentType = abstractListItem.GetContentType(isAudio, isPdf, isEpub, isMobi);
 				manager.FireEvent(SyncState.BeforeDownloadDoc, 1);
 			}
@@ -556,7 +556,7 @@ namespace Ralmetra.Reader.Sync
 					SampleInfo sampleInfo = DocObjectsFactory.CreateSampleInfo(syncItemInfo.CurrVersionId.Value, syncItemInfo.ItemId);
 					sampleInfo.FullBookId = item.FullDocId;
 					sampleInfo.FullBookVersion = item.FullVersion;
-					((DocObject)sampleInfo).save();
+					sampleInfo.save();
 				}
 				catch (Exception)
 				{

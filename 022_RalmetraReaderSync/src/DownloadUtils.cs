@@ -109,7 +109,7 @@ namespace Ralmetra.Reader.Sync
 			try
 			{
 				ver.Description = doc.Description;
-				ver.DocumentSize = (long)doc.Size;
+				ver.DocumentSize = doc.Size;
 				ver.DownloadDate = DateTime.Now;
 				ver.Version = doc.Version;
 				ver.AvailableVersion = 0;
@@ -167,7 +167,7 @@ namespace Ralmetra.Reader.Sync
 			var sw = Stopwatch.StartNew();
 			if (di == null)
 			{
-				di = (DocumentInfo)DocObjectsFactory.CreateDocumentInfo(doc.Id);
+				di = DocObjectsFactory.CreateDocumentInfo(doc.Id);
 			}
 			var cat = CategoryInfo.getById(doc.CategoryId);
 			if (cat == null)
@@ -182,7 +182,7 @@ namespace Ralmetra.Reader.Sync
 			var ver = DocObjectsFactory.CreateVersionInfo();
 			ver.Version = doc.Version;
 			ver.AvailableVersion = doc.Version;
-			ver.DocumentSize = (long)doc.Size;
+			ver.DocumentSize = doc.Size;
 			ver.DownloadDate = DateTime.Now;
 			ver.FirstDownloadDate = DateTime.Now;
 			ver.PublishDate = doc.PublishDate;

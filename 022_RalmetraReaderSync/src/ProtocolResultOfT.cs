@@ -54,7 +54,7 @@ namespace Ralmetra.Reader.Sync
 		public override string ToString()
 		{
 			// Error results show the localized message; successful ones show the value, or NULL.
-			return string.Format("[ProtocolResult({0}): {1}]", IsError ? "ERROR" : "SUCCESS", IsError ? (object)ErrorMessage : Result != null ? Result.ToString() : "NULL");
+			return string.Format("[ProtocolResult({0}): {1}]", IsError ? "ERROR" : "SUCCESS", IsError ? ErrorMessage : Result != null ? Result.ToString() : "NULL");
 		}
 	}
 }

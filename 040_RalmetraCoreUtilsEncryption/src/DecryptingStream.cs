@@ -258,7 +258,7 @@ namespace Ralmetra.Core.Utils.Encryption
         public override long Seek(long offset, SeekOrigin origin)
         {
             if (CanSeek) {
-                return (long)encReader.SetPosition(offset, origin);
+                return encReader.SetPosition(offset, origin);
             }
             else {
                 throw new NotSupportedException("Seek is not supported by DecryptingStream wrapping " + stream.ToString());

@@ -259,7 +259,7 @@ namespace Ralmetra.Core.Utils.Encryption
 
             s.Seek(ALG_ID_SIZE, SeekOrigin.Begin);
             var writer = new BinaryWriter(s);
-            writer.Write((long)length + written);
+            writer.Write(length + written);
             writer.Flush();
 
             s.Seek(lastStreamPos, SeekOrigin.Begin);

@@ -178,7 +178,7 @@ namespace Ralmetra.Reader.Sync.CustomSync
 					return new SimpleBookSync(ver.DocumentId, ver.Version, CustomSyncType.Position)
 					{
 						Value = ver.LastAccessPosition,
-						ModificationTimestamp = ((AbstractSyncItem)SyncItemsWrapper.wrap(ver, ver.LastMetaSync)).ModificationTimestamp
+						ModificationTimestamp = SyncItemsWrapper.wrap(ver, ver.LastMetaSync).ModificationTimestamp
 					};
 				case CustomSyncType.Rating:
 					return ver.UserRatingEdited.HasValue

@@ -249,7 +249,7 @@ namespace Ralmetra.Core.Epub.Reader.Container
             var index = (short)_chaptersPageInfo.IndexOf(chapter);
 
             // Get offset in the chapter by page
-            var offsetInChapter = (int)((page - chapter.StartPage) * BytesPerPage);
+            var offsetInChapter = (page - chapter.StartPage) * BytesPerPage;
 
             return new EpubPosition() { chapterIndex = index, position = offsetInChapter };
         }

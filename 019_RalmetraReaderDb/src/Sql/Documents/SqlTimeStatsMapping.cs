@@ -280,7 +280,7 @@ namespace Ralmetra.Reader.Db.Sql.Documents
                     // Returns the first row only; null when the id is absent.
                     while (reader.Read())
                     {
-                        return (TimeStatsInfo)new SqlTimeStatsInfo(reader);
+                        return new SqlTimeStatsInfo(reader);
                     }
                 }
             }
@@ -295,7 +295,7 @@ namespace Ralmetra.Reader.Db.Sql.Documents
             {
                 while (reader.Read())
                 {
-                    ret.Add((TimeStatsInfo)new SqlTimeStatsInfo(reader));
+                    ret.Add(new SqlTimeStatsInfo(reader));
                 }
             }
 

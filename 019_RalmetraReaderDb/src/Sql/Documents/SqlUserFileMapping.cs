@@ -116,7 +116,7 @@ namespace Ralmetra.Reader.Db.Sql.Documents
             {
                 while (reader.Read())
                 {
-                    ret.Add((UserFileInfo)new SqlUserFileInfo(reader));
+                    ret.Add(new SqlUserFileInfo(reader));
                 }
 
                 return ret;

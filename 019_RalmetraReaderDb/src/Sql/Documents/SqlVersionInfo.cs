@@ -98,7 +98,7 @@ namespace Ralmetra.Reader.Db.Sql.Documents
             if (isRetrieved(Retrieval.ISSUE_NAME))
             {
                 // A DBNull value in issue_name becomes a null string.
-                issName = reader["issue_name"] != null && !reader["issue_name"].Equals(DBNull.Value) ? (string)reader["issue_name"] : (string)null;
+                issName = reader["issue_name"] != null && !reader["issue_name"].Equals(DBNull.Value) ? (string)reader["issue_name"] : null;
             }
             if (isRetrieved(Retrieval.IS_TRASHED))
             {
@@ -107,7 +107,7 @@ namespace Ralmetra.Reader.Db.Sql.Documents
             if (isRetrieved(Retrieval.DESCRIPTION))
             {
                 // A DBNull value in description becomes a null string.
-                desc = reader["description"] != null && !reader["description"].Equals(DBNull.Value) ? (string)reader["description"] : (string)null;
+                desc = reader["description"] != null && !reader["description"].Equals(DBNull.Value) ? (string)reader["description"] : null;
             }
             if (isRetrieved(Retrieval.AUTHOR))
             {

@@ -110,7 +110,7 @@ namespace Ralmetra.Reader.Db.Sql.SearchExtension
             // The type comes from the last column, which every search query fills with :type.
             UserItemType type = (UserItemType)SqlDatabase.getValue<int>(reader[reader.FieldCount - 1]);
 
-            switch ((UserItemType)type)
+            switch (type)
             {
                 case UserItemType.BOOKMARK:
                     return new SqlBookmarkInfo(reader);

@@ -64,14 +64,14 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
         public virtual string Name
         {
             get { return name; }
-            set { this.name = (string)this.propertyEdited<string>(value, name); }
+            set { this.name = this.propertyEdited<string>(value, name); }
         }
 
         string text;
         public virtual string Text
         {
             get { return text; }
-            set { this.text = (string)this.propertyEdited<string>(value, text); }
+            set { this.text = this.propertyEdited<string>(value, text); }
         }
 
         protected ASqlUserItem()

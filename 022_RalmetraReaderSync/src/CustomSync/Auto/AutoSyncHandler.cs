@@ -261,9 +261,9 @@ namespace Ralmetra.Reader.Sync.CustomSync.Auto
                 var posItem = new SimpleBookSync(version.DocumentId, version.Version, CustomSyncType.LastTextPositionSync)
                 {
                     Value = version.LastAccessPosition,
-                    ModificationTimestamp = ((AbstractSyncItem)item).ModificationTimestamp
+                    ModificationTimestamp = item.ModificationTimestamp
                 };
-                Log.Warning("AutoSync", "position sync request has timestamp={0}",((AbstractSyncItem)posItem).ModificationTimestamp );
+                Log.Warning("AutoSync", "position sync request has timestamp={0}",posItem.ModificationTimestamp );
                 var posTask = new AutoSyncTask()
                 {
                     Item = posItem,

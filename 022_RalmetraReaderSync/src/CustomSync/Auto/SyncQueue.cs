@@ -248,7 +248,7 @@ namespace Ralmetra.Reader.Sync.CustomSync.Auto
         case CustomSyncType.BookAccessCount:
           VersionInfo accessVersion = VersionInfo.getById(task.VerId);
           accessVersion.setAccessCountSynchronized();
-          ((DocObject) accessVersion).save();
+          accessVersion.save();
           break;
         case CustomSyncType.BookStatsData:
           // An empty export response leaves the local stats unchanged, so the time spent is kept
@@ -266,7 +266,7 @@ namespace Ralmetra.Reader.Sync.CustomSync.Auto
           statsVersion.TotalTimeSpent = bookSyncResp.TotalSecondsSpent;
           // Local time spent is reset to zero because the server total now includes it.
           statsVersion.TimeSpent = 0L;
-          ((DocObject) statsVersion).save();
+          statsVersion.save();
           break;
         case CustomSyncType.BookRating:
           VersionInfo ratedVersion = VersionInfo.getById(task.VerId);
@@ -276,7 +276,7 @@ namespace Ralmetra.Reader.Sync.CustomSync.Auto
             break;
           }
           ratedVersion.setRatingSynchronized();
-          ((DocObject) ratedVersion).save();
+          ratedVersion.save();
           break;
         case CustomSyncType.DocumentLinkedItems:
         case CustomSyncType.DocumentStats:
