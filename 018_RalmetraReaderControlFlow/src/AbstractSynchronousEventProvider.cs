@@ -27,7 +27,7 @@ namespace Ralmetra.Reader.ControlFlow
             {
                 try
                 {
-                    IApplicationEventWithResult ev = evnt as IApplicationEventWithResult;
+                    IApplicationEventWithResult ev = evnt;
                     if (evnt != null && ev != null && ev.Result != null)
                     {
                         // A result of another type becomes null here and is passed on as null.
@@ -48,7 +48,7 @@ namespace Ralmetra.Reader.ControlFlow
         /// </summary>
         protected virtual R SendAndWait(E ev)
         {
-            AEventResult result = ProcessEvent(ev as IApplicationEvent);
+            AEventResult result = ProcessEvent(ev);
 
             // A quit result is turned into an exception so the caller unwinds at once.
             if (result is QuitAppResult) throw new QuitException();

@@ -264,7 +264,7 @@ namespace Ralmetra.Core.Epub.Reader.Container
 						string scP = DeserializeString(reader);
 						var l = epub.GetContentItem(scP);
 						if (l == null) throw new PersistentCacheException("failed to find script: " + scP);
-						res.Scripts.Add(l as ContentItem);
+						res.Scripts.Add(l);
 					}
 
 					// anchors
