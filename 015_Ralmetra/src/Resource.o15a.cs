@@ -1,5 +1,5 @@
 // The ids of the older app's R class that its code reads and that the designer pieces (Resource*.Designer.cs) lack,
-// and the Styleable arrays that Resource.5.Designer.cs assigns without declaring them.
+// and the Styleable arrays that Resource.Styleable.Designer.cs assigns without declaring them.
 namespace Ralmetra
 {
 	public partial class Resource
@@ -11,7 +11,7 @@ namespace Ralmetra
 			public const int DialogOkCancelCancelButton = 2131428106;
 		}
 
-		// Styles: the pieces give none (Resource.4's Style is empty); 0x7f0c is a kind number the pieces leave free.
+		// Styles: the pieces give none (Resource.StyleXml.Designer.cs' Style is empty); 0x7f0c is a kind number the pieces leave free.
 		public partial class Style
 		{
 			public const int TransparentDialogTheme = 2131492864;

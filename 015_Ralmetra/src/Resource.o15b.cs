@@ -1,5 +1,5 @@
 // The Styleable index ids of the older app's R class that its custom views read and that the designer
-// pieces lack: each of these arrays in Resource.5.Designer.cs holds one attribute, so its index is 0.
+// pieces lack: each of these arrays in Resource.Styleable.Designer.cs holds one attribute, so its index is 0.
 namespace Ralmetra
 {
 	public partial class Resource
