@@ -35,14 +35,14 @@ public partial class WelcomeView : ContentPage
                 grid.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(16d, 0d));
                 grid.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Fill);
                 grid.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.Fill);
-                var rowDefinition0 = new RowDefinition();
-                rowDefinition0.SetValue(RowDefinition.HeightProperty, (object)new GridLength(196d));
-                grid.RowDefinitions.Add(rowDefinition0);
-                var rowDefinition1 = new RowDefinition();
+                var imageRow = new RowDefinition();
+                imageRow.SetValue(RowDefinition.HeightProperty, (object)new GridLength(196d));
+                grid.RowDefinitions.Add(imageRow);
+                var textRow = new RowDefinition();
                 // The text row takes all remaining height. Its stack aligns to End, so the title
                 // and text sit near the bottom.
-                rowDefinition1.SetValue(RowDefinition.HeightProperty, (object)GridLength.Star);
-                grid.RowDefinitions.Add(rowDefinition1);
+                textRow.SetValue(RowDefinition.HeightProperty, (object)GridLength.Star);
+                grid.RowDefinitions.Add(textRow);
                 var tintedImage = new TintedImage();
                 {
                     tintedImage.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.Start);
@@ -69,24 +69,24 @@ public partial class WelcomeView : ContentPage
                     // gaps.
                     stackLayout.SetValue(StackBase.SpacingProperty, (object)0d);
                     {
-                        var label0 = new Label();
+                        var titleLabel = new Label();
                         {
-                            label0.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Center);
-                            label0.SetValue(Label.HorizontalTextAlignmentProperty, (object)TextAlignment.Center);
-                            label0.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.End);
+                            titleLabel.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Center);
+                            titleLabel.SetValue(Label.HorizontalTextAlignmentProperty, (object)TextAlignment.Center);
+                            titleLabel.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.End);
 
-                            label0.Style = FindStyle("WhiteLabel");
+                            titleLabel.Style = FindStyle("WhiteLabel");
                             // This font is set directly, so it wins over any font family the
                             // WhiteLabel style sets.
-                            label0.SetValue(Label.FontFamilyProperty, (object)Constants.Fonts.MontserratSemiBold);
-                            label0.SetValue(Label.LineBreakModeProperty, (object)LineBreakMode.WordWrap);
-                            label0.SetBinding(Label.TextProperty, new Binding("Title"));
-                            label0.SetValue(Label.FontSizeProperty, (object)16d);
-                            label0.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(0d, 16d, 0d, 0d));
+                            titleLabel.SetValue(Label.FontFamilyProperty, (object)Constants.Fonts.MontserratSemiBold);
+                            titleLabel.SetValue(Label.LineBreakModeProperty, (object)LineBreakMode.WordWrap);
+                            titleLabel.SetBinding(Label.TextProperty, new Binding("Title"));
+                            titleLabel.SetValue(Label.FontSizeProperty, (object)16d);
+                            titleLabel.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(0d, 16d, 0d, 0d));
                             // Only Android and iOS are listed. Any other platform falls back to
                             // default(TextType), which is plain Text. On Android, a Title
                             // containing markup characters such as "<" or "&" is parsed as HTML.
-                            label0.SetValue(Label.TextTypeProperty, (object)(TextType)new OnPlatform<TextType>
+                            titleLabel.SetValue(Label.TextTypeProperty, (object)(TextType)new OnPlatform<TextType>
                             {
                                 Platforms =
                                 {
@@ -101,21 +101,21 @@ public partial class WelcomeView : ContentPage
                                 },
                             });
 
-                            stackLayout.Children.Add(label0);
+                            stackLayout.Children.Add(titleLabel);
                         }
                         {
-                            var simpleLabel = new SimpleLabel();
+                            var informationLabel = new SimpleLabel();
                             {
-                                simpleLabel.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Center);
-                                simpleLabel.SetValue(Label.HorizontalTextAlignmentProperty, (object)TextAlignment.Center);
-                                simpleLabel.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(0d, 16d, 0d, 0d));
+                                informationLabel.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Center);
+                                informationLabel.SetValue(Label.HorizontalTextAlignmentProperty, (object)TextAlignment.Center);
+                                informationLabel.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(0d, 16d, 0d, 0d));
 
-                                simpleLabel.Style = FindStyle("WhiteLabel");
-                                simpleLabel.SetValue(Label.LineBreakModeProperty, (object)LineBreakMode.WordWrap);
-                                simpleLabel.SetBinding(Label.TextProperty, new Binding("Information"));
-                                simpleLabel.SetValue(Label.FontSizeProperty, (object)12d);
+                                informationLabel.Style = FindStyle("WhiteLabel");
+                                informationLabel.SetValue(Label.LineBreakModeProperty, (object)LineBreakMode.WordWrap);
+                                informationLabel.SetBinding(Label.TextProperty, new Binding("Information"));
+                                informationLabel.SetValue(Label.FontSizeProperty, (object)12d);
                                 // Information follows the same per-platform rule as Title.
-                                simpleLabel.SetValue(Label.TextTypeProperty, (object)(TextType)new OnPlatform<TextType>
+                                informationLabel.SetValue(Label.TextTypeProperty, (object)(TextType)new OnPlatform<TextType>
                                 {
                                     Platforms =
                                     {
@@ -130,7 +130,7 @@ public partial class WelcomeView : ContentPage
                                     },
                                 });
 
-                                stackLayout.Children.Add(simpleLabel);
+                                stackLayout.Children.Add(informationLabel);
                             }
                         }
                     }

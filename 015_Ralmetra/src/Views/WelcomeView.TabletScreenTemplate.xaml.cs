@@ -23,19 +23,19 @@ public partial class WelcomeView : ContentPage, IDisposable
         /// </summary>
         internal object LoadDataTemplate()
         {
-          RowDefinition rowDefinition = new RowDefinition();
-          RowDefinition rowDefinition2 = new RowDefinition();
+          RowDefinition imageRow = new RowDefinition();
+          RowDefinition textRow = new RowDefinition();
           string montserratSemiBold = Fonts.MontserratSemiBold;
           AdaptiveVisibilityBehavior adaptiveVisibilityBehavior = new AdaptiveVisibilityBehavior();
           TintedImage tintedImage = new TintedImage();
-          On on = new On();
-          On on2 = new On();
-          OnPlatform<TextType> onPlatform = new OnPlatform<TextType>();
-          SimpleLabel simpleLabel = new SimpleLabel();
-          On on3 = new On();
-          On on4 = new On();
-          OnPlatform<TextType> onPlatform2 = new OnPlatform<TextType>();
-          SimpleLabel simpleLabel2 = new SimpleLabel();
+          On titleAndroid = new On();
+          On titleIos = new On();
+          OnPlatform<TextType> titleTextType = new OnPlatform<TextType>();
+          SimpleLabel titleLabel = new SimpleLabel();
+          On informationAndroid = new On();
+          On informationIos = new On();
+          OnPlatform<TextType> informationTextType = new OnPlatform<TextType>();
+          SimpleLabel informationLabel = new SimpleLabel();
           StackLayout stackLayout = new StackLayout();
           Grid grid = new Grid();
           grid.RowSpacing = 0.0;
@@ -43,13 +43,13 @@ public partial class WelcomeView : ContentPage, IDisposable
           grid.Margin = new Thickness(16.0, 0.0);
           grid.HorizontalOptions = LayoutOptions.Fill;
           grid.VerticalOptions = LayoutOptions.Fill;
-          rowDefinition.Height = GridLength.Auto;
-          grid.RowDefinitions.Add(rowDefinition);
+          imageRow.Height = GridLength.Auto;
+          grid.RowDefinitions.Add(imageRow);
           // The Star row takes all remaining height, and the stack's End alignment pushes the text
           // to the bottom of it. When the image hides in landscape, the Auto row collapses and the
           // text still sits low.
-          rowDefinition2.Height = GridLength.Star;
-          grid.RowDefinitions.Add(rowDefinition2);
+          textRow.Height = GridLength.Star;
+          grid.RowDefinitions.Add(textRow);
           tintedImage.VerticalOptions = LayoutOptions.Start;
           tintedImage.SetValue(Grid.RowProperty, 0);
           tintedImage.SetBinding(Image.SourceProperty, nameof(OnBoardingScreen.ImageSource));
@@ -70,42 +70,42 @@ public partial class WelcomeView : ContentPage, IDisposable
           stackLayout.HorizontalOptions = LayoutOptions.Fill;
           stackLayout.VerticalOptions = LayoutOptions.End;
           stackLayout.Spacing = 0.0;
-          simpleLabel.HorizontalOptions = LayoutOptions.Center;
-          simpleLabel.HorizontalTextAlignment = TextAlignment.Center;
-          simpleLabel.VerticalOptions = LayoutOptions.End;
-          simpleLabel.SetDynamicResource(VisualElement.StyleProperty, "WhiteLabel");
-          simpleLabel.FontFamily = montserratSemiBold;
-          simpleLabel.LineBreakMode = LineBreakMode.WordWrap;
-          simpleLabel.SetBinding(Label.TextProperty, nameof(OnBoardingScreen.Title));
-          simpleLabel.FontSize = 24.0;
-          simpleLabel.Margin = new Thickness(0.0, 32.0, 0.0, 0.0);
+          titleLabel.HorizontalOptions = LayoutOptions.Center;
+          titleLabel.HorizontalTextAlignment = TextAlignment.Center;
+          titleLabel.VerticalOptions = LayoutOptions.End;
+          titleLabel.SetDynamicResource(VisualElement.StyleProperty, "WhiteLabel");
+          titleLabel.FontFamily = montserratSemiBold;
+          titleLabel.LineBreakMode = LineBreakMode.WordWrap;
+          titleLabel.SetBinding(Label.TextProperty, nameof(OnBoardingScreen.Title));
+          titleLabel.FontSize = 24.0;
+          titleLabel.Margin = new Thickness(0.0, 32.0, 0.0, 0.0);
           // Android renders the bound text as HTML, so markup in the title shows as formatting
           // there. On iOS the same string is shown as plain text, tags included.
-          on.Platform = new List<string>(1) { "Android" };
-          on.Value = TextType.Html;
-          onPlatform.Platforms.Add(on);
-          on2.Platform = new List<string>(1) { "iOS" };
-          on2.Value = TextType.Text;
-          onPlatform.Platforms.Add(on2);
-          simpleLabel.TextType = onPlatform;
-          stackLayout.Children.Add(simpleLabel);
-          simpleLabel2.HorizontalOptions = LayoutOptions.Center;
-          simpleLabel2.HorizontalTextAlignment = TextAlignment.Center;
-          simpleLabel2.Margin = new Thickness(0.0, 16.0, 0.0, 0.0);
-          simpleLabel2.SetDynamicResource(VisualElement.StyleProperty, "WhiteLabel");
-          simpleLabel2.LineBreakMode = LineBreakMode.WordWrap;
-          simpleLabel2.SetBinding(Label.TextProperty, nameof(OnBoardingScreen.Information));
-          simpleLabel2.FontSize = 16.0;
+          titleAndroid.Platform = new List<string>(1) { "Android" };
+          titleAndroid.Value = TextType.Html;
+          titleTextType.Platforms.Add(titleAndroid);
+          titleIos.Platform = new List<string>(1) { "iOS" };
+          titleIos.Value = TextType.Text;
+          titleTextType.Platforms.Add(titleIos);
+          titleLabel.TextType = titleTextType;
+          stackLayout.Children.Add(titleLabel);
+          informationLabel.HorizontalOptions = LayoutOptions.Center;
+          informationLabel.HorizontalTextAlignment = TextAlignment.Center;
+          informationLabel.Margin = new Thickness(0.0, 16.0, 0.0, 0.0);
+          informationLabel.SetDynamicResource(VisualElement.StyleProperty, "WhiteLabel");
+          informationLabel.LineBreakMode = LineBreakMode.WordWrap;
+          informationLabel.SetBinding(Label.TextProperty, nameof(OnBoardingScreen.Information));
+          informationLabel.FontSize = 16.0;
           // Same per-platform split as the title, so the description markup must read acceptably
           // as plain text on iOS.
-          on3.Platform = new List<string>(1) { "Android" };
-          on3.Value = TextType.Html;
-          onPlatform2.Platforms.Add(on3);
-          on4.Platform = new List<string>(1) { "iOS" };
-          on4.Value = TextType.Text;
-          onPlatform2.Platforms.Add(on4);
-          simpleLabel2.TextType = onPlatform2;
-          stackLayout.Children.Add(simpleLabel2);
+          informationAndroid.Platform = new List<string>(1) { "Android" };
+          informationAndroid.Value = TextType.Html;
+          informationTextType.Platforms.Add(informationAndroid);
+          informationIos.Platform = new List<string>(1) { "iOS" };
+          informationIos.Value = TextType.Text;
+          informationTextType.Platforms.Add(informationIos);
+          informationLabel.TextType = informationTextType;
+          stackLayout.Children.Add(informationLabel);
           grid.Children.Add(stackLayout);
           return grid;
         }
