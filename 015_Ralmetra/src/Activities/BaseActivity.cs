@@ -921,15 +921,15 @@ namespace Ralmetra.Activities
             });
         }
 
-        private void OnRecycleError(object sender, Exception obj)
+        private void OnRecycleError(object sender, Exception error)
         {
             DialogService.HideProgressDialog();
 
             string msg = null;
-            var recEx = obj as RecycleException;
+            var recEx = error as RecycleException;
             if (recEx == null)
             {
-                msg = IoCContainer.Instance.Resolve<ILocalize>().GetExceptionMessage(obj);
+                msg = IoCContainer.Instance.Resolve<ILocalize>().GetExceptionMessage(error);
             }
             else
             {
@@ -939,13 +939,13 @@ namespace Ralmetra.Activities
             DialogService.ShowMessageDialog(msg, StringResources.Ok).Subscribe();
         }
 
-        private void OnRecycleErrorFromServer(object sender, Exception obj)
+        private void OnRecycleErrorFromServer(object sender, Exception error)
         {
             DialogService.HideProgressDialog();
             DialogService.ShowToast(StringResources.err_recycle_problem_with_connection_to_server, 2000);
         }
 
-        protected virtual void OnDeviceRecycled(object sender, RecycleResponse obj)
+        protected virtual void OnDeviceRecycled(object sender, RecycleResponse response)
         {
             DialogService.HideProgressDialog();
         }

@@ -428,7 +428,7 @@ namespace Ralmetra.Activities
 			CategoryListFragment?.StartHideAnimation();
 		}
 
-		private void AudiobooksClick(object arg1, EventArgs arg2)
+		private void AudiobooksClick(object sender, EventArgs e)
 		{
 			ViewModel.BooksType = BooksType.Audiobooks;
 			BindData(BooksType.Audiobooks);

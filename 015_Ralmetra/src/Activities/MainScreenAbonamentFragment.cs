@@ -645,7 +645,7 @@ namespace Ralmetra.Activities
 			}
 		}
 
-		private void UnlimitedSvcClient_OnError(Exception obj)
+		private void UnlimitedSvcClient_OnError(Exception error)
 		{
 			// Callbacks can arrive after the fragment detaches, when Activity may be null, so they
 			// are dropped.
@@ -666,11 +666,11 @@ namespace Ralmetra.Activities
 		/// RunOnUiThread. An empty image URL clears the banner and its targets, so a later tap does
 		/// nothing.
 		/// </summary>
-		private void UnlimitedSvcClient_OnGotPromoImage(PromoImageResponse obj)
+		private void UnlimitedSvcClient_OnGotPromoImage(PromoImageResponse response)
 		{
 			if(_isAttached && PromoImage != null)
 			{
-				if(String.IsNullOrEmpty(obj.ImageUrl))
+				if(String.IsNullOrEmpty(response.ImageUrl))
 				{
 					Activity.RunOnUiThread(() =>
 					{
@@ -684,9 +684,9 @@ namespace Ralmetra.Activities
 				{
 					Activity.RunOnUiThread(() =>
 					{
-						_promoImageTargetBookId = obj.TargetBookId;
-						_promoImageTargetUrl = obj.TargetUrl;
-						_promoImageUrl = obj.ImageUrl;
+						_promoImageTargetBookId = response.TargetBookId;
+						_promoImageTargetUrl = response.TargetUrl;
+						_promoImageUrl = response.ImageUrl;
 
 						ShowPromoImage(_promoImageUrl);
 					});

@@ -298,9 +298,9 @@ namespace Ralmetra.Activities
             base.OnSaveInstanceState(outState);
         }
 
-        private void Adapter_OnShowOpenBookError(string obj)
+        private void Adapter_OnShowOpenBookError(string message)
         {
-            DialogService.ShowMessageDialog(obj, StringResources.Ok).Subscribe();
+            DialogService.ShowMessageDialog(message, StringResources.Ok).Subscribe();
         }
 
         /// <summary>

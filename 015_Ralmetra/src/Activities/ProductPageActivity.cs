@@ -1654,9 +1654,9 @@ namespace Ralmetra.Activities
         /// <summary>
         /// After the device is recycled, the full download that was blocked is tried again.
         /// </summary>
-        protected override void OnDeviceRecycled(object sender, RecycleResponse obj)
+        protected override void OnDeviceRecycled(object sender, RecycleResponse response)
         {
-            base.OnDeviceRecycled(sender, obj);
+            base.OnDeviceRecycled(sender, response);
             Download(false);
         }
 

@@ -47,17 +47,17 @@ namespace Ralmetra.Activities
 		/// When a handler is attached, the outcome goes only to it and is not stored for
 		/// LastResult.
 		/// </summary>
-		private void OnServerError(Exception obj)
+		private void OnServerError(Exception error)
 		{
 			if (ErrorFromServerHandler != null)
 			{
-				ErrorFromServerHandler(this, obj);
+				ErrorFromServerHandler(this, error);
 			}
 			else
 			{
 				_lastResult = new Result
 				{
-					Error = obj,
+					Error = error,
 					Succeed = false,
 				};
 			}
@@ -67,17 +67,17 @@ namespace Ralmetra.Activities
 		}
 
 		public EventHandler<Exception> Error;
-		private void OnError(Exception obj)
+		private void OnError(Exception error)
 		{
 			if (Error != null)
 			{
-				Error(this, obj);
+				Error(this, error);
 			}
 			else
 			{
 				_lastResult = new Result
 				{
-					Error = obj,
+					Error = error,
 					Succeed = false,
 				};
 			}
@@ -87,18 +87,18 @@ namespace Ralmetra.Activities
 
 		public EventHandler<Exception> ErrorFromServerHandler;
 
-		private void OnDeviceRecycled(RecycleResponse obj)
+		private void OnDeviceRecycled(RecycleResponse response)
 		{
 			if (Recycled != null)
 			{
-				Recycled(this, obj);
+				Recycled(this, response);
 			}
 			else
 			{
 				_lastResult = new Result
 				{
 					Succeed = true,
-					Response = obj,
+					Response = response,
 				};
 			}
 

@@ -260,8 +260,8 @@ namespace Ralmetra.Activities
         {
             // GetChanges is called for its side effect of applying the audiobook settings. The
             // return value is discarded.
-            var fragment1 = SupportFragmentManager.Fragments?.FirstOrDefault(item => item.GetType() == typeof(AudiobookSettingsFragment));
-            (fragment1  as ISaveSettings)?.GetChanges();
+            var fragment = SupportFragmentManager.Fragments?.FirstOrDefault(item => item.GetType() == typeof(AudiobookSettingsFragment));
+            (fragment as ISaveSettings)?.GetChanges();
         }
 
         public override void OnBackPressed()

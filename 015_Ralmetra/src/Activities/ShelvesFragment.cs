@@ -376,12 +376,12 @@ namespace Ralmetra.Activities
 
             transaction.Commit();
 
-            FilterButtons.AddButton(StringResources.BookshelvesFilterAll, (arg1, arg2) =>
+            FilterButtons.AddButton(StringResources.BookshelvesFilterAll, (sender, e) =>
             {
                 ViewModel.ShowBooks();
             }, true);
 
-            FilterButtons.AddButton(StringResources.BookshelvesFilterCollections, (arg1, arg2) =>
+            FilterButtons.AddButton(StringResources.BookshelvesFilterCollections, (sender, e) =>
             {
                 ViewModel.ShowCollections();
             }, true);

@@ -654,9 +654,9 @@ namespace Ralmetra.Activities
             return result;
         }
 
-        protected override void OnDeviceRecycled(object sender, RecycleResponse obj)
+        protected override void OnDeviceRecycled(object sender, RecycleResponse response)
         {
-            base.OnDeviceRecycled(sender, obj);
+            base.OnDeviceRecycled(sender, response);
             // The second argument requests a forced sync after the device has been recycled.
             SyncService.Sync(ApplicationContext, true);
         }
@@ -713,9 +713,9 @@ namespace Ralmetra.Activities
         #endregion
 
         #region ICategoryListCommandHandler members
-        private void SetTabWidgetEnabled(bool flag)
+        private void SetTabWidgetEnabled(bool enabled)
         {
-            Log.Verbose(this, $"SetTabWidgetEnabled enabled:{flag}");
+            Log.Verbose(this, $"SetTabWidgetEnabled enabled:{enabled}");
         }
 
         public void CategoryListShown()

@@ -216,7 +216,7 @@ namespace Ralmetra.Fragments
         /// Each hit is appended to the adapter on the UI thread, so the list grows while a batch is
         /// still running.
         /// </summary>
-        private void TextFinder_OnSearchHit(FoundMatch obj)
+        private void TextFinder_OnSearchHit(FoundMatch match)
         {
             var activity = Activity;
             if (activity == null || activity.IsFinishing)
@@ -225,7 +225,7 @@ namespace Ralmetra.Fragments
             }
             activity.RunOnUiThread(() =>
             {
-                _searchResultsAdapter?.AddItem(obj);
+                _searchResultsAdapter?.AddItem(match);
             });
         }
         #endregion

@@ -32,8 +32,8 @@ namespace Ralmetra.Android.Eink.Adapters
                 scale *= 2;
             }
 
-            BitmapFactory.Options o2 = new BitmapFactory.Options() { InSampleSize = scale };
-            return BitmapFactory.DecodeFile(path, o2);
+            BitmapFactory.Options decodeOptions = new BitmapFactory.Options() { InSampleSize = scale };
+            return BitmapFactory.DecodeFile(path, decodeOptions);
         }
     }
 }
