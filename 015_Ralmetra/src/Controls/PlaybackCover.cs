@@ -90,7 +90,7 @@ public class PlaybackCover : View
 
     public object SleepModeCancelCommandParameter
     {
-        get => (object)GetValue(SleepModeCancelCommandParameterProperty);
+        get => GetValue(SleepModeCancelCommandParameterProperty);
         set => SetValue(SleepModeCancelCommandParameterProperty, value);
     }
 }

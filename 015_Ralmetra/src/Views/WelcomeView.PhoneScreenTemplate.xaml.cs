@@ -30,28 +30,28 @@ public partial class WelcomeView : ContentPage
 
                 // Zero spacing keeps the fixed 196 image row and the star text row adjacent, with
                 // no extra gap between them.
-                grid.SetValue(Grid.RowSpacingProperty, (object)0d);
-                grid.SetValue(Grid.ColumnSpacingProperty, (object)0d);
-                grid.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(16d, 0d));
-                grid.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Fill);
-                grid.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.Fill);
+                grid.SetValue(Grid.RowSpacingProperty, 0d);
+                grid.SetValue(Grid.ColumnSpacingProperty, 0d);
+                grid.SetValue(Microsoft.Maui.Controls.View.MarginProperty, new Thickness(16d, 0d));
+                grid.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, LayoutOptions.Fill);
+                grid.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, LayoutOptions.Fill);
                 var imageRow = new RowDefinition();
-                imageRow.SetValue(RowDefinition.HeightProperty, (object)new GridLength(196d));
+                imageRow.SetValue(RowDefinition.HeightProperty, new GridLength(196d));
                 grid.RowDefinitions.Add(imageRow);
                 var textRow = new RowDefinition();
                 // The text row takes all remaining height. Its stack aligns to End, so the title
                 // and text sit near the bottom.
-                textRow.SetValue(RowDefinition.HeightProperty, (object)GridLength.Star);
+                textRow.SetValue(RowDefinition.HeightProperty, GridLength.Star);
                 grid.RowDefinitions.Add(textRow);
                 var tintedImage = new TintedImage();
                 {
-                    tintedImage.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.Start);
-                    tintedImage.SetValue(Grid.RowProperty, (object)0);
+                    tintedImage.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, LayoutOptions.Start);
+                    tintedImage.SetValue(Grid.RowProperty, 0);
                     tintedImage.SetBinding(Microsoft.Maui.Controls.Image.SourceProperty, new Binding("ImageSource"));
-                    tintedImage.SetValue(Microsoft.Maui.Controls.Image.AspectProperty, (object)Aspect.AspectFit);
-                    tintedImage.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(0d, 32d, 0d, 0d));
-                    tintedImage.SetValue(VisualElement.HeightRequestProperty, (object)185d);
-                    tintedImage.SetValue(VisualElement.WidthRequestProperty, (object)180d);
+                    tintedImage.SetValue(Microsoft.Maui.Controls.Image.AspectProperty, Aspect.AspectFit);
+                    tintedImage.SetValue(Microsoft.Maui.Controls.View.MarginProperty, new Thickness(0d, 32d, 0d, 0d));
+                    tintedImage.SetValue(VisualElement.HeightRequestProperty, 185d);
+                    tintedImage.SetValue(VisualElement.WidthRequestProperty, 180d);
 
                     // Values set directly on the image above take precedence over any setters in
                     // this style.
@@ -61,32 +61,32 @@ public partial class WelcomeView : ContentPage
                 }
                 {
                     var stackLayout = new StackLayout();
-                    stackLayout.SetValue(Grid.RowProperty, (object)1);
-                    stackLayout.SetValue(StackLayout.OrientationProperty, (object)StackOrientation.Vertical);
-                    stackLayout.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Fill);
-                    stackLayout.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.End);
+                    stackLayout.SetValue(Grid.RowProperty, 1);
+                    stackLayout.SetValue(StackLayout.OrientationProperty, StackOrientation.Vertical);
+                    stackLayout.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, LayoutOptions.Fill);
+                    stackLayout.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, LayoutOptions.End);
                     // With zero spacing, the 16 top margins on each label are the only vertical
                     // gaps.
-                    stackLayout.SetValue(StackBase.SpacingProperty, (object)0d);
+                    stackLayout.SetValue(StackBase.SpacingProperty, 0d);
                     {
                         var titleLabel = new Label();
                         {
-                            titleLabel.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Center);
-                            titleLabel.SetValue(Label.HorizontalTextAlignmentProperty, (object)TextAlignment.Center);
-                            titleLabel.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, (object)LayoutOptions.End);
+                            titleLabel.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, LayoutOptions.Center);
+                            titleLabel.SetValue(Label.HorizontalTextAlignmentProperty, TextAlignment.Center);
+                            titleLabel.SetValue(Microsoft.Maui.Controls.View.VerticalOptionsProperty, LayoutOptions.End);
 
                             titleLabel.Style = FindStyle("WhiteLabel");
                             // This font is set directly, so it wins over any font family the
                             // WhiteLabel style sets.
-                            titleLabel.SetValue(Label.FontFamilyProperty, (object)Constants.Fonts.MontserratSemiBold);
-                            titleLabel.SetValue(Label.LineBreakModeProperty, (object)LineBreakMode.WordWrap);
+                            titleLabel.SetValue(Label.FontFamilyProperty, Constants.Fonts.MontserratSemiBold);
+                            titleLabel.SetValue(Label.LineBreakModeProperty, LineBreakMode.WordWrap);
                             titleLabel.SetBinding(Label.TextProperty, new Binding("Title"));
-                            titleLabel.SetValue(Label.FontSizeProperty, (object)16d);
-                            titleLabel.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(0d, 16d, 0d, 0d));
+                            titleLabel.SetValue(Label.FontSizeProperty, 16d);
+                            titleLabel.SetValue(Microsoft.Maui.Controls.View.MarginProperty, new Thickness(0d, 16d, 0d, 0d));
                             // Only Android and iOS are listed. Any other platform falls back to
                             // default(TextType), which is plain Text. On Android, a Title
                             // containing markup characters such as "<" or "&" is parsed as HTML.
-                            titleLabel.SetValue(Label.TextTypeProperty, (object)(TextType)new OnPlatform<TextType>
+                            titleLabel.SetValue(Label.TextTypeProperty, (TextType)new OnPlatform<TextType>
                             {
                                 Platforms =
                                 {
@@ -106,16 +106,16 @@ public partial class WelcomeView : ContentPage
                         {
                             var informationLabel = new SimpleLabel();
                             {
-                                informationLabel.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, (object)LayoutOptions.Center);
-                                informationLabel.SetValue(Label.HorizontalTextAlignmentProperty, (object)TextAlignment.Center);
-                                informationLabel.SetValue(Microsoft.Maui.Controls.View.MarginProperty, (object)new Thickness(0d, 16d, 0d, 0d));
+                                informationLabel.SetValue(Microsoft.Maui.Controls.View.HorizontalOptionsProperty, LayoutOptions.Center);
+                                informationLabel.SetValue(Label.HorizontalTextAlignmentProperty, TextAlignment.Center);
+                                informationLabel.SetValue(Microsoft.Maui.Controls.View.MarginProperty, new Thickness(0d, 16d, 0d, 0d));
 
                                 informationLabel.Style = FindStyle("WhiteLabel");
-                                informationLabel.SetValue(Label.LineBreakModeProperty, (object)LineBreakMode.WordWrap);
+                                informationLabel.SetValue(Label.LineBreakModeProperty, LineBreakMode.WordWrap);
                                 informationLabel.SetBinding(Label.TextProperty, new Binding("Information"));
-                                informationLabel.SetValue(Label.FontSizeProperty, (object)12d);
+                                informationLabel.SetValue(Label.FontSizeProperty, 12d);
                                 // Information follows the same per-platform rule as Title.
-                                informationLabel.SetValue(Label.TextTypeProperty, (object)(TextType)new OnPlatform<TextType>
+                                informationLabel.SetValue(Label.TextTypeProperty, (TextType)new OnPlatform<TextType>
                                 {
                                     Platforms =
                                     {
