@@ -183,8 +183,7 @@ namespace Ralmetra.Activities
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			View view = inflater.Inflate(Resource.Layout.CatalogueFragment, container, false);
-			return view;
+			return inflater.Inflate(Resource.Layout.CatalogueFragment, container, false);
 		}
 
 		public override void OnViewCreated(View view, Bundle savedInstanceState)

@@ -13,8 +13,7 @@ namespace Ralmetra.AudioServices
 
         private static Bitmap ConvertRgb565ToArgb888(Bitmap bitmap)
         {
-            var output = bitmap.Copy(Bitmap.Config.Argb8888, true);
-            return output;
+            return bitmap.Copy(Bitmap.Config.Argb8888, true);
         }
 
         public static Bitmap DoBlur(this Bitmap sentBitmap, int radius = 20)
