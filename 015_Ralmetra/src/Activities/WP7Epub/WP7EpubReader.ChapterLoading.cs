@@ -345,10 +345,10 @@ namespace Ralmetra.Activities.WP7Epub
 			_searchState.SearchReady = true;
 		}
 
-		private void TextFinder_OnSearchHit(FoundMatch obj)
+		private void TextFinder_OnSearchHit(FoundMatch match)
 		{
 			_searchState.SearchReady = false;
-			_searchState.SearchMatches.Add(obj);
+			_searchState.SearchMatches.Add(match);
 		}
 
 	    private void LoadTimerElapsed(object o)

@@ -503,9 +503,9 @@ namespace Ralmetra.Activities.WP7Epub
                 });
         }
 
-        private void CommandParser_OnCommandReceived(string obj)
+        private void CommandParser_OnCommandReceived(string command)
         {
-            LogDebugEpubEvent("js callback: " + obj);
+            LogDebugEpubEvent("js callback: " + command);
         }
 
         private void CommandParser_OnImageLoadRequested(int imageIndex, string zipPath)
@@ -828,9 +828,9 @@ namespace Ralmetra.Activities.WP7Epub
             TryCallJs(command);
         }
 
-        private void CommandParser_OnError(Exception obj)
+        private void CommandParser_OnError(Exception error)
         {
-            HandlePaginationFailure(obj);
+            HandlePaginationFailure(error);
         }
 
         private void UpdatePositionInfo(bool setTimeData)
