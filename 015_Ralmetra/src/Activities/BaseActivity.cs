@@ -488,9 +488,9 @@ namespace Ralmetra.Activities
                             {
                                 if (!Config.Instance.IsLoggedInRalmetra)
                                 {
-                                    var color = new Intent(this, typeof (CreateAccountPromptActivity));
-                                    color.SetFlags(ActivityFlags.SingleTop);
-                                    StartActivityForResult(color, 8);
+                                    var accountPrompt = new Intent(this, typeof (CreateAccountPromptActivity));
+                                    accountPrompt.SetFlags(ActivityFlags.SingleTop);
+                                    StartActivityForResult(accountPrompt, 8);
                                 }
                                 SyncService.Sync(this.ApplicationContext, true);
                             }

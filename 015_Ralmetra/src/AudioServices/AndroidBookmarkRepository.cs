@@ -138,22 +138,22 @@ namespace Ralmetra.AudioServices
             // The chapter and position are packed into a single value that is stored as the
             // bookmark start.
             var lastPos = VersionInfo.encodeLastPos(pos.chapterIndex, pos.position);
-            var s = UserItemFactory.CreateBookmark(verInfo, Guid.NewGuid().ToString());
-            s.TextStart = lastPos;
+            var newBookmark = UserItemFactory.CreateBookmark(verInfo, Guid.NewGuid().ToString());
+            newBookmark.TextStart = lastPos;
             if (audio.IsArtificialVoice)
             {
-                s.Name = BuildBookmarkNameForTts(document, fileTitle, audioPosition, pos, bookmarkManager);
+                newBookmark.Name = BuildBookmarkNameForTts(document, fileTitle, audioPosition, pos, bookmarkManager);
             }
             else
             {
                 // Recorded audio is named by file title, or the document name if there is none,
                 // plus the time offset. For example, 3725 seconds gives 01:02:05. A null
                 // audioPosition gives 00:00:00.
-                s.Name = bookmarkManager.GetUniqueName(fileTitle ?? document.DocumentName, TimeSpan.FromSeconds(audioPosition?.SecondsOffset ?? 0).ToString(@"hh\:mm\:ss"));
+                newBookmark.Name = bookmarkManager.GetUniqueName(fileTitle ?? document.DocumentName, TimeSpan.FromSeconds(audioPosition?.SecondsOffset ?? 0).ToString(@"hh\:mm\:ss"));
             }
-            bookmarkManager.AddBookmark(s);
+            bookmarkManager.AddBookmark(newBookmark);
             bookmarkManager.Commit();
-            Ralmetra.Reader.Utils.Db.UserItem.update(NotesTab.BOOKMARKS, s);
+            Ralmetra.Reader.Utils.Db.UserItem.update(NotesTab.BOOKMARKS, newBookmark);
             _dialogService.ShowToast(StringResources.BookmarkAdded, 2000);
         }
 
