@@ -202,16 +202,15 @@ namespace Ralmetra.Activities
 					        AdultsOnly = x.AdultsOnly
 			        }).Take(BooksOnShelf).ToList();
 
-				    var res = list;
                     // Only the first successful list is stored, so a cached list is never
                     // replaced.
                     if (request == _bestsellersSearchRequest && _bestsellerBooks == null) {
-                        _bestsellerBooks = res;
+                        _bestsellerBooks = list;
                     } else if (request == _newSearchRequest && _newBooks == null) {
-                        _newBooks = res;
+                        _newBooks = list;
                     }
 
-					return res;
+					return list;
 	            }
 	            catch (Exception)
 	            {
