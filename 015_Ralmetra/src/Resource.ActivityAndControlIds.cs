@@ -1,5 +1,5 @@
 // The ids of the older app's R class that its activities, fragments, adapters, controls and services read and
-// that the designer pieces and Resource.o15a.cs lack: within a kind, numbered in name order after the pieces' last
+// that the designer pieces and Resource.IdsAndStyleableArrays.cs lack: within a kind, numbered in name order after the pieces' last
 // id of that kind; a kind the pieces lack (Animation, Array, Boolean, Color, Dimension) gets a kind number they
 // leave free. Styleable indexes follow the order each view reads its attributes in.
 namespace Ralmetra
