@@ -157,22 +157,22 @@ namespace Ralmetra.Droid
 			RegisterReceiver(_usbBroadcastReceiver, filter);
 
 			_mediaBroadcastReceiver = new MediaBroadcastReceiver();
-			var filter2 = new IntentFilter();
-			filter2.AddAction("android.intent.action.MEDIA_BAD_REMOVAL");
-			filter2.AddAction("android.intent.action.MEDIA_CHECKING");
-			filter2.AddAction("android.intent.action.MEDIA_EJECT");
-			filter2.AddAction("android.intent.action.MEDIA_MOUNTED");
-			filter2.AddAction("android.intent.action.MEDIA_NOFS");
-			filter2.AddAction("android.intent.action.MEDIA_REMOVED");
-			filter2.AddAction("android.intent.action.MEDIA_SCANNER_FINISHED");
-			filter2.AddAction("android.intent.action.MEDIA_SCANNER_STARTED");
-			filter2.AddAction("android.intent.action.MEDIA_SHARED");
-			filter2.AddAction("android.intent.action.MEDIA_UNMOUNTABLE");
-			filter2.AddAction("android.intent.action.MEDIA_UNMOUNTED");
+			var mediaFilter = new IntentFilter();
+			mediaFilter.AddAction("android.intent.action.MEDIA_BAD_REMOVAL");
+			mediaFilter.AddAction("android.intent.action.MEDIA_CHECKING");
+			mediaFilter.AddAction("android.intent.action.MEDIA_EJECT");
+			mediaFilter.AddAction("android.intent.action.MEDIA_MOUNTED");
+			mediaFilter.AddAction("android.intent.action.MEDIA_NOFS");
+			mediaFilter.AddAction("android.intent.action.MEDIA_REMOVED");
+			mediaFilter.AddAction("android.intent.action.MEDIA_SCANNER_FINISHED");
+			mediaFilter.AddAction("android.intent.action.MEDIA_SCANNER_STARTED");
+			mediaFilter.AddAction("android.intent.action.MEDIA_SHARED");
+			mediaFilter.AddAction("android.intent.action.MEDIA_UNMOUNTABLE");
+			mediaFilter.AddAction("android.intent.action.MEDIA_UNMOUNTED");
 			// Media broadcasts carry a file data URI; without a data scheme the filter would not
 			// match them.
-			filter2.AddDataScheme("file");
-			RegisterReceiver(_mediaBroadcastReceiver, filter2);
+			mediaFilter.AddDataScheme("file");
+			RegisterReceiver(_mediaBroadcastReceiver, mediaFilter);
 		}
 
 		/// <summary>

@@ -18,7 +18,7 @@ public static class BitmapExtensions
         // The bitmap is compressed into a buffered wrapper around the file stream, built through
         // JNI with the OutputStream constructor signature.
         IntPtr jobject = global::Android.Runtime.JNIEnv.CreateInstance(jclass, "(Ljava/io/OutputStream;)V", new global::Android.Runtime.JValue(fileOutputStream.Handle));
-        bool flag = bitmap.Compress(format, quality, jobject);
+        bool compressed = bitmap.Compress(format, quality, jobject);
         IntPtr methodID = global::Android.Runtime.JNIEnv.GetMethodID(jclass, "close", "()V");
         // Closing the wrapper flushes its buffer to the file, so it must run after Compress or the
         // file can be left short.
@@ -31,7 +31,7 @@ public static class BitmapExtensions
         {
             global::Android.Runtime.JNIEnv.DeleteGlobalRef(jclass);
         }
-        return flag;
+        return compressed;
     }
     
     public static bool Compress(this Bitmap bitmap, Bitmap.CompressFormat format, int quality, OutputStream stream)

@@ -217,7 +217,7 @@ public class SearchHandler : ViewHandler<Search, SearchView>
         });
     }
 
-    void OnQueryTextChange(object obj, SearchView.QueryTextChangeEventArgs eventArgs)
+    void OnQueryTextChange(object sender, SearchView.QueryTextChangeEventArgs eventArgs)
     {
         var element = this.VirtualControl<Search, SearchView>();
         element.Map(c => (Microsoft.Maui.Controls.IElementController)c)
@@ -229,7 +229,7 @@ public class SearchHandler : ViewHandler<Search, SearchView>
             });
     }
 
-    void OnQueryTextSubmit(object obj, SearchView.QueryTextSubmitEventArgs eventArgs)
+    void OnQueryTextSubmit(object sender, SearchView.QueryTextSubmitEventArgs eventArgs)
     {
         HideKeyboard();
     }

@@ -183,15 +183,15 @@ namespace Ralmetra.Droid.Renderers
         private void OnStartTrackingTouch()
         {
             _isDragging = true;
-            var e = (CustomSlider)Element;
-            e.SeekStartCommand.SomeNotNull().MatchSome(command => command.Execute(null));
+            var slider = (CustomSlider)Element;
+            slider.SeekStartCommand.SomeNotNull().MatchSome(command => command.Execute(null));
         }
 
         private void OnStopTrackingTouch()
         {
             _isDragging = false;
-            var e = (CustomSlider)Element;
-            e.SeekEndCommand.SomeNotNull().MatchSome(command => command.Execute(null));
+            var slider = (CustomSlider)Element;
+            slider.SeekEndCommand.SomeNotNull().MatchSome(command => command.Execute(null));
         }
 
         private void TrackTouchEvent(MotionEvent e)
@@ -235,8 +235,8 @@ namespace Ralmetra.Droid.Renderers
                 var distance = x - _lastX;
                 // On a 1000 px wide track with Max 1000 and factor 0.25, moving 40 px adds 10 to
                 // progress.
-                var du = (distance * Control.Max / width * _factor);
-                _newProgFloat = Math.Max(0f, Math.Min(Control.Max, newProg + du));
+                var progressDelta = (distance * Control.Max / width * _factor);
+                _newProgFloat = Math.Max(0f, Math.Min(Control.Max, newProg + progressDelta));
 
                 Control.Progress = (int)Math.Floor(_newProgFloat);
                 _lastX = x;

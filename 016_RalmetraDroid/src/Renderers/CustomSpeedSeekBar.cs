@@ -100,8 +100,8 @@ namespace Ralmetra.Droid.Renderers
           }
           else
           {
-            var x2 = e.GetX();
-            if (Math.Abs(x2) > _scaledTouchSlop)
+            var x = e.GetX();
+            if (Math.Abs(x) > _scaledTouchSlop)
             {
               Pressed = true;
 
@@ -209,12 +209,12 @@ namespace Ralmetra.Droid.Renderers
       }
       else
       {
-        var ii = _newProgFloat;
-        var ss = x - _lastX;
+        var newProg = _newProgFloat;
+        var distance = x - _lastX;
         // The fractional progress is accumulated in a float, so slow moves that add less than one
         // step are not lost. For example, width 400, Max 100, 8 px at 0.25 adds 0.5.
-        var ff = (float)((ss * Max) / width * _factor);
-        _newProgFloat = Math.Max(0f, Math.Min((float)Max, ii + ff));
+        var progressDelta = (float)((distance * Max) / width * _factor);
+        _newProgFloat = Math.Max(0f, Math.Min((float)Max, newProg + progressDelta));
         Progress = (int)Math.Floor(_newProgFloat);
         _lastX = x;
       }

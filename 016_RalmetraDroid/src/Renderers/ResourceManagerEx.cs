@@ -21,10 +21,10 @@ internal static class ResourceManagerEx
     private static int GetId(Type type, string propertyName)
     {
         var fields = type.GetFields();
-        var fi = fields
+        var field = fields
             .Select(p => p)
             .FirstOrDefault(p => p.Name == propertyName);
         // An unknown name yields 0, which callers must treat as no resource.
-        return fi != null ? (int)fi.GetValue(type) : 0;
+        return field != null ? (int)field.GetValue(type) : 0;
     }
 }

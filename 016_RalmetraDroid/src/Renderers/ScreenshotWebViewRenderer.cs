@@ -184,7 +184,7 @@ namespace Ralmetra.Droid.Renderers
 
 				}
 
-				var isGestureNavigationEnabled2 =
+				var isGestureNavigationMode =
 					Platform.CurrentActivity.Resources.SomeNotNull()
 						.Map(resources =>
 						{
@@ -198,7 +198,7 @@ namespace Ralmetra.Droid.Renderers
 							// A navigation mode of 2 is read as gesture navigation.
 							return navigationMode == 2;
 						});
-				return isGestureNavigationEnabled2.ValueOr(false);
+				return isGestureNavigationMode.ValueOr(false);
 		  }
 
 		  /// <summary>

@@ -392,26 +392,26 @@ namespace Ralmetra.Droid.UI
                 .Map(size => size.Height / PixelRatio)
                 .Map(height =>
                 {
-                    var l = default(Thickness);
+                    var padding = default(Thickness);
                     Size size = GetDisplaySize();
                     bool isPortrait = size.Width < size.Height;
                     if (isPortrait)
                     {
-                        l.Top = height;
+                        padding.Top = height;
                     }
                     else
                     {
                         if (IsNavigationBarOnLeft && !DroidGalvorioUtils.Instance.IsHideNotchEnabled)
                         {
-                            l.Right = height;
+                            padding.Right = height;
                         }
                         else if (!DroidGalvorioUtils.Instance.IsHideNotchEnabled)
                         {
-                            l.Left = height;
+                            padding.Left = height;
                         }
                     }
 
-                    return l;
+                    return padding;
                 });
             return result.ValueOrDefault();
         }

@@ -147,14 +147,14 @@ public class KeyboardFullScrollPlatformEffect : PlatformEffect
 					            location = (rootView.Height - view.Height - locations[1]) - insetsBottom;
 				            }
 
-				            var pb = view.PaddingBottom;
-				            var intValue = (int)(keyboardHeight - location);
+				            var paddingBottom = view.PaddingBottom;
+				            var newPaddingBottom = (int)(keyboardHeight - location);
 
 				            // Padding is set only when it changes, so the layout pass that
 				            // SetPadding triggers ends here when it calls back.
-				            if (pb != intValue)
+				            if (paddingBottom != newPaddingBottom)
 				            {
-					            view.SetPadding(view.PaddingLeft, view.PaddingTop, view.PaddingRight, intValue);
+					            view.SetPadding(view.PaddingLeft, view.PaddingTop, view.PaddingRight, newPaddingBottom);
 					            // The grandparent is invalidated so MAUI measures again with the
 					            // new padding.
 					            view.Parent.SomeNotNull()
