@@ -70,7 +70,7 @@ namespace Ralmetra.Droid
         private static int GetTopCutoutHeight(Activity activity)
         {
             // The cutout API exists only from API 28; earlier versions count no cutout.
-            if ((int)Build.VERSION.SdkInt < 28)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.P)
                 return NoCutoutHeight;
 
             var vDecorView = activity.Window.SomeNotNull().FlatMap(x => x.DecorView.SomeNotNull());

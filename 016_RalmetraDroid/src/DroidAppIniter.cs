@@ -74,7 +74,7 @@ namespace Ralmetra.Droid {
 
         private void SendAnrLogs() {
             // Historical process exit reasons are only available from Android 11 (API R) on.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt < (int)global::Android.OS.BuildVersionCodes.R) {
+            if (global::Android.OS.Build.VERSION.SdkInt < global::Android.OS.BuildVersionCodes.R) {
                 return;
             }
             var am = _context.GetSystemService("activity").JavaCast<global::Android.App.ActivityManager>();

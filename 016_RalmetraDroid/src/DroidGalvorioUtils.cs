@@ -38,7 +38,7 @@ namespace Ralmetra.Droid
         {
             // Requires API 26 or later and "galvorio" or "honor" anywhere in the brand or
             // manufacturer, case-insensitive.
-            _isSupportedDevice = (int) Build.VERSION.SdkInt >= (int) BuildVersionCodes.O &&
+            _isSupportedDevice = Build.VERSION.SdkInt >= BuildVersionCodes.O &&
                                  (HasSupportedDeviceSignature(Build.Brand) || HasSupportedDeviceSignature(Build.Manufacturer));
 
             if (_isSupportedDevice)
@@ -58,7 +58,7 @@ namespace Ralmetra.Droid
             get
             {
                 // Only consulted below API 28; a missing setting reads as 0, meaning not hidden.
-                return _isSupportedDevice && (int) Build.VERSION.SdkInt < (int) BuildVersionCodes.P &&
+                return _isSupportedDevice && Build.VERSION.SdkInt < BuildVersionCodes.P &&
                        Settings.Secure.GetInt(Application.Context.ContentResolver, DisplayNotchStatus, 0) == 1;
             }
         }
@@ -72,7 +72,7 @@ namespace Ralmetra.Droid
         {
             // From API 28 the platform cutout API applies, so this does nothing there; a null
             // window is ignored.
-            if (!_isSupportedDevice || (int)Build.VERSION.SdkInt >= (int) BuildVersionCodes.P || window == null) return;
+            if (!_isSupportedDevice || Build.VERSION.SdkInt >= BuildVersionCodes.P || window == null) return;
 
             WindowManagerLayoutParams attrs = window.Attributes;
             try

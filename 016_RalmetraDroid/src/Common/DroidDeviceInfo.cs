@@ -74,9 +74,9 @@ namespace Ralmetra.Droid.Common
 					var readPhoneStatePermissionGranted =
 						await Permissions.CheckStatusAsync<Permissions.Phone>() == PermissionStatus.Granted;
 
-					var canCheckCountryIso = (int)Build.VERSION.SdkInt < 29;
-					var canCheckPhoneNumber = (int)Build.VERSION.SdkInt <= 29;
-					var canCheckSerial = readPhoneStatePermissionGranted && canCheckCountryIso || (int)Build.VERSION.SdkInt < 26;
+					var canCheckCountryIso = Build.VERSION.SdkInt < BuildVersionCodes.Q;
+					var canCheckPhoneNumber = Build.VERSION.SdkInt <= BuildVersionCodes.Q;
+					var canCheckSerial = readPhoneStatePermissionGranted && canCheckCountryIso || Build.VERSION.SdkInt < BuildVersionCodes.O;
 
 					var isEmulator = CheckBuild(canCheckSerial) ||
 									(readPhoneStatePermissionGranted && canCheckPhoneNumber && CheckPhoneNumber(telephonyManager)) ||
@@ -204,7 +204,7 @@ namespace Ralmetra.Droid.Common
 		private bool CheckSerial(string name)
 		{
 #if __ANDROID_26__
-			if ((int)Build.VERSION.SdkInt >= 26)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 			{
 				return Build.GetSerial().SomeNotNull().Map(serial => serial.Contains(name)).ValueOr(false);
 			}
@@ -216,7 +216,7 @@ namespace Ralmetra.Droid.Common
 		private Option<string> GetDeviceId(TelephonyManager telephonyManager)
 		{
 #if __ANDROID_26__
-			if ((int)Build.VERSION.SdkInt >= 26)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 			{
 				return telephonyManager.Imei.SomeNotNull();
 			}

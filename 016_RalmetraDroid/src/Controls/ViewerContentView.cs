@@ -79,7 +79,7 @@ public class ViewerContentView : ContentViewGroup
     private void UpdateGestureExclusion()
     {
         // System gesture exclusion rects exist only from API 29 onwards.
-        if ((int)Build.VERSION.SdkInt < 29)
+        if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
         {
             return;
         }

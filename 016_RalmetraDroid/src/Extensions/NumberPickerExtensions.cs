@@ -94,7 +94,7 @@ namespace Ralmetra.Droid.Extensions
 
             // SetTextColor on NumberPicker exists only from API 29; older versions must change
             // both the edit field and the private wheel paint.
-            if ((int)Build.VERSION.SdkInt < 29)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
             {
                 var childCount = picker.ChildCount;
                 for (var i = 0; i < childCount; i++)

@@ -41,7 +41,7 @@ namespace Ralmetra.Droid.Notifications
         /// </summary>
         public static void CreateNotificationChannels()
         {
-            if ((int) Build.VERSION.SdkInt >= (int) BuildVersionCodes.O)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 CreateGeneralChannel();
                 CreatePlaybackChannel();

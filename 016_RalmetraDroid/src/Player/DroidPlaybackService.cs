@@ -137,7 +137,7 @@ namespace Ralmetra.Droid.Player
                 AudioFocusRequest result;
                 // API 26 and later need an AudioFocusRequest object that must be kept for
                 // abandoning focus later.
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.O)
                 {
                     var audioAttributes = new AudioAttributes.Builder()
                         .SetContentType(AudioContentType.Speech)
@@ -209,7 +209,7 @@ namespace Ralmetra.Droid.Player
             AudioFocusRequest result;
             // Must use the same request object that gained focus; if none was stored this counts
             // as a failure and the state stays focused.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
+            if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.O)
             {
                 result = _audioFocusRequest
                     .Map(request => _audioManager.AbandonAudioFocusRequest(request))

@@ -22,7 +22,7 @@ namespace Ralmetra.Droid.UI
         {
             var activity = Platform.CurrentActivity;
 
-            if ((int)global::Android.OS.Build.VERSION.SdkInt < (int)global::Android.OS.BuildVersionCodes.O ||
+            if (global::Android.OS.Build.VERSION.SdkInt < global::Android.OS.BuildVersionCodes.O ||
                 activity == null)
             {
                 return;

@@ -189,7 +189,7 @@ namespace Ralmetra.Droid.UI
         public void SwitchToPlayer(
             ViewerActivity activity, Guid ebookId, bool openEbookFailed)
         {
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= (int)global::Android.OS.BuildVersionCodes.Tiramisu)
+            if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Tiramisu)
             {
                 GoBack((Activity)activity, false);
                 this.NavigateToPlayer(ebookId, true, false, openEbookFailed);
@@ -208,7 +208,7 @@ namespace Ralmetra.Droid.UI
         /// </summary>
         public void SwitchToViewer(PlayerActivity activity, Guid id, bool openEbookFromAudio = false)
         {
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= (int)global::Android.OS.BuildVersionCodes.Tiramisu)
+            if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Tiramisu)
             {
                 GoBack((Activity)activity, false);
                 this.NavigateToViewer(id, isSample: false, doNotSyncOnOpen: true, withEnterFromBottomAnimation: false, openEbookFromAudio);

@@ -273,7 +273,7 @@ namespace Ralmetra.Droid.UI
             if (HasNavigationBar
                 && !IsNavigationBarOnBottom
                 && !IsNavigationBarOnLeft
-                && (int) Build.VERSION.SdkInt < 28
+                && Build.VERSION.SdkInt < BuildVersionCodes.P
                 && !DroidGalvorioUtils.Instance.IsHideNotchEnabled)
             {
                 if (DroidGalvorioUtils.Instance.HasNotchInScreen.ValueOr(false))
@@ -437,11 +437,11 @@ namespace Ralmetra.Droid.UI
         {
             // API 28 and up report cutouts through insets. Older versions rely only on the Galvorio
             // notch query, and any other device gets zero padding.
-            if ((int) Build.VERSION.SdkInt >= 28)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.P)
             {
                 return GetContentPaddingForPie();
             }
-            else if ((int) Build.VERSION.SdkInt < 28)
+            else if (Build.VERSION.SdkInt < BuildVersionCodes.P)
             {
                 if (DroidGalvorioUtils.Instance.HasNotchInScreen.ValueOr(false))
                 {

@@ -36,7 +36,7 @@ namespace Ralmetra.Droid.Viewer
         /// </summary>
         private void UpdateGestureExclusion()
         {
-            if ((int)Build.VERSION.SdkInt < 29)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
             {
                 return;
             }

@@ -135,7 +135,7 @@ namespace Ralmetra.Android.AudioPlayer.Services
                 AudioFocusRequest result;
                 // API 26 and later use an AudioFocusRequest object. The same object must be passed
                 // to AbandonAudioFocusRequest, so it is kept in _audioFocusRequest.
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     var playbackAttributes = new AudioAttributes.Builder()
                         .SetContentType(AudioContentType.Speech)
@@ -173,7 +173,7 @@ namespace Ralmetra.Android.AudioPlayer.Services
             if (AudioFocusState == AudioFocusState.AudioFocused)
             {
                 AudioFocusRequest result;
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     result = _audioManager.AbandonAudioFocusRequest(_audioFocusRequest);
                 }

@@ -112,7 +112,7 @@ namespace Ralmetra.Android.AudioPlayer.Services
 
             // On Lollipop and later, callbacks are attached to the framework session through a
             // proxy to the compat callback. Older versions use the compat callback directly.
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Lollipop)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 ((global::Android.Media.Session.MediaSession)_mediaSession.MediaSession).SetCallback(new MediaSessionCallbackProxy(mesiaSessionCallback));
             }

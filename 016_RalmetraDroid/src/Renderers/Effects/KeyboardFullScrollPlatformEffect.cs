@@ -86,9 +86,9 @@ public class KeyboardFullScrollPlatformEffect : PlatformEffect
 					                               // API 30 and later read the navigation bar inset
 					                               // even while it is hidden; older versions use the
 					                               // stable inset.
-					                               switch ((int)Build.VERSION.SdkInt)
+					                               switch (Build.VERSION.SdkInt)
 					                               {
-						                               case >= 30:
+						                               case >= BuildVersionCodes.R:
 							                               var bottom = rwi.GetInsetsIgnoringVisibility(WindowInsets.Type.NavigationBars()).Bottom;
 							                               insetsBottom = bottom;
 							                               break;
@@ -102,9 +102,9 @@ public class KeyboardFullScrollPlatformEffect : PlatformEffect
 				            // inset when the bottom is 0, is added to the screen height. Without
 				            // one, tablets subtract the navigation inset here, but below API 28
 				            // only phones do.
-				            switch ((int)Build.VERSION.SdkInt)
+				            switch (Build.VERSION.SdkInt)
 				            {
-					            case >= 28:
+					            case >= BuildVersionCodes.P:
 						            rootView.RootWindowInsets
 							            .SomeNotNull()
 							            .FlatMap(rwi => rwi.DisplayCutout.SomeNotNull())
