@@ -176,24 +176,22 @@ namespace Ralmetra.Droid.Download
 				context,
 				localId,
 				askForGsmDownload: true);
-			var pendingIntent = PendingIntent.GetActivity(
+			return PendingIntent.GetActivity(
 				context,
 				1,
 				intent,
 				PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
-			return pendingIntent;
 		}
 
 		private static PendingIntent BreakDownloadIntent(Context context)
 		{
 			var intent = new Intent(context, typeof(AudioChapterDownloadService));
 			intent.SetAction(BreakDownloadAction);
-			var pendingIntent = PendingIntent.GetService(
+			return PendingIntent.GetService(
 				context,
 				0,
 				intent,
 				PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
-			return pendingIntent;
 		}
 
 		/// <inhertdoc/>
@@ -566,8 +564,7 @@ namespace Ralmetra.Droid.Download
 					() => notificationBuilder.SetProgress(0, 0, true));
 			}
 
-			var notification = notificationBuilder.Build();
-			return notification;
+			return notificationBuilder.Build();
 		}
 
 		private void UpdateDownloadNotification(

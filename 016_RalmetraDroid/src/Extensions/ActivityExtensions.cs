@@ -68,11 +68,9 @@ public static class ActivityExtensions
 
   public static Option<FrameLayout> GetDecorView(this Option<Activity> activity)
   {
-    var decorView = activity
+    return activity
         .FlatMap(a => a.Window.SomeNotNull())
         .Map(window => (FrameLayout)window.DecorView);
-
-    return decorView;
   }
 
   private static readonly TimeSpan KeyboardInputChangeDelay = TimeSpan.FromMilliseconds(150);

@@ -20,14 +20,12 @@ public static class ThicknessExtensions
     {
         // Each side is converted on its own with the given context's density, e.g. 8dp at density
         // 2.0 gives 16px.
-        var droidThickness = new Thickness(
+        return new Thickness(
             context.DpToPixels((float) thickness.Left),
             context.DpToPixels((float) thickness.Top),
             context.DpToPixels((float) thickness.Right),
             context.DpToPixels((float) thickness.Bottom)
         );
-
-        return droidThickness;
     }
 
     /// <summary>

@@ -122,8 +122,7 @@ namespace Ralmetra.Droid.Native
 
             if (existingKey != null)
             {
-                ISecretKey key = existingKey.JavaCast<ISecretKey>()!;
-                return key;
+                return existingKey.JavaCast<ISecretKey>()!;
             }
 
             var keyGen = KeyGenerator.GetInstance(KeyProperties.KeyAlgorithmAes, AndroidKeyStore);

@@ -58,14 +58,12 @@ namespace Ralmetra.Droid.Player
 
             // An audio list only wins when both the current list and the playing document id are
             // present; otherwise the sample is tried, and with neither the result is None.
-            var notification = playbackService.CurrentAudioList
+            return playbackService.CurrentAudioList
                 .Merge(playbackService.PlayingDocumentId)
                 .Map(info => NotificationForAudioList(token, cover, playbackService, info))
                 .Else(() =>
                     playbackService.CurrentSample
                         .Map(sample => NotificationForSample(sample, token, cover, playbackService)));
-            
-            return notification;
         }
 
         private Notification NotificationForSample(IAudioSampleModel sample, MediaSessionCompat.Token token, Option<Bitmap> cover, IPlaybackService playbackService)
@@ -121,10 +119,8 @@ namespace Ralmetra.Droid.Player
                     .SetUsesChronometer(true);
             }
 
-            var notification = builder
+            return builder
                 .Build();
-
-            return notification;
         }
 
         private Notification NotificationForAudioList(MediaSessionCompat.Token token, Option<Bitmap> cover, IPlaybackService playbackService, (IAudioListModel currList, Guid docId) info)
@@ -176,10 +172,8 @@ namespace Ralmetra.Droid.Player
 
 
 
-            var notification = builder
+            return builder
                 .Build();
-
-            return notification;
         }
 
         /// <summary>
@@ -212,7 +206,7 @@ namespace Ralmetra.Droid.Player
 
             var playingFileTitle = info.currList.CurrentAudioFile.Title;
 
-            var builder = _notificationHelper.CreateGeneralNotificationBuilder()
+            return _notificationHelper.CreateGeneralNotificationBuilder()
                 .SetChannelId("ralmetra_playback")
                 .SetContentTitle(info.currList.Title)
                 .SetContentText(playingFileTitle)
@@ -220,8 +214,6 @@ namespace Ralmetra.Droid.Player
                 .SetDeleteIntent(StopIntent())
                 .SetVisibility((int) NotificationVisibility.Public)
                 .SetColorized(true);
-
-            return builder;
         }
 
         private static PendingIntent PauseSampleIntent()
@@ -293,8 +285,7 @@ namespace Ralmetra.Droid.Player
             documentId.MatchSome(id =>
                 intent.PutExtra("document_id", id.ToString()));
 
-            var pending = PendingIntent.GetBroadcast(Application.Context, 100, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
-            return pending;
+            return PendingIntent.GetBroadcast(Application.Context, 100, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
         }
     }
 }

@@ -42,11 +42,10 @@ namespace Ralmetra.Droid.Player
             }
             // Each step may yield nothing: no adapter, a null bonded set, or no connected device
             // all give none.
-            var info = BluetoothAdapter.DefaultAdapter.SomeNotNull()
+            return BluetoothAdapter.DefaultAdapter.SomeNotNull()
                 .FlatMap(adapter => adapter.BondedDevices.SomeNotNull())
                 .FlatMap(devices => devices.FirstOrNone(d => d.IsConnected()))
                 .Map(device => new BluetoothConnectedDeviceInfo(device.Name, device.Address, device.GetKind(), device.IsCarAudio()));
-            return info;
         }
     }
 }

@@ -121,8 +121,7 @@ namespace Ralmetra.Droid.Renderers
         {
             try
             {
-                var typeface = global::Android.Graphics.Typeface.CreateFromAsset(Context.Assets, fontName);
-                return typeface;
+                return global::Android.Graphics.Typeface.CreateFromAsset(Context.Assets, fontName);
             }
             catch (System.Exception e)
             {

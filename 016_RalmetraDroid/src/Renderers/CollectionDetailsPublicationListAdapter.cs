@@ -33,8 +33,7 @@ namespace Ralmetra.Droid.Renderers
             var itemView = LayoutInflater
                 .From(parent.Context).Inflate(Resource.Layout.cell_collection_publication_vertical, parent, false);
 
-            var holder = new CollectionDetailsPublicationListViewHolder(itemView, ElementHandle);
-            return holder;
+            return new CollectionDetailsPublicationListViewHolder(itemView, ElementHandle);
         }
 
         /// <summary>

@@ -14,8 +14,7 @@ internal static class ResourceManagerEx
     {
         // Extension is dropped, so "cover.png" and "cover" resolve to the same field name.
         string name = Path.GetFileNameWithoutExtension(title);
-        int resourceId = GetId(type, name);
-        return resourceId;
+        return GetId(type, name);
     }
 
     private static int GetId(Type type, string propertyName)

@@ -147,12 +147,10 @@ namespace Ralmetra.Droid.Renderers
 
         private Drawable CreateBackgroundWithRippleEffect()
         {
-            var rippleDrawable = new RippleDrawable(
+            return new RippleDrawable(
                 ColorStateList.ValueOf(BackgroundColor().AddLuminosity(-LuminosityLevel).ToAndroid()),
                 CreateOvalDrawable(0),
                 null);
-
-            return rippleDrawable;
         }
         public void Dispose()
         {

@@ -76,11 +76,10 @@ namespace Ralmetra.Droid.Renderers
 
         private Drawable CreateBackgroundWithRippleEffect(SegmentButton segmentButton)
         {
-            var drawable = new RippleDrawable(
+            return new RippleDrawable(
                 AndroidColorStateList.ValueOf(segmentButton.BackgroundColor.AddLuminosity((float)-LuminosityDelta).ToAndroid()),
                 CreateDrawableWithRoundedCorners(segmentButton, 0d),
                 null);
-            return drawable;
         }
 
         private Drawable CreateDrawableWithRoundedCorners(SegmentButton segmentButton, double differenceInLuminosity)

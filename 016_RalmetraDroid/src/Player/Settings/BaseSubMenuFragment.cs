@@ -33,11 +33,10 @@ namespace Ralmetra.Droid.Player.Settings
 			    return base.OnCreateAnimation(transit, enter, nextAnim);
 			
 			// Fades from fully opaque to transparent over 200 ms.
-			var anim = new global::Android.Views.Animations.AlphaAnimation(1.0f, 0.0f)
+			return new global::Android.Views.Animations.AlphaAnimation(1.0f, 0.0f)
             {
                 Duration = AnimationDuration,
             };
-            return anim;
         }
 	}
 }

@@ -118,11 +118,10 @@ namespace Ralmetra.Droid.Player.Settings
 			// from it.
 			if (parent != null && parent.IsRemoving)
 			{
-				var anim = new global::Android.Views.Animations.AlphaAnimation(1.0f, 0.0f)
+				return new global::Android.Views.Animations.AlphaAnimation(1.0f, 0.0f)
 				{
 					Duration = AnimationDuration,
 				};
-				return anim;
 			}
 
 			return base.OnCreateAnimation(transit, enter, nextAnim);

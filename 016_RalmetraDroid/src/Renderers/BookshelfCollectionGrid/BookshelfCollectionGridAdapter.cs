@@ -73,22 +73,19 @@ namespace Ralmetra.Droid.Renderers.BookshelfCollectionGrid
                         parent, false);
                     // Element is a FastGridView, so this cast yields null unless the element is
                     // also a FastListView.
-                    var vh = new CollectionEmptyViewHolder(v, Element as FastListView);
-                    return vh;
+                    return new CollectionEmptyViewHolder(v, Element as FastListView);
                 }
                 case 1:
                 {
                     var v = LayoutInflater.From(parent.Context)
                         .Inflate(Resource.Layout.ListItemBookshelfCollection, parent, false);
-                    var vh = new BookshelfCollectionGridViewHolder(v, Element);
-                    return vh;
+                    return new BookshelfCollectionGridViewHolder(v, Element);
                 }
                 case 2:
                 {
                     var v = LayoutInflater.From(parent.Context)
                         .Inflate(Resource.Layout.ListItemBookshelfCollectionTrash, parent, false);
-                    var vh = new BookshelfCollectionTrashGridViewHolder(v, Element);
-                    return vh;
+                    return new BookshelfCollectionTrashGridViewHolder(v, Element);
                 }
                 default:
                     // Only the types produced by GetItemViewType are expected here.

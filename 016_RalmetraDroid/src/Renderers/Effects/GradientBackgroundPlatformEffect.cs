@@ -68,9 +68,7 @@ namespace Ralmetra.Droid.Renderers.Effects
             System.ObservableExtensions.Subscribe(Core.Utils.Client.ObservableFactory
                 .CreateSingle(async() =>
                 {
-                    var image = await GetBitmapDrawableFromSource(imageSource);
-
-                    return image;
+                    return await GetBitmapDrawableFromSource(imageSource);
                 })
                 .RunInTaskObserveOnUI(), bitmap =>
             {
@@ -118,9 +116,7 @@ namespace Ralmetra.Droid.Renderers.Effects
                 new HttpRequestMessage(HttpMethod.Get, source),
                 HttpCompletionOption.ResponseHeadersRead);
 
-            var stream = await response.Content.ReadAsStreamAsync();
-
-            return stream;
+            return await response.Content.ReadAsStreamAsync();
         }
 
         private async Task<Option<Bitmap>> GetBitmapDrawableFromSource(ImageSource source)

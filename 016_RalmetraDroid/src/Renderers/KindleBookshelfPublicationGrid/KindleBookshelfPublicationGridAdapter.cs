@@ -76,8 +76,7 @@ namespace Ralmetra.Droid.Renderers.KindleBookshelfPublicationGrid
                     .Map(ApplyPublicationItemLayoutParameters)
                     .ValueOrFailure();
 
-            var viewHolder = new KindleBookshelfPublicationGridViewHolder(view, ElementHandle);
-            return viewHolder;
+            return new KindleBookshelfPublicationGridViewHolder(view, ElementHandle);
         }
 
         View ApplyPublicationItemLayoutParameters(View view)
@@ -101,8 +100,7 @@ namespace Ralmetra.Droid.Renderers.KindleBookshelfPublicationGrid
         {
             // The empty state reuses the list's empty layout.
             var view = parent.InflateView(Resource.Layout.kindle_bookshelf_publication_list_item_view_empty).ValueOrFailure();
-            var viewHolder = new KindlePublicationEmptyViewHolder(view, ElementHandle);
-            return viewHolder;
+            return new KindlePublicationEmptyViewHolder(view, ElementHandle);
         }
 
         bool ShowEmptyTemplate() => ElementHandle is KindleBookshelfPublicationGridView element && element.ShowOnlyEmptyTemplate;

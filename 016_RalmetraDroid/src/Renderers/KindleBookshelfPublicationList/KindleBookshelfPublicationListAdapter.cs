@@ -74,15 +74,13 @@ namespace Ralmetra.Droid.Renderers.KindleBookshelfPublicationList
         {
             // ValueOrFailure throws if inflation fails.
             var view = parent.InflateView(Resource.Layout.kindle_bookshelf_publication_list_item_view).ValueOrFailure();
-            var viewHolder = new KindleBookshelfPublicationListViewHolder(view, ElementHandle);
-            return viewHolder;
+            return new KindleBookshelfPublicationListViewHolder(view, ElementHandle);
         }
 
         KindlePublicationEmptyViewHolder CreateEmptyViewHolder(ViewGroup parent)
         {
             var view = parent.InflateView(Resource.Layout.kindle_bookshelf_publication_list_item_view_empty).ValueOrFailure();
-            var viewHolder = new KindlePublicationEmptyViewHolder(view, ElementHandle);
-            return viewHolder;
+            return new KindlePublicationEmptyViewHolder(view, ElementHandle);
         }
 
         /// <summary>
