@@ -26,7 +26,7 @@ namespace Ralmetra.Droid.Renderers
         /// The BindingContext cast throws if the binding context is not an IDashboardViewModel.
         /// </summary>
         private Option<IDashboardViewModel> ViewModel =>
-            ((object)_element.BindingContext)
+            _element.BindingContext
                 .SomeNotNull()
                 .Map(context => (IDashboardViewModel)context);
 
