@@ -32,9 +32,9 @@ namespace Ralmetra.Droid.MauiHandlers
             SnapHelper snapHelper;
             if (!DeviceSupportChecker.IsSupportedEink)
             {
-                // 8388611 is Android's Gravity.Start, so items snap to the leading edge; e-ink
+                // Items snap to the leading edge; e-ink
                 // devices get EinkSnapHelper instead.
-                snapHelper = new GravitySnapHelper(8388611, false);
+                snapHelper = new GravitySnapHelper((int)global::Android.Views.GravityFlags.Start, false);
             }
             else
             {

@@ -34,8 +34,8 @@ namespace Ralmetra.Droid.MauiHandlers
             SnapHelper snapHelper;
             if (!DeviceSupportChecker.IsSupportedEink)
             {
-                // 8388611 is Android's Gravity.Start; items snap to the leading edge.
-                snapHelper = new GravitySnapHelper(8388611, false);
+                // Items snap to the leading edge.
+                snapHelper = new GravitySnapHelper((int)global::Android.Views.GravityFlags.Start, false);
             }
             else
             {

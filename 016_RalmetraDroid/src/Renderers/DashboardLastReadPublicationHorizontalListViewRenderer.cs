@@ -23,8 +23,8 @@ namespace Ralmetra.Droid.Renderers
             // animating when items are rebound.
             RecyclerView.HasFixedSize = true;
             RecyclerView.SetItemAnimator(null);
-            // The gravity value is Android's Gravity.Start, so items snap to the leading edge.
-            var snapHelper = new GravitySnapHelper(8388611, false);
+            // Items snap to the leading edge.
+            var snapHelper = new GravitySnapHelper((int)global::Android.Views.GravityFlags.Start, false);
             snapHelper.AttachToRecyclerView(RecyclerView);
             var layoutManager = new LinearLayoutManager(Context, LinearLayoutManager.Horizontal, false) ;
             RecyclerView.SetLayoutManager(layoutManager);

@@ -23,7 +23,7 @@ namespace Ralmetra.Droid.Renderers
 
             RecyclerView.HasFixedSize = true;
             RecyclerView.SetItemAnimator(null);
-            var snapHelper = new GravitySnapHelper(8388611, false);
+            var snapHelper = new GravitySnapHelper((int)global::Android.Views.GravityFlags.Start, false);
             snapHelper.AttachToRecyclerView(RecyclerView);
             var layoutManager = new LinearLayoutManager(Context, LinearLayoutManager.Horizontal, false) ;
             RecyclerView.SetLayoutManager(layoutManager);
