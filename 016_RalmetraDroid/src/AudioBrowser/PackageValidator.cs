@@ -27,7 +27,7 @@ namespace Ralmetra.Droid.AudioBrowser
 				return true;
 
 			// If the client is the system, return true
-			if (clientUid == 1000)
+			if (clientUid == Process.SystemUid)
 				return true;
 
 			// Check if the client is listed as a notification listener.
