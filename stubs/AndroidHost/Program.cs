@@ -31,7 +31,7 @@ namespace AndroidHost
 			var appPath = Option("--app") ?? FindApp();
 			if (appPath == null)
 			{
-				Console.Error.WriteLine("The app (Ralmetra.Droid.dll) was not found: build 016_RalmetraDroid or pass --app <path>.");
+				Console.Error.WriteLine("The app (Ralmetra.Droid.dll) was not found: build Ralmetra.Droid or pass --app <path>.");
 				return 1;
 			}
 
@@ -72,7 +72,7 @@ namespace AndroidHost
 				return beside;
 			for (var folder = new DirectoryInfo(Directory.GetCurrentDirectory()); folder != null; folder = folder.Parent)
 			{
-				var built = Path.Combine(folder.FullName, "016_RalmetraDroid", "bin", "Debug", "net10.0", "Ralmetra.Droid.dll");
+				var built = Path.Combine(folder.FullName, "Ralmetra.Droid", "bin", "Debug", "net10.0", "Ralmetra.Droid.dll");
 				if (File.Exists(built))
 					return built;
 			}
