@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// The forms of the native callbacks through which Java calls this assembly's bound methods (as 014 has
+/// The forms of the native callbacks through which Java calls this assembly's bound methods (as Galvorio.Torrelio.HianalyticsFramework has
 /// its own): arguments after env and instance (L object handle, Z bool), then the result (V void, L handle).
 /// </summary>
 internal delegate IntPtr _JniMarshal_PP_L(IntPtr jnienv, IntPtr klass);

@@ -36,12 +36,12 @@ namespace Ralmetra.Core.Comm
         FILE_DOWNLOAD_CANCELLED				,
         FILE_DOWNLOAD_FAILED				,
         FILE_DOWNLOADED,
-        // States the reader engine's sync handler (018) follows.
+        // States the reader engine's sync handler (Ralmetra.Reader.ControlFlow) follows.
         Client_Begin,
         Client_SendingDocuments_Delete,
         Client_SendingDocuments_Error,
         Solved,
-        // States the reader engine's sync manager (022) raises; FireEvent and updateProgress give
+        // States the reader engine's sync manager (Ralmetra.Reader.Sync) raises; FireEvent and updateProgress give
         // each its arguments and share of the progress.
         Started,
         Connected,
@@ -83,7 +83,7 @@ namespace Ralmetra.Core.Comm
         SingleDocDownloadFinished = DoneloadItem,
         LOGIN_ERROR = Failed,
         LOGGED_OUT = Finally,
-        // The older app's screens' (015) names for the end of a sync (Finally, raised at the end of each),
+        // The older app's screens' (Ralmetra) names for the end of a sync (Finally, raised at the end of each),
         // the end with errors, and the two full-download
         // states they follow, which no sync raises now.
         Completed = Finally,

@@ -7,7 +7,7 @@ namespace Ralmetra.Mobile.Common
     public static class Consts
     {
         /// <summary>
-        /// Words on one page of text (the reader's page, 019 WordsPerRalmetraPage); the reading-time
+        /// Words on one page of text (the reader's page, Ralmetra.Reader.Db WordsPerRalmetraPage); the reading-time
         /// estimate takes it as a minute's reading until enough of the user's own time is measured.
         /// </summary>
         public const double WordsPerPage = 200.0;

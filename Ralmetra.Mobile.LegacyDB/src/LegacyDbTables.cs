@@ -2,7 +2,7 @@ namespace Ralmetra.Mobile.LegacyDB
 {
     /// <summary>
     /// Names of the older version's tables that the readers open, as its databases created them
-    /// (019's CREATE TABLE statements, 050's [Table] names).
+    /// (Ralmetra.Reader.Db's CREATE TABLE statements, Ralmetra.Mobile.AudioPlayer's [Table] names).
     /// </summary>
     public static class LegacyDbTables
     {

@@ -11,7 +11,7 @@ namespace Ralmetra.Reader.Db
         READ_ONLY,
         DOWNLOAD_ONLY,
         FULL,
-        // Spellings the older app's screens (015) use, and two states they check that
+        // Spellings the older app's screens (Ralmetra) use, and two states they check that
         // GetUnlimitedAccess gives none of.
         None = NONE,
         NoData = NONE,

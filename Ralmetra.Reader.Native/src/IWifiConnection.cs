@@ -11,7 +11,7 @@ namespace Ralmetra.Reader.Native
 		SCANNED,
 		CONNECTING,
 		CONNECTED,
-		// Spellings the callers use (018, 022).
+		// Spellings the callers use (Ralmetra.Reader.ControlFlow, Ralmetra.Reader.Sync).
 		Disabled = INTERFACE_DOWN,
 		Started = SCANNING,
 		Disconnected = NOT_CONNECTED,

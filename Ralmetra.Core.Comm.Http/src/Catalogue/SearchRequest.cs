@@ -88,7 +88,7 @@ namespace Ralmetra.Core.Comm.Http.Catalogue
             set { SetQueryArg(CATALOGUE_ARG_HYBRID, value); }
         }
 
-        // The older app's catalogue screens (015) also narrow the search by these.
+        // The older app's catalogue screens (Ralmetra) also narrow the search by these.
         public const string CATALOGUE_ARG_FREE = "free";
         public const string CATALOGUE_ARG_IGNORE_UNLIMITED = "ignoreunl";
         public const string CATALOGUE_ARG_AUDIO = "audio";

@@ -129,7 +129,7 @@ namespace Ralmetra.Core.Comm.Enums
 		ERR_TTS_LIMIT_REACHED                  = 0x1473,
         ERR_UNL_PAYMENT_IN_RETAIL_NOT_ALLOWED  = 0x1475,
 		ERR_BETATESTER 						   = 0x270F,
-        // The names the mobile code (055's ExceptionExtensions) tests errors by; each stands for the
+        // The names the mobile code (Ralmetra.Mobile.Domain's ExceptionExtensions) tests errors by; each stands for the
         // code above that tells the same.
         InvalidLoginUsernameOrPassword = ERR_WRONG_PASS,
         ContentNotPrepared = ERR_PURCHASED_ITEM_PREPARING,

@@ -13,7 +13,7 @@ namespace Ralmetra.Core.Comm.Enums
         PDF = 0x02,
         AUDIO = 0x04,
         MOBI = 0x08,
-        // The older app's screens' (015) name for an e-book in either format.
+        // The older app's screens' (Ralmetra) name for an e-book in either format.
         PdfEpub = EPUB | PDF
     }
 }

@@ -7,7 +7,7 @@ namespace Ralmetra.Mobile.Common.Helpers
     /// <summary>
     /// Addresses of the mobile app. The book service's address is a setting: the environment
     /// variable RALMETRA_MOBILE_SERVER, else http://localhost:5000/. It stands here, beside the
-    /// database that stores the addresses, because it takes 056's Country, which 051 cannot see.
+    /// database that stores the addresses, because it takes Ralmetra.Mobile.I18n's Country, which Ralmetra.Mobile.Common cannot see.
     /// </summary>
     public static class AppConstants
     {

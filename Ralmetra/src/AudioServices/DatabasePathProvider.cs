@@ -6,7 +6,7 @@ namespace Ralmetra.AudioServices
 {
     /// <summary>
     /// The audiobooks' SQLite database (tables of contents and audio content) in the app's private
-    /// "db" directory, which Android creates if it is missing; 016's DroidDatabasePathProvider keeps
+    /// "db" directory, which Android creates if it is missing; Ralmetra.Droid's DroidDatabasePathProvider keeps
     /// the app's Realm file in the same directory.
     /// </summary>
     public class DatabasePathProvider : IDatabasePathProvider

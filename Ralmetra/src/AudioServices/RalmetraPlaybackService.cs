@@ -18,7 +18,7 @@ using Ralmetra.Core.Utils.Client;
 namespace Ralmetra.AudioServices
 {
     /// <summary>
-    /// The older app's audiobook playback: 017's Android playback (audio focus, noisy audio, Wi-Fi
+    /// The older app's audiobook playback: Ralmetra.Android.AudioPlayer's Android playback (audio focus, noisy audio, Wi-Fi
     /// lock) with the playing book's document and audiobook, the mapping between a synchrobook's
     /// ebook and audio positions, and the positions kept on both versions and sent to the server.
     /// Audio positions are stored encoded as the file index and the second within it.

@@ -18,7 +18,7 @@ using Ralmetra.Reader.Sync.Events;
 namespace Ralmetra.AudioServices
 {
     /// <summary>
-    /// The older engine's sync (022's SyncManager, its auto sync and the catalogue's account
+    /// The older engine's sync (Ralmetra.Reader.Sync's SyncManager, its auto sync and the catalogue's account
     /// data) behind the app's sync interface; the synchrobooks that a sync links are given as
     /// notifications. Versions are found by their id in the engine's database.
     /// </summary>

@@ -15,7 +15,7 @@ namespace Ralmetra.Car
     /// When the playback asks for a chapter that is not on the device, starts its download, or
     /// tells why it cannot: no network, no permission to download over the mobile network. The
     /// chapter downloads' progress, end and errors (no network, licence expired) are told as
-    /// they come; a platform shows them (016's DroidAudioNotReadyService in the car).
+    /// they come; a platform shows them (Ralmetra.Droid's DroidAudioNotReadyService in the car).
     /// </summary>
     public abstract class AudioNotReadyService : IAudioNotReadyService
     {

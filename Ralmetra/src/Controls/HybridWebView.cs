@@ -7,7 +7,7 @@ using Microsoft.Maui.Controls.Internals;
 namespace Ralmetra.Controls;
 
 /// <summary>
-/// The app's web views as the platform's web view shows them (016's HybridWebViewRenderer and its
+/// The app's web views as the platform's web view shows them (Ralmetra.Droid's HybridWebViewRenderer and its
 /// family): the renderer loads Source, runs the scripts given to Eval, goes back on GoBack, and
 /// reports the page back here. A page's script posts text through the renderer's bridge
 /// (HybridWebViewJavaScriptBridge.postMessage), which reaches JavaScriptMessageReceivedCommand.

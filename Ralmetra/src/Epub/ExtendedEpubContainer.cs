@@ -4,7 +4,7 @@ using Ralmetra.Core.Epub.Reader.Container;
 namespace Ralmetra.Epub;
 
 /// <summary>
-/// An opened EPUB book (035's container over the book's zip) with the page estimate per chapter
+/// An opened EPUB book (Ralmetra.Core.Epub.Reader's container over the book's zip) with the page estimate per chapter
 /// and a Clear that lets go of the book's file.
 /// </summary>
 public class ExtendedEpubContainer : EpubContainer, IExtendedEpubContainer

@@ -120,7 +120,7 @@ namespace Ralmetra.Log
             }
         }
 
-        // The audio player's log contract (026) goes to the same log: a report with its key and
+        // The audio player's log contract (Ralmetra.Core) goes to the same log: a report with its key and
         // value, a black-box report with its text, an event as a trace line.
         void Core.AudioPlayer.Services.ILogService.Report(Exception e, string key, string value) => Report(this, e, key, value);
 

@@ -20,9 +20,9 @@ using AudioPosition = Ralmetra.Core.Audio.AudioPosition;
 namespace Ralmetra.Player;
 
 /// <summary>
-/// The app's playback over the shared audio player (026): which audiobook and ebook play, their
+/// The app's playback over the shared audio player (Ralmetra.Core): which audiobook and ebook play, their
 /// saved and synced positions, the sample, and the steps around play, pause and stop that a
-/// platform (016's DroidPlaybackService) widens with audio focus and its foreground service.
+/// platform (Ralmetra.Droid's DroidPlaybackService) widens with audio focus and its foreground service.
 /// Positions are stored encoded as the audio file index and the second within it.
 /// </summary>
 public abstract class RalmetraPlaybackService : IRalmetraPlaybackService

@@ -6,7 +6,7 @@ using Ralmetra.Player;
 namespace Ralmetra.SignIn;
 
 /// <summary>
-/// The app's user manager: the sign-in, registration and logout of 062's UserManager, with the
+/// The app's user manager: the sign-in, registration and logout of Ralmetra.Mobile.Sync's UserManager, with the
 /// app's player stopped on logout.
 /// </summary>
 public class AppUserManager : UserManager

@@ -26,7 +26,7 @@ namespace Ralmetra.Tests.Parts.App;
 public partial class AndroidHostTests
 {
     /// <summary>
-    /// Android Auto binds to the app's media browser service (016's AudioService, found by its
+    /// Android Auto binds to the app's media browser service (Ralmetra.Droid's AudioService, found by its
     /// manifest filter) as a signed-in user's car would, and opens the audiobooks tab of its root: the
     /// audiobook on the device is listed under its title.
     /// </summary>

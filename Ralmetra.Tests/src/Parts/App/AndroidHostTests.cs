@@ -11,7 +11,7 @@ namespace Ralmetra.Tests.Parts.App;
 
 /// <summary>
 /// The Android head as Android starts it: the host stand-in creates RalmetraApplication and the
-/// launcher's SplashActivity, which hands on to MainActivity (016), with a data folder, and runs
+/// launcher's SplashActivity, which hands on to MainActivity (Ralmetra.Droid), with a data folder, and runs
 /// their lifecycle; the server is the book service stand-in reached through the app's
 /// server-address setting. One start for the fixture: like Android's process, the head registers
 /// its services once.

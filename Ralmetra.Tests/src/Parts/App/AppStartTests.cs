@@ -52,7 +52,7 @@ public class AppStartTests
     /// <summary>
     /// What the Android head registers (DroidContainerIniter, DroidPlatformModuleConfiguration):
     /// the platform's facts, where the databases are and their key, the HTTP handlers, the
-    /// country of the device's language, and the app's initer over 015's AppIniter.
+    /// country of the device's language, and the app's initer over Ralmetra's AppIniter.
     /// </summary>
     internal class AndroidHead : IPlatformInitializer
     {

@@ -13,7 +13,7 @@ using Ralmetra.Tests.Parts.Sync;
 namespace Ralmetra.Tests.Parts.App
 {
     /// <summary>
-    /// The chapter lists the app's audio client (062 AudioWebClient) stores from the book service
+    /// The chapter lists the app's audio client (Ralmetra.Mobile.Sync AudioWebClient) stores from the book service
     /// stand-in: an audiobook's from the catalogue's audio-toc call (over TLS on the service's port, on
     /// the catalogue connection the Android head builds), a synchrobook's from the mapping its core
     /// call links.

@@ -60,7 +60,7 @@ public class KindlePagesTests
     {
         // The head's dialogs (DroidContainerIniter registers them).
         IoCContainer.Instance.RegisterConstant<IRalmetraDialogService>(Ralmetra.Droid.Dialogs.DroidDialogService.Instance);
-        // The Kindle connections of this app (047 keeps its factory once per process, bound to the
+        // The Kindle connections of this app (Ralmetra.Kindle.Sync keeps its factory once per process, bound to the
         // first container that asks for it).
         var container = IoCContainer.Instance;
         container.RegisterType<Ralmetra.Kindle.Sync.Connection.IKindleConnectionFactory>(() => new Ralmetra.Kindle.Sync.Connection.KindleConnectionFactory(container));
@@ -105,7 +105,7 @@ public class KindlePagesTests
         // The head's cover converter and HTTP handlers (DroidContainerIniter registers them).
         IoCContainer.Instance.RegisterConstant<IKindleCoverConverter>(new Ralmetra.Droid.DroidCoverConverter());
         IoCContainer.Instance.RegisterConstant<Ralmetra.Kindle.Common.IKindleHttpHandlerFactory>(new Ralmetra.Droid.Native.DroidHttpHandlerFactory());
-        // This app's own file service (043 keeps its one once per process, with the first app's folder).
+        // This app's own file service (Ralmetra.Kindle.Db keeps its one once per process, with the first app's folder).
         IoCContainer.Instance.RegisterConstant<IKindlePublicationFileService>(new KindlePublicationFileService());
         IoCContainer.Instance.Resolve<IAppIniter>().PreInit().Wait();
         using var web = new LocalHttpServer(_ => (200, "cover image"));

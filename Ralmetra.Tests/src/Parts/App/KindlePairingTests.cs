@@ -80,7 +80,7 @@ public class KindlePairingTests
             base.RegisterTypes(containerRegistry);
             IoCContainer.Instance.RegisterType<IKindleCoreConnection>(() => new ServerConnection(_port));
             IoCContainer.Instance.RegisterType<IKindleCatalogueConnection>(() => new Ralmetra.Mobile.Sync.Connection.ExtendedCatalogueConnection("127.0.0.1", _port, 30000));
-            // 047 keeps its connection factory once per process, bound to the first container: this test's own.
+            // Ralmetra.Kindle.Sync keeps its connection factory once per process, bound to the first container: this test's own.
             IoCContainer.Instance.RegisterType<IKindleConnectionFactory>(() => new KindleConnectionFactory(IoCContainer.Instance));
             IoCContainer.Instance.RegisterConstant(Mock.Of<IKindleDirectoryManager>(m => m.Pick() == Observable.Return(Option.Some(_kindle))));
             var notifications = new Mock<IKindleNotificationHelper>();

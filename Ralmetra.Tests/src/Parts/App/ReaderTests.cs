@@ -44,7 +44,7 @@ public partial class ReaderTests
             container.RegisterConstant(Mock.Of<IPlatformInfo>(p => p.IsDroid && p.DocumentsDir == _folder && p.FilesDir == _folder));
             container.RegisterConstant(Database);
             container.RegisterConstant<IPublicationFileService>(new PublicationFileService());
-            // 062's storage manager and 015's cover service are not in the build yet: a file copy and no cover.
+            // Ralmetra.Mobile.Sync's storage manager and Ralmetra's cover service are not in the build yet: a file copy and no cover.
             var storage = new Mock<IExtendedStorageManager>();
             storage.Setup(s => s.CopyFileWithStreams(It.IsAny<string>(), It.IsAny<string>()))
                 .Callback((string source, string destination) => File.Copy(source, destination));

@@ -46,7 +46,7 @@ public class SignInTests
     /// <summary>
     /// The Android head of the app start, with what Android registers besides (the log, the core
     /// connection: here plain HTTP to the stand-in, where Android's is SSL on port 443) and what no
-    /// part of the app registers yet: the pre-activation cleanup (055's module waits), the referral
+    /// part of the app registers yet: the pre-activation cleanup (Ralmetra.Mobile.Domain's module waits), the referral
     /// URL manager (no implementation).
     /// </summary>
     private class Head : AppStartTests.AndroidHead

@@ -7,7 +7,7 @@ namespace Ralmetra.Tests.Parts.Db;
 /// <summary>
 /// The older version's databases of a signed-in user in a folder, with the tables its config and
 /// SqlDocDb created: conf.db3 (the Config of jan, password "secret" and device id 4711 encrypted
-/// as 059 reads them with the device of the container's IPlatformInfo; the reader's ViewerConfig:
+/// as Ralmetra.Mobile.LegacyDB reads them with the device of the container's IPlatformInfo; the reader's ViewerConfig:
 /// volume keys off, time till the chapter's end on) and doc.db3 (three books with their last
 /// positions, two bookmarks).
 /// </summary>

@@ -8,7 +8,7 @@ using Ralmetra.Mobile.Domain.Publications;
 namespace Ralmetra.Tests.Parts.Domain;
 
 /// <summary>
-/// Which titles the app shows (066's PublicationAvailabilityServiceTests wait: they sort by
+/// Which titles the app shows (Ralmetra.Tests' PublicationAvailabilityServiceTests wait: they sort by
 /// another version's ShelfSortOrder values).
 /// </summary>
 [TestFixture]

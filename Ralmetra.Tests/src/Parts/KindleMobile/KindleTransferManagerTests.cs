@@ -71,7 +71,7 @@ public class KindleTransferManagerTests
 
     /// <summary>
     /// Sending a book from the app: the transfer handler asks for the transfer, the platform's
-    /// transfer service (here: the head's part, as 058's KindleTransferService does) runs it, and
+    /// transfer service (here: the head's part, as Ralmetra.Mobile.Kindle's KindleTransferService does) runs it, and
     /// the handler reports the result once the book is in the Kindle's folder.
     /// </summary>
     [Test]

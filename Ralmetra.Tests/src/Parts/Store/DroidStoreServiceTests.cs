@@ -31,7 +31,7 @@ using StubServer;
 namespace Ralmetra.Tests.Parts.Store;
 
 /// <summary>
-/// The Android store (016 DroidStoreService) in the app started as the Android head starts it: Play
+/// The Android store (Ralmetra.Droid DroidStoreService) in the app started as the Android head starts it: Play
 /// billing is the stand-in (nothing offered, nothing paid unless the test says so), the server is
 /// the book service stand-in, which starts no subscription.
 /// </summary>

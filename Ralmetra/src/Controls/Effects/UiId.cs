@@ -426,7 +426,7 @@ public enum UiId
     /// </summary>
     DashboardTabBar,
 
-    // The Android head's views (016 UiIdExtensions maps each to its view id).
+    // The Android head's views (Ralmetra.Droid UiIdExtensions maps each to its view id).
     AboutCard,
     AboutUsButton,
     AboutVersion,

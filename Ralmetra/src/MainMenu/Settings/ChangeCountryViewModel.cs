@@ -13,7 +13,7 @@ using Ralmetra.Mobile.Sync;
 namespace Ralmetra.MainMenu.Settings
 {
     /// <summary>
-    /// The country choice of the settings, on the common country list (056): switching to the
+    /// The country choice of the settings, on the common country list (Ralmetra.Mobile.I18n): switching to the
     /// other country resolves that country's server first; once resolved, the server address and
     /// the country are stored, the UI takes the country's language and CountryAddressResolvedStream
     /// tells the settings to restart the UI. When the address cannot be resolved, nothing changes

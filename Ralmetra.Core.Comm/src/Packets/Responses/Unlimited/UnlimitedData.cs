@@ -66,17 +66,17 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
         /// as written.
         /// </summary>
         AwaitingPayment = 6,
-        // Spelling the reader DB (019) uses.
+        // Spelling the reader DB (Ralmetra.Reader.Db) uses.
         None = OK,
-        // Spellings the Kindle desktop program (042, 047) uses.
+        // Spellings the Kindle desktop program (Ralmetra.Kindle.Common, Ralmetra.Kindle.Sync) uses.
         Ok = OK,
         NoError = OK,
         DailyActionLimit = DEVICE_COUNT,
-        // Spelling the mobile app's open workflow (055) uses.
+        // Spelling the mobile app's open workflow (Ralmetra.Mobile.Domain) uses.
         DeviceLimitReached = DEVICE_COUNT,
         // An error the current server does not name.
         Unknown = -1,
-        // Spellings the older app's screens (015) use for the device limit.
+        // Spellings the older app's screens (Ralmetra) use for the device limit.
         MaxEinksReached = DEVICE_COUNT,
         InvalidDeviceId = DEVICE_COUNT,
     }

@@ -40,7 +40,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		/// </summary>
 		WORD_LIMIT_REACHED = 8,
 
-		// Spellings the older reader engine (019 SqlConfig) uses for the same states.
+		// Spellings the older reader engine (Ralmetra.Reader.Db SqlConfig) uses for the same states.
 		NONE = NEW_USER,
 		OVERLIMIT = WORD_LIMIT_REACHED,
 
@@ -51,7 +51,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		FULL = 11,
 		CONDRO = 12,
 
-		// Spellings the Kindle desktop program (042) uses for the states above.
+		// Spellings the Kindle desktop program (Ralmetra.Kindle.Common) uses for the states above.
 		None = NEW_USER,
 		New = NEW_USER,
 		PLAN_EXPIRED = EXPIRED,
@@ -64,7 +64,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		InactiveOrDeactivated = TERMINATED,
 		Rejected = REJECTED,
 
-		// States the Kindle desktop program (042) checks that the current server sends none of.
+		// States the Kindle desktop program (Ralmetra.Kindle.Common) checks that the current server sends none of.
 		Error = 13,
 		BanToTime = 14,
 		MISSING_PHONE = 15,
@@ -73,7 +73,7 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		ACTIVE_GRACE = 18,
 		HIBERNATED = 19,
 
-		// Spellings the mobile database (052 UnlimitedInfo) uses for the same states.
+		// Spellings the mobile database (Ralmetra.Mobile.Db UnlimitedInfo) uses for the same states.
 		Expired = EXPIRED,
 		Cancelled = TERMINATED,
 
@@ -82,10 +82,10 @@ namespace Ralmetra.Core.Comm.Packets.Responses.Unlimited {
 		IsSyncNecessary = 21,
 		OfflineActive = 22,
 		Disabled = 23,
-		// The state the older reader engine (022) checks before sending reading stats: the
+		// The state the older reader engine (Ralmetra.Reader.Sync) checks before sending reading stats: the
 		// device's key was revoked.
 		KeyWasRevoked = 24,
-		// Spellings the older app's screens (015) use for the states above, and the state they
+		// Spellings the older app's screens (Ralmetra) use for the states above, and the state they
 		// show before any is known or when the plan is probably not active, which the current server
 		// sends none of.
 		Trial = TRIAL,
