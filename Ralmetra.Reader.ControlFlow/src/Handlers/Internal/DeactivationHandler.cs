@@ -8,15 +8,15 @@ namespace Ralmetra.Reader.ControlFlow.Handlers.Internal
     /// <summary>
     /// Handler of deactivation event.
     /// </summary>
-    class DeactivationHandler : AbstractInternalHandler<ActivationEvent, AEventResult>
+    class DeactivationHandler : AbstractInternalHandler<DeactivationEvent, AEventResult>
     {
 		/// <summary>
-		/// Takes ActivationEvent, not DeactivationEvent, so activation phases also drive the
-		/// deactivation flag.
+		/// Any state other than Ended marks deactivation as running; activation events are left
+		/// to ActivationHandler.
 		/// </summary>
-		protected internal override AEventResult doHandle(ActivationEvent ev, ApplicationState state)
+		protected internal override AEventResult doHandle(DeactivationEvent ev, ApplicationState state)
 		{
-			state.DeactivationInProgress = (ActivationEvent.ActivationState.Ended != ev.State);
+			state.DeactivationInProgress = (DeactivationEvent.DeactivationState.Ended != ev.State);
 			return null;
 		}
 		

@@ -1,6 +1,7 @@
 using System.Threading;
 using NUnit.Framework;
 using Ralmetra.Reader.ControlFlow;
+using Ralmetra.Reader.ControlFlow.Events.Internal;
 using Ralmetra.Reader.ControlFlow.Events.Public;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.IO;
@@ -66,6 +67,20 @@ namespace Ralmetra.Tests.Parts.Engine
                 opener.Dispose();
                 closer.Dispose();
             }
+        }
+
+        [Test]
+        public void DeactivationPhases_SetTheDeactivationFlag_AndActivationLeavesIt()
+        {
+            EngineHost.Start();
+            if (MainEventLoop.AppEventLoop == null) new MainEventLoop();
+
+            MainEventLoop.ProcessEvent(new DeactivationEvent(DeactivationEvent.DeactivationState.Started));
+            Assert.That(ApplicationState.Current.DeactivationInProgress, Is.True);
+            MainEventLoop.ProcessEvent(new ActivationEvent(ActivationEvent.ActivationState.Ended));
+            Assert.That(ApplicationState.Current.DeactivationInProgress, Is.True);
+            MainEventLoop.ProcessEvent(new DeactivationEvent(DeactivationEvent.DeactivationState.Ended));
+            Assert.That(ApplicationState.Current.DeactivationInProgress, Is.False);
         }
     }
 }
