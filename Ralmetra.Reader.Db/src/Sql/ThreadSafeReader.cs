@@ -75,16 +75,17 @@ namespace Ralmetra.Reader.Db.Sql
 
         /// <summary>
         /// The inner reader is disposed before the database is released. The command text is
-        /// restored last, and only with reuse.
+        /// restored, only with reuse, while the database is still held, so a reused command is
+        /// not written after another thread has acquired it.
         /// </summary>
         public void Dispose()
         {
             reader.Dispose();
-            db.release(command);
             if (reuse)
             {
                 command.CommandText = commText;
             }
+            db.release(command);
         }
         #endregion
 
