@@ -284,8 +284,8 @@ namespace Ralmetra.Reader.ControlFlow
                     {
                         (ev as IApplicationEventWithResult).Result = handlerResult;
                     }
-                    // Only a successful Continue result is reported here; an error result leaves
-                    // the sender without a callback.
+                    // Every held result is a Continue one, the error of a handler that threw
+                    // included, so the sender is always called back here.
                     ev.Sender.eventHandleFinished(ev);
                 }
             }
