@@ -195,12 +195,11 @@ namespace Ralmetra.Core.Comm.Drm
             var srv = parts[0];
             if (srv.Contains("/"))
             {
-                // Only the first path segment is kept as ServerPath. For
-                // "host:81/svc/downloader/x", ServerPath becomes "svc", and the remaining segments
-                // are dropped.
+                // Every segment after the host is kept as ServerPath. For
+                // "host:81/svc/downloader/x", ServerPath becomes "svc/downloader/x".
                 string[] splitted = srv.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                 setPortAndHost(splitted[0]);
-                ServerPath = splitted[1];
+                ServerPath = string.Join("/", splitted, 1, splitted.Length - 1);
             }
             else
             {

@@ -153,5 +153,17 @@ namespace Ralmetra.Tests.Parts.Comm
 
             Assert.That(error.Error, Is.EqualTo(Errors.ERR_MAINTENANCE));
         }
+
+        [Test]
+        public void DrmDownloadAsksTheLinksWholeServicePath()
+        {
+            using var server = new LocalHttpServer(request => (404, ""));
+            var link = $"http://127.0.0.1:{new Uri(server.BaseUrl).Port}/svc/downloader/epub/ContentDownloader.svc/file/5.epub"
+                + "?id=5&version=2&ttl=600000&ts=1&protocol=1&limit=1&type=0&auth=ab";
+
+            Assert.Catch<WebException>(() => Connect().GetDocumentFromDrmServer(link, 42, "android"));
+
+            Assert.That(server.Requests.Single().Path, Is.EqualTo("/svc/downloader/epub/ContentDownloader.svc/file/5.epub"));
+        }
     }
 }
