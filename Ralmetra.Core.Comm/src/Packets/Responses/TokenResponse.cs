@@ -56,7 +56,8 @@ namespace Ralmetra.Core.Comm.Packets.Responses
             TokenCheckSum,
             TokenType,
             RedirectUrl,
-            SearchForParameters
+            SearchForParameters,
+            AutoLoginUrl
         }
     }
 }

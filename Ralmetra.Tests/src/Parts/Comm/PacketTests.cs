@@ -2,6 +2,7 @@ using System.Text;
 using Ralmetra.Core.Comm.Packets;
 using Ralmetra.Core.Comm.Packets.Requests;
 using Ralmetra.Core.Comm.Packets.Requests.Stats;
+using Ralmetra.Core.Comm.Packets.Responses;
 
 namespace Ralmetra.Tests.Parts.Comm
 {
@@ -39,6 +40,28 @@ namespace Ralmetra.Tests.Parts.Comm
             Assert.That(session.ReadTimeSeconds, Is.EqualTo(90));
             Assert.That(session.WordCount, Is.EqualTo(300));
             Assert.That(session.WasListening, Is.True);
+        }
+
+        [Test]
+        public void TokenResponseIsReadBackAsWritten()
+        {
+            var response = new TokenResponse
+            {
+                Token = "t0k3n",
+                TokenType = "Pdf",
+                RedirectUrl = "http://127.0.0.1/play/login/",
+                AutoLoginUrl = "http://127.0.0.1/play/auto/"
+            };
+
+            var stream = new MemoryStream();
+            response.ToStream(new BinaryWriter(stream));
+            stream.Position = 0;
+            var read = (TokenResponse)ResponseFactory.ReadResponse(new BinaryReader(stream));
+
+            Assert.That(read.Token, Is.EqualTo("t0k3n"));
+            Assert.That(read.TokenType, Is.EqualTo("Pdf"));
+            Assert.That(read.RedirectUrl, Is.EqualTo("http://127.0.0.1/play/login/"));
+            Assert.That(read.AutoLoginUrl, Is.EqualTo("http://127.0.0.1/play/auto/"));
         }
     }
 }
