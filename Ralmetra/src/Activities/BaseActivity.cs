@@ -318,6 +318,32 @@ namespace Ralmetra.Activities
                 HideLoginProgress();
             }
 
+            // OnSaveInstanceState took the recycle's handlers off, and the same instance comes back
+            // here without OnCreate: they are put on again, and a result that came meanwhile is
+            // handled now.
+            if (_recycleWrapper != null)
+            {
+                _recycleWrapper.ErrorFromServerHandler -= OnRecycleErrorFromServer;
+                _recycleWrapper.Error -= OnRecycleError;
+                _recycleWrapper.Recycled -= OnDeviceRecycled;
+                _recycleWrapper.ErrorFromServerHandler += OnRecycleErrorFromServer;
+                _recycleWrapper.Error += OnRecycleError;
+                _recycleWrapper.Recycled += OnDeviceRecycled;
+
+                var res = _recycleWrapper.LastResult;
+                if (res != null)
+                {
+                    if (res.Succeed)
+                    {
+                        OnDeviceRecycled(this, res.Response);
+                    }
+                    else
+                    {
+                        OnRecycleError(this, res.Error);
+                    }
+                }
+            }
+
             BlackBox.LogEvent("{0} OnResume", GetType().ToString());
 
             if (DeviceHardwareUtils.IsTouchScreen)

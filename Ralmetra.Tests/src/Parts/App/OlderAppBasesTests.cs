@@ -1,15 +1,63 @@
 using System;
+using System.Reactive.Linq;
+using Android.OS;
 using Moq;
+using Ralmetra.Activities;
+using Ralmetra.AudioServices;
+using Ralmetra.Mobile.Common.Sync;
 using Ralmetra.Mobile.IoC;
+using Ralmetra.Mobile.IoC.DryIoc;
+using Ralmetra.Mobile.Localization;
+using Ralmetra.Tests.Parts.Engine;
 using ILogService = Ralmetra.Core.AudioPlayer.Services.ILogService;
 
 namespace Ralmetra.Tests.Parts.App;
 
 /// <summary>
-/// The older app's bases: BlackBox, its flight recorder.
+/// The older app's bases: BlackBox, its flight recorder, and the screens' base activity.
 /// </summary>
 public class OlderAppBasesTests
 {
+    /// <summary>A screen with a device recycle of its own running, as RecycleDevice starts one.</summary>
+    private sealed class RecyclingActivity : BaseActivity
+    {
+        public RecycleWrapper StartRecycle()
+        {
+            _recycleWrapper = new RecycleWrapper();
+            _recycleWrapper.Start();
+            return _recycleWrapper;
+        }
+
+        public void Resume() => OnResume();
+
+        public void GoHome()
+        {
+            OnPause();
+            OnSaveInstanceState(new Bundle());
+        }
+    }
+
+    [Test]
+    public void DeviceRecycle_EndingWhileTheUserIsAway_IsToldWhenTheSameScreenComesBack()
+    {
+        EngineHost.Start();
+        var container = new DryIocAdapter();
+        IoCContainer.ConfigureContainer(container);
+        container.RegisterConstant(Mock.Of<ILocalize>());
+        container.RegisterConstant(Mock.Of<IActivationService>(a => a.ObserveSignInResult() == Observable.Never<ActivationResult>()));
+        var dialogs = new Mock<IAndroidDialogService> { DefaultValue = DefaultValue.Mock };
+        container.RegisterConstant(dialogs.Object);
+        var activity = new RecyclingActivity();
+        activity.Resume();
+
+        var recycle = activity.StartRecycle();
+        activity.GoHome();
+        Assert.That(() => recycle.IsRunning, Is.False.After(60000, 50));
+        activity.Resume();
+
+        dialogs.Verify(d => d.ShowMessageDialog(It.IsAny<string>(), It.IsAny<string>(), It.IsAny<string>(), It.IsAny<string>()), Times.Once);
+    }
+
     [Test]
     public void BlackBox_KeepsAReportUntilTheLogServiceIsThere_ThenSendsItWithTheEventsBeforeIt()
     {
