@@ -326,10 +326,31 @@ namespace Ralmetra.Activities
 			{
 				new AndroidDialogListItem<CatalogueFormatFilter>
 				{
-					Content = StringResources.FormatOption_Ebooks,
+					Content = StringResources.FormatOption_All,
 					Index = 0,
 					IconResource = Ralmetra.Resource.Drawable.icon_filter_options_all,
+					ContentItem = CatalogueFormatFilter.All
+				},
+				new AndroidDialogListItem<CatalogueFormatFilter>
+				{
+					Content = StringResources.FormatOption_Ebooks,
+					Index = 1,
+					IconResource = _filterIcons[CatalogueFormatFilter.Ebooks],
 					ContentItem = CatalogueFormatFilter.Ebooks
+				},
+				new AndroidDialogListItem<CatalogueFormatFilter>
+				{
+					Content = StringResources.FormatOption_Audiobooks,
+					Index = 2,
+					IconResource = _filterIcons[CatalogueFormatFilter.Audiobooks],
+					ContentItem = CatalogueFormatFilter.Audiobooks
+				},
+				new AndroidDialogListItem<CatalogueFormatFilter>
+				{
+					Content = StringResources.FormatOption_Synchrobooks,
+					Index = 3,
+					IconResource = _filterIcons[CatalogueFormatFilter.Synchrobooks],
+					ContentItem = CatalogueFormatFilter.Synchrobooks
 				},
 				};
 
