@@ -583,10 +583,11 @@ namespace Ralmetra.Activities
                     return true;
             }
 
+            // The flag tells that night mode was switched, on or off; the stored mode tells which.
             bool nightMode = data.GetBooleanExtra("settingsNightMode", false);
             if (nightMode)
             {
-                ChangeViewerMode(nightMode ? ViewerMode.NIGHT : ViewerMode.DAY);
+                ChangeViewerMode(Config.Instance.ViewerSettings.Mode);
             }
 
             // Each flag returned by the settings screen triggers only its own update, so unchanged
