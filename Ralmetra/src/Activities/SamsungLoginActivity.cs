@@ -106,6 +106,11 @@ namespace Ralmetra.Activities
             TopBarFragment.BackButton.Click += BackButtonClick;
 
             _webView = new WebView(this);
+            // The client and JavaScript are set before the saved state is restored, so a restored
+            // page is shown and its redirect handled as on a fresh start.
+            _webView.SetWebViewClient(new SamsungLoginWebViewClient(this));
+            _webView.Settings.JavaScriptEnabled = true;
+
             // After a restart, the saved WebView state is restored instead of loading the login
             // page again.
             if (bundle != null)
@@ -114,11 +119,6 @@ namespace Ralmetra.Activities
             }
             else
             {
-                // Only a fresh start installs the client and enables JavaScript; the restored
-                // branch sets neither.
-                _webView.SetWebViewClient(new SamsungLoginWebViewClient(this));
-                _webView.Settings.JavaScriptEnabled = true;
-
                 StartWebView(LoginUrl);
             }
 
