@@ -573,6 +573,10 @@ namespace Ralmetra.Activities
 
         protected virtual bool AdjustSettings(Intent data)
         {
+            // The settings screen gives no data when nothing changed.
+            if (data == null)
+                return false;
+
             // When the orientation setting changed and the current configuration does not match
             // yet, the method returns true at once. The activity is about to be recreated, so the
             // remaining flags are not applied.
