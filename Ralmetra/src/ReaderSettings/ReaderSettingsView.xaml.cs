@@ -43,11 +43,11 @@ public partial class ReaderSettingsView : RalmetraPopupPage, IDisposable
     {
         this.LogDebug("OnAppearing");
         // SerialDisposable disposes any earlier subscription when it is replaced, so appearing
-        // again never stacks handlers. Because the current value is skipped, only later mode
-        // changes restyle the popup. The mode is re-read from Settings rather than taken from the
-        // change event.
+        // again never stacks handlers. The current value is pushed first, so the popup takes the
+        // mode it opens in, and later mode changes restyle it. The mode is re-read from Settings
+        // rather than taken from the change event.
         _subscription.Disposable = ViewModel!.Settings
-            .ObserveForChange(x => x.Mode, pushNow: false)
+            .ObserveForChange(x => x.Mode, pushNow: true)
             .Select(_ => ViewModel.Settings.Mode)
             .Subscribe(OnReaderModeUpdated);
         if (OperatingSystem.IsIOS())
@@ -129,7 +129,7 @@ public partial class ReaderSettingsView : RalmetraPopupPage, IDisposable
         }
 
         var backgroundColor = mode == ViewerMode.NightMode ? Colors.RalmetraDarkGray70 : Colors.Black30Transparent;
-        // On iOS the first mode change sets the fade animation's target colour while that target
+        // On iOS the first mode applied sets the fade animation's target colour while that target
         // is still null. After that, the page background is set directly.
         if (OperatingSystem.IsIOS() && !PopupFadeAnimation.TargetBackgroundColor.SomeNotNull().HasValue)
         {

@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
 using Ralmetra.Core.Utils.Client;
+using Ralmetra.Mobile.Common.Data;
 using Ralmetra.Mobile.Db.Settings.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.UI;
@@ -81,6 +82,17 @@ public class ReaderSettingsViewTests
         _settings.SettingsView = SettingsViewType.Margin;
 
         Assert.AreEqual((-width, 0d), (main.TranslationX, list.TranslationX));
+    }
+
+    [Test]
+    public void OpenedInNightMode_TakesTheNightStyle()
+    {
+        Mock.Get(_settings.Settings).SetupGet(s => s.Mode).Returns(ViewerMode.Night);
+
+        _ = new Window(_page) { Parent = new Application() };
+        _page.SendAppearing();
+
+        Assert.AreSame(_page.Resources["NightPopupStyle"], _page.Resources["PopupStyle"]);
     }
 
     [Test]
