@@ -107,9 +107,10 @@ namespace Ralmetra.Controls
             {
                 offsetX = Width / 2;
             }
-            canvas.DrawText(_text, offsetX, offsetY, _textPaint);
-
+            // The image is drawn first, so the label shows over it.
             base.OnDraw(canvas);
+
+            canvas.DrawText(_text, offsetX, offsetY, _textPaint);
         }
 
         /// <summary>
