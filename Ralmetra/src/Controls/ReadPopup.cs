@@ -103,11 +103,9 @@ namespace Ralmetra.Controls
 
         protected override void Dispose(Boolean disposing)
         {
-            // The handlers are detached after the base dispose, so the view lookups must still
-            // resolve at this point. The adapter cast is wrapped because the list or its adapter
-            // may already be disposed.
-            base.Dispose(disposing);
-
+            // The handlers are detached before the base dispose, while the view lookups still
+            // resolve. The adapter cast is wrapped because the list or its adapter may already be
+            // disposed.
             FontButton.Click -= ButtonFont_Click;
             FontSmall.Click -= Button_SmallClick;
             FontBig.Click -= ButtonBig_Click;
@@ -127,6 +125,8 @@ namespace Ralmetra.Controls
             OnFontSizeChange = null;
             OnFontWeightChange = null;
             OnAdvancedSettingsRequest = null;
+
+            base.Dispose(disposing);
         }
 
         public void UpdateState()
