@@ -81,10 +81,12 @@ namespace Ralmetra.Controls
             // Clearing the field brings the placeholder back and limits input to plain text again.
             if (!_visibilityHint && this.Text == "")
             {
+                // The flag is set first: an empty or missing hint leaves the text empty, and the
+                // change it fires must not land here again.
+                _visibilityHint = true;
                 this.Text = Hint;
                 this.InputType = global::Android.Text.InputTypes.ClassText;
                 this.Selected = false;
-                _visibilityHint = true;
                 this.SetSelection(this.Text.Length);
             }
            
