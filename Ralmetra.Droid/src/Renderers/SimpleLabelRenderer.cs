@@ -54,7 +54,12 @@ namespace Ralmetra.Droid.Renderers
 
         private static void SetTextColor(SimpleLabel forms, TextView native)
         {
-            native.SetTextColor((forms.IsSelected ? forms.SelectedTextColor : forms.TextColor).ToAndroid());
+            // An unset colour (null) leaves the text colour the view already has.
+            var color = forms.IsSelected ? forms.SelectedTextColor : forms.TextColor;
+            if (color != null)
+            {
+                native.SetTextColor(color.ToAndroid());
+            }
         }
 
         /// <summary>
