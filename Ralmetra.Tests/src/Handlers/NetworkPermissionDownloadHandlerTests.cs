@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Ralmetra.Dialogs;
 using Ralmetra.Handlers;
 using Ralmetra.Mobile.Db.DataAccess;
+using Ralmetra.Mobile.Db.Publications.Models;
 using Ralmetra.Mobile.IoC;
 using Ralmetra.Mobile.IoC.DryIoc;
 using Ralmetra.Mobile.Sync;
@@ -14,6 +15,8 @@ using Moq;
 using Moq.Language.Flow;
 
 using NUnit.Framework;
+
+using Optional;
 
 namespace Ralmetra.Tests.Handlers
 {
@@ -59,6 +62,18 @@ namespace Ralmetra.Tests.Handlers
 		/// </summary>
 		private INetworkDownloadPermissionHandler CreateSut()
 			=> NetworkDownloadPermissionHandler.Create(_container);
+
+		/// <summary>
+		/// Links the parts the way the handler learns them: the stored publication of the first id
+		/// names the second as its synchrobook part.
+		/// </summary>
+		private void LinkSynchrobookParts(Guid firstPart, Guid secondPart)
+		{
+			var publication = Mock.Of<IPublication>(p => p.SynchrobookPartId() == secondPart.Some());
+			_realmFactory
+				.Setup(x => x.GetById<IPublication, Option<Guid>>(firstPart, It.IsAny<Func<IPublication, Option<Guid>>>()))
+				.Returns((Guid _, Func<IPublication, Option<Guid>> partOf) => partOf(publication).Some());
+		}
 
 		[Test]
 		public void CheckNetworkPermission_Returns_NoNetwork_When_There_Is_No_Network_Connection()
@@ -189,8 +204,8 @@ namespace Ralmetra.Tests.Handlers
 		}
 
 		/// <summary>
-		/// Only the first id is passed, yet permission must be stored for a second, separately
-		/// generated id as well.
+		/// Only the first id is passed; the handler finds the second as the first's synchrobook part,
+		/// and permission must be stored for it as well.
 		/// </summary>
 		[Test]
 		public async Task AskForPermissionToDownloadOnCurrentNetwork_Store_Permission_For_Both_Part_Of_Synchrobook()
@@ -198,6 +213,7 @@ namespace Ralmetra.Tests.Handlers
 			Guid firstPartOfSynchrobook = Guid.NewGuid();
 			string title = "title";
 			Guid secondPartOfSynchrobook = Guid.NewGuid();
+			LinkSynchrobookParts(firstPartOfSynchrobook, secondPartOfSynchrobook);
 			_dialogService
 				.Setup(x => x.AskYesNoQuestion(Localization.Shared_Global_NetworkDownloadConfirmationMessage))
 				.Returns(true);
@@ -217,6 +233,7 @@ namespace Ralmetra.Tests.Handlers
 			Guid firstPartOfSynchrobook = Guid.NewGuid();
 			string title = "title";
 			Guid secondPartOfSynchrobook = Guid.NewGuid();
+			LinkSynchrobookParts(firstPartOfSynchrobook, secondPartOfSynchrobook);
 			_dialogService
 				.Setup(x => x.AskYesNoQuestion(Localization.Shared_Global_NetworkDownloadConfirmationMessage))
 				.Returns(false);
