@@ -34,7 +34,9 @@ namespace Ralmetra.Tests.Navigation
 
             EventPublisherHelper.GetEvent(eventToPublish)();
 
-            Assert.AreEqual(1, viewModel.OnSleepCalledCount);
+            // Stopping events put the view model to sleep, starting ones resume it.
+            var sleeps = eventToPublish is EventPublisherHelper.AppEvent.AppEntersBackground or EventPublisherHelper.AppEvent.MainViewStopped;
+            Assert.AreEqual(1, sleeps ? viewModel.OnSleepCalledCount : viewModel.OnResumeCalledCount);
         }
 
         [Test]
