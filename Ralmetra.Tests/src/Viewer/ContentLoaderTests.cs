@@ -13,7 +13,12 @@ namespace Ralmetra.Tests.Viewer;
 [TestFixture]
 public class ContentLoaderTests
 {
-    private static ViewerChapterLoadSource[]? _sourceForCurrentChapter;
+    /// <summary>
+    /// Every source but the two that move to a neighbouring chunk: within the current chapter each
+    /// of them goes to the requested target.
+    /// </summary>
+    private static ViewerChapterLoadSource[] _sourceForCurrentChapter = Enum.GetValues<ViewerChapterLoadSource>()
+        .Except(new[] { ViewerChapterLoadSource.ShortcutPrevious_PageDown, ViewerChapterLoadSource.ShortcutNext_PageUp }).ToArray();
     private ContentLoader CreateSut() => new(_chapterProcessor.Object);
 
     Mock<IChapterProcessor> _chapterProcessor = null!;
