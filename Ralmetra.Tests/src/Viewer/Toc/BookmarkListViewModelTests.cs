@@ -19,7 +19,7 @@ namespace Ralmetra.Tests.Viewer.Toc
     [TestFixture]
     public class BookmarkListViewModelTests
     {
-        Mock<IRealmFactory>? _realmFactory;
+        IRealmFactory? _realmFactory;
         Mock<IPublicationNotificationService>? _notificationService;
         Mock<ITextFragmentService>? _textFragmentService;
         Mock<INativeDialogService>? _dialogService;
@@ -36,18 +36,16 @@ namespace Ralmetra.Tests.Viewer.Toc
             // after the assertions.
             Sch.Init(_scheduleProvider);
 
-            // The view model gets this bare factory mock, not the one built on the fake config
-            // below, so it never sees the realm the tests write to.
-            _realmFactory = new Mock<IRealmFactory>();
             _notificationService = new ();
             _textFragmentService = new();
             _dialogService = new();
 
             _fakeRealmConfig = new FakeRealmConfig();
             // Every test gets a fresh in-memory realm, and TearDown disposes the realm before the
-            // config that backs it.
-            var factory = RealmFactory.Create(_fakeRealmConfig);
-            _realm = factory.GetInstance();
+            // config that backs it. The view model gets this factory, so it sees the realm the
+            // tests write to.
+            _realmFactory = RealmFactory.Create(_fakeRealmConfig);
+            _realm = _realmFactory.GetInstance();
         }
 
         [TearDown]
@@ -71,7 +69,7 @@ namespace Ralmetra.Tests.Viewer.Toc
                 id: Guid.NewGuid(),
                 _notificationService!.Object,
                 _textFragmentService!.Object,
-                _realmFactory!.Object,
+                _realmFactory!,
                 _dialogService!.Object);
         }
         

@@ -20,7 +20,7 @@ namespace Ralmetra.Tests.Viewer.Toc
     [TestFixture]
     public class QuoteListViewModelTests
     {
-        Mock<IRealmFactory>? _realmFactory;
+        IRealmFactory? _realmFactory;
         Mock<IPublicationNotificationService>? _notificationService;
         Mock<ITextFragmentService>? _textFragmentService;
         Mock<INativeDialogService>? _dialogService;
@@ -35,7 +35,6 @@ namespace Ralmetra.Tests.Viewer.Toc
         {
             Sch.Init(_scheduleProvider);
 
-            _realmFactory = new Mock<IRealmFactory>();
             _notificationService = new ();
             _textFragmentService = new();
             _dialogService = new();
@@ -44,8 +43,9 @@ namespace Ralmetra.Tests.Viewer.Toc
             _platformInfo = new();
             _platformInfo.Setup(x => x.IsSupportedEink).Returns(false);
             _fakeRealmConfig = new FakeRealmConfig();
-            var factory = RealmFactory.Create(_fakeRealmConfig);
-            _realm = factory.GetInstance();
+            // The view model gets the factory of the realm the tests write to.
+            _realmFactory = RealmFactory.Create(_fakeRealmConfig);
+            _realm = _realmFactory.GetInstance();
         }
 
         [TearDown]
@@ -69,7 +69,7 @@ namespace Ralmetra.Tests.Viewer.Toc
                 id: Guid.NewGuid(),
                 _notificationService!.Object,
                 _textFragmentService!.Object,
-                _realmFactory!.Object,
+                _realmFactory!,
                 _dialogService!.Object,
                 platformInfo: _platformInfo!.Object
             );
