@@ -2,6 +2,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using DryIoc;
 using Ralmetra.Controls.OnBoarding;
+using Ralmetra.Events;
 using Ralmetra.Events.MainView;
 using Ralmetra.Search;
 using Ralmetra.Tests.BookCards;
@@ -69,10 +70,10 @@ public class SearchOnBoardingServiceTests
     {
         // arrange
         var wasPublished = false;
-        // Take(1) ends the subscription after the first SearchOpened, so events raised by later
-        // tests cannot flip a flag captured here; the subscription must exist before publishing or
-        // the event is missed.
-        EventsHub.EventsStream<MainViewEvents.SearchOpened>().Take(1).Subscribe(_ => { wasPublished = true; });
+        // Take(1) ends the subscription after the first search bar hint shown, so events raised by
+        // later tests cannot flip a flag captured here; the subscription must exist before
+        // publishing or the event is missed.
+        EventsHub.EventsStream<UiEvents.OnBoardingShown>().Where(e => e.Kind == OnBoardingKind.SearchBar).Take(1).Subscribe(_ => { wasPublished = true; });
 
         // act
         using (CreateSut())
