@@ -436,8 +436,8 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
 
         /// <summary>
         /// Clears pending edits after the cache clears and persists, so unsaved additions and
-        /// deletions are dropped. persistClear removes every link of the shelf, whatever
-        /// leaveManuals is.
+        /// deletions are dropped. With leaveManuals, persistClear keeps the links of manual and
+        /// platform-extension versions, as the cache does.
         /// </summary>
         public void clear(bool leaveManuals)
 		{
@@ -459,6 +459,17 @@ namespace Ralmetra.Reader.Db.Sql.UserItems
             {
                 comm.CommandText = @"DELETE FROM BookShelf_Version
                                  WHERE id_shelf = :id";
+                if (leaveManuals)
+                {
+                    // A manual is known by its file name, a platform extension by its negative
+                    // document id (VersionInfo.IsManual, IsPlatformExtension).
+                    comm.CommandText += @" AND id_version NOT IN (SELECT id FROM Version
+                                 WHERE file_name IN (:manual_pl, :manual_en) OR id_document < :ext)";
+                    comm.Parameters.Add(SqlDocDb.Instance.getParameter(":manual_pl", "manual-pl"));
+                    comm.Parameters.Add(SqlDocDb.Instance.getParameter(":manual_en", "manual-en"));
+                    // Boxed: a bare 0 would take the DbType overload and bind no value.
+                    comm.Parameters.Add(SqlDocDb.Instance.getParameter(":ext", (object)0));
+                }
                 comm.Parameters.Add(SqlDocDb.Instance.getParameter(":id", Id));
                 comm.ExecuteNonQuery();
             }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using NUnit.Framework;
+using Ralmetra.Reader.Db.Cache;
 using Ralmetra.Reader.Db.Documents;
 using Ralmetra.Reader.Db.SearchExtension.UserItems;
 using Ralmetra.Reader.Db.Sql;
@@ -72,6 +73,24 @@ namespace Ralmetra.Tests.Parts.Engine
             bookmark.save();
 
             Assert.That(UserItemFactory.Bookmarks.getByGuid(guid).IsEdited, Is.False);
+        }
+
+        [Test]
+        public void ClearingAShelfButItsManuals_KeepsTheManualsLinkInTheDatabase()
+        {
+            EngineHost.Start();
+            VersionInfo manual = SaveVersion(4246, "manual-pl");
+            VersionInfo book = SaveVersion(4247, "polka.epub");
+            IBookShelf shelf = UserItemFactory.Bookshelves.create("Polka 4246");
+            shelf.addDocument(manual);
+            shelf.addDocument(book);
+            shelf.save();
+            DocumentCache.FinishUpdater(true);
+
+            shelf.clear(true);
+            DocumentCache.FinishUpdater(true);
+
+            Assert.That(UserItemFactory.Bookshelves.GetAllDocumentIdsInCollection(shelf.Id), Is.EqualTo(new[] { manual.Id }));
         }
 
         private static VersionInfo SaveVersion(long docId, string fileName)
