@@ -64,7 +64,11 @@ namespace Ralmetra.Core.Documents
 				if (Directory.Exists (epubName)) {
 					getFileStream = (file) =>
 						new FileStream (resolveInFolder (epubName, file), FileMode.Open, FileAccess.Read);
-					getFileSize = file => new FileInfo (resolveInFolder (epubName, file)).Length;
+					// -1 marks a file absent from the folder, as from the archive.
+					getFileSize = file => {
+						var info = new FileInfo (resolveInFolder (epubName, file));
+						return info.Exists ? info.Length : -1;
+					};
 				} else if (File.Exists (epubName)) {
 					zip = ZipFile = new ZipContainer (epubName);
 					getFileStream = (file) => ZipFile.OpenInnerFile (file);

@@ -161,15 +161,23 @@ namespace Ralmetra.Core.Documents
 		}
 
 		/// <summary>
-		/// Needs an archive: zip must not be null, so folder books fail here. Example with sizes
+		/// Sizes come from the archive's entries, or, for a folder book (no archive), from
+		/// getFileSize for each spine file. Example with sizes
 		/// 100, 250 and 50: BytesBefore is 0, 100 and 350, and TotalBytes is 400. Missing files get
 		/// size 0 and are removed from the spine afterwards.
 		/// </summary>
 		static void setupSizes(Spine s, ZipContainer zip, Func<string, Int64> getFileSize)
 		{
-			var dict = new Dictionary<string, Int64> (zip.ZipFile.Count);
+			var dict = new Dictionary<string, Int64> (zip != null ? zip.ZipFile.Count : 0);
 			var doubleEntries = new Dictionary<string, bool> ();
-			foreach (var ze in zip.ZipFile) {
+			if (zip == null) {
+				foreach (SpineEntry se in s.Items) {
+					// -1 marks a file absent from the folder.
+					long size = getFileSize (se.Filename);
+					if (size >= 0)
+						dict [se.Filename] = size;
+				}
+			} else foreach (var ze in zip.ZipFile) {
 				if (dict.ContainsKey (ze.FileName)) {
 					Log.Warning ("EpubDocument", "duplicate spine entry: {0}", ze.FileName);
 					doubleEntries [ze.FileName] = true;
