@@ -23,7 +23,7 @@ namespace Ralmetra.Activities
 {
     /// <summary>
     /// Handling these configuration changes itself keeps the activity from being recreated on
-    /// rotation, which would start the payment a second time.
+    /// rotation; a recreated activity does not start the payment again (see OnCreate).
     /// </summary>
     [Activity (ConfigurationChanges = ConfigChanges.KeyboardHidden | ConfigChanges.Orientation | ConfigChanges.ScreenSize)]			
     public class CreditCardActivity : BaseActivity, Handler.ICallback
@@ -81,7 +81,10 @@ namespace Ralmetra.Activities
 
             SetContentView (Resource.Layout.payment_credit_card_activity_layout);
 
-            RunTransactionAsync ();
+            // A saved bundle means the activity is recreated: its first instance already started
+            // the payment, so it is not started a second time.
+            if (bundle == null)
+                RunTransactionAsync ();
         }
 
         #endregion
