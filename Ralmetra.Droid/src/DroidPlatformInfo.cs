@@ -472,10 +472,6 @@ namespace Ralmetra.Droid
                 _appVersion = InitAppVersion(context);
                 CheckPreinstaller(context);
                 _deviceKind = IsTabletLazy.Value ? DeviceKind.Tablet : DeviceKind.Phone;
-                // The flag is set before the paths below are filled in. If GetExternalFilesDir
-                // throws, initialization still counts as done while FilesDir and the legacy paths
-                // stay empty.
-                _isInitialized = true;
 
                 // Directory of the app's private files dir, found by resolving a placeholder file
                 // name inside it.
@@ -489,6 +485,10 @@ namespace Ralmetra.Droid
 
                 _legacyDbPath = appCacheDirectory;
                 _legacySynchrobookDbPath = privateSynchrobookDatabaseDirectory;
+
+                // The flag is set only once the paths are filled in, so a thread that skips the
+                // lock reads them set; if GetExternalFilesDir throws, the next Init tries again.
+                _isInitialized = true;
             }
         }
 
