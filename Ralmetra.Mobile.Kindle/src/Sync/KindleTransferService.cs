@@ -535,9 +535,10 @@ public class KindleTransferService : Service
 		{
 			_foregroundStateSync.WaitOne();
 
-			// An intent being handled may have just queued work, so the service stays alive. That
-			// intent's queue run will call StopForeground again when it drains.
-			if (_isHandlingIntent)
+			// An intent being handled may have just queued work, or one handled since the queue
+			// was found empty has queued it (its run may have taken it already), so the service
+			// stays alive. That intent's queue run will call StopForeground again when it drains.
+			if (_isHandlingIntent || _transferRequestQueue.Any() || _isRunning)
 			{
 				return;
 			}
