@@ -80,6 +80,15 @@ namespace Ralmetra.Android.Eink
         return;
       }
 
+      // A trashed linked audiobook switches the mode to text before the viewer type is chosen,
+      // so the book opens in the text viewer.
+      if (ver.IsEpub && ver.PresentationMode == PresentationMode.Audio)
+      {
+        var linkedAudiobook = ver.LinkedAudiobook;
+        if (linkedAudiobook != null && linkedAudiobook.IsTrashed)
+          ver.PresentationMode = PresentationMode.Ebook;
+      }
+
       Type activity = null;
       // Publications with no presentation mode open as text, and any mode other than Text opens
       // the audio viewer. Application-category items use the app launcher instead.
@@ -91,15 +100,6 @@ namespace Ralmetra.Android.Eink
         ) : this.typeProvider.GetEpubViewerType();
       else
         activity = this.typeProvider.GetAppLauncherType(ver);
-
-      // This runs after the viewer type is chosen. A trashed linked audiobook only switches the
-      // stored mode to text, and the audio viewer chosen above is kept.
-      if (ver.IsEpub && ver.PresentationMode == PresentationMode.Audio)
-      {
-        var linkedAudiobook = ver.LinkedAudiobook;
-        if (linkedAudiobook != null && linkedAudiobook.IsTrashed)
-          ver.PresentationMode = PresentationMode.Ebook;
-      }
 
       Intent intent = GetOpenIntent(ver, pos, activity);
       if (intent == null)
