@@ -242,8 +242,12 @@ namespace Ralmetra.Reader.ControlFlow
                         case EventResultStatus.Success:
                         case EventResultStatus.Failed:
                             if(ev.Sender != null) ev.Sender.eventHandleFinished(ev);
-                            // Chained events gathered so far are dropped when a handler finishes
-                            // the run.
+                            // Chained events gathered so far, this result's included, still run as
+                            // below; the run's result stays this handler's.
+                            foreach (IApplicationEvent nextEvent in delayedEvents)
+                            {
+                                if (handleEvent(nextEvent, MainEventLoop.EVENT_PRIORITY_CHAINED) == null) break;
+                            }
                             return curResult;
                             
 

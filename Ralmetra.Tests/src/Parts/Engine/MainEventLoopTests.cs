@@ -82,5 +82,59 @@ namespace Ralmetra.Tests.Parts.Engine
             MainEventLoop.ProcessEvent(new DeactivationEvent(DeactivationEvent.DeactivationState.Ended));
             Assert.That(ApplicationState.Current.DeactivationInProgress, Is.False);
         }
+
+        [Test]
+        public void ASuccessResult_HasItsChainedEventsHandled()
+        {
+            EngineHost.Start();
+            var loop = MainEventLoop.AppEventLoop ?? new MainEventLoop();
+            AskedEvent followed = null;
+            var asked = new SucceedsAndChains();
+            var follower = new SimpleEventHandler<FollowUpEvent, CallbackEventConsumer<FollowUpEvent>>(
+                new CallbackEventConsumer<FollowUpEvent>(e => followed = e.Cause), MainEventLoop.EVENT_PRIORITY_CHAINED);
+            loop.registerEventHandler(asked);
+            loop.registerEventHandler(follower);
+            try
+            {
+                var ev = new AskedEvent();
+                MainEventLoop.ProcessEvent(ev);
+                Assert.That(followed, Is.SameAs(ev));
+            }
+            finally
+            {
+                loop.stopEventHandler(asked);
+                loop.stopEventHandler(follower);
+            }
+        }
+
+        public class AskedEvent : AbstractBaseEvent<EventArgs>
+        {
+            public override EventType Type => EventType.Plugin;
+            public override EventScope Scope => EventScope.Plugin;
+        }
+
+        public class FollowUpEvent : AbstractBaseEvent<EventArgs>
+        {
+            public AskedEvent Cause { get; set; }
+            public override EventType Type => EventType.Chained;
+            public override EventScope Scope => EventScope.Plugin;
+        }
+
+        private class Done : AEventResult { }
+
+        /// <summary>Handles an asked event at once (Success) and chains a follow-up to it.</summary>
+        private class SucceedsAndChains : AGenericEventHandler<AskedEvent, AEventResult>
+        {
+            public override ushort Priority => 100;
+            protected override AEventResult doHandle(AskedEvent ev, ApplicationState state)
+            {
+                var result = new Done { Status = EventResultStatus.Success };
+                result.ChainEvent(new FollowUpEvent { Cause = ev });
+                return result;
+            }
+            public override bool handlesType(EventType type) => type == EventType.Plugin;
+            public override bool handlesScope(EventScope scope) => scope == EventScope.Plugin;
+            public override bool handlesChain(string chainName) => true;
+        }
     }
 }
