@@ -21,7 +21,7 @@ public class ContentLoaderTests
         .Except(new[] { ViewerChapterLoadSource.ShortcutPrevious_PageDown, ViewerChapterLoadSource.ShortcutNext_PageUp }).ToArray();
     private ContentLoader CreateSut() => new(_chapterProcessor.Object);
 
-    Mock<IChapterProcessor> _chapterProcessor = null!;
+    Mock<IChapterProcessor> _chapterProcessor = new();
     Mock<IExtendedEpubContainer> _epubContainer = null!;
     Mock<Mobile.Db.Settings.ISettingsReader> _settingsReader = null!;
     Mock<Mobile.Db.Settings.Models.IReaderSettings> _readerSettings = null!;
