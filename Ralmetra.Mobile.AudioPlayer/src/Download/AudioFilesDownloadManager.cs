@@ -114,13 +114,14 @@ namespace Ralmetra.Mobile.AudioPlayer.Download
                 Log($"OnStreamChunkRead DestinationFileName={downloadItem.DestinationFileName}");
 
                 // This throws if OnStreamReceived never opened a stream for this path. The
-                // exception is caught and logged, so the chunk is lost without any error being
-                // raised.
+                // exception is logged and rethrown, so the download fails and goes through
+                // OnItemDownloadError instead of losing the chunk.
                 _openStreams[downloadItem.DestinationFileName].Write(e.ChunkBuffer, 0, e.ChunkLength);
             }
             catch (Exception ex)
             {
                 _logService.Warning(Tag, "OnStreamChunkRead " + ex);
+                throw;
             }
             return Task.CompletedTask;
         }

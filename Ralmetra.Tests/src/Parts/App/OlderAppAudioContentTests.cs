@@ -119,4 +119,24 @@ public class OlderAppAudioContentTests
         Assert.ThrowsAsync<EmptyAudioTocException>(async () => await new AudioContentService(_container).CreateAudioList(null, audio).FirstAsync());
         _web.Verify(w => w.DownloadMappingFile(It.IsAny<IVersionInfo>()), Times.Never);
     }
+
+    /// <summary>A chapter of 200 kB downloaded onto a disk with room for 1000 bytes is not marked downloaded.</summary>
+    [Test]
+    public void AudioFileDownload_ChunkThatCannotBeWritten_LeavesTheChapterNotDownloaded()
+    {
+        _container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Common.Settings.Network.INetworkStateService>(n =>
+            n.ConnectivityChangesStream == Observable.Never<Ralmetra.Mobile.Common.Settings.Network.ConnectivityStateChangeNotification>()));
+        _container.RegisterConstant(Mock.Of<IStorageManager>(s => s.DirectoryExists(It.IsAny<string>())
+            && s.GetFreeSpace(It.IsAny<string>()) == long.MaxValue && s.OpenFileWrite(It.IsAny<string>()) == new MemoryStream(new byte[1000])));
+        _container.RegisterConstant(Mock.Of<IDownloadStreamReceiver<AudioFileDownloadItem>>(r =>
+            r.ReceiveStream(It.IsAny<AudioFileDownloadItem>()) == Task.FromResult<Stream>(new MemoryStream(new byte[200_000]))));
+        var chapter = new AudioTocDto { DocumentId = 5331, AudioBookId = 5331, FileIndex = 0, Title = "Rozdział 1", LocalFilePath = "5331/0.mp3" };
+        var manager = new AudioFilesDownloadManager(_container);
+
+        manager.Enqueue(manager.CreateDownloadItem(chapter, AudioDownloadPriority.Immediate));
+        manager.Start();
+
+        Assert.That(Task.Run(manager.WaitForEmptyQueue).Wait(20_000), Is.True);
+        Assert.That((chapter.IsDownloaded, chapter.DownloadProgress), Is.EqualTo((false, 0)));
+    }
 }
