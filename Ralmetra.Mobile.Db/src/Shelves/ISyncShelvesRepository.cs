@@ -17,6 +17,6 @@ namespace Ralmetra.Mobile.Db.Shelves
 
         void ImportRemoteShelveUpdates(IEnumerable<ShelfSyncItem> items);
 
-        void SetShelvesUpToDate(DateTimeOffset syncTime, IEnumerable<string> shelvesToRemove);
+        void SetShelvesUpToDate(DateTimeOffset syncTime, IEnumerable<string> shelvesToRemove, DateTimeOffset readTime);
     }
 }

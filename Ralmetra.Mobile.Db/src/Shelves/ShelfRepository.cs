@@ -66,10 +66,11 @@ namespace Ralmetra.Mobile.Db.Shelves
         /// <summary>
         /// Runs in one write. It first deletes the shelves the server dropped (by the id they were sent
         /// under: a renamed one's name before the rename), then marks every
-        /// remaining shelf as synced. Clearing IsRemoved here restores any hidden shelf that was
-        /// not in shelvesToRemove.
+        /// remaining shelf as synced, except one edited from readTime to syncTime, after its changes
+        /// were read and before they could be sent. Clearing IsRemoved here restores any hidden shelf
+        /// that was not in shelvesToRemove.
         /// </summary>
-        public void SetShelvesUpToDate(DateTimeOffset syncTime, IEnumerable<string> shelvesToRemove)
+        public void SetShelvesUpToDate(DateTimeOffset syncTime, IEnumerable<string> shelvesToRemove, DateTimeOffset readTime)
         {
             Write(() =>
             {
@@ -81,6 +82,11 @@ namespace Ralmetra.Mobile.Db.Shelves
 
                 foreach (var shelf in Realm.All<Shelf>())
                 {
+                    // The edit's time is the last sync's plus the edit time (see Shelf.UpdateEditTime).
+                    var editedAt = shelf.LastSyncTimeValue + shelf.EditTime;
+                    if (editedAt >= readTime.Ticks / Ticks && editedAt <= syncTime.Ticks / Ticks)
+                        continue;
+
                     shelf.EditTime = 0;
                     shelf.IsRemoved = false;
                     // Stores the sync time in milliseconds, since each millisecond is 10000 ticks;

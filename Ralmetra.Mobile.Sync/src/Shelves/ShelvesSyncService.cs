@@ -60,11 +60,15 @@ internal class ShelvesSyncService : IShelvesSyncService
 
         try
         {
+            // Taken before the local modified shelves are read, so an edit made after the read
+            // carries a later edit time.
+            var readTimeStamp = DateTimeOffset.Now;
             // Asks the server which local shelves to export and which remote shelves to import,
             // before any data is sent.
             var syncItems = PrepareShelvesToSync(connection);
             // Taken after the sync list is fetched but before export and import, so edits made
-            // during this sync carry a later edit time than the recorded sync date.
+            // during this sync carry a later edit time than the recorded sync date. A shelf edited
+            // between the two stamps was not sent and stays modified.
             var syncTimeStamp = DateTimeOffset.Now;
             if (syncItems.ToAdd.Any())
             {
@@ -93,7 +97,7 @@ internal class ShelvesSyncService : IShelvesSyncService
 
             // Reached only when export and import both succeed; on an exception the shelves stay
             // modified and the sync date is kept.
-            SetUpToDate(syncTimeStamp, removedItemsUniqueIds);
+            SetUpToDate(syncTimeStamp, removedItemsUniqueIds, readTimeStamp);
         }
         catch (Exception e)
         {
@@ -179,9 +183,9 @@ internal class ShelvesSyncService : IShelvesSyncService
         SynchronizeEvents.ShelvesImportedFromBackend.Publish();
     }
 
-    private void SetUpToDate(DateTimeOffset syncTime, IEnumerable<string> itemsToRemove)
+    private void SetUpToDate(DateTimeOffset syncTime, IEnumerable<string> itemsToRemove, DateTimeOffset readTime)
     {
-        _shelfRepository.SetShelvesUpToDate(syncTime, itemsToRemove);
+        _shelfRepository.SetShelvesUpToDate(syncTime, itemsToRemove, readTime);
         _settingsRepository.SyncDates.UpdateShelvesSyncDate(syncTime);
     }
 }

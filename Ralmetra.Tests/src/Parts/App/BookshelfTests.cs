@@ -306,6 +306,32 @@ public partial class BookshelfTests
         AssertTheOnlyCollection("Read later");
     }
 
+    /// <summary>
+    /// A book taken out of a collection (changed since the last sync) while the shelves' sync list
+    /// is being asked for is gone from it on the other install after the next sync.
+    /// </summary>
+    [Test]
+    public void BookTakenOutOfACollection_WhileTheSyncListIsAskedFor_IsGoneFromItAfterTheNextSync()
+    {
+        var collections = _container.Resolve<Ralmetra.Mobile.Domain.Collections.ICollectionService>();
+        var collectionId = SyncedCollectionWithABook("Favourites");
+        System.Threading.Thread.Sleep(500);
+        collections.AddPublicationToCollection(collectionId, StoredBook(ServerBookIds[1]).LocalId);
+        var first = StoredBook(ServerBookIds[0]).LocalId;
+        var connection = new Mock<CoreWrapper>("127.0.0.1", _server.Port, "/svc/sync/core.aspx") { CallBase = true };
+        connection.Setup(c => c.GetSyncList(It.IsAny<SyncItemId[]>(), CustomSyncType.Shelf))
+            .Callback(() => Task.Run(() => collections.RemovePublicationFromCollection(collectionId, first)).Wait()).CallBase();
+        _container.RegisterConstant(Mock.Of<IConnectionFactory>(f => f.CreateCore() == connection.As<IExtendedCoreConnection>().Object));
+
+        Sync();
+        Sync();
+
+        var other = AnotherInstall(_server.Port);
+        var import = new Ralmetra.Core.Comm.Packets.Requests.ImportRequest();
+        import.AddRange(other.GetSyncList(Array.Empty<SyncItemId>(), CustomSyncType.Shelf).ImportItems.Select(id => new ShelfSyncItem(id).UniqueName).ToList(), CustomSyncType.Shelf);
+        CollectionAssert.AreEqual(new[] { ServerBookIds[1] }, other.Import(import).OfType<ShelfSyncItem>().Single().Items.Select(i => i.Id));
+    }
+
     /// <summary>A new collection with a book, kept through the sync that sends it and the next.</summary>
     private Guid SyncedCollectionWithABook(string name)
     {
