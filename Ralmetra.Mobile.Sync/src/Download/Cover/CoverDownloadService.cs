@@ -78,6 +78,7 @@ internal class CoverDownloadService : ICoverDownloadService
 		
 		// Subscribed before enqueueing so a completion that arrives quickly is not missed.
 		using var localSubscription = CoverDownloadedStream
+			.Merge(_coversDownloadManager.ItemDownloadFailedStream())
 			.Where(x => x.IsPlaybackCover && x.PublicationId == publicationId)
 			.Subscribe(_ => { downloadCompleted = true; }, 
 				_ => { downloadCompleted = true; });
@@ -92,8 +93,8 @@ internal class CoverDownloadService : ICoverDownloadService
 			return;
 		}
 
-		// Polls every 200 ms and has no timeout; it ends only when the finished stream emits for
-		// this publication or errors.
+		// Polls every 200 ms and has no timeout; it ends only when the finished or the failed
+		// stream emits for this publication, or errors.
 		do
 		{
 			await Task.Delay(TimeSpan.FromMilliseconds(DownloadCheckDelayMs));

@@ -131,8 +131,8 @@ internal class CoversDownloadManager : BaseFileDownloadManager<CoverDownloadItem
 				_storageManager.TryDeleteFile(item.TempDestinationFileName);
 			}
 
-			// Listeners are told only after the file is in its final location; failures above skip
-			// both notifications.
+			// Listeners are told only after the file is in its final location; a failure above is
+			// told on the failed stream instead.
 			_onItemDownloadFinishedSubject.OnNext(item);
 
 			CoverDownloaded.Publish(item);
@@ -140,6 +140,7 @@ internal class CoversDownloadManager : BaseFileDownloadManager<CoverDownloadItem
 		catch (Exception ex)
 		{
 			this.LogReport(ex, $"{nameof(OnItemDownloadFinished)} exception");
+			_onItemDownloadFailedSubject.OnNext(e.DownloadItem);
 		}
 	}
 	
@@ -183,6 +184,7 @@ internal class CoversDownloadManager : BaseFileDownloadManager<CoverDownloadItem
 				CloseFileStream(item);
 
 				_storageManager.TryDeleteFile(item.TempDestinationFileName);
+				_onItemDownloadFailedSubject.OnNext(item);
 			});
 		}
 		catch (Exception ex)
@@ -191,9 +193,19 @@ internal class CoversDownloadManager : BaseFileDownloadManager<CoverDownloadItem
 		}
 	}
 
+	protected override void OnQueueItemRemoved(DownloadManagerQueueItemRemovedEventArgs<CoverDownloadItem> e)
+	{
+		_onItemDownloadFailedSubject.OnNext(e.DownloadItem);
+	}
+
 	public IObservable<CoverDownloadItem> ItemDownloadFinishedStream()
 	{
 		return _onItemDownloadFinishedSubject.AsObservable();
+	}
+
+	public IObservable<CoverDownloadItem> ItemDownloadFailedStream()
+	{
+		return _onItemDownloadFailedSubject.AsObservable();
 	}
 
 	private readonly IExtendedStorageManager _storageManager;
@@ -202,4 +214,5 @@ internal class CoversDownloadManager : BaseFileDownloadManager<CoverDownloadItem
 	private readonly ConcurrentDictionary<Uri, System.IO.Stream> _openStreams = new();
 	private readonly CoverHttpStreamReceiver _streamReceiver = new();
 	private readonly ISubject<CoverDownloadItem> _onItemDownloadFinishedSubject = new Subject<CoverDownloadItem>();
+	private readonly ISubject<CoverDownloadItem> _onItemDownloadFailedSubject = new Subject<CoverDownloadItem>();
 }

@@ -9,4 +9,9 @@ public interface ICoversDownloadManager : IDownloadManager<CoverDownloadItem>
     /// A method, so each call may return its own stream.
     /// </summary>
     IObservable<CoverDownloadItem> ItemDownloadFinishedStream();
+
+    /// <summary>
+    /// Items cancelled, failed, or taken out of the queue before they were downloaded.
+    /// </summary>
+    IObservable<CoverDownloadItem> ItemDownloadFailedStream();
 }
