@@ -60,7 +60,7 @@ public class TimeStatsService : ITimeStatsService
                     this.LogDebug($"FinishBrokenStats: There is active player. Document id: {documentId}, audio id: {audioId}.");
                     foreach (var stat in stats)
                     {
-                        var canAdd = stat.LocalId != documentId;
+                        var canAdd = stat.Publication.LocalId != documentId;
                         if (canAdd)
                         {
                             // A stat that passes the document check is still kept open when its

@@ -84,4 +84,23 @@ public class TimeStatsMigrationHandlerTests
 
         _listening.Verify(s => s.UpdatePublication(It.IsAny<IPublication>()), Times.Never);
     }
+
+    /// <summary>
+    /// Broken sessions finished while an ebook and its audiobook are open in the player: the
+    /// ebook's session goes on, another book's is finished.
+    /// </summary>
+    [Test]
+    public void FinishBrokenStats_WhileAnEbookAndItsAudiobookPlay_FinishesOnlyAnotherBooksSession()
+    {
+        var ebookId = Guid.NewGuid();
+        var playing = Mock.Of<ITimeStats>(s => s.LocalId == Guid.NewGuid() && s.Publication == Mock.Of<IPublication>(p => p.LocalId == ebookId));
+        var broken = Mock.Of<ITimeStats>(s => s.LocalId == Guid.NewGuid() && s.Publication == Mock.Of<IPublication>(p => p.LocalId == Guid.NewGuid()));
+        var stats = new Mock<ITimeStatsRepository>();
+        stats.Setup(r => r.GetNotFinishedStats()).Returns(new[] { playing, broken });
+        IoCContainer.Instance.RegisterConstant(stats.Object);
+
+        new Ralmetra.Mobile.Domain.Publications.TimeStatsService(null).FinishBrokenStats(ebookId.Some(), _audiobook.LocalId.Some());
+
+        stats.Verify(r => r.MarkStatsAsFinished(It.Is<IEnumerable<ITimeStats>>(marked => marked.SequenceEqual(new[] { broken }))));
+    }
 }
