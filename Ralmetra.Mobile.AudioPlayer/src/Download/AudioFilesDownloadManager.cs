@@ -334,9 +334,12 @@ namespace Ralmetra.Mobile.AudioPlayer.Download
 
             Log($"OnItemDownloadCancelled FileIndex={downloadItem.FileIndex}, Progress={downloadItem.DownloadProgress}");
 
-            // This throws if no stream is open for the item's path.
-            _openStreams[downloadItem.DestinationFileName].Dispose();
-            _openStreams.Remove(downloadItem.DestinationFileName);
+            // No stream is open when the item was cancelled before its stream arrived.
+            if (_openStreams.TryGetValue(downloadItem.DestinationFileName, out var downloadedFile))
+            {
+                downloadedFile.Dispose();
+                _openStreams.Remove(downloadItem.DestinationFileName);
+            }
             downloadItem.IsInDownloadQueue = false;
             _notificationController.NotifyAudioFileDownloadChanges(downloadItem);
         }

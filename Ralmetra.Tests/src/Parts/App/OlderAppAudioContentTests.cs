@@ -120,23 +120,45 @@ public class OlderAppAudioContentTests
         _web.Verify(w => w.DownloadMappingFile(It.IsAny<IVersionInfo>()), Times.Never);
     }
 
-    /// <summary>A chapter of 200 kB downloaded onto a disk with room for 1000 bytes is not marked downloaded.</summary>
+    /// <summary>A chapter of unknown size, 200 kB on the server, downloaded onto a disk with room for 1000 bytes is not marked downloaded.</summary>
     [Test]
     public void AudioFileDownload_ChunkThatCannotBeWritten_LeavesTheChapterNotDownloaded()
+    {
+        var chapter = new AudioTocDto { DocumentId = 5331, AudioBookId = 5331, FileIndex = 0, Title = "Rozdział 1", LocalFilePath = "5331/0.mp3" };
+
+        DownloadOntoADiskWithRoomFor(chapter, 1000);
+
+        Assert.That((chapter.IsDownloaded, chapter.DownloadProgress), Is.EqualTo((false, 0)));
+    }
+
+    /// <summary>A chapter of 200 kB, on a disk with room for 1000 bytes, is taken out of the download queue.</summary>
+    [Test]
+    public void AudioFileDownload_NoRoomForTheChapter_TakesItOutOfTheQueue()
+    {
+        var chapter = new AudioTocDto { DocumentId = 5341, AudioBookId = 5341, FileIndex = 0, Title = "Rozdział 1", LocalFilePath = "5341/0.mp3", Size = 200_000 };
+
+        Assert.That(DownloadOntoADiskWithRoomFor(chapter, 1000).IsInDownloadQueue, Is.False);
+    }
+
+    /// <summary>
+    /// Downloads the chapter, offline, with the older player's manager onto a disk with room for
+    /// this many bytes (the server sends 200 kB), and gives its queue item once the queue is empty.
+    /// </summary>
+    private AudioFileDownloadItem DownloadOntoADiskWithRoomFor(AudioTocDto chapter, int room)
     {
         _container.RegisterConstant(Mock.Of<Ralmetra.Mobile.Common.Settings.Network.INetworkStateService>(n =>
             n.ConnectivityChangesStream == Observable.Never<Ralmetra.Mobile.Common.Settings.Network.ConnectivityStateChangeNotification>()));
         _container.RegisterConstant(Mock.Of<IStorageManager>(s => s.DirectoryExists(It.IsAny<string>())
-            && s.GetFreeSpace(It.IsAny<string>()) == long.MaxValue && s.OpenFileWrite(It.IsAny<string>()) == new MemoryStream(new byte[1000])));
+            && s.GetFreeSpace(It.IsAny<string>()) == room && s.OpenFileWrite(It.IsAny<string>()) == new MemoryStream(new byte[room])));
         _container.RegisterConstant(Mock.Of<IDownloadStreamReceiver<AudioFileDownloadItem>>(r =>
             r.ReceiveStream(It.IsAny<AudioFileDownloadItem>()) == Task.FromResult<Stream>(new MemoryStream(new byte[200_000]))));
-        var chapter = new AudioTocDto { DocumentId = 5331, AudioBookId = 5331, FileIndex = 0, Title = "Rozdział 1", LocalFilePath = "5331/0.mp3" };
         var manager = new AudioFilesDownloadManager(_container);
+        var item = manager.CreateDownloadItem(chapter, AudioDownloadPriority.Immediate);
 
-        manager.Enqueue(manager.CreateDownloadItem(chapter, AudioDownloadPriority.Immediate));
+        manager.Enqueue(item);
         manager.Start();
 
         Assert.That(Task.Run(manager.WaitForEmptyQueue).Wait(20_000), Is.True);
-        Assert.That((chapter.IsDownloaded, chapter.DownloadProgress), Is.EqualTo((false, 0)));
+        return item;
     }
 }
