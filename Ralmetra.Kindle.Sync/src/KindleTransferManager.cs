@@ -174,7 +174,7 @@ namespace Ralmetra.Kindle.Sync
 
         /// <summary>
         /// Blocks the calling thread until the download queue reports empty after at least one
-        /// request was accepted.
+        /// request was accepted, unless it is empty already once all requests are made.
         /// </summary>
         private void DownloadPublications(IEnumerable<long> publicationToDownloadIds)
         {
@@ -198,10 +198,11 @@ namespace Ralmetra.Kindle.Sync
                 // Set only after all requests are queued. From here on, the next queue-empty
                 // signal releases the wait.
                 _publicationDownloadRequested = true;
-                if (scheduled)
+                if (scheduled && _kindlePublicationDownloadService.DownloadQueue.Any())
                 {
-                    // Wait happens only if some request was accepted. If none were, the queue may
-                    // never signal again and this call would hang.
+                    // Wait happens only if some request was accepted and the queue still holds a
+                    // book. If none were, or the queue emptied before the flag was set (its signal
+                    // filtered out), the queue may never signal again and this call would hang.
                     emptyQueueEvent.Wait();
                 }
             }

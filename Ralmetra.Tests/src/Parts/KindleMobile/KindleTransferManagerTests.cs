@@ -1,4 +1,6 @@
+using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using Optional;
 using Ralmetra.Kindle.Common.Data;
 using Ralmetra.Kindle.Common.Platform;
@@ -67,6 +69,41 @@ public class KindleTransferManagerTests
 
         Assert.That(result, Is.EqualTo(Option.None<Guid, KindleTransferError>(KindleTransferError.NoNetwork(request.RequestId))));
         Assert.That(Directory.Exists(Path.Combine(_app.KindleRoot, "documents")), Is.False);
+    }
+
+    /// <summary>
+    /// A book not downloaded yet whose download ends before its request returns: the queue tells
+    /// it is empty at once, and the transfer still ends with the book on the Kindle.
+    /// </summary>
+    [Test]
+    public void Transfer_ABookDownloadedBeforeItsRequestReturns_EndsAndCopiesItToTheKindle()
+    {
+        const long newBookId = 4712;
+        _app.AddBook(newBookId, downloaded: false);
+        var queueEmpty = new Subject<Unit>();
+        var downloads = new Mock<IKindlePublicationDownloadService>();
+        downloads.Setup(d => d.DownloadQueueEmptyStream).Returns(queueEmpty);
+        downloads.Setup(d => d.DownloadQueue).Returns(new HashSet<Guid>());
+        downloads.Setup(d => d.RequestDownload(newBookId)).Returns(() =>
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(_app.BookPath(newBookId)));
+            File.WriteAllBytes(_app.BookPath(newBookId), _book);
+            _app.RealmFactory.WithRealm(realm => realm.Write(() =>
+            {
+                var publication = realm.All<KindlePublication>().ToList().Single(p => p.RemoteId == newBookId);
+                publication.IsDownloaded = true;
+                publication.ContentValue.IsDownloaded = true;
+            }));
+            queueEmpty.OnNext(Unit.Default);
+            return true;
+        });
+        _app.Container.RegisterType(() => downloads.Object);
+        var request = KindleTransferRequest.DownloadAndDelete(new[] { newBookId }, Array.Empty<long>());
+
+        var transfer = Task.Run(() => new KindleTransferManager(_app.Container).Transfer(request).Wait());
+
+        Assert.That(transfer.Wait(TimeSpan.FromSeconds(20)), Is.True, "the transfer never ended");
+        Assert.That(File.ReadAllBytes(Path.Combine(_app.KindleRoot, "documents", "4712.azw")), Is.EqualTo(_book));
     }
 
     /// <summary>
