@@ -433,9 +433,11 @@ namespace Ralmetra.Kindle.Common
 					, Formatting.Indented) ?? "");
 			}
 
-			// The session from SyncAsync is reused when there is one, and a new login is made only
-			// when it is null. This session is closed in finally either way.
+			// The session from SyncAsync is taken over when there is one, and a new login is made
+			// only when it is null. This session is closed in finally either way, so the field is
+			// cleared and a later transfer does not reuse the closed session.
 			ISyncSession booksDownloadSession = syncSession;
+			syncSession = null;
 
 			try
 			{

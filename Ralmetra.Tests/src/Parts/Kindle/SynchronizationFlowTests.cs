@@ -153,20 +153,39 @@ namespace Ralmetra.Tests.Parts.Kindle
             }
         }
 
-        [Test]
-        public async Task PaidPlan_AMobiWithoutItsIdAndWatermark_LandsOnTheKindleAsTheServerServesIt()
+        /// <summary>A paid account's flow after its sync, the server holding the file as a MOBI of that title without its id and watermark.</summary>
+        private async Task<(SynchronizationFlow Flow, IKindleDatabase Db)> PaidAndSyncedWithAPlainMobi(string file, string title)
         {
-            File.WriteAllBytes(Path.Combine(_root, "books", "lalka.mobi"), MobiBooks.Pdb("Lalka", MobiBooks.Record0(6, 4, "Lalka"), MobiBooks.Ascii("text")));
+            File.WriteAllBytes(Path.Combine(_root, "books", file), MobiBooks.Pdb(title, MobiBooks.Record0(6, 4, title), MobiBooks.Ascii("text")));
             _server.Library.Scan();
             _server.SetPaidUntil(DateTime.UtcNow.AddDays(30));
             var (flow, db, sync) = Create();
             await sync.LoginAsync("jan", "secret");
             await flow.SyncAsync();
+            return (flow, db);
+        }
+
+        [Test]
+        public async Task PaidPlan_AMobiWithoutItsIdAndWatermark_LandsOnTheKindleAsTheServerServesIt()
+        {
+            var (flow, db) = await PaidAndSyncedWithAPlainMobi("lalka.mobi", "Lalka");
             await flow.TransferBooks(Array.Empty<BookMeta>(), db.User.AvailableBooks.ToArray());
 
             using var client = new System.Net.Http.HttpClient();
             byte[] served = await client.GetByteArrayAsync($"http://{_server.Address}/kindle/content/12345");
             Assert.That(File.ReadAllBytes(Path.Combine(_root, "kindle", "documents", "12345.azw")), Is.EqualTo(served));
+        }
+
+        [Test]
+        public async Task PaidPlan_ASecondTransferAfterTheFirst_CopiesItsBookToTheKindleToo()
+        {
+            var (flow, db) = await PaidAndSyncedWithAPlainMobi("potop.mobi", "Potop");
+            var books = db.User.AvailableBooks.ToArray();
+            await flow.TransferBooks(Array.Empty<BookMeta>(), books.Take(1));
+
+            await flow.TransferBooks(Array.Empty<BookMeta>(), books.Skip(1));
+
+            Assert.That(File.Exists(Path.Combine(_root, "kindle", "documents", books[1].Id + ".azw")), Is.True);
         }
 
         [Test]
