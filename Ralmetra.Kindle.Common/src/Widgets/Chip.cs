@@ -13,10 +13,9 @@ namespace Ralmetra.Kindle.Common.Widgets
         private const int MarginFromRight = 10;
 
         /// <summary>
-        /// Takes the Gtk3 engine as the Mac case; on that engine child widgets get their own press
-        /// handlers below.
+        /// True on the Mac engine; there child widgets get their own press handlers below.
         /// </summary>
-        private static bool IsMac => Toolkit.CurrentEngine.Type == ToolkitType.Gtk3;
+        private static bool IsMac => Toolkit.CurrentEngine.Type == ToolkitType.XamMac;
         #endregion
 
         #region Fields
@@ -42,7 +41,7 @@ namespace Ralmetra.Kindle.Common.Widgets
             _label = CreateLabel(text);
             _image = CreateImageView();
 
-            // On Gtk3 a press on the label or image does not reach the box handler, so the
+            // On Mac a press on the label or image does not reach the box handler, so the
             // children are subscribed too.
             ButtonPressed += OnPressed;
 

@@ -14,7 +14,7 @@ namespace Ralmetra.Kindle.Common.Widgets
         private const double DisabledAlpha = 0.3;
         private const double EnabledAlpha = 1;
 
-        private static bool IsMac => Toolkit.CurrentEngine.Type == ToolkitType.Gtk3;
+        private static bool IsMac => Toolkit.CurrentEngine.Type == ToolkitType.XamMac;
         #endregion
 
         #region Fields
@@ -520,7 +520,7 @@ namespace Ralmetra.Kindle.Common.Widgets
             // Clicks are taken from the inner panel, which covers nearly the whole button.
             innerPanel.ButtonPressed -= _click;
 
-            // On the Gtk3 engine the label and icon swallow presses, so they carry the handler as
+            // On the Mac engine the label and icon swallow presses, so they carry the handler as
             // well.
             if (IsMac)
             {

@@ -30,7 +30,7 @@ namespace Ralmetra.Kindle.Common.Widgets
         private Font _font;
         private bool _isEnabled = true;
 
-        private bool IsMac => Toolkit.CurrentEngine.Type == ToolkitType.Gtk3;
+        private bool IsMac => Toolkit.CurrentEngine.Type == ToolkitType.XamMac;
         #endregion
 
         #region General
@@ -166,7 +166,7 @@ namespace Ralmetra.Kindle.Common.Widgets
                 MinWidth = 18,
                 Cursor = CursorType.Hand
             };
-            // The panel handler covers the whole row; on Gtk3 the images need their own
+            // The panel handler covers the whole row; on Mac the images need their own
             // subscription below.
             panel.ButtonPressed += Panel_ButtonPressed;
 
@@ -203,7 +203,7 @@ namespace Ralmetra.Kindle.Common.Widgets
                 MarginLeft = Spacing
             };
 
-            // Only on Gtk3 does the label need its own handler; elsewhere its presses already
+            // Only on Mac does the label need its own handler; elsewhere its presses already
             // reach the panel, so enableTouchOnLabel has no effect there.
             if (IsMac & enableTouchOnLabel)
             {

@@ -79,7 +79,7 @@ namespace Ralmetra.Tests.Parts.Kindle
                 Mock.Of<IMobiTextLengthRetriever>(), dispatcher.Object, Mock.Of<UpdateChecker>(), settings, Mock.Of<ICountryService>(), Mock.Of<ICoverDownloadService>()).ShowMainWindow();
 
             string output = null;
-            string opened = LoginViewTests.OpenedThroughTheShell(() => output = LoginViewTests.RunWindows(show, "wait 2\n2\nwait 1\nquit\n"));
+            string opened = LoginViewTests.OpenedThroughTheShell(() => output = LoginViewTests.RunWindows(show, "wait 2\n3\nwait 1\nquit\n"));
 
             Assert.That(opened, Is.EqualTo($"http://{_server.Address}/promo/kindle\n"), output);
         }
