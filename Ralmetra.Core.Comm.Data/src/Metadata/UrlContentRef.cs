@@ -14,7 +14,8 @@ namespace Ralmetra.Core.Comm.Data.Metadata
             Url = 0,
             FileName = 1,
             TotalSize = 2,
-            Meta = 3
+            Meta = 3,
+            MetaType = 4
         }
 
         private readonly SerializableMap content;
@@ -70,8 +71,17 @@ namespace Ralmetra.Core.Comm.Data.Metadata
                     using (var reader = new BinaryReader(ms))
                     {
                         // The stored bytes have no leading tag, which fits a constructor that
-                        // starts straight at the fields.
-                        return new FileMetadata(reader);
+                        // starts straight at the fields; the tag is kept under its own id, and
+                        // without it the item is plain file metadata.
+                        switch ((ItemDataType)content.GetByte((ushort)Fields.MetaType, (byte)ItemDataType.FILE))
+                        {
+                            case ItemDataType.USER_FILE:
+                                return new UserFileMetadata(reader);
+                            case ItemDataType.PLUGIN:
+                                return new PluginFileMetadata(reader);
+                            default:
+                                return new FileMetadata(reader);
+                        }
                     }
                 }
             }
@@ -80,6 +90,7 @@ namespace Ralmetra.Core.Comm.Data.Metadata
                 if (value == null)
                 {
                     content.PutItem((ushort)Fields.Meta, null);
+                    content.PutItem((ushort)Fields.MetaType, null);
                     return;
                 }
 
@@ -89,9 +100,10 @@ namespace Ralmetra.Core.Comm.Data.Metadata
                     {
                         value.toStream(writer);
                         var bytes = ms.ToArray().ToList();
-                        // Drops the first byte, the item type tag written by toStream, so the
-                        // stored form matches what the getter parses.
+                        // Moves the first byte, the item type tag written by toStream, to its own
+                        // id, so the stored form matches what the getter parses.
                         content.PutItem((ushort)Fields.Meta, bytes.Skip(1).ToArray());
+                        content.PutByte((ushort)Fields.MetaType, bytes[0]);
                     }
                 }
             }

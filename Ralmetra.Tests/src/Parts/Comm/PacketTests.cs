@@ -1,4 +1,5 @@
 using System.Text;
+using Ralmetra.Core.Comm.Data.Metadata;
 using Ralmetra.Core.Comm.Packets;
 using Ralmetra.Core.Comm.Packets.Requests;
 using Ralmetra.Core.Comm.Packets.Requests.Stats;
@@ -62,6 +63,30 @@ namespace Ralmetra.Tests.Parts.Comm
             Assert.That(read.TokenType, Is.EqualTo("Pdf"));
             Assert.That(read.RedirectUrl, Is.EqualTo("http://127.0.0.1/play/login/"));
             Assert.That(read.AutoLoginUrl, Is.EqualTo("http://127.0.0.1/play/auto/"));
+        }
+
+        [Test]
+        public void UrlContentRefReadsBackTheUserFileMetadataItCarries()
+        {
+            var meta = new DocMetadata();
+            meta.addItem(new UrlContentRef
+            {
+                Url = "http://127.0.0.1/kindle/7",
+                FileMeta = new UserFileMetadata("notes.epub", 1200) { ApplicationId = 5, UserFileId = 77, LastModified = new DateTime(2026, 12, 1) }
+            });
+
+            var stream = new MemoryStream();
+            meta.write(stream);
+            stream.Position = 0;
+            var link = (UrlContentRef)((DocMetadata)MetadataReader.read(new BinaryReader(stream), 6)).Items.Single();
+
+            var file = link.FileMeta as UserFileMetadata;
+            Assert.That(file, Is.Not.Null);
+            Assert.That(file.Name, Is.EqualTo("notes.epub"));
+            Assert.That(file.FileLength, Is.EqualTo(1200));
+            Assert.That(file.ApplicationId, Is.EqualTo(5));
+            Assert.That(file.UserFileId, Is.EqualTo(77));
+            Assert.That(file.LastModified, Is.EqualTo(new DateTime(2026, 12, 1)));
         }
     }
 }
