@@ -109,7 +109,15 @@ namespace Daltevan.Storage.Zip
                 throw new InvalidOperationException("zip was opened in readonly mode");
             }
             md5Hash = null;
-            return file.Open();
+            Stream target = file.Open();
+            // In update mode the entry opens over its old content, which is cut off so the file
+            // is written anew; the wrapper reports the new length when it is closed.
+            if (target.CanSeek)
+            {
+                target.SetLength(0);
+                UpdateRawLength(0);
+            }
+            return new ZipStreamWrapper(this, target, true);
         }
 
         string IStorageFile.Md5Hash

@@ -59,6 +59,20 @@ namespace Ralmetra.Tests.Parts.Storage
         }
 
         [Test]
+        public void CreateFile_OverAnEntry_WritesItsContentAnew()
+        {
+            using IStorageProvider storage = new ZipStorage(Epub(ZipArchiveMode.Update), true);
+
+            using (var writer = new StreamWriter(storage.GetFile("OEBPS/ch1.html").CreateFile()))
+                writer.Write("<p>Ok</p>");
+
+            IStorageFile file = storage.GetFile("OEBPS/ch1.html");
+            using var reader = new StreamReader(file.OpenRead());
+            Assert.That(reader.ReadToEnd(), Is.EqualTo("<p>Ok</p>"));
+            Assert.That(file.Size, Is.EqualTo(9));
+        }
+
+        [Test]
         public void Directory_KnownOnlyFromFilePaths_ResolvesPathsBelowIt()
         {
             using IStorageProvider storage = new ZipStorage(Epub(), true, true);
