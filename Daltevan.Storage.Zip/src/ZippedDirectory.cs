@@ -31,7 +31,8 @@ namespace Daltevan.Storage.Zip
         DateTimeOffset IStorageItem.LastUpdated => lastUpdate;
 
         /// <summary>
-        /// The size is the sum of the sizes of all entries whose names start with this folder path.
+        /// The size is the sum of the sizes of all entries whose names start with this folder path
+        /// and a slash, so a sibling whose name starts the same is left out.
         /// </summary>
         long IStorageItem.Size => GetDirectorySize(zip, currentFileName);
 
@@ -55,7 +56,7 @@ namespace Daltevan.Storage.Zip
 
         private long GetDirectorySize(ZipArchive file, string currentDir)
         {
-            return file.Entries.Where(e => e.FullName.StartsWith(currentDir)).Sum(e => GetSize(e)); 
+            return file.Entries.Where(e => e.FullName.StartsWith(currentDir + Separator)).Sum(e => GetSize(e)); 
         }
 
         public override string ToString()

@@ -96,6 +96,15 @@ namespace Ralmetra.Tests.Parts.Storage
         }
 
         [Test]
+        public void DirectorySize_LeavesOutASiblingWhoseNameStartsTheSame()
+        {
+            using IStorageProvider storage = new ZipStorage(Epub(ZipArchiveMode.Update), true);
+            storage.SaveStream("OEBPS2/ch2.html", new MemoryStream(Encoding.UTF8.GetBytes("<p>Potop!</p>")));
+
+            Assert.That(storage.GetDirectory("OEBPS").Size, Is.EqualTo(12));
+        }
+
+        [Test]
         public void RenameDirectory_MovesItsFilesUnderTheNewName()
         {
             using IStorageProvider storage = new ZipStorage(Epub(ZipArchiveMode.Update), true);
