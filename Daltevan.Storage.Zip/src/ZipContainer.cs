@@ -204,7 +204,7 @@ namespace Daltevan.Storage.Zip
                     // A folder with no entry of its own takes the newest write time among the
                     // entries beneath it, and it shares the same sizeMap so size tracking stays
                     // consistent.
-                    return new ZippedDirectory(zip, path, readOnly, zip.Entries.Where(e => e.FullName.StartsWith(path)).Max(e => e.LastWriteTime)) {sizeMap = sizeMap};
+                    return new ZippedDirectory(zip, path, readOnly, zip.Entries.Where(e => e.FullName.StartsWith(path.TrimEnd('/') + Separator)).Max(e => e.LastWriteTime)) {sizeMap = sizeMap};
                 }
                 return null;
             }

@@ -105,6 +105,19 @@ namespace Ralmetra.Tests.Parts.Storage
         }
 
         [Test]
+        public void DirectoryTime_LeavesOutASiblingWhoseNameStartsTheSame()
+        {
+            var zip = Epub(ZipArchiveMode.Update);
+            zip.GetEntry("OEBPS/ch1.html").LastWriteTime = new DateTimeOffset(2020, 5, 1, 12, 0, 0, TimeSpan.Zero);
+            using IStorageProvider storage = new ZipStorage(zip, true);
+            storage.SaveStream("OEBPS2/ch2.html", new MemoryStream(Encoding.UTF8.GetBytes("<p>Potop!</p>")));
+
+            IStorageDirectory dir = storage.ListDirectories("").Single(d => d.Name == "OEBPS");
+
+            Assert.That(dir.LastUpdated, Is.EqualTo(new DateTimeOffset(2020, 5, 1, 12, 0, 0, TimeSpan.Zero)));
+        }
+
+        [Test]
         public void RenameDirectory_MovesItsFilesUnderTheNewName()
         {
             using IStorageProvider storage = new ZipStorage(Epub(ZipArchiveMode.Update), true);
