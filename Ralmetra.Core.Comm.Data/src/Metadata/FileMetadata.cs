@@ -174,7 +174,7 @@ namespace Ralmetra.Core.Comm.Data.Metadata
             }
         }
 
-        public FileMetadata(Ralmetra.Core.Comm.Data.Deprecated.Version_5.Metadata.FileMetadata old)
+        public FileMetadata(Ralmetra.Core.Comm.Data.Deprecated.Version_5.Metadata.FileMetadata old) : this()
         {
             this.Delete = old.Delete;
             this.FileLength = old.FileLength;

@@ -88,5 +88,20 @@ namespace Ralmetra.Tests.Parts.Comm
             Assert.That(file.UserFileId, Is.EqualTo(77));
             Assert.That(file.LastModified, Is.EqualTo(new DateTime(2026, 12, 1)));
         }
+
+        [Test]
+        public void DocMetadataReadsBackAFileItemTakenOverFromTheOlderLayout()
+        {
+            var meta = new DocMetadata();
+            meta.addItem(new FileMetadata(new Ralmetra.Core.Comm.Data.Deprecated.Version_5.Metadata.FileMetadata("lalka.epub", 6541)));
+
+            var stream = new MemoryStream();
+            meta.write(stream);
+            stream.Position = 0;
+            var file = (FileMetadata)((DocMetadata)MetadataReader.read(new BinaryReader(stream), 6)).Items.Single();
+
+            Assert.That(file.Name, Is.EqualTo("lalka.epub"));
+            Assert.That(file.FileLength, Is.EqualTo(6541));
+        }
     }
 }
