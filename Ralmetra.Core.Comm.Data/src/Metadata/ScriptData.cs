@@ -75,8 +75,9 @@ namespace Ralmetra.Core.Comm.Data.Metadata
         {
             get
             {
-                // The extra byte is the database code written before the script.
-                return scriptLen + 1;
+                // The two extra bytes are the type tag and the database code written before the
+                // script.
+                return scriptLen + 2;
             }
         }
 

@@ -22,8 +22,8 @@ namespace Ralmetra.Core.Comm.Data.Metadata
 
         public override int Length
         {
-            // Covers the map only, not the one-byte type tag that ToStream writes in front of it.
-            get { return content.ByteLength; }
+            // Covers the map and the one-byte type tag that ToStream writes in front of it.
+            get { return 1 + content.ByteLength; }
         }
 
         public UrlContentRef()

@@ -103,5 +103,18 @@ namespace Ralmetra.Tests.Parts.Comm
             Assert.That(file.Name, Is.EqualTo("lalka.epub"));
             Assert.That(file.FileLength, Is.EqualTo(6541));
         }
+
+        [Test]
+        public void DocMetadataLengthIsWhatItWrites()
+        {
+            var meta = new DocMetadata();
+            meta.addItem(new UrlContentRef { Url = "http://127.0.0.1/kindle/7", FileMeta = new FileMetadata("lalka.epub", 6541) });
+            meta.addItem(new ScriptData { Script = "UPDATE books SET read = 1" });
+
+            var stream = new MemoryStream();
+            meta.write(stream);
+
+            Assert.That(meta.Length, Is.EqualTo(stream.Length));
+        }
     }
 }
