@@ -50,7 +50,10 @@ namespace Daltevan.Storage.Zip
         public override void SetLength(long value)
         {
             this.streamImplementation.SetLength(value);
-            this.maxPosWritten = Math.Max(this.maxPosWritten, value);
+            // The entry now ends at value, so neither an earlier write past it nor the old length
+            // counts any more.
+            this.maxPosWritten = value;
+            this.file.UpdateRawLength(value);
         }
 
         public override void Write(byte[] buffer, int offset, int count)

@@ -73,6 +73,20 @@ namespace Ralmetra.Tests.Parts.Storage
         }
 
         [Test]
+        public void OpenWrite_CutShorter_ReportsTheNewSize()
+        {
+            using IStorageProvider storage = new ZipStorage(Epub(ZipArchiveMode.Update), true);
+
+            using (var stream = storage.GetFile("OEBPS/ch1.html").OpenWrite())
+            {
+                stream.SetLength(0);
+                stream.Write(Encoding.UTF8.GetBytes("<p>Ok</p>"));
+            }
+
+            Assert.That(storage.GetFile("OEBPS/ch1.html").Size, Is.EqualTo(9));
+        }
+
+        [Test]
         public void Directory_KnownOnlyFromFilePaths_ResolvesPathsBelowIt()
         {
             using IStorageProvider storage = new ZipStorage(Epub(), true, true);
