@@ -109,15 +109,14 @@ namespace Daltevan.Storage.Zip
                 throw new InvalidOperationException("zip was opened in readonly mode");
             }
             md5Hash = null;
-            Stream target = file.Open();
+            Stream target = Open(true);
             // In update mode the entry opens over its old content, which is cut off so the file
-            // is written anew; the wrapper reports the new length when it is closed.
+            // is written anew; the wrapper reports the new length.
             if (target.CanSeek)
             {
                 target.SetLength(0);
-                UpdateRawLength(0);
             }
-            return new ZipStreamWrapper(this, target, true);
+            return target;
         }
 
         string IStorageFile.Md5Hash
