@@ -121,9 +121,8 @@ namespace Ralmetra.Reader.ControlFlow
         {
             lock (eventMutex)
             {
-                running = false;
-                // Wakes popEvent with a marker, because clearing running alone leaves the thread
-                // blocked in Wait.
+                // Ends the loop with a marker that wakes popEvent; the loop clears running itself
+                // once it has ended, so waitForExit waits for that.
                 pushEvent(new StopEventLoopEvent());
             }            
         }
@@ -144,12 +143,13 @@ namespace Ralmetra.Reader.ControlFlow
 
 		public bool waitForExit(int timeout)
 		{
-			bool ret = false;
+			bool ret = true;
 			lock (this.loopMutex)
 			{
 				if (this.running)
 				{
-					// Returns false on timeout, or right away when the loop is not running.
+					// Returns false on timeout; true once the loop has ended, or right away when it is
+					// not running.
 					ret = System.Threading.Monitor.Wait(this.loopMutex, timeout);
 				}
 			}
@@ -168,7 +168,7 @@ namespace Ralmetra.Reader.ControlFlow
             // The pool is stopped before waiters are woken.
             pool.Stop();
             
-            lock (this.loopMutex) { System.Threading.Monitor.PulseAll(this.loopMutex); }
+            lock (this.loopMutex) { running = false; System.Threading.Monitor.PulseAll(this.loopMutex); }
         }
 
         private void handleEventAsync(IApplicationEvent ev)

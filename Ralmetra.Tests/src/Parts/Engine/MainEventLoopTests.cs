@@ -30,7 +30,7 @@ namespace Ralmetra.Tests.Parts.Engine
             finally
             {
                 loop.stopEventLoop();
-                loop.waitForExit(5000);
+                Assert.That(loop.waitForExit(5000), Is.True);
             }
         }
 
