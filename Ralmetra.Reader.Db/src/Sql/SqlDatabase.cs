@@ -341,13 +341,14 @@ namespace Ralmetra.Reader.Db.Sql
                 if (pass != null) pass.Initialize();
                 try
                 {
-                    // A failure in createDb is only logged, so construction goes on and
-                    // checkFirstRun decides whether default data is filled.
+                    // A failure in createDb is logged and passed on, so construction fails as it
+                    // does when checkFirstRun or fillDb fail.
                     if (!exists) createDb();
                 }
                 catch (Exception ex)
                 {
                     Log.Error("creating db: {0} {1}", ex.Message, ex.StackTrace);
+                    throw;
                 }
             }
         }

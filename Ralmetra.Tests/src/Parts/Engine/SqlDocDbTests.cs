@@ -93,6 +93,24 @@ namespace Ralmetra.Tests.Parts.Engine
             Assert.That(UserItemFactory.Bookshelves.GetAllDocumentIdsInCollection(shelf.Id), Is.EqualTo(new[] { manual.Id }));
         }
 
+        [Test]
+        public void ANewDatabaseWhoseTablesCannotBeCreated_IsNotOpened()
+        {
+            string path = Path.Combine(EngineHost.Start(), "schema-" + Guid.NewGuid().ToString("N") + ".db3");
+
+            Assert.That(() => new TablesFailDb(path), Throws.Exception);
+        }
+
+        /// <summary>A database whose schema cannot be written (the disk is full).</summary>
+        private class TablesFailDb : SqlDatabase
+        {
+            public TablesFailDb(string path) : base(path) { }
+            protected override void createDb() { throw new IOException("disk full"); }
+            protected override void fillDb() { }
+            protected override void clearDb() { }
+            protected override bool checkFirstRun() { return true; }
+        }
+
         private static VersionInfo SaveVersion(long docId, string fileName)
         {
             DocumentInfo doc = DocObjectsFactory.CreateDocumentInfo(docId);
