@@ -310,14 +310,14 @@ public partial class AppNavigationServiceTests
     public async Task NavigateTo_NavigatesToContentPage_WhenCurrentPageIsContentPageAndTargetPageIsContentPage()
     {
         using var sut = new AppNavigationService(_container);
-        await PerformInitialNavigation(sut, new ContentPage());
+        await PerformInitialNavigation(sut, new ContentPage { Title = RootPage });
 
         await sut.NavigateTo(TestPage);
 
         Assert.AreEqual(1, _navPage.Stack.Count);
         Assert.AreEqual(1, _navPage.ModalStack.Count);
         Assert.AreEqual(0, _container.Resolve<IPopupNavigation>().PopupStack.Count);
-        Assert.NotNull((_navPage.Stack[0] as ContentPage)?.Title);
+        Assert.AreEqual(RootPage, (_navPage.Stack[0] as ContentPage)?.Title);
         Assert.AreEqual(TestPage, (_navPage.ModalStack[0] as Page)?.Title);
         AssertModalStackPageReloadPreventionSubscriptionsAreSet(_navPage.ModalStack[0]);
         Assert.AreEqual(1, (_navPage.ModalStack[0] as TestPage)!.OnNavigatingCalledCount);
@@ -328,14 +328,14 @@ public partial class AppNavigationServiceTests
     public async Task NavigateTo_NavigatesToPopupPage_WhenCurrentPageIsContentPageAndTargetPageIsPopupPage()
     {
         using var sut = new AppNavigationService(_container);
-        await PerformInitialNavigation(sut, new ContentPage());
+        await PerformInitialNavigation(sut, new ContentPage { Title = RootPage });
 
         await sut.NavigateTo(TestPopupPage);
 
         Assert.AreEqual(1, _navPage.Stack.Count);
         Assert.AreEqual(0, _navPage.ModalStack.Count);
         Assert.AreEqual(1, _container.Resolve<IPopupNavigation>().PopupStack.Count);
-        Assert.NotNull((_navPage.Stack[0] as ContentPage)?.Title);
+        Assert.AreEqual(RootPage, (_navPage.Stack[0] as ContentPage)?.Title);
         Assert.AreEqual(TestPopupPage, (_container.Resolve<IPopupNavigation>().PopupStack[0] as Page)?.Title);
     }
 
