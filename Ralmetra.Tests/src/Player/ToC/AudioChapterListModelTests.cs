@@ -296,9 +296,9 @@ public class AudioChapterListModelTests
 
         DownloadableModelState stateBeforeEvent = sut.Chapters.First().State;
 
-        // The progress event carries a file index of 1 and a progress of 2 out of 5.
+        // The finished event carries the chapter's id and its download item.
         downloadEventStreamSubject.Raise(x => x.Subscribe(It.IsAny<IObserver<Mobile.Sync.Download.DownloadInfo<AudioDownloadError, AudioFileDownloadItem>>>()),
-            Mobile.Sync.Download.DownloadInfo<AudioDownloadError, AudioFileDownloadItem>.Progress(audioFileDownloadItem, 1, new DownloadProgressInfo(2, 5)));
+            Mobile.Sync.Download.DownloadInfo<AudioDownloadError, AudioFileDownloadItem>.Finished(audioChapterId, audioFileDownloadItem.Some()));
 
         Assert.Multiple(() =>
         {
@@ -306,7 +306,7 @@ public class AudioChapterListModelTests
             _ralmetraPlaybackService.Verify(x => x.CurrentAudioFile, Times.Once);
             _publicationRepository.Verify(x => x.GetAudiobookById(audiobookId), Times.Once);
             Assert.AreEqual(1, sut.Chapters.Count());
-            Assert.AreEqual(DownloadableModelState.DownloadProcess, stateBeforeEvent);
+            Assert.AreEqual(DownloadableModelState.Open, stateBeforeEvent);
             Assert.AreEqual(DownloadableModelState.Downloaded, ((IDownloadableModel)sut.Chapters.First()).State);
         });
 
