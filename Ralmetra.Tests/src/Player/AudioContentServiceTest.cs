@@ -889,6 +889,12 @@ namespace Ralmetra.Tests.Player
 
             var optimizedAudioMeta = new OptimizedAudioMeta();
 
+            // The audiobook is found and its mapping is not stored, so the service must download it.
+            SetupDownloadMapping(Optional.OptionExtensions.Some(CreateAudiobook(_audioBookLocalId, false)),
+                Optional.OptionExtensions.Some(CreateEbook(false)),
+                new List<IAudioVoice> { CreateAudioVoice() },
+                false);
+
             var audioContentService = new AudioContentService(_container);
 
             // When
@@ -950,6 +956,12 @@ namespace Ralmetra.Tests.Player
             var documentId = Guid.NewGuid();
 
             var optimizedAudioMeta = new OptimizedAudioMeta();
+
+            // The audiobook is found and its mapping is stored, so the service must not download it.
+            SetupDownloadMapping(Optional.OptionExtensions.Some(CreateAudiobook(_audioBookLocalId, false)),
+                Optional.OptionExtensions.Some(CreateEbook(false)),
+                new List<IAudioVoice> { CreateAudioVoice() },
+                true);
 
             var audioContentService = new AudioContentService(_container);
             
