@@ -598,14 +598,16 @@ namespace Ralmetra.Kindle.Common
 			}
 			catch (IOException e)
 			{
-				// Any IOException that is not a full-disk case is swallowed here, so the caller
-				// sees the book as handled without an OnBookContentDownloadFailed event. Only a
-				// full disk reaches the caller, rewrapped with a user-facing message.
+				// A full disk reaches the caller rewrapped with a user-facing message; any other
+				// IOException reaches it as it is. Either way the caller raises
+				// OnBookContentDownloadFailed for the book.
 				if (e.HResult == -2147024857 || e.HResult == -2147024784 || e.Message.Contains("Disk full") ||
 					e.Message.Contains("Brak miejsca")) //-2147024857 => EFS File System, -2147024784 => EEK NTFS
 				{
 					throw new Exception(TextResources.DiskIsFull, e);
 				}
+
+				throw;
 			}
 			catch (SyncCanceledException)
 			{

@@ -189,6 +189,20 @@ namespace Ralmetra.Tests.Parts.Kindle
         }
 
         [Test]
+        public async Task PaidPlan_ACopyToTheKindleFailingWithAnIOError_IsReportedAsTheBooksFailure()
+        {
+            var (flow, db) = await PaidAndSyncedWithAPlainMobi("potop.mobi", "Potop");
+            File.WriteAllText(Path.Combine(_root, "kindle", "documents"), "a file where the Kindle's documents folder goes");
+            var failed = new List<long>();
+            flow.OnBookContentDownloadFailed += (book, _, _) => failed.Add(book.Id);
+
+            var books = db.User.AvailableBooks.Take(1).ToArray();
+            await flow.TransferBooks(Array.Empty<BookMeta>(), books);
+
+            Assert.That(failed, Is.EqualTo(new[] { books[0].Id }));
+        }
+
+        [Test]
         public async Task UnpaidPlan_StopsAfterUpdatingTheAccount()
         {
             var (flow, _, sync) = Create();
