@@ -255,12 +255,16 @@ namespace Ralmetra.Kindle.Common
 		{
 			this.LogTrace($"{nameof(InitializeCompletionSource)} started");
 
+			// A sync or transfer started while another runs shares its completion source, so
+			// callers already waiting for it are released when the runs end.
 			if (_currentSyncCompletion.HasValue)
 			{
 				this.LogWarning("previous sync is already running");
 			}
-
-			_currentSyncCompletion = new TaskCompletionSource<bool>().Some();
+			else
+			{
+				_currentSyncCompletion = new TaskCompletionSource<bool>().Some();
+			}
 
 			OnSynchronizationStart?.Invoke();
 
@@ -271,9 +275,9 @@ namespace Ralmetra.Kindle.Common
 		{
 			this.LogTrace($"{nameof(SignalSyncFinished)} started");
 
-			// SetResult is called before the field is cleared, so WaitForSyncToEnd callers are
-			// released.
-			_currentSyncCompletion.MatchSome(c => c.SetResult(true));
+			// The result is set before the field is cleared, so WaitForSyncToEnd callers are
+			// released. Runs sharing the source may end together, so only the first sets it.
+			_currentSyncCompletion.MatchSome(c => c.TrySetResult(true));
 			_currentSyncCompletion = Option.None<TaskCompletionSource<bool>>();
 
 			OnSynchronizationFinished?.Invoke(state);

@@ -203,6 +203,26 @@ namespace Ralmetra.Tests.Parts.Kindle
         }
 
         [Test]
+        public async Task ASecondTransferStartedWhileTheFirstRuns_ReleasesThoseWaitingForTheFirst()
+        {
+            var (_, db, sync) = Create();
+            await sync.LoginAsync("jan", "secret");
+            var session = new TaskCompletionSource<ISyncSession>();
+            var heldSync = new Mock<ISyncManager>();
+            heldSync.Setup(s => s.LoginAsync(It.IsAny<LoginData>(), It.IsAny<IMountedDevice>(), It.IsAny<ReadBookData[]>())).Returns(session.Task);
+            var kindle = new MountedDevice(new GenericUsbDevice("B00E1234567890AB", Path.Combine(_root, "kindle")));
+            var flow = new SynchronizationFlow(db, heldSync.Object, _storage, new DefaultLengthRetriever(), kindle);
+
+            var first = flow.TransferBooks(Array.Empty<BookMeta>(), Array.Empty<BookMeta>());
+            var waiting = flow.WaitForSyncToEnd();
+            var second = flow.TransferBooks(Array.Empty<BookMeta>(), Array.Empty<BookMeta>());
+            session.SetException(new System.Net.WebException("offline"));
+            await Task.WhenAll(first, second);
+
+            Assert.That(waiting.Wait(TimeSpan.FromSeconds(5)), Is.True);
+        }
+
+        [Test]
         public async Task UnpaidPlan_StopsAfterUpdatingTheAccount()
         {
             var (flow, _, sync) = Create();
