@@ -77,10 +77,9 @@ namespace Ralmetra.Mobile.I18n
                                 _shelfManager.RemoveAllFragments();
                             }
 
-                            // Declining yields null here, not EmptySettings, so subscribers must
-                            // handle null. On acceptance the fragments are removed before the
-                            // settings are emitted.
-                            return Observable.Return(res == DialogResult.Positive ? settings : null);
+                            // Declining keeps the fragments and yields EmptySettings. On acceptance
+                            // the fragments are removed before the settings are emitted.
+                            return Observable.Return(res == DialogResult.Positive ? settings : CountrySettings.EmptySettings);
                         });
                 }); 
         }

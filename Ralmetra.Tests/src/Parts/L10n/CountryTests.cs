@@ -60,6 +60,20 @@ namespace Ralmetra.Tests.Parts.L10n
         }
 
         [Test]
+        public void DecliningFragmentRemovalAtLoginGivesEmptySettings()
+        {
+            _settings.Setup(s => s.ResolveCountrySettingsByUser("jan", "secret")).ReturnsAsync(new CountrySettings("de.server", "DE"));
+            _shelf.SetupGet(s => s.HasDownloadedFragments).Returns(true);
+            _dialogs.Setup(d => d.ShowMessageDialog(It.IsAny<string>(), It.IsAny<string>(), It.IsAny<string>(), null))
+                .Returns(Observable.Return(DialogResult.Negative));
+
+            var settings = _resolver.ResolveByUser("PL", "jan", "secret").Timeout(TimeSpan.FromSeconds(5)).FirstAsync().Wait();
+
+            Assert.That(settings, Is.SameAs(CountrySettings.EmptySettings));
+            _shelf.Verify(s => s.RemoveAllFragments(), Times.Never);
+        }
+
+        [Test]
         public void ChangeCountryCommandEmitsOnlyAChosenCountry()
         {
             var viewModel = new ChangeCountryViewModel();
