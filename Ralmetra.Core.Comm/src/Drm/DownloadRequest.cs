@@ -214,10 +214,11 @@ namespace Ralmetra.Core.Comm.Drm
 
             foreach (var str in parts)
             {
-                // A pair with no "=" or an empty value leaves temp with one element, and temp[1]
+                // An empty value, as getServerUrl writes for an unset auth code or platform, is read
+                // as an empty string. A pair with no "=" leaves temp with one element, and temp[1]
                 // then throws IndexOutOfRangeException. An "=" inside a value cuts the value at
                 // that point.
-                var temp = str.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                var temp = str.Split(new char[] { '=' }, StringSplitOptions.None);
                 // Keys repeated in the query overwrite earlier values, so the last one wins.
                 // Numeric values throw FormatException when they are not integers.
                 if (temp[0] == DOWNLOAD_AUTH)

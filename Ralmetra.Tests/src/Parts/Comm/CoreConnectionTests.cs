@@ -3,6 +3,7 @@ using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Comm.Data.Enums;
 using Ralmetra.Core.Comm.Data.Filters;
 using Ralmetra.Core.Comm.Data.ListItems;
+using Ralmetra.Core.Comm.Drm;
 using Ralmetra.Core.Comm.Enums;
 using Ralmetra.Core.Comm.Exceptions;
 using Ralmetra.Core.Comm.Http.Unlimited;
@@ -164,6 +165,17 @@ namespace Ralmetra.Tests.Parts.Comm
             Assert.Catch<WebException>(() => Connect().GetDocumentFromDrmServer(link, 42, "android"));
 
             Assert.That(server.Requests.Single().Path, Is.EqualTo("/svc/downloader/epub/ContentDownloader.svc/file/5.epub"));
+        }
+
+        [Test]
+        public void DrmServerLinkWithoutAuthAndPlatformParsesBack()
+        {
+            var built = new DownloadRequest { Scheme = "http", Host = "127.0.0.1", ServerPath = "svc/downloader/epub/ContentDownloader.svc",
+                FileName = "5.epub", SynIndex = "5", Version = 2, DeviceId = 42 };
+
+            var parsed = new DownloadRequest(built.getServerUrl());
+
+            Assert.That(parsed.getServerUrl(), Is.EqualTo(built.getServerUrl()));
         }
     }
 }
