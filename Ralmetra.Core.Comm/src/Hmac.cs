@@ -7,7 +7,7 @@ namespace Ralmetra.Core.Comm
 {
     internal static class Hmac
     {
-        public const int BLOCK_SIZE = 20; // digest size in bytes of SHA1
+        public const int BLOCK_SIZE = 64; // block size in bytes of SHA1
         private const byte PADDING = 0;
         private const byte OUTER_PADDING = 0x5c; // 92
         private const byte INNER_PADDING = 0x36; // 54
@@ -16,10 +16,10 @@ namespace Ralmetra.Core.Comm
         {
             var hasher = SHA1.Create();
 
-            //  step 1: if the key is longer than the block size, replace it with the SHA1 hash of the message
+            //  step 1: if the key is longer than the block size, replace it with the SHA1 hash of the key
             if (secret.Length > BLOCK_SIZE)
             {
-                secret = hasher.ComputeHash(msg);
+                secret = hasher.ComputeHash(secret);
             }
 
             //  step 2: if the key is shorter than the block size, pad it with zeros up to the block size
@@ -56,10 +56,10 @@ namespace Ralmetra.Core.Comm
             innerPad.CopyTo(step5, 0);
             msg.CopyTo(step5, BLOCK_SIZE);
             
-            // step 6: hash the result of step 5 and write it over the start of the outer padding buffer
-            byte[] step7 = new byte[BLOCK_SIZE + msg.Length];
+            // step 6: hash the result of step 5 and append it to the outer padding (step 7)
+            byte[] step7 = new byte[BLOCK_SIZE + hasher.HashSize / 8];
             outerPad.CopyTo(step7, 0);
-            hasher.ComputeHash(step5).CopyTo(step7, 0);
+            hasher.ComputeHash(step5).CopyTo(step7, BLOCK_SIZE);
 
             // step 8: hash it and return
             return hasher.ComputeHash(step7);

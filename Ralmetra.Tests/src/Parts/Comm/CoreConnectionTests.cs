@@ -1,4 +1,6 @@
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using Ralmetra.Core.Comm.Client.Http;
 using Ralmetra.Core.Comm.Data.Enums;
 using Ralmetra.Core.Comm.Data.Filters;
@@ -176,6 +178,17 @@ namespace Ralmetra.Tests.Parts.Comm
             var parsed = new DownloadRequest(built.getServerUrl());
 
             Assert.That(parsed.getServerUrl(), Is.EqualTo(built.getServerUrl()));
+        }
+
+        [TestCase("secret")]
+        [TestCase("a secret that is longer than the sixty-four bytes of one SHA-1 block")]
+        public void DrmLinkIsSignedWithHmacSha1(string key)
+        {
+            var request = new DownloadRequest { SynIndex = "5", Version = 2, DeviceId = 42, Limit = 1 };
+            var secret = Encoding.UTF8.GetBytes(key);
+            var signed = Encoding.UTF8.GetBytes($"5242{request.ValidTimeMillis}{request.CreatedDate.Ticks}1");
+
+            Assert.That(request.getHMac(secret), Is.EqualTo(Convert.ToHexString(HMACSHA1.HashData(secret, signed)).ToLowerInvariant()));
         }
     }
 }
