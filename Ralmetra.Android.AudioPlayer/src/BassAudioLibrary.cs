@@ -20,6 +20,8 @@ namespace Ralmetra.Android.AudioPlayer
         private int _syncStream;
         private BASS_FILEPROCS _myStreamCreateUser;
         private static Stream _fs;
+        // The user value given to BASS with the file stream now held, so only its channel closes it.
+        private static int _fsId;
         private static Action _streamEndedAction;
 
         public BassAudioLibrary(ILogService logService)
@@ -109,13 +111,13 @@ namespace Ralmetra.Android.AudioPlayer
             // The callbacks are kept in a field so the delegates are not garbage-collected while
             // native code still calls them.
             _myStreamCreateUser = new BASS_FILEPROCS(OnCloseStream, OnGetStreamLength, OnReadStream, OnSeekStream);
-            // Only one file stream is held, so opening a second file replaces the first without
-            // closing it.
+            // Only one file stream is held, so opening a second file closes the first.
+            ClearStream();
             _fs = decoder.Open(filePath);
             // A decode-only channel cannot be played directly; it is meant to be wrapped by
             // ConvertStreamToTempoChangeableStream before playback.
             return Bass.BASS_StreamCreateFileUser(BASSStreamSystem.STREAMFILE_NOBUFFER, BASSFlag.BASS_STREAM_DECODE,
-                _myStreamCreateUser, System.IntPtr.Zero);
+                _myStreamCreateUser, (System.IntPtr)(++_fsId));
         }
         private static bool OnSeekStream(long offset, System.IntPtr user)
         {
@@ -165,7 +167,8 @@ namespace Ralmetra.Android.AudioPlayer
 
         private static void OnCloseStream(IntPtr user)
         {
-            ClearStream();
+            if (user == (IntPtr)_fsId)
+                ClearStream();
         }
 
         public long GetStreamLength(int stream)

@@ -67,6 +67,30 @@ namespace Ralmetra.Tests.Parts.Books
         }
 
         [Test]
+        public void CreateStream_WhileTheFirstFileIsOpen_ClosesIt_AndFreeingTheFirstChannelLeavesTheSecondFileOpen()
+        {
+            var library = BassAudioLibrary.Instance;
+            var first = File.OpenRead(_file);
+            var second = File.OpenRead(_file);
+            var decoder = new Mock<IAudioDecoderService>();
+            decoder.SetupSequence(d => d.Open(_file)).Returns(first).Returns(second);
+            Assert.IsTrue(library.Initialize());
+            try
+            {
+                var firstChannel = library.CreateStream(decoder.Object, _file);
+                library.CreateStream(decoder.Object, _file);
+                Assert.IsFalse(first.CanRead, "the first file is still open");
+
+                library.FreeStream(firstChannel);
+                Assert.IsTrue(second.CanRead, "the second file was closed");
+            }
+            finally
+            {
+                library.Free();
+            }
+        }
+
+        [Test]
         public void Play_FileNotReady_NotifiesAndStaysStopped()
         {
             _list.CurrentAudioFile.IsReadyToPlayback = false;

@@ -29,6 +29,11 @@ public class BassAudioLibrary : IAudioLibrary
     private static Stream _fs;
 
     /// <summary>
+    /// The user value given to BASS with the file stream now held, so only its channel closes it.
+    /// </summary>
+    private static int _fsId;
+
+    /// <summary>
     /// The delegate is kept in a field so it stays referenced while native code can still call it.
     /// </summary>
     private SYNCPROC _syncProc;
@@ -100,16 +105,17 @@ public class BassAudioLibrary : IAudioLibrary
     }
 
     /// <summary>
-    /// Only one custom file stream exists at a time: opening a new one replaces the static _fs that
-    /// all the callbacks read.
+    /// Only one custom file stream exists at a time: opening a new one closes and replaces the
+    /// static _fs that all the callbacks read.
     /// </summary>
     public int CreateStream(IAudioDecoderService decoder, string filePath)
     {
         var procs = new BASS_FILEPROCS(OnCloseStream, OnGetStreamLength, OnReadStream, OnSeekStream);
+        ClearStream();
         _fs = decoder.Open(filePath);
         // The decode flag makes this a decoding channel, so it has to be wrapped, for example by
         // the tempo stream, before it can be heard.
-        return Bass.BASS_StreamCreateFileUser(BASSStreamSystem.STREAMFILE_NOBUFFER, BASSFlag.BASS_STREAM_DECODE, procs, IntPtr.Zero);
+        return Bass.BASS_StreamCreateFileUser(BASSStreamSystem.STREAMFILE_NOBUFFER, BASSFlag.BASS_STREAM_DECODE, procs, (IntPtr)(++_fsId));
     }
 
     private static bool OnSeekStream(long offset, nint user)
@@ -166,7 +172,8 @@ public class BassAudioLibrary : IAudioLibrary
 
     private static void OnCloseStream(nint user)
     {
-        ClearStream();
+        if (user == _fsId)
+            ClearStream();
     }
 
     public long GetStreamLength(int stream)
