@@ -20,10 +20,10 @@ namespace Ralmetra.Droid.Renderers
         {
             this.LogDebug( $"ShouldOverrideUrlLoading request .IsForMainFrame={request.IsForMainFrame} .IsRedirect={request.IsRedirect} .Method={request.Method} .Url={request.Url}");
 
-            // Any URL with a recognizable file extension is treated as a file and handed to
-            // another app instead of the web view.
+            // Any URL with a recognizable file extension, other than a web page's (text/html), is
+            // treated as a file and handed to another app instead of the web view.
             var extension = MimeTypeMap.GetFileExtensionFromUrl(request.Url.ToString());
-            if (string.IsNullOrEmpty(extension)) 
+            if (string.IsNullOrEmpty(extension) || MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension) == "text/html") 
                 return base.ShouldOverrideUrlLoading(view, request);
 
             // Refreshed because the web view stays on its current page when the navigation is
@@ -44,7 +44,7 @@ namespace Ralmetra.Droid.Renderers
             this.LogDebug("ShouldOverrideUrlLoading url=" + url);
 
             var extension = MimeTypeMap.GetFileExtensionFromUrl(url);
-            if (string.IsNullOrEmpty(extension))
+            if (string.IsNullOrEmpty(extension) || MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension) == "text/html")
                 return base.ShouldOverrideUrlLoading(view, url);
 
             var intent = new global::Android.Content.Intent(global::Android.Content.Intent.ActionView, Uri.Parse(url));

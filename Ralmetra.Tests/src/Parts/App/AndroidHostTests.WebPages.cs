@@ -63,6 +63,17 @@ public partial class AndroidHostTests
         Assert.AreSame(page, _host.Screen.CurrentPage, _host.Screen.Render());
     }
 
+    [Test, Order(36)]
+    public void FileHandlerWebView_ALinkToAnHtmlPage_LoadsInTheView()
+    {
+        var page = Do(() => Descendants(Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(new FileHandlerWebView(), _host.Runtime.Activity).View)
+            .OfType<global::Android.Webkit.WebView>().Single());
+
+        Do(() => page.FollowLink("https://example.org/regulamin.html"));
+
+        Assert.AreEqual("https://example.org/regulamin.html", page.Url, _host.Screen.Render());
+    }
+
     /// <summary>What the shown web page's script posts through its bridge, typed into the page's numbered line.</summary>
     private void PostMessage(string json)
     {
