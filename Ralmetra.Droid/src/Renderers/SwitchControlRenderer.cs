@@ -32,12 +32,12 @@ namespace Ralmetra.Droid.Renderers
 			  if (Control == null)
 			  {
 					SetNativeControl(new global::AndroidX.AppCompat.Widget.SwitchCompat(Context));
-					// The initial state is copied only when the control is first created.
-					Control.Checked = Element.Checked;
 			  }
 
-			  // The handler is attached after the initial Checked is set, so creating the control
-			  // does not write back to the element.
+			  // The state is copied from each new element, on a new control or a reused one.
+			  Control.Checked = Element.Checked;
+			  // The handler is attached after Checked is set, so copying the state does not write
+			  // back to the element.
 			  Control.CheckedChange += ControlOnCheckedChange;
 		 }
 

@@ -71,6 +71,20 @@ public partial class AndroidHostTests
         });
     }
 
+    [Test, Order(34)]
+    public void SwitchControlRenderer_GivenANewElement_ShowsItsCheckedState()
+    {
+        var control = Do(() =>
+        {
+            var renderer = new Ralmetra.Droid.Renderers.SwitchControlRenderer(_host.Runtime.Activity);
+            renderer.SetElement(new Ralmetra.Controls.SwitchControl { Checked = true });
+            renderer.SetElement(new Ralmetra.Controls.SwitchControl { Checked = false });
+            return renderer.Control;
+        });
+
+        Assert.IsFalse(control.Checked);
+    }
+
     private static bool Tap(Screen.Item item)
     {
         item.Tap();
