@@ -38,6 +38,11 @@ public class BassAudioLibrary : IAudioLibrary
     /// </summary>
     private SYNCPROC _syncProc;
 
+    /// <summary>
+    /// The file callbacks are kept in a field for the same reason, while the file stream's channel lives.
+    /// </summary>
+    private BASS_FILEPROCS _fileProcs;
+
     private int _synchronizer;
 
     private int _syncStream;
@@ -110,12 +115,12 @@ public class BassAudioLibrary : IAudioLibrary
     /// </summary>
     public int CreateStream(IAudioDecoderService decoder, string filePath)
     {
-        var procs = new BASS_FILEPROCS(OnCloseStream, OnGetStreamLength, OnReadStream, OnSeekStream);
+        _fileProcs = new BASS_FILEPROCS(OnCloseStream, OnGetStreamLength, OnReadStream, OnSeekStream);
         ClearStream();
         _fs = decoder.Open(filePath);
         // The decode flag makes this a decoding channel, so it has to be wrapped, for example by
         // the tempo stream, before it can be heard.
-        return Bass.BASS_StreamCreateFileUser(BASSStreamSystem.STREAMFILE_NOBUFFER, BASSFlag.BASS_STREAM_DECODE, procs, (IntPtr)(++_fsId));
+        return Bass.BASS_StreamCreateFileUser(BASSStreamSystem.STREAMFILE_NOBUFFER, BASSFlag.BASS_STREAM_DECODE, _fileProcs, (IntPtr)(++_fsId));
     }
 
     private static bool OnSeekStream(long offset, nint user)
