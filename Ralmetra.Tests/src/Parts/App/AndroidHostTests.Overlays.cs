@@ -71,7 +71,7 @@ public partial class AndroidHostTests
         });
     }
 
-    [Test, Order(34)]
+    [Test]
     public void SwitchControlRenderer_GivenANewElement_ShowsItsCheckedState()
     {
         var control = Do(() =>

@@ -63,7 +63,7 @@ public partial class AndroidHostTests
         Assert.AreSame(page, _host.Screen.CurrentPage, _host.Screen.Render());
     }
 
-    [Test, Order(36)]
+    [Test]
     public void FileHandlerWebView_ALinkToAnHtmlPage_LoadsInTheView()
     {
         var page = Do(() => Descendants(Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(new FileHandlerWebView(), _host.Runtime.Activity).View)
