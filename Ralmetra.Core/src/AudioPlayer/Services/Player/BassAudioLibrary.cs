@@ -39,9 +39,10 @@ public class BassAudioLibrary : IAudioLibrary
     private SYNCPROC _syncProc;
 
     /// <summary>
-    /// The file callbacks are kept in a field for the same reason, while the file stream's channel lives.
+    /// The file callbacks, made once and kept in a field for the same reason: every file stream's channel
+    /// calls them until it is freed.
     /// </summary>
-    private BASS_FILEPROCS _fileProcs;
+    private readonly BASS_FILEPROCS _fileProcs = new(OnCloseStream, OnGetStreamLength, OnReadStream, OnSeekStream);
 
     private int _synchronizer;
 
@@ -115,7 +116,6 @@ public class BassAudioLibrary : IAudioLibrary
     /// </summary>
     public int CreateStream(IAudioDecoderService decoder, string filePath)
     {
-        _fileProcs = new BASS_FILEPROCS(OnCloseStream, OnGetStreamLength, OnReadStream, OnSeekStream);
         ClearStream();
         _fs = decoder.Open(filePath);
         // The decode flag makes this a decoding channel, so it has to be wrapped, for example by
