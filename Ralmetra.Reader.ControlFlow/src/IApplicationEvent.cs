@@ -22,7 +22,7 @@ namespace Ralmetra.Reader.ControlFlow {
 	}
 
 	/// <summary>
-	/// Kept apart from IApplicationEvent so a result listener can require only a result.
+	/// Event that carries a result back to its sender.
 	/// </summary>
 	public interface IApplicationEventWithResult : IApplicationEvent {
 		/// <summary>
