@@ -18,7 +18,9 @@ namespace Ralmetra.Android.AudioPlayer
         private SYNCPROC _syncproc;
         private int _synchronizer;
         private int _syncStream;
-        private BASS_FILEPROCS _myStreamCreateUser;
+        // The callbacks are made once and kept in a field so the delegates are not garbage-collected
+        // while native code still calls them: every file stream's channel calls them until it is freed.
+        private readonly BASS_FILEPROCS _myStreamCreateUser = new BASS_FILEPROCS(OnCloseStream, OnGetStreamLength, OnReadStream, OnSeekStream);
         private static Stream _fs;
         // The user value given to BASS with the file stream now held, so only its channel closes it.
         private static int _fsId;
@@ -108,9 +110,6 @@ namespace Ralmetra.Android.AudioPlayer
 
         public int CreateStream(IAudioDecoderService decoder, string filePath)
         {
-            // The callbacks are kept in a field so the delegates are not garbage-collected while
-            // native code still calls them.
-            _myStreamCreateUser = new BASS_FILEPROCS(OnCloseStream, OnGetStreamLength, OnReadStream, OnSeekStream);
             // Only one file stream is held, so opening a second file closes the first.
             ClearStream();
             _fs = decoder.Open(filePath);
